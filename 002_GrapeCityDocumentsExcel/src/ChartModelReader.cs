@@ -505,10 +505,10 @@ namespace GrapeCity.Documents.Excel
                             reader.abq();
                             // The integer is cast straight to the enum without range checking. An
                             // unknown number such as 99 is stored as an undefined
-                            // DataLabelPosition value.
+                            // DataLabelPosition2 value.
                             dataLabels.r = new DataLabelPositionValue
                             {
-                                b = (DataLabelPosition)Convert.ToInt32(reader.nx)
+                                b = (DataLabelPosition2)Convert.ToInt32(reader.nx)
                             };
                             break;
                         case "visibility":

@@ -4,6 +4,9 @@ global using ArrowWidth = GrapeCity.Documents.Excel.ViewModel.ArrowWidth;
 global using ArrowLength = GrapeCity.Documents.Excel.ViewModel.ArrowSize;
 // The side an extended chart's title stands at (cx:title pos): the sides of the legend position.
 global using PositionValue = GrapeCity.Documents.Excel.Drawing.OOModels.AxisPosition2;
+// The format of a blip's embedded picture data (blipBlob type): the image formats of the picture
+// data (BlipBlob = ImageSource2, whose d it fills).
+global using BlipBlobType = GrapeCity.Documents.Excel.ImageFormat2;
 
 using System.Collections.Generic;
 
@@ -14,6 +17,41 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         /// <summary>val</summary>
         public ColorValueKind bg;
+    }
+
+    /// <summary>
+    /// The picture effects of a blip that the chart part reader keeps beside the ones the picture
+    /// format applies, each under the letter of its place in the blip's declared order: alphaBiLevel
+    /// (w), alphaCeiling (x), alphaFloor (y), alphaInv (z), alphaMod (aa), alphaRepl (ac), blur
+    /// (ae), clrRepl (ag), duotone (ah), fillOverlay (ai), hsl (ak), tint (am), and the linked
+    /// picture (aq, r:link) and its compression (ar, cstate).
+    /// </summary>
+    internal partial class BlipProperties
+    {
+        public fvf w;
+        public fvg x;
+        public fvh y;
+        public fvi z;
+        public AlphaModulateContainer aa;
+        public fvl ac;
+        public fvn ae;
+        public fvp ag;
+        public fvq ah;
+        public FillOverlay ai;
+        public fvt ak;
+        public HueSaturation am;
+        public string aq;
+        public CompressionState? ar;
+    }
+
+    /// <summary>How a blip's picture is compressed (a:blip cstate).</summary>
+    internal enum CompressionState
+    {
+        email,
+        screen,
+        print,
+        hqprint,
+        none,
     }
 
     internal partial class CustomDash
@@ -28,12 +66,18 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public bool Dummy;
     }
 
+    /// <summary>The run properties of the math runs (a:rPr): the equation's fill format copies them by a(), its runs by Clone().</summary>
     internal partial class fzx
     {
         /// <summary>A copy of the run properties; the fills, effects and links they hold are shared.</summary>
-        public fzx Clone()
+        public fzx a()
         {
             return (fzx)this.MemberwiseClone();
+        }
+
+        public fzx Clone()
+        {
+            return this.a();
         }
     }
 

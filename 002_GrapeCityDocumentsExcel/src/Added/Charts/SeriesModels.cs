@@ -295,7 +295,24 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>dLblPos (CT_DLblPos: val).</summary>
     internal class DataLabelPositionValue
     {
-        public DataLabelPosition b;
+        public DataLabelPosition2 b;
+    }
+
+    /// <summary>
+    /// Where data labels stand (ST_DLblPos, in its order; the chart part reads and the chart
+    /// style part writes the names, the workbook JSON the numbers).
+    /// </summary>
+    internal enum DataLabelPosition2
+    {
+        bestFit,
+        b,
+        ctr,
+        inBase,
+        inEnd,
+        l,
+        outEnd,
+        r,
+        t,
     }
 
     /// <summary>The extensions of a data label (extLst).</summary>

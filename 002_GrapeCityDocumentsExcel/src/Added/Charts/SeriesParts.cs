@@ -80,7 +80,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         public string z { get; set; } = ", ";
 
         /// <summary>Where the labels stand (null: where the chart type puts them).</summary>
-        public DataLabelPosition? y { get; set; }
+        public DataLabelPosition2? y { get; set; }
 
         /// <summary>The cells the labels take their text from.</summary>
         public ewy al { get; }

@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// The drawing part writer's effect container (a:effectDag, and the a:cont it nests) under the
     /// letter the part writer calls it by: each effect the container holds, written back with the
-    /// attributes and children EffectContainer.Read and the shape parser's effect readers take from it.
+    /// attributes and children the chart part reader's effect parsers take from it.
     /// </summary>
     internal partial class DrawingPartWriter
     {
@@ -56,7 +56,10 @@ namespace GrapeCity.Documents.Excel
             if (container.an != null)
             {
                 WriteStartElement(writer, "a", "alphaModFix", ANamespaceUri);
-                WriteLong(writer, "amt", container.an.b, 100000);
+                if (container.an.b != null)
+                {
+                    WriteLong(writer, "amt", container.an.b.b, 100000);
+                }
                 writer.WriteEndElement();
             }
             WriteRadius(writer, "alphaOutset", container.ao);
@@ -66,7 +69,12 @@ namespace GrapeCity.Documents.Excel
                 writer.WriteAttributeString("a", container.ap.c.ToString(CultureInfo.InvariantCulture));
                 writer.WriteEndElement();
             }
-            WriteThreshold(writer, "biLevel", container.aq);
+            if (container.aq != null)
+            {
+                WriteStartElement(writer, "a", "biLevel", ANamespaceUri);
+                writer.WriteAttributeString("thresh", Percent(container.aq.b));
+                writer.WriteEndElement();
+            }
             if (container.ar != null)
             {
                 WriteStartElement(writer, "a", "blend", ANamespaceUri);
@@ -113,19 +121,14 @@ namespace GrapeCity.Documents.Excel
             }
             if (container.aw != null)
             {
+                Drawing.FillProperties fill = container.aw;
                 WriteStartElement(writer, "a", "fill", ANamespaceUri);
-                WriteEffectSolidFill(writer, container.aw);
+                WriteFillChoice(writer, fill.g, fill.h, fill.i, fill.j, fill.k, fill.l, context);
                 writer.WriteEndElement();
             }
             if (container.ax != null)
             {
-                WriteStartElement(writer, "a", "fillOverlay", ANamespaceUri);
-                if (container.ax.b != null)
-                {
-                    writer.WriteAttributeString("blend", container.ax.b);
-                }
-                WriteEffectSolidFill(writer, container.ax.c);
-                writer.WriteEndElement();
+                WriteFillOverlay(writer, container.ax, context);
             }
             if (container.ay != null)
             {
@@ -135,7 +138,11 @@ namespace GrapeCity.Documents.Excel
                 WriteColor(writer, glow.h, glow.i, glow.j, glow.k, glow.l);
                 writer.WriteEndElement();
             }
-            WriteEmptyEffect(writer, "grayscl", container.az);
+            if (container.az != null)
+            {
+                WriteStartElement(writer, "a", "grayscl", ANamespaceUri);
+                writer.WriteEndElement();
+            }
             if (container.ba != null)
             {
                 WriteStartElement(writer, "a", "hsl", ANamespaceUri);
@@ -148,11 +155,14 @@ namespace GrapeCity.Documents.Excel
             if (container.bc != null)
             {
                 WriteStartElement(writer, "a", "lum", ANamespaceUri);
-                WriteLong(writer, "bright", container.bc.c, 0);
-                WriteLong(writer, "contrast", container.bc.d, 0);
+                WriteEdge(writer, "bright", container.bc.c);
+                WriteEdge(writer, "contrast", container.bc.d);
                 writer.WriteEndElement();
             }
-            WriteContainerShadow(writer, "outerShdw", container.bd);
+            if (container.bd != null)
+            {
+                WriteOuterShadow(writer, container.bd);
+            }
             if (container.be != null)
             {
                 fvz shadow = container.be;
@@ -165,30 +175,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (container.bf != null)
             {
-                fvw reflection = container.bf;
-                WriteStartElement(writer, "a", "reflection", ANamespaceUri);
-                WriteLong(writer, "blurRad", reflection.v, 0);
-                WriteLong(writer, "dist", reflection.w, 0);
-                WriteLong(writer, "dir", reflection.x, 0);
-                if (reflection.y != null)
-                {
-                    WriteLong(writer, "sx", reflection.y.b, 100000);
-                }
-                if (reflection.z != null)
-                {
-                    WriteLong(writer, "sy", reflection.z.b, 100000);
-                }
-                WriteLong(writer, "kx", reflection.aa, 0);
-                WriteLong(writer, "ky", reflection.ab, 0);
-                if (reflection.ac != RectAlignment.b)
-                {
-                    writer.WriteAttributeString("algn", reflection.ac.ToString());
-                }
-                if (!reflection.ad)
-                {
-                    writer.WriteAttributeString("rotWithShape", "0");
-                }
-                writer.WriteEndElement();
+                WriteReflection(writer, container.bf);
             }
             if (container.bg != null)
             {
@@ -200,9 +187,9 @@ namespace GrapeCity.Documents.Excel
             WriteRadius(writer, "softEdge", container.bh);
             if (container.bi != null)
             {
-                // The reader keeps only a rad of a:tint (GlowEffect b); it is written back when one was read.
                 WriteStartElement(writer, "a", "tint", ANamespaceUri);
-                WriteLong(writer, "rad", container.bi.b, 0);
+                WriteLong(writer, "hue", container.bi.c, 0);
+                WriteLong(writer, "amt", container.bi.d, 0);
                 writer.WriteEndElement();
             }
             if (container.bj != null)
@@ -266,12 +253,44 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        /// <summary>The solid fill of a fill effect (the one fill kind EffectFill keeps), when it has one.</summary>
-        private static void WriteEffectSolidFill(XmlWriter writer, EffectFill fill)
+        /// <summary>A fill overlay (of an effect list or a container): its blend mode and its fill.</summary>
+        private static void WriteFillOverlay(XmlWriter writer, FillOverlay overlay, DrawingContext context)
         {
-            if (fill != null && fill.b != null)
+            WriteStartElement(writer, "a", "fillOverlay", ANamespaceUri);
+            if (overlay.b != null)
             {
-                ag(writer, "a", "solidFill", ANamespaceUri, fill.b);
+                writer.WriteAttributeString("blend", overlay.b);
+            }
+            WriteFillChoice(writer, overlay.h, overlay.i, overlay.j, overlay.k, overlay.l, overlay.m, context);
+            writer.WriteEndElement();
+        }
+
+        /// <summary>The one fill of a fill effect or a fill overlay, the first kind it holds, as spPr writes its fill.</summary>
+        private static void WriteFillChoice(XmlWriter writer, AxisLineFormat noFill, ColorReference solid, GradientFillProperties gradient, BlipFill picture, GradientFillModel pattern, GroupFill group, DrawingContext context)
+        {
+            if (noFill != null)
+            {
+                jj(writer, "a", "noFill", ANamespaceUri, noFill);
+            }
+            else if (solid != null)
+            {
+                jk(writer, "a", "solidFill", ANamespaceUri, solid);
+            }
+            else if (gradient != null)
+            {
+                jp(writer, "a", "gradFill", ANamespaceUri, gradient);
+            }
+            else if (picture != null)
+            {
+                ju(writer, "a", "blipFill", ANamespaceUri, picture, context);
+            }
+            else if (pattern != null)
+            {
+                jv(writer, "a", "pattFill", ANamespaceUri, pattern);
+            }
+            else if (group != null)
+            {
+                jw(writer, "a", "grpFill", ANamespaceUri, group);
             }
         }
     }

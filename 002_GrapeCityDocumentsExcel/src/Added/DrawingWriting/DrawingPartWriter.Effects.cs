@@ -24,16 +24,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (effects.j != null)
             {
-                WriteStartElement(writer, "a", "fillOverlay", ANamespaceUri);
-                if (effects.j.b != null)
-                {
-                    writer.WriteAttributeString("blend", effects.j.b);
-                }
-                if (effects.j.c != null && effects.j.c.b != null)
-                {
-                    ag(writer, "a", "solidFill", ANamespaceUri, effects.j.c.b);
-                }
-                writer.WriteEndElement();
+                WriteFillOverlay(writer, effects.j, context);
             }
             if (effects.k != null)
             {
@@ -54,31 +45,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (effects.m != null)
             {
-                fvw shadow = effects.m;
-                WriteStartElement(writer, "a", "outerShdw", ANamespaceUri);
-                WriteLong(writer, "blurRad", shadow.v, 0);
-                WriteLong(writer, "dist", shadow.w, 0);
-                WriteLong(writer, "dir", shadow.x, 0);
-                if (shadow.y != null)
-                {
-                    WriteLong(writer, "sx", shadow.y.b, 100000);
-                }
-                if (shadow.z != null)
-                {
-                    WriteLong(writer, "sy", shadow.z.b, 100000);
-                }
-                WriteLong(writer, "kx", shadow.aa, 0);
-                WriteLong(writer, "ky", shadow.ab, 0);
-                if (shadow.ac != RectAlignment.b)
-                {
-                    writer.WriteAttributeString("algn", shadow.ac.ToString());
-                }
-                if (!shadow.ad)
-                {
-                    writer.WriteAttributeString("rotWithShape", "0");
-                }
-                WriteColor(writer, shadow.p, shadow.q, shadow.r, shadow.s, shadow.t);
-                writer.WriteEndElement();
+                WriteOuterShadow(writer, effects.m);
             }
             if (effects.n != null)
             {
@@ -92,29 +59,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (effects.o != null)
             {
-                GradientFillEffect reflection = effects.o;
-                WriteStartElement(writer, "a", "reflection", ANamespaceUri);
-                WriteLong(writer, "blurRad", reflection.o, 0);
-                WriteLong(writer, "stA", reflection.p, 100000);
-                WriteLong(writer, "stPos", reflection.q, 0);
-                WriteLong(writer, "endA", reflection.r, 0);
-                WriteLong(writer, "endPos", reflection.s, 100000);
-                WriteLong(writer, "dist", reflection.t, 0);
-                WriteLong(writer, "dir", reflection.u, 0);
-                WriteLong(writer, "fadeDir", reflection.v, 5400000);
-                WriteLong(writer, "sx", reflection.w, 100000);
-                WriteLong(writer, "sy", reflection.x, 100000);
-                WriteLong(writer, "kx", reflection.y, 0);
-                WriteLong(writer, "ky", reflection.z, 0);
-                if (reflection.aa != RectAlignment.b)
-                {
-                    writer.WriteAttributeString("algn", reflection.aa.ToString());
-                }
-                if (!reflection.ab)
-                {
-                    writer.WriteAttributeString("rotWithShape", "0");
-                }
-                writer.WriteEndElement();
+                WriteReflection(writer, effects.o);
             }
             if (effects.p != null)
             {
@@ -122,6 +67,62 @@ namespace GrapeCity.Documents.Excel
                 writer.WriteAttributeString("rad", effects.p.b.ToString(CultureInfo.InvariantCulture));
                 writer.WriteEndElement();
             }
+            writer.WriteEndElement();
+        }
+
+        /// <summary>A reflection (a:reflection, of an effect list or a container).</summary>
+        private static void WriteReflection(XmlWriter writer, GradientFillEffect reflection)
+        {
+            WriteStartElement(writer, "a", "reflection", ANamespaceUri);
+            WriteLong(writer, "blurRad", reflection.o, 0);
+            WriteLong(writer, "stA", reflection.p, 100000);
+            WriteLong(writer, "stPos", reflection.q, 0);
+            WriteLong(writer, "endA", reflection.r, 0);
+            WriteLong(writer, "endPos", reflection.s, 100000);
+            WriteLong(writer, "dist", reflection.t, 0);
+            WriteLong(writer, "dir", reflection.u, 0);
+            WriteLong(writer, "fadeDir", reflection.v, 5400000);
+            WriteLong(writer, "sx", reflection.w, 100000);
+            WriteLong(writer, "sy", reflection.x, 100000);
+            WriteLong(writer, "kx", reflection.y, 0);
+            WriteLong(writer, "ky", reflection.z, 0);
+            if (reflection.aa != RectAlignment.b)
+            {
+                writer.WriteAttributeString("algn", reflection.aa.ToString());
+            }
+            if (!reflection.ab)
+            {
+                writer.WriteAttributeString("rotWithShape", "0");
+            }
+            writer.WriteEndElement();
+        }
+
+        /// <summary>An outer shadow (a:outerShdw, of an effect list or a container): blur, distance, direction, scale, skew, alignment and colour.</summary>
+        private static void WriteOuterShadow(XmlWriter writer, fvw shadow)
+        {
+            WriteStartElement(writer, "a", "outerShdw", ANamespaceUri);
+            WriteLong(writer, "blurRad", shadow.v, 0);
+            WriteLong(writer, "dist", shadow.w, 0);
+            WriteLong(writer, "dir", shadow.x, 0);
+            if (shadow.y != null)
+            {
+                WriteLong(writer, "sx", shadow.y.b, 100000);
+            }
+            if (shadow.z != null)
+            {
+                WriteLong(writer, "sy", shadow.z.b, 100000);
+            }
+            WriteLong(writer, "kx", shadow.aa, 0);
+            WriteLong(writer, "ky", shadow.ab, 0);
+            if (shadow.ac != RectAlignment.b)
+            {
+                writer.WriteAttributeString("algn", shadow.ac.ToString());
+            }
+            if (!shadow.ad)
+            {
+                writer.WriteAttributeString("rotWithShape", "0");
+            }
+            WriteColor(writer, shadow.p, shadow.q, shadow.r, shadow.s, shadow.t);
             writer.WriteEndElement();
         }
 

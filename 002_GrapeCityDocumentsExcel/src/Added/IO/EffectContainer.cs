@@ -20,8 +20,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// clrChange (at), clrRepl (au), duotone (av), fill (aw), fillOverlay (ax), glow (ay),
     /// grayscl (az), hsl (ba), innerShdw (bb), lum (bc), outerShdw (bd), prstShdw (be),
     /// reflection (bf), relOff (bg), softEdge (bh), tint (bi) and xfrm (bj). Each child is read
-    /// by the one parser of its element (ShapeXmlParser's effect parsers, EffectContainer.Reader.cs); a repeated child
-    /// keeps the last.
+    /// by the chart part reader's parser of its element (ChartXmlReader.ReadEffectContainer); a
+    /// repeated child keeps the last.
     /// </summary>
     internal partial class EffectContainer
     {
@@ -34,28 +34,28 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public EmptyElement ak;
         public ColorChoice al;
         public AlphaModulateContainer am;
-        public AmountEffect an;
+        public fvj an;
         public RadiusValue ao;
         public AlphaModulation ap;
-        public ThresholdEffect aq;
+        public fvm aq;
         public BlendEffect ar;
         public BlurEffect @as;
-        public ColorChange at;
+        public fvo at;
         public ColorChoice au;
         public ColorList av;
-        public EffectFill aw;
+        public FillProperties aw;
         public FillOverlay ax;
         public ColorTransform ay;
-        public EmptyElement az;
+        public fvs az;
         public HslAdjust ba;
         public OuterShadow bb;
-        public BrightnessContrast bc;
-        public OuterShadow bd;
+        public fvv bc;
+        public fvw bd;
         public PresetShadow be;
-        public ReflectionEffect bf;
+        public GradientFillEffect bf;
         public OffsetEffect bg;
         public RadiusValue bh;
-        public GlowEffect bi;
+        public HueSaturation bi;
         public Transform2D2 bj;
     }
 
@@ -84,19 +84,18 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>
-    /// A fill effect (a:fill) or the fill of a fill overlay: the solid colour of its solidFill
-    /// (b, null when the fill is no solid fill).
+    /// A fill overlay (a:fillOverlay): the blend mode (b) and its fill, one of noFill (h),
+    /// solidFill (i), gradFill (j), blipFill (k), pattFill (l) and grpFill (m).
     /// </summary>
-    internal partial class EffectFill
-    {
-        public FillColorChoice b;
-    }
-
-    /// <summary>A fill overlay (a:fillOverlay): the blend mode (b) and the fill (c).</summary>
     internal partial class FillOverlay
     {
         public string b;
-        public EffectFill c;
+        public AxisLineFormat h;
+        public ColorReference i;
+        public GradientFillProperties j;
+        public BlipFill k;
+        public GradientFillModel l;
+        public GroupFill m;
     }
 
     /// <summary>
