@@ -673,7 +673,7 @@ namespace GrapeCity.Documents.Excel
 			// Binding waits until the loop ends because chartData may come after chart in the
 			// document, and both must be read before series are linked to data.
 			if (AnchorHelper.IsValid(result.Chart.PlotArea))
-				ChartDataHelper.BindChartData(result.Chart.PlotArea.Region.Series, result.ChartData.Data);
+				ChartDataHelper.BindChartData(result.Chart.PlotArea.Region.Elements, result.ChartData.Items);
 			reader.MoveToElement();
 			return result;
 		}

@@ -11,5 +11,14 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             return anchor.c != null && anchor.c.c != null && anchor.c.c.b != null && anchor.c.c.b.f != null;
         }
+
+        /// <summary>
+        /// Whether a plot area is an extended chart's, whose series take their data from the chart
+        /// data by their data ids: it has a plot area region with its series.
+        /// </summary>
+        public static bool IsValid(OOModels.PlotArea plotArea)
+        {
+            return plotArea != null && plotArea.Region != null && plotArea.Region.Elements != null;
+        }
     }
 }
