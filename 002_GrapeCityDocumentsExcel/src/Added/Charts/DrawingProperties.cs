@@ -92,6 +92,12 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public CompoundLineType af = CompoundLineType.sng;
         /// <summary>algn</summary>
         public PenAlignment ag = PenAlignment.ctr;
+
+        /// <summary>A copy of a theme's line style for a shape's line to load (and write back) as its own.</summary>
+        public AxisStyleSettings ToLineFormat()
+        {
+            return (AxisStyleSettings)this.MemberwiseClone();
+        }
     }
 
     /// <summary>

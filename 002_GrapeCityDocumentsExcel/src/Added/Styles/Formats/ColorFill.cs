@@ -489,6 +489,18 @@ namespace GrapeCity.Documents.Excel.Drawing
                 this.ColorType = SolidColorType.None;
                 return;
             }
+            this.ApplyChanges(changes);
+        }
+
+        /// <summary>Whether a scheme colour is the placeholder of a theme style (phClr), which the style reference's colour stands for.</summary>
+        internal static bool IsPlaceholder(PresetColor scheme)
+        {
+            return scheme != null && scheme.bf == PresetColorName.phClr;
+        }
+
+        /// <summary>Takes a colour's tint or shade, its luminance change and its alpha onto the colour as it is.</summary>
+        internal void ApplyChanges(ColorTransformLists changes)
+        {
             if (changes.TintSequence.Count > 0 && changes.TintSequence[0].b != null)
             {
                 this.o(changes.TintSequence[0].b.b);

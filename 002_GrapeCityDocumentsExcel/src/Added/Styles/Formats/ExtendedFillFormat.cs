@@ -450,6 +450,53 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.Load(model, context);
         }
 
+        /// <summary>
+        /// Lays a fill of the theme's format scheme on the fill (a style reference takes the fill its
+        /// fillRef names): its kind and settings. Where phColor is set, the style's placeholder
+        /// colour (phClr) is the fill's own colour (the fillRef's), with the style's changes.
+        /// </summary>
+        internal void ApplyFillStyle(ShapeFillBase style, ICultureProvider context, bool phColor)
+        {
+            ColorReference solid = style as ColorReference;
+            GradientFillProperties gradient = style as GradientFillProperties;
+            if (solid != null && phColor && ColorFill.IsPlaceholder(solid.aft))
+            {
+                this.color.ApplyChanges(solid.aft);
+                this.Type = FillType.Solid;
+            }
+            else if (gradient != null && phColor)
+            {
+                ColorEntry own = this.color.Model;
+                this.baf(gradient, context);
+                this.stops = new GradientStopCollection();
+                foreach (GradientStopModel model in gradient.a != null ? gradient.a.c : new List<GradientStopModel>(0))
+                {
+                    if (model == null)
+                    {
+                        continue;
+                    }
+                    GradientStop stop = this.stops.Insert(this.host, model.a != null ? model.a.b / 100000d : 0d);
+                    if (ColorFill.IsPlaceholder(model.aft))
+                    {
+                        stop.Fill.Model = own;
+                        stop.Fill.ApplyChanges(model.aft);
+                    }
+                    else
+                    {
+                        stop.Fill.LoadChoice(model);
+                    }
+                }
+            }
+            else if (gradient != null)
+            {
+                this.baf(gradient, context);
+            }
+            else if (style != null)
+            {
+                this.Load(style, context);
+            }
+        }
+
         private void Load(ShapeFillBase model, ICultureProvider context)
         {
             if (model is AxisLineFormat)

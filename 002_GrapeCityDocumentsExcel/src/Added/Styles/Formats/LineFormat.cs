@@ -244,6 +244,27 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>
+        /// Lays a line of the theme's format scheme on the line (a style reference takes the line its
+        /// lnRef names): its fill, width, compound style, dash, cap and join. Where phColor is set,
+        /// the style's placeholder colour (phClr) is the line's own colour (the lnRef's), with the
+        /// style's changes.
+        /// </summary>
+        internal void ApplyLineStyle(AxisStyleSettings style, ICultureProvider context, bool phColor)
+        {
+            if (style == null)
+            {
+                return;
+            }
+            ColorEntry own = phColor ? this.color.Model : null;
+            this.baf(style, context);
+            if (own != null && style.r != null && ColorFill.IsPlaceholder(style.r.aft))
+            {
+                this.color.Model = own;
+                this.color.ApplyChanges(style.r.aft);
+            }
+        }
+
+        /// <summary>
         /// The a:ln to write: the loaded one (changed in place when clone is set, else a copy) with
         /// the line's fill, width, compound style, dash, cap and join.
         /// </summary>
