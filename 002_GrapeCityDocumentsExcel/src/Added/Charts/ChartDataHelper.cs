@@ -179,8 +179,8 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>
         /// cx:series: its layout (layoutId: the extended chart type), hidden, uniqueId and formatIdx,
-        /// then its shape properties, data points, data labels, data id and layout properties, as
-        /// the workbook JSON reader keeps them (ChartModelReader.ReadSeries).
+        /// then its text, shape properties, data points, data labels, data id and layout properties,
+        /// as the workbook JSON reader keeps them (ChartModelReader.ReadSeries).
         /// </summary>
         private static OO.DrawingElement ReadSeries(XmlReader reader)
         {
@@ -202,6 +202,9 @@ namespace GrapeCity.Documents.Excel
             {
                 switch (name)
                 {
+                    case "tx":
+                        series.Style = ChartXmlReader.ReadSeriesText(reader);
+                        break;
                     case "spPr":
                         series.Location = ChartXmlReader.ReadShapeProperties(reader);
                         break;

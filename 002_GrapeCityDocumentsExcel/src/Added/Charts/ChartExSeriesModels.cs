@@ -229,12 +229,24 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fpz c;
         /// <summary>v</summary>
         public string d;
+
+        public fpz Reference
+        {
+            get { return this.c; }
+            set { this.c = value; }
+        }
     }
 
     /// <summary>A formula of an extended chart's text (cx:f): its text.</summary>
     internal class fpz
     {
         public string d;
+
+        public string Formula
+        {
+            get { return this.d; }
+            set { this.d = value; }
+        }
     }
 
     /// <summary>A variation of a colour palette: its luminance modulation (c) and offset (d).</summary>

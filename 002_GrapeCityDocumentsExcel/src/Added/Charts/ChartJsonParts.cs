@@ -270,7 +270,8 @@ namespace GrapeCity.Documents.Excel
 
         static fic cz(JsonTokenReader a) => ChartModelJson.Read<fic>(a);
 
-        static ShapeStyle bj(JsonTokenReader a) => ChartModelJson.Read<ShapeStyle>(a);
+        /// <summary>An extended series' text (tx), the chart text model.</summary>
+        static SeriesText bj(JsonTokenReader a) => ChartModelJson.Read<SeriesText>(a);
 
         static fha bw(JsonTokenReader a) => ChartModelJson.Read<fha>(a);
 

@@ -231,6 +231,16 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         /// <summary>A copy of the text; its parts are shared.</summary>
         public SeriesText a() => (SeriesText)this.MemberwiseClone();
+
+        /// <summary>The copy an extended series (DrawingElement) takes of its text.</summary>
+        public SeriesText Clone() => this.a();
+
+        /// <summary>The text data of an extended series' text (txData), as the extended chart's data formulas name it.</summary>
+        public fqm TextSource
+        {
+            get { return this.f; }
+            set { this.f = value; }
+        }
     }
 
     /// <summary>A string reference (CT_StrRef): the formula and its cached strings.</summary>

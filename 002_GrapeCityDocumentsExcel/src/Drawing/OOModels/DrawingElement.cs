@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// </summary>
     internal class DrawingElement : BarSeriesModel
     {
-        private ShapeStyle style;
+        private SeriesText style;
         private PictureShapeProperties location;
         private ChartFrame frame;
         private ConnectorSettings connector;
@@ -135,7 +135,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
             return result;
         }
 
-        public ShapeStyle Style
+        public SeriesText Style
         {
             get
             {
