@@ -270,6 +270,7 @@ namespace GrapeCity.Documents.Excel
 
         static fic cz(JsonTokenReader a) => ChartModelJson.Read<fic>(a);
 
+        /// <summary>An extended series' text (tx), the chart text model.</summary>
         static SeriesText bj(JsonTokenReader a) => ChartModelJson.Read<SeriesText>(a);
 
         static fha bw(JsonTokenReader a) => ChartModelJson.Read<fha>(a);
@@ -396,6 +397,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class DataLabelFieldTable
     {
         public List<DataLabelFieldEntry> c = new List<DataLabelFieldEntry>();
+        /// <summary>dumy: the placeholder flag some files write among the entries</summary>
+        public bool d;
     }
 
     /// <summary>One entry of a data label field table (c15:dlblFTEntry): the field's id, its formula and cached text.</summary>

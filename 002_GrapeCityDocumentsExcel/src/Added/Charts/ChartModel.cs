@@ -180,6 +180,16 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public AxisStyle n;
         public TextPropertiesModel o;
         public ExtensionListWithFlag p;
+        /// <summary>align: how an extended chart's legend lines up along its side (cx:legend)</summary>
+        public AlignValue? Align;
+    }
+
+    /// <summary>How an extended chart's title or legend lines up along its side (cx: align).</summary>
+    internal enum AlignValue
+    {
+        min,
+        ctr,
+        max,
     }
 
     /// <summary>One legend entry (CT_LegendEntry): its index, whether it is deleted, its text.</summary>
@@ -202,6 +212,10 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public AxisStyle l;
         public TextPropertiesModel m;
         public ExtensionListWithFlag n;
+        /// <summary>pos: the side an extended chart's title stands at (cx:title)</summary>
+        public AxisPosition2? o;
+        /// <summary>align: how it lines up along that side</summary>
+        public AlignValue? p;
 
         /// <summary>A copy of the title; the parts it holds are shared.</summary>
         public fhb a() => (fhb)this.MemberwiseClone();
@@ -215,11 +229,18 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>txData: the text of an extended series (its formula and its value).</summary>
         public fqm f;
 
-        /// <summary>The text data of an extended series (txData, f), as Chart2 reads its formula.</summary>
-        public fqm TextSource { get { return this.f; } set { this.f = value; } }
-
         /// <summary>A copy of the text; its parts are shared.</summary>
         public SeriesText a() => (SeriesText)this.MemberwiseClone();
+
+        /// <summary>The copy an extended series (DrawingElement) takes of its text.</summary>
+        public SeriesText Clone() => this.a();
+
+        /// <summary>The text data of an extended series' text (txData), as the extended chart's data formulas name it.</summary>
+        public fqm TextSource
+        {
+            get { return this.f; }
+            set { this.f = value; }
+        }
     }
 
     /// <summary>A string reference (CT_StrRef): the formula and its cached strings.</summary>
@@ -281,6 +302,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public UnsignedIntValue e;
         public AxisStyle f;
+        /// <summary>pictureOptions</summary>
+        public PictureOptions g;
         public ExtensionListWithFlag h;
 
         public AxisStyle ShapeProperties

@@ -132,6 +132,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>explosion</summary>
         public UnsignedIntValue m;
         public AxisStyle n;
+        /// <summary>pictureOptions</summary>
+        public PictureOptions o;
         public ExtensionListWithFlag p;
 
         /// <summary>A copy of the point's format; the parts it holds are shared.</summary>
@@ -293,7 +295,24 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>dLblPos (CT_DLblPos: val).</summary>
     internal class DataLabelPositionValue
     {
-        public DataLabelPosition b;
+        public DataLabelPosition2 b;
+    }
+
+    /// <summary>
+    /// Where data labels stand (ST_DLblPos, in its order; the chart part reads and the chart
+    /// style part writes the names, the workbook JSON the numbers).
+    /// </summary>
+    internal enum DataLabelPosition2
+    {
+        bestFit,
+        b,
+        ctr,
+        inBase,
+        inEnd,
+        l,
+        outEnd,
+        r,
+        t,
     }
 
     /// <summary>The extensions of a data label (extLst).</summary>

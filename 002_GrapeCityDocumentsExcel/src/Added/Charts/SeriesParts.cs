@@ -80,7 +80,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         public string z { get; set; } = ", ";
 
         /// <summary>Where the labels stand (null: where the chart type puts them).</summary>
-        public DataLabelPosition? y { get; set; }
+        public DataLabelPosition2? y { get; set; }
 
         /// <summary>The cells the labels take their text from.</summary>
         public ewy al { get; }
@@ -948,6 +948,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class DataLabelRangeCache
     {
         public StringCache c;
+        /// <summary>f: the formula of the label range the cache holds the text of</summary>
+        public string Formula;
     }
 
     /// <summary>An extension that carries shape properties (the series' foreground colour: c14:spPr).</summary>

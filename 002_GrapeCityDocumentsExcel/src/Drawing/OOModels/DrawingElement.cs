@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
             var result = (DrawingElement)base.Clone();
             if (style != null)
             {
-                result.style = style.a();
+                result.style = style.Clone();
             }
 
             if (location != null)
