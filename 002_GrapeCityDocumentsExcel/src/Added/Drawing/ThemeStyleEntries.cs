@@ -23,6 +23,31 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         /// <summary>The kind of fill: the element's local name.</summary>
         public string Kind => this.Form?.Name;
+
+        /// <summary>
+        /// The fill as the shape's fill model: no fill, a solid colour, a gradient, a pattern or
+        /// the group's fill (a placeholder colour is kept as the scheme colour phClr). A picture
+        /// fill of the theme (blipFill) names its picture by the theme part's relationships, which
+        /// the kept element does not reach: it gives no model.
+        /// </summary>
+        public ShapeFillBase ToFill()
+        {
+            switch (this.Kind)
+            {
+                case "noFill":
+                    return new AxisLineFormat();
+                case "solidFill":
+                    return ThemeStyleForms.ReadSolidFill(this.Form);
+                case "gradFill":
+                    return ThemeStyleForms.ReadGradientFill(this.Form);
+                case "pattFill":
+                    return ThemeStyleForms.ReadPatternFill(this.Form);
+                case "grpFill":
+                    return new GroupFill();
+                default:
+                    return null;
+            }
+        }
     }
 
     /// <summary>
@@ -71,10 +96,10 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
                         line.r = ThemeStyleForms.ReadSolidFill(child);
                         break;
                     case "gradFill":
-                        line.s = ThemeStyleForms.ReadGradientFill(child, null);
+                        line.s = ThemeStyleForms.ReadGradientFill(child);
                         break;
                     case "pattFill":
-                        line.t = ThemeStyleForms.ReadPatternFill(child, null);
+                        line.t = ThemeStyleForms.ReadPatternFill(child);
                         break;
                     case "prstDash":
                         PresetDashType dash = PresetDashType.solid;
@@ -100,9 +125,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// Reads the fills and colours of a theme's style matrix from their element forms into the
     /// DrawingML models the shapes' fill and line formats load (ColorReference, ColorChoice,
     /// GradientFillProperties, GradientFillModel). A colour is an sRGB, scheme or system colour
-    /// with the changes the formats keep (tint, shade, luminance modulation and offset, alpha);
-    /// the placeholder colour phClr is the given colour (the style reference's) when one is given,
-    /// else the scheme colour phClr.
+    /// with the changes the formats keep (tint, shade, luminance modulation and offset, alpha,
+    /// saturation modulation); the placeholder colour is the scheme colour phClr.
     /// </summary>
     internal static class ThemeStyleForms
     {
@@ -143,7 +167,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
             ColorReference fill = new ColorReference();
             foreach (XmlElementForm child in Elements(form))
             {
-                if (ReadColor(child, null, out ExtendedColor rgb, out PresetColor scheme, out SystemColor system))
+                if (ReadColor(child, out ExtendedColor rgb, out PresetColor scheme, out SystemColor system))
                 {
                     fill.afq = rgb;
                     fill.aft = scheme;
@@ -155,11 +179,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         }
 
         /// <summary>The colour of a colour element's parent (a stop, a pattern's fore or back colour) as a colour choice.</summary>
-        public static void ReadChoice(XmlElementForm form, ColorEntry placeholder, ColorChoice choice)
+        public static void ReadChoice(XmlElementForm form, ColorChoice choice)
         {
             foreach (XmlElementForm child in Elements(form))
             {
-                if (ReadColor(child, placeholder, out ExtendedColor rgb, out PresetColor scheme, out SystemColor system))
+                if (ReadColor(child, out ExtendedColor rgb, out PresetColor scheme, out SystemColor system))
                 {
                     choice.afq = rgb;
                     choice.aft = scheme;
@@ -173,7 +197,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// A gradient fill (a:gradFill): its stops (a:gsLst, pos in thousandths of a percent), its
         /// linear direction (a:lin ang, scaled) or path (a:path), and whether it turns with the shape.
         /// </summary>
-        public static GradientFillProperties ReadGradientFill(XmlElementForm form, ColorEntry placeholder)
+        public static GradientFillProperties ReadGradientFill(XmlElementForm form)
         {
             GradientFillProperties gradient = new GradientFillProperties();
             string rotate = Attribute(form, "rotWithShape");
@@ -196,7 +220,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
                             GradientStopModel stop = new GradientStopModel();
                             string position = Attribute(stopForm, "pos");
                             stop.a = new PercentageValue { b = position != null ? Percentage(position) : 0 };
-                            ReadChoice(stopForm, placeholder, stop);
+                            ReadChoice(stopForm, stop);
                             gradient.a.c.Add(stop);
                         }
                         break;
@@ -220,7 +244,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         }
 
         /// <summary>A pattern fill (a:pattFill): its preset pattern and its fore (fgClr) and back (bgClr) colours.</summary>
-        public static GradientFillModel ReadPatternFill(XmlElementForm form, ColorEntry placeholder)
+        public static GradientFillModel ReadPatternFill(XmlElementForm form)
         {
             GradientFillModel pattern = new GradientFillModel();
             PresetGeometry preset = PresetGeometry.pct5;
@@ -231,28 +255,22 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
                 if (child.Name == "fgClr")
                 {
                     pattern.a = new ColorChoice();
-                    ReadChoice(child, placeholder, pattern.a);
+                    ReadChoice(child, pattern.a);
                 }
                 else if (child.Name == "bgClr")
                 {
                     pattern.b = new ColorChoice();
-                    ReadChoice(child, placeholder, pattern.b);
+                    ReadChoice(child, pattern.b);
                 }
             }
             return pattern;
         }
 
-        /// <summary>Whether a colour is the style matrix's placeholder (the scheme colour phClr).</summary>
-        public static bool IsPlaceholder(PresetColor scheme)
-        {
-            return scheme != null && scheme.bf == OoThemeColorKind.phClr;
-        }
-
         /// <summary>
-        /// A colour element (srgbClr, schemeClr, sysClr) with its changes. The placeholder phClr
-        /// becomes the given colour with the element's changes after its own, when one is given.
+        /// A colour element (srgbClr, schemeClr, sysClr) with its changes; false for another
+        /// element.
         /// </summary>
-        private static bool ReadColor(XmlElementForm form, ColorEntry placeholder, out ExtendedColor rgb, out PresetColor scheme, out SystemColor system)
+        private static bool ReadColor(XmlElementForm form, out ExtendedColor rgb, out PresetColor scheme, out SystemColor system)
         {
             rgb = null;
             scheme = null;
@@ -268,32 +286,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
                 case "schemeClr":
                     OoThemeColorKind kind = OoThemeColorKind.phClr;
                     TryEnum(value, ref kind);
-                    if (kind == OoThemeColorKind.phClr && placeholder != null && (placeholder.afl != null || placeholder.afo != null || placeholder.afn != null))
-                    {
-                        if (placeholder.afo != null)
-                        {
-                            scheme = new PresetColor { bf = placeholder.afo.bf };
-                            CopyChanges(placeholder.afo, scheme);
-                            changes = scheme;
-                        }
-                        else if (placeholder.afl != null)
-                        {
-                            rgb = new ExtendedColor { ValHex = placeholder.afl.ValHex };
-                            CopyChanges(placeholder.afl, rgb);
-                            changes = rgb;
-                        }
-                        else
-                        {
-                            system = new SystemColor { Value = placeholder.afn.Value, LastClr = placeholder.afn.LastClr };
-                            CopyChanges(placeholder.afn, system);
-                            changes = system;
-                        }
-                    }
-                    else
-                    {
-                        scheme = new PresetColor { bf = kind };
-                        changes = scheme;
-                    }
+                    scheme = new PresetColor { bf = kind };
+                    changes = scheme;
                     break;
                 case "sysClr":
                     system = new SystemColor { LastClr = Hex(Attribute(form, "lastClr")) };
@@ -338,16 +332,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
             return true;
         }
 
-        private static void CopyChanges(ColorTransformLists from, ColorTransformLists to)
-        {
-            to.TintSequence.AddRange(from.TintSequence);
-            to.ShadeSequence.AddRange(from.ShadeSequence);
-            to.AlphaSequence.AddRange(from.AlphaSequence);
-            to.LumModSequence.AddRange(from.LumModSequence);
-            to.LumOffSequence.AddRange(from.LumOffSequence);
-            to.SatModSequence.AddRange(from.SatModSequence);
-        }
-
         /// <summary>A percentage in thousandths of a percent ("50000", or "50%" as the strict form writes it).</summary>
         private static int Percentage(string text)
         {
@@ -379,113 +363,19 @@ namespace GrapeCity.Documents.Excel.Drawing
     using GrapeCity.Documents.Excel.Drawing.OOModels;
 
     /// <summary>
-    /// A shape's style reference takes the theme's style matrix entries its fill and line
-    /// references name (ShapeCollection.ApplyThemeStyles): the fill or line format loads the
-    /// entry as it loads a shape's own fill or line, the entry's placeholder colour (phClr) being
-    /// the colour the reference gave the format.
+    /// A shape's style reference takes a fill of the theme's style matrix that its fill reference
+    /// names (ShapeCollection.ApplyThemeStyles): the fill format loads the entry's fill model as a
+    /// style fill (ExtendedFillFormat.ApplyFillStyle over ShapeFillBase, whose phColor makes the
+    /// placeholder colour the reference's own).
     /// </summary>
     internal static class ThemeStyleApply
     {
-        /// <summary>
-        /// The fill takes a fill of the style matrix. With resolvePlaceholder, the placeholder
-        /// colour is the fill's own colour (the reference's); without it, it stays the scheme
-        /// colour phClr. A picture fill of the theme (blipFill) names its picture by the theme
-        /// part's relationships, which the kept entry does not reach: the fill keeps its solid
-        /// colour then.
-        /// </summary>
-        public static void ApplyFillStyle(this ExtendedFillFormat format, LineColorChoice fill, ICultureProvider context, bool resolvePlaceholder)
+        public static void ApplyFillStyle(this ExtendedFillFormat format, LineColorChoice fill, ICultureProvider context, bool phColor)
         {
-            if (fill == null || fill.Form == null)
+            ShapeFillBase model = fill?.ToFill();
+            if (model != null)
             {
-                return;
-            }
-            ColorEntry placeholder = resolvePlaceholder ? format.azu(context, false) : null;
-            switch (fill.Kind)
-            {
-                case "noFill":
-                    ShapeColor color = (ShapeColor)format.Color;
-                    color.BeginUpdate();
-                    color.ColorType = SolidColorType.None;
-                    color.EndUpdate();
-                    break;
-                case "solidFill":
-                    GradientStopModel choice = new GradientStopModel();
-                    ThemeStyleForms.ReadChoice(fill.Form, placeholder, choice);
-                    if (resolvePlaceholder && ThemeStyleForms.IsPlaceholder(choice.aft))
-                    {
-                        // The reference gave the fill no colour to stand for the placeholder:
-                        // the fill is solid in the colour it has.
-                        format.Solid();
-                        break;
-                    }
-                    format.baf(new ColorReference { afq = choice.afq, aft = choice.aft, afs = choice.afs }, context);
-                    break;
-                case "gradFill":
-                    format.baf(ThemeStyleForms.ReadGradientFill(fill.Form, placeholder), context);
-                    break;
-                case "pattFill":
-                    format.baf(ThemeStyleForms.ReadPatternFill(fill.Form, placeholder), context);
-                    break;
-                case "grpFill":
-                    format.baf(new GroupFill(), context);
-                    break;
-                case "blipFill":
-                    format.Solid();
-                    break;
-            }
-        }
-
-        /// <summary>
-        /// The line takes a line of the style matrix (its width, compound kind, cap, join and dash,
-        /// and its fill). With keepPlaceholderColor, a solid fill of the placeholder colour leaves
-        /// the line its own colour (the reference's), with the placeholder's changes applied to it.
-        /// </summary>
-        public static void ApplyLineStyle(this LineFormat format, AxisStyleSettings line, ICultureProvider context, bool keepPlaceholderColor)
-        {
-            if (line == null)
-            {
-                return;
-            }
-            if (keepPlaceholderColor && line.r != null && ThemeStyleForms.IsPlaceholder(line.r.aft))
-            {
-                ColorEntry own = format.u.azu(context, false);
-                PresetColor changes = line.r.aft;
-                if (own != null && own.afo != null)
-                {
-                    PresetColor scheme = new PresetColor { bf = own.afo.bf };
-                    Append(own.afo, changes, scheme);
-                    line.r = new ColorReference { aft = scheme };
-                }
-                else if (own != null && own.afl != null)
-                {
-                    ExtendedColor rgb = new ExtendedColor { ValHex = own.afl.ValHex };
-                    Append(own.afl, changes, rgb);
-                    line.r = new ColorReference { afq = rgb };
-                }
-                else if (own != null && own.afn != null)
-                {
-                    SystemColor system = new SystemColor { Value = own.afn.Value, LastClr = own.afn.LastClr };
-                    Append(own.afn, changes, system);
-                    line.r = new ColorReference { afs = system };
-                }
-                else
-                {
-                    line.r = null;
-                }
-            }
-            format.baf(line, context);
-        }
-
-        private static void Append(ColorTransformLists own, ColorTransformLists changes, ColorTransformLists to)
-        {
-            foreach (ColorTransformLists from in new[] { own, changes })
-            {
-                to.TintSequence.AddRange(from.TintSequence);
-                to.ShadeSequence.AddRange(from.ShadeSequence);
-                to.AlphaSequence.AddRange(from.AlphaSequence);
-                to.LumModSequence.AddRange(from.LumModSequence);
-                to.LumOffSequence.AddRange(from.LumOffSequence);
-                to.SatModSequence.AddRange(from.SatModSequence);
+                format.ApplyFillStyle(model, context, phColor);
             }
         }
     }
