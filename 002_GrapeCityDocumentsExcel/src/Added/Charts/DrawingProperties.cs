@@ -92,6 +92,12 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public CompoundLineType af = CompoundLineType.sng;
         /// <summary>algn</summary>
         public PenAlignment ag = PenAlignment.ctr;
+
+        /// <summary>A copy of a theme's line style for a shape's line to load (and write back) as its own.</summary>
+        public AxisStyleSettings ToLineFormat()
+        {
+            return (AxisStyleSettings)this.MemberwiseClone();
+        }
     }
 
     /// <summary>
@@ -106,16 +112,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class GuideList
     {
         public System.Collections.Generic.List<ShapeGuide> c = new System.Collections.Generic.List<ShapeGuide>();
-    }
-
-    /// <summary>
-    /// The non-visual part of a shape (nvSpPr): its drawing properties (cNvPr: id, name, hidden,
-    /// extensions) and its shape properties (cNvSpPr).
-    /// </summary>
-    internal class ClientDataHolder
-    {
-        public BodyModel c;
-        public NonVisualShapeProperties d;
+        /// <summary>dumy: the placeholder flag some files write among the guides</summary>
+        public bool d;
     }
 
     /// <summary>
