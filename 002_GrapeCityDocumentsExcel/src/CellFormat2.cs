@@ -4,7 +4,7 @@ namespace GrapeCity.Documents.Excel
     /// Complete cell format. It mostly holds int indexes into the font, fill, border and format
     /// lists, with -1 meaning the default.
     /// </summary>
-    internal class CellFormat2 : PropertyBag
+    internal partial class CellFormat2 : PropertyBag
     {
         /// <summary>
         /// Fill, font, partial font and border are ids that default to -1.

@@ -23,29 +23,29 @@ namespace GrapeCity.Documents.Excel
 		/// taller of leading box and text, plus vertical insets. The button style (bh "13") has no
 		/// leading box but gets text insets.
 		/// </summary>
-		public static double ComputeHeight(CellStyle style, ExportConfig config, FontFormat font, double maxWidth)
+		public static double ComputeHeight(CellStyle style, TextMeasurerBase config, FontInfo2 font, double maxWidth)
 		{
-			IReadOnlyList<ListEntry> entries = style.bb;
+			IReadOnlyList<ValueEntry> entries = style.bb;
 			if (entries == null || entries.Count == 0)
 			{
 				return 0.0;
 			}
-			TextMetrics fontMetrics = config.ct(font.nqm, font.r, font.h, font.i);
+			SizeD fontMetrics = config.MeasureText(font.FontName, font.Size, font.Bold, font.Italic);
 			double paddingTop = GetPaddingTop(style);
 			double paddingBottom = GetPaddingBottom(style);
 			bool isButtonStyle = style.bh == "13";
-			TextMetrics leading = GetLeadingSize(style, fontMetrics, isButtonStyle);
+			SizeD leading = GetLeadingSize(style, fontMetrics, isButtonStyle);
 			Thickness inset = GetTextInset(style, isButtonStyle);
 			double maxHeight = 0.0;
 			List<double> widths = new List<double>();
-			foreach (ListEntry item in entries)
+			foreach (ValueEntry item in entries)
 			{
 				string text = item?.g?.b ?? "";
-				TextMetrics textMetrics = config.cu(text, font, null, false, 0.0, null);
-				double height = Math.Max(leading.jbc, textMetrics.jbc) + inset.Top + inset.Bottom;
+				SizeD textMetrics = config.MeasureTextWithOptions(text, font, null, false, 0.0);
+				double height = Math.Max(leading.Height, textMetrics.Height) + inset.Top + inset.Bottom;
 				// Non-button width is leading + 4 + text + insets, e.g. 12 + 4 + 50 = 66 with zero
 				// insets.
-				double width = isButtonStyle ? (textMetrics.jbb + inset.Left + inset.Right) : (leading.jbb + 4.0 + textMetrics.jbb + inset.Left + inset.Right);
+				double width = isButtonStyle ? (textMetrics.Width + inset.Left + inset.Right) : (leading.Width + 4.0 + textMetrics.Width + inset.Left + inset.Right);
 				if (height > maxHeight)
 				{
 					maxHeight = height;
@@ -135,33 +135,33 @@ namespace GrapeCity.Documents.Excel
 		{
 			if (style.bc == null || !style.bc.d.HasValue)
 			{
-				return FormulaDecoder.h(5.0, -1);
+				return FormulaDecoder.PointsToPixels(5.0, -1);
 			}
-			return FormulaDecoder.h(Convert.ToInt32(style.bc.d.Value), -1);
+			return FormulaDecoder.PointsToPixels(Convert.ToInt32(style.bc.d.Value), -1);
 		}
 
 		public static double GetPaddingBottom(CellStyle style)
 		{
 			if (style.bc == null || !style.bc.c.HasValue)
 			{
-				return FormulaDecoder.h(20.0, -1);
+				return FormulaDecoder.PointsToPixels(20.0, -1);
 			}
-			return FormulaDecoder.h(Convert.ToInt32(style.bc.c.Value), -1);
+			return FormulaDecoder.PointsToPixels(Convert.ToInt32(style.bc.c.Value), -1);
 		}
 
-		public static TextMetrics GetLeadingSize(CellStyle style, TextMetrics fontMetrics, bool isButtonStyle)
+		public static SizeD GetLeadingSize(CellStyle style, SizeD fontMetrics, bool isButtonStyle)
 		{
 			if (isButtonStyle)
 			{
-				return new TextMetrics(0.0, 0.0);
+				return new SizeD(0.0, 0.0);
 			}
 			if (style.ay != null && style.ay.d == "auto")
 			{
-				return new TextMetrics(fontMetrics.jbc, fontMetrics.jbc);
+				return new SizeD(fontMetrics.Height, fontMetrics.Height);
 			}
 			// Without ay the size is 12 before conversion.
-			double size = FormulaDecoder.h((style.ay != null) ? Convert.ToInt32(CellStyleExtension.a(style.ay)) : 12, -1);
-			return new TextMetrics(size, size);
+			double size = FormulaDecoder.PointsToPixels((style.ay != null) ? Convert.ToInt32(BoxSizeInfo.a(style.ay)) : 12, -1);
+			return new SizeD(size, size);
 		}
 
 		public static Thickness GetTextInset(CellStyle style, bool isButtonStyle)

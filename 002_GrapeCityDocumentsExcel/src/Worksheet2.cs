@@ -737,7 +737,7 @@ namespace GrapeCity.Documents.Excel
             double factor = this.Book.Printing != null && this.Book.Printing.IsEnabled ? 1f : 0.96f;
             // The padding is one third of a single line's height.
             double padding = ((TextMeasurerBase)this.Book.Tag).MeasureText(font.FontName, font.Size, font.Bold, font.Italic).Height / 3d;
-            double height = LayoutHelper.MeasureRichTextHeight(style, (TextMeasurerBase)this.Book.Tag, font, width);
+            double height = TextLayoutHelper.ComputeHeight(style, (TextMeasurerBase)this.Book.Tag, font, width);
             if (height == 0d)
             {
                 return 0d;
