@@ -352,7 +352,7 @@ namespace GrapeCity.Documents.Excel
     /// writes it beside its pictures (ChartXmlWriter.WriteUserShapes): its name, its bounds in the
     /// chart (as the pictures' are written) and the frame itself.
     /// </summary>
-    internal static class yd
+    internal static partial class yd
     {
         public static void c(Drawing.OOModels.DrawingAnchor anchor, JsonWriter2 writer, double offsetX, double offsetY)
         {

@@ -5,8 +5,9 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// The sheet's cell store as the JSON sheet reader and writer call it around a load: the cells
     /// of the shared formulas that failed to parse dropped (ei), the formulas of the load handed to
-    /// the book for calculation (ek), run before the tables are handed out (EnsureLoaded), and a
-    /// formula cell's kept result as the default data writer reads it (GetCachedResult).
+    /// the book for calculation (ek), run before the tables are handed out (EnsureLoaded), a
+    /// formula cell's kept result as the default data writer reads it (GetCachedResult), and the
+    /// dependency set the cell block reader clears (Dependencies).
     /// </summary>
     internal partial class Worksheet4
     {
@@ -15,6 +16,13 @@ namespace GrapeCity.Documents.Excel
         {
             public object Value;
         }
+
+        /// <summary>
+        /// The cells of other sheets that read this sheet, by sheet, in the engine's dependency form
+        /// (FeatureBuilder.GetDependents): cleared before the JSON cell blocks are read
+        /// (SheetSerializer.ReadCellBlocks), so only the cells of that JSON feed the rebuilt set.
+        /// </summary>
+        public Dictionary<IWorksheet3, CalcOperand> Dependencies { get; } = new Dictionary<IWorksheet3, CalcOperand>();
 
         /// <summary>
         /// Drops the cells of the shared formulas whose text did not parse (SheetSerializer's
