@@ -730,7 +730,7 @@ namespace GrapeCity.Documents.Excel
                     int start = path.LastIndexOf('/') + 1;
                     int length = path.LastIndexOf('.') - start;
                     path = "drawings/" + path.Substring(start, length) + ".json";
-                    DrawingReader reader = new DrawingReader(sheet, data);
+                    DrawingPartReader reader = new DrawingPartReader(sheet, data);
                     WritePart(package, reader, path);
                 }
             }

@@ -65,12 +65,16 @@ namespace GrapeCity.Documents.Excel.Reader
         }
     }
 
-    /// <summary>Where a read chart goes: the chart reference of the frame's graphic data (made when the frame has none).</summary>
+    /// <summary>
+    /// Where a read chart goes: the chart reference of the frame's graphic data (made when the frame
+    /// has none). A part that gives no chart (no c:chart: a form the reader does not read) leaves
+    /// the frame's chart as the drawing part gave it.
+    /// </summary>
     internal static class ChartPartTarget
     {
         public static void Set(GraphicData graphicData, ChartDocument chart)
         {
-            if (graphicData == null || chart == null)
+            if (graphicData == null || chart == null || chart.af == null)
             {
                 return;
             }

@@ -5,19 +5,19 @@ global using DrawingPartFactory = GrapeCity.Documents.Excel.Drawing.DrawingPart2
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using System.Xml;
 using GrapeCity.Documents.Excel.Drawing.OOModels;
 using Newtonsoft.Json.Linq;
 
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// A sheet's drawing part of the JSON package ("drawings/drawingN.json"): the wsDr element the
-    /// drawing part writer makes (DrawingPartWriter.WriteWorksheetDrawing), under the JSON element
-    /// notation, with the part's relationships under "rels": its charts (handed to the save's parts,
-    /// which number and write them as "charts/chartN"), its pictures (kept once each in the save's
-    /// media) and its shapes' hyperlinks, with the ids the writer gave them
-    /// (AssignDrawingRelationIds).
+    /// A sheet's drawing part of the JSON package ("drawings/drawingN.json"): the drawing model
+    /// (its anchors and the alternate content beside them) in the generic JSON form of the drawing
+    /// and chart models under "drawing", as Reader.DrawingPartReader reads it back (the xlsx save
+    /// takes the wsDr markup, WriteXml), with the part's relationships under "rels": its charts
+    /// (handed to the save's parts, which number and write them as "charts/chartN"), its pictures
+    /// (kept once each in the save's media) and its shapes' hyperlinks, with the ids the writer
+    /// gave them (AssignDrawingRelationIds).
     /// </summary>
     internal partial class DrawingXmlPart : ExportPart
     {
@@ -99,22 +99,7 @@ namespace GrapeCity.Documents.Excel
 
         public override void WriteContent(Stream stream)
         {
-            JObject root;
-            using (MemoryStream xml = new MemoryStream())
-            {
-                using (XmlWriter writer = XmlWriter.Create(xml, new XmlWriterSettings { Encoding = new UTF8Encoding(false), CloseOutput = false }))
-                {
-                    writer.WriteStartDocument(true);
-                    DrawingPartWriter.WriteWorksheetDrawing(writer, this.drawing, this.drawingContext);
-                    writer.WriteEndDocument();
-                }
-                xml.Position = 0;
-                using (XmlReader reader = XmlReader.Create(xml))
-                {
-                    reader.MoveToContent();
-                    root = JObject.Parse(XmlElementForm.Read(reader, null).ToJson());
-                }
-            }
+            JObject root = new JObject { ["drawing"] = this.DrawingToken() };
             if (this.relationships.Count > 0)
             {
                 JArray items = new JArray();
@@ -131,6 +116,69 @@ namespace GrapeCity.Documents.Excel
             }
             byte[] text = new UTF8Encoding(false).GetBytes(root.ToString(Newtonsoft.Json.Formatting.None));
             stream.Write(text, 0, text.Length);
+        }
+
+        /// <summary>
+        /// The drawing model in the generic JSON form of the drawing and chart models
+        /// (ChartModelJson, as the chart part and the sheet JSON's shape parts are written). A
+        /// picture whose data has a relationship here is left to the package's media (its data is
+        /// out of the form while it is written, and read back from the relationship's target).
+        /// </summary>
+        private JToken DrawingToken()
+        {
+            HashSet<string> ids = new HashSet<string>();
+            foreach (string[] relationship in this.relationships)
+            {
+                ids.Add(relationship[0]);
+            }
+            List<BlipProperties> blips = new List<BlipProperties>();
+            List<ImageSource2> blipImages = new List<ImageSource2>();
+            List<SvgBlipExtension> svgs = new List<SvgBlipExtension>();
+            List<ImageSource2> svgImages = new List<ImageSource2>();
+            foreach (CacheKey item in DrawingPartWriter.ox(this.drawing))
+            {
+                if (item.Payload is BlipProperties blip && blip.ap != null && ids.Contains(blip.ap))
+                {
+                    blips.Add(blip);
+                    blipImages.Add(blip.an);
+                }
+                else if (item.Payload is SvgBlipExtension svg && svg.b != null && ids.Contains(svg.b))
+                {
+                    svgs.Add(svg);
+                    svgImages.Add(svg.a);
+                }
+            }
+            try
+            {
+                foreach (BlipProperties blip in blips)
+                {
+                    blip.an = null;
+                }
+                foreach (SvgBlipExtension svg in svgs)
+                {
+                    svg.a = null;
+                }
+                using (MemoryStream buffer = new MemoryStream())
+                {
+                    using (JsonStreamWriter2 writer = new JsonStreamWriter2(buffer))
+                    {
+                        ChartModelJson.Write(writer, this.drawing, typeof(WorksheetDrawing));
+                    }
+                    return JToken.Parse(new UTF8Encoding(false).GetString(buffer.ToArray()));
+                }
+            }
+            finally
+            {
+                // Restored last to first: a blip listed twice gets its own picture back.
+                for (int i = blips.Count - 1; i >= 0; i--)
+                {
+                    blips[i].an = blipImages[i];
+                }
+                for (int i = svgs.Count - 1; i >= 0; i--)
+                {
+                    svgs[i].a = svgImages[i];
+                }
+            }
         }
     }
 }
