@@ -164,7 +164,11 @@ namespace GrapeCity.Documents.Excel
                     {
                         ChartModelJson.Write(writer, this.drawing, typeof(WorksheetDrawing));
                     }
-                    return JToken.Parse(new UTF8Encoding(false).GetString(buffer.ToArray()));
+                    // Texts stay as written (no date parsing of a text that looks like a date).
+                    using (Newtonsoft.Json.JsonTextReader reader = new Newtonsoft.Json.JsonTextReader(new StreamReader(new MemoryStream(buffer.ToArray()))) { DateParseHandling = Newtonsoft.Json.DateParseHandling.None })
+                    {
+                        return JToken.ReadFrom(reader);
+                    }
                 }
             }
             finally
