@@ -2445,10 +2445,10 @@ namespace GrapeCity.Documents.Excel
                 }
             }
             // Shapes anchored in the cleared areas are removed from them whenever floating objects
-            // are part of the clear.
+            // are part of the clear (over a copy of the list, as a removed shape leaves it).
             if ((kinds & PartKinds.FloatingObjects) == PartKinds.FloatingObjects)
             {
-                foreach (Drawing.IShape shape in Shapes)
+                foreach (Drawing.IShape shape in Shapes.ToList())
                 {
                     ((Drawing.ShapeFormat)shape).Anchor.RemoveInRanges(areas);
                 }
