@@ -1464,7 +1464,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     {
       // The default enum value is rejected, so every auto shape has a real type.
       if (autoShapeType == default(AutoShapeType))
-        throw new ArgumentException(LocalizedMessages.InvalidValue + autoShapeType.ToString());
+        throw new ArgumentException(LocalizedMessages.ExceptionInvalidValue + autoShapeType.ToString());
 
       if (string.IsNullOrEmpty(name))
       {
