@@ -55,12 +55,9 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public static readonly PropertyKey TextIndentProperty = PropertyKey.b("TextIndent", -1, typeof(int), typeof(CellFormat2));
         public static readonly PropertyKey ImeModeProperty = PropertyKey.b("ImeMode", -1, typeof(int), typeof(CellFormat2));
-        /// <summary>
-        /// Opacity and TextOrientation are doubles that still default to -1.
-        /// </summary>
-        public static readonly PropertyKey OpacityProperty = PropertyKey.b("Opacity", -1, typeof(double), typeof(CellFormat2));
+        public static readonly PropertyKey OpacityProperty = PropertyKey.b("Opacity", -1d, typeof(double), typeof(CellFormat2));
         public static readonly PropertyKey BackgroundImageLayoutProperty = PropertyKey.b("BackgroundImageLayout", -1, typeof(int), typeof(CellFormat2));
-        public static readonly PropertyKey TextOrientationProperty = PropertyKey.b("TextOrientation", -1, typeof(double), typeof(CellFormat2));
+        public static readonly PropertyKey TextOrientationProperty = PropertyKey.b("TextOrientation", -1d, typeof(double), typeof(CellFormat2));
         public static readonly PropertyKey BackgroundImageProperty = PropertyKey.b("BackgroundImage", -1, typeof(int), typeof(CellFormat2));
         public static readonly PropertyKey StyleNameProperty = PropertyKey.b("StyleName", -1, typeof(int), typeof(CellFormat2));
         public static readonly PropertyKey WatermarkProperty = PropertyKey.b("Watermark", -1, typeof(int), typeof(CellFormat2));

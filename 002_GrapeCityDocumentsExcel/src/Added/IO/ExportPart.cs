@@ -63,16 +63,17 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Whether the part writes its own stream rather than an element of its parent's JSON.
         /// </summary>
-        public virtual bool IsStreamBased => false;
+        public virtual bool IsStreamBased => IsStandalone || IsSelfContained || RequiresStream;
 
         /// <summary>Whether the part writes its own stream (IsStreamBased), as the package writer asks it.</summary>
         public bool nm => IsStreamBased;
 
-        public virtual bool IsStandalone => IsStreamBased;
+        /// <summary>The other names the part files give the flag; any of them set makes the part IsStreamBased.</summary>
+        public virtual bool IsStandalone => false;
 
-        public virtual bool IsSelfContained => IsStreamBased;
+        public virtual bool IsSelfContained => false;
 
-        public virtual bool RequiresStream => IsStreamBased;
+        public virtual bool RequiresStream => false;
 
         public virtual bool HasRelationships => false;
 
@@ -126,14 +127,18 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
+        /// <summary>
+        /// The stream write the package writers call: through <see cref="Save"/> to
+        /// <see cref="WriteContent(Stream)"/>, so a part may override any of the three.
+        /// </summary>
         public virtual void WriteTo(Stream stream)
         {
-            WriteContent(stream);
+            Save(stream);
         }
 
         public virtual void Save(Stream stream)
         {
-            WriteTo(stream);
+            WriteContent(stream);
         }
 
         /// <summary>

@@ -57,6 +57,7 @@ namespace GrapeCity.Documents.Excel
                         XlsxPackage xlsx = new XlsxPackage(package);
                         xlsx.WriteParts(list, "");
                         WorkbookWriter.WriteWorkbook(package, workbook, settings ?? new FormatOptions2());
+                        StyleSheetWriter.WriteStyleSheet(package, workbook, settings ?? new FormatOptions2());
                         PackageModelWriter.WriteParts(package, workbook, hasMacros);
                         PackageModelWriter.WriteVbaRelationships(package, workbook, hasMacros);
                         xlsx.WritePackageRelationships();
@@ -150,6 +151,8 @@ namespace GrapeCity.Documents.Excel
 
         private const string WorkbookPath = "xl/workbook.xml";
 
+        private const string StylesPath = "xl/styles.xml";
+
         private readonly IPackage package;
 
         private readonly List<string> written = new List<string>();
@@ -197,7 +200,9 @@ namespace GrapeCity.Documents.Excel
             if (markup == null)
             {
                 string json = JsonOf(part);
-                if (string.IsNullOrWhiteSpace(json))
+                // The style part's JSON is the style model, not markup: it is built for what the
+                // sheets' parts take from it, and the style sheet writer writes xl/styles.xml.
+                if (string.IsNullOrWhiteSpace(json) || path == StylesPath)
                 {
                     return;
                 }

@@ -26,7 +26,6 @@ namespace GrapeCity.Documents.Excel
             this.book = book;
             this.area = area;
             RowCount = 1048576;
-            ColumnCount = 16384;
             if (area == HitTestArea.Cell && book != null)
             {
                 rowHeaderArea = book.CreateSheet(HitTestArea.RowHeader);
@@ -71,7 +70,30 @@ namespace GrapeCity.Documents.Excel
 
         public int RowCount { get; set; }
 
-        public int ColumnCount { get; set; }
+        /// <summary>
+        /// The number of column stores held (Columns' length): the readers grow it as cells arrive and
+        /// the store walks loop up to it. The calculation sees the sheet's full width through IWorksheet3.
+        /// </summary>
+        public int ColumnCount
+        {
+            get { return columns.Count; }
+            set
+            {
+                while (columns.Count < value)
+                {
+                    columns.Add(null);
+                }
+                if (columns.Count > value)
+                {
+                    columns.RemoveRange(value, columns.Count - value);
+                }
+            }
+        }
+
+        int IWorksheet3.ColumnCount
+        {
+            get { return 16384; }
+        }
 
         /// <summary>
         /// The sheet view this store serves (set by Worksheet2 when it creates or takes the store).
@@ -458,7 +480,6 @@ namespace GrapeCity.Documents.Excel
             Worksheet4 copy = new Worksheet4(targetBook, area);
             copy.name = name;
             copy.RowCount = RowCount;
-            copy.ColumnCount = ColumnCount;
             foreach (CellRange5 merge in GetMergedRanges(false))
             {
                 copy.MergeView.AddRange(merge);
@@ -630,7 +651,7 @@ namespace GrapeCity.Documents.Excel
 
         public int GetTotalColumnCount()
         {
-            return ColumnCount;
+            return 16384;
         }
 
         /// <summary>

@@ -45,8 +45,8 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The index of a number format code, or -1 (GetNameIndex; apc adds an unknown one).</summary>
         public int apb(string formatCode) => GetNameIndex(formatCode);
 
-        /// <summary>A copy of the named style with the given cell style id (GetNamedStyleById).</summary>
-        public CellFormatState apg(int styleId) => GetNamedStyleById(styleId);
+        /// <summary>The named style a cell format's Indent refers to, by its index among the workbook's named styles (GetValueAt).</summary>
+        public CellFormatState apg(int styleId) => GetValueAt(styleId);
 
         public int apc(string formatCode) => FindNameIndex(formatCode);
 
