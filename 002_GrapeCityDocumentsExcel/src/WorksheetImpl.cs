@@ -2162,6 +2162,11 @@ namespace GrapeCity.Documents.Excel
             get { return this.CoreHost.aak; }
         }
 
+        System.Collections.Generic.Dictionary<int, int> Drawing.IDrawingHost.aan
+        {
+            get { return this.CoreHost.aan; }
+        }
+
         Drawing.IControlShapeSheet Drawing.IDrawingHost.ControlSheet
         {
             get { return this.CoreHost.ControlSheet; }
