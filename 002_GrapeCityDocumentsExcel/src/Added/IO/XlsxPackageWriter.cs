@@ -58,6 +58,7 @@ namespace GrapeCity.Documents.Excel
                         xlsx.WriteParts(list, "");
                         WorkbookWriter.WriteWorkbook(package, workbook, settings ?? new FormatOptions2());
                         StyleSheetWriter.WriteStyleSheet(package, workbook, settings ?? new FormatOptions2());
+                        DocumentPropertiesWriter.WriteDocumentProperties(package, workbook);
                         PackageModelWriter.WriteParts(package, workbook, hasMacros);
                         PackageModelWriter.WriteVbaRelationships(package, workbook, hasMacros);
                         xlsx.WritePackageRelationships();
@@ -197,6 +198,7 @@ namespace GrapeCity.Documents.Excel
             IXlsxPart markup = part as IXlsxPart;
             List<string[]> relationships = new List<string[]>();
             JObject root = null;
+            JArray texts = null;
             if (markup == null)
             {
                 string json = JsonOf(part);
@@ -206,12 +208,18 @@ namespace GrapeCity.Documents.Excel
                 {
                     return;
                 }
-                root = JObject.Parse(json);
+                JToken parsed = JToken.Parse(json);
+                texts = parsed as JArray;
+                root = parsed as JObject ?? new JObject();
                 JArray rels = root[XmlNames.RelsSuffix]?[XmlNames.ColorPrefix] as JArray;
                 if (rels != null)
                 {
                     foreach (JObject item in rels.Children<JObject>())
                     {
+                        if (((string)item["Type"] ?? string.Empty).EndsWith("/theme", StringComparison.Ordinal))
+                        {
+                            continue;
+                        }
                         relationships.Add(new[] { (string)item["Id"], (string)item["Type"], (string)item["Target"], (string)item["TargetMode"] });
                     }
                 }
@@ -228,6 +236,10 @@ namespace GrapeCity.Documents.Excel
                     {
                         markup.WriteXml(writer);
                         relationships.AddRange(markup.GetRelationships());
+                    }
+                    else if (texts != null)
+                    {
+                        WriteSharedStrings(writer, texts);
                     }
                     else
                     {
@@ -290,23 +302,19 @@ namespace GrapeCity.Documents.Excel
                     return "xl/worksheets/" + file + ".xml";
                 case "richdata":
                     return "xl/richData/" + file + ".xml";
+                // The document properties' JSON form is their model, not markup: the package's
+                // document properties writer writes them (SaveXlsx).
                 case "docProps":
-                    switch (file)
-                    {
-                        case "docPropsApp":
-                            return "docProps/app.xml";
-                        case "docPropsCore":
-                            return "docProps/core.xml";
-                        default:
-                            return "docProps/custom.xml";
-                    }
+                    return null;
                 case "":
                     switch (file)
                     {
                         case "workbook":
                             return "xl/workbook.xml";
+                        // The theme's JSON form has no format scheme (fmtScheme), which a reader of
+                        // the part needs; left out, the readers take the default theme.
                         case "theme":
-                            return "xl/theme/theme1.xml";
+                            return null;
                         case "personList":
                             return "xl/persons/person.xml";
                     }
@@ -383,6 +391,13 @@ namespace GrapeCity.Documents.Excel
             {
                 writer.WriteStartElement(prefix, local, NamespaceOf(prefix));
             }
+            // The cells' JSON form is no element form: its rows and counts are not attributes.
+            if (local == "sheetData" && prefix == null && defaultNamespace == MainNamespace)
+            {
+                WriteRows(writer, element);
+                writer.WriteEndElement();
+                return;
+            }
             foreach (JProperty property in element.Properties())
             {
                 if (property.Name == XmlNames.NodePrefix || property.Name == XmlNames.ColorPrefix || property.Name == XmlNames.RelsSuffix
@@ -422,6 +437,116 @@ namespace GrapeCity.Documents.Excel
                 writer.WriteString(TextOf(text));
             }
             writer.WriteEndElement();
+        }
+
+        /// <summary>
+        /// The shared string part, whose JSON form is the list of the texts by their ids: one si
+        /// each (a text that is no plain string keeps its place with an empty one).
+        /// </summary>
+        private static void WriteSharedStrings(XmlWriter writer, JArray texts)
+        {
+            writer.WriteStartElement("sst", MainNamespace);
+            writer.WriteAttributeString("count", texts.Count.ToString(CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("uniqueCount", texts.Count.ToString(CultureInfo.InvariantCulture));
+            foreach (JToken text in texts)
+            {
+                writer.WriteStartElement("si", MainNamespace);
+                writer.WriteStartElement("t", MainNamespace);
+                writer.WriteAttributeString("xml", "space", Prefixes["xml"], "preserve");
+                writer.WriteString(text.Type == JTokenType.String ? (string)text : string.Empty);
+                writer.WriteEndElement();
+                writer.WriteEndElement();
+            }
+            writer.WriteEndElement();
+        }
+
+        /// <summary>
+        /// The sheet's cells, whose JSON form (aoz) is a map of rows by index, each a map of cells
+        /// by column index: a row r with its height (h, customHeight), hidden (v), collapsed (f) and
+        /// outline level (l); a cell c with its formula (f; r and a an array formula's range), its
+        /// value (n a number, v a shared string id, b a logical). The rows' and cells' style
+        /// indexes (e) are the JSON style model's and are not written.
+        /// </summary>
+        private static void WriteRows(XmlWriter writer, JObject sheetData)
+        {
+            SortedDictionary<int, JObject> rows = new SortedDictionary<int, JObject>();
+            foreach (JProperty property in sheetData.Properties())
+            {
+                int index;
+                if (property.Value is JObject row && int.TryParse(property.Name, NumberStyles.None, CultureInfo.InvariantCulture, out index))
+                {
+                    rows[index] = row;
+                }
+            }
+            foreach (KeyValuePair<int, JObject> row in rows)
+            {
+                writer.WriteStartElement("row", MainNamespace);
+                writer.WriteAttributeString("r", (row.Key + 1).ToString(CultureInfo.InvariantCulture));
+                if (row.Value["h"] is JValue height)
+                {
+                    writer.WriteAttributeString("ht", TextOf(height));
+                    writer.WriteAttributeString("customHeight", "1");
+                }
+                if (row.Value["v"] is JValue hidden && hidden.Type == JTokenType.Boolean && (bool)hidden)
+                {
+                    writer.WriteAttributeString("hidden", "1");
+                }
+                if (row.Value["l"] is JValue level)
+                {
+                    writer.WriteAttributeString("outlineLevel", TextOf(level));
+                }
+                if (row.Value["f"] is JValue collapsed && collapsed.Type == JTokenType.Boolean && (bool)collapsed)
+                {
+                    writer.WriteAttributeString("collapsed", "1");
+                }
+                SortedDictionary<int, JObject> cells = new SortedDictionary<int, JObject>();
+                foreach (JProperty property in row.Value.Properties())
+                {
+                    int column;
+                    if (property.Value is JObject cell && int.TryParse(property.Name, NumberStyles.None, CultureInfo.InvariantCulture, out column))
+                    {
+                        cells[column] = cell;
+                    }
+                }
+                foreach (KeyValuePair<int, JObject> cell in cells)
+                {
+                    JValue formula = cell.Value["f"] as JValue;
+                    JValue number = cell.Value["n"] as JValue;
+                    JValue text = cell.Value["v"] as JValue;
+                    JValue logical = cell.Value["b"] as JValue;
+                    if (formula == null && number == null && text == null && logical == null)
+                    {
+                        continue;
+                    }
+                    writer.WriteStartElement("c", MainNamespace);
+                    writer.WriteAttributeString("r", CellReferenceHelper.e(cell.Key) + (row.Key + 1).ToString(CultureInfo.InvariantCulture));
+                    if (text != null && text.Type == JTokenType.Integer && number == null)
+                    {
+                        writer.WriteAttributeString("t", formula == null ? "s" : "str");
+                    }
+                    else if (logical != null)
+                    {
+                        writer.WriteAttributeString("t", "b");
+                    }
+                    if (formula != null)
+                    {
+                        writer.WriteStartElement("f", MainNamespace);
+                        if (cell.Value["a"] is JValue array && array.Type == JTokenType.Boolean && (bool)array)
+                        {
+                            writer.WriteAttributeString("t", "array");
+                            writer.WriteAttributeString("ref", TextOf((JValue)cell.Value["r"]));
+                        }
+                        writer.WriteString(TextOf(formula).TrimStart('='));
+                        writer.WriteEndElement();
+                    }
+                    if (number != null || logical != null || (text != null && text.Type == JTokenType.Integer && formula == null))
+                    {
+                        writer.WriteElementString("v", MainNamespace, TextOf(number ?? logical ?? text));
+                    }
+                    writer.WriteEndElement();
+                }
+                writer.WriteEndElement();
+            }
         }
 
         /// <summary>A value as the markup writes it (true and false as 1 and 0).</summary>
@@ -487,6 +612,10 @@ namespace GrapeCity.Documents.Excel
             {
                 new[] { "rId1", DocumentRelationships + "/officeDocument", "xl/workbook.xml", null }
             };
+            foreach (IPackageEntry entry in this.package.GetEntries())
+            {
+                this.written.Add(entry.Name.TrimStart('/'));
+            }
             if (this.written.Contains("docProps/core.xml"))
             {
                 relationships.Add(new[] { "rId" + (relationships.Count + 1), "http://schemas.openxmlformats.org/package/2006/relationships/metadata/core-properties", "docProps/core.xml", null });

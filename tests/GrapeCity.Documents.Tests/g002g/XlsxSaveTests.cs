@@ -1,0 +1,36 @@
+using System.IO;
+using GrapeCity.Documents.Excel;
+using Xunit;
+
+namespace GrapeCity.Documents.Tests.g002g
+{
+    public class XlsxSaveTests
+    {
+        /// <summary>
+        /// A built workbook saved as xlsx (one save) and opened again by the library: its number,
+        /// text, formula with its computed result and merged area come back.
+        /// </summary>
+        [Fact]
+        public void SavedXlsxOpensAgainWithValuesFormulaAndMerge()
+        {
+            Workbook book = new Workbook();
+            IWorksheet sheet = book.Worksheets[0];
+            sheet.Range["A1"].Value = 5;
+            sheet.Range["A2"].Value = "text";
+            sheet.Range["A3"].Formula = "=A1*2";
+            sheet.Range["B1:C1"].Merge();
+            MemoryStream stream = new MemoryStream();
+            book.Save(stream, SaveFileFormat.Xlsx);
+
+            stream.Position = 0;
+            Workbook opened = new Workbook();
+            opened.Open(stream, OpenFileFormat.Xlsx);
+            IWorksheet back = opened.Worksheets[0];
+            Assert.Equal(5d, back.Range["A1"].Value);
+            Assert.Equal("text", back.Range["A2"].Value);
+            Assert.Equal("=A1*2", back.Range["A3"].Formula);
+            Assert.Equal(10d, back.Range["A3"].Value);
+            Assert.True(back.Range["C1"].MergeCells);
+        }
+    }
+}
