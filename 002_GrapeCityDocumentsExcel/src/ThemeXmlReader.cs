@@ -283,9 +283,6 @@ namespace GrapeCity.Documents.Excel
 
             return scheme;
         }
-        // The format scheme's fills and lines are kept whole, in the element form the parts keep
-        // (XmlElementForm), as the style matrix's entries (LineColorChoice, LineStyleEntry) that
-        // read them into DrawingML models when a shape takes them.
         private static List<object> ReadFillStyleLst(XmlReader r)
         {
             var fillStyleLst = new List<object>();
@@ -307,22 +304,22 @@ namespace GrapeCity.Documents.Excel
                         case "noFill":
                             // Each fill parser is expected to leave the reader inside or at the
                             // end of its element, so the depth test below can end the list.
-                            fillStyleLst.Add(new Drawing.OOModels.LineColorChoice(XmlElementForm.Read(r, null)));
+                            fillStyleLst.Add(ShapeXmlParser.ParseNoFill(r));
                             continue;
                         case "solidFill":
-                            fillStyleLst.Add(new Drawing.OOModels.LineColorChoice(XmlElementForm.Read(r, null)));
+                            fillStyleLst.Add(ShapeXmlParser.ParseSolidFill(r));
                             continue;
                         case "gradFill":
-                            fillStyleLst.Add(new Drawing.OOModels.LineColorChoice(XmlElementForm.Read(r, null)));
+                            fillStyleLst.Add(ShapeXmlParser.ParseGradientFill(r));
                             continue;
                         case "blipFill":
-                            fillStyleLst.Add(new Drawing.OOModels.LineColorChoice(XmlElementForm.Read(r, null)));
+                            fillStyleLst.Add(ShapeXmlParser.ParseBlipFill(r));
                             continue;
                         case "pattFill":
-                            fillStyleLst.Add(new Drawing.OOModels.LineColorChoice(XmlElementForm.Read(r, null)));
+                            fillStyleLst.Add(ShapeXmlParser.ParsePatternFill(r));
                             continue;
                         case "grpFill":
-                            fillStyleLst.Add(new Drawing.OOModels.LineColorChoice(XmlElementForm.Read(r, null)));
+                            fillStyleLst.Add(ShapeXmlParser.ParseGroupFill(r));
                             continue;
                     }
                 }
@@ -350,7 +347,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (r.LocalName == "ln")
                     {
-                        LineStyleLst.Add(new Drawing.OOModels.LineStyleEntry(XmlElementForm.Read(r, null)));
+                        LineStyleLst.Add(ShapeXmlParser.ParseLine(r));
                     }
                 }
 

@@ -908,13 +908,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
           if (fill_index < 1000 && fill_index != 1)
           {
-            shape.StyleReference.FillFormat.ApplyFillStyle(styles.FillStyles[fill_index - 1] as OOModels.LineColorChoice, context, true);
+            shape.StyleReference.FillFormat.ApplyFillStyle(styles.FillStyles[fill_index - 1] as OOModels.ShapeFillBase, context, true);
           }
 
           if (fill_index > 1001)
           {
             fill_index -= 1000;
-            shape.StyleReference.FillFormat.ApplyFillStyle(styles.BackgroundFillStyles[fill_index - 1] as OOModels.LineColorChoice, context, true);
+            shape.StyleReference.FillFormat.ApplyFillStyle(styles.BackgroundFillStyles[fill_index - 1] as OOModels.ShapeFillBase, context, true);
           }
         }
 
@@ -931,7 +931,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         if (styles != null)
         {
-          shape.StyleReference.LineFormat.ApplyLineStyle((styles.LineStyles[line_index - 1] as OOModels.LineStyleEntry).ToLineFormat(), context, true);
+          shape.StyleReference.LineFormat.ApplyLineStyle((styles.LineStyles[line_index - 1] as OOModels.AxisStyleSettings).ToLineFormat(), context, true);
         }
       }
     }
