@@ -265,7 +265,7 @@ namespace GrapeCity.Documents.Excel
             writer.WriteEndElement();
         }
 
-        /// <summary>The one fill of a fill effect or a fill overlay, the first kind it holds, as spPr writes its fill.</summary>
+        /// <summary>The one fill of shape properties (spPr), a fill effect or a fill overlay: the first kind it holds.</summary>
         private static void WriteFillChoice(XmlWriter writer, AxisLineFormat noFill, ColorReference solid, GradientFillProperties gradient, BlipFill picture, GradientFillModel pattern, GroupFill group, DrawingContext context)
         {
             if (noFill != null)

@@ -75,17 +75,34 @@ namespace GrapeCity.Documents.Excel
             }
             if (line.aa != null)
             {
-                WriteStartElement(writer, "a", "headEnd", ANamespaceUri);
-                writer.WriteEndElement();
+                WriteLineEnd(writer, "headEnd", line.aa);
             }
             if (line.ab != null)
             {
-                WriteStartElement(writer, "a", "tailEnd", ANamespaceUri);
-                writer.WriteEndElement();
+                WriteLineEnd(writer, "tailEnd", line.ab);
             }
             if (line.ac != null)
             {
                 w(writer, "a", "extLst", ANamespaceUri, line.ac, context);
+            }
+            writer.WriteEndElement();
+        }
+
+        /// <summary>A line end (headEnd, tailEnd): its decoration, width and length, where the line gives them.</summary>
+        private static void WriteLineEnd(XmlWriter writer, string localName, LineEndpoint end)
+        {
+            WriteStartElement(writer, "a", localName, ANamespaceUri);
+            if (end.g.HasValue)
+            {
+                writer.WriteAttributeString("type", end.g.Value.ToString());
+            }
+            if (end.i.HasValue)
+            {
+                writer.WriteAttributeString("w", end.i.Value.ToString());
+            }
+            if (end.k.HasValue)
+            {
+                writer.WriteAttributeString("len", end.k.Value.ToString());
             }
             writer.WriteEndElement();
         }

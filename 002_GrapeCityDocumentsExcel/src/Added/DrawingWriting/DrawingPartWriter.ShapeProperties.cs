@@ -45,30 +45,7 @@ namespace GrapeCity.Documents.Excel
                 writer.WriteEndElement();
                 writer.WriteEndElement();
             }
-            if (properties.t != null)
-            {
-                jj(writer, "a", "noFill", ANamespaceUri, properties.t);
-            }
-            else if (properties.u != null)
-            {
-                jk(writer, "a", "solidFill", ANamespaceUri, properties.u);
-            }
-            else if (properties.v != null)
-            {
-                jp(writer, "a", "gradFill", ANamespaceUri, properties.v);
-            }
-            else if (properties.afw != null)
-            {
-                ju(writer, "a", "blipFill", ANamespaceUri, properties.afw, context);
-            }
-            else if (properties.w != null)
-            {
-                jv(writer, "a", "pattFill", ANamespaceUri, properties.w);
-            }
-            else if (properties.x != null)
-            {
-                jw(writer, "a", "grpFill", ANamespaceUri, properties.x);
-            }
+            WriteFillChoice(writer, properties.t, properties.u, properties.v, properties.afw, properties.w, properties.x, context);
             if (properties.y != null)
             {
                 lj(writer, "a", "ln", ANamespaceUri, properties.y, context);
