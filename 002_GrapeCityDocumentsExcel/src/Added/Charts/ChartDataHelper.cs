@@ -62,22 +62,10 @@ namespace GrapeCity.Documents.Excel
             {
                 dimension.Type = type;
             }
-            foreach (string name in Children(reader))
+            int levels = ReadDimension(reader, out dimension.e, out dimension.f);
+            for (int i = 0; i < levels; i++)
             {
-                switch (name)
-                {
-                    case "f":
-                        dimension.e = ReadFormula(reader);
-                        break;
-                    case "nf":
-                        dimension.f = ReadFormula(reader);
-                        break;
-                    case "lvl":
-                        // The cached values are passed over: the series take them from their cells again.
-                        dimension.g.Add(new OO.Level());
-                        Skip(reader);
-                        break;
-                }
+                dimension.g.Add(new OO.Level());
             }
             return dimension;
         }
@@ -90,23 +78,40 @@ namespace GrapeCity.Documents.Excel
             {
                 dimension.Type = type;
             }
+            int levels = ReadDimension(reader, out dimension.e, out dimension.f);
+            for (int i = 0; i < levels; i++)
+            {
+                dimension.g.Add(new OO.DimensionLevelModel());
+            }
+            return dimension;
+        }
+
+        /// <summary>
+        /// A dimension's formula (f), its name's formula (nf) and the number of its levels of cached
+        /// values (lvl), which are passed over: the series take their values from their cells again.
+        /// </summary>
+        private static int ReadDimension(XmlReader reader, out OO.FormulaReference formula, out OO.FormulaReference nameFormula)
+        {
+            formula = null;
+            nameFormula = null;
+            int levels = 0;
             foreach (string name in Children(reader))
             {
                 switch (name)
                 {
                     case "f":
-                        dimension.e = ReadFormula(reader);
+                        formula = ReadFormula(reader);
                         break;
                     case "nf":
-                        dimension.f = ReadFormula(reader);
+                        nameFormula = ReadFormula(reader);
                         break;
                     case "lvl":
-                        dimension.g.Add(new OO.DimensionLevelModel());
+                        levels++;
                         Skip(reader);
                         break;
                 }
             }
-            return dimension;
+            return levels;
         }
 
         /// <summary>cx:f / cx:nf: the formula text and the direction its cells run in (dir).</summary>
