@@ -128,6 +128,8 @@ namespace GrapeCity.Documents.Excel
                             {
                                 c.w.WriteAttributeString("hidden", "1");
                             }
+                            c.Text(series.Style);
+                            c.ShapeProperties(series.Location);
                             if (series.Axis != null)
                             {
                                 c.Val("dataId", series.Axis.b.ToString(CultureInfo.InvariantCulture));
@@ -195,10 +197,28 @@ namespace GrapeCity.Documents.Excel
                 c.Title("title", axis.ac);
                 c.Lines("majorGridlines", axis.aa);
                 c.Lines("minorGridlines", axis.ab);
+                TickMarks(c, "majorTickMarks", axis.ae);
+                TickMarks(c, "minorTickMarks", axis.af);
+                // An extended axis shows its labels by having tickLabels (the chart part reader reads none as no labels).
+                if (axis.ag == null || axis.ag.b != M.TickLabelPosition2.none)
+                {
+                    c.Start("tickLabels");
+                    c.w.WriteEndElement();
+                }
                 c.NumberFormat(axis.ad);
                 c.ShapeProperties(axis.ah);
                 c.TextProperties("txPr", axis.ai);
                 c.w.WriteEndElement();
+            }
+
+            private static void TickMarks(ChartPartXml c, string name, M.fkz marks)
+            {
+                if (marks != null)
+                {
+                    c.Start(name);
+                    c.w.WriteAttributeString("type", marks.b.ToString());
+                    c.w.WriteEndElement();
+                }
             }
 
             private static void Limit(ChartPartXml c, string name, double? value)
