@@ -8,16 +8,19 @@ namespace GrapeCity.Documents.Tests.g002g
     {
         /// <summary>
         /// A built workbook saved as xlsx (one save) and opened again by the library: its number,
-        /// text, formula with its computed result and merged area come back.
+        /// text, two formulas (each its own text, not its neighbour's moved over) with their
+        /// computed results, a bold font and a merged area come back.
         /// </summary>
         [Fact]
-        public void SavedXlsxOpensAgainWithValuesFormulaAndMerge()
+        public void SavedXlsxOpensAgainWithValuesFormulasStyleAndMerge()
         {
             Workbook book = new Workbook();
             IWorksheet sheet = book.Worksheets[0];
             sheet.Range["A1"].Value = 5;
             sheet.Range["A2"].Value = "text";
             sheet.Range["A3"].Formula = "=A1*2";
+            sheet.Range["B3"].Formula = "=A1+1";
+            sheet.Range["A1"].Font.Bold = true;
             sheet.Range["B1:C1"].Merge();
             MemoryStream stream = new MemoryStream();
             book.Save(stream, SaveFileFormat.Xlsx);
@@ -30,6 +33,9 @@ namespace GrapeCity.Documents.Tests.g002g
             Assert.Equal("text", back.Range["A2"].Value);
             Assert.Equal("=A1*2", back.Range["A3"].Formula);
             Assert.Equal(10d, back.Range["A3"].Value);
+            Assert.Equal("=A1+1", back.Range["B3"].Formula);
+            Assert.Equal(6d, back.Range["B3"].Value);
+            Assert.True(back.Range["A1"].Font.Bold);
             Assert.True(back.Range["C1"].MergeCells);
         }
     }

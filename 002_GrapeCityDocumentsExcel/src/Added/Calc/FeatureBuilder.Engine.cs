@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Excel
         private bool iterateFlag;
         private bool deferred;
         private bool useCache = true;
-        private bool allowVolatile = true;
+        private bool allowVolatile;
         private bool fullPass;
         private int updateDepth;
         private bool calcFlagsOff;
@@ -167,7 +167,10 @@ namespace GrapeCity.Documents.Excel
             set { this.host = value; }
         }
 
-        /// <summary>Volatile functions (NOW, RAND, ...) are recalculated with every pass.</summary>
+        /// <summary>
+        /// The workbook's R1C1 reference style (WorksheetCore.IsProtected, Workbook.ReferenceStyle; the
+        /// readers set it from calcPr refMode="R1C1", WorkbookWriter writes it back): A1 by default.
+        /// </summary>
         public bool AllowVolatile
         {
             get { return this.allowVolatile; }

@@ -166,6 +166,12 @@ namespace GrapeCity.Documents.Excel
             if (value != null && value.Index >= 0 && formulas != null)
             {
                 formulas.ResolveFormula(row, column, out rangeIndex, out formula, out range);
+                // A formula of its own cell: its text is the cell's formula id's (the writer's map
+                // holds only the formulas the calculation engine lists, not the sheet's own).
+                if (rangeIndex == -1 && formula != null)
+                {
+                    formula = worksheet.ChartObjects.Calculator.ToText(value.Index, row, column, false, OutputFormat.File, true, false);
+                }
             }
             bool hasValue = value != null && value.Value != null;
             bool hasLossless = tag != null || altText != null || !string.IsNullOrEmpty(bindingPath);

@@ -54,7 +54,7 @@ namespace GrapeCity.Documents.Excel
                     List<PartEntry> list = BuildPartList(workbook, options);
                     using (IPackage package = PackageOpener.OpenPackage(output, FileAccessMode.Create, true))
                     {
-                        XlsxPackage xlsx = new XlsxPackage(package);
+                        XlsxPackage xlsx = new XlsxPackage(package, workbook);
                         xlsx.WriteParts(list, "");
                         WorkbookWriter.WriteWorkbook(package, workbook, settings ?? new FormatOptions2());
                         StyleSheetWriter.WriteStyleSheet(package, workbook, settings ?? new FormatOptions2());
@@ -158,9 +158,15 @@ namespace GrapeCity.Documents.Excel
 
         private readonly List<string> written = new List<string>();
 
-        public XlsxPackage(IPackage package)
+        private readonly SpreadsheetDocument document;
+
+        /// <summary>The sheet whose part is being written (its cells' style ids).</summary>
+        private Worksheet2 sheet;
+
+        public XlsxPackage(IPackage package, SpreadsheetDocument document)
         {
             this.package = package;
+            this.document = document;
         }
 
         /// <summary>Writes the entries under the JSON path prefix (as WorkbookPackageWriter.WritePackage walks them).</summary>
@@ -245,6 +251,8 @@ namespace GrapeCity.Documents.Excel
                     {
                         // The sheet's place among the sheets ("order") is the JSON part's own:
                         // the package gives it by the workbook's sheet list.
+                        JValue order = root["order"] as JValue;
+                        this.sheet = order != null && order.Type == JTokenType.Integer ? this.document.Worksheets2[(int)order] : null;
                         root.Remove("order");
                         WriteElement(writer, root, NamespaceOfPart(path));
                     }
@@ -374,7 +382,7 @@ namespace GrapeCity.Documents.Excel
         /// an object or a list, namespace declarations and "rels" are the JSON form's own), then
         /// its text or children.
         /// </summary>
-        private static void WriteElement(XmlWriter writer, JObject element, string defaultNamespace)
+        private void WriteElement(XmlWriter writer, JObject element, string defaultNamespace)
         {
             string name = (string)element[XmlNames.NodePrefix];
             if (string.IsNullOrEmpty(name))
@@ -465,9 +473,10 @@ namespace GrapeCity.Documents.Excel
         /// by column index: a row r with its height (h, customHeight), hidden (v), collapsed (f) and
         /// outline level (l); a cell c with its formula (f; r and a an array formula's range), its
         /// value (n a number, v a shared string id, b a logical). The rows' and cells' style
-        /// indexes (e) are the JSON style model's and are not written.
+        /// indexes (e) are the JSON style model's: s is the sheet's own style id of the cell (the
+        /// workbook's cell formats, as StyleSheetWriter writes cellXfs).
         /// </summary>
-        private static void WriteRows(XmlWriter writer, JObject sheetData)
+        private void WriteRows(XmlWriter writer, JObject sheetData)
         {
             SortedDictionary<int, JObject> rows = new SortedDictionary<int, JObject>();
             foreach (JProperty property in sheetData.Properties())
@@ -514,12 +523,17 @@ namespace GrapeCity.Documents.Excel
                     JValue number = cell.Value["n"] as JValue;
                     JValue text = cell.Value["v"] as JValue;
                     JValue logical = cell.Value["b"] as JValue;
-                    if (formula == null && number == null && text == null && logical == null)
+                    int style = this.sheet == null ? 0 : this.sheet.GetCellStyleIndex(row.Key, cell.Key);
+                    if (formula == null && number == null && text == null && logical == null && style <= 0)
                     {
                         continue;
                     }
                     writer.WriteStartElement("c", MainNamespace);
                     writer.WriteAttributeString("r", CellReferenceHelper.e(cell.Key) + (row.Key + 1).ToString(CultureInfo.InvariantCulture));
+                    if (style > 0)
+                    {
+                        writer.WriteAttributeString("s", style.ToString(CultureInfo.InvariantCulture));
+                    }
                     if (text != null && text.Type == JTokenType.Integer && number == null)
                     {
                         writer.WriteAttributeString("t", formula == null ? "s" : "str");
