@@ -816,6 +816,11 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             Legend model = (this.stored != null && reuse) ? this.stored : new Legend { l = this.stored?.l, p = this.stored?.p };
             model.j = new LegendPosition2 { b = ToModelPosition(this.Position) };
+            if (model.Align.HasValue || this.Alignment != LegendAlignment.Center)
+            {
+                // An extended chart's legend keeps its alignment along its side (cx:legend align).
+                model.Align = this.Alignment == LegendAlignment.Min ? AlignValue.min : (this.Alignment == LegendAlignment.Max ? AlignValue.max : AlignValue.ctr);
+            }
             model.m = new BooleanValue { c = this.IsOverlay };
             model.n = this.b(context, reuse);
             model.o = this.textFrame.e.azu(context, reuse).e;

@@ -95,6 +95,14 @@ namespace GrapeCity.Documents.Excel
                 {
                     M.fhb title = chart.o;
                     c.Start("title");
+                    if (title.o.HasValue)
+                    {
+                        c.w.WriteAttributeString("pos", title.o.Value.ToString());
+                    }
+                    if (title.p.HasValue)
+                    {
+                        c.w.WriteAttributeString("align", title.p.Value.ToString());
+                    }
                     if (title.k != null)
                     {
                         c.w.WriteAttributeString("overlay", title.k.c ? "1" : "0");
@@ -155,6 +163,10 @@ namespace GrapeCity.Documents.Excel
                     if (legend.j != null)
                     {
                         c.w.WriteAttributeString("pos", legend.j.b.ToString());
+                    }
+                    if (legend.Align.HasValue)
+                    {
+                        c.w.WriteAttributeString("align", legend.Align.Value.ToString());
                     }
                     if (legend.m != null)
                     {
