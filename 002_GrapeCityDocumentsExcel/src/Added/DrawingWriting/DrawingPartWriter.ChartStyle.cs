@@ -73,6 +73,12 @@ namespace GrapeCity.Documents.Excel
                 writer.WriteAttributeString("mods", entry.Modifiers);
             }
             WriteStyleEntryReference(writer, prefix, "lnRef", ns, entry.LineReference);
+            if (entry.LineWidthScale.HasValue)
+            {
+                WriteStartElement(writer, prefix, "lineWidthScale", ns);
+                writer.WriteString(entry.LineWidthScale.Value.ToString(CultureInfo.InvariantCulture));
+                writer.WriteEndElement();
+            }
             WriteStyleEntryReference(writer, prefix, "fillRef", ns, entry.FillReference);
             WriteStyleEntryReference(writer, prefix, "effectRef", ns, entry.EffectReference);
             if (entry.FontReference != null)
