@@ -83,6 +83,10 @@ namespace GrapeCity.Documents.Excel
             {
                 writer.WriteAttributeString("r", "embed", RelationshipNamespace, blip.ap);
             }
+            if (blip.ar.HasValue)
+            {
+                writer.WriteAttributeString("cstate", blip.ar.Value.ToString());
+            }
             if (blip.ab != null)
             {
                 WriteStartElement(writer, "a", "alphaModFix", ANamespaceUri);
