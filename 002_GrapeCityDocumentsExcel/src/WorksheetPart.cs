@@ -281,13 +281,11 @@ namespace GrapeCity.Documents.Excel
             // Both rows and spans are first limited to dataRange. When out-of-range rows and
             // columns are ignored, they are limited again to the wider resultDataRange.
             rows.u(0, dataRange.Item1);
-            // CellRange5 is built with Item2 in the row slot and Item1 in the column slot, the
-            // reverse of the order used at line 169. Keep this order as it is.
-            sparkline.q(new CellRange5(0, 0, dataRange.Item2, dataRange.Item1));
+            sparkline.q(new CellRange5(0, 0, dataRange.Item1, dataRange.Item2));
             if (Parent.SaveOptions.IgnoreRangeOutOfRowColumnCount)
             {
                 rows.u(0, resultDataRange.Item1);
-                sparkline.q(new CellRange5(0, 0, resultDataRange.Item2, resultDataRange.Item1));
+                sparkline.q(new CellRange5(0, 0, resultDataRange.Item1, resultDataRange.Item2));
             }
 
 

@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Tests.g002g
     {
         /// <summary>
         /// A built workbook saved as xlsx (one save) and opened again by the library: its number,
-        /// text, two formulas (each its own text, not its neighbour's moved over) with their
+        /// text, a logical below more rows than the sheet has columns, two formulas (each its own text, not its neighbour's moved over) with their
         /// computed results, a bold font and a merged area come back.
         /// </summary>
         [Fact]
@@ -22,6 +22,7 @@ namespace GrapeCity.Documents.Tests.g002g
             sheet.Range["B3"].Formula = "=A1+1";
             sheet.Range["A1"].Font.Bold = true;
             sheet.Range["B1:C1"].Merge();
+            sheet.Range["A6"].Value = true;
             MemoryStream stream = new MemoryStream();
             book.Save(stream, SaveFileFormat.Xlsx);
 
@@ -37,6 +38,7 @@ namespace GrapeCity.Documents.Tests.g002g
             Assert.Equal(6d, back.Range["B3"].Value);
             Assert.True(back.Range["A1"].Font.Bold);
             Assert.True(back.Range["C1"].MergeCells);
+            Assert.Equal(true, back.Range["A6"].Value);
         }
     }
 }
