@@ -1905,7 +1905,7 @@ namespace GrapeCity.Documents.Excel
                 // sits inside the outlined block.
                 CellRange5 range = new CellRange5(5, 3, 10, 16);
                 sheet.ClearCells(range);
-                sheet.SetCellText(5, 3, text, true, false);
+                sheet.SetCellString(5, 3, text, true, false);
                 CellFormat4 cellFormat = new CellFormat4();
                 cellFormat.Border = new BorderCollection();
                 cellFormat.appliedFlags |= StyleParts.Border;

@@ -1069,7 +1069,7 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "showZeros":
                             reader.Read();
-                            sheet.SheetView.ShowZeroValues = Convert.ToBoolean(reader.Value);
+                            sheet.SheetView.ShowScrollBars = Convert.ToBoolean(reader.Value);
                             continue;
                         case "cellStates":
                             reader.Read();

@@ -675,7 +675,7 @@ writer.WriteProperty("src", ImageDataUris.ToDataUri(sheet.imageData.ImageInfo.Da
 writer.WriteEndObject();
 writer.WriteEmptyProperty();
 }
-if (!sheet.SheetView.ShowZeroValues)
+if (!sheet.SheetView.ShowScrollBars)
 {
 writer.WriteProperty("showZeros", false);
 }

@@ -1054,7 +1054,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
                     }
                     else if (_f.ncj == PatternType2.Solid)
                     {
-                        WriteColor(sh, StyleConverter3.BackColorKey, _f.ncl, wjw,false,true,true);
+                        WriteColor(sh, StyleConverter3.BackColorKey, _f.nck, wjw,false,true,true);
                     }
                     else
                     {

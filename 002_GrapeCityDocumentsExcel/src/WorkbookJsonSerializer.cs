@@ -3720,7 +3720,7 @@ namespace GrapeCity.Documents.Excel
           }
         }
       }
-      foreach (ISlicerCache slicerCache in (IEnumerable<ISlicerCache>) workbook.SlicerCaches)
+      foreach (ISlicerCache slicerCache in workbook.SlicerCaches)
       {
         PageSetupData placement = (PageSetupData) null;
         foreach (PageSetupData candidate in placements)

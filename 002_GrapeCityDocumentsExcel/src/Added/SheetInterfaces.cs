@@ -237,7 +237,10 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Writes a cell's text as the sheet's input does (a formula when it reads as one).</summary>
         void SetCellText(int row, int column, string formula, bool flag1, bool flag2, bool? flag3 = default);
 
-        void th(int row, int column, string text, bool flag1, bool flag2) => SetCellText(row, column, text, flag1, flag2);
+        /// <summary>Writes a cell's text as plain text (never parsed as a formula).</summary>
+        void SetCellString(int row, int column, string text, bool refresh = true, bool flag = false);
+
+        void th(int row, int column, string text, bool flag1, bool flag2) => SetCellString(row, column, text, flag1, flag2);
 
         ISheet Rows { get; }
 

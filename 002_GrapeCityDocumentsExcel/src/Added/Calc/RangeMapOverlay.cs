@@ -6,8 +6,9 @@ namespace GrapeCity.Documents.Excel
     /// Several maps of values over a sheet's cells laid over one another (SheetSerializer.3.cs lays
     /// the style, hyperlink, layer and overlay ids of the cells over each other): g adds a map,
     /// d gives each region of cells whose values are the same in every map, with those values in
-    /// the order the maps were added (a map that does not cover a cell gives its default value).
-    /// Only the cells some map covers are in a region.
+    /// the order the maps were added (a map that does not cover a cell gives no value there, as
+    /// SheetSerializer.3.cs's style keys name only the ids that cover a region). Only the cells
+    /// some map covers are in a region.
     /// </summary>
     internal class pp<T>
     {
@@ -56,9 +57,7 @@ namespace GrapeCity.Documents.Excel
                     }
                     if (rest.Count > 0)
                     {
-                        List<T> values = new List<T>(part.Key);
-                        values.Add(layer.DefaultValue);
-                        split.Add(new KeyValuePair<List<T>, CalcOperand>(values, rest));
+                        split.Add(new KeyValuePair<List<T>, CalcOperand>(part.Key, rest));
                     }
                 }
                 parts = split;

@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel
     {
         public string Name { get; set; }
 
-        public ColorTint ClrScheme { get; set; }
+        public ColorTint ClrScheme { get; set; } = new ColorTint();
 
         public ThemeElements FontScheme { get; set; } = new ThemeElements();
 

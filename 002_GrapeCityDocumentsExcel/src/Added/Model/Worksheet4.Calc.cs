@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>
         /// The engine's handle of a cell: this store, the row, the column and the index of the cell's
-        /// slot among its column's stored values (-1 when no run holds the row).
+        /// slot among its column's formula cells (-1 when no formula run holds the row).
         /// </summary>
         public StackPosition GetCell(int row, int column)
         {
@@ -70,7 +70,7 @@ namespace GrapeCity.Documents.Excel
                 if (index >= 0)
                 {
                     SegmentInfo run = store.Runs[index];
-                    if (row >= run.c && row < run.e)
+                    if (row >= run.c && row < run.e && run.iml == ValueFlags.Formula)
                     {
                         position.Offset = row - run.c + run.b;
                     }

@@ -10,7 +10,8 @@ namespace GrapeCity.Documents.Excel
     /// headers and footers (Margins, zk), the VML drawing of their pictures (Footer, zl) and the manual
     /// page breaks of rows (PrintTitleRows, zm, RowBreaks) and columns (PrintTitleColumns, zn,
     /// ColumnBreaks). The readers fill the parts a sheet part has; a part the file does not have stays
-    /// null. Inserting or deleting rows, columns or cells moves the breaks with them.
+    /// null (the margins start as the normal ones). Inserting or deleting rows, columns or cells
+    /// moves the breaks with them.
     /// </summary>
     internal class ControlContext : IPageSetup2
     {
@@ -33,7 +34,7 @@ namespace GrapeCity.Documents.Excel
         public GridPrintOptions Orientation { get; set; }
 
         /// <summary>The page margins in inches (pageMargins).</summary>
-        public PageMargins Scaling { get; set; }
+        public PageMargins Scaling { get; set; } = new PageMargins();
 
         /// <summary>The page setup record (pageSetup).</summary>
         public SheetPageSetup PaperSize { get; set; }

@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal class FontSchemeFonts
     {
-        public EastAsianFont nim;
+        public EastAsianFont nim = new EastAsianFont();
 
         public EastAsianFont nin;
 
