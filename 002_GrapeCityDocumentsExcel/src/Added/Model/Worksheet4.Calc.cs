@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>
         /// The engine's handle of a cell: this store, the row, the column and the index of the cell's
-        /// slot among its column's formula cells (-1 when no formula run holds the row).
+        /// slot among its column's formula values (-1 when no formula run holds the row).
         /// </summary>
         public StackPosition GetCell(int row, int column)
         {
@@ -1019,7 +1019,7 @@ namespace GrapeCity.Documents.Excel
                 return -1;
             }
             int next = (isRow ? Views.Rows : Views.Columns).GetNextVisibleRow(index);
-            return next >= (isRow ? RowCount : ColumnCount) ? -1 : next;
+            return next >= (isRow ? RowCount : 16384) ? -1 : next;
         }
 
         /// <summary>The previous visible row (isRow) or column from index back in the sheet view; -1 before the first one.</summary>
