@@ -129,7 +129,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public Dictionary<string, string> BuiltInStyleNames { get; set; }
 
-        public RichValueTable RichValues { get; set; }
+        public RichValueTable RichValues { get; set; } = new RichValueTable();
 
         public Dictionary<Worksheet2, List<Relationship>> TableRelationships { get; } = new Dictionary<Worksheet2, List<Relationship>>();
 
