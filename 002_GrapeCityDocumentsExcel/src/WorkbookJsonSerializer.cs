@@ -3011,7 +3011,7 @@ namespace GrapeCity.Documents.Excel
         columnSizes.Add(sheet.Name, sheet.Columns.ap.au());
       }
       this.ApplyShapeAnchors(anchorAttributes);
-      document.ApplyDefaultWidth(new double?());
+      document.ApplyDefaultWidth(GetDefaultColumnWidth(document));
       PictureSerializer.ApplyPictures(document, pictures, rowSizes, columnSizes);
       yd.g(document);
       this.ApplySlicers(document, slicerPlacements, rowSizes, columnSizes);
