@@ -33,6 +33,8 @@ namespace GrapeCity.Documents.Tests.g002u
             Assert.True(back.Range["A1"].Font.Bold);
             Assert.Equal(Color.FromArgb(255, 200, 0).ToArgb(), back.Range["A1"].Interior.Color.ToArgb());
             Assert.Equal("$B$1:$C$1", back.Range["C1"].MergeArea.Address);
+            // The default column width travels as pixels and comes back by the same digit width.
+            Assert.Equal(sheet.Range["E1"].ColumnWidth, back.Range["E1"].ColumnWidth, 1);
             // The zero stays shown: showZeros is the sheet view's own flag, not its tab selection.
             Assert.Equal("0", back.Range["A3"].Text);
         }
