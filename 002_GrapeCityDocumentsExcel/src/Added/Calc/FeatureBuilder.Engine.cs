@@ -266,7 +266,7 @@ namespace GrapeCity.Documents.Excel
             this.fullPass = full || outerFull;
             try
             {
-                this.ai(changed, null, full, notify);
+                this.ai(changed, null, true, notify);
             }
             finally
             {

@@ -1141,6 +1141,10 @@ namespace GrapeCity.Documents.Excel
             if (notify)
             {
                 NotifyChanged(WorksheetChangeFlags.ValueChanged);
+                foreach (CellRange5 range in ranges)
+                {
+                    Calculator.Mark(range);
+                }
             }
         }
 

@@ -76,6 +76,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 written.ac(range, formulaId);
             }
+            Calculator.Commit();
             SpillStore.Invalidate();
             return written;
         }

@@ -70,10 +70,10 @@ namespace GrapeCity.Documents.Excel
 
         public void e() => Prepend(decimalSeparator);
 
-        /// <summary>The first count fraction digits (zeros past the number's own digits).</summary>
+        /// <summary>The fraction digits, padded with zeros after them to at least count.</summary>
         public void PrependFraction(PackedNumber.PackedDigitView digits, int count)
         {
-            for (int i = count - 1; i >= 0; i--)
+            for (int i = Math.Max(count, digits.TotalLength) - 1; i >= 0; i--)
                 Prepend((char)('0' + (i < digits.TotalLength ? digits[i] : 0)));
         }
 
