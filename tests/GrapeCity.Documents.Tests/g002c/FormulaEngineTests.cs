@@ -89,9 +89,19 @@ namespace GrapeCity.Documents.Tests.g002c
             this.sheet.Range["H1"].Formula = "=2*3";
             Assert.Equal((26d, 52d, 2d), ((double)this.sheet.Range["A1"].Value, (double)this.sheet.Range["A2"].Value, (double)this.sheet.Range["A3"].Value));
 
+            // Precedents that are formulas to the right or below are calculated before the cells
+            // that read them (a chain and a formula filled upwards).
+            this.sheet.Range["B5"].Formula = "=C5+1";
+            this.sheet.Range["C5"].Formula = "=G1";
+            this.sheet.Range["D6"].Value = 1;
+            this.sheet.Range["D1:D5"].Formula = "=D2+1";
+            this.sheet.Range["G1"].Value = 7;
+            this.sheet.Range["D6"].Value = 10;
+            Assert.Equal((8d, 15d, 13d), ((double)this.sheet.Range["B5"].Value, (double)this.sheet.Range["D1"].Value, (double)this.sheet.Range["A1"].Value));
+
             // A full recalculation walks the value cells of the sheet too, and keeps the results.
             ((Workbook)this.sheet.Workbook).Calculate();
-            Assert.Equal(52d, this.sheet.Range["A2"].Value);
+            Assert.Equal((26d, 8d, 15d), ((double)this.sheet.Range["A2"].Value, (double)this.sheet.Range["B5"].Value, (double)this.sheet.Range["D1"].Value));
         }
     }
 }

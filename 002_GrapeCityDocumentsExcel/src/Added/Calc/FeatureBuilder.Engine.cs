@@ -921,11 +921,39 @@ namespace GrapeCity.Documents.Excel
             this.h();
             try
             {
+                this.CalculateCell(position);
                 text = position.Source.dl.FormatCell(position, null, OutputFormat.General, true, false);
             }
             finally
             {
                 this.i();
+            }
+        }
+
+        /// <summary>
+        /// A dirty cell of a plain formula, read while other cells calculate (CellValueStore.GetFormulaCell),
+        /// is calculated now, as the scheduler calculates a queued cell: its formula's value at the cell
+        /// is written to its slot. An array formula's cells wait for their range's pass.
+        /// </summary>
+        private void CalculateCell(StackPosition position)
+        {
+            IWorksheet3 sheet = position.Source;
+            CellValue3 value = sheet.GetStyle(position.Column, position.Offset);
+            if (!this.enabled || value.State != CalcState.Dirty || sheet.dl.HasSpan(position.Line, position.Column))
+            {
+                return;
+            }
+            value.State = CalcState.Calculating;
+            sheet.SetStyle(position.Column, position.Offset, value);
+            bool pending;
+            CalcValue result = sheet.dl.ResolveCell(value.ReferenceId, position.Line, position.Column, new CellRange5(position.Line, position.Column, 1, 1), out pending);
+            value = sheet.GetStyle(position.Column, position.Offset);
+            // A cell read again while calculating was marked circular by that read, and keeps its value.
+            if (value.State == CalcState.Calculating)
+            {
+                result.WriteValueWith(ref value, sheet.Workbook.cx, sheet.Workbook.da);
+                value.State = CalcState.Valid;
+                sheet.SetStyle(position.Column, position.Offset, value);
             }
         }
 
