@@ -251,11 +251,11 @@ namespace GrapeCity.Documents.Excel
         }
         public void SetDouble(int column, int count, double value)
         {
-            Columns.SetSize(column, count, value);
+            Columns.SetSizeInUnits(column, count, value);
         }
         public void SetDoubleValue(int column, int count, double value)
         {
-            Columns.SetSizeInUnits(column, count, value);
+            ((RowModel)Columns).SetRowHeightChecked(column, count, value);
         }
         public AnchorCollection<double> GetNumericSeries(RenderTarget target)
         {
@@ -279,12 +279,13 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>
         /// Clears any size overrides before setting the new height. A height of zero or less also
-        /// sets the secondary flag on these rows, and a positive height clears it.
+        /// sets the secondary flag on these rows, and a positive height clears it. The height comes
+        /// in pixels (the sheet's pixel setters) and is kept in points.
         /// </summary>
         public void SetNumber2(int row, int count, double height)
         {
             Rows.HeightOverrideValue.ak(row, count);
-            Rows.SetSizes(row, count, height);
+            Rows.SetSizes(row, count, height * 72d / 96d);
             if (height <= 0d)
                 Rows.SetSecondaryFlag(row, count, true);
             else

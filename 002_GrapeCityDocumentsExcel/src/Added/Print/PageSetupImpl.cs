@@ -374,12 +374,13 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>
         /// When the column headings are printed: 0 as the sheet shows them, 1 never, 2 on every page,
-        /// 3 on the first page only. A spreadsheet file prints them only through PrintHeadings.
+        /// 3 on the first page only. A spreadsheet file prints them only through PrintHeadings: every
+        /// page (2) when it is set, never (1) otherwise.
         /// </summary>
-        public int ColumnHeaderPrintMode { get; set; } = 1;
+        public int ColumnHeaderPrintMode => this.PrintHeadings ? 2 : 1;
 
         /// <summary>When the row headings are printed (as ColumnHeaderPrintMode).</summary>
-        public int RowHeaderPrintMode { get; set; } = 1;
+        public int RowHeaderPrintMode => this.PrintHeadings ? 2 : 1;
 
         /// <summary>The portrait size of a paper in inches (user sizes count as letter).</summary>
         internal static (double Width, double Height) GetPaperInches(PaperSize size)

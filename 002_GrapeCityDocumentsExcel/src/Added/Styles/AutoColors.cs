@@ -3,15 +3,15 @@ using System;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// The automatic colours: a the automatic foreground (window text, black: a font or line in
-    /// the automatic colour), b the automatic background (window, white). The palettes keep them
-    /// at their system entries 64 and 65.
+    /// The automatic colours: b the automatic foreground (window text, black: a font or line in
+    /// the automatic colour), a the automatic background (window, white). The palettes keep them
+    /// at their system entries 64 (b) and 65 (a).
     /// </summary>
     internal static class AutoColors
     {
-        public static readonly ColorValue a = ColorValue.Black;
+        public static readonly ColorValue a = ColorValue.White;
 
-        public static readonly ColorValue b = ColorValue.White;
+        public static readonly ColorValue b = ColorValue.Black;
     }
 
     /// <summary>Span helpers of the style sheet's tables.</summary>
