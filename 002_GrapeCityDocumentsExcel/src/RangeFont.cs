@@ -62,6 +62,7 @@ namespace GrapeCity.Documents.Excel
 				CellFormat4 format = new CellFormat4();
 				format.Font = new FontInfo2();
 				format.Font.ncs = color;
+				format.Font.ncr = FontProperties.Color;
 				parent.ApplyFormat(format, true);
 
 			}
@@ -123,6 +124,7 @@ namespace GrapeCity.Documents.Excel
 				CellFormat4 format = new CellFormat4();
 				format.Font = new FontInfo2();
 				format.Font.ncs = color;
+				format.Font.ncr = FontProperties.Color;
 				parent.ApplyFormat(format, true);
 			}
 		}
@@ -418,6 +420,7 @@ namespace GrapeCity.Documents.Excel
 				CellFormat4 format = new CellFormat4();
 				format.Font = new FontInfo2();
 				format.Font.ncs = color;
+				format.Font.ncr = FontProperties.Color;
 				parent.ApplyFormat(format, true);
 			}
 		}
@@ -459,6 +462,7 @@ namespace GrapeCity.Documents.Excel
 				CellFormat4 format = new CellFormat4();
 				format.Font = new FontInfo2();
 				format.Font.ncs = color;
+				format.Font.ncr = FontProperties.Color;
 				parent.ApplyFormat(format, true);
 			}
 		}

@@ -46,13 +46,22 @@ namespace GrapeCity.Documents.Tests.g002v
         }
 
         [Fact]
-        public void Border_SetByLineStyleAlone_IsDrawnInTheAutomaticBlack()
+        public void CellFormat_ThePrintedPageReadsColoursAndMerges()
         {
             var workbook = new Workbook();
-            IRange cell = workbook.Worksheets[0].Range["B2"];
-            cell.Borders.LineStyle = BorderLineStyle.Thin;
-            var color = cell.Borders[BordersIndex.EdgeTop].Color;
-            Assert.Equal((0, 0, 0), (color.R, color.G, color.B));
+            IWorksheet sheet = workbook.Worksheets[0];
+            // A border given only a line style is drawn in the automatic colour, black.
+            sheet.Range["B2"].Borders.LineStyle = BorderLineStyle.Thin;
+            var border = sheet.Range["B2"].Borders[BordersIndex.EdgeTop].Color;
+            Assert.Equal((0, 0, 0), (border.R, border.G, border.B));
+            // A font colour set on a range is the one its text is drawn in.
+            sheet.Range["A1"].Font.Color = System.Drawing.Color.Red;
+            var font = sheet.Range["A1"].Font.Color;
+            Assert.Equal((255, 0, 0), (font.R, font.G, font.B));
+            // Only cells of a merged area count as merged: text runs on over empty, unmerged cells.
+            sheet.Range["D4:E5"].Merge();
+            Assert.True(sheet.Range["E5"].MergeCells);
+            Assert.False(sheet.Range["F5"].MergeCells);
         }
     }
 }

@@ -493,9 +493,14 @@ namespace GrapeCity.Documents.Excel
 
         // ---- merges ----
 
+        /// <summary>Whether the range's first cell lies in a merged area (the sheet's merge view).</summary>
         public bool MergeCells
         {
-            get { return this.Core.IsMerged(this.areas); }
+            get
+            {
+                CellRange5 area = this.Core.GetMergeArea(new CellRange5(this.First.Row, this.First.Column, 1, 1), false);
+                return area.RowCount > 1 || area.ColumnCount > 1;
+            }
             set
             {
                 if (value)
