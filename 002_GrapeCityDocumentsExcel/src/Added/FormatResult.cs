@@ -2,11 +2,12 @@ using System.Collections.Generic;
 
 namespace GrapeCity.Documents.Excel
 {
-    /// <summary>The colours a number format code names in brackets ([Red], [Blue], ...).</summary>
+    /// <summary>
+    /// The colours a number format code names in brackets ([Red], [Blue], ...), in the order of the
+    /// palette's first eight entries (the sheet takes a named colour as palette index (int)name).
+    /// </summary>
     internal enum ColorName
     {
-        /// <summary>No colour of its own: the text keeps the cell's colour.</summary>
-        Transparent,
         Black,
         White,
         Red,
@@ -15,6 +16,8 @@ namespace GrapeCity.Documents.Excel
         Yellow,
         Magenta,
         Cyan,
+        /// <summary>No colour of its own: the text keeps the cell's colour.</summary>
+        Transparent,
     }
 
     /// <summary>What a number format gives back for a value.</summary>

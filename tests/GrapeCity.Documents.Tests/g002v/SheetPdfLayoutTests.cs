@@ -58,6 +58,11 @@ namespace GrapeCity.Documents.Tests.g002v
             sheet.Range["A1"].Font.Color = System.Drawing.Color.Red;
             var font = sheet.Range["A1"].Font.Color;
             Assert.Equal((255, 0, 0), (font.R, font.G, font.B));
+            // A number format's colour is the palette's: [Red] shows a negative number red.
+            sheet.Range["C3"].Value = -5;
+            sheet.Range["C3"].NumberFormat = "0;[Red]-0";
+            var shown = sheet.Range["C3"].DisplayFormat.Font.Color;
+            Assert.Equal((255, 0, 0), (shown.R, shown.G, shown.B));
             // Only cells of a merged area count as merged: text runs on over empty, unmerged cells.
             sheet.Range["D4:E5"].Merge();
             Assert.True(sheet.Range["E5"].MergeCells);

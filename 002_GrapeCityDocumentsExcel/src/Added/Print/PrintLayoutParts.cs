@@ -375,7 +375,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
             run.x.d = font != null ? font.Underline : UnderlineType.None;
             run.x.e = font != null && font.Strikethrough;
             run.a = (font != null && font.Size > 0d ? font.Size : DefaultFontSize) * this.Zoom;
-            run.j = this.settings.BlackAndWhite || font == null ? ColorValue.Black : ColorValue.FromRgb(font.Color.R, font.Color.G, font.Color.B);
+            // The colour as the cell shows it: its number format's colour ([Red]) over the font's.
+            System.Drawing.Color textColor = cell.DisplayFormat.Font.Color;
+            run.j = this.settings.BlackAndWhite || font == null ? ColorValue.Black : ColorValue.FromRgb(textColor.R, textColor.G, textColor.B);
             run.z = textBox;
             run.h = textBox;
             // The text is drawn within its cells (its own and those it runs over), within the block.
