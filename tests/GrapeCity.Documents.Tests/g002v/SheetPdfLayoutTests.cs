@@ -46,7 +46,7 @@ namespace GrapeCity.Documents.Tests.g002v
         }
 
         [Fact]
-        public void CellFormat_ThePrintedPageReadsColoursAndMerges()
+        public void CellFormat_ThePrintedPageReadsBordersColoursAndMerges()
         {
             var workbook = new Workbook();
             IWorksheet sheet = workbook.Worksheets[0];
@@ -54,6 +54,13 @@ namespace GrapeCity.Documents.Tests.g002v
             sheet.Range["B2"].Borders.LineStyle = BorderLineStyle.Thin;
             var border = sheet.Range["B2"].Borders[BordersIndex.EdgeTop].Color;
             Assert.Equal((0, 0, 0), (border.R, border.G, border.B));
+            // A range's edge is its outer side alone; its inside lines are the edges between its cells.
+            sheet.Range["A6:C8"].Borders[BordersIndex.EdgeBottom].LineStyle = BorderLineStyle.Double;
+            sheet.Range["A6:C8"].Borders[BordersIndex.InsideVertical].LineStyle = BorderLineStyle.Dashed;
+            Assert.Equal(BorderLineStyle.None, sheet.Range["A6"].Borders[BordersIndex.EdgeBottom].LineStyle);
+            Assert.Equal(BorderLineStyle.Double, sheet.Range["B8"].Borders[BordersIndex.EdgeBottom].LineStyle);
+            Assert.Equal(BorderLineStyle.Dashed, sheet.Range["B7"].Borders[BordersIndex.EdgeLeft].LineStyle);
+            Assert.Equal(BorderLineStyle.None, sheet.Range["C7"].Borders[BordersIndex.EdgeRight].LineStyle);
             // A font colour set on a range is the one its text is drawn in.
             sheet.Range["A1"].Font.Color = System.Drawing.Color.Red;
             var font = sheet.Range["A1"].Font.Color;

@@ -498,9 +498,56 @@ namespace GrapeCity.Documents.Excel
             this.Edit(new[] { new CellRange5(index, count, 1, 1) }, id => this.Layout.ApplyStyle(id, format, isRow, overwrite));
         }
 
+        /// <summary>
+        /// Lays the borders over the ranges: a range's outer edges go to the cells on its sides, its
+        /// inside lines (horizontal, vertical) to the edges of the cells within it, the diagonals to
+        /// every cell. Whole rows or columns take the borders as they are.
+        /// </summary>
         public void ApplyBorder(IEnumerable<CellRange5> ranges, BorderCollection borders, bool outline = true, bool inside = true)
         {
-            this.Edit(ranges, id => this.Layout.ApplyBorder(id, borders, outline, inside));
+            foreach (CellRange5 range in ranges)
+            {
+                if (range.Row < 0 || range.Column < 0 || range.RowCount >= 1048576 || range.ColumnCount >= 16384)
+                {
+                    this.Edit(new[] { range }, id => this.Layout.ApplyBorder(id, borders, outline, inside));
+                    continue;
+                }
+                foreach (var rows in Bands(range.Row, range.RowCount))
+                {
+                    foreach (var columns in Bands(range.Column, range.ColumnCount))
+                    {
+                        BorderCollection part = borders.b();
+                        BorderSides sides = borders.nay & ~(BorderSides.Left | BorderSides.Right | BorderSides.Top | BorderSides.Bottom | BorderSides.Horizontal | BorderSides.Vertical);
+                        part.nbb = rows.First ? borders.nbb : borders.f;
+                        part.nbc = rows.Last ? borders.nbc : borders.f;
+                        part.naz = columns.First ? borders.naz : borders.g;
+                        part.nba = columns.Last ? borders.nba : borders.g;
+                        part.f = default(BorderEdge);
+                        part.g = default(BorderEdge);
+                        sides |= (borders.nay & (rows.First ? BorderSides.Top : BorderSides.Horizontal)) != 0 ? BorderSides.Top : BorderSides.None;
+                        sides |= (borders.nay & (rows.Last ? BorderSides.Bottom : BorderSides.Horizontal)) != 0 ? BorderSides.Bottom : BorderSides.None;
+                        sides |= (borders.nay & (columns.First ? BorderSides.Left : BorderSides.Vertical)) != 0 ? BorderSides.Left : BorderSides.None;
+                        sides |= (borders.nay & (columns.Last ? BorderSides.Right : BorderSides.Vertical)) != 0 ? BorderSides.Right : BorderSides.None;
+                        part.nay = sides;
+                        CellRange5 block = new CellRange5(rows.Start, columns.Start, rows.Count, columns.Count);
+                        this.Edit(new[] { block }, id => this.Layout.ApplyBorder(id, part, outline, inside));
+                    }
+                }
+            }
+        }
+
+        /// <summary>The first line of a span, the lines between, and the last line (one band when the span is one line).</summary>
+        private static IEnumerable<(int Start, int Count, bool First, bool Last)> Bands(int start, int count)
+        {
+            yield return (start, 1, true, count == 1);
+            if (count > 2)
+            {
+                yield return (start + 1, count - 2, false, false);
+            }
+            if (count > 1)
+            {
+                yield return (start + count - 1, 1, false, true);
+            }
         }
 
         public void ApplyBorder(CellRange5 range, BorderCollection borders, bool outline = true, bool inside = true)

@@ -10,9 +10,11 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal class BordersImpl : IBorders
     {
+        /// <summary>The edges the collection's setters give to the whole range: its outline and its inside lines.</summary>
         private static readonly BordersIndex[] Outline =
         {
             BordersIndex.EdgeLeft, BordersIndex.EdgeTop, BordersIndex.EdgeBottom, BordersIndex.EdgeRight,
+            BordersIndex.InsideHorizontal, BordersIndex.InsideVertical,
         };
 
         private readonly IFormatTarget target;
