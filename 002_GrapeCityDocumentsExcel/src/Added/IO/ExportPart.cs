@@ -107,7 +107,9 @@ namespace GrapeCity.Documents.Excel
             writer.BeginArray();
             foreach (ExportPart child in serializers)
             {
+                if (this is IIndexable counter && child is IIndexable taker) taker.Index = counter.Index;
                 child.Write(writer);
+                if (this is IIndexable counter2 && child is IIndexable taker2) counter2.Index = taker2.Index;
             }
             writer.EndArray();
         }
