@@ -1236,7 +1236,7 @@ namespace GrapeCity.Documents.Excel
                     for (int column = used.Column; column < used.Column + used.ColumnCount; column++)
                     {
                         StackPosition position = this.sheet.GetCell(row, column);
-                        if (position.Source == null || position.Offset < 0 || this.sheet.GetShapeAt(row, column) != ValueFlags.Formula)
+                        if (position.Source == null || position.Offset < 0)
                         {
                             continue;
                         }
