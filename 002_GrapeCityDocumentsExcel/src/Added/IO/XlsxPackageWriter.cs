@@ -470,7 +470,7 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>
         /// The sheet's cells, whose JSON form (aoz) is a map of rows by index, each a map of cells
-        /// by column index: a row r with its height (h, in pixels: ht in points, customHeight), hidden (v), collapsed (f) and
+        /// by column index: a row r with its height (h, the model's points: ht, customHeight), hidden (v), collapsed (f) and
         /// outline level (l); a cell c with its formula (f; r and a an array formula's range), its
         /// value (n a number, v a shared string id, b a logical). The rows' and cells' style
         /// indexes (e) are the JSON style model's: s is the sheet's own style id of the cell (the
@@ -493,8 +493,7 @@ namespace GrapeCity.Documents.Excel
                 writer.WriteAttributeString("r", (row.Key + 1).ToString(CultureInfo.InvariantCulture));
                 if (row.Value["h"] is JValue height)
                 {
-                    // The JSON height is the model's, in pixels; ht is in points.
-                    writer.WriteAttributeString("ht", ((double)height * 72.0 / FontMetrics.GetScreenDpi()).ToString(CultureInfo.InvariantCulture));
+                    writer.WriteAttributeString("ht", TextOf(height));
                     writer.WriteAttributeString("customHeight", "1");
                 }
                 if (row.Value["v"] is JValue hidden && hidden.Type == JTokenType.Boolean && (bool)hidden)
