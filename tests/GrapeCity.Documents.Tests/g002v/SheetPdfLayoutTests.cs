@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Tests.g002v
         public void Dispose() => Directory.Delete(_dir, true);
 
         [Fact]
-        public void Save_Pdf_PagesFollowColumnWidthsRowHeightsAndHeadings()
+        public void Save_Pdf_PagesFollowColumnWidthsRowHeightsHeadingsAndErrorPrinting()
         {
             var workbook = new Workbook();
             IWorksheet sheet = workbook.Worksheets[0];
@@ -28,6 +28,8 @@ namespace GrapeCity.Documents.Tests.g002v
             sheet.Range["A:L"].ColumnWidth = 25;
             sheet.Range["1:12"].RowHeight = 100;
             sheet.PageSetup.PrintHeadings = true;
+            sheet.Range["L12"].Formula = "=1/0";
+            sheet.PageSetup.PrintErrors = PrintErrors.Dash;
             var path = Path.Combine(_dir, "sized.pdf");
             workbook.Save(path);
 
@@ -43,6 +45,9 @@ namespace GrapeCity.Documents.Tests.g002v
             // The headings: the column letters over the cells and the row numbers beside them.
             Assert.Matches(@"\bD\b", pages[2]);
             Assert.Matches(@"\b12\b", pages[7]);
+            // Errors print as the page setup says.
+            Assert.Contains("--", pages[7]);
+            Assert.DoesNotContain("#DIV/0!", pages[7]);
         }
 
         [Fact]

@@ -328,6 +328,15 @@ namespace GrapeCity.Documents.Excel.ViewModel
                 return;
             }
             object value = cell.Value;
+            if (value is CalcError && this.settings.PrintErrors != PrintErrors.Displayed)
+            {
+                // An error prints as the page setup says, as the sheet's print region gives it: blank, "--" or #N/A.
+                text = this.settings.PrintErrors == PrintErrors.Blank ? string.Empty : this.settings.PrintErrors == PrintErrors.Dash ? "--" : "#N/A";
+                if (text.Length == 0)
+                {
+                    return;
+                }
+            }
             HorizontalAlignment alignment = cell.HorizontalAlignment;
             if (alignment == HorizontalAlignment.General)
             {
