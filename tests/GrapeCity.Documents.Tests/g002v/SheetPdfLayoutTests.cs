@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Tests.g002v
         public void Dispose() => Directory.Delete(_dir, true);
 
         [Fact]
-        public void Save_Pdf_PagesFollowColumnWidthsRowHeightsHeadingsAndErrorPrinting()
+        public void Save_Pdf_PagesFollowColumnWidthsRowHeightsHeadingsErrorsAndNumbers()
         {
             var workbook = new Workbook();
             IWorksheet sheet = workbook.Worksheets[0];
@@ -30,6 +30,8 @@ namespace GrapeCity.Documents.Tests.g002v
             sheet.PageSetup.PrintHeadings = true;
             sheet.Range["L12"].Formula = "=1/0";
             sheet.PageSetup.PrintErrors = PrintErrors.Dash;
+            sheet.PageSetup.FirstPageNumber = 3;
+            sheet.PageSetup.CenterFooter = "&P of &N";
             var path = Path.Combine(_dir, "sized.pdf");
             workbook.Save(path);
 
@@ -48,6 +50,9 @@ namespace GrapeCity.Documents.Tests.g002v
             // Errors print as the page setup says.
             Assert.Contains("--", pages[7]);
             Assert.DoesNotContain("#DIV/0!", pages[7]);
+            // The pages are numbered from the first page number set.
+            Assert.Contains("3 of 8", pages[0]);
+            Assert.Contains("10 of 8", pages[7]);
         }
 
         [Fact]

@@ -20,6 +20,7 @@ namespace GrapeCity.Documents.Excel
         private int zoom = 100;
         private int fitToPagesWide = 1;
         private int fitToPagesTall = 1;
+        private int firstPageNumber = 1;
 
         public PageSetupImpl(IWorksheet2 sheet)
         {
@@ -330,7 +331,22 @@ namespace GrapeCity.Documents.Excel
 
         public PrintErrors PrintErrors { get; set; } = PrintErrors.Displayed;
 
-        public int FirstPageNumber { get; set; } = 1;
+        /// <summary>The number of the first page; set, the sheet's page setup record takes it as its own (useFirstPageNumber), which the page numbering reads.</summary>
+        public int FirstPageNumber
+        {
+            get { return this.firstPageNumber; }
+            set
+            {
+                this.firstPageNumber = value;
+                IPageSetup2 model = this.sheet?.PrintSetup;
+                if (model != null)
+                {
+                    SheetPageSetup setup = model.PaperSize ?? (model.PaperSize = new SheetPageSetup());
+                    setup.e = value;
+                    setup.n = true;
+                }
+            }
+        }
 
         /// <summary>Whether the sheet is scaled by Zoom (true) or fitted to FitToPagesWide by FitToPagesTall pages.</summary>
         public bool IsPercentScale { get; set; } = true;
