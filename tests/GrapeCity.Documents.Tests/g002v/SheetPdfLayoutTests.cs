@@ -56,6 +56,30 @@ namespace GrapeCity.Documents.Tests.g002v
         }
 
         [Fact]
+        public void Save_Pdf_DrawsAPictureOverItsCellsInItsBox()
+        {
+            var workbook = new Workbook();
+            IWorksheet sheet = workbook.Worksheets[0];
+            sheet.Range["A1"].Value = "with a picture";
+            // A 24 x 20 PNG laid over the cells right of the only value, at 144 x 120 points.
+            var png = new GrapeCity.Documents.Imaging.GcBitmap(24, 20, true);
+            var stream = new MemoryStream();
+            png.SaveAsPng(stream);
+            stream.Position = 0;
+            sheet.Shapes.AddPicture("logo", stream, GrapeCity.Documents.Excel.Drawing.ImageType.PNG, 100, 20, 144, 120);
+            var path = Path.Combine(_dir, "picture.pdf");
+            workbook.Save(path);
+
+            var doc = new EldeRaDocument();
+            using var fs = File.OpenRead(path);
+            doc.Load(fs);
+            var image = Assert.Single(doc.GetImages());
+            var box = Assert.Single(image.Locations).PageBounds.ToRect();
+            // Stretched over its box, not drawn at the image's own size.
+            Assert.Equal(144, box.Width, 1);
+        }
+
+        [Fact]
         public void CellFormat_ThePrintedPageReadsBordersColoursAndMerges()
         {
             var workbook = new Workbook();

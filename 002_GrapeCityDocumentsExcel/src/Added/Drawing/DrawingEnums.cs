@@ -299,10 +299,11 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <summary>How an image is laid out in its box.</summary>
     public enum ImageLayout
     {
-        None,
+        /// <summary>The first: a picture whose layout is not set fills its box (the page renderer's default).</summary>
         Stretch,
         Center,
         Zoom,
+        None,
         ZoomToFill,
         Tile
     }

@@ -178,6 +178,9 @@ namespace GrapeCity.Documents.Excel
                 // own cells, laid out from their top-left corner; they are drawn at the page's zoom.
                 PageDrawingBuilder drawings = new PageDrawingBuilder(this.context,
                     new CellRange5(range.Row, range.Column, range.RowCount, range.ColumnCount), settings, this.formFields);
+                // The layer clips its drawings to its own bounds: the page's cells, before the zoom.
+                drawings.Width = body.Width / zoom;
+                drawings.Height = body.Height / zoom;
                 RichTextNode layer = drawings.Build();
                 if (layer != null && zoom != 1d)
                 {

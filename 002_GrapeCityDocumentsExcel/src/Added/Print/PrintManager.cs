@@ -201,7 +201,9 @@ namespace GrapeCity.Documents.Excel
             string printArea = sheet.PageSetup.PrintArea;
             if (string.IsNullOrWhiteSpace(printArea))
             {
-                IRange used = sheet.UsedRange;
+                // The range the sheet uses with its drawings (pictures, shapes, charts) in it.
+                CellRange5 all = sheet.SheetDataAccess.GetUsedRange(UsedRangeType.All, null, ExportMode.Default, false);
+                IRange used = all.IsEmpty ? sheet.UsedRange : sheet.Range[all.Row, all.Column, all.RowCount, all.ColumnCount];
                 if (used != null)
                 {
                     ranges.Add(used);

@@ -651,6 +651,10 @@ namespace GrapeCity.Documents.Excel.ViewModel
         {
             base.MoveAndScale(scaleX, scaleY, dx, dy);
             this.ex = Moved(this.ex, scaleX, scaleY, dx, dy);
+            if (this.ew.HasValue)
+            {
+                this.ew = Moved(this.ew.Value, scaleX, scaleY, dx, dy);
+            }
         }
     }
 
