@@ -1,4 +1,5 @@
 using GrapeCity.Documents.Excel;
+using GrapeCity.Documents.Excel.ViewModel;
 using GrapeCity.Documents.Pdf;
 using Xunit;
 
@@ -108,6 +109,20 @@ namespace GrapeCity.Documents.Tests.g002v
             sheet.Range["D4:E5"].Merge();
             Assert.True(sheet.Range["E5"].MergeCells);
             Assert.False(sheet.Range["F5"].MergeCells);
+        }
+
+        [Fact]
+        public void PrintedBlock_AMergedAreaShowsOnlyItsOutline()
+        {
+            var workbook = new Workbook();
+            IWorksheet sheet = workbook.Worksheets[0];
+            sheet.Range["B2:D4"].Borders.LineStyle = BorderLineStyle.Thin;
+            sheet.Range["B2:D4"].Merge();
+            var block = new CellLayoutPass(false);
+            block.a(new PrintContext((WorksheetImpl)sheet), 0, 0, 5, 5, new PageSettings(), false, false, null, false);
+            var items = ((ClippedGroupShape)block.GetPageViewModel()).Items;
+            // Three cells on each side of the outline; the lines between the area's cells are gone.
+            Assert.Equal(12, items.OfType<LineShape>().Count());
         }
     }
 }

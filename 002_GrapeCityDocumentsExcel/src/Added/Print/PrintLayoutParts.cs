@@ -270,7 +270,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
                     IRange cell = sheet.Range[r, c];
                     if (!this.settings.Draft)
                     {
-                        this.AddBorders(cell, box, block, borders);
+                        this.AddBorders(cell, cell.MergeCells ? cell.MergeArea : null, box, block, borders);
                     }
                     IRange target = cell;
                     RectD area = box;
@@ -443,17 +443,18 @@ namespace GrapeCity.Documents.Excel.ViewModel
             return cell.Value == null && !cell.MergeCells;
         }
 
-        private void AddBorders(IRange cell, RectD box, RectD clip, List<RichTextNode> borders)
+        /// <summary>A cell's border lines; in a merged area (merge) only those on the area's outline.</summary>
+        private void AddBorders(IRange cell, IRange merge, RectD box, RectD clip, List<RichTextNode> borders)
         {
             IBorders edges = cell.Borders;
             if (edges == null)
             {
                 return;
             }
-            this.AddEdge(edges[BordersIndex.EdgeTop], box.Left, box.Top, box.Right, box.Top, clip, borders);
-            this.AddEdge(edges[BordersIndex.EdgeBottom], box.Left, box.Bottom, box.Right, box.Bottom, clip, borders);
-            this.AddEdge(edges[BordersIndex.EdgeLeft], box.Left, box.Top, box.Left, box.Bottom, clip, borders);
-            this.AddEdge(edges[BordersIndex.EdgeRight], box.Right, box.Top, box.Right, box.Bottom, clip, borders);
+            this.AddEdge(merge == null || cell.Row == merge.Row ? edges[BordersIndex.EdgeTop] : null, box.Left, box.Top, box.Right, box.Top, clip, borders);
+            this.AddEdge(merge == null || cell.Row == merge.LastRow ? edges[BordersIndex.EdgeBottom] : null, box.Left, box.Bottom, box.Right, box.Bottom, clip, borders);
+            this.AddEdge(merge == null || cell.Column == merge.Column ? edges[BordersIndex.EdgeLeft] : null, box.Left, box.Top, box.Left, box.Bottom, clip, borders);
+            this.AddEdge(merge == null || cell.Column == merge.LastColumn ? edges[BordersIndex.EdgeRight] : null, box.Right, box.Top, box.Right, box.Bottom, clip, borders);
             this.AddEdge(edges[BordersIndex.DiagonalDown], box.Left, box.Top, box.Right, box.Bottom, clip, borders);
             this.AddEdge(edges[BordersIndex.DiagonalUp], box.Left, box.Bottom, box.Right, box.Top, clip, borders);
         }
