@@ -1,4 +1,5 @@
 using GrapeCity.Documents.Excel;
+using GrapeCity.Documents.Excel.ViewModel;
 using GrapeCity.Documents.Pdf;
 using Xunit;
 
@@ -13,7 +14,7 @@ namespace GrapeCity.Documents.Tests.g002v
         public void Dispose() => Directory.Delete(_dir, true);
 
         [Fact]
-        public void Save_Pdf_PagesFollowColumnWidthsRowHeightsAndHeadings()
+        public void Save_Pdf_PagesFollowColumnWidthsRowHeightsHeadingsErrorsAndNumbers()
         {
             var workbook = new Workbook();
             IWorksheet sheet = workbook.Worksheets[0];
@@ -28,6 +29,10 @@ namespace GrapeCity.Documents.Tests.g002v
             sheet.Range["A:L"].ColumnWidth = 25;
             sheet.Range["1:12"].RowHeight = 100;
             sheet.PageSetup.PrintHeadings = true;
+            sheet.Range["L12"].Formula = "=1/0";
+            sheet.PageSetup.PrintErrors = PrintErrors.Dash;
+            sheet.PageSetup.FirstPageNumber = 3;
+            sheet.PageSetup.CenterFooter = "&P of &N";
             var path = Path.Combine(_dir, "sized.pdf");
             workbook.Save(path);
 
@@ -43,6 +48,36 @@ namespace GrapeCity.Documents.Tests.g002v
             // The headings: the column letters over the cells and the row numbers beside them.
             Assert.Matches(@"\bD\b", pages[2]);
             Assert.Matches(@"\b12\b", pages[7]);
+            // Errors print as the page setup says.
+            Assert.Contains("--", pages[7]);
+            Assert.DoesNotContain("#DIV/0!", pages[7]);
+            // The pages are numbered from the first page number set.
+            Assert.Contains("3 of 8", pages[0]);
+            Assert.Contains("10 of 8", pages[7]);
+        }
+
+        [Fact]
+        public void Save_Pdf_DrawsAPictureOverItsCellsInItsBox()
+        {
+            var workbook = new Workbook();
+            IWorksheet sheet = workbook.Worksheets[0];
+            sheet.Range["A1"].Value = "with a picture";
+            // A 24 x 20 PNG laid over the cells right of the only value, at 144 x 120 points.
+            var png = new GrapeCity.Documents.Imaging.GcBitmap(24, 20, true);
+            var stream = new MemoryStream();
+            png.SaveAsPng(stream);
+            stream.Position = 0;
+            sheet.Shapes.AddPicture("logo", stream, GrapeCity.Documents.Excel.Drawing.ImageType.PNG, 100, 20, 144, 120);
+            var path = Path.Combine(_dir, "picture.pdf");
+            workbook.Save(path);
+
+            var doc = new EldeRaDocument();
+            using var fs = File.OpenRead(path);
+            doc.Load(fs);
+            var image = Assert.Single(doc.GetImages());
+            var box = Assert.Single(image.Locations).PageBounds.ToRect();
+            // Stretched over its box, not drawn at the image's own size.
+            Assert.Equal(144, box.Width, 1);
         }
 
         [Fact]
@@ -74,6 +109,20 @@ namespace GrapeCity.Documents.Tests.g002v
             sheet.Range["D4:E5"].Merge();
             Assert.True(sheet.Range["E5"].MergeCells);
             Assert.False(sheet.Range["F5"].MergeCells);
+        }
+
+        [Fact]
+        public void PrintedBlock_AMergedAreaShowsOnlyItsOutline()
+        {
+            var workbook = new Workbook();
+            IWorksheet sheet = workbook.Worksheets[0];
+            sheet.Range["B2:D4"].Borders.LineStyle = BorderLineStyle.Thin;
+            sheet.Range["B2:D4"].Merge();
+            var block = new CellLayoutPass(false);
+            block.a(new PrintContext((WorksheetImpl)sheet), 0, 0, 5, 5, new PageSettings(), false, false, null, false);
+            var items = ((ClippedGroupShape)block.GetPageViewModel()).Items;
+            // Three cells on each side of the outline; the lines between the area's cells are gone.
+            Assert.Equal(12, items.OfType<LineShape>().Count());
         }
     }
 }
