@@ -2056,12 +2056,12 @@ namespace GrapeCity.Documents.Excel
 
         int Drawing.IDrawingHost.ahw(double position, RenderTarget kind, out double offset)
         {
-            return _core.GetColumnAt(position, kind, out offset);
+            return _core.GetRowAt(position, kind, out offset);
         }
 
         int Drawing.IDrawingHost.ahx(double position, RenderTarget kind, out double offset)
         {
-            return _core.GetRowAt(position, kind, out offset);
+            return _core.GetColumnAt(position, kind, out offset);
         }
 
         CellFormat4 Drawing.IDrawingHost.ahm(int row, int column)

@@ -484,7 +484,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 if (LeftColumn >= 0
                     && TopRow >= 0)
                 {
-                    return Sheet.Range[TopRow, LeftColumn];
+                    return Sheet.Range[LeftColumn, TopRow];
                 }
                 else
                 {
@@ -500,7 +500,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 if (RightColumn >= 0
                     && BottomRow >= 0)
                 {
-                    return Sheet.Range[BottomRow, RightColumn];
+                    return Sheet.Range[RightColumn, BottomRow];
                 }
                 else
                 {
@@ -1317,7 +1317,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // OwnerSheet.aan is cleared at both ends, so it is empty whenever Duplicate returns
             // normally.
             OwnerSheet.aan.Clear();
-            RenderArea cq = new RenderArea(TopRow, LeftColumn, BottomRow - TopRow + 1, RightColumn - LeftColumn + 1);
+            RenderArea cq = new RenderArea(LeftColumn, TopRow, RightColumn - LeftColumn + 1, BottomRow - TopRow + 1);
             int cr = this.GetShapeIndex();
             // The copy lands one column right and one row down. A shape anchored at column 2, row
             // 2 gives a copy anchored at column 3, row 3.
@@ -1665,51 +1665,52 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             double cq = 0d;
             double cr = 0d;
-            // When the row is not hidden, the offset is clamped to the cell size cs. It is then
-            // scaled by cq, the ratio of the row's GetRowSum extent to cs, so it matches the units
-            // of the running total from GetRowSum. Otherwise the row adds nothing beyond its start.
-            if (!Sheet.IsHiddenAt(TopRow, true))
+            // TopRow holds a column (the names are crossed: ResolveTopRow walks 16384). When the
+            // column is not hidden, the offset is clamped to the cell size cs. It is then scaled by
+            // cq, the ratio of the column's Pdf width to cs, so it matches the units of the running
+            // total. Otherwise the column adds nothing beyond its start.
+            if (!Sheet.IsHiddenAt(TopRow, false))
             {
                 var cs = FormulaDecoder.PointsToPixels(Sheet.avf(RenderTarget.Screen, TopRow), -1);
-                cq = Sheet.GetRowSum(TopRow, 1, false) / cs;
+                cq = Sheet.GetColumnWidthInUnits(RenderTarget.Pdf, TopRow, 1, false) / cs;
                 cr = Math.Min(this.TopCellOffset, cs);
             }
 
-            return Sheet.GetRowSum(0, TopRow, false) + (cr * cq);
+            return Sheet.GetColumnWidthInUnits(RenderTarget.Pdf, 0, TopRow, false) + (cr * cq);
         }
 
         internal double ComputeLeftEdge()
         {
             double cq = 0f;
-            if (!Sheet.IsHiddenAt(LeftColumn, false))
+            if (!Sheet.IsHiddenAt(LeftColumn, true))
             {
-                cq = Math.Min(Sheet.GetColumnWidthInUnits(RenderTarget.Pdf, LeftColumn, 1, false), this.LeftCellOffset);
+                cq = Math.Min(Sheet.GetRowSum(LeftColumn, 1, false), this.LeftCellOffset);
             }
-            return Sheet.GetColumnWidthInUnits(RenderTarget.Pdf, 0, LeftColumn, false) + (cq);
+            return Sheet.GetRowSum(0, LeftColumn, false) + (cq);
         }
 
         internal double ComputeBottomEdge()
         {
             double r = 0d;
             double cr = 0d;
-            if (!Sheet.IsHiddenAt(BottomRow, true))
+            if (!Sheet.IsHiddenAt(BottomRow, false))
             {
                 var cs = FormulaDecoder.PointsToPixels(Sheet.avf(RenderTarget.Screen, BottomRow), -1);
-                r = Sheet.GetRowSum(BottomRow, 1, false) / cs;
+                r = Sheet.GetColumnWidthInUnits(RenderTarget.Pdf, BottomRow, 1, false) / cs;
                 cr = Math.Min(this.BottomCellOffset, cs);
             }
 
-            return Sheet.GetRowSum(0, BottomRow, false) + (cr * r);
+            return Sheet.GetColumnWidthInUnits(RenderTarget.Pdf, 0, BottomRow, false) + (cr * r);
         }
 
         internal double ComputeRightEdge()
         {
             double cq = 0f;
-            if (!Sheet.IsHiddenAt(RightColumn, false))
+            if (!Sheet.IsHiddenAt(RightColumn, true))
             {
-                cq = Math.Min(Sheet.GetColumnWidthInUnits(RenderTarget.Pdf, RightColumn, 1, false), this.RightCellOffset);
+                cq = Math.Min(Sheet.GetRowSum(RightColumn, 1, false), this.RightCellOffset);
             }
-            return Sheet.GetColumnWidthInUnits(RenderTarget.Pdf, 0, RightColumn, false) + (cq);
+            return Sheet.GetRowSum(0, RightColumn, false) + (cq);
         }
 
         internal double ComputeHeight()
@@ -2027,8 +2028,8 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// </summary>
         internal double ColumnToPoints(int a, double b)
         {
-            double cq = this.Sheet.GetColumnWidthInUnits(RenderTarget.Pdf, 0, a, false);
-            double cr = this.Sheet.GetColumnWidthInUnits(RenderTarget.Pdf, a, 1, false);
+            double cq = this.Sheet.GetRowSum(0, a, false);
+            double cr = this.Sheet.GetRowSum(a, 1, false);
             if (cr > 0f)
             {
                 cq += Math.Min(b, cr);

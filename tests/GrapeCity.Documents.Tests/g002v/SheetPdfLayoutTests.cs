@@ -76,8 +76,11 @@ namespace GrapeCity.Documents.Tests.g002v
             doc.Load(fs);
             var image = Assert.Single(doc.GetImages());
             var box = Assert.Single(image.Locations).PageBounds.ToRect();
-            // Stretched over its box, not drawn at the image's own size.
-            Assert.Equal(144, box.Width, 1);
+            // Stretched over its box, not drawn at the image's own size; the box spans the cells it
+            // lies over, whose printed widths are their shown widths scaled as a column prints.
+            var host = (GrapeCity.Documents.Excel.Drawing.IDrawingHost)(WorksheetImpl)sheet;
+            double scale = host.GetColumnWidthInUnits(RenderTarget.Pdf, 1, 1, false) / host.GetColumnWidthInUnits(RenderTarget.Screen, 1, 1, false);
+            Assert.Equal(144 * scale, box.Width, 1);
         }
 
         [Fact]

@@ -25,27 +25,27 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>
-    /// A corner of a cell anchor (xdr:from, xdr:to): the row, the offset into it in EMUs, the
-    /// column and the offset into it in EMUs.
+    /// A corner of a cell anchor (xdr:from, xdr:to): the column, the offset into it in EMUs, the
+    /// row and the offset into it in EMUs (col, colOff, row, rowOff as the part readers fill them).
     /// </summary>
     internal class AnchorMarker
     {
-        /// <summary>row</summary>
-        public int e;
-        /// <summary>rowOff</summary>
-        public long f;
         /// <summary>col</summary>
-        public int g;
+        public int e;
         /// <summary>colOff</summary>
+        public long f;
+        /// <summary>row</summary>
+        public int g;
+        /// <summary>rowOff</summary>
         public long h;
 
-        public int RowIndex { get { return this.e; } set { this.e = value; } }
+        public int RowIndex { get { return this.g; } set { this.g = value; } }
 
-        public long RowOffsetEmu { get { return this.f; } set { this.f = value; } }
+        public long RowOffsetEmu { get { return this.h; } set { this.h = value; } }
 
-        public int ColumnIndex { get { return this.g; } set { this.g = value; } }
+        public int ColumnIndex { get { return this.e; } set { this.e = value; } }
 
-        public long ColumnOffsetEmu { get { return this.h; } set { this.h = value; } }
+        public long ColumnOffsetEmu { get { return this.f; } set { this.f = value; } }
     }
 
     /// <summary>

@@ -48,14 +48,18 @@ namespace GrapeCity.Documents.Excel
             return this.Book.Culture.i;
         }
 
+        /// <summary>
+        /// The row at a distance from the sheet's top: the drawing model keeps rows under its
+        /// 'column' names (LeftColumn, RightColumn), so ahw finds a row and ahx a column.
+        /// </summary>
         int IDrawingHost.ahw(double position, RenderTarget kind, out double offset)
         {
-            return this.GetColumnAt(position, kind, out offset);
+            return this.GetRowAt(position, kind, out offset);
         }
 
         int IDrawingHost.ahx(double position, RenderTarget kind, out double offset)
         {
-            return this.GetRowAt(position, kind, out offset);
+            return this.GetColumnAt(position, kind, out offset);
         }
 
         CellFormat4 IDrawingHost.ahm(int row, int column)
@@ -92,15 +96,16 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// The height of count rows from index on in kind's units (so avf(kind, 0, a) is the top of
-        /// row a): the rows' sizes as the sheet measures them, hidden rows counting 0.
+        /// The width of count columns from index on in pixels (so avf(kind, 0, a) is the left of column
+        /// a; the drawing model's TopRow/BottomRow hold columns): the callers turn it into points, the
+        /// unit the sheet measures columns in for kind (as GetColumnAt walks them).
         /// </summary>
         double IDrawingHost.avf(RenderTarget kind, int index, int count)
         {
             double sum = 0d;
             for (int i = 0; i < count; i++)
             {
-                sum += this.GetAverage(kind, index + i);
+                sum += FontMetrics.PixelsToPoints(this.GetColumnWidthInUnits(kind, index + i));
             }
             return sum;
         }
