@@ -14,6 +14,7 @@ namespace GrapeCity.Documents.Excel
         private const double PointsPerInch = 72d;
 
         private readonly IWorksheet2 sheet;
+        private readonly IPageSetup2 model;
         private readonly PageSetupPage oddPage = new PageSetupPage();
         private readonly PageSetupPage firstPage = new PageSetupPage();
         private readonly PageSetupPage evenPage = new PageSetupPage();
@@ -25,31 +26,55 @@ namespace GrapeCity.Documents.Excel
         public PageSetupImpl(IWorksheet2 sheet)
         {
             this.sheet = sheet;
-            IPageSetup2 loaded = sheet?.PrintSetup;
-            if (loaded != null)
+            this.model = sheet?.PrintSetup ?? new ControlContext(null);
+            this.Load(this.model);
+            foreach (PageSetupPage page in new[] { this.oddPage, this.evenPage, this.firstPage })
             {
-                this.Load(loaded);
+                foreach (IHeaderFooter section in new[] { page.LeftHeader, page.CenterHeader, page.RightHeader, page.LeftFooter, page.CenterFooter, page.RightFooter })
+                {
+                    ((PageSetupHeaderFooter)section).Changed = this.StoreHeaderFooter;
+                }
             }
         }
 
+        /// <summary>The sheet's page setup record (made when a setting is first given to it), margins, print options and headers and footers: the settings are kept there, where the xlsx and JSON writers read them.</summary>
+        private SheetPageSetup Setup => this.model.PaperSize ?? (this.model.PaperSize = new SheetPageSetup());
+
+        private PageMargins MarginsRecord => this.model.Scaling ?? (this.model.Scaling = new PageMargins());
+
+        private GridPrintOptions Options => this.model.Orientation ?? (this.model.Orientation = new GridPrintOptions());
+
+        private HeaderFooterOptions HeaderFooter => this.model.Margins ?? (this.model.Margins = new HeaderFooterOptions());
+
+        /// <summary>Gives the sheet's headers and footers (odd, even and first pages) the texts of their sections, joined by their &amp;L, &amp;C and &amp;R codes.</summary>
+        private void StoreHeaderFooter()
+        {
+            HeaderFooterOptions record = this.HeaderFooter;
+            record.e = Join(this.oddPage.LeftHeader, this.oddPage.CenterHeader, this.oddPage.RightHeader);
+            record.f = Join(this.oddPage.LeftFooter, this.oddPage.CenterFooter, this.oddPage.RightFooter);
+            record.g = Join(this.evenPage.LeftHeader, this.evenPage.CenterHeader, this.evenPage.RightHeader);
+            record.h = Join(this.evenPage.LeftFooter, this.evenPage.CenterFooter, this.evenPage.RightFooter);
+            record.i = Join(this.firstPage.LeftHeader, this.firstPage.CenterHeader, this.firstPage.RightHeader);
+            record.j = Join(this.firstPage.LeftFooter, this.firstPage.CenterFooter, this.firstPage.RightFooter);
+        }
+
+        private static string Join(IHeaderFooter left, IHeaderFooter center, IHeaderFooter right)
+        {
+            string text = (left.Text == null ? "" : "&L" + left.Text) + (center.Text == null ? "" : "&C" + center.Text) + (right.Text == null ? "" : "&R" + right.Text);
+            return text.Length == 0 ? null : text;
+        }
+
         /// <summary>
-        /// Takes what the sheet's print setup holds (the parts a loaded file brought): the page setup
-        /// record (paper, orientation, order, scale, fit, first page, black and white, draft, errors),
-        /// the margins (inches, kept here in points), the print options (gridlines, headings, centring)
-        /// and the headers and footers of odd, even and first pages, each split into its left, center
-        /// and right sections.
+        /// Takes what the sheet's print setup holds (the parts a loaded file brought) that is kept here
+        /// too: the scale, fit and first page of the page setup record, and the headers and footers of
+        /// odd, even and first pages, each split into its left, center and right sections (the other
+        /// settings are read from the print setup itself).
         /// </summary>
         private void Load(IPageSetup2 loaded)
         {
             SheetPageSetup setup = loaded.PaperSize;
             if (setup != null)
             {
-                if (Enum.IsDefined(typeof(PaperSize), setup.nnw))
-                {
-                    this.PaperSize = setup.nnw;
-                }
-                this.Orientation = setup.i == PageOrientation2.Landscape ? PageOrientation.Landscape : PageOrientation.Portrait;
-                this.Order = setup.h == PageOrder.OverThenDown ? Order.OverThenDown : Order.DownThenOver;
                 if (setup.d >= 10 && setup.d <= 400)
                 {
                     this.zoom = setup.d;
@@ -60,27 +85,6 @@ namespace GrapeCity.Documents.Excel
                 {
                     this.FirstPageNumber = setup.e;
                 }
-                this.BlackAndWhite = setup.k;
-                this.Draft = setup.l;
-                this.PrintErrors = (PrintErrors)(int)setup.o;
-            }
-            PageMargins margins = loaded.Scaling;
-            if (margins != null)
-            {
-                this.LeftMargin = margins.Left * PointsPerInch;
-                this.RightMargin = margins.Right * PointsPerInch;
-                this.TopMargin = margins.Top * PointsPerInch;
-                this.BottomMargin = margins.Bottom * PointsPerInch;
-                this.HeaderMargin = margins.Header * PointsPerInch;
-                this.FooterMargin = margins.Footer * PointsPerInch;
-            }
-            GridPrintOptions options = loaded.Orientation;
-            if (options != null)
-            {
-                this.PrintGridlines = options.PrintGridlines;
-                this.PrintHeadings = options.PrintHeading;
-                this.CenterHorizontally = options.HorizontalCentered;
-                this.CenterVertically = options.VerticalCentered;
             }
             HeaderFooterOptions headerFooter = loaded.Margins;
             if (headerFooter != null)
@@ -88,10 +92,6 @@ namespace GrapeCity.Documents.Excel
                 SetSections(this.oddPage, headerFooter.e, headerFooter.f);
                 SetSections(this.evenPage, headerFooter.g, headerFooter.h);
                 SetSections(this.firstPage, headerFooter.i, headerFooter.j);
-                this.DifferentFirstPageHeaderFooter = headerFooter.b;
-                this.OddAndEvenPagesHeaderFooter = headerFooter.nnx;
-                this.ScaleWithDocHeaderFooter = headerFooter.c;
-                this.AlignMarginsHeaderFooter = headerFooter.d;
             }
             Drawing.DrawingData drawings = loaded.Footer?.b;
             if (drawings?.e != null)
@@ -176,25 +176,29 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The worksheet this page setup belongs to.</summary>
         public IWorksheet2 Sheet => this.sheet;
 
-        public double LeftMargin { get; set; } = 0.7 * PointsPerInch;
+        public double LeftMargin { get { return this.MarginsRecord.Left * PointsPerInch; } set { this.MarginsRecord.Left = value / PointsPerInch; } }
 
-        public double TopMargin { get; set; } = 0.75 * PointsPerInch;
+        public double TopMargin { get { return this.MarginsRecord.Top * PointsPerInch; } set { this.MarginsRecord.Top = value / PointsPerInch; } }
 
-        public double RightMargin { get; set; } = 0.7 * PointsPerInch;
+        public double RightMargin { get { return this.MarginsRecord.Right * PointsPerInch; } set { this.MarginsRecord.Right = value / PointsPerInch; } }
 
-        public double BottomMargin { get; set; } = 0.75 * PointsPerInch;
+        public double BottomMargin { get { return this.MarginsRecord.Bottom * PointsPerInch; } set { this.MarginsRecord.Bottom = value / PointsPerInch; } }
 
-        public double HeaderMargin { get; set; } = 0.3 * PointsPerInch;
+        public double HeaderMargin { get { return this.MarginsRecord.Header * PointsPerInch; } set { this.MarginsRecord.Header = value / PointsPerInch; } }
 
-        public double FooterMargin { get; set; } = 0.3 * PointsPerInch;
+        public double FooterMargin { get { return this.MarginsRecord.Footer * PointsPerInch; } set { this.MarginsRecord.Footer = value / PointsPerInch; } }
 
-        public bool CenterHorizontally { get; set; }
+        public bool CenterHorizontally { get { return this.model.Orientation?.HorizontalCentered ?? false; } set { this.Options.HorizontalCentered = value; } }
 
-        public bool CenterVertically { get; set; }
+        public bool CenterVertically { get { return this.model.Orientation?.VerticalCentered ?? false; } set { this.Options.VerticalCentered = value; } }
 
-        public PageOrientation Orientation { get; set; } = PageOrientation.Portrait;
+        public PageOrientation Orientation
+        {
+            get { return this.model.PaperSize?.i == PageOrientation2.Landscape ? PageOrientation.Landscape : PageOrientation.Portrait; }
+            set { this.Setup.i = value == PageOrientation.Landscape ? PageOrientation2.Landscape : PageOrientation2.Portrait; }
+        }
 
-        public PaperSize PaperSize { get; set; } = PaperSize.Letter;
+        public PaperSize PaperSize { get { return this.model.PaperSize?.nnw ?? PaperSize.Letter; } set { this.Setup.nnw = value; } }
 
         /// <summary>The paper's width in inches (portrait).</summary>
         public double PaperWidth => GetPaperInches(this.PaperSize).Width;
@@ -202,7 +206,11 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The paper's height in inches (portrait).</summary>
         public double PaperHeight => GetPaperInches(this.PaperSize).Height;
 
-        public Order Order { get; set; } = Order.DownThenOver;
+        public Order Order
+        {
+            get { return this.model.PaperSize?.h == PageOrder.OverThenDown ? Order.OverThenDown : Order.DownThenOver; }
+            set { this.Setup.h = value == Order.OverThenDown ? PageOrder.OverThenDown : PageOrder.DownThenOver; }
+        }
 
         public string LeftHeader
         {
@@ -252,9 +260,9 @@ namespace GrapeCity.Documents.Excel
 
         public IGraphic RightFooterPicture => this.oddPage.RightFooter.Picture;
 
-        public bool DifferentFirstPageHeaderFooter { get; set; }
+        public bool DifferentFirstPageHeaderFooter { get { return this.model.Margins?.b ?? false; } set { this.HeaderFooter.b = value; } }
 
-        public bool OddAndEvenPagesHeaderFooter { get; set; }
+        public bool OddAndEvenPagesHeaderFooter { get { return this.model.Margins?.nnx ?? false; } set { this.HeaderFooter.nnx = value; } }
 
         /// <summary>The header and footer of the first page (used when DifferentFirstPageHeaderFooter is set).</summary>
         public IPage FirstPage => this.firstPage;
@@ -262,9 +270,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The header and footer of even pages (used when OddAndEvenPagesHeaderFooter is set).</summary>
         public IPage EvenPage => this.evenPage;
 
-        public bool ScaleWithDocHeaderFooter { get; set; } = true;
+        public bool ScaleWithDocHeaderFooter { get { return this.model.Margins?.c ?? true; } set { this.HeaderFooter.c = value; } }
 
-        public bool AlignMarginsHeaderFooter { get; set; } = true;
+        public bool AlignMarginsHeaderFooter { get { return this.model.Margins?.d ?? true; } set { this.HeaderFooter.d = value; } }
 
         private string printArea;
         private string printTitleRows;
@@ -321,15 +329,15 @@ namespace GrapeCity.Documents.Excel
 
         public string PrintPageRange { get; set; }
 
-        public bool PrintGridlines { get; set; }
+        public bool PrintGridlines { get { return this.model.Orientation?.PrintGridlines ?? false; } set { this.Options.PrintGridlines = value; } }
 
-        public bool PrintHeadings { get; set; }
+        public bool PrintHeadings { get { return this.model.Orientation?.PrintHeading ?? false; } set { this.Options.PrintHeading = value; } }
 
-        public bool BlackAndWhite { get; set; }
+        public bool BlackAndWhite { get { return this.model.PaperSize?.k ?? false; } set { this.Setup.k = value; } }
 
-        public bool Draft { get; set; }
+        public bool Draft { get { return this.model.PaperSize?.l ?? false; } set { this.Setup.l = value; } }
 
-        public PrintErrors PrintErrors { get; set; } = PrintErrors.Displayed;
+        public PrintErrors PrintErrors { get { return this.model.PaperSize == null ? PrintErrors.Displayed : (PrintErrors)(int)this.model.PaperSize.o; } set { this.Setup.o = (ErrorDisplayMode)(int)value; } }
 
         /// <summary>The number of the first page; set, the sheet's page setup record takes it as its own (useFirstPageNumber), which the page numbering reads.</summary>
         public int FirstPageNumber
@@ -338,13 +346,8 @@ namespace GrapeCity.Documents.Excel
             set
             {
                 this.firstPageNumber = value;
-                IPageSetup2 model = this.sheet?.PrintSetup;
-                if (model != null)
-                {
-                    SheetPageSetup setup = model.PaperSize ?? (model.PaperSize = new SheetPageSetup());
-                    setup.e = value;
-                    setup.n = true;
-                }
+                this.Setup.e = value;
+                this.Setup.n = true;
             }
         }
 
@@ -362,6 +365,7 @@ namespace GrapeCity.Documents.Excel
                     throw new ArgumentOutOfRangeException(nameof(value), "The zoom is a percentage from 10 to 400.");
                 }
                 this.zoom = value;
+                this.Setup.d = value;
                 this.IsPercentScale = true;
             }
         }
@@ -373,6 +377,7 @@ namespace GrapeCity.Documents.Excel
             set
             {
                 this.fitToPagesWide = Math.Max(0, value);
+                this.Setup.f = this.fitToPagesWide;
                 this.IsPercentScale = false;
             }
         }
@@ -384,6 +389,7 @@ namespace GrapeCity.Documents.Excel
             set
             {
                 this.fitToPagesTall = Math.Max(0, value);
+                this.Setup.g = this.fitToPagesTall;
                 this.IsPercentScale = false;
             }
         }
@@ -447,8 +453,12 @@ namespace GrapeCity.Documents.Excel
     internal class PageSetupHeaderFooter : IHeaderFooter
     {
         private readonly PageSetupGraphic picture = new PageSetupGraphic();
+        private string text;
 
-        public string Text { get; set; }
+        /// <summary>Told when the text changes (the page setup gives the sheet's headers and footers the new text).</summary>
+        internal Action Changed;
+
+        public string Text { get { return this.text; } set { this.text = value; this.Changed?.Invoke(); } }
 
         public IGraphic Picture => this.picture;
     }
