@@ -161,11 +161,10 @@ namespace GrapeCity.Documents.Excel
             return copy;
         }
 
-        /// <summary>Removes every run.</summary>
+        /// <summary>Trims the run array to the runs it holds (the sheet's rows and columns once loaded keep their runs).</summary>
         public void av()
         {
-            Array.Clear(this.g, 0, this.h);
-            this.h = 0;
+            Array.Resize(ref this.g, this.h);
         }
 
         // ---- the run array ----

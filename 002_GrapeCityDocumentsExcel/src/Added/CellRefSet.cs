@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Excel
     /// y/Set(false) clears a span, u/Clip keeps only a span, r/Add unites with another set,
     /// aa/ExceptWith/Remove takes another set away, j inserts and m deletes indexes (those after
     /// move), ad moves all spans, b/Contains tests an index, c tells whether a span is all in
-    /// (true), all out (false) or partly in (null), ae/Clone copies, af/n empties.
+    /// (true), all out (false) or partly in (null), ae/Clone copies, n empties, af trims.
     /// </summary>
     internal sealed class CellRefSet : IEnumerable<IndexSpan>
     {
@@ -107,10 +107,10 @@ namespace GrapeCity.Documents.Excel
             return this.ae();
         }
 
-        /// <summary>Empties the set.</summary>
+        /// <summary>Trims the span list to the spans it holds (a loaded sheet's hidden rows stay).</summary>
         public void af()
         {
-            this.spans.Clear();
+            this.spans.TrimExcess();
         }
 
         public void n()

@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Tests.g002g
         /// <summary>
         /// A built workbook saved as xlsx (one save) and opened again by the library: its number,
         /// text, a logical below more rows than the sheet has columns, two formulas (each its own text, not its neighbour's moved over) with their
-        /// computed results, a bold font and a merged area come back.
+        /// computed results, a bold font, a merged area, a column's width and a row's height come back.
         /// </summary>
         [Fact]
         public void SavedXlsxOpensAgainWithValuesFormulasStyleAndMerge()
@@ -23,6 +23,8 @@ namespace GrapeCity.Documents.Tests.g002g
             sheet.Range["A1"].Font.Bold = true;
             sheet.Range["B1:C1"].Merge();
             sheet.Range["A6"].Value = true;
+            sheet.Columns[1].ColumnWidth = 20;
+            sheet.Rows[0].RowHeight = 30;
             MemoryStream stream = new MemoryStream();
             book.Save(stream, SaveFileFormat.Xlsx);
 
@@ -39,6 +41,8 @@ namespace GrapeCity.Documents.Tests.g002g
             Assert.True(back.Range["A1"].Font.Bold);
             Assert.True(back.Range["C1"].MergeCells);
             Assert.Equal(true, back.Range["A6"].Value);
+            Assert.Equal(20d, back.Columns[1].ColumnWidth, 0);
+            Assert.Equal(30d, back.Rows[0].RowHeight);
         }
     }
 }

@@ -327,7 +327,7 @@ namespace GrapeCity.Documents.Excel
                 double points = double.Parse(height, NumberStyles.Float, CultureInfo.InvariantCulture);
                 if (points > 0.0)
                 {
-                    sheet.Rows.ApplyHeight(row, 1, FontMetrics.PointsToPixels(points, -1));
+                    sheet.Rows.ApplyHeight(row, 1, points);
                 }
             }
             if (IsTrue(reader.GetAttribute("hidden")))
