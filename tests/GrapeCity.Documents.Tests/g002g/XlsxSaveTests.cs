@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Tests.g002g
         /// <summary>
         /// A built workbook saved as xlsx (one save) and opened again by the library: its number,
         /// text, a logical below more rows than the sheet has columns, two formulas (each its own text, not its neighbour's moved over) with their
-        /// computed results, a bold font, a merged area, a column's width and a row's height come back.
+        /// computed results, a bold font, a merged area, a column's width, a row's height and a picture (its drawing part) come back.
         /// </summary>
         [Fact]
         public void SavedXlsxOpensAgainWithValuesFormulasStyleAndMerge()
@@ -25,6 +25,10 @@ namespace GrapeCity.Documents.Tests.g002g
             sheet.Range["A6"].Value = true;
             sheet.Columns[1].ColumnWidth = 20;
             sheet.Rows[0].RowHeight = 30;
+            MemoryStream png = new MemoryStream();
+            new GrapeCity.Documents.Imaging.GcBitmap(24, 20, true).SaveAsPng(png);
+            png.Position = 0;
+            sheet.Shapes.AddPicture("logo", png, GrapeCity.Documents.Excel.Drawing.ImageType.PNG, 100, 70, 144, 120);
             MemoryStream stream = new MemoryStream();
             book.Save(stream, SaveFileFormat.Xlsx);
 
@@ -43,6 +47,13 @@ namespace GrapeCity.Documents.Tests.g002g
             Assert.Equal(true, back.Range["A6"].Value);
             Assert.Equal(20d, back.Columns[1].ColumnWidth, 0);
             Assert.Equal(30d, back.Rows[0].RowHeight);
+            Assert.Equal(1, back.Shapes.Count);
+            GrapeCity.Documents.Excel.Drawing.IShape picture = back.Shapes[0];
+            Assert.Equal("logo", picture.Name);
+            Assert.Equal(100d, picture.Left, 2);
+            Assert.Equal(70d, picture.Top, 2);
+            Assert.Equal(144d, picture.Width, 2);
+            Assert.Equal(120d, picture.Height, 2);
         }
     }
 }

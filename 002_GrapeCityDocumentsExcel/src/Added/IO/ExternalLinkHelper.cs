@@ -141,6 +141,17 @@ namespace GrapeCity.Documents.Excel
             }
             sheet.Data.RowCount = Math.Max(sheet.Data.RowCount, rowCount);
             sheet.Data.ColumnCount = Math.Max(sheet.Data.ColumnCount, columnCount);
+            // The drawing part the sheet's drawing element names ("../drawings/drawing1.xml" is
+            // xl/drawings/drawing1.xml) gives the sheet's drawing layer its anchors.
+            foreach (object child in root.Children)
+            {
+                XmlElementForm drawing = child as XmlElementForm;
+                string target;
+                if (drawing != null && drawing.Name == "drawing" && relationships.TryGetValue(drawing.Attributes.Find(attribute => attribute.Key.EndsWith(":id", StringComparison.Ordinal)).Value ?? "", out target))
+                {
+                    ChartXmlReader.ResolveDrawingParts((PackagePart)package.GetEntry("xl" + target.Substring(2)), sheet, (OutputPackage)package);
+                }
+            }
             // The style indexes the readers collected (cells, rows, column runs) go to the
             // sheet's format store.
             sheet.ApplyLoadedStyles(styles);
