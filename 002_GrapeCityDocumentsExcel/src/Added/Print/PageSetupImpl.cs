@@ -439,7 +439,25 @@ namespace GrapeCity.Documents.Excel
     /// <summary>A picture of a header or footer (the &amp;G of its text): its file and its size in points.</summary>
     internal class PageSetupGraphic : IGraphic
     {
-        public string Filename { get; set; }
+        private string filename;
+
+        /// <summary>Setting the file gives the picture its image's own size (pixels at the image's resolution, in points) until Width and Height are set.</summary>
+        public string Filename
+        {
+            get { return this.filename; }
+            set
+            {
+                this.filename = value;
+                if (System.IO.File.Exists(value))
+                {
+                    using (GrapeCity.Documents.Drawing.Image image = GrapeCity.Documents.Drawing.Image.FromFile(value))
+                    {
+                        this.Width = image.Width * 72d / image.HorizontalResolution;
+                        this.Height = image.Height * 72d / image.VerticalResolution;
+                    }
+                }
+            }
+        }
 
         /// <summary>The picture's bytes when a loaded file brought it (its VML drawing); null for a picture set by file name.</summary>
         internal byte[] Data { get; set; }
