@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Tests.g002g
         /// <summary>
         /// A built workbook saved as xlsx (one save) and opened again by the library: its number,
         /// text, a logical below more rows than the sheet has columns, two formulas (each its own text, not its neighbour's moved over) with their
-        /// computed results, a bold font, a merged area, a column's width, a row's height and a picture (its drawing part) come back.
+        /// computed results, a bold font, a merged area, a column's width, a row's height and a picture (its drawing part, its media part named .png with a content type) come back.
         /// </summary>
         [Fact]
         public void SavedXlsxOpensAgainWithValuesFormulasStyleAndMerge()
@@ -32,6 +32,13 @@ namespace GrapeCity.Documents.Tests.g002g
             MemoryStream stream = new MemoryStream();
             book.Save(stream, SaveFileFormat.Xlsx);
 
+            stream.Position = 0;
+            using (var zip = new System.IO.Compression.ZipArchive(stream, System.IO.Compression.ZipArchiveMode.Read, true))
+            {
+                Assert.NotNull(zip.GetEntry("xl/media/image1.png"));
+                string types = new StreamReader(zip.GetEntry("[Content_Types].xml").Open()).ReadToEnd();
+                Assert.Matches("Extension=\"png\" ContentType=\"image/png\"|PartName=\"/xl/media/image1.png\" ContentType=\"image/png\"", types);
+            }
             stream.Position = 0;
             Workbook opened = new Workbook();
             opened.Open(stream, OpenFileFormat.Xlsx);

@@ -15,7 +15,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>the format</summary>
         public ImageFormat2 d;
         private string contentType;
-        private ImageType imageType;
 
         public byte[] Data { get { return this.c; } set { this.c = value; } }
 
@@ -27,7 +26,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         public string ContentType { get { return this.contentType; } set { this.contentType = value; } }
 
-        public ImageType ImageType { get { return this.imageType; } set { this.imageType = value; } }
+        /// <summary>The format as a picture type (the package writer names the media part by it).</summary>
+        public ImageType ImageType { get { return ChartConverter.de(this.d); } set { this.d = ChartConverter.dd(value); } }
 
         /// <summary>A copy with its own bytes (the format, content type and picture type copied).</summary>
         public ImageSource2 a()
