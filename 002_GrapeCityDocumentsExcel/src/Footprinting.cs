@@ -519,13 +519,13 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Whether the gridlines take the automatic colour (UseDefaults, defaultGridColor); the
+        /// Whether the gridlines take the automatic colour (ShowComments, defaultGridColor); the
         /// writers and the PDF export read it as o.
         /// </summary>
         public bool o
         {
-            get => this.UseDefaults;
-            set => this.UseDefaults = value;
+            get => this.ShowComments;
+            set => this.ShowComments = value;
         }
 
         /// <summary>Whether the window is protected (windowProtection; e), as the workbook's protection sets it.</summary>

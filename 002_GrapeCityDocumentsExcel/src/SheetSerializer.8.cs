@@ -662,7 +662,7 @@ namespace GrapeCity.Documents.Excel
                             sheet.SheetView.RowHeight = colorIndex;
                             // 64 is the value passed as the fallback to GetNearestColorIndex.
                             // Receiving it back marks the gridline color as the default.
-                            sheet.SheetView.UseDefaults = colorIndex == 64;
+                            sheet.SheetView.o = colorIndex == 64;
                             break;
                         case "showVerticalGridline":
                             reader.Read();

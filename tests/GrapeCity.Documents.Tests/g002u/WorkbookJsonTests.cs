@@ -38,5 +38,21 @@ namespace GrapeCity.Documents.Tests.g002u
             // The zero stays shown: showZeros is the sheet view's own flag, not its tab selection.
             Assert.Equal("0", back.Range["A3"].Text);
         }
+
+        [Fact]
+        public void ToJson_OfPageBreakViewKeepsTheDefaultGridColour()
+        {
+            // Changing the view mode clears the zoom defaults, not the default grid colour: the
+            // JSON has no gridline colour and the copy keeps the default one.
+            var source = new Workbook();
+            var view = ((Worksheet2)((WorksheetImpl)source.Worksheets[0]).SheetDataAccess).SheetView;
+            view.ViewMode = ViewMode.PageBreakPreview;
+            string json = source.ToJson();
+            Assert.DoesNotContain("\"gridline\"", json);
+
+            var copy = new Workbook();
+            copy.FromJson(json);
+            Assert.True(((Worksheet2)((WorksheetImpl)copy.Worksheets[0]).SheetDataAccess).SheetView.ShowComments);
+        }
     }
 }
