@@ -165,13 +165,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (container.be != null)
             {
-                fvz shadow = container.be;
-                WriteStartElement(writer, "a", "prstShdw", ANamespaceUri);
-                writer.WriteAttributeString("prst", shadow.p.ToString());
-                WriteLong(writer, "dist", shadow.q, 0);
-                WriteLong(writer, "dir", shadow.r, 0);
-                WriteColor(writer, shadow.j, shadow.k, shadow.l, shadow.m, shadow.n);
-                writer.WriteEndElement();
+                WritePresetShadow(writer, container.be);
             }
             if (container.bf != null)
             {

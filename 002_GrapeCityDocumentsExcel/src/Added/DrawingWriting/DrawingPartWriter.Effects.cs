@@ -49,13 +49,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (effects.n != null)
             {
-                fvz shadow = effects.n;
-                WriteStartElement(writer, "a", "prstShdw", ANamespaceUri);
-                writer.WriteAttributeString("prst", shadow.p.ToString());
-                WriteLong(writer, "dist", shadow.q, 0);
-                WriteLong(writer, "dir", shadow.r, 0);
-                WriteColor(writer, shadow.j, shadow.k, shadow.l, shadow.m, shadow.n);
-                writer.WriteEndElement();
+                WritePresetShadow(writer, effects.n);
             }
             if (effects.o != null)
             {
@@ -94,6 +88,17 @@ namespace GrapeCity.Documents.Excel
             {
                 writer.WriteAttributeString("rotWithShape", "0");
             }
+            writer.WriteEndElement();
+        }
+
+        /// <summary>A preset shadow (a:prstShdw, of an effect list or a container): preset, distance, direction and colour.</summary>
+        private static void WritePresetShadow(XmlWriter writer, fvz shadow)
+        {
+            WriteStartElement(writer, "a", "prstShdw", ANamespaceUri);
+            writer.WriteAttributeString("prst", shadow.p.ToString());
+            WriteLong(writer, "dist", shadow.q, 0);
+            WriteLong(writer, "dir", shadow.r, 0);
+            WriteColor(writer, shadow.j, shadow.k, shadow.l, shadow.m, shadow.n);
             writer.WriteEndElement();
         }
 
