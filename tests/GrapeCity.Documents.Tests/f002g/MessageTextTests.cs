@@ -1,23 +1,21 @@
-using System.Reflection;
 using GrapeCity.Documents.Excel;
+using GrapeCity.Documents.Excel.Resources;
 using Xunit;
 
 namespace GrapeCity.Documents.Tests.f002g
 {
-    // The licence notices the PDF pages carry (job 008 runs without a key): their product
-    // placeholders are filled from the library's own assembly attributes, the placeholders this
-    // build has no value for stay as written, and a message without placeholders is unchanged.
+    // The licence notices the PDF pages carry (job 008 runs without a key): every placeholder
+    // is filled from the US market's values in MarketStrings, and a message without
+    // placeholders is unchanged.
     public class MessageTextTests
     {
         [Fact]
-        public void FillsProductPlaceholdersAndKeepsTheRest()
+        public void FillsEveryPlaceholderFromTheMarketStrings()
         {
-            Assembly library = typeof(avj).Assembly;
-            string product = library.GetCustomAttribute<AssemblyProductAttribute>().Product;
-            string company = library.GetCustomAttribute<AssemblyCompanyAttribute>().Company;
-
-            Assert.Equal("Unlicensed copy of " + product + " (" + company + "). Contact {Mail}.",
-                avj.a("Unlicensed copy of {ProductFullName} ({Company}). Contact {Mail}."));
+            Assert.Equal("Unlicensed copy of " + MarketStrings.UsProductFullName + " (" + MarketStrings.UsProductShortName
+                + ", " + MarketStrings.UsCompany + "). Contact " + MarketStrings.UsMail + ", " + MarketStrings.UsPhoneNumber
+                + " or " + MarketStrings.UsPurchaseLink + ".",
+                avj.a("Unlicensed copy of {ProductFullName} ({ProductShortName}, {Company}). Contact {Mail}, {PhoneNumber} or {PurchaseLink}."));
             Assert.Equal("no placeholders", avj.a("no placeholders"));
             Assert.Null(avj.a(null));
         }
