@@ -1,0 +1,26 @@
+using GrapeCity.Documents.Excel;
+using Xunit;
+
+namespace GrapeCity.Documents.Tests.Excel.Calculation
+{
+    // How the conditional formats, validations and filters read a value: as a number, a logical
+    // or the text of a special value.
+    public class CellValueReadingTests
+    {
+        [Fact]
+        public void ValuesReadAsNumbersLogicalsAndTexts()
+        {
+            FormatContext invariant = FormatContext.e;
+            Assert.Equal(1000d, CellValueConverter.b("1,000", invariant));
+            Assert.Equal(1d, CellValueConverter.b(true, invariant));
+            Assert.Null(CellValueConverter.b("abc", invariant));
+            Assert.True(double.IsNaN(CellValueConverter.ToNumber("abc", invariant)));
+            Assert.Equal(true, CellValueConverter.d("true"));
+            Assert.Equal(false, CellValueConverter.d(0d));
+            Assert.Null(CellValueConverter.d("yes"));
+            Assert.Equal("#DIV/0!", CellTextFormatter.Format(CalcError.Div0, invariant));
+            Assert.Equal("FALSE", CellTextFormatter.Format(false, invariant));
+            Assert.Equal("0.3", CellTextFormatter.Format(0.1 + 0.2, invariant));
+        }
+    }
+}

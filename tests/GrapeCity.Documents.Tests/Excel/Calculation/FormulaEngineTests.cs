@@ -1,0 +1,107 @@
+using GrapeCity.Documents.Excel;
+using Xunit;
+
+namespace GrapeCity.Documents.Tests.Excel.Calculation
+{
+    // The formula engine as the attendance sheet runs it (COUNTIF of "P"/"A"/"L" over a row,
+    // ROUND(100*AH7/(AH7+AI7+AJ7),1), ROUND(AVERAGE(...),1)), on a workbook built in memory.
+    public class FormulaEngineTests
+    {
+        private readonly IWorksheet sheet = new Workbook().Worksheets[0];
+
+        private object Calc(string formula)
+        {
+            this.sheet.Range["A1"].Formula = formula;
+            return this.sheet.Range["A1"].Value;
+        }
+
+        [Fact]
+        public void OperatorsConcatenateAndCompare()
+        {
+            // Unary minus binds before ^, ^ before * and /, those before + and -; % is a hundredth.
+            Assert.Equal(20d, this.Calc("=-2^2+10-2*-3"));
+            Assert.Equal(64d, this.Calc("=2^3^2"));
+            Assert.Equal(7d, this.Calc("=2+3*4^2/8-1"));
+            Assert.Equal(0.06, (double)this.Calc("=2*3%"), 12);
+            // & writes numbers in full and logicals in capitals.
+            Assert.Equal("Total: 0.67", this.Calc("=\"Total: \"&ROUND(2/3,2)"));
+            Assert.Equal("x0.001TRUE", this.Calc("=\"x\"&0.001&TRUE"));
+            // Text compares without case; numbers sort before text; a number is no text.
+            Assert.Equal(true, this.Calc("=\"a\"<\"B\""));
+            Assert.Equal(true, this.Calc("=\"abc\"=\"ABC\""));
+            Assert.Equal(true, this.Calc("=1<\"a\""));
+            Assert.Equal(false, this.Calc("=1=\"1\""));
+            // Arithmetic reads numeric text, and fails on other text.
+            Assert.Equal(2d, this.Calc("=\"1\"+1"));
+            Assert.Equal(CalcError.Value, this.Calc("=\"a\"+1"));
+        }
+
+        [Fact]
+        public void CountIfRoundAndEmptyCells()
+        {
+            object[,] marks = { { "P", "A", "p", "L", 5d, 10d, "7", 4.99 } };
+            this.sheet.Range["C2:J2"].Value = marks;
+            // A text criterion matches without case; ">=5" counts numbers only (not the text "7").
+            Assert.Equal(2d, this.Calc("=COUNTIF(C2:J2,\"P\")"));
+            Assert.Equal(2d, this.Calc("=COUNTIF(C2:J2,\">=5\")"));
+            Assert.Equal(6d, this.Calc("=COUNTIF(C2:J2,\"<>P\")"));
+            // ROUND rounds halves away from zero, on the decimal value.
+            Assert.Equal(1.01, this.Calc("=ROUND(1.005,2)"));
+            Assert.Equal(-3d, this.Calc("=ROUND(-2.5,0)"));
+            Assert.Equal(1200d, this.Calc("=ROUND(1234.5,-2)"));
+            Assert.Equal(33.3, this.Calc("=ROUND(100*G2/(G2+H2),1)"));
+            Assert.Equal(6.7, this.Calc("=ROUND(AVERAGE(G2:J2),1)"));
+            // An empty cell reads as 0 and as "".
+            Assert.Equal(1d, this.Calc("=Z99+1"));
+            Assert.Equal(true, this.Calc("=Z99=\"\""));
+            Assert.Equal("x", this.Calc("=Z99&\"x\""));
+        }
+
+        [Fact]
+        public void ErrorsPropagate()
+        {
+            this.sheet.Range["B1"].Formula = "=1/0";
+            Assert.Equal(CalcError.Div0, this.sheet.Range["B1"].Value);
+            Assert.Equal(CalcError.Div0, this.Calc("=B1+1"));
+            Assert.Equal(CalcError.Div0, this.Calc("=ROUND(B1,1)"));
+            Assert.Equal(CalcError.Div0, this.Calc("=SUM(C1:D1,B1)"));
+            Assert.Equal(CalcError.Div0, this.Calc("=B1&\"x\""));
+            Assert.Equal(CalcError.Div0, this.Calc("=B1=1"));
+        }
+
+        [Fact]
+        public void DependentsRecalculateWhenAPrecedentChanges()
+        {
+            this.sheet.Range["G1"].Value = 5;
+            this.sheet.Range["H1"].Value = 10;
+            this.sheet.Range["A1"].Formula = "=G1+H1";
+            this.sheet.Range["A2"].Formula = "=A1*2";
+            this.sheet.Range["A3"].Formula = "=COUNTIF(G1:H1,\">=5\")";
+            Assert.Equal((15d, 30d, 2d), ((double)this.sheet.Range["A1"].Value, (double)this.sheet.Range["A2"].Value, (double)this.sheet.Range["A3"].Value));
+
+            // A value changed, then one cleared: the formulas that read them, and those that read those.
+            this.sheet.Range["G1"].Value = 20;
+            Assert.Equal((30d, 60d), ((double)this.sheet.Range["A1"].Value, (double)this.sheet.Range["A2"].Value));
+            this.sheet.Range["H1"].Value = null;
+            Assert.Equal((20d, 40d, 1d), ((double)this.sheet.Range["A1"].Value, (double)this.sheet.Range["A2"].Value, (double)this.sheet.Range["A3"].Value));
+
+            // A precedent that becomes a formula.
+            this.sheet.Range["H1"].Formula = "=2*3";
+            Assert.Equal((26d, 52d, 2d), ((double)this.sheet.Range["A1"].Value, (double)this.sheet.Range["A2"].Value, (double)this.sheet.Range["A3"].Value));
+
+            // Precedents that are formulas to the right or below are calculated before the cells
+            // that read them (a chain and a formula filled upwards).
+            this.sheet.Range["B5"].Formula = "=C5+1";
+            this.sheet.Range["C5"].Formula = "=G1";
+            this.sheet.Range["D6"].Value = 1;
+            this.sheet.Range["D1:D5"].Formula = "=D2+1";
+            this.sheet.Range["G1"].Value = 7;
+            this.sheet.Range["D6"].Value = 10;
+            Assert.Equal((8d, 15d, 13d), ((double)this.sheet.Range["B5"].Value, (double)this.sheet.Range["D1"].Value, (double)this.sheet.Range["A1"].Value));
+
+            // A full recalculation walks the value cells of the sheet too, and keeps the results.
+            ((Workbook)this.sheet.Workbook).Calculate();
+            Assert.Equal((26d, 8d, 15d), ((double)this.sheet.Range["A2"].Value, (double)this.sheet.Range["B5"].Value, (double)this.sheet.Range["D1"].Value));
+        }
+    }
+}

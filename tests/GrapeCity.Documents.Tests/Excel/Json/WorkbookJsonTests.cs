@@ -1,0 +1,58 @@
+using System.Drawing;
+using GrapeCity.Documents.Excel;
+using Xunit;
+
+namespace GrapeCity.Documents.Tests.Excel.Json
+{
+    /// <summary>The workbook's JSON form read back into a new workbook (ToJson is no save).</summary>
+    public class WorkbookJsonTests
+    {
+        [Fact]
+        public void FromJson_GivesBackValuesFormulaResultStylesAndMerge()
+        {
+            var source = new Workbook();
+            IWorksheet sheet = source.Worksheets[0];
+            sheet.Range["A1"].Value = "Pupil";
+            sheet.Range["A2"].Value = 3;
+            sheet.Range["A3"].Value = 0;
+            sheet.Range["A4"].Formula = "=SUM(A2:A3)*2";
+            sheet.Range["A1"].Font.Bold = true;
+            sheet.Range["A1"].Interior.Color = Color.FromArgb(255, 200, 0);
+            sheet.Range["A4"].NumberFormat = "0.00";
+            sheet.Range["B1:C1"].Merge();
+
+            var copy = new Workbook();
+            copy.FromJson(source.ToJson());
+
+            IWorksheet back = copy.Worksheets[0];
+            Assert.Equal("Pupil", back.Range["A1"].Value);
+            Assert.Equal(3d, back.Range["A2"].Value);
+            Assert.Equal("=SUM(A2:A3)*2", back.Range["A4"].Formula);
+            Assert.Equal(6d, back.Range["A4"].Value);
+            Assert.Equal("6.00", back.Range["A4"].Text);
+            Assert.True(back.Range["A1"].Font.Bold);
+            Assert.Equal(Color.FromArgb(255, 200, 0).ToArgb(), back.Range["A1"].Interior.Color.ToArgb());
+            Assert.Equal("$B$1:$C$1", back.Range["C1"].MergeArea.Address);
+            // The default column width travels as pixels and comes back by the same digit width.
+            Assert.Equal(sheet.Range["E1"].ColumnWidth, back.Range["E1"].ColumnWidth, 1);
+            // The zero stays shown: showZeros is the sheet view's own flag, not its tab selection.
+            Assert.Equal("0", back.Range["A3"].Text);
+        }
+
+        [Fact]
+        public void ToJson_OfPageBreakViewKeepsTheDefaultGridColour()
+        {
+            // Changing the view mode clears the zoom defaults, not the default grid colour: the
+            // JSON has no gridline colour and the copy keeps the default one.
+            var source = new Workbook();
+            var view = ((Worksheet2)((WorksheetImpl)source.Worksheets[0]).SheetDataAccess).SheetView;
+            view.ViewMode = ViewMode.PageBreakPreview;
+            string json = source.ToJson();
+            Assert.DoesNotContain("\"gridline\"", json);
+
+            var copy = new Workbook();
+            copy.FromJson(json);
+            Assert.True(((Worksheet2)((WorksheetImpl)copy.Worksheets[0]).SheetDataAccess).SheetView.ShowComments);
+        }
+    }
+}

@@ -1,0 +1,109 @@
+using System.Globalization;
+using System.Linq;
+using GrapeCity.Documents.Excel;
+using Xunit;
+
+namespace GrapeCity.Documents.Tests.Excel.Model
+{
+    public class SheetModelTests
+    {
+        private static string Spans(CellRefSet set) => string.Join(" ", set.Select(s => s.iux + "-" + s.iuy));
+
+        // Hidden rows and the rows of a region follow inserted and deleted rows: spans after the
+        // place move, a span across it is cut (insert) or shrinks (delete), touching spans join.
+        [Fact]
+        public void RowSetsFollowInsertedAndDeletedRows()
+        {
+            CellRefSet set = new CellRefSet();
+            set.p(0, 5);
+            set.p(10, 5);
+            set.p(5, 1);
+            Assert.Equal("0-6 10-15", Spans(set));
+            set.j(3, 2);
+            Assert.Equal("0-3 5-8 12-17", Spans(set));
+            set.m(0, 4);
+            Assert.Equal("1-4 8-13", Spans(set));
+            set.y(9, 2);
+            Assert.Equal("1-4 8-9 11-13", Spans(set));
+            Assert.Equal(6, set.Count);
+            Assert.True(set.c(1, 3));
+            Assert.False(set.c(4, 4));
+            Assert.Null(set.c(0, 3));
+            CellRefSet all = new CellRefSet();
+            all.p(0, 20);
+            all.aa(set);
+            Assert.Equal("0-1 4-8 9-11 13-20", Spans(all));
+            Assert.Equal(1, set.a(9));
+            Assert.False(set.b(9));
+        }
+
+        // The built-in number formats stand by id (index = id - 1) as the style sheet loads them (an id
+        // without a code of its own, 23 to 36, shows as General);
+        // a culture with another currency writes its own codes for the currency ids.
+        [Fact]
+        public void BuiltInFormatsStandByIdWithTheCulturesCurrency()
+        {
+            FormatContext invariant = FormatContext.e;
+            Assert.Equal("0.00", invariant.cp[1]);
+            Assert.Equal("m/d/yyyy", invariant.StandardFormats[13]);
+            Assert.Equal("h:mm AM/PM", invariant.StandardFormats[17]);
+            Assert.Equal("@", invariant.cp[48]);
+            Assert.Equal("General", invariant.cp[26]);
+            Assert.StartsWith("\"$\"#,##0.00_)", invariant.cp[6]);
+            Assert.Null(invariant.CustomFormatCodes);
+
+            Assert.Same(invariant, FormatContext.d(CultureInfo.InvariantCulture));
+            FormatContext german = FormatContext.b("de-DE");
+            Assert.Same(german, FormatContext.d(new CultureInfo("de-DE")));
+            Assert.Contains("\"€\"", german.CustomFormatCodes[7]);
+            Assert.Equal(german.cp[6], german.CustomFormatCodes[7]);
+            Assert.Equal(",", german.i.DecimalSeparator);
+            Assert.False(german.ck);
+            FormatContext japanese = FormatContext.b("ja-JP");
+            Assert.True(japanese.ck && japanese.co);
+            Assert.Equal(FormatContext.LanguageCodeId.ja_JP, japanese.cl);
+            Assert.Equal(".", invariant.i.DecimalSeparator);
+        }
+            // Row heights by runs: unset rows read the default; inserted rows take the height of the
+        // row before them, deleted rows pull the following runs up, equal touching runs join.
+        [Fact]
+        public void RowHeightRunsFollowInsertedAndDeletedRows()
+        {
+            AnchorCollection<double> heights = new AnchorCollection<double>(-1d, false);
+            heights.w(2, 3, 20d);
+            heights.w(10, 2, 30d);
+            heights.w(5, 1, 20d);
+            Assert.Equal("[2, 6) = 20 [10, 12) = 30", heights.ToString());
+            bool isDefault;
+            Assert.Equal(-1d, heights.c(7, out isDefault));
+            Assert.True(isDefault);
+            heights.n(3, 2, heights.b(3));
+            Assert.Equal("[2, 8) = 20 [12, 14) = 30", heights.ToString());
+            heights.o(0, 1);
+            Assert.Equal("[3, 9) = 20 [13, 15) = 30", heights.ToString());
+            heights.q(4, 10);
+            Assert.Equal("[3, 4) = 20 [4, 5) = 30", heights.ToString());
+            heights.ak(0, 4);
+            Assert.Equal(0, heights.a(0));
+            Assert.Equal(-1, heights.a(5));
+            Assert.Equal(30d, heights.b(4));
+        }
+
+        // A1 addresses: rows and columns from 0, a missing part reads -1, letters beyond Z.
+        [Theory]
+        [InlineData("A1", 0, 0)]
+        [InlineData("$AB$12", 11, 27)]
+        [InlineData("XFD1048576", 1048575, 16383)]
+        [InlineData("C", -1, 2)]
+        [InlineData("7", 6, -1)]
+        public void ReadsA1Addresses(string address, int row, int column)
+        {
+            Assert.Equal(row, CellReferenceHelper.a(address));
+            Assert.Equal(column, CellReferenceHelper.c(address));
+            if (column >= 0)
+            {
+                Assert.Equal(address.Replace("$", "").TrimEnd("0123456789".ToCharArray()), CellReferenceHelper.e(column));
+            }
+        }
+    }
+}

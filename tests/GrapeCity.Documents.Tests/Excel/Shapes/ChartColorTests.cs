@@ -1,0 +1,46 @@
+using System.Drawing;
+using GrapeCity.Documents.Excel;
+using GrapeCity.Documents.Excel.Drawing;
+using Xunit;
+
+namespace GrapeCity.Documents.Tests.Excel.Shapes
+{
+    // The colours the PDF renderer draws shape fills and lines in (ViewModelRenderer.CreateBrush and
+    // CreatePen): a format colour moved by its tint and shade and its brightness, and in gray when the
+    // sheet prints in black and white.
+    public class ChartColorTests
+    {
+        private sealed class FormatColor : IColorFormat
+        {
+            public SolidColorType ColorType { get; set; }
+            public Color RGB { get; set; }
+            public ThemeColor ObjectThemeColor { get; set; }
+            public double TintAndShade { get; set; }
+            public double Brightness { get; set; }
+        }
+
+        private static Color Drawn(Color rgb, double tint, double brightness, bool grayscale)
+        {
+            var color = new FormatColor { RGB = rgb, TintAndShade = tint, Brightness = brightness };
+            return (Color)ChartConverter.w(color.TintAndShade, color.Brightness, color, grayscale);
+        }
+
+        [Fact]
+        public void TintAndBrightnessMoveTheLuminanceTowardWhiteOrBlack()
+        {
+            Assert.Equal(Color.FromArgb(255, 255, 0, 0).ToArgb(), Drawn(Color.Red, 0, 0, false).ToArgb());
+            // Half way toward white or black keeps the hue: red becomes pink or dark red.
+            Assert.Equal(Color.FromArgb(255, 255, 128, 128).ToArgb(), Drawn(Color.Red, 0.5, 0, false).ToArgb());
+            Assert.Equal(Color.FromArgb(255, 128, 0, 0).ToArgb(), Drawn(Color.Red, 0, -0.5, false).ToArgb());
+            // Both apply, tint first: black lightened by 50 % and then by 50 % of the rest.
+            Assert.Equal(Color.FromArgb(255, 191, 191, 191).ToArgb(), Drawn(Color.Black, 0.5, 0.5, false).ToArgb());
+        }
+
+        [Fact]
+        public void BlackAndWhitePrintingDrawsTheLuma()
+        {
+            Assert.Equal(Color.FromArgb(128, 76, 76, 76).ToArgb(), ChartConverter.v(Color.FromArgb(128, 255, 0, 0)).ToArgb());
+            Assert.Equal(Color.FromArgb(255, 149, 149, 149).ToArgb(), Drawn(Color.FromArgb(0, 255, 0), 0, 0, true).ToArgb());
+        }
+    }
+}

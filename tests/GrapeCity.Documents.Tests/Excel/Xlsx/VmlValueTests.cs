@@ -1,0 +1,59 @@
+using GrapeCity.Documents.Excel;
+using GrapeCity.Documents.Excel.Drawing;
+using Xunit;
+
+namespace GrapeCity.Documents.Tests.Excel.Xlsx
+{
+    // The attribute values of a legacy VML shape as the VML drawing reader takes them: the style of
+    // a note's or header picture's shape, the shape type that picks its drawing, lengths with units,
+    // flags and a list box's selection.
+    public class VmlValueTests
+    {
+        [Fact]
+        public void StyleOfAShape()
+        {
+            PlacementData style = VmlValueConverter.n(
+                "position:absolute;margin-left:59.25pt;margin-top:1.5pt;width:108pt;height:59.25pt;z-index:1;visibility:hidden;mso-wrap-style:tight");
+            Assert.Equal("absolute", style.m);
+            Assert.Equal(59.25, style.n.c);
+            Assert.Equal("pt", style.n.d);
+            Assert.Equal(1.5, style.o.c);
+            Assert.Equal(108, style.p.c);
+            Assert.Equal(59.25, style.q.c);
+            Assert.Equal(1, style.r);
+            Assert.False(style.l);
+            Assert.Equal("tight", style.s);
+            // What the style leaves out keeps its default: shown, no size.
+            PlacementData bare = VmlValueConverter.n("width:2in");
+            Assert.True(bare.l);
+            Assert.Equal(2, bare.p.c);
+            Assert.Equal("in", bare.p.d);
+        }
+
+        [Fact]
+        public void ShapeTypeLengthsFlagsAndSelection()
+        {
+            Assert.Equal(DrawingKind.CommentsVmlDrawing, VmlValueConverter.h("#_x0000_t202"));
+            Assert.Equal(DrawingKind.ControlVmlDrawing, VmlValueConverter.h("#_x0000_t201"));
+            Assert.Equal(DrawingKind.GraphicVmlDrawing, VmlValueConverter.h("#_x0000_t75"));
+            Assert.Equal(DrawingKind.AutoShapeVmlDrawing, VmlValueConverter.h("#_x0000_t32"));
+            Assert.Equal(DrawingKind.Empty, VmlValueConverter.h(null));
+
+            // A stroke weight left out is VML's 0.75 pt; one without a unit is in points.
+            Assert.Equal(0.75, ShapeFlagParser.b(null).c);
+            Assert.Equal("mm", ShapeFlagParser.b("2mm").d);
+            Assert.Equal(3, ShapeFlagParser.b("3").c);
+            Assert.Equal("pt", ShapeFlagParser.b("3").d);
+
+            Assert.True(VmlValueConverter.l("t"));
+            Assert.True(VmlValueConverter.l("True"));
+            Assert.False(VmlValueConverter.l("f"));
+            Assert.False(VmlValueConverter.l(null));
+            // filled and stroked are on unless the shape turns them off.
+            Assert.True(VmlValueConverter.g(null));
+            Assert.False(VmlValueConverter.g("f"));
+
+            Assert.Equal(new[] { 1, 3, 5 }, new ParserSettings().azp("1, 3,x,5"));
+        }
+    }
+}

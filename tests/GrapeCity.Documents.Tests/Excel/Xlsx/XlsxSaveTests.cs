@@ -1,0 +1,66 @@
+using System.IO;
+using GrapeCity.Documents.Excel;
+using Xunit;
+
+namespace GrapeCity.Documents.Tests.Excel.Xlsx
+{
+    public class XlsxSaveTests
+    {
+        /// <summary>
+        /// A built workbook saved as xlsx (one save) and opened again by the library: its number,
+        /// text, a logical below more rows than the sheet has columns, two formulas (each its own text, not its neighbour's moved over) with their
+        /// computed results, a bold font, a merged area, a column's width, a row's height and a picture (its drawing part, its media part named .png with a content type) come back.
+        /// </summary>
+        [Fact]
+        public void SavedXlsxOpensAgainWithValuesFormulasStyleAndMerge()
+        {
+            Workbook book = new Workbook();
+            IWorksheet sheet = book.Worksheets[0];
+            sheet.Range["A1"].Value = 5;
+            sheet.Range["A2"].Value = "text";
+            sheet.Range["A3"].Formula = "=A1*2";
+            sheet.Range["B3"].Formula = "=A1+1";
+            sheet.Range["A1"].Font.Bold = true;
+            sheet.Range["B1:C1"].Merge();
+            sheet.Range["A6"].Value = true;
+            sheet.Columns[1].ColumnWidth = 20;
+            sheet.Rows[0].RowHeight = 30;
+            MemoryStream png = new MemoryStream();
+            new GrapeCity.Documents.Imaging.GcBitmap(24, 20, true).SaveAsPng(png);
+            png.Position = 0;
+            sheet.Shapes.AddPicture("logo", png, GrapeCity.Documents.Excel.Drawing.ImageType.PNG, 100, 70, 144, 120);
+            MemoryStream stream = new MemoryStream();
+            book.Save(stream, SaveFileFormat.Xlsx);
+
+            stream.Position = 0;
+            using (var zip = new System.IO.Compression.ZipArchive(stream, System.IO.Compression.ZipArchiveMode.Read, true))
+            {
+                Assert.NotNull(zip.GetEntry("xl/media/image1.png"));
+                string types = new StreamReader(zip.GetEntry("[Content_Types].xml").Open()).ReadToEnd();
+                Assert.Matches("Extension=\"png\" ContentType=\"image/png\"|PartName=\"/xl/media/image1.png\" ContentType=\"image/png\"", types);
+            }
+            stream.Position = 0;
+            Workbook opened = new Workbook();
+            opened.Open(stream, OpenFileFormat.Xlsx);
+            IWorksheet back = opened.Worksheets[0];
+            Assert.Equal(5d, back.Range["A1"].Value);
+            Assert.Equal("text", back.Range["A2"].Value);
+            Assert.Equal("=A1*2", back.Range["A3"].Formula);
+            Assert.Equal(10d, back.Range["A3"].Value);
+            Assert.Equal("=A1+1", back.Range["B3"].Formula);
+            Assert.Equal(6d, back.Range["B3"].Value);
+            Assert.True(back.Range["A1"].Font.Bold);
+            Assert.True(back.Range["C1"].MergeCells);
+            Assert.Equal(true, back.Range["A6"].Value);
+            Assert.Equal(20d, back.Columns[1].ColumnWidth, 0);
+            Assert.Equal(30d, back.Rows[0].RowHeight);
+            Assert.Equal(1, back.Shapes.Count);
+            GrapeCity.Documents.Excel.Drawing.IShape picture = back.Shapes[0];
+            Assert.Equal("logo", picture.Name);
+            Assert.Equal(100d, picture.Left, 2);
+            Assert.Equal(70d, picture.Top, 2);
+            Assert.Equal(144d, picture.Width, 2);
+            Assert.Equal(120d, picture.Height, 2);
+        }
+    }
+}

@@ -1,0 +1,52 @@
+using System.IO;
+using System.Xml;
+using GrapeCity.Documents.Excel;
+using Xunit;
+
+namespace GrapeCity.Documents.Tests.Excel.Xlsx
+{
+    // The worksheet reader hands a sheet part's elements to the JSON element readers in this form
+    // (page setup, margins, header/footer, breaks, merges ...): names, attributes, text content,
+    // and the sheetData child taken out to be read as cells.
+    public class XmlElementFormTests
+    {
+        [Fact]
+        public void SheetPartElementsTakeTheJsonElementForm()
+        {
+            const string xml = "<worksheet xmlns=\"urn:m\" xmlns:r=\"urn:r\"><sheetData><row r=\"1\"/></sheetData>"
+                + "<pageMargins left=\"0.2\" right=\"0.2\"/><pageSetup paperSize=\"9\" r:id=\"rId1\"/>"
+                + "<headerFooter differentFirst=\"1\">\n  <oddHeader>&amp;R&amp;G</oddHeader><oddFooter xml:space=\"preserve\"><![CDATA[&R&P]]> of &amp;N</oddFooter>\n</headerFooter></worksheet>";
+            string taken = null;
+            XmlElementForm form;
+            using (XmlReader reader = XmlReader.Create(new StringReader(xml)))
+            {
+                reader.MoveToContent();
+                form = XmlElementForm.Read(reader, child =>
+                {
+                    if (child.LocalName != "sheetData")
+                    {
+                        return false;
+                    }
+                    // Read up to the child's end, as the sheet data reader does.
+                    int depth = child.Depth;
+                    taken = child.LocalName;
+                    while (!child.IsEmptyElement && child.Read() && !(child.NodeType == XmlNodeType.EndElement && child.Depth == depth))
+                    {
+                        if (child.NodeType == XmlNodeType.Element)
+                        {
+                            taken += "/" + child.LocalName;
+                        }
+                    }
+                    return true;
+                });
+                Assert.Equal(XmlNodeType.EndElement, reader.NodeType);
+                Assert.Equal("worksheet", reader.LocalName);
+            }
+            Assert.Equal("sheetData/row", taken);
+            Assert.Equal("{\"n_\":\"worksheet\",\"c_\":[{\"n_\":\"pageMargins\",\"left\":\"0.2\",\"right\":\"0.2\"},"
+                + "{\"n_\":\"pageSetup\",\"paperSize\":\"9\",\"r:id\":\"rId1\"},"
+                + "{\"n_\":\"headerFooter\",\"differentFirst\":\"1\",\"c_\":[{\"n_\":\"oddHeader\",\"c_\":\"&R&G\"},{\"n_\":\"oddFooter\",\"xml:space\":\"preserve\",\"c_\":[\"&R&P\",\" of &N\"]}]}]}",
+                form.ToJson());
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using GrapeCity.Documents.Pdf;
+using Xunit;
+
+namespace GrapeCity.Documents.Tests.Pdf.Fonts
+{
+    public class StandardFontsTests
+    {
+        [Fact]
+        public void StandardFontsStandForMetricCompatibleFonts()
+        {
+            var times = StandardFonts.Times;
+            Assert.Same(times, StandardFonts.Times);
+            Assert.Equal("Liberation Serif", times.FontFamilyName);
+            // The font knows the BaseFont it is written under.
+            var info = (StandardFonts.ok)times.Tag;
+            Assert.Equal("Times-Roman", info.a);
+            Assert.Same(times, StandardFonts.o["Times-Roman"].c);
+            Assert.NotSame(times, StandardFonts.HelveticaBold);
+        }
+    }
+}

@@ -1,0 +1,77 @@
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using GrapeCity.Documents.Rendering;
+using GrapeCity.Documents.Word;
+using GrapeCity.Documents.Word.Layout;
+using Xunit;
+
+namespace GrapeCity.Documents.Tests.Word.Layout
+{
+    /// <summary>
+    /// Job 004's letter (004_part/ProcurementLetter.docx: two sections, each with its own header,
+    /// a table of three fixed columns) laid out by BrabeVelLayout (the PDF/A save is the job test's).
+    /// </summary>
+    public class LetterLayoutTests
+    {
+        static string Letter([System.Runtime.CompilerServices.CallerFilePath] string path = null) =>
+            Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "../../../../004_part/ProcurementLetter.docx"));
+
+        static BrabeVelDocument Load()
+        {
+            var doc = new BrabeVelDocument();
+            doc.Load(Letter());
+            return doc;
+        }
+
+        static string FirstLine(BlockElement block)
+        {
+            var layout = ((TextFragment)block).TextLayout;
+            var line = layout.Lines[0];
+            return layout.GetText(line.CodePointIndex, line.CodePointCount).Trim('\u200F', ' ');
+        }
+
+        [Fact]
+        public void EachSectionOnItsPageWithItsHeaderMarginsAndTableGrid()
+        {
+            using var layout = new BrabeVelLayout(Load());
+            Assert.Equal(2, layout.Pages.Count);
+
+            var first = layout.Pages[0];
+            var blocks = first.Sections[0].Columns[0].Blocks;
+            Assert.Equal("12 March 2026", FirstLine(blocks[0]));
+            Assert.Equal("Daniel Moreau", FirstLine(blocks[^1]));
+            // The body starts at the top margin (w:top 1647 twips), the header at its distance (1152).
+            Assert.Equal(82.35f, blocks[0].Rect.ToRectangleF(null).Top, 2);
+            Assert.Equal(57.6f, first.Header.Blocks[0].Rect.ToRectangleF(null).Top, 2);
+            Assert.Contains("Purchasing Department", FirstLine(first.Header.Blocks[0]));
+            // The table: three grid columns of 3120 twips, indented by -5 twips.
+            var table = blocks.OfType<TableFragment>().Single();
+            Assert.Equal(468f, table.ActualWidth, 1);
+            Assert.Equal(71.75f, table.Rect.ToRectangleF(null).Left, 2);
+            Assert.Equal(3, table.Columns.Count);
+
+            // The second section starts a new page with its own header.
+            var second = layout.Pages[1];
+            Assert.Equal("Appendix: Terms of Delivery", FirstLine(second.Sections[0].Columns[0].Blocks[0]));
+            Assert.Contains("Appendix", FirstLine(second.Header.Blocks[0]));
+        }
+
+        /// <summary>
+        /// A shading's pattern decides its one colour (text and cell backgrounds): the fill colour
+        /// for Clear and light patterns, the pattern colour for Solid and dark ones, none for
+        /// Background (the table's shading shows through).
+        /// </summary>
+        [Theory]
+        [InlineData(PatternTexture.Clear, "Yellow")]
+        [InlineData(PatternTexture.Percent25, "Yellow")]
+        [InlineData(PatternTexture.Percent75, "Navy")]
+        [InlineData(PatternTexture.Solid, "Navy")]
+        [InlineData(PatternTexture.Background, "")]
+        internal void ShadingColourByPattern(PatternTexture pattern, string colour)
+        {
+            var shading = new Shading2 { ForeColor = Color.Yellow, BackColor = Color.Navy, Pattern = pattern };
+            Assert.Equal(colour == "" ? Color.Empty : Color.FromName(colour), shading.ResolveColor());
+        }
+    }
+}
