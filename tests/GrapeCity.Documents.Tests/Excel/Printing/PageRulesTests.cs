@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Tests.Excel.Printing
     // down).
     public class PageRulesTests : IDisposable
     {
-        private readonly string logo = Path.Combine(Directory.CreateTempSubdirectory("g002c").FullName, "logo.png");
+        private readonly string logo = Path.Combine(Directory.CreateTempSubdirectory("PageRules").FullName, "logo.png");
 
         public void Dispose() => Directory.Delete(Path.GetDirectoryName(this.logo), true);
 

@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Tests.Excel.Printing
     [Collection("programs")]
     public class SheetPdfLayoutTests : IDisposable
     {
-        private readonly string _dir = Directory.CreateTempSubdirectory("g002v").FullName;
+        private readonly string _dir = Directory.CreateTempSubdirectory("SheetPdfLayout").FullName;
 
         public void Dispose() => Directory.Delete(_dir, true);
 

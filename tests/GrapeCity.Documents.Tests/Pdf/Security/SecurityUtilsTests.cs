@@ -18,12 +18,12 @@ namespace GrapeCity.Documents.Tests.Pdf.Security
         private static (X509Certificate2 root, X509Certificate2 leaf) MakeChain()
         {
             using var rootKey = RSA.Create(2048);
-            var rootReq = new CertificateRequest("CN=p009a root", rootKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            var rootReq = new CertificateRequest("CN=root", rootKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             rootReq.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
             var root = rootReq.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(10));
 
             using var leafKey = RSA.Create(2048);
-            var leafReq = new CertificateRequest("CN=p009a leaf", leafKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            var leafReq = new CertificateRequest("CN=leaf", leafKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             leafReq.CertificateExtensions.Add(CertificateRevocationListBuilder.BuildCrlDistributionPointExtension(new[] { "http://crl.example.test/root.crl" }));
             using var leafPublic = leafReq.Create(root, DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(5), new byte[] { 1, 2, 3, 4 });
             var leaf = leafPublic.CopyWithPrivateKey(leafKey);

@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Tests.Pdf.Security
         private static X509Certificate2 MakeCertificate()
         {
             using var rsa = RSA.Create(2048);
-            var request = new CertificateRequest("CN=p009a signer", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            var request = new CertificateRequest("CN=signer", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             using var cert = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
             return X509CertificateLoader.LoadPkcs12(cert.Export(X509ContentType.Pfx), null);
         }
@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Tests.Pdf.Security
         public void BuiltSignatureVerifies(SignatureFormat format, string expectedSubFilter)
         {
             using var cert = MakeCertificate();
-            var props = new SignatureProperties(cert) { SignerName = "p009a" };
+            var props = new SignatureProperties(cert) { SignerName = "signer" };
             var builder = Assert.IsType<Pkcs7SignatureBuilder>(props.SignatureBuilder);
             builder.Format = format;
             builder.Prepare(null, out var filter, out var subFilter, out var size, out var state);

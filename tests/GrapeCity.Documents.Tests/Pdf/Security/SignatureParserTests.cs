@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Tests.Pdf.Security
         private static X509Certificate2 MakeCertificate()
         {
             using var rsa = RSA.Create(2048);
-            var request = new CertificateRequest("CN=p009a test", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            var request = new CertificateRequest("CN=test", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             using var cert = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
             return X509CertificateLoader.LoadPkcs12(cert.Export(X509ContentType.Pfx), null);
         }

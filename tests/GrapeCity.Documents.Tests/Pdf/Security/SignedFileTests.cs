@@ -26,7 +26,7 @@ namespace GrapeCity.Documents.Tests.Pdf.Security
         public void SignatureOfLoadedFileVerifies()
         {
             using var rsa = RSA.Create(2048);
-            var req = new CertificateRequest("CN=p009a file signer", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            var req = new CertificateRequest("CN=file signer", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             using var tmp = req.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
             using var cert = X509CertificateLoader.LoadPkcs12(tmp.Export(X509ContentType.Pfx), null);
 

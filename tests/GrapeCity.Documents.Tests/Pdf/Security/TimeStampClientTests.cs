@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Tests.Pdf.Security
         public void TokenFromLocalServerMatchesTheHash()
         {
             using var rsa = RSA.Create(2048);
-            var req = new CertificateRequest("CN=p009a TSA", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            var req = new CertificateRequest("CN=TSA", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             req.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension(new OidCollection { new Oid("1.3.6.1.5.5.7.3.8") }, true));
             using var cert = req.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
             var bcCert = DotNetUtilities.FromX509Certificate(cert);

@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Tests.Word.Model
         private const string RelNs = "http://schemas.openxmlformats.org/officeDocument/2006/relationships";
         private static readonly byte[] OldPng = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 1, 2, 3, 4 };
         private static readonly byte[] NewJpeg = { 0xFF, 0xD8, 0xFF, 0xE0, 0, 16, (byte)'J', (byte)'F', (byte)'I', (byte)'F', 0xFF, 0xD9 };
-        private readonly string _dir = Directory.CreateTempSubdirectory("w006").FullName;
+        private readonly string _dir = Directory.CreateTempSubdirectory("WordDocument").FullName;
 
         public void Dispose() => Directory.Delete(_dir, true);
 
