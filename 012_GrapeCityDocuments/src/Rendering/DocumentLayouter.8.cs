@@ -191,11 +191,11 @@ namespace GrapeCity.Documents.Rendering
 						break;
 					case PreferredWidthType.Percent:
 						tableCell.PreferredWidth = preferredWidth.Value;
-						tableCell.IsHidden = false;
+						tableCell.IsHidden = true;
 						break;
 					case PreferredWidthType.Points:
 						tableCell.PreferredWidth = preferredWidth.Value;
-						tableCell.IsHidden = true;
+						tableCell.IsHidden = false;
 						break;
 				}
 			}

@@ -1,10 +1,12 @@
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using DocumentFormat.OpenXml.Packaging;
 using GrapeCity.Documents.Rendering;
 using GrapeCity.Documents.Word;
 using GrapeCity.Documents.Word.Layout;
 using Xunit;
+using W = DocumentFormat.OpenXml.Wordprocessing;
 
 namespace GrapeCity.Documents.Tests.w012b
 {
@@ -55,6 +57,37 @@ namespace GrapeCity.Documents.Tests.w012b
             var second = layout.Pages[1];
             Assert.Equal("Appendix: Terms of Delivery", FirstLine(second.Sections[0].Columns[0].Blocks[0]));
             Assert.Contains("Appendix", FirstLine(second.Header.Blocks[0]));
+        }
+
+        /// <summary>
+        /// An auto-width table (w:tblW auto) added to the letter, as LibreOffice writes a plain
+        /// table: its columns take the cells' widths (w:tcW 3000 twips), not the longest word.
+        /// </summary>
+        [Fact]
+        public void AutoWidthTableColumnsTakeTheCellWidths()
+        {
+            var stream = new MemoryStream();
+            using (var file = File.OpenRead(Letter()))
+                file.CopyTo(stream);
+            using (var docx = WordprocessingDocument.Open(stream, true))
+            {
+                W.TableCell Cell(string text) => new W.TableCell(
+                    new W.TableCellProperties(new W.TableCellWidth { Width = "3000", Type = W.TableWidthUnitValues.Dxa }),
+                    new W.Paragraph(new W.ParagraphProperties(new W.ParagraphStyleId { Val = "Normal" }), new W.Run(new W.Text(text))));
+                var body = docx.MainDocumentPart.Document.Body;
+                body.InsertAt(new W.Table(
+                    new W.TableProperties(new W.TableWidth { Width = "0", Type = W.TableWidthUnitValues.Auto }),
+                    new W.TableGrid(new W.GridColumn { Width = "3000" }, new W.GridColumn { Width = "3000" }, new W.GridColumn { Width = "3000" }),
+                    new W.TableRow(Cell("Item"), Cell("Quantity"), Cell("Unit price")),
+                    new W.TableRow(Cell("Standing desk"), Cell("6"), Cell("420.00"))), 1);
+            }
+            stream.Position = 0;
+            var doc = new BrabeVelDocument();
+            doc.Load(stream);
+
+            using var layout = new BrabeVelLayout(doc);
+            var table = layout.Pages[0].Sections[0].Columns[0].Blocks.OfType<TableFragment>().First();
+            Assert.All(table.Columns, c => Assert.Equal(150f, c.ActualWidth, 1));
         }
 
         /// <summary>
