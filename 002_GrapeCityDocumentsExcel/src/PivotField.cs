@@ -1711,7 +1711,7 @@ namespace GrapeCity.Documents.Excel
 					value = value.Substring(1);
 				}
 				// The new formula is read again at its next use (PivotTable2.EnsureFieldFormula, since
-				// Value is cleared below); nothing is declared to the sheet's formula engine (f002e).
+				// Value is cleared below); nothing is declared to the sheet's formula engine.
 				table.cache.Fields[fieldIndex].Name = value;
 				// The cached value and value indexes are cleared so the new formula is not read
 				// against stale results.

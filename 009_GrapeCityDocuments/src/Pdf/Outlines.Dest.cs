@@ -2,8 +2,7 @@ using GrapeCity.Documents.Pdf.Spec;
 
 namespace GrapeCity.Documents.Pdf
 {
-    // Reads destinations through DocAction.b, which comes in with DestinationBase.cs
-    // (staging.content.props); this file comes in with it (staging.props).
+    // Reads destinations through DocAction.b (DocAction.Factory.cs).
     public partial class OutlineNode
     {
         /// <summary>Makes a node with the title, going to dest.</summary>

@@ -1,4 +1,4 @@
-// BC_DATAMATRIX names its three option enums by their hidden names (rule 1: one type, the full name).
+// BC_DATAMATRIX names its three option enums by their hidden names (one type, under its full name).
 global using bc = GrapeCity.Documents.Excel.Functions.DataMatrixSymbolSize;
 global using bd = GrapeCity.Documents.Excel.Functions.DataMatrixEncodingMode;
 global using be = GrapeCity.Documents.Excel.Functions.DataMatrixEcc000SymbolSize;

@@ -878,7 +878,7 @@ namespace GrapeCity.Documents.Excel
 
     /// <summary>
     /// The calculation helper of the other version (one static class: the pivot layout engine's item
-    /// paths on f002p's side, the value conversions and criteria parsing here), whose value part is
+    /// paths in the pivot files, the value conversions and criteria parsing here), whose value part is
     /// ValueConverter under other names: a and ParseCriteria the criteria parse (values, criteria, out
     /// comparison, out operand, culture, wildcards), f a value's number (TryGetNumber), u a value's
     /// logical (ToBool), TextToNumber (ParseNumberOrZero), LogicalToNumber (BoolToNumber).

@@ -2,7 +2,7 @@ using System;
 
 namespace GrapeCity.Documents.Excel.Functions
 {
-    /// <summary>The helpers of FLOOR and of the variance over argument ranges (staged with ICalcState and RangeReference).</summary>
+    /// <summary>The helpers of FLOOR and of the variance over argument ranges.</summary>
     internal static partial class MathHelper
     {
         /// <summary>

@@ -1,4 +1,4 @@
-// The chart part reader (ChartXmlReader*.cs, staged in staging.chartreader.props) names the chart
+// The chart part reader (ChartXmlReader*.cs) names the chart
 // model's classes by other names; these are the ones the model declares (by the element each reads
 // and the model field each fills):
 global using ColorChoice2 = GrapeCity.Documents.Excel.Drawing.OOModels.ColorReference;

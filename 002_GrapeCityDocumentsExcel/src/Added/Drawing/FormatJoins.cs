@@ -1,4 +1,4 @@
-// A shape's fill and line formats under the names of another version (rule 1). A shape makes its
+// A shape's fill and line formats under the names of another version. A shape makes its
 // fill as 'new ExtendedFillFormat(shape, styleReference's fill, null, shape)' and its line as
 // 'new LineFormat(shape, styleReference's line, null)' (DrawingShape, PictureShape); the style
 // reference (ShapeStyleState) makes the parents of those as 'new ShapeFill(host, null, null, null)'

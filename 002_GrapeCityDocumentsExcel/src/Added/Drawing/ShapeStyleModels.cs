@@ -4,10 +4,10 @@ global using fxq = GrapeCity.Documents.Excel.Drawing.OOModels.ShapeStyle2;
 global using fxp = GrapeCity.Documents.Excel.Drawing.OOModels.ColorReference2;
 global using fse = GrapeCity.Documents.Excel.Drawing.OOModels.FontReference;
 // The shapes name the font collection index (major, minor, none) FontCollectionIndex; the chart
-// model names it SurfaceSeriesModel (e002s, OOModels).
+// model names it SurfaceSeriesModel (in OOModels).
 global using FontCollectionIndex = GrapeCity.Documents.Excel.Drawing.OOModels.SurfaceSeriesModel;
 // The a:ln colour choice of the shape style state (afk scrgbClr ... afp prstClr) is the colour
-// entry of the shape JSON reader (e002q's ColorEntry, the same six choices under the same letters).
+// entry of the shape JSON reader (ColorEntry, the same six choices under the same letters).
 global using OutlineColorChoice = GrapeCity.Documents.Excel.ColorEntry;
 
 namespace GrapeCity.Documents.Excel.Drawing.OOModels

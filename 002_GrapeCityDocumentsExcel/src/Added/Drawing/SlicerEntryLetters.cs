@@ -2,7 +2,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 {
     /// <summary>
     /// The letters the slicer shapes (SlicerShape) read a sheet's slicer by; each stands on the
-    /// slicer (Slicer3, the one kind of etl) under its full name (rule 1).
+    /// slicer (Slicer3, the one kind of etl) under its full name.
     /// </summary>
     internal static class SlicerEntryLetters
     {

@@ -4,7 +4,7 @@ global using fzz = GrapeCity.Documents.Excel.Drawing.OOModels.SpacingPoints;
 // The chart style entries' default run properties (cs:defRPr, RunPropertiesModel) are run
 // properties (fzx).
 global using RunPropertiesModel = GrapeCity.Documents.Excel.Drawing.OOModels.fzx;
-// The text list styles and text fields (e002h) name the run and paragraph properties outside
+// The text list styles and text fields name the run and paragraph properties outside
 // namespace OOModels.
 global using fzx = GrapeCity.Documents.Excel.Drawing.OOModels.fzx;
 global using ParagraphProperties = GrapeCity.Documents.Excel.Drawing.OOModels.ParagraphProperties;

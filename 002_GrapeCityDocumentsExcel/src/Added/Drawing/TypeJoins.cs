@@ -1,4 +1,4 @@
-// Names of other versions for classes that stand (rule 1), joined here for the drawing model's area.
+// Names of other versions for classes that stand, joined here for the drawing model's area.
 
 // The pivot date grouping (aylt.cs, PivotTable2.cs, PivotDateGroupHelper.cs, DateRangeState.cs,
 // CalcRangeInfo.cs, StateBinding.cs) names the group-by unit CalcAnchor (None, Range, Seconds,

@@ -1,5 +1,5 @@
 // The drawing part writer names a shape's click hyperlink (its relationship id n, its target o)
-// ffx: it is the hyperlink the non-visual properties keep, Hyperlink2 (rule 1).
+// ffx: it is the hyperlink the non-visual properties keep, Hyperlink2.
 global using ffx = GrapeCity.Documents.Excel.Hyperlink2;
 
 using System.Collections.Generic;

@@ -6,7 +6,7 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// The letters the shape and picture JSON writers (ShapeSerializer, PictureSerializer) read the
-    /// shape model by; each stands on the shape classes under its full name (rule 1).
+    /// shape model by; each stands on the shape classes under its full name.
     /// </summary>
     internal static class ShapeJsonLetters
     {

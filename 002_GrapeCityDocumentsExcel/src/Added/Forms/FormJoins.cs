@@ -1,6 +1,6 @@
 // The sheet's form control list of the model the sheet builds (FormControlCollection, made by
 // WorksheetImpl.Controls over the sheet's IDrawingSheet) names the classes of the control family
-// that stands (ControlCollection's) by another version's names (rule 1):
+// that stands (ControlCollection's) by another version's names:
 // - a control: FormControl2 (Name, the collection it is in, its shape, its builder), the base every
 //   control derives from, ControlBase (FormControl2<TControl, TInterface> : ControlBase);
 // - the option groups: ControlLayout (AddGroupBox, AddOptionButton, UpdateGroups, UpdateStates,

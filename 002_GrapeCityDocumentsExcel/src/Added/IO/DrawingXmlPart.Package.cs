@@ -1,5 +1,5 @@
 // The JSON package writer makes one drawing context for each sheet's drawing part (by the sheet's
-// id) from a factory it makes for the save: the drawing part writer's DrawingPart2 (rule 1).
+// id) from a factory it makes for the save: the drawing part writer's DrawingPart2.
 global using DrawingPartFactory = GrapeCity.Documents.Excel.Drawing.DrawingPart2;
 
 using System.Collections.Generic;

@@ -1,8 +1,8 @@
-// Joins (rule 1): names other versions of the code give to model types that stand.
+// Joins: names other versions of the code give to model types that stand.
 // ConverterSettings is FormatContext: the same static e (the invariant format), Invariant,
 // Culture, i (its number format provider) and LanguageCodeId.
 global using ConverterSettings = GrapeCity.Documents.Excel.FormatContext;
-// SheetOptions (Worksheet2's Workbook2 field) is e002h's bqy, the workbook's number format cache:
+// SheetOptions (Worksheet2's Workbook2 field) is bqy, the workbook's number format cache:
 // the same aky(formatCode, culture) -> TextFormatter.
 global using SheetOptions = GrapeCity.Documents.Excel.bqy;
 // CultureComparer (the pivot fields' item comparer, Workbook.Culture.h) is FormatContext's
@@ -16,5 +16,5 @@ global using StringCollator = GrapeCity.Documents.Excel.FormatContext.TextCompar
 global using SparklineExValueBase = GrapeCity.Documents.Excel.RawJsonBase;
 // AlignmentRecord (Worksheet2.Alignments' per-cell value, SpreadsheetDocument.FormatCache's item) is
 // the cell's attached file as the sheet JSON keeps it, AttachmentData2 (Type, Name, DataUrl): the
-// attachments object maps an id to one, a cell's "d" names the id (e002p, requests 07:48).
+// attachments object maps an id to one, a cell's "d" names the id.
 global using AlignmentRecord = GrapeCity.Documents.Excel.AttachmentData2;

@@ -1,4 +1,4 @@
-// Joins (rule 1) of the sheet model's last missing names, staged with the files they point at:
+// Joins of two names the sheet model's files use, to the classes they point at:
 // dad (RichValueMetadata.Format, the metadata part's last child besides the types, strings, mdx,
 // future, cell and value metadata read and written in MetadataXmlReader/MetadataXmlWriter) is the
 // part's extLst: the extension list model the other parts keep (Drawing.OOModels.ExtensionList).

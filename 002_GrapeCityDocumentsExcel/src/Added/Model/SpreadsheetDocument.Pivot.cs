@@ -1,4 +1,4 @@
-// Join (rule 1), staged with DPb5d16b0e41874ba699c81179ecbe6196.cpp.cs (SpreadsheetDocument):
+// Join to SpreadsheetDocument (DPb5d16b0e41874ba699c81179ecbe6196.cpp.cs):
 // WorkbookModel (the pivot code's document: 'worksheet.Workbook as WorkbookModel' in aylt.cs,
 // PivotTableModel.cs, PivotField.cs, PivotTable2.cs) is SpreadsheetDocument, the IWorkbookDocument
 // the sheets' Workbook gives; its pivot settings by the names those files use are below.

@@ -823,7 +823,7 @@ namespace GrapeCity.Documents.Excel
             return false;
         }
 
-        // ---- the store under the letters and names the calculation ring calls ----
+        // ---- the store under the letters and names the calculation code calls ----
 
         private readonly List<CellRange5> arrayRanges = new List<CellRange5>();
         private readonly Dictionary<int, List<CellRange5>> arrayFormulaRanges = new Dictionary<int, List<CellRange5>>();

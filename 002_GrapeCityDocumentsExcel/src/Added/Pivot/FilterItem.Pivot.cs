@@ -3,8 +3,8 @@ using GrapeCity.Documents.Excel.Resources;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// What the pivot files read of an item of a pivot field (FilterItem is f002h's; these members
-    /// are the pivot engine's, written here with f002h's consent of 10:47): the cache value the
+    /// What the pivot files read of an item of a pivot field (the pivot engine's members of
+    /// FilterItem): the cache value the
     /// item stands for (its shared item index x into the cache field's items), the texts it is
     /// shown and found by, its keys for telling two items apart, and a copy for another field.
     /// </summary>

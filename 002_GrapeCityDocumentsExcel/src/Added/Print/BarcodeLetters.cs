@@ -2,7 +2,7 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// The other version's letters of the barcode settings the option views and the barcode
-    /// functions read (rule 1: the members stand under their full names).
+    /// functions read (the members stand under their full names).
     /// </summary>
     internal static class BarcodeLetters
     {

@@ -1,4 +1,4 @@
-// e002r (session 4): the printed look of the form controls (PdfExporter.DrawControl, whose factory
+// The printed look of the form controls (PdfExporter.DrawControl, whose factory
 // the first commit names clu, and SheetLayoutRenderer.RenderFormShape / its generic factory).
 using System;
 using System.Collections.Generic;

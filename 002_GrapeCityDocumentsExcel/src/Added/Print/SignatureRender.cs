@@ -1,4 +1,4 @@
-// e002r (session 4): the printed look of a signature line (PdfExporter.DrawSignatureLine, which the
+// The printed look of a signature line (PdfExporter.DrawSignatureLine, which the
 // first commit names cng, and SheetLayoutRenderer.DrawSignature).
 using System;
 using System.Collections.Generic;

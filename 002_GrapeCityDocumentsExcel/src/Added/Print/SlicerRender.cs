@@ -1,4 +1,4 @@
-// e002r (session 4): the printed look of a slicer (PdfExporter.DrawSlicer, which the first commit
+// The printed look of a slicer (PdfExporter.DrawSlicer, which the first commit
 // names cnk, and SheetLayoutRenderer.DrawSlicer).
 using System;
 using System.Collections.Generic;

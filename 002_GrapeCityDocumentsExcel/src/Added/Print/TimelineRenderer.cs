@@ -1,4 +1,4 @@
-// e002r (session 4): the printed look of a timeline (PdfExporter.DrawTableSlicer and
+// The printed look of a timeline (PdfExporter.DrawTableSlicer and
 // SheetLayoutRenderer.DrawTable make it for a sheet's timeline shapes).
 using System;
 using System.Collections.Generic;

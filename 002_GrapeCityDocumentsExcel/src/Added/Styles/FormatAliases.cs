@@ -1,5 +1,5 @@
 // TextFormatService (the TEXT function's cache of number formats) is bqy, the workbook's cache of
-// number formats by code and culture, under another version's name (rule 1).
+// number formats by code and culture, under another version's name.
 global using TextFormatService = GrapeCity.Documents.Excel.bqy;
 
 // ArgbColor is ColorValue under another version's name (an ARGB colour with Black, White and

@@ -1,4 +1,4 @@
-// Other versions' names of the style records, pointed at the records that stand (rule 1):
+// Other versions' names of the style records, pointed at the records that stand:
 // AlignmentFormat is AlignmentInfo (the same alignment part of a cell format: horizontal and
 // vertical alignment, indent, wrap, shrink, rotation; its letters nok/nol/nom are nat/nau/nav),
 // and AlignmentFlags is AlignmentProperties (the same flags of the set parts).

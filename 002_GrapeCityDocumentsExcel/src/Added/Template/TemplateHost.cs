@@ -1,6 +1,6 @@
 // The workbook makes its template runner as 'new ccu(spreadsheet)' (Workbook.ProcessTemplateInternal)
 // and keeps it as SpreadsheetDocument.TemplateProcessor: it is the host of the template processor,
-// TemplateHost (rule 1).
+// TemplateHost.
 global using ccu = GrapeCity.Documents.Excel.Template.TemplateHost;
 
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// e002r (session 4): the numbers of a shape text's auto-numbered paragraphs (a:buAutoNum, ShapeDrawingBuilder)
+// The numbers of a shape text's auto-numbered paragraphs (a:buAutoNum, ShapeDrawingBuilder)
 // and the chart engine's date values (ChartOptionBuilder's date axes).
 using System;
 using System.Globalization;

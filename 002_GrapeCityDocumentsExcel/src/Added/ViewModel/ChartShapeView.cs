@@ -1,4 +1,4 @@
-// e002r (session 4): the chart item of the view model (ViewModel.ChartShape), which PdfExporter.DrawChart
+// The chart item of the view model (ViewModel.ChartShape), which PdfExporter.DrawChart
 // and SheetLayoutRenderer.DrawChart make and ViewModelRenderer.DrawChart hands the charting engine.
 using System.Collections.Generic;
 using GrapeCity.DataVisualization.Chart;

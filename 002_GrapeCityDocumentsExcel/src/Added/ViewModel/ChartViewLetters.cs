@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 {
     /// <summary>
     /// The letters the chart option builders (ChartOptionsBuilder, ChartOptionBuilder) read the
-    /// chart, format and workbook classes by; each stands under its full name (rule 1).
+    /// chart, format and workbook classes by; each stands under its full name.
     /// </summary>
     internal static class ChartViewLetters
     {
