@@ -168,22 +168,24 @@ namespace GrapeCity.Documents.Word
 
         /// <summary>
         /// The style of the identifier; with no identifier, the default style of the type when asked.
+        /// A document that declares no default paragraph style gets the plain Normal style Word assumes,
+        /// which has no properties of its own (not added to the document).
         /// </summary>
         internal Style FindById(string id, StyleType type, bool defaultWhenNone = true)
         {
             var styles = Root(false);
-            if (styles == null)
-                return null;
             W.Style e;
             if (string.IsNullOrEmpty(id))
             {
                 if (!defaultWhenNone)
                     return null;
-                e = styles.Elements<W.Style>().FirstOrDefault(s => s.Default?.Value == true && Style.ToStyleType(s.Type) == type);
+                e = styles?.Elements<W.Style>().FirstOrDefault(s => s.Default?.Value == true && Style.ToStyleType(s.Type) == type);
+                if (e == null && type == StyleType.Paragraph)
+                    e = new W.Style(new W.StyleName { Val = "Normal" }) { Type = W.StyleValues.Paragraph, StyleId = "Normal", Default = true };
             }
             else
             {
-                e = styles.Elements<W.Style>().FirstOrDefault(s => s.StyleId?.Value == id);
+                e = styles?.Elements<W.Style>().FirstOrDefault(s => s.StyleId?.Value == id);
             }
             return e == null ? null : new Style(_document, e);
         }

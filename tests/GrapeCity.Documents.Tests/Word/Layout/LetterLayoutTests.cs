@@ -91,6 +91,36 @@ namespace GrapeCity.Documents.Tests.Word.Layout
         }
 
         /// <summary>
+        /// Paragraphs without w:pStyle in a letter that declares no default paragraph style (no styles
+        /// part, or one whose only style is a Heading1 not marked default) are laid out in the plain
+        /// Normal style.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ParagraphsLaidOutWithoutADefaultParagraphStyle(bool headingStyleOnly)
+        {
+            var stream = new MemoryStream();
+            using (var docx = WordprocessingDocument.Create(stream, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
+            {
+                var main = docx.AddMainDocumentPart();
+                main.Document = new W.Document(new W.Body(
+                    new W.Paragraph(new W.Run(new W.Text("Dear supplier, please quote the desks."))),
+                    new W.Paragraph(new W.Run(new W.Text("Kind regards, the buyer.")))));
+                if (headingStyleOnly)
+                    main.AddNewPart<StyleDefinitionsPart>().Styles = new W.Styles(new W.Style(new W.StyleName { Val = "heading 1" })
+                        { Type = W.StyleValues.Paragraph, StyleId = "Heading1" });
+            }
+            stream.Position = 0;
+            var doc = new BrabeVelDocument();
+            doc.Load(stream);
+
+            using var layout = new BrabeVelLayout(doc);
+            var blocks = layout.Pages[0].Sections[0].Columns[0].Blocks;
+            Assert.Equal(new[] { "Dear supplier, please quote the desks.", "Kind regards, the buyer." }, blocks.Select(FirstLine));
+        }
+
+        /// <summary>
         /// A shading's pattern decides its one colour (text and cell backgrounds): the fill colour
         /// for Clear and light patterns, the pattern colour for Solid and dark ones, none for
         /// Background (the table's shading shows through).
