@@ -307,6 +307,7 @@ namespace C1.Excel
             }
 
             namedRange._book = ownerBook;
+            InsertHandler(index);
             _namedRanges.Insert(index, namedRange);
             return namedRange;
         }
@@ -466,6 +467,47 @@ namespace C1.Excel
                                         }
                                     }
                                 }
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        private void InsertHandler(int index)
+        {
+            if (ownerBook == null || index < 0 || index >= _namedRanges.Count)
+            {
+                return;
+            }
+
+            // Shift name indices in formulas referring to named ranges after the inserted one
+            foreach (XLSheet sheet in ownerBook.Sheets)
+            {
+                for (int i = 0; i < sheet.Rows.Count; i++)
+                {
+                    XLRow r = sheet.Rows[i];
+                    if (r._cells == null)
+                    {
+                        continue;
+                    }
+
+                    for (int j = 0; j < r._cells.Count; j++)
+                    {
+                        XLCell c = r._cells[j];
+                        if (c == null || c._formula == null)
+                        {
+                            continue;
+                        }
+
+                        var tokens = c._formula.IsArray ? c._formula._arrayPtgs : c._formula._refPtgs;
+                        foreach (FormulaToken token in tokens)
+                        {
+                            if (token is NameToken && ((NameToken)token).NameIndex - 1 >= index)
+                            {
+                                ((NameToken)token).NameIndex += 1;
+                                c._formula._compiledTokens = null;
+                                c._formula._compiledSharedTokens = null;
                             }
                         }
                     }
