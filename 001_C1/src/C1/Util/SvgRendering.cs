@@ -68,7 +68,7 @@ namespace C1.Util
             Height = height;
             Width = width;
 
-            Begin();
+            Begin(doc);
         }
 
         internal void Begin(XmlWriter wtr = null)
@@ -76,6 +76,8 @@ namespace C1.Util
             // Releases a stream-backed writer from an earlier run. A writer supplied by the caller
             // is never disposed here.
             Dispose();
+            _ccs.Clear();
+            _vbs.Clear();
             if (wtr == null)
             {
                 XmlWriterSettings settings = new XmlWriterSettings
@@ -294,8 +296,7 @@ namespace C1.Util
         /// </summary>
         public virtual void SetStrokeThickness(double thickness)
         {
-            // Pen values are copied into a new Pen, with the width converted from points to
-            // pixels.
+            // Pen values are copied into a new Pen with the new width, kept in points.
             if (Pen.Width != thickness)
             {
                 Pen = new Pen(Pen.Color)
@@ -306,7 +307,7 @@ namespace C1.Util
                     LineCap = Pen.LineCap,
                     LineJoin = Pen.LineJoin,
                     MiterLimit = Pen.MiterLimit,
-                    Width = ToPixels(thickness),
+                    Width = (float)thickness,
                 };
             }
         }
@@ -378,7 +379,7 @@ namespace C1.Util
 
             if (brush is int || brush is uint)
             {
-                _fillBrush = new SolidBrush(Color.FromArgb((int)brush));
+                _fillBrush = new SolidBrush(Color.FromArgb(brush is uint u ? unchecked((int)u) : (int)brush));
                 return;
             }
 
@@ -616,8 +617,9 @@ namespace C1.Util
         public void DrawRect(double x, double y, double w, double h)
         {
             RectangleF rc = new RectangleF(ToPixels(x), ToPixels(y), ToPixels(w), ToPixels(h));
+            string fill = _MakeBrush(_fillBrush, rc);
             _DrawRect(rc);
-            _xml.WriteAttributeString("fill", _MakeBrush(_fillBrush, rc));
+            _xml.WriteAttributeString("fill", fill);
             _xml.WriteAttributeString("style", StrokeStyle(Pen, ToPixels(Pen.Width)));
             _xml.WriteEndElement();
         }
@@ -672,9 +674,10 @@ namespace C1.Util
 
             // Bounds of the vertices define the rectangle the fill brush is built for.
             RectangleF rc = new RectangleF(minX, minY, maxX - minX, maxY - minY);
+            string fill = _MakeBrush(_fillBrush, rc);
             _xml.WriteStartElement("polygon");
             _xml.WriteAttributeString("points", paths.ToString());
-            _xml.WriteAttributeString("fill", _MakeBrush(_fillBrush, rc));
+            _xml.WriteAttributeString("fill", fill);
             _xml.WriteAttributeString("style", StrokeStyle(Pen, ToPixels(Pen.Width)));
             if (_transform != Matrix3x2.Identity)
             {
@@ -694,9 +697,10 @@ namespace C1.Util
         public void DrawEllipse(double cx, double cy, double rx, double ry)
         {
             RectangleF rc = new RectangleF(ToPixels(cx - rx), ToPixels(cy - ry), ToPixels(2 * rx), ToPixels(2 * ry));
+            string fill = _MakeBrush(_fillBrush, rc);
             _DrawEllipse(rc);
-            _xml.WriteAttributeString("fill", _MakeBrush(_fillBrush, rc));
-            _xml.WriteAttributeString("style", StrokeStyle(Pen, ToPixels(Pen.Width)) + _Fill(Color.Transparent));
+            _xml.WriteAttributeString("fill", fill);
+            _xml.WriteAttributeString("style", StrokeStyle(Pen, ToPixels(Pen.Width)));
             _xml.WriteEndElement();
         }
 
@@ -719,12 +723,9 @@ namespace C1.Util
             }
 
             double theta = Math.PI * angle / 180d;
-            double phi = Math.PI * (angle + sweep) / 180d;
 
-            SizeF sz = new SizeF(ToPixels(rx), ToPixels(ry));
             PointF pt0 = new PointF(ToPixels(cx + (rx * Math.Cos(theta))), ToPixels(cy + (ry * Math.Sin(theta))));
-            PointF pt1 = new PointF(ToPixels(cx + (rx * Math.Cos(phi))), ToPixels(cy + (ry * Math.Sin(phi))));
-            PointF[] pts = ArcToBezier(pt0, pt1, sz, angle, sweep > 0);
+            PointF[] pts = EllipseArc(cx, cy, rx, ry, angle, sweep);
 
             List<byte> types = new List<byte>();
             List<PointF> points = new List<PointF>();
@@ -766,19 +767,16 @@ namespace C1.Util
             }
 
             double theta = Math.PI * angle / 180d;
-            double phi = Math.PI * (angle + sweep) / 180d;
 
-            SizeF sz = new SizeF(ToPixels(rx), ToPixels(ry));
             PointF pt0 = new PointF(ToPixels(cx + (rx * Math.Cos(theta))), ToPixels(cy + (ry * Math.Sin(theta))));
-            PointF pt1 = new PointF(ToPixels(cx + (rx * Math.Cos(phi))), ToPixels(cy + (ry * Math.Sin(phi))));
-            PointF[] pts = ArcToBezier(pt0, pt1, sz, angle, sweep > 0);
+            PointF[] pts = EllipseArc(cx, cy, rx, ry, angle, sweep);
 
             List<byte> types = new List<byte>();
             List<PointF> points = new List<PointF>();
             // Starts at the center, draws a line to the arc start, then follows the arc. Closing
             // returns to the center.
             types.Add(PT_START);
-            points.Add(new PointF((float)cx, (float)cy));
+            points.Add(new PointF(ToPixels(cx), ToPixels(cy)));
             types.Add(PT_LINE);
             points.Add(pt0);
             for (int i = 0; i < pts.Length; i++)
@@ -788,9 +786,11 @@ namespace C1.Util
 
             points.AddRange(pts);
 
+            string data = BuildPathData(points.ToArray(), types.ToArray(), true, out RectangleF rc);
+            string fill = _MakeBrush(_fillBrush, rc);
             _xml.WriteStartElement("path");
-            _xml.WriteAttributeString("d", BuildPathData(points.ToArray(), types.ToArray(), true, out RectangleF rc));
-            _xml.WriteAttributeString("fill", _MakeBrush(_fillBrush, rc));
+            _xml.WriteAttributeString("d", data);
+            _xml.WriteAttributeString("fill", fill);
             _xml.WriteAttributeString("style", StrokeStyle(Pen, ToPixels(Pen.Width)));
             if (_transform != Matrix3x2.Identity)
             {
@@ -821,23 +821,20 @@ namespace C1.Util
             double theta = Math.PI * angle / 180d;
             double phi = Math.PI * (angle + sweep) / 180d;
 
-            SizeF sz0 = new SizeF(ToPixels(rx), ToPixels(ry));
             PointF pt00 = new PointF(ToPixels(cx + (rx * Math.Cos(theta))), ToPixels(cy + (ry * Math.Sin(theta))));
-            PointF pt01 = new PointF(ToPixels(cx + (rx * Math.Cos(phi))), ToPixels(cy + (ry * Math.Sin(phi))));
 
-            SizeF sz1 = new SizeF(ToPixels(innerRx), ToPixels(innerRy));
             PointF pt10 = new PointF(ToPixels(cx + (innerRx * Math.Cos(theta))), ToPixels(cy + (innerRy * Math.Sin(theta))));
             PointF pt11 = new PointF(ToPixels(cx + (innerRx * Math.Cos(phi))), ToPixels(cy + (innerRy * Math.Sin(phi))));
 
-            PointF[] arc0 = ArcToBezier(pt10, pt11, sz1, angle, sweep > 0);
-            PointF[] arc1 = ArcToBezier(pt00, pt01, sz0, angle, sweep > 0);
+            PointF[] arc0 = EllipseArc(cx, cy, innerRx, innerRy, angle + sweep, -sweep);
+            PointF[] arc1 = EllipseArc(cx, cy, rx, ry, angle, sweep);
 
             List<byte> types = new List<byte>();
             List<PointF> points = new List<PointF>();
-            // Outline: center, line to the outer arc start, the outer arc, then a line to the
-            // outer arc end, followed by the inner arc.
+            // Outline: inner arc start, line to the outer arc start, the outer arc, then a line to
+            // the inner arc end, followed by the inner arc back to its start.
             types.Add(PT_START);
-            points.Add(new PointF((float)cx, (float)cy));
+            points.Add(pt10);
             types.Add(PT_LINE);
             points.Add(pt00);
             for (int i = 0; i < arc1.Length; i++)
@@ -855,9 +852,11 @@ namespace C1.Util
 
             points.AddRange(arc0);
 
+            string data = BuildPathData(points.ToArray(), types.ToArray(), true, out RectangleF rc);
+            string fill = _MakeBrush(_fillBrush, rc);
             _xml.WriteStartElement("path");
-            _xml.WriteAttributeString("d", BuildPathData(points.ToArray(), types.ToArray(), true, out RectangleF rc));
-            _xml.WriteAttributeString("fill", _MakeBrush(_fillBrush, rc));
+            _xml.WriteAttributeString("d", data);
+            _xml.WriteAttributeString("fill", fill);
             _xml.WriteAttributeString("style", StrokeStyle(Pen, ToPixels(Pen.Width)));
             if (_transform != Matrix3x2.Identity)
             {
@@ -876,9 +875,11 @@ namespace C1.Util
         /// <param name="close">Whether to close the path or not.</param>
         public void DrawPath(double[] xs, double[] ys, byte[] types, bool close)
         {
+            string data = BuildPathDataFromArrays(xs, ys, types, close, out RectangleF rc);
+            string fill = _MakeBrush(_fillBrush, rc);
             _xml.WriteStartElement("path");
-            _xml.WriteAttributeString("d", BuildPathDataFromArrays(xs, ys, types, close, out RectangleF rc));
-            _xml.WriteAttributeString("fill", _MakeBrush(_fillBrush, rc));
+            _xml.WriteAttributeString("d", data);
+            _xml.WriteAttributeString("fill", fill);
             _xml.WriteAttributeString("style", StrokeStyle(Pen, ToPixels(Pen.Width)));
             if (_transform != Matrix3x2.Identity)
             {
@@ -1101,7 +1102,7 @@ namespace C1.Util
                 case "0000FF":
                     return "blue";
                 case "00FF00":
-                    return "green";
+                    return "lime";
                 case "FFFF00":
                     return "yellow";
                 case "FF00FF":
@@ -1162,7 +1163,7 @@ namespace C1.Util
         {
             // SVG collapses runs of whitespace, so every double space becomes a space plus a
             // non-breaking space. The result is written raw so the entity survives.
-            return WebUtility.HtmlEncode(s).Replace("  ", " &nbsp;");
+            return WebUtility.HtmlEncode(s).Replace("  ", " &#160;");
         }
 
         internal static string LengthToCss(double a)
@@ -1291,7 +1292,12 @@ namespace C1.Util
 
             // The value combines the font color with the strikeout and underline keywords, or is
             // "none" when none of these apply.
-            ss += $"font-decoration:{_Deco(font)};";
+            ss += $"text-decoration:{_Deco(font)};";
+            if (font.Color.A > 0)
+            {
+                ss += _Fill(font.Color);
+            }
+
             return ss;
         }
 
@@ -1480,9 +1486,11 @@ namespace C1.Util
             pts.Add(new PointF(rc.X, rc.Bottom));
             ts.Add(PT_CUBIC);
             pts.Add(new PointF(rc.X, rc.Bottom - d.Height));
+            string data = BuildPathData(pts.ToArray(), ts.ToArray(), true, out RectangleF rc2);
+            string fill = _MakeBrush(_fillBrush, rc2);
             _xml.WriteStartElement("path");
-            _xml.WriteAttributeString("d", BuildPathData(pts.ToArray(), ts.ToArray(), true, out RectangleF rc2));
-            _xml.WriteAttributeString("fill", _MakeBrush(_fillBrush, rc2));
+            _xml.WriteAttributeString("d", data);
+            _xml.WriteAttributeString("fill", fill);
             _xml.WriteAttributeString("style", StrokeStyle(Pen, ToPixels(Pen.Width)));
             if (_transform != Matrix3x2.Identity)
             {
@@ -1628,6 +1636,30 @@ namespace C1.Util
         internal static PointF[] ArcSegmentToBezier(PointF pt0, ArcSegment arc)
         {
             return ArcToBezier(pt0, arc.Point, arc.Size, arc.RotationAngle, arc.SweepDirection == SweepDirection.Clockwise);
+        }
+
+        /// <summary>
+        /// Bezier points of the arc of the ellipse at (cx, cy) with radii rx and ry from angle over
+        /// sweep degrees, in pixels. The ellipse is not rotated, and a sweep over 180 degrees is
+        /// split at its middle so the long way round is drawn.
+        /// </summary>
+        private PointF[] EllipseArc(double cx, double cy, double rx, double ry, double angle, double sweep)
+        {
+            double theta = Math.PI * angle / 180d;
+            double phi = Math.PI * (angle + sweep) / 180d;
+            SizeF sz = new SizeF(ToPixels(rx), ToPixels(ry));
+            PointF pt0 = new PointF(ToPixels(cx + (rx * Math.Cos(theta))), ToPixels(cy + (ry * Math.Sin(theta))));
+            PointF pt1 = new PointF(ToPixels(cx + (rx * Math.Cos(phi))), ToPixels(cy + (ry * Math.Sin(phi))));
+            if (Math.Abs(sweep) <= 180)
+            {
+                return ArcToBezier(pt0, pt1, sz, 0, sweep > 0);
+            }
+
+            double mid = Math.PI * (angle + (sweep / 2d)) / 180d;
+            PointF ptm = new PointF(ToPixels(cx + (rx * Math.Cos(mid))), ToPixels(cy + (ry * Math.Sin(mid))));
+            List<PointF> arc = new List<PointF>(ArcToBezier(pt0, ptm, sz, 0, sweep > 0));
+            arc.AddRange(ArcToBezier(ptm, pt1, sz, 0, sweep > 0));
+            return arc.ToArray();
         }
 
         /// <summary>
@@ -1859,7 +1891,6 @@ namespace C1.Util
                     _DrawBitmap(bmp, rect);
                 }
 
-                _xml.WriteEndElement();
                 _xml.WriteEndElement();
             }
 
