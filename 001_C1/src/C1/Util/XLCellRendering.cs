@@ -354,12 +354,12 @@ namespace C1.Util
                 // Rotate if necessary;
                 if (rotation != 0)
                 {
-                    // The angle is taken modulo 90 degrees, so only its remainder matters; its
-                    // sign flips when rotation % 180 exceeds 90. Example: rotation 45 gives 45 %
-                    // 180 = 45, so the angle is -45 degrees; rotation 135 gives 135 % 90 = 45, so
-                    // the angle is +45 degrees. Values of 90 or 180 give a zero angle but still
-                    // push a transform.
-                    float angle = (float)(((rotation % 180 > 90) ? (rotation % 90) : -(rotation % 90)) * Math.PI / 180);
+                    // The rotation is reduced to the range 1..180; its sign flips when that value
+                    // exceeds 90. Example: rotation 45 gives an angle of -45 degrees; rotation 135
+                    // gives 135 - 90 = 45, so the angle is +45 degrees. Values of 90 or 180 give
+                    // -90 and +90 degrees.
+                    int r = (rotation - 1) % 180 + 1;
+                    float angle = (float)(((r > 90) ? (r - 90) : -r) * Math.PI / 180);
 
                     Vector2 center = new Vector2((GraphicsRendering.ToGraphicsUnits(rect.X + rect.Width / 2)), GraphicsRendering.ToGraphicsUnits(rect.Y + rect.Height / 2));
                     Matrix3x2 rot = Matrix3x2.CreateRotation(angle);
