@@ -345,20 +345,20 @@ internal class CompoundFile : IDisposable
 			// For huge files, the BAT block list continues in extended BAT blocks.
 			xbatBlocks = DetermineBlockCount((batBlocks - headerBatSlots) * 4, 508);
 		}
-		batBlocks = DetermineBlockCount((totalBlocks + _xbatTableBlockCount) * 4, BlockSize);
+		batBlocks = DetermineBlockCount((totalBlocks + xbatBlocks) * 4, BlockSize);
 
 		_xbatTableBlockCount = xbatBlocks;
 		_xbdStart = _xbatTableBlockCount == 0 ? -2 : bigBlockCount;
-		_sbStart = smallBlockCount == 0 ? -2 : bigBlockCount + xbatBlocks + batBlocks + directoryBlocks;
 		_batStart = bigBlockCount + xbatBlocks;
 
-		if (_batTable == null || _batTable.Length < (bigBlockCount + smallStreamBlocks + 1) * 4 + 2)
+		if (_batTable == null || _batTable.Length < (bigBlockCount + smallStreamBlocks + 1) * 4 + 2 || _batTable.Length != batBlocks * BlockSize)
 		{
 			batBlocks = DetermineBlockCount((bigBlockCount + batBlocks + xbatBlocks + sbatBlocks + directoryBlocks + smallStreamBlocks) * 4, BlockSize);
 			_batTable = new byte[batBlocks * BlockSize];
 		}
 		Fill(_batTable);
 		_directoryStart = bigBlockCount + xbatBlocks + batBlocks;
+		_sbStart = smallBlockCount == 0 ? -2 : bigBlockCount + xbatBlocks + batBlocks + directoryBlocks;
 		_batBlockCount = batBlocks;
 
 		using (MemoryStream batMS = new MemoryStream(_batTable))
@@ -445,7 +445,7 @@ internal class CompoundFile : IDisposable
 
 		if (smallBlockCount > 0)
 		{
-			if (_sbatTable == null || _sbatTable.Length < smallBlockCount * 4)
+			if (_sbatTable == null || _sbatTable.Length != smallBlockCount * 4)
 				_sbatTable = new byte[smallBlockCount * 4];
 			Fill(_sbatTable);
 
@@ -506,7 +506,7 @@ internal class CompoundFile : IDisposable
 			if (_sbStart == -2)
 				headerWriter.Write(0);
 			else
-				headerWriter.Write(1);
+				headerWriter.Write(sbatBlocks);
 
 			headerMS.Position = 24;
 			headerWriter.Write(0x3003E);
@@ -570,7 +570,7 @@ internal class CompoundFile : IDisposable
 		}
 
 		// small block allocation table
-		if (_sbatTable != null)
+		if (smallBlockCount > 0 && _sbatTable != null)
 		{
 			using (MemoryStream sbatMS = new MemoryStream(_sbatTable))
 			{
@@ -591,6 +591,7 @@ internal class CompoundFile : IDisposable
 					Stream data = entry.DataStream;
 					if (data != null && data.Length > 0)
 					{
+						data.Position = 0;
 						data.Read(buffer, offset, (int)data.Length);
 						offset += DetermineBlockCount((int)data.Length, SmallBlockSize) * SmallBlockSize;
 					}
@@ -1031,7 +1032,7 @@ internal class CompoundFile : IDisposable
 				for (int i = 0; i < nameLength - 1; i += 2)
 				{
 					entryMS.Position = i;
-					char c = entryReader.ReadChar();
+					char c = (char)entryReader.ReadUInt16();
 					if (c == 0)
 						break;
 					name.Append(c);
