@@ -175,7 +175,7 @@ internal class HyperlinkData
         int iAnchor = url.LastIndexOf('#');
         if (iAnchor > -1)
         {
-            anchorValue = url.Substring(iAnchor);
+            anchorValue = url.Substring(iAnchor + 1);
             url = url.Substring(0, iAnchor);
         }
 
@@ -230,7 +230,7 @@ internal class HyperlinkData
         }
 
         //write the anchor
-        if (anchorValue.Length > 0)
+        if ((hyperlinkOptions & LinkFlags.HasSubAddress) == LinkFlags.HasSubAddress)
         {
             writer.Write(anchorValue.Length + 1);
             WriteString(writer, anchorValue, true);
