@@ -133,6 +133,13 @@ internal class StyleCollection : System.Collections.ObjectModel.Collection<XLSty
         {
             nameIndex.Remove(name);
         }
+        foreach (string key in new System.Collections.Generic.List<string>(nameIndex.Keys))
+        {
+            if (nameIndex[key] > index)
+            {
+                nameIndex[key]--;
+            }
+        }
     }
     protected override void ClearItems()
     {
