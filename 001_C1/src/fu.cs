@@ -145,7 +145,7 @@ internal class ArrayToken : OperandToken
     /// Matches an optional minus sign, digits and an optional fractional part. AddValue tests
     /// "true" and "false" before this pattern.
     /// </summary>
-    static Regex digitReg = new Regex(@"^-?\d*(\.\d+)?$", RegexOptions.Singleline);
+    static Regex digitReg = new Regex(@"^-?(\d+(\.\d+)?|\.\d+)$", RegexOptions.Singleline);
     private List<object> items;
     private int _numCols;
     private int _numRows;
