@@ -155,12 +155,12 @@ namespace GrapeCity.Documents.Excel
 					list.Add(num);
 					string[] array = entry.e.Split('/');
 					PartEntry parent = new PartEntry(array[0], new List<PartEntry>());
-					// The new chain keeps only the child list of the entry. A leaf part on a
-					// slash-named entry (g set, h null) is not carried over.
+					// The new chain keeps the child list of the entry. A leaf part on a
+					// slash-named entry (g set, h null) becomes the innermost node.
 					entries.Add(parent);
 					for (int i = 1; i < array.Length; i++)
 					{
-						PartEntry child = new PartEntry(array[i], new List<PartEntry>());
+						PartEntry child = (entry.g != null && i == array.Length - 1) ? new PartEntry(array[i], entry.g, entry.f) : new PartEntry(array[i], new List<PartEntry>());
 						parent.h.Add(child);
 						parent = child;
 					}
