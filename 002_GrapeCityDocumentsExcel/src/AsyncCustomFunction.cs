@@ -110,10 +110,10 @@ namespace GrapeCity.Documents.Excel
         }
       }
       Task<object> task = this.EvaluateAsync(args, (ICalcContext) new CalcContextAdapter(state));
-      // A task that has already completed is returned right away, with no #BUSY step. Reading
-      // Result on a faulted task throws.
+      // A task that has already completed is returned right away, with no #BUSY step. A faulted
+      // or cancelled task produces #CALC!.
       if (task.IsCompleted)
-        return task.Result;
+        return task.Status == TaskStatus.RanToCompletion ? task.Result : (object) CalcError.Calc;
       // The scheduler and options are captured now, because the continuation runs after this
       // evaluation has ended.
       TaskScheduler taskScheduler = state.Sheet.Workbook.Names.CalcScheduler;
