@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Excel
             // continuation.
             if (task.IsCompleted)
             {
-                return task.Result;
+                return task.Status == TaskStatus.RanToCompletion ? task.Result : CalcError.Calc;
             }
 
             // The continuation runs on the workbook's scheduler and delivers its result through
