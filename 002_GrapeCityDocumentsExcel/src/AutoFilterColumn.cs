@@ -141,6 +141,7 @@ namespace GrapeCity.Documents.Excel
 			bool flag = includeHeader || this.IsDirty;
 			IndexSpan span;
 		    span = default(IndexSpan);
+			span.iux = this.Range.Row;
 			if (!flag)
 			{
 				span.iux = this.Range.Row + 1;
