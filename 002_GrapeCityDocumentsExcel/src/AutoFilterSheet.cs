@@ -336,7 +336,7 @@ namespace GrapeCity.Documents.Excel
             {
                 // With no header row (IsDirty), rows added at the first row grow the range instead
                 // of moving it.
-                if (AutoFilter.IsDirty)
+                if (AutoFilter.IsDirty && row == range.StartRow)
                 {
                     range.RowCount += count;
                 }
@@ -372,8 +372,10 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (isDirty)
                 {
-                    // With no header to lose, the range only gets shorter.
-                    range.RowCount -= count;
+                    // With no header to lose, the range keeps the rows below the deletion and
+                    // starts at row.
+                    range.RowCount = range.EndRow - (row + count);
+                    range.Row = row;
                     AutoFilter.Range = range;
                     return;
                 }
@@ -624,7 +626,7 @@ namespace GrapeCity.Documents.Excel
                             // cells.StartColumn is an absolute sheet column while ColumnIndex is
                             // relative to the range. The insert position is given as the
                             // range-relative offset where the new entries go in.
-                            if (filterColumn.ColumnIndex >= cells.StartColumn)
+                            if (filterColumn.ColumnIndex >= cells.StartColumn - range.StartColumn)
                             {
                                 filterColumn.ColumnIndex += cells.ColumnCount;
                             }
