@@ -59,7 +59,7 @@ internal class ColorsPart : SerializablePart
 			// Every "n_" field in this part uses the same pattern, which allows only hex digits;
 			// the empty string matches as well, since the pattern uses "*".
 			schema.b<string>(e => e.Description).a("n_").d("^[0-9a-fA-F]*$");
-			schema.b<string>(e => e.Name).a("meth").d("^[0-9a-fA-F]*$");
+			schema.b<string>(e => e.Name).a("meth");
 			// Nullable, so a scheme with no "id" field keeps a null index rather than zero.
 			schema.b<int?>(e => e.Index).a("id");
 			schema.g<Colors.ThemeColorSet>(e => e.Entries).a("c_");
