@@ -85,9 +85,12 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
                 var theArg = memberConverter.ag;
 
-                // The C# value is always parsed as an Int32, even when a converter is present. The
-                // converter receives that int.
-                var valueStr = "Convert.ToInt32(value)";
+                // The C# value is parsed as the member's type, or as the converter's source type
+                // when a converter is present. The converter receives that parsed value.
+                var parseType = theArg != null ? theArg.d : memberConverter.aa;
+                parseType = System.Nullable.GetUnderlyingType(parseType) ?? parseType;
+                var parseTypeName = TypeNameFormatter.GetCSharpName(parseType);
+                var valueStr = "(" + parseTypeName + ")Convert.ChangeType(value, typeof(" + parseTypeName + "))";
 
                 if (theArg != null)
                 {
