@@ -260,9 +260,9 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
                 if (asJava)
                 {
-                    // The type-argument list is placed before the name here, so List<int> gives
-                    // "<Integer>List".
-                    return "<" + string.Join(",", typeArgs.Select(a => typeNameCore(a, asJava, asShort))) + ">" + typeName;
+                    // The type-argument list follows the name, so List<int> gives
+                    // "List<Integer>".
+                    return typeName + "<" + string.Join(",", typeArgs.Select(a => typeNameCore(a, asJava, asShort))) + ">";
                 }
 
                 return typeName + "Of" + string.Join("And", typeArgs.Select(a => typeNameCore(a, asJava, asShort)));
