@@ -57,8 +57,8 @@ namespace GrapeCity.Documents.Excel
                 return ;
             }
 
-            // The cast unboxes and succeeds only for a boxed int; short or long values throw here.
-            var intValue = (int)value;
+            // Widen short, int and long values alike so each can be written.
+            var intValue = Convert.ToInt64(value);
 
             // -1 stands for auto, matching how ReadJson reads any string.
             if (intValue == -1)
