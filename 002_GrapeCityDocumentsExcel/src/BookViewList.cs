@@ -8,8 +8,8 @@ namespace GrapeCity.Documents.Excel
         public BookViewList(Workbook2 book)
             :base("bookViews")
         {
-            // Adds one view per worksheet, each built from the same book.wm.
-            for (int i = 0; i < book.Worksheets.Count; i++)
+            // Adds a single view for the workbook, built from book.wm.
+            for (int i = 0; i < book.Worksheets.Count && i < 1; i++)
             {
                 this.oc.Add(new WorkbookViewPart(book.wm));
             }
