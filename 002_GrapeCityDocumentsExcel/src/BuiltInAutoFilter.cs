@@ -321,7 +321,7 @@ namespace GrapeCity.Documents.Excel
                 if (double.TryParse(baseValue.Value, out doubleBaseValue))
                 {
                     filter = new NumericCondition(biOperator, new ValidationValue(baseValue.Value, FormatContext.Current, ValidationType.Decimal));
-                    (filter as NumericCondition).IsInteger = ExcludesBlanks;
+                    (filter as NumericCondition).IsInteger = false;
                 }
                 else
                 {
