@@ -1104,6 +1104,9 @@ namespace GrapeCity.Documents.Excel
             options.e = true;
             name.p = CompileFormula(name.m, options, null);
           }
+
+          if (name.p == null)
+            throw new InvalidFormulaException(name.m);
         }
         catch (InvalidFormulaException ex)
         {
@@ -1434,7 +1437,7 @@ namespace GrapeCity.Documents.Excel
         bool matched = true;
         for (int k = 0; k < node.p.Count; k++)
         {
-          ArgSpec spec = candidates[i].oe(0);
+          ArgSpec spec = candidates[i].oe(k);
           if (node.p[k] != null)
           {
             if (spec == null || ValueKindMapper.a(spec.e) != node.p[k].bh)
@@ -1456,8 +1459,8 @@ namespace GrapeCity.Documents.Excel
         bool matched = true;
         for (int k = 0; k < node.p.Count; k++)
         {
-          ArgSpec spec = candidates[i].oe(0);
-          if (spec.e != ArgType.Element && spec.e != ArgType.Value && node.p[k] != null && ValueKindMapper.a(spec.e) != node.p[k].bh)
+          ArgSpec spec = candidates[i].oe(k);
+          if (spec != null && spec.e != ArgType.Element && spec.e != ArgType.Value && node.p[k] != null && ValueKindMapper.a(spec.e) != node.p[k].bh)
           {
             matched = false;
             break;
@@ -1664,6 +1667,8 @@ namespace GrapeCity.Documents.Excel
         throw new InvalidFormulaException("The formula is invalid! [" + ex.Message + "]");
       }
 
+      if (parsed == null)
+        return null;
       if (parsed.m.p.Count == 0 && parsed.m is ArrayRef)
       {
         CalcResultCell result = new CalcResultCell(null, true);
@@ -2620,7 +2625,7 @@ namespace GrapeCity.Documents.Excel
           if (((SheetCalcCache)pair.Key.dn).ArrayFormulaDependents == null)
             continue;
           AddLinkedRanges(pair.Key, pair.Value, true, false, found);
-          foreach (KeyValuePair<Worksheet2, CellRange3> item in found)
+          foreach (KeyValuePair<Worksheet2, CellRange3> item in found.ToList())
           {
             CellRange3 own = pair.Key.hb(item.Value.aa());
             if (own != null && !own.j)
