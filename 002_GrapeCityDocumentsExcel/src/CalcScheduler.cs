@@ -167,6 +167,9 @@ namespace GrapeCity.Documents.Excel {
 			foreach(IChartHost calculation in calculations) {
 				if (calculation != null) {
 					calculation.Changed = (null);
+					if (calculation.Data.Source == null) {
+						continue;
+					}
 					CellValue3 value = calculation.Data.Source.GetStyle(calculation.Data.Column, calculation.Data.Offset);
 					if (value.State == CalcState.AsyncWait) {
 						value.State = CalcState.Dirty;
@@ -199,7 +202,7 @@ namespace GrapeCity.Documents.Excel {
 		private void RemoveAt(int index) {
 			StackPosition position = this.calculations[index].Data;
 			RangeMap<int> map;
-			if (this.indexMap.TryGetValue(position.Source, out map)) {
+			if (position.Source != null && this.indexMap.TryGetValue(position.Source, out map)) {
 				map.ak(new CellRange5(position.Line, position.Column, 1, 1));
 				if (map.l) {
 					this.indexMap.Remove(position.Source);
