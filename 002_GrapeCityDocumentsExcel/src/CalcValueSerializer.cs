@@ -47,11 +47,12 @@ namespace GrapeCity.Documents.Excel
             // Values of any other type write nothing.
             if (value is Array array)
             {
-                // A multi-dimensional array returns right after "[", leaving an unclosed bracket.
+                // A multi-dimensional array is written as an empty array.
                 // ValidateSimpleValue reports such arrays as not simple.
                 writer.WriteRawValue("[");
                 if (array.Rank > 1)
                 {
+                    writer.WriteRawValue("]");
                     return;
                 }
 
