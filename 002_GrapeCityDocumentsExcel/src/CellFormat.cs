@@ -223,7 +223,7 @@ namespace GrapeCity.Documents.Excel
       CellFormat.CellPaddingProperty = PropertyKey.b(nameof (CellPadding), (object) null, typeof (string), typeof (CellFormat));
       CellFormat.LabelOptionsProperty = PropertyKey.b(nameof (LabelOptions), (object) null, typeof (AutoIo.WorksheetStyles.LabelOptions), typeof (CellFormat));
       CellFormat.DecorationProperty = PropertyKey.b(nameof (Decoration), (object) null, typeof (BorderItem), typeof (CellFormat));
-      CellFormat.MaskProperty = PropertyKey.b(nameof (Mask), (object) null, typeof (BorderStyleEntry), typeof (CellFormat));
+      CellFormat.MaskProperty = PropertyKey.b(nameof (Mask), (object) null, typeof (BorderItem), typeof (CellFormat));
       // Layout defaults to None, so a format with no background image set also carries no layout.
       CellFormat.BackgroundImageLayoutProperty = PropertyKey.b(nameof (BackgroundImageLayout), (object) BackgroundImageLayout.None, typeof (BackgroundImageLayout), typeof (CellFormat));
       CellFormat.BackgroundImageProperty = PropertyKey.b(nameof (BackgroundImage), (object) null, typeof (BackgroundImage), typeof (CellFormat));
