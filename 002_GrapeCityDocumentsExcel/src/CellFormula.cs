@@ -150,10 +150,13 @@ namespace GrapeCity.Documents.Excel
 
         public CellFormula Clone()
         {
-            // The memberwise copy still shares cache, Value and LookupIndex with the source, so
-            // clearing one instance's LookupIndex affects both. Items, Shared and Indexes are
-            // given fresh copies below.
+            // The memberwise copy still shares cache and Value with the source. Items, Shared,
+            // Indexes and LookupIndex are given fresh copies below.
             CellFormula cellFormula = (CellFormula)this.MemberwiseClone();
+            if (this.LookupIndex != null)
+            {
+                cellFormula.LookupIndex = new Dictionary<string, int>(this.LookupIndex, this.LookupIndex.Comparer);
+            }
             // A null Items list stays null in the copy.
             if (this.Items != null)
             {
