@@ -288,7 +288,7 @@ namespace GrapeCity.Documents.Excel {
                 return string.Empty;
             }
             Tuple<int, int> position = GetCellPosition(state, cell);
-            return state.Sheet.GetDisplayText(position.Item1, position.Item2);
+            return sheet.GetDisplayText(position.Item1, position.Item2);
         }
         private static double GetRow(ICalcState state, CellReference cell) {
             ValidateSheet(state, cell);
