@@ -171,8 +171,8 @@ internal class CellGrid3 : IEnumerable<CalcValue>
         }
 
         CellGrid3 box = new CellGrid3(a.GetLength(0), a.GetLength(1));
-        // The cursor path fills pages directly and skips bounds tracking. A grid built this way
-        // keeps the initial inverted Min/Max values.
+        // The cursor path fills pages directly, so the used bounds are updated alongside each
+        // write here.
         ChunkCursor? enumerator = box.RowRange(0, box.rows).GetChunkCursor();
         if (enumerator != null)
         {
@@ -182,6 +182,13 @@ internal class CellGrid3 : IEnumerable<CalcValue>
                 {
                     enumerator.Advance();
                     enumerator.Current2 = a[row, col];
+                    if (a[row, col].Kind != box.DefaultValue.Kind || !a[row, col].Equals(box.DefaultValue))
+                    {
+                        box.MinRow = Math.Min(row, box.MinRow);
+                        box.MaxRow = Math.Max(row, box.MaxRow);
+                        box.MinColumn = Math.Min(col, box.MinColumn);
+                        box.MaxColumn = Math.Max(col, box.MaxColumn);
+                    }
                 }
             }
 
@@ -385,9 +392,9 @@ internal class CellGrid3 : IEnumerable<CalcValue>
             set
             {
                 CheckBounds(row, column);
-                // With no dictionary yet, a write of a default-kind value is dropped without
+                // With no dictionary yet, a write of the default value is dropped without
                 // allocating one.
-                if (value.RawKind == default && entries == null)
+                if (value.Equals(defaultValue) && entries == null)
                 {
                     return;
                 }
@@ -764,8 +771,13 @@ internal class CellGrid3 : IEnumerable<CalcValue>
             /// <inheritdoc />
             public override int ColumnCount => endColumn - beginColumn;
 
-            public override ChunkCursor GetChunkCursor()
+            public override ChunkCursor? GetChunkCursor()
             {
+                if (beginColumn != 0 || endColumn != o.columns)
+                {
+                    return null;
+                }
+
                 return new ChunkCursor(o.pages, o.emptyCell, o.pageLength, beginRow, beginColumn, o.columns, o.memManager);
             }
         }
@@ -914,11 +926,16 @@ internal class CellGrid3 : IEnumerable<CalcValue>
             /// <inheritdoc />
             public override int ColumnCount => endColumn - beginColumn;
 
-            public override ChunkCursor GetChunkCursor()
+            public override ChunkCursor? GetChunkCursor()
             {
+                if (beginColumn != 0 || endColumn != o.columns)
+                {
+                    return null;
+                }
+
                 // The flat array acts as a single page of o.rows rows, so the cursor never wraps
                 // to a missing next page within range.
-                return new ChunkCursor(new[] { o.array2d }, o.DefaultValue, o.rows, beginRow, beginColumn, o.columns, PlainAllocator.Instance);
+                return new ChunkCursor(new[] { o.array2d }, o.DefaultValue, Math.Max(o.rows, 1), beginRow, beginColumn, o.columns, PlainAllocator.Instance);
             }
         }
     }
@@ -1001,9 +1018,9 @@ internal class SubGrid : CellGrid3
 
     public override CellGrid3 Clone()
     {
-        // The clone is another window over the same outer grid, so writes through it reach the
-        // original.
-        return new SubGrid(o, firstRow, lastRow, firstColumn, lastColumn);
+        // The clone is a window over a copy of the outer grid, so writes through it never reach
+        // the original.
+        return new SubGrid(o.Clone(), firstRow, lastRow, firstColumn, lastColumn);
     }
 
     /// <summary>
@@ -1022,13 +1039,13 @@ internal class SubGrid : CellGrid3
     /// <returns></returns>
     public override CellRange3 RowRange(int zeroBasedFromRow, int zeroBasedToRow)
     {
-        // base.RowRange reads this object's own storage, not the outer grid's.
-        return base.RowRange(zeroBasedFromRow + firstRow, zeroBasedToRow + firstRow);
+        // The range reads the outer grid's cells within this window's columns.
+        return o.SubRange(zeroBasedFromRow + firstRow, zeroBasedToRow + firstRow, firstColumn, lastColumn + 1);
     }
 
     public override CellRange3 SubRange(int fromRow, int toRow, int fromColumn, int toColumn)
     {
-        return base.SubRange(fromRow + firstRow, toRow + firstRow, fromColumn + firstColumn, toColumn + firstColumn);
+        return o.SubRange(fromRow + firstRow, toRow + firstRow, fromColumn + firstColumn, toColumn + firstColumn);
     }
 
     public override void Release()
@@ -1232,9 +1249,8 @@ internal abstract class CellRange3 : IEnumerable<CalcValue>
         ChunkCursor? dense = GetChunkCursor();
         if (dense != null)
         {
-            // The count is RowCount * ColumnCount, yet the cursor walks every stored column of
-            // each row. Ranges narrower than the storage width are counted against the full row
-            // stride.
+            // The count is RowCount * ColumnCount. A cursor is given only for ranges that span
+            // every stored column, so the walk matches the range.
             int toRange = RowCount * ColumnCount;
             return dense.Enumerate(toRange);
         }
