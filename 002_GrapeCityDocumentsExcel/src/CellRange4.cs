@@ -1040,8 +1040,8 @@ namespace GrapeCity.Documents.Excel
 			}
 			if (references.Count == 0)
 			{
-				int width3 = RowCount;
-				int height3 = ColumnCount;
+				int width3 = 1;
+				int height3 = 1;
 				CalcValue value = default(CalcValue);
 				CellGrid3 grid3 = new CellGrid3(width3, height3, value, ZOrderMode.Default, PoolMode.None);
 				grid3[0, 0] = new CalcValue
@@ -1600,6 +1600,7 @@ namespace GrapeCity.Documents.Excel
 			matrix = null;
 			tag = null;
 			kind = OperandKind.Reference;
+			resolved = false;
 		}
 
 		public void SetReference(CellReference extent)
@@ -1609,6 +1610,7 @@ namespace GrapeCity.Documents.Excel
 			matrix = null;
 			tag = null;
 			kind = OperandKind.Reference;
+			resolved = false;
 		}
 
 		public override void OnAssign(ICalcState context, RangeReference result)
@@ -1646,6 +1648,16 @@ namespace GrapeCity.Documents.Excel
 				else
 				{
 					areas.Add(result);
+				}
+				if (areas.Count > 0)
+				{
+					currentAreaIndex = 0;
+					currentArea = areas[0];
+				}
+				else
+				{
+					currentAreaIndex = -1;
+					currentArea = null;
 				}
 				kind = OperandKind.Other;
 				return;
