@@ -357,9 +357,8 @@ namespace GrapeCity.Documents.Excel
       {
         if (index >= this.row + this.rowCount)
           return;
-        // The count is reduced by the full count even when the removal runs past the range end, so
-        // the result can go negative.
-        this.rowCount -= count;
+        // The count is reduced only by the part of the removal that lies inside the range.
+        this.rowCount -= Math.Min(count, this.row + this.rowCount - index);
       }
     }
 
@@ -397,7 +396,7 @@ namespace GrapeCity.Documents.Excel
       {
         if (index >= this.column + this.columnCount)
           return;
-        this.columnCount -= count;
+        this.columnCount -= Math.Min(count, this.column + this.columnCount - index);
       }
     }
 
