@@ -67,7 +67,7 @@ namespace GrapeCity.Documents.Excel
             c = ranges[0].Formatting[0];
             jn = c.jbp;
             g = sheetStore.ai[jp].jix;
-            CellSegmentIndex segments = sheetStore.ai[jp].z;
+            CellSegmentIndex segments = sheetStore.ai[jp].aa;
             int i = segments.a(jn);
             CellEntry3 segment = segments[i];
             e = jn - segment.c + segment.b;
@@ -244,7 +244,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (column > c.jbp)
                     {
-                        e += column - jn;
+                        e += column - (jn + p);
                         p = column - cellRange.g;
                     }
                     else
