@@ -189,13 +189,15 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>
         /// Copies the values but not Flags, so the copy starts with Flags None. Call Compact before
-        /// merging a copy. ShowTip and TabStop are not copied, so the copy keeps their defaults of
-        /// true. The background image and the custom formatter are shared, not copied.
+        /// merging a copy. ShowTip and TabStop are copied as well. The background image and the
+        /// custom formatter are shared, not copied.
         /// </summary>
         public object Clone()
         {
             CellStyleOptions element = new CellStyleOptions();
             element.showEllipsis = showEllipsis;
+            element.showTip = showTip;
+            element.tabStop = tabStop;
             if (this.cellButtons != null)
                 element.cellButtons = this.cellButtons.ConvertAll(item => item.Clone());
             if (this.dropDowns != null)
@@ -719,21 +721,25 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private System.Collections.Generic.Dictionary<string, StyleReference> CollectBaseStyles(System.Collections.Generic.Dictionary<string, StyleReference> styles)
         {
+            return CollectBaseStyles(styles, new System.Collections.Generic.HashSet<string> { name });
+        }
+
+        private System.Collections.Generic.Dictionary<string, StyleReference> CollectBaseStyles(System.Collections.Generic.Dictionary<string, StyleReference> styles, System.Collections.Generic.HashSet<string> visited)
+        {
             if (string.IsNullOrEmpty(basedOnName) || (basedOnName == name))
             {
                 return null;
             }
             System.Collections.Generic.Dictionary<string, StyleReference> collection = new System.Collections.Generic.Dictionary<string, StyleReference>();
             StyleReference item;
-            if (styles.TryGetValue(basedOnName, out item) && item.kind == StyleTargets.NameStyle)
+            if (styles.TryGetValue(basedOnName, out item) && item.kind == StyleTargets.NameStyle && visited.Add(item.name))
             {
                 collection.Add(item.name, item);
-                // The count is checked at each level, where it is at most 1, so it does not bound
-                // the depth. A cycle such as A to B to A ends only when Add throws on a duplicate
-                // key.
+                // The visited set ends the walk when a name repeats, as in a cycle such as A to B
+                // to A.
                 if (collection.Count <= 64 && !string.IsNullOrEmpty(item.basedOnName))
                 {
-                    System.Collections.Generic.Dictionary<string, StyleReference> val = item.CollectBaseStyles(styles);
+                    System.Collections.Generic.Dictionary<string, StyleReference> val = item.CollectBaseStyles(styles, visited);
                     if (val != null)
                     {
                         foreach (System.Collections.Generic.KeyValuePair<string, StyleReference> kvp in val)
