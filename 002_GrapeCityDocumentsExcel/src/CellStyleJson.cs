@@ -101,6 +101,7 @@ namespace GrapeCity.Documents.Excel
                                     // This call moves onto the StartObject of the size, and the
                                     // loop below reads up to its EndObject.
                                     reader.Read();
+                                    if (reader.TokenType == JsonTokenType2.StartObject)
                                     while (reader.Read())
                                     {
                                         if (reader.TokenType == JsonTokenType2.EndObject)
