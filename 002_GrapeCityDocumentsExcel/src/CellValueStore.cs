@@ -2076,6 +2076,7 @@ namespace GrapeCity.Documents.Excel
                         Runs[targetIndex].d = first.e - end;
                     }
                     ShiftRunsAfterDelete(targetIndex + 1, count, numberCount, textCount, logicalCount, errorCount, formulaCount);
+                    ShiftOffsets(targetIndex + 1, 0, 0, userCount, 0, 0, 0);
                     return;
                 }
                 int keepFrom = index;
@@ -2104,8 +2105,9 @@ namespace GrapeCity.Documents.Excel
                     RunCount -= targetIndex - keepFrom;
                 }
                 // Also moves every run from keepFrom up by count rows. UserDefined slot offsets
-                // are not passed here.
+                // are shifted separately below.
                 ShiftRunsAfterDelete(keepFrom, count, numberCount, textCount, logicalCount, errorCount, formulaCount);
+                ShiftOffsets(keepFrom, 0, 0, userCount, 0, 0, 0);
                 return;
             }
         }
@@ -3247,9 +3249,8 @@ namespace GrapeCity.Documents.Excel
                 }
                 else if (last.iml == type && last.c + last.d == row)
                 {
-                    // A touching same-kind run grows by one row only, not by count, so this merge
-                    // is only right for single-row runs.
-                    last.d++;
+                    // A touching same-kind run grows by count rows.
+                    last.d += count;
                     Runs[RunCount - 1] = last;
                     return;
                 }
@@ -3869,6 +3870,7 @@ namespace GrapeCity.Documents.Excel
                 SegmentInfo tail = Runs[i];
                 if (tail.c < tailStart)
                 {
+                    tail.b += tailStart - tail.c;
                     tail.d -= tailStart - tail.c;
                     tail.c = tailStart;
                 }
@@ -3939,8 +3941,8 @@ namespace GrapeCity.Documents.Excel
                 if (array[typeIndex] < 0)
                 {
                     ValueFlags iml = other.Runs[j].iml;
-                    // UserDefined offsets are left at -1, and the object ids themselves are not
-                    // appended.
+                    // UserDefined offsets start at this store's object count, and the object ids
+                    // are appended below.
                     if (iml != ValueFlags.UserDefined)
                     {
                         if (iml != ValueFlags.Formula)
@@ -3966,6 +3968,10 @@ namespace GrapeCity.Documents.Excel
                         {
                             array[typeIndex] = FormulaCount;
                         }
+                    }
+                    else
+                    {
+                        array[typeIndex] = UserDefinedCount;
                     }
                 }
                 var run = other.Runs[j];
@@ -3998,6 +4004,19 @@ namespace GrapeCity.Documents.Excel
                 Array.Copy(other.TextIds, 0, TextIds, TextCount, other.TextCount);
                 TextCount += other.TextCount;
             }
+            if (other.UserDefinedCount > 0)
+            {
+                if (UserDefinedIds == null)
+                {
+                    UserDefinedIds = new int[other.UserDefinedCount];
+                }
+                else
+                {
+                    UserDefinedIds = NumericArrayExtensions.Resize(UserDefinedIds, int.MaxValue, UserDefinedCount + other.UserDefinedCount);
+                }
+                Array.Copy(other.UserDefinedIds, 0, UserDefinedIds, UserDefinedCount, other.UserDefinedCount);
+                UserDefinedCount += other.UserDefinedCount;
+            }
             if (other.LogicalCount > 0)
             {
                 // BitArray cannot be appended to, so both sets of bits are joined in a bool array
@@ -4005,9 +4024,15 @@ namespace GrapeCity.Documents.Excel
                 bool[] array3 = new bool[LogicalCount + other.LogicalCount];
                 if (LogicalCount > 0)
                 {
-                    LogicalValues.CopyTo(array3, 0);
+                    for (int n = 0; n < LogicalCount; n++)
+                    {
+                        array3[n] = LogicalValues[n];
+                    }
                 }
-                other.LogicalValues.CopyTo(array3, LogicalCount);
+                for (int n = 0; n < other.LogicalCount; n++)
+                {
+                    array3[LogicalCount + n] = other.LogicalValues[n];
+                }
                 LogicalValues = new BitArray(array3);
                 LogicalCount += other.LogicalCount;
             }
@@ -4105,9 +4130,16 @@ namespace GrapeCity.Documents.Excel
                 {
                     switch ((ValueFlags)l)
                     {
-                        // Object ids are neither moved nor trimmed.
+                        // Object ids are moved like the other kinds.
                         case ValueFlags.UserDefined:
-                            continue;
+                            {
+                                int moveCount = UserDefinedCount - array[l];
+                                tgVar.UserDefinedIds = new int[moveCount];
+                                Array.Copy(UserDefinedIds, array[l], tgVar.UserDefinedIds, 0, moveCount);
+                                UserDefinedCount = array[l];
+                                tgVar.UserDefinedCount = moveCount;
+                                break;
+                            }
                         case ValueFlags.Number:
                             {
                                 int moveCount = NumberCount - array[l];
@@ -4181,6 +4213,11 @@ namespace GrapeCity.Documents.Excel
             if (tgVar2 != null)
             {
                 MergeStorage(tgVar2);
+                for (int i = 0; i < tgVar2.RunCount; i++)
+                {
+                    SegmentInfo run = tgVar2.Runs[i];
+                    AppendRun(run.c, run.b, run.d, run.iml);
+                }
             }
             return tgVar;
         }
@@ -4767,7 +4804,7 @@ namespace GrapeCity.Documents.Excel
                             {
                                 // Formula values are evaluated on demand and converted from
                                 // objects.
-                                var v = ToCalcValue(GetFormulaValue(row, j));
+                                var v = ToCalcValue(GetFormulaValue(j - offset, j));
                                 values.Add(v);
                             }
                             break;
