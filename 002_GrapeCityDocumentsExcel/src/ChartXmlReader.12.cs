@@ -428,9 +428,9 @@ namespace GrapeCity.Documents.Excel
 						// Only a twoCellAnchor or oneCellAnchor inside Choice becomes an anchor,
 						// and twoCellAnchor takes precedence. The wrapper is attached to that
 						// anchor.
-						anchor = content.a.j;
+						anchor = content.a?.j;
 						if (anchor == null)
-							anchor = content.a.k;
+							anchor = content.a?.k;
                         if (anchor != null)
                             anchor.OOContent = content;
                         else
