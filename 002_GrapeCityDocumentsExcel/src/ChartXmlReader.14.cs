@@ -1022,7 +1022,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Maps val to an on/off state without moving the reader. For example, "0", "false" and
+        /// Maps val to an on/off state without moving the reader. For example, "0", "off", "false" and
         /// "FALSE" give off, while "1", "true" or any other non-empty text gives on. A missing or
         /// empty val leaves Element unset.
         /// </summary>
@@ -1034,7 +1034,7 @@ namespace GrapeCity.Documents.Excel
             {
                 // Only the "false" comparison ignores case; "0" must match exactly, so " 0" with a
                 // space gives on.
-                result.Element = ((value == "0") || value.Equals("false", StringComparison.OrdinalIgnoreCase)) ? GrapeCity.Documents.Excel.Drawing.math.OnOffState.off : GrapeCity.Documents.Excel.Drawing.math.OnOffState.on;
+                result.Element = ((value == "0") || (value == "off") || value.Equals("false", StringComparison.OrdinalIgnoreCase)) ? GrapeCity.Documents.Excel.Drawing.math.OnOffState.off : GrapeCity.Documents.Excel.Drawing.math.OnOffState.on;
             }
             return result;
         }
