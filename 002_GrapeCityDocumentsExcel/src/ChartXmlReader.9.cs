@@ -245,7 +245,7 @@ namespace GrapeCity.Documents.Excel
 			if (value.Contains("%"))
 			{
 				// The cast truncates toward zero, so "0.0005%" gives 0.5, which becomes 0.
-				return (int)(Convert.ToDouble(value.Replace("%", "")) / 100.0 * 100000.0);
+				return (int)(Convert.ToDouble(value.Replace("%", ""), System.Globalization.CultureInfo.InvariantCulture) / 100.0 * 100000.0);
 			}
 			return Convert.ToInt32(value);
 		}
