@@ -73,9 +73,9 @@ internal partial class ChartXmlReader
         {
             effect = new ClientMacroObject();
         }
-        else if (URI == "{96DAC541-7B7A-43D3-8B79-37D633B846F1}")
+        else if (String.Equals(URI, "{96DAC541-7B7A-43D3-8B79-37D633B846F1}", StringComparison.OrdinalIgnoreCase))
         {
-            // This comparison is exact, while the ones above ignore case.
+            // This comparison ignores case, like the ones above.
             effect = new SvgBlipExtension();
         }
         else
