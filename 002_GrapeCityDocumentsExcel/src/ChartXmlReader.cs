@@ -778,7 +778,7 @@ namespace GrapeCity.Documents.Excel
                         ext.h = reader.ReadContentAsString();
                         break;
                     case "showDataLabelsRange":
-                        ext.f = ReadBooleanValue(reader);
+                        ext.f = new BooleanValue { c = reader.ReadContentAsBoolean() };
                         break;
                 }
             }
