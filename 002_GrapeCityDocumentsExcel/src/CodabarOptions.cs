@@ -20,17 +20,17 @@ namespace GrapeCity.Documents.Excel
 
     public string FontStyle
     {
-      get => ((CodabarBarcode) this.barcodeData).QuietZone.h;
+      get => ((CodabarBarcode) this.barcodeData).QuietZone?.h;
     }
 
     public string FontWeight
     {
-      get => ((CodabarBarcode) this.barcodeData).QuietZone.i;
+      get => ((CodabarBarcode) this.barcodeData).QuietZone?.i;
     }
 
     public int FontSize
     {
-      get => ((CodabarBarcode) this.barcodeData).QuietZone.l;
+      get => ((CodabarBarcode) this.barcodeData).QuietZone?.l ?? 0;
     }
 
     public bool CheckDigit
@@ -46,17 +46,17 @@ namespace GrapeCity.Documents.Excel
 
     public string FontFamily
     {
-      get => ((CodabarBarcode) this.barcodeData).QuietZone.g;
+      get => ((CodabarBarcode) this.barcodeData).QuietZone?.g;
     }
 
     public string FontTextDecoration
     {
-      get => ((CodabarBarcode) this.barcodeData).QuietZone.j;
+      get => ((CodabarBarcode) this.barcodeData).QuietZone?.j;
     }
 
     public string FontTextAlign
     {
-      get => ((CodabarBarcode) this.barcodeData).QuietZone.k;
+      get => ((CodabarBarcode) this.barcodeData).QuietZone?.k;
     }
 
     public bool ShowLabel
