@@ -196,7 +196,7 @@ namespace GrapeCity.Documents.Excel
 								PatternFill cellFill = (PatternFill)format.Fill;
 								// Colours are compared by their index, so different colour kinds
 								// mapping to the same index count as equal.
-								if (host.ToIndex(cellFill.ncl, true) == host.ToIndex((ThemeColor2)color, true))
+								if (host.ToIndex((cellFill.ncj == PatternType2.Solid) ? cellFill.nck : cellFill.ncl, true) == host.ToIndex((ThemeColor2)color, true))
 								{
 									flag = true;
 								}
