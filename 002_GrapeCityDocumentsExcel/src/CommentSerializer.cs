@@ -485,7 +485,7 @@ namespace GrapeCity.Documents.Excel
             IFontFormat font = commentShape.TextFrame.TextRange.Font;
             // Italic and bold are set from the record every time, so an absent fontStyle or
             // fontWeight turns them off.
-            font.Name = record.FontFamily;
+            font.Name = record.FontFamily ?? CommentSerializer.DefaultFontName;
             if (record.FontSize.HasValue)
               font.Size = record.FontSize.Value;
             font.Italic = record.FontStyle == CommentSerializer.ItalicStyle;
@@ -579,7 +579,7 @@ namespace GrapeCity.Documents.Excel
       comment.Text = record.Text;
       ((ShapeFormat) (object) comment.Shape).a.ar((double) num1, (double) num2, width, height, rowHeights, columnWidths);
       IFontFormat font = comment.Shape.TextFrame.TextRange.Font;
-      font.Name = record.FontFamily;
+      font.Name = record.FontFamily ?? CommentSerializer.DefaultFontName;
       if (record.FontSize.HasValue)
         font.Size = record.FontSize.Value;
       font.Italic = record.FontStyle == CommentSerializer.ItalicStyle;
