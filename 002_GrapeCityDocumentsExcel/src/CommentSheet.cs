@@ -283,7 +283,7 @@ namespace GrapeCity.Documents.Excel
       // A span with no entries in the source rows clears the destination column.
       if (!span.e.HasRunIn(source.Row, source.RowCount))
       {
-        target.RemoveCommentsInRow(source.RowCount, row, span.ivn + columnOffset);
+        target.RemoveCommentsInRow(source.RowCount, row, column + columnIndex);
       }
       else
       {
@@ -336,6 +336,11 @@ namespace GrapeCity.Documents.Excel
 
     private void CopyAuthor(LegacyCommentsSheet target, LegacyComment source, LegacyComment copy)
     {
+      if (source.i < 0 || source.i >= this.Comments.e.Count)
+      {
+        copy.i = source.i;
+        return;
+      }
       string author = this.Comments.e[source.i];
       if (target.Comments.e.Contains(author))
       {
@@ -411,10 +416,12 @@ namespace GrapeCity.Documents.Excel
 
     public CommentSheet CloneForSheet(Worksheet3 worksheet)
     {
-      // MemberwiseClone shares comments, so the clone and the original use the same
-      // CommentCollection. Only commentCollection and drawingData are deep-copied.
+      // MemberwiseClone shares every field at first, so comments, commentCollection and
+      // drawingData are deep-copied below.
       CommentSheet clone = this.MemberwiseClone() as CommentSheet;
       clone.worksheet = worksheet;
+      if (this.comments != null)
+        clone.comments = this.comments.b(worksheet);
       if (this.commentCollection != null)
         clone.commentCollection = this.commentCollection.b(worksheet);
       if (this.drawingData != null)
