@@ -325,7 +325,7 @@ namespace GrapeCity.Documents.Excel
                                                                 // For data bars only, an empty or whitespace val is
                                                                 // read as 0. Color scales and icon sets pass the
                                                                 // value through unchanged.
-                                                                if (string.IsNullOrWhiteSpace(value as string))
+                                                                if (value is string valText && string.IsNullOrWhiteSpace(valText))
                                                                     cfvo.b = ExtValueReader.l(cfvo.iqo, (object) 0);
                                                                 else
                                                                     cfvo.b = ExtValueReader.l(cfvo.iqo, value);
