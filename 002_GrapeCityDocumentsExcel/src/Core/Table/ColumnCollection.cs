@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
 
         /// <summary>
         /// Splits a trailing run of digits from the name, e.g. "Sales12" gives prefix "Sales" and
-        /// index 12. int.Parse throws when the digit run overflows an int.
+        /// index 12. Returns false when the digit run overflows an int.
         /// </summary>
         private bool TryParsePrefixAndIndex(string name, ref string prefix, ref int index)
         {
@@ -61,7 +61,8 @@ namespace GrapeCity.Documents.Excel.Core.Table
 
             if (!m.Success)
                 return false;
-            index = int.Parse(m.Value);
+            if (!int.TryParse(m.Value, out index))
+                return false;
             // LastIndexOf finds the same digits as the match, since a trailing match is also the
             // last occurrence.
             int i = name.LastIndexOf(m.Value, StringComparison.Ordinal);
