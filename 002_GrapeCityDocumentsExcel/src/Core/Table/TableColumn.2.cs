@@ -478,7 +478,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
 
         /// <summary>
         /// The parsed formula objects and the style are shared with the copy, not duplicated. The
-        /// lock state, format id and array flag are not copied.
+        /// lock state and format id are not copied.
         /// </summary>
         public TableColumn Clone()
         {
@@ -500,6 +500,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
                 totalStyleName = this.totalStyleName,
                 Options = this.Options,
                 columnFormula = this.columnFormula,
+                isArrayFormula = this.isArrayFormula,
                 style = this.style
             };
         }
