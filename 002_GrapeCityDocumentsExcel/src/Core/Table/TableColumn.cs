@@ -587,6 +587,9 @@ namespace GrapeCity.Documents.Excel.Core.Table
             clone.ordinal = this.ordinal;
             clone.columnFormula = this.columnFormula;
             clone.style = this.style;
+            clone.isR1C1 = this.isR1C1;
+            clone.id = this.id;
+            clone.isCalculated = this.isCalculated;
             return clone;
         }
 
