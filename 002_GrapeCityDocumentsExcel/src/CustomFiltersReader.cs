@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Excel
             base.b = "customFilters";
             this.owner = owner;
 
-            // Created once with the reader and shared with the child, which adds every condition
+            // Created for each group and shared with the child, which adds every condition
             // it reads to this same instance.
             this.filters = new CustomFilter(AutoFilterOperator.Or);
             base.f.Add(new CustomFilterReader(this.filters));
@@ -35,6 +35,9 @@ namespace GrapeCity.Documents.Excel
         public override void Apply()
         {
             this.owner.Filter = this.filters;
+            this.filters = new CustomFilter(AutoFilterOperator.Or);
+            base.f.Clear();
+            base.f.Add(new CustomFilterReader(this.filters));
         }
     }
 }
