@@ -208,7 +208,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 else
                 {
-                    sheet.CellStoreAccess.zt.Clear();
+                    sheet.CellStoreAccess.zt?.Clear();
                 }
 
                 if (state.ba != null && state.ba.Count > 0)
@@ -223,7 +223,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 else
                 {
-                    sheet.CellStoreAccess.zu.Clear();
+                    sheet.CellStoreAccess.zu?.Clear();
                 }
 
                 sheet.CellStoreAccess.zp = state.bf.a();
