@@ -121,6 +121,7 @@ namespace GrapeCity.Documents.Excel
         {
             SheetViewState state = new SheetViewState(sheet);
             state.ai = NameBuilder.a(viewId);
+            viewId = state.ai;
             state.ax = sheet.SheetView.al;
             state.an = sheet.SheetView.am;
             state.ar = sheet.SheetView.g;
@@ -257,7 +258,7 @@ namespace GrapeCity.Documents.Excel
                     string text = "";
                     if (!string.IsNullOrEmpty(data))
                     {
-                        text = data + ",";
+                        text = string.IsNullOrEmpty(data2) ? data : data + ",";
                     }
 
                     text += data2;
