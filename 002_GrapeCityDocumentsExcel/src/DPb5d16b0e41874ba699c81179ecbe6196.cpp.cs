@@ -2320,6 +2320,7 @@ namespace GrapeCity.Documents.Excel
                     // Removal comes after the active-sheet change so Worksheets2[index ± 1] above
                     // still refers to the neighbours of the removed sheet.
                     this.Worksheets2.RemoveAt(index);
+                    this.RefreshLayout();
                     if (this.CellMap != null)
                     {
                         this.CellMap.RegisterFunction(sheetName, index);
@@ -3651,7 +3652,7 @@ namespace GrapeCity.Documents.Excel
             {
                 this.CellMap.Cancel();
             }
-            foreach (Drawing.ISlicerCache2 slicerCache in this.charts.pv)
+            foreach (Drawing.ISlicerCache2 slicerCache in this.Charts.pv)
             {
                 SlicerCache3 cache = (object)slicerCache as SlicerCache3;
                 if (cache != null)
