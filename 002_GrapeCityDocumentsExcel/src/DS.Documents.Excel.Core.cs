@@ -82,7 +82,7 @@ namespace GrapeCity.Documents.Excel
 					writer.e(value.j.ToString(System.Globalization.CultureInfo.InvariantCulture));
 					return;
 				case CellValueType.Text:
-					writer.e("\"" + value.n + "\"");
+					writer.e("\"" + (value.n ?? string.Empty).Replace("\"", "\"\"") + "\"");
 					return;
 				case CellValueType.Logical:
 					// bool.ToString gives "True" or "False", so this writes TRUE or FALSE.
