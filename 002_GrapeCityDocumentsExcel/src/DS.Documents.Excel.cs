@@ -468,7 +468,7 @@ namespace GrapeCity.Documents.Excel
             }
             foreach (CellFormat5 name in document.CellMap.Names)
             {
-                if (name.IsHidden)
+                if (!name.IsHidden)
                 {
                     // Keeps the sheet prefix up to and including '!' and appends FontName:
                     // "Sheet1!x" gives "Sheet1!" plus FontName. Without '!', only FontName
@@ -2418,6 +2418,7 @@ namespace GrapeCity.Documents.Excel
                             name = "Comment " + counter.ToString();
                         }
                         comment.Name = name;
+                        counter++;
                         comment.RestoreBounds();
                     }
                 }
