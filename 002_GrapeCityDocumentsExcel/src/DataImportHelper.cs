@@ -1912,7 +1912,7 @@ internal static class DataImportHelper
       }
 
       resultType = typeof(object);
-      return (Func<DataRowView, CalcError?>)(row => null);
+      return forDataView ? (Delegate)(Func<DataRowView, object>)(row => null) : (Func<DataRow, object>)(row => null);
     }
 
     private static readonly Dictionary<Type, Func<int, Delegate>> s_typeMap = new Dictionary<Type, Func<int, Delegate>>() {
