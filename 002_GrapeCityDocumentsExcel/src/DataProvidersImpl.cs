@@ -160,7 +160,7 @@ namespace GrapeCity.Documents.Excel
 
         private ITextRun RichTextContentByString(int start, int length)
         {
-            string str = GetPlainText();
+            string str = GetPlainText() ?? string.Empty;
             // The whole text becomes one new run, and the returned view covers only the requested
             // slice of it.
             if (start < str.Length)
