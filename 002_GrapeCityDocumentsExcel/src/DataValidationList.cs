@@ -100,8 +100,8 @@ namespace GrapeCity.Documents.Excel
 			CellRange5 rtn = CellRange5.Empty;
 			int left = int.MaxValue, right = int.MinValue;
 			int top = int.MaxValue, bottom = int.MinValue;
-			CalcOperand rel = this.CoveredCells;
-			// This trims the cached operand itself, so later reads of CoveredCells see the clipped
+			CalcOperand rel = this.CoveredCells.aa();
+			// This trims a copy of the cached operand, so later reads of CoveredCells see the full
 			// set.
 			rel.q(limitedToRange);
 			if (!rel.j)
@@ -115,7 +115,7 @@ namespace GrapeCity.Documents.Excel
 			if(left != int.MaxValue && right != int.MinValue)
 			{
 				rtn.Row = left;
-				// Count is End minus Start. For rows 2..5 this gives RowCount 3, not 4.
+				// The bounds' End is exclusive (CellRange5.EndRow), so End minus Start is the count.
 				rtn.RowCount = right - left;
 			}
 			if(top != int.MaxValue && bottom != int.MinValue)
@@ -789,7 +789,8 @@ namespace GrapeCity.Documents.Excel
 		}
 
 		/// <summary>
-		/// Parameters are column then row, but callers pass (Row, Column).
+		/// Callers pass (Row, Column) into (column, row), and ContainsCell(column, row) gets them
+		/// swapped back as (row, column), so the cell looked up is the right one.
 		/// </summary>
 		private DataValidationRule FindRuleAt(int column, int row)
 		{
