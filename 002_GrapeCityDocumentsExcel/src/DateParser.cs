@@ -1492,9 +1492,13 @@ namespace GrapeCity.Documents.Excel
 										{
 											state = DateFormatToken.CN_HM_TX;
 										}
-										else
+										else if (kind == DateTokenKind.End)
 										{
 											state = DateFormatToken.EA_HM;
+										}
+										else
+										{
+											failed = true;
 										}
 									}
 									else
@@ -1574,9 +1578,13 @@ namespace GrapeCity.Documents.Excel
 										{
 											state = DateFormatToken.CN_HMS_TX;
 										}
-										else
+										else if (kind == DateTokenKind.End)
 										{
 											state = DateFormatToken.EA_HMS;
+										}
+										else
+										{
+											failed = true;
 										}
 									}
 									else
@@ -1603,7 +1611,14 @@ namespace GrapeCity.Documents.Excel
 													{
 														ReadEastAsianToken(out kind, out number);
 													} while (kind == DateTokenKind.SEP_Space);
-													state = DateFormatToken.EA_HMS_MS;
+													if (kind == DateTokenKind.CN_AM || kind == DateTokenKind.CN_PM || kind == DateTokenKind.End)
+													{
+														state = DateFormatToken.EA_HMS_MS;
+													}
+													else
+													{
+														failed = true;
+													}
 													break;
 												default:
 													failed = true;
@@ -1702,6 +1717,10 @@ namespace GrapeCity.Documents.Excel
 							value = _result.ToOADate();
 							format = FormatMinuteSecondFraction;
 							state = DateFormatToken.END;
+						}
+						else
+						{
+							failed = true;
 						}
 						break;
 					case DateFormatToken.JP_ERA_e:
