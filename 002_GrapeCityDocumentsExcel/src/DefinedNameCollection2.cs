@@ -713,6 +713,11 @@ namespace GrapeCity.Documents.Excel
               ParseState parseState = new ParseState(this.Engine.ei, 0, 0, FormulaKind.DefinedName, false, false, false, false, (FormatContext) null, false);
               IPackageReader reader = this.GetPackageReader();
               this.items[index].Value = this.Engine.l(this.items[index].Text, parseState, reader);
+              if (this.items[index].Value == null)
+              {
+                parseState.IsArray = true;
+                this.items[index].Value = this.Engine.l(this.items[index].Text, parseState, reader);
+              }
             }
             catch (InvalidFormulaException ex)
             {
