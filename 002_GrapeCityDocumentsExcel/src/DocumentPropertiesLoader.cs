@@ -520,9 +520,11 @@ namespace GrapeCity.Documents.Excel
                                                 // A positive sheet index points into the external
                                                 // references, offset by one; anything else is read
                                                 // from a local sheet by name.
-                                                if (cell.SheetIndex > 0 && cell.SheetIndex - 1 < book.ActiveSheetIndex)
+                                                if (cell.SheetIndex > 0)
                                                 {
-                                                    var sheet = book.ExternalReferences[cell.SheetIndex - 1].GetSheetByName(cell.SheetName);
+                                                    var sheet = cell.SheetIndex - 1 < book.ExternalReferences.Count()
+                                                        ? book.ExternalReferences[cell.SheetIndex - 1].GetSheetByName(cell.SheetName)
+                                                        : null;
                                                     if (sheet != null)
                                                     {
                                                         doc_prop.Data = sheet.ChartObjects.GetCellValue(cell.StartRow, cell.StartColumn, true);
