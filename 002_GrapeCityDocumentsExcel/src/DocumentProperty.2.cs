@@ -67,7 +67,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				return PropertyType.String;
 			}
-			if (string.Equals(name, "TotalEditingTime") || string.Equals(name, "Pages") || string.Equals(name, "Words") || string.Equals(name, "Characters") || string.Equals(name, "Security") || string.Equals(name, "Lines") || string.Equals(name, "Paragraphs") || string.Equals(name, "Slides") || string.Equals(name, "Notes") || string.Equals(name, "HiddenSlides") || string.Equals(name, "MMClips") || string.Equals(name, "CharactersWithSpaces") || string.Equals(name, "RevisionNumber"))
+			if (string.Equals(name, "TotalEditingTime") || string.Equals(name, "Pages") || string.Equals(name, "Words") || string.Equals(name, "Characters") || string.Equals(name, "Security") || string.Equals(name, "Lines") || string.Equals(name, "Paragraphs") || string.Equals(name, "Slides") || string.Equals(name, "Notes") || string.Equals(name, "HiddenSlides") || string.Equals(name, "MMClips") || string.Equals(name, "CharactersWithSpaces"))
 			{
 				return PropertyType.Number;
 			}
@@ -485,11 +485,15 @@ namespace GrapeCity.Documents.Excel
 					}
 					// Text without '!' has no sheet and returns null. The sheet name is everything
 					// before the first '!' and is compared case-sensitively with each worksheet
-					// name. A quoted name such as 'My Sheet'!A1 keeps its apostrophes.
+					// name. A quoted name such as 'My Sheet'!A1 has its apostrophes removed.
 					int num = text.IndexOf('!');
 					if (num >= 0)
 					{
 						string sheetName = text.Substring(0, num);
+						if (sheetName.Length >= 2 && sheetName.StartsWith("'") && sheetName.EndsWith("'"))
+						{
+							sheetName = sheetName.Substring(1, sheetName.Length - 2).Replace("''", "'");
+						}
 						CellRange5 range = CellRange5.Parse(text);
 						foreach (IWorksheet2 worksheet in document.Worksheets)
 						{
