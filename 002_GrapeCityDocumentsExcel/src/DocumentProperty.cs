@@ -725,12 +725,12 @@ namespace GrapeCity.Documents.Excel
         {
             if (string.Equals(name, "Template") || string.Equals(name, "NameOfApplication") || string.Equals(name, "Format") || string.Equals(name, "Manager") || string.Equals(name, "Company") || string.Equals(name, "HyperlinkBase") || 
                 string.Equals(name, "ApplicationVersion") || string.Equals(name, "Title") || string.Equals(name, "Subject") || string.Equals(name, "Author") || string.Equals(name, "Keywords") || string.Equals(name, "Comments") || 
-                string.Equals(name, "LastSavedBy") || string.Equals(name, "Category") || string.Equals(name, "ContentType") || string.Equals(name, "ContentStatus") || string.Equals(name, "Language") || string.Equals(name, "DocumentVersion"))
+                string.Equals(name, "LastSavedBy") || string.Equals(name, "Category") || string.Equals(name, "ContentType") || string.Equals(name, "ContentStatus") || string.Equals(name, "Language") || string.Equals(name, "DocumentVersion") || string.Equals(name, "RevisionNumber"))
             {
                 return PropertyType.String;
             }
             if (string.Equals(name, "TotalEditingTime") || string.Equals(name, "Pages") || string.Equals(name, "Words") || string.Equals(name, "Characters") || string.Equals(name, "Security") || string.Equals(name, "Lines")
-                || string.Equals(name, "Paragraphs") || string.Equals(name, "Slides") || string.Equals(name, "Notes") || string.Equals(name, "HiddenSlides") || string.Equals(name, "MMClips") || string.Equals(name, "CharactersWithSpaces") || string.Equals(name, "RevisionNumber"))
+                || string.Equals(name, "Paragraphs") || string.Equals(name, "Slides") || string.Equals(name, "Notes") || string.Equals(name, "HiddenSlides") || string.Equals(name, "MMClips") || string.Equals(name, "CharactersWithSpaces"))
             {
                 return PropertyType.Number;
             }
