@@ -812,6 +812,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.BindNameFormula(null);
             this.BindXValuesFormula(null);
             this.BindValuesFormula(null);
+            this.BindBubbleSizesFormula(null);
 
             this.chart.ap(this);
             this.chart = null;
@@ -1485,7 +1486,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 point.c(false);
             }
 
-            if (split != null)
+            if (split != null && this.values != null)
             {
                 switch (split.w)
                 {
@@ -1787,7 +1788,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     }
                     else
                     {
-                        sb.Append(item);
+                        sb.Append(Convert.ToString(item, CultureInfo.InvariantCulture));
                     }
                 }
             }
@@ -2639,9 +2640,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 return 0;
             }
-            // Sample deviation needs at least two values, so a single value or none yields 0
-            // instead of an engine error.
-            if (this.values == null || this.values.Length <= 1)
+            // Sample deviation needs at least two numbers, so a single number or none (blanks and
+            // #N/A gaps are not numbers) yields 0 instead of an engine error.
+            if (this.values == null || this.values.Count(v => v.HasValue) <= 1)
             {
                 return 0;
             }
@@ -2656,8 +2657,12 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 return 0;
             }
-            // Average of the same array literal; unlike the deviation, it has no guard for an
-            // empty or single-value series.
+            // Average of the same array literal; a series with no numbers yields 0 instead of an
+            // engine error.
+            if (this.values == null || !this.values.Any(v => v.HasValue))
+            {
+                return 0;
+            }
             string expression = "AVERAGE(" + this.GetValuesArrayText().ToString() + ")";
             return System.Convert.ToDouble(this.SheetData.Evaluate(expression, true));
         }
@@ -2666,15 +2671,22 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             this.LoadValues();
             System.Text.StringBuilder sb = new System.Text.StringBuilder("{");
-            foreach (double? v in this.values)
+            foreach (double? v in this.values ?? new double?[0])
             {
+                if (v == null)
+                {
+                    continue;
+                }
                 // Invariant culture keeps the decimal point a dot inside the formula text whatever
                 // the workbook culture is, e.g. {1.5,2,3}.
                 sb.Append(v.Value.ToString(CultureInfo.InvariantCulture));
                 sb.Append(",");
             }
             // Drops the comma added after the last value.
-            sb = sb.Remove(sb.Length - 1, 1);
+            if (sb.Length > 1)
+            {
+                sb = sb.Remove(sb.Length - 1, 1);
+            }
             sb.Append("}");
             return sb.ToString();
         }
@@ -5371,7 +5383,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 else
                 {
                     double parsedEnd;
-                    if (double.TryParse(model.i, out parsedEnd))
+                    if (double.TryParse(model.i, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out parsedEnd))
                     {
                         this.hasBinEnd = true;
                         this.binEnd = parsedEnd;
@@ -5387,7 +5399,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 else
                 {
                     double parsedStart;
-                    if (double.TryParse(model.j, out parsedStart))
+                    if (double.TryParse(model.j, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out parsedStart))
                     {
                         this.hasBinStart = true;
                         this.binStart = parsedStart;
