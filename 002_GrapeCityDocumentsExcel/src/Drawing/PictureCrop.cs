@@ -64,9 +64,9 @@ namespace GrapeCity.Documents.Excel.Drawing
 			}
 			set
 			{
-				// The old height is read before resizing. The offset is replaced by half the
-				// change, not added to it: 80 to 60 gives 10.
-				this.offsetY = (ShapeHeight - value) / 2.0;
+				// The old height is read before resizing. Half the change is added to the
+				// offset: 80 to 60 adds 10.
+				this.offsetY += (ShapeHeight - value) / 2.0;
 				this.shape.SetHeightInPoints(value);
 			}
 		}
@@ -104,7 +104,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			}
 			set
 			{
-				this.offsetX = (ShapeWidth - value) / 2.0;
+				this.offsetX += (ShapeWidth - value) / 2.0;
 				this.shape.SetWidthInPoints(value);
 			}
 		}
