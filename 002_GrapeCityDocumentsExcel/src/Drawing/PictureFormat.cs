@@ -624,7 +624,15 @@ namespace GrapeCity.Documents.Excel.Drawing
         //only refresh picture if workbook enable calculation
         if (this.owner.OwnerSheet.Workbook.EnableCalculation)
         {
-          this.formulaResult = EvaluateFormula(this.owner.OwnerSheet, formula);
+          try
+          {
+            this.formulaResult = EvaluateFormula(this.owner.OwnerSheet, formula);
+          }
+          catch
+          {
+            this.canRecalculate = true;
+            throw;
+          }
           this.formulaDirty = false;
         }
       }
@@ -1027,7 +1035,10 @@ namespace GrapeCity.Documents.Excel.Drawing
       // Only the first three bytes are read and the fourth stays zero, so any alpha byte is
       // discarded.
       var a = new byte[4];
-      Array.Copy(rgba, a, 3);
+      for (int i = 0; i < 3; i++)
+      {
+        a[i] = rgba[2 - i];
+      }
       this.transparencyColor = BitConverter.ToInt32(a, 0);
     }
 
@@ -1361,7 +1372,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         brightness = this.brightness,
         contrast = this.contrast,
         colorType = this.colorType,
-        crop = this.crop.Clone(),
+        crop = this.crop?.Clone(),
         imageData = this.imageData,
         formatKind = this.formatKind,
         imageType = this.imageType,
