@@ -358,7 +358,10 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
 
             // This reads the same 60000ths-of-a-degree unit back, so 5400000 loads as 90.
-            base.Rotation = fgroup.n.l / 60000d;
+            if (fgroup.n != null)
+            {
+                base.Rotation = fgroup.n.l / 60000d;
+            }
 
             LoadAltText(fgroup, wb); // Shape property
 
