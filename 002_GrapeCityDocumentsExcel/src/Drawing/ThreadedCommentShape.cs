@@ -663,10 +663,10 @@ namespace GrapeCity.Documents.Excel.Drawing
 			// the last two characters back off.
 			return new MarginData
 			{
-				n = this.v.MarginBottom.ToString() + "pt",
-				k = this.v.MarginLeft.ToString() + "pt",
-				m = this.v.MarginRight.ToString() + "pt",
-				l = this.v.MarginTop.ToString() + "pt"
+				n = this.v.MarginBottom.ToString(CultureInfo.InvariantCulture) + "pt",
+				k = this.v.MarginLeft.ToString(CultureInfo.InvariantCulture) + "pt",
+				m = this.v.MarginRight.ToString(CultureInfo.InvariantCulture) + "pt",
+				l = this.v.MarginTop.ToString(CultureInfo.InvariantCulture) + "pt"
 			};
 		}
 
@@ -674,21 +674,21 @@ namespace GrapeCity.Documents.Excel.Drawing
 		{
 			if (a.n != null)
 			{
-				// float.Parse uses the current culture, while ToString above also writes in the
-				// current culture.
-				this.v.MarginBottom = float.Parse(a.n.Remove(a.n.Length - 2));
+				// float.Parse uses the invariant culture, and ToString above also writes in the
+				// invariant culture.
+				this.v.MarginBottom = float.Parse(a.n.Remove(a.n.Length - 2), CultureInfo.InvariantCulture);
 			}
 			if (a.k != null)
 			{
-				this.v.MarginLeft = float.Parse(a.k.Remove(a.k.Length - 2));
+				this.v.MarginLeft = float.Parse(a.k.Remove(a.k.Length - 2), CultureInfo.InvariantCulture);
 			}
 			if (a.m != null)
 			{
-				this.v.MarginRight = float.Parse(a.m.Remove(a.m.Length - 2));
+				this.v.MarginRight = float.Parse(a.m.Remove(a.m.Length - 2), CultureInfo.InvariantCulture);
 			}
 			if (a.l != null)
 			{
-				this.v.MarginTop = float.Parse(a.l.Remove(a.l.Length - 2));
+				this.v.MarginTop = float.Parse(a.l.Remove(a.l.Length - 2), CultureInfo.InvariantCulture);
 			}
 		}
 
