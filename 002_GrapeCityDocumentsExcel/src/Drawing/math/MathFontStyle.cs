@@ -3,8 +3,8 @@ using System.Xml.Serialization;
 namespace GrapeCity.Documents.Excel.Drawing.math
 {
     /// <summary>
-    /// No member carries XmlEnum, so XmlSerializer writes the names exactly, including underscores
-    /// such as double_struck.
+    /// Members with underscores carry XmlEnum, so XmlSerializer writes the schema's hyphenated values
+    /// such as double-struck.
     /// </summary>
     [XmlType(Namespace = "http://schemas.openxmlformats.org/officeDocument/2006/math")]
     [XmlRoot(Namespace = "http://schemas.openxmlformats.org/officeDocument/2006/math", IsNullable = false)]
@@ -13,7 +13,9 @@ namespace GrapeCity.Documents.Excel.Drawing.math
         roman,
         script,
         fraktur,
+        [XmlEnum("double-struck")]
         double_struck,
+        [XmlEnum("sans-serif")]
         sans_serif,
         monospace,
     }
