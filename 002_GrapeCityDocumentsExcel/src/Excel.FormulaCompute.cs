@@ -512,7 +512,7 @@ namespace GrapeCity.Documents.Excel
 					continue;
 				}
 				operand.Context = this;
-				operand.IsCached = token.IsMissing;
+				operand.IsCached = argument.IsMissing;
 				list.Add(operand);
 			}
 			return list;
@@ -688,7 +688,7 @@ namespace GrapeCity.Documents.Excel
 					}
 					// A whole-row or whole-column result is not returned as is; it becomes a #CALC
 					// error.
-					if (result2.IsWhole)
+					if (result2 != null && result2.IsWhole)
 					{
 						CellRange4 calcError = new CellRange4(context2.Options, true);
 						calcError.OnSetError(CalcError.Calc);
