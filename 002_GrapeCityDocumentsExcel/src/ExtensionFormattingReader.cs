@@ -1061,11 +1061,9 @@ internal class ExtensionFormattingReader : JsonConverterBase
             // The key is the dxf index from the file; it must exist in the temporary document's
             // style list.
             CellFormat4 format = options.Document.Events.StyleModel.GetStyleAt(item.Key);
-            model.IndexOfFormat(format);
-            // The new index is taken as the model's MaxRow minus one, not from the return value of
-            // IndexOfFormat. So it points at the last entry, which is right only when the lookup
-            // appended this format.
-            int dxfId = model.MaxRow - 1;
+            // The new index is the return value of IndexOfFormat, which points at the found or
+            // appended entry.
+            int dxfId = model.IndexOfFormat(format);
             foreach (ConditionalFormat2 item2 in item.Value)
             {
                 item2.DxfId = dxfId;
