@@ -198,7 +198,7 @@ namespace GrapeCity.Documents.Excel
     public override CalcError Calculate(bool get_single = false)
     {
       if (is_out_range)
-        return CalcError.Ref;
+        return exref_cached_value.Error;
       return cons.Calculate(get_single);
     }
 
