@@ -187,16 +187,20 @@ namespace GrapeCity.Documents.Excel
             if (reader.IsEmptyElement)
                 return out_ele;
             var count = reader.Depth;
-            while (reader.Read())
+            var skipRead = false;
+            while (skipRead || reader.Read())
             {
+                skipRead = false;
                 if (reader.Depth <= count)
                     break;
                 if (reader.NodeType == XmlNodeType.Element)
                 {
+                    var consumed = !reader.IsEmptyElement && reader.LocalName != "a";
                     var bdi = ReadValue(reader);
                     if (bdi != null)
                     {
                         out_ele.Items.Add(bdi);
+                        skipRead = consumed;
                     }
                 }
             }
@@ -230,8 +234,8 @@ namespace GrapeCity.Documents.Excel
             out_ele.Key = k;
             if (!reader.IsEmptyElement)
             {
-                // Accepts only "true" or "false", otherwise throws.
-                out_ele.Value = Convert.ToBoolean(reader.ReadElementContentAsString());
+                // Accepts "true", "false", "1" or "0", otherwise throws.
+                out_ele.Value = XmlConvert.ToBoolean(reader.ReadElementContentAsString());
             }
             return out_ele;
         }
