@@ -58,15 +58,15 @@ internal class FormControlReader
 			{
 				// Convert.ToInt32 throws on text such as "1.5" or a value beyond Int32, which
 				// aborts the read.
-				state.v = Convert.ToInt32(reader.Value);
+				state.v = ParseFlag(reader.Value);
 			}
 			else if (localName == "firstButton")
 			{
-				state.w = Convert.ToInt32(reader.Value);
+				state.w = ParseFlag(reader.Value);
 			}
 			else if (localName == "noThreeD")
 			{
-				state.x = Convert.ToInt32(reader.Value);
+				state.x = ParseFlag(reader.Value);
 			}
 			else if (localName == "checked")
 			{
@@ -102,7 +102,7 @@ internal class FormControlReader
 			}
 			else if (localName == "horiz")
 			{
-				state.ag = Convert.ToInt32(reader.Value);
+				state.ag = ParseFlag(reader.Value);
 			}
 			else if (localName == "dropStyle")
 			{
@@ -250,6 +250,20 @@ internal class FormControlReader
 			return CheckState.Mixed;
 		}
 		return CheckState.Unchecked;
+	}
+
+	private static int ParseFlag(string value)
+	{
+		string text = value.Trim();
+		if (text == "true")
+		{
+			return 1;
+		}
+		if (text == "false")
+		{
+			return 0;
+		}
+		return Convert.ToInt32(value);
 	}
 
 	private static void ParseMultiSel(string value, List<int> output)
