@@ -36,9 +36,8 @@ namespace GrapeCity.Documents.Excel.Forms
         /// <inheritdoc/>
         public IShape GetShape(IControl control)
         {
-            // Each call builds a new control through CreateCopy. The shape returned belongs to
-            // that copy, not to control.
-            return ((ControlBase)control).CreateCopy().Shape;
+            // The shape returned belongs to control itself.
+            return ((ControlBase)control).Shape;
         }
 
         /// <inheritdoc/>
