@@ -82,7 +82,7 @@ namespace GrapeCity.Documents.Excel.Forms
                 if (wasChecked)
                 {
                     this.SelectedIndex = i;
-                    break;
+                    if (!check) break;
                 }
             }
         }
@@ -193,9 +193,12 @@ namespace GrapeCity.Documents.Excel.Forms
                     {
                         first.Sheet = false;
                         ControlCellHelper.SetLinkedRange(first.ControlModel, null, null);
+                        ControlCellHelper.SetLinkedRange(optionButton.ControlModel, linkedCell2, ((ControlBase)optionButton).Sheet.Worksheet);
                     }
                     else
                     {
+                        first.Sheet = false;
+                        ControlCellHelper.SetLinkedRange(first.ControlModel, null, null);
                         optionButton.Sheet = true;
                         ControlCellHelper.SetLinkedRange(optionButton.ControlModel, linkedCell2, ((ControlBase)optionButton).Sheet.Worksheet);
                     }
