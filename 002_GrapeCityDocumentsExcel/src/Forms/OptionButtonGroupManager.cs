@@ -105,14 +105,15 @@ namespace GrapeCity.Documents.Excel.Forms
             }
 
             if (removable <= CleanupThreshold) return;
-            // Any entry removed here, the default group included, is recreated by GetOrCreateGroup
-            // when next needed.
+            // Registered boxes keep their keys with a null placeholder; the default group, if
+            // removed here, is recreated by GetOrCreateGroup when next needed.
             var toRemove = groups.Keys.ToArray();
             foreach (var key in toRemove)
             {
                 if (groups[key] == null || groups[key].Count == 0)
                 {
-                    groups.Remove(key);
+                    if (key == NullGroupBox.Default) groups.Remove(key);
+                    else groups[key] = null;
                 }
             }
         }
