@@ -574,7 +574,7 @@ namespace GrapeCity.Documents.Excel
                         int maxCol = 1;
                         foreach (var item in hku.Arguments)
                         {
-                            if (item.IsDynamic)
+                            if (item != null && item.IsDynamic)
                             {
                                 var v = GetSize(item);
                                 if (maxRow < v.row) maxRow = v.row;
