@@ -447,7 +447,7 @@ namespace GrapeCity.Documents.Excel
             var t = Current();
             if (t.Kind != TokenKind.RightParenthesis)
                 throw new InvalidFormulaException(new string(chars));
-            var nn = new ArgumentListNode(tokens[ii].StartIndex, tokens[position - 1].EndIndex);
+            var nn = new ArgumentListNode(tokens[ii].StartIndex, t.EndIndex);
             nn.Arguments.Add(aa);
 
             Skip();
