@@ -1134,7 +1134,7 @@ namespace GrapeCity.Documents.Excel
 			char c = Current();
 			// In shared mode, a character following a backslash is kept as part of the name even
 			// if it is a delimiter.
-			while (IsNameChar(c, false) || (_state.IsShared && _text[_position - 1] == '\\'))
+			while (IsNameChar(c, false) || (_state.IsShared && c != EndOfText && _text[_position - 1] == '\\'))
 			{
 				c = Next();
 			}
