@@ -176,7 +176,7 @@ namespace GrapeCity.Documents.Excel
 				// Query result ranges override the shared and plain results. The text is filled in
 				// if a shared follower left it null.
 				int value = queryResult.Counts.b(row, col, out found);
-				if (!found)
+				if (found)
 				{
 					if (string.IsNullOrEmpty(formula))
 					{
@@ -198,7 +198,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					formula = TextDecoder.a(formula);
 					// Line breaks are written as CRLF inside the formula text.
-					formula = formula.Replace("\n", "\r\n");
+					formula = EscapeXml(formula.Replace("\n", "\r\n"));
 					if (rangeIndex >= 0)
 					{
 						// Builds the shared ref as start:end in A1 style with 1-based rows. For
@@ -347,7 +347,7 @@ namespace GrapeCity.Documents.Excel
 			if (!xlsx && formula != null)
 			{
 				formula = TextDecoder.a(formula);
-				formula = formula.Replace("\n", "\r\n");
+				formula = EscapeXml(formula.Replace("\n", "\r\n"));
 				if (rangeIndex >= 0)
 				{
 					string str = VisibilityConverter.c(range.Column)
