@@ -214,7 +214,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
             if (args.hl)
             {
-                var col = r1.a(context.js);
+                var col = r1.a(context.jt);
                 var row = 1;
                 ValueGrid marr = new ValueGrid(col, row, default(CalcValue2), ArrayLayout.Default, PoolMode.None);
                 var row1 = 0;
