@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Excel.Functions
             double x = b.GetNumber(a, 0);
             // This is ln(x + √(x² + 1)), which is defined for every real number, so no range check
             // is needed. ASINH(0) = 0.
-            return Math.Log(x + Math.Sqrt(x * x + 1));
+            return x < 0 ? -Math.Log(-x + Math.Sqrt(x * x + 1)) : Math.Log(x + Math.Sqrt(x * x + 1));
         }
     }
 
