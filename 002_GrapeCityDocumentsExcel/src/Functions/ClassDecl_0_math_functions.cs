@@ -94,15 +94,15 @@ namespace GrapeCity.Documents.Excel.Functions
 				// The bounds are moved inward to whole numbers, so that the result cannot fall
 				// outside [min, max]. If no integer lies between them, min is raised past max, and
 				// max is then set equal to it so the range does not turn upside down.
-				min = min >= 0D ? Rnx.Ceiling(min) : Rnx.Floor(min);
+				min = Rnx.Ceiling(min);
 				if (min > max)
 					max = min;
 				else
-					max = max >= 0D ? Rnx.Floor(max) : Rnx.Ceiling(max);
+					max = Rnx.Floor(max);
 
-				// Because of Round, the two end values are each hit only about half as often as
-				// the values between them.
-				return Rnx.Round(RandomSource.GetRandom().NextDouble() * (max - min) + min);
+				// Floor over max - min + 1 equal slots gives every integer in [min, max] the same
+				// chance.
+				return Rnx.Floor(RandomSource.GetRandom().NextDouble() * (max - min + 1) + min);
 			}
 		}
 	}
@@ -186,7 +186,7 @@ namespace GrapeCity.Documents.Excel.Functions
 					{
 						// When whole_number is TRUE, each value is converted with ToIntOrSetError,
 						// and a failed conversion sets #NUM! on the context.
-						val = NumberConverter.ToIntOrSetError(val, ctx, CalcError.Num);
+						val = NumberConverter.ToIntOrSetError(Rnx.Floor(min + RandomSource.GetRandom().NextDouble() * (max - min + 1)), ctx, CalcError.Num);
 					}
 					ca[i, j] = new CalcValue() { Number = val };
 				}
