@@ -14,8 +14,8 @@ namespace GrapeCity.Documents.Excel.Functions
 
 		protected override double EvaluateNumber2(ICalcState context, IEvaluationContext args)
 		{
-			var number = args.GetNumber(context, 0);
-			var chosen = args.GetNumber(context, 1);
+			var number = Math.Truncate(args.GetNumber(context, 0));
+			var chosen = Math.Truncate(args.GetNumber(context, 1));
 			var error = context.Error;
 			var result = Combin(ref error, number, chosen);
 			context.Error = error;
