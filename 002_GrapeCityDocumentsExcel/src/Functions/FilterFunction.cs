@@ -652,7 +652,7 @@ namespace GrapeCity.Documents.Excel.Functions
             if (v.h == CellValueType.Text)
             {
                string str = v.a(opts.hp);
-               sortKey = cmp.GetSortKey(str);
+               sortKey = cmp.GetSortKey(str, CompareOptions.IgnoreCase);
             }
             else
             {
