@@ -1473,7 +1473,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 // Only declarations with a single text value are added.
                 if (att.ChildNodes.Count == 1 && att.FirstChild is XmlText)
                 {
-                    var prefix = att.Name;
+                    var prefix = att.LocalName;
 
                     // "xmlns:" プレフィックスは取得できないため
                     //  "xmlns" だった場合は空文字を入れる
