@@ -117,8 +117,8 @@ namespace GrapeCity.Documents.Excel.Functions
             }
 
             CellGrid3 dataRangeValue = null;
-            // A single cell holds one lambda. For a multi-cell argument, only the first cell is
-            // kept here, and only a whole array is accepted.
+            // IsSingleCell is set for an argument of more than one cell (an array of lambdas),
+            // which is kept whole. A single lambda is put in a one-cell grid.
             if (dataRange.IsSingleCell)
             {
                 dataRangeValue = dataRange.GetArea(0, PoolMode.None);
@@ -382,7 +382,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     availableSort |= s;
                     // Filtered-out rows past the used area are counted here, so that they are
                     // subtracted from the blank-row group added below.
-                    if (!s && i + (showFieldHeaders ? 1 : 0) > countMaxNameLabel)
+                    if (!s && i + (showFieldHeaders && fieldsSort.RowCount == rowCountOfArr - 1 ? 1 : 0) >= countMaxNameLabel)
                     {
                         countAttentionDuplicate++;
                     }
@@ -698,6 +698,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     for (int i = 0; i < cal.Count; i++)
                     {
                         int value = Math.Abs(cal[i]);
+                        gq = item.Item2;
                         int end = gq.Level;
                         if (value > colCountOfArr)
                         {
