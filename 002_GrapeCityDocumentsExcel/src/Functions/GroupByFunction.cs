@@ -304,7 +304,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     num_true |= is_included;
                     // Excluded rows beyond the scanned range are counted here so they are taken
                     // out of the blank ExtraCount later.
-                    if (!is_included && i + (hasHeaders ? 1 : 0) > valid_rows)
+                    if (!is_included && i + (hasHeaders && v_filter.Rows == rows - 1 ? 1 : 0) >= valid_rows)
                         ++rows_excluded;
                 }
 
