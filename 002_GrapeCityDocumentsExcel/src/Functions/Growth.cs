@@ -193,7 +193,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     {
                         double x = knownX[i, j];
                         double y = knownY[i, j];
-                        if (y < 0.0)
+                        if (y <= 0.0)
                         {
                             context.Error = CalcError.Num;
                             return null;
@@ -265,7 +265,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     logY = new double[observations];
                     for (int i = 0; i < observations; i++)
                     {
-                        if (knownY[i, 0] < 0.0)
+                        if (knownY[i, 0] <= 0.0)
                         {
                             context.Error = CalcError.Num;
                             return null;
@@ -288,7 +288,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     logY = new double[observations];
                     for (int i = 0; i < observations; i++)
                     {
-                        if (knownY[0, i] < 0.0)
+                        if (knownY[0, i] <= 0.0)
                         {
                             context.Error = CalcError.Num;
                             return null;
@@ -424,6 +424,11 @@ namespace GrapeCity.Documents.Excel.Functions
                     }
                     else
                     {
+                        if (newColumns < variables)
+                        {
+                            context.Error = CalcError.Ref;
+                            return null;
+                        }
                         result = new double[newRows, 1];
                         for (int i = 0; i < newRows; i++)
                         {
@@ -451,6 +456,11 @@ namespace GrapeCity.Documents.Excel.Functions
                 }
                 else
                 {
+                    if (newRows < variables)
+                    {
+                        context.Error = CalcError.Ref;
+                        return null;
+                    }
                     result = new double[1, newColumns];
                     for (int i = 0; i < newColumns; i++)
                     {
