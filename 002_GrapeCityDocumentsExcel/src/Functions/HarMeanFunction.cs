@@ -37,9 +37,9 @@ namespace GrapeCity.Documents.Excel.Functions
 					{
 						if (value.ValueType == CellValueType2.Number)
 						{
-							// Only negatives are rejected here, so a zero cell adds an infinite
-							// reciprocal instead of raising an error.
-							if (value.NumberValue < 0)
+							// Zero and negative values are rejected here, as they have no usable
+							// reciprocal.
+							if (value.NumberValue <= 0)
 							{
 								context.Error = CalcError.Num;
 								return 0;
