@@ -249,7 +249,7 @@ namespace GrapeCity.Documents.Excel.Functions
 							context.Error = CalcError.Value;
 							return null;
 						}
-						xValues[index / variables, index % variables] = knownX.NumberValue;
+						xValues[index % observations, index / observations] = knownX.NumberValue;
 						index++;
 					}
 				}
@@ -442,8 +442,8 @@ namespace GrapeCity.Documents.Excel.Functions
 				}
 				if (withStats)
 				{
-					// Total sum of squares about the mean: Σy² − (Σy)²/n.
-					var totalSum = sums[variables + 1] - (sums[0] * sums[0] / observations);
+					// Total sum of squares about the mean, Σy² − (Σy)²/n, or Σy² with no constant.
+					var totalSum = hasConstant ? sums[variables + 1] - (sums[0] * sums[0] / observations) : sums[variables + 1];
 					var residualSum = sums[variables + 1];
 					double regressionSum;
 					for (var i = 0; i < variables + 1; i++)
