@@ -51,13 +51,23 @@ namespace GrapeCity.Documents.Excel.Functions
             CalcError innerError = CalcError.None;
             // A missing numerator counts as 0, but a missing total is #DIV/0!.
             double numerator = rlsep is null ? 0d : rlsep.ToDouble(ref innerError, out _, true);
+            if (innerError != CalcError.None)
+            {
+                a.Error = innerError;
+                return 0d;
+            }
             if (rlsALL is null)
             {
                 a.Error = CalcError.Div0;
                 return 0d;
             }
-            // A zero total is not checked here, so the IEEE division yields infinity or NaN.
+            // A zero total gives infinity or NaN, which EvaluateNumber reports as #DIV/0!.
             double denominator = rlsALL.ToDouble(ref innerError, out _, true);
+            if (innerError != CalcError.None)
+            {
+                a.Error = innerError;
+                return 0d;
+            }
             return numerator / denominator;
         }
 
