@@ -12,12 +12,12 @@ namespace GrapeCity.Documents.Excel.Functions
 
         /// <summary>
         /// The product runs from number - number_chosen + 1 up to number. For example, 5 and 2 give
-        /// 4 * 5 = 20. Fractional inputs are not truncated here.
+        /// 4 * 5 = 20. Fractional inputs are truncated to integers.
         /// </summary>
         protected override double EvaluateNumber2(ICalcState a, IEvaluationContext b)
         {
-            double number = b.GetNumber(a, 0);
-            double number_chosen = b.GetNumber(a, 1);
+            double number = System.Math.Truncate(b.GetNumber(a, 0));
+            double number_chosen = System.Math.Truncate(b.GetNumber(a, 1));
             double product = 1;
             // Negative inputs, or choosing more items than exist, give #NUM!.
             if ((number < 0) || (number_chosen < 0) || (number < number_chosen))
