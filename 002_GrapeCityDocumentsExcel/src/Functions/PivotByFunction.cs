@@ -293,7 +293,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     anyVisible |= visible;
                     // Blank trailing rows that the filter hides are counted so they are left out
                     // of the blank-row group.
-                    if (!visible && i + (hasHeaders ? 1 : 0) > usedRows)
+                    if (!visible && filter.Count - 1 >= usedRows)
                         hiddenRows++;
                 }
                 if (!anyVisible)
@@ -801,7 +801,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 int labelOffset = 1;
                 if (!horizontalFunctions && verticalFunctions && values != null)
                 {
-                    if (showHeaders || colFields == null)
+                    if (showHeaders)
                     {
                         labelOffset = 2;
                         for (int j = 0; j < functionRows; j++)
