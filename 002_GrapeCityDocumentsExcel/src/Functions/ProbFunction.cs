@@ -120,9 +120,8 @@ namespace GrapeCity.Documents.Excel.Functions
                 }
                 probSum += probability;
             }
-            // The probabilities must sum exactly to 1. This is an exact floating comparison, so
-            // rounding in the sum can produce #NUM!.
-            if (probSum != 1)
+            // The probabilities must sum to 1, within a small tolerance for rounding in the sum.
+            if (Math.Abs(probSum - 1) > 1e-10)
             {
                 a.Error = CalcError.Num;
                 return 0d;
