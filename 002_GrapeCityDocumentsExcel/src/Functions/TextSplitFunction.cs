@@ -234,14 +234,15 @@ namespace GrapeCity.Documents.Excel.Functions
             }
 
             List<string[]> parts = new List<string[]>();
+            List<string> partLines = new List<string>();
             if (columnDelimiters.Length != 0)
             {
                 for (var j = 0; j < lines.Length; j++)
                 {
                     var lineParts = SplitByDelimiters(lines[j], columnDelimiters);
                     // When ignoreEmpty is set, empty pieces are dropped. A line left with no
-                    // pieces is skipped entirely, so row indices in parts can move away from those
-                    // in lines.
+                    // pieces is skipped entirely; partLines keeps the source line of each row of
+                    // parts.
                     if (ignoreEmpty)
                     {
                         lineParts = lineParts.Where(part => !string.IsNullOrEmpty(part)).ToArray<string>();
@@ -250,12 +251,18 @@ namespace GrapeCity.Documents.Excel.Functions
                     if (lineParts.Length != 0)
                     {
                         parts.Add(lineParts);
+                        partLines.Add(lines[j]);
                     }
                 }
             }
 
-            // Max throws on an empty sequence, so this relies on at least one line keeping a
-            // piece.
+            // Max throws on an empty sequence, so a text with no pieces left gives #VALUE!
+            // first.
+            if (parts.Count == 0)
+            {
+                return EmptyResult();
+            }
+
             var maxLength = parts.Max(lineParts => lineParts.Length);
             CellGrid3 result = new CellGrid3(parts.Count, maxLength, default(CalcValue), ZOrderMode.Default, PoolMode.None);
             for (var k = 0; k < parts.Count; k++)
@@ -265,13 +272,13 @@ namespace GrapeCity.Documents.Excel.Functions
                 {
                     // An empty source line becomes an empty text in column 0 when there are
                     // several lines, and #VALUE! otherwise.
-                    if (string.IsNullOrEmpty(lines[k]))
+                    if (string.IsNullOrEmpty(partLines[k]))
                     {
                         if (lines.Length > 1 && index == 0)
                         {
                             result[k, index] = new CalcValue
                             {
-                                Text = lines[k]
+                                Text = partLines[k]
                             };
                         }
                         else
@@ -305,6 +312,16 @@ namespace GrapeCity.Documents.Excel.Functions
             }
 
             return result;
+        }
+
+        private static CellGrid3 EmptyResult()
+        {
+            CellGrid3 grid = new CellGrid3(1, 1, default(CalcValue), ZOrderMode.Default, PoolMode.None);
+            grid[0, 0] = new CalcValue
+            {
+                Error = CalcError.Value
+            };
+            return grid;
         }
 
         /// <summary>
