@@ -39,7 +39,8 @@ namespace GrapeCity.Documents.Excel.Functions
       System.DateTime date = new System.DateTime(year, 1, 1);
       // Month and day are added as offsets from January 1, so zero or negative values step
       // backward. A month of 0 gives December of the year before.
-      date = date.AddMonths(month - 1).AddDays(day - 1);
+      try { date = date.AddMonths(month - 1).AddDays(day - 1); }
+      catch (System.ArgumentOutOfRangeException) { context.Error = CalcError.Num; return 0d; }
       // Dates that AddMonths accepts can still fall outside the range the serial conversion
       // supports.
       if (!OleDateConverter.IsValidOaDate(OleDateConverter.ToOaDateAdjusted(date))) { context.Error = CalcError.Num; return 0d; }
