@@ -770,13 +770,14 @@ namespace GrapeCity.Documents.Excel
 			this.titleToIndex = new Dictionary<string, int>();
 			for (int i = 0; i < columnCount; i++)
 			{
-				// Value must not be null: ToString on an empty title cell throws, so every title
-				// cell needs content.
-				string text = this.ws.Range[row, i + column].Value.ToString();
+				// An empty title cell gives an empty title.
+				string text = this.ws.Range[row, i + column].Value?.ToString() ?? string.Empty;
 				this.valueTitles[i] = text;
-				// Dictionary.Add throws on a repeated key, so two columns with the same title make
-				// construction fail.
-				this.titleToIndex.Add(text, i);
+				// When two columns share a title, the first of them is the one found by name.
+				if (!this.titleToIndex.ContainsKey(text))
+				{
+					this.titleToIndex.Add(text, i);
+				}
 			}
 			this.space = new CellRange5(row, column, rowCount, columnCount);
 		}
