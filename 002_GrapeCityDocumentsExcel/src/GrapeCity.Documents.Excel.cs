@@ -133,9 +133,9 @@ namespace GrapeCity.Documents.Excel {
                     // These types may not fit in Int32. They are converted to double, and any
                     // value up to Int32.MaxValue is written as an int. Larger values are written
                     // as doubles, so an Int64 above 2^53 loses precision. A negative Int64 below
-                    // Int32.MinValue also takes the int branch.
+                    // Int32.MinValue is also written as a double.
                     double temp = Convert.ToDouble(value, CultureInfo.InvariantCulture);
-                    if(temp <= Int32.MaxValue)
+                    if(temp >= Int32.MinValue && temp <= Int32.MaxValue)
                     {
                         WriteValue((int)temp);
                     }
@@ -150,7 +150,7 @@ namespace GrapeCity.Documents.Excel {
                     if (value is byte[] byteArray)
                         WriteValue(byteArray);
                     else
-                        WriteValue(value as string);
+                        WriteValue(Convert.ToString(value, CultureInfo.InvariantCulture));
                     break;
             }
         }
@@ -549,7 +549,7 @@ namespace GrapeCity.Documents.Excel {
         }
 
         /// <summary>
-        /// The strings are wrapped in quotes but not escaped, so their content goes out unchanged.
+        /// The strings are wrapped in quotes and escaped; a null element is written as an empty string.
         /// </summary>
         public override void WriteArray(string[] values)
         {
@@ -562,7 +562,7 @@ namespace GrapeCity.Documents.Excel {
             int i = 0;
             foreach (string v in values)
             {
-                Append("\"" + v + "\"");
+                WriteString(v ?? string.Empty);
                 if (i++ < values.Length - 1)
                 {
                     Append(",");
