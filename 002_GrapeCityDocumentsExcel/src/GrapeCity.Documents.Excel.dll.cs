@@ -515,7 +515,7 @@ namespace GrapeCity.Documents.Excel
         public T this[int index]
         {
             get { return items[index]; }
-            set { items[index] = value; }
+            set { Detach(items[index]); items[index] = value; Attach(value); }
         }
 
         public int Count
