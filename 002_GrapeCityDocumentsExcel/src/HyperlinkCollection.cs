@@ -30,7 +30,9 @@ namespace GrapeCity.Documents.Excel
 			}
 			set
 			{
+				this.RemoveKey(this.list[index]);
 				this.list[index] = value;
+				this.AddKey(value);
 			}
 		}
 
