@@ -107,7 +107,7 @@ namespace GrapeCity.Documents.Excel
 					CellStyle style = areaStyles.GetValue(rowItem.Value);
 					if (style != null && style.ag == "modern")
 					{
-						result.SetValue(new CellRange5(rowItem.Start, item.Index, rowItem.Count, item.Count), rowItem.Value);
+						result.SetValue(new CellRange5(item.Index, rowItem.Start, item.Length, rowItem.Count), rowItem.Value);
 						flag = true;
 					}
 				}
