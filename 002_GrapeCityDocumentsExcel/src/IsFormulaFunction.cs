@@ -26,6 +26,7 @@ namespace GrapeCity.Documents.Excel {
             var cell = range.ShiftReferences(state.Sheet.Name, ref error).First();
             if (error != CalcError.None) {
                 state.Error = error;
+                return false;
             }
             IWorkbookModel2 workbook = state.Sheet.Workbook;
             var sheet = workbook.Sheets[cell.SheetName];
