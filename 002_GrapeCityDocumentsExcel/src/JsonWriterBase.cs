@@ -98,7 +98,7 @@ internal abstract class JsonWriterBase : IDisposable
 		else if (typeCode >= TypeCode.UInt32 && typeCode <= TypeCode.UInt64)
 		{
 			double num = Convert.ToDouble(val, CultureInfo.InvariantCulture);
-			if (num <= 2147483647.0)
+			if (num <= 2147483647.0 && num >= -2147483648.0)
 			{
 				WriteValue((int)num);
 			}
