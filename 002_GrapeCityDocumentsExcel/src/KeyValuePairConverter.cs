@@ -83,7 +83,7 @@ internal class KeyValuePairConverter : JsonConverterBase
 	public override bool CanConvert(Type type)
 	{
 		Type underlyingType = (IsNullableType.IsNullable(type) ? Nullable.GetUnderlyingType(type) : type);
-		if (!TypeHelper.IsGenericType(underlyingType) || !TypeHelper.IsTypeGenericDefinition(underlyingType))
+		if (!TypeHelper.IsGenericType(underlyingType) || TypeHelper.IsTypeGenericDefinition(underlyingType))
 		{
 			return false;
 		}
