@@ -582,9 +582,9 @@ internal sealed class NumberFormatter : NumberFormatBase
             }
             else
             {
-              Append(list2, 0, firstPlaceholderIndex, true);
-              Append(list2, firstPlaceholderIndex, dotIndex, false);
-              Append(list1, dotIndex, runners.Count, false);
+              Append(list2, 0, dotIndex, true);
+              Append(list2, dotIndex, firstPlaceholderIndex, false);
+              Append(list1, firstPlaceholderIndex, runners.Count, false);
             }
             legacyFormat.Positive = list1;
             legacyFormat.Negative = list2;
@@ -613,7 +613,7 @@ internal sealed class NumberFormatter : NumberFormatBase
           Append(list, 0, runners.Count, true);
           legacyFormat.Negative = list;
           if (st.IsNegative && !NumberFormat.IsNegativeSection)
-            list.Add(new() {
+            list.Insert(0, new() {
               Text = "-",
               Color = color
             });
