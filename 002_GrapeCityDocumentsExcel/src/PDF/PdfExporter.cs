@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Drawing;
+using System.Globalization;
 using GrapeCity.Documents.Excel.ViewModel;
 using GrapeCity.Documents.Pdf;
 using GrapeCity.Documents.Pdf.Security;
@@ -1935,7 +1936,7 @@ namespace GrapeCity.Documents.Excel.PDF
         /// </summary>
         internal static void ApplyDocumentProperties(EldeRaDocument a, DocumentProperties b)
         {
-            a.PdfVersion = (b.PdfVersion == 0.0f) ? null : b.PdfVersion.ToString();
+            a.PdfVersion = (b.PdfVersion == 0.0f) ? null : b.PdfVersion.ToString(CultureInfo.InvariantCulture);
 
             if (a.FontHandlers == null || a.FontHandlers.Count == 0)
             {
