@@ -152,7 +152,7 @@ namespace GrapeCity.Documents.Excel.PDF
 			}
 			// The fill uses cx, so a fill format is only painted when a.ex supplied a crop
 			// rectangle.
-			if (a.FillFormat != null && a.fl != ImageType.SVG)
+			if (a.FillFormat != null && a.fl != ImageType.SVG && cx.HasValue)
 			{
 				GrapeCity.Documents.Drawing.Brush dl = CreateBrush(a.FillFormat, GrapeCity.Documents.Excel.Drawing.OOModels.FillModes.norm,
 					a.ey.jbf, a.ey.jbg, a.ez);
@@ -161,13 +161,13 @@ namespace GrapeCity.Documents.Excel.PDF
 					graphics.FillRectangle(cx.Value, dl);
 				}
 			}
-			if (a.fk == ImageLayout.ZoomToFill)
+			if (a.fk == ImageLayout.ZoomToFill && (dc != null || dd != null))
 			{
 				// ZoomToFill grows one side so the image covers the whole frame and the clip trims
 				// the overflow. For a 200x100 frame and a 100x100 image, the ratios are 2 and 1,
 				// so the height becomes 100*2/1 = 200.
-				float @do = cv.Width / dc.Width;
-				float dp = cv.Height / dc.Height;
+				float @do = cv.Width / (dc != null ? dc.Width : dd.Width);
+				float dp = cv.Height / (dc != null ? dc.Height : dd.Height);
 				if (@do > dp)
 				{
 					cv = new RectangleF(cv.X, cv.Y, cv.Width, cv.Height * @do / dp);
@@ -213,10 +213,10 @@ namespace GrapeCity.Documents.Excel.PDF
 						? new SvgLength(ds.Y + cx.Value.Y - cv.Y, SvgLengthUnits.Number)
 						: new SvgLength(ds.Y, SvgLengthUnits.Number);
 					dy.Width = (cx.Value.Width - cv.Width) != 0
-						? new SvgLength((cx.Value.Width - cv.Width) / cv.Width * ds.Width, SvgLengthUnits.Number)
+						? new SvgLength(cx.Value.Width / cv.Width * ds.Width, SvgLengthUnits.Number)
 						: new SvgLength(ds.Width, SvgLengthUnits.Number);
 					dy.Height = (cx.Value.Height - cv.Height) != 0
-						? new SvgLength((cx.Value.Height - cv.Height) / cv.Height * ds.Height, SvgLengthUnits.Number)
+						? new SvgLength(cx.Value.Height / cv.Height * ds.Height, SvgLengthUnits.Number)
 						: new SvgLength(ds.Height, SvgLengthUnits.Number);
 					dx.Children.Add(dy);
 					dr.Children.Add(dx);
@@ -296,16 +296,20 @@ namespace GrapeCity.Documents.Excel.PDF
 				return;
 			}
 			byte[] bytes = new byte[] { };
-			if (!string.IsNullOrEmpty(href) && MatchImageMime(href) != null)
+			if (!string.IsNullOrEmpty(href) && MatchImageMime(href)?.Success == true)
 			{
 				if (href.Contains("%"))
 				{
-					href = HttpUtility.UrlDecode(href, Encoding.UTF8);
+					href = Uri.UnescapeDataString(href);
 				}
 				// Only the text after the last comma of the data URI is decoded as base64.
 				// Percent-encoding is undone first so that text is valid base64.
 				int num = href.LastIndexOf(",", StringComparison.Ordinal);
 				bytes = Convert.FromBase64String(href.Substring(num + 1));
+			}
+			if (bytes.Length == 0)
+			{
+				return;
 			}
 			GcBitmap b = GrapeCity.Documents.Drawing.Image.FromBytes(bytes).ToGcBitmap();
 			b.ApplyEffect(GrayscaleEffect.Get());
