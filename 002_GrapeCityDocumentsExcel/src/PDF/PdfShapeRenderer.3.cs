@@ -290,6 +290,7 @@ namespace GrapeCity.Documents.Excel.PDF
             // cp tracks the current point because an arc's end point is computed from where the
             // previous command ended.
             var cp = PointF.Empty;
+            bool closePath = false;
             foreach (var command in a.e)
             {
                 switch (command.a)
@@ -378,12 +379,14 @@ namespace GrapeCity.Documents.Excel.PDF
                         }
                         break;
                     case PathCommand.Close:
-                        // The figure is ended as closed before the path itself is closed.
+                        // The figure is ended as closed; the path itself is closed after the last command.
                         path.EndFigure(FigureEnd.Closed);
-                        path.Close();
+                        closePath = true;
                         break;
                 }
             }
+            if (closePath)
+                path.Close();
             return path;
         }
 
