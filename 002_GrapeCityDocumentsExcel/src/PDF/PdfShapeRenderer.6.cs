@@ -244,9 +244,9 @@ namespace GrapeCity.Documents.Excel.PDF
                     break;
                 case TextAlignment.Center:
                     if (isVertical)
-                        xOffset = (height - maxTextTotalWidth) / 2;
-                    else
                         xOffset = (height - maxTextTotalWidth) / 2 + heightToRemove;
+                    else
+                        xOffset = (height - maxTextTotalWidth) / 2;
                     break;
             }
 
@@ -318,7 +318,7 @@ namespace GrapeCity.Documents.Excel.PDF
             var aj = cldata.Alignment == CellPlacement.distributed ? CellPlacement.center : cldata.Alignment;
             foreach (var rd in cldata.Items)
             {
-                var lds = GetSegmentRects(rd.StartIndex + start, rd.Length + start, linesInfo, format, org, lh);
+                var lds = GetSegmentRects(rd.StartIndex + start, rd.StartIndex + rd.Length + start, linesInfo, format, org, lh);
 
                 AssignSegmentText(rd.Value, normalFormat, lds);
 
