@@ -255,7 +255,7 @@ internal abstract partial class PdfShapeRenderer : IFormElement, ICellPainter
 				textFormat.FontBold = bold;
 				textFormat.FontItalic = italic;
 				textFormat.FontSize = (float)size;
-				textLayout.Append(item.noh, textFormat);
+				textLayout.Append(item.noh, new TextFormat(textFormat));
 			}
 			textLayout.PerformLayout(true);
 			// Adds one lineHeight per laid-out line on top of the content height.
