@@ -914,10 +914,10 @@ namespace GrapeCity.Documents.Excel.PDF
             }
 
             //ZoomToFill
-            if (pic.fj == ImageLayout.ZoomToFill)
+            if (pic.fj == ImageLayout.ZoomToFill && (img != null || bitmap != null))
             {
-                var scale1 = destRect.Width / img.Width;
-                var scale2 = destRect.Height / img.Height;
+                var scale1 = destRect.Width / (img != null ? img.Width : bitmap.Width);
+                var scale2 = destRect.Height / (img != null ? img.Height : bitmap.Height);
                 if (scale1 > scale2)
                 {
                     destRect = new RectangleF(destRect.X, destRect.Y, destRect.Width, destRect.Height * scale1 / scale2);
@@ -1083,7 +1083,7 @@ namespace GrapeCity.Documents.Excel.PDF
                 return;
 
             var data = new byte[] { };
-            if ((!string.IsNullOrEmpty(str) && MatchImageMimeType(str) != null))
+            if ((!string.IsNullOrEmpty(str) && MatchImageMimeType(str)?.Success == true))
             {
                 if (str.Contains("%"))
                     str = HttpUtility.UrlDecode(str, Encoding.UTF8);
@@ -1092,6 +1092,8 @@ namespace GrapeCity.Documents.Excel.PDF
             }
 
             // Image副本将图片变成灰度
+            if (data.Length == 0)
+                return;
             var image = Image.FromBytes(data).ToGcBitmap();
             image.ApplyEffect(GrayscaleEffect.Get(GrayscaleStandard.BT709), null);
 
@@ -3339,12 +3341,12 @@ namespace GrapeCity.Documents.Excel.PDF
             var need = this.ExceedsWidth(colWidth, format, flag);
             if (need)
             {
-                do
+                while (need && low > 0)
                 {
                     flag = text.Substring(0, --low) +
                            "...";
                     need = this.ExceedsWidth(colWidth, format, flag);
-                } while (need);
+                }
             }
             else
             {
