@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel
 			string s = d.ToString("E14", CultureInfo.InvariantCulture);
 
 			bool isNegative = d < 0;
-			int head = isNegative ? 1 : 0;  // "-" が含まれているか確認
+			int head = s[0] == '-' ? 1 : 0;  // "-" が含まれているか確認
 
 			byte[] res = new byte[15];
 			// '.' を飛ばして、 0 ～ 9 の数字に変更する
