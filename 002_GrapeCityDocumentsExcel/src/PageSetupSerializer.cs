@@ -233,6 +233,12 @@ namespace GrapeCity.Documents.Excel
             sheet.PrintSetup.PaperSize = sheetOptionSettings;
             sheet.PrintSetup.Margins = varForPageFootSettings;
             sheet.PrintSetup.Footer = drawingSettings;
+            sheet.PrintSetup.Scaling.c = 0.75;
+            sheet.PrintSetup.Scaling.d = 0.75;
+            sheet.PrintSetup.Scaling.nnv = 0.7;
+            sheet.PrintSetup.Scaling.b = 0.7;
+            sheet.PrintSetup.Scaling.e = 0.3;
+            sheet.PrintSetup.Scaling.f = 0.3;
 
             // One drawing layer is always created here. The header and footer readers below take
             // element 0 of this list as the place where header and footer images are added.
@@ -668,10 +674,13 @@ namespace GrapeCity.Documents.Excel
             {
                 varForPageFootSettings.e = leftForHeader + centerForHeader + rightForHeader;
                 varForPageFootSettings.f = leftForFooter + centerForFooter + rightForFooter;
-                // With no header and no footer text at all, the whole header/footer object is
-                // dropped. The write side checks for null and then emits no pageHeaderFooter
-                // block. Images collected from flat keys are still attached below.
-                if (varForPageFootSettings.e == string.Empty && varForPageFootSettings.f == string.Empty)
+                // With no header or footer text of any kind and no page flags, the whole
+                // header/footer object is dropped. The write side checks for null and then emits no
+                // pageHeaderFooter block. Images collected from flat keys are still attached below.
+                if (varForPageFootSettings.e == string.Empty && varForPageFootSettings.f == string.Empty &&
+                    string.IsNullOrEmpty(varForPageFootSettings.g) && string.IsNullOrEmpty(varForPageFootSettings.h) &&
+                    string.IsNullOrEmpty(varForPageFootSettings.i) && string.IsNullOrEmpty(varForPageFootSettings.j) &&
+                    !varForPageFootSettings.b && !varForPageFootSettings.nnx)
                     sheet.PrintSetup.Margins = null;
 
                 foreach (var item in images)
