@@ -370,7 +370,7 @@ namespace GrapeCity.Documents.Excel
             }
             byte[] array = Array.Empty<byte>();
             bool flag = false;
-            if (!string.IsNullOrEmpty(model.Src) && PictureSerializer.GetMimeMatch(model.Src) != null)
+            if (!string.IsNullOrEmpty(model.Src) && PictureSerializer.GetMimeMatch(model.Src) != null && PictureSerializer.GetMimeMatch(model.Src).Success)
             {
                 // Percent-encoded data URIs are decoded first, otherwise the base64 decode would
                 // fail on escapes.
