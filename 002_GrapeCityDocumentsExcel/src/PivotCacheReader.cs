@@ -444,8 +444,10 @@ namespace GrapeCity.Documents.Excel
         private static void ReadDefinitionExtensions(XmlReader reader, PivotCache2 cacheInfo, IPackage part, Dictionary<string, string> newPartPaths)
         {
             string localName = reader.LocalName;
-            while (reader.Read())
+            bool advanced = false;
+            while (advanced || reader.Read())
             {
+                advanced = false;
                 if (reader.NodeType == XmlNodeType.EndElement && reader.LocalName == localName)
                 {
                     break;
@@ -461,6 +463,7 @@ namespace GrapeCity.Documents.Excel
                     // ReadElementContentAsString moves past the element, so the loop continues
                     // without another Read.
                     string value = reader.ReadElementContentAsString();
+                    advanced = true;
                     if (string.IsNullOrEmpty(value))
                     {
                         continue;
@@ -1448,10 +1451,10 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private static Condition ReadPivotArea(XmlReader reader)
         {
-            // IsCompound starts false, so an area without an outline attribute reads as false.
+            // IsCompound starts true, so an area without an outline attribute reads as true.
             Condition pa = new Condition
             {
-                IsCompound = false
+                IsCompound = true
             };
 
             while (reader.MoveToNextAttribute())
