@@ -364,7 +364,7 @@ namespace GrapeCity.Documents.Excel
                 // An empty result, or a reference that resolves to more than one range, gives the
                 // default CellReference. Callers then read its zero fields, which are not the 255
                 // placeholder.
-                if (lst == null || lst.Count > 1)
+                if (lst == null || lst.Count != 1)
                     return default(CellReference);
                 return lst[0];
             }
@@ -490,13 +490,13 @@ namespace GrapeCity.Documents.Excel
                 CellReference queryTableInfo = this.FindReference(filter.Expression);
 
                 int startRow = queryTableInfo.StartRow;
-                // A start row of 255 selects the last matched row. A start row past the end
-                // returns nothing, but idx can still run past rowsList when count goes beyond the
-                // remaining rows.
+                // A start row of 255 selects the last matched row. A start row at or past the end
+                // returns nothing, and a span longer than the remaining rows stops at the last
+                // matched row.
                 if (startRow == 255)
                     startRow = rows.Count - 1;
                 int count = queryTableInfo.EndRow - queryTableInfo.StartRow + 1;
-                if (startRow > rows.Count)
+                if (startRow >= rows.Count)
                 {
                     return result;
                 }
@@ -513,7 +513,7 @@ namespace GrapeCity.Documents.Excel
                 // are rendered, not in hash order.
                 List<int> rowsList = rows.ToList();
                 rowsList.Sort();
-                for (int rowOffset = 0; rowOffset < count; rowOffset++)
+                for (int rowOffset = 0; rowOffset < count && startRow + rowOffset < rowsList.Count; rowOffset++)
                 {
                     int idx = startRow + rowOffset;
                     int renderRow = rowsList[idx];
@@ -603,7 +603,7 @@ namespace GrapeCity.Documents.Excel
                 int startCol = queryTableInfo.StartColumn;
                 if (startCol == 255)
                     startCol = cols.Count - 1;
-                if (startCol > cols.Count)
+                if (startCol >= cols.Count)
                 {
                     return result;
                 }
@@ -619,7 +619,7 @@ namespace GrapeCity.Documents.Excel
                 int count = queryTableInfo.EndColumn - queryTableInfo.StartColumn + 1;
                 List<int> colsList = cols.ToList();
                 colsList.Sort();
-                for (int colOffset = 0; colOffset < count; colOffset++)
+                for (int colOffset = 0; colOffset < count && startCol + colOffset < colsList.Count; colOffset++)
                 {
                     int idx = startCol + colOffset;
                     int renderCol = colsList[idx];
