@@ -419,7 +419,7 @@ namespace GrapeCity.Documents.Excel
             if (string.IsNullOrEmpty(cellRegion)) return default(CellResult);
 
             var list = ((Worksheet2)_pt.Host).GetNamedRanges(cellRegion);
-            if (list == null || list.Count > 1) return default(CellResult);
+            if (list == null || list.Count != 1) return default(CellResult);
 
             return list[0];
         }
@@ -497,7 +497,7 @@ namespace GrapeCity.Documents.Excel
                     fromItemIndex = itemsIndex.Count - 1;
 
                 var rowCount = regionPart.o - regionPart.m + 1;
-                if (fromItemIndex > itemsIndex.Count)
+                if (fromItemIndex >= itemsIndex.Count)
                 {
                     return range;
                 }
@@ -519,6 +519,7 @@ namespace GrapeCity.Documents.Excel
                 for (var i = 0; i < rowCount; i++)
                 {
                     var itemIndex = fromItemIndex + i;
+                    if (itemIndex >= orderedItemIndexList.Count) break;
                     var datapointIndex = orderedItemIndexList[itemIndex];
                     var row = dataStartRow + rowAreaRowOffset + datapointIndex;
                     var col = dataStartCol + colOffset;
@@ -599,7 +600,7 @@ namespace GrapeCity.Documents.Excel
                 var fromItemIndex = desPart.n;
                 if (fromItemIndex == 255)
                     fromItemIndex = itemsIndex.Count - 1;
-                if (fromItemIndex > itemsIndex.Count)
+                if (fromItemIndex >= itemsIndex.Count)
                 {
                     return range;
                 }
@@ -619,6 +620,7 @@ namespace GrapeCity.Documents.Excel
                 for (int i = 0; i < colCount; i++)
                 {
                     var itemIndex = fromItemIndex + i;
+                    if (itemIndex >= orderedItemIndexList.Count) break;
                     var datapointIndex = orderedItemIndexList[itemIndex];
                     var col = dataStartCol + colAreaColOffset + datapointIndex;
                     var row = dataStartRow + rowOffset;
