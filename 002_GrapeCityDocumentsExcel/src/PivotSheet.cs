@@ -764,7 +764,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				PivotTableModel existing = destination.Tables[num3];
 				CalcOperand ranges = existing.AllRanges.ToGrid();
-				if (target.ContainsRange(ranges.k))
+				if (target.ContainsRange(ranges.k) && (this != destination || !ranges.r(source)))
 				{
 					destination.RemoveTable(existing);
 				}
