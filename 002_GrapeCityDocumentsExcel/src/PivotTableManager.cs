@@ -882,8 +882,8 @@ namespace GrapeCity.Documents.Excel
 							}
 							pvt.storedIndex = key;
 							pvt.PivotCache = dictionary3[key];
-                            string value;
-                            if (!dictionary2.TryGetValue(table.ExtraText, out value))
+                            string value = null;
+                            if (table.ExtraText != null && !dictionary2.TryGetValue(table.ExtraText, out value))
 							{
                                 value = Cache.arf(table.ExtraText, ((PivotTableManager)destCollection).Cache);
                                 dictionary2.Add(table.ExtraText, value);
@@ -920,7 +920,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					var table = destCollection.Tables[i];
                     CellRange3 areas = table.AreaList.c();
-					bool flag2 = destrg.c(areas.k);
+					bool flag2 = destrg.c(areas.k) && (this != destCollection || !areas.r(src_range));
 					if (flag2)
 					{
 						destCollection.RemovePivotTable(table);
