@@ -1439,7 +1439,7 @@ namespace GrapeCity.Documents.Excel
             if (level > lastLevel)
             {
                 level = lastLevel;
-                if (row == this.RowLabelWidth - 1)
+                if (row == this.RowLabelWidth - this.PageSpan - 1)
                 {
                     row = 255;
                 }
@@ -1992,8 +1992,8 @@ namespace GrapeCity.Documents.Excel
             this.colAxis.Clear();
             this.pageFields.Clear();
             this.dataFields.Clear();
-            this.RowLabels.Clear();
-            this.ColLabels.Clear();
+            this.RowLabels?.Clear();
+            this.ColLabels?.Clear();
             this.sortKeys.Clear();
             this.hiddenRows.Clear();
             this.hiddenCols.Clear();
@@ -3274,7 +3274,7 @@ namespace GrapeCity.Documents.Excel
 
         private Condition GetGrandRowLabelCondition(int row, int column)
         {
-            int rowOffset = row;
+            int rowOffset = row + this.DataStartRow - this.CachedGrandRowBounds.StartRow;
             int colOffset = column;
             Condition condition = new Condition();
             condition.Mode = FieldButtonMode.Normal;
