@@ -920,7 +920,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     Row = FirstRow,
                     RowCount = 1,
-                    Column = DataStartColumn + ColumnAxisItems.Count,
+                    Column = DataStartColumn + (CompactLayout ? 1 : ColumnAxisItems.Count),
                     ColumnCount = (ColumnHeaders != null ? ColumnHeaders.Count : 0) - (CompactLayout ? 1 : ColumnAxisItems.Count)
                 };
             }
@@ -3343,7 +3343,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (scope != null)
             {
-                if (scope.Items?[0]?.Targets?.Count == 1)
+                if (scope.Items != null && scope.Items.Count > 0 && scope.Items[0]?.Targets?.Count == 1)
                 {
                     return DataFields[scope.Items[0].Targets[0]];
                 }
