@@ -167,8 +167,14 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            // This loop is not bounded by depth. If state is an empty element there is no closing
-            // tag, so the loop runs on to a later state end tag or to the end of the document.
+            reader.MoveToElement();
+            if (reader.IsEmptyElement)
+            {
+                return state;
+            }
+
+            // This loop is not bounded by depth. An empty state element has no closing tag, so it
+            // returns above before this loop.
             while (reader.Read())
             {
                 if (reader.NodeType == XmlNodeType.Element)
