@@ -9,6 +9,50 @@ namespace GrapeCity.Documents.Tests.Excel.Model
     {
         private static string Spans(CellRefSet set) => string.Join(" ", set.Select(s => s.iux + "-" + s.iuy));
 
+        // Cells inserted with a right shift inside a filter range that starts at column B: the
+        // criterion of column C moves with its column to D, the new column C has none.
+        [Fact]
+        public void FilterCriteriaFollowCellsInsertedInsideTheFilterRange()
+        {
+            WorksheetImpl sheet = (WorksheetImpl)new Workbook().Worksheets[0];
+            sheet.Range["B1:D4"].Value = new object[,] { { "Name", "Class", "Mark" }, { "Ann", "x", 1 }, { "Bob", "y", 2 }, { "Cem", "x", 3 } };
+            sheet.Range["B1:D4"].AutoFilter(1, "x");
+            AutoFilterSheet filter = (AutoFilterSheet)((Worksheet2)sheet.SheetDataAccess).Hyperlinks;
+            filter.InsertCells(0, 2, 4, 1, true);
+            Assert.Equal("$B$1:$E$4", sheet.AutoFilter.Range.Address);
+            Assert.False(sheet.AutoFilter.Filters[1].On);
+            Assert.True(sheet.AutoFilter.Filters[2].On);
+        }
+
+        // The rows a filter hides, asked for with its header row, lie in its range: the rows above
+        // a range that starts at row 3 (index 2) are not filtered.
+        [Fact]
+        public void FilterRowsWithTheHeaderStartAtTheFilterRange()
+        {
+            WorksheetImpl sheet = (WorksheetImpl)new Workbook().Worksheets[0];
+            sheet.Range["B3:D6"].Value = new object[,] { { "Name", "Class", "Mark" }, { "Ann", "x", 1 }, { "Bob", "y", 2 }, { "Cem", "x", 3 } };
+            sheet.Range["B3:D6"].AutoFilter(1, "x");
+            Worksheet2 model = (Worksheet2)sheet.SheetDataAccess;
+            ((AutoFilterSheet)model.Hyperlinks).AutoFilter.CalculateRanges(model, out var visibleRows, out var hiddenRows, true);
+            Assert.Equal("3-4 5-6", string.Join(" ", visibleRows.Select(s => s.iux + "-" + s.iuy)));
+            Assert.Equal("2-3 4-5", string.Join(" ", hiddenRows.Select(s => s.iux + "-" + s.iuy)));
+        }
+
+        // A filter range without a header row (its first row is data): rows inserted above it move
+        // it down; rows deleted from above into it leave the rows below the deletion, moved up.
+        [Fact]
+        public void HeaderlessFilterRangeFollowsRowsInsertedAndDeletedAboveIt()
+        {
+            AutoFilterSheet filter = (AutoFilterSheet)((Worksheet2)((WorksheetImpl)new Workbook().Worksheets[0]).SheetDataAccess).Hyperlinks;
+            filter.AutoFilterMode = true;
+            filter.AutoFilter.IsDirty = true;
+            filter.AutoFilter.Range = new CellRange5(5, 0, 5, 3);
+            filter.ShiftRange(2, 2);
+            Assert.Equal((7, 5), (filter.AutoFilter.Range.Row, filter.AutoFilter.Range.RowCount));
+            filter.RemoveRows(5, 4, null);
+            Assert.Equal((5, 3), (filter.AutoFilter.Range.Row, filter.AutoFilter.Range.RowCount));
+        }
+
         // Hidden rows and the rows of a region follow inserted and deleted rows: spans after the
         // place move, a span across it is cut (insert) or shrinks (delete), touching spans join.
         [Fact]
