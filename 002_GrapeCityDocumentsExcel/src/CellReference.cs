@@ -585,7 +585,8 @@ namespace GrapeCity.Documents.Excel
                         if (format != null && format.IsVisible)
                             tResult += ".";
                         tResult += ":";
-                        if (format != null && format.IsVisible)
+                        // The dot after the colon is the trailing trim (IsBold), as in WriteTo.
+                        if (format != null && format.IsBold)
                             tResult += ".";
                         if ((Flags & CellReferenceFlags.Row) == CellReferenceFlags.Row)
                         {
