@@ -84,6 +84,18 @@ namespace GrapeCity.Documents.Tests.Excel.Model
         // The built-in number formats stand by id (index = id - 1) as the style sheet loads them (an id
         // without a code of its own, 23 to 36, shows as General);
         // a culture with another currency writes its own codes for the currency ids.
+        // A removal that starts inside a range and runs past its end cuts the range back to the
+        // rows (columns) before the removal, never below zero.
+        [Fact]
+        public void RangeShrinksOnlyByTheRemovedOverlap()
+        {
+            CellRange5 range = new CellRange5(2, 3, 5, 4);
+            range.RemoveRows(4, 10);
+            Assert.Equal(2, range.RowCount);
+            range.RemoveColumns(5, 10);
+            Assert.Equal(2, range.ColumnCount);
+        }
+
         [Fact]
         public void BuiltInFormatsStandByIdWithTheCulturesCurrency()
         {
