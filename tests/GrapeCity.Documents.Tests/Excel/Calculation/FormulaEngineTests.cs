@@ -103,5 +103,27 @@ namespace GrapeCity.Documents.Tests.Excel.Calculation
             ((Workbook)this.sheet.Workbook).Calculate();
             Assert.Equal((26d, 8d, 15d), ((double)this.sheet.Range["A2"].Value, (double)this.sheet.Range["B5"].Value, (double)this.sheet.Range["D1"].Value));
         }
+    
+
+        // An array result: a window over a grid reads and enumerates the outer grid's cells
+        // inside the window, its clone is a copy, and a grid built from an array knows its used
+        // bounds.
+        [Fact]
+        public void GridWindowsReadTheOuterGridAndArraysKeepTheirBounds()
+        {
+            var outer = new CellGrid3(3, 3);
+            outer[1, 1] = new CalcValue { Number = 5 };
+            outer[1, 2] = new CalcValue { Number = 6 };
+            outer[2, 0] = new CalcValue { Number = 9 };
+            var window = new SubGrid(outer, 1, 2, 1, 2);
+            Assert.Equal(new[] { 5d, 6d, 0d, 0d }, System.Linq.Enumerable.Select(window.AllCells, v => v.Number));
+            Assert.Equal(new[] { 5d, 6d }, System.Linq.Enumerable.Select(window.RowRange(0, 1), v => v.Number));
+            CellGrid3 clone = window.Clone();
+            clone[0, 0] = new CalcValue { Number = 7 };
+            Assert.Equal(5d, outer[1, 1].Number);
+
+            CellGrid3 grid = CellGrid3.FromArray(new CalcValue[,] { { default(CalcValue), new CalcValue { Number = 1 } } });
+            Assert.Equal((0, 0, 1, 1), (grid.MinRow, grid.MaxRow, grid.MinColumn, grid.MaxColumn));
+        }
     }
 }
