@@ -54,5 +54,20 @@ namespace GrapeCity.Documents.Tests.Excel.Json
             copy.FromJson(json);
             Assert.True(((Worksheet2)((WorksheetImpl)copy.Worksheets[0]).SheetDataAccess).SheetView.ShowComments);
         }
+
+        [Fact]
+        public void CommentInArialKeepsItsFontThroughJson()
+        {
+            // Arial is the default font of a note's JSON, written as no fontFamily and read back
+            // as Arial.
+            IWorksheet sheet = new Workbook().Worksheets[0];
+            IComment comment = sheet.Range["A1"].AddComment("note");
+            comment.Shape.TextFrame.TextRange.Font.Name = "Arial";
+            IComment other = sheet.Range["B2"].AddComment("other");
+            other.Shape.TextFrame.TextRange.Font.Name = "Tahoma";
+
+            ((ShapeComment)other).FromJson(((ShapeComment)comment).ToJson());
+            Assert.Equal("Arial", other.Shape.TextFrame.TextRange.Font.Name);
+        }
     }
 }
