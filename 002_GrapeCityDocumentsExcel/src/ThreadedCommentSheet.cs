@@ -301,7 +301,7 @@ namespace GrapeCity.Documents.Excel
     {
       if (!span.e.HasRunIn(source.Row, source.RowCount))
       {
-        target.RemoveCommentsInRow(source.RowCount, row, span.ivn + columnOffset);
+        target.RemoveCommentsInRow(source.RowCount, row, column + columnIndex);
       }
       else
       {
