@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Excel
     {
       get
       {
-        if (color.Kind == ColorKind.Auto)
+        if (color.Kind != ColorKind.Index)
         {
           return -1;
         }
