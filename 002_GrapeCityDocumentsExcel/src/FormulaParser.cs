@@ -533,8 +533,9 @@ namespace GrapeCity.Documents.Excel
                 }
                 else if (da.Kind == TokenKind.Text)
                 {
-                    // Drops the surrounding quotes from the text item.
-                    vw.Text = new string(chars, da.StartIndex + 1, da.Length - 2);
+                    // Drops the surrounding quotes from the text item, and a doubled quote becomes
+                    // one quote.
+                    vw.Text = new string(chars, da.StartIndex + 1, da.Length - 2).Replace("\"\"", "\"");
                 }
                 else if (da.Kind == TokenKind.Logical)
                 {
