@@ -103,7 +103,6 @@ namespace GrapeCity.Documents.Tests.Excel.Calculation
             ((Workbook)this.sheet.Workbook).Calculate();
             Assert.Equal((26d, 8d, 15d), ((double)this.sheet.Range["A2"].Value, (double)this.sheet.Range["B5"].Value, (double)this.sheet.Range["D1"].Value));
         }
-    
 
         // An array result: a window over a grid reads and enumerates the outer grid's cells
         // inside the window, its clone is a copy, and a grid built from an array knows its used
@@ -124,6 +123,15 @@ namespace GrapeCity.Documents.Tests.Excel.Calculation
 
             CellGrid3 grid = CellGrid3.FromArray(new CalcValue[,] { { default(CalcValue), new CalcValue { Number = 1 } } });
             Assert.Equal((0, 0, 1, 1), (grid.MinRow, grid.MaxRow, grid.MinColumn, grid.MaxColumn));
+        }
+
+        [Fact]
+        public void ArrayConstantTextKeepsItsDoubledQuote()
+        {
+            // A doubled quote inside a text item of an array constant is one quote in the value,
+            // and the formula text reads back as it was written.
+            Assert.Equal("a\"b", this.Calc("=INDEX({\"a\"\"b\",\"c\"},1,1)"));
+            Assert.Equal("=INDEX({\"a\"\"b\",\"c\"},1,1)", this.sheet.Range["A1"].Formula);
         }
     }
 }
