@@ -62,5 +62,21 @@ namespace GrapeCity.Documents.Tests.Excel.Xlsx
             Assert.Equal(144d, picture.Width, 2);
             Assert.Equal(120d, picture.Height, 2);
         }
+
+        /// <summary>
+        /// Workbook.GetNames of a saved workbook lists its sheets and its visible defined names.
+        /// </summary>
+        [Fact]
+        public void GetNamesListsVisibleDefinedNames()
+        {
+            Workbook book = new Workbook();
+            book.Names.Add("Rate", "=Sheet1!$A$1");
+            MemoryStream stream = new MemoryStream();
+            book.Save(stream, SaveFileFormat.Xlsx);
+            stream.Position = 0;
+            string[] names = Workbook.GetNames(stream);
+            Assert.Contains("Sheet1", names);
+            Assert.Contains(names, name => name.EndsWith("Rate"));
+        }
     }
 }
