@@ -161,5 +161,20 @@ namespace GrapeCity.Documents.Tests.Excel.Model
                 Assert.Equal(address.Replace("$", "").TrimEnd("0123456789".ToCharArray()), CellReferenceHelper.e(column));
             }
         }
+
+        // A data table column of a type with no cell form (a Guid) imports as empty cells; the
+        // other columns are written.
+        [Fact]
+        public void DataTableWithGuidColumnImports()
+        {
+            var table = new System.Data.DataTable();
+            table.Columns.Add("Id", typeof(System.Guid));
+            table.Columns.Add("Count", typeof(int));
+            table.Rows.Add(System.Guid.NewGuid(), 3);
+            IWorksheet sheet = new Workbook().Worksheets[0];
+            sheet.Range["A1"].ImportData(table, new DataImportOptions());
+            Assert.Equal(3d, System.Convert.ToDouble(sheet.Range["B2"].Value));
+            Assert.Null(sheet.Range["A2"].Value);
+        }
     }
 }
