@@ -1216,8 +1216,9 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Parses val into MathFontStyle by exact, case-sensitive member name. An unknown name
-        /// throws ArgumentException.
+        /// Parses val into MathFontStyle by exact, case-sensitive member name, the schema's hyphen
+        /// read as the member's underscore (double-struck, sans-serif). An unknown name throws
+        /// ArgumentException.
         /// </summary>
         public static GrapeCity.Documents.Excel.Drawing.math.MathFunctionHolder ReadMathKindSix(XmlReader reader)
         {
@@ -1225,7 +1226,7 @@ namespace GrapeCity.Documents.Excel
             var value = ReadValueAttribute(reader);
             if (!string.IsNullOrEmpty(value))
             {
-                result.Value = (GrapeCity.Documents.Excel.Drawing.math.MathFontStyle)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.math.MathFontStyle), value);
+                result.Value = (GrapeCity.Documents.Excel.Drawing.math.MathFontStyle)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.math.MathFontStyle), value.Replace('-', '_'));
             }
             return result;
         }
