@@ -78,5 +78,34 @@ namespace GrapeCity.Documents.Tests.Excel.Xlsx
             Assert.Contains("Sheet1", names);
             Assert.Contains(names, name => name.EndsWith("Rate"));
         }
+
+        /// <summary>
+        /// The built-in revision number is text: its Type is String, as its value is.
+        /// </summary>
+        [Fact]
+        public void RevisionNumberPropertyIsText()
+        {
+            Workbook book = new Workbook();
+            book.BuiltInDocumentProperties.RevisionNumber = "3";
+            IDocumentProperty revision = book.BuiltInDocumentProperties["RevisionNumber"];
+            Assert.Equal(PropertyType.String, revision.Type);
+            Assert.Equal("3", revision.Value);
+        }
+
+        /// <summary>
+        /// A custom property linked to a name on a sheet whose name needs quotes ('My Sheet'!$A$1)
+        /// reads that cell.
+        /// </summary>
+        [Fact]
+        public void LinkedPropertyReadsCellOnQuotedSheetName()
+        {
+            Workbook book = new Workbook();
+            IWorksheet sheet = book.Worksheets[0];
+            sheet.Name = "My Sheet";
+            sheet.Range["A1"].Value = 42;
+            book.Names.Add("Source", "='My Sheet'!$A$1");
+            IDocumentProperty linked = book.CustomDocumentProperties.AddLinkToContent("Linked", "Source");
+            Assert.Equal(42d, linked.Value);
+        }
     }
 }
