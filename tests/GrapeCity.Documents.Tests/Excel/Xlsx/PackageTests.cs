@@ -56,5 +56,42 @@ namespace GrapeCity.Documents.Tests.Excel.Xlsx
             var stream = new MemoryStream(Encoding.ASCII.GetBytes("not a zip package at all"));
             Assert.Throws<ArgumentException>(() => new WorkbookPackage().OpenPackage(stream));
         }
+
+        /// <summary>
+        /// The feature property bags part as the writer makes it (no whitespace between elements,
+        /// booleans as 1 or 0): every item of an array is read, and a boolean 1 reads as true.
+        /// </summary>
+        [Fact]
+        public void FeatureBagsKeepEveryArrayItemAndReadBooleanDigits()
+        {
+            const string xml = "<FeaturePropertyBags xmlns=\"http://schemas.microsoft.com/office/spreadsheetml/2022/featurepropertybag\">"
+                + "<bag type=\"Checkbox\"/>"
+                + "<bag type=\"XFControls\"><bagId k=\"CellControl\">0</bagId></bag>"
+                + "<bag type=\"XFComplement\"><bagId k=\"XFControls\">1</bagId></bag>"
+                + "<bag type=\"XFComplements\" extRef=\"XFComplementsMapperExtRef\"><a k=\"MappedFeaturePropertyBags\"><bagId>2</bagId><bagId>2</bagId><b>1</b></a></bag>"
+                + "</FeaturePropertyBags>";
+            var stream = new MemoryStream();
+            IPackageOpener opener = new WorkbookPackage();
+            using (IPackage package = opener.OpenPackage(stream, FileAccessMode.Create, true))
+            {
+                using (var s = package.OpenEntry(FeaturePropertyBagLoader.FeaturePropertyBagPath).Open())
+                {
+                    var bytes = Encoding.UTF8.GetBytes(xml);
+                    s.Write(bytes, 0, bytes.Length);
+                }
+            }
+            stream.Position = 0;
+            var book = new SpreadsheetDocument(new FeatureFactory(), null);
+            using (IPackage package = opener.OpenPackage(stream))
+            {
+                FeaturePropertyBagLoader.LoadFeaturePropertyBag(package, book);
+            }
+            ControlTypeMapper bags = book.Events.Settings.FeatureBags;
+            Assert.Equal(4, bags.Nodes.Count);
+            Assert.Equal(new[] { 2, 2 }, bags.IndexMap.Values);
+            var array = Assert.IsType<ChildListValue>(Assert.Single(bags.Nodes[3].h));
+            Assert.Equal(3, array.Items.Count);
+            Assert.True(Assert.IsType<BoolValue>(array.Items[2]).Value);
+        }
     }
 }
