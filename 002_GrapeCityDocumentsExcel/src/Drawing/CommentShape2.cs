@@ -636,10 +636,10 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             return new MarginData()
             {
-                Bottom = string.Concat(base.TextFrameInternal.MarginBottom.ToString(), "pt"),
-                Left = string.Concat(base.TextFrameInternal.MarginLeft.ToString(), "pt"),
-                Right = string.Concat(base.TextFrameInternal.MarginRight.ToString(), "pt"),
-                Top = string.Concat(base.TextFrameInternal.MarginTop.ToString(), "pt"),
+                Bottom = string.Concat(base.TextFrameInternal.MarginBottom.ToString(CultureInfo.InvariantCulture), "pt"),
+                Left = string.Concat(base.TextFrameInternal.MarginLeft.ToString(CultureInfo.InvariantCulture), "pt"),
+                Right = string.Concat(base.TextFrameInternal.MarginRight.ToString(CultureInfo.InvariantCulture), "pt"),
+                Top = string.Concat(base.TextFrameInternal.MarginTop.ToString(CultureInfo.InvariantCulture), "pt"),
                 Inset = this.vmlModel?.Margins.Inset,
                 AutoInset = this.vmlModel?.Margins.AutoInset
             };
