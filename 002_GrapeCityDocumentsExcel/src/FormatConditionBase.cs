@@ -187,8 +187,7 @@ namespace GrapeCity.Documents.Excel
       }
 
       _dxf = new CellFormat4();
-      xf.IndexOfFormat(_dxf);
-      rule.s = xf.MaxRow - 1;
+      rule.s = xf.IndexOfFormat(_dxf);
     }
 
     public static FormatConditionType ToFormatConditionType(ConditionalRuleType cfType)
