@@ -1266,11 +1266,11 @@ internal partial class SheetSerializer
         }
         if (dynamicArrays != null)
         {
-            bool isNew = true;
-            int entryIndex = dynamicArrays.Counts.b(row, column, out isNew);
+            bool found = false;
+            int entryIndex = dynamicArrays.Counts.b(row, column, out found);
             // An existing entry means the cell belongs to a recorded dynamic array, and the
             // formula is written with isDynamicArray.
-            if (!isNew)
+            if (found)
             {
                 arrayRange = dynamicArrays.Entries[entryIndex];
                 writer.WritePropertyName("arrayInfo");
