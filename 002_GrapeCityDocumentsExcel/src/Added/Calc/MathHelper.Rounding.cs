@@ -71,8 +71,8 @@ namespace GrapeCity.Documents.Excel.Functions
 
         /// <summary>
         /// HARMEAN's reciprocals of an argument that is an array rather than a cell or a reference:
-        /// each number adds 1 / x to sum and 1 to count, a negative one is #NUM!, an error value its
-        /// error; text and logical values in the array are left out.
+        /// each number adds 1 / x to sum and 1 to count, a zero or negative one is #NUM!, an error
+        /// value its error; text and logical values in the array are left out.
         /// </summary>
         public static void af(ref CalcError error, RangeReference values, ref double sum, ref int count)
         {
@@ -88,7 +88,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     }
                     if (cell.Kind == CellValueType2.Number)
                     {
-                        if (cell.Number < 0d)
+                        if (cell.Number <= 0d)
                         {
                             error = CalcError.Num;
                             return;
