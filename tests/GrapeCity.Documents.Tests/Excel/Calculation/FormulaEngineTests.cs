@@ -133,5 +133,38 @@ namespace GrapeCity.Documents.Tests.Excel.Calculation
             Assert.Equal("a\"b", this.Calc("=INDEX({\"a\"\"b\",\"c\"},1,1)"));
             Assert.Equal("=INDEX({\"a\"\"b\",\"c\"},1,1)", this.sheet.Range["A1"].Formula);
         }
+
+        [Fact]
+        public void MathTextAndXmlFunctions()
+        {
+            // ASINH of a large negative number keeps its digits; ln(x + √(x² + 1)) cancels to ln 0.
+            Assert.Equal(-19.11382792451231, (double)this.Calc("=ASINH(-100000000)"), 10);
+            // COMBIN truncates both arguments: COMBIN(5.9, 2.1) is COMBIN(5, 2).
+            Assert.Equal(10d, this.Calc("=COMBIN(5.9,2.1)"));
+            // HARMEAN of a zero, in a reference or as a value, is #NUM!.
+            this.sheet.Range["C1:C3"].Value = new object[,] { { 1d }, { 0d }, { 4d } };
+            Assert.Equal(CalcError.Num, this.Calc("=HARMEAN(C1:C3)"));
+            Assert.Equal(CalcError.Num, this.Calc("=HARMEAN(1,0,4)"));
+            // UNIQUE compares text without case.
+            Assert.Equal(2d, this.Calc("=ROWS(UNIQUE({\"a\";\"A\";\"b\"},FALSE,FALSE))"));
+            // FILTERXML reads the document's prefixes.
+            Assert.Equal(7d, this.Calc("=FILTERXML(\"<a xmlns:p=\"\"urn:x\"\"><p:b>7</p:b></a>\",\"//p:b\")"));
+        }
+
+        [Fact]
+        public void LinestAndGrowth()
+        {
+            // y 1, 3, 5, 8 over x1 1, 2, 3, 5 and x2 2, 1, 7, 3: by rows the same fit as by columns.
+            this.sheet.Range["C1:F3"].Value = new object[,] { { 1d, 3d, 5d, 8d }, { 1d, 2d, 3d, 5d }, { 2d, 1d, 7d, 3d } };
+            this.sheet.Range["C5:E8"].Value = new object[,] { { 1d, 1d, 2d }, { 3d, 2d, 1d }, { 5d, 3d, 7d }, { 8d, 5d, 3d } };
+            Assert.Equal((double)this.Calc("=INDEX(LINEST(C5:C8,D5:E8,TRUE,FALSE),1,1)"), (double)this.Calc("=INDEX(LINEST(C1:F1,C2:F3,TRUE,FALSE),1,1)"), 12);
+            // Without a constant, r² is 1 - SSresid / Σy²: 1 - (17/39) / 99.
+            Assert.Equal(3844d / 3861d, (double)this.Calc("=INDEX(LINEST(C5:C8,D5:D8,FALSE,TRUE),3,1)"), 12);
+            // GROWTH of a zero y is #NUM!, in a column and in a row.
+            this.sheet.Range["C6"].Value = 0;
+            this.sheet.Range["D1"].Value = 0;
+            Assert.Equal(CalcError.Num, this.Calc("=SUM(GROWTH(C5:C8,D5:D8,D5:D8,TRUE))"));
+            Assert.Equal(CalcError.Num, this.Calc("=SUM(GROWTH(C1:F1,C2:F3,C2:F3,TRUE))"));
+        }
     }
 }
