@@ -969,11 +969,11 @@ namespace GrapeCity.Documents.Excel.PDF
                         ? new SvgLength(targetBounds.Y + srcRect.Value.Y - destRect.Y)
                         : new SvgLength(targetBounds.Y);
                     rect.Width = srcRect.Value.Width - destRect.Width != 0
-                        ? new SvgLength((srcRect.Value.Width - destRect.Width) / destRect.Width *
+                        ? new SvgLength(srcRect.Value.Width / destRect.Width *
                                         targetBounds.Width)
                         : new SvgLength(targetBounds.Width);
                     rect.Height = srcRect.Value.Height - destRect.Height != 0
-                        ? new SvgLength((srcRect.Value.Height - destRect.Height) / destRect.Height *
+                        ? new SvgLength(srcRect.Value.Height / destRect.Height *
                                         targetBounds.Height)
                         : new SvgLength(targetBounds.Height);
                     clipPath.Children.Add(rect);
@@ -1086,7 +1086,7 @@ namespace GrapeCity.Documents.Excel.PDF
             if ((!string.IsNullOrEmpty(str) && MatchImageMimeType(str)?.Success == true))
             {
                 if (str.Contains("%"))
-                    str = HttpUtility.UrlDecode(str, Encoding.UTF8);
+                    str = Uri.UnescapeDataString(str);
                 var length = str.LastIndexOf(",", StringComparison.Ordinal);
                 data = Convert.FromBase64String(str.Substring(length + 1));
             }
