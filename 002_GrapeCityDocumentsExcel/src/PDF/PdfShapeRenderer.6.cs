@@ -542,11 +542,11 @@ namespace GrapeCity.Documents.Excel.PDF
             // until prefix plus "..." no longer exceeds width.
             if (flag)
             {
-                do
+                while (flag && num1 > 0)
                 {
                     retV = s.Substring(0, --num1) + "...";
                     flag = FitsWidth(width, format, retV);
-                } while (flag);
+                }
             }
             else
             {
