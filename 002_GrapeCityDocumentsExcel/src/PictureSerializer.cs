@@ -376,7 +376,7 @@ namespace GrapeCity.Documents.Excel
                 // fail on escapes.
                 if (model.Src.Contains("%"))
                 {
-                    model.Src = HttpUtility.UrlDecode(model.Src, Encoding.UTF8);
+                    model.Src = Uri.UnescapeDataString(model.Src);
                 }
 
                 int num = model.Src.LastIndexOf(",", StringComparison.Ordinal);
