@@ -752,7 +752,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     Row = this.TopRow,
                     RowCount = 1,
-                    Column = this.DataStartCol + this.colAxis.Count,
+                    Column = this.DataStartCol + (isSingleData ? 1 : this.colAxis.Count),
                     ColumnCount = (this.ColLabels != null ? this.ColLabels.Count : 0) - (isSingleData ? 1 : this.colAxis.Count)
                 };
             }
