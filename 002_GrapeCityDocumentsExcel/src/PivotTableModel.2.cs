@@ -2537,7 +2537,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (condition != null)
             {
-                if (condition.Items?[0]?.Targets?.Count == 1)
+                if (condition.Items != null && condition.Items.Count > 0 && condition.Items[0]?.Targets?.Count == 1)
                 {
                     return this.dataFields[condition.Items[0].Targets[0]];
                 }
