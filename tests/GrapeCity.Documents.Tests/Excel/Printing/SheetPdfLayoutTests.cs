@@ -127,5 +127,30 @@ namespace GrapeCity.Documents.Tests.Excel.Printing
             // Three cells on each side of the outline; the lines between the area's cells are gone.
             Assert.Equal(12, items.OfType<LineShape>().Count());
         }
+
+        [Fact]
+        public void Save_Pdf_PdfVersionIsWrittenWithAPointUnderACommaCulture()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            try
+            {
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                var workbook = new Workbook();
+                workbook.Worksheets[0].Range["A1"].Value = "version";
+                var options = new PdfSaveOptions { DocumentProperties = new DocumentProperties { PdfVersion = 1.7f } };
+                var path = Path.Combine(_dir, "version.pdf");
+                workbook.Save(path, options);
+                byte[] head = new byte[8];
+                using (var fs = File.OpenRead(path))
+                {
+                    fs.ReadExactly(head, 0, head.Length);
+                }
+                Assert.Equal("%PDF-1.7", System.Text.Encoding.ASCII.GetString(head));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
     }
 }
