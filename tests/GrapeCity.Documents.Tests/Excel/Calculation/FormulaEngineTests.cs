@@ -70,6 +70,28 @@ namespace GrapeCity.Documents.Tests.Excel.Calculation
         }
 
         [Fact]
+        public void DateAndTextSplitGiveErrorsInsteadOfThrowing()
+        {
+            // DATE outside the years 1900-9999 after rolling months and days over is #NUM!.
+            Assert.Equal(CalcError.Num, this.Calc("=DATE(9999,13,1)"));
+            Assert.Equal(CalcError.Num, this.Calc("=DATE(2020,1,-10000000)"));
+            // TEXTSPLIT ignoring empties: only delimiters is #VALUE!, and a dropped empty line
+            // does not shift the rows after it.
+            Assert.Equal(CalcError.Value, this.Calc("=TEXTSPLIT(\",,\",\",\",,TRUE,0,\"-\")"));
+            Assert.Equal("c", this.Calc("=INDEX(TEXTSPLIT(\"a,b;;c,d\",\",\",\";\",TRUE,0,\"-\"),2,1)"));
+        }
+
+        [Fact]
+        public void PermutProbAndPercentOfReadTheirArguments()
+        {
+            // PERMUT truncates its arguments; PROB takes ten 0.1s as summing to 1; text that is
+            // no number is #VALUE! in PERCENTOF.
+            Assert.Equal(20d, this.Calc("=PERMUT(5.5,2)"));
+            Assert.Equal(1d, (double)this.Calc("=PROB({1,2,3,4,5,6,7,8,9,10},{0.1,0.1,0.1,0.1,0.1,0.1,0.1,0.1,0.1,0.1},1,10)"), 12);
+            Assert.Equal(CalcError.Value, this.Calc("=PERCENTOF(\"abc\",10)"));
+        }
+
+        [Fact]
         public void DependentsRecalculateWhenAPrecedentChanges()
         {
             this.sheet.Range["G1"].Value = 5;
