@@ -81,9 +81,6 @@ namespace GrapeCity.Documents.Tests.Excel.Model
             Assert.False(set.b(9));
         }
 
-        // The built-in number formats stand by id (index = id - 1) as the style sheet loads them (an id
-        // without a code of its own, 23 to 36, shows as General);
-        // a culture with another currency writes its own codes for the currency ids.
         // A removal that starts inside a range and runs past its end cuts the range back to the
         // rows (columns) before the removal, never below zero.
         [Fact]
@@ -96,6 +93,21 @@ namespace GrapeCity.Documents.Tests.Excel.Model
             Assert.Equal(2, range.ColumnCount);
         }
 
+        // A range whose title row has a blank cell or a repeated title is still a data source.
+        [Fact]
+        public void ARangeWithABlankOrRepeatedTitleIsADataSource()
+        {
+            var workbook = new Workbook();
+            IWorksheet sheet = workbook.Worksheets[0];
+            sheet.Range["B1"].Value = "Name";
+            sheet.Range["C1"].Value = "Name";
+            sheet.Range["A2"].Value = 1;
+            Assert.Null(Record.Exception(() => workbook.AddDataSource("ds", sheet.Range["A1:C3"])));
+        }
+
+        // The built-in number formats stand by id (index = id - 1) as the style sheet loads them (an id
+        // without a code of its own, 23 to 36, shows as General);
+        // a culture with another currency writes its own codes for the currency ids.
         [Fact]
         public void BuiltInFormatsStandByIdWithTheCulturesCurrency()
         {
