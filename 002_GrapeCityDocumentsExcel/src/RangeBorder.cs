@@ -109,8 +109,8 @@ namespace GrapeCity.Documents.Excel
 
 				var part = new BorderEdge();
 				part.nbe = new ThemeColor2();
-				// Index 0 is stored as an automatic color with no tint.
-				if (value == 0)
+				// Index 0 and -4105 are stored as an automatic color with no tint.
+				if (value == 0 || value == -4105)
 				{
 					part.nbe.Kind = ColorKind.Auto;
 					part.nbe.Value = 0;
