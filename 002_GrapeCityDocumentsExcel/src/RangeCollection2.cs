@@ -809,9 +809,12 @@ namespace GrapeCity.Documents.Excel
     {
       for (int index = this.ranges.Count - 1; index >= 0; --index)
       {
-        // Removes only ranges that are empty, and leaves the index as it is.
+        // Removes only ranges that are empty, and drops the index when one is removed.
         if (this.ranges[index].IsEmpty)
+        {
           this.ranges.RemoveAt(index);
+          this.rangeIndex = null;
+        }
       }
     }
 
