@@ -76,7 +76,7 @@ namespace GrapeCity.Documents.Excel
 			this.Dimensions = this.operand[0].e[0];
 			this.MaxRows = this.Dimensions.iux;
 			this.Names = this.Sheet2.Columns[this.Limit].jch;
-			SpanList spans = this.Sheet2.Columns[this.Limit].z;
+			SpanList spans = this.Sheet2.Columns[this.Limit].aa;
 			int segment = spans.FindSegment(this.MaxRows);
 			SegmentInfo info = spans[segment];
 			this.Extent = this.MaxRows - info.c + info.b;
@@ -270,7 +270,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					if (column > this.Dimensions.iux)
 					{
-						this.Extent += column - this.MaxRows;
+						this.Extent += column - (this.MaxRows + this.Index3);
 						this.Index3 = column - this.range.Row;
 					}
 					else if (column < 0)
