@@ -375,8 +375,8 @@ namespace GrapeCity.Documents.Excel
 			}
 			set
 			{
-				// Cannot clear subscript: when the text is subscript, this setter does nothing.
-				if (!Superscript && Subscript)
+				// Cannot clear subscript: when the text is subscript, setting false does nothing.
+				if (!value && !Superscript && Subscript)
 					return;
 
 				CellFormat4 format = new CellFormat4();
@@ -510,8 +510,8 @@ namespace GrapeCity.Documents.Excel
 
 		public ThemeFont ThemeFont
 		{
-			// Throws when the format has no font.
-			get { return parent.GetFormat().Font.g; }
+			// A missing font reads with the FontInfo2 default.
+			get { var y = parent.GetFormat().Font; return y == null ? new FontInfo2().g : y.g; }
 			set
 			{
 				CellFormat4 format = new CellFormat4();
