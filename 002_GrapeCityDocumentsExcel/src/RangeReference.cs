@@ -469,7 +469,10 @@ internal abstract partial class RangeReference
           {
             if (found >= 0)
               break;
-            high = index - 1;
+            if (index < 0)
+              low = mid + 1;
+            else
+              high = index - 1;
           }
         }
       }
@@ -618,7 +621,7 @@ internal abstract partial class RangeReference
       if (current == null || current is double || current is string)
       {
         string text = value.Text;
-        if (current == null || string.Compare(text, (string) current, StringComparison.OrdinalIgnoreCase) > 0)
+        if (current == null || current is double || string.Compare(text, (string) current, StringComparison.OrdinalIgnoreCase) > 0)
         {
           changed = true;
           return text;
@@ -708,7 +711,7 @@ internal abstract partial class RangeReference
             if (best == null || best is double || best is string)
             {
               string str = cell.GetText(this.SheetInfo);
-              if (best == null || string.Compare(str, (string) best, StringComparison.OrdinalIgnoreCase) > 0)
+              if (best == null || best is double || string.Compare(str, (string) best, StringComparison.OrdinalIgnoreCase) > 0)
               {
                 best = str;
                 candidate = index;
@@ -745,7 +748,7 @@ internal abstract partial class RangeReference
         string pattern = ValueConverter.WildcardToRegex(text);
         if (pattern != text)
         {
-          Regex regex = new Regex(pattern, RegexOptions.CultureInvariant);
+          Regex regex = new Regex(pattern, RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
           if (byRow)
           {
             for (int offset = 0; offset < this.RowCount; ++offset)
