@@ -19,9 +19,8 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                // The range list is built once on first read and then cached. Nothing in this
-                // class resets it, so changes to entries made after the first read are not
-                // reflected here.
+                // The range list is built on first read and then cached. The cache is cleared
+                // whenever Entries is read or an entry is removed, so the next read rebuilds it.
                 if (this.ranges == null)
                 {
                     this.ranges = new List<CellRange5>();
@@ -52,6 +51,7 @@ namespace GrapeCity.Documents.Excel
                 // null instead of using this property.
                 if (this.entries == null)
                     this.entries = new List<IPivotCellInfo>();
+                this.ranges = null;
                 return this.entries;
             }
         }
@@ -140,6 +140,7 @@ namespace GrapeCity.Documents.Excel
         {
             // Only the first entry with the same region and an equal range is removed. The break
             // also keeps the foreach from going on after the list was changed.
+            this.ranges = null;
             if (this.entries != null)
                 foreach (var item in this.entries)
                     if (item.Region == region)
@@ -156,8 +157,8 @@ namespace GrapeCity.Documents.Excel
         public List<CellRange5> GetIntersecting(CellRange5 range)
         {
             var result = new List<CellRange5>();
-            // Goes through Ranges, so it sees the cached result of the first build, not the
-            // current entries.
+            // Goes through Ranges, the cached list, which is rebuilt after Entries is read or an
+            // entry is removed.
             foreach (var spillRange in this.Ranges)
             {
                 if (spillRange.Intersects(range))
