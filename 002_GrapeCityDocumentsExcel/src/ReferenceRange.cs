@@ -876,9 +876,9 @@ namespace GrapeCity.Documents.Excel
 
                     columnIndex++;
                 }
-                // The collected runs are moved back by RawStartA so their rows are relative to the
+                // The collected runs are moved back by StartRow so their rows are relative to the
                 // range.
-                result.w(-RawStartA, 0);
+                result.w(-StartRow, 0);
             }
             return result;
         }
@@ -939,7 +939,7 @@ namespace GrapeCity.Documents.Excel
                             if (best == null || best is double || best is string)
                             {
                                 string text = cell.GetText(base.SheetInfo);
-                                if (best == null || string.Compare(text, (string)best, System.StringComparison.OrdinalIgnoreCase) > 0)
+                                if (best == null || best is double || string.Compare(text, (string)best, System.StringComparison.OrdinalIgnoreCase) > 0)
                                 {
                                     best = text;
                                     bestIndex = column;
@@ -1010,7 +1010,7 @@ namespace GrapeCity.Documents.Excel
                             {
                                 return columns[column].SourceKey - StartColumn;
                             }
-                            if ((mode == 1 && order > 0 && (best == null || string.Compare(text, (string)best, System.StringComparison.OrdinalIgnoreCase) < 0)) || (mode == -1 && order < 0 && (best == null || string.Compare(text, (string)best, System.StringComparison.OrdinalIgnoreCase) > 0)))
+                            if ((mode == 1 && order < 0 && (best == null || string.Compare(text, (string)best, System.StringComparison.OrdinalIgnoreCase) < 0)) || (mode == -1 && order > 0 && (best == null || string.Compare(text, (string)best, System.StringComparison.OrdinalIgnoreCase) > 0)))
                             {
                                 best = text;
                                 bestIndex = columns[column].SourceKey - StartColumn;
@@ -1268,7 +1268,7 @@ namespace GrapeCity.Documents.Excel
                 // Walks the cells looking for an error that satisfies the comparison. The first
                 // match is written to error, and the cursor is reset so a later walk starts from
                 // the top.
-                if (error != CalcError.None)
+                if (error == CalcError.None)
                 {
                     CalcError target = (CalcError)criteria;
                     this.Prepare();
@@ -1372,7 +1372,6 @@ namespace GrapeCity.Documents.Excel
             // with data only in its first ten rows reads just those ten.
             if (range.RowCount > 100 || range.ColumnCount > 100)
             {
-                this.Sheet.ClearRange(range);
                 used = this.Sheet.GetUsedRange(range);
             }
             if (!used.IsEmpty)
