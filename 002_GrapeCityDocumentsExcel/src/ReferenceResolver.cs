@@ -43,9 +43,9 @@ namespace GrapeCity.Documents.Excel
             if (!this.textIndexes.TryGetValue(key, out var index))
             {
                 var bytes = DecodeDataUri(this.ResolveAlias(key, null));
-                // DecodeDataUri returns an empty array rather than null, so an unknown key still
-                // adds an empty entry.
-                if (bytes == null)
+                // DecodeDataUri returns an empty array rather than null, so an unknown key gives
+                // an empty array and adds no entry.
+                if (bytes == null || bytes.Length == 0)
                 {
                     return null;
                 }
@@ -76,7 +76,7 @@ namespace GrapeCity.Documents.Excel
             if (!this.styleIndexes.TryGetValue(image.ImageId, out var index))
             {
                 var bytes = DecodeDataUri(this.ResolveAlias(image.ImageId, image.ImageBase64Data));
-                if (bytes == null)
+                if (bytes == null || bytes.Length == 0)
                 {
                     return null;
                 }
