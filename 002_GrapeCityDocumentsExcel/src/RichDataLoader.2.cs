@@ -66,8 +66,7 @@ namespace GrapeCity.Documents.Excel
 								{
 									// An empty v still adds an empty string, so value positions
 									// stay aligned with the structure's keys.
-									xmlReader.Read();
-									if (xmlReader.NodeType == XmlNodeType.Text)
+									if (!xmlReader.IsEmptyElement && xmlReader.Read() && xmlReader.NodeType == XmlNodeType.Text)
 									{
 										record.Values.Add(xmlReader.Value);
 									}
@@ -313,10 +312,9 @@ namespace GrapeCity.Documents.Excel
 								{
 									NamedValue value = new NamedValue();
 									value.Key = xmlReader.GetAttribute("t");
-									// ReadElementContentAsString leaves the reader on the next
-									// node, so the next Read may step over a directly following
-									// sibling v.
-									value.Value = xmlReader.ReadElementContentAsString();
+									// ReadString leaves the reader on the end tag of this v, so
+									// the next Read reaches a directly following sibling v.
+									value.Value = xmlReader.ReadString();
 									group.Items.Add(value);
 								}
 							}
@@ -414,7 +412,7 @@ namespace GrapeCity.Documents.Excel
 									{
 										PropertyBagValue value = new PropertyBagValue();
 										value.a = xmlReader.GetAttribute("t");
-										value.b = xmlReader.ReadElementContentAsString();
+										value.b = xmlReader.ReadString();
 										list3.Add(value);
 									}
 								}
@@ -446,7 +444,7 @@ namespace GrapeCity.Documents.Excel
 								{
 									if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.LocalName == "v")
 									{
-										bag.b.Add(xmlReader.ReadElementContentAsString());
+										bag.b.Add(xmlReader.ReadString());
 									}
 								}
 								list2.Add(bag);
