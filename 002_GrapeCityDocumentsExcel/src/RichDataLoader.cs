@@ -88,7 +88,10 @@ namespace GrapeCity.Documents.Excel
                                     }
                                     else if (reader.LocalName == "v")
                                     {
-                                        reader.Read();
+                                        if (!reader.IsEmptyElement)
+                                        {
+                                            reader.Read();
+                                        }
                                         if (reader.NodeType == XmlNodeType.Text)
                                         {
                                             item.Values.Add(reader.Value);
