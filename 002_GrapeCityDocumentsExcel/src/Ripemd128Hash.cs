@@ -64,7 +64,12 @@ namespace GrapeCity.Documents.Excel
             // After this, num2 is the full pad length including the length field.
             num2 += 8;
             base.HashCore(array, 0, num2);
-            return this.buffer;
+            byte[] result = new byte[16];
+            for (int i = 0; i < 16; i++)
+            {
+                result[i] = (byte)(this.state[i >> 2] >> ((i & 3) * 8));
+            }
+            return result;
         }
 
         protected override void ProcessBlock(byte[] block, int offset)
