@@ -229,6 +229,7 @@ namespace GrapeCity.Documents.Excel
             // Every per-range set gets the same shift with the same overflow trimming, so flags
             // stay aligned with sizes after the insert.
             this.ShiftRanges(hiddenRanges, index, count);
+            this.visibleHeightsCache = null;
             this.ShiftRanges(secondaryRanges, index, count);
             this.ShiftRanges(formatRanges, index, count);
             this.ShiftRanges(fontRanges, index, count);
@@ -272,6 +273,7 @@ namespace GrapeCity.Documents.Excel
             outlineLevels.q(index, count);
             this.InvalidateCaches();
             hiddenRanges.m(index, count);
+            this.visibleHeightsCache = null;
             secondaryRanges.m(index, count);
             // A size entry that reaches the column limit (16384) would be shortened by the delete.
             // Unless the deleted block itself ends at the limit, that last entry is saved and
@@ -480,6 +482,12 @@ namespace GrapeCity.Documents.Excel
             formatRanges.y(source, count);
             destination.ay.y(target, count);
             destination.ay.r(formats);
+            CellRefSet fonts = fontRanges.ae();
+            fonts.u(source, count);
+            fonts.ad(target - source, 0);
+            fontRanges.y(source, count);
+            destination.FontRanges.y(target, count);
+            destination.FontRanges.r(fonts);
             CellRefSet locks = lockRanges.ae();
             locks.u(source, count);
             locks.ad(target - source, 0);
