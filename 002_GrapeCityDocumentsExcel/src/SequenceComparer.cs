@@ -167,9 +167,9 @@ namespace GrapeCity.Documents.Excel {
         public void RemoveDependency(DependencyNode node) {
             this.sources.Remove( node );
             node.dependents.Remove( this );
-            // A source with no dependents left drops out of the group, so it may later join
-            // another group.
-            if ( node.dependents.Count == 0 ) {
+            // A source with no dependents left that is not one of the group's Members drops out of
+            // the group, so it may later join another group.
+            if ( node.dependents.Count == 0 && node.group != null && !node.group.Members.Contains( node ) ) {
                 node.group = null;
             }
         }
