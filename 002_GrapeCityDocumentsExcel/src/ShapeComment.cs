@@ -93,7 +93,7 @@ namespace GrapeCity.Documents.Excel
             var index = GetIndex();
             // Order follows the sheet's comment list; the last one, or one not in the list,
             // returns null from Next.
-            if (index >= _nativeComments.bl.g.Count - 1)
+            if (index < 0 || index >= _nativeComments.bl.g.Count - 1)
             {
                 return null;
             }
