@@ -235,7 +235,8 @@ namespace GrapeCity.Documents.Excel
                                     }
                                     else
                                     {
-                                        value = sheet.ChartObjects.ag.g("v", 1);
+                                        value = sheet.ChartObjects.ag.g(obj, 1);
+                                        valueType = CellValueType2.UserDefined;
                                     }
                                     continue;
                                 case "v":
