@@ -272,7 +272,8 @@ namespace GrapeCity.Documents.Excel
 												}
 												else
 												{
-													value = this.sheet.Pivots.ag.g(ValueKey, 1);
+													value = this.sheet.Pivots.ag.g(objectValue, 1);
+													valueType = CellValueType.UserDefined;
 												}
 											}
 											else
@@ -285,7 +286,8 @@ namespace GrapeCity.Documents.Excel
 												}
 												else
 												{
-													value = this.sheet.Pivots.ag.g(ValueKey, 1);
+													value = this.sheet.Pivots.ag.g(rawValue, 1);
+													valueType = CellValueType.UserDefined;
 												}
 											}
 											continue;
