@@ -718,23 +718,24 @@ internal partial class SheetSerializer
             {
                 RangeMap<int> styleSpans = sheet.Charts.amr();
                 // The counts can grow to cover the last style spans, so styled cells beyond the
-                // data still get written.
-                if (!sheet.DefaultRowHeight2.HasValue && styleSpans != null && styleSpans.k > 0)
+                // data still get written. A forced row count (ForcedColumns) or column count
+                // (DefaultRowHeight2) is kept.
+                if (!sheet.ForcedColumns.HasValue && styleSpans != null && styleSpans.k > 0)
                 {
                     RowSpan<int> lastSpan = styleSpans[styleSpans.k - 1];
-                    if (columnCount < lastSpan.ivo)
+                    if (rowCount < lastSpan.ivo)
                     {
-                        columnCount = lastSpan.ivo;
+                        rowCount = lastSpan.ivo;
                     }
                 }
-                if (!sheet.ForcedColumns.HasValue && styleSpans != null)
+                if (!sheet.DefaultRowHeight2.HasValue && styleSpans != null)
                 {
                     foreach (RowSpan<int> span in styleSpans)
                     {
                         RangeEntry<int> lastEntry = span.e[span.e.h - 1];
-                        if (rowCount < lastEntry.iva)
+                        if (columnCount < lastEntry.iva)
                         {
-                            rowCount = lastEntry.iva;
+                            columnCount = lastEntry.iva;
                         }
                     }
                 }
