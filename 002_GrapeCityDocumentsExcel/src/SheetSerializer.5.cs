@@ -935,7 +935,15 @@ namespace GrapeCity.Documents.Excel
                     case "missed":
                         reader.abq();
                         if (Convert.ToBoolean(reader.nx))
+                        {
+                            while (reader.abq())
+                            {
+                                if (reader.nw == JsonTokenType2.EndObject && depth == reader.nz)
+                                    break;
+                            }
+
                             return null;
+                        }
                         break;
                 }
             }
