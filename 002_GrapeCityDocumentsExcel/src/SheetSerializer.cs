@@ -181,8 +181,8 @@ this.WriteSheet(worksheet, writer, null);
 
 /// <summary>
 /// Recursive for row/column header data, where it is called with the header cell map as the string
-/// cache; the top level passes null from Write. Writes one complete sheet object and disposes the
-/// writer at the end, so a writer cannot be reused after this call.
+/// cache; the top level passes null from Write. Writes one complete sheet object; at the top level it
+/// disposes the writer at the end, so a writer cannot be reused after that call.
 /// </summary>
 internal void WriteSheet(Worksheet3 worksheet, JsonWriter2 writer, StringCache stringCache)
 {
@@ -314,6 +314,11 @@ JToken jtoken = (jobject != null && jobject["dataTable"] != null) ? jobject["dat
 if (jtoken != null)
 {
 JToken firstRow = jtoken["0"];
+if (firstRow == null)
+{
+firstRow = new JObject();
+((JObject)jtoken).Add(new JProperty("0", firstRow));
+}
 foreach (CellRun run in headerCells)
 {
 // A run covers columns from its start up to, but not including, its end.
@@ -789,7 +794,10 @@ writer.WriteProperty("sheetType", sheet.OutlineLevel);
 writer.WriteEndObject();
 // Pending names are reset only after the object is closed; the writer is disposed last.
 sheet.ResetPendingNames();
+if (stringCache == null)
+{
 writer.Dispose();
+}
 }
 
 /// <summary>
