@@ -26,8 +26,8 @@ namespace GrapeCity.Documents.Excel {
 		}
 		protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued) {
 			ThrowIfDisposed();
-			// A previously queued task is inlined only if an item could be taken from the queue.
-			if (taskWasPreviouslyQueued && this.tasks.TryTake(out Task queued)) {
+			// A previously queued task is inlined; its queue entry is later skipped as already run.
+			if (taskWasPreviouslyQueued) {
 				return (this.ExecuteLocked(task));
 			} else {
 				if (IsWorkerThread) {
