@@ -372,9 +372,9 @@ namespace GrapeCity.Documents.Excel
             else
             {
                 CellRange5 dataRange = table.DataRange;
-                // The column range spans all data rows of the table but just the one column given
-                // by Filter.ColumnId.
-                CellRange5 columnRange = new CellRange5(dataRange.Row, this.Filter.ColumnId, dataRange.RowCount, 1);
+                // The column range spans all data rows of the table but just the one table column
+                // matched by Filter.ColumnId.
+                CellRange5 columnRange = new CellRange5(dataRange.Row, dataRange.Column + column.Index, dataRange.RowCount, 1);
                 valuesWithData = new HashSet<object>(table.Sheet.GetValues(new CellRange5[] { columnRange }, false));
             }
             this.items = new SlicerItemList();
