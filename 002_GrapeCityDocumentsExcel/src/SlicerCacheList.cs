@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Excel
 
     /// <summary>
     /// The getter looks caches up by FieldName and skips items that are not SlicerCache4; the
-    /// setter matches by Name and casts every item to SlicerCache3.
+    /// setter matches the same way.
     /// </summary>
     public DrawingObject this[string name]
     {
@@ -39,7 +39,7 @@ namespace GrapeCity.Documents.Excel
       {
         for (int index = 0; index < this.items.Count; ++index)
         {
-          if (((SlicerCache3) this.items[index]).Name == name)
+          if (this.items[index] is SlicerCache4 cache && cache.FieldName == name)
           {
             this.items[index] = value;
             break;
