@@ -130,7 +130,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				// The timestamp uses a fixed invariant pattern so that DateTime.Parse with
 				// InvariantCulture can read it back on load.
-				writer.WriteProperty("scrollPosition", timeline.LastModified.Value.ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture));
+				writer.WriteProperty("scrollPosition", timeline.LastModified.Value.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture));
 			}
 			// This is also written 1-based, and is restored by subtracting 1 on load.
 			writer.WriteProperty("selectionLevel", timeline.ZIndex + 1);
