@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Numerics;
 using System.Runtime.CompilerServices;
 
@@ -178,7 +179,7 @@ internal static class SpanDoubleParser
 		}
 		if (bits.Exponent < 0)
 		{
-			return double.TryParse(text, out result);
+			return double.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result);
 		}
 		result = ToDouble(negative, bits);
 		return true;
@@ -282,7 +283,7 @@ internal static class SpanDoubleParser
 			result.Mantissa >>= -result.Exponent + 1;
 			result.Mantissa += result.Mantissa & 1;
 			result.Mantissa >>= 1;
-			result.Exponent = ((result.Mantissa < 4503599627370496uL) ? 1 : 0);
+			result.Exponent = ((result.Mantissa < 4503599627370496uL) ? 0 : 1);
 			return result;
 		}
 		// Exact halfway case with an even neighbor: clearing the rounding bit makes the next step
