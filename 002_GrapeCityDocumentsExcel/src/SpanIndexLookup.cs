@@ -132,6 +132,8 @@ namespace GrapeCity.Documents.Excel
             if (entry == null)
                 return -1;
 
+            if (index < entry[m_rowInfoOutlinePositions[m_posRowInfoOutline]].Begin)
+                m_rowInfoOutlinePositions[m_posRowInfoOutline] = 0;
             for (int i = m_rowInfoOutlinePositions[m_posRowInfoOutline]; i < entry.Count; i++)
             {
                 m_rowInfoOutlinePositions[m_posRowInfoOutline] = i;
