@@ -458,6 +458,11 @@ namespace GrapeCity.Documents.Excel{
 			{
 				jObject["rightToLeft"] = this.RightToLeft;
 			}
+			bool flag21 = this.HideAxisLabels;
+			if (flag21)
+			{
+				jObject["displayXAxis"] = this.HideAxisLabels;
+			}
 			return jObject;
 		}
 		/// <summary>
