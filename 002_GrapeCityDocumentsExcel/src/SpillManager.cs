@@ -805,14 +805,14 @@ namespace GrapeCity.Documents.Excel
                 {
                     CellInfo3 member2 = spillCells[item2];
                     CalcOperand area = new CalcOperand();
-                    area.o(new CellRange5(cell.row, cell.column, cell.CellMatrix.Rows, cell.CellMatrix.Columns));
-                    area.u(new CellRange5(cell.row, cell.column, 1, 1));
+                    area.o(new CellRange5(member2.row, member2.column, member2.CellMatrix.Rows, member2.CellMatrix.Columns));
+                    area.u(new CellRange5(member2.row, member2.column, 1, 1));
                     if (resultMap.aj(area))
                     {
                         member2.IsSingleCell = false;
                         continue;
                     }
-                    resultMap.ac(new CellRange5(cell.row, cell.column, cell.CellMatrix.Rows, cell.CellMatrix.Columns), item2);
+                    resultMap.ac(new CellRange5(member2.row, member2.column, member2.CellMatrix.Rows, member2.CellMatrix.Columns), item2);
                 }
             }
             // A change in the occupied extent means spills may now reach new columns.
@@ -850,7 +850,7 @@ namespace GrapeCity.Documents.Excel
                 bool flag = false;
                 foreach (int item in group.Indexes)
                 {
-                    if (!spillCells[item].IsCalculated && !spillCells[item].IsSingleCell)
+                    if (!spillCells[item].IsCalculated && !spillCells[item].IsSingleCell && spillCells[item].CellMatrix != null)
                     {
                         CalcOperand area = new CalcOperand();
                         area.o(new CellRange5(spillCells[item].row, spillCells[item].column, spillCells[item].CellMatrix.Rows, spillCells[item].CellMatrix.Columns));
