@@ -220,7 +220,14 @@ internal class StreamJsonWriter : JsonWriterBase
 		int num = 0;
 		foreach (object val in array)
 		{
-			Write(val);
+			if (val == null)
+			{
+				writer.Write(NullLiteral);
+			}
+			else
+			{
+				Write(val);
+			}
 			if (num++ < array.Length - 1)
 			{
 				WriteRawData(",");
