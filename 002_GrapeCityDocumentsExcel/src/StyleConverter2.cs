@@ -262,7 +262,11 @@ namespace GrapeCity.Documents.Excel
                 foreach (var formatIndex in this.formatIndexes)
                 {
                     var dsIdx4 = new AlignmentDataModel();
-                    dsIdx4.RangeStartIndex = formatIndex.StandardFormatIndex;
+                    if (formatIndex != null)
+                    {
+                        dsIdx4.RangeStartIndex = formatIndex.StandardFormatIndex;
+                    }
+
                     temp.Add(dsIdx4);
                 }
 
@@ -409,6 +413,7 @@ namespace GrapeCity.Documents.Excel
             }
 
             this.formatIndexes.Clear();
+            this.numberFormatIndexes.Clear();
             if (styleSheet.Indices4 != null)
             {
                 foreach (var item in styleSheet.Indices4)
@@ -471,10 +476,11 @@ namespace GrapeCity.Documents.Excel
 
             // nameIndex is cleared and refilled in place, so a dictionary previously handed out
             // through NameIndex or BuildModel sees the new contents.
+            var idxStyles = styleSheet.IdxStyles?.ToList();
             this.nameIndex.Clear();
-            if (styleSheet.IdxStyles != null)
+            if (idxStyles != null)
             {
-                foreach (var item in styleSheet.IdxStyles)
+                foreach (var item in idxStyles)
                 {
                     this.nameIndex.Add(item.Key, item.Value);
                 }
@@ -1256,12 +1262,13 @@ namespace GrapeCity.Documents.Excel
             formatIndex.StandardFormatIndex = numberFormatIndex;
             // Only plain codes are remembered in the cache. A later store of the same code
             // overwrites the earlier entry.
-            if (indices4.CustomFormatter == null && indices4.FormatCode != null)
+            var formatIndexesIndex = this.formatIndexes.GetOrAddIndex(formatIndex);
+            if (indices4.CustomFormatter == null && indices4.FormatCode != null && !indices4.NumFmtId.HasValue)
             {
-                this.numberFormatIndexes[indices4.FormatCode] = numberFormatIndex;
+                this.numberFormatIndexes[indices4.FormatCode] = formatIndexesIndex;
             }
 
-            return this.formatIndexes.GetOrAddIndex(formatIndex);
+            return formatIndexesIndex;
         }
 
         /// <summary>
@@ -1364,6 +1371,11 @@ namespace GrapeCity.Documents.Excel
         private BindingModel GetFont(int fontIndex)
         {
             var font = this.fonts.GetAt(fontIndex);
+            if (font == null)
+            {
+                return null;
+            }
+
             var fontModel = new BindingModel();
             if (font.HasValue(FontData.FontFamilyIndexProperty))
             {
@@ -1584,6 +1596,11 @@ namespace GrapeCity.Documents.Excel
         {
             var indices4 = new NumberFormatStyle();
             var formatIndex = this.formatIndexes.GetAt(index);
+            if (formatIndex == null)
+            {
+                return null;
+            }
+
             var numberFormatIndex = -1;
 
             // When both indexes are set and non-negative, the standard index wins, because it is
