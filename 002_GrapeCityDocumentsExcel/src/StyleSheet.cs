@@ -89,7 +89,7 @@ namespace GrapeCity.Documents.Excel
             for (int j = 0; j < this.MaxRow; j++)
             {
                 CellFormat4 format = this.Formats[j];
-                if (format.Font != null && !string.IsNullOrEmpty(format.Font.ncu))
+                if (format != null && format.Font != null && !string.IsNullOrEmpty(format.Font.ncu))
                 {
                     FontInfo2 formatFont = format.Font;
                     result.Add(new FontInfo
@@ -1187,9 +1187,11 @@ namespace GrapeCity.Documents.Excel
                     refIndex = this.RichTexts[runIndex].StartIndex;
                     if (this.RichTexts[runIndex].Length < 0)
                     {
+                        this.StyleNameIndex.Remove(name);
                         for (int i = runIndex; i < this.richTextCount - 1; i++)
                         {
                             this.RichTexts[i] = this.RichTexts[i + 1];
+                            this.StyleNameIndex[this.RichTexts[i].Text] = i;
                         }
                         this.richTextCount--;
                     }
@@ -1233,7 +1235,9 @@ namespace GrapeCity.Documents.Excel
                 else if (!keepEntry)
                 {
                     this.AddNumberFormat(this.CreateCellRef(style, true));
-                    this.AddRichText(this.CreateNamedStyleRef(style));
+                    RichTextRun2 run = this.CreateNamedStyleRef(style);
+                    run.StartIndex = this.cellRefCount - 1;
+                    this.AddRichText(run);
                 }
                 return true;
             }
@@ -2324,6 +2328,11 @@ namespace GrapeCity.Documents.Excel
             this.ExtraStyles = null;
             this.CustomColorTable = null;
             this.Shapes = null;
+            this.freeFontSlot = -1;
+            this.freeFillSlot = -1;
+            this.freeBorderSlot = -1;
+            this.freeNumberFormatSlot = -1;
+            this.freeCellFormatSlot = -1;
         }
 
         public void ClearFontCache()
