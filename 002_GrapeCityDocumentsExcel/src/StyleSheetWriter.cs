@@ -55,15 +55,15 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>
         /// Marks each style-xf index that at least one cell format points to. The array is sized
-        /// from RichTexts, so any StyleXfId at or past that length is ignored, and any style it
-        /// names is treated as unused.
+        /// from the style-xf count, so any StyleXfId at or past that length is ignored, and any
+        /// style it names is treated as unused.
         /// </summary>
         private static bool[] GetUsedStyleFlags(SpreadsheetDocument document, FormatOptions2 options)
         {
             bool[] array = null;
             if (options.Hidden)
             {
-                array = new bool[document.Events.Model.RichTexts.Length];
+                array = new bool[document.Events.Model.FirstColumn];
                 foreach (CellFormatRecord item in document.Events.Model.Styles)
                 {
                     if (item.StyleXfId < array.Length)
@@ -301,8 +301,8 @@ namespace GrapeCity.Documents.Excel
             if (context.Model.Heights != null && context.Model.Heights.Length != 0)
             {
                 writer.WriteStartElement("indexedColors");
-                // No more than 63 palette entries are written, however long the source array is.
-                int num = Math.Min(context.Model.Heights.Length, 63);
+                // No more than 64 palette entries are written, however long the source array is.
+                int num = Math.Min(context.Model.Heights.Length, 64);
                 for (int i = 0; i < num; i++)
                 {
                     int num2 = context.Model.Heights[i];
