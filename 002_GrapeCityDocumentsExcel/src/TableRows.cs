@@ -40,6 +40,7 @@ namespace GrapeCity.Documents.Excel
             // A negative or out-of-range position appends after the last row.
             if (position < 0 || position >= Count)
             {
+                position = Count;
                 var range = _table.TableRange;
                 range.Top += range.Rows;
                 range.Rows = 1;
