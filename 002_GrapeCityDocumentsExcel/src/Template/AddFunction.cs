@@ -674,6 +674,7 @@ namespace GrapeCity.Documents.Excel.Template
 			ReportNode node = context.RootNode;
 			foreach (List<PathSegment2> path in reference.Paths)
 			{
+				node = context.RootNode;
 				for (int i = 0; i < path.Count; i++)
 				{
 					if (path[i] is DirectionStep)
@@ -818,6 +819,7 @@ namespace GrapeCity.Documents.Excel.Template
 			ReportNode node = context.RootNode;
 			foreach (List<PathSegment2> path in reference.Paths)
 			{
+				node = context.RootNode;
 				for (int i = 0; i < path.Count; i++)
 				{
 					if (path[i] is DirectionStep)
