@@ -349,6 +349,7 @@ namespace GrapeCity.Documents.Excel.Template
 				// at it because of the inserts before it.
 				if (splitEnd < item2.NestedLayout.Index + item2.NestedLayout.End)
 				{
+					item2.NestedLayout.End = item2.NestedLayout.Index + item2.NestedLayout.End - splitEnd;
 					item2.NestedLayout.Index = splitEnd;
 				}
 				else
@@ -380,9 +381,9 @@ namespace GrapeCity.Documents.Excel.Template
 				}
 				return;
 			}
-			// Guards against re-entry: a group that is NotExpanded, Expanding or further along is
+			// Guards against re-entry: a group that is Expanding or further along is
 			// left alone, assuming the enum ordering.
-			if (ExpandState >= ExpandState.NotExpanded)
+			if (ExpandState >= ExpandState.Expanding)
 			{
 				return;
 			}
@@ -1238,7 +1239,7 @@ namespace GrapeCity.Documents.Excel.Template
 			{
 				return null;
 			}
-			if (total == 1)
+			if (total == 1 && StartIndex == 0)
 			{
 				return regions;
 			}
