@@ -156,7 +156,7 @@ namespace GrapeCity.Documents.Excel.Template
                             return null;
                         }
                         // Falls back to blankKey when the field value is null.
-                        object value = values[0].abw;
+                        object value = DateTimeKey.FromObject(values[0].abw) ?? values[0].abw;
                         if (value == null)
                         {
                             value = this.blankKey;
@@ -493,7 +493,7 @@ namespace GrapeCity.Documents.Excel.Template
             }
             internal bool IsAfter(KeyValuePair<object, CellRefSet> entry)
             {
-                return !(entry.Key is BlankKey) && ((IComparable)entry.Key).CompareTo(this.key) > 0;
+                return this.key != null && !(this.key is BlankKey) && !(entry.Key is BlankKey) && ((IComparable)entry.Key).CompareTo(this.key) > 0;
             }
         }
 
@@ -505,7 +505,7 @@ namespace GrapeCity.Documents.Excel.Template
             }
             internal bool IsBefore(KeyValuePair<object, CellRefSet> entry)
             {
-                return !(entry.Key is BlankKey) && ((IComparable)entry.Key).CompareTo(this.key) < 0;
+                return !(this.key is BlankKey) && !(entry.Key is BlankKey) && ((IComparable)entry.Key).CompareTo(this.key) < 0;
             }
         }
     }
