@@ -1181,9 +1181,9 @@ namespace GrapeCity.Documents.Excel.Template
 				}
 			}
 			// A T or F word that is not TRUE/FALSE may still be a cell reference such as "TA1", so
-			// with context.f it is retried as a reference. TRUE or FALSE followed by a name
-			// character or '(' becomes a Name, e.g. a function call.
-			if (this.context.f)
+			// with context.f and without context.e it is retried as a reference. TRUE or FALSE
+			// followed by a name character or '(' becomes a Name, e.g. a function call.
+			if (this.context.f && !this.context.e)
 			{
 				return ScanState.Reference;
 			}
