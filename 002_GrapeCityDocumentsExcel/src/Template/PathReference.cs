@@ -68,6 +68,7 @@ namespace GrapeCity.Documents.Excel.Template
               {
                 current = group.ColumnParent;
               }
+              group = current.Parent;
             }
           }
           group = current.Parent;
