@@ -5,7 +5,7 @@ namespace GrapeCity.Documents.Excel.Template
     /// <summary>
     /// Python-style slice over row positions. The default step is 1. A negative start or end counts
     /// back from rowCount. For example, with 10 rows, start -3 gives the first row as 7. With step
-    /// -2 and no start or end, the slice begins at rowCount + 1, so the rows kept are 9, 7, 5, 3
+    /// -2 and no start or end, the slice begins at rowCount - 1, so the rows kept are 9, 7, 5, 3
     /// and 1.
     /// </summary>
     internal class RowSliceFilter : Criteria
@@ -43,9 +43,9 @@ namespace GrapeCity.Documents.Excel.Template
             }
             if (this.Step <= 0)
             {
-                // A non-positive step with no start begins at rowCount + 1, one past the last row
+                // A non-positive step with no start begins at rowCount - 1, the last row
                 // index.
-                return rowCount + 1;
+                return rowCount - 1;
             }
             return 0;
         }
