@@ -93,8 +93,9 @@ namespace GrapeCity.Documents.Excel.Template
     }
 
     /// <summary>
-    /// Like FindByName, but for one range and with results cached by the range's text. With
-    /// useOwnSheet a foreign sheet name is ignored and this sheet is searched instead.
+    /// Like FindByName, but for one range and with results cached by the range's text and by
+    /// whether a Rect is asked for. With useOwnSheet a foreign sheet name is ignored and this sheet
+    /// is searched instead.
     /// </summary>
     public System.Collections.Generic.List<ReportBinding> FindByRange(string sheetName, CellRegion range, bool asRange, bool forceRange = false, bool useOwnSheet = false)
     {
@@ -131,7 +132,7 @@ namespace GrapeCity.Documents.Excel.Template
         cache = new Dictionary<string, List<ReportBinding>>();
       }
 
-      var key = range.ToString();
+      var key = range.ToString() + "|" + (asRange || forceRange);
       List<ReportBinding> cached;
 
       // A cached list is returned as is, so callers share it and any change they make is seen by
