@@ -1772,7 +1772,7 @@ namespace GrapeCity.Documents.Excel.Template
                     }
                     else if (a.Element.Items != null && !a.Element.HasSpan)
                     {
-                        this.targetRegion.SetDataCell(num2, num3, this.sourceRegion.GetDataCell(num2, num3));
+                        this.targetRegion.SetDataCell(num2, num3, this.sourceRegion.GetDataCell(a.Element.RowIndex, a.Element.ColumnIndex));
                     }
                     else
                     {
@@ -2092,7 +2092,6 @@ namespace GrapeCity.Documents.Excel.Template
 
         private void CopyDrawing(Worksheet3 a, TemplateRegion b, bool c, Shape2 d)
         {
-            a.Workbook.CellMap.IsCopyingShapes = true;
             Worksheet2 sheet = (Worksheet2)a;
             if (d is CommentShape2)
             {
@@ -2128,6 +2127,7 @@ namespace GrapeCity.Documents.Excel.Template
                 }
                 b.Element.IsFrozen = false;
             }
+            a.Workbook.CellMap.IsCopyingShapes = true;
             if (b.NestedLayout != null)
             {
                 // One clone is made per repeat. Each clone's charts are keyed by its repeat slice,
