@@ -986,10 +986,9 @@ namespace GrapeCity.Documents.Excel.Template
                 {
                     StringBuilder columnBuilder = new StringBuilder();
                     // The second side ends at ")" as well as at a comma or another "*". The value
-                    // window's Eof also ends it, because Eof is none of these and fails the
-                    // name/dot check.
+                    // window's Eof also ends it.
                     while (current.a != TokenKind.Mul && current.a != TokenKind.RightParenthesis &&
-                        current.a != TokenKind.Comma)
+                        current.a != TokenKind.Comma && current.a != TokenKind.Eof)
                     {
                         if (current.a == TokenKind.Name)
                         {
@@ -2978,11 +2977,12 @@ namespace GrapeCity.Documents.Excel.Template
         }
 
         /// <summary>
-        /// The current token must be the address after "!". The sheet names are attached to the
+        /// The current token must be the "!" before the address. The sheet names are attached to the
         /// reference, and lastName is null unless a sheet range was written.
         /// </summary>
         Expression2 AnalyzeSheetNameRef(string firstName, string lastName)
         {
+            tokenIndex++;
             CellReferenceOperand lhs = this.AnalyzeReference();
             lhs.l.ohf = firstName;
             lhs.l.ohg = lastName;
