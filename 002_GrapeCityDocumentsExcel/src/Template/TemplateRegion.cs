@@ -614,7 +614,7 @@ namespace GrapeCity.Documents.Excel.Template
                             RegionCollection cellRanges = cell.GetRanges(binding, a, out var isRepeated);
                             // With d set, ranges from non-repeated expansion that IsRepeatTarget
                             // accepts are remembered. They are later reduced to one cell.
-                            if (d && !isRepeated)
+                            if (d && !isRepeated && cellRanges != null)
                             {
                                 var repeatRanges = cellRanges.GetAll().Where(range => IsRepeatTarget(cell, range));
                                 repeatRanges.ToList().ForEach(range => singleRanges.Add(range));
