@@ -136,7 +136,7 @@ namespace GrapeCity.Documents.Excel.Template
                     var sheet = item as TemplateSheetNode;
                     if (sheet != null && sheet.Sheet.Name == sheetName)
                     {
-                        return sheet.FindCells(sheetName, ranges, expand);
+                        return sheet.FindCells(sheetName, ranges, expand, forceExpand);
                     }
                 }
 
@@ -189,7 +189,7 @@ namespace GrapeCity.Documents.Excel.Template
             {
                 if (useOwnSheet)
                 {
-                    return this.FindCellsInRange(this.Sheet.Name, range, expand);
+                    return this.FindCellsInRange(this.Sheet.Name, range, expand, forceExpand);
                 }
 
                 foreach (var item in base.cn.ct)
@@ -197,7 +197,7 @@ namespace GrapeCity.Documents.Excel.Template
                     var sheet = item as TemplateSheetNode;
                     if (sheet != null && sheet.Sheet.Name == sheetName)
                     {
-                        return sheet.FindCellsInRange(sheetName, range, expand);
+                        return sheet.FindCellsInRange(sheetName, range, expand, forceExpand);
                     }
                 }
 
