@@ -244,7 +244,7 @@ namespace GrapeCity.Documents.Excel.Template
 					CalcContext page = pages[j];
 					// This condition must match the one that added to generatedNames, or nameIndex
 					// would point at the wrong entry.
-					if (!(page is SheetTemplateWriter) || ((SheetScope)((SheetTemplateWriter)page).RootNode.Element).IsEnabled2)
+					if (!(page is SheetTemplateWriter) || !WorkbookTemplateProcessor.IsSheetSkipped((SheetTemplateWriter)page))
 					{
 						string generatedName = generatedNames[nameIndex++];
 						if (page.SourceSheet != null)
@@ -344,7 +344,7 @@ namespace GrapeCity.Documents.Excel.Template
 				for (int j = 0; j < writers.Count; j++)
 				{
 					SheetTemplateWriter writer = writers[j];
-					if (((SheetScope)writer.RootNode.Element).IsEnabled2)
+					if (!WorkbookTemplateProcessor.IsSheetSkipped(writer))
 					{
 						string generatedName = generatedNames[nameIndex++];
 						if (writer.SourceSheet != null)
@@ -1502,6 +1502,7 @@ namespace GrapeCity.Documents.Excel.Template
 				bool retried = false;
 				while (true)
 				{
+					page.Clear();
 					index = start;
 					while (index < group.SpanLength)
 					{
@@ -1615,7 +1616,7 @@ namespace GrapeCity.Documents.Excel.Template
 								if (region.Ordinal == region.Binding.Row - 1)
 								{
 									firstPageIndexes.Add(i);
-									lastPageIndexes.Add(i);
+									middlePageIndexes.Add(i);
 								}
 								else
 								{
