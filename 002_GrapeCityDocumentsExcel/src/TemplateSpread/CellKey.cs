@@ -34,5 +34,16 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
             }
             return this.RowIndex == other.RowIndex && this.ColumnIndex == other.ColumnIndex && this.SheetIndex == other.SheetIndex;
         }
+
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                int hash = this.RowIndex;
+                hash = (hash * 397) ^ this.ColumnIndex;
+                hash = (hash * 397) ^ this.SheetIndex;
+                return hash;
+            }
+        }
     }
 }
