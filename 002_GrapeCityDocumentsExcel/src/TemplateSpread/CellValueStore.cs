@@ -98,8 +98,8 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
       if (value is char)
       {
         char ch = (char)value;
-        // A char becomes an int, which GetValue then reads as a string table id.
-        return (int)ch;
+        // A char becomes a one-character string, stored through the string table like other text.
+        return ch.ToString();
       }
       return value;
     }
