@@ -48,13 +48,11 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
 
     /// <summary>
     /// Clears this cache and the nearest enclosing bag's cache, which then continues upward.
-    /// Non-bag nodes such as lists are skipped over. If this cache is already empty it stops early,
-    /// so ancestors whose JSON was built without this one's may keep stale text.
+    /// Non-bag nodes such as lists are skipped over. It continues even when this cache is already
+    /// empty, since ancestors may have built their JSON without this one's.
     /// </summary>
     public void InvalidateCache()
     {
-      if (this.json == null)
-        return;
       this.json = (string) null;
       for (IParentNode node = this.Parent; node != null; node = node.Parent)
       {
@@ -70,6 +68,12 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
     {
       get => this.parent;
       set => this.parent = value;
+    }
+
+    private void Adopt(object value)
+    {
+      if (value is IParentNode child)
+        child.Parent = (IParentNode) this;
     }
 
     public void SetValue(PropertyKey key, object value)
@@ -93,13 +97,14 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
     }
 
     /// <summary>
-    /// The cache is not cleared here, so Json may still show the removed key until another change.
+    /// The cache is cleared here, so Json no longer shows the removed key.
     /// </summary>
     public void RemoveValue(PropertyKey key)
     {
       if (!this.properties.ContainsKey(key))
         return;
       this.properties.Remove(key);
+      this.InvalidateCache();
     }
 
     public bool HasValue(PropertyKey key) => this.properties.ContainsKey(key);
@@ -120,6 +125,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
           return key.DefaultValue;
         object instance = Activator.CreateInstance(key.InstanceType);
         this.properties.Add(key, instance);
+        this.Adopt(instance);
         return instance;
       }
       return obj;
@@ -253,6 +259,8 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
         else
           obj = keyValuePair.Value;
         instance.properties.Add(keyValuePair.Key, obj);
+        if (keyValuePair.Value is ICloneable)
+          instance.Adopt(obj);
       }
       return (object) instance;
     }
@@ -270,8 +278,8 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
     /// <summary>
     /// Fills only keys that are absent or null in this bag, recursing into nested bags of the same
     /// type unless they are marked ReplaceOnMerge. Returns true if anything was added. Null source
-    /// values are ignored, and a source of another type returns false. The cache is not invalidated
-    /// here.
+    /// values are ignored, and a source of another type returns false. The cache is invalidated
+    /// when anything was added.
     /// </summary>
     public bool MergeMissing(PropertyBag source, bool recursive = true)
     {
@@ -289,6 +297,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
             else
               this.properties[keyValuePair.Key] = keyValuePair.Value;
             flag = true;
+            this.Adopt(this.properties[keyValuePair.Key]);
           }
           else
           {
@@ -298,6 +307,8 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
           }
         }
       }
+      if (flag)
+        this.InvalidateCache();
       return flag;
     }
 
@@ -320,6 +331,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
           else
             this.properties[keyValuePair.Key] = keyValuePair.Value;
           flag = true;
+          this.Adopt(this.properties[keyValuePair.Key]);
         }
         else
         {
@@ -331,6 +343,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
             else
               this.properties[keyValuePair.Key] = keyValuePair.Value;
             flag = true;
+            this.Adopt(this.properties[keyValuePair.Key]);
           }
           else if (current is PropertyBag bag && !bag.ReplaceOnMerge)
           {
@@ -344,9 +357,12 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
             else
               this.properties[keyValuePair.Key] = keyValuePair.Value;
             flag = true;
+            this.Adopt(this.properties[keyValuePair.Key]);
           }
         }
       }
+      if (flag)
+        this.InvalidateCache();
       return flag;
     }
   }
