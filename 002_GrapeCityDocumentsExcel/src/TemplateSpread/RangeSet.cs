@@ -185,6 +185,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
 			{
 				return;
 			}
+			lookup = null;
 			if (rects == null)
 			{
 				rects = new List<CellRange5>(other.rects);
@@ -230,6 +231,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
 		{
 			if (other.rects != null && other.rects.Count != 0)
 			{
+				lookup = null;
 				if (rects == null)
 				{
 					rects = new List<CellRange5>(other.rects);
@@ -814,6 +816,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
 
 		public void RemoveFlagged()
 		{
+			lookup = null;
 			for (int num = rects.Count - 1; num >= 0; num--)
 			{
 				if (rects[num].IsEmpty)
