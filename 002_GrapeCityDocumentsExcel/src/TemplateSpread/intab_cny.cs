@@ -282,7 +282,8 @@ public void CopyRegion(CellRange5 source, CellRange5 target, CellGrid destinatio
             {
                 CalcOperand area = new CalcOperand();
                 area.o(source);
-                this.ExtractRegion(area).CopyRegion(source, target, destination);
+                CellGrid extracted = this.ExtractRegion(area);
+                (extracted ?? new CellGrid(this.Document)).CopyRegion(source, target, destination);
                 return;
             }
             for (int i = 0; i < source.ColumnCount; i++)
@@ -569,7 +570,7 @@ public void MergeFrom(CellGrid other)
 public CellGrid ExtractRegion(CalcOperand area)
         {
             // Returns null when there is nothing loaded or the clipped area is empty. Callers such
-            // as CopyRegion on an overlap then dereference that result.
+            // as CopyRegion on an overlap then handle that result.
             if (this.ranges == null || this.ranges.j)
             {
                 return null;
@@ -978,11 +979,13 @@ public global::CellRun Slice(int start, int count)
         
 public global::CellRun SplitAt(int index)
         {
-            return new EmptyRun
+            EmptyRun run = new EmptyRun
             {
                 StartIndex = index,
                 Length = this.EndIndex - index
             };
+            this.Length = index - this.StartIndex;
+            return run;
         }
     }
 }
