@@ -24,6 +24,7 @@ namespace GrapeCity.Documents.Excel {
             set {
                 _TextOperator = value;
                 _textOperatorSet = true;
+                this.checker = null;
             }
         }
         public string Text {
@@ -31,6 +32,7 @@ namespace GrapeCity.Documents.Excel {
             set {
                 _textViewValue = value;
                 _textViewValueSet = true;
+                this.checker = null;
             }
         }
 
@@ -98,8 +100,8 @@ namespace GrapeCity.Documents.Excel {
         #endregion
 
         public override bool Matches(Worksheet3 context, int row, int col, object value) {
-            // Fast path for text cells with a literal criterion. BeginsWith and EndsWith return
-            // false here and never reach the formula.
+            // Fast path for text cells with a literal criterion. All four operators are answered
+            // here without reaching the formula.
             if (CellTextFormatter.IsText(value) && !this.Text.StartsWith("=", StringComparison.Ordinal)) {
                 string colValue = CellTextFormatter.Format(value, FormatContext.Default);
                 if (colValue == null) {
@@ -112,12 +114,12 @@ namespace GrapeCity.Documents.Excel {
                     case TextRuleOperator.NotContains:
                         return (colValue.IndexOf(tmpValue, StringComparison.OrdinalIgnoreCase) < 0);
                     case TextRuleOperator.BeginsWith:
+                        return colValue.StartsWith(tmpValue, StringComparison.OrdinalIgnoreCase);
                     case TextRuleOperator.EndsWith:
-                        return false;
+                        return colValue.EndsWith(tmpValue, StringComparison.OrdinalIgnoreCase);
                 }
             }
-            // The checker is built once, so it holds the formula as it stood at the first Matches
-            // call.
+            // The checker is built on first use and built again after Kind or Text changes.
             if (this.checker == null) {
                 this.checker = new FormulaCondition(this.Formula);
             }
