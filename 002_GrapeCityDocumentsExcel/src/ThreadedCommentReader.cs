@@ -277,8 +277,13 @@ namespace GrapeCity.Documents.Excel
                     }
                     else if (reader.LocalName.Equals("checkSum"))
                     {
-                        // Read while positioned on the checkSum element itself.
-                        text = reader.ReadContentAsString();
+                        // Steps onto the text node inside the checkSum element before reading its
+                        // content.
+                        if (!reader.IsEmptyElement)
+                        {
+                            reader.Read();
+                            text = reader.ReadContentAsString();
+                        }
                     }
             }
             reader.MoveToElement();
