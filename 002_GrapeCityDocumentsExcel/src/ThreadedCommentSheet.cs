@@ -392,13 +392,15 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
-    /// The clone shares values, grid and the sorted cache with the original; only the worksheet is
-    /// replaced.
+    /// The clone gets its own values, grid and sorted cache holding copies of the comments, and a
+    /// copy of the drawing data.
     /// </summary>
     public ThreadedCommentSheet CloneForSheet(Worksheet3 worksheet)
     {
-      ThreadedCommentSheet clone = this.MemberwiseClone() as ThreadedCommentSheet;
-      clone.worksheet = worksheet;
+      ThreadedCommentSheet clone = new ThreadedCommentSheet(worksheet);
+      clone.drawingData = this.drawingData?.Clone();
+      foreach (CommentThread comment in this.Comments)
+        clone.AddCommentThread(comment.Copy());
       return clone;
     }
 
