@@ -289,6 +289,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					if (reader.NodeType == System.Xml.XmlNodeType.Element && reader.LocalName.Equals("checkSum"))
 					{
+						reader.Read();
 						text = reader.ReadContentAsString();
 					}
 				}
