@@ -159,9 +159,22 @@ namespace GrapeCity.Documents.Excel
 
         private IEnumerable<IndexSpan> GetAccumulatedRanges(ICalcHost host, int column, IEnumerable<IndexSpan> rows)
         {
-            // Works on the host's numeric values, not on the given rows or column. The returned
-            // spans are positions in that value list.
-            List<double> values = host.GetNumericValues(null).ToList();
+            // Works on the numeric values of the given rows in the column. The returned spans are
+            // the rows that hold the taken values.
+            List<int> valueRows = new List<int>();
+            List<double> values = new List<double>();
+            foreach (IndexSpan rowSpan in rows)
+            {
+                for (int row = rowSpan.iux; row < rowSpan.iuy; row++)
+                {
+                    object value = host.GetCellValue(row, column, false, true);
+                    if (value is double || value is int || value is long || value is float || value is decimal)
+                    {
+                        valueRows.Add(row);
+                        values.Add(Convert.ToDouble(value));
+                    }
+                }
+            }
             List<int> order;
             if (IsTop)
             {
@@ -176,7 +189,7 @@ namespace GrapeCity.Documents.Excel
             foreach (int index in order)
             {
                 sum += values[index];
-                ranges.p(index, 1);
+                ranges.p(valueRows[index], 1);
                 // The value that crosses Amount is included. For example, with values 5, 4, 3 and
                 // Amount 8, the first two are taken (sum 9).
                 if (sum >= Amount)
