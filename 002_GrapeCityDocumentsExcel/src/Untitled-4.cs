@@ -979,7 +979,7 @@ namespace GrapeCity.Documents.Excel
                     PackagePart relsPart = package.f(text3);
                     if (relsPart == null)
                     {
-                        return;
+                        continue;
                     }
                     // The link is already in jj at this point; this step only adds its path
                     // information.
