@@ -100,9 +100,8 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public void SetValue(object a, FormatContext b)
         {
-            // Only strings update isFormula, so a non-string value keeps the previous flag.
-            if (a is string)
-                isFormula = a.ToString().StartsWith("=", StringComparison.Ordinal);
+            // Only a string starting with "=" is a formula; any other value clears the flag.
+            isFormula = a is string && a.ToString().StartsWith("=", StringComparison.Ordinal);
             if (isFormula)
                 validationType = ValidationType.Custom;
             storedValue = NormalizeValue(a, b);
