@@ -176,15 +176,15 @@ namespace GrapeCity.Documents.Excel {
                 return pattern;
             }
             StringBuilder builder = new StringBuilder(Regex.Escape(pattern));
-            builder.Replace("~?", "{113E2532-EAF5-444c-A5CB-3D7446971C4D}");
-            builder.Replace("~*", "{E21523B3-0F1F-458f-B547-23D25713D0EC}");
+            builder.Replace("~\\?", "{113E2532-EAF5-444c-A5CB-3D7446971C4D}");
+            builder.Replace("~\\*", "{E21523B3-0F1F-458f-B547-23D25713D0EC}");
             if (!pattern.Contains('?') && !pattern.Contains('*')) {
                 return pattern;
             }
-            builder.Replace("?", ".");
-            builder.Replace("*", ".?*)");
+            builder.Replace("\\?", ".");
+            builder.Replace("\\*", "(.*?)");
             builder.Replace("{113E2532-EAF5-444c-A5CB-3D7446971C4D}", "\\?");
-            builder.Replace("{E21523B3-0F1F-458f-B547-23D25713D0EC}", "*");
+            builder.Replace("{E21523B3-0F1F-458f-B547-23D25713D0EC}", "\\*");
             return builder.ToString();
         }
         /// <summary>
