@@ -1845,7 +1845,7 @@ namespace GrapeCity.Documents.Excel
                     for (int j = 0; j < cnt && r + j < rowIndex + count; j++)
                     {
                         int id = Data.TextIds[p.b + j];
-                        if (sharedStrings.c(id))
+                        if (r + j >= rowIndex && sharedStrings.c(id))
                         {
                             pd.f(r + j, 1, true);
                         }
@@ -1886,7 +1886,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 else if (p.iml == ValueFlags.Formula)
                 {
-                    for (int j = 0; j < cnt && r + j < rowIndex + count; j++)
+                    for (int j = Math.Max(0, rowIndex - r); j < cnt && r + j < rowIndex + count; j++)
                     {
                         CellValue3 constData = Data.GetFormulaCell(r + j, p.b + j, true, false, false);
                         if (constData.ValueKind == CellValueType2.Text && sharedStrings.c(constData.GetText()))
@@ -3553,10 +3553,10 @@ namespace GrapeCity.Documents.Excel
                             return rowIndex - first + startRow;
                         }
 
-                        // Here result > 0 means the cell text is below the target, the reverse of
-                        // the sign used in MatchPosition.
-                        if ((searchType == 1 && result > 0 && (best == null || string.Compare(str, (string)best, StringComparison.OrdinalIgnoreCase) < 0))
-                            || (searchType == -1 && result < 0 && (best == null || string.Compare(str, (string)best, StringComparison.OrdinalIgnoreCase) > 0)))
+                        // Here result > 0 means the cell text is below the target, the same
+                        // sign used in MatchPosition.
+                        if ((searchType == 1 && result < 0 && (best == null || string.Compare(str, (string)best, StringComparison.OrdinalIgnoreCase) < 0))
+                            || (searchType == -1 && result > 0 && (best == null || string.Compare(str, (string)best, StringComparison.OrdinalIgnoreCase) > 0)))
                         {
                             best = str;
                             bestRow = rowIndex - first + startRow;
