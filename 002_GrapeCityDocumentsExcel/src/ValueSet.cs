@@ -68,7 +68,7 @@ namespace GrapeCity.Documents.Excel
             for (int i = 0; i < this.items.Count; ++i)
             {
                 // The comparison is order-sensitive: [1,2] and [2,1] are not equal.
-                if (!this.items[i].Equals(other.items[i]))
+                if (!EqualityComparer<T>.Default.Equals(this.items[i], other.items[i]))
                 {
                     return false;
                 }
@@ -90,7 +90,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     // XOR ignores order, and duplicate pairs cancel. For example, [a,a] hashes to
                     // 0, the same as an empty set.
-                    res = res ^ value.GetHashCode();
+                    res = res ^ (value == null ? 0 : value.GetHashCode());
                 }
             }
             return res;
