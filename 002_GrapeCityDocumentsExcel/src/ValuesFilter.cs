@@ -191,18 +191,18 @@ namespace GrapeCity.Documents.Excel
                                             {
                                                 matched = true;
                                             }
-                                            // Each part is tested on its own. An item's Year,
-                                            // Month and the rest are never combined, and any item
-                                            // that matches is enough.
+                                            // A month item also needs its year, and a day item its
+                                            // year and month. Other parts are tested on their own,
+                                            // and any item that matches is enough.
                                             continue;
                                         case DateGroupUnit.Month:
-                                            if (dateTime.Month == item.Month)
+                                            if (dateTime.Year == item.Year && dateTime.Month == item.Month)
                                             {
                                                 matched = true;
                                             }
                                             continue;
                                         case DateGroupUnit.Day:
-                                            if (dateTime.Day == item.Day)
+                                            if (dateTime.Year == item.Year && dateTime.Month == item.Month && dateTime.Day == item.Day)
                                             {
                                                 matched = true;
                                             }
