@@ -431,7 +431,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
 		public override RenderItem Clone()
 		{
-			var b = new PathShape(Frame, FillColor, AltFrame) { Thickness = Thickness, Angle = Angle, Markers = Markers };
+			var b = new PathShape(Frame, FillColor, AltFrame) { Thickness = Thickness, Angle = Angle, Markers = new List<Tuple<double, int, Vector2>>(Markers) };
 			b.Segments.AddRange(Segments);
 			b.IsFilled = IsFilled;
 			return b;
@@ -846,7 +846,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
 		public override RenderItem Clone()
 		{
-			var b = new FillShape(Frame, AltFrame) { Markers = Markers };
+			var b = new FillShape(Frame, AltFrame) { Markers = new List<Tuple<double, int, Vector2>>(Markers) };
 			b.Segments.AddRange(Segments);
 			b.FillFormat = FillFormat;
 			return b;
