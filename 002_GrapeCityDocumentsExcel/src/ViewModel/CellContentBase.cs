@@ -243,8 +243,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
 					continue;
 
 				int startIndex = (int)run.Start;
-				int textLength = (int)run.End;
-				if (textLength > text.Length)
+				int textLength = (int)run.End - startIndex;
+				if (startIndex + textLength > text.Length)
 					continue;
 
 				layout.Items.Add(new TextItem()
@@ -607,6 +607,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
 						VerticalAlign = vertAlign,
 						Frame = textBounds,
 						AltFrame = contentBounds,
+						// On a TextShape IsBold is the wrap switch and IsItalic the shrink-to-fit
+						// switch (PdfShapeRenderer.5.cs), both on here.
 						IsBold = true,
 						Angle = rotation,
 						IsItalic = true,
