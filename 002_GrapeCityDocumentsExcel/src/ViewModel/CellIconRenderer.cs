@@ -2929,7 +2929,10 @@ namespace GrapeCity.Documents.Excel.ViewModel
                         // laid out exactly like real text. It works only because RenderCellShapes
                         // calls this method before it checks base.CellValue.
                         base.CellValue = this.Border.ac;
-                        base.Format.nqu.nqk = ThemeColor2.h("Gray");
+                        if (base.Format != null && base.Format.nqu != null)
+                        {
+                            base.Format.nqu.nqk = ThemeColor2.h("Gray");
+                        }
                         return;
                     }
                 }
