@@ -263,9 +263,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
 					// Stock HLC and OHLC read the primary axis group. Other stock kinds read the
 					// secondary group.
 					BarGroupModel stockGroup = Output.h.z(ChartKind, (ChartKind == ChartType.StockHLC || ChartKind == ChartType.StockOHLC) ? AxisGroup.Primary : AxisGroup.Secondary);
-					// Both fills fall back to "transparent" when stockGroup.z is null.
+					// Each fill falls back to "transparent" when its format, stockGroup.z or stockGroup.y, is null.
 					string upFill = ((stockGroup.z == null) ? "transparent" : AnchorHelper.y(((ChartFormatHolder)stockGroup.z).a.Fill.Color, false, true, false));
-					string downFill = ((stockGroup.z == null) ? "transparent" : AnchorHelper.y(((ChartFormatHolder)stockGroup.y).a.Fill.Color, false, true, false));
+					string downFill = ((stockGroup.y == null) ? "transparent" : AnchorHelper.y(((ChartFormatHolder)stockGroup.y).a.Fill.Color, false, true, false));
 					string strokeColor = "transparent";
 					double weight = 0.0;
 					// HighLowOpenClose and Candlestick take the stroke from the group line only
@@ -724,7 +724,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 			}
 			else if (font.Bold && !font.Italic)
 			{
-				textStyle.fontStyle = GrapeCity.DataVisualization.Chart.FontStyle.BoldItalic;
+				textStyle.fontStyle = GrapeCity.DataVisualization.Chart.FontStyle.Bold;
 			}
 			else
 			{
@@ -1063,25 +1063,6 @@ namespace GrapeCity.Documents.Excel.ViewModel
 			bool hasLine = ((FormatContainer<FormatState>)point).b && point.r.Line != null && point.r.Line.Color.ColorType != 0 && point.r.Line.Weight > 0.0;
 			bool seriesAsDimension = AnchorHelper.ai(point.y.ChartType);
 			ChartOptionBuilder.k(series, seriesAsDimension);
-			bool seriesShowsValue = series.DataLabels.ah;
-			bool seriesShowsCategory = series.DataLabels.ac;
-			bool seriesShowsSeriesName = series.DataLabels.ag;
-			string seriesNumberFormat = series.DataLabels.NumberFormat;
-			IFontFormat seriesFont = series.DataLabels.w;
-			string seriesFontColor = AnchorHelper.y(seriesFont.Color, false, true, false);
-			string seriesFontName = seriesFont.Name;
-			double seriesFontSize = seriesFont.Size;
-			bool seriesBold = seriesFont.Bold;
-			bool seriesItalic = seriesFont.Italic;
-			IFontFormat pointFont = point.p.w;
-			string pointFontColor = AnchorHelper.y(pointFont.Color, false, true, false);
-			string pointFontName = pointFont.Name;
-			double pointFontSize = pointFont.Size;
-			bool pointBold = pointFont.Bold;
-			bool pointItalic = pointFont.Italic;
-			// Sizes within 0.01 count as equal, e.g. 10 and 10.005. Any difference in name, size,
-			// bold, italic or colour marks the point font as changed.
-			bool fontChanged = pointFontName != seriesFontName || Math.Abs(pointFontSize - seriesFontSize) > 0.01 || pointBold != seriesBold || pointItalic != seriesItalic || pointFontColor != seriesFontColor;
 			string type = "DataPoint";
 			List<IRuleActionPropertyOption> properties = new List<IRuleActionPropertyOption>();
 			if (hasFill || hasLine)
@@ -1126,9 +1107,29 @@ namespace GrapeCity.Documents.Excel.ViewModel
 			}
 			bool textChanged = false;
 			bool hasTemplate = false;
-			// Points with aa set are left to BuildHiddenLabelRule.
-			if (!point.p.aa)
+			// Points with aa set are left to BuildHiddenLabelRule. A series without data labels
+			// gets only the fill and line overrides above.
+			if (series.DataLabels != null && !point.p.aa)
 			{
+				bool seriesShowsValue = series.DataLabels.ah;
+				bool seriesShowsCategory = series.DataLabels.ac;
+				bool seriesShowsSeriesName = series.DataLabels.ag;
+				string seriesNumberFormat = series.DataLabels.NumberFormat;
+				IFontFormat seriesFont = series.DataLabels.w;
+				string seriesFontColor = AnchorHelper.y(seriesFont.Color, false, true, false);
+				string seriesFontName = seriesFont.Name;
+				double seriesFontSize = seriesFont.Size;
+				bool seriesBold = seriesFont.Bold;
+				bool seriesItalic = seriesFont.Italic;
+				IFontFormat pointFont = point.p.w;
+				string pointFontColor = AnchorHelper.y(pointFont.Color, false, true, false);
+				string pointFontName = pointFont.Name;
+				double pointFontSize = pointFont.Size;
+				bool pointBold = pointFont.Bold;
+				bool pointItalic = pointFont.Italic;
+				// Sizes within 0.01 count as equal, e.g. 10 and 10.005. Any difference in name, size,
+				// bold, italic or colour marks the point font as changed.
+				bool fontChanged = pointFontName != seriesFontName || Math.Abs(pointFontSize - seriesFontSize) > 0.01 || pointBold != seriesBold || pointItalic != seriesItalic || pointFontColor != seriesFontColor;
 				bool labelChanged = false;
 				// Custom text has its placeholders substituted. String.Replace swaps every
 				// occurrence, e.g. "[SERIES NAME]: [VALUE]" has both tokens filled. An empty
