@@ -584,7 +584,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             ITextStyleOption textStyle = axisOptionList[0].textStyle;
             if (textStyle != null && textStyle.fontFamily != null && textStyle.fontSize != null)
             {
-              double textHeight = ((TextMeasurerBase) this._anchor.Workbook.TextMeasurer).MeasureText(textStyle.fontFamily, double.Parse(textStyle.fontSize, (IFormatProvider) CultureInfo.InvariantCulture), false, false).Height;
+              double textHeight = ((TextMeasurerBase) this._anchor.Workbook.TextMeasurer).MeasureText(textStyle.fontFamily, double.Parse(textStyle.fontSize, (IFormatProvider) CultureInfo.CurrentCulture), false, false).Height;
               // The category label height is measured in pixels and divided by the chart height,
               // so it is added as a fraction like the other margins. For example, 15 px on a 300
               // px chart adds 0.05.
@@ -720,8 +720,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
         textStyle.fontStyle = new FontStyle?(FontStyle.Normal);
       if (size > 0.0)
       {
-        // ToString uses the current culture here, while the plot-margin code parses font sizes
-        // with the invariant culture. The two agree only when the decimal separator is a period.
+        // ToString uses the current culture here, and the plot-margin code parses font sizes
+        // with the current culture too, so the two agree.
         textStyle.fontSize = (size * scale).ToString() ?? "";
         this._model.TextStyles.Add(textStyle);
       }
@@ -853,9 +853,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
             if (primaryCategory.CategoryType == CategoryType.TimeScale && primaryCategory.Crosses == AxisCrosses.Custom)
             {
               // With a custom crossing on a time axis, the value axis is moved only if the
-              // crossing date lies inside the category range. This reads min and max without a
-              // null check.
-              if (primaryCategoryOption.min.value <= categoryCross && primaryCategoryOption.max.value >= categoryCross)
+              // crossing date lies inside the category range. A missing min or max leaves it
+              // unmoved.
+              if (primaryCategoryOption.min != null && primaryCategoryOption.max != null && primaryCategoryOption.min.value <= categoryCross && primaryCategoryOption.max.value >= categoryCross)
                 primaryValueOption.origin = new double?(categoryCross);
             }
             else
@@ -896,7 +896,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
                 }
                 else if (primaryValue.Crosses == AxisCrosses.Automatic && primaryValue.ScaleType == ScaleType.Logarithmic)
                   primaryCategoryOption.origin = new double?(1.0);
-                else if (!waterfall && !primaryRadar && primaryCategory.Crosses != AxisCrosses.Custom && primaryValueOption.min != null && primaryValueOption.min.value < 0.0 && primaryValueOption.max.value >= 0.0)
+                else if (!waterfall && !primaryRadar && primaryCategory.Crosses != AxisCrosses.Custom && primaryValueOption.min != null && primaryValueOption.max != null && primaryValueOption.min.value < 0.0 && primaryValueOption.max.value >= 0.0)
                   primaryCategoryOption.origin = new double?(0.0);
               }
               if (primaryValue.IsVisible)
@@ -966,11 +966,11 @@ namespace GrapeCity.Documents.Excel.ViewModel
             {
               ColorRange gridStroke = ChartOptionsBuilder.CreateStrokeOption(primaryValue.AreaFormat, false, true, false);
               primaryCategoryOption.majorGridStyle = (IStyleOption) new _StyleOption();
-              // This assumes the value axis area has a stroke. The stroke is not null-checked
-              // here.
-              primaryCategoryOption.majorGridStyle.stroke = gridStroke.Color;
-              primaryCategoryOption.majorGridStyle.strokeWidth = new double?(gridStroke.Minimum != 0.0 ? gridStroke.Minimum : 1.0);
-              primaryCategoryOption.majorGridStyle.strokeDasharray = gridStroke.Label;
+              // A value axis area without a stroke leaves the colour and dash unset and uses a
+              // width of 1.
+              primaryCategoryOption.majorGridStyle.stroke = gridStroke?.Color;
+              primaryCategoryOption.majorGridStyle.strokeWidth = new double?(gridStroke != null && gridStroke.Minimum != 0.0 ? gridStroke.Minimum : 1.0);
+              primaryCategoryOption.majorGridStyle.strokeDasharray = gridStroke?.Label;
               model.Options.Add((IOption) primaryCategoryOption.majorGridStyle);
               primaryCategoryOption.majorGrid = true;
               // Radar categories run from 1 to the largest point count plus 1, so every spoke gets
@@ -1123,9 +1123,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
             {
               ColorRange gridStroke = ChartOptionsBuilder.CreateStrokeOption(secondaryCategory.Format, false, true, false);
               secondaryCategoryOption.majorGridStyle = (IStyleOption) new _StyleOption();
-              secondaryCategoryOption.majorGridStyle.stroke = gridStroke.Color;
-              secondaryCategoryOption.majorGridStyle.strokeWidth = new double?(gridStroke.Minimum != 0.0 ? gridStroke.Minimum : 1.0);
-              secondaryCategoryOption.majorGridStyle.strokeDasharray = gridStroke.Label;
+              secondaryCategoryOption.majorGridStyle.stroke = gridStroke?.Color;
+              secondaryCategoryOption.majorGridStyle.strokeWidth = new double?(gridStroke != null && gridStroke.Minimum != 0.0 ? gridStroke.Minimum : 1.0);
+              secondaryCategoryOption.majorGridStyle.strokeDasharray = gridStroke?.Label;
               model.Options.Add((IOption) secondaryCategoryOption.majorGridStyle);
               secondaryCategoryOption.majorGrid = true;
               secondaryCategoryOption.min = (IValueOption) new _ValueOption()
@@ -1242,7 +1242,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
               double categoryCross = secondaryCategory.GetCrossValue();
               if (secondaryCategory.CategoryType == CategoryType.TimeScale && secondaryCategory.Crosses == AxisCrosses.Custom)
               {
-                if (secondaryCategoryOption.min != null && secondaryCategoryOption.min.value <= categoryCross && secondaryCategoryOption.max.value >= categoryCross)
+                if (secondaryCategoryOption.min != null && secondaryCategoryOption.max != null && secondaryCategoryOption.min.value <= categoryCross && secondaryCategoryOption.max.value >= categoryCross)
                   secondaryValueOption.origin = new double?(categoryCross);
               }
               else
