@@ -1144,7 +1144,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             if (valueAxis != null && valueAxis.bw != 0)
             {
                 double displayUnit = valueAxis.ak(valueAxis.bw);
-                text = ":" + "{formatter:" + numberFormat + ",displayUnitValue:" + displayUnit + " ";
+                text = ":" + "{formatter:" + numberFormat + ",displayUnitValue:" + displayUnit + "}";
             }
             else if (!string.IsNullOrEmpty(numberFormat))
             {
@@ -1929,7 +1929,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// </summary>
         public static IColorOption ToColorOption(IFillFormat fill, bool resolveTheme, bool withAlpha = false, bool noTransparency = false, bool rawColor = false)
         {
-            if (fill.Type == FillType.Automatic)
+            if (fill.Type == FillType.Automatic || fill.Type == FillType.Solid)
             {
                 string value = null;
                 value = ((!rawColor) ? GetColorText(fill.Color, resolveTheme, withAlpha, false) : AnchorHelper.y(fill.Color, resolveTheme, withAlpha, noTransparency));
