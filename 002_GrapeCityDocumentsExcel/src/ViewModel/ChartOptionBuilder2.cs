@@ -438,7 +438,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       var textStyle = axes[0].textStyle;
       if (textStyle != null && textStyle.fontFamily != null && textStyle.fontSize != null)
       {
-       var textHeight = ((ICellRenderer)this.host.aaj.kw).ct(textStyle.fontFamily, double.Parse(textStyle.fontSize, CultureInfo.InvariantCulture), false, false).jbc;
+       var textHeight = ((ICellRenderer)this.host.aaj.kw).ct(textStyle.fontFamily, double.Parse(textStyle.fontSize, CultureInfo.CurrentCulture), false, false).jbc;
        // The category label height is turned into a fraction of the plot height so it can be added
        // to the fractional margin: a 15-pixel label on a 300-pixel plot adds 0.05. The constructor
        // sets plotHeight before BuildOption runs. A zero plotHeight gives an infinite margin.
@@ -647,7 +647,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       {
        // A time-scale crossing is applied only when it falls inside the category range; outside
        // it, the value axis keeps its default origin. Both min and max must be set here.
-       if (primaryCategoryOption.min.value <= categoryCrossing && primaryCategoryOption.max.value >= categoryCrossing)
+       if (primaryCategoryOption.min != null && primaryCategoryOption.max != null && primaryCategoryOption.min.value <= categoryCrossing && primaryCategoryOption.max.value >= categoryCrossing)
         primaryValueOption.origin = categoryCrossing;
       } else
       {
@@ -680,7 +680,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         } else if (primaryValue.bt == AxisCrosses.Automatic && primaryValue.bf == AxisCrossBetween.Between)
         {
          primaryCategoryOption.origin = 1;
-        } else if (!alignToValueAxis && !primaryIsRadar && primaryCategory.bt != AxisCrosses.Value && primaryValueOption.min != null && primaryValueOption.min.value < 0 && primaryValueOption.max.value >= 0)
+        } else if (!alignToValueAxis && !primaryIsRadar && primaryCategory.bt != AxisCrosses.Value && primaryValueOption.min != null && primaryValueOption.max != null && primaryValueOption.min.value < 0 && primaryValueOption.max.value >= 0)
         {
          // When nothing else has decided the origin and the value range spans zero, for example
          // -20 to 80, the category axis is placed at zero.
@@ -753,12 +753,15 @@ namespace GrapeCity.Documents.Excel.ViewModel
       if (primaryCategoryOption != null)
       {
        var gridLine = ChartOptionBuilder.z(primaryValue.bv, false, true, false);
-       primaryCategoryOption.majorGridStyle = new _StyleOption();
-       primaryCategoryOption.majorGridStyle.stroke = gridLine.e;
-       primaryCategoryOption.majorGridStyle.strokeWidth = gridLine.f == 0 ? 1 : gridLine.f;
-       primaryCategoryOption.majorGridStyle.strokeDasharray = gridLine.h;
-       chartOutput.f.Add(primaryCategoryOption.majorGridStyle);
-       primaryCategoryOption.majorGrid = true;
+       if (gridLine != null)
+       {
+        primaryCategoryOption.majorGridStyle = new _StyleOption();
+        primaryCategoryOption.majorGridStyle.stroke = gridLine.e;
+        primaryCategoryOption.majorGridStyle.strokeWidth = gridLine.f == 0 ? 1 : gridLine.f;
+        primaryCategoryOption.majorGridStyle.strokeDasharray = gridLine.h;
+        chartOutput.f.Add(primaryCategoryOption.majorGridStyle);
+        primaryCategoryOption.majorGrid = true;
+       }
        // Radar categories run from 1 to one past the largest point count, so six points give 1 to
        // 7.
        var firstIndex = 1;
