@@ -1141,7 +1141,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
           numberFormat,
           ",displayUnitValue:",
           displayUnit,
-          " "
+          "}"
         });
       }
       else if (!string.IsNullOrEmpty(numberFormat))
