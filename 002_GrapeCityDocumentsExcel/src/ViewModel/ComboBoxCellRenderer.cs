@@ -166,7 +166,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 			else if (editorValueType == EditorValueType.Index && ((CellContentBase)this).CellValue is double)
 			{
 				int index = Convert.ToInt32(((CellContentBase)this).CellValue);
-				if (this.GetItems() != null && this.GetItems().Count > index)
+				if (this.GetItems() != null && index >= 0 && this.GetItems().Count > index)
 				{
 					ListEntry entry = this.GetItems()[index];
 					if (entry != null)
