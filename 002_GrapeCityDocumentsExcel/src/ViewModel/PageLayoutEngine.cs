@@ -1304,7 +1304,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             //top
             if (cellRect.g > selectionRect.g)
             {
-                RectF pr = new RectF(selectionRect.g, cellRect.e, cellRect.jbf, cellRect.g - selectionRect.g);
+                RectF pr = new RectF(cellRect.e, selectionRect.g, cellRect.jbf, cellRect.g - selectionRect.g);
 
                 drawList.Children.Add(new PathShape(pr, gray, null));
             }
