@@ -30,7 +30,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 						for (int i = 0; i < visibleRange.j; i++)
 						{
 							region = new PrintRegion(enabled);
-							region.Initialize(context, startRow, startColumn, startRow, startColumn, pageSettings, option, true, customBorderStyles, false);
+							region.Initialize(context, startRow + index, startColumn + i, startRow + index, startColumn + i, pageSettings, option, true, customBorderStyles, false);
 							region.j = offsetX;
 							region.k = offsetY;
 							this.i.Add(region);
@@ -53,7 +53,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 				for (int k = 0; k < visibleRange.i; k++)
 				{
 					rowRegion = new PrintRegion(enabled);
-					rowRegion.Initialize(context, startRow, startColumn, startRow, endColumn, pageSettings, option, true, customBorderStyles, false);
+					rowRegion.Initialize(context, startRow + k, startColumn, startRow + k, endColumn, pageSettings, option, true, customBorderStyles, false);
 					rowRegion.j = 0.0;
 					rowRegion.k = rowOffset;
 					this.i.Add(rowRegion);
@@ -74,7 +74,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 				for (int l = 0; l < visibleRange.j; l++)
 				{
 					columnRegion = new PrintRegion(enabled);
-					columnRegion.Initialize(context, startRow, startColumn, endRow, startColumn, pageSettings, option, true, customBorderStyles, false);
+					columnRegion.Initialize(context, startRow, startColumn + l, endRow, startColumn + l, pageSettings, option, true, customBorderStyles, false);
 					columnRegion.j = columnOffset;
 					columnRegion.k = 0.0;
 					this.i.Add(columnRegion);
