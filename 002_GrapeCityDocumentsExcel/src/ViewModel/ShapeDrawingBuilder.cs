@@ -299,13 +299,14 @@ internal class ShapeDrawingBuilder : ViewModelItem
       font.AppliedProperties = FontProperties.Bold | FontProperties.Italic;
     }
     else
-      font.Name = bulletFont.Typeface;
+      font.Name = bulletFont != null ? bulletFont.Typeface : runFont.Name;
     SpacingInfo bulletSize = properties.BulletSize;
     // A bullet size percent scales the run font size; for example 75000 with a 12 pt run gives 9
     // pt.
     font.Size = bulletSize == null ? runFont.Size : runFont.Size * (bulletSize.Percent.Value / (double) ShapeDrawingBuilder.PercentScale);
     font.Strikethrough = runFont.Strikethrough;
-    font.CharSet = bulletFont.CharSet;
+    if (bulletFont != null)
+      font.CharSet = bulletFont.CharSet;
     font.Color = this.GetBulletColor(properties.BulletColor, paragraph);
     font.AppliedProperties |= FontProperties.Color | FontProperties.Size | FontProperties.Name | FontProperties.CharSet | FontProperties.Strike;
     return font;
@@ -572,10 +573,10 @@ internal class ShapeDrawingBuilder : ViewModelItem
       if (body.BodyProperties.BottomInset.HasValue)
         bottomInset = FontMetrics.EmuToPoints(body.BodyProperties.BottomInset.Value);
     }
-    double left = this.bounds.Left;
-    double right = this.bounds.Right;
-    double top = this.bounds.Top;
-    double bottom = this.bounds.Bottom;
+    double left = 0.0;
+    double right = this.bounds.Width;
+    double top = 0.0;
+    double bottom = this.bounds.Height;
     // The geometry text rectangle, built from guide names or literal numbers in EMU, replaces the
     // full bounds.
     if (this.shapeModel.TextRect != null)
