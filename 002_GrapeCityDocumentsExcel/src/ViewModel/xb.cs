@@ -132,8 +132,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
 				},
 				new PathMoveSegment
 				{
-					b = FontMetrics.PointsToEmu(bounds.Left + x2 * FontMetrics.PixelsToPoints(bounds.Width) / 13.2),
-					c = FontMetrics.PointsToEmu(bounds.Top + y2 * FontMetrics.PixelsToPoints(bounds.Height) / 13.2),
+					b = FontMetrics.PointsToEmu(bounds.Left + outerX2 * FontMetrics.PixelsToPoints(bounds.Width) / 13.2),
+					c = FontMetrics.PointsToEmu(bounds.Top + outerY2 * FontMetrics.PixelsToPoints(bounds.Height) / 13.2),
 					a = PathCommand.LnTo
 				},
 				new ArcPathCommand
