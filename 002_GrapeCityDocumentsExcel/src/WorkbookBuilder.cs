@@ -66,7 +66,7 @@ namespace GrapeCity.Documents.Excel
 					if (!string.IsNullOrEmpty(reference.address))
 					{
 						int first = GetSheetIndex(reference.name);
-						for (int last = GetSheetIndex(reference.address), index = first; index <= last; index++)
+						for (int last = GetSheetIndex(reference.address), index = first; first >= 0 && index <= last; index++)
 							sheetNames.Add(GetSheetName(index));
 					}
 					else
@@ -239,7 +239,7 @@ namespace GrapeCity.Documents.Excel
 
 		/// <summary>
 		/// Entries are matched ignoring case, and -1 is returned when none matches. Without entries
-		/// the workbook lookup is used, and it returns null for an unknown name.
+		/// the workbook lookup is used, and an unknown name gives -1 there too.
 		/// </summary>
 		public int GetSheetIndex(string name)
 		{
@@ -250,7 +250,7 @@ namespace GrapeCity.Documents.Excel
 						return index;
 				return -1;
 			}
-			return Workbook.Worksheets2[name].Index;
+			return Workbook.Worksheets2[name]?.Index ?? -1;
 		}
 
 		public Worksheet2 GetSheetByIndex(int index, bool flag = true)
