@@ -695,7 +695,7 @@ namespace GrapeCity.Documents.Excel
           case TableStyleElementType.HeaderRow:
             str = "headerStyle";
             break;
-          case TableStyleElementType.SelectedItemWithData:
+          case TableStyleElementType.TimelineSelectionLabel:
             str = "selectionLabelStyle";
             break;
           case TableStyleElementType.TimelineTimeLevel:
@@ -5002,7 +5002,7 @@ namespace GrapeCity.Documents.Excel
                           // For an error given as an object, the code is looked up in its
                           // "_calcError" property.
                           if (reader.nw == JsonTokenType2.PropertyName && reader.nx as string == "_calcError")
-                            CalcErrors.TryParseErrorText(reader.nx as string, out calcError);
+                            CalcErrors.TryParseErrorText(reader.abs(), out calcError);
                         }
                       }
                       else
