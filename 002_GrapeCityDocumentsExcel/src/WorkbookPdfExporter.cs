@@ -180,8 +180,8 @@ private object _importer;
       if (range != null)
       {
         // 1048576 rows and 16384 columns are the sheet limits, so a whole-row or whole-column
-        // range is cut down to the used range. For example, a range from row 2 to the end with the
-        // used range ending at row 50 keeps 48 rows.
+        // range is cut down to the used range. The used range's EndRow is exclusive, so whole
+        // columns with the used range ending at row 50 keep 50 rows.
         if (range.RowCount == 1048576 || range.ColumnCount == 16384)
         {
           CellRange5 usedRange = sheet.SheetDataAccess.GetUsedRange(UsedRangeType.All, default(CellRange5?), ExportMode.Default, false);
@@ -217,7 +217,8 @@ private object _importer;
       // This layout is for final output, so preview mode is turned off.
       tag.IsPreview = false;
       System.Drawing.SizeF size = printManager.GetSize(printRange);
-      // Only the height is divided by the preview scale; the width stays at its measured value.
+      // Both the width and the height are divided by the preview scale.
+      size.Width /= (float)tag.Options.PrintPreviewScale;
       size.Height /= (float)tag.Options.PrintPreviewScale;
       PageSettings pageSettings = printManager.GetPageSettings(printRange.Worksheet, PageType.OddPage);
 

@@ -251,7 +251,7 @@ namespace GrapeCity.Documents.Excel
 
         public double g => this.ZoomFactor;
 
-        /// <summary>The factor the printed height is divided by (ZoomFactor), as the preview names it.</summary>
+        /// <summary>The factor the printed width and height are divided by (ZoomFactor), as the preview names it.</summary>
         public double PrintPreviewScale => this.ZoomFactor;
     }
 
