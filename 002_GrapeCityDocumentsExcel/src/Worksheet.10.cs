@@ -516,7 +516,10 @@ namespace GrapeCity.Documents.Excel
             {
                 object dataRanges = null;
                 if (clone.CustomData.TryGetValue("dataRanges", out dataRanges))
+                {
+                    clone.CustomData = new Dictionary<string, object>(clone.CustomData);
                     clone.CustomData["dataRanges"] = null;
+                }
             }
             return clone;
         }
@@ -765,6 +768,9 @@ namespace GrapeCity.Documents.Excel
             CopyCellCaches(clone);
             DependencyMap.Clear();
             Book.Formulas.SheetIndexMap = null;
+            CalcIndexMap = null;
+            StringOverrideMap = null;
+            CalcReverseMap = null;
             CopyViewState(clone);
             clone.Tag3 = null;
             clone.formulaSource = null;
