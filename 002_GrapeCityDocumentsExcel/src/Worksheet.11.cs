@@ -230,7 +230,7 @@ namespace GrapeCity.Documents.Excel
                             changes = this.Layout.GetTracker(true).CreateRangeSet();
                             // Column i is renamed after source column i. This relies on
                             // ResizeTable having matched the column count first.
-                            if (table.AutoGenerateColumns)
+                            if (table.AutoGenerateColumns && source.GetRowCount() > 0)
                             {
                                 for (int i = 0; i < source.GetColumnCount(); i++)
                                 {
@@ -732,7 +732,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (value == null || IsEmptyMarker(value))
                 {
-                    value = dataSource.GetValue(path, 0);
+                    value = dataSource.GetValue(path, row);
                 }
                 if (dataSource.Kind == DataSourceKind.Json)
                 {
@@ -1282,7 +1282,7 @@ namespace GrapeCity.Documents.Excel
             for (int i = 0; i < usedRows.Count - 1; i++)
             {
                 int rstart = usedRows[i];
-                if (OnlyInRect && rstart >= rect.Right)
+                if (OnlyInRect && rstart >= rect.Bottom)
                 {
                     break;
                 }
@@ -1326,11 +1326,11 @@ namespace GrapeCity.Documents.Excel
                 var r = new RowRegion();
                 // StartRow is one-based, while EndRow is the next used row index as stored.
                 r.StartRow = rstart + 1;
-                // With OnlyInRect the end is clipped to rect.Right. The loop above also stops once
+                // With OnlyInRect the end is clipped to rect.Bottom. The loop above also stops once
                 // a region would start at or beyond that bound.
                 if (OnlyInRect)
                 {
-                    r.EndRow = Math.Min(usedRows[i + 1], rect.Right);
+                    r.EndRow = Math.Min(usedRows[i + 1], rect.Bottom);
                 }
                 else
                 {
