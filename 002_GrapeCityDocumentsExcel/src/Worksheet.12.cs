@@ -97,15 +97,18 @@ namespace GrapeCity.Documents.Excel
             // LastIndexOf returns -1 and the whole string is decoded.
             var commaIndex = image.ImageBase64Data.LastIndexOf(",", System.StringComparison.Ordinal);
             var bytes = System.Convert.FromBase64String(image.ImageBase64Data.Substring(commaIndex + 1));
-            var imageId = this.Book.kn.dc.g(new jd { g = bytes, e = image.Url }, 1);
-            return new WebImageValue
+            lock (rn.a)
             {
-                i = imageId,
-                l = image.DrawType,
-                o = image.AltText,
-                m = image.Height,
-                n = image.Width
-            };
+                var imageId = this.Book.kn.dc.g(new jd { g = bytes, e = image.Url }, 1);
+                return new WebImageValue
+                {
+                    i = imageId,
+                    l = image.DrawType,
+                    o = image.AltText,
+                    m = image.Height,
+                    n = image.Width
+                };
+            }
         }
 
         public SparklineImage CreateAnchor(LocalImageValue image, string imageId)
@@ -598,7 +601,7 @@ namespace GrapeCity.Documents.Excel
                     TableItem source = sourceTables[index];
                     TableItem copy = target.Drawings.Tables[index];
                     copy.an = source.an;
-                    copy.ap = source.ao;
+                    copy.ao = source.ao;
                     copy.ot = source.ot;
                     copy.a = source.a;
                     for (int i = 0; i < source.o.Count; i++)
@@ -895,6 +898,11 @@ namespace GrapeCity.Documents.Excel
 
         private void DeleteChartsInRange(CellRange range)
         {
+            if (filterHost == null)
+            {
+                return;
+            }
+
             foreach (var shape in FindCharts(range))
             {
                 shape.Delete(true);
@@ -903,6 +911,11 @@ namespace GrapeCity.Documents.Excel
 
         public object GetRangeValue(CellRange range)
         {
+            if (filterHost == null)
+            {
+                return null;
+            }
+
             var list = FindCharts(range);
             if (!list.Any())
             {
