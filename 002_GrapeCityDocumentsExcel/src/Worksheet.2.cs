@@ -816,7 +816,7 @@ internal partial class Worksheet : SheetBase, IWorksheet2, IRangeHost, IWorkshee
                     var index = Pivots.bp(row, col);
 
                     var zbn = areaStyleInfos.b(row, col);
-                    if (zbn.nqx.g != 0)
+                    if (zbn.nqx != null && zbn.nqx.g != 0)
                         continue;
                     var font = zbn.nqu;
 
