@@ -587,6 +587,10 @@ namespace GrapeCity.Documents.Excel
 					continue;
 				}
 				CellStyle style = styleMap.GetValue(item.Row, item.Column);
+				if (style == null)
+				{
+					style = Book.GetStyle(0);
+				}
 				if ((style.Alignment != null && style.Alignment.Rotation != 0.0) || string.IsNullOrEmpty(item.Text))
 				{
 					continue;
@@ -1141,7 +1145,7 @@ namespace GrapeCity.Documents.Excel
 						CellComment comment = Charts2.Store.GetItem(entry.Value);
 						if (comment != null && ((comment.Items != null && comment.Items.Count > 0) || (comment.Attachments != null && comment.Attachments.Count > 0)))
 						{
-							commented.Add(new CellRange(entry.Start, block.Start, entry.Length, block.Length));
+							commented.Add(new CellRange(block.Start, entry.Start, block.Length, entry.Length));
 						}
 					}
 				}
