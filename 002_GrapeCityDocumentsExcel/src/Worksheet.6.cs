@@ -522,7 +522,7 @@ namespace GrapeCity.Documents.Excel
 									{
 									case "individual":
 										{
-											min = GetMinMax(q.av).Item1;
+											min = GetMinMax(q.av).Item2;
 										}
 										break;
 									case "group":
@@ -533,7 +533,7 @@ namespace GrapeCity.Documents.Excel
 												var wa = it1.Sparklines[i];
 												vf.AddRange(GetValuesInRange(wa.GetCells(), wa.Range.g, wa.Range.h, it1.ShowHiddenData));
 											}
-											min = GetMinMax(vf).Item1;
+											min = GetMinMax(vf).Item2;
 										}
 										break;
 									case "custom":
@@ -553,7 +553,7 @@ namespace GrapeCity.Documents.Excel
 									{
 									case "individual":
 										{
-											max = GetMinMax(q.av).Item2;
+											max = GetMinMax(q.av).Item1;
 										}
 										break;
 									case "group":
@@ -564,7 +564,7 @@ namespace GrapeCity.Documents.Excel
 												var wa = it1.Sparklines[i];
 												vf.AddRange(GetValuesInRange(wa.GetCells(), wa.Range.g, wa.Range.h, it1.ShowHiddenData));
 											}
-											max = GetMinMax(vf).Item2;
+											max = GetMinMax(vf).Item1;
 										}
 										break;
 									case "custom":
