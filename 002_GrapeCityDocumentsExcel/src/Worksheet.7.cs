@@ -243,7 +243,11 @@ namespace GrapeCity.Documents.Excel
                 RangeMap<CellStyle> foundDrawings = this.Drawings.agb(area, true);
                 // drawingStyles is assigned before foundDrawings.k(area) runs. When drawings is
                 // false it keeps whatever the caller passed in.
-                drawingStyles = foundDrawings.r();
+                if (foundDrawings != null)
+                {
+                    drawingStyles = foundDrawings.r();
+                }
+
                 if (foundDrawings != null && !foundDrawings.c)
                 {
                     foundDrawings.k(area);
@@ -748,11 +752,11 @@ namespace GrapeCity.Documents.Excel
                 result.aqr(ownStyle, true);
             }
 
-            // With neither layer present, result is the style 0 instance itself rather than a
-            // copy.
+            // With neither layer present, result is the style 0 instance itself, or a copy of it
+            // when a pivot format is applied.
             if (overlay == null && ownStyle == null)
             {
-                result = baseStyle;
+                result = formats ? baseStyle.Clone() : baseStyle;
             }
 
             // The pivot format is cloned and applied last, so it overrides both overlay and cell
