@@ -116,7 +116,7 @@ namespace GrapeCity.Documents.Excel
             {
               var viewUpdate = Cache2.dg(validIndices.ToList(), i, j, GetCellValue(i, j, false, true));
               // Only the format code string of each producing cell is kept, not the full result.
-              if (viewUpdate.e != 0)
+              if (viewUpdate.e != 0 && viewUpdate.npe != null)
                 viewFormulas.ac(new CellRange(i, j, 1, 1), viewUpdate.npe.nqz);
             }
           }
@@ -155,6 +155,10 @@ namespace GrapeCity.Documents.Excel
     public void SetNumberFormat(int row, int column, string xfHash)
     {
       int id;
+      if (layoutEngine == null)
+      {
+        layoutEngine = Book.kr.alv(this);
+      }
       // lm maps a format code to its registered style id, so each distinct code is registered
       // once. Repeated calls with "0.00" reuse the first id.
       if (!lm.ContainsKey(xfHash))
