@@ -574,7 +574,7 @@ namespace GrapeCity.Documents.Excel
                                 int k = filter.IndexOf(g);
                                 if (k >= 0 && column.Count > r)
                                 {
-                                    int prev = filter[0].End;
+                                    int prev = filter[k].End;
                                     for (; k < filter.Count; k++)
                                     {
                                         var item = filter[k];
@@ -1509,6 +1509,7 @@ namespace GrapeCity.Documents.Excel
                             if (!this.FillReadBuffer(true, reader, buffer))
                             {
                                 this.ParseCell(row, column, buffer, bufferStart, this.rowOffset - 2, options, culture, engine);
+                                this.Pivots.RowCount = row + 1;
                                 return;
                             }
                         }
