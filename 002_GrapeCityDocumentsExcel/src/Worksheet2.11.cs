@@ -651,6 +651,7 @@ namespace GrapeCity.Documents.Excel
         {
             // Selects threaded-comment shapes whose thread anchor lies wholly inside range; partly
             // overlapping ones are excluded.
+            if (shapes == null) return new List<GrapeCity.Documents.Excel.Drawing.Shape2>();
             return shapes.Where(shape => shape is GrapeCity.Documents.Excel.Drawing.ThreadedCommentShape threaded
                     && range.ContainsRange(threaded.CommentThread.br)).ToList();
         }
