@@ -207,11 +207,10 @@ namespace GrapeCity.Documents.Excel
                     if (height < blockHeight)
                         height = blockHeight;
                 }
-                // This size is applied to the whole requested row span, not only to the current
-                // group. When there are several groups, the last group's height is the one that
-                // stays.
+                // This size is applied to the rows of the current group only, so each group keeps
+                // its own fitted height.
                 height = Math.Round(height * 1.1 * 4d) / 4d;
-                Rows.SetSizes(row, count, height);
+                Rows.SetSizes(group.StartRow, group.Length, height);
             }
         }
         public AnchorCollection<double> GetColumnSizes(RenderTarget target)
@@ -1139,7 +1138,8 @@ namespace GrapeCity.Documents.Excel
             var r1 = r0.ToList();
             var colCount = c0.Sum(span => span.Count);
             var returnValue = new CellFormat4[r1.Sum(span => span.Count), colCount];
-            var array = FindRanges(p0, r0, false);
+            // FindRanges takes the row spans first; its bands are rows and their entries columns.
+            var array = FindRanges(r0, p0, false);
             if (!array.IsEmpty)
             {
                 int row0based = 0, column0based = 0;
@@ -1153,14 +1153,14 @@ namespace GrapeCity.Documents.Excel
                         {
                             // Each format index is repeated over every row of its group and every
                             // column of its entry.
-                            for (int p3 = 0; p3 < rowGroup.Count; p3++)
+                            for (int p3 = 0; p3 < rowGroup.d; p3++)
                             {
-                                returnValue[column0based + p2, row0based + p3] = xf;
+                                returnValue[row0based + p3, column0based + p2] = xf;
                             }
                         }
                         column0based += indexBlock.Length;
                     }
-                    row0based += rowGroup.Count;
+                    row0based += rowGroup.d;
                 }
             }
             return returnValue;
