@@ -1367,6 +1367,10 @@ namespace GrapeCity.Documents.Excel
     public void SetNumberFormat(int row, int column, string format)
     {
       int styleId;
+      if (layoutEngine is null)
+      {
+        layoutEngine = this.Book.Events.alk(this);
+      }
       // Each format code is registered once as a style that holds only that code. Later calls
       // reuse the cached id from NameIndexes.
       if (!this.NameIndexes.ContainsKey(format))
