@@ -31,8 +31,9 @@ namespace GrapeCity.Documents.Excel{
                     bounds.EndColumn=Math.Max(1, bounds.EndColumn);
                 }
                 bounds.StartRow=Math.Min(bounds.StartRow, range.StartRow);
-                // Each bound takes the larger of its own value and the range's value, so the
-                // resulting area only ever grows to cover the range.
+                // The bounds are filled crosswise, as GetUsedRange reads them back: StartColumn
+                // holds the greatest end row and EndRow the least start column, so the resulting
+                // area only ever grows to cover the range.
                 bounds.StartColumn=Math.Max(bounds.StartColumn, range.EndRow);
                 bounds.EndRow=Math.Min(bounds.EndRow, range.StartColumn);
                 bounds.EndColumn=Math.Max(bounds.EndColumn, range.EndColumn);
@@ -286,7 +287,7 @@ namespace GrapeCity.Documents.Excel{
                             if (runs.Count!=0) {
                                 int index=runs.FindSegment(startRow);
                                 if (index >= 0 && store.LastEnd > endRow) {
-                                    int lastEnd=runs[0].e;
+                                    int lastEnd=runs[index].e;
                                     for (; index < runs.Count; index++) {
                                         SegmentInfo segment=runs[index];
                                         if (segment.iml == 0 || segment.c > lastEnd) {
@@ -428,7 +429,7 @@ namespace GrapeCity.Documents.Excel{
                             // set and agree. The first range in the sequence decides the result,
                             // because every branch returns.
                             return this.GetBooleanCell(range.Row, range.RowCount) == this.GetLogicalCell(range.Column, range.ColumnCount)
-                                ? this.GetLogicalCell(range.Row, range.RowCount)
+                                ? this.GetBooleanCell(range.Row, range.RowCount)
                                 : ((bool?) null);
                         }
                     }
