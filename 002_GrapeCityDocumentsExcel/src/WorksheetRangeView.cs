@@ -42,15 +42,15 @@ namespace GrapeCity.Documents.Excel
             // Indexes of stored ranges are kept as they are; span ranges are numbered after them,
             // so they line up with the list GetRanges(true) builds.
             result.z(ranges.RangeIndex);
+            int next = ranges.Ranges.Count;
             for (int i = 0; i < spanRanges.Count; i++)
             {
                 CellRange5 range = spanRanges[i];
                 if (!ranges.RangeIndex.ai(range))
                 {
-                    // The value is the span's position offset by the stored-range count. With 3
-                    // stored ranges, span 2 gets index 5 whether or not earlier spans were
-                    // skipped, so some indexes may be unused.
-                    result.ac(range, ranges.Ranges.Count + i);
+                    // The value is the span's position in the merged list, after the stored
+                    // ranges; skipped spans take no index.
+                    result.ac(range, next++);
                 }
             }
             return result;
