@@ -13,12 +13,12 @@ namespace GrapeCity.Documents.Excel
     {
         public static CellStyleData BuildWorksheetStyle(CellStyleOptions options, AutoIo.Styles.CellStyle styleSheet, CellFormat4 format, SpreadsheetDocument document, CellFormatState state = null)
         {
-            bool includeAlignment = (state != null ? state.IncludeFont : format?.appliedFlags.HasFlag(StyleParts.Alignment)).GetValueOrDefault();
-            bool includeBorder = (state != null ? state.IncludeFill : format?.appliedFlags.HasFlag(StyleParts.Border)).GetValueOrDefault();
-            bool includeFill = (state != null ? state.IncludeProtection : format?.appliedFlags.HasFlag(StyleParts.Fill)).GetValueOrDefault();
-            bool includeFont = (state != null ? state.IncludeBorder : format?.appliedFlags.HasFlag(StyleParts.Font)).GetValueOrDefault();
-            bool includeFormatCode = (state != null ? state.IncludeAlignment : format?.appliedFlags.HasFlag(StyleParts.FormatCode)).GetValueOrDefault();
-            bool includeProtection = (state != null ? state.IncludeFormatCode : format?.appliedFlags.HasFlag(StyleParts.Protection)).GetValueOrDefault();
+            bool includeAlignment = (state != null ? state.IncludeAlignment : format?.appliedFlags.HasFlag(StyleParts.Alignment)).GetValueOrDefault();
+            bool includeBorder = (state != null ? state.IncludeBorder : format?.appliedFlags.HasFlag(StyleParts.Border)).GetValueOrDefault();
+            bool includeFill = (state != null ? state.IncludeFill : format?.appliedFlags.HasFlag(StyleParts.Fill)).GetValueOrDefault();
+            bool includeFont = (state != null ? state.IncludeFont : format?.appliedFlags.HasFlag(StyleParts.Font)).GetValueOrDefault();
+            bool includeFormatCode = (state != null ? state.IncludeFormatCode : format?.appliedFlags.HasFlag(StyleParts.FormatCode)).GetValueOrDefault();
+            bool includeProtection = (state != null ? state.IncludeProtection : format?.appliedFlags.HasFlag(StyleParts.Protection)).GetValueOrDefault();
 
             BorderCollection borders = format?.Border;
             FontInfo2[] themeFonts = document.Events.sr.tz;
@@ -184,8 +184,10 @@ namespace GrapeCity.Documents.Excel
 
         public static FontUnderlineKinds? ToUnderlineStyle(FontInfo2 font)
         {
-            // Returns null only when neither the underline nor the strike flag is set. Otherwise
+            // Returns null when the font is null or neither the underline nor the strike flag is set. Otherwise
             // underline kinds and line-through can combine, and None is a possible result.
+            if (font == null)
+                return null;
             if (!font.ncr.HasFlag(FontProperties.Underline) && !font.ncr.HasFlag(FontProperties.Strike))
                 return null;
 
@@ -730,9 +732,9 @@ namespace GrapeCity.Documents.Excel
             var solidFill = new PatternFill();
             solidFill.ncl = autioFill.g == null ? default(ThemeColor2) : ThemeColor2.Parse(autioFill.g);
             solidFill.nck = autioFill.f == null ? default(ThemeColor2) : ThemeColor2.Parse(autioFill.f);
-            // Assumes n is non-null on this branch; a missing pattern type value falls back to the
+            // A missing n or pattern type value falls back to the
             // enum default.
-            solidFill.ncj = WorkbookStyleWriter.ConvertPatternFill(autioFill.n.c.GetValueOrDefault());
+            solidFill.ncj = WorkbookStyleWriter.ConvertPatternFill((autioFill.n?.c).GetValueOrDefault());
             solidFill.nci = FillParts.PatterType;
 
             if (autioFill.g != null)
