@@ -265,8 +265,8 @@ namespace GrapeCity.Documents.Excel.Writer
                 structureType = structure.Keys[index].Type;
             }
 
-            // For an "i" type, a value that is neither an int nor a double writes nothing. The "v"
-            // array then loses that slot.
+            // For an "i" type, a value that is neither an int nor a double is written as a string,
+            // so the "v" array keeps that slot.
             if (string.Equals("i", structureType, StringComparison.Ordinal))
             {
                 int integer;
@@ -281,6 +281,7 @@ namespace GrapeCity.Documents.Excel.Writer
                     writer.WriteDouble(number);
                     return;
                 }
+                writer.WriteString(value);
                 return;
             }
 
