@@ -45,8 +45,8 @@ namespace GrapeCity.Documents.Excel
         }
         public TypefacePart(string nodeType, string val, string val2) : base(nodeType)
         {
-            typeface = val2;
-            script = val;
+            typeface = val;
+            script = val2;
         }
 
         /// <summary>
