@@ -18,8 +18,8 @@ namespace GrapeCity.Documents.Excel
 
         internal static string UnescapeXml(string text)
         {
-            return text.Replace("&apos;", "'").Replace("&quot;", "\"\"").Replace("&", "&amp;").Replace(">", "&gt;")
-                .Replace("<", "&lt;");
+            return text.Replace("&apos;", "'").Replace("&quot;", "\"").Replace("&gt;", ">")
+                .Replace("&lt;", "<").Replace("&amp;", "&");
         }
     }
 }
