@@ -383,6 +383,12 @@ namespace GrapeCity.Documents.Excel
                                             Position = j
                                         });
                                     }
+                                    else
+                                    {
+                                        OpenTag current = openTags.Pop();
+                                        current.Position = j;
+                                        openTags.Push(current);
+                                    }
 
                                     i = j;
                                     break;
@@ -439,8 +445,8 @@ namespace GrapeCity.Documents.Excel
                 else if (xml[i] == '=')
                 {
                     int nameStart = i - 1;
-                    // Scans back to whitespace before the name and forward to whitespace after the
-                    // value. This depends on whitespace on both sides of the attribute.
+                    // Scans back to whitespace before the name and forward to the closing quote of
+                    // the value. This depends on whitespace before the attribute.
                     while (!IsXmlWhitespace(xml[nameStart]))
                     {
                         nameStart--;
@@ -450,12 +456,9 @@ namespace GrapeCity.Documents.Excel
                     if (attributeNames.Contains(name))
                     {
                         int valueEnd = i + 1;
-                        while (!IsXmlWhitespace(xml[valueEnd]))
-                        {
-                            valueEnd++;
-                        }
+                        valueEnd = xml.IndexOf(xml[valueEnd], valueEnd + 1) + 1;
 
-                        removals.Add(new Tuple<int, int>(nameStart + 1, valueEnd - nameStart));
+                        removals.Add(new Tuple<int, int>(nameStart, valueEnd - nameStart));
                     }
                     else
                     {
