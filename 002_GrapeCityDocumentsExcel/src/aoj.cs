@@ -909,10 +909,12 @@ namespace GrapeCity.Documents.Excel
     {
       writer.BeginObject();
       CellFormat4 format = document.Events.sr.apn(styleId);
-      // For an unknown id the object is opened but never closed, and the caller then writes the
-      // next property into it.
+      // For an unknown id an empty object is written.
       if (format == null)
+      {
+        writer.EndObject();
         return;
+      }
       if ((format.appliedFlags & StyleParts.Font) == StyleParts.Font && format.Font != null)
       {
         JsonHelper.an(document.Events.sr, format.Font, writer, true, true, baseFont, false);
