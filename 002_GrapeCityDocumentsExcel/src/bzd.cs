@@ -1171,8 +1171,10 @@ namespace GrapeCity.Documents.Excel
             if (!b)
                 pv.Compact();
 
-            // options.Font is null when the style had no font at construction, and merging into it
-            // then throws.
+            // options.Font is null when the style had no font at construction; it then starts from
+            // the same Calibri 11 default that LabelFont uses before merging.
+            if (options.Font == null)
+                options.Font = new AutoIo.Styles.FontInfo2 { g = 11.0, h = new string[] { "Calibri" } }.a();
             options.Font.Add(pv.Font, b);
             context.j();
         }
