@@ -141,14 +141,13 @@ namespace GrapeCity.Documents.Excel
             {
               converted = (FormulaTarget)converted.s(source, target);
               // df belongs to the source workbook and persists, so each parameter index is
-              // converted by eo once and reused by later clones.
+              // converted by eo for the current target and stored there before oa reads it.
               var formulaIndexDic = source.Workbook.df;
               foreach(var paramIndex in converted.fs)
               {
-                if(!formulaIndexDic.TryGetValue(paramIndex, out var newParamIndex))
                 {
-                  newParamIndex = source.Workbook.eo(paramIndex, target.Workbook);
-                  formulaIndexDic.Add(paramIndex, newParamIndex);
+                  var newParamIndex = source.Workbook.eo(paramIndex, target.Workbook);
+                  formulaIndexDic[paramIndex] = newParamIndex;
                 }
               }
               converted.oa(formulaIndexDic);
