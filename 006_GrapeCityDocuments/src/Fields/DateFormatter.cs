@@ -44,6 +44,8 @@ namespace GrapeCity.Documents.Fields
             MM,
             MMM,
             MMMM,
+            m,
+            mm,
             n,
             nn,
             O,
@@ -142,6 +144,8 @@ namespace GrapeCity.Documents.Fields
                     return hh.ToString("d2");
                 case DateTimeToken.M: return _dateTime.Month.ToString();
                 case DateTimeToken.MM: return _dateTime.Month.ToString("d2");
+                case DateTimeToken.m: return _dateTime.Minute.ToString();
+                case DateTimeToken.mm: return _dateTime.Minute.ToString("d2");
                 // Seconds are the same whether the token is upper or lower case.
                 case DateTimeToken.s:
                 case DateTimeToken.S: return _dateTime.Second.ToString();
@@ -280,6 +284,13 @@ namespace GrapeCity.Documents.Fields
                     var args = arr.AsSpan();
                     args.Fill(first);
 
+                    // "AM/PM" has mixed characters and is matched separately, without regard to
+                    // case; "am/pm" also matches. It is tried before the single-letter "A".
+                    if (TryReadAmPmToken(text))
+                    {
+                        return (AMPM.Length, DateTimeToken.AMPM);
+                    }
+
                     // Longest match wins. "MMM" is tried before "MM" and "M", and a run of five
                     // M's takes "MMMM" first.
                     for (int length = Math.Min(MaxTokenLength, text.Length); length != 0; length--)
@@ -293,13 +304,6 @@ namespace GrapeCity.Documents.Fields
                             var value = (DateTimeToken)Enum.Parse(typeof(DateTimeToken), item.ToString());
                             return (item.Length, value);
                         }
-                    }
-
-                    // "AM/PM" has mixed characters and is matched separately, without regard to
-                    // case; "am/pm" also matches.
-                    if (TryReadAmPmToken(text))
-                    {
-                        return (AMPM.Length, DateTimeToken.AMPM);
                     }
 
                     return (0, DateTimeToken.A);
