@@ -167,8 +167,8 @@ namespace GrapeCity.Documents.Fields
 
         public static void EscapeRichText(InlineRichText area, params char[] reserved)
         {
-            // This returns without escaping whenever the area has content.
-            if (area.HasContent)
+            // This returns without escaping when the area has no content.
+            if (!area.HasContent)
                 return;
 
             char prev = '\0';
@@ -303,9 +303,9 @@ namespace GrapeCity.Documents.Fields
 
         public static void UnescapeRichText(InlineRichText area)
         {
-            // As with EscapeRichText, this returns without unescaping whenever the area has
+            // As with EscapeRichText, this returns without unescaping when the area has no
             // content.
-            if (area.HasContent)
+            if (!area.HasContent)
                 return;
 
             char prev = '\0';
