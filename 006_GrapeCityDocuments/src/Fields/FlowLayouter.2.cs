@@ -598,7 +598,6 @@ namespace GrapeCity.Documents.Fields
                         SetTableWidth(table, width);
                         if (this.TryPlaceTable(table, cursor))
                         {
-                            pendingItems.Add(rowItem);
                             UpdateFloatingTableRect(cursor, rowItem, true);
                             if (cursor.IsBreakPending)
                             {
@@ -1038,7 +1037,7 @@ namespace GrapeCity.Documents.Fields
                                             pendingItems.RemoveRange(0, index);
                                             lastIndex -= index;
                                             retriesLeft = 120;
-                                            index = -1;
+                                            index = 0;
                                             this.ArrangeBlocks(cursor, false);
                                             pageContext = cursor.SparePage;
                                         }
