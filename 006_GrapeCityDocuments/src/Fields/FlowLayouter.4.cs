@@ -628,6 +628,7 @@ namespace GrapeCity.Documents.Fields
                 // before any layout runs.
                 if (b.BaseY - tp.MarginTop < 0.1f)
                 {
+                    tp.TextAlignment = tk;
                     return false;
                 }
                 // A large negative far margin removes the limit along the flow, so the layout
@@ -657,6 +658,7 @@ namespace GrapeCity.Documents.Fields
                 tp.MarginRight = ti;
                 if (b.BaseX - tp.MarginRight < 0.1f)
                 {
+                    tp.TextAlignment = tk;
                     return false;
                 }
                 tp.MarginLeft = -10000;
