@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Fields
       int num2 = instruction.LastIndexOf('"');
       // The prefix is the instruction with the quoted text removed. The display text is the
       // URL-decoded address, and it is spliced back just after the opening quote.
-      Segment = new HyperlinkText(instruction.Remove(num + 1, num2 - num - 1), WebUtility.UrlDecode(instruction.Substring(num + 1, num2 - num - 1)), num + 1);
+      Segment = new HyperlinkText(instruction.Remove(num + 1, Math.Max(num2 - num - 1, 0)), WebUtility.UrlDecode(instruction.Substring(num + 1, Math.Max(num2 - num - 1, 0))), num + 1);
       return true;
     }
 
