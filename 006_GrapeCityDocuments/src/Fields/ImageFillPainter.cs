@@ -184,7 +184,7 @@ namespace GrapeCity.Documents.Fields
                                 float allW = rangeX * pixw + clipedRect.Width;
                                 if (_leftCrop < 0)
                                 {
-                                    bounds.X = bounds.Width * -_leftCrop * pixw / allW;
+                                    bounds.X += bounds.Width * -_leftCrop * pixw / allW;
                                 }
 
                                 bounds.Width = bounds.Width * clipedRect.Width / allW;
@@ -206,7 +206,7 @@ namespace GrapeCity.Documents.Fields
                                 float allH = rangeY * pixh + clipedRect.Height;
                                 if (_topCrop < 0)
                                 {
-                                    bounds.Y = bounds.Height * -_topCrop * pixh / allH;
+                                    bounds.Y += bounds.Height * -_topCrop * pixh / allH;
                                 }
 
                                 bounds.Height = bounds.Height * clipedRect.Height / allH;
