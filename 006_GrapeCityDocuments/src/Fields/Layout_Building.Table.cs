@@ -984,7 +984,7 @@ namespace GrapeCity.Documents.Fields
 								{
 									for (int k = 1; k < cspan; k++)
 									{
-										v -= gcs[r + k].c;
+										v -= gcs[i + k].c;
 									}
 								}
 
@@ -1053,7 +1053,7 @@ namespace GrapeCity.Documents.Fields
 							{
 								for (int k = 1; k < cspan; k++)
 								{
-									tw -= gcs[r + k].c;
+									tw -= gcs[i + k].c;
 								}
 							}
 
@@ -1102,7 +1102,7 @@ namespace GrapeCity.Documents.Fields
 							{
 								for (int k = 1; k < cspan; k++)
 								{
-									tw -= gcs[r + k].c;
+									tw -= gcs[i + k].c;
 								}
 							}
 
