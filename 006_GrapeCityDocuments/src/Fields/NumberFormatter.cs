@@ -132,6 +132,7 @@ namespace GrapeCity.Documents.Fields
                     value = Math.Round(value);
                 }
 
+                value = Math.Round(value, Math.Min(GenerateCharacterEnumeratorAfterDecimal(tokens).Count(), 15), MidpointRounding.AwayFromZero);
                 string beforeDecimal = ToString(GenerateCharacterEnumeratorBeforeDecimal(tokens), ConvertToStringBeforeDecimal(value), isPlus);
                 string decimalPortion = ToString(decimalPoint, isPlus);
                 string afterDecimal = ToStringAfterDecimal(GenerateCharacterEnumeratorAfterDecimal(tokens), ConvertToStringAfterDecimal(value), isPlus);
@@ -164,8 +165,10 @@ namespace GrapeCity.Documents.Fields
         private static string ConvertToStringAfterDecimal(double value)
         {
             // Invariant culture guarantees '.' as the separator searched for below; a value
-            // printed in exponent form by double.ToString would not be split correctly.
+            // printed in exponent form by double.ToString is rewritten from its fractional part.
             string rawString = value.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            if (rawString.IndexOf('E') != -1)
+                rawString = ((decimal)(value - Math.Truncate(value))).ToString(System.Globalization.CultureInfo.InvariantCulture);
 
             var decimalIndex = rawString.IndexOf('.');
             if (decimalIndex == -1)
@@ -477,6 +480,8 @@ namespace GrapeCity.Documents.Fields
 
                         break;
                 }
+
+                escapeMode = false;
             }
 
             // An unterminated single-quoted run makes the whole pattern invalid.
