@@ -65,7 +65,7 @@ namespace GrapeCity.Documents.Fields
                 // Lookup ignores deleted entries, so a live stop at the same position receives the
                 // attributes below.
                 var itm = tsc.InternalGetWithoutDeleted(pos);
-                if (del)
+                if (del && itm != null)
                 {
                     var itms = itm.RevisionItemsProperties ?? new List<ClonedElement>();
                     itms.Add(new ClonedElement(ele.CloneNode(true)));
