@@ -112,7 +112,7 @@ namespace GrapeCity.Documents.Fields
         void ApplyParagraphProperties(ParagraphProperties properties, GcParagraph paragraph)
         {
             var format = paragraph.Format;
-            foreach (var child in properties.Elements<OpenXmlElement>())
+            foreach (var child in properties.Elements<OpenXmlElement>().ToList())
                 ApplyParagraphProperty(child, format, paragraph);
         }
 
