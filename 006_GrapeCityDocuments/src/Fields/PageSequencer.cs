@@ -175,8 +175,8 @@ namespace GrapeCity.Documents.Fields
             List<LayoutItem> items;
             PageSection pageSection;
             LayoutRect sectionRect;
-            // The page number is incremented only while the section's numbering has already been
-            // applied or there is none. On the first page of a numbered section, a restart sets
+            // The page number is incremented unless the section's numbering restarts it on its
+            // first page. On the first page of a numbered section, a restart sets
             // the number directly, so the first page gets StartingNumber rather than
             // StartingNumber + 1.
             if (section == this.numberingSection || section.PageNumbering == null)
@@ -189,6 +189,10 @@ namespace GrapeCity.Documents.Fields
                 if (numbering.RestartPageNumbering)
                 {
                     this.pageNumber = numbering.StartingNumber;
+                }
+                else
+                {
+                    this.pageNumber++;
                 }
                 this.layoutContext.PageNumberStyle = numbering.NumberStyle;
                 this.numberingSection = section;
