@@ -123,7 +123,7 @@ namespace GrapeCity.Documents.Fields
         }
 
         /// <summary>
-        /// When action is given it runs instead of appending ch, so a nested field's content is
+        /// When action is given it runs after ch is appended, so a nested field's content is
         /// copied into the buffer while '\0' only marks the position.
         /// </summary>
         void AddChar(char ch, Action action = null)
@@ -136,8 +136,8 @@ namespace GrapeCity.Documents.Fields
                 // the next commit stores it as a single CharSegment.
                 if (state.Sink.d) state.InField = true;
             }
-            if (action == null) state.Sink.AppendChar(ch);
-            else action();
+            state.Sink.AppendChar(ch);
+            if (action != null) action();
         }
 
         void WriteText(ContentObject content, string text)
@@ -395,7 +395,7 @@ namespace GrapeCity.Documents.Fields
                 }
 
                 //複製至當前，將所有段落結構集合至單一段落結構以便剖析
-                var queue = new Queue<Paragraph>(body.GetChildren<Paragraph>().Reverse());
+                var queue = new Queue<Paragraph>(body.GetChildren<Paragraph>());
 
                 //佇列取段落
                 Paragraph first = queue.Dequeue();
