@@ -53,8 +53,7 @@ namespace GrapeCity.Documents.Fields
     }
 
     /// <summary>
-    /// Composite values are plain bit unions: Bold|Underline is 5 and Bold|Italic|Underline is 7,
-    /// and they do not match their names.
+    /// Composite values are plain bit unions of the flags their names list.
     /// </summary>
     [System.Flags]
     internal enum StyleFlags
@@ -65,13 +64,13 @@ namespace GrapeCity.Documents.Fields
         Underline = 4,
         Strike = 8,
         /// <summary>
-        /// This value equals Bold|Underline (1|4), not Bold|Italic.
+        /// This value equals Bold|Italic (1|2).
         /// </summary>
-        BoldItalic = 5,
+        BoldItalic = 3,
         /// <summary>
-        /// This value is 7, which combines Bold, Italic and Underline.
+        /// This value is 5, which combines Bold and Underline.
         /// </summary>
-        BoldUnderline = 7,
+        BoldUnderline = 5,
         AllEmphasis = 15,
     }
 
