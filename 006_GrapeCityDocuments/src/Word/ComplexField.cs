@@ -161,7 +161,7 @@ namespace GrapeCity.Documents.Word
                 var nextFieldEnd = ParentBody.FindNextContent<FieldChar>(after, null, null);
                 // Only Begin chars count, so the End chars of nested fields are passed over.
                 while (nextFieldEnd != null && nextFieldEnd.Type != FieldCharType.Begin)
-                    nextFieldEnd = ParentBody.FindNextContent<FieldChar>(nextFieldEnd.Start, null, null);
+                    nextFieldEnd = ParentBody.FindNextContent<FieldChar>(nextFieldEnd.End, null, null);
                 return nextFieldEnd?.Field;
             }
         }
