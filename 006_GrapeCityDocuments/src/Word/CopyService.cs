@@ -788,6 +788,7 @@ namespace GrapeCity.Documents.Word
 
     private void ConvertAndClearMaps()
     {
+      this._lt2lt?.Clear();
       if (this.HasCrMap)
       {
         // Entries still here had a start mark inside the range but no end mark. Such bookmarks,
