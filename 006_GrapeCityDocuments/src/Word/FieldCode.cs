@@ -59,6 +59,7 @@ namespace GrapeCity.Documents.Word
                     this.Field.Delete();
                     return;
                 }
+                base.Detach(true);
                 this.Field.IsStale = true;
                 return;
             }
