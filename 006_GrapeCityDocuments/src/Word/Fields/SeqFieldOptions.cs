@@ -150,6 +150,9 @@ namespace GrapeCity.Documents.Word.Fields
                         value = null;
                 }
 
+                if (value == null && _behavior == SeqFieldBehavior.Bookmark)
+                    throw new PropertyNullOrWhiteSpaceException();
+
                 _bookmark = value;
             }
         }
