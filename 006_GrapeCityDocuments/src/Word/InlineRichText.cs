@@ -315,6 +315,6 @@ namespace GrapeCity.Documents.Word
             }
         }
 
-        internal bool HasContent => ContentRange.IsTextEmpty(ContentCheck.TextOnly);
+        internal bool HasContent => !ContentRange.IsTextEmpty(ContentCheck.TextOnly);
     }
 }
