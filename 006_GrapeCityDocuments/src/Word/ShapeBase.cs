@@ -588,7 +588,7 @@ namespace GrapeCity.Documents.Word
             }
             else
             {
-                if (_documentModifyStamp != doc.DocumentModifyStamp)
+                if (_listDictFor_DirectAndStyle == null || _documentModifyStamp != doc.DocumentModifyStamp)
                 {
                     _documentModifyStamp = ((IFormattingSource)this).Document.DocumentModifyStamp;
                     _listDictFor_DirectAndStyle = ((ITableFormattingSource)this).GetRows(true, true, TableStyleOverride.WholeTable);
