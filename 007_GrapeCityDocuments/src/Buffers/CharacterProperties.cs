@@ -1607,7 +1607,7 @@ namespace GrapeCity.Documents.Buffers
 
         internal static bool IsEmojiPresentation(int codePoint) => emojiPresentationRanges.b(codePoint);
 
-        internal static bool IsDefaultBidiClass(int codePoint) => combiningClassTable.b(codePoint) < 0;
+        internal static bool IsDefaultBidiClass(int codePoint) => bidiClassTable.b(codePoint) < 0;
 
         internal static byte GetCombiningClass(int codePoint)
         {
