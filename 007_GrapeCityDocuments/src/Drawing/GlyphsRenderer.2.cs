@@ -604,6 +604,7 @@ namespace GrapeCity.Documents.Drawing
                             // If the scaler cannot be built, hinting is given up and the unhinted
                             // glyf path below is used; no exception reaches the caller.
                             scaler?.Dispose();
+                            scaler = null;
                         }
                     }
 
@@ -765,6 +766,7 @@ namespace GrapeCity.Documents.Drawing
                         catch ( Exception )
                         {
                             scaler?.Dispose();
+                            scaler = null;
                         }
                     }
 
