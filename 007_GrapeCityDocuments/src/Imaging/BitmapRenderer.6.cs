@@ -492,6 +492,7 @@ namespace GrapeCity.Documents.Imaging
                                                 catch (Exception)
                                                 {
                                                     contours?.Release();
+                                                    contours = null;
                                                 }
                                             }
 
@@ -745,6 +746,7 @@ namespace GrapeCity.Documents.Imaging
                                                 catch (Exception)
                                                 {
                                                     contours?.Release();
+                                                    contours = null;
                                                 }
                                             }
 
