@@ -217,6 +217,7 @@ namespace GrapeCity.Documents.Imaging
                     catch (Exception)
                     {
                         glyph?.Dispose();
+                        glyph = null;
                     }
                 }
                 if (glyph != null)
@@ -472,6 +473,7 @@ namespace GrapeCity.Documents.Imaging
                     catch (Exception)
                     {
                         glyph?.Dispose();
+                        glyph = null;
                     }
                 }
                 if (glyph != null)
