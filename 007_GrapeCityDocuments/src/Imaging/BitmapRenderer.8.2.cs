@@ -452,6 +452,10 @@ namespace GrapeCity.Documents.Imaging
                         // by -500 units.
                         offsetg = -g.YAdvance / 2;
                     }
+                    else
+                    {
+                        offsetg = 0;
+                    }
                     if (vmtx != null)
                     {
                         originY = glyf.Glyphs[glyphIndex].YMax + vmtx.GetTopSideBearing(glyphIndex);
@@ -486,6 +490,10 @@ namespace GrapeCity.Documents.Imaging
                     if ((g.Flags & GlyphFlags.EmulatedUpright) != 0)
                     {
                         offsetg = -g.YAdvance / 2;
+                    }
+                    else
+                    {
+                        offsetg = 0;
                     }
                     if (vmtx != null)
                     {
@@ -522,6 +530,10 @@ namespace GrapeCity.Documents.Imaging
                     {
                         offsetg = -g.YAdvance / 2;
                     }
+                    else
+                    {
+                        offsetg = 0;
+                    }
                     if (vmtx != null)
                     {
                         originY = glyf.Glyphs[glyphIndex].YMax + vmtx.GetTopSideBearing(glyphIndex);
@@ -555,6 +567,10 @@ namespace GrapeCity.Documents.Imaging
                     if ((g.Flags & GlyphFlags.EmulatedUpright) != 0)
                     {
                         offsetg = -g.YAdvance / 2;
+                    }
+                    else
+                    {
+                        offsetg = 0;
                     }
                     if (vmtx != null)
                     {
