@@ -269,6 +269,7 @@ namespace GrapeCity.Documents.Imaging
             
             for (int n = 0, gl = gr.GlyphCount; n < gl; n++)
             {
+                gw = 0;
                 if ((gi.Flags & GlyphFlags.EmulatedUpright) != 0)
                 {
                     gw = -gi.XAdvance / 2;
