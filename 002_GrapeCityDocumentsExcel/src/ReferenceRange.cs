@@ -776,7 +776,7 @@ namespace GrapeCity.Documents.Excel
                     string pattern = ValueConverter.WildcardToRegex(value.Text);
                     if (pattern != value.Text)
                     {
-                        regex = new System.Text.RegularExpressions.Regex(pattern, System.Text.RegularExpressions.RegexOptions.CultureInvariant);
+                        regex = new System.Text.RegularExpressions.Regex(pattern, System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.CultureInvariant);
                     }
                     else
                     {
