@@ -42,9 +42,9 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// StartIndex is raised to the end of the last span. EndIndex becomes the largest end over
-        /// the spans, the range list (unless onlyFirst) and the origin list. Both start at 0 and
-        /// only grow.
+        /// EndIndex, the row count, becomes the largest end over the last span (a band of rows),
+        /// the range list (unless onlyFirst) and the origin list; StartIndex, the column count, the
+        /// largest end of the spans' column items. Both start at 0 and only grow.
         /// </summary>
         void Initialize(IWorksheetOperations sheet, bool onlyFirst)
         {
@@ -52,8 +52,8 @@ namespace GrapeCity.Documents.Excel
             if (outline != null && outline.Count > 0)
             {
                 RowSpan<int> last = outline[outline.Count - 1];
-                if (StartIndex < last.End)
-                    StartIndex = last.End;
+                if (EndIndex < last.End)
+                    EndIndex = last.End;
             }
             if (outline != null)
             {
@@ -62,8 +62,8 @@ namespace GrapeCity.Documents.Excel
                     // Each span's last item is taken to have the largest End, which requires the
                     // items to be sorted.
                     RangeEntry<int> data = entry[entry.Count - 1];
-                    if (EndIndex < data.End)
-                        EndIndex = data.End;
+                    if (StartIndex < data.End)
+                        StartIndex = data.End;
                 }
             }
             if (m_rowInfo != null && m_rowInfo.Count > 0 && !onlyFirst)
