@@ -58,6 +58,17 @@ namespace GrapeCity.Documents.Tests.Excel.Calculation
         }
 
         [Fact]
+        public void LookupWildcardsIgnoreCase()
+        {
+            // A wildcard of MATCH, VLOOKUP and HLOOKUP matches text without regard to case.
+            this.sheet.Range["C2:C4"].Value = new object[,] { { "xyz" }, { "abc" }, { "def" } };
+            this.sheet.Range["C6:E6"].Value = new object[,] { { "xyz", "abc", "def" } };
+            Assert.Equal(2d, this.Calc("=MATCH(\"AB*\",C2:C4,0)"));
+            Assert.Equal("abc", this.Calc("=VLOOKUP(\"A?C\",C2:C4,1,FALSE)"));
+            Assert.Equal("abc", this.Calc("=HLOOKUP(\"*B*\",C6:E6,1,FALSE)"));
+        }
+
+        [Fact]
         public void ErrorsPropagate()
         {
             this.sheet.Range["B1"].Formula = "=1/0";
