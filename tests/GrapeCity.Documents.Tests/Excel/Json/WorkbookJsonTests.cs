@@ -40,6 +40,22 @@ namespace GrapeCity.Documents.Tests.Excel.Json
         }
 
         [Fact]
+        public void FromJson_GivesBackAStyledCellBelowTheData()
+        {
+            // A fill at C10, below the only value, comes back: the style map's bands are rows, so
+            // their end widens the row count, not the column count.
+            var source = new Workbook();
+            IWorksheet sheet = source.Worksheets[0];
+            sheet.Range["A1"].Value = 1;
+            sheet.Range["C10"].Interior.Color = Color.Red;
+
+            var copy = new Workbook();
+            copy.FromJson(source.ToJson());
+
+            Assert.Equal(Color.Red.ToArgb(), copy.Worksheets[0].Range["C10"].Interior.Color.ToArgb());
+        }
+
+        [Fact]
         public void ToJson_OfPageBreakViewKeepsTheDefaultGridColour()
         {
             // Changing the view mode clears the zoom defaults, not the default grid colour: the
