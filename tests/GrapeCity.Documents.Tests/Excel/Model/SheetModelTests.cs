@@ -105,6 +105,19 @@ namespace GrapeCity.Documents.Tests.Excel.Model
             Assert.Null(Record.Exception(() => workbook.AddDataSource("ds", sheet.Range["A1:C3"])));
         }
 
+        // Superscript replaces subscript when switched on; switched off it leaves a subscript as it is.
+        [Fact]
+        public void SuperscriptReplacesSubscriptAndClearingItKeepsSubscript()
+        {
+            IWorksheet sheet = new Workbook().Worksheets[0];
+            sheet.Range["B2:B3"].Font.Subscript = true;
+            sheet.Range["B2"].Font.Superscript = true;
+            sheet.Range["B3"].Font.Superscript = false;
+            Assert.True(sheet.Range["B2"].Font.Superscript);
+            Assert.False(sheet.Range["B2"].Font.Subscript);
+            Assert.True(sheet.Range["B3"].Font.Subscript);
+        }
+
         // The built-in number formats stand by id (index = id - 1) as the style sheet loads them (an id
         // without a code of its own, 23 to 36, shows as General);
         // a culture with another currency writes its own codes for the currency ids.
