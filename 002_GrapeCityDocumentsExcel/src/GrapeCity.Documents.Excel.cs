@@ -539,7 +539,7 @@ namespace GrapeCity.Documents.Excel {
             int i = 0;
             foreach (object v in values)
             {
-                Append(v);
+                Append(v ?? NullLiteral);
                 if (i++ < values.Length - 1)
                 {
                     Append(",");
