@@ -203,7 +203,7 @@ internal class StringJsonWriter : JsonWriterBase
 		int num = 0;
 		foreach (object val in array)
 		{
-			builder.Append(val);
+			builder.Append(val ?? NullLiteral);
 			if (num++ < array.Length - 1)
 			{
 				builder.Append(',');
