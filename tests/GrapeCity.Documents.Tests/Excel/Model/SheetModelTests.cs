@@ -145,6 +145,22 @@ namespace GrapeCity.Documents.Tests.Excel.Model
             Assert.Equal(FormatContext.LanguageCodeId.ja_JP, japanese.cl);
             Assert.Equal(".", invariant.i.DecimalSeparator);
         }
+
+        // A deleted custom style leaves the name table with its run: the same name can be added
+        // again, and the style after it keeps its own settings.
+        [Fact]
+        public void DeletedCustomStyleCanBeAddedAgain()
+        {
+            var workbook = new Workbook();
+            workbook.Styles.Add("Mine");
+            workbook.Styles.Add("Other").NumberFormat = "0.00";
+            workbook.Styles["Mine"].Delete();
+            IStyle again = workbook.Styles.Add("Mine");
+            Assert.Equal("Mine", again.Name);
+            Assert.Equal("General", workbook.Styles["Mine"].NumberFormat);
+            Assert.Equal("0.00", workbook.Styles["Other"].NumberFormat);
+        }
+
             // Row heights by runs: unset rows read the default; inserted rows take the height of the
         // row before them, deleted rows pull the following runs up, equal touching runs join.
         [Fact]
