@@ -64,6 +64,53 @@ namespace GrapeCity.Documents.Tests.Excel.Xlsx
         }
 
         /// <summary>
+        /// A file whose styles replace the palette (indexedColors, 64 entries) keeps all 64 when it
+        /// is opened and saved again, the last one included.
+        /// </summary>
+        [Fact]
+        public void SavedXlsxKeepsAllSixtyFourIndexedColors()
+        {
+            Workbook book = new Workbook();
+            book.Worksheets[0].Range["A1"].Value = 1;
+            MemoryStream stream = new MemoryStream();
+            book.Save(stream, SaveFileFormat.Xlsx);
+            using (var zip = new System.IO.Compression.ZipArchive(stream, System.IO.Compression.ZipArchiveMode.Update, true))
+            {
+                var entry = zip.GetEntry("xl/styles.xml");
+                string xml;
+                using (var reader = new StreamReader(entry.Open()))
+                {
+                    xml = reader.ReadToEnd();
+                }
+                var colors = new System.Text.StringBuilder("<colors><indexedColors>");
+                for (int i = 0; i < 64; i++)
+                {
+                    colors.Append($"<rgbColor rgb=\"FF0000{i:X2}\"/>");
+                }
+                colors.Append("</indexedColors></colors>");
+                xml = xml.Insert(xml.IndexOf("<extLst"), colors.ToString());
+                entry.Delete();
+                using (var writer = new StreamWriter(zip.CreateEntry("xl/styles.xml").Open()))
+                {
+                    writer.Write(xml);
+                }
+            }
+
+            stream.Position = 0;
+            Workbook opened = new Workbook();
+            opened.Open(stream, OpenFileFormat.Xlsx);
+            MemoryStream saved = new MemoryStream();
+            opened.Save(saved, SaveFileFormat.Xlsx);
+            saved.Position = 0;
+            using (var zip = new System.IO.Compression.ZipArchive(saved, System.IO.Compression.ZipArchiveMode.Read))
+            {
+                string xml = new StreamReader(zip.GetEntry("xl/styles.xml").Open()).ReadToEnd();
+                Assert.Equal(64, System.Text.RegularExpressions.Regex.Matches(xml, "<rgbColor ").Count);
+                Assert.Contains("rgb=\"0000003F\"", xml);
+            }
+        }
+
+        /// <summary>
         /// Workbook.GetNames of a saved workbook lists its sheets and its visible defined names.
         /// </summary>
         [Fact]
