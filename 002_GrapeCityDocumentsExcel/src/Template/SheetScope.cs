@@ -45,7 +45,7 @@ namespace GrapeCity.Documents.Excel.Template
           {
             // The sibling is given its own name, so it always searches itself and never recurses
             // further.
-            return scope.FindByName(sheetName, regions, asRange, false);
+            return scope.FindByName(sheetName, regions, asRange, forceRange);
           }
         }
 
@@ -103,7 +103,7 @@ namespace GrapeCity.Documents.Excel.Template
       {
         if (useOwnSheet)
         {
-          return this.FindByRange(this.Sheet.Name, range, asRange, false);
+          return this.FindByRange(this.Sheet.Name, range, asRange, forceRange);
         }
 
         foreach (ReportNode child in base.Leading.Children)
@@ -112,7 +112,7 @@ namespace GrapeCity.Documents.Excel.Template
 
           if (scope != null && scope.Sheet.Name == sheetName)
           {
-            return scope.FindByRange(sheetName, range, asRange, false);
+            return scope.FindByRange(sheetName, range, asRange, forceRange);
           }
         }
 
