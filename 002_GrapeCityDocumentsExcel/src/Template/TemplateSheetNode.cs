@@ -217,9 +217,9 @@ namespace GrapeCity.Documents.Excel.Template
                 this.cache = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<CellMatch>>();
             }
 
-            // Callers asking for the same range text get the same list instance, so changing a
-            // returned list changes the cache.
-            var key = range.ToString();
+            // Callers asking for the same range text and kind get the same list instance, so
+            // changing a returned list changes the cache.
+            var key = range.ToString() + "|" + (expand || forceExpand);
             System.Collections.Generic.List<CellMatch> value;
             if (this.cache.TryGetValue(key, out value))
             {
