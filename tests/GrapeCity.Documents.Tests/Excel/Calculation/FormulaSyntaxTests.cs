@@ -118,3 +118,31 @@ namespace GrapeCity.Documents.Tests.Excel.Calculation
         }
     }
 }
+
+namespace GrapeCity.Documents.Tests.Excel.Calculation
+{
+    using GrapeCity.Documents.Excel;
+    using GrapeCity.Documents.Excel.Template;
+    using Xunit;
+
+    public class TemplateSyntaxTests
+    {
+        // A context of two names, "first*second", ends its second name at the end of the option's
+        // value, as the first name does.
+        [Fact]
+        public void ReadsAContextOfTwoNames()
+        {
+            var tokens = new TemplateParser(new ParserOptions()).ParseArguments("ds.Name(C=ds.Team*ds.Kind)", new ParseState(), out int bracket);
+            var context = Assert.IsType<ObjectPairToken>(Assert.Single(tokens));
+            Assert.Equal(("DS.TEAM", "DS.KIND", 7), (context.First, context.Second, bracket));
+        }
+
+        // A sheet-qualified reference is read from the address after "!", with its sheet name.
+        [Fact]
+        public void ReadsTheAddressAfterTheSheetName()
+        {
+            var reference = Assert.IsType<CellReferenceOperand>(new TemplateParser(new ParserOptions()).Parse("Sheet2!B3", new ParseState()));
+            Assert.Equal(("Sheet2", 2, 1), (reference.l.ohf, reference.l.m, reference.l.n));
+        }
+    }
+}
