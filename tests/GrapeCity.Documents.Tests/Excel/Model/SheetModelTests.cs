@@ -38,6 +38,17 @@ namespace GrapeCity.Documents.Tests.Excel.Model
             Assert.Equal("2-3 4-5", string.Join(" ", hiddenRows.Select(s => s.iux + "-" + s.iuy)));
         }
 
+        // A text rule that begins or ends with a literal text matches text cells of either case,
+        // as Excel's beginsWith and endsWith rules do.
+        [Fact]
+        public void TextRulesMatchTheBeginningAndTheEndOfText()
+        {
+            var rule = new TextRule { Kind = TextRuleOperator.BeginsWith, Text = "ap" };
+            Assert.Equal((true, false), (rule.Matches(null, 0, 0, "Apple"), rule.Matches(null, 0, 0, "grape")));
+            rule.Kind = TextRuleOperator.EndsWith;
+            Assert.Equal((true, false), (rule.Matches(null, 0, 0, "grAP"), rule.Matches(null, 0, 0, "apple")));
+        }
+
         // A filter range without a header row (its first row is data): rows inserted above it move
         // it down; rows deleted from above into it leave the rows below the deletion, moved up.
         [Fact]
