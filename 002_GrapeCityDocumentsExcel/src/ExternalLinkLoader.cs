@@ -43,9 +43,9 @@ namespace GrapeCity.Documents.Excel
                 ebook = ReadExternalBook(book, ref target, external_item, link);
 
                 var external_rels_item = package.GetEntry("xl/externalLinks/_rels/" + Path.GetFileName(link) + ".rels");
-                // Without a rels file the linked book keeps no file name or folder, and the
-                // remaining links are skipped.
-                if (external_rels_item == null) return;
+                // Without a rels file the linked book keeps no file name or folder; the
+                // remaining links are still loaded.
+                if (external_rels_item == null) continue;
                 ReadRelationships(target, ebook, external_rels_item);
             }
         }
