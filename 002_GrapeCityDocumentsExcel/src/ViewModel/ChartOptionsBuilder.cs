@@ -1470,9 +1470,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
     public static IColorOption CreateFillColor(IFillFormat fill, bool useTheme, bool ignoreTransparency = false, bool allowEmpty = false, bool keepColor = false)
     {
-      // Type 0 is a solid fill. With keepColor set, the raw converted colour is used, and
-      // Automatic is not mapped to transparent.
-      if (fill.Type == 0)
+      // An automatic or solid fill gives its colour. With keepColor set, the raw converted
+      // colour is used, and Automatic is not mapped to transparent.
+      if (fill.Type == FillType.Automatic || fill.Type == FillType.Solid)
       {
         string color = null;
         if (keepColor)
