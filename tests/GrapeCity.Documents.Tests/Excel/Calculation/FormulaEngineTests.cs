@@ -159,6 +159,21 @@ namespace GrapeCity.Documents.Tests.Excel.Calculation
         }
 
         [Fact]
+        public void XMatchNextLargerOrSmallerTextOverFormulaResults()
+        {
+            // The same texts as constants (C) and as formula results (D): match mode 1 takes the
+            // smallest text above "bc", -1 the largest below it, whichever way the cells hold them.
+            this.sheet.Range["C2:C4"].Value = new object[,] { { "aa" }, { "bb" }, { "cc" } };
+            this.sheet.Range["D2"].Formula = "=\"aa\"";
+            this.sheet.Range["D3"].Formula = "=\"bb\"";
+            this.sheet.Range["D4"].Formula = "=\"cc\"";
+            Assert.Equal(3d, this.Calc("=XMATCH(\"bc\",C2:C4,1)"));
+            Assert.Equal(3d, this.Calc("=XMATCH(\"bc\",D2:D4,1)"));
+            Assert.Equal(2d, this.Calc("=XMATCH(\"bc\",C2:C4,-1)"));
+            Assert.Equal(2d, this.Calc("=XMATCH(\"bc\",D2:D4,-1)"));
+        }
+
+        [Fact]
         public void ArrayConstantTextKeepsItsDoubledQuote()
         {
             // A doubled quote inside a text item of an array constant is one quote in the value,
