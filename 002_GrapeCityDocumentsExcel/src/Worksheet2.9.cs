@@ -468,6 +468,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (clone.properties.TryGetValue("dataRanges", out var dts))
                 {
+                    clone.properties = new Dictionary<string, object>(clone.properties);
                     clone.properties["dataRanges"] = null;
                 }
             }
