@@ -456,7 +456,6 @@ namespace GrapeCity.Documents.Excel
                     var item = tables[i];
                     var targetTable = target.Tables.Tables[i];
                     targetTable.AutoColumnGeneration = item.AutoColumnGeneration;
-                    // The target's ao is set from the source's an, not from ao.
                     targetTable.BindingPath = item.BindingPath;
                     targetTable.CanAutoExpand = item.CanAutoExpand;
                     targetTable.IsExpandBoundRows = item.IsExpandBoundRows;
