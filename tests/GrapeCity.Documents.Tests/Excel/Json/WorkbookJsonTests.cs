@@ -85,5 +85,19 @@ namespace GrapeCity.Documents.Tests.Excel.Json
             ((ShapeComment)other).FromJson(((ShapeComment)comment).ToJson());
             Assert.Equal("Arial", other.Shape.TextFrame.TextRange.Font.Name);
         }
+
+        [Fact]
+        public void StyleToJson_WritesThePartsTheStyleIncludes()
+        {
+            // Each part is written by its own include flag: with the alignment left out the
+            // centring is not written, and the included number format is.
+            IStyle style = new Workbook().Styles.Add("Marks");
+            style.HorizontalAlignment = HorizontalAlignment.Center;
+            style.NumberFormat = "0.0";
+            style.IncludeAlignment = false;
+            string json = style.ToJson();
+            Assert.DoesNotContain("\"hAlign\"", json);
+            Assert.Contains("\"formatter\":\"0.0\"", json);
+        }
     }
 }
