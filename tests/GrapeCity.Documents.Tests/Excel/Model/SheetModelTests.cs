@@ -228,5 +228,24 @@ namespace GrapeCity.Documents.Tests.Excel.Model
             Assert.Equal(3d, System.Convert.ToDouble(sheet.Range["B2"].Value));
             Assert.Null(sheet.Range["A2"].Value);
         }
+
+        // A bound data set table with no rows leaves the sheet's table as it is: its one column is
+        // not renamed after the source's two, and binding does not throw.
+        [Fact]
+        public void BindingAnEmptyDataSetTableKeepsTheTable()
+        {
+            IWorksheet sheet = new Workbook().Worksheets[0];
+            ITable table = sheet.Tables.Add(sheet.Range["A1:A3"], true);
+            table.BindingPath = "Pupils";
+            table.AutoGenerateColumns = true;
+            var data = new System.Data.DataSet();
+            var pupils = new System.Data.DataTable("Pupils");
+            pupils.Columns.Add("Name");
+            pupils.Columns.Add("Mark", typeof(int));
+            data.Tables.Add(pupils);
+            sheet.DataSource = data;
+            Assert.Equal("$A$1:$A$3", table.Range.Address);
+        }
+
     }
 }
