@@ -247,5 +247,21 @@ namespace GrapeCity.Documents.Tests.Excel.Model
             Assert.Equal("$A$1:$A$3", table.Range.Address);
         }
 
+        // The outline column groups rows by the indent of its cells: setting it reads the cells of
+        // the column row by row (a column of formats, one per row).
+        [Fact]
+        public void OutlineColumnReadsTheIndentOfEachRow()
+        {
+            WorksheetImpl sheet = (WorksheetImpl)new Workbook().Worksheets[0];
+            sheet.Range["A1:A4"].Value = new object[,] { { "Year" }, { "Term" }, { "Week" }, { "Year" } };
+            sheet.Range["A2"].IndentLevel = 1;
+            sheet.Range["A3"].IndentLevel = 2;
+            sheet.Range["B1"].IndentLevel = 3;
+            sheet.OutlineColumn.ColumnIndex = 0;
+            CellFormat4[,] column = sheet.GetRangeData(0, 0, 4, 1);
+            Assert.Equal(new[] { 0, 1, 2, 0 }, Enumerable.Range(0, 4).Select(i => column[i, 0].Alignment?.Indent ?? 0));
+            CellFormat4[,] row = sheet.GetRangeData(0, 0, 1, 2);
+            Assert.Equal(3, row[0, 1].Alignment.Indent);
+        }
     }
 }
