@@ -1002,7 +1002,6 @@ namespace GrapeCity.Documents.Rendering
 
             if (TestFragmentBounds(table, cursor))
             {
-              pendingFragments.Add(tableItem);
               TrackTableRect(cursor, tableItem, true);
 
               if (cursor.IsLocked)
