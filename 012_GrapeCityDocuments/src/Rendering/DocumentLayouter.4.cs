@@ -396,7 +396,7 @@ namespace GrapeCity.Documents.Rendering
                                             pendingFragments.RemoveRange(0, i);
                                             last -= i;
                                             restarts = 120;
-                                            i = -1;
+                                            i = 0;
 
                                             FinishColumn(cursor, false);
                                             anchors = cursor.NextPage;
