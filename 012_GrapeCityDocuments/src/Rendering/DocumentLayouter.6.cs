@@ -68,7 +68,10 @@ namespace GrapeCity.Documents.Rendering
         // Less than 0.1 of space left means nothing can fit. The 0.1 tolerance absorbs float
         // rounding.
         if (context.offsetY - layout.MarginTop < 0.1f)
+        {
+          layout.TextAlignment = alignment;
           return false;
+        }
         // A large negative bottom margin stops the layout from cutting lines at MaxHeight. Fit is
         // then judged by comparing the content bottom with offsetY.
         layout.MarginBottom = -10000f;
@@ -98,7 +101,10 @@ namespace GrapeCity.Documents.Rendering
       {
         layout.MarginRight = offset;
         if (context.offsetX - layout.MarginRight < 0.1f)
+        {
+          layout.TextAlignment = alignment;
           return false;
+        }
         // Mirror of the bottom margin above. The leading edge is unbounded and fit is judged from
         // ContentX.
         layout.MarginLeft = -10000f;
