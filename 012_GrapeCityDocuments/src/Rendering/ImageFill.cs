@@ -185,7 +185,7 @@ namespace GrapeCity.Documents.Rendering
 							bool flag25 = this.cropLeftEdge < 0f;
 							if (flag25)
 							{
-								rect.X = rect.Width * -this.cropLeftEdge * (float)pixelWidth / num8;
+								rect.X += rect.Width * -this.cropLeftEdge * (float)pixelWidth / num8;
 							}
 							rect.Width *= (float)rectangle.Width / num8;
 						}
@@ -207,7 +207,7 @@ namespace GrapeCity.Documents.Rendering
 							bool flag29 = this.cropTopEdge < 0f;
 							if (flag29)
 							{
-								rect.Y = rect.Height * -this.cropTopEdge * (float)pixelHeight / num10;
+								rect.Y += rect.Height * -this.cropTopEdge * (float)pixelHeight / num10;
 							}
 							rect.Height *= (float)rectangle.Height / num10;
 						}
