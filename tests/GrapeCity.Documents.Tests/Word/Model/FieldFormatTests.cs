@@ -21,6 +21,30 @@ namespace GrapeCity.Documents.Tests.Word.Model
             Assert.Equal(expected, new NumberFormat(picture, CultureInfo.InvariantCulture).Format(value));
         }
 
+        // Rounding to the picture's decimals carries into the integer part: 1.96 with "0.0" is 2.0.
+        [Fact]
+        public void NumericPictureRoundingCarriesIntoTheIntegerPart()
+        {
+            Assert.Equal("2.0", new NumberFormat("0.0", CultureInfo.InvariantCulture).Format(1.96));
+        }
+
+        // Each backslash escapes the one character after it, so a picture may quote its number
+        // with escaped double quotes on both sides.
+        [Fact]
+        public void NumericPictureTakesEachEscapedQuote()
+        {
+            Assert.Equal("\"5\"", new NumberFormat("\\\"0\\\"", CultureInfo.InvariantCulture).Format(5));
+        }
+
+        // The \@ switch's time picture: m and mm are the minutes, AM/PM the half of the day.
+        [Fact]
+        public void TimePictureGivesMinutesAndAmPm()
+        {
+            var (text, error) = new DateFormatter(new System.DateTime(2026, 3, 12, 15, 5, 0), "h:mm AM/PM", CultureInfo.InvariantCulture).Execute();
+            Assert.Null(error);
+            Assert.Equal("3:05 PM", text);
+        }
+
         // A picture the switch cannot take is refused with the reason.
         [Fact]
         public void NumericPictureWithUnclosedQuoteIsRefused()
