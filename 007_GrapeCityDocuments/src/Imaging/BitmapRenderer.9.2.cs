@@ -182,11 +182,15 @@ namespace GrapeCity.Documents.Imaging
 			for (int i = 0; i < glyphsCount; i++)
 			{
 
-				// The half-width offset is only set by glyphs flagged EmulatedUpright and is never
-				// reset, so later glyphs in the run keep the last value.
+				// The half-width offset applies only to glyphs flagged EmulatedUpright; every other
+				// glyph gets 0.
 				if ((g.Flags & GlyphFlags.EmulatedUpright) != 0)
 				{
 					or = -g.ab / 2;
+				}
+				else
+				{
+					or = 0;
 				}
 				var glyphIndex = g.GlyphIndex;
 				var glyph = glyfTable.b[glyphIndex];
@@ -388,6 +392,10 @@ namespace GrapeCity.Documents.Imaging
 				{
 					vertOrigin2 = -g2.ab / 2;
 				}
+				else
+				{
+					vertOrigin2 = 0;
+				}
 				int glyphIndex = g2.GlyphIndex;
 				var glyph = glyfTable.b[glyphIndex];
 				// A glyph with no glyf entry skips both the base fill and all its layers but still
@@ -560,6 +568,10 @@ namespace GrapeCity.Documents.Imaging
 				if ((g.Flags & GlyphFlags.EmulatedUpright) != 0)
 				{
 					or = -g.ab / 2;
+				}
+				else
+				{
+					or = 0;
 				}
 
 				var index = g.GlyphIndex;
@@ -887,6 +899,10 @@ namespace GrapeCity.Documents.Imaging
 				if ((g2.Flags & GlyphFlags.EmulatedUpright) != 0)
 				{
 					vertOrigin2 = -g2.ab / 2;
+				}
+				else
+				{
+					vertOrigin2 = 0;
 				}
 
 				var index = g2.GlyphIndex;
