@@ -520,6 +520,8 @@ namespace GrapeCity.Documents.Imaging
             {
                 if ((glyph.Flags & GlyphFlags.EmulatedUpright) != 0)
                     upright = -glyph.GlyphWidthUnits / 2;
+                else
+                    upright = 0;
                 var glyphIndex = glyph.GlyphIndex;
                 var g = glyf.Glyphs[glyphIndex];
                 if (g != null)
@@ -571,6 +573,8 @@ namespace GrapeCity.Documents.Imaging
             {
                 if ((glyph.Flags & GlyphFlags.EmulatedUpright) != 0)
                     upright = -glyph.GlyphWidthUnits / 2;
+                else
+                    upright = 0;
                 var glyphIndex = glyph.GlyphIndex;
                 var g = glyf.Glyphs[glyphIndex];
                 if (g != null)
@@ -621,6 +625,8 @@ namespace GrapeCity.Documents.Imaging
             {
                 if ((glyph.Flags & GlyphFlags.EmulatedUpright) != 0)
                     upright = -glyph.GlyphWidthUnits / 2;
+                else
+                    upright = 0;
                 var glyphIndex = glyph.GlyphIndex;
                 var g = glyf.Glyphs[glyphIndex];
                 if (g != null)
@@ -671,6 +677,8 @@ namespace GrapeCity.Documents.Imaging
             {
                 if ((glyph.Flags & GlyphFlags.EmulatedUpright) != 0)
                     upright = -glyph.GlyphWidthUnits / 2;
+                else
+                    upright = 0;
                 var glyphIndex = glyph.GlyphIndex;
                 var g = glyf.Glyphs[glyphIndex];
                 if (g != null)
