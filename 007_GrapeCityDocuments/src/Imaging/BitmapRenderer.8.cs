@@ -549,6 +549,8 @@ namespace GrapeCity.Documents.Imaging
                 // integer-divided in font units before scaling, so 1001 gives -500.
                 if ((glyphInfo.Flags & GlyphFlags.EmulatedUpright) != 0)
                     uprightShift = -glyphInfo.ab / 2;
+                else
+                    uprightShift = 0;
                 int glyphIndex = glyphInfo.GlyphIndex;
                 var glyph = glyf.b[glyphIndex];
                 if (glyph != null)
@@ -687,6 +689,8 @@ namespace GrapeCity.Documents.Imaging
             {
                 if ((glyphInfo.Flags & GlyphFlags.EmulatedUpright) != 0)
                     uprightShift = -glyphInfo.ab / 2;
+                else
+                    uprightShift = 0;
                 int glyphIndex = glyphInfo.GlyphIndex;
                 var glyph = glyf.b[glyphIndex];
                 // A glyph with no outline entry is skipped along with any COLR layers it has. The
@@ -885,6 +889,8 @@ namespace GrapeCity.Documents.Imaging
             {
                 if ((glyphInfo.Flags & GlyphFlags.EmulatedUpright) != 0)
                     uprightShift = -glyphInfo.ab / 2;
+                else
+                    uprightShift = 0;
 
                 ushort glyphIndex = glyphInfo.GlyphIndex;
                 PathCommand[] array = null;
