@@ -459,6 +459,7 @@ namespace GrapeCity.Documents.Imaging
                         {
                           if (hintingDataValue != null)
                             hintingDataValue.Dispose();
+                          hintingDataValue = null;
                         }
                       }
 
@@ -692,6 +693,7 @@ namespace GrapeCity.Documents.Imaging
                         {
                           if (hintingDataValue != null)
                             hintingDataValue.Dispose();
+                          hintingDataValue = null;
                         }
                       }
 
