@@ -212,6 +212,7 @@ namespace GrapeCity.Documents.Imaging
                     catch (Exception)
                     {
                         cache?.Discard();
+                        cache = null;
                     }
                 }
                 if (cache != null)
@@ -399,6 +400,7 @@ namespace GrapeCity.Documents.Imaging
                     catch (Exception)
                     {
                         cache?.Discard();
+                        cache = null;
                     }
                 }
                 if (cache != null)
