@@ -408,6 +408,7 @@ namespace GrapeCity.Documents.Imaging
                                             catch (Exception)
                                             {
                                                 gc?.Clear();
+                                                gc = null;
                                             }
                                         }
 
