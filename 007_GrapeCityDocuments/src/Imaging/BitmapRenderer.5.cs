@@ -362,6 +362,7 @@ namespace GrapeCity.Documents.Imaging
                         catch (Exception)
                         {
                           outlineMatx?.c();
+                          outlineMatx = null;
                           // ignore
                         }
                       }
