@@ -81,6 +81,19 @@ namespace GrapeCity.Documents.Tests.Drawing.Imaging
         }
 
         [Fact]
+        public void TextSmallerThanAPixelIsDrawnWithoutThrowing()
+        {
+            // At 0.04 px the hinted outline cache of the run cannot be sized (its size rounds to
+            // 0), so the run falls back to the plain outlines and leaves the bitmap white.
+            var bmp = new GcBitmap(40, 40, true);
+            using (var g = bmp.CreateGraphics(Color.White))
+                g.DrawString("Hello", new TextFormat { Font = DejaVu, FontSize = 0.04f, FontSizeInGraphicUnits = true }, new PointF(5, 5));
+            for (int y = 0; y < 40; y++)
+                for (int x = 0; x < 40; x++)
+                    Assert.True((bmp[x, y] & 0xFF) > 240, $"{x},{y}: {bmp[x, y]:X8}");
+        }
+
+        [Fact]
         public void ImageIsStretchedOntoItsRectangleThroughTheTransform()
         {
             using var image = new GcBitmap(2, 2, true);
