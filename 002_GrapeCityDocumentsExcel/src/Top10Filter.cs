@@ -168,7 +168,7 @@ namespace GrapeCity.Documents.Excel
                 for (int row = rowSpan.iux; row < rowSpan.iuy; row++)
                 {
                     object value = host.GetCellValue(row, column, false, true);
-                    if (value is double || value is int || value is long || value is float || value is decimal)
+                    if (CellValueConverter.IsNumber(value))
                     {
                         valueRows.Add(row);
                         values.Add(Convert.ToDouble(value));
