@@ -104,8 +104,17 @@ namespace GrapeCity.Documents.Jpeg2000
 				{
 					if (size == 1uL)
 					{
-						// A size of 1 stops parsing, and the boxes read so far are still returned.
-						break;
+						// A size of 1 means a 64-bit length follows the type field.
+						if (position + 16 > end)
+						{
+							break;
+						}
+						size = BoxIO.ReadUInt64(data, position + 8);
+						payloadStart = position + 16;
+						if (size > (ulong)(end - position))
+						{
+							break;
+						}
 					}
 					boxEnd = position + (int)size;
 				}
