@@ -646,12 +646,12 @@ namespace GrapeCity.Documents.Jpeg2000
                     byte[] resData = new byte[10];
 
                     reader.op(resData, 0, 10);
-                    // Values are cast to short, so fields above 32767 come out negative. A zero
+                    // Values are read as unsigned 16-bit fields. A zero
                     // denominator gives infinity or NaN, not an exception.
-                    var verticalRes = (short)(((uint)resData[0] << 8) | resData[1]);
-                    var verticalResDenom = (short)(((uint)resData[2] << 8) | resData[3]);
-                    var horizontalRes = (short)(((uint)resData[4] << 8) | resData[5]);
-                    var horizontalResDenom = (short)(((uint)resData[6] << 8) | resData[7]);
+                    var verticalRes = (ushort)(((uint)resData[0] << 8) | resData[1]);
+                    var verticalResDenom = (ushort)(((uint)resData[2] << 8) | resData[3]);
+                    var horizontalRes = (ushort)(((uint)resData[4] << 8) | resData[5]);
+                    var horizontalResDenom = (ushort)(((uint)resData[6] << 8) | resData[7]);
 
                     // exponents { -128 .. +127 } so must check first bit for sign extension
                     var verticalResExponent = (sbyte)resData[8];
@@ -673,10 +673,10 @@ namespace GrapeCity.Documents.Jpeg2000
                 {
                     byte[] resData = new byte[10];
                     reader.op(resData, 0, 10);
-                    var xRes = (short)(((uint)resData[0] << 8) | resData[1]);
-                    var xResDenom = (short)(((uint)resData[2] << 8) | resData[3]);
-                    var yRes = (short)(((uint)resData[4] << 8) | resData[5]);
-                    var yResDenom = (short)(((uint)resData[6] << 8) | resData[7]);
+                    var xRes = (ushort)(((uint)resData[0] << 8) | resData[1]);
+                    var xResDenom = (ushort)(((uint)resData[2] << 8) | resData[3]);
+                    var yRes = (ushort)(((uint)resData[4] << 8) | resData[5]);
+                    var yResDenom = (ushort)(((uint)resData[6] << 8) | resData[7]);
 
                     var xResExp = (sbyte)resData[8];
                     var yResExp = (sbyte)resData[9];
@@ -926,7 +926,7 @@ namespace GrapeCity.Documents.Jpeg2000
                         type = (int)(((uint)buf[4] << 24) | ((uint)buf[5] << 16) | ((uint)buf[6] << 8) | (uint)buf[7]);
                     }
 
-                    if (type == 1969451892)
+                    if (type == 1970041716)
                     {
                         short uuidCount = this.reader.@or();
 
