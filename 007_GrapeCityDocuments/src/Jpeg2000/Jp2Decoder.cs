@@ -882,9 +882,9 @@ namespace GrapeCity.Documents.Jpeg2000
                 byte[] buf = new byte[16];
                 this.reader.op(buf, 0, 16);
 
-                // new Guid(byte[]) treats the first three fields as little-endian, so the Guid's
-                // string form differs from the byte order stored in the file.
-                Guid guid = new Guid(buf);
+                // The UUID is read big-endian, so its string form follows the byte order stored in
+                // the file, as UuidBox.XmpId and ExifId do.
+                Guid guid = new Guid(buf, true);
 
                 // the payload is everything left in the box
                 int dataLength = boxLength - 24;

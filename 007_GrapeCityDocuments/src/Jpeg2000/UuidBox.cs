@@ -4,7 +4,7 @@ namespace GrapeCity.Documents.Jpeg2000
     internal class UuidBox
     {
         public static readonly Guid XmpId = new Guid("be7acfcb-97a9-42e8-9c71-999491e3afac");
-        public static readonly Guid ExifId = new Guid("4a504720-0d0a-870a-0000-000000000000");
+        public static readonly Guid ExifId = new Guid("4a706754-6966-6645-7869-662d3e4a5032");
 
         public Guid Uuid { get; set; }
         public byte[] Data { get; set; }
