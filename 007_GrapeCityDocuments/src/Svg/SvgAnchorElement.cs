@@ -109,6 +109,11 @@ namespace GrapeCity.Documents.Svg
                     else
                     {
                         ((ReferenceAttribute)xlinkHrefAttr).Value = value;
+                        var hrefAttr = GetAttribute(SvgAttributeType.Href);
+                        if (hrefAttr != null)
+                        {
+                            ((ReferenceAttribute)hrefAttr).Value = value;
+                        }
                     }
                 }
 
