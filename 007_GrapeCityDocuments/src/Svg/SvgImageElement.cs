@@ -94,10 +94,14 @@ namespace GrapeCity.Documents.Svg
                 else
                 {
                     // Writes go to an existing xlink:href so that it is not left holding a stale
-                    // value next to a new href. Only when there is no xlink:href is a plain href
-                    // created.
+                    // value next to a new href, and an existing href is updated as well. Only when
+                    // there is no xlink:href is a plain href created.
                     if (GetAttribute(SvgAttributeType.XLinkHref) is ReferenceAttribute xLinkref)
+                    {
                         xLinkref.Value = value;
+                        if (GetAttribute(SvgAttributeType.Href) is ReferenceAttribute hrefAttr)
+                            hrefAttr.Value = value;
+                    }
                     else
                         ((ReferenceAttribute)GetOrAddAttribute(SvgAttributeType.Href)).Value = value;
                 }
