@@ -103,11 +103,11 @@ namespace GrapeCity.Documents.Svg
           if (referenceType != SvgReferenceType.ID && referenceType != SvgReferenceType.Url)
             throw SvgException.UnsupportedReferenceType(referenceType, "SvgUseElement");
           // An existing xlink:href is updated in place so that only one reference attribute is
-          // written.
+          // written; an existing href is updated as well.
           var xlinkHref = GetAttribute(SvgAttributeType.XLinkHref);
-          if (xlinkHref == null)
+          if (xlinkHref == null || GetAttribute(SvgAttributeType.Href) != null)
             ((ReferenceAttribute)GetOrCreateAttribute(SvgAttributeType.Href)).Value = value;
-          else
+          if (xlinkHref != null)
             ((ReferenceAttribute)xlinkHref).Value = value;
         }
         // Dropping the clone makes ResolveReference clone the new target again.
