@@ -1172,15 +1172,17 @@ namespace GrapeCity.Documents.Text
 						else if (prevLevel <= wordLevel)
 						{
 							BreakPositions.RemoveAt(k);
+							LineBreaks.RemoveAt(k);
 						}
 						else
 						{
 							BreakPositions.RemoveAt(k + 1);
+							LineBreaks.RemoveAt(k + 1);
 							prevWordPos = wordPos;
 							prevLevel = wordLevel;
 						}
 					}
-					expandableCount += newPc;
+					expandableCount = BreakPositions.Count;
 				}
 			}
 
