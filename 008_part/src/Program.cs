@@ -58,9 +58,9 @@ class Program
         // remains.
         worksheet.PageSetup.LeftMargin = 20;
         worksheet.PageSetup.RightMargin = 20;
-        // A zero bottom margin leaves no reserved space below the content, so the "&P of &N"
-        // footer can overlap the last printed row.
-        worksheet.PageSetup.BottomMargin = 0;
+        // The bottom margin matches the top one and reserves space below the content for the
+        // "&P of &N" footer.
+        worksheet.PageSetup.BottomMargin = 20;
 
 
 
