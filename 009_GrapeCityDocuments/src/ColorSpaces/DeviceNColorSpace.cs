@@ -148,7 +148,7 @@ namespace GrapeCity.Documents.ColorSpaces
                         case 3:
                             // Index of each process ink, where i is cyan. The value -1 means
                             // absent, and an absent ink counts as 0. Names here match
-                            // case-sensitively, and any name other than these four throws.
+                            // case-sensitively, and any name other than these four returns false.
                             var i = -1;
                             var m = -1;
                             var y = -1;
@@ -160,7 +160,7 @@ namespace GrapeCity.Documents.ColorSpaces
                                 else if (cname == "Yellow") y = j;
                                 else if (cname == "Black") k = j;
                                 else if (cname == "Magenta") m = j;
-                                else throw new Exception(Strings.ExceptionN_DeviceNWithColorants);
+                                else { color = 0; return false; }
                             }
                             var c0 = i < 0 ? 0f : floats[i];
                             var m0 = m < 0 ? 0f : floats[m];
@@ -189,7 +189,7 @@ namespace GrapeCity.Documents.ColorSpaces
                             break;
 
                         // Same mapping as the NChannel branch: two or three process inks, and any
-                        // other name throws.
+                        // other name returns false.
                         case 2:
                         case 3:
                             var i = -1;
@@ -203,7 +203,7 @@ namespace GrapeCity.Documents.ColorSpaces
                                 else if (cname == "Yellow") y = j;
                                 else if (cname == "Black") k = j;
                                 else if (cname == "Magenta") m = j;
-                                else throw new Exception(Strings.ExceptionN_DeviceNWithColorants);
+                                else { color = 0; return false; }
                             }
                             var c0 = i < 0 ? 0f : floats[i];
                             var m0 = m < 0 ? 0f : floats[m];
