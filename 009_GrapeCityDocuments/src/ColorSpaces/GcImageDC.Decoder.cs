@@ -664,14 +664,16 @@ namespace GrapeCity.Documents.ColorSpaces
 		#endregion
 		#region ICC-based
 		/// <summary>
-		/// Returns the stored bytes as the output buffer, or null if one read delivers fewer than
+		/// Returns the stored bytes as the output buffer, or null if the stream ends before
 		/// width * height bytes.
 		/// </summary>
 		static byte[] TryReadRaw(Stream stream, int imgWidth, int imgHeight)
 		{
 			int length = checked(imgWidth * imgHeight);
 			var bytes = new byte[length];
-			int l = stream.Read(bytes, 0, length);
+			int l = 0, k;
+			while (l < length && (k = stream.Read(bytes, l, length - l)) > 0)
+				l += k;
 			if (l != length)
 				return null;
 
@@ -869,14 +871,14 @@ namespace GrapeCity.Documents.ColorSpaces
 			{
 				var decode = p.GetDecode();
 
-				// 8-bit samples with no Decode array, for the RGB decoder or an indexed space
-				// whose Base is it, are copied directly by ReadICCBased.
+				// 8-bit three-component samples with no Decode array, for the RGB decoder, are
+				// copied directly by ReadICCBased.
 				if (context.BitsPerComponent == 8 && decode == null)
 				{
 					var indexed = (object)context.ColorSpace as IndexedColorSpaces.IndexedColorSpace;
 					bool isRgb = (object)context.ColorSpace == RgbColorSpace.RgbDecoder.Instance
 						|| (indexed != null && (object)indexed.Base == RgbColorSpace.RgbDecoder.Instance);
-					if (isRgb && ReadICCBased(si.Stream, context.Bitmap, context.ColorKey))
+					if (isRgb && context.ComponentCount == 3 && ReadICCBased(si.Stream, context.Bitmap, context.ColorKey))
 						return context.Bitmap;
 				}
 
