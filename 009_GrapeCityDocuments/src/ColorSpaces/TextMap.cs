@@ -97,7 +97,7 @@ namespace GrapeCity.Documents.ColorSpaces
                     return;
                 }
                 GetTextRange(lineIndex1, charIndex1, len, out i1, out i2);
-                AddLineFragment(lineIndex1, charIndex1, charIndex2 - charIndex1 + 1, fragment);
+                AddLineFragment(lineIndex1, charIndex1, len, fragment);
                 // Text runs from the lowest to the highest source offset of the chosen characters,
                 // not from first to last, because offsets need not rise along a line.
                 text = Text.Substring(i1, i2 - i1 + 1);
@@ -132,7 +132,7 @@ namespace GrapeCity.Documents.ColorSpaces
                 if (charIndex2 < len2) len = charIndex2 + 1;
                 else len = len2;
                 GetTextRange(lineIndex2, 0, len, out i1, out i2);
-                AddLineFragment(lineIndex2, 0, charIndex2 + 1, fragment);
+                AddLineFragment(lineIndex2, 0, len, fragment);
                 if (sb.Length > 0)
                     sb.Append(GetLineSeparator(lineIndex2 - 1, lineIndex2));
                 sb.Append(Text.Substring(i1, i2 - i1 + 1));
