@@ -91,7 +91,11 @@ namespace GrapeCity.Documents.Fonts
                 }
             }
 
-            // If every entry is flagged, the list is empty and lineHeightList[0] throws.
+            // If every entry is flagged, the list is empty and there is no height to report.
+            if (lineHeightList.Count == 0)
+            {
+                return 0f;
+            }
             if (lineHeightList.Count <= 1)
             {
                 return lineHeightList[0].Height;
