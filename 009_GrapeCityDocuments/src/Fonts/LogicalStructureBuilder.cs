@@ -81,7 +81,7 @@ namespace GrapeCity.Documents.Fonts
 
     /// <summary>
     /// Matches entries whose form XObject is the same instance as formXObject; a second match makes
-    /// the result null. The mcid argument is not compared.
+    /// the result null. Only entries whose Mcid equals mcid are compared.
     /// </summary>
     internal LogicalStructureBuilder.MarkedContentEntry FindFormMarkedContent(Page page, FormXObject formXObject, int mcid)
     {
@@ -90,7 +90,7 @@ namespace GrapeCity.Documents.Fonts
       foreach (LogicalStructureBuilder.MarkedContentEntry entry in content.MarkedContents)
       {
         DoFormXObject doFormXObject = entry.FormXObject;
-        if (object.ReferenceEquals(doFormXObject != null ? doFormXObject.FormXObject : null, formXObject))
+        if (entry.Mcid == mcid && object.ReferenceEquals(doFormXObject != null ? doFormXObject.FormXObject : null, formXObject))
         {
           if (found != null)
             return null;
