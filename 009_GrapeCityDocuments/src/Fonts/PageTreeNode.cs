@@ -540,9 +540,9 @@ namespace GrapeCity.Documents.Fonts
                 }
                 parent++;
                 // After every KidsPerNode pages move on to the next chunk in ad, so the
-                // page-to-parent mapping matches the chunk ranges made by BuildKids. With a single
-                // node ad has one entry and this branch is only reached once all pages are done.
-                if (parent >= k)
+                // page-to-parent mapping matches the chunk ranges made by BuildKids. After the last
+                // page j stays on the last chunk, so ad is never read past its end.
+                if (parent >= k && m + 1 < i)
                 {
                     k += KidsPerNode;
                     j++;
