@@ -235,6 +235,12 @@ namespace GrapeCity.Documents.Fonts
                 }
 
                 hashSet.Add(StartXrefOffset);
+                v(StartXrefOffset);
+                if (q() != "xref")
+                {
+                    return false;
+                }
+
                 return ReadXrefChain(trailer, true, hashSet, ref num2, ref num);
             }
 
@@ -269,6 +275,12 @@ namespace GrapeCity.Documents.Fonts
             }
 
             hashSet.Add(StartXrefOffset);
+            v(StartXrefOffset);
+            if (q() != "xref")
+            {
+                return false;
+            }
+
             return ReadXrefChain(trailer, true, hashSet, ref num2, ref num);
         }
 
