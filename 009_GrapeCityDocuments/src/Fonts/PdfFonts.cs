@@ -386,9 +386,9 @@ namespace GrapeCity.Documents.Fonts
 
       private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData mergeData)
       {
-        // The clone starts with no name object. Its table is still looked up, so this constructor
-        // call depends on CMapTable.Get accepting the resulting name.
-        return new NameObjectCMap(null);
+        // The clone starts with this name object and looks up the same table. The PdfObject setter
+        // then replaces the name object.
+        return new NameObjectCMap(_sname);
       }
 
       public override IPdfObject PdfObject
