@@ -402,7 +402,10 @@ namespace GrapeCity.Documents.Fonts
             finally
             {
                 // Any soft mask set inside the group is disposed before the outer one is restored.
-                this.State.ActiveSoftMask?.Dispose();
+                if (this.State.ActiveSoftMask != savedSoftMask)
+                {
+                    this.State.ActiveSoftMask?.Dispose();
+                }
                 this.PixelBounds = savedPixelBounds;
                 this.CurrentGraphics = savedGraphics;
                 this.State.ActiveSoftMask = savedSoftMask;
@@ -734,6 +737,7 @@ namespace GrapeCity.Documents.Fonts
                 path = this.CurrentGraphics.CreatePath();
                 clipPath = new RecordingPath(path);
                 renderer.DrawPath(clipPath, index);
+                renderer.DrawPath(path, index);
                 // The recording keeps only figures and segments. The real path is still released
                 // through path.Dispose below.
                 clipPath.SourcePath = null;
@@ -1011,8 +1015,7 @@ namespace GrapeCity.Documents.Fonts
                 // relative to the path's top-left corner.
                 Matrix3x2 brushMatrix = Matrix3x2.Multiply(patternToDevice, inverse);
                 brushMatrix = Matrix3x2.Multiply(patternMatrix, brushMatrix);
-                brushMatrix.M31 += bbox.X;
-                brushMatrix.M32 += bbox.Y;
+                brushMatrix = Matrix3x2.Multiply(Matrix3x2.CreateTranslation(bbox.X, bbox.Y), brushMatrix);
                 brushMatrix = Matrix3x2.Multiply(Matrix3x2.CreateScale(1f / tileScaleX, 1f / tileScaleY), brushMatrix);
                 var pathBounds = path.GetBounds(Matrix3x2.Identity);
                 brushMatrix *= Matrix3x2.CreateTranslation(-pathBounds.X, -pathBounds.Y);
