@@ -721,9 +721,9 @@ internal class PdfImageReader : ImageDecoder
         {
             float[] decode = image.GetDecode();
             // The direct copy applies only to 8-bit samples with no Decode array, when the
-            // converter is ColorSpaceDefaults.b itself or a wrapper around it. In that case the
-            // bytes need no scaling or conversion.
-            if (unpacker.BitsPerComponent == 8 && decode == null && (unpacker.ColorSpace == ColorSpaceDefaults.b || (unpacker.ColorSpace is ColorSpaceWrapper wrapper && wrapper.g == ColorSpaceDefaults.b)) && TryCopyRgb8(streamInfo.Stream, unpacker.Target, unpacker.ColorKey))
+            // converter is ColorSpaceDefaults.b itself or a wrapper around it, and when keyed
+            // pixels would get 0 anyway. In that case the bytes need no scaling or conversion.
+            if (unpacker.BitsPerComponent == 8 && decode == null && (unpacker.ColorKey == null || unpacker.OpaqueColor == 0) && (unpacker.ColorSpace == ColorSpaceDefaults.b || (unpacker.ColorSpace is ColorSpaceWrapper wrapper && wrapper.g == ColorSpaceDefaults.b)) && TryCopyRgb8(streamInfo.Stream, unpacker.Target, unpacker.ColorKey))
             {
                 return unpacker.Target;
             }
@@ -870,15 +870,33 @@ internal class PdfImageReader : ImageDecoder
     }
 
     /// <summary>
-    /// Reads width * height bytes in a single call. It returns null when that call yields a
-    /// different count.
+    /// Reads width * height bytes, repeating the read until all arrive. It returns null when the
+    /// stream ends before that count, with a seekable stream moved back to where it was.
     /// </summary>
     private static byte[] ReadRaw8(Stream stream, int width, int height)
     {
         int length = checked(width * height);
         byte[] result = new byte[length];
-        if (stream.Read(result, 0, length) != length)
+        int total = 0;
+        while (total < length)
         {
+            int read = stream.Read(result, total, length - total);
+            if (read <= 0)
+            {
+                break;
+            }
+
+            total += read;
+        }
+
+        if (total != length)
+        {
+            // The bytes read are given back, so the caller's fallback reads from the start.
+            if (stream.CanSeek)
+            {
+                stream.Seek(-total, SeekOrigin.Current);
+            }
+
             return null;
         }
 
