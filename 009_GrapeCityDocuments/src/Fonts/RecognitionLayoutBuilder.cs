@@ -258,7 +258,7 @@ namespace GrapeCity.Documents.Fonts
                             tree.Segments.RemoveAt(index);
                         }
                     }
-                    else if (holder.Cluster.Last.RightCount > 1 && holder.Cluster.First.LeftCount == 0 && !HasNeighbors(0, holder.Cluster.Count - 2, ref holder))
+                    else if (holder.Cluster.Last.RightCount > 1 && holder.Cluster.Last.LeftCount == 0 && !HasNeighbors(0, holder.Cluster.Count - 2, ref holder))
                     {
                         float left = holder.Cluster.Last.RightNeighbors[0].Line.FullBounds.Left;
                         float width = holder.Cluster.Last.RightNeighbors[0].Line.Attributes.HorizontalScale;
