@@ -356,7 +356,7 @@ namespace GrapeCity.Documents.Fonts
             startPos = current;
 
             int last = index;
-            while (last < n && FloatComparer.IsGreaterOrEqual(to, sizes[last] + current))
+            while (last < n && !FloatComparer.IsGreaterOrEqual(sizes[last] + current, to))
             {
                 current += sizes[last];
                 last++;
