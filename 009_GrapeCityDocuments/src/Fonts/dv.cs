@@ -97,8 +97,8 @@ namespace GrapeCity.Documents.Fonts
 			int k = 0;
 			bool blackIs1 = false;
 			bool encodedByteAlign = false;
-			int columns = -1;
-			int rows = -1;
+			int columns = width;
+			int rows = height;
 			IPdfDict imageFilterDecodeParams = streamInfo.ImageFilterDecodeParams;
 			bool hasDecodeParams = imageFilterDecodeParams != null;
 			if (hasDecodeParams)
