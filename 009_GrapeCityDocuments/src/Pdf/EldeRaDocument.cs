@@ -253,6 +253,7 @@ namespace GrapeCity.Documents.Pdf
             // Resets the document to a blank state. A new random GUID serves as both file IDs, so
             // a cleared document never keeps the old identity.
             objectPool.Clear();
+            m_ParsedObjects.Clear();
             SaveCount = 0;
             PreviousXRefOffset = -1;
             CrossReferences.Clear();
