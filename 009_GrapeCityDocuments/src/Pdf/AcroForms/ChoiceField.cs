@@ -110,14 +110,15 @@ namespace GrapeCity.Documents.Pdf.AcroForms
             if (obj is ChoiceField choice)
 			{
 				// A null source list resets the lazy cache; otherwise the items are cloned one by
-				// one.
+				// one into a list of the copy's own (the shallow copy shares the source's list).
 				if (choice.m_Items == null)
 				{
 					m_Items = null;
 				}
 				else
 				{
-					m_Items.Clear();
+					m_Items = null;
+					Items.Clear();
 					foreach (var item in choice.m_Items)
 					{
 						m_Items.Add(item.Clone());
