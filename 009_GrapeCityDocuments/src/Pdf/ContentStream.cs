@@ -99,7 +99,7 @@ namespace GrapeCity.Documents.Pdf
                     return false;
                 if (m_PdfObject is PdfStreamObjectBase)
                     return false;
-                return !IsEmpty;
+                return IsEmpty;
             }
         }
         #endregion //PdfObject
@@ -135,8 +135,7 @@ namespace GrapeCity.Documents.Pdf
                 // 0x20) gets a space after it.
                 if (dest == src)
                 {
-                    dest.Seek(-1, SeekOrigin.End);
-                    if (dest.ReadByte() > (int)' ')
+                    if (dest.Length > 0 && dest.Seek(-1, SeekOrigin.End) >= 0 && dest.ReadByte() > (int)' ')
                     {
                         dest.Seek(0, SeekOrigin.End);
                         dest.WriteByte((byte)' ');
