@@ -314,6 +314,17 @@ namespace GrapeCity.Documents.Pdf
             PreviousXRefOffset = startxref;
         }
 
+        private static int BytesNeeded(long value)
+        {
+            int bytes = 0;
+            while (value > 0)
+            {
+                bytes++;
+                value >>= 8;
+            }
+            return bytes;
+        }
+
         private void WriteXRefStream()
         {
             long startxref = streamWriter.GetPosition();
@@ -335,8 +346,8 @@ namespace GrapeCity.Documents.Pdf
                 long maximum = Math.Max(maxStreamObjID, maxContentPosition);
                 // Width in bytes of the second xref-stream field, wide enough for both the largest
                 // byte offset and the largest object-stream number. Example: a maximum of 70000
-                // gives ceil(log2 70000) = 17 bits, so (17 + 7) / 8 = 3 bytes.
-                var offsetBytes = ((int)Math.Ceiling(Math.Log(maximum, 2)) + 7) / 8;
+                // needs 17 bits, so 3 bytes.
+                var offsetBytes = BytesNeeded(maximum);
 
                 int typeBytes = 0, objIdBytes = 0;
                 if (objectStreams.Count > 0)
@@ -346,18 +357,18 @@ namespace GrapeCity.Documents.Pdf
                     // object stream or a generation number, so it must fit the larger of the two;
                     // indexes run from 0 to ObjectCount - 1.
                     maximum = Math.Max(maxStreamCount - 1, maxObjectIndex);
-                    // Log of zero or a negative value is not finite, so a single byte is used when
-                    // every index and generation is zero.
+                    // Zero needs no bytes, so a single byte is used when every index and
+                    // generation is zero.
                     if (maximum <= 0)
                         objIdBytes = 1;
                     else
-                        objIdBytes = ((int)Math.Ceiling(Math.Log(maximum, 2)) + 7) / 8;
+                        objIdBytes = BytesNeeded(maximum);
                 }
                 else if (maxObjectIndex > 0)
                 {
                     // Without object streams the type column is omitted (width 0) and the third
                     // field carries generations only; it stays 0 wide when every generation is 0.
-                    objIdBytes = ((int)Math.Ceiling(Math.Log(maxObjectIndex, 2)) + 7) / 8;
+                    objIdBytes = BytesNeeded(maxObjectIndex);
                 }
 
                 for (int i = 1; i < count;)
