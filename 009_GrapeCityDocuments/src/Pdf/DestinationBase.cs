@@ -251,7 +251,7 @@ namespace GrapeCity.Documents.Pdf
                 return z;
             if (UsesPageCoords)
                 return z;
-            return Page.ConvertVerticalCoord(z.Value);
+            return Page?.ConvertVerticalCoord(z.Value) ?? z;
         }
         /// <summary>
         /// Returns the value in PDF coordinates, converting only when it is stored in page
@@ -264,7 +264,7 @@ namespace GrapeCity.Documents.Pdf
                 return z;
             if (!UsesPageCoords)
                 return z;
-            return Page.ConvertVerticalCoord(z.Value);
+            return Page?.ConvertVerticalCoord(z.Value) ?? z;
         }
         /// <summary>
         /// A missing value, or a page that cannot be resolved, leaves the element untouched.
