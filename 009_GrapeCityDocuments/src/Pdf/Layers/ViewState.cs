@@ -370,6 +370,7 @@ namespace GrapeCity.Documents.Pdf.Layers
         public void Reset()
         {
             _layerUIState.Clear();
+            _config = null;
             _viewableLayers.Clear();
             _printableLayers.Clear();
             _exportableLayers.Clear();
