@@ -1323,6 +1323,8 @@ namespace GrapeCity.Documents.Pdf
               ret._producer = GetValue( xml, "pdf:Producer", nsMgr );
 
               ret._pdfUa = GetInt( xml, "pdfuaid:part", nsMgr );
+              if ( ret._pdfUa == null )
+                ret._pdfUa = GetIntAttribute( xml, "pdfuaid:part", nsMgr );
 
               // element first, attribute as a fallback
               ret._pdfURev = GetValue( xml, "pdfuaid:rev", nsMgr );
