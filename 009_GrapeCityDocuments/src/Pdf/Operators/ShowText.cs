@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Pdf.Operators
       }
 
       Font.FontRenderer renderer = null;
-      if (GlyphRun.Renderer != null)
+      if (GlyphRun != null && GlyphRun.Renderer != null)
       {
         renderer = GlyphRun.Renderer;
       }
@@ -78,9 +78,8 @@ namespace GrapeCity.Documents.Pdf.Operators
       sb.Append("]");
 
       sb.Append(" Renderer=[");
-      // This checks pdfFont but calls the method on renderer, so a font with no glyph-run renderer
-      // throws here.
-      if (pdfFont != null)
+      // The renderer comes from the glyph run and may be null even when the font is set.
+      if (renderer != null)
       {
         sb.Append(renderer.GetDescription());
       }
@@ -95,9 +94,9 @@ namespace GrapeCity.Documents.Pdf.Operators
       fy = 0;
       fz = 0;
 
-      // A null or empty run leaves both outputs at 0. Otherwise i and u must fall inside the run:
-      // u glyphs starting at glyph i.
-      if (GlyphRun == null || (GlyphRun.Count <= 0))
+      // A null or empty run, or a null graphics state, leaves both outputs at 0. Otherwise i and u
+      // must fall inside the run: u glyphs starting at glyph i.
+      if (GlyphRun == null || (GlyphRun.Count <= 0) || TextState == null)
         return;
 
       int ch = 0;
@@ -323,6 +322,12 @@ namespace GrapeCity.Documents.Pdf.Operators
 
         top = Math.Min(top, runY);
         bottom = Math.Max(bottom, runY + runHeight);
+      }
+
+      if (layout.Count == 0)
+      {
+        top = originRotated.Y;
+        bottom = originRotated.Y;
       }
 
       rv.Box.Width = left - rv.Box.X;
