@@ -137,7 +137,7 @@ namespace GrapeCity.Documents.Pdf.Security
 
                 // The decryption handler cannot double as the encryption handler; a separate
                 // object, such as one made by Clone, must be given.
-                if (value == DecryptionHandler)
+                if (value != null && value == DecryptionHandler)
                     throw new ArgumentException();
 
                 if (Doc.Handle == DocumentMode.CloseAndReuse)
