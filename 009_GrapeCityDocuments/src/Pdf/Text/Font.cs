@@ -383,7 +383,7 @@ namespace GrapeCity.Documents.Pdf.Text
 				string baseFont = BaseFont;
 				GrapeCity.Documents.Text.Font replacement;
 				// The lookup is an exact, case-sensitive match on BaseFont.
-				if (s_algorithmicReplacementDictInternal.TryGetValue(baseFont, out replacement))
+				if (baseFont != null && s_algorithmicReplacementDictInternal.TryGetValue(baseFont, out replacement))
 				{
 					bool allSupported = true;
 					foreach (FontGlyphMap map in usage.Values)
@@ -1205,8 +1205,8 @@ namespace GrapeCity.Documents.Pdf.Text
             {
                 float initialCaretPosY = GetWidth(0, startCodeWordIndex);
 
-                var drawTextCaretOrigin = new PointF(Left, 0);
-                var drawTextEnd = new PointF(Right, 0);
+                var drawTextCaretOrigin = new PointF(Left, initialCaretPosY);
+                var drawTextEnd = new PointF(Right, initialCaretPosY);
 
                 var advanceThroughString = initialCaretPosY + GetWidth(startCodeWordIndex, numCodeWords);
                 var drawTextBaselineEnd = new PointF(Right, advanceThroughString);
