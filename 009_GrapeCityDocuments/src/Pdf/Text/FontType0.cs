@@ -58,7 +58,13 @@ namespace GrapeCity.Documents.Pdf.Text
       // font's metrics decide which UCS2 table applies.
       if (cmapTable1 == null || !cmapTable1.IsPredefined || (cmapTable1.auf == PdfName.Std.IdentityH || cmapTable1.auf == PdfName.Std.IdentityV))
       {
-        CIDFont.CidFontMetrics metrics = DescendantFont.c();
+        CIDFont descendantFont = DescendantFont;
+        if (descendantFont == null)
+        {
+          unicode = (string) null;
+          return false;
+        }
+        CIDFont.CidFontMetrics metrics = descendantFont.c();
         string str = metrics.ask + "-" + metrics.asl;
         // Only these four Adobe collections get a UCS2 lookup; any other Registry-Ordering yields
         // no Unicode here.
@@ -280,7 +286,14 @@ namespace GrapeCity.Documents.Pdf.Text
       CMapTable cmapTable1 = EncodingObject?.GetCMapTable();
       if (cmapTable1 == null || !cmapTable1.IsPredefined || (cmapTable1.auf == PdfName.Std.IdentityH || cmapTable1.auf == PdfName.Std.IdentityV))
       {
-        CIDFont.CidFontMetrics metrics = DescendantFont.c();
+        CIDFont descendantFont = DescendantFont;
+        if (descendantFont == null)
+        {
+          pdfCode = 0U;
+          pdfCodeLength = 0;
+          return false;
+        }
+        CIDFont.CidFontMetrics metrics = descendantFont.c();
         string str = metrics.ask + "-" + metrics.asl;
         if (str == "Adobe-GB1" || str == "Adobe-CNS1" || (str == "Adobe-Japan1" || str == "Adobe-Korea1"))
         {
