@@ -1509,9 +1509,9 @@ internal class FlexGridExporter
         {
             // check data
             object o = _g.GetData(row, col);
-            // Only a non-empty string counts as data; numbers and other non-string values alone
-            // leave a row empty unless it has an image or a check box.
-            if (o is string && ((string)o).Length != 0)
+            // Any value other than null, DBNull or an empty string counts as data; otherwise the
+            // row is empty unless it has an image or a check box.
+            if (o != null && !(o is DBNull) && !(o is string && ((string)o).Length == 0))
             {
                 return false;
             }
