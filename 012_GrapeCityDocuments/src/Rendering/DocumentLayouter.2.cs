@@ -147,7 +147,7 @@ namespace GrapeCity.Documents.Rendering
               bool restarted = false;
               // After a real split, work continues with the remainder. Any other outcome lays out
               // the whole paragraph again for the next column, until the attempt budget runs out.
-              if (result == GrapeCity.Documents.Text.SplitResult.Split || --attempts == 0)
+              if (result == GrapeCity.Documents.Text.SplitResult.Split || --attempts <= 0)
               {
                 textLayout = rest;
               }
