@@ -630,7 +630,7 @@ namespace GrapeCity.Documents.Rendering
       new ArcSegment
       {
         Size = new System.Drawing.SizeF(x, y),
-        SweepDirection = (sweepDirection ? SweepDirection.CounterClockwise : SweepDirection.Clockwise),
+        SweepDirection = (sweepDirection ? SweepDirection.Clockwise : SweepDirection.CounterClockwise),
         Point = new System.Drawing.PointF(x1, y1),
         ArcSize = ArcSize.Small
       };
