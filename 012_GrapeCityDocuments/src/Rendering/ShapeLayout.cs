@@ -105,8 +105,8 @@ namespace GrapeCity.Documents.Rendering
       }
       // Wrap distances are set only for shapes that text wraps around.
       sharedObject.ShapeLeft = wrapFormat.DistanceLeft;
-      sharedObject.ShapeTop = wrapFormat.DistanceRight;
-      sharedObject.ShapeRight = wrapFormat.DistanceTop;
+      sharedObject.ShapeTop = wrapFormat.DistanceTop;
+      sharedObject.ShapeRight = wrapFormat.DistanceRight;
       sharedObject.ShapeBottom = wrapFormat.DistanceBottom;
     }
 
