@@ -81,9 +81,9 @@ namespace GrapeCity.Documents.Word.Layout
 						fragment.PrepareRender(layouter);
 					}
 				}
-				// Sorting is skipped for fewer than two members, where there is nothing to order.
-				if (len >= 2)
-					Page.SortByZOrder(_children, len);
+				// Sorting is skipped for fewer than two children, where there is nothing to order.
+				if (_children.Count >= 2)
+					Page.SortByZOrder(_children, _children.Count);
 			}
 		}
 
