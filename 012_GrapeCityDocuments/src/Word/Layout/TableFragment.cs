@@ -566,8 +566,8 @@ namespace GrapeCity.Documents.Word.Layout
         /// <summary>
         /// Finds the joint at a grid point or makes a new one. A new one takes its edges from the
         /// row line's fill runs. A run that passes through the point is split there, so the line is
-        /// drawn in two parts on either side of the joint. The new joint is not added to
-        /// cellBorders. Only the caller uses it.
+        /// drawn in two parts on either side of the joint. The new joint is added to
+        /// cellBorders.
         /// </summary>
         private Q.CellBorders2 GetOrCreateCellBorders(int column, int row)
         {
@@ -613,6 +613,7 @@ namespace GrapeCity.Documents.Word.Layout
                     break;
                 }
             }
+            cellBorders.Add(created);
             return created;
         }
 
