@@ -206,8 +206,7 @@ namespace GrapeCity.Documents.Word.Layout
         if (wl.PartElement != null && wl.CanAddStructure)
         {
           var pdfgraph = g as EldeRaGraphics;
-          // Non-PDF graphics take neither branch here, so when structure is enabled the text is
-          // drawn only on PDF targets.
+          // Non-PDF graphics cannot carry tags, so on those targets the text is drawn untagged.
           if (pdfgraph != null)
           {
             var elem = new StructElement("P")
@@ -225,6 +224,10 @@ namespace GrapeCity.Documents.Word.Layout
 
             elem.ContentItems.Add(new McidContentItemLink(mcid));
             wl.StructureIndex = mcid + 1;
+          }
+          else
+          {
+            g.DrawTextLayout(textLayout, System.Drawing.PointF.Empty);
           }
         }
         else
