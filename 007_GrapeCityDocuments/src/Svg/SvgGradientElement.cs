@@ -194,11 +194,11 @@ namespace GrapeCity.Documents.Svg
                     if (refType != SvgReferenceType.ID && refType != SvgReferenceType.None)
                         throw SvgException.ReferenceIDOnly(refType, nameof(SvgGradientElement));
                     // An existing xlink:href is updated in place, keeping the spelling the
-                    // document already uses; otherwise href is created.
+                    // document already uses, and an existing href as well; otherwise href is created.
                     var a = GetAttribute(SvgAttributeType.XLinkHref);
-                    if (a == null)
+                    if (a == null || GetAttribute(SvgAttributeType.Href) != null)
                         ((ReferenceAttribute)CreateAttribute(SvgAttributeType.Href)).Value = value;
-                    else
+                    if (a != null)
                         ((ReferenceAttribute)a).Value = value;
                 }
                 Invalidate();
