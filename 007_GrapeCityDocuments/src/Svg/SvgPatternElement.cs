@@ -363,11 +363,12 @@ namespace GrapeCity.Documents.Svg
                     // Only ID references (or None) are accepted; other reference types throw.
                     if (refType != SvgReferenceType.ID && refType != SvgReferenceType.None)
                         throw SvgException.ReferenceIDOnly(refType, nameof(SvgPatternElement));
-                    // An existing xlink:href is updated in place; otherwise href is created.
+                    // An existing xlink:href is updated in place, and an existing href as well; otherwise
+                    // href is created.
                     var a = GetAttribute(SvgAttributeType.XLinkHref);
-                    if (a == null)
+                    if (a == null || GetAttribute(SvgAttributeType.Href) != null)
                         ((ReferenceAttribute)CreateAttribute(SvgAttributeType.Href)).Value = value;
-                    else
+                    if (a != null)
                         ((ReferenceAttribute)a).Value = value;
                 }
                 Invalidate();
