@@ -221,13 +221,12 @@ namespace GrapeCity.Documents.Svg
                 else
                 {
                     // An existing xlink:href is updated in place so the document keeps its
-                    // original spelling; href is created only when xlink:href is absent.
+                    // original spelling, and an existing href as well; href is created only when
+                    // xlink:href is absent.
                     SvgAttribute attribute = GetAttribute(SvgAttributeType.XLinkHref);
-                    // If both spellings are present, only xlink:href is updated, while the getter
-                    // still returns href.
-                    if (attribute == null)
+                    if (attribute == null || GetAttribute(SvgAttributeType.Href) != null)
                         ((ReferenceAttribute)GetOrCreateAttribute(SvgAttributeType.Href)).Value = value;
-                    else
+                    if (attribute != null)
                         ((ReferenceAttribute)attribute).Value = value;
                 }
                 NotifyChanged();
