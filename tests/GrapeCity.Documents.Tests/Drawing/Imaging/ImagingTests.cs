@@ -263,5 +263,17 @@ namespace GrapeCity.Documents.Tests.Drawing.Imaging
             Assert.Null(bare.k);
             Assert.Null(bare.l);
         }
+
+        [Fact]
+        public void Jp2BoxesWithAnExtendedLengthAreRead()
+        {
+            // A box of length 1 with a 64-bit length of 20 (16-byte header, 4-byte payload), then a plain 9-byte box.
+            var data = new byte[] { 0, 0, 0, 1, (byte)'a', (byte)'b', (byte)'c', (byte)'d', 0, 0, 0, 0, 0, 0, 0, 20, 1, 2, 3, 4,
+                                    0, 0, 0, 9, (byte)'e', (byte)'f', (byte)'g', (byte)'h', 5 };
+            var boxes = BoxIO.ReadBoxes(data, 0, data.Length);
+            Assert.Equal(2, boxes.Count);
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, boxes[0].Payload);
+            Assert.Equal(new byte[] { 5 }, boxes[1].Payload);
+        }
     }
 }
