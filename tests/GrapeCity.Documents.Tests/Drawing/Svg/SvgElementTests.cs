@@ -180,5 +180,19 @@ namespace GrapeCity.Documents.Tests.Drawing.Svg
             Assert.Equal(SizeF.Empty, GcSvgDocument.FromStream(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(
                 "<svg xmlns='http://www.w3.org/2000/svg' width='50%'/>"))).GetIntrinsicSize(SvgLengthUnits.Pixels));
         }
+
+        [Fact]
+        public void SettingHrefOfAUseWithBothSpellingsDrawsTheNewTarget()
+        {
+            const string markup = "<svg xmlns='http://www.w3.org/2000/svg' xmlns:xlink='http://www.w3.org/1999/xlink' width='10' height='10'>"
+                + "<defs><rect id='r' width='10' height='10' fill='#ff0000'/><rect id='b' width='10' height='10' fill='#0000ff'/></defs>"
+                + "<use href='#r' xlink:href='#r'/></svg>";
+            var doc = GcSvgDocument.FromStream(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(markup)));
+            ((SvgUseElement)doc.RootSvg.Children[1]).Href = new SvgReference("b");
+            using var bmp = new GcBitmap(10, 10, true, 96, 96);
+            using (var g = bmp.CreateGraphics(Color.White))
+                g.DrawSvg(doc, new RectangleF(0, 0, 10, 10));
+            Assert.Equal(Color.Blue.ToArgb(), Px(bmp, 5, 5));
+        }
     }
 }
