@@ -85,5 +85,21 @@ namespace GrapeCity.Documents.Tests.Pdf.TextExtraction
             Assert.Single(fragment);
             Assert.Equal("An", between);
         }
+
+        [Fact]
+        public void FragmentRunningToTheLineEndEndsAtTheLastCharacter()
+        {
+            var doc = Load(MakePdf((72, 720, "First line here"), (72, 600, "Another line")));
+            ITextMap map = doc.Pages[0].GetTextMap(72f, 72f, true);
+            // From the first character to the trailing edge of the last one on one line, and the
+            // whole map, whose end is past the last line: no piece runs past its line's end.
+            var first = new MapPos { LineIndex = 0, CharIndex = 0 };
+            var last = new MapPos { LineIndex = 0, CharIndex = map[0].Count - 1, IsTrailing = true };
+            map.GetFragment(first, last, out TextMapFragment line, out string text);
+            Assert.Equal("First line here", text);
+            Assert.Equal(map[0].Count, Assert.Single(line).Length);
+            map.GetFragment(out TextMapFragment all, out _);
+            Assert.Equal(map[1].Count, all[all.Count - 1].Length);
+        }
     }
 }
