@@ -57,6 +57,28 @@ namespace GrapeCity.Documents.Tests.Pdf.Parser
         }
 
         [Fact]
+        public void LoadedDocumentGrownToOneFullPageNodeSaves()
+        {
+            // 8191 pages is exactly one full node of the rebuilt page tree.
+            var doc = new EldeRaDocument(null);
+            for (int i = 0; i < 8190; i++)
+                doc.NewPage();
+            var ms = new MemoryStream();
+            doc.Save(ms);
+            ms.Position = 0;
+            var loaded = new EldeRaDocument();
+            loaded.Load(ms);
+            loaded.NewPage();
+            var saved = new MemoryStream();
+            loaded.Save(saved);
+            saved.Position = 0;
+
+            var again = new EldeRaDocument();
+            again.Load(saved);
+            Assert.Equal(8191, again.Pages.Count);
+        }
+
+        [Fact]
         public void StreamedDocumentWritesEveryPage()
         {
             // StartDoc/EndDoc (job 004's writer) writes each page as the next one is added.
