@@ -175,5 +175,26 @@ namespace GrapeCity.Documents.Tests.Pdf.Rendering
             foreach (var (x, y) in new[] { (7, 37), (22, 12), (37, 2) })
                 Assert.Equal(Color.White.ToArgb(), At(b, x, y).ToArgb());
         }
+
+        [Fact]
+        public void TextInFillAndClipModeIsFilled()
+        {
+            // Mode 4 fills the glyphs and adds them to the clip: a big black W stands on the page.
+            var font = new PdfDict();
+            font.Set(N("Type"), N("Font"));
+            font.Set(N("Subtype"), N("Type1"));
+            font.Set(N("BaseFont"), N("Helvetica"));
+            var fonts = new PdfDict();
+            fonts.Set(N("F1"), font);
+            var resources = new PdfDict();
+            resources.Set(N("Font"), fonts);
+            var b = Draw("BT /F1 40 Tf 4 Tr 0 5 Td (W) Tj ET", resources);
+            int dark = 0;
+            for (int y = 0; y < 40; y++)
+                for (int x = 0; x < 40; x++)
+                    if (At(b, x, y).R < 128)
+                        dark++;
+            Assert.True(dark > 100, dark.ToString());
+        }
     }
 }
