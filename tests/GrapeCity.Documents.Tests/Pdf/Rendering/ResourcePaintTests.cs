@@ -177,6 +177,32 @@ namespace GrapeCity.Documents.Tests.Pdf.Rendering
         }
 
         [Fact]
+        public void TilingPatternCellStartsAtItsBBoxUnderThePatternMatrix()
+        {
+            // The cell's BBox starts at (5, 5), where its red 5 x 5 square is; the pattern matrix
+            // doubles it, so the red tiles lie at 10..20 and 30..40 on the page.
+            var tile = new StreamPdfObject();
+            tile.SetData(new MemoryStream(Encoding.ASCII.GetBytes("1 0 0 rg 5 5 5 5 re f")));
+            tile.Set(N("PatternType"), new PdfNumber(1));
+            tile.Set(N("PaintType"), new PdfNumber(1));
+            tile.Set(N("TilingType"), new PdfNumber(1));
+            tile.Set(N("BBox"), new PdfArray(5f, 5f, 15f, 15f));
+            tile.Set(N("XStep"), new PdfNumber(10));
+            tile.Set(N("YStep"), new PdfNumber(10));
+            tile.Set(N("Matrix"), new PdfArray(2f, 0f, 0f, 2f, 0f, 0f));
+            tile.Set(N("Resources"), new PdfDict());
+            var patterns = new PdfDict();
+            patterns.Set(N("P1"), tile);
+            var resources = new PdfDict();
+            resources.Set(N("Pattern"), patterns);
+            var b = Draw("/Pattern cs /P1 scn 0 0 40 40 re f", resources);
+            foreach (var (x, y) in new[] { (12, 27), (37, 7) })
+                Assert.Equal(Color.Red.ToArgb(), At(b, x, y).ToArgb());
+            foreach (var (x, y) in new[] { (7, 27), (27, 7) })
+                Assert.Equal(Color.White.ToArgb(), At(b, x, y).ToArgb());
+        }
+
+        [Fact]
         public void TextInFillAndClipModeIsFilled()
         {
             // Mode 4 fills the glyphs and adds them to the clip: a big black W stands on the page.
