@@ -61,5 +61,25 @@ namespace GrapeCity.Documents.Tests.Pdf.Forms
             Assert.Equal("Phone", fields[3].Value);
             Assert.Equal(new[] { "Music", "Travel" }, fields[4].Elements("value").Select(v => v.Value));
         }
+
+        [Fact]
+        public void ASecondLoadIntoTheSameDocumentKeepsTheFields()
+        {
+            var pdf = Pdf(
+                "<< /Type /Catalog /Pages 2 0 R /AcroForm << /Fields [4 0 R 5 0 R] >> >>",
+                "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+                "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 612 792] /Annots [4 0 R 5 0 R] >>",
+                "<< /Type /Annot /Subtype /Widget /FT /Tx /T (Name) /V (Jane) /Rect [0 0 10 10] /P 3 0 R >>",
+                "<< /Type /Annot /Subtype /Widget /FT /Tx /T (Email) /Rect [0 0 10 10] /P 3 0 R >>");
+
+            var doc = new EldeRaDocument();
+            doc.Load(new MemoryStream(pdf));
+            doc.Load(new MemoryStream(pdf));
+            var output = new MemoryStream();
+            doc.ExportFormDataToXML(output);
+
+            var root = XDocument.Load(new MemoryStream(output.ToArray())).Root;
+            Assert.Equal(new[] { "Name", "Email" }, root.Elements().Select(f => f.Name.LocalName));
+        }
     }
 }
