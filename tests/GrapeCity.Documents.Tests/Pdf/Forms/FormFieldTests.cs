@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using GrapeCity.Documents.Pdf;
 using GrapeCity.Documents.Pdf.AcroForms;
 using GrapeCity.Documents.Pdf.Annotations;
 using GrapeCity.Documents.Pdf.Spec;
@@ -54,6 +56,19 @@ namespace GrapeCity.Documents.Tests.Pdf.Forms
             Assert.Equal("No", radio.Widgets[1].m_AppearanceState.Value);
             Assert.Equal("No", ((IPdfName)radio.PdfValue).AsString());
             Assert.Same(radio, radio.Widgets[1].Field);
+        }
+
+        [Fact]
+        public void ACopyOfAListBoxKeepsTheItemsOfBoth()
+        {
+            var doc = new EldeRaDocument();
+            var list = new ListBoxField();
+            list.Items.Add(new ChoiceFieldItem("Music"));
+            list.Items.Add(new ChoiceFieldItem("Travel"));
+            var copy = (ListBoxField)list.CloneForMerge(new MergeDocumentsData { Options = new MergeDocumentOptions(), SourceDoc = doc, Doc = doc });
+            Assert.Equal(new[] { "Music", "Travel" }, list.Items.Select(i => i.Text));
+            Assert.Equal(new[] { "Music", "Travel" }, copy.Items.Select(i => i.Text));
+            Assert.NotSame(list.Items, copy.Items);
         }
     }
 }
