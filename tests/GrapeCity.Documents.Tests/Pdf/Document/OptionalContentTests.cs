@@ -30,6 +30,23 @@ namespace GrapeCity.Documents.Tests.Pdf.Document
             Assert.Same(other, Assert.Single(ocmd.Groups));
             Assert.True(UsageApplication.CategoriesMatch(new[] { "View", "Zoom" }, new[] { "Zoom", "View" }));
         }
+
+        /// <summary>
+        /// Reset drops the per-layer UI state and applies the default configuration again, so a
+        /// layer that is ON by default is active afterwards.
+        /// </summary>
+        [Fact]
+        public void ResetRestoresTheDefaultLayerStates()
+        {
+            var doc = new GrapeCity.Documents.Pdf.EldeRaDocument();
+            var layer = new OptionalContentGroup { Name = "Notes", Doc = doc };
+            ((IPdfDict)doc.OptionalContent.PdfObject).Set(PdfName.GetOrCreate("OCGs"), new PdfArray(layer));
+            var view = new ViewState(doc);
+            Assert.True(view.IsLayerActive(layer));
+            view.SetLayerUIState(layer, false);
+            view.Reset();
+            Assert.True(view.IsLayerActive(layer));
+        }
     }
 }
 
