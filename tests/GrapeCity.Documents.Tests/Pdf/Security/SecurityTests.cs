@@ -85,6 +85,19 @@ namespace GrapeCity.Documents.Tests.Pdf.Security
             Assert.Equal("Secret title", readPage.GetString(PdfName.Std.T, null));
             Assert.Equal("BT (Secret) Tj ET", Encoding.ASCII.GetString(readPage.Get<PdfStreamObjectBase>(PdfName.Std.Contents).GetData()));
         }
+
+        /// <summary>
+        /// On a document that was not read encrypted, an encryption handler set earlier can be
+        /// removed again by setting null.
+        /// </summary>
+        [Fact]
+        public void EncryptHandlerCanBeRemoved()
+        {
+            var doc = new EldeRaDocument();
+            doc.Security.EncryptHandler = new StandardSecurityHandlerRev4 { UserPassword = "u" };
+            doc.Security.EncryptHandler = null;
+            Assert.Null(doc.Security.EncryptHandler);
+        }
     }
 }
 
