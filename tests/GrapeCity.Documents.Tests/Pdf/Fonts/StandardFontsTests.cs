@@ -17,5 +17,16 @@ namespace GrapeCity.Documents.Tests.Pdf.Fonts
             Assert.Same(times, StandardFonts.o["Times-Roman"].c);
             Assert.NotSame(times, StandardFonts.HelveticaBold);
         }
+
+        /// <summary>
+        /// A font that is not embedded and is named in the replacement table (ArialNarrow) is
+        /// drawn with its standard font, not with a font found by family on the machine.
+        /// </summary>
+        [Fact]
+        public void NonEmbeddedArialNarrowIsDrawnWithHelvetica()
+        {
+            var font = new GrapeCity.Documents.Pdf.Text.FontTrueType { BaseFont = "ArialNarrow" };
+            Assert.Same(StandardFonts.Helvetica, font.FindNativeFont(new EldeRaDocument()));
+        }
     }
 }
