@@ -4,6 +4,7 @@ using System.Numerics;
 using GrapeCity.Documents.Common;
 using GrapeCity.Documents.Drawing;
 using Xunit;
+using R = GrapeCity.Documents.Rendering;
 
 namespace GrapeCity.Documents.Tests.Drawing.Geometry
 {
@@ -58,6 +59,31 @@ namespace GrapeCity.Documents.Tests.Drawing.Geometry
             Assert.Equal(new PointF(20, 0), pts[5]);
             Assert.Equal(10f, pts[2].X, 3);
             Assert.Equal(10f, Math.Abs(pts[2].Y), 3);
+        }
+
+        [Fact]
+        public void ShapeArcWithPositiveSweepTurnsClockwise()
+        {
+            // arcTo wR=hR=10 stAng=0 swAng=180 degrees from (10,0): the half circle around (0,0)
+            // runs down through (0,10) to (-10,0), as y grows downward.
+            var arc = new R.ArcCommand
+            {
+                Width = new R.ShapeExpression(10),
+                Height = new R.ShapeExpression(10),
+                StartAngle = new R.ShapeExpression(0),
+                SweepAngle = new R.ShapeExpression(10800000),
+            };
+            using var bmp = new GrapeCity.Documents.Imaging.GcBitmap(30, 30, true);
+            using var g = bmp.CreateGraphics(Color.White);
+            var path = g.CreatePath();
+            path.BeginFigure(new PointF(10, 0));
+            float x = 10, y = 0;
+            arc.AppendTo(path, false, false, 1, 1, 20, 20, ref x, ref y);
+            path.EndFigure(FigureEnd.Open);
+            path.Close();
+            var bounds = path.GetBounds(Matrix3x2.Identity);
+            Assert.Equal(0f, bounds.Top, 2);
+            Assert.Equal(10f, bounds.Bottom, 2);
         }
 
         static int[] Enumerate(OutputRange r, int min, int max)
