@@ -91,6 +91,38 @@ namespace GrapeCity.Documents.Tests.Word.Layout
         }
 
         /// <summary>
+        /// A square-wrapped shape added to the letter (distT 18pt, distR 72pt, distL and distB 0)
+        /// keeps text 18pt away above it and 72pt to its right.
+        /// </summary>
+        [Fact]
+        public void WrappedShapeKeepsItsTopAndRightDistances()
+        {
+            const string drawing =
+                "<w:drawing xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\" xmlns:wp=\"http://schemas.openxmlformats.org/drawingml/2006/wordprocessingDrawing\" xmlns:a=\"http://schemas.openxmlformats.org/drawingml/2006/main\" xmlns:wps=\"http://schemas.microsoft.com/office/word/2010/wordprocessingShape\">" +
+                "<wp:anchor distT=\"228600\" distB=\"0\" distL=\"0\" distR=\"914400\" simplePos=\"0\" relativeHeight=\"5\" behindDoc=\"0\" locked=\"0\" layoutInCell=\"1\" allowOverlap=\"1\">" +
+                "<wp:simplePos x=\"0\" y=\"0\"/><wp:positionH relativeFrom=\"margin\"><wp:posOffset>0</wp:posOffset></wp:positionH>" +
+                "<wp:positionV relativeFrom=\"paragraph\"><wp:posOffset>0</wp:posOffset></wp:positionV>" +
+                "<wp:extent cx=\"1270000\" cy=\"1270000\"/><wp:wrapSquare wrapText=\"bothSides\"/><wp:docPr id=\"1\" name=\"Box\"/>" +
+                "<a:graphic><a:graphicData uri=\"http://schemas.microsoft.com/office/word/2010/wordprocessingShape\"><wps:wsp>" +
+                "<wps:spPr><a:xfrm><a:off x=\"0\" y=\"0\"/><a:ext cx=\"1270000\" cy=\"1270000\"/></a:xfrm><a:prstGeom prst=\"rect\"/></wps:spPr>" +
+                "<wps:bodyPr/></wps:wsp></a:graphicData></a:graphic></wp:anchor></w:drawing>";
+            var stream = new MemoryStream();
+            using (var file = File.OpenRead(Letter()))
+                file.CopyTo(stream);
+            using (var docx = WordprocessingDocument.Open(stream, true))
+                docx.MainDocumentPart.Document.Body.InsertAt(new W.Paragraph(new W.Run(new W.Drawing(drawing)), new W.Run(new W.Text("Desks"))), 1);
+            stream.Position = 0;
+            var doc = new BrabeVelDocument();
+            doc.Load(stream);
+
+            using var layout = new BrabeVelLayout(doc);
+            var shape = layout.Pages[0].Sections[0].Columns[0].Blocks.OfType<TextFragment>()
+                .SelectMany(b => b.TextLayout.AnchoredObjects).Single();
+            Assert.Equal(18f, shape.ContentObjectRect.Top - shape.ObjectRect.Top, 2);
+            Assert.Equal(72f, shape.ObjectRect.Right - shape.ContentObjectRect.Right, 2);
+        }
+
+        /// <summary>
         /// Paragraphs without w:pStyle in a letter that declares no default paragraph style (no styles
         /// part, or one whose only style is a Heading1 not marked default) are laid out in the plain
         /// Normal style.
