@@ -86,9 +86,9 @@ namespace GrapeCity.Documents.Word.Layout
                 }
 
                 // Ordering only matters when there are at least two children.
-                if (n >= 2)
+                if (shapes.Count >= 2)
                 {
-                    Page.n(shapes, n); 
+                    Page.n(shapes, shapes.Count); 
                 }
             }
         }
