@@ -1649,16 +1649,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					areas.Add(result);
 				}
-				if (areas.Count > 0)
-				{
-					currentAreaIndex = 0;
-					currentArea = areas[0];
-				}
-				else
-				{
-					currentAreaIndex = -1;
-					currentArea = null;
-				}
+				SelectFirstArea();
 				kind = OperandKind.Other;
 				return;
 			}
@@ -1791,6 +1782,12 @@ namespace GrapeCity.Documents.Excel
 				area.ToRange(true);
 				areas.Add(area);
 			}
+			SelectFirstArea();
+			resolved = true;
+		}
+
+		private void SelectFirstArea()
+		{
 			if (areas.Count > 0)
 			{
 				currentAreaIndex = 0;
@@ -1801,7 +1798,6 @@ namespace GrapeCity.Documents.Excel
 				currentAreaIndex = -1;
 				currentArea = null;
 			}
-			resolved = true;
 		}
 
 		/// <summary>

@@ -48,14 +48,7 @@ namespace GrapeCity.Documents.Excel
             ex(row, column, formulaId, cachedValue, valueType, RowCount, dirty);
             if (isArray && !arrayRanges.Contains(range))
             {
-                arrayRanges.Add(range);
-                List<CellRange5> ranges;
-                if (!arrayFormulaRanges.TryGetValue(formulaId, out ranges))
-                {
-                    ranges = new List<CellRange5>();
-                    arrayFormulaRanges.Add(formulaId, ranges);
-                }
-                ranges.Add(range);
+                AddArrayRange(formulaId, range);
             }
         }
     }

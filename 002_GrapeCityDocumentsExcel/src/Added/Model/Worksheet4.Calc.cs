@@ -349,15 +349,21 @@ namespace GrapeCity.Documents.Excel
             ex(row, column, formulaId, cachedValue, valueType, RowCount, dirty);
             if (isArray)
             {
-                arrayRanges.Add(range);
-                List<CellRange5> ranges;
-                if (!arrayFormulaRanges.TryGetValue(formulaId, out ranges))
-                {
-                    ranges = new List<CellRange5>();
-                    arrayFormulaRanges.Add(formulaId, ranges);
-                }
-                ranges.Add(range);
+                AddArrayRange(formulaId, range);
             }
+        }
+
+        /// <summary>An array formula's block, listed with the sheet's arrays and under its formula id.</summary>
+        private void AddArrayRange(int formulaId, CellRange5 range)
+        {
+            arrayRanges.Add(range);
+            List<CellRange5> ranges;
+            if (!arrayFormulaRanges.TryGetValue(formulaId, out ranges))
+            {
+                ranges = new List<CellRange5>();
+                arrayFormulaRanges.Add(formulaId, ranges);
+            }
+            ranges.Add(range);
         }
 
         /// <summary>

@@ -65,14 +65,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (isArray)
                 {
-                    arrayRanges.Add(range);
-                    List<CellRange5> blocks;
-                    if (!arrayFormulaRanges.TryGetValue(formulaId, out blocks))
-                    {
-                        blocks = new List<CellRange5>();
-                        arrayFormulaRanges.Add(formulaId, blocks);
-                    }
-                    blocks.Add(range);
+                    AddArrayRange(formulaId, range);
                 }
                 written.ac(range, formulaId);
             }
