@@ -1,4 +1,4 @@
-// Joins to FontInfo2 (src/Added/FontInfo2.cs):
+// Joins to FontInfo2 (src/FontInfo2.cs):
 // CellFontInfo (the cell view model's font: CellTextElement clones a rich text run's noi font,
 // a FontInfo2, into one) is FontInfo2: the same nqm/Name, r size, h/Bold, i/Italic, Color,
 // Clone, and nqj the flags of the values it sets.

@@ -2,7 +2,7 @@
 // (SpreadsheetDocument.Styles) and cast to PivotCacheSet where the cache reader fills it: one class.
 global using PivotCacheRegistry = GrapeCity.Documents.Excel.PivotCacheSet;
 // The pivot cache the package's readers and writers name PivotCache2 is PivotTable2 (PivotTable2.cs,
-// the cache with its record evaluation; the package's parts of it in src/Added/Pivot/PivotTable2.Package.cs).
+// the cache with its record evaluation; the package's parts of it in src/PivotTable2.Package.cs).
 global using PivotCache2 = GrapeCity.Documents.Excel.PivotTable2;
 
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// The shadows of an effect list stand under the effect models' letter names (src/Added/Model/
+// The shadows of an effect list stand under the effect models' letter names (src/
 // SceneEffectModels.cs); the JSON drawing reader (DrawingSave.ve.cs) and the XML shape parser
 // (ShapeXmlParser.cs) name them by the element they read: innerShdw (fvu), outerShdw (fvw) and
 // prstShdw (fvz).
