@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace GrapeCity.Documents.Word
 {
-	[global::GrapeCity.Documents.Fields.fz]
+	[global::GrapeCity.Documents.Fields.CollectionMarkerAttribute]
 	public class ListLevelCollection : IReadOnlyList<ListLevel>
 	{
 		internal ListLevelCollection()

@@ -280,7 +280,7 @@ namespace GrapeCity.Documents.Fields
     /// A marker the first commit sets on the list level collection; nothing reads it.
     /// </summary>
     [System.AttributeUsage(System.AttributeTargets.Class, AllowMultiple = false)]
-    internal sealed class fz : System.Attribute
+    internal sealed class CollectionMarkerAttribute : System.Attribute
     {
     }
 }
