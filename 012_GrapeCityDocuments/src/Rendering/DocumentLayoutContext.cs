@@ -272,7 +272,7 @@ namespace GrapeCity.Documents.Rendering
         internal void RegisterField(ComplexField field)
         {
             var dic = fieldResults;
-            var info = FieldInfo.a(field.Code, this, !(dic == null || dic.Count == 0));
+            var info = FieldInfo.Parse(field.Code, this, !(dic == null || dic.Count == 0));
             if (info != null)
             {
                 if (dic == null)

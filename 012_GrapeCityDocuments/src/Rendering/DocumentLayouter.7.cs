@@ -56,9 +56,9 @@ namespace GrapeCity.Documents.Rendering
         format.TextRunAsCluster = true;
       }
       format.BackColor = Color.Empty;
-      // Precedence for the background is: the override colour when state.f is set, then the font
+      // Precedence for the background is: the override colour when state.comments is set, then the font
       // highlight, then the run shading. Shading only applies while BackColor is still empty.
-      if (state != null && state.f != null)
+      if (state != null && state.comments != null)
       {
         format.BackColor = HighlightOverrideColor;
       }
@@ -341,7 +341,7 @@ namespace GrapeCity.Documents.Rendering
       int value;
       if (mark.Enabled)
       {
-        // The three cases call mark.Format.a with 88, with context.t, or with 100. The last case
+        // The three cases call mark.Format.FormatNumber with 88, with context.PageNumber, or with 100. The last case
         // also sets hasFontOverride.
         value = 88;
       }
@@ -354,7 +354,7 @@ namespace GrapeCity.Documents.Rendering
         this.hasFontOverride = true;
         value = 100;
       }
-      string text = mark.Format.a(value);
+      string text = mark.Format.FormatNumber(value);
       format.Font = mark.TextFont;
       TextRun textRun = item.TextLayout.Append(text, format, (IGcTag) state);
       // Only enabled marks are remembered together with their run and item, so their text can be
@@ -635,7 +635,7 @@ namespace GrapeCity.Documents.Rendering
       if (columnCount == 0)
         return;
       if (hasEmptyRow)
-        throw new Exception(Strings.e);
+        throw new Exception(Strings.TableRowWithoutCells);
       List<CellModel> widestCells = rows[widestRowIndex].Cells;
       int widestCount = widestCells.Count;
       List<TableGridColumn> gridColumns = tableFragment.GridColumns;

@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Rendering
     /// field met inside another field's code (<paramref name="nested"/>), whose result is part of
     /// the outer field's instructions.
     /// </summary>
-    internal static FieldInfo a(string code, DocumentLayoutContext context, bool nested)
+    internal static FieldInfo Parse(string code, DocumentLayoutContext context, bool nested)
     {
       if (nested || string.IsNullOrWhiteSpace(code))
         return null;
@@ -32,15 +32,15 @@ namespace GrapeCity.Documents.Rendering
           {
             HyperlinkInfo info = new HyperlinkInfo();
             if (args.Count > 0)
-              info.e = args[0];
+              info.address = args[0];
             foreach (KeyValuePair<char, string> s in switches)
             {
               if (s.Key == 'l')
-                info.g = s.Value;
+                info.bookmark = s.Value;
               else if (s.Key == 'o')
-                info.h = s.Value;
+                info.toolTip = s.Value;
             }
-            if (string.IsNullOrEmpty(info.e) && string.IsNullOrEmpty(info.g))
+            if (string.IsNullOrEmpty(info.address) && string.IsNullOrEmpty(info.bookmark))
               return null;
             return new HyperlinkField(info);
           }
@@ -225,42 +225,42 @@ namespace GrapeCity.Documents.Rendering
     }
   }
 
-  /// <summary>A HYPERLINK field: its result is a link to <see cref="a"/>.</summary>
+  /// <summary>A HYPERLINK field: its result is a link to <see cref="info"/>.</summary>
   internal sealed class HyperlinkField : FieldInfo
   {
-    internal readonly HyperlinkInfo a;
+    internal readonly HyperlinkInfo info;
 
     internal HyperlinkField(HyperlinkInfo info)
     {
-      this.a = info;
+      this.info = info;
     }
   }
 
   /// <summary>
-  /// A PAGE or NUMPAGES field: its text is made by the layout, with <see cref="a"/>. For
-  /// NUMPAGES (<see cref="b"/> set) the page count is known only at the end, so the text is made
+  /// A PAGE or NUMPAGES field: its text is made by the layout, with <see cref="format"/>. For
+  /// NUMPAGES (<see cref="pageCount"/> set) the page count is known only at the end, so the text is made
   /// again once every page exists.
   /// </summary>
   internal sealed class MarkProperties : FieldInfo
   {
-    internal readonly FormatData a;
-    internal readonly bool b;
+    internal readonly FormatData format;
+    internal readonly bool pageCount;
 
     internal MarkProperties(FormatData format, bool pageCount)
     {
-      this.a = format;
-      this.b = pageCount;
+      this.format = format;
+      this.pageCount = pageCount;
     }
   }
 
   /// <summary>A field whose text the layout makes when the field is read (DATE, TIME).</summary>
   internal sealed class TextFieldInfo : FieldInfo
   {
-    internal readonly string a;
+    internal readonly string text;
 
     internal TextFieldInfo(string text)
     {
-      this.a = text;
+      this.text = text;
     }
   }
 
@@ -281,9 +281,9 @@ namespace GrapeCity.Documents.Rendering
       this.context = context;
     }
 
-    internal string GetText(int value) => this.a(value);
+    internal string GetText(int value) => this.FormatNumber(value);
 
-    internal string a(int value)
+    internal string FormatNumber(int value)
     {
       string f = this.format;
       if (f == null)

@@ -19,9 +19,9 @@ namespace GrapeCity.Documents.Rendering
 
     public MarkProperties Properties => this.properties;
 
-    public FormatData Format => this.properties.a;
+    public FormatData Format => this.properties.format;
 
-    public bool Enabled => this.properties.b;
+    public bool Enabled => this.properties.pageCount;
 
     public DocumentLayoutContext Page => this.paragraph.Context;
 

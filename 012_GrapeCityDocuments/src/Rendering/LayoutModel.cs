@@ -95,21 +95,21 @@ namespace GrapeCity.Documents.Rendering
   internal class HyperlinkInfo
   {
     /// <summary>The address (URI) of the link; null or empty for a link inside the document.</summary>
-    internal string e;
+    internal string address;
     /// <summary>The name of the bookmark the link goes to.</summary>
-    internal string g;
+    internal string bookmark;
     /// <summary>The screen tip.</summary>
-    internal string h;
+    internal string toolTip;
     private List<ShapeBounds> boundsList;
 
-    internal string Address => this.e;
+    internal string Address => this.address;
 
-    internal string ToolTip => this.h;
+    internal string ToolTip => this.toolTip;
 
     /// <summary>The external target, or null when the link goes to a bookmark.</summary>
-    internal string TargetUri => string.IsNullOrEmpty(this.e) ? null : this.e;
+    internal string TargetUri => string.IsNullOrEmpty(this.address) ? null : this.address;
 
-    internal string BookmarkName => this.g;
+    internal string BookmarkName => this.bookmark;
 
     /// <summary>The glyph bounds covered by the link, null while it covers none.</summary>
     internal List<ShapeBounds> BoundsList => this.boundsList;

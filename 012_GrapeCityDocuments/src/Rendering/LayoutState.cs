@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Rendering
     private readonly HyperlinkInfo hyperlink;
     private readonly List<ShapeBoundsList> targets;
     /// <summary>The open comments; the text they cover is highlighted. Null when there are none.</summary>
-    internal readonly List<CommentLayout> f;
+    internal readonly List<CommentLayout> comments;
 
     internal LayoutState(HyperlinkInfo hyperlink, List<ShapeBoundsList> bookmarks, List<CommentLayout> comments)
     {
@@ -20,13 +20,13 @@ namespace GrapeCity.Documents.Rendering
       if (bookmarks != null && bookmarks.Count > 0)
         this.targets = new List<ShapeBoundsList>(bookmarks);
       if (comments != null && comments.Count > 0)
-        this.f = new List<CommentLayout>(comments);
+        this.comments = new List<CommentLayout>(comments);
     }
 
     internal HyperlinkInfo Hyperlink => this.hyperlink;
 
     internal List<ShapeBoundsList> Targets => this.targets;
 
-    internal List<CommentLayout> Comments => this.f;
+    internal List<CommentLayout> Comments => this.comments;
   }
 }

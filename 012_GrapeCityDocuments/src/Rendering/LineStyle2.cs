@@ -369,12 +369,12 @@ namespace GrapeCity.Documents.Rendering
             {
                 float t = 0.01f;
                 var start = p0;
-                float dist = GeometryUtil.gi(start, BezierPoint(t, ref bezier)), lo, hi;
+                float dist = GeometryUtil.Distance(start, BezierPoint(t, ref bezier)), lo, hi;
                 tip = p1;
                 while (dist < inset)
                 {
                     t += 0.01f;
-                    float next = GeometryUtil.gi(start, BezierPoint(t, ref bezier));
+                    float next = GeometryUtil.Distance(start, BezierPoint(t, ref bezier));
                     if (dist >= next || t > 0.95f) return false;
                     dist = next;
                 }
@@ -383,7 +383,7 @@ namespace GrapeCity.Documents.Rendering
                 while (Math.Abs(dist - inset) > 0.1f)
                 {
                     t = (lo + hi) * 0.5f;
-                    dist = GeometryUtil.gi(start, BezierPoint(t, ref bezier));
+                    dist = GeometryUtil.Distance(start, BezierPoint(t, ref bezier));
                     if (dist < inset) lo = t; else hi = t;
                 }
                 // De Casteljau split at t: p0 to p3 become the part of the curve from t to 1, so
@@ -398,7 +398,7 @@ namespace GrapeCity.Documents.Rendering
                     while (dist < tipLength)
                     {
                         t += 0.01f;
-                        float next = GeometryUtil.gi(start, BezierPoint(t, ref bezier));
+                        float next = GeometryUtil.Distance(start, BezierPoint(t, ref bezier));
                         // If no tip point is found, the trim is still kept and tip stays the
                         // trimmed start, so this returns true rather than false.
                         if (dist >= next || t > 0.95f) return true;
@@ -409,7 +409,7 @@ namespace GrapeCity.Documents.Rendering
                     while (Math.Abs(dist - tipLength) > 0.1f)
                     {
                         t = (lo + hi) * 0.5f;
-                        dist = GeometryUtil.gi(start, BezierPoint(t, ref bezier));
+                        dist = GeometryUtil.Distance(start, BezierPoint(t, ref bezier));
                         if (dist < tipLength) lo = t; else hi = t;
                     }
                     tip = BezierPoint(t, ref bezier);
@@ -419,12 +419,12 @@ namespace GrapeCity.Documents.Rendering
             {
                 float t = 0.99f;
                 var end = p3;
-                float dist = GeometryUtil.gi(BezierPoint(t, ref bezier), end), lo, hi;
+                float dist = GeometryUtil.Distance(BezierPoint(t, ref bezier), end), lo, hi;
                 tip = p2;
                 while (dist < inset)
                 {
                     t -= 0.01f;
-                    float next = GeometryUtil.gi(BezierPoint(t, ref bezier), end);
+                    float next = GeometryUtil.Distance(BezierPoint(t, ref bezier), end);
                     if (dist >= next || t < 0.05f) return false;
                     dist = next;
                 }
@@ -433,7 +433,7 @@ namespace GrapeCity.Documents.Rendering
                 while (Math.Abs(dist - inset) > 0.1f)
                 {
                     t = (lo + hi) * 0.5f;
-                    dist = GeometryUtil.gi(BezierPoint(t, ref bezier), end);
+                    dist = GeometryUtil.Distance(BezierPoint(t, ref bezier), end);
                     if (dist < inset) hi = t; else lo = t;
                 }
                 // De Casteljau split at t: p0 to p3 become the part of the curve from 0 to t.
@@ -447,7 +447,7 @@ namespace GrapeCity.Documents.Rendering
                     while (dist < tipLength)
                     {
                         t -= 0.01f;
-                        float next = GeometryUtil.gi(BezierPoint(t, ref bezier), end);
+                        float next = GeometryUtil.Distance(BezierPoint(t, ref bezier), end);
                         if (dist >= next || t < 0.05f) return true;
                         dist = next;
                     }
@@ -456,7 +456,7 @@ namespace GrapeCity.Documents.Rendering
                     while (Math.Abs(dist - tipLength) > 0.1f)
                     {
                         t = (lo + hi) * 0.5f;
-                        dist = GeometryUtil.gi(BezierPoint(t, ref bezier), end);
+                        dist = GeometryUtil.Distance(BezierPoint(t, ref bezier), end);
                         if (dist < tipLength) hi = t; else lo = t;
                     }
                     tip = BezierPoint(t, ref bezier);
@@ -527,7 +527,7 @@ namespace GrapeCity.Documents.Rendering
                         var x = (wid - 0.5f) * offset;
                         var y = (len - 0.5f) * offset;
                         var angle = Math.Atan(x / y);
-                        var arcLen = GeometryUtil.gh(y, x);
+                        var arcLen = GeometryUtil.Length(y, x);
                         var r = width * 0.5f;
                         angle += Math.Asin(r / arcLen);
                         arcLen = (float)Math.Sqrt(arcLen * arcLen - r * r);
@@ -639,7 +639,7 @@ namespace GrapeCity.Documents.Rendering
                             var x = (wid - 0.5f) * offset;
                             var y = (len - 0.5f) * offset;
                             var angle = Math.Atan(x / y);
-                            var arcLen = GeometryUtil.gh(y, x);
+                            var arcLen = GeometryUtil.Length(y, x);
                             var r = width * 0.5f;
                             angle += Math.Asin(r / arcLen);
                             arcLen = (float)Math.Sqrt(arcLen * arcLen - r * r);
@@ -789,7 +789,7 @@ namespace GrapeCity.Documents.Rendering
         {
             float x = ellipse.RadiusX * (float)Math.Cos(angle) + ellipse.CenterX;
             float y = ellipse.RadiusY * (float)Math.Sin(angle) + ellipse.CenterY;
-            return GeometryUtil.gh(x - ellipse.OriginX, y - ellipse.OriginY);
+            return GeometryUtil.Length(x - ellipse.OriginX, y - ellipse.OriginY);
         }
 
         /// <summary>

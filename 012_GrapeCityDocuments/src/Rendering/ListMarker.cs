@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Rendering
     private bool started;
 
     /// <summary>The marker of this level's paragraphs.</summary>
-    internal ListMarker j;
+    internal ListMarker marker;
 
     internal ListLevelInfo(GrapeCity.Documents.Word.ListLevel level, int levelNumber)
     {
@@ -28,7 +28,7 @@ namespace GrapeCity.Documents.Rendering
     internal int Count => this.started ? this.count : this.level.StartAt;
 
     /// <summary>Takes the level as the paragraph now in hand has it (a list can override it).</summary>
-    internal void a(GrapeCity.Documents.Word.ListLevel level)
+    internal void SetLevel(GrapeCity.Documents.Word.ListLevel level)
     {
       this.level = level;
     }
@@ -37,7 +37,7 @@ namespace GrapeCity.Documents.Rendering
     /// Counts a paragraph of this level: the first one gets the level's start value, the next
     /// ones one more each. The deeper levels that restart after this one start again.
     /// </summary>
-    internal void b(ListLevelInfo[] levels)
+    internal void CountParagraph(ListLevelInfo[] levels)
     {
       if (!this.started)
       {
@@ -74,27 +74,27 @@ namespace GrapeCity.Documents.Rendering
     private readonly GrapeCity.Documents.Text.Font textFont;
 
     /// <summary>The id of the list the marker belongs to.</summary>
-    internal readonly int aa;
+    internal readonly int listId;
 
     /// <summary>The alignment of the label on its tab stop.</summary>
-    internal readonly GrapeCity.Documents.Text.TabStopAlignment v;
+    internal readonly GrapeCity.Documents.Text.TabStopAlignment tabAlignment;
 
     internal ListMarker(GrapeCity.Documents.Word.ListLevel level, GrapeCity.Documents.Word.Style style, int listId, DocumentLayoutContext context, ParagraphBox paragraph)
     {
       this.level = level;
-      this.aa = listId;
+      this.listId = listId;
       this.font = level.Font ?? style.Font;
       this.textFont = ModelConverter.ResolveFont(context, this.font);
       switch (level.NumberAlignment)
       {
         case GrapeCity.Documents.Word.ListNumberAlignment.Center:
-          this.v = GrapeCity.Documents.Text.TabStopAlignment.Center;
+          this.tabAlignment = GrapeCity.Documents.Text.TabStopAlignment.Center;
           break;
         case GrapeCity.Documents.Word.ListNumberAlignment.Right:
-          this.v = GrapeCity.Documents.Text.TabStopAlignment.Trailing;
+          this.tabAlignment = GrapeCity.Documents.Text.TabStopAlignment.Trailing;
           break;
         default:
-          this.v = GrapeCity.Documents.Text.TabStopAlignment.Leading;
+          this.tabAlignment = GrapeCity.Documents.Text.TabStopAlignment.Leading;
           break;
       }
     }
@@ -103,13 +103,13 @@ namespace GrapeCity.Documents.Rendering
 
     internal GrapeCity.Documents.Text.Font TextFont => this.textFont;
 
-    internal GrapeCity.Documents.Text.TabStopAlignment TabAlignment => this.v;
+    internal GrapeCity.Documents.Text.TabStopAlignment TabAlignment => this.tabAlignment;
 
     /// <summary>
     /// The label text for a paragraph of level <paramref name="levelNumber"/>. A bullet level
     /// shows its format text as it is; a level of no style shows nothing.
     /// </summary>
-    internal string a(ListLevelInfo[] levels, int levelNumber)
+    internal string GetLabelText(ListLevelInfo[] levels, int levelNumber)
     {
       string format = this.level.NumberFormat ?? string.Empty;
       GrapeCity.Documents.Word.NumberStyle style = this.level.NumberStyle;

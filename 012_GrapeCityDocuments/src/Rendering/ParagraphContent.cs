@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Rendering
     /// their ranges on the context, so the runs between them carry them in their state. The text
     /// a run leaves pending is handed to the next run.
     /// </summary>
-    internal void b(IEnumerable<ContentObject> children, List<ParagraphElement> nodeLayouts, DocumentLayoutContext context, ParagraphBox box)
+    internal void AddChildren(IEnumerable<ContentObject> children, List<ParagraphElement> nodeLayouts, DocumentLayoutContext context, ParagraphBox box)
     {
       if (children == null)
         return;
@@ -55,7 +55,7 @@ namespace GrapeCity.Documents.Rendering
           case ContentControl contentControl:
             // An inline content control is transparent: its runs belong to the paragraph.
             if (contentControl.Level == ContentControlLevel.Inline)
-              this.b(contentControl.Children, nodeLayouts, context, box);
+              this.AddChildren(contentControl.Children, nodeLayouts, context, box);
             break;
         }
       }

@@ -373,8 +373,8 @@ namespace GrapeCity.Documents.Rendering
             var ptSwallow1 = pt1;
             // Lengths of the first and last horizontal legs. The trim calls can shorten them by
             // reference.
-            var fWidth = GeometryUtil.gi(ptEnd, ptSwallow);
-            var fWidth1 = GeometryUtil.gi(pt1, pt2);
+            var fWidth = GeometryUtil.Distance(ptEnd, ptSwallow);
+            var fWidth1 = GeometryUtil.Distance(pt1, pt2);
             if (ds.HasHeadEnd)
                 ptEnd1 = ds.GetTrimmedPoint(false, ptSwallow, ptEnd, ref fWidth);
             if (ds.HasTailEnd)
@@ -1053,7 +1053,7 @@ namespace GrapeCity.Documents.Rendering
             var ptSwallow1 = ptSwallow;
             // A single length is shared by both trims, so the head and tail shortening together
             // reduce the same value.
-            var num1 = GeometryUtil.gi(ptEnd, ptSwallow);
+            var num1 = GeometryUtil.Distance(ptEnd, ptSwallow);
             if (ds.HasHeadEnd)
                 ptEnd1 = ds.GetTrimmedPoint(false, ptSwallow, ptEnd, ref num1);
             if (ds.HasTailEnd)

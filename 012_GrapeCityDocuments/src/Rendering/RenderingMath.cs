@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Rendering
   /// </summary>
   internal static class AlphaTable
   {
-    internal static readonly float[] x = Build();
+    internal static readonly float[] Weights = Build();
 
     static float[] Build()
     {
@@ -26,15 +26,15 @@ namespace GrapeCity.Documents.Rendering
   internal static class GeometryUtil
   {
     /// <summary>The length of the vector (dx, dy).</summary>
-    internal static float gh(double dx, double dy)
+    internal static float Length(double dx, double dy)
     {
       return (float) Math.Sqrt(dx * dx + dy * dy);
     }
 
     /// <summary>The distance between two points.</summary>
-    internal static float gi(PointF a, PointF b)
+    internal static float Distance(PointF a, PointF b)
     {
-      return gh(b.X - a.X, b.Y - a.Y);
+      return Length(b.X - a.X, b.Y - a.Y);
     }
   }
 }

@@ -168,7 +168,7 @@ namespace GrapeCity.Documents.Rendering
       this.shading = ModelConverter.ToShadingInfo(this.format.Shading);
 
       List<ParagraphElement> list = new List<ParagraphElement>();
-      this.b(paragraph.Children, list, context, this);
+      this.AddChildren(paragraph.Children, list, context, this);
       int lastIndex = list.Count - 1;
       if (lastIndex >= 0)
       {
@@ -251,47 +251,47 @@ namespace GrapeCity.Documents.Rendering
 
       if (item == null)
       {
-        item = new ListLevelInfo(level, levelNumber) {j = new ListMarker(level, style, listID, doc, this) };
+        item = new ListLevelInfo(level, levelNumber) {marker = new ListMarker(level, style, listID, doc, this) };
         array[levelNumber] = item;
       }
       else
       {
-        item.a(level);
-        if (item.j.aa != listID)
+        item.SetLevel(level);
+        if (item.marker.listId != listID)
         {
-          item.j = new ListMarker(level, style, listID, doc, this);
+          item.marker = new ListMarker(level, style, listID, doc, this);
         }
       }
 
-      item.b(array);
+      item.CountParagraph(array);
       this.labelText = string.Empty;
-      ListMarker listMarker = item.j;
-      if (listMarker.v != default(GrapeCity.Documents.Text.TabStopAlignment))
+      ListMarker listMarker = item.marker;
+      if (listMarker.tabAlignment != default(GrapeCity.Documents.Text.TabStopAlignment))
       {
         this.labelText = "\t";
       }
-      this.labelText += listMarker.a(array, levelNumber) + "\u200F";
+      this.labelText += listMarker.GetLabelText(array, levelNumber) + "\u200F";
       this.marker = listMarker;
     }
     
     internal void AddHyperlink(GrapeCity.Documents.Word.Hyperlink hyperlink, List<ParagraphElement> nodeLayouts,
                             DocumentLayoutContext doc, ParagraphBox box)
     {
-      HyperlinkInfo info = new HyperlinkInfo() { e = hyperlink.Address?.OriginalString, g = hyperlink.Anchor, h = hyperlink.ScreenTip };
+      HyperlinkInfo info = new HyperlinkInfo() { address = hyperlink.Address?.OriginalString, bookmark = hyperlink.Anchor, toolTip = hyperlink.ScreenTip };
       doc.CurrentItem = info;
-      this.b(hyperlink.Children, nodeLayouts, doc, box);
+      this.AddChildren(hyperlink.Children, nodeLayouts, doc, box);
       doc.CurrentItem = null;
     }
 
     internal void AddField(GrapeCity.Documents.Word.SimpleField field, List<ParagraphElement> nodeLayouts,
                             DocumentLayoutContext doc, ParagraphBox box)
     {
-      FieldInfo fieldInfo = FieldInfo.a(field.Code, doc, false);
+      FieldInfo fieldInfo = FieldInfo.Parse(field.Code, doc, false);
       HyperlinkField hyperlinkField = fieldInfo as HyperlinkField;
       if (hyperlinkField != null)
       {
-        doc.CurrentItem = hyperlinkField.a;
-        this.b(field.Children, nodeLayouts, doc, box);
+        doc.CurrentItem = hyperlinkField.info;
+        this.AddChildren(field.Children, nodeLayouts, doc, box);
         doc.CurrentItem = null;
         return;
       }
@@ -320,7 +320,7 @@ namespace GrapeCity.Documents.Rendering
         nodeLayouts.Add(new FormattedMarkLayout(markProperties, box));
         return;
       }
-      this.b(field.Children, nodeLayouts, doc, box);
+      this.AddChildren(field.Children, nodeLayouts, doc, box);
     }
 
     private static bool FormatsMatch(GrapeCity.Documents.Word.ParagraphFormat a,
@@ -619,7 +619,7 @@ namespace GrapeCity.Documents.Rendering
               HyperlinkField hyperlinkField = v as HyperlinkField;
               if (hyperlinkField != null)
               {
-                doc.CurrentItem = hyperlinkField.a;
+                doc.CurrentItem = hyperlinkField.info;
               }
               else if (v != null)
               {
@@ -634,7 +634,7 @@ namespace GrapeCity.Documents.Rendering
                   TextFieldInfo textField = v as TextFieldInfo;
                   if (textField != null)
                   {
-                    cTexts.Add(new ScriptFontRun(!font.Hidden ? textField.a : string.Empty,
+                    cTexts.Add(new ScriptFontRun(!font.Hidden ? textField.text : string.Empty,
                         this, this.pendingText));
                     doc.BeginField(complexField);
                     this.pendingText = null;

@@ -223,7 +223,7 @@ namespace GrapeCity.Documents.Rendering
     /// </summary>
     static uint BlendColors(uint source, uint target, float amount)
     {
-      float targetWeight = AlphaTable.x[(int)(target >> 24)] * amount;
+      float targetWeight = AlphaTable.Weights[(int)(target >> 24)] * amount;
       // Near-full or near-zero weights return an input unchanged, which avoids rounding drift at
       // the ends.
       if (targetWeight > 0.99808f)
@@ -234,7 +234,7 @@ namespace GrapeCity.Documents.Rendering
       {
         return source;
       }
-      float sourceWeight = AlphaTable.x[(int)(source >> 24)] * (1f - targetWeight);
+      float sourceWeight = AlphaTable.Weights[(int)(source >> 24)] * (1f - targetWeight);
       float alpha = sourceWeight + targetWeight;
       uint result = (uint)(alpha * 255f + 0.5f);
       // Both weights are zero, so the result is fully transparent; white with zero alpha is
@@ -246,9 +246,9 @@ namespace GrapeCity.Documents.Rendering
       // Divides the weighted channel sums by the combined alpha so that color stays independent of
       // coverage.
       alpha = 255f / alpha;
-      result = (result << 8 | (uint)((AlphaTable.x[(int)(target >> 16 & 255u)] * targetWeight + AlphaTable.x[(int)(source >> 16 & 255u)] * sourceWeight) * alpha + 0.5f));
-      result = (result << 8 | (uint)((AlphaTable.x[(int)(target >> 8 & 255u)] * targetWeight + AlphaTable.x[(int)(source >> 8 & 255u)] * sourceWeight) * alpha + 0.5f));
-      return result << 8 | (uint)((AlphaTable.x[(int)(target & 255u)] * targetWeight + AlphaTable.x[(int)(source & 255u)] * sourceWeight) * alpha + 0.5f);
+      result = (result << 8 | (uint)((AlphaTable.Weights[(int)(target >> 16 & 255u)] * targetWeight + AlphaTable.Weights[(int)(source >> 16 & 255u)] * sourceWeight) * alpha + 0.5f));
+      result = (result << 8 | (uint)((AlphaTable.Weights[(int)(target >> 8 & 255u)] * targetWeight + AlphaTable.Weights[(int)(source >> 8 & 255u)] * sourceWeight) * alpha + 0.5f));
+      return result << 8 | (uint)((AlphaTable.Weights[(int)(target & 255u)] * targetWeight + AlphaTable.Weights[(int)(source & 255u)] * sourceWeight) * alpha + 0.5f);
     }
 
     internal static readonly Shading2 Default = new Shading2() { ForeColor = Color.Empty, BackColor = Color.Black, Pattern = PatternTexture.Clear, };

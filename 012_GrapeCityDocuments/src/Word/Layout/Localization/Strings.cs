@@ -12,6 +12,6 @@ namespace GrapeCity.Documents.Word.Layout.Localization
     internal static string ResolvedCommentFormat => "[{0}]";
 
     /// <summary>The message when a table with columns has a row without cells.</summary>
-    internal static string e => "A table row has no cells, so the table cannot be laid out.";
+    internal static string TableRowWithoutCells => "A table row has no cells, so the table cannot be laid out.";
   }
 }
