@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Rendering
       bool verticalFlow = cursor.IsVertical;
       // The first section's far-edge constraint is dropped so that the section can follow the
       // content size after the columns shrink.
-      rect1.RemoveConstraint(!verticalFlow ? (TargetParam) 13 : (TargetParam) 12);
+      rect1.RemoveConstraint(!verticalFlow ? TargetParam.Top : TargetParam.Right);
       PageSection pageSection = sections[sections.Count - 1];
       LayoutRect rect2 = pageSection.Rect;
       // The section extent along the flow is taken before layout, so that the change can be
@@ -49,23 +49,23 @@ namespace GrapeCity.Documents.Rendering
               blockElement = fragment;
             }
           }
-          rect3.RemoveConstraint((TargetParam) 14);
+          rect3.RemoveConstraint(TargetParam.Bottom);
           if (blockElement != null)
-            rect3.SetBottom(blockElement.Rect, (AnchorParam) 6, 0.0f);
+            rect3.SetBottom(blockElement.Rect, AnchorParam.Bottom, 0.0f);
           else
             rect3.SetHeight(0.0f);
           // The section keeps the height of its tallest column. Each column adds a minimum-height
           // rule anchored to its own extent.
-          rect2.AppendMinHeight(rect3, (AnchorParam) 2, 0.0f, 1f);
+          rect2.AppendMinHeight(rect3, AnchorParam.Height, 0.0f, 1f);
         }
         else
         {
-          rect3.RemoveConstraint((TargetParam) 11);
+          rect3.RemoveConstraint(TargetParam.Left);
           if (count2 != 0)
-            rect3.SetLeft(block[count2 - 1].Rect, (AnchorParam) 3, 0.0f);
+            rect3.SetLeft(block[count2 - 1].Rect, AnchorParam.Left, 0.0f);
           else
             rect3.SetWidth(0.0f);
-          rect2.AppendMinWidth(rect3, (AnchorParam) 1, 0.0f, 1f);
+          rect2.AppendMinWidth(rect3, AnchorParam.Width, 0.0f, 1f);
         }
       }
       // Layout must run before the shift is read, because rect2 gives its new size only after
@@ -179,61 +179,61 @@ namespace GrapeCity.Documents.Rendering
       {
         // The section's constraint on this side is replaced by the frame. Keeping it would fight
         // the star-sized frame.
-        layoutRect1.RemoveConstraint((TargetParam) 13);
+        layoutRect1.RemoveConstraint(TargetParam.Top);
         target1.SetStarHeight(1f);
-        target1.SetBottomAndOpposite(layoutRect1, (AnchorParam) 5, 0.0f);
-        target1.SetTop(contentRect, (AnchorParam) 5, 0.0f);
-        target1.SetLeft((LayoutRect) null, (AnchorParam) 3, 0.0f);
-        target1.SetRight((LayoutRect) null, (AnchorParam) 4, 0.0f);
+        target1.SetBottomAndOpposite(layoutRect1, AnchorParam.Top, 0.0f);
+        target1.SetTop(contentRect, AnchorParam.Top, 0.0f);
+        target1.SetLeft((LayoutRect) null, AnchorParam.Left, 0.0f);
+        target1.SetRight((LayoutRect) null, AnchorParam.Right, 0.0f);
       }
       else
       {
-        layoutRect1.RemoveConstraint((TargetParam) 12);
+        layoutRect1.RemoveConstraint(TargetParam.Right);
         target1.SetStarWidth(1f);
-        target1.SetLeftAndOpposite(layoutRect1, (AnchorParam) 4, 0.0f);
+        target1.SetLeftAndOpposite(layoutRect1, AnchorParam.Right, 0.0f);
         if (!cursor.IsReversed)
         {
-          target1.SetRight(contentRect, (AnchorParam) 4, 0.0f);
-          target1.SetTop((LayoutRect) null, (AnchorParam) 5, 0.0f);
-          target1.SetBottom((LayoutRect) null, (AnchorParam) 6, 0.0f);
+          target1.SetRight(contentRect, AnchorParam.Right, 0.0f);
+          target1.SetTop((LayoutRect) null, AnchorParam.Top, 0.0f);
+          target1.SetBottom((LayoutRect) null, AnchorParam.Bottom, 0.0f);
         }
         else
         {
           // In reversed vertical flow the frame turns with the section, which is why it anchors to
           // top or bottom in place of left or right.
           target1.SetAngle(layoutRect1, 0);
-          target1.SetRight(contentRect, (AnchorParam) 5, 0.0f);
-          target1.SetTop((LayoutRect) null, (AnchorParam) 3, 0.0f);
-          target1.SetBottom((LayoutRect) null, (AnchorParam) 4, 0.0f);
+          target1.SetRight(contentRect, AnchorParam.Top, 0.0f);
+          target1.SetTop((LayoutRect) null, AnchorParam.Left, 0.0f);
+          target1.SetBottom((LayoutRect) null, AnchorParam.Right, 0.0f);
         }
       }
       LayoutRect target2 = page.CreateRect("placeAfter");
       if (!cursor.IsVertical)
       {
-        rect2.RemoveConstraint((TargetParam) 14);
+        rect2.RemoveConstraint(TargetParam.Bottom);
         target2.SetStarHeight(1f);
-        target2.SetTopAndOpposite(rect2, (AnchorParam) 6, 0.0f);
-        target2.SetBottom(contentRect, (AnchorParam) 6, 0.0f);
-        target2.SetLeft((LayoutRect) null, (AnchorParam) 3, 0.0f);
-        target2.SetRight((LayoutRect) null, (AnchorParam) 4, 0.0f);
+        target2.SetTopAndOpposite(rect2, AnchorParam.Bottom, 0.0f);
+        target2.SetBottom(contentRect, AnchorParam.Bottom, 0.0f);
+        target2.SetLeft((LayoutRect) null, AnchorParam.Left, 0.0f);
+        target2.SetRight((LayoutRect) null, AnchorParam.Right, 0.0f);
       }
       else
       {
-        rect2.RemoveConstraint((TargetParam) 11);
+        rect2.RemoveConstraint(TargetParam.Left);
         target2.SetStarWidth(1f);
-        target2.SetRightAndOpposite(rect2, (AnchorParam) 3, 0.0f);
+        target2.SetRightAndOpposite(rect2, AnchorParam.Left, 0.0f);
         if (!cursor.IsReversed)
         {
-          target2.SetLeft(contentRect, (AnchorParam) 3, 0.0f);
-          target2.SetTop((LayoutRect) null, (AnchorParam) 5, 0.0f);
-          target2.SetBottom((LayoutRect) null, (AnchorParam) 6, 0.0f);
+          target2.SetLeft(contentRect, AnchorParam.Left, 0.0f);
+          target2.SetTop((LayoutRect) null, AnchorParam.Top, 0.0f);
+          target2.SetBottom((LayoutRect) null, AnchorParam.Bottom, 0.0f);
         }
         else
         {
           target2.SetAngle(rect2, 0);
-          target2.SetLeft(contentRect, (AnchorParam) 6, 0.0f);
-          target2.SetTop((LayoutRect) null, (AnchorParam) 3, 0.0f);
-          target2.SetBottom((LayoutRect) null, (AnchorParam) 4, 0.0f);
+          target2.SetLeft(contentRect, AnchorParam.Bottom, 0.0f);
+          target2.SetTop((LayoutRect) null, AnchorParam.Left, 0.0f);
+          target2.SetBottom((LayoutRect) null, AnchorParam.Right, 0.0f);
         }
       }
       // The columns are shrunk to their content in the same way as in BalanceColumns. The frames
@@ -258,21 +258,21 @@ namespace GrapeCity.Documents.Rendering
               blockElement = fragment;
             }
           }
-          rect3.RemoveConstraint((TargetParam) 14);
+          rect3.RemoveConstraint(TargetParam.Bottom);
           if (blockElement != null)
-            rect3.SetBottom(blockElement.Rect, (AnchorParam) 6, 0.0f);
+            rect3.SetBottom(blockElement.Rect, AnchorParam.Bottom, 0.0f);
           else
             rect3.SetHeight(0.0f);
-          rect2.AppendMinHeight(rect3, (AnchorParam) 2, 0.0f, 1f);
+          rect2.AppendMinHeight(rect3, AnchorParam.Height, 0.0f, 1f);
         }
         else
         {
-          rect3.RemoveConstraint((TargetParam) 11);
+          rect3.RemoveConstraint(TargetParam.Left);
           if (count1 != 0)
-            rect3.SetLeft(block[count1 - 1].Rect, (AnchorParam) 3, 0.0f);
+            rect3.SetLeft(block[count1 - 1].Rect, AnchorParam.Left, 0.0f);
           else
             rect3.SetWidth(0.0f);
-          rect2.AppendMinWidth(rect3, (AnchorParam) 1, 0.0f, 1f);
+          rect2.AppendMinWidth(rect3, AnchorParam.Width, 0.0f, 1f);
         }
       }
       page.PerformLayout();
@@ -570,11 +570,11 @@ namespace GrapeCity.Documents.Rendering
       // The fragment height is the bottom of the shifted content. This also includes any space
       // above the first line.
       contRect1.SetHeight(contentRectangle1.Bottom);
-      contRect1.SetLeft(rect, (AnchorParam) 3, 0.0f);
+      contRect1.SetLeft(rect, AnchorParam.Left, 0.0f);
       if (previousRect != null)
-        contRect1.SetTop(previousRect, (AnchorParam) 6, frameSpacingBefore);
+        contRect1.SetTop(previousRect, AnchorParam.Bottom, frameSpacingBefore);
       else
-        contRect1.SetTop(rect, (AnchorParam) 5, 0.0f);
+        contRect1.SetTop(rect, AnchorParam.Top, 0.0f);
       IReadOnlyList<InlineObject> inlineObjects = layout.InlineObjects;
       int count1 = inlineObjects.Count;
       if (count1 > 0)
@@ -606,8 +606,8 @@ namespace GrapeCity.Documents.Rendering
               LayoutRect contRect2 = objectfragment.AttachToPage(page);
               contRect2.SetWidth(rect1.Width);
               contRect2.SetHeight(rect1.Height);
-              contRect2.SetLeft(contRect1, (AnchorParam) 3, rect1.Left);
-              contRect2.SetTop(contRect1, (AnchorParam) 5, rect1.Top);
+              contRect2.SetLeft(contRect1, AnchorParam.Left, rect1.Left);
+              contRect2.SetTop(contRect1, AnchorParam.Top, rect1.Top);
               objectFragmentList.Add(objectfragment);
               objectfragment.PrepareRender(this);
             }
@@ -647,13 +647,13 @@ namespace GrapeCity.Documents.Rendering
               // A value below 20 anchors the object to the text fragment. Higher values place it
               // in page coordinates with no anchor rect.
               if ((int) anchoredObject.HorizontalPosition < 20)
-                contRect3.SetLeft(contRect1, (AnchorParam) 3, objectRect.Left);
+                contRect3.SetLeft(contRect1, AnchorParam.Left, objectRect.Left);
               else
-                contRect3.SetLeft((LayoutRect) null, (AnchorParam) 3, objectRect.Left);
+                contRect3.SetLeft((LayoutRect) null, AnchorParam.Left, objectRect.Left);
               if ((int) anchoredObject.VerticalPosition < 20)
-                contRect3.SetTop(contRect1, (AnchorParam) 5, objectRect.Top);
+                contRect3.SetTop(contRect1, AnchorParam.Top, objectRect.Top);
               else
-                contRect3.SetTop((LayoutRect) null, (AnchorParam) 5, objectRect.Top);
+                contRect3.SetTop((LayoutRect) null, AnchorParam.Top, objectRect.Top);
               // BelowText goes behind the text and AboveText goes in front. All other objects go
               // to the underlay list.
               if (sharedObject.BelowText)
@@ -745,12 +745,12 @@ namespace GrapeCity.Documents.Rendering
         if (state.IsFirstFragment)
         {
           state.offsetY = state.width;
-          ((SizeConstraint) pageColumn.Rect.GetConstraint((TargetParam) 4)).Value = state.width;
+          ((SizeConstraint) pageColumn.Rect.GetConstraint(TargetParam.Height)).Value = state.width;
         }
         else
         {
           state.offsetX = state.width;
-          ((SizeConstraint) pageColumn.Rect.GetConstraint((TargetParam) 3)).Value = state.width;
+          ((SizeConstraint) pageColumn.Rect.GetConstraint(TargetParam.Width)).Value = state.width;
         }
         state.Page.PerformLayout();
         return;
@@ -824,12 +824,12 @@ namespace GrapeCity.Documents.Rendering
       if (state.IsFirstFragment)
       {
         state.offsetX = state.spacing;
-        ((SizeConstraint) pageColumn.Rect.GetConstraint((TargetParam) 3)).Value = state.spacing;
+        ((SizeConstraint) pageColumn.Rect.GetConstraint(TargetParam.Width)).Value = state.spacing;
       }
       else
       {
         state.offsetY = state.spacing;
-        ((SizeConstraint) pageColumn.Rect.GetConstraint((TargetParam) 4)).Value = state.spacing;
+        ((SizeConstraint) pageColumn.Rect.GetConstraint(TargetParam.Height)).Value = state.spacing;
       }
       state.Page.PerformLayout();
     }

@@ -20,8 +20,8 @@ namespace GrapeCity.Documents.Word.Layout
 		/// </summary>
 		internal delegate void ShapeDrawHandler(GcGraphics gr, SharedShape shape, ShapeFragment shapeFragment, Color? color);
 
-		private const AnchorParam HorizontalAnchor = (AnchorParam)3;
-		private const AnchorParam VerticalAnchor = (AnchorParam)5;
+		private const AnchorParam HorizontalAnchor = AnchorParam.Left;
+		private const AnchorParam VerticalAnchor = AnchorParam.Top;
 
 		private readonly ShapeDrawHandler _drawShapeAction;
 		private PageColumn _rotatedPageColumn;
