@@ -183,8 +183,8 @@ namespace GrapeCity.Documents.Rendering
         target1.SetStarHeight(1f);
         target1.SetBottomAndOpposite(layoutRect1, AnchorParam.Top, 0.0f);
         target1.SetTop(contentRect, AnchorParam.Top, 0.0f);
-        target1.SetLeft((LayoutRect) null, AnchorParam.Left, 0.0f);
-        target1.SetRight((LayoutRect) null, AnchorParam.Right, 0.0f);
+        target1.SetLeft(null, AnchorParam.Left, 0.0f);
+        target1.SetRight(null, AnchorParam.Right, 0.0f);
       }
       else
       {
@@ -194,8 +194,8 @@ namespace GrapeCity.Documents.Rendering
         if (!cursor.IsReversed)
         {
           target1.SetRight(contentRect, AnchorParam.Right, 0.0f);
-          target1.SetTop((LayoutRect) null, AnchorParam.Top, 0.0f);
-          target1.SetBottom((LayoutRect) null, AnchorParam.Bottom, 0.0f);
+          target1.SetTop(null, AnchorParam.Top, 0.0f);
+          target1.SetBottom(null, AnchorParam.Bottom, 0.0f);
         }
         else
         {
@@ -203,8 +203,8 @@ namespace GrapeCity.Documents.Rendering
           // top or bottom in place of left or right.
           target1.SetAngle(layoutRect1, 0);
           target1.SetRight(contentRect, AnchorParam.Top, 0.0f);
-          target1.SetTop((LayoutRect) null, AnchorParam.Left, 0.0f);
-          target1.SetBottom((LayoutRect) null, AnchorParam.Right, 0.0f);
+          target1.SetTop(null, AnchorParam.Left, 0.0f);
+          target1.SetBottom(null, AnchorParam.Right, 0.0f);
         }
       }
       LayoutRect target2 = page.CreateRect("placeAfter");
@@ -214,8 +214,8 @@ namespace GrapeCity.Documents.Rendering
         target2.SetStarHeight(1f);
         target2.SetTopAndOpposite(rect2, AnchorParam.Bottom, 0.0f);
         target2.SetBottom(contentRect, AnchorParam.Bottom, 0.0f);
-        target2.SetLeft((LayoutRect) null, AnchorParam.Left, 0.0f);
-        target2.SetRight((LayoutRect) null, AnchorParam.Right, 0.0f);
+        target2.SetLeft(null, AnchorParam.Left, 0.0f);
+        target2.SetRight(null, AnchorParam.Right, 0.0f);
       }
       else
       {
@@ -225,15 +225,15 @@ namespace GrapeCity.Documents.Rendering
         if (!cursor.IsReversed)
         {
           target2.SetLeft(contentRect, AnchorParam.Left, 0.0f);
-          target2.SetTop((LayoutRect) null, AnchorParam.Top, 0.0f);
-          target2.SetBottom((LayoutRect) null, AnchorParam.Bottom, 0.0f);
+          target2.SetTop(null, AnchorParam.Top, 0.0f);
+          target2.SetBottom(null, AnchorParam.Bottom, 0.0f);
         }
         else
         {
           target2.SetAngle(rect2, 0);
           target2.SetLeft(contentRect, AnchorParam.Bottom, 0.0f);
-          target2.SetTop((LayoutRect) null, AnchorParam.Left, 0.0f);
-          target2.SetBottom((LayoutRect) null, AnchorParam.Right, 0.0f);
+          target2.SetTop(null, AnchorParam.Left, 0.0f);
+          target2.SetBottom(null, AnchorParam.Right, 0.0f);
         }
       }
       // The columns are shrunk to their content in the same way as in BalanceColumns. The frames
@@ -649,11 +649,11 @@ namespace GrapeCity.Documents.Rendering
               if ((int) anchoredObject.HorizontalPosition < 20)
                 contRect3.SetLeft(contRect1, AnchorParam.Left, objectRect.Left);
               else
-                contRect3.SetLeft((LayoutRect) null, AnchorParam.Left, objectRect.Left);
+                contRect3.SetLeft(null, AnchorParam.Left, objectRect.Left);
               if ((int) anchoredObject.VerticalPosition < 20)
                 contRect3.SetTop(contRect1, AnchorParam.Top, objectRect.Top);
               else
-                contRect3.SetTop((LayoutRect) null, AnchorParam.Top, objectRect.Top);
+                contRect3.SetTop(null, AnchorParam.Top, objectRect.Top);
               // BelowText goes behind the text and AboveText goes in front. All other objects go
               // to the underlay list.
               if (sharedObject.BelowText)

@@ -147,7 +147,7 @@ namespace GrapeCity.Documents.Rendering
                             // Column-relative tops flow after the previous block. The table starts
                             // below previousRect plus the top cell spacing, or at the column top
                             // when this is the first block.
-                            top = (object)previousRect != null ? previousRect.P2Y + spacing.Top : columnRect.P0Y;
+                            top = previousRect != null ? previousRect.P2Y + spacing.Top : columnRect.P0Y;
                             if (previousFragment != null)
                             {
                                 top += previousFragment.EndsNewPage;
@@ -356,18 +356,18 @@ namespace GrapeCity.Documents.Rendering
             var rect = table.AttachToPage(page);
             rect.SetWidth(table.ActualWidth);
             rect.SetHeight(table.ActualHeight);
-            rect.SetLeft((GrapeCity.Documents.Layout.LayoutRect)null, GrapeCity.Documents.Layout.AnchorParam.Left, table.ClipRect.Left);
+            rect.SetLeft(null, GrapeCity.Documents.Layout.AnchorParam.Left, table.ClipRect.Left);
             // Tables placed relative to the page, the cell or the far edge use the absolute
             // ClipRect.Top. Column-flow tables anchor to the previous block or the column instead,
             // with an offset chosen so the result still lands on ClipRect.Top.
             if (((GrapeCity.Documents.Word.Layout.BlockElement)table).EndsNewPage)
             {
-                rect.SetTop((GrapeCity.Documents.Layout.LayoutRect)null, GrapeCity.Documents.Layout.AnchorParam.Top, table.ClipRect.Top);
+                rect.SetTop(null, GrapeCity.Documents.Layout.AnchorParam.Top, table.ClipRect.Top);
             }
             else
             {
                 var columnRect = column.Rect;
-                if ((object)previousRect != null)
+                if (previousRect != null)
                 {
                     rect.SetTop(previousRect, GrapeCity.Documents.Layout.AnchorParam.Bottom, table.ClipRect.Top - previousRect.P2Y);
                 }
@@ -537,7 +537,7 @@ namespace GrapeCity.Documents.Rendering
             var columnRect = column.Rect;
             rect.SetWidth(table.ActualWidth);
             rect.SetHeight(table.ActualHeight);
-            if ((object)previousRect != null)
+            if (previousRect != null)
             {
                 rect.SetTop(previousRect, GrapeCity.Documents.Layout.AnchorParam.Bottom, bounds.top - previousRect.P2Y);
             }
@@ -913,7 +913,7 @@ namespace GrapeCity.Documents.Rendering
                             // Inline objects without an ObjectRect are skipped. Only group,
                             // picture and shape kinds produce a fragment, and any other kind is
                             // ignored.
-                            if ((object)objectRect != null)
+                            if (objectRect != null)
                             {
                                 GrapeCity.Documents.Word.Layout.ObjectFragment objectFragment = null;
                                 var sharedObject = (GrapeCity.Documents.Word.Layout.SharedObject)inlineObject.Object;
@@ -963,7 +963,7 @@ namespace GrapeCity.Documents.Rendering
                         {
                             var anchoredObject = anchoredObjects[anchoredIndex];
                             var anchoredRect = anchoredObject.ContentObjectRect;
-                            if ((object)anchoredRect != null)
+                            if (anchoredRect != null)
                             {
                                 GrapeCity.Documents.Word.Layout.ObjectFragment anchoredFragment = null;
                                 var anchoredShared = (GrapeCity.Documents.Word.Layout.SharedObject)anchoredObject.Object;

@@ -93,7 +93,7 @@ namespace GrapeCity.Documents.Rendering
               color = paragraph.BackColor;
           }
           if (!color.IsEmpty)
-            format.ForeColor = (double) ((float) color.R * 0.299f + (float) color.G * 0.587f + (float) color.B * 0.114f) > 90.0 ? Color.Black : Color.White;
+            format.ForeColor = (double) (color.R * 0.299f + color.G * 0.587f + color.B * 0.114f) > 90.0 ? Color.Black : Color.White;
           else
             format.ForeColor = Color.Black;
         }
@@ -189,7 +189,7 @@ namespace GrapeCity.Documents.Rendering
     {
       GradientStopList stops = fill.Stops;
       int lastIndex = stops.Count - 1;
-      List<Drawing.GradientStop> gradientStops = (List<Drawing.GradientStop>) null;
+      List<Drawing.GradientStop> gradientStops = null;
       if (lastIndex > 1)
       {
         gradientStops = new List<Drawing.GradientStop>(lastIndex - 1);
@@ -269,7 +269,7 @@ namespace GrapeCity.Documents.Rendering
       PointF point2 = new PointF(x2, y2);
       return new LinearGradientBrush(color1, point1, color2, point2)
       {
-        GradientStops = (IList<Drawing.GradientStop>) gradientStops
+        GradientStops = gradientStops
       };
     }
 
@@ -281,7 +281,7 @@ namespace GrapeCity.Documents.Rendering
     {
       GradientStopList stops = fill.Stops;
       int lastIndex = stops.Count - 1;
-      List<Drawing.GradientStop> gradientStops = (List<Drawing.GradientStop>) null;
+      List<Drawing.GradientStop> gradientStops = null;
       if (lastIndex > 1)
       {
         gradientStops = new List<Drawing.GradientStop>(lastIndex - 1);
@@ -300,7 +300,7 @@ namespace GrapeCity.Documents.Rendering
       {
         // Fill-rectangle edges are percentages, so the centre is ((left + 100 - right) / 2) / 100.
         // With all edges 0 the centre is (0.5, 0.5). With left 100 and right 0 it is (1, 0.5).
-        GradientStops = (IList<Drawing.GradientStop>) gradientStops,
+        GradientStops = gradientStops,
         CenterOfStartCircle = new PointF?(new PointF((left + 100f - right) * 0.005f, (top + 100f - bottom) * 0.005f)),
         CoverRectangle = true
       };
@@ -403,7 +403,7 @@ namespace GrapeCity.Documents.Rendering
       }
       if (wrapType == WrapType.Inline)
       {
-        textLayout.AppendInlineObject((object) sharedObject, width, height, format, (IGcTag) state);
+        textLayout.AppendInlineObject(sharedObject, width, height, format, (IGcTag) state);
       }
       else
       {
@@ -471,7 +471,7 @@ namespace GrapeCity.Documents.Rendering
         }
         // The object is registered with the item before its Object is set.
         item.AddAnchoredObject(anchoredObject);
-        anchoredObject.Object = (object) sharedObject;
+        anchoredObject.Object = sharedObject;
       }
     }
 
@@ -623,7 +623,7 @@ namespace GrapeCity.Documents.Rendering
           hasEmptyRow = true;
         int spanCount = 0;
         for (int cellIndex = 0; cellIndex < cellCount; ++cellIndex)
-          spanCount += Math.Max(1, (int) rowCells[cellIndex].WordCell.Format.GridSpan);
+          spanCount += Math.Max(1, rowCells[cellIndex].WordCell.Format.GridSpan);
         if (columnCount < spanCount)
         {
           columnCount = spanCount;

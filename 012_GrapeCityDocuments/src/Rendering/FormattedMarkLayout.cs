@@ -53,7 +53,7 @@ namespace GrapeCity.Documents.Rendering
     {
       this.properties = subDocumentContent;
       this.paragraph = paragraph;
-      this.wordFont = ((FormattedMark) paragraph.Paragraph.Mark).Font;
+      this.wordFont = paragraph.Paragraph.Mark.Font;
       // The font is resolved against the paragraph's context, not a run's context.
       this.textFont = ModelConverter.ResolveFont(paragraph.Context, this.wordFont);
     }

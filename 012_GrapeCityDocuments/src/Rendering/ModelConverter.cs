@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Rendering
     {
       // Alpha is the opacity rounded to the nearest step. Transparency 0 gives 255 and 0.25 gives
       // (0.75 * 255 + 0.5) = 191.75, truncated to 191.
-      return System.Drawing.Color.FromArgb((int)((1f - color.Transparency) * (float)byte.MaxValue + 0.5f), color.RGB);
+      return System.Drawing.Color.FromArgb((int)((1f - color.Transparency) * byte.MaxValue + 0.5f), color.RGB);
     }
 
     /// <summary>
@@ -42,13 +42,13 @@ namespace GrapeCity.Documents.Rendering
         ModelConverter.SelectThemeFont(fontScheme, themeType, ref themeFont, ref supplemental);
         // The name lookup is used only when the theme gives neither a usable font nor supplemental
         // fonts.
-        byName = (object) themeFont == null && supplemental == null;
+        byName = themeFont == null && supplemental == null;
       }
-      else if ((object) fontInfos != null)
+      else if (fontInfos != null)
       {
         fontInfo = fontInfos.Find(name);
         // A name missing from the document's font table falls back to a plain family-name lookup.
-        byName = (object) fontInfo == null;
+        byName = fontInfo == null;
       }
       Font result;
       if (!byName)
@@ -67,10 +67,10 @@ namespace GrapeCity.Documents.Rendering
     /// </summary>
     internal static Font FindBestFont(FontCollection fonts, Font[] candidates, FontInfo fontInfo, ThemeFont themeFont, bool bold, bool italic)
     {
-      Font font = (Font) null;
-      FontSignature signature = (FontSignature) null;
+      Font font = null;
+      FontSignature signature = null;
       FontFamily family = FontFamily.Auto;
-      byte[] panose = (byte[]) null;
+      byte[] panose = null;
       bool anyPitch = true;
       bool fixedPitch = false;
       bool emptyPanose = false;
@@ -143,14 +143,14 @@ namespace GrapeCity.Documents.Rendering
           // The PANOSE bytes are copied into a fixed 10-byte buffer, because ScoreFont indexes
           // bytes 0 to 9.
           panose = new byte[10];
-          fontInfo.Panose.CopyTo((Array) panose, 0);
+          fontInfo.Panose.CopyTo(panose, 0);
           // An all-zero PANOSE carries no classification, so it is flagged and ScoreFont then
           // leaves the PANOSE distance out.
-          if (panose[0] == (byte) 0)
+          if (panose[0] == 0)
           {
             int bits = 0;
             for (int i = 1; i < 10; ++i)
-              bits |= (int) panose[i];
+              bits |= panose[i];
             if (bits == 0)
               emptyPanose = true;
           }
@@ -181,12 +181,12 @@ namespace GrapeCity.Documents.Rendering
         if (themeFont.HasPanose)
         {
           panose = new byte[10];
-          themeFont.Panose.CopyTo((Array) panose, 0);
-          if (panose[0] == (byte) 0)
+          themeFont.Panose.CopyTo(panose, 0);
+          if (panose[0] == 0)
           {
             int bits = 0;
             for (int i = 1; i < 10; ++i)
-              bits |= (int) panose[i];
+              bits |= panose[i];
             if (bits == 0)
               emptyPanose = true;
           }
@@ -232,14 +232,14 @@ namespace GrapeCity.Documents.Rendering
     /// </summary>
     private static Font LoadEmbeddedFont(EmbeddedFont embeddedFont)
     {
-      Font font = (Font) null;
+      Font font = null;
       lock (embeddedFont)
       {
         font = (Font) embeddedFont.LoadedFont;
         if (font == null)
         {
           font = Font.FromArray(embeddedFont.FontData, true);
-          embeddedFont.LoadedFont = (object) font;
+          embeddedFont.LoadedFont = font;
         }
       }
       return font;
@@ -271,9 +271,9 @@ namespace GrapeCity.Documents.Rendering
         byte[] fontPanose = font.Panose;
         // The first PANOSE byte is weighted four times (shift by 2). For example, a byte 0 of 2
         // against 3 adds 4, and a difference of 1 in any later byte adds 1.
-        penalty += Math.Abs((int) panose[0] - (int) fontPanose[0]) << 2;
+        penalty += Math.Abs(panose[0] - fontPanose[0]) << 2;
         for (int i = 1; i < 10; ++i)
-          penalty += Math.Abs((int) panose[i] - (int) fontPanose[i]);
+          penalty += Math.Abs(panose[i] - fontPanose[i]);
       }
       if (!anyPitch && font.IsFixedPitch != fixedPitch)
         penalty += 100;
@@ -394,7 +394,7 @@ namespace GrapeCity.Documents.Rendering
     internal static List<BlockItem> GetContentBlocks(IEnumerable<ContentObject> content, DocumentLayoutContext context)
     {
       List<BlockItem> blocks = new List<BlockItem>();
-      ParagraphBox previous = (ParagraphBox) null;
+      ParagraphBox previous = null;
       ModelConverter.CollectContentBlocks(blocks, content, context, ref previous);
       return blocks;
     }
@@ -417,13 +417,13 @@ namespace GrapeCity.Documents.Rendering
             // paragraph.
             if (!ModelConverter.HasVisibleText(paragraph))
               continue;
-            ParagraphBox box = new ParagraphBox(paragraph, context, previous, (string) null);
-            blocks.Add((BlockItem) box);
+            ParagraphBox box = new ParagraphBox(paragraph, context, previous, null);
+            blocks.Add(box);
             previous = box;
             continue;
           case Table table:
             TableModel tableModel = new TableModel(table, context);
-            blocks.Add((BlockItem) tableModel);
+            blocks.Add(tableModel);
             // A table marks the paragraph before it as SameFormat. The chain is broken unless the
             // table wraps text and has a non-default position. In that case the paragraph after
             // the table still links to the paragraph before it.
@@ -433,7 +433,7 @@ namespace GrapeCity.Documents.Rendering
               TableFormat format = tableModel.SourceTable.Format;
               if (!format.WrapAroundText || !ModelConverter.HasNonDefaultPosition(format.Position))
               {
-                previous = (ParagraphBox) null;
+                previous = null;
                 continue;
               }
               continue;
@@ -452,7 +452,7 @@ namespace GrapeCity.Documents.Rendering
     /// </summary>
     internal static bool HasVisibleText(Paragraph paragraph)
     {
-      IEnumerable<ContentObject> children = ((ContentObject) paragraph).Children;
+      IEnumerable<ContentObject> children = paragraph.Children;
       bool result = true;
       if (children != null)
       {
@@ -463,7 +463,7 @@ namespace GrapeCity.Documents.Rendering
             if (!run.Font.Hidden)
               return true;
             result = false;
-            foreach (ContentObject runChild in ((ContentObject) run).Children)
+            foreach (ContentObject runChild in run.Children)
             {
               if (!(runChild is Word.Text))
                 return true;
@@ -483,7 +483,7 @@ namespace GrapeCity.Documents.Rendering
     internal static List<ILayoutItem> GetLayoutItems(IEnumerable<ContentObject> content, CellModel cell)
     {
       List<ILayoutItem> items = new List<ILayoutItem>();
-      ParagraphBox previous = (ParagraphBox) null;
+      ParagraphBox previous = null;
       ModelConverter.CollectLayoutItems(items, content, cell, ref previous);
       return items;
     }
@@ -503,15 +503,15 @@ namespace GrapeCity.Documents.Rendering
             if (!ModelConverter.HasVisibleText(paragraph))
               continue;
             ParagraphBox box = new ParagraphBox(paragraph, cell, previous);
-            items.Add((ILayoutItem) box);
+            items.Add(box);
             previous = box;
             continue;
           case Table table:
-            items.Add((ILayoutItem) new TableModel(table, cell));
+            items.Add(new TableModel(table, cell));
             if (previous != null)
             {
               previous.SameFormat = true;
-              previous = (ParagraphBox) null;
+              previous = null;
               continue;
             }
             continue;
@@ -529,7 +529,7 @@ namespace GrapeCity.Documents.Rendering
     {
       int count;
       FontCollection fonts = new FontCollection();
-      Font defaultFont = (Font) null;
+      Font defaultFont = null;
       FontCollection customFonts = settings.FontCollection;
       if (customFonts == null)
       {
@@ -546,7 +546,7 @@ namespace GrapeCity.Documents.Rendering
         else
         {
           SystemFontCollection systemFonts = FontCollection.SystemFonts;
-          count = ((IReadOnlyCollection<Font>) systemFonts).Count;
+          count = systemFonts.Count;
           for (int i = 0; i < count; ++i)
             ((ICollection<Font>) fonts).Add(((IReadOnlyList<Font>) systemFonts)[i]);
         }
@@ -612,7 +612,7 @@ namespace GrapeCity.Documents.Rendering
         for (int i = 0; i < count; ++i)
         {
           defaultFont = ((IList<Font>) fonts)[i];
-          if ((int) defaultFont.FirstCharCode <= 32 && (int) defaultFont.LastCharCode >= 126)
+          if (defaultFont.FirstCharCode <= 32 && defaultFont.LastCharCode >= 126)
             break;
         }
       }
@@ -631,14 +631,14 @@ namespace GrapeCity.Documents.Rendering
         DiagonalDown = borders.SurroundsHeader,
         DiagonalUp = borders.SurroundsFooter
       };
-      if (((BorderCollection) borders).Left.IsSet)
-        style.LeftBorder = ModelConverter.ToBorderLine(((BorderCollection) borders).Left);
-      if (((BorderCollection) borders).Right.IsSet)
-        style.RightBorder = ModelConverter.ToBorderLine(((BorderCollection) borders).Right);
-      if (((BorderCollection) borders).Top.IsSet)
-        style.TopBorder = ModelConverter.ToBorderLine(((BorderCollection) borders).Top);
-      if (((BorderCollection) borders).Bottom.IsSet)
-        style.BottomBorder = ModelConverter.ToBorderLine(((BorderCollection) borders).Bottom);
+      if (borders.Left.IsSet)
+        style.LeftBorder = ModelConverter.ToBorderLine(borders.Left);
+      if (borders.Right.IsSet)
+        style.RightBorder = ModelConverter.ToBorderLine(borders.Right);
+      if (borders.Top.IsSet)
+        style.TopBorder = ModelConverter.ToBorderLine(borders.Top);
+      if (borders.Bottom.IsSet)
+        style.BottomBorder = ModelConverter.ToBorderLine(borders.Bottom);
       return style;
     }
 
@@ -646,10 +646,10 @@ namespace GrapeCity.Documents.Rendering
     {
       return new CellBorders()
       {
-        Left = ModelConverter.ToBorderLine(((BorderCollection) borders).Left),
-        Right = ModelConverter.ToBorderLine(((BorderCollection) borders).Right),
-        Top = ModelConverter.ToBorderLine(((BorderCollection) borders).Top),
-        Bottom = ModelConverter.ToBorderLine(((BorderCollection) borders).Bottom),
+        Left = ModelConverter.ToBorderLine(borders.Left),
+        Right = ModelConverter.ToBorderLine(borders.Right),
+        Top = ModelConverter.ToBorderLine(borders.Top),
+        Bottom = ModelConverter.ToBorderLine(borders.Bottom),
         Diagonal = ModelConverter.ToBorderLine(borders.Inside)
       };
     }

@@ -129,7 +129,7 @@ namespace GrapeCity.Documents.Rendering
       this.style = style;
       if (paragraph.HasMarkFormatting)
       {
-        var fntProperties = (((GrapeCity.Documents.Word.FormattedMark)paragraph.Mark).Font);
+        var fntProperties = paragraph.Mark.Font;
         font = fntProperties;
         if (fntProperties.HasOwnSize)
         {
@@ -520,7 +520,7 @@ namespace GrapeCity.Documents.Rendering
         afterBookmark = true;
       }
       var list = new System.Collections.Generic.List<InlineItem>();
-      foreach (var node in ((GrapeCity.Documents.Word.ContentObject)run).Children)
+      foreach (var node in run.Children)
       {
         GrapeCity.Documents.Word.Break breakNode = node as GrapeCity.Documents.Word.Break;
         if (breakNode != null)
@@ -544,7 +544,7 @@ namespace GrapeCity.Documents.Rendering
             {
               if (!canvasShape.Hidden)
               {
-                list.Add(new GroupShapeLayout(canvasShape, this, (Fill)null));
+                list.Add(new GroupShapeLayout(canvasShape, this, null));
               }
             }
             else
@@ -554,7 +554,7 @@ namespace GrapeCity.Documents.Rendering
               {
                 if (!groupShape.Hidden)
                 {
-                  list.Add(new GroupShapeLayout(groupShape, this, (Fill)null));
+                  list.Add(new GroupShapeLayout(groupShape, this, null));
                 }
               }
               else

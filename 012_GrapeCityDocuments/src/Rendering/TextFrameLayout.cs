@@ -157,7 +157,7 @@ namespace GrapeCity.Documents.Rendering
       }
       // The frame's children are converted before the context field is assigned, so the conversion
       // is given the context argument directly.
-      this.items = ModelConverter.GetContentBlocks(((ContentObject)frame).Children, context);
+      this.items = ModelConverter.GetContentBlocks(frame.Children, context);
       this.context = context;
     }
 

@@ -211,13 +211,13 @@ namespace GrapeCity.Documents.Word.Layout
         {
           // Grayscale then dithering must run before the bilevel conversion, so that the blue
           // channel taken next carries dithered luminance rather than raw colour.
-          gcBitmap.ApplyEffect((BaseInplaceEffect) GrayscaleEffect.Get());
-          gcBitmap.ApplyEffect((BaseInplaceEffect) DitheringEffect.Get());
+          gcBitmap.ApplyEffect(GrayscaleEffect.Get());
+          gcBitmap.ApplyEffect(DitheringEffect.Get());
           // The last argument is true only for RLE.
           using (BilevelBitmap bilevelBitmap = gcBitmap.ToBilevelBitmap(ColorChannel.Blue, false, tiffCompression == TiffCompression.RLE))
           {
             using (GcTiffWriter gcTiffWriter = new GcTiffWriter(stream, false, true))
-              gcTiffWriter.AppendFrame((IGcBitmap) bilevelBitmap, frameSettings);
+              gcTiffWriter.AppendFrame(bilevelBitmap, frameSettings);
           }
         }
       }
@@ -243,12 +243,12 @@ namespace GrapeCity.Documents.Word.Layout
         }
         else
         {
-          gcBitmap.ApplyEffect((BaseInplaceEffect) GrayscaleEffect.Get());
-          gcBitmap.ApplyEffect((BaseInplaceEffect) DitheringEffect.Get());
+          gcBitmap.ApplyEffect(GrayscaleEffect.Get());
+          gcBitmap.ApplyEffect(DitheringEffect.Get());
           using (BilevelBitmap bilevelBitmap = gcBitmap.ToBilevelBitmap(ColorChannel.Blue, false, tiffCompression == TiffCompression.RLE))
           {
             using (GcTiffWriter gcTiffWriter = new GcTiffWriter(filePath, true))
-              gcTiffWriter.AppendFrame((IGcBitmap) bilevelBitmap, frameSettings);
+              gcTiffWriter.AppendFrame(bilevelBitmap, frameSettings);
           }
         }
       }
@@ -272,7 +272,7 @@ namespace GrapeCity.Documents.Word.Layout
       {
         gcSvgGraphics.ApplyLicenseKey(Licensing.licenseKey);
         gcSvgGraphics.Transform = Matrix3x2.CreateScale(num);
-        this.Draw((GcGraphics) gcSvgGraphics);
+        this.Draw(gcSvgGraphics);
         using (GcSvgDocument gcSvgDocument = gcSvgGraphics.ToSvgDocument())
         {
           // The background is added after drawing, as the first painted element, so it lies under
@@ -300,7 +300,7 @@ namespace GrapeCity.Documents.Word.Layout
       {
         gcSvgGraphics.ApplyLicenseKey(Licensing.licenseKey);
         gcSvgGraphics.Transform = Matrix3x2.CreateScale(num);
-        this.Draw((GcGraphics) gcSvgGraphics);
+        this.Draw(gcSvgGraphics);
         using (GcSvgDocument gcSvgDocument = gcSvgGraphics.ToSvgDocument())
         {
           Page.AddSvgBackground(gcSvgDocument, options.BackColor, x, y);
@@ -324,7 +324,7 @@ namespace GrapeCity.Documents.Word.Layout
       {
         gcSvgGraphics.ApplyLicenseKey(Licensing.licenseKey);
         gcSvgGraphics.Transform = Matrix3x2.CreateScale(num);
-        this.Draw((GcGraphics) gcSvgGraphics);
+        this.Draw(gcSvgGraphics);
         using (GcSvgDocument gcSvgDocument = gcSvgGraphics.ToSvgDocument())
         {
           Page.AddSvgBackground(gcSvgDocument, options.BackColor, x, y);
@@ -342,7 +342,7 @@ namespace GrapeCity.Documents.Word.Layout
     /// </summary>
     private static void AddSvgBackground(GcSvgDocument document, Color backColor, float width, float height)
     {
-      if (backColor.A <= (byte) 0)
+      if (backColor.A <= 0)
         return;
       SvgElementCollection children = document.RootSvg.Children;
       int index;
@@ -352,7 +352,7 @@ namespace GrapeCity.Documents.Word.Layout
         if (elementType != SvgElementType.Defs && elementType != SvgElementType.Style && elementType != SvgElementType.Title)
           break;
       }
-      children.Insert(index, (SvgElement) new SvgRectElement()
+      children.Insert(index, new SvgRectElement()
       {
         Width = new SvgLength?(new SvgLength(width, SvgLengthUnits.Number)),
         Height = new SvgLength?(new SvgLength(height, SvgLengthUnits.Number)),
@@ -382,7 +382,7 @@ namespace GrapeCity.Documents.Word.Layout
       using (GcBitmapGraphics gcBitmapGraphics = gcBitmap.CreateGraphics(this.backgroundColor))
       {
         gcBitmapGraphics.Transform = Matrix3x2.CreateScale(num1);
-        this.Draw((GcGraphics) gcBitmapGraphics);
+        this.Draw(gcBitmapGraphics);
       }
       // Passing false keeps the layout's resources alive after rendering; the public save methods
       // always pass true.
@@ -708,7 +708,7 @@ namespace GrapeCity.Documents.Word.Layout
         {
           // List.Sort is not stable, so fragments with equal ZOrder may swap places once a sort
           // runs.
-          objects.Sort(0, count, (IComparer<ObjectFragment>) new Page.ZOrderComparer());
+          objects.Sort(0, count, new Page.ZOrderComparer());
           break;
         }
         zOrder = zOrder1;
