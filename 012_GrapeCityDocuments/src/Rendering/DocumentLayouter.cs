@@ -72,9 +72,9 @@ namespace GrapeCity.Documents.Rendering
       HighlightPalette = palette;
     }
 
-    internal DocumentLayouter( BrabeVelLayout a )
+    internal DocumentLayouter( BrabeVelLayout layout )
     {
-      wordLayout = a;
+      wordLayout = layout;
       pendingFragments = new List<LayoutItemBase>();
       fieldResults = new List<TextRunContext>();
     }
@@ -104,9 +104,9 @@ namespace GrapeCity.Documents.Rendering
     /// Lays out comment balloons in a widened right margin. Does nothing when there are no
     /// comments, and pages are resized only when at least one comment has LeftBounds set.
     /// </summary>
-    internal void LayoutPages( DocumentLayoutContext a )
+    internal void LayoutPages( DocumentLayoutContext layoutContext )
     {
-      List<CommentLayout> comments = a.Comments;
+      List<CommentLayout> comments = layoutContext.Comments;
       int count = comments.Count;
       if( count == 0 )
         return;
@@ -178,9 +178,9 @@ namespace GrapeCity.Documents.Rendering
     /// free space, then attach the text and object fragments. The passes depend on this order
     /// because each relies on the previous PerformLayout.
     /// </summary>
-    void LayoutPageContent( Page a )
+    void LayoutPageContent( Page page )
     {
-      List<CommentLayout> comments = a.DashedConnectors;
+      List<CommentLayout> comments = page.DashedConnectors;
       bool pageBreak = false;
       for( int i = 0 ; i < comments.Count ; i++ )
       {
@@ -206,16 +206,16 @@ namespace GrapeCity.Documents.Rendering
         RoundedFrameElement frame = new RoundedFrameElement();
         comment.Anchor = frame;
         comment.Lines = items;
-        var frameRect = frame.AttachToPage( a );
+        var frameRect = frame.AttachToPage( page );
 
-        frameRect.SetTop( a.MarginRect, AnchorParam.Top, 0 );
-        var fillRect = a.BackgroundFill.Rect;
+        frameRect.SetTop( page.MarginRect, AnchorParam.Top, 0 );
+        var fillRect = page.BackgroundFill.Rect;
         frameRect.SetLeft( fillRect, AnchorParam.Left, LeftIndentWide );
 
         frameRect.SetWidth( NumberBlockWidth );
 
         var body = frame.IsVisible;
-        var bodyRect = body.AttachToPage( a );
+        var bodyRect = body.AttachToPage( page );
 
         bodyRect.SetTop( frameRect, AnchorParam.Top, NumberTopGap );
         bodyRect.SetLeft( frameRect, AnchorParam.Left, NumberInset );
@@ -227,7 +227,7 @@ namespace GrapeCity.Documents.Rendering
 
         List<ObjectRect> wrapRects = null;
         float top = 0;
-        float maxHeight = a.MarginRect.Height;
+        float maxHeight = page.MarginRect.Height;
         float bottom = 0;
         for( int k = 0 ; k < items.Count ; k++ )
         {
@@ -277,7 +277,7 @@ namespace GrapeCity.Documents.Rendering
         }
         bodyRect.SetHeight( bottom );
       }
-      a.PerformLayout();
+      page.PerformLayout();
 
       // Reads comments[0] unguarded; this is reached only when the page has dashed connectors,
       // assumed to be non-empty.
@@ -294,12 +294,12 @@ namespace GrapeCity.Documents.Rendering
           rect.GetPositionConstraint( TargetParam.Top ).Offset = offset;
           offset += rect.Height;
         }
-        a.PerformLayout();
+        page.PerformLayout();
       }
 
       // Any height left in the margin is spent moving balloons down toward their target lines,
       // first come first served.
-      float freeSpace = a.MarginRect.Height - offset;
+      float freeSpace = page.MarginRect.Height - offset;
       if( 0.1f < freeSpace )
       {
         for( int i = 0 ; i < comments.Count ; i++ )
@@ -324,7 +324,7 @@ namespace GrapeCity.Documents.Rendering
               LayoutRect rect = comments[ j ].Anchor.Rect;
               rect.GetPositionConstraint( TargetParam.Top ).Offset += shift;
             }
-            a.PerformLayout();
+            page.PerformLayout();
             // Once free space is used up, later balloons stay where the stacking pass put them.
             if( freeSpace < 0.1f )
               break;
@@ -348,7 +348,7 @@ namespace GrapeCity.Documents.Rendering
           {
             TextLayout layout = item.TextLayout;
             TextFragment fragment = new TextFragment( layout, item );
-            LayoutRect fragmentRect = fragment.AttachToPage( a );
+            LayoutRect fragmentRect = fragment.AttachToPage( page );
             // Content size plus its offset, so the fragment rectangle starts at the body origin
             // and still covers the content.
             fragmentRect.SetWidth( layout.ContentWidth + layout.ContentX );
@@ -387,7 +387,7 @@ namespace GrapeCity.Documents.Rendering
                   }
                   if( objectFragment != null )
                   {
-                    var objectFragmentRect = objectFragment.AttachToPage( a );
+                    var objectFragmentRect = objectFragment.AttachToPage( page );
                     objectFragmentRect.SetWidth( objectRect.Width );
                     objectFragmentRect.SetHeight( objectRect.Height );
                     objectFragmentRect.SetLeft( bodyRect, AnchorParam.Left, objectRect.Left );
@@ -428,7 +428,7 @@ namespace GrapeCity.Documents.Rendering
                     }
                     if( objectFragment != null )
                     {
-                      LayoutRect objectFragmentRect = objectFragment.AttachToPage( a );
+                      LayoutRect objectFragmentRect = objectFragment.AttachToPage( page );
                       objectFragmentRect.SetWidth( objectRect.Width );
                       objectFragmentRect.SetHeight( objectRect.Height );
                       objectFragmentRect.SetLeft( bodyRect, AnchorParam.Left, objectRect.Left );
@@ -436,11 +436,11 @@ namespace GrapeCity.Documents.Rendering
                       // Below-text objects, above-text objects and the rest go to separate page
                       // lists so they are drawn in different layers.
                       if( shared.BelowText )
-                        a.EnsureBelowTextObjects().Add( objectFragment );
+                        page.EnsureBelowTextObjects().Add( objectFragment );
                       else if( shared.AboveText )
-                        a.EnsureAboveTextObjects().Add( objectFragment );
+                        page.EnsureAboveTextObjects().Add( objectFragment );
                       else
-                        a.EnsureInlineObjects().Add( objectFragment );
+                        page.EnsureInlineObjects().Add( objectFragment );
 
                       anchoredFragments.Add( objectFragment );
 
@@ -453,16 +453,16 @@ namespace GrapeCity.Documents.Rendering
           }
         }
       }
-      a.PerformLayout();
+      page.PerformLayout();
     }
 
     /// <summary>
     /// Lays out all sections into pages and columns, carrying line numbering across pages and
     /// sections, then fills page-count fields once the final page count is known.
     /// </summary>
-    internal void LayoutDocument( DocumentLayoutContext a )
+    internal void LayoutDocument( DocumentLayoutContext layoutContext )
     {
-      context = new ConverterContext( this, a, wordLayout );
+      context = new ConverterContext( this, layoutContext, wordLayout );
       List<LayoutItemBase> items = new List<LayoutItemBase>();
       ColumnRegion region;
       int lineNumber = 0;
@@ -637,19 +637,19 @@ namespace GrapeCity.Documents.Rendering
       }
     }
 
-    void AddLineNumbers( PageCursor a, ColumnRegion b )
+    void AddLineNumbers( PageCursor cursor, ColumnRegion region )
     {
       // A Cursor of zero means no carried number, so counting begins at the region's StartNumber.
-      int start = a.Cursor;
+      int start = cursor.Cursor;
       if( start == 0 )
-        start = b.StartNumber;
-      b.CurrentNumber = start;
-      DocumentLayoutContext layoutContext = a.Host.SectionSource;
+        start = region.StartNumber;
+      region.CurrentNumber = start;
+      DocumentLayoutContext layoutContext = cursor.Host.SectionSource;
       FontCollection fonts = layoutContext.FontList;
-      float distance = b.Distance;
-      List<PageColumn> columns = a.Section.Columns;
-      Page page = a.CurrentPage.Page;
-      if( !a.IsVertical )
+      float distance = region.Distance;
+      List<PageColumn> columns = cursor.Section.Columns;
+      Page page = cursor.CurrentPage.Page;
+      if( !cursor.IsVertical )
       {
         for( int i = 0 ; i < columns.Count ; i++ )
         {
@@ -669,10 +669,10 @@ namespace GrapeCity.Documents.Rendering
             {
               // Advance runs for every line even when the number is not printed, so the count
               // stays right for lines that are not shown.
-              if( b.ShouldPrint )
+              if( region.ShouldPrint )
               {
                 float lineBaseline = lines[ k ].Position + lines[ k ].Baseline;
-                TextLayout number = CreateNumberLayout( fonts, b.CurrentNumber, FlowDirection.LeftToRight );
+                TextLayout number = CreateNumberLayout( fonts, region.CurrentNumber, FlowDirection.LeftToRight );
                 float numberBaseline = number.Lines[ 0 ].Position + number.Lines[ 0 ].Baseline;
                 RectangleF bounds = number.ContentRectangle;
                 TextFragment numberFragment = new TextFragment( number );
@@ -685,7 +685,7 @@ namespace GrapeCity.Documents.Rendering
                 numberRect.SetRight( columnRect, AnchorParam.Left, -distance );
                 pageFragments.Add( numberFragment );
               }
-              b.Advance();
+              region.Advance();
             }
           }
         }
@@ -707,10 +707,10 @@ namespace GrapeCity.Documents.Rendering
             List<TextFragment> pageFragments = page.EnsureTextFragments();
             for( int k = 0 ; k < lines.Count ; k++ )
             {
-              if( b.ShouldPrint )
+              if( region.ShouldPrint )
               {
                 float linePosition = lines[ k ].Position + lines[ k ].Baseline;
-                TextLayout number = CreateNumberLayout( fonts, b.CurrentNumber, FlowDirection.VerticalRightToLeft );
+                TextLayout number = CreateNumberLayout( fonts, region.CurrentNumber, FlowDirection.VerticalRightToLeft );
                 float numberPosition = number.Lines[ 0 ].Position + number.Lines[ 0 ].Baseline;
                 RectangleF bounds = number.ContentRectangle;
                 TextFragment numberFragment = new TextFragment( number );
@@ -724,7 +724,7 @@ namespace GrapeCity.Documents.Rendering
                 numberRect.SetLeft( fragmentRect, AnchorParam.Left, linePosition - numberPosition );
                 pageFragments.Add( numberFragment );
               }
-              b.Advance();
+              region.Advance();
             }
           }
         }
@@ -732,11 +732,11 @@ namespace GrapeCity.Documents.Rendering
       page.PerformLayout();
     }
 
-    static TextLayout CreateNumberLayout( FontCollection a, int b, FlowDirection c )
+    static TextLayout CreateNumberLayout( FontCollection fonts, int number, FlowDirection direction )
     {
       TextFormat format = new TextFormat
       {
-        Font = a.DefaultFont,
+        Font = fonts.DefaultFont,
         FontSize = 11f,
         ForeColor = TextBlack
       };
@@ -746,10 +746,10 @@ namespace GrapeCity.Documents.Rendering
       {
         AddSpacingAfterLastLine = false,
         LineGapBeforeFirstLine = false,
-        FlowDirection = c,
-        FontCollection = a
+        FlowDirection = direction,
+        FontCollection = fonts
       };
-      layout.Append( b.ToString( CultureInfo.InvariantCulture ), format );
+      layout.Append( number.ToString( CultureInfo.InvariantCulture ), format );
       layout.PerformLayout( false );
       return layout;
     }
