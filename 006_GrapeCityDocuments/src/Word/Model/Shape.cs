@@ -140,10 +140,10 @@ namespace GrapeCity.Documents.Word
         public bool IsInline => Element.GetFirstChild<WP.Inline>() != null;
 
         /// <summary>Gets the width of the shape in points.</summary>
-        public float Width => (Extent()?.Cx?.Value ?? 0L) / 12700f;
+        public float Width => (Extent()?.Cx?.Value ?? 0L) / Drawings.EmuPerPoint;
 
         /// <summary>Gets the height of the shape in points.</summary>
-        public float Height => (Extent()?.Cy?.Value ?? 0L) / 12700f;
+        public float Height => (Extent()?.Cy?.Value ?? 0L) / Drawings.EmuPerPoint;
 
         private WP.Extent Extent() => Element.GetFirstChild<WP.Inline>()?.Extent ?? Element.GetFirstChild<WP.Anchor>()?.Extent;
 
