@@ -74,7 +74,7 @@ internal unsafe class CffFont : TagWriterBase
 
 		private class CharStringContext
 		{
-			public iu stack;
+			public CharStringArgumentStack stack;
 
 			public List<CharStringCommand> commands;
 
@@ -96,7 +96,7 @@ internal unsafe class CffFont : TagWriterBase
 
 			public CharStringContext(CffFont font, int glyphId)
 			{
-				stack = new iu(StackCapacity);
+				stack = new CharStringArgumentStack(StackCapacity);
 				commands = new List<CharStringCommand>();
 				CffFontDict[] dicts = font.fontDicts;
 				CffFontDict dict;
@@ -289,17 +289,17 @@ internal unsafe class CffFont : TagWriterBase
 		private void ComputeBounds(CharStringCommand[] a)
 		{
 			CharStringCommand command = a[0];
-			float num = command.c;
-			float num2 = command.d;
+			float num = command.EndX;
+			float num2 = command.EndY;
 			float num3 = num;
 			float num4 = num2;
 			for (int i = 1; i < a.Length; i++)
 			{
 				command = a[i];
-				num = Math.Min(num, command.c);
-				num3 = Math.Max(num3, command.c);
-				num2 = Math.Min(num2, command.d);
-				num4 = Math.Max(num4, command.d);
+				num = Math.Min(num, command.EndX);
+				num3 = Math.Max(num3, command.EndX);
+				num2 = Math.Min(num2, command.EndY);
+				num4 = Math.Max(num4, command.EndY);
 			}
 
 			MinX = num;
@@ -324,7 +324,7 @@ internal unsafe class CffFont : TagWriterBase
 
 		private void Interpret(CharStringContext context, byte* p, byte* end)
 		{
-			iu stack = context.stack;
+			CharStringArgumentStack stack = context.stack;
 			while (p < end)
 			{
 				int num = *p;
@@ -343,7 +343,7 @@ internal unsafe class CffFont : TagWriterBase
 				{
 					if (num == 28)
 					{
-						stack.b(new ir(BigEndian.ReadBe16SignedAsInt32(p + 1)));
+						stack.Push(new CffIntegerOperand(BigEndian.ReadBe16SignedAsInt32(p + 1)));
 						p += 3;
 						continue;
 					}
@@ -357,26 +357,26 @@ internal unsafe class CffFont : TagWriterBase
 					{
 						if (num < 247)
 						{
-							stack.b(new ir(num - 139));
+							stack.Push(new CffIntegerOperand(num - 139));
 							p++;
 							continue;
 						}
 
 						if (num < 251)
 						{
-							stack.b(new ir((num - 247) * 256 + p[1] + 108));
+							stack.Push(new CffIntegerOperand((num - 247) * 256 + p[1] + 108));
 							p += 2;
 							continue;
 						}
 
 						if (num < 255)
 						{
-							stack.b(new ir(-(num - 251) * 256 - p[1] - 108));
+							stack.Push(new CffIntegerOperand(-(num - 251) * 256 - p[1] - 108));
 							p += 2;
 							continue;
 						}
 
-						stack.b(new @is(BigEndian.ReadFixed16Dot16(p + 1)));
+						stack.Push(new CffRealOperand(BigEndian.ReadFixed16Dot16(p + 1)));
 						p += 5;
 						continue;
 					}
@@ -384,13 +384,13 @@ internal unsafe class CffFont : TagWriterBase
 
 				if (info == null)
 				{
-					stack.a();
+					stack.Clear();
 					continue;
 				}
 
-				if (stack.i_ < info.ArgumentCount)
+				if (stack.Count < info.ArgumentCount)
 				{
-					FontValidator.ai(info.Operator, info.ArgumentCount, stack.i_);
+					FontValidator.ai(info.Operator, info.ArgumentCount, stack.Count);
 				}
 
 				float x;
@@ -408,85 +408,85 @@ internal unsafe class CffFont : TagWriterBase
 					case CharStringOperator.VStem:
 					case CharStringOperator.VStemHM:
 					case CharStringOperator.HStemHM:
-						context.hintCount += stack.i_ >> 1;
-						stack.a();
+						context.hintCount += stack.Count >> 1;
+						stack.Clear();
 						break;
 					case CharStringOperator.HintMask:
 					case CharStringOperator.CntrMask:
-						context.hintCount += stack.i_ >> 1;
+						context.hintCount += stack.Count >> 1;
 						p += (context.hintCount + 7 >> 3);
-						stack.a();
+						stack.Clear();
 						break;
 					case CharStringOperator.RMoveToX:
-						context.currentY += stack.g();
-						context.currentX += stack.g();
+						context.currentY += stack.PopFloat();
+						context.currentX += stack.PopFloat();
 						context.AddClosePath();
-						stack.a();
+						stack.Clear();
 						break;
 					case CharStringOperator.RMoveTo:
-						context.currentY += stack.g();
+						context.currentY += stack.PopFloat();
 						context.AddClosePath();
-						stack.a();
+						stack.Clear();
 						break;
 					case CharStringOperator.VMoveTo:
-						context.currentX += stack.g();
+						context.currentX += stack.PopFloat();
 						context.AddClosePath();
-						stack.a();
+						stack.Clear();
 						break;
 					case CharStringOperator.RLineTo:
-						while (stack.i_ > 0)
+						while (stack.Count > 0)
 						{
-							context.currentX += stack.j();
-							context.currentY += stack.j();
+							context.currentX += stack.TakeBottom();
+							context.currentY += stack.TakeBottom();
 							context.AddHorizontalCurve();
 						}
 
 						break;
 					case CharStringOperator.HLineTo:
-						if ((stack.i_ & 1) != 0)
+						if ((stack.Count & 1) != 0)
 						{
-							context.currentX += stack.j();
+							context.currentX += stack.TakeBottom();
 							context.AddHorizontalCurve();
-							while (stack.i_ > 0)
+							while (stack.Count > 0)
 							{
-								context.currentY += stack.j();
+								context.currentY += stack.TakeBottom();
 								context.AddHorizontalCurve();
-								context.currentX += stack.j();
+								context.currentX += stack.TakeBottom();
 								context.AddHorizontalCurve();
 							}
 						}
 						else
 						{
-							while (stack.i_ > 0)
+							while (stack.Count > 0)
 							{
-								context.currentX += stack.j();
+								context.currentX += stack.TakeBottom();
 								context.AddHorizontalCurve();
-								context.currentY += stack.j();
+								context.currentY += stack.TakeBottom();
 								context.AddHorizontalCurve();
 							}
 						}
 
 						break;
 					case CharStringOperator.VLineTo:
-						if ((stack.i_ & 1) != 0)
+						if ((stack.Count & 1) != 0)
 						{
-							context.currentY += stack.j();
+							context.currentY += stack.TakeBottom();
 							context.AddHorizontalCurve();
-							while (stack.i_ > 0)
+							while (stack.Count > 0)
 							{
-								context.currentX += stack.j();
+								context.currentX += stack.TakeBottom();
 								context.AddHorizontalCurve();
-								context.currentY += stack.j();
+								context.currentY += stack.TakeBottom();
 								context.AddHorizontalCurve();
 							}
 						}
 						else
 						{
-							while (stack.i_ > 0)
+							while (stack.Count > 0)
 							{
-								context.currentY += stack.j();
+								context.currentY += stack.TakeBottom();
 								context.AddHorizontalCurve();
-								context.currentX += stack.j();
+								context.currentX += stack.TakeBottom();
 								context.AddHorizontalCurve();
 							}
 						}
@@ -503,7 +503,7 @@ internal unsafe class CffFont : TagWriterBase
 
 						int num2 = array.Length;
 						int num3 = ((num2 < 1240) ? 107 : ((num2 >= 33900) ? 32768 : 1131));
-						int num4 = stack.f() + num3;
+						int num4 = stack.PopInt() + num3;
 						if (num4 < 0 || num4 >= num2)
 						{
 							FontValidator.ao();
@@ -517,14 +517,14 @@ internal unsafe class CffFont : TagWriterBase
 					case CharStringOperator.RRCurveTo:
 						x = context.currentX;
 						y = context.currentY;
-						while (stack.i_ > 0)
+						while (stack.Count > 0)
 						{
-							x1 = x += stack.j();
-							y1 = y += stack.j();
-							x2 = x += stack.j();
-							y2 = y += stack.j();
-							context.currentX = x += stack.j();
-							context.currentY = y += stack.j();
+							x1 = x += stack.TakeBottom();
+							y1 = y += stack.TakeBottom();
+							x2 = x += stack.TakeBottom();
+							y2 = y += stack.TakeBottom();
+							context.currentX = x += stack.TakeBottom();
+							context.currentY = y += stack.TakeBottom();
 							context.AddCurve(x1, y1, x2, y2);
 						}
 
@@ -532,75 +532,75 @@ internal unsafe class CffFont : TagWriterBase
 					case CharStringOperator.VVCurveTo:
 						x = context.currentX;
 						y = context.currentY;
-						while (stack.i_ > 2)
+						while (stack.Count > 2)
 						{
-							x1 = x += stack.j();
-							y1 = y += stack.j();
-							x2 = x += stack.j();
-							y2 = y += stack.j();
-							context.currentX = x += stack.j();
-							context.currentY = y += stack.j();
+							x1 = x += stack.TakeBottom();
+							y1 = y += stack.TakeBottom();
+							x2 = x += stack.TakeBottom();
+							y2 = y += stack.TakeBottom();
+							context.currentX = x += stack.TakeBottom();
+							context.currentY = y += stack.TakeBottom();
 							context.AddCurve(x1, y1, x2, y2);
 						}
 
-						context.currentX += stack.j();
-						context.currentY += stack.j();
+						context.currentX += stack.TakeBottom();
+						context.currentY += stack.TakeBottom();
 						context.AddHorizontalCurve();
 						break;
 					case CharStringOperator.HHCurveTo:
-						while (stack.i_ > 6)
+						while (stack.Count > 6)
 						{
-							context.currentX += stack.j();
-							context.currentY += stack.j();
+							context.currentX += stack.TakeBottom();
+							context.currentY += stack.TakeBottom();
 							context.AddHorizontalCurve();
 						}
 
 						x = context.currentX;
 						y = context.currentY;
-						x1 = x += stack.j();
-						y1 = y += stack.j();
-						x2 = x += stack.j();
-						y2 = y += stack.j();
-						context.currentX = x + stack.j();
-						context.currentY = y + stack.j();
+						x1 = x += stack.TakeBottom();
+						y1 = y += stack.TakeBottom();
+						x2 = x += stack.TakeBottom();
+						y2 = y += stack.TakeBottom();
+						context.currentX = x + stack.TakeBottom();
+						context.currentY = y + stack.TakeBottom();
 						context.AddCurve(x1, y1, x2, y2);
 						break;
 					case CharStringOperator.HHCurveVariant:
-						if ((stack.i_ & 1) != 0)
+						if ((stack.Count & 1) != 0)
 						{
-							context.currentY += stack.j();
+							context.currentY += stack.TakeBottom();
 						}
 
 						x = context.currentX;
 						y = context.currentY;
-						while (stack.i_ > 0)
+						while (stack.Count > 0)
 						{
-							x1 = x += stack.j();
+							x1 = x += stack.TakeBottom();
 							y1 = y;
-							x2 = x += stack.j();
-							y2 = y += stack.j();
-							context.currentX = x += stack.j();
+							x2 = x += stack.TakeBottom();
+							y2 = y += stack.TakeBottom();
+							context.currentX = x += stack.TakeBottom();
 							context.currentY = y;
 							context.AddCurve(x1, y1, x2, y2);
 						}
 
 						break;
 					case CharStringOperator.HVCurveTo:
-						if ((stack.i_ & 1) != 0)
+						if ((stack.Count & 1) != 0)
 						{
-							context.currentX += stack.j();
+							context.currentX += stack.TakeBottom();
 						}
 
 						x = context.currentX;
 						y = context.currentY;
-						while (stack.i_ > 0)
+						while (stack.Count > 0)
 						{
 							x1 = x;
-							y1 = y += stack.j();
-							x2 = x += stack.j();
-							y2 = y += stack.j();
+							y1 = y += stack.TakeBottom();
+							x2 = x += stack.TakeBottom();
+							y2 = y += stack.TakeBottom();
 							context.currentX = x;
-							context.currentY = y += stack.j();
+							context.currentY = y += stack.TakeBottom();
 							context.AddCurve(x1, y1, x2, y2);
 						}
 
@@ -608,35 +608,35 @@ internal unsafe class CffFont : TagWriterBase
 					case CharStringOperator.HVCurveVariant:
 						x = context.currentX;
 						y = context.currentY;
-						if ((stack.i_ >> 2 & 1) != 0)
+						if ((stack.Count >> 2 & 1) != 0)
 						{
-							x1 = x += stack.j();
+							x1 = x += stack.TakeBottom();
 							y1 = y;
-							x2 = x += stack.j();
-							y2 = y += stack.j();
-							y += stack.j();
-							while (stack.i_ >= 8)
+							x2 = x += stack.TakeBottom();
+							y2 = y += stack.TakeBottom();
+							y += stack.TakeBottom();
+							while (stack.Count >= 8)
 							{
 								context.currentX = x;
 								context.currentY = y;
 								context.AddCurve(x1, y1, x2, y2);
 								x1 = x;
-								y1 = y += stack.j();
-								x2 = x += stack.j();
-								y2 = y += stack.j();
-								context.currentX = x += stack.j();
+								y1 = y += stack.TakeBottom();
+								x2 = x += stack.TakeBottom();
+								y2 = y += stack.TakeBottom();
+								context.currentX = x += stack.TakeBottom();
 								context.currentY = y;
 								context.AddCurve(x1, y1, x2, y2);
-								x1 = x += stack.j();
+								x1 = x += stack.TakeBottom();
 								y1 = y;
-								x2 = x += stack.j();
-								y2 = y += stack.j();
-								y += stack.j();
+								x2 = x += stack.TakeBottom();
+								y2 = y += stack.TakeBottom();
+								y += stack.TakeBottom();
 							}
 
-							if (stack.i_ > 0)
+							if (stack.Count > 0)
 							{
-								x += stack.j();
+								x += stack.TakeBottom();
 							}
 
 							context.currentX = x;
@@ -650,7 +650,7 @@ internal unsafe class CffFont : TagWriterBase
 							x2 = 0f;
 							y2 = 0f;
 							started = false;
-							while (stack.i_ >= 8)
+							while (stack.Count >= 8)
 							{
 								if (started)
 								{
@@ -659,24 +659,24 @@ internal unsafe class CffFont : TagWriterBase
 									context.AddCurve(x1, y1, x2, y2);
 								}
 
-								x1 = x += stack.j();
+								x1 = x += stack.TakeBottom();
 								y1 = y;
-								x2 = x += stack.j();
-								y2 = y += stack.j();
+								x2 = x += stack.TakeBottom();
+								y2 = y += stack.TakeBottom();
 								context.currentX = x;
-								context.currentY = y += stack.j();
+								context.currentY = y += stack.TakeBottom();
 								context.AddCurve(x1, y1, x2, y2);
 								x1 = x;
-								y1 = y += stack.j();
-								x2 = x += stack.j();
-								y2 = y += stack.j();
-								x += stack.j();
+								y1 = y += stack.TakeBottom();
+								x2 = x += stack.TakeBottom();
+								y2 = y += stack.TakeBottom();
+								x += stack.TakeBottom();
 								started = true;
 							}
 
-							if (stack.i_ > 0)
+							if (stack.Count > 0)
 							{
-								y += stack.j();
+								y += stack.TakeBottom();
 							}
 
 							context.currentX = x;
@@ -684,40 +684,40 @@ internal unsafe class CffFont : TagWriterBase
 							context.AddCurve(x1, y1, x2, y2);
 						}
 
-						stack.a();
+						stack.Clear();
 						break;
 					case CharStringOperator.VHCurveTo:
 						x = context.currentX;
 						y = context.currentY;
-						if ((stack.i_ >> 2 & 1) != 0)
+						if ((stack.Count >> 2 & 1) != 0)
 						{
 							x1 = x;
-							y1 = y += stack.j();
-							x2 = x += stack.j();
-							y2 = y += stack.j();
-							x += stack.j();
-							while (stack.i_ >= 8)
+							y1 = y += stack.TakeBottom();
+							x2 = x += stack.TakeBottom();
+							y2 = y += stack.TakeBottom();
+							x += stack.TakeBottom();
+							while (stack.Count >= 8)
 							{
 								context.currentX = x;
 								context.currentY = y;
 								context.AddCurve(x1, y1, x2, y2);
-								x1 = x += stack.j();
+								x1 = x += stack.TakeBottom();
 								y1 = y;
-								x2 = x += stack.j();
-								y2 = y += stack.j();
+								x2 = x += stack.TakeBottom();
+								y2 = y += stack.TakeBottom();
 								context.currentX = x;
-								context.currentY = y += stack.j();
+								context.currentY = y += stack.TakeBottom();
 								context.AddCurve(x1, y1, x2, y2);
 								x1 = x;
-								y1 = y += stack.j();
-								x2 = x += stack.j();
-								y2 = y += stack.j();
-								x += stack.j();
+								y1 = y += stack.TakeBottom();
+								x2 = x += stack.TakeBottom();
+								y2 = y += stack.TakeBottom();
+								x += stack.TakeBottom();
 							}
 
-							if (stack.i_ > 0)
+							if (stack.Count > 0)
 							{
-								y += stack.j();
+								y += stack.TakeBottom();
 							}
 
 							context.currentX = x;
@@ -731,7 +731,7 @@ internal unsafe class CffFont : TagWriterBase
 							x2 = 0f;
 							y2 = 0f;
 							started = false;
-							while (stack.i_ >= 8)
+							while (stack.Count >= 8)
 							{
 								if (started)
 								{
@@ -741,23 +741,23 @@ internal unsafe class CffFont : TagWriterBase
 								}
 
 								x1 = x;
-								y1 = y += stack.j();
-								x2 = x += stack.j();
-								y2 = y += stack.j();
-								context.currentX = x += stack.j();
+								y1 = y += stack.TakeBottom();
+								x2 = x += stack.TakeBottom();
+								y2 = y += stack.TakeBottom();
+								context.currentX = x += stack.TakeBottom();
 								context.currentY = y;
 								context.AddCurve(x1, y1, x2, y2);
-								x1 = x += stack.j();
+								x1 = x += stack.TakeBottom();
 								y1 = y;
-								x2 = x += stack.j();
-								y2 = y += stack.j();
-								y += stack.j();
+								x2 = x += stack.TakeBottom();
+								y2 = y += stack.TakeBottom();
+								y += stack.TakeBottom();
 								started = true;
 							}
 
-							if (stack.i_ > 0)
+							if (stack.Count > 0)
 							{
-								x += stack.j();
+								x += stack.TakeBottom();
 							}
 
 							context.currentX = x;
@@ -765,98 +765,98 @@ internal unsafe class CffFont : TagWriterBase
 							context.AddCurve(x1, y1, x2, y2);
 						}
 
-						stack.a();
+						stack.Clear();
 						break;
 					case CharStringOperator.FlexHeight:
 						x = context.currentX;
 						y = context.currentY;
-						x1 = x += stack.j();
-						y1 = y += stack.j();
-						x2 = x += stack.j();
-						y2 = y += stack.j();
-						context.currentX = x += stack.j();
-						context.currentY = y += stack.j();
+						x1 = x += stack.TakeBottom();
+						y1 = y += stack.TakeBottom();
+						x2 = x += stack.TakeBottom();
+						y2 = y += stack.TakeBottom();
+						context.currentX = x += stack.TakeBottom();
+						context.currentY = y += stack.TakeBottom();
 						context.AddCurve(x1, y1, x2, y2);
-						x1 = x += stack.j();
-						y1 = y += stack.j();
-						x2 = x += stack.j();
-						y2 = y += stack.j();
-						context.currentX = x += stack.j();
-						context.currentY = y += stack.j();
+						x1 = x += stack.TakeBottom();
+						y1 = y += stack.TakeBottom();
+						x2 = x += stack.TakeBottom();
+						y2 = y += stack.TakeBottom();
+						context.currentX = x += stack.TakeBottom();
+						context.currentY = y += stack.TakeBottom();
 						context.AddCurve(x1, y1, x2, y2);
-						stack.a();
+						stack.Clear();
 						break;
 					case CharStringOperator.FlexCurve:
 						x = context.currentX;
 						y = context.currentY;
 						startY = y;
-						x1 = x += stack.j();
+						x1 = x += stack.TakeBottom();
 						y1 = y;
-						x2 = x += stack.j();
-						y2 = y += stack.j();
-						context.currentX = x += stack.j();
+						x2 = x += stack.TakeBottom();
+						y2 = y += stack.TakeBottom();
+						context.currentX = x += stack.TakeBottom();
 						context.currentY = y;
 						context.AddCurve(x1, y1, x2, y2);
-						x1 = x += stack.j();
-						x2 = x += stack.j();
-						context.currentX = x += stack.j();
+						x1 = x += stack.TakeBottom();
+						x2 = x += stack.TakeBottom();
+						context.currentX = x += stack.TakeBottom();
 						context.currentY = startY;
 						context.AddCurve(x1, y, x2, startY);
-						stack.a();
+						stack.Clear();
 						break;
 					case CharStringOperator.FlexHorizontal:
 						x = context.currentX;
 						y = context.currentY;
 						startY = y;
-						x1 = x += stack.j();
-						y1 = y += stack.j();
-						x2 = x += stack.j();
-						y2 = y += stack.j();
-						context.currentX = x += stack.j();
+						x1 = x += stack.TakeBottom();
+						y1 = y += stack.TakeBottom();
+						x2 = x += stack.TakeBottom();
+						y2 = y += stack.TakeBottom();
+						context.currentX = x += stack.TakeBottom();
 						context.currentY = y;
 						context.AddCurve(x1, y1, x2, y2);
-						x1 = x += stack.j();
+						x1 = x += stack.TakeBottom();
 						y1 = y;
-						x2 = x += stack.j();
-						y2 = y += stack.j();
-						context.currentX = x += stack.j();
+						x2 = x += stack.TakeBottom();
+						y2 = y += stack.TakeBottom();
+						context.currentX = x += stack.TakeBottom();
 						context.currentY = startY;
 						context.AddCurve(x1, y1, x2, y2);
-						stack.a();
+						stack.Clear();
 						break;
 					case CharStringOperator.FlexVertical:
 						x = context.currentX;
 						y = context.currentY;
 						startX = x;
 						startY = y;
-						x1 = x += stack.j();
-						y1 = y += stack.j();
-						x2 = x += stack.j();
-						y2 = y += stack.j();
-						context.currentX = x += stack.j();
-						context.currentY = y += stack.j();
+						x1 = x += stack.TakeBottom();
+						y1 = y += stack.TakeBottom();
+						x2 = x += stack.TakeBottom();
+						y2 = y += stack.TakeBottom();
+						context.currentX = x += stack.TakeBottom();
+						context.currentY = y += stack.TakeBottom();
 						context.AddCurve(x1, y1, x2, y2);
-						x1 = x += stack.j();
-						y1 = y += stack.j();
-						x2 = x += stack.j();
-						y2 = y += stack.j();
+						x1 = x += stack.TakeBottom();
+						y1 = y += stack.TakeBottom();
+						x2 = x += stack.TakeBottom();
+						y2 = y += stack.TakeBottom();
 						if (Math.Abs(x - startX) > Math.Abs(y - startY))
 						{
-							context.currentX = x += stack.j();
+							context.currentX = x += stack.TakeBottom();
 							context.currentY = startY;
 						}
 						else
 						{
 							context.currentX = startX;
-							context.currentY = y += stack.j();
+							context.currentY = y += stack.TakeBottom();
 						}
 
 						context.AddCurve(x1, y1, x2, y2);
-						stack.a();
+						stack.Clear();
 						break;
 					case CharStringOperator.SetWidth:
-						context.vsIndex = stack.e().m;
-						stack.a();
+						context.vsIndex = stack.Pop().IntValue;
+						stack.Clear();
 						break;
 					case CharStringOperator.Endchar:
 					{
@@ -871,15 +871,15 @@ internal unsafe class CffFont : TagWriterBase
 							FontValidator.bh();
 						}
 
-						int blendCount = stack.e().m * regionCount;
-						if (stack.i_ < blendCount)
+						int blendCount = stack.Pop().IntValue * regionCount;
+						if (stack.Count < blendCount)
 						{
-							FontValidator.ai(info.Operator, blendCount, stack.i_);
+							FontValidator.ai(info.Operator, blendCount, stack.Count);
 						}
 
 						for (int i = 0; i < blendCount; i++)
 						{
-							stack.e();
+							stack.Pop();
 						}
 
 						break;
@@ -891,19 +891,19 @@ internal unsafe class CffFont : TagWriterBase
 
 	public class CffFontDict
 	{
-		private readonly Dictionary<DictOperator, iq[]> topDictionary;
+		private readonly Dictionary<DictOperator, CffOperand[]> topDictionary;
 
-		private readonly Dictionary<DictOperator, iq[]> privateDictionary;
+		private readonly Dictionary<DictOperator, CffOperand[]> privateDictionary;
 
 		private readonly CffCharString[] localSubrs;
 
-		public Dictionary<DictOperator, iq[]> TopDictionary => topDictionary;
+		public Dictionary<DictOperator, CffOperand[]> TopDictionary => topDictionary;
 
-		public Dictionary<DictOperator, iq[]> PrivateDictionary => privateDictionary;
+		public Dictionary<DictOperator, CffOperand[]> PrivateDictionary => privateDictionary;
 
 		public CffCharString[] LocalSubrs => localSubrs;
 
-		internal CffFontDict(Dictionary<DictOperator, iq[]> a, Dictionary<DictOperator, iq[]> b, CffCharString[] c)
+		internal CffFontDict(Dictionary<DictOperator, CffOperand[]> a, Dictionary<DictOperator, CffOperand[]> b, CffCharString[] c)
 		{
 			topDictionary = a;
 			privateDictionary = b;
@@ -952,11 +952,11 @@ internal unsafe class CffFont : TagWriterBase
 
 	private static readonly int operatorCount;
 
-	private static readonly Dictionary<DictOperator, iq[]> defaultOperands;
+	private static readonly Dictionary<DictOperator, CffOperand[]> defaultOperands;
 
 	private static readonly Dictionary<DictOperator, byte[]> operatorCodes;
 
-	private readonly Dictionary<DictOperator, iq[]> topDict;
+	private readonly Dictionary<DictOperator, CffOperand[]> topDict;
 
 	private readonly CffCharString[] globalSubrs;
 
@@ -980,9 +980,9 @@ internal unsafe class CffFont : TagWriterBase
 
 	public CffCharString[] CharStrings => charStrings;
 
-	public Dictionary<DictOperator, iq[]> TopDict => topDict;
+	public Dictionary<DictOperator, CffOperand[]> TopDict => topDict;
 
-	public static Dictionary<DictOperator, iq[]> DefaultOperands => defaultOperands;
+	public static Dictionary<DictOperator, CffOperand[]> DefaultOperands => defaultOperands;
 
 	public CffCharString[] GlobalSubrs => globalSubrs;
 
@@ -1066,39 +1066,39 @@ internal unsafe class CffFont : TagWriterBase
 			new DictOperatorInfo(DictOperator.FontDICTSelectOffset, 1)
 		};
 		operatorCount = Enum.GetNames(typeof(DictOperator)).Length;
-		Dictionary<DictOperator, iq[]> dictionary = new Dictionary<DictOperator, iq[]>();
-		dictionary.Add(DictOperator.FontMatrix, new iq[6]
+		Dictionary<DictOperator, CffOperand[]> dictionary = new Dictionary<DictOperator, CffOperand[]>();
+		dictionary.Add(DictOperator.FontMatrix, new CffOperand[6]
 		{
-			new @is(0.001f),
-			new ir(0),
-			new ir(0),
-			new @is(0.001f),
-			new ir(0),
-			new ir(0)
+			new CffRealOperand(0.001f),
+			new CffIntegerOperand(0),
+			new CffIntegerOperand(0),
+			new CffRealOperand(0.001f),
+			new CffIntegerOperand(0),
+			new CffIntegerOperand(0)
 		});
-		dictionary.Add(DictOperator.BlueScale, new iq[1]
+		dictionary.Add(DictOperator.BlueScale, new CffOperand[1]
 		{
-			new @is(0.039625f)
+			new CffRealOperand(0.039625f)
 		});
-		dictionary.Add(DictOperator.BlueShift, new iq[1]
+		dictionary.Add(DictOperator.BlueShift, new CffOperand[1]
 		{
-			new ir(7)
+			new CffIntegerOperand(7)
 		});
-		dictionary.Add(DictOperator.BlueFuzz, new iq[1]
+		dictionary.Add(DictOperator.BlueFuzz, new CffOperand[1]
 		{
-			new ir(1)
+			new CffIntegerOperand(1)
 		});
-		dictionary.Add(DictOperator.LanguageGroup, new iq[1]
+		dictionary.Add(DictOperator.LanguageGroup, new CffOperand[1]
 		{
-			new ir(0)
+			new CffIntegerOperand(0)
 		});
-		dictionary.Add(DictOperator.ExpansionFactor, new iq[1]
+		dictionary.Add(DictOperator.ExpansionFactor, new CffOperand[1]
 		{
-			new @is(0.06f)
+			new CffRealOperand(0.06f)
 		});
-		dictionary.Add(DictOperator.vsindex, new iq[1]
+		dictionary.Add(DictOperator.vsindex, new CffOperand[1]
 		{
-			new ir(0)
+			new CffIntegerOperand(0)
 		});
 		defaultOperands = dictionary;
 		Dictionary<DictOperator, byte[]> dictionary2 = new Dictionary<DictOperator, byte[]>();
@@ -1136,12 +1136,12 @@ internal unsafe class CffFont : TagWriterBase
 		globalSubrs = ReadIndex(ptr);
 		if (topDict.TryGetValue(DictOperator.VariationStoreOffset, out var value))
 		{
-			varStore = ReadVariationStore(a + value[0].m);
+			varStore = ReadVariationStore(a + value[0].IntValue);
 		}
 
 		if (topDict.TryGetValue(DictOperator.CharStringINDEXOffset, out value))
 		{
-			charStrings = ReadIndex(a + value[0].m);
+			charStrings = ReadIndex(a + value[0].IntValue);
 		}
 
 		if (charStrings == null)
@@ -1288,7 +1288,7 @@ internal unsafe class CffFont : TagWriterBase
 			return;
 		}
 
-		byte* num = a + value[0].m;
+		byte* num = a + value[0].IntValue;
 		int num2 = BigEndian.ReadBe32(num);
 		if (num2 <= 0)
 		{
@@ -1299,8 +1299,8 @@ internal unsafe class CffFont : TagWriterBase
 		int[] array2 = ReadIndexOffsets(ref num, num2);
 		for (int i = 0; i < num2; i++)
 		{
-			Dictionary<DictOperator, iq[]> dictionary = ParseDict(num + array2[i], num + array2[i + 1]);
-			Tuple<Dictionary<DictOperator, iq[]>, CffCharString[]> tuple = ReadPrivateDict(a, dictionary);
+			Dictionary<DictOperator, CffOperand[]> dictionary = ParseDict(num + array2[i], num + array2[i + 1]);
+			Tuple<Dictionary<DictOperator, CffOperand[]>, CffCharString[]> tuple = ReadPrivateDict(a, dictionary);
 			CffFontDict fontDict = ((tuple == null) ? new CffFontDict(dictionary, null, null) : new CffFontDict(dictionary, tuple.Item1, tuple.Item2));
 			array[i] = fontDict;
 		}
@@ -1409,7 +1409,7 @@ internal unsafe class CffFont : TagWriterBase
 			return;
 		}
 
-		byte* ptr = a + value[0].m;
+		byte* ptr = a + value[0].IntValue;
 		int num = *ptr;
 		int num2 = charStrings.Length;
 		ushort[] array = new ushort[num2];
@@ -1537,28 +1537,28 @@ internal unsafe class CffFont : TagWriterBase
 		}
 	}
 
-	private Tuple<Dictionary<DictOperator, iq[]>, CffCharString[]> ReadPrivateDict(byte* a, Dictionary<DictOperator, iq[]> b)
+	private Tuple<Dictionary<DictOperator, CffOperand[]>, CffCharString[]> ReadPrivateDict(byte* a, Dictionary<DictOperator, CffOperand[]> b)
 	{
 		if (!b.TryGetValue(DictOperator.PrivateDICTOffset, out var value))
 		{
 			return null;
 		}
 
-		int m = value[0].m;
+		int m = value[0].IntValue;
 		if (m == 0)
 		{
 			return null;
 		}
 
-		a += value[1].m;
-		Dictionary<DictOperator, iq[]> item = ParseDict(a, a + m);
+		a += value[1].IntValue;
+		Dictionary<DictOperator, CffOperand[]> item = ParseDict(a, a + m);
 		CffCharString[] item2 = null;
 		if (item.TryGetValue(DictOperator.LocalSubrINDEXOffset, out value))
 		{
-			item2 = ReadIndex(a + value[0].m);
+			item2 = ReadIndex(a + value[0].IntValue);
 		}
 
-		return new Tuple<Dictionary<DictOperator, iq[]>, CffCharString[]>(item, item2);
+		return new Tuple<Dictionary<DictOperator, CffOperand[]>, CffCharString[]>(item, item2);
 	}
 
 	private CffCharString[] ReadIndex(byte* a)
@@ -1736,26 +1736,26 @@ internal unsafe class CffFont : TagWriterBase
 		return array;
 	}
 
-	private static int GetVsIndex(Dictionary<DictOperator, iq[]> a)
+	private static int GetVsIndex(Dictionary<DictOperator, CffOperand[]> a)
 	{
 		if (a != null && a.TryGetValue(DictOperator.vsindex, out var value))
 		{
-			return value[0].m;
+			return value[0].IntValue;
 		}
 
 		return 0;
 	}
 
-	private Dictionary<DictOperator, iq[]> ParseDict(byte* a, byte* b)
+	private Dictionary<DictOperator, CffOperand[]> ParseDict(byte* a, byte* b)
 	{
-		Dictionary<DictOperator, iq[]> dictionary = new Dictionary<DictOperator, iq[]>();
-		List<iq> list = new List<iq>();
+		Dictionary<DictOperator, CffOperand[]> dictionary = new Dictionary<DictOperator, CffOperand[]>();
+		List<CffOperand> list = new List<CffOperand>();
 		while (a < b)
 		{
 			int num = *a;
 			if (num >= 32 && num <= 246)
 			{
-				list.Add(new ir(num - 139));
+				list.Add(new CffIntegerOperand(num - 139));
 				a++;
 				continue;
 			}
@@ -1795,9 +1795,9 @@ internal unsafe class CffFont : TagWriterBase
 						dictionary.Add(a2, list.ToArray());
 						if (!scaleRead)
 						{
-							iq iq = list[3];
-							scale = Math.Abs(iq.k);
-							if (iq.l)
+							CffOperand iq = list[3];
+							scale = Math.Abs(iq.FloatValue);
+							if (iq.IsInteger)
 							{
 								scale *= 0.001f;
 							}
@@ -1823,7 +1823,7 @@ internal unsafe class CffFont : TagWriterBase
 						}
 
 						int num2 = list.Count - 1;
-						int num3 = list[num2].m * regionCount + 1;
+						int num3 = list[num2].IntValue * regionCount + 1;
 						if (list.Count < num3)
 						{
 							FontValidator.ak(info.Operator, num3, list.Count);
@@ -1840,14 +1840,14 @@ internal unsafe class CffFont : TagWriterBase
 
 			if (num >= 247 && num <= 250)
 			{
-				list.Add(new ir((num - 247) * 256 + a[1] + 108));
+				list.Add(new CffIntegerOperand((num - 247) * 256 + a[1] + 108));
 				a += 2;
 				continue;
 			}
 
 			if (num >= 251 && num <= 254)
 			{
-				list.Add(new ir(-(num - 251) * 256 - a[1] - 108));
+				list.Add(new CffIntegerOperand(-(num - 251) * 256 - a[1] - 108));
 				a += 2;
 				continue;
 			}
@@ -1860,7 +1860,7 @@ internal unsafe class CffFont : TagWriterBase
 
 			if (num == 28)
 			{
-				list.Add(new ir(BigEndian.ReadBe16SignedAsInt32(a + 1)));
+				list.Add(new CffIntegerOperand(BigEndian.ReadBe16SignedAsInt32(a + 1)));
 				a += 3;
 				continue;
 			}
@@ -1871,14 +1871,14 @@ internal unsafe class CffFont : TagWriterBase
 				continue;
 			}
 
-			list.Add(new ir(BigEndian.ReadBe32(a + 1)));
+			list.Add(new CffIntegerOperand(BigEndian.ReadBe32(a + 1)));
 			a += 5;
 		}
 
 		return dictionary;
 	}
 
-	private static @is ReadReal(ref byte* a)
+	private static CffRealOperand ReadReal(ref byte* a)
 	{
 		double num = 0.0;
 		double num2 = 0.1;
@@ -1959,19 +1959,19 @@ internal unsafe class CffFont : TagWriterBase
 		int num8 = (int)(ptr - a);
 		byte[] array = ByteArrayCopier.k(a, num8);
 		a = ptr;
-		return new it((float)num, array);
+		return new CffEncodedRealOperand((float)num, array);
 	}
 
 	private void WriteTopDict(FontWriter a, CffWriteContext b)
 	{
-		iq[][] operands = ToOperandArray(topDict);
+		CffOperand[][] operands = ToOperandArray(topDict);
 		b.charStringOffset = -1;
 		b.varStoreOffset = -1;
 		b.fontDictOffset = -1;
 		b.fdSelectOffset = -1;
 		for (int i = 0; i < operands.Length; i++)
 		{
-			iq[] array = operands[i];
+			CffOperand[] array = operands[i];
 			if (array == null)
 			{
 				continue;
@@ -2025,14 +2025,14 @@ internal unsafe class CffFont : TagWriterBase
 		}
 	}
 
-	private int WritePrivateDict(FontWriter a, Dictionary<DictOperator, iq[]> b, CffCharString[] c)
+	private int WritePrivateDict(FontWriter a, Dictionary<DictOperator, CffOperand[]> b, CffCharString[] c)
 	{
 		int position = a.Position;
-		iq[][] array = ToOperandArray(b);
+		CffOperand[][] array = ToOperandArray(b);
 		int num = -1;
 		for (int i = 0; i < array.Length; i++)
 		{
-			iq[] array2 = array[i];
+			CffOperand[] array2 = array[i];
 			if (array2 != null)
 			{
 				DictOperator dictOperator = (DictOperator)i;
@@ -2061,9 +2061,9 @@ internal unsafe class CffFont : TagWriterBase
 		return position2 - position;
 	}
 
-	private static iq[][] ToOperandArray(Dictionary<DictOperator, iq[]> a)
+	private static CffOperand[][] ToOperandArray(Dictionary<DictOperator, CffOperand[]> a)
 	{
-		iq[][] array = new iq[operatorCount][];
+		CffOperand[][] array = new CffOperand[operatorCount][];
 		for (int i = 0; i < operatorCount; i++)
 		{
 			if (a.TryGetValue((DictOperator)i, out var value))
@@ -2089,25 +2089,25 @@ internal unsafe class CffFont : TagWriterBase
 		return a.Position - 4;
 	}
 
-	private static void WriteOperands(FontWriter a, iq[] b)
+	private static void WriteOperands(FontWriter a, CffOperand[] b)
 	{
 		for (int i = 0; i < b.Length; i++)
 		{
-			iq iq = b[i];
-			@is @is = iq as @is;
+			CffOperand iq = b[i];
+			CffRealOperand @is = iq as CffRealOperand;
 			if (@is != null)
 			{
-				it it = @is as it;
+				CffEncodedRealOperand it = @is as CffEncodedRealOperand;
 				if (it == null)
 				{
 					FontValidator.aa();
 				}
 
-				a.WriteByteArray(it.a);
+				a.WriteByteArray(it.Encoded);
 				continue;
 			}
 
-			int m = iq.m;
+			int m = iq.IntValue;
 			if (m < 108 && m >= -107)
 			{
 				a.WriteByteFromInt(m + 139);

@@ -3,98 +3,98 @@ using System;
 namespace GrapeCity.Documents.Buffers
 {
     /// <summary>
-    /// A number of a CFF DICT or charstring: an integer (<see cref="ir"/>) or a real (<see cref="is"/>).
+    /// A number of a CFF DICT or charstring: an integer (<see cref="CffIntegerOperand"/>) or a real (<see cref="CffRealOperand"/>).
     /// </summary>
-    internal abstract class iq
+    internal abstract class CffOperand
     {
         /// <summary>The value as an integer (a real is truncated).</summary>
-        internal abstract int m { get; }
+        internal abstract int IntValue { get; }
 
         /// <summary>The value as a real.</summary>
-        internal abstract float k { get; }
+        internal abstract float FloatValue { get; }
 
         /// <summary>True for an integer operand.</summary>
-        internal abstract bool l { get; }
+        internal abstract bool IsInteger { get; }
     }
 
     /// <summary>An integer operand.</summary>
-    internal sealed class ir : iq
+    internal sealed class CffIntegerOperand : CffOperand
     {
         readonly int _value;
 
-        internal ir(int value)
+        internal CffIntegerOperand(int value)
         {
             _value = value;
         }
 
-        internal override int m => _value;
+        internal override int IntValue => _value;
 
-        internal override float k => _value;
+        internal override float FloatValue => _value;
 
-        internal override bool l => true;
+        internal override bool IsInteger => true;
 
         public override string ToString() => _value.ToString();
     }
 
     /// <summary>A real operand.</summary>
-    internal class @is : iq
+    internal class CffRealOperand : CffOperand
     {
         readonly float _value;
 
-        internal @is(float value)
+        internal CffRealOperand(float value)
         {
             _value = value;
         }
 
-        internal override int m => (int)_value;
+        internal override int IntValue => (int)_value;
 
-        internal override float k => _value;
+        internal override float FloatValue => _value;
 
-        internal override bool l => false;
+        internal override bool IsInteger => false;
 
         public override string ToString() => _value.ToString(System.Globalization.CultureInfo.InvariantCulture);
     }
 
     /// <summary>A real operand read from a DICT, with its encoded bytes so it is written back unchanged.</summary>
-    internal sealed class it : @is
+    internal sealed class CffEncodedRealOperand : CffRealOperand
     {
         /// <summary>The encoded bytes, the 30 operator byte included.</summary>
-        internal readonly byte[] a;
+        internal readonly byte[] Encoded;
 
-        internal it(float value, byte[] encoded) : base(value)
+        internal CffEncodedRealOperand(float value, byte[] encoded) : base(value)
         {
-            a = encoded;
+            Encoded = encoded;
         }
     }
 
     /// <summary>
     /// The argument stack of the charstring interpreter. Operators pop their arguments from the
-    /// top (<see cref="e"/>, <see cref="f"/>, <see cref="g"/>) or take them in order from the bottom
-    /// (<see cref="j"/>).
+    /// top (<see cref="Pop"/>, <see cref="PopInt"/>, <see cref="PopFloat"/>) or take them in order from the bottom
+    /// (<see cref="TakeBottom"/>).
     /// </summary>
-    internal sealed class iu
+    internal sealed class CharStringArgumentStack
     {
-        readonly iq[] _items;
+        readonly CffOperand[] _items;
         int _bottom;
         int _top;
 
-        internal iu(int capacity)
+        internal CharStringArgumentStack(int capacity)
         {
-            _items = new iq[capacity];
+            _items = new CffOperand[capacity];
         }
 
         /// <summary>The count of operands on the stack.</summary>
-        internal int i_ => _top - _bottom;
+        internal int Count => _top - _bottom;
 
         /// <summary>Clears the stack.</summary>
-        internal void a()
+        internal void Clear()
         {
             _bottom = 0;
             _top = 0;
         }
 
         /// <summary>Pushes an operand.</summary>
-        internal void b(iq value)
+        internal void Push(CffOperand value)
         {
             if (_bottom > 0 && _top == _items.Length)
             {
@@ -108,7 +108,7 @@ namespace GrapeCity.Documents.Buffers
         }
 
         /// <summary>Pops the top operand.</summary>
-        internal iq e()
+        internal CffOperand Pop()
         {
             if (_top == _bottom)
                 throw new System.IO.InvalidDataException("The charstring argument stack is empty.");
@@ -116,41 +116,41 @@ namespace GrapeCity.Documents.Buffers
         }
 
         /// <summary>Pops the top operand as an integer.</summary>
-        internal int f() => e().m;
+        internal int PopInt() => Pop().IntValue;
 
         /// <summary>Pops the top operand as a real.</summary>
-        internal float g() => e().k;
+        internal float PopFloat() => Pop().FloatValue;
 
         /// <summary>Takes the bottom operand (the first pushed) as a real.</summary>
-        internal float j()
+        internal float TakeBottom()
         {
             if (_top == _bottom)
                 throw new System.IO.InvalidDataException("The charstring argument stack is empty.");
             var v = _items[_bottom++];
             if (_bottom == _top)
                 _bottom = _top = 0;
-            return v.k;
+            return v.FloatValue;
         }
     }
 
     /// <summary>
-    /// One command of a glyph outline decoded from a charstring; <see cref="c"/>, <see cref="d"/>
+    /// One command of a glyph outline decoded from a charstring; <see cref="EndX"/>, <see cref="EndY"/>
     /// is the point it ends at.
     /// </summary>
     public abstract class CharStringCommand
     {
-        internal float c;
-        internal float d;
+        internal float EndX;
+        internal float EndY;
 
         protected CharStringCommand(float x, float y)
         {
-            c = x;
-            d = y;
+            EndX = x;
+            EndY = y;
         }
 
-        public float x => c;
+        public float x => EndX;
 
-        public float y => d;
+        public float y => EndY;
     }
 
     /// <summary>Starts a new contour at the point.</summary>
@@ -173,25 +173,25 @@ namespace GrapeCity.Documents.Buffers
     public sealed class CubicCurveCommand : CharStringCommand
     {
         /// <summary>The first control point.</summary>
-        internal float a, b;
+        internal float Control1X, Control1Y;
         /// <summary>The second control point.</summary>
-        internal float g, h;
+        internal float Control2X, Control2Y;
 
         public CubicCurveCommand(float control1X, float control1Y, float control2X, float control2Y, float x, float y) : base(x, y)
         {
-            a = control1X;
-            b = control1Y;
-            g = control2X;
-            h = control2Y;
+            Control1X = control1X;
+            Control1Y = control1Y;
+            Control2X = control2X;
+            Control2Y = control2Y;
         }
 
-        public float x1 => a;
-        public float y1 => b;
+        public float x1 => Control1X;
+        public float y1 => Control1Y;
         /// <summary>The end point.</summary>
-        public float x2 => c;
-        public float y2 => d;
+        public float x2 => EndX;
+        public float y2 => EndY;
         /// <summary>The second control point.</summary>
-        public float x3 => g;
-        public float y3 => h;
+        public float x3 => Control2X;
+        public float y3 => Control2Y;
     }
 }

@@ -760,12 +760,12 @@ namespace GrapeCity.Documents.Imaging
 				var command = commands[i];
 				if (command is CubicCurveCommand curve)
 				{
-					builder.AddCubicBezier(new PointF(curve.a * scale + x, y - curve.b * scale), new PointF(curve.g * scale + x, y - curve.h * scale),
-						new PointF(curve.c * scale + x, y - curve.d * scale));
+					builder.AddCubicBezier(new PointF(curve.Control1X * scale + x, y - curve.Control1Y * scale), new PointF(curve.Control2X * scale + x, y - curve.Control2Y * scale),
+						new PointF(curve.EndX * scale + x, y - curve.EndY * scale));
 				}
 				else if (command is LineCommand)
 				{
-					builder.AddLine(command.c * scale + x, y - command.d * scale);
+					builder.AddLine(command.EndX * scale + x, y - command.EndY * scale);
 				}
 				else if (command is MoveCommand)
 				{
@@ -776,7 +776,7 @@ namespace GrapeCity.Documents.Imaging
 						else
 							builder.CancelFigure();
 					}
-					builder.BeginFigure(command.c * scale + x, y - command.d * scale);
+					builder.BeginFigure(command.EndX * scale + x, y - command.EndY * scale);
 				}
 
 			}

@@ -79,11 +79,11 @@ namespace GrapeCity.Documents.Text
                 }
                 foreach (var c in cmds)
                 {
-                    P(c.c, c.d);
+                    P(c.EndX, c.EndY);
                     if (c is CubicCurveCommand cc)
                     {
-                        P(cc.a, cc.b);
-                        P(cc.g, cc.h);
+                        P(cc.Control1X, cc.Control1Y);
+                        P(cc.Control2X, cc.Control2Y);
                     }
                 }
                 XMin = x0; YMin = y0; XMax = x1; YMax = y1;

@@ -464,13 +464,13 @@ namespace GrapeCity.Documents.Text
         {
             for (int i = 0; i < Palettes.Length; i++)
                 if (_labelNameIds[i] != 0xFFFF)
-                    Palettes[i].Label = Font.SelectNameRecord(name.a, _labelNameIds[i]);
+                    Palettes[i].Label = Font.SelectNameRecord(name.Records, _labelNameIds[i]);
             if (_entryLabelNameIds.Length > 0)
             {
                 Labels = new string[_entryLabelNameIds.Length];
                 for (int k = 0; k < Labels.Length; k++)
                     if (_entryLabelNameIds[k] != 0xFFFF)
-                        Labels[k] = Font.SelectNameRecord(name.a, _entryLabelNameIds[k]);
+                        Labels[k] = Font.SelectNameRecord(name.Records, _entryLabelNameIds[k]);
             }
             IsLoaded = true;
         }

@@ -83,7 +83,7 @@ namespace GrapeCity.Documents.Text
     LocalFamilyName[] m_localTypographicFamilyNames;
     LocalFamilyName[] m_localFullFontNames;
     string m_path;
-    ji m_charMap;
+    CharMap m_charMap;
     byte[] m_panose;
     uint[] m_unicodeRanges;
     uint m_codePageRange1;
@@ -224,12 +224,12 @@ namespace GrapeCity.Documents.Text
     #region create from file
     public static Font FromFile(string path, bool initCodeMap = false)
     {
-      return iz.a(path, initCodeMap, null);
+      return FontLoader.LoadFile(path, initCodeMap, null);
     }
 
     internal static Font FromFileWithFallback(string path, string[] eudcNames)
     {
-      return iz.a(path, true, eudcNames);
+      return FontLoader.LoadFile(path, true, eudcNames);
     }
 
     public static Font FromFile(string path, string fullFontName)
@@ -239,7 +239,7 @@ namespace GrapeCity.Documents.Text
         throw new ArgumentNullException("fullFontName");
       }
 
-      return iz.b(path, fullFontName);
+      return FontLoader.LoadFileByName(path, fullFontName);
     }
 
     public static int CollectionFromFile(string path, List<Font> fonts, bool initCodeMap = false)
@@ -249,7 +249,7 @@ namespace GrapeCity.Documents.Text
         throw new ArgumentNullException("fonts");
       }
 
-      return iz.c(path, fonts, initCodeMap);
+      return FontLoader.LoadAllFromFile(path, fonts, initCodeMap);
     }
     #endregion
 
@@ -261,7 +261,7 @@ namespace GrapeCity.Documents.Text
         throw new ArgumentNullException("fontData");
       }
 
-      return iz.h(fontData, initCodeMap, null);
+      return FontLoader.LoadData(fontData, initCodeMap, null);
     }
 
     internal static Font FromArrayWithFallback(byte[] fontData, string[] eudcNames)
@@ -271,7 +271,7 @@ namespace GrapeCity.Documents.Text
         throw new ArgumentNullException("fontData");
       }
 
-      return iz.h(fontData, true, eudcNames);
+      return FontLoader.LoadData(fontData, true, eudcNames);
     }
 
     public static Font FromArray(byte[] fontData, string fullFontName)
@@ -286,7 +286,7 @@ namespace GrapeCity.Documents.Text
         throw new ArgumentNullException("fullFontName");
       }
 
-      return iz.i(fontData, fullFontName);
+      return FontLoader.LoadDataByName(fontData, fullFontName);
     }
 
     public static int CollectionFromArray(byte[] fontData, List<Font> fonts, bool initCodeMap = false)
@@ -301,19 +301,19 @@ namespace GrapeCity.Documents.Text
         throw new ArgumentNullException("fonts");
       }
 
-      return iz.j(fontData, fonts, initCodeMap);
+      return FontLoader.LoadAllFromData(fontData, fonts, initCodeMap);
     }
     #endregion
 
     #region create from stream object
     public static Font FromStream(Stream stream, int bytesToRead = -1, bool initCodeMap = false)
     {
-      return iz.d(stream, bytesToRead, initCodeMap, null);
+      return FontLoader.LoadStream(stream, bytesToRead, initCodeMap, null);
     }
 
     internal static Font FromStreamWithFallback(Stream stream, int bytesToRead, string[] eudcNames)
     {
-      return iz.d(stream, bytesToRead, true, eudcNames);
+      return FontLoader.LoadStream(stream, bytesToRead, true, eudcNames);
     }
 
     public static Font FromStream(Stream stream, string fullFontName, int bytesToRead = -1)
@@ -323,7 +323,7 @@ namespace GrapeCity.Documents.Text
         throw new ArgumentNullException("fullFontName");
       }
 
-      return iz.e(stream, fullFontName, bytesToRead);
+      return FontLoader.LoadStreamByName(stream, fullFontName, bytesToRead);
     }
 
     public static int CollectionFromStream(Stream stream, List<Font> fonts, int bytesToRead = -1,
@@ -334,7 +334,7 @@ namespace GrapeCity.Documents.Text
         throw new ArgumentNullException("fonts");
       }
 
-      return iz.f(stream, fonts, bytesToRead, initCodeMap);
+      return FontLoader.LoadAllFromStream(stream, fonts, bytesToRead, initCodeMap);
     }
     #endregion
 
@@ -746,12 +746,12 @@ namespace GrapeCity.Documents.Text
 
     public int FirstCharCode
     {
-      get { return (this.m_charMap ?? GetCharMap()).g; }
+      get { return (this.m_charMap ?? GetCharMap()).First; }
     }
 
     public int LastCharCode
     {
-      get { return (this.m_charMap ?? GetCharMap()).h; }
+      get { return (this.m_charMap ?? GetCharMap()).Last; }
     }
 
     public int UnitsPerEm
@@ -1537,7 +1537,7 @@ namespace GrapeCity.Documents.Text
 
     public bool ContainsCodePoint(int codePoint)
     {
-      return (this.m_charMap ?? GetCharMap()).c(codePoint);
+      return (this.m_charMap ?? GetCharMap()).Contains(codePoint);
     }
 
     public unsafe FontTables CreateFontTables(params TableTag[] tags)
@@ -2243,7 +2243,7 @@ namespace GrapeCity.Documents.Text
       return target;
     }
 
-    internal ji GetCharMap()
+    internal CharMap GetCharMap()
     {
       if (this.m_tableIndex[24] == 0)
       {
@@ -2369,11 +2369,11 @@ namespace GrapeCity.Documents.Text
         ranges.Add(new CodePointRange(rangeStart, lastCodePoint));
       }
 
-      var map = new ji(ranges);
+      var map = new CharMap(ranges);
       if (lastCodePoint >= 0)
       {
-        map.g = ranges[0].djb;
-        map.h = lastCodePoint;
+        map.First = ranges[0].First;
+        map.Last = lastCodePoint;
       }
 
       this.m_charMap = map;
@@ -2561,28 +2561,28 @@ namespace GrapeCity.Documents.Text
         infoPdata.Cache = new WeakReference<TagWriterBase>(nameClass);
       }
 
-      return SelectNameRecord(nameClass.a, 4);
+      return SelectNameRecord(nameClass.Records, 4);
     }
 
-    internal static string SelectNameRecord(ic.bpw[] nameData, int nameId)
+    internal static string SelectNameRecord(ic.NameRecord[] nameData, int nameId)
     {
       string macName = null;
       string otherName = null;
       for (var i = 0; i < nameData.Length; i++)
       {
         var t = nameData[i];
-        if (t.k == nameId)
+        if (t.NameId == nameId)
         {
-          var str = t.l;
+          var str = t.Text;
           if (NormalizeName(ref str))
           {
-            if (t.g == 1 && t.h == 0 && t.j == 0)
+            if (t.PlatformId == 1 && t.EncodingId == 0 && t.LanguageId == 0)
             {
               macName = str;
             }
             else
             {
-              if (t.g == 3 && t.j == 1033 && (t.h == 1 || t.h == 0))
+              if (t.PlatformId == 3 && t.LanguageId == 1033 && (t.EncodingId == 1 || t.EncodingId == 0))
               {
                 return str;
               }
@@ -2692,7 +2692,7 @@ namespace GrapeCity.Documents.Text
       LoadBaselines(tables.BaseTable, os2);
       if (tables.NameTable != null)
       {
-        SetNames(tables.NameTable.a);
+        SetNames(tables.NameTable.Records);
       }
 
       m_typoAscender = os2.bh;
@@ -2996,7 +2996,7 @@ namespace GrapeCity.Documents.Text
       m_mathBaseline = (short)math;
     }
 
-    private void SetNames(ic.bpw[] strings)
+    private void SetNames(ic.NameRecord[] strings)
     {
       string fullName = null, macFullName = null, otherFullName = null;
       string familyName = null, macFamilyName = null, otherFamilyName = null;
@@ -3015,9 +3015,9 @@ namespace GrapeCity.Documents.Text
       for (int n = 0; n < strings.Length; n++)
       {
         var t = strings[n];
-        var dstr = t.l;
+        var dstr = t.Text;
 
-        switch (t.k)
+        switch (t.NameId)
         {
           // Copyright notice
           case 0:
@@ -3030,9 +3030,9 @@ namespace GrapeCity.Documents.Text
             {
               break;
             }
-            if (!t.i && t.j != 0)
+            if (!t.IsMacintosh && t.LanguageId != 0)
             {
-              localFamilyNames.Add(new LocalFamilyName(t.j, dstr));
+              localFamilyNames.Add(new LocalFamilyName(t.LanguageId, dstr));
             }
             AssignName(t, dstr, ref familyName, ref macFamilyName, ref otherFamilyName);
             if (firstFamily == null || firstFamily == dstr)
@@ -3068,9 +3068,9 @@ namespace GrapeCity.Documents.Text
             {
               break;
             }
-            if (!t.i && t.j != 0)
+            if (!t.IsMacintosh && t.LanguageId != 0)
             {
-              localFullNames.Add(new LocalFamilyName(t.j, dstr));
+              localFullNames.Add(new LocalFamilyName(t.LanguageId, dstr));
             }
             AssignName(t, dstr, ref fullName, ref macFullName, ref otherFullName);
             break;
@@ -3109,9 +3109,9 @@ namespace GrapeCity.Documents.Text
             {
               break;
             }
-            if (!t.i && t.j != 0)
+            if (!t.IsMacintosh && t.LanguageId != 0)
             {
-              localTypoNames.Add(new LocalFamilyName(t.j, dstr));
+              localTypoNames.Add(new LocalFamilyName(t.LanguageId, dstr));
             }
             AssignName(t, dstr, ref typoName, ref macTypoName, ref otherTypoName);
             break;
@@ -3208,13 +3208,13 @@ namespace GrapeCity.Documents.Text
     /// <summary>
     /// Stores a name as Windows English, Macintosh Roman or the first other record.
     /// </summary>
-    private static void AssignName(ic.bpw t, string dstr, ref string windows, ref string mac, ref string other)
+    private static void AssignName(ic.NameRecord t, string dstr, ref string windows, ref string mac, ref string other)
     {
-      if (t.g == 1 && t.h == 0 && t.j == 0)
+      if (t.PlatformId == 1 && t.EncodingId == 0 && t.LanguageId == 0)
       {
         mac = dstr;
       }
-      else if (t.g == 3 && t.j == 1033 && (t.h == 1 || t.h == 0))
+      else if (t.PlatformId == 3 && t.LanguageId == 1033 && (t.EncodingId == 1 || t.EncodingId == 0))
       {
         windows = dstr;
       }

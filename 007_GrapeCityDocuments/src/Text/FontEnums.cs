@@ -122,51 +122,51 @@ namespace GrapeCity.Documents.Text
     internal struct CodePointRange
     {
         /// <summary>The first code point.</summary>
-        internal int djb;
+        internal int First;
         /// <summary>The last code point.</summary>
-        internal int djc;
+        internal int Last;
 
         internal CodePointRange(int first, int last)
         {
-            djb = first;
-            djc = last;
+            First = first;
+            Last = last;
         }
 
-        internal bool Contains(int cp) => cp >= djb && cp <= djc;
+        internal bool Contains(int cp) => cp >= First && cp <= Last;
     }
 
     /// <summary>
     /// The set of code points a font maps, as sorted ranges, with its first and last one.
     /// </summary>
-    internal class ji
+    internal class CharMap
     {
         readonly CodePointRange[] _ranges;
 
         /// <summary>The first mapped code point.</summary>
-        internal int g;
+        internal int First;
         /// <summary>The last mapped code point.</summary>
-        internal int h;
+        internal int Last;
 
-        internal ji(List<CodePointRange> ranges)
+        internal CharMap(List<CodePointRange> ranges)
         {
             _ranges = ranges.ToArray();
-            g = -1;
-            h = -1;
+            First = -1;
+            Last = -1;
         }
 
         /// <summary>Tells whether the code point is mapped (binary search over the ranges).</summary>
-        internal bool c(int codePoint)
+        internal bool Contains(int codePoint)
         {
-            if (codePoint < g || codePoint > h)
+            if (codePoint < First || codePoint > Last)
                 return false;
             int lo = 0, hi = _ranges.Length - 1;
             while (lo <= hi)
             {
                 int mid = (lo + hi) >> 1;
                 var r = _ranges[mid];
-                if (codePoint < r.djb)
+                if (codePoint < r.First)
                     hi = mid - 1;
-                else if (codePoint > r.djc)
+                else if (codePoint > r.Last)
                     lo = mid + 1;
                 else
                     return true;

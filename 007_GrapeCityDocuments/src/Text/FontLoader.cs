@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Text
     /// Creates <see cref="Font"/> objects from font files, byte arrays and streams: TrueType and
     /// OpenType fonts, font collections (TTC/OTC) and WOFF fonts.
     /// </summary>
-    internal static class iz
+    internal static class FontLoader
     {
         const uint TagTrue = 0x74727565;   // 'true'
         const uint TagOtto = 0x4F54544F;   // 'OTTO'
@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Text
         const uint TagWoff2 = 0x774F4632;  // 'wOF2'
 
         /// <summary>The first font of the file.</summary>
-        internal static Font a(string path, bool initCodeMap, string[] eudcNames)
+        internal static Font LoadFile(string path, bool initCodeMap, string[] eudcNames)
         {
             var data = ReadFile(path);
             var fonts = new List<Font>();
@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Text
         }
 
         /// <summary>The font of the file whose full name is the given one, or null.</summary>
-        internal static Font b(string path, string fullFontName)
+        internal static Font LoadFileByName(string path, string fullFontName)
         {
             var data = ReadFile(path);
             var fonts = new List<Font>();
@@ -36,28 +36,28 @@ namespace GrapeCity.Documents.Text
         }
 
         /// <summary>Adds every font of the file to the list; returns how many were added.</summary>
-        internal static int c(string path, List<Font> fonts, bool initCodeMap)
+        internal static int LoadAllFromFile(string path, List<Font> fonts, bool initCodeMap)
         {
             var data = ReadFile(path);
             return Load(data, path, fonts, -1, null, initCodeMap, null);
         }
 
-        internal static Font d(Stream stream, int bytesToRead, bool initCodeMap, string[] eudcNames)
+        internal static Font LoadStream(Stream stream, int bytesToRead, bool initCodeMap, string[] eudcNames)
         {
-            return h(ReadStream(stream, bytesToRead), initCodeMap, eudcNames);
+            return LoadData(ReadStream(stream, bytesToRead), initCodeMap, eudcNames);
         }
 
-        internal static Font e(Stream stream, string fullFontName, int bytesToRead)
+        internal static Font LoadStreamByName(Stream stream, string fullFontName, int bytesToRead)
         {
-            return i(ReadStream(stream, bytesToRead), fullFontName);
+            return LoadDataByName(ReadStream(stream, bytesToRead), fullFontName);
         }
 
-        internal static int f(Stream stream, List<Font> fonts, int bytesToRead, bool initCodeMap)
+        internal static int LoadAllFromStream(Stream stream, List<Font> fonts, int bytesToRead, bool initCodeMap)
         {
-            return j(ReadStream(stream, bytesToRead), fonts, initCodeMap);
+            return LoadAllFromData(ReadStream(stream, bytesToRead), fonts, initCodeMap);
         }
 
-        internal static Font h(byte[] fontData, bool initCodeMap, string[] eudcNames)
+        internal static Font LoadData(byte[] fontData, bool initCodeMap, string[] eudcNames)
         {
             if (fontData == null)
                 throw new ArgumentNullException(nameof(fontData));
@@ -66,7 +66,7 @@ namespace GrapeCity.Documents.Text
             return fonts.Count > 0 ? fonts[0] : null;
         }
 
-        internal static Font i(byte[] fontData, string fullFontName)
+        internal static Font LoadDataByName(byte[] fontData, string fullFontName)
         {
             if (fontData == null)
                 throw new ArgumentNullException(nameof(fontData));
@@ -75,7 +75,7 @@ namespace GrapeCity.Documents.Text
             return fonts.Count > 0 ? fonts[0] : null;
         }
 
-        internal static int j(byte[] fontData, List<Font> fonts, bool initCodeMap)
+        internal static int LoadAllFromData(byte[] fontData, List<Font> fonts, bool initCodeMap)
         {
             if (fontData == null)
                 throw new ArgumentNullException(nameof(fontData));

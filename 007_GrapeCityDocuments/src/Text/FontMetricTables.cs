@@ -410,42 +410,42 @@ namespace GrapeCity.Documents.Text
     internal class FontNameTable : TagWriterBase
     {
         /// <summary>One name record, decoded.</summary>
-        internal struct bpw
+        internal struct NameRecord
         {
             /// <summary>platformID.</summary>
-            internal int g;
+            internal int PlatformId;
             /// <summary>encodingID.</summary>
-            internal int h;
+            internal int EncodingId;
             /// <summary>The record is a Macintosh one.</summary>
-            internal bool i;
+            internal bool IsMacintosh;
             /// <summary>languageID.</summary>
-            internal int j;
+            internal int LanguageId;
             /// <summary>nameID.</summary>
-            internal int k;
+            internal int NameId;
             /// <summary>The decoded string.</summary>
-            internal string l;
+            internal string Text;
         }
 
         /// <summary>The name records.</summary>
-        internal bpw[] a;
+        internal NameRecord[] Records;
 
         internal unsafe FontNameTable(byte* p, int length) : base(TableTag.name, p, length)
         {
-            a = Parse(RawData);
+            Records = Parse(RawData);
         }
 
         internal FontNameTable(byte[] data) : base(TableTag.name, data)
         {
-            a = Parse(RawData);
+            Records = Parse(RawData);
         }
 
-        static bpw[] Parse(byte[] d)
+        static NameRecord[] Parse(byte[] d)
         {
             if (d.Length < 6)
-                return new bpw[0];
+                return new NameRecord[0];
             int count = d[2] << 8 | d[3];
             int strOffset = d[4] << 8 | d[5];
-            var list = new List<bpw>(count);
+            var list = new List<NameRecord>(count);
             for (int n = 0, pos = 6; n < count && pos + 12 <= d.Length; n++, pos += 12)
             {
                 int platform = d[pos] << 8 | d[pos + 1];
@@ -463,7 +463,7 @@ namespace GrapeCity.Documents.Text
                     s = DecodeMacRoman(d, off, len);
                 else
                     continue;
-                list.Add(new bpw { g = platform, h = encoding, i = platform == 1, j = language, k = nameId, l = s });
+                list.Add(new NameRecord { PlatformId = platform, EncodingId = encoding, IsMacintosh = platform == 1, LanguageId = language, NameId = nameId, Text = s });
             }
             return list.ToArray();
         }

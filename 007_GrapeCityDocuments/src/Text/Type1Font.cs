@@ -365,8 +365,8 @@ namespace GrapeCity.Documents.Text
             float x0 = float.MaxValue, y0 = float.MaxValue, x1 = float.MinValue, y1 = float.MinValue;
             foreach (var c in glyph._outlines)
             {
-                x0 = Math.Min(x0, c.c); x1 = Math.Max(x1, c.c);
-                y0 = Math.Min(y0, c.d); y1 = Math.Max(y1, c.d);
+                x0 = Math.Min(x0, c.EndX); x1 = Math.Max(x1, c.EndX);
+                y0 = Math.Min(y0, c.EndY); y1 = Math.Max(y1, c.EndY);
             }
             if (glyph._outlines.Length > 0)
             {
