@@ -2107,8 +2107,8 @@ namespace GrapeCity.Documents.Text
         // OS/2 and Windows Metrics
         case TableTag.OS2:
           target = tables.Os2Metrics = new id(p, length);
-          this.m_firstCharIndex = tables.Os2Metrics.bf;
-          this.m_lastCharIndex = tables.Os2Metrics.bg;
+          this.m_firstCharIndex = tables.Os2Metrics.FirstCharIndex;
+          this.m_lastCharIndex = tables.Os2Metrics.LastCharIndex;
           break;
 
         case TableTag.SVG:
@@ -2388,7 +2388,7 @@ namespace GrapeCity.Documents.Text
       var names = new HashSet<string>(glyphNames);
       foreach (var codePoint in codePoints)
       {
-        var name = post.c(cmap.e(codePoint));
+        var name = post.GlyphNameAt(cmap.e(codePoint));
         if (!names.Contains(name))
         {
           removed.Add(codePoint);
@@ -2661,7 +2661,7 @@ namespace GrapeCity.Documents.Text
 
       var hhea = tables.HorizontalHeader;
       var head = tables.FontHeader;
-      m_unitsPerEm = head.o;
+      m_unitsPerEm = head.UnitsPerEm;
       int em = m_unitsPerEm;
       var os2 = tables.Os2Metrics;
       m_hasOs2Table = os2 != null;
@@ -2669,21 +2669,21 @@ namespace GrapeCity.Documents.Text
       {
         if (this.PostScript)
         {
-          os2 = id.a(s_defaultPostScriptOs2, s_defaultPostScriptUnitsPerEm, em);
+          os2 = id.ScaledCopy(s_defaultPostScriptOs2, s_defaultPostScriptUnitsPerEm, em);
         }
         else
         {
-          os2 = id.a(s_defaultTrueTypeOs2, s_defaultTrueTypeUnitsPerEm, em);
+          os2 = id.ScaledCopy(s_defaultTrueTypeOs2, s_defaultTrueTypeUnitsPerEm, em);
         }
         hasRequiredTables = false;
       }
       var post = tables.PostScriptTable;
 
-      m_numGlyphs = tables.MaximumProfile.q;
-      m_numHMetrics = Math.Min(m_numGlyphs, hhea.v);
-      m_strikethroughPosition = os2.az;
-      m_strikethroughThickness = os2.ay;
-      m_avgCharWidth = os2.am;
+      m_numGlyphs = tables.MaximumProfile.GlyphCount;
+      m_numHMetrics = Math.Min(m_numGlyphs, hhea.LongMetricCount);
+      m_strikethroughPosition = os2.StrikeoutPosition;
+      m_strikethroughThickness = os2.StrikeoutSize;
+      m_avgCharWidth = os2.XAvgCharWidth;
 
       this.m_localFamilyNames = s_emptyLocalNames;
       this.m_localTypographicFamilyNames = s_emptyLocalNames;
@@ -2695,15 +2695,15 @@ namespace GrapeCity.Documents.Text
         SetNames(tables.NameTable.Records);
       }
 
-      m_typoAscender = os2.bh;
-      m_typoDescender = (short)-os2.bi;
-      m_typoLineGap = os2.bj;
-      m_winAscent = os2.bk;
-      m_winDescent = os2.bl;
-      m_hheaAscender = hhea.l;
-      m_hheaDescender = -hhea.m;
+      m_typoAscender = os2.TypoAscender;
+      m_typoDescender = (short)-os2.TypoDescender;
+      m_typoLineGap = os2.TypoLineGap;
+      m_winAscent = os2.WinAscent;
+      m_winDescent = os2.WinDescent;
+      m_hheaAscender = hhea.AscenderValue;
+      m_hheaDescender = -hhea.DescenderValue;
 
-      if ((os2.be & 0x80) != 0) // USE_TYPO_METRICS
+      if ((os2.FsSelection & 0x80) != 0) // USE_TYPO_METRICS
       {
         m_ascender = m_typoAscender;
         m_descender = m_typoDescender;
@@ -2711,27 +2711,27 @@ namespace GrapeCity.Documents.Text
       }
       else
       {
-        int winHeight = os2.bk + os2.bl;
-        int hheaHeight = hhea.l - hhea.m;
-        int hheaLineGap = hhea.n;
+        int winHeight = os2.WinAscent + os2.WinDescent;
+        int hheaHeight = hhea.AscenderValue - hhea.DescenderValue;
+        int hheaLineGap = hhea.LineGap;
         if (winHeight >= hheaHeight + hheaLineGap)
         {
-          m_ascender = os2.bk;
-          m_descender = os2.bl;
+          m_ascender = os2.WinAscent;
+          m_descender = os2.WinDescent;
           m_lineGap = 0;
         }
         else
         {
           m_lineGap = hheaLineGap;
-          if (winHeight > hheaHeight || hheaLineGap == 0 || hhea.l == os2.bh && hhea.m == os2.bi && hheaLineGap == os2.bj)
+          if (winHeight > hheaHeight || hheaLineGap == 0 || hhea.AscenderValue == os2.TypoAscender && hhea.DescenderValue == os2.TypoDescender && hheaLineGap == os2.TypoLineGap)
           {
-            m_ascender = hhea.l;
-            m_descender = -hhea.m;
+            m_ascender = hhea.AscenderValue;
+            m_descender = -hhea.DescenderValue;
           }
           else
           {
-            m_ascender = os2.bk;
-            m_descender = os2.bl;
+            m_ascender = os2.WinAscent;
+            m_descender = os2.WinDescent;
           }
         }
       }
@@ -2741,32 +2741,32 @@ namespace GrapeCity.Documents.Text
       m_verticalLineGap = 0;
       if (tables.VerticalHeader != null)
       {
-        m_numVMetrics = Math.Min(m_numGlyphs, tables.VerticalHeader.x);
-        m_verticalLineGap = tables.VerticalHeader.p;
+        m_numVMetrics = Math.Min(m_numGlyphs, tables.VerticalHeader.LongVerMetricCount);
+        m_verticalLineGap = tables.VerticalHeader.VerticalLineGap;
       }
 
-      if (this.HasMathTable && (Math.Abs((int)os2.bk) > em * 2 || Math.Abs((int)os2.bl) > em * 2))
+      if (this.HasMathTable && (Math.Abs((int)os2.WinAscent) > em * 2 || Math.Abs((int)os2.WinDescent) > em * 2))
       {
         m_ascentPdf = (int)Math.Round(m_typoAscender * 1000d / em);
         m_descentPdf = (int)Math.Round(m_typoDescender * 1000d / em);
       }
       else
       {
-        m_ascentPdf = (int)Math.Round(os2.bk * 1000d / em);
-        m_descentPdf = (int)Math.Round(os2.bl * 1000d / em);
+        m_ascentPdf = (int)Math.Round(os2.WinAscent * 1000d / em);
+        m_descentPdf = (int)Math.Round(os2.WinDescent * 1000d / em);
       }
 
-      m_externalLeadingPdf = Math.Max(0, os2.bj - os2.bk - os2.bl + em);
+      m_externalLeadingPdf = Math.Max(0, os2.TypoLineGap - os2.WinAscent - os2.WinDescent + em);
       m_externalLeadingPdf = (int)Math.Round(m_externalLeadingPdf * 1000d / em);
-      m_bboxLeftPdf = (int)Math.Round(head.t * 1000d / em);
-      m_bboxTopPdf = (int)Math.Round(head.u * 1000d / em);
-      m_bboxRightPdf = (int)Math.Round(head.v * 1000d / em);
-      m_bboxBottomPdf = (int)Math.Round(head.w * 1000d / em);
+      m_bboxLeftPdf = (int)Math.Round(head.XMin * 1000d / em);
+      m_bboxTopPdf = (int)Math.Round(head.YMax * 1000d / em);
+      m_bboxRightPdf = (int)Math.Round(head.XMax * 1000d / em);
+      m_bboxBottomPdf = (int)Math.Round(head.YMin * 1000d / em);
 
-      if (os2.al > 1)
+      if (os2.Version > 1)
       {
-        m_capHeightPdf = (int)(1000f * os2.bp / em + 0.5f);
-        m_xHeightPdf = (int)(1000f * os2.bo / em + 0.5f);
+        m_capHeightPdf = (int)(1000f * os2.CapHeight / em + 0.5f);
+        m_xHeightPdf = (int)(1000f * os2.XHeight / em + 0.5f);
       }
       else
       {
@@ -2774,37 +2774,37 @@ namespace GrapeCity.Documents.Text
         m_xHeightPdf = 450;
       }
 
-      m_capHeight = os2.bp;
-      m_xHeight = os2.bo;
-      m_subscriptYOffset = os2.at;
-      m_superscriptYOffset = os2.ax;
-      m_subscriptYSize = os2.ar;
-      m_superscriptYSize = os2.av;
-      m_panose = os2.bb;
-      m_unicodeRanges = os2.bc;
-      m_codePageRange1 = os2.bm;
-      m_codePageRange2 = os2.bn;
-      m_fontRevision = head.m;
-      m_familyClass = os2.ba;
+      m_capHeight = os2.CapHeight;
+      m_xHeight = os2.XHeight;
+      m_subscriptYOffset = os2.SubscriptYOffset;
+      m_superscriptYOffset = os2.SuperscriptYOffset;
+      m_subscriptYSize = os2.SubscriptYSize;
+      m_superscriptYSize = os2.SuperscriptYSize;
+      m_panose = os2.Panose;
+      m_unicodeRanges = os2.UnicodeRanges;
+      m_codePageRange1 = os2.CodePageRange1;
+      m_codePageRange2 = os2.CodePageRange2;
+      m_fontRevision = head.FontRevision;
+      m_familyClass = os2.FamilyClass;
 
       var flags = this.m_flags;
-      if (tables.MaximumProfile.ab == 0 || tables.MaximumProfile.aa == 0)
+      if (tables.MaximumProfile.MaxSizeOfInstructions == 0 || tables.MaximumProfile.MaxStackElements == 0)
       {
         flags |= FontFlags.NoGlyphInstructions;
       }
-      if ((os2.ap & 0x202) != 0)
+      if ((os2.FsType & 0x202) != 0)
       {
         flags |= FontFlags.CannotEmbed;
       }
-      if ((os2.ap & 4) != 0)
+      if ((os2.FsType & 4) != 0)
       {
         flags |= FontFlags.PreviewPrintEmbedding;
       }
-      if ((os2.ap & 8) != 0)
+      if ((os2.FsType & 8) != 0)
       {
         flags |= FontFlags.EditableEmbedding;
       }
-      if ((os2.ap & 0x100) != 0)
+      if ((os2.FsType & 0x100) != 0)
       {
         flags |= FontFlags.CannotSubset;
       }
@@ -2817,14 +2817,14 @@ namespace GrapeCity.Documents.Text
       }
       else
       {
-        m_underlinePosition = post.r;
-        m_underlineThickness = post.s;
-        m_italicAngle = post.q;
+        m_underlinePosition = post.UnderlinePosition;
+        m_underlineThickness = post.UnderlineThickness;
+        m_italicAngle = post.ItalicAngle;
         if (Math.Abs(m_italicAngle) < 0.001f)
         {
           m_italicAngle = -15f;
         }
-        if (post.t)
+        if (post.IsFixedPitch)
         {
           flags |= FontFlags.FixedPitch;
         }
@@ -2839,7 +2839,7 @@ namespace GrapeCity.Documents.Text
         flags |= FontFlags.Vertical;
       }
 
-      int selection = os2.be;
+      int selection = os2.FsSelection;
       if ((selection & 1) != 0)
       {
         flags |= FontFlags.Italic;
@@ -2868,18 +2868,18 @@ namespace GrapeCity.Documents.Text
       {
         flags |= FontFlags.Hollow;
       }
-      if ((head.n & 0x4000) != 0)
+      if ((head.Flags & 0x4000) != 0)
       {
         flags |= FontFlags.LastResort;
       }
-      if (head.z)
+      if (head.LongLocaOffsets)
       {
         flags |= FontFlags.LongOffsets;
       }
 
       this.m_flags = flags;
-      m_weightClass = os2.an;
-      m_widthClass = os2.ao;
+      m_weightClass = os2.WeightClass;
+      m_widthClass = os2.WidthClass;
     }
 
     private void LoadBaselines(he baseTable, id os2)
@@ -2956,9 +2956,9 @@ namespace GrapeCity.Documents.Text
 
       if (!hasHanging)
       {
-        if (os2.al > 1)
+        if (os2.Version > 1)
         {
-          hanging = os2.bp;
+          hanging = os2.CapHeight;
         }
         else
         {
@@ -2968,8 +2968,8 @@ namespace GrapeCity.Documents.Text
 
       if (!hasIdeographicLow)
       {
-        ideographicLow = os2.bi;
-        ideographicTop = os2.bh;
+        ideographicLow = os2.TypoDescender;
+        ideographicTop = os2.TypoAscender;
         hasIdeographicTop = true;
       }
 
@@ -2980,9 +2980,9 @@ namespace GrapeCity.Documents.Text
 
       if (!hasMath)
       {
-        if (os2.al > 1)
+        if (os2.Version > 1)
         {
-          math = os2.bo / 2;
+          math = os2.XHeight / 2;
         }
         else
         {

@@ -10,41 +10,41 @@ namespace GrapeCity.Documents.Text
     internal class HeadTable : TagWriterBase
     {
         /// <summary>fontRevision, 16.16 fixed.</summary>
-        internal int m;
+        internal int FontRevision;
         /// <summary>flags.</summary>
-        internal ushort n;
+        internal ushort Flags;
         /// <summary>unitsPerEm.</summary>
-        internal ushort o;
+        internal ushort UnitsPerEm;
         /// <summary>xMin of all glyph bounds.</summary>
-        internal short t;
+        internal short XMin;
         /// <summary>yMax of all glyph bounds.</summary>
-        internal short u;
+        internal short YMax;
         /// <summary>xMax of all glyph bounds.</summary>
-        internal short v;
+        internal short XMax;
         /// <summary>yMin of all glyph bounds.</summary>
-        internal short w;
+        internal short YMin;
         /// <summary>indexToLocFormat is 1: 'loca' holds 32-bit offsets.</summary>
-        internal bool z;
+        internal bool LongLocaOffsets;
         internal DateTime Created;
         internal DateTime Modified;
         internal ushort MacStyle;
 
         internal unsafe HeadTable(byte* p) : base(TableTag.head, p, 54)
         {
-            m = BigEndian.ReadBe32At(p, 4);
-            n = BigEndian.ReadUShortBeAt(p, 16);
-            o = BigEndian.ReadUShortBeAt(p, 18);
+            FontRevision = BigEndian.ReadBe32At(p, 4);
+            Flags = BigEndian.ReadUShortBeAt(p, 16);
+            UnitsPerEm = BigEndian.ReadUShortBeAt(p, 18);
             Created = BigEndian.ReadDateTimeBeAt(p, 20);
             Modified = BigEndian.ReadDateTimeBeAt(p, 28);
-            t = BigEndian.ReadInt16BeAt(p, 36);
-            w = BigEndian.ReadInt16BeAt(p, 38);
-            v = BigEndian.ReadInt16BeAt(p, 40);
-            u = BigEndian.ReadInt16BeAt(p, 42);
+            XMin = BigEndian.ReadInt16BeAt(p, 36);
+            YMin = BigEndian.ReadInt16BeAt(p, 38);
+            XMax = BigEndian.ReadInt16BeAt(p, 40);
+            YMax = BigEndian.ReadInt16BeAt(p, 42);
             MacStyle = BigEndian.ReadUShortBeAt(p, 44);
-            z = BigEndian.ReadInt16BeAt(p, 50) != 0;
+            LongLocaOffsets = BigEndian.ReadInt16BeAt(p, 50) != 0;
         }
 
-        internal bool UsesLongLoca => z;
+        internal bool UsesLongLoca => LongLocaOffsets;
     }
 
     /// <summary>
@@ -54,23 +54,23 @@ namespace GrapeCity.Documents.Text
     internal abstract class MetricsHeaderTable : TagWriterBase
     {
         /// <summary>ascender.</summary>
-        internal short l;
+        internal short AscenderValue;
         /// <summary>descender.</summary>
-        internal short m;
+        internal short DescenderValue;
         /// <summary>lineGap.</summary>
-        internal short n;
+        internal short LineGap;
         /// <summary>advance (width or height) maximum.</summary>
         internal ushort AdvanceMax;
         /// <summary>numberOfHMetrics / numOfLongVerMetrics.</summary>
-        internal ushort v;
+        internal ushort LongMetricCount;
 
         internal unsafe MetricsHeaderTable(TableTag tag, byte* p) : base(tag, p, 36)
         {
-            l = BigEndian.ReadInt16BeAt(p, 4);
-            m = BigEndian.ReadInt16BeAt(p, 6);
-            n = BigEndian.ReadInt16BeAt(p, 8);
+            AscenderValue = BigEndian.ReadInt16BeAt(p, 4);
+            DescenderValue = BigEndian.ReadInt16BeAt(p, 6);
+            LineGap = BigEndian.ReadInt16BeAt(p, 8);
             AdvanceMax = BigEndian.ReadUShortBeAt(p, 10);
-            v = BigEndian.ReadUShortBeAt(p, 34);
+            LongMetricCount = BigEndian.ReadUShortBeAt(p, 34);
         }
 
         /// <summary>
@@ -97,10 +97,10 @@ namespace GrapeCity.Documents.Text
         }
 
         /// <summary>ascender (font units above the baseline).</summary>
-        internal int Ascender => l;
+        internal int Ascender => AscenderValue;
 
         /// <summary>descender (negative below the baseline).</summary>
-        internal int Descender => m;
+        internal int Descender => DescenderValue;
     }
 
     /// <summary>The 'vhea' table.</summary>
@@ -111,10 +111,10 @@ namespace GrapeCity.Documents.Text
         }
 
         /// <summary>numOfLongVerMetrics.</summary>
-        internal ushort x => v;
+        internal ushort LongVerMetricCount => LongMetricCount;
 
         /// <summary>vertical line gap.</summary>
-        internal short p => n;
+        internal short VerticalLineGap => LineGap;
     }
 
     /// <summary>
@@ -123,19 +123,19 @@ namespace GrapeCity.Documents.Text
     internal class MaxpTable : TagWriterBase
     {
         /// <summary>numGlyphs.</summary>
-        internal ushort q;
+        internal ushort GlyphCount;
         /// <summary>maxStackElements (0 in a CFF font's version 0.5 table).</summary>
-        internal ushort aa;
+        internal ushort MaxStackElements;
         /// <summary>maxSizeOfInstructions (0 in a CFF font's version 0.5 table).</summary>
-        internal ushort ab;
+        internal ushort MaxSizeOfInstructions;
 
         internal unsafe MaxpTable(byte* p) : base(TableTag.maxp, p, BigEndian.ReadBe32At(p, 0) == 0x00005000 ? 6 : 32)
         {
-            q = BigEndian.ReadUShortBeAt(p, 4);
+            GlyphCount = BigEndian.ReadUShortBeAt(p, 4);
             if (RawData.Length >= 32)
             {
-                aa = BigEndian.ReadUShortBeAt(p, 24);
-                ab = BigEndian.ReadUShortBeAt(p, 26);
+                MaxStackElements = BigEndian.ReadUShortBeAt(p, 24);
+                MaxSizeOfInstructions = BigEndian.ReadUShortBeAt(p, 26);
             }
         }
     }
@@ -146,57 +146,57 @@ namespace GrapeCity.Documents.Text
     internal class Os2Table : TagWriterBase
     {
         /// <summary>version.</summary>
-        internal ushort al;
+        internal ushort Version;
         /// <summary>xAvgCharWidth.</summary>
-        internal short am;
+        internal short XAvgCharWidth;
         /// <summary>usWeightClass.</summary>
-        internal ushort an;
+        internal ushort WeightClass;
         /// <summary>usWidthClass.</summary>
-        internal ushort ao;
+        internal ushort WidthClass;
         /// <summary>fsType (embedding permissions).</summary>
-        internal ushort ap;
+        internal ushort FsType;
         /// <summary>ySubscriptYSize.</summary>
-        internal short ar;
+        internal short SubscriptYSize;
         /// <summary>ySubscriptYOffset.</summary>
-        internal short at;
+        internal short SubscriptYOffset;
         /// <summary>ySuperscriptYSize.</summary>
-        internal short av;
+        internal short SuperscriptYSize;
         /// <summary>ySuperscriptYOffset.</summary>
-        internal short ax;
+        internal short SuperscriptYOffset;
         /// <summary>yStrikeoutSize.</summary>
-        internal short ay;
+        internal short StrikeoutSize;
         /// <summary>yStrikeoutPosition.</summary>
-        internal short az;
+        internal short StrikeoutPosition;
         /// <summary>sFamilyClass.</summary>
-        internal FontFamilyClass ba;
+        internal FontFamilyClass FamilyClass;
         /// <summary>panose (10 bytes).</summary>
-        internal byte[] bb;
+        internal byte[] Panose;
         /// <summary>ulUnicodeRange1..4.</summary>
-        internal uint[] bc;
+        internal uint[] UnicodeRanges;
         /// <summary>fsSelection.</summary>
-        internal ushort be;
+        internal ushort FsSelection;
         /// <summary>usFirstCharIndex.</summary>
-        internal ushort bf;
+        internal ushort FirstCharIndex;
         /// <summary>usLastCharIndex.</summary>
-        internal ushort bg;
+        internal ushort LastCharIndex;
         /// <summary>sTypoAscender.</summary>
-        internal short bh;
+        internal short TypoAscender;
         /// <summary>sTypoDescender (negative below the baseline).</summary>
-        internal short bi;
+        internal short TypoDescender;
         /// <summary>sTypoLineGap.</summary>
-        internal short bj;
+        internal short TypoLineGap;
         /// <summary>usWinAscent.</summary>
-        internal ushort bk;
+        internal ushort WinAscent;
         /// <summary>usWinDescent (positive below the baseline).</summary>
-        internal ushort bl;
+        internal ushort WinDescent;
         /// <summary>ulCodePageRange1.</summary>
-        internal uint bm;
+        internal uint CodePageRange1;
         /// <summary>ulCodePageRange2.</summary>
-        internal uint bn;
+        internal uint CodePageRange2;
         /// <summary>sxHeight.</summary>
-        internal short bo;
+        internal short XHeight;
         /// <summary>sCapHeight.</summary>
-        internal short bp;
+        internal short CapHeight;
 
         Os2Table()
         {
@@ -204,42 +204,42 @@ namespace GrapeCity.Documents.Text
 
         internal unsafe Os2Table(byte* p, int length) : base(TableTag.OS2, p, length)
         {
-            al = BigEndian.ReadUShortBeAt(p, 0);
-            am = BigEndian.ReadInt16BeAt(p, 2);
-            an = BigEndian.ReadUShortBeAt(p, 4);
-            ao = BigEndian.ReadUShortBeAt(p, 6);
-            ap = BigEndian.ReadUShortBeAt(p, 8);
-            ar = BigEndian.ReadInt16BeAt(p, 12);
-            at = BigEndian.ReadInt16BeAt(p, 16);
-            av = BigEndian.ReadInt16BeAt(p, 20);
-            ax = BigEndian.ReadInt16BeAt(p, 24);
-            ay = BigEndian.ReadInt16BeAt(p, 26);
-            az = BigEndian.ReadInt16BeAt(p, 28);
-            ba = (FontFamilyClass)BigEndian.ReadInt16BeAt(p, 30);
-            bb = ByteArrayCopier.k(p + 32, 10);
-            bc = new uint[4];
+            Version = BigEndian.ReadUShortBeAt(p, 0);
+            XAvgCharWidth = BigEndian.ReadInt16BeAt(p, 2);
+            WeightClass = BigEndian.ReadUShortBeAt(p, 4);
+            WidthClass = BigEndian.ReadUShortBeAt(p, 6);
+            FsType = BigEndian.ReadUShortBeAt(p, 8);
+            SubscriptYSize = BigEndian.ReadInt16BeAt(p, 12);
+            SubscriptYOffset = BigEndian.ReadInt16BeAt(p, 16);
+            SuperscriptYSize = BigEndian.ReadInt16BeAt(p, 20);
+            SuperscriptYOffset = BigEndian.ReadInt16BeAt(p, 24);
+            StrikeoutSize = BigEndian.ReadInt16BeAt(p, 26);
+            StrikeoutPosition = BigEndian.ReadInt16BeAt(p, 28);
+            FamilyClass = (FontFamilyClass)BigEndian.ReadInt16BeAt(p, 30);
+            Panose = ByteArrayCopier.k(p + 32, 10);
+            UnicodeRanges = new uint[4];
             for (int i = 0; i < 4; i++)
-                bc[i] = BigEndian.ReadBe32UnsignedAt(p, 42 + i * 4);
-            be = BigEndian.ReadUShortBeAt(p, 62);
-            bf = BigEndian.ReadUShortBeAt(p, 64);
-            bg = BigEndian.ReadUShortBeAt(p, 66);
+                UnicodeRanges[i] = BigEndian.ReadBe32UnsignedAt(p, 42 + i * 4);
+            FsSelection = BigEndian.ReadUShortBeAt(p, 62);
+            FirstCharIndex = BigEndian.ReadUShortBeAt(p, 64);
+            LastCharIndex = BigEndian.ReadUShortBeAt(p, 66);
             if (length >= 78)
             {
-                bh = BigEndian.ReadInt16BeAt(p, 68);
-                bi = BigEndian.ReadInt16BeAt(p, 70);
-                bj = BigEndian.ReadInt16BeAt(p, 72);
-                bk = BigEndian.ReadUShortBeAt(p, 74);
-                bl = BigEndian.ReadUShortBeAt(p, 76);
+                TypoAscender = BigEndian.ReadInt16BeAt(p, 68);
+                TypoDescender = BigEndian.ReadInt16BeAt(p, 70);
+                TypoLineGap = BigEndian.ReadInt16BeAt(p, 72);
+                WinAscent = BigEndian.ReadUShortBeAt(p, 74);
+                WinDescent = BigEndian.ReadUShortBeAt(p, 76);
             }
-            if (al >= 1 && length >= 86)
+            if (Version >= 1 && length >= 86)
             {
-                bm = BigEndian.ReadBe32UnsignedAt(p, 78);
-                bn = BigEndian.ReadBe32UnsignedAt(p, 82);
+                CodePageRange1 = BigEndian.ReadBe32UnsignedAt(p, 78);
+                CodePageRange2 = BigEndian.ReadBe32UnsignedAt(p, 82);
             }
-            if (al >= 2 && length >= 90)
+            if (Version >= 2 && length >= 90)
             {
-                bo = BigEndian.ReadInt16BeAt(p, 86);
-                bp = BigEndian.ReadInt16BeAt(p, 88);
+                XHeight = BigEndian.ReadInt16BeAt(p, 86);
+                CapHeight = BigEndian.ReadInt16BeAt(p, 88);
             }
         }
 
@@ -247,7 +247,7 @@ namespace GrapeCity.Documents.Text
         /// A copy of a default table made for <paramref name="srcUnitsPerEm"/>, with its metrics
         /// scaled to <paramref name="unitsPerEm"/>.
         /// </summary>
-        internal static Os2Table a(Os2Table src, int srcUnitsPerEm, int unitsPerEm)
+        internal static Os2Table ScaledCopy(Os2Table src, int srcUnitsPerEm, int unitsPerEm)
         {
             var r = (Os2Table)src.MemberwiseClone();
             if (srcUnitsPerEm == unitsPerEm || srcUnitsPerEm <= 0)
@@ -255,20 +255,20 @@ namespace GrapeCity.Documents.Text
             double k = (double)unitsPerEm / srcUnitsPerEm;
             short S(short x) => (short)Math.Round(x * k);
             ushort U(ushort x) => (ushort)Math.Round(x * k);
-            r.am = S(r.am);
-            r.ar = S(r.ar);
-            r.at = S(r.at);
-            r.av = S(r.av);
-            r.ax = S(r.ax);
-            r.ay = S(r.ay);
-            r.az = S(r.az);
-            r.bh = S(r.bh);
-            r.bi = S(r.bi);
-            r.bj = S(r.bj);
-            r.bk = U(r.bk);
-            r.bl = U(r.bl);
-            r.bo = S(r.bo);
-            r.bp = S(r.bp);
+            r.XAvgCharWidth = S(r.XAvgCharWidth);
+            r.SubscriptYSize = S(r.SubscriptYSize);
+            r.SubscriptYOffset = S(r.SubscriptYOffset);
+            r.SuperscriptYSize = S(r.SuperscriptYSize);
+            r.SuperscriptYOffset = S(r.SuperscriptYOffset);
+            r.StrikeoutSize = S(r.StrikeoutSize);
+            r.StrikeoutPosition = S(r.StrikeoutPosition);
+            r.TypoAscender = S(r.TypoAscender);
+            r.TypoDescender = S(r.TypoDescender);
+            r.TypoLineGap = S(r.TypoLineGap);
+            r.WinAscent = U(r.WinAscent);
+            r.WinDescent = U(r.WinDescent);
+            r.XHeight = S(r.XHeight);
+            r.CapHeight = S(r.CapHeight);
             return r;
         }
 
@@ -277,7 +277,7 @@ namespace GrapeCity.Documents.Text
         {
             if (bit < 0 || bit > 127)
                 return false;
-            return (bc[bit >> 5] & (1u << (bit & 31))) != 0;
+            return (UnicodeRanges[bit >> 5] & (1u << (bit & 31))) != 0;
         }
     }
 
@@ -287,27 +287,27 @@ namespace GrapeCity.Documents.Text
     internal class PostTable : TagWriterBase
     {
         /// <summary>italicAngle in degrees.</summary>
-        internal float q;
+        internal float ItalicAngle;
         /// <summary>underlinePosition.</summary>
-        internal short r;
+        internal short UnderlinePosition;
         /// <summary>underlineThickness.</summary>
-        internal short s;
+        internal short UnderlineThickness;
         /// <summary>isFixedPitch.</summary>
-        internal bool t;
+        internal bool IsFixedPitch;
 
         string[] _names;
         Dictionary<string, ushort> _byName;
 
         internal unsafe PostTable(byte* p, int length) : base(TableTag.post, p, length)
         {
-            q = BigEndian.ReadFixed16Dot16At(p, 4);
-            r = BigEndian.ReadInt16BeAt(p, 8);
-            s = BigEndian.ReadInt16BeAt(p, 10);
-            t = BigEndian.ReadBe32UnsignedAt(p, 12) != 0;
+            ItalicAngle = BigEndian.ReadFixed16Dot16At(p, 4);
+            UnderlinePosition = BigEndian.ReadInt16BeAt(p, 8);
+            UnderlineThickness = BigEndian.ReadInt16BeAt(p, 10);
+            IsFixedPitch = BigEndian.ReadBe32UnsignedAt(p, 12) != 0;
         }
 
         /// <summary>The glyph's name, or null when the table has none for it.</summary>
-        internal string c(int glyphIndex)
+        internal string GlyphNameAt(int glyphIndex)
         {
             var names = Names;
             if (names == null || glyphIndex < 0 || glyphIndex >= names.Length)
@@ -315,7 +315,7 @@ namespace GrapeCity.Documents.Text
             return names[glyphIndex];
         }
 
-        internal string GetGlyphName(int glyphIndex) => c(glyphIndex);
+        internal string GetGlyphName(int glyphIndex) => GlyphNameAt(glyphIndex);
 
         internal bool TryGetGlyphByName(string name, out ushort glyphIndex)
         {

@@ -82,7 +82,7 @@ namespace GrapeCity.Documents.Tests.Drawing.Typesetting
             }
             Assert.Equal(DejaVu.HorizontalAscender * k, Baseline(TextExtensionStrategy.Normal), 3);
             // Off Windows: Excel takes the hhea ascent, EastAsianExcel the OS/2 typographic one.
-            Assert.Equal(hhea.l * k, Baseline(TextExtensionStrategy.Excel), 3);
+            Assert.Equal(hhea.AscenderValue * k, Baseline(TextExtensionStrategy.Excel), 3);
             Assert.Equal(DejaVu.TypographicAscender * k, Baseline(TextExtensionStrategy.EastAsianExcel), 3);
         }
 
