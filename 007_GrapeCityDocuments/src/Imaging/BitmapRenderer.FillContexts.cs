@@ -7,150 +7,149 @@ using GrapeCity.Documents.Drawing;
 namespace GrapeCity.Documents.Imaging
 {
     /// <summary>
-    /// What BitmapRenderer.FillClipRegion hands to each of its four bands: the target (e), the
-    /// background (f), the mask (g), the updated-pixel bits (h), the region (i), aliased (j), high
-    /// quality (k), the colour (fbc), the columns [fba, fbb) and the rows [faz, l) cut at m, n, o.
-    /// a..d fill one band each.
+    /// What BitmapRenderer.FillClipRegion hands to each of its four bands: the target, the
+    /// background, the mask, the updated-pixel bits, the region, aliased, high quality, the colour,
+    /// the columns [Left, Right) and the rows [Top, Bottom) cut at Split1, Split2, Split3.
+    /// FillBand1..4 fill one band each.
     /// </summary>
     internal sealed class ClipFillContext
     {
-        internal GcBitmap e;
-        internal GcBitmap f;
-        internal GrayscaleBitmap g;
-        internal BilevelBitmap h;
-        internal Region i;
-        internal bool j;
-        internal bool k;
-        internal int l;
-        internal int m;
-        internal int n;
-        internal int o;
-        internal int faz;
-        internal int fba;
-        internal int fbb;
-        internal uint fbc;
+        internal GcBitmap Target;
+        internal GcBitmap Background;
+        internal GrayscaleBitmap Mask;
+        internal BilevelBitmap UpdatedPixels;
+        internal Region Region;
+        internal bool Aliased;
+        internal bool HighQuality;
+        internal int Bottom;
+        internal int Split1;
+        internal int Split2;
+        internal int Split3;
+        internal int Top;
+        internal int Left;
+        internal int Right;
+        internal uint Color;
 
-        internal void a() => Band(faz, m);
-        internal void b() => Band(m, n);
-        internal void c() => Band(n, o);
-        internal void d() => Band(o, l);
+        internal void FillBand1() => Band(Top, Split1);
+        internal void FillBand2() => Band(Split1, Split2);
+        internal void FillBand3() => Band(Split2, Split3);
+        internal void FillBand4() => Band(Split3, Bottom);
 
         private void Band(int top, int bottom) =>
-            BitmapRenderer.b(top, bottom, fba, fbb, fbc, e, f, g, h, i, j, k);
+            BitmapRenderer.FillClipRows(top, bottom, Left, Right, Color, Target, Background, Mask, UpdatedPixels, Region, Aliased, HighQuality);
     }
 
     /// <summary>
-    /// What BitmapRenderer.FillPath(path, colour) hands to each band: the colour (e), the winding
-    /// rule (f), target (g), background (h), mask (i), updated bits (j), whether the background is
-    /// used (k) and written (l), the most crossings a line has (m), the renderer (n), aliased (o),
-    /// high quality (p), the device polygons (fbg), columns [fbe, fbf) and rows [fbd, q) cut at r, s, t.
+    /// What BitmapRenderer.FillPath(path, colour) hands to each band: the colour, the winding
+    /// rule, target, background, mask, updated bits, whether the background is used and written,
+    /// the most crossings a line has, the renderer, aliased, high quality, the device polygons,
+    /// columns [Left, Right) and rows [Top, Bottom) cut at Split1, Split2, Split3.
     /// </summary>
     internal sealed class PathFillContext
     {
-        internal uint e;
-        internal bool f;
-        internal GcBitmap g;
-        internal GcBitmap h;
-        internal GrayscaleBitmap i;
-        internal BilevelBitmap j;
-        internal bool k;
-        internal bool l;
-        internal int m;
-        internal BitmapRenderer n;
-        internal bool o;
-        internal bool p;
-        internal int q;
-        internal int r;
-        internal int s;
-        internal int t;
-        internal int fbd;
-        internal int fbe;
-        internal int fbf;
-        internal PointF[][] fbg;
+        internal uint Color;
+        internal bool Winding;
+        internal GcBitmap Target;
+        internal GcBitmap Background;
+        internal GrayscaleBitmap Mask;
+        internal BilevelBitmap UpdatedPixels;
+        internal bool UseBackground;
+        internal bool ModifyBackground;
+        internal int MaxIntersections;
+        internal BitmapRenderer Renderer;
+        internal bool Aliased;
+        internal bool HighQuality;
+        internal int Bottom;
+        internal int Split1;
+        internal int Split2;
+        internal int Split3;
+        internal int Top;
+        internal int Left;
+        internal int Right;
+        internal PointF[][] Polygons;
 
-        internal void a() => Band(fbd, r);
-        internal void b() => Band(r, s);
-        internal void c() => Band(s, t);
-        internal void d() => Band(t, q);
+        internal void FillBand1() => Band(Top, Split1);
+        internal void FillBand2() => Band(Split1, Split2);
+        internal void FillBand3() => Band(Split2, Split3);
+        internal void FillBand4() => Band(Split3, Bottom);
 
         private void Band(int top, int bottom) =>
-            n.c(top, bottom, fbe, fbf, fbg, e, f, g, h, i, j, k, l, m, n.BlendMode, o, p);
+            Renderer.FillPathRows(top, bottom, Left, Right, Polygons, Color, Winding, Target, Background, Mask, UpdatedPixels, UseBackground, ModifyBackground, MaxIntersections, Renderer.BlendMode, Aliased, HighQuality);
     }
 
     /// <summary>
-    /// What BitmapRenderer.FillPath(path, brush) hands to each band: the fill (e), device to user
-    /// mapping (f), winding (g), most crossings (h), target (i), background (j), mask (k), updated
-    /// bits (l), background used (m) and written (n), the renderer (o), aliased (p), high quality
-    /// (q), the polygons (fbk), columns [fbi, fbj) and rows [fbh, r) cut at s, t, u.
+    /// What BitmapRenderer.FillPath(path, brush) hands to each band: the fill, device to user
+    /// mapping, winding, most crossings, target, background, mask, updated bits, background used
+    /// and written, the renderer, aliased, high quality, the polygons, columns [Left, Right) and
+    /// rows [Top, Bottom) cut at Split1, Split2, Split3.
     /// </summary>
     internal class BrushFillContext
     {
-        internal FillSource e;
-        internal Matrix3x2 f;
-        internal bool g;
-        internal int h;
-        internal GcBitmap i;
-        internal GcBitmap j;
-        internal GrayscaleBitmap k;
-        internal BilevelBitmap l;
-        internal bool m;
-        internal bool n;
-        internal BitmapRenderer o;
-        internal bool p;
-        internal bool q;
-        internal int r;
-        internal int s;
-        internal int t;
-        internal int u;
-        internal int fbh;
-        internal int fbi;
-        internal int fbj;
-        internal PointF[][] fbk;
+        internal FillSource Fill;
+        internal Matrix3x2 DeviceToUser;
+        internal bool Winding;
+        internal int MaxIntersections;
+        internal GcBitmap Target;
+        internal GcBitmap Background;
+        internal GrayscaleBitmap Mask;
+        internal BilevelBitmap UpdatedPixels;
+        internal bool UseBackground;
+        internal bool ModifyBackground;
+        internal BitmapRenderer Renderer;
+        internal bool Aliased;
+        internal bool HighQuality;
+        internal int Bottom;
+        internal int Split1;
+        internal int Split2;
+        internal int Split3;
+        internal int Top;
+        internal int Left;
+        internal int Right;
+        internal PointF[][] Polygons;
 
-        internal void a() => Band(fbh, s);
-        internal void b() => Band(s, t);
-        internal void c() => Band(t, u);
-        internal void d() => Band(u, r);
+        internal void FillBand1() => Band(Top, Split1);
+        internal void FillBand2() => Band(Split1, Split2);
+        internal void FillBand3() => Band(Split2, Split3);
+        internal void FillBand4() => Band(Split3, Bottom);
 
         private void Band(int top, int bottom) =>
-            o.d(top, bottom, fbi, fbj, fbk, e, f, g, h, i, j, k, l, m, n, o.BlendMode, p, q);
+            Renderer.FillPathRowsFromSource(top, bottom, Left, Right, Polygons, Fill, DeviceToUser, Winding, MaxIntersections, Target, Background, Mask, UpdatedPixels, UseBackground, ModifyBackground, Renderer.BlendMode, Aliased, HighQuality);
     }
 
     /// <summary>
-    /// BrushFillContext for FillPath(path, brush, brushBounds), where the polygons are fbo and the
-    /// columns [fbm, fbn) and rows [fbl, r).
+    /// BrushFillContext for FillPath(path, brush, brushBounds).
     /// </summary>
     internal sealed class BrushBoundsFillContext
     {
-        internal FillSource e;
-        internal Matrix3x2 f;
-        internal bool g;
-        internal int h;
-        internal GcBitmap i;
-        internal GcBitmap j;
-        internal GrayscaleBitmap k;
-        internal BilevelBitmap l;
-        internal bool m;
-        internal bool n;
-        internal BitmapRenderer o;
-        internal bool p;
-        internal bool q;
-        internal int r;
-        internal int s;
-        internal int t;
-        internal int u;
-        internal int fbl;
-        internal int fbm;
-        internal int fbn;
-        internal PointF[][] fbo;
+        internal FillSource Fill;
+        internal Matrix3x2 DeviceToUser;
+        internal bool Winding;
+        internal int MaxIntersections;
+        internal GcBitmap Target;
+        internal GcBitmap Background;
+        internal GrayscaleBitmap Mask;
+        internal BilevelBitmap UpdatedPixels;
+        internal bool UseBackground;
+        internal bool ModifyBackground;
+        internal BitmapRenderer Renderer;
+        internal bool Aliased;
+        internal bool HighQuality;
+        internal int Bottom;
+        internal int Split1;
+        internal int Split2;
+        internal int Split3;
+        internal int Top;
+        internal int Left;
+        internal int Right;
+        internal PointF[][] Polygons;
 
-        internal void a() => Band(fbl, s);
-        internal void b() => Band(s, t);
-        internal void c() => Band(t, u);
-        internal void d() => Band(u, r);
+        internal void FillBand1() => Band(Top, Split1);
+        internal void FillBand2() => Band(Split1, Split2);
+        internal void FillBand3() => Band(Split2, Split3);
+        internal void FillBand4() => Band(Split3, Bottom);
 
         private void Band(int top, int bottom) =>
-            o.d(top, bottom, fbm, fbn, fbo, e, f, g, h, i, j, k, l, m, n, o.BlendMode, p, q);
+            Renderer.FillPathRowsFromSource(top, bottom, Left, Right, Polygons, Fill, DeviceToUser, Winding, MaxIntersections, Target, Background, Mask, UpdatedPixels, UseBackground, ModifyBackground, Renderer.BlendMode, Aliased, HighQuality);
     }
 
     /// <summary>
@@ -158,7 +157,7 @@ namespace GrapeCity.Documents.Imaging
     /// </summary>
     internal static class BitmapLock
     {
-        internal static void b(bool disposed)
+        internal static void ThrowIfDisposed(bool disposed)
         {
             if (disposed)
                 throw new ObjectDisposedException(nameof(GcBitmap));

@@ -84,14 +84,14 @@ namespace GrapeCity.Documents.Imaging {
 				int split3 = ((bottom - split2) >> 1) + split2;
 				// Split into 4 processings
 				System.Threading.Tasks.Task.WaitAll(new System.Threading.Tasks.Task[] { System.Threading.Tasks.Task.Run(delegate () {
-					f(top, split1, left, right, color, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					f(split1, split2, left, right, color, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					f(split2, split3, left, right, color, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					f(split3, bottom, left, right, color, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);})});
+					FillRegionRows(top, split1, left, right, color, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillRegionRows(split1, split2, left, right, color, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillRegionRows(split2, split3, left, right, color, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillRegionRows(split3, bottom, left, right, color, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);})});
 			}
 			else {
 				// Process normally
-				f(top, bottom, left, right, color, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);
+				FillRegionRows(top, bottom, left, right, color, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);
 			}
 		}
 
@@ -196,14 +196,14 @@ namespace GrapeCity.Documents.Imaging {
 				int split2 = ((bottom - split1) / 3) + split1;
 				int split3 = ((bottom - split2) >> 1) + split2;
 				System.Threading.Tasks.Task.WaitAll(new System.Threading.Tasks.Task[] { System.Threading.Tasks.Task.Run(delegate () {
-					i(top, split1, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					i(split1, split2, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					i(split2, split3, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					i(split3, bottom, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);})});
+					FillRegionRowsFromSource(top, split1, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillRegionRowsFromSource(split1, split2, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillRegionRowsFromSource(split2, split3, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillRegionRowsFromSource(split3, bottom, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);})});
 			}
 			else {
 				// Process normally
-				i(top, bottom, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);
+				FillRegionRowsFromSource(top, bottom, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);
 			}
 			// ga runs only after WaitAll, so no band is still reading the fill at that point.
 			fill.ga();
@@ -296,14 +296,14 @@ namespace GrapeCity.Documents.Imaging {
 				int split2 = ((bottom - split1) / 3) + split1;
 				int split3 = ((bottom - split2) >> 1) + split2;
 				System.Threading.Tasks.Task.WaitAll(new System.Threading.Tasks.Task[] { System.Threading.Tasks.Task.Run(delegate () {
-					i(top, split1, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					i(split1, split2, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					i(split2, split3, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					i(split3, bottom, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);})});
+					FillRegionRowsFromSource(top, split1, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillRegionRowsFromSource(split1, split2, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillRegionRowsFromSource(split2, split3, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillRegionRowsFromSource(split3, bottom, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);})});
 			}
 			else {
 				// Process normally
-				i(top, bottom, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);
+				FillRegionRowsFromSource(top, bottom, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);
 			}
 			// ga runs after all bands have finished.
 			fill.ga();
@@ -435,14 +435,14 @@ namespace GrapeCity.Documents.Imaging {
 				int split3 = ((bottom - split2) >> 1) + split2;
 				// Split into 4 processings
 				System.Threading.Tasks.Task.WaitAll(new System.Threading.Tasks.Task[] { System.Threading.Tasks.Task.Run(delegate () {
-					k(top, split1, left, right, points, fill, winding, target, background, grayscale, bilevel, useBackground, modifyBackground, intersections, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					k(split1, split2, left, right, points, fill, winding, target, background, grayscale, bilevel, useBackground, modifyBackground, intersections, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					k(split2, split3, left, right, points, fill, winding, target, background, grayscale, bilevel, useBackground, modifyBackground, intersections, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					k(split3, bottom, left, right, points, fill, winding, target, background, grayscale, bilevel, useBackground, modifyBackground, intersections, blendMode, isAliased, isHighQuality);})});
+					FillPathRowsDeviceFill(top, split1, left, right, points, fill, winding, target, background, grayscale, bilevel, useBackground, modifyBackground, intersections, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillPathRowsDeviceFill(split1, split2, left, right, points, fill, winding, target, background, grayscale, bilevel, useBackground, modifyBackground, intersections, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillPathRowsDeviceFill(split2, split3, left, right, points, fill, winding, target, background, grayscale, bilevel, useBackground, modifyBackground, intersections, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillPathRowsDeviceFill(split3, bottom, left, right, points, fill, winding, target, background, grayscale, bilevel, useBackground, modifyBackground, intersections, blendMode, isAliased, isHighQuality);})});
 			}
 			else {
 				// Process normally
-				k(top, bottom, left, right, points, fill, winding, target, background, grayscale, bilevel, useBackground, modifyBackground, intersections, blendMode, isAliased, isHighQuality);
+				FillPathRowsDeviceFill(top, bottom, left, right, points, fill, winding, target, background, grayscale, bilevel, useBackground, modifyBackground, intersections, blendMode, isAliased, isHighQuality);
 			}
 		}
 
@@ -506,14 +506,14 @@ namespace GrapeCity.Documents.Imaging {
 				int split3 = ((bottom - split2) >> 1) + split2;
 				// Split into 4 processings
 				System.Threading.Tasks.Task.WaitAll(new System.Threading.Tasks.Task[] { System.Threading.Tasks.Task.Run(delegate () {
-					m(top, split1, left, right, fill, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					m(split1, split2, left, right, fill, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					m(split2, split3, left, right, fill, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					m(split3, bottom, left, right, fill, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);})});
+					FillRegionRowsDeviceFill(top, split1, left, right, fill, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillRegionRowsDeviceFill(split1, split2, left, right, fill, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillRegionRowsDeviceFill(split2, split3, left, right, fill, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillRegionRowsDeviceFill(split3, bottom, left, right, fill, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);})});
 			}
 			else {
 				// Process normally
-				m(top, bottom, left, right, fill, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);
+				FillRegionRowsDeviceFill(top, bottom, left, right, fill, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);
 			}
 		}
 

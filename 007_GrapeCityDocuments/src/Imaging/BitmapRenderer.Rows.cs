@@ -26,7 +26,7 @@ namespace GrapeCity.Documents.Imaging
         }
 
         /// <summary>Fills a clip region with a colour (no blend mode).</summary>
-        internal static void b(int top, int bottom, int left, int right, uint color, GcBitmap target, GcBitmap background,
+        internal static void FillClipRows(int top, int bottom, int left, int right, uint color, GcBitmap target, GcBitmap background,
             GrayscaleBitmap grayscale, BilevelBitmap bilevel, Region region, bool aliased, bool highQuality)
         {
             RegionPainter.Paint(target, region, top, bottom, left, right, color, null, Matrix3x2.Identity, BlendMode.Normal,
@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Imaging
         }
 
         /// <summary>Fills the flattened figures of a path (device-space polygons) with a colour.</summary>
-        internal void c(int top, int bottom, int left, int right, PointF[][] points, uint color, bool winding, GcBitmap target,
+        internal void FillPathRows(int top, int bottom, int left, int right, PointF[][] points, uint color, bool winding, GcBitmap target,
             GcBitmap background, GrayscaleBitmap grayscale, BilevelBitmap bilevel, bool useBackground, bool modifyBackground,
             int maxIntersections, BlendMode blendMode, bool aliased, bool highQuality)
         {
@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Imaging
         }
 
         /// <summary>Fills the flattened figures of a path with the colours of a fill source.</summary>
-        internal void d(int top, int bottom, int left, int right, PointF[][] points, FillSource fill, Matrix3x2 deviceToUser,
+        internal void FillPathRowsFromSource(int top, int bottom, int left, int right, PointF[][] points, FillSource fill, Matrix3x2 deviceToUser,
             bool winding, int maxIntersections, GcBitmap target, GcBitmap background, GrayscaleBitmap grayscale,
             BilevelBitmap bilevel, bool useBackground, bool modifyBackground, BlendMode blendMode, bool aliased, bool highQuality)
         {
@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Imaging
         }
 
         /// <summary>Fills a region (already mapped to device space) with a colour.</summary>
-        internal void f(int top, int bottom, int left, int right, uint color, GcBitmap target, GcBitmap background,
+        internal void FillRegionRows(int top, int bottom, int left, int right, uint color, GcBitmap target, GcBitmap background,
             GrayscaleBitmap grayscale, BilevelBitmap bilevel, bool useBackground, bool modifyBackground, Region region,
             BlendMode blendMode, bool aliased, bool highQuality)
         {
@@ -60,7 +60,7 @@ namespace GrapeCity.Documents.Imaging
                 aliased, SubRows(highQuality), grayscale, bilevel, useBackground ? background : null, modifyBackground);
         }
             /// <summary>Fills a region (already mapped to device space) with the colours of a fill source.</summary>
-        internal void i(int top, int bottom, int left, int right, FillSource fill, Matrix3x2 deviceToUser, GcBitmap target,
+        internal void FillRegionRowsFromSource(int top, int bottom, int left, int right, FillSource fill, Matrix3x2 deviceToUser, GcBitmap target,
             GcBitmap background, GrayscaleBitmap grayscale, BilevelBitmap bilevel, bool useBackground, bool modifyBackground,
             Region region, BlendMode blendMode, bool aliased, bool highQuality)
         {
@@ -69,7 +69,7 @@ namespace GrapeCity.Documents.Imaging
         }
 
         /// <summary>Fills the flattened figures of a path with a fill that works in device space (a hatch).</summary>
-        internal void k(int top, int bottom, int left, int right, PointF[][] points, FillSource fill, bool winding,
+        internal void FillPathRowsDeviceFill(int top, int bottom, int left, int right, PointF[][] points, FillSource fill, bool winding,
             GcBitmap target, GcBitmap background, GrayscaleBitmap grayscale, BilevelBitmap bilevel, bool useBackground,
             bool modifyBackground, int maxIntersections, BlendMode blendMode, bool aliased, bool highQuality)
         {
@@ -78,7 +78,7 @@ namespace GrapeCity.Documents.Imaging
         }
 
         /// <summary>Fills a region (already mapped to device space) with a fill that works in device space (a hatch).</summary>
-        internal void m(int top, int bottom, int left, int right, FillSource fill, GcBitmap target, GcBitmap background,
+        internal void FillRegionRowsDeviceFill(int top, int bottom, int left, int right, FillSource fill, GcBitmap target, GcBitmap background,
             GrayscaleBitmap grayscale, BilevelBitmap bilevel, bool useBackground, bool modifyBackground, Region region,
             BlendMode blendMode, bool aliased, bool highQuality)
         {

@@ -450,7 +450,7 @@ namespace GrapeCity.Documents.Imaging
 
 		internal BitmapRenderer(GcBitmap bmp)
 		{
-			BitmapLock.b(bmp.IsDisposed);
+			BitmapLock.ThrowIfDisposed(bmp.IsDisposed);
 			bitmap = bmp;
 		}
 
@@ -547,51 +547,51 @@ namespace GrapeCity.Documents.Imaging
 		private void FillClipRegion(Region region, uint color)
 		{
 			ClipFillContext context = new ClipFillContext();
-			context.fbc = color;
-			context.i = region;
-			context.e = bitmap;
-			if (context.e.Opaque)
+			context.Color = color;
+			context.Region = region;
+			context.Target = bitmap;
+			if (context.Target.Opaque)
 			{
 				// An opaque target forces the fill alpha to 0xFF, so the fill can never leave
 				// partly transparent pixels in an opaque bitmap.
-				context.fbc |= 4278190080u;
+				context.Color |= 4278190080u;
 			}
-			else if (context.e.Premultiplied)
+			else if (context.Target.Premultiplied)
 			{
 				throw new Exception(Strings.ab);
 			}
-			context.f = backgroundBitmap;
+			context.Background = backgroundBitmap;
 			// With no background bitmap, the destination itself is read as the background.
-			if (context.f == null)
+			if (context.Background == null)
 			{
-				context.f = context.e;
+				context.Background = context.Target;
 			}
 			else
 			{
-				if (!context.f.HasImage)
+				if (!context.Background.HasImage)
 				{
 					throw new Exception(Strings.r);
 				}
-				if (context.f.PixelWidth != context.e.PixelWidth || context.f.PixelHeight != context.e.PixelHeight)
+				if (context.Background.PixelWidth != context.Target.PixelWidth || context.Background.PixelHeight != context.Target.PixelHeight)
 				{
 					throw new Exception(Strings.gp);
 				}
 				// Unlike the setter, this path accepts a premultiplied background when it is also
 				// opaque.
-				if (context.f.Premultiplied && !context.f.Opaque)
+				if (context.Background.Premultiplied && !context.Background.Opaque)
 				{
 					throw new Exception(Strings.ab);
 				}
 			}
 			// When this check on the region fails, nothing is drawn.
-			if (!context.i.a(Matrix3x2.Identity))
+			if (!context.Region.a(Matrix3x2.Identity))
 			{
 				return;
 			}
 			Rectangle rectangle;
 			if (!hasClipBounds)
 			{
-				rectangle = new Rectangle(0, 0, context.e.PixelWidth, context.e.PixelHeight);
+				rectangle = new Rectangle(0, 0, context.Target.PixelWidth, context.Target.PixelHeight);
 			}
 			else
 			{
@@ -601,34 +601,34 @@ namespace GrapeCity.Documents.Imaging
 			// whole pixels, then clamps to the clip. For example, r=10.3 gives (int)9.305=9 and
 			// s=20.2 gives (int)21.195=21. An exactly integral edge such as 10.0 becomes
 			// (int)9.005=9, which still includes the pixel before the edge.
-			context.fba = Math.Max((int)(context.i.r - 0.995f), rectangle.X);
-			context.fbb = Math.Min((int)(context.i.s + 0.995f), rectangle.Right);
+			context.Left = Math.Max((int)(context.Region.r - 0.995f), rectangle.X);
+			context.Right = Math.Min((int)(context.Region.s + 0.995f), rectangle.Right);
 			// An empty or inverted column span means the region is wholly outside the clip, so
 			// nothing is drawn.
-			if (context.fba >= context.fbb)
+			if (context.Left >= context.Right)
 			{
 				return;
 			}
-			context.h = bilevelBitmap;
-			context.g = grayscaleBitmap;
-			context.faz = Math.Max((int)(context.i.t - 0.995f), rectangle.Y);
-			context.l = Math.Min((int)(context.i.u + 0.995f), rectangle.Bottom);
-			context.j = aliased;
-			context.k = highQualityMode;
+			context.UpdatedPixels = bilevelBitmap;
+			context.Mask = grayscaleBitmap;
+			context.Top = Math.Max((int)(context.Region.t - 0.995f), rectangle.Y);
+			context.Bottom = Math.Min((int)(context.Region.u + 0.995f), rectangle.Bottom);
+			context.Aliased = aliased;
+			context.HighQuality = highQualityMode;
 			// Below 8 rows, or when threading is off, the fill runs on the calling thread. Too few
 			// rows to be worth four tasks.
-			if (!multithreaded || context.l - context.faz < 8)
+			if (!multithreaded || context.Bottom - context.Top < 8)
 			{
-				b(context.faz, context.l, context.fba, context.fbb, context.fbc, context.e, context.f, context.g, context.h, context.i, context.j, context.k);
+				FillClipRows(context.Top, context.Bottom, context.Left, context.Right, context.Color, context.Target, context.Background, context.Mask, context.UpdatedPixels, context.Region, context.Aliased, context.HighQuality);
 				return;
 			}
-			// Split the rows [faz, l) into four bands of about equal height, one per task. For
-			// faz=0 and l=100: m=25, n=25+75/3=50, o=50+50/2=75, so the bands are 0-25, 25-50,
+			// Split the rows [Top, Bottom) into four bands of about equal height, one per task. For
+			// Top=0 and Bottom=100: Split1=25, Split2=25+75/3=50, Split3=50+50/2=75, so the bands are 0-25, 25-50,
 			// 50-75 and 75-100. The bands never overlap, so the tasks write disjoint rows.
-			context.m = (context.l - context.faz >> 2) + context.faz;
-			context.n = (context.l - context.m) / 3 + context.m;
-			context.o = (context.l - context.n >> 1) + context.n;
-			Task.WaitAll(Task.Run((Action)context.a), Task.Run((Action)context.b), Task.Run((Action)context.c), Task.Run((Action)context.d));
+			context.Split1 = (context.Bottom - context.Top >> 2) + context.Top;
+			context.Split2 = (context.Bottom - context.Split1) / 3 + context.Split1;
+			context.Split3 = (context.Bottom - context.Split2 >> 1) + context.Split2;
+			Task.WaitAll(Task.Run((Action)context.FillBand1), Task.Run((Action)context.FillBand2), Task.Run((Action)context.FillBand3), Task.Run((Action)context.FillBand4));
 		}
 
 		/// <summary>
@@ -693,8 +693,8 @@ namespace GrapeCity.Documents.Imaging
 		public void FillPath(GraphicsPath path, uint color)
 		{
 			PathFillContext context = new PathFillContext();
-			context.e = color;
-			context.n = this;
+			context.Color = color;
+			context.Renderer = this;
 			if (path == null)
 			{
 				throw new ArgumentNullException("path");
@@ -706,44 +706,44 @@ namespace GrapeCity.Documents.Imaging
 			{
 				Region region = clipRegion.Clone();
 				region.CombineWithPath(path, RegionCombineMode.Intersect, baseTransform);
-				DrawColorRegion(region, context.e, Matrix3x2.Identity);
+				DrawColorRegion(region, context.Color, Matrix3x2.Identity);
 				return;
 			}
-			context.g = bitmap;
-			if (context.g == null)
+			context.Target = bitmap;
+			if (context.Target == null)
 			{
 				throw new Exception(Strings.q);
 			}
-			if (context.g.Premultiplied && !context.g.Opaque)
+			if (context.Target.Premultiplied && !context.Target.Opaque)
 			{
 				throw new Exception(Strings.ab);
 			}
-			context.h = backgroundBitmap;
-			// k records whether a separate background bitmap is in use. It is false when the
+			context.Background = backgroundBitmap;
+			// UseBackground records whether a separate background bitmap is in use. It is false when the
 			// destination doubles as its own background.
-			context.k = true;
-			if (context.h == null)
+			context.UseBackground = true;
+			if (context.Background == null)
 			{
 				// With no background bitmap and a color that ContourFlags.IsVisible rejects, the method
 				// returns before any work is done.
-				if (!ContourFlags.IsVisible(context.e))
+				if (!ContourFlags.IsVisible(context.Color))
 				{
 					return;
 				}
-				context.h = context.g;
-				context.k = false;
+				context.Background = context.Target;
+				context.UseBackground = false;
 			}
 			else
 			{
-				if (!context.h.HasImage)
+				if (!context.Background.HasImage)
 				{
 					throw new Exception(Strings.r);
 				}
-				if (context.h.PixelWidth != context.g.PixelWidth || context.h.PixelHeight != context.g.PixelHeight)
+				if (context.Background.PixelWidth != context.Target.PixelWidth || context.Background.PixelHeight != context.Target.PixelHeight)
 				{
 					throw new Exception(Strings.gp);
 				}
-				if (context.h.Premultiplied && !context.h.Opaque)
+				if (context.Background.Premultiplied && !context.Background.Opaque)
 				{
 					throw new Exception(Strings.ab);
 				}
@@ -799,26 +799,26 @@ namespace GrapeCity.Documents.Imaging
 			}
 			// Sized by the number of figures that Flatten accepted, but filled only with figures
 			// whose MaxIntersections is positive. The second count must never exceed the first.
-			context.fbg = new PointF[figureCount][];
+			context.Polygons = new PointF[figureCount][];
 			int pointsIndex = 0;
-			context.m = 0;
+			context.MaxIntersections = 0;
 			for (int i = 0; i < figures.Length; i++)
 			{
 				IFigure figure2 = figures[i];
 				int maxIntersections = figure2.MaxIntersections;
 				if (maxIntersections > 0)
 				{
-					context.fbg[pointsIndex] = figure2.TransformedPoints;
-					// m totals the intersection capacity over all kept figures, which bounds the
+					context.Polygons[pointsIndex] = figure2.TransformedPoints;
+					// MaxIntersections totals the intersection capacity over all kept figures, which bounds the
 					// crossings any scanline can produce.
-					context.m += maxIntersections;
+					context.MaxIntersections += maxIntersections;
 					pointsIndex++;
 				}
 			}
 			Rectangle rectangle;
 			if (!hasClipBounds)
 			{
-				rectangle = new Rectangle(0, 0, context.g.PixelWidth, context.g.PixelHeight);
+				rectangle = new Rectangle(0, 0, context.Target.PixelWidth, context.Target.PixelHeight);
 			}
 			else
 			{
@@ -826,33 +826,33 @@ namespace GrapeCity.Documents.Imaging
 			}
 			// Outward pixel rounding, as in FillClipRegion. A left edge of 3.5 gives column 2, and
 			// a right edge of 7.2 gives an exclusive limit of 8, before clamping to the clip.
-			context.fbe = Math.Max((int)(left - 0.995f), rectangle.X);
-			context.fbf = Math.Min((int)(right + 0.995f), rectangle.Right);
-			if (context.fbe >= context.fbf)
+			context.Left = Math.Max((int)(left - 0.995f), rectangle.X);
+			context.Right = Math.Min((int)(right + 0.995f), rectangle.Right);
+			if (context.Left >= context.Right)
 			{
 				return;
 			}
-			context.j = bilevelBitmap;
-			context.i = grayscaleBitmap;
-			context.fbd = Math.Max((int)(top - 0.995f), rectangle.Y);
-			context.q = Math.Min((int)(bottom + 0.995f), rectangle.Bottom);
-			// l is the inverse of BackgroundBitmapContainsUnmodifiedImage.
-			context.l = !backgroundUnmodified;
-			context.f = path.FillMode == FillMode.Winding;
-			context.o = aliased;
-			context.p = highQualityMode;
+			context.UpdatedPixels = bilevelBitmap;
+			context.Mask = grayscaleBitmap;
+			context.Top = Math.Max((int)(top - 0.995f), rectangle.Y);
+			context.Bottom = Math.Min((int)(bottom + 0.995f), rectangle.Bottom);
+			// ModifyBackground is the inverse of BackgroundBitmapContainsUnmodifiedImage.
+			context.ModifyBackground = !backgroundUnmodified;
+			context.Winding = path.FillMode == FillMode.Winding;
+			context.Aliased = aliased;
+			context.HighQuality = highQualityMode;
 			// Small shapes, or a renderer with threading off, are filled on the calling thread.
-			if (!multithreaded || context.q - context.fbd < 8)
+			if (!multithreaded || context.Bottom - context.Top < 8)
 			{
-				c(context.fbd, context.q, context.fbe, context.fbf, context.fbg, context.e, context.f, context.g, context.h, context.i, context.j, context.k, context.l, context.m, blendMode, context.o, context.p);
+				FillPathRows(context.Top, context.Bottom, context.Left, context.Right, context.Polygons, context.Color, context.Winding, context.Target, context.Background, context.Mask, context.UpdatedPixels, context.UseBackground, context.ModifyBackground, context.MaxIntersections, blendMode, context.Aliased, context.HighQuality);
 				return;
 			}
-			// Same four-band split as in FillClipRegion. Rows [fbd, q) are cut at r, s and t, and
+			// Same four-band split as in FillClipRegion. Rows [Top, Bottom) are cut at Split1, Split2 and Split3, and
 			// each task renders one band.
-			context.r = (context.q - context.fbd >> 2) + context.fbd;
-			context.s = (context.q - context.r) / 3 + context.r;
-			context.t = (context.q - context.s >> 1) + context.s;
-			Task.WaitAll(Task.Run((Action)context.a), Task.Run((Action)context.b), Task.Run((Action)context.c), Task.Run((Action)context.d));
+			context.Split1 = (context.Bottom - context.Top >> 2) + context.Top;
+			context.Split2 = (context.Bottom - context.Split1) / 3 + context.Split1;
+			context.Split3 = (context.Bottom - context.Split2 >> 1) + context.Split2;
+			Task.WaitAll(Task.Run((Action)context.FillBand1), Task.Run((Action)context.FillBand2), Task.Run((Action)context.FillBand3), Task.Run((Action)context.FillBand4));
 		}
 
 		/// <summary>
@@ -885,7 +885,7 @@ namespace GrapeCity.Documents.Imaging
 		public void FillPath(GraphicsPath path, Brush brush)
 		{
 			BrushFillContext context = new BrushFillContext();
-			context.o = this;
+			context.Renderer = this;
 			// A solid brush is forwarded before the null checks here. The color overload performs
 			// its own path check.
 			SolidBrush solidBrush = brush as SolidBrush;
@@ -919,33 +919,33 @@ namespace GrapeCity.Documents.Imaging
 				DrawBrushRegion(region, null, brush, region2, Matrix3x2.Identity, transformInverse);
 				return;
 			}
-			context.i = bitmap;
-			if (context.i == null)
+			context.Target = bitmap;
+			if (context.Target == null)
 			{
 				throw new Exception(Strings.q);
 			}
-			if (context.i.Premultiplied && !context.i.Opaque)
+			if (context.Target.Premultiplied && !context.Target.Opaque)
 			{
 				throw new Exception(Strings.ab);
 			}
-			context.j = backgroundBitmap;
-			context.m = true;
-			if (context.j == null)
+			context.Background = backgroundBitmap;
+			context.UseBackground = true;
+			if (context.Background == null)
 			{
-				context.j = context.i;
-				context.m = false;
+				context.Background = context.Target;
+				context.UseBackground = false;
 			}
 			else
 			{
-				if (!context.j.HasImage)
+				if (!context.Background.HasImage)
 				{
 					throw new Exception(Strings.r);
 				}
-				if (context.j.PixelWidth != context.i.PixelWidth || context.j.PixelHeight != context.i.PixelHeight)
+				if (context.Background.PixelWidth != context.Target.PixelWidth || context.Background.PixelHeight != context.Target.PixelHeight)
 				{
 					throw new Exception(Strings.gp);
 				}
-				if (context.j.Premultiplied && !context.j.Opaque)
+				if (context.Background.Premultiplied && !context.Background.Opaque)
 				{
 					throw new Exception(Strings.ab);
 				}
@@ -960,7 +960,7 @@ namespace GrapeCity.Documents.Imaging
 			float brushBottom = 0f;
 			IFigure[] figures = path.Figures;
 			Matrix3x2 transform = baseTransform;
-			context.f = transformInverse;
+			context.DeviceToUser = transformInverse;
 			int figureCount = 0;
 			foreach (IFigure figure in figures)
 			{
@@ -995,14 +995,14 @@ namespace GrapeCity.Documents.Imaging
 						// Brush bounds are measured on points mapped back through the inverse
 						// transform, so gradients and images are laid out in untransformed space.
 						// The figure's pixel bounds stay in destination space.
-						PointF pointF = ContourFlags.gd(transformedPoints[0], context.f);
+						PointF pointF = ContourFlags.gd(transformedPoints[0], context.DeviceToUser);
 						brushRight = (brushLeft = pointF.X);
 						brushBottom = (brushTop = pointF.Y);
 					}
 					figureCount++;
 					for (int j = 0; j < transformedPoints.Length; j++)
 					{
-						PointF point = ContourFlags.gd(transformedPoints[j], context.f);
+						PointF point = ContourFlags.gd(transformedPoints[j], context.DeviceToUser);
 						if (brushLeft > point.X)
 						{
 							brushLeft = point.X;
@@ -1028,11 +1028,11 @@ namespace GrapeCity.Documents.Imaging
 			}
 			// Width and height are zero for a single-point shape.
 			RectangleF brushBounds = new RectangleF(brushLeft, brushTop, brushRight - brushLeft, brushBottom - brushTop);
-			context.e = null;
+			context.Fill = null;
 			LinearGradientBrush linearGradientBrush = brush as LinearGradientBrush;
 			if (linearGradientBrush != null)
 			{
-				context.e = new LinearGradientFill(linearGradientBrush, brushBounds);
+				context.Fill = new LinearGradientFill(linearGradientBrush, brushBounds);
 			}
 			else
 			{
@@ -1041,11 +1041,11 @@ namespace GrapeCity.Documents.Imaging
 				{
 					if (radialGradientBrush.CenterOfStartCircle.HasValue)
 					{
-						context.e = new RadialGradientFill(radialGradientBrush, brushBounds);
+						context.Fill = new RadialGradientFill(radialGradientBrush, brushBounds);
 					}
 					else
 					{
-						context.e = new RadialGradientFill(radialGradientBrush, brushBounds);
+						context.Fill = new RadialGradientFill(radialGradientBrush, brushBounds);
 					}
 				}
 				else
@@ -1053,70 +1053,70 @@ namespace GrapeCity.Documents.Imaging
 					ImageBrush imageBrush = brush as ImageBrush;
 					if (imageBrush != null)
 					{
-						context.e = new ImageBrushFill(imageBrush);
+						context.Fill = new ImageBrushFill(imageBrush);
 					}
 				}
 			}
 			// Brush types other than linear, radial and image fills draw nothing.
-			if (context.e == null)
+			if (context.Fill == null)
 			{
 				return;
 			}
-			context.fbk = new PointF[figureCount][];
+			context.Polygons = new PointF[figureCount][];
 			int pointsIndex = 0;
-			context.h = 0;
+			context.MaxIntersections = 0;
 			for (int k = 0; k < figures.Length; k++)
 			{
 				IFigure figure2 = figures[k];
 				int maxIntersections = figure2.MaxIntersections;
 				if (maxIntersections > 0)
 				{
-					context.fbk[pointsIndex] = figure2.TransformedPoints;
-					context.h += maxIntersections;
+					context.Polygons[pointsIndex] = figure2.TransformedPoints;
+					context.MaxIntersections += maxIntersections;
 					pointsIndex++;
 				}
 			}
 			Rectangle rectangle;
 			if (!hasClipBounds)
 			{
-				rectangle = new Rectangle(0, 0, context.i.PixelWidth, context.i.PixelHeight);
+				rectangle = new Rectangle(0, 0, context.Target.PixelWidth, context.Target.PixelHeight);
 			}
 			else
 			{
 				rectangle = clipBounds;
 			}
-			context.fbi = Math.Max((int)(left - 0.995f), rectangle.X);
-			context.fbj = Math.Min((int)(right + 0.995f), rectangle.Right);
-			if (context.fbi >= context.fbj)
+			context.Left = Math.Max((int)(left - 0.995f), rectangle.X);
+			context.Right = Math.Min((int)(right + 0.995f), rectangle.Right);
+			if (context.Left >= context.Right)
 			{
 				// Every exit after the fill object is created calls ga on it, including the
 				// empty-span early return.
-				context.e.ga();
+				context.Fill.ga();
 				return;
 			}
-			context.l = bilevelBitmap;
-			context.k = grayscaleBitmap;
-			context.fbh = Math.Max((int)(top - 0.995f), rectangle.Y);
-			context.r = Math.Min((int)(bottom + 0.995f), rectangle.Bottom);
-			context.n = !backgroundUnmodified;
-			context.g = path.FillMode == FillMode.Winding;
-			context.p = aliased;
-			context.q = highQualityMode;
-			if (!multithreaded || context.r - context.fbh < 8)
+			context.UpdatedPixels = bilevelBitmap;
+			context.Mask = grayscaleBitmap;
+			context.Top = Math.Max((int)(top - 0.995f), rectangle.Y);
+			context.Bottom = Math.Min((int)(bottom + 0.995f), rectangle.Bottom);
+			context.ModifyBackground = !backgroundUnmodified;
+			context.Winding = path.FillMode == FillMode.Winding;
+			context.Aliased = aliased;
+			context.HighQuality = highQualityMode;
+			if (!multithreaded || context.Bottom - context.Top < 8)
 			{
-				d(context.fbh, context.r, context.fbi, context.fbj, context.fbk, context.e, context.f, context.g, context.h, context.i, context.j, context.k, context.l, context.m, context.n, blendMode, context.p, context.q);
+				FillPathRowsFromSource(context.Top, context.Bottom, context.Left, context.Right, context.Polygons, context.Fill, context.DeviceToUser, context.Winding, context.MaxIntersections, context.Target, context.Background, context.Mask, context.UpdatedPixels, context.UseBackground, context.ModifyBackground, blendMode, context.Aliased, context.HighQuality);
 			}
 			else
 			{
 				// Same four-band row split used by the other fills.
-				context.s = (context.r - context.fbh >> 2) + context.fbh;
-				context.t = (context.r - context.s) / 3 + context.s;
-				context.u = (context.r - context.t >> 1) + context.t;
-				Task.WaitAll(Task.Run((Action)context.a), Task.Run((Action)context.b), Task.Run((Action)context.c), Task.Run((Action)context.d));
+				context.Split1 = (context.Bottom - context.Top >> 2) + context.Top;
+				context.Split2 = (context.Bottom - context.Split1) / 3 + context.Split1;
+				context.Split3 = (context.Bottom - context.Split2 >> 1) + context.Split2;
+				Task.WaitAll(Task.Run((Action)context.FillBand1), Task.Run((Action)context.FillBand2), Task.Run((Action)context.FillBand3), Task.Run((Action)context.FillBand4));
 			}
 			// ga runs only after Task.WaitAll, so no band is still using the fill when ga is
 			// called.
-			context.e.ga();
+			context.Fill.ga();
 		}
 
 		/// <summary>
@@ -1150,7 +1150,7 @@ namespace GrapeCity.Documents.Imaging
 		public void FillPath(GraphicsPath path, Brush brush, RectangleF brushBounds)
 		{
 			BrushBoundsFillContext context = new BrushBoundsFillContext();
-			context.o = this;
+			context.Renderer = this;
 			SolidBrush solidBrush = brush as SolidBrush;
 			if (solidBrush != null)
 			{
@@ -1180,33 +1180,33 @@ namespace GrapeCity.Documents.Imaging
 				DrawBrushRect(region, brush, brushBounds, Matrix3x2.Identity, transformInverse);
 				return;
 			}
-			context.i = bitmap;
-			if (context.i == null)
+			context.Target = bitmap;
+			if (context.Target == null)
 			{
 				throw new Exception(Strings.q);
 			}
-			if (context.i.Premultiplied && !context.i.Opaque)
+			if (context.Target.Premultiplied && !context.Target.Opaque)
 			{
 				throw new Exception(Strings.ab);
 			}
-			context.j = backgroundBitmap;
-			context.m = true;
-			if (context.j == null)
+			context.Background = backgroundBitmap;
+			context.UseBackground = true;
+			if (context.Background == null)
 			{
-				context.j = context.i;
-				context.m = false;
+				context.Background = context.Target;
+				context.UseBackground = false;
 			}
 			else
 			{
-				if (!context.j.HasImage)
+				if (!context.Background.HasImage)
 				{
 					throw new Exception(Strings.r);
 				}
-				if (context.j.PixelWidth != context.i.PixelWidth || context.j.PixelHeight != context.i.PixelHeight)
+				if (context.Background.PixelWidth != context.Target.PixelWidth || context.Background.PixelHeight != context.Target.PixelHeight)
 				{
 					throw new Exception(Strings.gp);
 				}
-				if (context.j.Premultiplied && !context.j.Opaque)
+				if (context.Background.Premultiplied && !context.Background.Opaque)
 				{
 					throw new Exception(Strings.ab);
 				}
@@ -1217,7 +1217,7 @@ namespace GrapeCity.Documents.Imaging
 			float bottom = 0f;
 			IFigure[] figures = path.Figures;
 			Matrix3x2 transform = baseTransform;
-			context.f = transformInverse;
+			context.DeviceToUser = transformInverse;
 			int figureCount = 0;
 			foreach (IFigure figure in figures)
 			{
@@ -1259,12 +1259,12 @@ namespace GrapeCity.Documents.Imaging
 			{
 				return;
 			}
-			context.e = null;
+			context.Fill = null;
 			LinearGradientBrush linearGradientBrush = brush as LinearGradientBrush;
 			if (linearGradientBrush != null)
 			{
 				// Gradients are sized from the caller's brushBounds, independent of Transform.
-				context.e = new LinearGradientFill(linearGradientBrush, brushBounds);
+				context.Fill = new LinearGradientFill(linearGradientBrush, brushBounds);
 			}
 			else
 			{
@@ -1273,11 +1273,11 @@ namespace GrapeCity.Documents.Imaging
 				{
 					if (radialGradientBrush.CenterOfStartCircle.HasValue)
 					{
-						context.e = new RadialGradientFill(radialGradientBrush, brushBounds);
+						context.Fill = new RadialGradientFill(radialGradientBrush, brushBounds);
 					}
 					else
 					{
-						context.e = new RadialGradientFill(radialGradientBrush, brushBounds);
+						context.Fill = new RadialGradientFill(radialGradientBrush, brushBounds);
 					}
 				}
 				else
@@ -1285,64 +1285,64 @@ namespace GrapeCity.Documents.Imaging
 					ImageBrush imageBrush = brush as ImageBrush;
 					if (imageBrush != null)
 					{
-						context.e = new ImageBrushFill(imageBrush);
+						context.Fill = new ImageBrushFill(imageBrush);
 					}
 				}
 			}
-			if (context.e == null)
+			if (context.Fill == null)
 			{
 				return;
 			}
-			context.fbo = new PointF[figureCount][];
+			context.Polygons = new PointF[figureCount][];
 			int pointsIndex = 0;
-			context.h = 0;
+			context.MaxIntersections = 0;
 			for (int k = 0; k < figures.Length; k++)
 			{
 				IFigure figure2 = figures[k];
 				int maxIntersections = figure2.MaxIntersections;
 				if (maxIntersections > 0)
 				{
-					context.fbo[pointsIndex] = figure2.TransformedPoints;
-					context.h += maxIntersections;
+					context.Polygons[pointsIndex] = figure2.TransformedPoints;
+					context.MaxIntersections += maxIntersections;
 					pointsIndex++;
 				}
 			}
 			Rectangle rectangle;
 			if (!hasClipBounds)
 			{
-				rectangle = new Rectangle(0, 0, context.i.PixelWidth, context.i.PixelHeight);
+				rectangle = new Rectangle(0, 0, context.Target.PixelWidth, context.Target.PixelHeight);
 			}
 			else
 			{
 				rectangle = clipBounds;
 			}
-			context.fbm = Math.Max((int)(left - 0.995f), rectangle.X);
-			context.fbn = Math.Min((int)(right + 0.995f), rectangle.Right);
-			if (context.fbm >= context.fbn)
+			context.Left = Math.Max((int)(left - 0.995f), rectangle.X);
+			context.Right = Math.Min((int)(right + 0.995f), rectangle.Right);
+			if (context.Left >= context.Right)
 			{
-				context.e.ga();
+				context.Fill.ga();
 				return;
 			}
-			context.l = bilevelBitmap;
-			context.k = grayscaleBitmap;
-			context.fbl = Math.Max((int)(top - 0.995f), rectangle.Y);
-			context.r = Math.Min((int)(bottom + 0.995f), rectangle.Bottom);
-			context.n = !backgroundUnmodified;
-			context.g = path.FillMode == FillMode.Winding;
-			context.p = aliased;
-			context.q = highQualityMode;
-			if (!multithreaded || context.r - context.fbl < 8)
+			context.UpdatedPixels = bilevelBitmap;
+			context.Mask = grayscaleBitmap;
+			context.Top = Math.Max((int)(top - 0.995f), rectangle.Y);
+			context.Bottom = Math.Min((int)(bottom + 0.995f), rectangle.Bottom);
+			context.ModifyBackground = !backgroundUnmodified;
+			context.Winding = path.FillMode == FillMode.Winding;
+			context.Aliased = aliased;
+			context.HighQuality = highQualityMode;
+			if (!multithreaded || context.Bottom - context.Top < 8)
 			{
-				d(context.fbl, context.r, context.fbm, context.fbn, context.fbo, context.e, context.f, context.g, context.h, context.i, context.j, context.k, context.l, context.m, context.n, blendMode, context.p, context.q);
+				FillPathRowsFromSource(context.Top, context.Bottom, context.Left, context.Right, context.Polygons, context.Fill, context.DeviceToUser, context.Winding, context.MaxIntersections, context.Target, context.Background, context.Mask, context.UpdatedPixels, context.UseBackground, context.ModifyBackground, blendMode, context.Aliased, context.HighQuality);
 			}
 			else
 			{
-				context.s = (context.r - context.fbl >> 2) + context.fbl;
-				context.t = (context.r - context.s) / 3 + context.s;
-				context.u = (context.r - context.t >> 1) + context.t;
-				Task.WaitAll(Task.Run((Action)context.a), Task.Run((Action)context.b), Task.Run((Action)context.c), Task.Run((Action)context.d));
+				context.Split1 = (context.Bottom - context.Top >> 2) + context.Top;
+				context.Split2 = (context.Bottom - context.Split1) / 3 + context.Split1;
+				context.Split3 = (context.Bottom - context.Split2 >> 1) + context.Split2;
+				Task.WaitAll(Task.Run((Action)context.FillBand1), Task.Run((Action)context.FillBand2), Task.Run((Action)context.FillBand3), Task.Run((Action)context.FillBand4));
 			}
-			context.e.ga();
+			context.Fill.ga();
 		}
 
 		/// <summary>

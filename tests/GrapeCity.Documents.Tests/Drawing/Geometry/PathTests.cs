@@ -260,12 +260,12 @@ namespace GrapeCity.Documents.Tests.Drawing.Geometry
             using var updated = new BilevelBitmap(4, 1);
             var square = new[] { new[] { new PointF(0, 0), new PointF(2, 0), new PointF(2, 1), new PointF(0, 1) } };
             var r = new BitmapRenderer();
-            r.c(0, 1, 0, 4, square, 0x80FF0000, true, target, background, null, updated, true, false, 4, BlendMode.Normal, false, true);
+            r.FillPathRows(0, 1, 0, 4, square, 0x80FF0000, true, target, background, null, updated, true, false, 4, BlendMode.Normal, false, true);
             Assert.Equal(0xFF80007Fu, target[0, 0]); // half red over the background's blue
             Assert.Equal(0u, target[2, 0]);         // not covered: untouched
             Assert.True(updated[0, 0]);
             // Painted again, the pixel now blends over its own new value.
-            r.c(0, 1, 0, 4, square, 0x80FF0000, true, target, background, null, updated, true, false, 4, BlendMode.Normal, false, true);
+            r.FillPathRows(0, 1, 0, 4, square, 0x80FF0000, true, target, background, null, updated, true, false, 4, BlendMode.Normal, false, true);
             Assert.Equal(0xFFC0003Fu, target[0, 0]);
         }
     }
