@@ -175,16 +175,16 @@ namespace GrapeCity.Documents.Buffers
       // Values above 2^33 - 1 fall back to the base date; this keeps seconds * 10^7 ticks within
       // range.
       if (seconds <= 8589934591UL)
-        return DateTimeConstants.s.AddTicks((long) (seconds * 10000000UL));
-      return DateTimeConstants.s;
+        return DateTimeConstants.LongDateTimeEpoch.AddTicks((long) (seconds * 10000000UL));
+      return DateTimeConstants.LongDateTimeEpoch;
     }
 
     internal static unsafe DateTime ReadDateTimeBeAt(byte* data, int offset)
     {
       ulong seconds = (((((((ulong) data[offset] << 8 | (ulong) data[offset + 1]) << 8 | (ulong) data[offset + 2]) << 8 | (ulong) data[offset + 3]) << 8 | (ulong) data[offset + 4]) << 8 | (ulong) data[offset + 5]) << 8 | (ulong) data[offset + 6]) << 8 | (ulong) data[offset + 7];
       if (seconds <= 8589934591UL)
-        return DateTimeConstants.s.AddTicks((long) (seconds * 10000000UL));
-      return DateTimeConstants.s;
+        return DateTimeConstants.LongDateTimeEpoch.AddTicks((long) (seconds * 10000000UL));
+      return DateTimeConstants.LongDateTimeEpoch;
     }
   }
 }

@@ -312,7 +312,7 @@ internal unsafe class CffFont : TagWriterBase
 		{
 			if (context.depth > MaxSubrDepth)
 			{
-				FontValidator.h(MaxSubrDepth);
+				FontValidator.ThrowSubroutinesTooDeep(MaxSubrDepth);
 			}
 
 			int num = data.Length;
@@ -390,7 +390,7 @@ internal unsafe class CffFont : TagWriterBase
 
 				if (stack.Count < info.ArgumentCount)
 				{
-					FontValidator.ai(info.Operator, info.ArgumentCount, stack.Count);
+					FontValidator.ThrowCharStringOperandCount(info.Operator, info.ArgumentCount, stack.Count);
 				}
 
 				float x;
@@ -498,7 +498,7 @@ internal unsafe class CffFont : TagWriterBase
 						CffCharString[] array = ((info.Operator == CharStringOperator.CallSubr) ? context.localSubrs : context.globalSubrs);
 						if (array == null)
 						{
-							FontValidator.c();
+							FontValidator.ThrowNoSubroutines();
 						}
 
 						int num2 = array.Length;
@@ -506,7 +506,7 @@ internal unsafe class CffFont : TagWriterBase
 						int num4 = stack.PopInt() + num3;
 						if (num4 < 0 || num4 >= num2)
 						{
-							FontValidator.ao();
+							FontValidator.ThrowSubroutineOutOfRange();
 						}
 
 						context.depth++;
@@ -868,13 +868,13 @@ internal unsafe class CffFont : TagWriterBase
 
 						if (regionCount == 0)
 						{
-							FontValidator.bh();
+							FontValidator.ThrowNoVariationRegions();
 						}
 
 						int blendCount = stack.Pop().IntValue * regionCount;
 						if (stack.Count < blendCount)
 						{
-							FontValidator.ai(info.Operator, blendCount, stack.Count);
+							FontValidator.ThrowCharStringOperandCount(info.Operator, blendCount, stack.Count);
 						}
 
 						for (int i = 0; i < blendCount; i++)
@@ -1146,13 +1146,13 @@ internal unsafe class CffFont : TagWriterBase
 
 		if (charStrings == null)
 		{
-			FontValidator.ae();
+			FontValidator.ThrowNoCharStrings();
 		}
 
 		ReadFontDicts(a);
 		if (fontDicts == null)
 		{
-			FontValidator.ad();
+			FontValidator.ThrowNoFontDicts();
 		}
 
 		if (fontDicts.Length > 1)
@@ -1262,7 +1262,7 @@ internal unsafe class CffFont : TagWriterBase
 	{
 		int num = BigEndian.ReadBe16AsInt32(a);
 		byte* ptr = a + 2;
-		byte[] result = ByteArrayCopier.k(a, num + 2);
+		byte[] result = ByteArrayCopier.CopyFromPointer(a, num + 2);
 		int num2 = BigEndian.ReadBe16AsInt32(a + 8);
 		a += 10;
 		regionCounts = new ushort[num2];
@@ -1579,7 +1579,7 @@ internal unsafe class CffFont : TagWriterBase
 			int num4 = num2 - num3;
 			if (num4 > 0)
 			{
-				byte[] array3 = ByteArrayCopier.k(a + num3, num4);
+				byte[] array3 = ByteArrayCopier.CopyFromPointer(a + num3, num4);
 				array[i] = new CffCharString(array3, i);
 			}
 		}
@@ -1784,7 +1784,7 @@ internal unsafe class CffFont : TagWriterBase
 					DictOperator a2 = info.Operator;
 					if (list.Count < info.ArgumentCount)
 					{
-						FontValidator.ak(info.Operator, info.ArgumentCount, list.Count);
+						FontValidator.ThrowDictOperandCount(info.Operator, info.ArgumentCount, list.Count);
 					}
 					else if (a2 == DictOperator.vsindex)
 					{
@@ -1819,14 +1819,14 @@ internal unsafe class CffFont : TagWriterBase
 
 						if (regionCount == 0)
 						{
-							FontValidator.bh();
+							FontValidator.ThrowNoVariationRegions();
 						}
 
 						int num2 = list.Count - 1;
 						int num3 = list[num2].IntValue * regionCount + 1;
 						if (list.Count < num3)
 						{
-							FontValidator.ak(info.Operator, num3, list.Count);
+							FontValidator.ThrowDictOperandCount(info.Operator, num3, list.Count);
 						}
 
 						list.RemoveRange(list.Count - num3, num3);
@@ -1957,7 +1957,7 @@ internal unsafe class CffFont : TagWriterBase
 		}
 
 		int num8 = (int)(ptr - a);
-		byte[] array = ByteArrayCopier.k(a, num8);
+		byte[] array = ByteArrayCopier.CopyFromPointer(a, num8);
 		a = ptr;
 		return new CffEncodedRealOperand((float)num, array);
 	}
@@ -2100,7 +2100,7 @@ internal unsafe class CffFont : TagWriterBase
 				CffEncodedRealOperand it = @is as CffEncodedRealOperand;
 				if (it == null)
 				{
-					FontValidator.aa();
+					FontValidator.ThrowDictOperandType();
 				}
 
 				a.WriteByteArray(it.Encoded);

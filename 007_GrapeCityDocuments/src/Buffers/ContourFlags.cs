@@ -8,36 +8,36 @@ namespace GrapeCity.Documents.Buffers
     internal static unsafe partial class ContourFlags
     {
         /// <summary>Fills <paramref name="count"/> 32-bit words with the value.</summary>
-        internal static void fq(uint* target, int count, uint value)
+        internal static void FillWords(uint* target, int count, uint value)
         {
             for (int i = 0; i < count; i++)
                 target[i] = value;
         }
 
         /// <summary>Copies <paramref name="count"/> bytes.</summary>
-        internal static void fy(byte* source, byte* target, int count)
+        internal static void CopyBytes(byte* source, byte* target, int count)
         {
             System.Buffer.MemoryCopy(source, target, count, count);
         }
 
         /// <summary>Fills <paramref name="count"/> bytes with 0, or with 0xFF when <paramref name="ones"/> is true.</summary>
-        internal static void fp(byte* target, int count, bool ones)
+        internal static void FillBytes(byte* target, int count, bool ones)
         {
             new System.Span<byte>(target, count).Fill(ones ? (byte)0xFF : (byte)0);
         }
 
         /// <summary>Takes every fourth byte (one channel of 32-bit pixels) into <paramref name="count"/> bytes.</summary>
-        internal static void ch(byte* source, byte* target, int count)
+        internal static void ExtractChannel(byte* source, byte* target, int count)
         {
             for (int i = 0; i < count; i++)
                 target[i] = source[i << 2];
         }
 
         /// <summary>
-        /// Like <see cref="ch"/>, but stores each byte as its difference (modulo 256) from the
+        /// Like <see cref="ExtractChannel"/>, but stores each byte as its difference (modulo 256) from the
         /// channel value <paramref name="step"/> pixels to its left; the first ones are stored as they are.
         /// </summary>
-        internal static void ci(byte* source, byte* target, int step, int count)
+        internal static void ExtractChannelDifferences(byte* source, byte* target, int step, int count)
         {
             for (int i = 0; i < count; i++)
             {
@@ -47,14 +47,14 @@ namespace GrapeCity.Documents.Buffers
         }
 
         /// <summary>Puts <paramref name="count"/> bytes back as every fourth byte (one channel of 32-bit pixels).</summary>
-        internal static void cf(byte* source, byte* target, int count)
+        internal static void InsertChannel(byte* source, byte* target, int count)
         {
             for (int i = 0; i < count; i++)
                 target[i << 2] = source[i];
         }
 
-        /// <summary>The reverse of <see cref="ci"/>: adds each difference to the channel value <paramref name="step"/> pixels to its left.</summary>
-        internal static void cg(byte* source, byte* target, int step, int count)
+        /// <summary>The reverse of <see cref="ExtractChannelDifferences"/>: adds each difference to the channel value <paramref name="step"/> pixels to its left.</summary>
+        internal static void InsertChannelDifferences(byte* source, byte* target, int step, int count)
         {
             for (int i = 0; i < count; i++)
                 target[i << 2] = i < step ? source[i] : (byte)(source[i] + target[(i - step) << 2]);

@@ -56,7 +56,7 @@ namespace GrapeCity.Documents.Buffers
         {
             bitPosition = 0;
             // Rounds the byte count up to whole 32-bit words, so 5 bytes gives 2 words.
-            ContourFlags.fq(buffer, (byteCount + 3) >> 2, 0);
+            ContourFlags.FillWords(buffer, (byteCount + 3) >> 2, 0);
         }
 
         internal void SkipBits(int count) { bitPosition += (uint)count; }
@@ -141,7 +141,7 @@ namespace GrapeCity.Documents.Buffers
             {
                 for (int i = 0; i < rows; i++)
                 {
-                    ContourFlags.fy(p, q, width);
+                    ContourFlags.CopyBytes(p, q, width);
                     p += sourceWidth;
                     q += targetWidth;
                 }
@@ -204,7 +204,7 @@ namespace GrapeCity.Documents.Buffers
                     }
                     if (padding > 0)
                     {
-                        ContourFlags.fp(q, padding, false);
+                        ContourFlags.FillBytes(q, padding, false);
                         // Advancing q here keeps its per-row step equal to width plus padding,
                         // which is targetWidth.
                         q += padding;
@@ -216,10 +216,10 @@ namespace GrapeCity.Documents.Buffers
             {
                 for (int i = 0; i < rows; i++)
                 {
-                    ContourFlags.fy(p, q, width);
+                    ContourFlags.CopyBytes(p, q, width);
                     if (padding > 0)
                     {
-                        ContourFlags.fp(q + width, padding, false);
+                        ContourFlags.FillBytes(q + width, padding, false);
                     }
                     p += sourceWidth;
                     q += targetWidth;
@@ -232,7 +232,7 @@ namespace GrapeCity.Documents.Buffers
                     System.Buffer.MemoryCopy(p, q, width, width);
                     if (padding > 0)
                     {
-                        ContourFlags.fp(q + width, padding, false);
+                        ContourFlags.FillBytes(q + width, padding, false);
                     }
                     p += sourceWidth;
                     q += targetWidth;
@@ -240,7 +240,7 @@ namespace GrapeCity.Documents.Buffers
             }
             if (missingRows > 0)
             {
-                ContourFlags.fp(q, targetWidth * missingRows, false);
+                ContourFlags.FillBytes(q, targetWidth * missingRows, false);
             }
         }
     }
@@ -306,22 +306,22 @@ namespace GrapeCity.Documents.Buffers
 			{
 				if (!storeDifferences)
 				{
-					ContourFlags.ch(p, q, width);
+					ContourFlags.ExtractChannel(p, q, width);
 				}
 				else
 				{
-					ContourFlags.ci(p, q, 1, width);
+					ContourFlags.ExtractChannelDifferences(p, q, 1, width);
 				}
 				if (padding > 0)
 				{
-					ContourFlags.fp(q + width, padding, false);
+					ContourFlags.FillBytes(q + width, padding, false);
 				}
 				p += sc;
 				q += targetWidth;
 			}
 			if (missingRows > 0)
 			{
-				ContourFlags.fp(q, targetWidth * missingRows, false);
+				ContourFlags.FillBytes(q, targetWidth * missingRows, false);
 			}
 		}
 	}
@@ -379,11 +379,11 @@ namespace GrapeCity.Documents.Buffers
 			{
 				if (!storeDifferences)
 				{
-					ContourFlags.cf(p, q, width);
+					ContourFlags.InsertChannel(p, q, width);
 				}
 				else
 				{
-					ContourFlags.cg(p, q, 1, width);
+					ContourFlags.InsertChannelDifferences(p, q, 1, width);
 				}
 				p += sourceWidth;
 				q += sc;

@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Buffers
         internal unsafe TagWriterBase(TableTag tag, byte* p, int length)
         {
             TableTag = tag;
-            RawData = length > 0 ? ByteArrayCopier.k(p, length) : new byte[0];
+            RawData = length > 0 ? ByteArrayCopier.CopyFromPointer(p, length) : new byte[0];
         }
 
         internal TagWriterBase(TableTag tag, byte[] data)
@@ -55,9 +55,9 @@ namespace GrapeCity.Documents.Buffers
     internal static class DateTimeConstants
     {
         /// <summary>The epoch of OpenType LONGDATETIME values: 1904-01-01 00:00 UTC.</summary>
-        internal static readonly DateTime s = new DateTime(1904, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        internal static readonly DateTime LongDateTimeEpoch = new DateTime(1904, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
-        internal static readonly DateTime baseTime = s;
+        internal static readonly DateTime baseTime = LongDateTimeEpoch;
 
         /// <summary>FloorLog2[n] is the largest e with 2^e &lt;= n (0 for n = 0), for n up to 256.</summary>
         internal static readonly int[] FloorLog2 = MakeFloorLog2(257);
@@ -74,7 +74,7 @@ namespace GrapeCity.Documents.Buffers
     internal static class ByteArrayCopier
     {
         /// <summary>Copies <paramref name="length"/> bytes from unmanaged memory into a new array.</summary>
-        internal static unsafe byte[] k(byte* p, int length)
+        internal static unsafe byte[] CopyFromPointer(byte* p, int length)
         {
             var r = new byte[length];
             if (length > 0)
@@ -98,7 +98,7 @@ namespace GrapeCity.Documents.Buffers
     internal static class StreamHelper
     {
         /// <summary>Reads exactly <paramref name="count"/> bytes, or throws at the end of the stream.</summary>
-        internal static void bk(Stream stream, byte[] buffer, int offset, int count)
+        internal static void ReadExactly(Stream stream, byte[] buffer, int offset, int count)
         {
             while (count > 0)
             {
@@ -114,7 +114,7 @@ namespace GrapeCity.Documents.Buffers
         internal static byte[] ReadStream(Stream stream, int length)
         {
             var r = new byte[length];
-            bk(stream, r, 0, length);
+            ReadExactly(stream, r, 0, length);
             return r;
         }
     }
@@ -127,46 +127,46 @@ namespace GrapeCity.Documents.Buffers
         static Exception Bad(string message) => new InvalidDataException(message);
 
         /// <summary>A required table is missing.</summary>
-        internal static void z(string tableName) => throw Bad($"The font has no '{tableName}' table.");
+        internal static void ThrowMissingTable(string tableName) => throw Bad($"The font has no '{tableName}' table.");
 
         /// <summary>A CFF2 font cannot be used as a linked or EUDC font.</summary>
-        internal static void d() => throw new NotSupportedException("Fonts with a CFF2 table cannot be used as linked or EUDC fonts.");
+        internal static void ThrowCff2AsLinkedFont() => throw new NotSupportedException("Fonts with a CFF2 table cannot be used as linked or EUDC fonts.");
 
         /// <summary>A linked font scale factor out of range.</summary>
-        internal static void bk() => throw new ArgumentOutOfRangeException("scaleFactor", "The scale factor must be a finite number greater than 0.000025.");
+        internal static void ThrowBadScaleFactor() => throw new ArgumentOutOfRangeException("scaleFactor", "The scale factor must be a finite number greater than 0.000025.");
 
         /// <summary>A compressed table without a zlib deflate header.</summary>
-        internal static void a() => throw Bad("A compressed font table is not zlib data.");
+        internal static void ThrowNotZlibData() => throw Bad("A compressed font table is not zlib data.");
 
         /// <summary>A table directory that cannot be right.</summary>
-        internal static void i() => throw Bad("The font's table directory is invalid.");
+        internal static void ThrowBadTableDirectory() => throw Bad("The font's table directory is invalid.");
 
         internal static void NotExpectedToBeHere() => throw new InvalidOperationException("The font writer reached a state it does not expect.");
 
-        internal static void ae() => throw Bad("The CFF font has no CharStrings.");
+        internal static void ThrowNoCharStrings() => throw Bad("The CFF font has no CharStrings.");
 
-        internal static void ad() => throw Bad("The CFF2 font has no font dictionaries.");
+        internal static void ThrowNoFontDicts() => throw Bad("The CFF2 font has no font dictionaries.");
 
-        internal static void ak(object op, int expected, int actual) => throw Bad($"The CFF dictionary operator {op} needs {expected} operands, found {actual}.");
+        internal static void ThrowDictOperandCount(object op, int expected, int actual) => throw Bad($"The CFF dictionary operator {op} needs {expected} operands, found {actual}.");
 
-        internal static void ai(object op, int expected, int actual) => throw Bad($"The charstring operator {op} needs {expected} operands, found {actual}.");
+        internal static void ThrowCharStringOperandCount(object op, int expected, int actual) => throw Bad($"The charstring operator {op} needs {expected} operands, found {actual}.");
 
-        internal static void bh() => throw Bad("The CFF2 blend has no variation regions.");
+        internal static void ThrowNoVariationRegions() => throw Bad("The CFF2 blend has no variation regions.");
 
-        internal static void aa() => throw Bad("A CFF dictionary operand has the wrong type.");
+        internal static void ThrowDictOperandType() => throw Bad("A CFF dictionary operand has the wrong type.");
 
-        internal static void h(int maxDepth) => throw Bad($"CFF subroutines nest deeper than {maxDepth}.");
+        internal static void ThrowSubroutinesTooDeep(int maxDepth) => throw Bad($"CFF subroutines nest deeper than {maxDepth}.");
 
-        internal static void c() => throw Bad("A CFF charstring calls a subroutine, but the font has none.");
+        internal static void ThrowNoSubroutines() => throw Bad("A CFF charstring calls a subroutine, but the font has none.");
 
-        internal static void ao() => throw Bad("A CFF subroutine index is out of range.");
+        internal static void ThrowSubroutineOutOfRange() => throw Bad("A CFF subroutine index is out of range.");
 
-        internal static void t() => throw new ArgumentException("The font size must be greater than zero.");
+        internal static void ThrowBadFontSize() => throw new ArgumentException("The font size must be greater than zero.");
 
-        internal static void aw() => throw new ArgumentException("The text format has no font, and no font could be found for it.");
+        internal static void ThrowNoFont() => throw new ArgumentException("The text format has no font, and no font could be found for it.");
 
         /// <summary>A surrogate (SG) character met where whole code points are expected.</summary>
-        internal static void av() => throw new ArgumentException("The text holds an unpaired surrogate.");
+        internal static void ThrowUnpairedSurrogate() => throw new ArgumentException("The text holds an unpaired surrogate.");
     }
 
     /// <summary>
@@ -175,7 +175,7 @@ namespace GrapeCity.Documents.Buffers
     internal static class ShapingUtilities
     {
         /// <summary>The count of <see cref="TableTag"/> values (the size of a font's table index).</summary>
-        internal static readonly int h_ = 52;
+        internal static readonly int TableTagCount = 52;
 
         static readonly Dictionary<uint, TableTag> s_byRaw = MakeMap();
 
@@ -207,7 +207,7 @@ namespace GrapeCity.Documents.Buffers
         }
 
         /// <summary>The table tag of four raw tag bytes, or <see cref="TableTag.Unknown"/>.</summary>
-        internal static TableTag m(uint rawTag)
+        internal static TableTag TagFromRaw(uint rawTag)
         {
             return s_byRaw.TryGetValue(rawTag, out var t) ? t : TableTag.Unknown;
         }

@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Buffers
 
     internal unsafe TableTagBlock(byte* bs, int length, TableTag t)
     {
-      data = ByteArrayCopier.k(bs, length);
+      data = ByteArrayCopier.CopyFromPointer(bs, length);
       tag = t;
     }
 

@@ -42,7 +42,7 @@ namespace GrapeCity.Documents.Imaging {
 			Region transformed = region;
 			// An empty result after the transform means nothing is drawn and no bounds are
 			// computed.
-			if (!transformed.a(transform)) {
+			if (!transformed.MapToDevice(transform)) {
 				return; // Empty transformed result
 			}
 
@@ -56,10 +56,10 @@ namespace GrapeCity.Documents.Imaging {
 			// The left edge is widened by 0.995 before truncation, so a pixel only partly covered
 			// on that side is still scanned, and the result is then clamped to the clip or bitmap
 			// bounds. For example, an edge at 12.3 gives (int)11.305 = 11.
-			int left = System.Math.Max((int)(transformed.r - 0.995f), bounds.X); // Left
+			int left = System.Math.Max((int)(transformed.DeviceLeft - 0.995f), bounds.X); // Left
 			// The right edge is widened the same way and clamped, so a right edge at 40.2 gives
 			// (int)41.195 = 41, which is exclusive.
-			int right = System.Math.Min((int)(transformed.s + 0.995f), bounds.Right); // Right
+			int right = System.Math.Min((int)(transformed.DeviceRight + 0.995f), bounds.Right); // Right
 			// Only the horizontal span is tested here. An empty vertical range still reaches the
 			// row routine with top not below bottom.
 			if (left >= right) {
@@ -68,8 +68,8 @@ namespace GrapeCity.Documents.Imaging {
 			BilevelBitmap bilevel = bilevelBitmap;
 
 			GrayscaleBitmap grayscale = grayscaleBitmap;
-			int top = System.Math.Max((int)(transformed.t - 0.995f), bounds.Y); // Top
-			int bottom = System.Math.Min((int)(transformed.u + 0.995f), bounds.Bottom); // Bottom
+			int top = System.Math.Max((int)(transformed.DeviceTop - 0.995f), bounds.Y); // Top
+			int bottom = System.Math.Min((int)(transformed.DeviceBottom + 0.995f), bounds.Bottom); // Bottom
 			bool modifyBackground = !backgroundUnmodified;
 			bool isAliased = aliased;
 			bool isHighQuality = highQualityMode;
@@ -125,7 +125,7 @@ namespace GrapeCity.Documents.Imaging {
 			Region transformed = region;
 			// Both transforms are passed because the brush fill has its own mapping, separate from
 			// the geometry mapping.
-			if (!transformed.b(transform, fillTransform)) {
+			if (!transformed.MapToDeviceAndFill(transform, fillTransform)) {
 				return; // Empty transformed result
 			}
 
@@ -134,11 +134,11 @@ namespace GrapeCity.Documents.Imaging {
 			GrapeCity.Documents.Buffers.FillSource fill = fillSource;
 			if (fill == null) {
 				System.Drawing.RectangleF brushBounds = System.Drawing.RectangleF.Empty;
-				// The brush bounds stay empty when aa is set on the brush region.
-				if (!brushRegion.aa) {
-					float brushLeft = brushRegion.v;
-					float brushTop = brushRegion.x;
-					brushBounds = new System.Drawing.RectangleF(brushLeft, brushTop, brushRegion.w - brushLeft, brushRegion.y - brushTop);
+				// The brush bounds stay empty when FillBoundsEmpty is set on the brush region.
+				if (!brushRegion.FillBoundsEmpty) {
+					float brushLeft = brushRegion.FillLeft;
+					float brushTop = brushRegion.FillTop;
+					brushBounds = new System.Drawing.RectangleF(brushLeft, brushTop, brushRegion.FillRight - brushLeft, brushRegion.FillBottom - brushTop);
 				}
 				GrapeCity.Documents.Drawing.LinearGradientBrush linearBrush = brush as GrapeCity.Documents.Drawing.LinearGradientBrush;
 				if (linearBrush != null) {
@@ -174,8 +174,8 @@ namespace GrapeCity.Documents.Imaging {
 			else {
 				bounds = clipBounds;
 			}
-			int left = System.Math.Max((int)(transformed.r - 0.995f), bounds.X); // Left
-			int right = System.Math.Min((int)(transformed.s + 0.995f), bounds.Right); // Right
+			int left = System.Math.Max((int)(transformed.DeviceLeft - 0.995f), bounds.X); // Left
+			int right = System.Math.Min((int)(transformed.DeviceRight + 0.995f), bounds.Right); // Right
 			if (left >= right) {
 				// ga is called on every exit once a fill exists, including a fill handed in by the
 				// caller. Only the null-fill return skips it, since there is nothing to call it
@@ -186,8 +186,8 @@ namespace GrapeCity.Documents.Imaging {
 			BilevelBitmap bilevel = bilevelBitmap;
 
 			GrayscaleBitmap grayscale = grayscaleBitmap;
-			int top = System.Math.Max((int)(transformed.t - 0.995f), bounds.Y); // Top
-			int bottom = System.Math.Min((int)(transformed.u + 0.995f), bounds.Bottom); // Bottom
+			int top = System.Math.Max((int)(transformed.DeviceTop - 0.995f), bounds.Y); // Top
+			int bottom = System.Math.Min((int)(transformed.DeviceBottom + 0.995f), bounds.Bottom); // Bottom
 			bool modifyBackground = !backgroundUnmodified;
 			bool isAliased = aliased;
 			bool isHighQuality = highQualityMode;
@@ -237,7 +237,7 @@ namespace GrapeCity.Documents.Imaging {
 			}
 
 			Region transformed = region;
-			if (!transformed.b(transform, fillTransform)) {
+			if (!transformed.MapToDeviceAndFill(transform, fillTransform)) {
 				return; // Empty transformed result
 			}
 
@@ -276,8 +276,8 @@ namespace GrapeCity.Documents.Imaging {
 			else {
 				bounds = clipBounds;
 			}
-			int left = System.Math.Max((int)(transformed.r - 0.995f), bounds.X); // Left
-			int right = System.Math.Min((int)(transformed.s + 0.995f), bounds.Right); // Right
+			int left = System.Math.Max((int)(transformed.DeviceLeft - 0.995f), bounds.X); // Left
+			int right = System.Math.Min((int)(transformed.DeviceRight + 0.995f), bounds.Right); // Right
 			if (left >= right) {
 				// ga must also run on this early exit, matching the call at the end.
 				fill.ga();
@@ -286,8 +286,8 @@ namespace GrapeCity.Documents.Imaging {
 			BilevelBitmap bilevel = bilevelBitmap;
 
 			GrayscaleBitmap grayscale = grayscaleBitmap;
-			int top = System.Math.Max((int)(transformed.t - 0.995f), bounds.Y); // Top
-			int bottom = System.Math.Min((int)(transformed.u + 0.995f), bounds.Bottom); // Bottom
+			int top = System.Math.Max((int)(transformed.DeviceTop - 0.995f), bounds.Y); // Top
+			int bottom = System.Math.Min((int)(transformed.DeviceBottom + 0.995f), bounds.Bottom); // Bottom
 			bool modifyBackground = !backgroundUnmodified;
 			bool isAliased = aliased;
 			bool isHighQuality = highQualityMode;
@@ -474,7 +474,7 @@ namespace GrapeCity.Documents.Imaging {
 			}
 
 			Region transformed = region;
-			if (!transformed.a(transform)) {
+			if (!transformed.MapToDevice(transform)) {
 				return; // Empty transformed result
 			}
 
@@ -485,16 +485,16 @@ namespace GrapeCity.Documents.Imaging {
 			else {
 				bounds = clipBounds;
 			}
-			int left = System.Math.Max((int)(transformed.r - 0.995f), bounds.X); // Left
-			int right = System.Math.Min((int)(transformed.s + 0.995f), bounds.Right); // Right
+			int left = System.Math.Max((int)(transformed.DeviceLeft - 0.995f), bounds.X); // Left
+			int right = System.Math.Min((int)(transformed.DeviceRight + 0.995f), bounds.Right); // Right
 			if (left >= right) {
 				return; // Empty area to be processed
 			}
 			BilevelBitmap bilevel = bilevelBitmap;
 
 			GrayscaleBitmap grayscale = grayscaleBitmap;
-			int top = System.Math.Max((int)(transformed.t - 0.995f), bounds.Y); // Top
-			int bottom = System.Math.Min((int)(transformed.u + 0.995f), bounds.Bottom); // Bottom
+			int top = System.Math.Max((int)(transformed.DeviceTop - 0.995f), bounds.Y); // Top
+			int bottom = System.Math.Min((int)(transformed.DeviceBottom + 0.995f), bounds.Bottom); // Bottom
 			// One hatch fill object is shared by all four bands.
 			GrapeCity.Documents.Buffers.HatchBrushFill fill = new GrapeCity.Documents.Buffers.HatchBrushFill(brush);
 			bool modifyBackground = !backgroundUnmodified;
@@ -523,7 +523,7 @@ namespace GrapeCity.Documents.Imaging {
 			float[] edges;
 			// Three sample lines at one sixth, one half and five sixths of the pixel row sit at
 			// the centres of three equal sub-rows. Each sub-row gets its own coverage byte row.
-			int count = spans.a(out edges, (y + (1.0f / 6.0f)), clipLeft, clipRight);
+			int count = spans.GetEdges(out edges, (y + (1.0f / 6.0f)), clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				// Edges are scaled to thirds of a pixel and rounded. For example, an edge at 2.4
 				// becomes (int)(7.2 + 0.5) = 7. The span length is the rounded end minus the
@@ -531,19 +531,19 @@ namespace GrapeCity.Documents.Imaging {
 				int start = (int)((edges[index] * 3) + 0.5f);
 				// offset converts the subpixel column to an index into the row buffer. The buffer
 				// must cover every clipped span in subpixel units.
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row1 + (start - offset), ((int)((edges[index + 1] * 3) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row1 + (start - offset), ((int)((edges[index + 1] * 3) + 0.5f)) - start, true);
 			}
 
-			count = spans.a(out edges, (y + 0.5f), clipLeft, clipRight);
+			count = spans.GetEdges(out edges, (y + 0.5f), clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 3) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row2 + (start - offset), ((int)((edges[index + 1] * 3) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row2 + (start - offset), ((int)((edges[index + 1] * 3) + 0.5f)) - start, true);
 			}
 
-			count = spans.a(out edges, (y + (5.0f / 6.0f)), clipLeft, clipRight);
+			count = spans.GetEdges(out edges, (y + (5.0f / 6.0f)), clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 3) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row3 + (start - offset), ((int)((edges[index + 1] * 3) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row3 + (start - offset), ((int)((edges[index + 1] * 3) + 0.5f)) - start, true);
 			}
 		}
 
@@ -551,27 +551,27 @@ namespace GrapeCity.Documents.Imaging {
 			// With useFlags set, the flag array is passed along with the points to the edge
 			// routine. Otherwise the plain point-based routine is used. Both fill the shared edges
 			// buffer, which must hold the maximum number of intersections.
-			int count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.r(points, edges, flags, (y + (1.0f / 6.0f))) : GrapeCity.Documents.Buffers.ContourFlags.n(points, edges, (y + (1.0f / 6.0f)));
+			int count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.FindCrossingsFlagged(points, edges, flags, (y + (1.0f / 6.0f))) : GrapeCity.Documents.Buffers.ContourFlags.FindCrossings(points, edges, (y + (1.0f / 6.0f)));
 			// The sampled edges are clipped to the horizontal range before they are scaled, so the
 			// writes stay inside the row buffer.
-			count = GrapeCity.Documents.Buffers.ContourFlags.i(edges, count, clipLeft, clipRight);
+			count = GrapeCity.Documents.Buffers.ContourFlags.ClipSpans(edges, count, clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 3) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row1 + (start - offset), ((int)((edges[index + 1] * 3) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row1 + (start - offset), ((int)((edges[index + 1] * 3) + 0.5f)) - start, true);
 			}
 
-			count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.r(points, edges, flags, (y + 0.5f)) : GrapeCity.Documents.Buffers.ContourFlags.n(points, edges, (y + 0.5f));
-			count = GrapeCity.Documents.Buffers.ContourFlags.i(edges, count, clipLeft, clipRight);
+			count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.FindCrossingsFlagged(points, edges, flags, (y + 0.5f)) : GrapeCity.Documents.Buffers.ContourFlags.FindCrossings(points, edges, (y + 0.5f));
+			count = GrapeCity.Documents.Buffers.ContourFlags.ClipSpans(edges, count, clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 3) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row2 + (start - offset), ((int)((edges[index + 1] * 3) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row2 + (start - offset), ((int)((edges[index + 1] * 3) + 0.5f)) - start, true);
 			}
 
-			count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.r(points, edges, flags, (y + (5.0f / 6.0f))) : GrapeCity.Documents.Buffers.ContourFlags.n(points, edges, (y + (5.0f / 6.0f)));
-			count = GrapeCity.Documents.Buffers.ContourFlags.i(edges, count, clipLeft, clipRight);
+			count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.FindCrossingsFlagged(points, edges, flags, (y + (5.0f / 6.0f))) : GrapeCity.Documents.Buffers.ContourFlags.FindCrossings(points, edges, (y + (5.0f / 6.0f)));
+			count = GrapeCity.Documents.Buffers.ContourFlags.ClipSpans(edges, count, clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 3) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row3 + (start - offset), ((int)((edges[index + 1] * 3) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row3 + (start - offset), ((int)((edges[index + 1] * 3) + 0.5f)) - start, true);
 			}
 		}
 
@@ -579,73 +579,73 @@ namespace GrapeCity.Documents.Imaging {
 			float[] edges;
 			// Five sample lines at 0.1, 0.3, 0.5, 0.7 and 0.9 are the centres of five equal
 			// sub-rows, used in the higher-quality mode.
-			int count = spans.a(out edges, (y + 0.1f), clipLeft, clipRight);
+			int count = spans.GetEdges(out edges, (y + 0.1f), clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				// Scaling by 5 gives fifth-pixel columns. For example, an edge at 2.4 becomes
 				// (int)(12 + 0.5) = 12.
 				int start = (int)((edges[index] * 5) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row1 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row1 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
 			}
 
-			count = spans.a(out edges, (y + 0.3f), clipLeft, clipRight);
+			count = spans.GetEdges(out edges, (y + 0.3f), clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 5) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row2 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row2 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
 			}
 
-			count = spans.a(out edges, (y + 0.5f), clipLeft, clipRight);
+			count = spans.GetEdges(out edges, (y + 0.5f), clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 5) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row3 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row3 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
 			}
 
-			count = spans.a(out edges, (y + 0.7f), clipLeft, clipRight);
+			count = spans.GetEdges(out edges, (y + 0.7f), clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 5) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row4 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row4 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
 			}
 
-			count = spans.a(out edges, (y + 0.9f), clipLeft, clipRight);
+			count = spans.GetEdges(out edges, (y + 0.9f), clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 5) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row5 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row5 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
 			}
 		}
 
 		private static unsafe void WriteSubpixelRows5Sampled(float[] edges, byte* row1, byte* row2, byte* row3, byte* row4, byte* row5, int offset, System.Drawing.PointF[][] points, bool[] flags, bool useFlags, float y, float clipLeft, float clipRight) {
-			int count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.r(points, edges, flags, (y + 0.1f)) : GrapeCity.Documents.Buffers.ContourFlags.n(points, edges, (y + 0.1f));
-			count = GrapeCity.Documents.Buffers.ContourFlags.i(edges, count, clipLeft, clipRight);
+			int count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.FindCrossingsFlagged(points, edges, flags, (y + 0.1f)) : GrapeCity.Documents.Buffers.ContourFlags.FindCrossings(points, edges, (y + 0.1f));
+			count = GrapeCity.Documents.Buffers.ContourFlags.ClipSpans(edges, count, clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 5) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row1 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row1 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
 			}
 
-			count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.r(points, edges, flags, (y + 0.3f)) : GrapeCity.Documents.Buffers.ContourFlags.n(points, edges, (y + 0.3f));
-			count = GrapeCity.Documents.Buffers.ContourFlags.i(edges, count, clipLeft, clipRight);
+			count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.FindCrossingsFlagged(points, edges, flags, (y + 0.3f)) : GrapeCity.Documents.Buffers.ContourFlags.FindCrossings(points, edges, (y + 0.3f));
+			count = GrapeCity.Documents.Buffers.ContourFlags.ClipSpans(edges, count, clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 5) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row2 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row2 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
 			}
 
-			count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.r(points, edges, flags, (y + 0.5f)) : GrapeCity.Documents.Buffers.ContourFlags.n(points, edges, (y + 0.5f));
-			count = GrapeCity.Documents.Buffers.ContourFlags.i(edges, count, clipLeft, clipRight);
+			count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.FindCrossingsFlagged(points, edges, flags, (y + 0.5f)) : GrapeCity.Documents.Buffers.ContourFlags.FindCrossings(points, edges, (y + 0.5f));
+			count = GrapeCity.Documents.Buffers.ContourFlags.ClipSpans(edges, count, clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 5) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row3 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row3 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
 			}
 
-			count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.r(points, edges, flags, (y + 0.7f)) : GrapeCity.Documents.Buffers.ContourFlags.n(points, edges, (y + 0.7f));
-			count = GrapeCity.Documents.Buffers.ContourFlags.i(edges, count, clipLeft, clipRight);
+			count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.FindCrossingsFlagged(points, edges, flags, (y + 0.7f)) : GrapeCity.Documents.Buffers.ContourFlags.FindCrossings(points, edges, (y + 0.7f));
+			count = GrapeCity.Documents.Buffers.ContourFlags.ClipSpans(edges, count, clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 5) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row4 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row4 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
 			}
 
-			count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.r(points, edges, flags, (y + 0.9f)) : GrapeCity.Documents.Buffers.ContourFlags.n(points, edges, (y + 0.9f));
-			count = GrapeCity.Documents.Buffers.ContourFlags.i(edges, count, clipLeft, clipRight);
+			count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.FindCrossingsFlagged(points, edges, flags, (y + 0.9f)) : GrapeCity.Documents.Buffers.ContourFlags.FindCrossings(points, edges, (y + 0.9f));
+			count = GrapeCity.Documents.Buffers.ContourFlags.ClipSpans(edges, count, clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 5) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row5 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row5 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
 			}
 		}
 

@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Imaging
             for (int i = 0; i < points.Length; i++)
                 figures[i] = new PolygonFigure(points[i] ?? new PointF[0]);
             var region = new Region(figures, winding);
-            region.a(Matrix3x2.Identity);
+            region.MapToDevice(Matrix3x2.Identity);
             return region;
         }
 

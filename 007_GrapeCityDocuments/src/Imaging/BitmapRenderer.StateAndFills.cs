@@ -337,7 +337,7 @@ namespace GrapeCity.Documents.Imaging
 				// that pairing until Transform changes again.
 				if (baseTransform != value)
 				{
-					ContourFlags.fm(value);
+					ContourFlags.CheckTransform(value);
 					Matrix3x2.Invert(value, out transformInverse);
 					baseTransform = value;
 				}
@@ -584,7 +584,7 @@ namespace GrapeCity.Documents.Imaging
 				}
 			}
 			// When this check on the region fails, nothing is drawn.
-			if (!context.Region.a(Matrix3x2.Identity))
+			if (!context.Region.MapToDevice(Matrix3x2.Identity))
 			{
 				return;
 			}
@@ -598,11 +598,11 @@ namespace GrapeCity.Documents.Imaging
 				rectangle = clipBounds;
 			}
 			// Truncating with (int) and widening by 0.995 rounds the shape's extent outward to
-			// whole pixels, then clamps to the clip. For example, r=10.3 gives (int)9.305=9 and
-			// s=20.2 gives (int)21.195=21. An exactly integral edge such as 10.0 becomes
+			// whole pixels, then clamps to the clip. For example, DeviceLeft=10.3 gives (int)9.305=9 and
+			// DeviceRight=20.2 gives (int)21.195=21. An exactly integral edge such as 10.0 becomes
 			// (int)9.005=9, which still includes the pixel before the edge.
-			context.Left = Math.Max((int)(context.Region.r - 0.995f), rectangle.X);
-			context.Right = Math.Min((int)(context.Region.s + 0.995f), rectangle.Right);
+			context.Left = Math.Max((int)(context.Region.DeviceLeft - 0.995f), rectangle.X);
+			context.Right = Math.Min((int)(context.Region.DeviceRight + 0.995f), rectangle.Right);
 			// An empty or inverted column span means the region is wholly outside the clip, so
 			// nothing is drawn.
 			if (context.Left >= context.Right)
@@ -611,8 +611,8 @@ namespace GrapeCity.Documents.Imaging
 			}
 			context.UpdatedPixels = bilevelBitmap;
 			context.Mask = grayscaleBitmap;
-			context.Top = Math.Max((int)(context.Region.t - 0.995f), rectangle.Y);
-			context.Bottom = Math.Min((int)(context.Region.u + 0.995f), rectangle.Bottom);
+			context.Top = Math.Max((int)(context.Region.DeviceTop - 0.995f), rectangle.Y);
+			context.Bottom = Math.Min((int)(context.Region.DeviceBottom + 0.995f), rectangle.Bottom);
 			context.Aliased = aliased;
 			context.HighQuality = highQualityMode;
 			// Below 8 rows, or when threading is off, the fill runs on the calling thread. Too few
@@ -995,14 +995,14 @@ namespace GrapeCity.Documents.Imaging
 						// Brush bounds are measured on points mapped back through the inverse
 						// transform, so gradients and images are laid out in untransformed space.
 						// The figure's pixel bounds stay in destination space.
-						PointF pointF = ContourFlags.gd(transformedPoints[0], context.DeviceToUser);
+						PointF pointF = ContourFlags.TransformPoint(transformedPoints[0], context.DeviceToUser);
 						brushRight = (brushLeft = pointF.X);
 						brushBottom = (brushTop = pointF.Y);
 					}
 					figureCount++;
 					for (int j = 0; j < transformedPoints.Length; j++)
 					{
-						PointF point = ContourFlags.gd(transformedPoints[j], context.DeviceToUser);
+						PointF point = ContourFlags.TransformPoint(transformedPoints[j], context.DeviceToUser);
 						if (brushLeft > point.X)
 						{
 							brushLeft = point.X;

@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Buffers
         /// MaxIntersections); returns their count. Pairs of them bound the parts inside by the
         /// even-odd rule. Edges are half-open in y, so a shared vertex counts once.
         /// </summary>
-        internal static int n(PointF[][] points, float[] edges, float y)
+        internal static int FindCrossings(PointF[][] points, float[] edges, float y)
         {
             int count = 0;
             foreach (var poly in points)
@@ -37,7 +37,7 @@ namespace GrapeCity.Documents.Buffers
         /// Cuts the start, end pairs in edges to [clipLeft, clipRight], dropping those left
         /// empty and packing the rest to the front; returns the new count.
         /// </summary>
-        internal static int i(float[] edges, int count, float clipLeft, float clipRight)
+        internal static int ClipSpans(float[] edges, int count, float clipLeft, float clipRight)
         {
             int n = 0;
             for (int k = 0; k + 1 < count; k += 2)
@@ -52,10 +52,10 @@ namespace GrapeCity.Documents.Buffers
             return n;
         }
             /// <summary>
-        /// As n, but only the figures whose flag is set take part (flags holds one entry a figure;
+        /// As FindCrossings, but only the figures whose flag is set take part (flags holds one entry a figure;
         /// a cleared one is left out of the fill).
         /// </summary>
-        internal static int r(PointF[][] points, float[] edges, bool[] flags, float y)
+        internal static int FindCrossingsFlagged(PointF[][] points, float[] edges, bool[] flags, float y)
         {
             int count = 0;
             for (int f = 0; f < points.Length; f++)
@@ -78,7 +78,7 @@ namespace GrapeCity.Documents.Buffers
         /// Checks a transform set on the renderer: its entries must be finite and it must be
         /// invertible, since the renderer maps device pixels back through its inverse.
         /// </summary>
-        internal static void fm(System.Numerics.Matrix3x2 m)
+        internal static void CheckTransform(System.Numerics.Matrix3x2 m)
         {
             if (!float.IsFinite(m.M11) || !float.IsFinite(m.M12) || !float.IsFinite(m.M21) || !float.IsFinite(m.M22)
                 || !float.IsFinite(m.M31) || !float.IsFinite(m.M32) || m.GetDeterminant() == 0f)
@@ -86,7 +86,7 @@ namespace GrapeCity.Documents.Buffers
         }
 
         /// <summary>A point mapped by a transform.</summary>
-        internal static PointF gd(PointF p, System.Numerics.Matrix3x2 m) =>
+        internal static PointF TransformPoint(PointF p, System.Numerics.Matrix3x2 m) =>
             new PointF(p.X * m.M11 + p.Y * m.M21 + m.M31, p.X * m.M12 + p.Y * m.M22 + m.M32);
     }
 }

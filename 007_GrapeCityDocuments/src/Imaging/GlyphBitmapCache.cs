@@ -66,11 +66,11 @@ namespace GrapeCity.Documents.Imaging
         {
             var outline = GetOutline(tables, glyph, pixelSize * samples, hinting);
             var region = new Region(outline.ToPath(FillMode.Winding, Matrix3x2.Identity), true);
-            if (!region.a(Matrix3x2.Identity))
+            if (!region.MapToDevice(Matrix3x2.Identity))
                 return new GlyphBitmap(samples, 0, 0, 0, 0, null);
             // r, s, t, u: the left, right, top and bottom of the outline, in samples.
-            int x0 = (int)Math.Floor(region.r), x1 = (int)Math.Ceiling(region.s);
-            int y0 = (int)Math.Floor(region.t), y1 = (int)Math.Ceiling(region.u);
+            int x0 = (int)Math.Floor(region.DeviceLeft), x1 = (int)Math.Ceiling(region.DeviceRight);
+            int y0 = (int)Math.Floor(region.DeviceTop), y1 = (int)Math.Ceiling(region.DeviceBottom);
             int width = (x1 - x0 + 7) & ~7;
             int height = y1 - y0;
             if (width <= 0 || height <= 0)

@@ -15,8 +15,8 @@ namespace GrapeCity.Documents.Drawing
 
     /// <summary>
     /// An area for the rasteriser to fill or clip to: shapes (figures with their fill rule, each
-    /// with its own transform) joined by union and intersection. a(transform) maps it to device
-    /// space and finds its bounds (r left, s right, t top, u bottom); then GetSpans and
+    /// with its own transform) joined by union and intersection. MapToDevice(transform) maps it to device
+    /// space and finds its bounds (DeviceLeft, DeviceRight, DeviceTop, DeviceBottom); then GetSpans and
     /// AddCoverage tell which parts of a scanline or pixel row are inside.
     /// </summary>
     public sealed class Region
@@ -43,18 +43,18 @@ namespace GrapeCity.Documents.Drawing
 
         private Node _root;
 
-        // Device-space edges of each leaf after a(): x0, y0, x1, y1 with y0 < y1, and the direction.
+        // Device-space edges of each leaf after MapToDevice(): x0, y0, x1, y1 with y0 < y1, and the direction.
         private readonly Dictionary<Node, List<(float x0, float y0, float x1, float y1, int dir)>> _edges =
             new Dictionary<Node, List<(float, float, float, float, int)>>();
 
-        /// <summary>Device bounds after a(): left, right, top, bottom.</summary>
-        internal float r, s, t, u;
+        /// <summary>Device bounds after MapToDevice(): left, right, top, bottom.</summary>
+        internal float DeviceLeft, DeviceRight, DeviceTop, DeviceBottom;
 
-        /// <summary>Bounds of the region mapped back through the fill transform after b(): left, right, top, bottom.</summary>
-        internal float v, w, x, y;
+        /// <summary>Bounds of the region mapped back through the fill transform after MapToDeviceAndFill(): left, right, top, bottom.</summary>
+        internal float FillLeft, FillRight, FillTop, FillBottom;
 
-        /// <summary>True when b() found no bounds for a brush (the region is empty).</summary>
-        internal bool aa;
+        /// <summary>True when MapToDeviceAndFill() found no bounds for a brush (the region is empty).</summary>
+        internal bool FillBoundsEmpty;
 
         public Region(IFigure[] figures)
         {
@@ -136,39 +136,39 @@ namespace GrapeCity.Documents.Drawing
         /// Maps the region through transform to device space and finds its bounds; false when it
         /// covers nothing.
         /// </summary>
-        internal bool a(Matrix3x2 transform)
+        internal bool MapToDevice(Matrix3x2 transform)
         {
             _edges.Clear();
             var b = Bounds(_root, transform);
             if (b == null)
                 return false;
-            r = b.Value.Left;
-            s = b.Value.Right;
-            t = b.Value.Top;
-            u = b.Value.Bottom;
+            DeviceLeft = b.Value.Left;
+            DeviceRight = b.Value.Right;
+            DeviceTop = b.Value.Top;
+            DeviceBottom = b.Value.Bottom;
             return true;
         }
 
         /// <summary>
-        /// As a(transform), and also finds the bounds of the region mapped back through
-        /// fillTransform (v, w, x, y), which brushes are laid out in.
+        /// As MapToDevice(transform), and also finds the bounds of the region mapped back through
+        /// fillTransform (FillLeft, FillRight, FillTop, FillBottom), which brushes are laid out in.
         /// </summary>
-        internal bool b(Matrix3x2 transform, Matrix3x2 fillTransform)
+        internal bool MapToDeviceAndFill(Matrix3x2 transform, Matrix3x2 fillTransform)
         {
-            if (!a(transform))
+            if (!MapToDevice(transform))
             {
-                aa = true;
+                FillBoundsEmpty = true;
                 return false;
             }
-            aa = false;
-            var corners = new[] { new Vector2(r, t), new Vector2(s, t), new Vector2(s, u), new Vector2(r, u) };
-            v = x = float.MaxValue;
-            w = y = float.MinValue;
+            FillBoundsEmpty = false;
+            var corners = new[] { new Vector2(DeviceLeft, DeviceTop), new Vector2(DeviceRight, DeviceTop), new Vector2(DeviceRight, DeviceBottom), new Vector2(DeviceLeft, DeviceBottom) };
+            FillLeft = FillTop = float.MaxValue;
+            FillRight = FillBottom = float.MinValue;
             foreach (var c in corners)
             {
                 var p = Vector2.Transform(c, fillTransform);
-                v = Math.Min(v, p.X); w = Math.Max(w, p.X);
-                x = Math.Min(x, p.Y); y = Math.Max(y, p.Y);
+                FillLeft = Math.Min(FillLeft, p.X); FillRight = Math.Max(FillRight, p.X);
+                FillTop = Math.Min(FillTop, p.Y); FillBottom = Math.Max(FillBottom, p.Y);
             }
             return true;
         }
@@ -215,7 +215,7 @@ namespace GrapeCity.Documents.Drawing
         }
 
         /// <summary>
-        /// The parts of the horizontal line at device y that lie inside the region (after a()),
+        /// The parts of the horizontal line at device y that lie inside the region (after MapToDevice()),
         /// as sorted, disjoint [start, end) pairs of x.
         /// </summary>
         internal List<(float start, float end)> GetSpans(float yLine)
@@ -288,7 +288,7 @@ namespace GrapeCity.Documents.Drawing
             return result;
         }
 
-        /// <summary>The scanline spans of this region, for the renderer's sub-row sampling (after a()).</summary>
+        /// <summary>The scanline spans of this region, for the renderer's sub-row sampling (after MapToDevice()).</summary>
         internal ScanlineSpans GetScanlineSpans() => new ScanlineSpans(this);
 
         /// <summary>
@@ -309,7 +309,7 @@ namespace GrapeCity.Documents.Drawing
             /// The spans at device y cut to [clipLeft, clipRight], as start, end pairs in edges;
             /// returns the number of values (twice the number of spans).
             /// </summary>
-            internal int a(out float[] edges, float yLine, float clipLeft, float clipRight)
+            internal int GetEdges(out float[] edges, float yLine, float clipLeft, float clipRight)
             {
                 int n = 0;
                 foreach (var (x0, x1) in _region.GetSpans(yLine))

@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Jpeg2000
         internal void Clear(int byteCount)
         {
             bitPosition = 0;
-            GrapeCity.Documents.Buffers.ContourFlags.fq(buffer, (byteCount + 3) >> 2, 0);
+            GrapeCity.Documents.Buffers.ContourFlags.FillWords(buffer, (byteCount + 3) >> 2, 0);
         }
 
         internal void SkipBits(int count)

@@ -158,7 +158,7 @@ namespace GrapeCity.Documents.Text
                     continue;
                 }
                 int size = (int)priv.Values[0], off = (int)priv.Values[1];
-                _privateDicts[i] = ParseDict(ByteArrayCopier.k(p + off, size));
+                _privateDicts[i] = ParseDict(ByteArrayCopier.CopyFromPointer(p + off, size));
                 end = Math.Max(end, off + size);
                 var subrs = Find(_privateDicts[i], 19);
                 if (subrs != null)
@@ -198,7 +198,7 @@ namespace GrapeCity.Documents.Text
                     }
                     sp += 2;
                 }
-                _fdSelectData = ByteArrayCopier.k(p + start, sp - start);
+                _fdSelectData = ByteArrayCopier.CopyFromPointer(p + start, sp - start);
                 end = Math.Max(end, sp);
             }
 
@@ -228,7 +228,7 @@ namespace GrapeCity.Documents.Text
                             _charset[g++] = (ushort)(first + k);
                     }
                 }
-                _charsetData = ByteArrayCopier.k(p + charsetOffset, sp - charsetOffset);
+                _charsetData = ByteArrayCopier.CopyFromPointer(p + charsetOffset, sp - charsetOffset);
                 end = Math.Max(end, sp);
             }
 
@@ -242,14 +242,14 @@ namespace GrapeCity.Documents.Text
                 sp += (format & 0x7F) == 0 ? n : n * 2;
                 if ((format & 0x80) != 0)
                     sp += 1 + p[sp] * 3;
-                _encodingData = ByteArrayCopier.k(p + encOffset, sp - encOffset);
+                _encodingData = ByteArrayCopier.CopyFromPointer(p + encOffset, sp - encOffset);
                 end = Math.Max(end, sp);
             }
 
             _charStrings = new CharString[nGlyphs];
             for (int g = 0; g < nGlyphs; g++)
                 _charStrings[g] = new CharString(programs[g], fdOfGlyph[g] < nFd ? fdOfGlyph[g] : 0);
-            RawData = ByteArrayCopier.k(p, end);
+            RawData = ByteArrayCopier.CopyFromPointer(p, end);
         }
 
         /// <summary>The glyph programs by glyph index.</summary>
@@ -319,7 +319,7 @@ namespace GrapeCity.Documents.Text
             for (int i = 0; i < count; i++)
             {
                 int next = ReadOffset(p + offsetsAt + (i + 1) * offSize, offSize);
-                items[i] = next > prev ? ByteArrayCopier.k(p + dataAt + prev, next - prev) : new byte[0];
+                items[i] = next > prev ? ByteArrayCopier.CopyFromPointer(p + dataAt + prev, next - prev) : new byte[0];
                 prev = next;
             }
             pos = dataAt + prev;

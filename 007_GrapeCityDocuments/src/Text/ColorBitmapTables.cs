@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Text
                 {
                     StartGlyph = BigEndian.ReadUShortBeAt(e, 0),
                     EndGlyph = BigEndian.ReadUShortBeAt(e, 2),
-                    Document = ByteArrayCopier.k(list + BigEndian.ReadBe32At(e, 4), BigEndian.ReadBe32At(e, 8)),
+                    Document = ByteArrayCopier.CopyFromPointer(list + BigEndian.ReadBe32At(e, 4), BigEndian.ReadBe32At(e, 8)),
                 };
             }
         }
@@ -145,7 +145,7 @@ namespace GrapeCity.Documents.Text
                     int a = BigEndian.ReadBe32At(s, 4 + g * 4);
                     int b = BigEndian.ReadBe32At(s, 8 + g * 4);
                     if (b > a)
-                        strike.Glyphs[g] = ByteArrayCopier.k(s + a, b - a);
+                        strike.Glyphs[g] = ByteArrayCopier.CopyFromPointer(s + a, b - a);
                 }
                 Strikes[i] = strike;
             }

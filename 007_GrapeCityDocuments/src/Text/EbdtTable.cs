@@ -96,8 +96,8 @@ namespace GrapeCity.Documents.Text
                 }
                 Strikes[s] = strike;
             }
-            RawData = ByteArrayCopier.k(data, dataEnd);
-            LocationData = ByteArrayCopier.k(location, locEnd);
+            RawData = ByteArrayCopier.CopyFromPointer(data, dataEnd);
+            LocationData = ByteArrayCopier.CopyFromPointer(location, locEnd);
         }
 
         /// <summary>Adds the component glyphs of the composite bitmaps (formats 8 and 9) of the set.</summary>

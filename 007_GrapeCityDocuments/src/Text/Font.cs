@@ -205,7 +205,7 @@ namespace GrapeCity.Documents.Text
       {
         if (eudcFont.HasCFF2)
         {
-          FontValidator.d();
+          FontValidator.ThrowCff2AsLinkedFont();
         }
         hasFont = true;
       }
@@ -1183,14 +1183,14 @@ namespace GrapeCity.Documents.Text
 
       if (linkedFont.HasCFF2)
       {
-        FontValidator.d();
+        FontValidator.ThrowCff2AsLinkedFont();
       }
 
       if (scaleFactor is float sf)
       {
         if (float.IsInfinity(sf) || !(sf > 2.5e-05f))
         {
-          FontValidator.bk();
+          FontValidator.ThrowBadScaleFactor();
         }
       }
 
@@ -1364,14 +1364,14 @@ namespace GrapeCity.Documents.Text
 
       if (eudcFont.HasCFF2)
       {
-        FontValidator.d();
+        FontValidator.ThrowCff2AsLinkedFont();
       }
 
       if (scaleFactor is float sf)
       {
         if (float.IsInfinity(sf) || !(sf > 2.5e-05f))
         {
-          FontValidator.bk();
+          FontValidator.ThrowBadScaleFactor();
         }
       }
 
@@ -1839,7 +1839,7 @@ namespace GrapeCity.Documents.Text
       var locationIndex = info[(int)locationTag] - 1;
       if (locationIndex < 0)
       {
-        FontValidator.z(locationTag.ToString());
+        FontValidator.ThrowMissingTable(locationTag.ToString());
       }
       var locationEntry = this.m_tableEntries[locationIndex];
 
@@ -1963,7 +1963,7 @@ namespace GrapeCity.Documents.Text
         // zlib header check.
         if ((table[0] & 15) != 8)
         {
-          FontValidator.a();
+          FontValidator.ThrowNotZlibData();
         }
         if ((table[1] & 32) != 0)
         {
@@ -1974,7 +1974,7 @@ namespace GrapeCity.Documents.Text
         using (var stream = new UnmanagedMemoryStream(table + 2, length - 2))
         using (var zipStream = new DeflateStream(stream, CompressionMode.Decompress, true))
         {
-          StreamHelper.bk(zipStream, decodedBuf, 0, decodedLength);
+          StreamHelper.ReadExactly(zipStream, decodedBuf, 0, decodedLength);
         }
       }
 
@@ -2247,7 +2247,7 @@ namespace GrapeCity.Documents.Text
     {
       if (this.m_tableIndex[24] == 0)
       {
-        FontValidator.z("cmap");
+        FontValidator.ThrowMissingTable("cmap");
       }
 
       lock (this)
@@ -2423,11 +2423,11 @@ namespace GrapeCity.Documents.Text
       var tableCount = BigEndian.ReadBe16AsInt32At(data, offset + countOffset);
       if (tableCount > 150)
       {
-        FontValidator.i();
+        FontValidator.ThrowBadTableDirectory();
         return;
       }
 
-      var index = new byte[ShapingUtilities.h_];
+      var index = new byte[ShapingUtilities.TableTagCount];
       var entries = new StructList<TableEntry>(tableCount);
       if (compressed)
       {
@@ -2440,7 +2440,7 @@ namespace GrapeCity.Documents.Text
       for (int i = 0; i < tableCount; i++, offset += entrySize)
       {
         uint rawTag = BigEndian.ReadBe32UnsignedAt(data, offset);
-        TableTag tag = ShapingUtilities.m(rawTag);
+        TableTag tag = ShapingUtilities.TagFromRaw(rawTag);
 
         if (tag != default(TableTag))
         {
@@ -2530,7 +2530,7 @@ namespace GrapeCity.Documents.Text
       var name = this.m_tableIndex[37] - 1;
       if (name < 0)
       {
-        FontValidator.z("name");
+        FontValidator.ThrowMissingTable("name");
       }
 
       ref TableEntry infoPdata = ref this.m_tableEntries[name];
@@ -2603,23 +2603,23 @@ namespace GrapeCity.Documents.Text
       var hasRequiredTables = true;
       if (info[31] == 0)
       {
-        FontValidator.z("head");
+        FontValidator.ThrowMissingTable("head");
       }
       if (info[36] == 0)
       {
-        FontValidator.z("maxp");
+        FontValidator.ThrowMissingTable("maxp");
       }
       if (info[32] == 0)
       {
-        FontValidator.z("hhea");
+        FontValidator.ThrowMissingTable("hhea");
       }
       if (info[33] == 0)
       {
-        FontValidator.z("hmtx");
+        FontValidator.ThrowMissingTable("hmtx");
       }
       if (info[24] == 0 && initCodeMap)
       {
-        FontValidator.z("cmap");
+        FontValidator.ThrowMissingTable("cmap");
       }
 
       if (info[42] != 0 && info[41] == 0)

@@ -216,7 +216,7 @@ namespace GrapeCity.Documents.Text
             StrikeoutSize = BigEndian.ReadInt16BeAt(p, 26);
             StrikeoutPosition = BigEndian.ReadInt16BeAt(p, 28);
             FamilyClass = (FontFamilyClass)BigEndian.ReadInt16BeAt(p, 30);
-            Panose = ByteArrayCopier.k(p + 32, 10);
+            Panose = ByteArrayCopier.CopyFromPointer(p + 32, 10);
             UnicodeRanges = new uint[4];
             for (int i = 0; i < 4; i++)
                 UnicodeRanges[i] = BigEndian.ReadBe32UnsignedAt(p, 42 + i * 4);

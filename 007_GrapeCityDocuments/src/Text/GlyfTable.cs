@@ -225,7 +225,7 @@ namespace GrapeCity.Documents.Text
                 int len = loca.GetLength(i);
                 if (len >= 10)
                 {
-                    _data[i] = ByteArrayCopier.k(p + loca.Offsets[i], len);
+                    _data[i] = ByteArrayCopier.CopyFromPointer(p + loca.Offsets[i], len);
                     _glyphs[i] = (short)(_data[i][0] << 8 | _data[i][1]) >= 0 ? new SimpleGlyphEntry(this, i, _data[i]) : new CompositeGlyphEntry(this, i, _data[i]);
                 }
             }

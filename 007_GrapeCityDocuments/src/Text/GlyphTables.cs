@@ -64,7 +64,7 @@ namespace GrapeCity.Documents.Text
                 byte* gp = p + loca.Offsets[i];
                 var glyph = new Glyph
                 {
-                    Data = ByteArrayCopier.k(gp, len),
+                    Data = ByteArrayCopier.CopyFromPointer(gp, len),
                     NumberOfContours = BigEndian.ReadInt16BeAt(gp, 0),
                     XMin = BigEndian.ReadInt16BeAt(gp, 2),
                     YMin = BigEndian.ReadInt16BeAt(gp, 4),

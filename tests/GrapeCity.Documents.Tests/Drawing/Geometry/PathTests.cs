@@ -82,28 +82,28 @@ namespace GrapeCity.Documents.Tests.Drawing.Geometry
             var b = new GraphicsPath(new IFigure[] { new RectangularFigure(2, 2, 4, 4) });
             var union = a.Clone().CombineWithPath(b, RegionCombineMode.Union, Matrix3x2.Identity);
             var inter = a.Clone().CombineWithPath(b, RegionCombineMode.Intersect, Matrix3x2.Identity);
-            Assert.True(union.a(Matrix3x2.Identity));
-            Assert.Equal((0f, 6f, 0f, 6f), (union.r, union.s, union.t, union.u));
+            Assert.True(union.MapToDevice(Matrix3x2.Identity));
+            Assert.Equal((0f, 6f, 0f, 6f), (union.DeviceLeft, union.DeviceRight, union.DeviceTop, union.DeviceBottom));
             Assert.Equal(new[] { (0f, 6f) }, union.GetSpans(3f).ToArray());
-            Assert.True(inter.a(Matrix3x2.CreateScale(2)));
+            Assert.True(inter.MapToDevice(Matrix3x2.CreateScale(2)));
             Assert.Equal(new[] { (4f, 8f) }, inter.GetSpans(5f).ToArray());
             Assert.Empty(inter.GetSpans(2f));
             Assert.False(new Region(new RectangularFigure(0, 0, 1, 1)).CombineWithPath(
-                new GraphicsPath(new IFigure[] { new RectangularFigure(5, 5, 1, 1) }), RegionCombineMode.Intersect, Matrix3x2.Identity).a(Matrix3x2.Identity));
+                new GraphicsPath(new IFigure[] { new RectangularFigure(5, 5, 1, 1) }), RegionCombineMode.Intersect, Matrix3x2.Identity).MapToDevice(Matrix3x2.Identity));
 
             // A ring: the alternate rule leaves the hole out, the winding rule (both squares
             // drawn the same way) fills it.
             var ring = new GraphicsPath(FillMode.Alternate, new IFigure[] { new RectangularFigure(0, 0, 10, 10), new RectangularFigure(3, 3, 4, 4) });
             var alt = new Region(ring, false);
-            alt.a(Matrix3x2.Identity);
+            alt.MapToDevice(Matrix3x2.Identity);
             Assert.Equal(new[] { (0f, 3f), (7f, 10f) }, alt.GetSpans(5f).ToArray());
             var wind = new Region(ring, true);
-            wind.a(Matrix3x2.Identity);
+            wind.MapToDevice(Matrix3x2.Identity);
             Assert.Equal(new[] { (0f, 10f) }, wind.GetSpans(5f).ToArray());
 
             // Coverage of a pixel row: half-covered edge pixels, and a triangle's slope.
             var half = new Region(new RectangularFigure(0.5f, 0f, 2f, 1f));
-            half.a(Matrix3x2.Identity);
+            half.MapToDevice(Matrix3x2.Identity);
             var cov = new float[4];
             half.AddCoverage(0, 0, cov, 4, false);
             Assert.Equal(new[] { 0.5f, 1f, 0.5f, 0f }, cov);
@@ -201,15 +201,15 @@ namespace GrapeCity.Documents.Tests.Drawing.Geometry
             var outer = new[] { new PointF(0, 0), new PointF(4, 0), new PointF(4, 4), new PointF(0, 4) };
             var inner = new[] { new PointF(1, 1), new PointF(3, 1), new PointF(3, 3), new PointF(1, 3) };
             var edges = new float[8];
-            int n = GrapeCity.Documents.Buffers.ContourFlags.n(new[] { outer, inner }, edges, 2f);
+            int n = GrapeCity.Documents.Buffers.ContourFlags.FindCrossings(new[] { outer, inner }, edges, 2f);
             Assert.Equal(new[] { 0f, 1f, 3f, 4f }, edges.Take(n).ToArray());
-            Assert.Equal(2, GrapeCity.Documents.Buffers.ContourFlags.n(new[] { outer, inner }, edges, 0f)); // top edge row: the sides only
-            n = GrapeCity.Documents.Buffers.ContourFlags.n(new[] { outer, inner }, edges, 2f);
-            n = GrapeCity.Documents.Buffers.ContourFlags.i(edges, n, 0.5f, 0.9f);
+            Assert.Equal(2, GrapeCity.Documents.Buffers.ContourFlags.FindCrossings(new[] { outer, inner }, edges, 0f)); // top edge row: the sides only
+            n = GrapeCity.Documents.Buffers.ContourFlags.FindCrossings(new[] { outer, inner }, edges, 2f);
+            n = GrapeCity.Documents.Buffers.ContourFlags.ClipSpans(edges, n, 0.5f, 0.9f);
             Assert.Equal(new[] { 0.5f, 0.9f }, edges.Take(n).ToArray());
             var region = new Region(new IFigure[] { new PolygonFigure(outer), new PolygonFigure(inner) });
-            region.a(Matrix3x2.Identity);
-            n = region.GetScanlineSpans().a(out var spans, 2f, 0.5f, 10f);
+            region.MapToDevice(Matrix3x2.Identity);
+            n = region.GetScanlineSpans().GetEdges(out var spans, 2f, 0.5f, 10f);
             Assert.Equal(new[] { 0.5f, 1f, 3f, 4f }, spans.Take(n).ToArray());
         }
 
@@ -233,7 +233,7 @@ namespace GrapeCity.Documents.Tests.Drawing.Geometry
             bmp.Clear(0xFFFFFFFF);
             using var updated = new BilevelBitmap(10, 10);
             var region = new Region(new RectangularFigure(2.5f, 2f, 5f, 4f));
-            Assert.True(region.a(Matrix3x2.Identity));
+            Assert.True(region.MapToDevice(Matrix3x2.Identity));
             RegionPainter.Paint(bmp, region, 0, 10, 0, 10, 0xFFFF0000, null, Matrix3x2.Identity, BlendMode.Normal, false, 5, null, updated);
             Assert.Equal(0xFFFF0000u, bmp[4, 3]);
             Assert.InRange((bmp[2, 3] >> 8) & 0xFF, 126u, 129u); // half covered: red half over white
@@ -245,7 +245,7 @@ namespace GrapeCity.Documents.Tests.Drawing.Geometry
             RegionPainter.Paint(bmp, region, 0, 10, 0, 10, 0xFF808080, null, Matrix3x2.Identity, BlendMode.Multiply, true, 1, null, null);
             Assert.Equal(0xFF800000u, bmp[4, 3]);
             var grad = new GrapeCity.Documents.Buffers.LinearGradientFill(new LinearGradientBrush(Color.Black, Color.White), new RectangleF(0, 0, 10, 10));
-            RegionPainter.Paint(bmp, new Region(new RectangularFigure(0, 8, 10, 2)) is var r2 && r2.a(Matrix3x2.Identity) ? r2 : null,
+            RegionPainter.Paint(bmp, new Region(new RectangularFigure(0, 8, 10, 2)) is var r2 && r2.MapToDevice(Matrix3x2.Identity) ? r2 : null,
                 0, 10, 0, 10, 0, grad, Matrix3x2.Identity, BlendMode.Normal, true, 1, null, null);
             Assert.True((bmp[1, 9] & 0xFF) < (bmp[8, 9] & 0xFF));
         }
