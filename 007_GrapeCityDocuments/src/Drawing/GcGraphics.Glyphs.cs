@@ -110,7 +110,7 @@ namespace GrapeCity.Documents.Drawing
 
         internal static void SanitizeGlyphs(CffTable font, ushort[] glyphs, int length) => Sanitize(glyphs, length, font.CharStrings.Length);
 
-        internal static void SanitizeGlyphs(Type1Font font, ushort[] glyphs, int length) => Sanitize(glyphs, length, font.n.Length);
+        internal static void SanitizeGlyphs(Type1Font font, ushort[] glyphs, int length) => Sanitize(glyphs, length, font.Glyphs.Length);
 
         static void Sanitize(ushort[] glyphs, int length, int count)
         {

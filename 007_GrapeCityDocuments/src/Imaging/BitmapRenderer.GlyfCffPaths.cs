@@ -302,7 +302,7 @@ namespace GrapeCity.Documents.Imaging
 				glyfTable = tables.GlyfDrawData;
 				colrTable = tables.ColorTable;
 			}
-			var layers = colrTable.d;
+			var layers = colrTable.LayerRecords;
 			uint[] colors = palette.Colors;
 			int paletteLength = colors.Length;
 			var g2 = run.FirstGlyph;
@@ -324,7 +324,7 @@ namespace GrapeCity.Documents.Imaging
 				p += or;
 				float ox = -scale * g2.YPlacement;
 
-				var baseIndex = colrTable.c(g2.GlyphIndex);
+				var baseIndex = colrTable.FindBaseGlyph(g2.GlyphIndex);
 				if (baseIndex < 0)
 				{
 					// simple glyph; not v2.
@@ -333,14 +333,14 @@ namespace GrapeCity.Documents.Imaging
 				else
 				{
 					var baseGlyph = colrTable.BaseGlyphs[baseIndex];
-					var lim = baseGlyph.e;
+					var lim = baseGlyph.FirstLayer;
 					// Layers run from index e for f entries; f of zero draws nothing for this
 					// glyph.
-					for (int j = lim + baseGlyph.f, layerIndex = lim; layerIndex < j; layerIndex++)
+					for (int j = lim + baseGlyph.LayerCount, layerIndex = lim; layerIndex < j; layerIndex++)
 					{
 						var layer = layers[layerIndex];
 						uint rgb;
-						var paletteIndex = layer.d;
+						var paletteIndex = layer.PaletteIndex;
 						// 0xffff is the foreground-color marker and takes the text color instead
 						// of a palette entry.
 						if (paletteIndex == 0xffff)
@@ -355,7 +355,7 @@ namespace GrapeCity.Documents.Imaging
 							throw new Exception(string.Format(Strings.h, paletteIndex, paletteLength));
 						// Layers are filled without the pen, so only a glyph with no layers is
 						// widened by it.
-						FillGlyph(glyfTable.b[layer.c], glyphPath, scale, p, ox, rgb, transform, null);
+						FillGlyph(glyfTable.b[layer.GlyphIndex], glyphPath, scale, p, ox, rgb, transform, null);
 					}
 				}
 				g2 = g2.NextGlyph;
@@ -380,7 +380,7 @@ namespace GrapeCity.Documents.Imaging
 				tables.LoadTables(TableTag.vmtx);
 				verticalMetrics = tables.VerticalMetrics;
 			}
-			var layers = colrTable.d;
+			var layers = colrTable.LayerRecords;
 			uint[] colors = palette.Colors;
 			int paletteLength = colors.Length;
 			var g2 = run.FirstGlyph;
@@ -406,7 +406,7 @@ namespace GrapeCity.Documents.Imaging
 						vertOrigin3 = verticalMetrics.d(glyphIndex) + glyph.p;
 					float p = (g2.XPlacement + vertOrigin2) * scale;
 					float ox = (g2.YPlacement + vertOrigin3) * scale + currentPosition;
-					var baseIndex = colrTable.c(glyphIndex);
+					var baseIndex = colrTable.FindBaseGlyph(glyphIndex);
 					if (baseIndex < 0)
 					{
 						// simple glyph; not v2.
@@ -415,12 +415,12 @@ namespace GrapeCity.Documents.Imaging
 					else
 					{
 						var baseGlyph = colrTable.BaseGlyphs[baseIndex];
-						var lim = baseGlyph.e;
-						for (int j = lim + baseGlyph.f, layerIndex = lim; layerIndex < j; layerIndex++)
+						var lim = baseGlyph.FirstLayer;
+						for (int j = lim + baseGlyph.LayerCount, layerIndex = lim; layerIndex < j; layerIndex++)
 						{
 							var layer = layers[layerIndex];
 							uint rgb;
-							var paletteIndex = layer.d;
+							var paletteIndex = layer.PaletteIndex;
 							if (paletteIndex == 0xffff)
 							{
 								rgb = foreColor; // foreground color index.
@@ -431,7 +431,7 @@ namespace GrapeCity.Documents.Imaging
 							}
 							else
 								throw new Exception(string.Format(Strings.h, paletteIndex, paletteLength));
-							FillGlyph(glyfTable.b[layer.c], glyphPath, scale, p, ox, rgb, transform, null);
+							FillGlyph(glyfTable.b[layer.GlyphIndex], glyphPath, scale, p, ox, rgb, transform, null);
 						}
 					}
 				}
@@ -802,7 +802,7 @@ namespace GrapeCity.Documents.Imaging
 				tables.LoadTables(TableTag.CFF, TableTag.CFF2, TableTag.COLR);
 				colrTable = tables.ColorTable;
 			}
-			var layers = colrTable.d;
+			var layers = colrTable.LayerRecords;
 			uint[] colors = palette.Colors;
 			int palLen = colors.Length;
 			var g2 = run.FirstGlyph;
@@ -824,7 +824,7 @@ namespace GrapeCity.Documents.Imaging
 				p += or;
 				float ox = -scale * g2.YPlacement;
 
-				var baseIndex = colrTable.c(g2.GlyphIndex);
+				var baseIndex = colrTable.FindBaseGlyph(g2.GlyphIndex);
 				if (baseIndex < 0)
 				{
 					// simple glyph; not v2.
@@ -833,12 +833,12 @@ namespace GrapeCity.Documents.Imaging
 				else
 				{
 					var baseGlyph = colrTable.BaseGlyphs[baseIndex];
-					var lim = baseGlyph.e;
-					for (int j = lim + baseGlyph.f, layerIndex = lim; layerIndex < j; layerIndex++)
+					var lim = baseGlyph.FirstLayer;
+					for (int j = lim + baseGlyph.LayerCount, layerIndex = lim; layerIndex < j; layerIndex++)
 					{
 						var layer = layers[layerIndex];
 						uint rgb;
-						int paletteIndex = layer.d;
+						int paletteIndex = layer.PaletteIndex;
 						if (paletteIndex == 0xffff)
 						{
 							rgb = foreColor; // foreground color index.
@@ -849,7 +849,7 @@ namespace GrapeCity.Documents.Imaging
 						}
 						else
 							throw new Exception(string.Format(Strings.h, paletteIndex, palLen));
-						FillCffGlyph(tables, layer.c, glyphPath, scale, p, ox, rgb, transform, null);
+						FillCffGlyph(tables, layer.GlyphIndex, glyphPath, scale, p, ox, rgb, transform, null);
 					}
 				}
 				g2 = g2.NextGlyph;
@@ -888,7 +888,7 @@ namespace GrapeCity.Documents.Imaging
 				}
 			}
 
-			var layers = colrTable.d;
+			var layers = colrTable.LayerRecords;
 			uint[] colors = palette.Colors;
 			int palLen = colors.Length;
 			var g2 = run.FirstGlyph;
@@ -934,7 +934,7 @@ namespace GrapeCity.Documents.Imaging
 				float ox = (g2.YPlacement + vertOrigin3) * scale + currentPosition;
 				// The glyph's position is computed even when there is no outline, so a missing
 				// glyph still advances the pen.
-				var baseIndex = colrTable.c(g2.GlyphIndex);
+				var baseIndex = colrTable.FindBaseGlyph(g2.GlyphIndex);
 				if (baseIndex < 0)
 				{
 					// simple glyph; not v2.
@@ -943,12 +943,12 @@ namespace GrapeCity.Documents.Imaging
 				else
 				{
 					var baseGlyph = colrTable.BaseGlyphs[baseIndex];
-					var lim = baseGlyph.e;
-					for (int j = lim + baseGlyph.f, layerIndex = lim; layerIndex < j; layerIndex++)
+					var lim = baseGlyph.FirstLayer;
+					for (int j = lim + baseGlyph.LayerCount, layerIndex = lim; layerIndex < j; layerIndex++)
 					{
 						var layer = layers[layerIndex];
 						uint rgb;
-						int paletteIndex = layer.d;
+						int paletteIndex = layer.PaletteIndex;
 						if (paletteIndex == 0xffff)
 						{
 							rgb = foreColor; // foreground color index.
@@ -959,7 +959,7 @@ namespace GrapeCity.Documents.Imaging
 						}
 						else
 							throw new Exception(string.Format(Strings.h, paletteIndex, palLen));
-						FillCffGlyph(tables, layer.c, glyphPath, scale, p, ox, rgb, transform, null);
+						FillCffGlyph(tables, layer.GlyphIndex, glyphPath, scale, p, ox, rgb, transform, null);
 					}
 				}
 				currentPosition += scale * g2.GlyphAdvance;

@@ -97,13 +97,13 @@ namespace GrapeCity.Documents.Text
         public bool KeepInVerticalBounds { get; set; }
 
         /// <summary>The distance kept from text on the left.</summary>
-        internal float w;
+        internal float DistanceLeft;
         /// <summary>The distance kept from text above.</summary>
-        internal float x;
+        internal float DistanceTop;
         /// <summary>The distance kept from text on the right.</summary>
-        internal float y;
+        internal float DistanceRight;
         /// <summary>The distance kept from text below.</summary>
-        internal float z;
+        internal float DistanceBottom;
 
         /// <summary>
         /// The rectangle text keeps out of: <see cref="ObjectRect"/> (which holds the wrap distances),

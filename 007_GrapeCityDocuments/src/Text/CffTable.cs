@@ -57,7 +57,7 @@ namespace GrapeCity.Documents.Text
             internal CharStringCommand[] b(CffTable cff) => ParseSafe(cff);
 
             /// <summary>Drops the decoded outline, which is decoded again when needed.</summary>
-            internal void c(CffTable cff)
+            internal void DropOutline(CffTable cff)
             {
                 _commands = null;
             }

@@ -10,17 +10,17 @@ namespace GrapeCity.Documents.Text
     /// as a dictionary; subset and merged tables are written as format 4 plus format 12 when
     /// supplementary code points are present.
     /// </summary>
-    internal class GsubTables : TagWriterBase
+    internal class CmapTable : TagWriterBase
     {
         readonly Dictionary<int, ushort> _map = new Dictionary<int, ushort>();
 
         /// <summary>True for a Unicode map, false for a symbol font's map (codes at U+F000 and up).</summary>
-        internal bool n;
+        internal bool IsUnicode;
 
         /// <summary>The largest mapped code point.</summary>
-        internal int o;
+        internal int MaxCodePoint;
 
-        internal unsafe GsubTables(byte* p)
+        internal unsafe CmapTable(byte* p)
         {
             TableTag = TableTag.cmap;
             int count = BigEndian.ReadUShortBeAt(p, 2);
@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Text
                     symbol = rank == 2;
                 }
             }
-            n = !symbol;
+            IsUnicode = !symbol;
             if (best >= 0)
                 ReadSubtable(p + best, bestRank == 3);
             if (symbol)
@@ -63,10 +63,10 @@ namespace GrapeCity.Documents.Text
                 foreach (var kv in extra)
                     _map[kv.Key] = kv.Value;
             }
-            o = 0;
+            MaxCodePoint = 0;
             foreach (var k in _map.Keys)
-                if (k > o)
-                    o = k;
+                if (k > MaxCodePoint)
+                    MaxCodePoint = k;
         }
 
         unsafe void ReadSubtable(byte* s, bool macRoman)
@@ -150,14 +150,14 @@ namespace GrapeCity.Documents.Text
         }
 
         /// <summary>Adds every mapped code point to the set.</summary>
-        internal void g(HashSet<int> codePoints)
+        internal void AddCodePoints(HashSet<int> codePoints)
         {
             foreach (var k in _map.Keys)
                 codePoints.Add(k);
         }
 
         /// <summary>The glyph index of the code point, 0 (.notdef) when unmapped.</summary>
-        internal int e(int codePoint) => MapChar(codePoint);
+        internal int GlyphIndexOf(int codePoint) => MapChar(codePoint);
 
         internal ushort MapChar(int codePoint)
         {
@@ -172,7 +172,7 @@ namespace GrapeCity.Documents.Text
                     mappedChars.Add(c);
         }
 
-        internal void GetUnicodeChars(HashSet<int> set) => g(set);
+        internal void GetUnicodeChars(HashSet<int> set) => AddCodePoints(set);
 
         /// <summary>Writes a cmap that maps the characters of the set (and only those).</summary>
         internal void WriteForChars(FontWriter writer, List<TableTagRecord> entries, HashSet<int> unicodeChars)

@@ -268,38 +268,38 @@ namespace GrapeCity.Documents.Text
                     layers[k] = (BigEndian.ReadUShortBeAt(l, 0), BigEndian.ReadUShortBeAt(l, 2));
                 }
                 Layers[gid] = layers;
-                bases.Add(new BaseGlyphRecord { GlyphIndex = gid, e = first, f = count });
+                bases.Add(new BaseGlyphRecord { GlyphIndex = gid, FirstLayer = first, LayerCount = count });
             }
             BaseGlyphs = bases.ToArray();
             int numLayers = BigEndian.ReadUShortBeAt(p, 12);
-            d = new LayerRecord[numLayers];
+            LayerRecords = new LayerRecord[numLayers];
             for (int i = 0; i < numLayers; i++)
-                d[i] = new LayerRecord { c = BigEndian.ReadUShortBeAt(p + layerOff + i * 4, 0), d = BigEndian.ReadUShortBeAt(p + layerOff + i * 4, 2) };
+                LayerRecords[i] = new LayerRecord { GlyphIndex = BigEndian.ReadUShortBeAt(p + layerOff + i * 4, 0), PaletteIndex = BigEndian.ReadUShortBeAt(p + layerOff + i * 4, 2) };
         }
 
-        /// <summary>A colour glyph: its layers are d[e] to d[e + f - 1].</summary>
+        /// <summary>A colour glyph: its layers are LayerRecords[FirstLayer] to LayerRecords[FirstLayer + LayerCount - 1].</summary>
         internal struct BaseGlyphRecord
         {
             internal ushort GlyphIndex;
-            internal int e;
-            internal int f;
+            internal int FirstLayer;
+            internal int LayerCount;
         }
 
-        /// <summary>A layer: glyph c painted with palette entry d (0xFFFF: the text colour).</summary>
+        /// <summary>A layer: glyph GlyphIndex painted with palette entry PaletteIndex (0xFFFF: the text colour).</summary>
         internal struct LayerRecord
         {
-            internal ushort c;
-            internal ushort d;
+            internal ushort GlyphIndex;
+            internal ushort PaletteIndex;
         }
 
         /// <summary>The colour glyphs, by glyph index (the table keeps them sorted).</summary>
         internal readonly BaseGlyphRecord[] BaseGlyphs;
 
         /// <summary>The layers of all colour glyphs.</summary>
-        internal readonly LayerRecord[] d;
+        internal readonly LayerRecord[] LayerRecords;
 
         /// <summary>The index in <see cref="BaseGlyphs"/> of the colour glyph, or -1 when the glyph has no layers.</summary>
-        internal int c(int glyphIndex)
+        internal int FindBaseGlyph(int glyphIndex)
         {
             int lo = 0, hi = BaseGlyphs.Length - 1;
             while (lo <= hi)

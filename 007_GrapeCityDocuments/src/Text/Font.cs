@@ -2124,7 +2124,7 @@ namespace GrapeCity.Documents.Text
           break;
 
         case TableTag.cmap:
-          target = tables.CharacterMap = new GsubTables(p);
+          target = tables.CharacterMap = new CmapTable(p);
           if (this.m_charMap == null)
           {
             SetupCodeMap(tables.CharacterMap, tables);
@@ -2306,10 +2306,10 @@ namespace GrapeCity.Documents.Text
 
     private unsafe TagWriterBase CreateCMap(byte* p, int length, int entryIndex)
     {
-      GsubTables cmap = null;
+      CmapTable cmap = null;
       if (this.m_compressedEntries == null)
       {
-        cmap = new GsubTables(p);
+        cmap = new CmapTable(p);
       }
       else
       {
@@ -2323,7 +2323,7 @@ namespace GrapeCity.Documents.Text
 
         fixed (byte* realP = buf)
         {
-          cmap = new GsubTables(realP);
+          cmap = new CmapTable(realP);
         }
       }
 
@@ -2331,21 +2331,21 @@ namespace GrapeCity.Documents.Text
       return cmap;
     }
 
-    private void SetupCodeMap(GsubTables cmap, FontTables tables)
+    private void SetupCodeMap(CmapTable cmap, FontTables tables)
     {
       var codePoints = new HashSet<int>();
       var ranges = new List<CodePointRange>();
 
       var rangeStart = -1;
       var lastCodePoint = -100;
-      cmap.g(codePoints);
+      cmap.AddCodePoints(codePoints);
       if (tables != null && tables.TableNames != null && tables.PostScriptTable != null)
       {
         FilterByGlyphNames(codePoints, cmap, tables.PostScriptTable, tables.TableNames);
       }
 
-      int first = cmap.n ? 0 : (int)this.m_firstCharIndex;
-      int last = Math.Max(cmap.o, (int)this.m_lastCharIndex);
+      int first = cmap.IsUnicode ? 0 : (int)this.m_firstCharIndex;
+      int last = Math.Max(cmap.MaxCodePoint, (int)this.m_lastCharIndex);
       for (var code = first; code <= last; code++)
       {
         if (codePoints.Contains(code))
@@ -2382,13 +2382,13 @@ namespace GrapeCity.Documents.Text
     /// <summary>
     /// Keeps only the code points whose glyph names are in the given list.
     /// </summary>
-    private static void FilterByGlyphNames(HashSet<int> codePoints, GsubTables cmap, ie post, string[] glyphNames)
+    private static void FilterByGlyphNames(HashSet<int> codePoints, CmapTable cmap, ie post, string[] glyphNames)
     {
       var removed = new List<int>(128);
       var names = new HashSet<string>(glyphNames);
       foreach (var codePoint in codePoints)
       {
-        var name = post.GlyphNameAt(cmap.e(codePoint));
+        var name = post.GlyphNameAt(cmap.GlyphIndexOf(codePoint));
         if (!names.Contains(name))
         {
           removed.Add(codePoint);
@@ -2895,40 +2895,40 @@ namespace GrapeCity.Documents.Text
       bool hasMath = false;
       bool hasRoman = false;
 
-      var axis = baseTable?.c;
+      var axis = baseTable?.HorizontalAxis;
       if (axis != null)
       {
-        BaselineTag[] baselineTags = axis.c;
+        BaselineTag[] baselineTags = axis.Tags;
         if (baselineTags != null)
         {
-          foreach (var script in axis.d)
+          foreach (var script in axis.Scripts)
           {
-            var values = script.f;
+            var values = script.BaseValues;
             if (values != null)
             {
-              var coords = values.d;
+              var coords = values.Coords;
               for (int i = 0; i < coords.Length; i++)
               {
                 switch (baselineTags[i])
                 {
                   case BaselineTag.hang:
-                    hanging = coords[i].d;
+                    hanging = coords[i].Value;
                     hasHanging = true;
                     break;
                   case BaselineTag.ideo:
-                    ideographicLow = coords[i].d;
+                    ideographicLow = coords[i].Value;
                     hasIdeographicLow = true;
                     break;
                   case BaselineTag.idtp:
-                    ideographicTop = coords[i].d;
+                    ideographicTop = coords[i].Value;
                     hasIdeographicTop = true;
                     break;
                   case BaselineTag.math:
-                    math = coords[i].d;
+                    math = coords[i].Value;
                     hasMath = true;
                     break;
                   case BaselineTag.romn:
-                    roman = coords[i].d;
+                    roman = coords[i].Value;
                     hasRoman = true;
                     break;
                 }

@@ -220,40 +220,40 @@ namespace GrapeCity.Documents.Text
         internal sealed class Coord
         {
             /// <summary>The coordinate in font units.</summary>
-            internal short d;
+            internal short Value;
         }
 
         internal sealed class Values
         {
             internal int DefaultIndex;
             /// <summary>One coordinate per baseline tag of the axis.</summary>
-            internal Coord[] d;
+            internal Coord[] Coords;
         }
 
         internal sealed class ScriptRecord
         {
             internal uint Tag;
             /// <summary>The baseline values, or null when the script has none.</summary>
-            internal Values f;
+            internal Values BaseValues;
         }
 
         internal sealed class Axis
         {
             /// <summary>The baseline tags.</summary>
-            internal BaselineTag[] c;
+            internal BaselineTag[] Tags;
             /// <summary>The scripts.</summary>
-            internal ScriptRecord[] d;
+            internal ScriptRecord[] Scripts;
         }
 
         /// <summary>The horizontal axis, or null.</summary>
-        internal Axis c;
+        internal Axis HorizontalAxis;
 
         internal unsafe BaselineTable(byte* p)
         {
             TableTag = TableTag.BASE;
             int horiz = BigEndian.ReadUShortBeAt(p, 4);
             if (horiz != 0)
-                c = ReadAxis(p + horiz);
+                HorizontalAxis = ReadAxis(p + horiz);
         }
 
         static unsafe Axis ReadAxis(byte* a)
@@ -264,12 +264,12 @@ namespace GrapeCity.Documents.Text
             if (tagList != 0)
             {
                 int n = BigEndian.ReadUShortBeAt(a + tagList, 0);
-                axis.c = new BaselineTag[n];
+                axis.Tags = new BaselineTag[n];
                 for (int i = 0; i < n; i++)
                 {
                     uint t = BigEndian.ReadBe32UnsignedAt(a + tagList, 2 + i * 4);
                     var s = new string(new[] { (char)(t >> 24), (char)((t >> 16) & 0xFF), (char)((t >> 8) & 0xFF), (char)(t & 0xFF) });
-                    axis.c[i] = Enum.TryParse<BaselineTag>(s, out var bt) ? bt : BaselineTag.Unknown;
+                    axis.Tags[i] = Enum.TryParse<BaselineTag>(s, out var bt) ? bt : BaselineTag.Unknown;
                 }
             }
             var scripts = new List<ScriptRecord>();
@@ -287,18 +287,18 @@ namespace GrapeCity.Documents.Text
                         byte* v = script + valuesOff;
                         var values = new Values { DefaultIndex = BigEndian.ReadUShortBeAt(v, 0) };
                         int count = BigEndian.ReadUShortBeAt(v, 2);
-                        values.d = new Coord[count];
+                        values.Coords = new Coord[count];
                         for (int k = 0; k < count; k++)
                         {
                             byte* coord = v + BigEndian.ReadUShortBeAt(v, 4 + k * 2);
-                            values.d[k] = new Coord { d = BigEndian.ReadInt16BeAt(coord, 2) };
+                            values.Coords[k] = new Coord { Value = BigEndian.ReadInt16BeAt(coord, 2) };
                         }
-                        rec.f = values;
+                        rec.BaseValues = values;
                     }
                     scripts.Add(rec);
                 }
             }
-            axis.d = scripts.ToArray();
+            axis.Scripts = scripts.ToArray();
             return axis;
         }
     }

@@ -254,7 +254,7 @@ namespace GrapeCity.Documents.Text
 					VerticalOrigins = (VerticalOriginTable)table;
 					break;
 				case TableTag.cmap:
-					CharacterMap = (GsubTables)table;
+					CharacterMap = (CmapTable)table;
 					break;
 				case TableTag.cvt:
 					ControlValues = (CvtTable)table;
@@ -365,7 +365,7 @@ namespace GrapeCity.Documents.Text
 		internal VdmxTable VideoDeviceMetrics { get; set; }
 		internal VerticalOriginTable VerticalOrigins { get; set; }
 
-		internal GsubTables CharacterMap { get; set; }
+		internal CmapTable CharacterMap { get; set; }
 		internal CvtTable ControlValues { get; set; }
 		internal TableTagBlock FontProgram { get; set; }
 		internal TableTagBlock FontVariations { get; set; }

@@ -76,7 +76,7 @@ namespace GrapeCity.Documents.Text
         public override string ToString() => $"{Tag.ToString().TrimEnd('_')}={Parameter}";
 
         /// <summary>Two feature lists are equal when both are null or empty, or hold the same features in the same order.</summary>
-        internal static bool a(FontFeature[] x, FontFeature[] y)
+        internal static bool FeaturesEqual(FontFeature[] x, FontFeature[] y)
         {
             if (ReferenceEquals(x, y))
                 return true;
@@ -309,7 +309,7 @@ namespace GrapeCity.Documents.Text
         #endregion
 
         /// <summary>The factor from font units to layout units, set on the formats a layout resolves.</summary>
-        internal float w;
+        internal float FontUnitScale;
 
         #region tags
         /// <summary>Any object the caller attaches to the text of this format.</summary>

@@ -350,7 +350,7 @@ namespace GrapeCity.Documents.Text
             };
             // The layout's own copy of the format carries the resolved font and its scale.
             rf.Format = new TextFormat(format) { Font = font };
-            rf.Format.w = k;
+            rf.Format.FontUnitScale = k;
             Formats.Add(rf.Format);
             cache[(format, fallback)] = rf;
             return rf;
@@ -1096,7 +1096,7 @@ namespace GrapeCity.Documents.Text
                         top = ao.MinTop;
                 }
                 ao.ContentObjectRect = new ObjectRect(left, top, w, h) { Tag = ao };
-                ao.ObjectRect = new ObjectRect { Left = left - ao.w, Top = top - ao.x, Right = left + w + ao.y, Bottom = top + h + ao.z, Tag = ao };
+                ao.ObjectRect = new ObjectRect { Left = left - ao.DistanceLeft, Top = top - ao.DistanceTop, Right = left + w + ao.DistanceRight, Bottom = top + h + ao.DistanceBottom, Tag = ao };
             }
         }
 

@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Text
             internal readonly string Name;
             internal readonly byte[] Program;
             /// <summary>The bounds: left, bottom, right, top, in glyph units.</summary>
-            internal float t, u, v, w;
+            internal float Left, Bottom, Right, Top;
             internal float Width;
             internal CharStringCommand[] _outlines;
 
@@ -38,10 +38,10 @@ namespace GrapeCity.Documents.Text
         }
 
         /// <summary>The glyphs, in the order of the font's CharStrings.</summary>
-        internal Glyph[] n;
+        internal Glyph[] Glyphs;
 
         /// <summary>The horizontal factor from glyph units to ems (FontMatrix[0]).</summary>
-        internal float s = 0.001f;
+        internal float ScaleX = 0.001f;
 
         readonly float _scaleY = 0.001f;
         readonly Dictionary<string, int> _byName = new Dictionary<string, int>(StringComparer.Ordinal);
@@ -73,25 +73,25 @@ namespace GrapeCity.Documents.Text
             var matrix = ReadNumbers(clearText, "/FontMatrix");
             if (matrix.Count >= 4)
             {
-                s = (float)matrix[0];
+                ScaleX = (float)matrix[0];
                 _scaleY = (float)matrix[3];
             }
             ReadEncoding(clearText);
 
             var priv = Decrypt(encrypted, 55665, 4);
             ReadPrivate(priv);
-            for (int i = 0; i < n.Length; i++)
-                Interpret(n[i]);
+            for (int i = 0; i < Glyphs.Length; i++)
+                Interpret(Glyphs[i]);
         }
 
         public string FontName { get; }
 
-        public float CharSpaceToEmX => s;
+        public float CharSpaceToEmX => ScaleX;
 
         public float CharSpaceToEmY => _scaleY;
 
         /// <summary>The glyphs by index.</summary>
-        public Glyph[] CharStrings => n;
+        public Glyph[] CharStrings => Glyphs;
 
         /// <summary>The glyph of the name, or -1.</summary>
         public int GetGlyphIndex(string glyphName) => glyphName != null && _byName.TryGetValue(glyphName, out var i) ? i : -1;
@@ -300,7 +300,7 @@ namespace GrapeCity.Documents.Text
                     _byName[name] = glyphs.Count;
                 glyphs.Add(new Glyph(name, Decrypt(bin, 4330, lenIV)));
             }
-            n = glyphs.ToArray();
+            Glyphs = glyphs.ToArray();
         }
 
         /// <summary>
@@ -370,7 +370,7 @@ namespace GrapeCity.Documents.Text
             }
             if (glyph._outlines.Length > 0)
             {
-                glyph.t = x0; glyph.u = y0; glyph.v = x1; glyph.w = y1;
+                glyph.Left = x0; glyph.Bottom = y0; glyph.Right = x1; glyph.Top = y1;
             }
         }
 

@@ -422,23 +422,23 @@ namespace GrapeCity.Documents.Rendering
           {
             case TextDirection.a:
             case TextDirection.e:
-              anchoredObject.w = sharedObject.ShapeLeft;
-              anchoredObject.x = sharedObject.ShapeTop;
-              anchoredObject.y = sharedObject.ShapeRight;
-              anchoredObject.z = sharedObject.ShapeBottom;
+              anchoredObject.DistanceLeft = sharedObject.ShapeLeft;
+              anchoredObject.DistanceTop = sharedObject.ShapeTop;
+              anchoredObject.DistanceRight = sharedObject.ShapeRight;
+              anchoredObject.DistanceBottom = sharedObject.ShapeBottom;
               break;
             case TextDirection.b:
             case TextDirection.d:
-              anchoredObject.w = sharedObject.ShapeBottom;
-              anchoredObject.x = sharedObject.ShapeRight;
-              anchoredObject.y = sharedObject.ShapeLeft;
-              anchoredObject.z = sharedObject.ShapeTop;
+              anchoredObject.DistanceLeft = sharedObject.ShapeBottom;
+              anchoredObject.DistanceTop = sharedObject.ShapeRight;
+              anchoredObject.DistanceRight = sharedObject.ShapeLeft;
+              anchoredObject.DistanceBottom = sharedObject.ShapeTop;
               break;
             case TextDirection.c:
-              anchoredObject.w = sharedObject.ShapeRight;
-              anchoredObject.x = sharedObject.ShapeBottom;
-              anchoredObject.y = sharedObject.ShapeTop;
-              anchoredObject.z = sharedObject.ShapeLeft;
+              anchoredObject.DistanceLeft = sharedObject.ShapeRight;
+              anchoredObject.DistanceTop = sharedObject.ShapeBottom;
+              anchoredObject.DistanceRight = sharedObject.ShapeTop;
+              anchoredObject.DistanceBottom = sharedObject.ShapeLeft;
               break;
           }
           switch (sharedObject.Geometry)

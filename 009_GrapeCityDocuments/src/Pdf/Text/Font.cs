@@ -777,7 +777,7 @@ namespace GrapeCity.Documents.Pdf.Text
                     top = Math.Max(top, glyphProgram.YMax);
                     // glyphProgram.c is called after the extents are read, for every glyph that
                     // was measured.
-                    glyphProgram.c(cff);
+                    glyphProgram.DropOutline(cff);
                 }
                 // A font with no non-empty glyphs has empty bounds, rather than the
                 // MaxValue/MinValue start values.
@@ -794,7 +794,7 @@ namespace GrapeCity.Documents.Pdf.Text
 
             protected static RectangleF GetType1Bounds(Type1Font font)
             {
-                if (font.n.Length == 0)
+                if (font.Glyphs.Length == 0)
                     return RectangleF.Empty;
 
                 float left = float.MaxValue;
@@ -802,18 +802,18 @@ namespace GrapeCity.Documents.Pdf.Text
                 float bottom = float.MaxValue;
                 float top = float.MinValue;
 
-                for (int i = 0; i < font.n.Length; i++)
+                for (int i = 0; i < font.Glyphs.Length; i++)
                 {
-                    var gl = font.n[i];
-                    left = Math.Min(left, gl.t);
-                    right = Math.Max(right, gl.v);
-                    bottom = Math.Min(bottom, gl.u);
-                    top = Math.Max(top, gl.w);
+                    var gl = font.Glyphs[i];
+                    left = Math.Min(left, gl.Left);
+                    right = Math.Max(right, gl.Right);
+                    bottom = Math.Min(bottom, gl.Bottom);
+                    top = Math.Max(top, gl.Top);
                 }
 
-                return new RectangleF(left * font.s, top * font.s, 
-                    (right - left) * font.s, 
-                    (top - bottom) * font.s);
+                return new RectangleF(left * font.ScaleX, top * font.ScaleX, 
+                    (right - left) * font.ScaleX, 
+                    (top - bottom) * font.ScaleX);
             }
 
             protected static RectangleF GetCffGlyphBounds(CffTable cff, ushort glyphId)
@@ -835,19 +835,19 @@ namespace GrapeCity.Documents.Pdf.Text
                     (glyphProgram.XMax - glyphProgram.XMin) * cff.CharSpaceToEmX, 
                     (glyphProgram.YMax - glyphProgram.YMin) * cff.CharSpaceToEmX);
 
-                glyphProgram.c(cff);
+                glyphProgram.DropOutline(cff);
 
                 return rect;
             }
 
             protected static RectangleF GetType1GlyphBounds(Type1Font font, ushort glyphId)
             {
-                var glyph = font.n[glyphId];
+                var glyph = font.Glyphs[glyphId];
                 if (glyph == null)
                     return RectangleF.Empty;
-                return new RectangleF(glyph.t * font.s, glyph.w * font.s, 
-                    (glyph.v - glyph.t) * font.s, 
-                    (glyph.w - glyph.u) * font.s);
+                return new RectangleF(glyph.Left * font.ScaleX, glyph.Top * font.ScaleX, 
+                    (glyph.Right - glyph.Left) * font.ScaleX, 
+                    (glyph.Top - glyph.Bottom) * font.ScaleX);
             }
 
             protected static string ToChar(byte code)

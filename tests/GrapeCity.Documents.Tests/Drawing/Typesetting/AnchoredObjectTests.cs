@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Tests.Drawing.Typesetting
             pic.VerticalPosition = VerticalPosition.ParagraphTopIn;
             pic.HorizontalOffset = 15;
             pic.VerticalOffset = 5;
-            pic.w = pic.x = pic.y = pic.z = 2;
+            pic.DistanceLeft = pic.DistanceTop = pic.DistanceRight = pic.DistanceBottom = 2;
             // A fixed one in front of the text, kept within its bounds.
             var logo = tl.AppendAnchoredObject(50, 10, false);
             logo.HorizontalPosition = HorizontalPosition.FixedRight;
