@@ -927,22 +927,22 @@ namespace GrapeCity.Documents.Imaging
             // Rejects a premultiplied bitmap that is not opaque. A background image must have an
             // image and match the target size in pixels, because both are addressed with the same
             // offsets.
-            var dst = bitmap ?? throw new Exception(Localization.Strings.q);
+            var dst = bitmap ?? throw new Exception(Localization.Strings.NoTargetBitmap);
             if (dst.Premultiplied && !dst.Opaque)
             {
-                throw new Exception(Localization.Strings.ab);
+                throw new Exception(Localization.Strings.PremultipliedNotOpaque);
             }
             var sp = backgroundBitmap;
             if (sp != null)
             {
-                if (!sp.HasImage) { throw new Exception(Localization.Strings.r); }
+                if (!sp.HasImage) { throw new Exception(Localization.Strings.BackgroundHasNoImage); }
                 if (sp.PixelWidth != dst.PixelWidth || sp.PixelHeight != dst.PixelHeight)
                 {
-                    throw new Exception(Localization.Strings.gp);
+                    throw new Exception(Localization.Strings.BackgroundSizeMismatch);
                 }
                 if (sp.Premultiplied && !sp.Opaque)
                 {
-                    throw new Exception(Localization.Strings.ab);
+                    throw new Exception(Localization.Strings.PremultipliedNotOpaque);
                 }
             }
 

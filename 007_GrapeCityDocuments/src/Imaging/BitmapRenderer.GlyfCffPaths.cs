@@ -352,7 +352,7 @@ namespace GrapeCity.Documents.Imaging
 							rgb = colors[paletteIndex];
 						}
 						else
-							throw new Exception(string.Format(Strings.h, paletteIndex, paletteLength));
+							throw new Exception(string.Format(Strings.PaletteIndexOutOfRange, paletteIndex, paletteLength));
 						// Layers are filled without the pen, so only a glyph with no layers is
 						// widened by it.
 						FillGlyph(glyfTable.b[layer.GlyphIndex], glyphPath, scale, p, ox, rgb, transform, null);
@@ -430,7 +430,7 @@ namespace GrapeCity.Documents.Imaging
 								rgb = colors[paletteIndex];
 							}
 							else
-								throw new Exception(string.Format(Strings.h, paletteIndex, paletteLength));
+								throw new Exception(string.Format(Strings.PaletteIndexOutOfRange, paletteIndex, paletteLength));
 							FillGlyph(glyfTable.b[layer.GlyphIndex], glyphPath, scale, p, ox, rgb, transform, null);
 						}
 					}
@@ -848,7 +848,7 @@ namespace GrapeCity.Documents.Imaging
 							rgb = colors[paletteIndex];
 						}
 						else
-							throw new Exception(string.Format(Strings.h, paletteIndex, palLen));
+							throw new Exception(string.Format(Strings.PaletteIndexOutOfRange, paletteIndex, palLen));
 						FillCffGlyph(tables, layer.GlyphIndex, glyphPath, scale, p, ox, rgb, transform, null);
 					}
 				}
@@ -958,7 +958,7 @@ namespace GrapeCity.Documents.Imaging
 							rgb = colors[paletteIndex];
 						}
 						else
-							throw new Exception(string.Format(Strings.h, paletteIndex, palLen));
+							throw new Exception(string.Format(Strings.PaletteIndexOutOfRange, paletteIndex, palLen));
 						FillCffGlyph(tables, layer.GlyphIndex, glyphPath, scale, p, ox, rgb, transform, null);
 					}
 				}

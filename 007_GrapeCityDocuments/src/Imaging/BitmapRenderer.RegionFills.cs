@@ -6,19 +6,19 @@ namespace GrapeCity.Documents.Imaging {
 		private void DrawColorRegion(Region region, uint color, System.Numerics.Matrix3x2 transform) {
 			GcBitmap target = bitmap; // The target image
 			if (target == null) {
-				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.q);
+				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.NoTargetBitmap);
 			}
 			// A premultiplied bitmap is rejected unless it is opaque, because the blend below
 			// works on straight, non-premultiplied channels.
 			if (target.Premultiplied && !target.Opaque) {
-				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.ab);
+				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.PremultipliedNotOpaque);
 			}
 
 			GcBitmap background = backgroundBitmap;
 			bool useBackground = true;
 			if (background == null) {
 				// With no background bitmap, the target doubles as its own background. A colour
-				// that cb rejects is then skipped entirely before any work is done.
+				// that IsVisible rejects is then skipped entirely before any work is done.
 				if (!GrapeCity.Documents.Buffers.ContourFlags.IsVisible(color)) {
 					return;
 				}
@@ -27,15 +27,15 @@ namespace GrapeCity.Documents.Imaging {
 			}
 			else {
 				if (!background.HasImage) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.r);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.BackgroundHasNoImage);
 				}
 				// The background is indexed with the same pixel coordinates as the target, so its
 				// size must match exactly.
 				if ((background.PixelWidth != target.PixelWidth) || (background.PixelHeight != target.PixelHeight)) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.gp);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.BackgroundSizeMismatch);
 				}
 				if (background.Premultiplied && !background.Opaque) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.ab);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.PremultipliedNotOpaque);
 				}
 			}
 
@@ -98,10 +98,10 @@ namespace GrapeCity.Documents.Imaging {
 		private void DrawBrushRegion(Region region, GrapeCity.Documents.Buffers.FillSource fillSource, GrapeCity.Documents.Drawing.Brush brush, Region brushRegion, System.Numerics.Matrix3x2 transform, System.Numerics.Matrix3x2 fillTransform) {
 			GcBitmap target = bitmap; // The target image
 			if (target == null) {
-				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.q);
+				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.NoTargetBitmap);
 			}
 			if (!target.Opaque && target.Premultiplied) {
-				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.ab);
+				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.PremultipliedNotOpaque);
 			}
 
 			GcBitmap background = backgroundBitmap;
@@ -112,13 +112,13 @@ namespace GrapeCity.Documents.Imaging {
 			}
 			else {
 				if (!background.HasImage) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.r);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.BackgroundHasNoImage);
 				}
 				if ((background.PixelWidth != target.PixelWidth) || (background.PixelHeight != target.PixelHeight)) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.gp);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.BackgroundSizeMismatch);
 				}
 				if (background.Premultiplied && !background.Opaque) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.ab);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.PremultipliedNotOpaque);
 				}
 			}
 
@@ -212,10 +212,10 @@ namespace GrapeCity.Documents.Imaging {
 		private void DrawBrushRect(Region region, GrapeCity.Documents.Drawing.Brush brush, System.Drawing.RectangleF brushBounds, System.Numerics.Matrix3x2 transform, System.Numerics.Matrix3x2 fillTransform) {
 			GcBitmap target = bitmap; // The target image
 			if (target == null) {
-				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.q);
+				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.NoTargetBitmap);
 			}
 			if (!target.Opaque && target.Premultiplied) {
-				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.ab);
+				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.PremultipliedNotOpaque);
 			}
 
 			GcBitmap background = backgroundBitmap;
@@ -226,13 +226,13 @@ namespace GrapeCity.Documents.Imaging {
 			}
 			else {
 				if (!background.HasImage) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.r);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.BackgroundHasNoImage);
 				}
 				if ((background.PixelWidth != target.PixelWidth) || (background.PixelHeight != target.PixelHeight)) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.gp);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.BackgroundSizeMismatch);
 				}
 				if (background.Premultiplied && !background.Opaque) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.ab);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.PremultipliedNotOpaque);
 				}
 			}
 
@@ -323,10 +323,10 @@ namespace GrapeCity.Documents.Imaging {
 
 			GcBitmap target = bitmap; // The target image
 			if (target == null) {
-				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.q);
+				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.NoTargetBitmap);
 			}
 			if (target.Premultiplied && !target.Opaque) {
-				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.ab);
+				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.PremultipliedNotOpaque);
 			}
 
 			GcBitmap background = backgroundBitmap;
@@ -337,13 +337,13 @@ namespace GrapeCity.Documents.Imaging {
 			}
 			else {
 				if (!background.HasImage) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.r);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.BackgroundHasNoImage);
 				}
 				if ((background.PixelWidth != target.PixelWidth) || (background.PixelHeight != target.PixelHeight)) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.gp);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.BackgroundSizeMismatch);
 				}
 				if (background.Premultiplied && !background.Opaque) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.ab);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.PremultipliedNotOpaque);
 				}
 			}
 
@@ -449,10 +449,10 @@ namespace GrapeCity.Documents.Imaging {
 		private void DrawHatchRegion(Region region, GrapeCity.Documents.Drawing.HatchBrush brush, System.Numerics.Matrix3x2 transform) {
 			GcBitmap target = bitmap; // The target image
 			if (target == null) {
-				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.q);
+				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.NoTargetBitmap);
 			}
 			if (target.Premultiplied && !target.Opaque) {
-				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.ab);
+				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.PremultipliedNotOpaque);
 			}
 
 			GcBitmap background = backgroundBitmap;
@@ -463,13 +463,13 @@ namespace GrapeCity.Documents.Imaging {
 			}
 			else {
 				if (!background.HasImage) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.r);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.BackgroundHasNoImage);
 				}
 				if ((background.PixelWidth != target.PixelWidth) || (background.PixelHeight != target.PixelHeight)) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.gp);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.BackgroundSizeMismatch);
 				}
 				if (background.Premultiplied && !background.Opaque) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.ab);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.PremultipliedNotOpaque);
 				}
 			}
 

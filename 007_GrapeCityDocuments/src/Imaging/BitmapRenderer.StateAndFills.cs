@@ -123,7 +123,7 @@ namespace GrapeCity.Documents.Imaging
 					// Bitmap must be set first, because the size check reads it.
 					if (value.PixelWidth != bitmap.PixelWidth || value.PixelHeight != bitmap.PixelHeight)
 					{
-						throw new Exception(Strings.gr);
+						throw new Exception(Strings.UpdatedPixelMaskSizeMismatch);
 					}
 				}
 				bilevelBitmap = value;
@@ -154,19 +154,19 @@ namespace GrapeCity.Documents.Imaging
 					// image data, match the destination's size and not be premultiplied.
 					if (value == bitmap)
 					{
-						throw new Exception(Strings.go);
+						throw new Exception(Strings.BackgroundIsTarget);
 					}
 					if (!value.HasImage)
 					{
-						throw new Exception(Strings.r);
+						throw new Exception(Strings.BackgroundHasNoImage);
 					}
 					if (value.PixelWidth != bitmap.PixelWidth || value.PixelHeight != bitmap.PixelHeight)
 					{
-						throw new Exception(Strings.gp);
+						throw new Exception(Strings.BackgroundSizeMismatch);
 					}
 					if (value.Premultiplied)
 					{
-						throw new Exception(Strings.ab);
+						throw new Exception(Strings.PremultipliedNotOpaque);
 					}
 				}
 				backgroundBitmap = value;
@@ -213,7 +213,7 @@ namespace GrapeCity.Documents.Imaging
 					// with the same row and column offsets.
 					if (value.PixelWidth != bitmap.PixelWidth || value.PixelHeight != bitmap.PixelHeight)
 					{
-						throw new Exception(Strings.gq);
+						throw new Exception(Strings.TransparencyMaskSizeMismatch);
 					}
 				}
 				grayscaleBitmap = value;
@@ -399,7 +399,7 @@ namespace GrapeCity.Documents.Imaging
 				// Bitmap must be set before a clip rectangle, because clamping needs its size.
 				if (gcBitmap == null)
 				{
-					throw new Exception(Strings.q);
+					throw new Exception(Strings.NoTargetBitmap);
 				}
 				int left = Math.Max(0, valueOrDefault.X);
 				// The rectangle is clamped to the bitmap. For a 100x50 bitmap, the value (-10, 40,
@@ -479,7 +479,7 @@ namespace GrapeCity.Documents.Imaging
 			GcBitmap gcBitmap = bitmap;
 			if (gcBitmap == null)
 			{
-				throw new Exception(Strings.q);
+				throw new Exception(Strings.NoTargetBitmap);
 			}
 			// A clip region takes over the whole clear. The rectangle and mask code below is
 			// skipped.
@@ -558,7 +558,7 @@ namespace GrapeCity.Documents.Imaging
 			}
 			else if (context.Target.Premultiplied)
 			{
-				throw new Exception(Strings.ab);
+				throw new Exception(Strings.PremultipliedNotOpaque);
 			}
 			context.Background = backgroundBitmap;
 			// With no background bitmap, the destination itself is read as the background.
@@ -570,17 +570,17 @@ namespace GrapeCity.Documents.Imaging
 			{
 				if (!context.Background.HasImage)
 				{
-					throw new Exception(Strings.r);
+					throw new Exception(Strings.BackgroundHasNoImage);
 				}
 				if (context.Background.PixelWidth != context.Target.PixelWidth || context.Background.PixelHeight != context.Target.PixelHeight)
 				{
-					throw new Exception(Strings.gp);
+					throw new Exception(Strings.BackgroundSizeMismatch);
 				}
 				// Unlike the setter, this path accepts a premultiplied background when it is also
 				// opaque.
 				if (context.Background.Premultiplied && !context.Background.Opaque)
 				{
-					throw new Exception(Strings.ab);
+					throw new Exception(Strings.PremultipliedNotOpaque);
 				}
 			}
 			// When this check on the region fails, nothing is drawn.
@@ -712,11 +712,11 @@ namespace GrapeCity.Documents.Imaging
 			context.Target = bitmap;
 			if (context.Target == null)
 			{
-				throw new Exception(Strings.q);
+				throw new Exception(Strings.NoTargetBitmap);
 			}
 			if (context.Target.Premultiplied && !context.Target.Opaque)
 			{
-				throw new Exception(Strings.ab);
+				throw new Exception(Strings.PremultipliedNotOpaque);
 			}
 			context.Background = backgroundBitmap;
 			// UseBackground records whether a separate background bitmap is in use. It is false when the
@@ -737,15 +737,15 @@ namespace GrapeCity.Documents.Imaging
 			{
 				if (!context.Background.HasImage)
 				{
-					throw new Exception(Strings.r);
+					throw new Exception(Strings.BackgroundHasNoImage);
 				}
 				if (context.Background.PixelWidth != context.Target.PixelWidth || context.Background.PixelHeight != context.Target.PixelHeight)
 				{
-					throw new Exception(Strings.gp);
+					throw new Exception(Strings.BackgroundSizeMismatch);
 				}
 				if (context.Background.Premultiplied && !context.Background.Opaque)
 				{
-					throw new Exception(Strings.ab);
+					throw new Exception(Strings.PremultipliedNotOpaque);
 				}
 			}
 			float right = 0f;
@@ -922,11 +922,11 @@ namespace GrapeCity.Documents.Imaging
 			context.Target = bitmap;
 			if (context.Target == null)
 			{
-				throw new Exception(Strings.q);
+				throw new Exception(Strings.NoTargetBitmap);
 			}
 			if (context.Target.Premultiplied && !context.Target.Opaque)
 			{
-				throw new Exception(Strings.ab);
+				throw new Exception(Strings.PremultipliedNotOpaque);
 			}
 			context.Background = backgroundBitmap;
 			context.UseBackground = true;
@@ -939,15 +939,15 @@ namespace GrapeCity.Documents.Imaging
 			{
 				if (!context.Background.HasImage)
 				{
-					throw new Exception(Strings.r);
+					throw new Exception(Strings.BackgroundHasNoImage);
 				}
 				if (context.Background.PixelWidth != context.Target.PixelWidth || context.Background.PixelHeight != context.Target.PixelHeight)
 				{
-					throw new Exception(Strings.gp);
+					throw new Exception(Strings.BackgroundSizeMismatch);
 				}
 				if (context.Background.Premultiplied && !context.Background.Opaque)
 				{
-					throw new Exception(Strings.ab);
+					throw new Exception(Strings.PremultipliedNotOpaque);
 				}
 			}
 			float right = 0f;
@@ -1183,11 +1183,11 @@ namespace GrapeCity.Documents.Imaging
 			context.Target = bitmap;
 			if (context.Target == null)
 			{
-				throw new Exception(Strings.q);
+				throw new Exception(Strings.NoTargetBitmap);
 			}
 			if (context.Target.Premultiplied && !context.Target.Opaque)
 			{
-				throw new Exception(Strings.ab);
+				throw new Exception(Strings.PremultipliedNotOpaque);
 			}
 			context.Background = backgroundBitmap;
 			context.UseBackground = true;
@@ -1200,15 +1200,15 @@ namespace GrapeCity.Documents.Imaging
 			{
 				if (!context.Background.HasImage)
 				{
-					throw new Exception(Strings.r);
+					throw new Exception(Strings.BackgroundHasNoImage);
 				}
 				if (context.Background.PixelWidth != context.Target.PixelWidth || context.Background.PixelHeight != context.Target.PixelHeight)
 				{
-					throw new Exception(Strings.gp);
+					throw new Exception(Strings.BackgroundSizeMismatch);
 				}
 				if (context.Background.Premultiplied && !context.Background.Opaque)
 				{
-					throw new Exception(Strings.ab);
+					throw new Exception(Strings.PremultipliedNotOpaque);
 				}
 			}
 			float right = 0f;

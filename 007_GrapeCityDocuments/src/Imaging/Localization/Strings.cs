@@ -62,20 +62,20 @@ namespace GrapeCity.Documents.Imaging.Localization
 
         internal static string TranslucentBitmapsMustNotBePremultiplied => GetString("TranslucentBitmapsMustNotBePremultiplied");
 
-        internal static string ab => GetString("ab");
+        internal static string PremultipliedNotOpaque => GetString("ab");
 
-        internal static string go => GetString("go");
+        internal static string BackgroundIsTarget => GetString("go");
 
-        internal static string gp => GetString("gp");
+        internal static string BackgroundSizeMismatch => GetString("gp");
 
-        internal static string gq => GetString("gq");
+        internal static string TransparencyMaskSizeMismatch => GetString("gq");
 
-        internal static string gr => GetString("gr");
+        internal static string UpdatedPixelMaskSizeMismatch => GetString("gr");
 
-        internal static string h => GetString("h");
+        internal static string PaletteIndexOutOfRange => GetString("h");
 
-        internal static string q => GetString("q");
+        internal static string NoTargetBitmap => GetString("q");
 
-        internal static string r => GetString("r");
+        internal static string BackgroundHasNoImage => GetString("r");
     }
 }
