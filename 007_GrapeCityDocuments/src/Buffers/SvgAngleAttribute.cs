@@ -41,7 +41,7 @@ namespace GrapeCity.Documents.Buffers
         SvgAngleAttribute attribute = this;
         // Validation happens before assignment, so an invalid value leaves the previous angle in
         // place.
-        if (!value.c(this.context))
+        if (!value.IsValidIn(this.context))
           throw SvgException.ag(value, this.AttributeType.ToString());
         attribute.angle = value;
       }
@@ -51,7 +51,7 @@ namespace GrapeCity.Documents.Buffers
     {
       // A null result means the text was not a valid angle; the attribute is then left unchanged
       // and not added.
-      SvgAngle? nullable = SvgAngle.d(text);
+      SvgAngle? nullable = SvgAngle.ParseOrNull(text);
       if (nullable.HasValue)
       {
         this.Angle = nullable.Value;

@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Drawing
         /// <summary>
         /// Two brushes are equal when both are null, the same object, or fill alike.
         /// </summary>
-        internal static bool a(Brush x, Brush y)
+        internal static bool AreEqual(Brush x, Brush y)
         {
             if (ReferenceEquals(x, y))
                 return true;

@@ -109,7 +109,7 @@ namespace GrapeCity.Documents.Drawing
         /// <summary>
         /// Two pens are equal when they stroke alike.
         /// </summary>
-        internal static bool a(Pen x, Pen y)
+        internal static bool AreEqual(Pen x, Pen y)
         {
             if (ReferenceEquals(x, y))
                 return true;

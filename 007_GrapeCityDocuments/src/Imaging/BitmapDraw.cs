@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Buffers
         internal abstract void GetRow(int x, int y, int count, Matrix3x2 deviceToUser, uint[] colors);
 
         /// <summary>Releases what the source holds once the fill is done.</summary>
-        internal virtual void ga()
+        internal virtual void Release()
         {
         }
     }

@@ -180,7 +180,7 @@ namespace GrapeCity.Documents.Imaging {
 				// ga is called on every exit once a fill exists, including a fill handed in by the
 				// caller. Only the null-fill return skips it, since there is nothing to call it
 				// on.
-				fill.ga();
+				fill.Release();
 				return; // Empty area to be processed
 			}
 			BilevelBitmap bilevel = bilevelBitmap;
@@ -206,7 +206,7 @@ namespace GrapeCity.Documents.Imaging {
 				FillRegionRowsFromSource(top, bottom, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);
 			}
 			// ga runs only after WaitAll, so no band is still reading the fill at that point.
-			fill.ga();
+			fill.Release();
 		}
 
 		private void DrawBrushRect(Region region, GrapeCity.Documents.Drawing.Brush brush, System.Drawing.RectangleF brushBounds, System.Numerics.Matrix3x2 transform, System.Numerics.Matrix3x2 fillTransform) {
@@ -280,7 +280,7 @@ namespace GrapeCity.Documents.Imaging {
 			int right = System.Math.Min((int)(transformed.DeviceRight + 0.995f), bounds.Right); // Right
 			if (left >= right) {
 				// ga must also run on this early exit, matching the call at the end.
-				fill.ga();
+				fill.Release();
 				return; // Empty area to be processed
 			}
 			BilevelBitmap bilevel = bilevelBitmap;
@@ -306,7 +306,7 @@ namespace GrapeCity.Documents.Imaging {
 				FillRegionRowsFromSource(top, bottom, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);
 			}
 			// ga runs after all bands have finished.
-			fill.ga();
+			fill.Release();
 		}
 
 		private void DrawHatchPath(GraphicsPath path, GrapeCity.Documents.Drawing.HatchBrush brush) {
@@ -660,12 +660,12 @@ namespace GrapeCity.Documents.Imaging {
 				destination |= 4278190080; // ALPHA
 			}
 			float srcAlpha; float src1; float src2; float src3;
-			GrapeCity.Documents.Buffers.ContourFlags.aj(source, out srcAlpha, out src1, out src2, out src3);
+			GrapeCity.Documents.Buffers.ContourFlags.SplitColor(source, out srcAlpha, out src1, out src2, out src3);
 			// The coverage factor scales only the source alpha. The colour channels stay straight,
 			// not premultiplied.
 			srcAlpha *= alpha;
 			float dstAlpha; float dst1; float dst2; float dst3;
-			GrapeCity.Documents.Buffers.ContourFlags.aj(destination, out dstAlpha, out dst1, out dst2, out dst3);
+			GrapeCity.Documents.Buffers.ContourFlags.SplitColor(destination, out dstAlpha, out dst1, out dst2, out dst3);
 			float orig1 = src1; float orig2 = src2; float orig3 = src3;
 			blend(ref src1, ref src2, ref src3, dst1, dst2, dst3);
 			float dstWeight = (1 - srcAlpha) * dstAlpha;
@@ -705,9 +705,9 @@ namespace GrapeCity.Documents.Imaging {
 				destination |= 4278190080; // ALPHA
 			}
 			float srcAlpha; float src1; float src2; float src3;
-			GrapeCity.Documents.Buffers.ContourFlags.aj(source, out srcAlpha, out src1, out src2, out src3);
+			GrapeCity.Documents.Buffers.ContourFlags.SplitColor(source, out srcAlpha, out src1, out src2, out src3);
 			float dstAlpha; float dst1; float dst2; float dst3;
-			GrapeCity.Documents.Buffers.ContourFlags.aj(destination, out dstAlpha, out dst1, out dst2, out dst3);
+			GrapeCity.Documents.Buffers.ContourFlags.SplitColor(destination, out dstAlpha, out dst1, out dst2, out dst3);
 			float orig1 = src1; float orig2 = src2; float orig3 = src3;
 			blend(ref src1, ref src2, ref src3, dst1, dst2, dst3);
 			// Destination weight: whatever part of the destination the source leaves visible.

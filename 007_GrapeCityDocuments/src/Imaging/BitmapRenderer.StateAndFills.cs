@@ -1091,7 +1091,7 @@ namespace GrapeCity.Documents.Imaging
 			{
 				// Every exit after the fill object is created calls ga on it, including the
 				// empty-span early return.
-				context.Fill.ga();
+				context.Fill.Release();
 				return;
 			}
 			context.UpdatedPixels = bilevelBitmap;
@@ -1116,7 +1116,7 @@ namespace GrapeCity.Documents.Imaging
 			}
 			// ga runs only after Task.WaitAll, so no band is still using the fill when ga is
 			// called.
-			context.Fill.ga();
+			context.Fill.Release();
 		}
 
 		/// <summary>
@@ -1320,7 +1320,7 @@ namespace GrapeCity.Documents.Imaging
 			context.Right = Math.Min((int)(right + 0.995f), rectangle.Right);
 			if (context.Left >= context.Right)
 			{
-				context.Fill.ga();
+				context.Fill.Release();
 				return;
 			}
 			context.UpdatedPixels = bilevelBitmap;
@@ -1342,7 +1342,7 @@ namespace GrapeCity.Documents.Imaging
 				context.Split3 = (context.Bottom - context.Split2 >> 1) + context.Split2;
 				Task.WaitAll(Task.Run((Action)context.FillBand1), Task.Run((Action)context.FillBand2), Task.Run((Action)context.FillBand3), Task.Run((Action)context.FillBand4));
 			}
-			context.Fill.ga();
+			context.Fill.Release();
 		}
 
 		/// <summary>

@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Buffers
         /// <summary>
         /// Splits 0xAARRGGBB into alpha, red, green and blue, each from 0 to 1.
         /// </summary>
-        internal static void aj(uint color, out float alpha, out float red, out float green, out float blue)
+        internal static void SplitColor(uint color, out float alpha, out float red, out float green, out float blue)
         {
             alpha = (color >> 24) / 255f;
             red = ((color >> 16) & 0xFF) / 255f;

@@ -336,7 +336,7 @@ namespace GrapeCity.Documents.Imaging
         /// with the least and greatest x at it, and the greatest y with its least and greatest x; all 0 when
         /// there are no points.
         /// </summary>
-        internal void d(Matrix3x2 transform, out float minX, out float minXLowY, out float minXHighY,
+        internal void GetExtremes(Matrix3x2 transform, out float minX, out float minXLowY, out float minXHighY,
             out float maxX, out float maxXLowY, out float maxXHighY, out float minY, out float minYLowX, out float minYHighX,
             out float maxY, out float maxYLowX, out float maxYHighX)
         {

@@ -89,8 +89,8 @@ namespace GrapeCity.Documents.Buffers
         {
             if (opaque)
                 pixel |= 0xFF000000u;
-            aj(color, out float sa, out float s1, out float s2, out float s3);
-            aj(pixel, out float da, out float d1, out float d2, out float d3);
+            SplitColor(color, out float sa, out float s1, out float s2, out float s3);
+            SplitColor(pixel, out float da, out float d1, out float d2, out float d3);
             sa *= coverage;
             float o1 = s1, o2 = s2, o3 = s3;
             blend(ref s1, ref s2, ref s3, d1, d2, d3);

@@ -449,7 +449,7 @@ namespace GrapeCity.Documents.Text
         /// </summary>
         public Font ChooseFallbackFont(int codePoint, Font baseFont, bool bold, bool italic, bool vertical = false, bool embeddable = false, bool allowEudc = false)
         {
-            return j(new[] { codePoint }, 0, 0, baseFont, bold, italic, vertical, embeddable, allowEudc);
+            return ChooseFallbackFontForRange(new[] { codePoint }, 0, 0, baseFont, bold, italic, vertical, embeddable, allowEudc);
         }
 
         /// <summary>
@@ -457,7 +457,7 @@ namespace GrapeCity.Documents.Text
         /// <paramref name="endIdx"/> (both included); see <see cref="ChooseFallbackFont"/>. A font
         /// without vertical metrics serves vertical text too (its glyphs are set upright).
         /// </summary>
-        internal Font j(int[] codePoints, int begIdx, int endIdx, Font baseFont, bool bold, bool italic, bool vertical, bool embeddable, bool allowEudc = false)
+        internal Font ChooseFallbackFontForRange(int[] codePoints, int begIdx, int endIdx, Font baseFont, bool bold, bool italic, bool vertical, bool embeddable, bool allowEudc = false)
         {
             bool Has(Font f)
             {

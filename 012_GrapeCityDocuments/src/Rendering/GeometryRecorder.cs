@@ -119,7 +119,7 @@ namespace GrapeCity.Documents.Rendering
         {
           graphicsPath = graphicsPath.Widen(this.pen);
         }
-        graphicsPath.d(this.transform, out this.left, out this.topAtLeft, out this.right, out this.topAtRight, out this.bottom, out this.leftAtBottom, out this.rightAtTop, out this.rightAtBottom, out this.topAtRight2, out this.leftAtTop, out this.bottomAtLeft, out this.bottomAtRight);
+        graphicsPath.GetExtremes(this.transform, out this.left, out this.topAtLeft, out this.right, out this.topAtRight, out this.bottom, out this.leftAtBottom, out this.rightAtTop, out this.rightAtBottom, out this.topAtRight2, out this.leftAtTop, out this.bottomAtLeft, out this.bottomAtRight);
       }
     }
 

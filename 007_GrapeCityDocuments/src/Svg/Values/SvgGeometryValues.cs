@@ -109,7 +109,7 @@ namespace GrapeCity.Documents.Svg
         }
 
         /// <summary>The angle of markup, or null when it is none.</summary>
-        internal static SvgAngle? d(string text)
+        internal static SvgAngle? ParseOrNull(string text)
         {
             if (string.IsNullOrWhiteSpace(text))
                 return null;
@@ -127,7 +127,7 @@ namespace GrapeCity.Documents.Svg
         /// Whether the angle is valid where it is given: a finite number; in a property (CSS) a non-zero angle needs
         /// a unit, in a presentation attribute a plain number is degrees.
         /// </summary>
-        internal bool c(SvgContext context)
+        internal bool IsValidIn(SvgContext context)
         {
             if (float.IsNaN(Value) || float.IsInfinity(Value))
                 return false;

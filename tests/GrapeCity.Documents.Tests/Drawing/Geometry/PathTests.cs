@@ -134,7 +134,7 @@ namespace GrapeCity.Documents.Tests.Drawing.Geometry
             // Luminosity keeps the backdrop's hue and saturation with the source's luminosity.
             var lum = B(BlendMode.Luminosity, s, d);
             Assert.Equal(0.3f * 0.2f + 0.59f * 0.5f + 0.11f * 0.8f, 0.3f * lum.Item1 + 0.59f * lum.Item2 + 0.11f * lum.Item3, 2);
-            GrapeCity.Documents.Buffers.ContourFlags.aj(0x80FF4000u, out float a, out float rr, out float gg, out float bb);
+            GrapeCity.Documents.Buffers.ContourFlags.SplitColor(0x80FF4000u, out float a, out float rr, out float gg, out float bb);
             Assert.Equal((128 / 255f, 1f, 64 / 255f, 0f), (a, rr, gg, bb));
         }
 
