@@ -170,7 +170,7 @@ namespace GrapeCity.Documents.Buffers
 
     internal static unsafe DateTime ReadDateTimeBe(byte* data)
     {
-      // Counts seconds added to DateTimeConstants.s.
+      // Counts seconds added to DateTimeConstants.LongDateTimeEpoch.
       ulong seconds = (((((((ulong) *data << 8 | (ulong) data[1]) << 8 | (ulong) data[2]) << 8 | (ulong) data[3]) << 8 | (ulong) data[4]) << 8 | (ulong) data[5]) << 8 | (ulong) data[6]) << 8 | (ulong) data[7];
       // Values above 2^33 - 1 fall back to the base date; this keeps seconds * 10^7 ticks within
       // range.

@@ -42,7 +42,7 @@ namespace GrapeCity.Documents.Buffers
         // Validation happens before assignment, so an invalid value leaves the previous angle in
         // place.
         if (!value.IsValidIn(this.context))
-          throw SvgException.ag(value, this.AttributeType.ToString());
+          throw SvgException.InvalidValue(value, this.AttributeType.ToString());
         attribute.angle = value;
       }
     }
@@ -57,7 +57,7 @@ namespace GrapeCity.Documents.Buffers
         this.Angle = nullable.Value;
         // The attribute is only added after the setter succeeds, so a rejected angle throws before
         // anything is added.
-        SvgAttribute.c(ref attributes).Add((SvgAttribute) this);
+        SvgAttribute.EnsureList(ref attributes).Add((SvgAttribute) this);
         return true;
       }
       return false;

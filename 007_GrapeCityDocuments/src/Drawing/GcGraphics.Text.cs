@@ -255,11 +255,6 @@ namespace GrapeCity.Documents.Drawing
             /// <summary>The length covered so far, the weight of the averages.</summary>
             internal float Length;
 
-            internal int a { get => FirstRun; set => FirstRun = value; }
-            internal int b { get => LastRun; set => LastRun = value; }
-            internal float c { get => Offset; set => Offset = value; }
-            internal float d { get => Thickness; set => Thickness = value; }
-            internal float e { get => Length; set => Length = value; }
             internal int StartIndex { get => FirstRun; set => FirstRun = value; }
             internal int EndIndex { get => LastRun; set => LastRun = value; }
             internal int FirstIndex { get => FirstRun; set => FirstRun = value; }

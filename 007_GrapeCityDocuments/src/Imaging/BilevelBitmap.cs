@@ -153,11 +153,8 @@ namespace GrapeCity.Documents.Imaging
     {
         internal byte* GetPointer(int y) => GetRowPointer(y);
         internal byte* GetLine(int y) => GetRowPointer(y);
-        internal byte* c(int y) => GetRowPointer(y);
         internal void Set(byte* row, int x) => SetBit(row, x);
-        internal void f(byte* row, int x) => SetBit(row, x);
         internal void SetConditional(byte* row, int x, bool value) => UpdateBit(row, x, value);
         internal void ClearBit(byte* row, int x, bool value) => UpdateBit(row, x, value);
-        internal void e(byte* row, int x, bool value) => UpdateBit(row, x, value);
     }
 }

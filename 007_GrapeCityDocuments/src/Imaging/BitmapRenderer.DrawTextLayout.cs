@@ -22,40 +22,40 @@ namespace GrapeCity.Documents.Imaging
         private unsafe void DrawVerticalRunUpward(GlyphBitmap[] glyphs, GlyphRun run, FontTables tables, uint color, float x, float y, float scale)
         {
             VerticalMetricsTable verticalMetrics = tables.VerticalMetrics;
-            // The vmtx table is loaded on first use, and only when tables.Font.cu is set.
-            // Otherwise the offset falls back to tables.Font.db for every glyph.
-            if (verticalMetrics == null && tables.Font.cu)
+            // The vmtx table is loaded on first use, and only when tables.Font.HasVheaTable is set.
+            // Otherwise the offset falls back to tables.Font.HorizontalAscender for every glyph.
+            if (verticalMetrics == null && tables.Font.HasVheaTable)
             {
                 tables.LoadTables(new TableTag[] { TableTag.vmtx });
                 verticalMetrics = tables.VerticalMetrics;
             }
 
             var gi = run.FirstGlyph;
-            float topSB = scale * tables.Font.db;
+            float topSB = scale * tables.Font.HorizontalAscender;
             
             for (int i = 0; i < run.GlyphCount; i++)
             {
                 var glyph = glyphs[i];
 
-                if (glyph.o)
+                if (glyph.HasBitmap)
                 {
                     float xOffs = 0;
                     if ((gi.Flags & GlyphFlags.EmulatedUpright) != 0)
                     {
-                        // Glyphs flagged EmulatedUpright are shifted by minus half of gi.ab at the
+                        // Glyphs flagged EmulatedUpright are shifted by minus half of gi.HorizontalAdvance at the
                         // current scale.
-                        xOffs = -scale * gi.ab / 2;
+                        xOffs = -scale * gi.HorizontalAdvance / 2;
                     }
 
                     float yOffs = topSB;
                     if (verticalMetrics != null)
                     {
                         yOffs = scale * verticalMetrics.d(gi.GlyphIndex);
-                        // glyph.v is in sample units, and dividing by glyph.k converts it to
-                        // pixels. BlitGlyphMask subtracts glyph.v after scaling by glyph.k.
-                        yOffs += (float)glyph.v / glyph.k;
+                        // glyph.OriginY is in sample units, and dividing by glyph.Scale converts it to
+                        // pixels. BlitGlyphMask subtracts glyph.OriginY after scaling by glyph.Scale.
+                        yOffs += (float)glyph.OriginY / glyph.Scale;
                     }
-                    if (glyph.m)
+                    if (glyph.Shifted)
                     {
                         xOffs += 0.5f;
                         yOffs += 0.5f;
@@ -78,8 +78,8 @@ namespace GrapeCity.Documents.Imaging
         /// </summary>
         internal unsafe void BlitGlyphMask(GlyphBitmap glyph, uint color, float x, float y)
         {
-            int n = glyph.k;
-            x = x * n - glyph.v;
+            int n = glyph.Scale;
+            x = x * n - glyph.OriginY;
             // Rounds half away from zero, so -2.5 becomes -3 and 2.5 becomes 3.
             int pixelX = (x < 0.0 ? (int)(x - 0.5f) : (int)(x + 0.5f));
             // leftPad is the number of samples that fall in the first, partial pixel column. With
@@ -87,7 +87,7 @@ namespace GrapeCity.Documents.Imaging
             // and an aligned start gives a full 4.
             int leftPad = pixelX % n;
             if (leftPad != 0) { leftPad = ((leftPad < 0) ? (-leftPad) : (n - leftPad)); } else { leftPad = n; }
-            int sampleWidth = glyph.s;
+            int sampleWidth = glyph.Height;
             // rightPad is the number of samples in the last pixel column, with 0 meaning a full
             // column of n. A negative remainder only occurs when the glyph ends left of sample
             // zero, and that glyph is dropped.
@@ -102,7 +102,7 @@ namespace GrapeCity.Documents.Imaging
             // division: -3 becomes -6, and -6 / 4 = -1.
             if (pixelX < 0) { pixelX -= n - 1; }
             pixelX /= n;
-            y = y * n - glyph.u;
+            y = y * n - glyph.OriginX;
             // At this point pixelY is the bottom edge in samples. If it is negative, the whole
             // glyph lies above the bitmap.
             int pixelY = (y < 0.0 ? (int)(y - 0.5f) : (int)(y + 0.5f));
@@ -111,7 +111,7 @@ namespace GrapeCity.Documents.Imaging
             // needs mapping to a full row of n.
             int bottomPad = pixelY % n;
             if (bottomPad == 0) { bottomPad = n; }
-            int sampleHeight = glyph.r;
+            int sampleHeight = glyph.Width;
             // Moves pixelY from the bottom edge to the top edge. topPad then mirrors the leftPad
             // rule.
             pixelY -= sampleHeight;
@@ -187,8 +187,8 @@ namespace GrapeCity.Documents.Imaging
             // PackBilevelRow adds to the existing cell values, so it depends on the buffer
             // starting zeroed. stackalloc gives zeroed memory while locals are zero-initialised.
             byte* mask = stackalloc byte[maskHeight * maskWidth];
-            // When n is 1, both pads are 1, so maskWidth equals glyph.s and maskHeight equals
-            // glyph.r. The samples are then copied one per cell, with no summing.
+            // When n is 1, both pads are 1, so maskWidth equals glyph.Height and maskHeight equals
+            // glyph.Width. The samples are then copied one per cell, with no summing.
             if (n == 1)
             {
                 UnpackBilevelRow(glyph, mask);
@@ -223,7 +223,7 @@ namespace GrapeCity.Documents.Imaging
             GcBitmap source = backgroundBitmap;
             if (source == null)
             {
-                if (!ContourFlags.cb(color))
+                if (!ContourFlags.IsOpaque(color))
                 {
                     return;
                 }
@@ -236,8 +236,8 @@ namespace GrapeCity.Documents.Imaging
             // addresses the source, the target and the grayscale buffers, so all of them must
             // share the target width. DrawTextLayout checks this for the background image.
             pixelX += pixelY * pixelWidth;
-            uint* srcRow = source.bb_ + pixelX;
-            uint* dstRow = target.bb_ + pixelX;
+            uint* srcRow = source.Pixels + pixelX;
+            uint* dstRow = target.Pixels + pixelX;
             float coverageScale = 1f / n;
             // width becomes the end column index. Column skipCols lines up with the first visible
             // pixel that src and dst point at.
@@ -246,7 +246,7 @@ namespace GrapeCity.Documents.Imaging
             {
                 if (blendMode != 0)
                 {
-                    ContourFlags.BlendFunction blend = ContourFlags.ak(blendMode);
+                    ContourFlags.BlendFunction blend = ContourFlags.GetBlendFunction(blendMode);
                     bool opaque = source.Opaque;
                     // Pixel rows run top to bottom while the mask row index counts down, because
                     // mask rows are stored bottom-up.
@@ -280,9 +280,9 @@ namespace GrapeCity.Documents.Imaging
                         {
                             // The bilevel row is looked up by pixelY, and bitX starts at the
                             // absolute x of the first visible pixel.
-                            byte* bilevelRow = bilevel.c(pixelY);
+                            byte* bilevelRow = bilevel.GetRowPointer(pixelY);
                             int bitX = startX;
-                            if (ContourFlags.cb(color))
+                            if (ContourFlags.IsOpaque(color))
                             {
                                 for (int col = skipCols; col < width; col++)
                                 {
@@ -297,7 +297,7 @@ namespace GrapeCity.Documents.Imaging
                                         {
                                             *dst = BlendPixel(*src, color, opaque, blend);
                                         }
-                                        bilevel.f(bilevelRow, bitX);
+                                        bilevel.SetBit(bilevelRow, bitX);
                                     }
                                     src++;
                                     dst++;
@@ -312,8 +312,8 @@ namespace GrapeCity.Documents.Imaging
                                 {
                                     if (mask[col * maskHeight + row + skipRows] != 0)
                                     {
-                                        *dst = ContourFlags.cc(*src, opaque);
-                                        bilevel.e(bilevelRow, bitX, bilevelValue);
+                                        *dst = ContourFlags.MakeOpaque(*src, opaque);
+                                        bilevel.UpdateBit(bilevelRow, bitX, bilevelValue);
                                     }
                                     src++;
                                     dst++;
@@ -344,11 +344,11 @@ namespace GrapeCity.Documents.Imaging
                                 {
                                     if (coverage < n)
                                     {
-                                        *dst = ContourFlags.bx(*src, color, coverageScale * coverage);
+                                        *dst = ContourFlags.BlendOpaqueCoverage(*src, color, coverageScale * coverage);
                                     }
                                     else
                                     {
-                                        *dst = ContourFlags.by(*src, color);
+                                        *dst = ContourFlags.BlendOpaque(*src, color);
                                     }
                                 }
                                 src++;
@@ -357,9 +357,9 @@ namespace GrapeCity.Documents.Imaging
                         }
                         else
                         {
-                            byte* bilevelRow = bilevel.c(pixelY);
+                            byte* bilevelRow = bilevel.GetRowPointer(pixelY);
                             int bitX = startX;
-                            if (ContourFlags.cb(color))
+                            if (ContourFlags.IsOpaque(color))
                             {
                                 for (int col = skipCols; col < width; col++)
                                 {
@@ -368,13 +368,13 @@ namespace GrapeCity.Documents.Imaging
                                     {
                                         if (coverage < n)
                                         {
-                                            *dst = ContourFlags.bx(*src, color, coverageScale * coverage);
+                                            *dst = ContourFlags.BlendOpaqueCoverage(*src, color, coverageScale * coverage);
                                         }
                                         else
                                         {
-                                            *dst = ContourFlags.by(*src, color);
+                                            *dst = ContourFlags.BlendOpaque(*src, color);
                                         }
-                                        bilevel.f(bilevelRow, bitX);
+                                        bilevel.SetBit(bilevelRow, bitX);
                                     }
                                     src++;
                                     dst++;
@@ -388,7 +388,7 @@ namespace GrapeCity.Documents.Imaging
                                     if (mask[col * maskHeight + row + skipRows] != 0)
                                     {
                                         *dst = (*src | 0xFF000000u);
-                                        bilevel.e(bilevelRow, bitX, bilevelValue);
+                                        bilevel.UpdateBit(bilevelRow, bitX, bilevelValue);
                                     }
                                     src++;
                                     dst++;
@@ -415,11 +415,11 @@ namespace GrapeCity.Documents.Imaging
                             {
                                 if (coverage < n)
                                 {
-                                    *dst = ContourFlags.bv(*src, color, coverageScale * coverage);
+                                    *dst = ContourFlags.BlendCoverage(*src, color, coverageScale * coverage);
                                 }
                                 else
                                 {
-                                    *dst = ContourFlags.bw(*src, color);
+                                    *dst = ContourFlags.Blend(*src, color);
                                 }
                             }
                             src++;
@@ -428,9 +428,9 @@ namespace GrapeCity.Documents.Imaging
                     }
                     else
                     {
-                        byte* bilevelRow = bilevel.c(pixelY);
+                        byte* bilevelRow = bilevel.GetRowPointer(pixelY);
                         int bitX = startX;
-                        if (ContourFlags.cb(color))
+                        if (ContourFlags.IsOpaque(color))
                         {
                             for (int col = skipCols; col < width; col++)
                             {
@@ -439,13 +439,13 @@ namespace GrapeCity.Documents.Imaging
                                 {
                                     if (coverage < n)
                                     {
-                                        *dst = ContourFlags.bv(*src, color, coverageScale * coverage);
+                                        *dst = ContourFlags.BlendCoverage(*src, color, coverageScale * coverage);
                                     }
                                     else
                                     {
-                                        *dst = ContourFlags.bw(*src, color);
+                                        *dst = ContourFlags.Blend(*src, color);
                                     }
-                                    bilevel.f(bilevelRow, bitX);
+                                    bilevel.SetBit(bilevelRow, bitX);
                                 }
                                 src++;
                                 dst++;
@@ -459,7 +459,7 @@ namespace GrapeCity.Documents.Imaging
                                 if (mask[col * maskHeight + row + skipRows] != 0)
                                 {
                                     *dst = *src;
-                                    bilevel.e(bilevelRow, bitX, bilevelValue);
+                                    bilevel.UpdateBit(bilevelRow, bitX, bilevelValue);
                                 }
                                 src++;
                                 dst++;
@@ -475,10 +475,10 @@ namespace GrapeCity.Documents.Imaging
             }
             // The grayscale buffer uses one byte per pixel and the same linear offset as the
             // colour buffers.
-            byte* grayRow = grayscaleBitmap.bf_ + pixelX;
+            byte* grayRow = grayscaleBitmap.Pixels + pixelX;
             if (blendMode != 0)
             {
-                ContourFlags.BlendFunction blend = ContourFlags.ak(blendMode);
+                ContourFlags.BlendFunction blend = ContourFlags.GetBlendFunction(blendMode);
                 bool opaque = source.Opaque;
                 for (int row = height - 1; row >= 0; row--)
                 {
@@ -494,7 +494,7 @@ namespace GrapeCity.Documents.Imaging
                             {
                                 // Each covered pixel is drawn in the colour shaded by its
                                 // grayscale byte, not in the flat run colour.
-                                uint shaded = ContourFlags.v(color, *gray);
+                                uint shaded = ContourFlags.ApplyGrayMask(color, *gray);
                                 if (coverage < n)
                                 {
                                     *dst = BlendPixelWithAlpha(*src, shaded, opaque, blend, coverageScale * coverage);
@@ -511,15 +511,15 @@ namespace GrapeCity.Documents.Imaging
                     }
                     else
                     {
-                        byte* bilevelRow = bilevel.c(pixelY);
+                        byte* bilevelRow = bilevel.GetRowPointer(pixelY);
                         int bitX = startX;
                         for (int col = skipCols; col < width; col++)
                         {
                             int coverage;
                             if ((coverage = mask[col * maskHeight + row + skipRows]) != 0)
                             {
-                                uint shaded = ContourFlags.v(color, *gray);
-                                if (ContourFlags.cb(shaded))
+                                uint shaded = ContourFlags.ApplyGrayMask(color, *gray);
+                                if (ContourFlags.IsOpaque(shaded))
                                 {
                                     if (coverage < n)
                                     {
@@ -529,12 +529,12 @@ namespace GrapeCity.Documents.Imaging
                                     {
                                         *dst = BlendPixel(*src, shaded, opaque, blend);
                                     }
-                                    bilevel.f(bilevelRow, bitX);
+                                    bilevel.SetBit(bilevelRow, bitX);
                                 }
                                 else if (hasBackground)
                                 {
-                                    *dst = ContourFlags.cc(*src, opaque);
-                                    bilevel.e(bilevelRow, bitX, bilevelValue);
+                                    *dst = ContourFlags.MakeOpaque(*src, opaque);
+                                    bilevel.UpdateBit(bilevelRow, bitX, bilevelValue);
                                 }
                             }
                             gray++;
@@ -564,14 +564,14 @@ namespace GrapeCity.Documents.Imaging
                             int coverage;
                             if ((coverage = mask[col * maskHeight + row + skipRows]) != 0)
                             {
-                                uint shaded = ContourFlags.v(color, *gray);
+                                uint shaded = ContourFlags.ApplyGrayMask(color, *gray);
                                 if (coverage < n)
                                 {
-                                    *dst = ContourFlags.bx(*src, shaded, coverageScale * coverage);
+                                    *dst = ContourFlags.BlendOpaqueCoverage(*src, shaded, coverageScale * coverage);
                                 }
                                 else
                                 {
-                                    *dst = ContourFlags.by(*src, shaded);
+                                    *dst = ContourFlags.BlendOpaque(*src, shaded);
                                 }
                             }
                             gray++;
@@ -581,30 +581,30 @@ namespace GrapeCity.Documents.Imaging
                     }
                     else
                     {
-                        byte* bilevelRow = bilevel.c(pixelY);
+                        byte* bilevelRow = bilevel.GetRowPointer(pixelY);
                         int bitX = startX;
                         for (int col = skipCols; col < width; col++)
                         {
                             int coverage;
                             if ((coverage = mask[col * maskHeight + row + skipRows]) != 0)
                             {
-                                uint shaded = ContourFlags.v(color, *gray);
-                                if (ContourFlags.cb(shaded))
+                                uint shaded = ContourFlags.ApplyGrayMask(color, *gray);
+                                if (ContourFlags.IsOpaque(shaded))
                                 {
                                     if (coverage < n)
                                     {
-                                        *dst = ContourFlags.bx(*src, shaded, coverageScale * coverage);
+                                        *dst = ContourFlags.BlendOpaqueCoverage(*src, shaded, coverageScale * coverage);
                                     }
                                     else
                                     {
-                                        *dst = ContourFlags.by(*src, shaded);
+                                        *dst = ContourFlags.BlendOpaque(*src, shaded);
                                     }
-                                    bilevel.f(bilevelRow, bitX);
+                                    bilevel.SetBit(bilevelRow, bitX);
                                 }
                                 else if (hasBackground)
                                 {
                                     *dst = (*src | 0xFF000000u);
-                                    bilevel.e(bilevelRow, bitX, bilevelValue);
+                                    bilevel.UpdateBit(bilevelRow, bitX, bilevelValue);
                                 }
                             }
                             gray++;
@@ -632,14 +632,14 @@ namespace GrapeCity.Documents.Imaging
                         int coverage;
                         if ((coverage = mask[col * maskHeight + row + skipRows]) != 0)
                         {
-                            uint shaded = ContourFlags.v(color, *gray);
+                            uint shaded = ContourFlags.ApplyGrayMask(color, *gray);
                             if (coverage < n)
                             {
-                                *dst = ContourFlags.bv(*src, shaded, coverageScale * coverage);
+                                *dst = ContourFlags.BlendCoverage(*src, shaded, coverageScale * coverage);
                             }
                             else
                             {
-                                *dst = ContourFlags.bw(*src, shaded);
+                                *dst = ContourFlags.Blend(*src, shaded);
                             }
                         }
                         gray++;
@@ -649,30 +649,30 @@ namespace GrapeCity.Documents.Imaging
                 }
                 else
                 {
-                    byte* bilevelRow = bilevel.c(pixelY);
+                    byte* bilevelRow = bilevel.GetRowPointer(pixelY);
                     int bitX = startX;
                     for (int col = skipCols; col < width; col++)
                     {
                         int coverage;
                         if ((coverage = mask[col * maskHeight + row + skipRows]) != 0)
                         {
-                            uint shaded = ContourFlags.v(color, *gray);
-                            if (ContourFlags.cb(shaded))
+                            uint shaded = ContourFlags.ApplyGrayMask(color, *gray);
+                            if (ContourFlags.IsOpaque(shaded))
                             {
                                 if (coverage < n)
                                 {
-                                    *dst = ContourFlags.bv(*src, shaded, coverageScale * coverage);
+                                    *dst = ContourFlags.BlendCoverage(*src, shaded, coverageScale * coverage);
                                 }
                                 else
                                 {
-                                    *dst = ContourFlags.bw(*src, shaded);
+                                    *dst = ContourFlags.Blend(*src, shaded);
                                 }
-                                bilevel.f(bilevelRow, bitX);
+                                bilevel.SetBit(bilevelRow, bitX);
                             }
                             else if (hasBackground)
                             {
                                 *dst = *src;
-                                bilevel.e(bilevelRow, bitX, bilevelValue);
+                                bilevel.UpdateBit(bilevelRow, bitX, bilevelValue);
                             }
                         }
                         gray++;
@@ -709,17 +709,17 @@ namespace GrapeCity.Documents.Imaging
                 else
                 {
                     // In right-to-left runs the pen moves first and the glyph is drawn from the
-                    // new position offset by gi.aa. The placement sign flips to match the reversed
+                    // new position offset by gi.XAdvance. The placement sign flips to match the reversed
                     // direction.
                     y += scale * gi.GlyphAdvance;
-                    glyphY += scale * gi.aa;
+                    glyphY += scale * gi.XAdvance;
                     placement = -placement;
                 }
 
                 var glyph = glyphs[i];
-                if (glyph.o)
+                if (glyph.HasBitmap)
                 {
-                    if (glyph.m)
+                    if (glyph.Shifted)
                     {
                         placement += 0.5f;
                     }
@@ -736,34 +736,34 @@ namespace GrapeCity.Documents.Imaging
         private unsafe void DrawVerticalRunDownward(GlyphBitmap[] glyphs, GlyphRun run, FontTables tables, uint color, float x, float y, float scale)
         {
             VerticalMetricsTable verticalMetrics = tables.VerticalMetrics;
-            if (verticalMetrics == null && tables.Font.cu)
+            if (verticalMetrics == null && tables.Font.HasVheaTable)
             {
                 tables.LoadTables(new TableTag[] { TableTag.vmtx });
                 verticalMetrics = tables.VerticalMetrics;
             }
 
             var gi = run.FirstGlyph;
-            float topSB = scale * tables.Font.db;
+            float topSB = scale * tables.Font.HorizontalAscender;
             
             for (int i = 0; i < run.GlyphCount; i++)
             {
                 var glyph = glyphs[i];
 
-                if (glyph.o)
+                if (glyph.HasBitmap)
                 {
                     float xOffs = 0;
                     if ((gi.Flags & GlyphFlags.EmulatedUpright) != 0)
                     {
-                        xOffs = -scale * gi.ab / 2;
+                        xOffs = -scale * gi.HorizontalAdvance / 2;
                     }
 
                     float yOffs = topSB;
                     if (verticalMetrics != null)
                     {
                         yOffs = scale * verticalMetrics.d(gi.GlyphIndex);
-                        yOffs += (float)glyph.v / glyph.k;
+                        yOffs += (float)glyph.OriginY / glyph.Scale;
                     }
-                    if (glyph.m)
+                    if (glyph.Shifted)
                     {
                         xOffs += 0.5f;
                         yOffs += 0.5f;
@@ -778,12 +778,12 @@ namespace GrapeCity.Documents.Imaging
 
         /// <summary>
         /// Expands the packed bits into one byte per sample, least significant bit first. Only
-        /// whole bytes of glyph.r are counted, so any bits beyond a multiple of 8 are not copied.
+        /// whole bytes of glyph.Width are counted, so any bits beyond a multiple of 8 are not copied.
         /// </summary>
         private unsafe void UnpackBilevelRow(GlyphBitmap glyph, byte* mask)
         {
-            int byteCount = (glyph.r >> 3) * glyph.s;
-            fixed (byte* data = glyph.t)
+            int byteCount = (glyph.Width >> 3) * glyph.Height;
+            fixed (byte* data = glyph.Data)
             {
                 byte* src = data;
                 for (int i = 0; i < byteCount; i++)
@@ -811,11 +811,11 @@ namespace GrapeCity.Documents.Imaging
         /// </summary>
         private unsafe void PackBilevelRow(GlyphBitmap glyph, byte* mask, int firstRowCount, int firstColumnCount, int stride)
         {
-            int n = glyph.k;
-            int bytesPerLine = glyph.r >> 3;
-            int lineCount = glyph.s;
+            int n = glyph.Scale;
+            int bytesPerLine = glyph.Width >> 3;
+            int lineCount = glyph.Height;
             int lastByte = bytesPerLine - 1;
-            fixed (byte* data = glyph.t)
+            fixed (byte* data = glyph.Data)
             {
                 byte* src = data;
                 int columnCount = firstColumnCount;

@@ -26,18 +26,18 @@ namespace GrapeCity.Documents.Imaging
 			originX = (int)(originX >= 0 ? originX + .5f : originX - .5f);
 			originY = (int)(originY >= 0 ? originY + 0.5f : originY - 0.5f);
 
-			uint[] flags = cache.ck_;
-			PointF[] points = cache.cj_;
+			uint[] flags = cache.OnCurveFlags;
+			PointF[] points = cache.Points;
 			for (int i = 0; i < contours.Length; i++)
 			{
 				GlyfTable.ContourRange contour = contours[i];
-				int first = contour.cvz;
-				int last = contour.b;
+				int first = contour.StartIndex;
+				int last = contour.EndIndex;
 				float x, y;
 				// A figure must start on an on-curve point: the first one if on-curve, else the
 				// last one, else the midpoint of first and last, which is the implied on-curve
 				// point between two off-curve points.
-				if (ContourFlags.a(flags, first))
+				if (ContourFlags.IsOnCurve(flags, first))
 				{
 					PointF firstPoint = points[first];
 					// X and Y of each cached point are swapped and both subtracted from the
@@ -48,7 +48,7 @@ namespace GrapeCity.Documents.Imaging
 					// The start point is already consumed by BeginFigure, so the walk skips it.
 					first++;
 				}
-				else if (ContourFlags.a(flags, last))
+				else if (ContourFlags.IsOnCurve(flags, last))
 				{
 					PointF lastPoint = points[last];
 					x = originX - lastPoint.Y;
@@ -75,7 +75,7 @@ namespace GrapeCity.Documents.Imaging
 					float px = (originX - point.Y) * scale;
 					float py = (originY - point.X) * scale;
 
-					if (ContourFlags.a(flags, k))
+					if (ContourFlags.IsOnCurve(flags, k))
 					{
 						builder.AddLine(px, py);
 					}
@@ -87,7 +87,7 @@ namespace GrapeCity.Documents.Imaging
 							float gx = (originX - nextPoint.Y) * scale;
 							float gy = (originY - nextPoint.X) * scale;
 
-							if (ContourFlags.a(flags, k + 1))
+							if (ContourFlags.IsOnCurve(flags, k + 1))
 							{
 								builder.AddQuadraticBezier(new PointF(px, py), new PointF(gx, gy));
 								// The next on-curve point was used as the curve end, so it is
@@ -133,7 +133,7 @@ namespace GrapeCity.Documents.Imaging
 			for (int i = 0; i < glyphsCount; i++)
 			{
 				// In right-to-left runs the pen moves leftward: the glyph is placed at the
-				// position minus its aa width, and the XPlacement offset is mirrored.
+				// position minus its XAdvance width, and the XPlacement offset is mirrored.
 				float p = currentPosition;
 				float or = scale * g.XPlacement;
 				if (!rtl)
@@ -141,10 +141,10 @@ namespace GrapeCity.Documents.Imaging
 				else
 				{
 					currentPosition -= scale * g.GlyphAdvance;
-					p -= scale * g.aa;
+					p -= scale * g.XAdvance;
 					or = -or;
 				}
-				var glyph = glyfTable.b[g.GlyphIndex];
+				var glyph = glyfTable.GpGlyphEntries[g.GlyphIndex];
 				// A null glyph entry adds no outline but still advances the pen.
 				if (glyph != null)
 				{
@@ -170,14 +170,14 @@ namespace GrapeCity.Documents.Imaging
 				glyfTable = tables.GlyfDrawData;
 				verticalMetrics = tables.VerticalMetrics;
 			}
-			else if (verticalMetrics == null && tables.Font.cu)
+			else if (verticalMetrics == null && tables.Font.HasVheaTable)
 			{
 				tables.LoadTables(TableTag.vmtx);
 				verticalMetrics = tables.VerticalMetrics;
 			}
 
 			var g = run.FirstGlyph;
-			int or = 0, vertOrigin1 = tables.Font.db;
+			int or = 0, vertOrigin1 = tables.Font.HorizontalAscender;
 			float currentPosition = 0f;
 			for (int i = 0; i < glyphsCount; i++)
 			{
@@ -186,18 +186,18 @@ namespace GrapeCity.Documents.Imaging
 				// glyph gets 0.
 				if ((g.Flags & GlyphFlags.EmulatedUpright) != 0)
 				{
-					or = -g.ab / 2;
+					or = -g.HorizontalAdvance / 2;
 				}
 				else
 				{
 					or = 0;
 				}
 				var glyphIndex = g.GlyphIndex;
-				var glyph = glyfTable.b[glyphIndex];
+				var glyph = glyfTable.GpGlyphEntries[glyphIndex];
 				if (glyph != null)
 				{
 					if (verticalMetrics != null)
-						vertOrigin1 = verticalMetrics.d(glyphIndex) + glyph.p;
+						vertOrigin1 = verticalMetrics.d(glyphIndex) + glyph.MaxY;
 					AddGlyphContours(glyph, path, scale, (g.XPlacement + or) * scale, (g.YPlacement + vertOrigin1) * scale + currentPosition);
 				}
 				// Vertical runs advance down the y axis, so currentPosition adds to y, not x.
@@ -210,48 +210,48 @@ namespace GrapeCity.Documents.Imaging
 		internal static void AddGlyphContours(GlyfTable.GlyfGlyph glyph, PathBuilder builder, float scale, float originX, float originY)
 		{
 			// The glyph's data is prepared before its contours and flags are read.
-			glyph.b();
+			glyph.UpdatePointCash();
 			var contours = glyph.Contours;
 
 			for (int i = 0; i < contours.Length; i++)
 			{
 				GlyfTable.ContourRange contour = contours[i];
-				int fi = contour.cvz;
-				int fj = contour.b;
+				int fi = contour.StartIndex;
+				int fj = contour.EndIndex;
 
-				uint[] flags = glyph.k;
+				uint[] flags = glyph.Flags;
 
 				/* First point */
 				float x, y;
-				if (ContourFlags.a(flags, fi))
+				if (ContourFlags.IsOnCurve(flags, fi))
 				{
 					// Font y is up and path y is down, so y is subtracted from the origin while x
 					// is added.
-					x = originX + glyph.h(fi) * scale;
-					y = originY - glyph.l(fi) * scale;
+					x = originX + glyph.GetX(fi) * scale;
+					y = originY - glyph.GetY(fi) * scale;
 					fi++;
 				}
-				else if (ContourFlags.a(flags, fj))
+				else if (ContourFlags.IsOnCurve(flags, fj))
 				{
-					x = originX + glyph.h(fj) * scale;
-					y = originY - glyph.l(fj) * scale;
+					x = originX + glyph.GetX(fj) * scale;
+					y = originY - glyph.GetY(fj) * scale;
 					fj--;
 				}
 				else
 				{
 					// Neither end point is on-curve, so the figure starts at their midpoint, the
 					// implied on-curve point.
-					x = originX + (glyph.h(fi) + glyph.h(fj)) * scale / 2;
-					y = originY - (glyph.l(fi) + glyph.l(fj)) * scale / 2;
+					x = originX + (glyph.GetX(fi) + glyph.GetX(fj)) * scale / 2;
+					y = originY - (glyph.GetY(fi) + glyph.GetY(fj)) * scale / 2;
 				}
 
 				builder.BeginFigure(x, y);
 				for (int k = fi; k <= fj; k++)
 				{
-					float rx = originX + glyph.h(k) * scale; // current pos.
-					float ry = originY - glyph.l(k) * scale;
+					float rx = originX + glyph.GetX(k) * scale; // current pos.
+					float ry = originY - glyph.GetY(k) * scale;
 
-					if (ContourFlags.a(flags, k))
+					if (ContourFlags.IsOnCurve(flags, k))
 					{
 						builder.AddLine(rx, ry);
 					}
@@ -259,10 +259,10 @@ namespace GrapeCity.Documents.Imaging
 					{
 						if (k < fj)
 						{
-							float nx = originX + glyph.h(k + 1) * scale; // next pos.
-							float ny = originY - glyph.l(k + 1) * scale;
+							float nx = originX + glyph.GetX(k + 1) * scale; // next pos.
+							float ny = originY - glyph.GetY(k + 1) * scale;
 
-							if (ContourFlags.a(flags, k + 1))
+							if (ContourFlags.IsOnCurve(flags, k + 1))
 							{
 								builder.AddQuadraticBezier(new PointF(rx, ry), new PointF(nx, ny));
 								k++;
@@ -318,7 +318,7 @@ namespace GrapeCity.Documents.Imaging
 				else
 				{
 					currentPosition -= scale * g2.GlyphAdvance;
-					p -= scale * g2.aa;
+					p -= scale * g2.XAdvance;
 					or = -or;
 				}
 				p += or;
@@ -328,7 +328,7 @@ namespace GrapeCity.Documents.Imaging
 				if (baseIndex < 0)
 				{
 					// simple glyph; not v2.
-					FillGlyph(glyfTable.b[g2.GlyphIndex], glyphPath, scale, p, ox, foreColor, transform, pen);
+					FillGlyph(glyfTable.GpGlyphEntries[g2.GlyphIndex], glyphPath, scale, p, ox, foreColor, transform, pen);
 				}
 				else
 				{
@@ -355,7 +355,7 @@ namespace GrapeCity.Documents.Imaging
 							throw new Exception(string.Format(Strings.PaletteIndexOutOfRange, paletteIndex, paletteLength));
 						// Layers are filled without the pen, so only a glyph with no layers is
 						// widened by it.
-						FillGlyph(glyfTable.b[layer.GlyphIndex], glyphPath, scale, p, ox, rgb, transform, null);
+						FillGlyph(glyfTable.GpGlyphEntries[layer.GlyphIndex], glyphPath, scale, p, ox, rgb, transform, null);
 					}
 				}
 				g2 = g2.NextGlyph;
@@ -375,7 +375,7 @@ namespace GrapeCity.Documents.Imaging
 				verticalMetrics = tables.VerticalMetrics;
 				colrTable = tables.ColorTable;
 			}
-			else if (verticalMetrics == null && tables.Font.cu)
+			else if (verticalMetrics == null && tables.Font.HasVheaTable)
 			{
 				tables.LoadTables(TableTag.vmtx);
 				verticalMetrics = tables.VerticalMetrics;
@@ -384,26 +384,26 @@ namespace GrapeCity.Documents.Imaging
 			uint[] colors = palette.Colors;
 			int paletteLength = colors.Length;
 			var g2 = run.FirstGlyph;
-			int vertOrigin2 = 0, vertOrigin3 = tables.Font.db;
+			int vertOrigin2 = 0, vertOrigin3 = tables.Font.HorizontalAscender;
 			float currentPosition = 0f;
 			for (int i = 0, glyphCount = run.GlyphCount; i < glyphCount; i++)
 			{
 				if ((g2.Flags & GlyphFlags.EmulatedUpright) != 0)
 				{
-					vertOrigin2 = -g2.ab / 2;
+					vertOrigin2 = -g2.HorizontalAdvance / 2;
 				}
 				else
 				{
 					vertOrigin2 = 0;
 				}
 				int glyphIndex = g2.GlyphIndex;
-				var glyph = glyfTable.b[glyphIndex];
+				var glyph = glyfTable.GpGlyphEntries[glyphIndex];
 				// A glyph with no glyf entry skips both the base fill and all its layers but still
 				// advances.
 				if (glyph != null)
 				{
 					if (verticalMetrics != null)
-						vertOrigin3 = verticalMetrics.d(glyphIndex) + glyph.p;
+						vertOrigin3 = verticalMetrics.d(glyphIndex) + glyph.MaxY;
 					float p = (g2.XPlacement + vertOrigin2) * scale;
 					float ox = (g2.YPlacement + vertOrigin3) * scale + currentPosition;
 					var baseIndex = colrTable.FindBaseGlyph(glyphIndex);
@@ -431,7 +431,7 @@ namespace GrapeCity.Documents.Imaging
 							}
 							else
 								throw new Exception(string.Format(Strings.PaletteIndexOutOfRange, paletteIndex, paletteLength));
-							FillGlyph(glyfTable.b[layer.GlyphIndex], glyphPath, scale, p, ox, rgb, transform, null);
+							FillGlyph(glyfTable.GpGlyphEntries[layer.GlyphIndex], glyphPath, scale, p, ox, rgb, transform, null);
 						}
 					}
 				}
@@ -500,7 +500,7 @@ namespace GrapeCity.Documents.Imaging
 						outlines = charString.GetOutlines(cff2Font);
 				}
 				else
-					outlines = cffTable.CharStrings[g.GlyphIndex].b(cffTable);
+					outlines = cffTable.CharStrings[g.GlyphIndex].ParseSafe(cffTable);
 
 				p = currentPosition;
 				or = scale * g.XPlacement;
@@ -509,7 +509,7 @@ namespace GrapeCity.Documents.Imaging
 				else
 				{
 					currentPosition -= scale * g.GlyphAdvance;
-					p -= scale * g.aa;
+					p -= scale * g.XAdvance;
 					or = -or;
 				}
 				if (outlines != null)
@@ -547,12 +547,12 @@ namespace GrapeCity.Documents.Imaging
 			}
 			else
 			{
-				if (vertOrigins == null && tables.Font.cv)
+				if (vertOrigins == null && tables.Font.HasTable22)
 				{
 					tables.LoadTables(TableTag.VORG);
 					vertOrigins = tables.VerticalOrigins;
 				}
-				if (verticalMetrics == null && tables.Font.cu)
+				if (verticalMetrics == null && tables.Font.HasVheaTable)
 				{
 					tables.LoadTables(TableTag.vmtx);
 					verticalMetrics = tables.VerticalMetrics;
@@ -567,7 +567,7 @@ namespace GrapeCity.Documents.Imaging
 
 				if ((g.Flags & GlyphFlags.EmulatedUpright) != 0)
 				{
-					or = -g.ab / 2;
+					or = -g.HorizontalAdvance / 2;
 				}
 				else
 				{
@@ -591,19 +591,19 @@ namespace GrapeCity.Documents.Imaging
 				else
 				{
 					var bold = cffTable.CharStrings[index];
-					var commands = bold.b(cffTable);
+					var commands = bold.ParseSafe(cffTable);
 					outlines = commands;
 					vertOrigin1 = bold.YMax;
 				}
 
 				// The VORG origin replaces the top; vertical metrics add to it; with neither, the
-				// font's db value is used.
+				// font's HorizontalAscender is used.
 				if (vertOrigins != null)
-					vertOrigin1 = vertOrigins.b(index);
+					vertOrigin1 = vertOrigins.GetVertOriginY(index);
 				else if (verticalMetrics != null)
 					vertOrigin1 += verticalMetrics.d(index);
 				else
-					vertOrigin1 = tables.Font.db;
+					vertOrigin1 = tables.Font.HorizontalAscender;
 
 				if (outlines != null)
 				{
@@ -630,27 +630,27 @@ namespace GrapeCity.Documents.Imaging
 				glyfTable = tables.GlyfDrawData;
 				verticalMetrics = tables.VerticalMetrics;
 			}
-			else if (verticalMetrics == null && tables.Font.cu)
+			else if (verticalMetrics == null && tables.Font.HasVheaTable)
 			{
 				tables.LoadTables(TableTag.vmtx);
 				verticalMetrics = tables.VerticalMetrics;
 			}
 
 			var g = run.FirstGlyph;
-			int vertOrigin1 = tables.Font.db;
+			int vertOrigin1 = tables.Font.HorizontalAscender;
 			float currentPosition = 0f;
 			for (int i = 0; i < glyphsCount; i++)
 			{
-				int aw = g.ab;
+				int aw = g.HorizontalAdvance;
 				// The line is centered on the glyph: it starts half the aw width to the left and
 				// spans aw, e.g. aw 1000 at scale 0.01 gives x from -5 to 5.
 				int halfWidth = -aw / 2;
 				var glyphIndex = g.GlyphIndex;
-				var glyph = glyfTable.b[glyphIndex];
+				var glyph = glyfTable.GpGlyphEntries[glyphIndex];
 				if (glyph != null)
 				{
 					if (verticalMetrics != null)
-						vertOrigin1 = verticalMetrics.d(glyphIndex) + glyph.p;
+						vertOrigin1 = verticalMetrics.d(glyphIndex) + glyph.MaxY;
 					float p = (g.XPlacement + halfWidth) * scale;
 					// The line is raised by offset from the vertical origin of the glyph.
 					float r = (g.YPlacement + vertOrigin1) * scale + currentPosition - offset;
@@ -691,12 +691,12 @@ namespace GrapeCity.Documents.Imaging
 			}
 			else
 			{
-				if (vertOrigins == null && tables.Font.cv)
+				if (vertOrigins == null && tables.Font.HasTable22)
 				{
 					tables.LoadTables(TableTag.VORG);
 					vertOrigins = tables.VerticalOrigins;
 				}
-				if (verticalMetrics == null && tables.Font.cu)
+				if (verticalMetrics == null && tables.Font.HasVheaTable)
 				{
 					tables.LoadTables(TableTag.vmtx);
 					verticalMetrics = tables.VerticalMetrics;
@@ -707,7 +707,7 @@ namespace GrapeCity.Documents.Imaging
 			float currentPosition = 0f;
 			for (int i = 0; i < glyphCount; i++)
 			{
-				int aw = g.ab;
+				int aw = g.HorizontalAdvance;
 				int halfWidth = -aw / 2;
 				ushort index = g.GlyphIndex;
 				float vertOrigin1 = 0;
@@ -726,16 +726,16 @@ namespace GrapeCity.Documents.Imaging
 				else
 				{
 					var bold = cffTable.CharStrings[index];
-					bold.b(cffTable);
+					bold.ParseSafe(cffTable);
 					vertOrigin1 = bold.YMax;
 				}
 
 				if (vertOrigins != null)
-					vertOrigin1 = vertOrigins.b(index);
+					vertOrigin1 = vertOrigins.GetVertOriginY(index);
 				else if (verticalMetrics != null)
 					vertOrigin1 += verticalMetrics.d(index);
 				else
-					vertOrigin1 = tables.Font.db;
+					vertOrigin1 = tables.Font.HorizontalAscender;
 
 				float p = (g.XPlacement + halfWidth) * scale;
 				float r = (g.YPlacement + vertOrigin1) * scale + currentPosition - offset;
@@ -818,7 +818,7 @@ namespace GrapeCity.Documents.Imaging
 				else
 				{
 					currentPosition -= scale * g2.GlyphAdvance;
-					p -= scale * g2.aa;
+					p -= scale * g2.XAdvance;
 					or = -or;
 				}
 				p += or;
@@ -876,12 +876,12 @@ namespace GrapeCity.Documents.Imaging
 			}
 			else
 			{
-				if (vertOrigins == null && tables.Font.cv)
+				if (vertOrigins == null && tables.Font.HasTable22)
 				{
 					tables.LoadTables(TableTag.VORG);
 					vertOrigins = tables.VerticalOrigins;
 				}
-				if (verticalMetrics == null && tables.Font.cu)
+				if (verticalMetrics == null && tables.Font.HasVheaTable)
 				{
 					tables.LoadTables(TableTag.vmtx);
 					verticalMetrics = tables.VerticalMetrics;
@@ -898,7 +898,7 @@ namespace GrapeCity.Documents.Imaging
 			{
 				if ((g2.Flags & GlyphFlags.EmulatedUpright) != 0)
 				{
-					vertOrigin2 = -g2.ab / 2;
+					vertOrigin2 = -g2.HorizontalAdvance / 2;
 				}
 				else
 				{
@@ -919,16 +919,16 @@ namespace GrapeCity.Documents.Imaging
 				else
 				{
 					var bold = cffTable.CharStrings[index];
-					bold.b(cffTable);
+					bold.ParseSafe(cffTable);
 					vertOrigin3 = bold.YMax;
 				}
 
 				if (vertOrigins != null)
-					vertOrigin3 = vertOrigins.b(index);
+					vertOrigin3 = vertOrigins.GetVertOriginY(index);
 				else if (verticalMetrics != null)
 					vertOrigin3 += verticalMetrics.d(index);
 				else
-					vertOrigin3 = tables.Font.db;
+					vertOrigin3 = tables.Font.HorizontalAscender;
 
 				float p = (g2.XPlacement + vertOrigin2) * scale;
 				float ox = (g2.YPlacement + vertOrigin3) * scale + currentPosition;
@@ -988,7 +988,7 @@ namespace GrapeCity.Documents.Imaging
 			else
 			{
 				var cffCharString = tables.CompactFontData.CharStrings[glyphIndex];
-				var commands = cffCharString.b(tables.CompactFontData);
+				var commands = cffCharString.ParseSafe(tables.CompactFontData);
 				outlines = commands;
 			}
 

@@ -66,9 +66,6 @@ namespace GrapeCity.Documents.Buffers
             }
         }
 
-        /// <summary>The blend function of a blend mode (the name some callers use).</summary>
-        internal static BlendFunction ak(BlendMode mode) => GetBlendFunction(mode);
-
         private static BlendFunction Separable(Func<float, float, float> f)
         {
             return (ref float s1, ref float s2, ref float s3, float d1, float d2, float d3) =>

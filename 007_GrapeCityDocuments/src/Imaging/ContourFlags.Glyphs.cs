@@ -13,8 +13,6 @@ namespace GrapeCity.Documents.Buffers
         /// <summary>True when point <paramref name="index"/> is on the curve: bit index of the flag words.</summary>
         internal static bool IsOnCurve(uint[] flags, int index) => (flags[index >> 5] & (1u << (index & 31))) != 0;
 
-        internal static bool a(uint[] flags, int index) => IsOnCurve(flags, index);
-
         /// <summary>The number of 32-bit flag words for <paramref name="pointCount"/> points.</summary>
         internal static int GetWordCount(int pointCount) => (pointCount + 31) >> 5;
 
@@ -46,27 +44,7 @@ namespace GrapeCity.Documents.Buffers
         internal static uint blend10out1(uint pixel, uint color, float coverage) => BlendOpaqueCoverage(pixel, color, coverage);
         internal static uint blend100t1(uint pixel, uint color) => Blend(pixel, color);
         internal static uint blend10t1(uint pixel, uint color, float coverage) => BlendCoverage(pixel, color, coverage);
-        internal static uint by(uint pixel, uint color) => BlendOpaque(pixel, color);
-        internal static uint bx(uint pixel, uint color, float coverage) => BlendOpaqueCoverage(pixel, color, coverage);
-        internal static uint bw(uint pixel, uint color) => Blend(pixel, color);
-        internal static uint bv(uint pixel, uint color, float coverage) => BlendCoverage(pixel, color, coverage);
-        internal static bool cb(uint color) => IsOpaque(color);
-        internal static uint cc(uint pixel, bool opaque) => MakeOpaque(pixel, opaque);
         internal static uint GetBackgroundColor(uint pixel, bool opaque) => MakeOpaque(pixel, opaque);
         internal static uint Validate(uint color, byte mask) => ApplyGrayMask(color, mask);
-        internal static uint v(uint color, byte mask) => ApplyGrayMask(color, mask);
-    }
-}
-
-namespace GrapeCity.Documents.Imaging
-{
-    public unsafe partial class GcBitmap
-    {
-        internal uint* bb_ => Pixels;
-    }
-
-    public unsafe partial class GrayscaleBitmap
-    {
-        internal byte* bf_ => Pixels;
     }
 }

@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Imaging
     /// its top edge above the baseline, both in samples. A Shifted glyph (one rasterized without
     /// anti-aliasing) was rasterized half a pixel off and is drawn half a pixel on.
     /// The blits of BitmapRenderer name the members as the versions they come from did:
-    /// scale/k, matrixX/u, matrixY/v, width/r, height/s, t (the data), mono/m, hasImage/o.
+    /// scale, matrixX, matrixY, width, height, mono, hasImage.
     /// </summary>
     public sealed class GlyphBitmap
     {
@@ -57,19 +57,11 @@ namespace GrapeCity.Documents.Imaging
         public bool HasBitmap => Data != null && Width > 0 && Height > 0;
 
         internal int scale => Scale;
-        internal int k => Scale;
         internal int matrixX => OriginX;
-        internal int v => OriginY;
         internal int matrixY => OriginY;
-        internal int u => OriginX;
         internal int width => Width;
-        internal int r => Width;
         internal int height => Height;
-        internal int s => Height;
-        internal byte[] t => Data;
         internal bool mono => Shifted;
-        internal bool m => Shifted;
         internal bool hasImage => HasBitmap;
-        internal bool o => HasBitmap;
     }
 }

@@ -152,7 +152,7 @@ namespace GrapeCity.Documents.Imaging
             if (cff2 != null)
                 commands = cff2.CharStrings[glyph]?.GetOutlines(cff2);
             else if (cff != null)
-                commands = cff.CharStrings[glyph].b(cff);
+                commands = cff.CharStrings[glyph].ParseSafe(cff);
             if (commands != null)
                 BitmapRenderer.AppendCharStringPath(commands, path, scale, 0f, 0f);
             return path;

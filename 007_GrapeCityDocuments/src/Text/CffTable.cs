@@ -54,8 +54,6 @@ namespace GrapeCity.Documents.Text
                 return _commands;
             }
 
-            internal CharStringCommand[] b(CffTable cff) => ParseSafe(cff);
-
             /// <summary>Drops the decoded outline, which is decoded again when needed.</summary>
             internal void DropOutline(CffTable cff)
             {

@@ -3,8 +3,8 @@ namespace GrapeCity.Documents.Text
     /// <summary>
     /// The vertical metrics BitmapRenderer reads when it draws vertical runs: whether the font has
     /// vertical metrics (vmtx) and vertical origins (VORG) to load, and the vertical origin of a
-    /// font without them. The renderer's versions name them HasVerticalMetrics/fixMetrics/cu,
-    /// cv and DefaultVerticalAdvance/db.
+    /// font without them. The renderer's versions name them HasVerticalMetrics/fixMetrics
+    /// and DefaultVerticalAdvance.
     /// </summary>
     public partial class Font
     {
@@ -13,17 +13,10 @@ namespace GrapeCity.Documents.Text
 
         internal bool fixMetrics => HasVheaTable;
 
-        internal bool cu => HasVheaTable;
-
-        /// <summary>True when the font has a VORG table.</summary>
-        internal bool cv => HasTable22;
-
         /// <summary>
         /// The distance in font units from the vertical origin down to the baseline of a glyph of a
         /// font without vertical metrics: the ascender, so the em box hangs from the origin.
         /// </summary>
         internal int DefaultVerticalAdvance => HorizontalAscender;
-
-        internal int db => HorizontalAscender;
     }
 }

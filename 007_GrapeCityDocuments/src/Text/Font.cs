@@ -1457,7 +1457,7 @@ namespace GrapeCity.Documents.Text
               var gi = tables.MapChar(codePoint);
               if (gi != 0)
               {
-                if (tables.GlyphOutlines?.g[gi] != null)
+                if (tables.GlyphOutlines?.Glyphs[gi] != null)
                 {
                   return fl;
                 }

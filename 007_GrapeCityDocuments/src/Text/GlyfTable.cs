@@ -24,8 +24,6 @@ namespace GrapeCity.Documents.Text
 
             internal int Start => StartIndex;
             internal int End => EndIndex;
-            internal int cvz => StartIndex;
-            internal int b => EndIndex;
         }
 
         /// <summary>One glyph: its bounds, and its points once <see cref="UpdatePointCash"/> has run.</summary>
@@ -83,8 +81,6 @@ namespace GrapeCity.Documents.Text
             /// <summary>Decodes the points once (<see cref="UpdatePointCash"/>).</summary>
             internal void Load() => UpdatePointCash();
 
-            internal void b() => UpdatePointCash();
-
             /// <summary>The contours, the points decoded first.</summary>
             internal ContourRange[] Contours
             {
@@ -117,19 +113,11 @@ namespace GrapeCity.Documents.Text
             }
             uint[] _flagWords;
 
-            internal uint[] k => Flags;
-
             /// <summary>The x of point i, in font units.</summary>
             internal float GetX(int i) => _xs[i];
 
             /// <summary>The y of point i, in font units.</summary>
             internal float GetY(int i) => _ys[i];
-
-            internal float h(int i) => _xs[i];
-
-            internal float l(int i) => _ys[i];
-
-            internal short p => MaxY;
 
             /// <summary>The glyph's hinting instructions (empty when it has none).</summary>
             internal byte[] Instructions
@@ -235,8 +223,6 @@ namespace GrapeCity.Documents.Text
         internal GlyfGlyph[] Glyphs => _glyphs;
 
         internal GlyfGlyph[] GpGlyphEntries => _glyphs;
-
-        internal GlyfGlyph[] b => _glyphs;
 
         /// <summary>The most points a glyph has, composite glyphs counted with all their components' points.</summary>
         internal int MaxPointCount

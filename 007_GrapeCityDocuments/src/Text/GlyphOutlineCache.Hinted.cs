@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Text
     /// <see cref="Scale"/> and rounded) into <see cref="Points"/> and its on-curve flags into
     /// <see cref="OnCurveFlags"/>, and Hint grid-fits them. Get takes a cache of the font and
     /// size from the memory cache, Release gives it back. The renderer's versions call the same
-    /// members Acquire, ComputeGlyphInfo, IsInvalid, Discard/Clear and cj_/ck_.
+    /// members Acquire, ComputeGlyphInfo, IsInvalid, Discard/Clear and Points/OnCurveFlags.
     /// </summary>
     internal sealed partial class GlyphOutlineCache
     {
@@ -18,10 +18,6 @@ namespace GrapeCity.Documents.Text
 
         /// <summary>The on-curve flags of <see cref="Points"/>, one bit a point in 32-bit words.</summary>
         internal uint[] OnCurveFlags = new uint[1];
-
-        internal PointF[] cj_ => Points;
-
-        internal uint[] ck_ => OnCurveFlags;
 
         /// <summary>Units of the cache size per font unit.</summary>
         internal float Scale => _unitsPerEm > 0 ? (float)_ppem / _unitsPerEm : 0f;

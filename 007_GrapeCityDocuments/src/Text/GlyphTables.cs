@@ -50,8 +50,6 @@ namespace GrapeCity.Documents.Text
         /// <summary>The glyphs by index; null for a glyph without an outline (such as a space).</summary>
         internal readonly Glyph[] Glyphs;
 
-        internal Glyph[] g => Glyphs;
-
         internal unsafe GlyphOutlineTable(byte* p, LocaTable loca, int numGlyphs)
         {
             TableTag = TableTag.glyf;
@@ -360,8 +358,6 @@ namespace GrapeCity.Documents.Text
         }
 
         internal short GetGlyphYOrigin(int glyphIndex) => GetVertOriginY(glyphIndex);
-
-        internal short b(int glyphIndex) => GetVertOriginY(glyphIndex);
 
         /// <summary>Writes the table with the entries of the glyphs in the set (all when null).</summary>
         internal void WriteSubset(FontWriter writer, List<TableTagRecord> entries, HashSet<ushort> glyphIndices)

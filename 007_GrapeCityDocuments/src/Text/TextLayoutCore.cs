@@ -127,12 +127,10 @@ namespace GrapeCity.Documents.Text
         internal int HorizontalAdvance { get; set; }
 
         internal int Width => HorizontalAdvance;
-        internal int ab => HorizontalAdvance;
         internal int BearingY => HorizontalAdvance;
 
         /// <summary>How far the origin of a glyph of a right-to-left run lies left of the pen: its advance.</summary>
         internal int RtlOffset => XAdvance;
-        internal int aa => XAdvance;
         internal int BearingX => XAdvance;
 
         /// <summary>The extent of the glyph's ink along the line, taken as its advance (the layout keeps no ink bounds).</summary>

@@ -207,8 +207,6 @@ namespace GrapeCity.Documents.Svg
 
         internal static SvgException InvalidValue(object value, string attributeName) =>
             new SvgException($"'{value}' is no valid value of the {attributeName} attribute.");
-
-        internal static SvgException ag(SvgAngle value, string attributeName) => InvalidValue(value, attributeName);
     }
 
     /// <summary>
@@ -262,8 +260,6 @@ namespace GrapeCity.Documents.Svg
         }
 
         internal static List<SvgAttribute> EnsureList(ref List<SvgAttribute> attributes) => attributes ??= new List<SvgAttribute>();
-
-        internal static List<SvgAttribute> c(ref List<SvgAttribute> attributes) => EnsureList(ref attributes);
 
         internal virtual void WriteTo(XmlWriter writer, SvgElement element)
         {

@@ -767,7 +767,7 @@ namespace GrapeCity.Documents.Pdf.Text
                 {
                     // Glyphs with empty programs are skipped so that they do not pull the bounds
                     // toward zero.
-                    if (glyphProgram == null || glyphProgram.b(cff).Length == 0)
+                    if (glyphProgram == null || glyphProgram.ParseSafe(cff).Length == 0)
                         continue;
 
                     hasGlyphs = true;
@@ -824,7 +824,7 @@ namespace GrapeCity.Documents.Pdf.Text
                 CffTable.CharString glyphProgram = cff.CharStrings[glyphId];
                 if (glyphProgram == null)
                     return RectangleF.Empty;
-                if (glyphProgram.b(cff).Length == 0)
+                if (glyphProgram.ParseSafe(cff).Length == 0)
                     return RectangleF.Empty;
 
                 // Same layout as the whole-font bounds: the top edge is in Y, and the height is
