@@ -41,8 +41,8 @@ namespace GrapeCity.Documents.Buffers
         SvgAngleAttribute attribute = this;
         // Validation happens before assignment, so an invalid value leaves the previous angle in
         // place.
-        if (!value.c(this.context))
-          throw SvgException.ag(value, this.AttributeType.ToString());
+        if (!value.IsValidIn(this.context))
+          throw SvgException.InvalidValue(value, this.AttributeType.ToString());
         attribute.angle = value;
       }
     }
@@ -51,13 +51,13 @@ namespace GrapeCity.Documents.Buffers
     {
       // A null result means the text was not a valid angle; the attribute is then left unchanged
       // and not added.
-      SvgAngle? nullable = SvgAngle.d(text);
+      SvgAngle? nullable = SvgAngle.ParseOrNull(text);
       if (nullable.HasValue)
       {
         this.Angle = nullable.Value;
         // The attribute is only added after the setter succeeds, so a rejected angle throws before
         // anything is added.
-        SvgAttribute.c(ref attributes).Add((SvgAttribute) this);
+        SvgAttribute.EnsureList(ref attributes).Add((SvgAttribute) this);
         return true;
       }
       return false;

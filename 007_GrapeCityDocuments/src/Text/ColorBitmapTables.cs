@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Text
                 {
                     StartGlyph = BigEndian.ReadUShortBeAt(e, 0),
                     EndGlyph = BigEndian.ReadUShortBeAt(e, 2),
-                    Document = ByteArrayCopier.k(list + BigEndian.ReadBe32At(e, 4), BigEndian.ReadBe32At(e, 8)),
+                    Document = ByteArrayCopier.CopyFromPointer(list + BigEndian.ReadBe32At(e, 4), BigEndian.ReadBe32At(e, 8)),
                 };
             }
         }
@@ -145,7 +145,7 @@ namespace GrapeCity.Documents.Text
                     int a = BigEndian.ReadBe32At(s, 4 + g * 4);
                     int b = BigEndian.ReadBe32At(s, 8 + g * 4);
                     if (b > a)
-                        strike.Glyphs[g] = ByteArrayCopier.k(s + a, b - a);
+                        strike.Glyphs[g] = ByteArrayCopier.CopyFromPointer(s + a, b - a);
                 }
                 Strikes[i] = strike;
             }
@@ -268,38 +268,38 @@ namespace GrapeCity.Documents.Text
                     layers[k] = (BigEndian.ReadUShortBeAt(l, 0), BigEndian.ReadUShortBeAt(l, 2));
                 }
                 Layers[gid] = layers;
-                bases.Add(new BaseGlyphRecord { GlyphIndex = gid, e = first, f = count });
+                bases.Add(new BaseGlyphRecord { GlyphIndex = gid, FirstLayer = first, LayerCount = count });
             }
             BaseGlyphs = bases.ToArray();
             int numLayers = BigEndian.ReadUShortBeAt(p, 12);
-            d = new LayerRecord[numLayers];
+            LayerRecords = new LayerRecord[numLayers];
             for (int i = 0; i < numLayers; i++)
-                d[i] = new LayerRecord { c = BigEndian.ReadUShortBeAt(p + layerOff + i * 4, 0), d = BigEndian.ReadUShortBeAt(p + layerOff + i * 4, 2) };
+                LayerRecords[i] = new LayerRecord { GlyphIndex = BigEndian.ReadUShortBeAt(p + layerOff + i * 4, 0), PaletteIndex = BigEndian.ReadUShortBeAt(p + layerOff + i * 4, 2) };
         }
 
-        /// <summary>A colour glyph: its layers are d[e] to d[e + f - 1].</summary>
+        /// <summary>A colour glyph: its layers are LayerRecords[FirstLayer] to LayerRecords[FirstLayer + LayerCount - 1].</summary>
         internal struct BaseGlyphRecord
         {
             internal ushort GlyphIndex;
-            internal int e;
-            internal int f;
+            internal int FirstLayer;
+            internal int LayerCount;
         }
 
-        /// <summary>A layer: glyph c painted with palette entry d (0xFFFF: the text colour).</summary>
+        /// <summary>A layer: glyph GlyphIndex painted with palette entry PaletteIndex (0xFFFF: the text colour).</summary>
         internal struct LayerRecord
         {
-            internal ushort c;
-            internal ushort d;
+            internal ushort GlyphIndex;
+            internal ushort PaletteIndex;
         }
 
         /// <summary>The colour glyphs, by glyph index (the table keeps them sorted).</summary>
         internal readonly BaseGlyphRecord[] BaseGlyphs;
 
         /// <summary>The layers of all colour glyphs.</summary>
-        internal readonly LayerRecord[] d;
+        internal readonly LayerRecord[] LayerRecords;
 
         /// <summary>The index in <see cref="BaseGlyphs"/> of the colour glyph, or -1 when the glyph has no layers.</summary>
-        internal int c(int glyphIndex)
+        internal int FindBaseGlyph(int glyphIndex)
         {
             int lo = 0, hi = BaseGlyphs.Length - 1;
             while (lo <= hi)
@@ -464,13 +464,13 @@ namespace GrapeCity.Documents.Text
         {
             for (int i = 0; i < Palettes.Length; i++)
                 if (_labelNameIds[i] != 0xFFFF)
-                    Palettes[i].Label = Font.SelectNameRecord(name.a, _labelNameIds[i]);
+                    Palettes[i].Label = Font.SelectNameRecord(name.Records, _labelNameIds[i]);
             if (_entryLabelNameIds.Length > 0)
             {
                 Labels = new string[_entryLabelNameIds.Length];
                 for (int k = 0; k < Labels.Length; k++)
                     if (_entryLabelNameIds[k] != 0xFFFF)
-                        Labels[k] = Font.SelectNameRecord(name.a, _entryLabelNameIds[k]);
+                        Labels[k] = Font.SelectNameRecord(name.Records, _entryLabelNameIds[k]);
             }
             IsLoaded = true;
         }

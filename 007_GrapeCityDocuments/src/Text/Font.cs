@@ -83,7 +83,7 @@ namespace GrapeCity.Documents.Text
     LocalFamilyName[] m_localTypographicFamilyNames;
     LocalFamilyName[] m_localFullFontNames;
     string m_path;
-    ji m_charMap;
+    CharMap m_charMap;
     byte[] m_panose;
     uint[] m_unicodeRanges;
     uint m_codePageRange1;
@@ -205,7 +205,7 @@ namespace GrapeCity.Documents.Text
       {
         if (eudcFont.HasCFF2)
         {
-          FontValidator.d();
+          FontValidator.ThrowCff2AsLinkedFont();
         }
         hasFont = true;
       }
@@ -224,12 +224,12 @@ namespace GrapeCity.Documents.Text
     #region create from file
     public static Font FromFile(string path, bool initCodeMap = false)
     {
-      return iz.a(path, initCodeMap, null);
+      return FontLoader.LoadFile(path, initCodeMap, null);
     }
 
     internal static Font FromFileWithFallback(string path, string[] eudcNames)
     {
-      return iz.a(path, true, eudcNames);
+      return FontLoader.LoadFile(path, true, eudcNames);
     }
 
     public static Font FromFile(string path, string fullFontName)
@@ -239,7 +239,7 @@ namespace GrapeCity.Documents.Text
         throw new ArgumentNullException("fullFontName");
       }
 
-      return iz.b(path, fullFontName);
+      return FontLoader.LoadFileByName(path, fullFontName);
     }
 
     public static int CollectionFromFile(string path, List<Font> fonts, bool initCodeMap = false)
@@ -249,7 +249,7 @@ namespace GrapeCity.Documents.Text
         throw new ArgumentNullException("fonts");
       }
 
-      return iz.c(path, fonts, initCodeMap);
+      return FontLoader.LoadAllFromFile(path, fonts, initCodeMap);
     }
     #endregion
 
@@ -261,7 +261,7 @@ namespace GrapeCity.Documents.Text
         throw new ArgumentNullException("fontData");
       }
 
-      return iz.h(fontData, initCodeMap, null);
+      return FontLoader.LoadData(fontData, initCodeMap, null);
     }
 
     internal static Font FromArrayWithFallback(byte[] fontData, string[] eudcNames)
@@ -271,7 +271,7 @@ namespace GrapeCity.Documents.Text
         throw new ArgumentNullException("fontData");
       }
 
-      return iz.h(fontData, true, eudcNames);
+      return FontLoader.LoadData(fontData, true, eudcNames);
     }
 
     public static Font FromArray(byte[] fontData, string fullFontName)
@@ -286,7 +286,7 @@ namespace GrapeCity.Documents.Text
         throw new ArgumentNullException("fullFontName");
       }
 
-      return iz.i(fontData, fullFontName);
+      return FontLoader.LoadDataByName(fontData, fullFontName);
     }
 
     public static int CollectionFromArray(byte[] fontData, List<Font> fonts, bool initCodeMap = false)
@@ -301,19 +301,19 @@ namespace GrapeCity.Documents.Text
         throw new ArgumentNullException("fonts");
       }
 
-      return iz.j(fontData, fonts, initCodeMap);
+      return FontLoader.LoadAllFromData(fontData, fonts, initCodeMap);
     }
     #endregion
 
     #region create from stream object
     public static Font FromStream(Stream stream, int bytesToRead = -1, bool initCodeMap = false)
     {
-      return iz.d(stream, bytesToRead, initCodeMap, null);
+      return FontLoader.LoadStream(stream, bytesToRead, initCodeMap, null);
     }
 
     internal static Font FromStreamWithFallback(Stream stream, int bytesToRead, string[] eudcNames)
     {
-      return iz.d(stream, bytesToRead, true, eudcNames);
+      return FontLoader.LoadStream(stream, bytesToRead, true, eudcNames);
     }
 
     public static Font FromStream(Stream stream, string fullFontName, int bytesToRead = -1)
@@ -323,7 +323,7 @@ namespace GrapeCity.Documents.Text
         throw new ArgumentNullException("fullFontName");
       }
 
-      return iz.e(stream, fullFontName, bytesToRead);
+      return FontLoader.LoadStreamByName(stream, fullFontName, bytesToRead);
     }
 
     public static int CollectionFromStream(Stream stream, List<Font> fonts, int bytesToRead = -1,
@@ -334,7 +334,7 @@ namespace GrapeCity.Documents.Text
         throw new ArgumentNullException("fonts");
       }
 
-      return iz.f(stream, fonts, bytesToRead, initCodeMap);
+      return FontLoader.LoadAllFromStream(stream, fonts, bytesToRead, initCodeMap);
     }
     #endregion
 
@@ -746,12 +746,12 @@ namespace GrapeCity.Documents.Text
 
     public int FirstCharCode
     {
-      get { return (this.m_charMap ?? GetCharMap()).g; }
+      get { return (this.m_charMap ?? GetCharMap()).First; }
     }
 
     public int LastCharCode
     {
-      get { return (this.m_charMap ?? GetCharMap()).h; }
+      get { return (this.m_charMap ?? GetCharMap()).Last; }
     }
 
     public int UnitsPerEm
@@ -1183,14 +1183,14 @@ namespace GrapeCity.Documents.Text
 
       if (linkedFont.HasCFF2)
       {
-        FontValidator.d();
+        FontValidator.ThrowCff2AsLinkedFont();
       }
 
       if (scaleFactor is float sf)
       {
         if (float.IsInfinity(sf) || !(sf > 2.5e-05f))
         {
-          FontValidator.bk();
+          FontValidator.ThrowBadScaleFactor();
         }
       }
 
@@ -1364,14 +1364,14 @@ namespace GrapeCity.Documents.Text
 
       if (eudcFont.HasCFF2)
       {
-        FontValidator.d();
+        FontValidator.ThrowCff2AsLinkedFont();
       }
 
       if (scaleFactor is float sf)
       {
         if (float.IsInfinity(sf) || !(sf > 2.5e-05f))
         {
-          FontValidator.bk();
+          FontValidator.ThrowBadScaleFactor();
         }
       }
 
@@ -1457,7 +1457,7 @@ namespace GrapeCity.Documents.Text
               var gi = tables.MapChar(codePoint);
               if (gi != 0)
               {
-                if (tables.GlyphOutlines?.g[gi] != null)
+                if (tables.GlyphOutlines?.Glyphs[gi] != null)
                 {
                   return fl;
                 }
@@ -1537,7 +1537,7 @@ namespace GrapeCity.Documents.Text
 
     public bool ContainsCodePoint(int codePoint)
     {
-      return (this.m_charMap ?? GetCharMap()).c(codePoint);
+      return (this.m_charMap ?? GetCharMap()).Contains(codePoint);
     }
 
     public unsafe FontTables CreateFontTables(params TableTag[] tags)
@@ -1839,7 +1839,7 @@ namespace GrapeCity.Documents.Text
       var locationIndex = info[(int)locationTag] - 1;
       if (locationIndex < 0)
       {
-        FontValidator.z(locationTag.ToString());
+        FontValidator.ThrowMissingTable(locationTag.ToString());
       }
       var locationEntry = this.m_tableEntries[locationIndex];
 
@@ -1963,7 +1963,7 @@ namespace GrapeCity.Documents.Text
         // zlib header check.
         if ((table[0] & 15) != 8)
         {
-          FontValidator.a();
+          FontValidator.ThrowNotZlibData();
         }
         if ((table[1] & 32) != 0)
         {
@@ -1974,7 +1974,7 @@ namespace GrapeCity.Documents.Text
         using (var stream = new UnmanagedMemoryStream(table + 2, length - 2))
         using (var zipStream = new DeflateStream(stream, CompressionMode.Decompress, true))
         {
-          StreamHelper.bk(zipStream, decodedBuf, 0, decodedLength);
+          StreamHelper.ReadExactly(zipStream, decodedBuf, 0, decodedLength);
         }
       }
 
@@ -2107,8 +2107,8 @@ namespace GrapeCity.Documents.Text
         // OS/2 and Windows Metrics
         case TableTag.OS2:
           target = tables.Os2Metrics = new id(p, length);
-          this.m_firstCharIndex = tables.Os2Metrics.bf;
-          this.m_lastCharIndex = tables.Os2Metrics.bg;
+          this.m_firstCharIndex = tables.Os2Metrics.FirstCharIndex;
+          this.m_lastCharIndex = tables.Os2Metrics.LastCharIndex;
           break;
 
         case TableTag.SVG:
@@ -2124,7 +2124,7 @@ namespace GrapeCity.Documents.Text
           break;
 
         case TableTag.cmap:
-          target = tables.CharacterMap = new GsubTables(p);
+          target = tables.CharacterMap = new CmapTable(p);
           if (this.m_charMap == null)
           {
             SetupCodeMap(tables.CharacterMap, tables);
@@ -2243,11 +2243,11 @@ namespace GrapeCity.Documents.Text
       return target;
     }
 
-    internal ji GetCharMap()
+    internal CharMap GetCharMap()
     {
       if (this.m_tableIndex[24] == 0)
       {
-        FontValidator.z("cmap");
+        FontValidator.ThrowMissingTable("cmap");
       }
 
       lock (this)
@@ -2306,10 +2306,10 @@ namespace GrapeCity.Documents.Text
 
     private unsafe TagWriterBase CreateCMap(byte* p, int length, int entryIndex)
     {
-      GsubTables cmap = null;
+      CmapTable cmap = null;
       if (this.m_compressedEntries == null)
       {
-        cmap = new GsubTables(p);
+        cmap = new CmapTable(p);
       }
       else
       {
@@ -2323,7 +2323,7 @@ namespace GrapeCity.Documents.Text
 
         fixed (byte* realP = buf)
         {
-          cmap = new GsubTables(realP);
+          cmap = new CmapTable(realP);
         }
       }
 
@@ -2331,21 +2331,21 @@ namespace GrapeCity.Documents.Text
       return cmap;
     }
 
-    private void SetupCodeMap(GsubTables cmap, FontTables tables)
+    private void SetupCodeMap(CmapTable cmap, FontTables tables)
     {
       var codePoints = new HashSet<int>();
       var ranges = new List<CodePointRange>();
 
       var rangeStart = -1;
       var lastCodePoint = -100;
-      cmap.g(codePoints);
+      cmap.AddCodePoints(codePoints);
       if (tables != null && tables.TableNames != null && tables.PostScriptTable != null)
       {
         FilterByGlyphNames(codePoints, cmap, tables.PostScriptTable, tables.TableNames);
       }
 
-      int first = cmap.n ? 0 : (int)this.m_firstCharIndex;
-      int last = Math.Max(cmap.o, (int)this.m_lastCharIndex);
+      int first = cmap.IsUnicode ? 0 : (int)this.m_firstCharIndex;
+      int last = Math.Max(cmap.MaxCodePoint, (int)this.m_lastCharIndex);
       for (var code = first; code <= last; code++)
       {
         if (codePoints.Contains(code))
@@ -2369,11 +2369,11 @@ namespace GrapeCity.Documents.Text
         ranges.Add(new CodePointRange(rangeStart, lastCodePoint));
       }
 
-      var map = new ji(ranges);
+      var map = new CharMap(ranges);
       if (lastCodePoint >= 0)
       {
-        map.g = ranges[0].djb;
-        map.h = lastCodePoint;
+        map.First = ranges[0].First;
+        map.Last = lastCodePoint;
       }
 
       this.m_charMap = map;
@@ -2382,13 +2382,13 @@ namespace GrapeCity.Documents.Text
     /// <summary>
     /// Keeps only the code points whose glyph names are in the given list.
     /// </summary>
-    private static void FilterByGlyphNames(HashSet<int> codePoints, GsubTables cmap, ie post, string[] glyphNames)
+    private static void FilterByGlyphNames(HashSet<int> codePoints, CmapTable cmap, ie post, string[] glyphNames)
     {
       var removed = new List<int>(128);
       var names = new HashSet<string>(glyphNames);
       foreach (var codePoint in codePoints)
       {
-        var name = post.c(cmap.e(codePoint));
+        var name = post.GlyphNameAt(cmap.GlyphIndexOf(codePoint));
         if (!names.Contains(name))
         {
           removed.Add(codePoint);
@@ -2423,11 +2423,11 @@ namespace GrapeCity.Documents.Text
       var tableCount = BigEndian.ReadBe16AsInt32At(data, offset + countOffset);
       if (tableCount > 150)
       {
-        FontValidator.i();
+        FontValidator.ThrowBadTableDirectory();
         return;
       }
 
-      var index = new byte[ShapingUtilities.h_];
+      var index = new byte[ShapingUtilities.TableTagCount];
       var entries = new StructList<TableEntry>(tableCount);
       if (compressed)
       {
@@ -2440,7 +2440,7 @@ namespace GrapeCity.Documents.Text
       for (int i = 0; i < tableCount; i++, offset += entrySize)
       {
         uint rawTag = BigEndian.ReadBe32UnsignedAt(data, offset);
-        TableTag tag = ShapingUtilities.m(rawTag);
+        TableTag tag = ShapingUtilities.TagFromRaw(rawTag);
 
         if (tag != default(TableTag))
         {
@@ -2530,7 +2530,7 @@ namespace GrapeCity.Documents.Text
       var name = this.m_tableIndex[37] - 1;
       if (name < 0)
       {
-        FontValidator.z("name");
+        FontValidator.ThrowMissingTable("name");
       }
 
       ref TableEntry infoPdata = ref this.m_tableEntries[name];
@@ -2561,28 +2561,28 @@ namespace GrapeCity.Documents.Text
         infoPdata.Cache = new WeakReference<TagWriterBase>(nameClass);
       }
 
-      return SelectNameRecord(nameClass.a, 4);
+      return SelectNameRecord(nameClass.Records, 4);
     }
 
-    internal static string SelectNameRecord(ic.bpw[] nameData, int nameId)
+    internal static string SelectNameRecord(ic.NameRecord[] nameData, int nameId)
     {
       string macName = null;
       string otherName = null;
       for (var i = 0; i < nameData.Length; i++)
       {
         var t = nameData[i];
-        if (t.k == nameId)
+        if (t.NameId == nameId)
         {
-          var str = t.l;
+          var str = t.Text;
           if (NormalizeName(ref str))
           {
-            if (t.g == 1 && t.h == 0 && t.j == 0)
+            if (t.PlatformId == 1 && t.EncodingId == 0 && t.LanguageId == 0)
             {
               macName = str;
             }
             else
             {
-              if (t.g == 3 && t.j == 1033 && (t.h == 1 || t.h == 0))
+              if (t.PlatformId == 3 && t.LanguageId == 1033 && (t.EncodingId == 1 || t.EncodingId == 0))
               {
                 return str;
               }
@@ -2603,23 +2603,23 @@ namespace GrapeCity.Documents.Text
       var hasRequiredTables = true;
       if (info[31] == 0)
       {
-        FontValidator.z("head");
+        FontValidator.ThrowMissingTable("head");
       }
       if (info[36] == 0)
       {
-        FontValidator.z("maxp");
+        FontValidator.ThrowMissingTable("maxp");
       }
       if (info[32] == 0)
       {
-        FontValidator.z("hhea");
+        FontValidator.ThrowMissingTable("hhea");
       }
       if (info[33] == 0)
       {
-        FontValidator.z("hmtx");
+        FontValidator.ThrowMissingTable("hmtx");
       }
       if (info[24] == 0 && initCodeMap)
       {
-        FontValidator.z("cmap");
+        FontValidator.ThrowMissingTable("cmap");
       }
 
       if (info[42] != 0 && info[41] == 0)
@@ -2661,7 +2661,7 @@ namespace GrapeCity.Documents.Text
 
       var hhea = tables.HorizontalHeader;
       var head = tables.FontHeader;
-      m_unitsPerEm = head.o;
+      m_unitsPerEm = head.UnitsPerEm;
       int em = m_unitsPerEm;
       var os2 = tables.Os2Metrics;
       m_hasOs2Table = os2 != null;
@@ -2669,21 +2669,21 @@ namespace GrapeCity.Documents.Text
       {
         if (this.PostScript)
         {
-          os2 = id.a(s_defaultPostScriptOs2, s_defaultPostScriptUnitsPerEm, em);
+          os2 = id.ScaledCopy(s_defaultPostScriptOs2, s_defaultPostScriptUnitsPerEm, em);
         }
         else
         {
-          os2 = id.a(s_defaultTrueTypeOs2, s_defaultTrueTypeUnitsPerEm, em);
+          os2 = id.ScaledCopy(s_defaultTrueTypeOs2, s_defaultTrueTypeUnitsPerEm, em);
         }
         hasRequiredTables = false;
       }
       var post = tables.PostScriptTable;
 
-      m_numGlyphs = tables.MaximumProfile.q;
-      m_numHMetrics = Math.Min(m_numGlyphs, hhea.v);
-      m_strikethroughPosition = os2.az;
-      m_strikethroughThickness = os2.ay;
-      m_avgCharWidth = os2.am;
+      m_numGlyphs = tables.MaximumProfile.GlyphCount;
+      m_numHMetrics = Math.Min(m_numGlyphs, hhea.LongMetricCount);
+      m_strikethroughPosition = os2.StrikeoutPosition;
+      m_strikethroughThickness = os2.StrikeoutSize;
+      m_avgCharWidth = os2.XAvgCharWidth;
 
       this.m_localFamilyNames = s_emptyLocalNames;
       this.m_localTypographicFamilyNames = s_emptyLocalNames;
@@ -2692,18 +2692,18 @@ namespace GrapeCity.Documents.Text
       LoadBaselines(tables.BaseTable, os2);
       if (tables.NameTable != null)
       {
-        SetNames(tables.NameTable.a);
+        SetNames(tables.NameTable.Records);
       }
 
-      m_typoAscender = os2.bh;
-      m_typoDescender = (short)-os2.bi;
-      m_typoLineGap = os2.bj;
-      m_winAscent = os2.bk;
-      m_winDescent = os2.bl;
-      m_hheaAscender = hhea.l;
-      m_hheaDescender = -hhea.m;
+      m_typoAscender = os2.TypoAscender;
+      m_typoDescender = (short)-os2.TypoDescender;
+      m_typoLineGap = os2.TypoLineGap;
+      m_winAscent = os2.WinAscent;
+      m_winDescent = os2.WinDescent;
+      m_hheaAscender = hhea.AscenderValue;
+      m_hheaDescender = -hhea.DescenderValue;
 
-      if ((os2.be & 0x80) != 0) // USE_TYPO_METRICS
+      if ((os2.FsSelection & 0x80) != 0) // USE_TYPO_METRICS
       {
         m_ascender = m_typoAscender;
         m_descender = m_typoDescender;
@@ -2711,27 +2711,27 @@ namespace GrapeCity.Documents.Text
       }
       else
       {
-        int winHeight = os2.bk + os2.bl;
-        int hheaHeight = hhea.l - hhea.m;
-        int hheaLineGap = hhea.n;
+        int winHeight = os2.WinAscent + os2.WinDescent;
+        int hheaHeight = hhea.AscenderValue - hhea.DescenderValue;
+        int hheaLineGap = hhea.LineGap;
         if (winHeight >= hheaHeight + hheaLineGap)
         {
-          m_ascender = os2.bk;
-          m_descender = os2.bl;
+          m_ascender = os2.WinAscent;
+          m_descender = os2.WinDescent;
           m_lineGap = 0;
         }
         else
         {
           m_lineGap = hheaLineGap;
-          if (winHeight > hheaHeight || hheaLineGap == 0 || hhea.l == os2.bh && hhea.m == os2.bi && hheaLineGap == os2.bj)
+          if (winHeight > hheaHeight || hheaLineGap == 0 || hhea.AscenderValue == os2.TypoAscender && hhea.DescenderValue == os2.TypoDescender && hheaLineGap == os2.TypoLineGap)
           {
-            m_ascender = hhea.l;
-            m_descender = -hhea.m;
+            m_ascender = hhea.AscenderValue;
+            m_descender = -hhea.DescenderValue;
           }
           else
           {
-            m_ascender = os2.bk;
-            m_descender = os2.bl;
+            m_ascender = os2.WinAscent;
+            m_descender = os2.WinDescent;
           }
         }
       }
@@ -2741,32 +2741,32 @@ namespace GrapeCity.Documents.Text
       m_verticalLineGap = 0;
       if (tables.VerticalHeader != null)
       {
-        m_numVMetrics = Math.Min(m_numGlyphs, tables.VerticalHeader.x);
-        m_verticalLineGap = tables.VerticalHeader.p;
+        m_numVMetrics = Math.Min(m_numGlyphs, tables.VerticalHeader.LongVerMetricCount);
+        m_verticalLineGap = tables.VerticalHeader.VerticalLineGap;
       }
 
-      if (this.HasMathTable && (Math.Abs((int)os2.bk) > em * 2 || Math.Abs((int)os2.bl) > em * 2))
+      if (this.HasMathTable && (Math.Abs((int)os2.WinAscent) > em * 2 || Math.Abs((int)os2.WinDescent) > em * 2))
       {
         m_ascentPdf = (int)Math.Round(m_typoAscender * 1000d / em);
         m_descentPdf = (int)Math.Round(m_typoDescender * 1000d / em);
       }
       else
       {
-        m_ascentPdf = (int)Math.Round(os2.bk * 1000d / em);
-        m_descentPdf = (int)Math.Round(os2.bl * 1000d / em);
+        m_ascentPdf = (int)Math.Round(os2.WinAscent * 1000d / em);
+        m_descentPdf = (int)Math.Round(os2.WinDescent * 1000d / em);
       }
 
-      m_externalLeadingPdf = Math.Max(0, os2.bj - os2.bk - os2.bl + em);
+      m_externalLeadingPdf = Math.Max(0, os2.TypoLineGap - os2.WinAscent - os2.WinDescent + em);
       m_externalLeadingPdf = (int)Math.Round(m_externalLeadingPdf * 1000d / em);
-      m_bboxLeftPdf = (int)Math.Round(head.t * 1000d / em);
-      m_bboxTopPdf = (int)Math.Round(head.u * 1000d / em);
-      m_bboxRightPdf = (int)Math.Round(head.v * 1000d / em);
-      m_bboxBottomPdf = (int)Math.Round(head.w * 1000d / em);
+      m_bboxLeftPdf = (int)Math.Round(head.XMin * 1000d / em);
+      m_bboxTopPdf = (int)Math.Round(head.YMax * 1000d / em);
+      m_bboxRightPdf = (int)Math.Round(head.XMax * 1000d / em);
+      m_bboxBottomPdf = (int)Math.Round(head.YMin * 1000d / em);
 
-      if (os2.al > 1)
+      if (os2.Version > 1)
       {
-        m_capHeightPdf = (int)(1000f * os2.bp / em + 0.5f);
-        m_xHeightPdf = (int)(1000f * os2.bo / em + 0.5f);
+        m_capHeightPdf = (int)(1000f * os2.CapHeight / em + 0.5f);
+        m_xHeightPdf = (int)(1000f * os2.XHeight / em + 0.5f);
       }
       else
       {
@@ -2774,37 +2774,37 @@ namespace GrapeCity.Documents.Text
         m_xHeightPdf = 450;
       }
 
-      m_capHeight = os2.bp;
-      m_xHeight = os2.bo;
-      m_subscriptYOffset = os2.at;
-      m_superscriptYOffset = os2.ax;
-      m_subscriptYSize = os2.ar;
-      m_superscriptYSize = os2.av;
-      m_panose = os2.bb;
-      m_unicodeRanges = os2.bc;
-      m_codePageRange1 = os2.bm;
-      m_codePageRange2 = os2.bn;
-      m_fontRevision = head.m;
-      m_familyClass = os2.ba;
+      m_capHeight = os2.CapHeight;
+      m_xHeight = os2.XHeight;
+      m_subscriptYOffset = os2.SubscriptYOffset;
+      m_superscriptYOffset = os2.SuperscriptYOffset;
+      m_subscriptYSize = os2.SubscriptYSize;
+      m_superscriptYSize = os2.SuperscriptYSize;
+      m_panose = os2.Panose;
+      m_unicodeRanges = os2.UnicodeRanges;
+      m_codePageRange1 = os2.CodePageRange1;
+      m_codePageRange2 = os2.CodePageRange2;
+      m_fontRevision = head.FontRevision;
+      m_familyClass = os2.FamilyClass;
 
       var flags = this.m_flags;
-      if (tables.MaximumProfile.ab == 0 || tables.MaximumProfile.aa == 0)
+      if (tables.MaximumProfile.MaxSizeOfInstructions == 0 || tables.MaximumProfile.MaxStackElements == 0)
       {
         flags |= FontFlags.NoGlyphInstructions;
       }
-      if ((os2.ap & 0x202) != 0)
+      if ((os2.FsType & 0x202) != 0)
       {
         flags |= FontFlags.CannotEmbed;
       }
-      if ((os2.ap & 4) != 0)
+      if ((os2.FsType & 4) != 0)
       {
         flags |= FontFlags.PreviewPrintEmbedding;
       }
-      if ((os2.ap & 8) != 0)
+      if ((os2.FsType & 8) != 0)
       {
         flags |= FontFlags.EditableEmbedding;
       }
-      if ((os2.ap & 0x100) != 0)
+      if ((os2.FsType & 0x100) != 0)
       {
         flags |= FontFlags.CannotSubset;
       }
@@ -2817,14 +2817,14 @@ namespace GrapeCity.Documents.Text
       }
       else
       {
-        m_underlinePosition = post.r;
-        m_underlineThickness = post.s;
-        m_italicAngle = post.q;
+        m_underlinePosition = post.UnderlinePosition;
+        m_underlineThickness = post.UnderlineThickness;
+        m_italicAngle = post.ItalicAngle;
         if (Math.Abs(m_italicAngle) < 0.001f)
         {
           m_italicAngle = -15f;
         }
-        if (post.t)
+        if (post.IsFixedPitch)
         {
           flags |= FontFlags.FixedPitch;
         }
@@ -2839,7 +2839,7 @@ namespace GrapeCity.Documents.Text
         flags |= FontFlags.Vertical;
       }
 
-      int selection = os2.be;
+      int selection = os2.FsSelection;
       if ((selection & 1) != 0)
       {
         flags |= FontFlags.Italic;
@@ -2868,18 +2868,18 @@ namespace GrapeCity.Documents.Text
       {
         flags |= FontFlags.Hollow;
       }
-      if ((head.n & 0x4000) != 0)
+      if ((head.Flags & 0x4000) != 0)
       {
         flags |= FontFlags.LastResort;
       }
-      if (head.z)
+      if (head.LongLocaOffsets)
       {
         flags |= FontFlags.LongOffsets;
       }
 
       this.m_flags = flags;
-      m_weightClass = os2.an;
-      m_widthClass = os2.ao;
+      m_weightClass = os2.WeightClass;
+      m_widthClass = os2.WidthClass;
     }
 
     private void LoadBaselines(he baseTable, id os2)
@@ -2895,40 +2895,40 @@ namespace GrapeCity.Documents.Text
       bool hasMath = false;
       bool hasRoman = false;
 
-      var axis = baseTable?.c;
+      var axis = baseTable?.HorizontalAxis;
       if (axis != null)
       {
-        BaselineTag[] baselineTags = axis.c;
+        BaselineTag[] baselineTags = axis.Tags;
         if (baselineTags != null)
         {
-          foreach (var script in axis.d)
+          foreach (var script in axis.Scripts)
           {
-            var values = script.f;
+            var values = script.BaseValues;
             if (values != null)
             {
-              var coords = values.d;
+              var coords = values.Coords;
               for (int i = 0; i < coords.Length; i++)
               {
                 switch (baselineTags[i])
                 {
                   case BaselineTag.hang:
-                    hanging = coords[i].d;
+                    hanging = coords[i].Value;
                     hasHanging = true;
                     break;
                   case BaselineTag.ideo:
-                    ideographicLow = coords[i].d;
+                    ideographicLow = coords[i].Value;
                     hasIdeographicLow = true;
                     break;
                   case BaselineTag.idtp:
-                    ideographicTop = coords[i].d;
+                    ideographicTop = coords[i].Value;
                     hasIdeographicTop = true;
                     break;
                   case BaselineTag.math:
-                    math = coords[i].d;
+                    math = coords[i].Value;
                     hasMath = true;
                     break;
                   case BaselineTag.romn:
-                    roman = coords[i].d;
+                    roman = coords[i].Value;
                     hasRoman = true;
                     break;
                 }
@@ -2956,9 +2956,9 @@ namespace GrapeCity.Documents.Text
 
       if (!hasHanging)
       {
-        if (os2.al > 1)
+        if (os2.Version > 1)
         {
-          hanging = os2.bp;
+          hanging = os2.CapHeight;
         }
         else
         {
@@ -2968,8 +2968,8 @@ namespace GrapeCity.Documents.Text
 
       if (!hasIdeographicLow)
       {
-        ideographicLow = os2.bi;
-        ideographicTop = os2.bh;
+        ideographicLow = os2.TypoDescender;
+        ideographicTop = os2.TypoAscender;
         hasIdeographicTop = true;
       }
 
@@ -2980,9 +2980,9 @@ namespace GrapeCity.Documents.Text
 
       if (!hasMath)
       {
-        if (os2.al > 1)
+        if (os2.Version > 1)
         {
-          math = os2.bo / 2;
+          math = os2.XHeight / 2;
         }
         else
         {
@@ -2996,7 +2996,7 @@ namespace GrapeCity.Documents.Text
       m_mathBaseline = (short)math;
     }
 
-    private void SetNames(ic.bpw[] strings)
+    private void SetNames(ic.NameRecord[] strings)
     {
       string fullName = null, macFullName = null, otherFullName = null;
       string familyName = null, macFamilyName = null, otherFamilyName = null;
@@ -3015,9 +3015,9 @@ namespace GrapeCity.Documents.Text
       for (int n = 0; n < strings.Length; n++)
       {
         var t = strings[n];
-        var dstr = t.l;
+        var dstr = t.Text;
 
-        switch (t.k)
+        switch (t.NameId)
         {
           // Copyright notice
           case 0:
@@ -3030,9 +3030,9 @@ namespace GrapeCity.Documents.Text
             {
               break;
             }
-            if (!t.i && t.j != 0)
+            if (!t.IsMacintosh && t.LanguageId != 0)
             {
-              localFamilyNames.Add(new LocalFamilyName(t.j, dstr));
+              localFamilyNames.Add(new LocalFamilyName(t.LanguageId, dstr));
             }
             AssignName(t, dstr, ref familyName, ref macFamilyName, ref otherFamilyName);
             if (firstFamily == null || firstFamily == dstr)
@@ -3068,9 +3068,9 @@ namespace GrapeCity.Documents.Text
             {
               break;
             }
-            if (!t.i && t.j != 0)
+            if (!t.IsMacintosh && t.LanguageId != 0)
             {
-              localFullNames.Add(new LocalFamilyName(t.j, dstr));
+              localFullNames.Add(new LocalFamilyName(t.LanguageId, dstr));
             }
             AssignName(t, dstr, ref fullName, ref macFullName, ref otherFullName);
             break;
@@ -3109,9 +3109,9 @@ namespace GrapeCity.Documents.Text
             {
               break;
             }
-            if (!t.i && t.j != 0)
+            if (!t.IsMacintosh && t.LanguageId != 0)
             {
-              localTypoNames.Add(new LocalFamilyName(t.j, dstr));
+              localTypoNames.Add(new LocalFamilyName(t.LanguageId, dstr));
             }
             AssignName(t, dstr, ref typoName, ref macTypoName, ref otherTypoName);
             break;
@@ -3208,13 +3208,13 @@ namespace GrapeCity.Documents.Text
     /// <summary>
     /// Stores a name as Windows English, Macintosh Roman or the first other record.
     /// </summary>
-    private static void AssignName(ic.bpw t, string dstr, ref string windows, ref string mac, ref string other)
+    private static void AssignName(ic.NameRecord t, string dstr, ref string windows, ref string mac, ref string other)
     {
-      if (t.g == 1 && t.h == 0 && t.j == 0)
+      if (t.PlatformId == 1 && t.EncodingId == 0 && t.LanguageId == 0)
       {
         mac = dstr;
       }
-      else if (t.g == 3 && t.j == 1033 && (t.h == 1 || t.h == 0))
+      else if (t.PlatformId == 3 && t.LanguageId == 1033 && (t.EncodingId == 1 || t.EncodingId == 0))
       {
         windows = dstr;
       }

@@ -6,19 +6,19 @@ namespace GrapeCity.Documents.Imaging {
 		private void DrawColorRegion(Region region, uint color, System.Numerics.Matrix3x2 transform) {
 			GcBitmap target = bitmap; // The target image
 			if (target == null) {
-				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.q);
+				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.NoTargetBitmap);
 			}
 			// A premultiplied bitmap is rejected unless it is opaque, because the blend below
 			// works on straight, non-premultiplied channels.
 			if (target.Premultiplied && !target.Opaque) {
-				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.ab);
+				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.PremultipliedNotOpaque);
 			}
 
 			GcBitmap background = backgroundBitmap;
 			bool useBackground = true;
 			if (background == null) {
 				// With no background bitmap, the target doubles as its own background. A colour
-				// that cb rejects is then skipped entirely before any work is done.
+				// that IsVisible rejects is then skipped entirely before any work is done.
 				if (!GrapeCity.Documents.Buffers.ContourFlags.IsVisible(color)) {
 					return;
 				}
@@ -27,22 +27,22 @@ namespace GrapeCity.Documents.Imaging {
 			}
 			else {
 				if (!background.HasImage) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.r);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.BackgroundHasNoImage);
 				}
 				// The background is indexed with the same pixel coordinates as the target, so its
 				// size must match exactly.
 				if ((background.PixelWidth != target.PixelWidth) || (background.PixelHeight != target.PixelHeight)) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.gp);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.BackgroundSizeMismatch);
 				}
 				if (background.Premultiplied && !background.Opaque) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.ab);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.PremultipliedNotOpaque);
 				}
 			}
 
 			Region transformed = region;
 			// An empty result after the transform means nothing is drawn and no bounds are
 			// computed.
-			if (!transformed.a(transform)) {
+			if (!transformed.MapToDevice(transform)) {
 				return; // Empty transformed result
 			}
 
@@ -56,10 +56,10 @@ namespace GrapeCity.Documents.Imaging {
 			// The left edge is widened by 0.995 before truncation, so a pixel only partly covered
 			// on that side is still scanned, and the result is then clamped to the clip or bitmap
 			// bounds. For example, an edge at 12.3 gives (int)11.305 = 11.
-			int left = System.Math.Max((int)(transformed.r - 0.995f), bounds.X); // Left
+			int left = System.Math.Max((int)(transformed.DeviceLeft - 0.995f), bounds.X); // Left
 			// The right edge is widened the same way and clamped, so a right edge at 40.2 gives
 			// (int)41.195 = 41, which is exclusive.
-			int right = System.Math.Min((int)(transformed.s + 0.995f), bounds.Right); // Right
+			int right = System.Math.Min((int)(transformed.DeviceRight + 0.995f), bounds.Right); // Right
 			// Only the horizontal span is tested here. An empty vertical range still reaches the
 			// row routine with top not below bottom.
 			if (left >= right) {
@@ -68,8 +68,8 @@ namespace GrapeCity.Documents.Imaging {
 			BilevelBitmap bilevel = bilevelBitmap;
 
 			GrayscaleBitmap grayscale = grayscaleBitmap;
-			int top = System.Math.Max((int)(transformed.t - 0.995f), bounds.Y); // Top
-			int bottom = System.Math.Min((int)(transformed.u + 0.995f), bounds.Bottom); // Bottom
+			int top = System.Math.Max((int)(transformed.DeviceTop - 0.995f), bounds.Y); // Top
+			int bottom = System.Math.Min((int)(transformed.DeviceBottom + 0.995f), bounds.Bottom); // Bottom
 			bool modifyBackground = !backgroundUnmodified;
 			bool isAliased = aliased;
 			bool isHighQuality = highQualityMode;
@@ -84,24 +84,24 @@ namespace GrapeCity.Documents.Imaging {
 				int split3 = ((bottom - split2) >> 1) + split2;
 				// Split into 4 processings
 				System.Threading.Tasks.Task.WaitAll(new System.Threading.Tasks.Task[] { System.Threading.Tasks.Task.Run(delegate () {
-					f(top, split1, left, right, color, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					f(split1, split2, left, right, color, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					f(split2, split3, left, right, color, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					f(split3, bottom, left, right, color, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);})});
+					FillRegionRows(top, split1, left, right, color, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillRegionRows(split1, split2, left, right, color, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillRegionRows(split2, split3, left, right, color, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillRegionRows(split3, bottom, left, right, color, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);})});
 			}
 			else {
 				// Process normally
-				f(top, bottom, left, right, color, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);
+				FillRegionRows(top, bottom, left, right, color, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);
 			}
 		}
 
 		private void DrawBrushRegion(Region region, GrapeCity.Documents.Buffers.FillSource fillSource, GrapeCity.Documents.Drawing.Brush brush, Region brushRegion, System.Numerics.Matrix3x2 transform, System.Numerics.Matrix3x2 fillTransform) {
 			GcBitmap target = bitmap; // The target image
 			if (target == null) {
-				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.q);
+				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.NoTargetBitmap);
 			}
 			if (!target.Opaque && target.Premultiplied) {
-				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.ab);
+				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.PremultipliedNotOpaque);
 			}
 
 			GcBitmap background = backgroundBitmap;
@@ -112,20 +112,20 @@ namespace GrapeCity.Documents.Imaging {
 			}
 			else {
 				if (!background.HasImage) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.r);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.BackgroundHasNoImage);
 				}
 				if ((background.PixelWidth != target.PixelWidth) || (background.PixelHeight != target.PixelHeight)) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.gp);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.BackgroundSizeMismatch);
 				}
 				if (background.Premultiplied && !background.Opaque) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.ab);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.PremultipliedNotOpaque);
 				}
 			}
 
 			Region transformed = region;
 			// Both transforms are passed because the brush fill has its own mapping, separate from
 			// the geometry mapping.
-			if (!transformed.b(transform, fillTransform)) {
+			if (!transformed.MapToDeviceAndFill(transform, fillTransform)) {
 				return; // Empty transformed result
 			}
 
@@ -134,11 +134,11 @@ namespace GrapeCity.Documents.Imaging {
 			GrapeCity.Documents.Buffers.FillSource fill = fillSource;
 			if (fill == null) {
 				System.Drawing.RectangleF brushBounds = System.Drawing.RectangleF.Empty;
-				// The brush bounds stay empty when aa is set on the brush region.
-				if (!brushRegion.aa) {
-					float brushLeft = brushRegion.v;
-					float brushTop = brushRegion.x;
-					brushBounds = new System.Drawing.RectangleF(brushLeft, brushTop, brushRegion.w - brushLeft, brushRegion.y - brushTop);
+				// The brush bounds stay empty when FillBoundsEmpty is set on the brush region.
+				if (!brushRegion.FillBoundsEmpty) {
+					float brushLeft = brushRegion.FillLeft;
+					float brushTop = brushRegion.FillTop;
+					brushBounds = new System.Drawing.RectangleF(brushLeft, brushTop, brushRegion.FillRight - brushLeft, brushRegion.FillBottom - brushTop);
 				}
 				GrapeCity.Documents.Drawing.LinearGradientBrush linearBrush = brush as GrapeCity.Documents.Drawing.LinearGradientBrush;
 				if (linearBrush != null) {
@@ -174,20 +174,20 @@ namespace GrapeCity.Documents.Imaging {
 			else {
 				bounds = clipBounds;
 			}
-			int left = System.Math.Max((int)(transformed.r - 0.995f), bounds.X); // Left
-			int right = System.Math.Min((int)(transformed.s + 0.995f), bounds.Right); // Right
+			int left = System.Math.Max((int)(transformed.DeviceLeft - 0.995f), bounds.X); // Left
+			int right = System.Math.Min((int)(transformed.DeviceRight + 0.995f), bounds.Right); // Right
 			if (left >= right) {
 				// ga is called on every exit once a fill exists, including a fill handed in by the
 				// caller. Only the null-fill return skips it, since there is nothing to call it
 				// on.
-				fill.ga();
+				fill.Release();
 				return; // Empty area to be processed
 			}
 			BilevelBitmap bilevel = bilevelBitmap;
 
 			GrayscaleBitmap grayscale = grayscaleBitmap;
-			int top = System.Math.Max((int)(transformed.t - 0.995f), bounds.Y); // Top
-			int bottom = System.Math.Min((int)(transformed.u + 0.995f), bounds.Bottom); // Bottom
+			int top = System.Math.Max((int)(transformed.DeviceTop - 0.995f), bounds.Y); // Top
+			int bottom = System.Math.Min((int)(transformed.DeviceBottom + 0.995f), bounds.Bottom); // Bottom
 			bool modifyBackground = !backgroundUnmodified;
 			bool isAliased = aliased;
 			bool isHighQuality = highQualityMode;
@@ -196,26 +196,26 @@ namespace GrapeCity.Documents.Imaging {
 				int split2 = ((bottom - split1) / 3) + split1;
 				int split3 = ((bottom - split2) >> 1) + split2;
 				System.Threading.Tasks.Task.WaitAll(new System.Threading.Tasks.Task[] { System.Threading.Tasks.Task.Run(delegate () {
-					i(top, split1, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					i(split1, split2, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					i(split2, split3, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					i(split3, bottom, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);})});
+					FillRegionRowsFromSource(top, split1, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillRegionRowsFromSource(split1, split2, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillRegionRowsFromSource(split2, split3, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillRegionRowsFromSource(split3, bottom, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);})});
 			}
 			else {
 				// Process normally
-				i(top, bottom, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);
+				FillRegionRowsFromSource(top, bottom, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);
 			}
 			// ga runs only after WaitAll, so no band is still reading the fill at that point.
-			fill.ga();
+			fill.Release();
 		}
 
 		private void DrawBrushRect(Region region, GrapeCity.Documents.Drawing.Brush brush, System.Drawing.RectangleF brushBounds, System.Numerics.Matrix3x2 transform, System.Numerics.Matrix3x2 fillTransform) {
 			GcBitmap target = bitmap; // The target image
 			if (target == null) {
-				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.q);
+				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.NoTargetBitmap);
 			}
 			if (!target.Opaque && target.Premultiplied) {
-				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.ab);
+				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.PremultipliedNotOpaque);
 			}
 
 			GcBitmap background = backgroundBitmap;
@@ -226,18 +226,18 @@ namespace GrapeCity.Documents.Imaging {
 			}
 			else {
 				if (!background.HasImage) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.r);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.BackgroundHasNoImage);
 				}
 				if ((background.PixelWidth != target.PixelWidth) || (background.PixelHeight != target.PixelHeight)) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.gp);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.BackgroundSizeMismatch);
 				}
 				if (background.Premultiplied && !background.Opaque) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.ab);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.PremultipliedNotOpaque);
 				}
 			}
 
 			Region transformed = region;
-			if (!transformed.b(transform, fillTransform)) {
+			if (!transformed.MapToDeviceAndFill(transform, fillTransform)) {
 				return; // Empty transformed result
 			}
 
@@ -276,18 +276,18 @@ namespace GrapeCity.Documents.Imaging {
 			else {
 				bounds = clipBounds;
 			}
-			int left = System.Math.Max((int)(transformed.r - 0.995f), bounds.X); // Left
-			int right = System.Math.Min((int)(transformed.s + 0.995f), bounds.Right); // Right
+			int left = System.Math.Max((int)(transformed.DeviceLeft - 0.995f), bounds.X); // Left
+			int right = System.Math.Min((int)(transformed.DeviceRight + 0.995f), bounds.Right); // Right
 			if (left >= right) {
 				// ga must also run on this early exit, matching the call at the end.
-				fill.ga();
+				fill.Release();
 				return; // Empty area to be processed
 			}
 			BilevelBitmap bilevel = bilevelBitmap;
 
 			GrayscaleBitmap grayscale = grayscaleBitmap;
-			int top = System.Math.Max((int)(transformed.t - 0.995f), bounds.Y); // Top
-			int bottom = System.Math.Min((int)(transformed.u + 0.995f), bounds.Bottom); // Bottom
+			int top = System.Math.Max((int)(transformed.DeviceTop - 0.995f), bounds.Y); // Top
+			int bottom = System.Math.Min((int)(transformed.DeviceBottom + 0.995f), bounds.Bottom); // Bottom
 			bool modifyBackground = !backgroundUnmodified;
 			bool isAliased = aliased;
 			bool isHighQuality = highQualityMode;
@@ -296,17 +296,17 @@ namespace GrapeCity.Documents.Imaging {
 				int split2 = ((bottom - split1) / 3) + split1;
 				int split3 = ((bottom - split2) >> 1) + split2;
 				System.Threading.Tasks.Task.WaitAll(new System.Threading.Tasks.Task[] { System.Threading.Tasks.Task.Run(delegate () {
-					i(top, split1, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					i(split1, split2, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					i(split2, split3, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					i(split3, bottom, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);})});
+					FillRegionRowsFromSource(top, split1, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillRegionRowsFromSource(split1, split2, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillRegionRowsFromSource(split2, split3, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillRegionRowsFromSource(split3, bottom, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);})});
 			}
 			else {
 				// Process normally
-				i(top, bottom, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);
+				FillRegionRowsFromSource(top, bottom, left, right, fill, fillTransform, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);
 			}
 			// ga runs after all bands have finished.
-			fill.ga();
+			fill.Release();
 		}
 
 		private void DrawHatchPath(GraphicsPath path, GrapeCity.Documents.Drawing.HatchBrush brush) {
@@ -323,10 +323,10 @@ namespace GrapeCity.Documents.Imaging {
 
 			GcBitmap target = bitmap; // The target image
 			if (target == null) {
-				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.q);
+				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.NoTargetBitmap);
 			}
 			if (target.Premultiplied && !target.Opaque) {
-				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.ab);
+				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.PremultipliedNotOpaque);
 			}
 
 			GcBitmap background = backgroundBitmap;
@@ -337,13 +337,13 @@ namespace GrapeCity.Documents.Imaging {
 			}
 			else {
 				if (!background.HasImage) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.r);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.BackgroundHasNoImage);
 				}
 				if ((background.PixelWidth != target.PixelWidth) || (background.PixelHeight != target.PixelHeight)) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.gp);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.BackgroundSizeMismatch);
 				}
 				if (background.Premultiplied && !background.Opaque) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.ab);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.PremultipliedNotOpaque);
 				}
 			}
 
@@ -435,24 +435,24 @@ namespace GrapeCity.Documents.Imaging {
 				int split3 = ((bottom - split2) >> 1) + split2;
 				// Split into 4 processings
 				System.Threading.Tasks.Task.WaitAll(new System.Threading.Tasks.Task[] { System.Threading.Tasks.Task.Run(delegate () {
-					k(top, split1, left, right, points, fill, winding, target, background, grayscale, bilevel, useBackground, modifyBackground, intersections, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					k(split1, split2, left, right, points, fill, winding, target, background, grayscale, bilevel, useBackground, modifyBackground, intersections, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					k(split2, split3, left, right, points, fill, winding, target, background, grayscale, bilevel, useBackground, modifyBackground, intersections, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					k(split3, bottom, left, right, points, fill, winding, target, background, grayscale, bilevel, useBackground, modifyBackground, intersections, blendMode, isAliased, isHighQuality);})});
+					FillPathRowsDeviceFill(top, split1, left, right, points, fill, winding, target, background, grayscale, bilevel, useBackground, modifyBackground, intersections, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillPathRowsDeviceFill(split1, split2, left, right, points, fill, winding, target, background, grayscale, bilevel, useBackground, modifyBackground, intersections, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillPathRowsDeviceFill(split2, split3, left, right, points, fill, winding, target, background, grayscale, bilevel, useBackground, modifyBackground, intersections, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillPathRowsDeviceFill(split3, bottom, left, right, points, fill, winding, target, background, grayscale, bilevel, useBackground, modifyBackground, intersections, blendMode, isAliased, isHighQuality);})});
 			}
 			else {
 				// Process normally
-				k(top, bottom, left, right, points, fill, winding, target, background, grayscale, bilevel, useBackground, modifyBackground, intersections, blendMode, isAliased, isHighQuality);
+				FillPathRowsDeviceFill(top, bottom, left, right, points, fill, winding, target, background, grayscale, bilevel, useBackground, modifyBackground, intersections, blendMode, isAliased, isHighQuality);
 			}
 		}
 
 		private void DrawHatchRegion(Region region, GrapeCity.Documents.Drawing.HatchBrush brush, System.Numerics.Matrix3x2 transform) {
 			GcBitmap target = bitmap; // The target image
 			if (target == null) {
-				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.q);
+				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.NoTargetBitmap);
 			}
 			if (target.Premultiplied && !target.Opaque) {
-				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.ab);
+				throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.PremultipliedNotOpaque);
 			}
 
 			GcBitmap background = backgroundBitmap;
@@ -463,18 +463,18 @@ namespace GrapeCity.Documents.Imaging {
 			}
 			else {
 				if (!background.HasImage) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.r);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.BackgroundHasNoImage);
 				}
 				if ((background.PixelWidth != target.PixelWidth) || (background.PixelHeight != target.PixelHeight)) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.gp);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.BackgroundSizeMismatch);
 				}
 				if (background.Premultiplied && !background.Opaque) {
-					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.ab);
+					throw new System.Exception(GrapeCity.Documents.Imaging.Localization.Strings.PremultipliedNotOpaque);
 				}
 			}
 
 			Region transformed = region;
-			if (!transformed.a(transform)) {
+			if (!transformed.MapToDevice(transform)) {
 				return; // Empty transformed result
 			}
 
@@ -485,16 +485,16 @@ namespace GrapeCity.Documents.Imaging {
 			else {
 				bounds = clipBounds;
 			}
-			int left = System.Math.Max((int)(transformed.r - 0.995f), bounds.X); // Left
-			int right = System.Math.Min((int)(transformed.s + 0.995f), bounds.Right); // Right
+			int left = System.Math.Max((int)(transformed.DeviceLeft - 0.995f), bounds.X); // Left
+			int right = System.Math.Min((int)(transformed.DeviceRight + 0.995f), bounds.Right); // Right
 			if (left >= right) {
 				return; // Empty area to be processed
 			}
 			BilevelBitmap bilevel = bilevelBitmap;
 
 			GrayscaleBitmap grayscale = grayscaleBitmap;
-			int top = System.Math.Max((int)(transformed.t - 0.995f), bounds.Y); // Top
-			int bottom = System.Math.Min((int)(transformed.u + 0.995f), bounds.Bottom); // Bottom
+			int top = System.Math.Max((int)(transformed.DeviceTop - 0.995f), bounds.Y); // Top
+			int bottom = System.Math.Min((int)(transformed.DeviceBottom + 0.995f), bounds.Bottom); // Bottom
 			// One hatch fill object is shared by all four bands.
 			GrapeCity.Documents.Buffers.HatchBrushFill fill = new GrapeCity.Documents.Buffers.HatchBrushFill(brush);
 			bool modifyBackground = !backgroundUnmodified;
@@ -506,14 +506,14 @@ namespace GrapeCity.Documents.Imaging {
 				int split3 = ((bottom - split2) >> 1) + split2;
 				// Split into 4 processings
 				System.Threading.Tasks.Task.WaitAll(new System.Threading.Tasks.Task[] { System.Threading.Tasks.Task.Run(delegate () {
-					m(top, split1, left, right, fill, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					m(split1, split2, left, right, fill, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					m(split2, split3, left, right, fill, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
-					m(split3, bottom, left, right, fill, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);})});
+					FillRegionRowsDeviceFill(top, split1, left, right, fill, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillRegionRowsDeviceFill(split1, split2, left, right, fill, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillRegionRowsDeviceFill(split2, split3, left, right, fill, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);}), System.Threading.Tasks.Task.Run(delegate () {
+					FillRegionRowsDeviceFill(split3, bottom, left, right, fill, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);})});
 			}
 			else {
 				// Process normally
-				m(top, bottom, left, right, fill, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);
+				FillRegionRowsDeviceFill(top, bottom, left, right, fill, target, background, grayscale, bilevel, useBackground, modifyBackground, transformed, blendMode, isAliased, isHighQuality);
 			}
 		}
 
@@ -523,7 +523,7 @@ namespace GrapeCity.Documents.Imaging {
 			float[] edges;
 			// Three sample lines at one sixth, one half and five sixths of the pixel row sit at
 			// the centres of three equal sub-rows. Each sub-row gets its own coverage byte row.
-			int count = spans.a(out edges, (y + (1.0f / 6.0f)), clipLeft, clipRight);
+			int count = spans.GetEdges(out edges, (y + (1.0f / 6.0f)), clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				// Edges are scaled to thirds of a pixel and rounded. For example, an edge at 2.4
 				// becomes (int)(7.2 + 0.5) = 7. The span length is the rounded end minus the
@@ -531,19 +531,19 @@ namespace GrapeCity.Documents.Imaging {
 				int start = (int)((edges[index] * 3) + 0.5f);
 				// offset converts the subpixel column to an index into the row buffer. The buffer
 				// must cover every clipped span in subpixel units.
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row1 + (start - offset), ((int)((edges[index + 1] * 3) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row1 + (start - offset), ((int)((edges[index + 1] * 3) + 0.5f)) - start, true);
 			}
 
-			count = spans.a(out edges, (y + 0.5f), clipLeft, clipRight);
+			count = spans.GetEdges(out edges, (y + 0.5f), clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 3) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row2 + (start - offset), ((int)((edges[index + 1] * 3) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row2 + (start - offset), ((int)((edges[index + 1] * 3) + 0.5f)) - start, true);
 			}
 
-			count = spans.a(out edges, (y + (5.0f / 6.0f)), clipLeft, clipRight);
+			count = spans.GetEdges(out edges, (y + (5.0f / 6.0f)), clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 3) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row3 + (start - offset), ((int)((edges[index + 1] * 3) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row3 + (start - offset), ((int)((edges[index + 1] * 3) + 0.5f)) - start, true);
 			}
 		}
 
@@ -551,27 +551,27 @@ namespace GrapeCity.Documents.Imaging {
 			// With useFlags set, the flag array is passed along with the points to the edge
 			// routine. Otherwise the plain point-based routine is used. Both fill the shared edges
 			// buffer, which must hold the maximum number of intersections.
-			int count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.r(points, edges, flags, (y + (1.0f / 6.0f))) : GrapeCity.Documents.Buffers.ContourFlags.n(points, edges, (y + (1.0f / 6.0f)));
+			int count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.FindCrossingsFlagged(points, edges, flags, (y + (1.0f / 6.0f))) : GrapeCity.Documents.Buffers.ContourFlags.FindCrossings(points, edges, (y + (1.0f / 6.0f)));
 			// The sampled edges are clipped to the horizontal range before they are scaled, so the
 			// writes stay inside the row buffer.
-			count = GrapeCity.Documents.Buffers.ContourFlags.i(edges, count, clipLeft, clipRight);
+			count = GrapeCity.Documents.Buffers.ContourFlags.ClipSpans(edges, count, clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 3) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row1 + (start - offset), ((int)((edges[index + 1] * 3) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row1 + (start - offset), ((int)((edges[index + 1] * 3) + 0.5f)) - start, true);
 			}
 
-			count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.r(points, edges, flags, (y + 0.5f)) : GrapeCity.Documents.Buffers.ContourFlags.n(points, edges, (y + 0.5f));
-			count = GrapeCity.Documents.Buffers.ContourFlags.i(edges, count, clipLeft, clipRight);
+			count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.FindCrossingsFlagged(points, edges, flags, (y + 0.5f)) : GrapeCity.Documents.Buffers.ContourFlags.FindCrossings(points, edges, (y + 0.5f));
+			count = GrapeCity.Documents.Buffers.ContourFlags.ClipSpans(edges, count, clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 3) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row2 + (start - offset), ((int)((edges[index + 1] * 3) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row2 + (start - offset), ((int)((edges[index + 1] * 3) + 0.5f)) - start, true);
 			}
 
-			count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.r(points, edges, flags, (y + (5.0f / 6.0f))) : GrapeCity.Documents.Buffers.ContourFlags.n(points, edges, (y + (5.0f / 6.0f)));
-			count = GrapeCity.Documents.Buffers.ContourFlags.i(edges, count, clipLeft, clipRight);
+			count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.FindCrossingsFlagged(points, edges, flags, (y + (5.0f / 6.0f))) : GrapeCity.Documents.Buffers.ContourFlags.FindCrossings(points, edges, (y + (5.0f / 6.0f)));
+			count = GrapeCity.Documents.Buffers.ContourFlags.ClipSpans(edges, count, clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 3) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row3 + (start - offset), ((int)((edges[index + 1] * 3) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row3 + (start - offset), ((int)((edges[index + 1] * 3) + 0.5f)) - start, true);
 			}
 		}
 
@@ -579,73 +579,73 @@ namespace GrapeCity.Documents.Imaging {
 			float[] edges;
 			// Five sample lines at 0.1, 0.3, 0.5, 0.7 and 0.9 are the centres of five equal
 			// sub-rows, used in the higher-quality mode.
-			int count = spans.a(out edges, (y + 0.1f), clipLeft, clipRight);
+			int count = spans.GetEdges(out edges, (y + 0.1f), clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				// Scaling by 5 gives fifth-pixel columns. For example, an edge at 2.4 becomes
 				// (int)(12 + 0.5) = 12.
 				int start = (int)((edges[index] * 5) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row1 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row1 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
 			}
 
-			count = spans.a(out edges, (y + 0.3f), clipLeft, clipRight);
+			count = spans.GetEdges(out edges, (y + 0.3f), clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 5) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row2 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row2 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
 			}
 
-			count = spans.a(out edges, (y + 0.5f), clipLeft, clipRight);
+			count = spans.GetEdges(out edges, (y + 0.5f), clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 5) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row3 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row3 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
 			}
 
-			count = spans.a(out edges, (y + 0.7f), clipLeft, clipRight);
+			count = spans.GetEdges(out edges, (y + 0.7f), clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 5) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row4 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row4 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
 			}
 
-			count = spans.a(out edges, (y + 0.9f), clipLeft, clipRight);
+			count = spans.GetEdges(out edges, (y + 0.9f), clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 5) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row5 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row5 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
 			}
 		}
 
 		private static unsafe void WriteSubpixelRows5Sampled(float[] edges, byte* row1, byte* row2, byte* row3, byte* row4, byte* row5, int offset, System.Drawing.PointF[][] points, bool[] flags, bool useFlags, float y, float clipLeft, float clipRight) {
-			int count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.r(points, edges, flags, (y + 0.1f)) : GrapeCity.Documents.Buffers.ContourFlags.n(points, edges, (y + 0.1f));
-			count = GrapeCity.Documents.Buffers.ContourFlags.i(edges, count, clipLeft, clipRight);
+			int count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.FindCrossingsFlagged(points, edges, flags, (y + 0.1f)) : GrapeCity.Documents.Buffers.ContourFlags.FindCrossings(points, edges, (y + 0.1f));
+			count = GrapeCity.Documents.Buffers.ContourFlags.ClipSpans(edges, count, clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 5) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row1 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row1 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
 			}
 
-			count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.r(points, edges, flags, (y + 0.3f)) : GrapeCity.Documents.Buffers.ContourFlags.n(points, edges, (y + 0.3f));
-			count = GrapeCity.Documents.Buffers.ContourFlags.i(edges, count, clipLeft, clipRight);
+			count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.FindCrossingsFlagged(points, edges, flags, (y + 0.3f)) : GrapeCity.Documents.Buffers.ContourFlags.FindCrossings(points, edges, (y + 0.3f));
+			count = GrapeCity.Documents.Buffers.ContourFlags.ClipSpans(edges, count, clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 5) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row2 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row2 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
 			}
 
-			count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.r(points, edges, flags, (y + 0.5f)) : GrapeCity.Documents.Buffers.ContourFlags.n(points, edges, (y + 0.5f));
-			count = GrapeCity.Documents.Buffers.ContourFlags.i(edges, count, clipLeft, clipRight);
+			count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.FindCrossingsFlagged(points, edges, flags, (y + 0.5f)) : GrapeCity.Documents.Buffers.ContourFlags.FindCrossings(points, edges, (y + 0.5f));
+			count = GrapeCity.Documents.Buffers.ContourFlags.ClipSpans(edges, count, clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 5) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row3 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row3 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
 			}
 
-			count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.r(points, edges, flags, (y + 0.7f)) : GrapeCity.Documents.Buffers.ContourFlags.n(points, edges, (y + 0.7f));
-			count = GrapeCity.Documents.Buffers.ContourFlags.i(edges, count, clipLeft, clipRight);
+			count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.FindCrossingsFlagged(points, edges, flags, (y + 0.7f)) : GrapeCity.Documents.Buffers.ContourFlags.FindCrossings(points, edges, (y + 0.7f));
+			count = GrapeCity.Documents.Buffers.ContourFlags.ClipSpans(edges, count, clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 5) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row4 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row4 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
 			}
 
-			count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.r(points, edges, flags, (y + 0.9f)) : GrapeCity.Documents.Buffers.ContourFlags.n(points, edges, (y + 0.9f));
-			count = GrapeCity.Documents.Buffers.ContourFlags.i(edges, count, clipLeft, clipRight);
+			count = useFlags ? GrapeCity.Documents.Buffers.ContourFlags.FindCrossingsFlagged(points, edges, flags, (y + 0.9f)) : GrapeCity.Documents.Buffers.ContourFlags.FindCrossings(points, edges, (y + 0.9f));
+			count = GrapeCity.Documents.Buffers.ContourFlags.ClipSpans(edges, count, clipLeft, clipRight);
 			for (int index = 0; index < count; index += 2) {
 				int start = (int)((edges[index] * 5) + 0.5f);
-				GrapeCity.Documents.Buffers.ContourFlags.fp(row5 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
+				GrapeCity.Documents.Buffers.ContourFlags.FillBytes(row5 + (start - offset), ((int)((edges[index + 1] * 5) + 0.5f)) - start, true);
 			}
 		}
 
@@ -660,12 +660,12 @@ namespace GrapeCity.Documents.Imaging {
 				destination |= 4278190080; // ALPHA
 			}
 			float srcAlpha; float src1; float src2; float src3;
-			GrapeCity.Documents.Buffers.ContourFlags.aj(source, out srcAlpha, out src1, out src2, out src3);
+			GrapeCity.Documents.Buffers.ContourFlags.SplitColor(source, out srcAlpha, out src1, out src2, out src3);
 			// The coverage factor scales only the source alpha. The colour channels stay straight,
 			// not premultiplied.
 			srcAlpha *= alpha;
 			float dstAlpha; float dst1; float dst2; float dst3;
-			GrapeCity.Documents.Buffers.ContourFlags.aj(destination, out dstAlpha, out dst1, out dst2, out dst3);
+			GrapeCity.Documents.Buffers.ContourFlags.SplitColor(destination, out dstAlpha, out dst1, out dst2, out dst3);
 			float orig1 = src1; float orig2 = src2; float orig3 = src3;
 			blend(ref src1, ref src2, ref src3, dst1, dst2, dst3);
 			float dstWeight = (1 - srcAlpha) * dstAlpha;
@@ -705,9 +705,9 @@ namespace GrapeCity.Documents.Imaging {
 				destination |= 4278190080; // ALPHA
 			}
 			float srcAlpha; float src1; float src2; float src3;
-			GrapeCity.Documents.Buffers.ContourFlags.aj(source, out srcAlpha, out src1, out src2, out src3);
+			GrapeCity.Documents.Buffers.ContourFlags.SplitColor(source, out srcAlpha, out src1, out src2, out src3);
 			float dstAlpha; float dst1; float dst2; float dst3;
-			GrapeCity.Documents.Buffers.ContourFlags.aj(destination, out dstAlpha, out dst1, out dst2, out dst3);
+			GrapeCity.Documents.Buffers.ContourFlags.SplitColor(destination, out dstAlpha, out dst1, out dst2, out dst3);
 			float orig1 = src1; float orig2 = src2; float orig3 = src3;
 			blend(ref src1, ref src2, ref src3, dst1, dst2, dst3);
 			// Destination weight: whatever part of the destination the source leaves visible.
