@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Fonts
         protected override GcBitmap DecodeBitmap(EldeRaDocument doc, ImageSource image, PdfStreamInfo streamInfo, int width, int height, ColorKeyMask colorKey, ColorSpace2 colorSpace, uint fillColor, uint maskedColor)
         {
             using (var samples = Unpack(doc, streamInfo, width, height, IsInverted(image)))
-                return PdfImageReader.Instance.ReadBitmap(doc, new ImageSource(PlainOneBit()), samples, width, height, colorKey, colorSpace ?? ColorSpace2.a, fillColor, maskedColor);
+                return PdfImageReader.Instance.ReadBitmap(doc, new ImageSource(PlainOneBit()), samples, width, height, colorKey, colorSpace ?? ColorSpace2.DeviceGray, fillColor, maskedColor);
         }
 
         /// <summary>The entries of a 1-bit image of one component without a Decode array.</summary>

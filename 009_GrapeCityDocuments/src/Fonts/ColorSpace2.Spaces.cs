@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Fonts
                 m_Space = space;
             }
 
-            internal override bool ig(float[] components, out uint color)
+            internal override bool TryDecodeToArgb(float[] components, out uint color)
             {
                 m_Space.ToXyz(components, out float x, out float y, out float z);
                 color = XyzToArgb(x, y, z, m_Space.m_WhitePoint);
@@ -82,7 +82,7 @@ namespace GrapeCity.Documents.Fonts
             m_Gamma = dict?.GetFloat(PdfName.GetOrCreate("Gamma"), 1f) ?? 1f;
         }
 
-        internal override int x => 1;
+        internal override int ComponentCount => 1;
 
         private protected override void ToXyz(float[] components, out float x, out float y, out float z)
         {
@@ -107,7 +107,7 @@ namespace GrapeCity.Documents.Fonts
             m_Matrix = matrix != null && matrix.Length == 9 ? matrix : new[] { 1f, 0f, 0f, 0f, 1f, 0f, 0f, 0f, 1f };
         }
 
-        internal override int x => 3;
+        internal override int ComponentCount => 3;
 
         private protected override void ToXyz(float[] components, out float x, out float y, out float z)
         {
@@ -132,7 +132,7 @@ namespace GrapeCity.Documents.Fonts
             m_Range = range != null && range.Length == 4 ? range : new[] { -100f, 100f, -100f, 100f };
         }
 
-        internal override int x => 3;
+        internal override int ComponentCount => 3;
 
         private protected override void GetDefaultDecode(int component, out float min, out float max)
         {
@@ -190,13 +190,13 @@ namespace GrapeCity.Documents.Fonts
             ColorSpace2 alternate = null;
             if (stream.Dict.TryGetValue(PdfName.GetOrCreate("Alternate"), out var alt) && alt != null)
                 alternate = ColorSpace2.Create(null, alt);
-            if (alternate == null || alternate.x != n)
+            if (alternate == null || alternate.ComponentCount != n)
             {
                 switch (n)
                 {
-                    case 1: alternate = a; break;
-                    case 3: alternate = b; break;
-                    case 4: alternate = c; break;
+                    case 1: alternate = DeviceGray; break;
+                    case 3: alternate = DeviceRgb; break;
+                    case 4: alternate = DeviceCmyk; break;
                     default: return null;
                 }
             }
@@ -204,9 +204,9 @@ namespace GrapeCity.Documents.Fonts
             return new IccBasedColorSpace2(obj, n, alternate, range != null && range.Length == 2 * n ? range : null);
         }
 
-        internal override int x => m_N;
+        internal override int ComponentCount => m_N;
 
-        private protected override ColorSpaceConverter CreateConverter() => new ColorSpaceWrapper(Alternate.ia(), m_Range);
+        private protected override ColorSpaceConverter CreateConverter() => new ColorSpaceWrapper(Alternate.GetConverter(), m_Range);
     }
 
     /// <summary>
@@ -246,7 +246,7 @@ namespace GrapeCity.Documents.Fonts
             return new IndexedColorSpace2(obj, baseSpace, hival, lookup);
         }
 
-        internal override int x => 1;
+        internal override int ComponentCount => 1;
 
         private protected override ColorSpaceConverter CreateConverter() => new Converter(this);
 
@@ -257,8 +257,8 @@ namespace GrapeCity.Documents.Fonts
             internal Converter(IndexedColorSpace2 space)
             {
                 // Every entry of the table is converted once.
-                var inner = space.Base.ia();
-                int n = space.Base.x;
+                var inner = space.Base.GetConverter();
+                int n = space.Base.ComponentCount;
                 var values = new float[n];
                 var mins = new float[n];
                 var maxs = new float[n];
@@ -274,11 +274,11 @@ namespace GrapeCity.Documents.Fonts
                         int sample = at < space.m_Lookup.Length ? space.m_Lookup[at] : 0;
                         values[i] = mins[i] + sample * (maxs[i] - mins[i]) / 255f;
                     }
-                    inner.ig(values, out m_Colors[index]);
+                    inner.TryDecodeToArgb(values, out m_Colors[index]);
                 }
             }
 
-            internal override bool ig(float[] components, out uint color)
+            internal override bool TryDecodeToArgb(float[] components, out uint color)
             {
                 int index = (int)Math.Round(components[0]);
                 index = Math.Max(0, Math.Min(m_Colors.Length - 1, index));
@@ -330,11 +330,11 @@ namespace GrapeCity.Documents.Fonts
             return new TintColorSpace2(obj, n, none, alternate, tint);
         }
 
-        internal override int x => m_N;
+        internal override int ComponentCount => m_N;
 
         private protected override ColorSpaceConverter CreateConverter()
         {
-            var function = TintTransform.d(Alternate.x);
+            var function = TintTransform.d(Alternate.ComponentCount);
             return function == null ? null : new Converter(this, function);
         }
 
@@ -348,19 +348,19 @@ namespace GrapeCity.Documents.Fonts
             {
                 m_Space = space;
                 m_Function = function;
-                m_Alternate = space.Alternate.ia();
+                m_Alternate = space.Alternate.GetConverter();
             }
 
-            internal override bool ig(float[] components, out uint color)
+            internal override bool TryDecodeToArgb(float[] components, out uint color)
             {
                 if (m_Space.m_None || m_Alternate == null)
                 {
                     color = 0;
                     return false;
                 }
-                var values = new float[m_Space.Alternate.x];
+                var values = new float[m_Space.Alternate.ComponentCount];
                 m_Function.ij(components, 0, values, 0, values.Length);
-                return m_Alternate.ig(values, out color);
+                return m_Alternate.TryDecodeToArgb(values, out color);
             }
         }
     }

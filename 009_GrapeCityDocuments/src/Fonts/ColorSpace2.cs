@@ -20,16 +20,16 @@ namespace GrapeCity.Documents.Fonts
         private ColorSpaceConverter m_Converter;
 
         /// <summary>The DeviceGray space.</summary>
-        internal static readonly ColorSpace2 a = new DecodeDefaults();
+        internal static readonly ColorSpace2 DeviceGray = new DecodeDefaults();
 
         /// <summary>The DeviceRGB space.</summary>
-        internal static readonly ColorSpace2 b = new ii();
+        internal static readonly ColorSpace2 DeviceRgb = new RgbColorSpace2();
 
         /// <summary>The DeviceCMYK space.</summary>
-        internal static readonly ColorSpace2 c = new ie();
+        internal static readonly ColorSpace2 DeviceCmyk = new CmykColorSpace2();
 
         /// <summary>The Pattern space with no underlying space (coloured patterns and shadings).</summary>
-        internal static readonly ColorSpace2 d = new PatternColorSpace(PdfName.Std.Pattern, null);
+        internal static readonly ColorSpace2 PatternSpace = new PatternColorSpace(PdfName.Std.Pattern, null);
 
         private protected ColorSpace2(IPdfObject pdfObject)
         {
@@ -44,10 +44,10 @@ namespace GrapeCity.Documents.Fonts
         }
 
         /// <summary>Gets the number of components of a colour of the space.</summary>
-        internal abstract int x { get; }
+        internal abstract int ComponentCount { get; }
 
         /// <summary>Gets the converter of the components to RGB, made once.</summary>
-        internal ColorSpaceConverter ia() => m_Converter ??= CreateConverter();
+        internal ColorSpaceConverter GetConverter() => m_Converter ??= CreateConverter();
 
         private protected abstract ColorSpaceConverter CreateConverter();
 
@@ -55,14 +55,14 @@ namespace GrapeCity.Documents.Fonts
         private protected virtual PatternPaint CreatePaint(float[] components) => new PatternPaint(this, components);
 
         /// <summary>
-        /// Reads a colour from operands: the x numbers that start at index start. For the Pattern
+        /// Reads a colour from operands: the ComponentCount numbers that start at index start. For the Pattern
         /// space the last operand is the pattern's name, looked up in patterns when given. Returns
         /// null when the operands do not fit the space.
         /// </summary>
-        internal virtual PatternPaint hz(IPdfObject[] operands, int start, IPdfDict patterns)
+        internal virtual PatternPaint TryParseColor(IPdfObject[] operands, int start, IPdfDict patterns)
         {
             float[] components;
-            if (!TryReadNumbers(operands, start, x, out components))
+            if (!TryReadNumbers(operands, start, ComponentCount, out components))
                 return null;
             return CreatePaint(components);
         }
@@ -107,16 +107,16 @@ namespace GrapeCity.Documents.Fonts
             {
                 case "DeviceGray":
                 case "G":
-                    return array == null ? a : new DecodeDefaults(obj);
+                    return array == null ? DeviceGray : new DecodeDefaults(obj);
                 case "DeviceRGB":
                 case "RGB":
-                    return array == null ? b : new ii(obj);
+                    return array == null ? DeviceRgb : new RgbColorSpace2(obj);
                 case "DeviceCMYK":
                 case "CMYK":
-                    return array == null ? c : new ie(obj);
+                    return array == null ? DeviceCmyk : new CmykColorSpace2(obj);
                 case "Pattern":
                     if (array == null || array.Count() < 2)
-                        return array == null ? d : new PatternColorSpace(obj, null);
+                        return array == null ? PatternSpace : new PatternColorSpace(obj, null);
                     return new PatternColorSpace(obj, Create(null, array.GetItem(1)));
             }
             if (array == null || array.Count() < 2)
@@ -160,7 +160,7 @@ namespace GrapeCity.Documents.Fonts
         internal abstract class ColorSpaceConverter
         {
             /// <summary>Gets the colour as 0xFFRRGGBB; false (and 0) when the components make none.</summary>
-            internal abstract bool ig(float[] components, out uint color);
+            internal abstract bool TryDecodeToArgb(float[] components, out uint color);
 
             /// <summary>
             /// Gets the decode range an image sample of the component maps to when the image has
@@ -195,21 +195,21 @@ namespace GrapeCity.Documents.Fonts
         public class PatternPaint : IEquatable<PatternPaint>
         {
             /// <summary>The colour space of the paint.</summary>
-            internal readonly ColorSpace2 z;
+            internal readonly ColorSpace2 Space;
 
             /// <summary>The components, as the operands gave them.</summary>
             internal readonly float[] Components;
 
             internal PatternPaint(ColorSpace2 space, float[] components)
             {
-                z = space;
+                Space = space;
                 Components = components ?? new float[0];
             }
 
             /// <summary>Gets the colour with the given alpha; false when the paint has no single colour.</summary>
-            internal virtual bool id(int alpha, out Color color)
+            internal virtual bool TryGetColor(int alpha, out Color color)
             {
-                if (z.ia().ig(Components, out uint argb))
+                if (Space.GetConverter().TryDecodeToArgb(Components, out uint argb))
                 {
                     color = Color.FromArgb(alpha, (int)((argb >> 16) & 255), (int)((argb >> 8) & 255), (int)(argb & 255));
                     return true;
@@ -219,14 +219,14 @@ namespace GrapeCity.Documents.Fonts
             }
 
             /// <summary>Writes the operands of the colour operator.</summary>
-            internal virtual void ib(ContentWriter wr)
+            internal virtual void WriteComponents(ContentWriter wr)
             {
                 foreach (var value in Components)
                     wr.WriteFloat(value);
             }
 
             /// <summary>Tells whether two paints set the same colour.</summary>
-            internal bool ic(PatternPaint other) => Equals(other);
+            internal bool IsSameColor(PatternPaint other) => Equals(other);
 
             /// <inheritdoc />
             public virtual bool Equals(PatternPaint other)
@@ -235,7 +235,7 @@ namespace GrapeCity.Documents.Fonts
                     return true;
                 if (other == null || other.GetType() != GetType())
                     return false;
-                if (!ReferenceEquals(z, other.z) && !Equals(z?.PdfObject?.Resolve(), other.z?.PdfObject?.Resolve()))
+                if (!ReferenceEquals(Space, other.Space) && !Equals(Space?.PdfObject?.Resolve(), other.Space?.PdfObject?.Resolve()))
                     return false;
                 return Components.SequenceEqual(other.Components);
             }
@@ -264,17 +264,17 @@ namespace GrapeCity.Documents.Fonts
     internal sealed class ColorSpaceWrapper : ColorSpace2.ColorSpaceConverter
     {
         /// <summary>The converter the components go through.</summary>
-        internal readonly ColorSpace2.ColorSpaceConverter g;
+        internal readonly ColorSpace2.ColorSpaceConverter Inner;
 
         private readonly float[] m_Ranges;
 
         internal ColorSpaceWrapper(ColorSpace2.ColorSpaceConverter inner, float[] ranges)
         {
-            g = inner;
+            Inner = inner;
             m_Ranges = ranges;
         }
 
-        internal override bool ig(float[] components, out uint color) => g.ig(components, out color);
+        internal override bool TryDecodeToArgb(float[] components, out uint color) => Inner.TryDecodeToArgb(components, out color);
 
         internal override void GetDefaultDecode(int component, int bitsPerComponent, out float min, out float max)
         {
@@ -284,7 +284,7 @@ namespace GrapeCity.Documents.Fonts
                 max = m_Ranges[2 * component + 1];
             }
             else
-                g.GetDefaultDecode(component, bitsPerComponent, out min, out max);
+                Inner.GetDefaultDecode(component, bitsPerComponent, out min, out max);
         }
     }
 
@@ -292,17 +292,17 @@ namespace GrapeCity.Documents.Fonts
     internal static class ColorSpaceDefaults
     {
         /// <summary>DeviceGray: one component, 0 black, 1 white.</summary>
-        internal static readonly ColorSpace2.ColorSpaceConverter a = new GrayConverter();
+        internal static readonly ColorSpace2.ColorSpaceConverter Gray = new GrayConverter();
 
         /// <summary>DeviceRGB: red, green, blue.</summary>
-        internal static readonly ColorSpace2.ColorSpaceConverter b = new RgbConverter();
+        internal static readonly ColorSpace2.ColorSpaceConverter Rgb = new RgbConverter();
 
         /// <summary>DeviceCMYK: cyan, magenta, yellow, black.</summary>
-        internal static readonly ColorSpace2.ColorSpaceConverter c = new CmykConverter();
+        internal static readonly ColorSpace2.ColorSpaceConverter Cmyk = new CmykConverter();
 
         private sealed class GrayConverter : ColorSpace2.ColorSpaceConverter
         {
-            internal override bool ig(float[] components, out uint color)
+            internal override bool TryDecodeToArgb(float[] components, out uint color)
             {
                 color = ToArgb(components[0], components[0], components[0]);
                 return true;
@@ -311,7 +311,7 @@ namespace GrapeCity.Documents.Fonts
 
         private sealed class RgbConverter : ColorSpace2.ColorSpaceConverter
         {
-            internal override bool ig(float[] components, out uint color)
+            internal override bool TryDecodeToArgb(float[] components, out uint color)
             {
                 color = ToArgb(components[0], components[1], components[2]);
                 return true;
@@ -321,7 +321,7 @@ namespace GrapeCity.Documents.Fonts
         /// <summary>The plain conversion of PDF 1.7, 10.3.5: each of red, green and blue is 1 - min(1, colour + black).</summary>
         private sealed class CmykConverter : ColorSpace2.ColorSpaceConverter
         {
-            internal override bool ig(float[] components, out uint color)
+            internal override bool TryDecodeToArgb(float[] components, out uint color)
             {
                 float k = components[3];
                 color = ToArgb(1f - Math.Min(1f, components[0] + k), 1f - Math.Min(1f, components[1] + k), 1f - Math.Min(1f, components[2] + k));
@@ -334,64 +334,64 @@ namespace GrapeCity.Documents.Fonts
     internal sealed class DecodeDefaults : ColorSpace2
     {
         /// <summary>The converter of gray samples (also of masks and other one-byte data).</summary>
-        internal static readonly ColorSpaceConverter b = ColorSpaceDefaults.a;
+        internal static readonly ColorSpaceConverter SampleConverter = ColorSpaceDefaults.Gray;
 
         internal DecodeDefaults() : base(PdfName.Std.DeviceGray) { }
 
         internal DecodeDefaults(IPdfObject obj) : base(obj) { }
 
-        internal override int x => 1;
+        internal override int ComponentCount => 1;
 
-        private protected override ColorSpaceConverter CreateConverter() => b;
+        private protected override ColorSpaceConverter CreateConverter() => SampleConverter;
 
-        private protected override PatternPaint CreatePaint(float[] components) => new aaq(this, components);
+        private protected override PatternPaint CreatePaint(float[] components) => new GrayPaint(this, components);
 
         /// <summary>A gray colour (g, G).</summary>
-        internal sealed class aaq : PatternPaint
+        internal sealed class GrayPaint : PatternPaint
         {
-            internal aaq(ColorSpace2 space, float[] components) : base(space, components) { }
+            internal GrayPaint(ColorSpace2 space, float[] components) : base(space, components) { }
         }
     }
 
     /// <summary>The DeviceRGB space.</summary>
-    internal sealed class ii : ColorSpace2
+    internal sealed class RgbColorSpace2 : ColorSpace2
     {
-        internal ii() : base(PdfName.Std.DeviceRGB) { }
+        internal RgbColorSpace2() : base(PdfName.Std.DeviceRGB) { }
 
-        internal ii(IPdfObject obj) : base(obj) { }
+        internal RgbColorSpace2(IPdfObject obj) : base(obj) { }
 
-        internal override int x => 3;
+        internal override int ComponentCount => 3;
 
-        private protected override ColorSpaceConverter CreateConverter() => ColorSpaceDefaults.b;
+        private protected override ColorSpaceConverter CreateConverter() => ColorSpaceDefaults.Rgb;
 
-        private protected override PatternPaint CreatePaint(float[] components) => new aav(this, components);
+        private protected override PatternPaint CreatePaint(float[] components) => new RgbPaint(this, components);
 
         /// <summary>An RGB colour (rg, RG).</summary>
-        internal sealed class aav : PatternPaint
+        internal sealed class RgbPaint : PatternPaint
         {
-            internal aav(ColorSpace2 space, float[] components) : base(space, components) { }
+            internal RgbPaint(ColorSpace2 space, float[] components) : base(space, components) { }
 
-            internal aav(Color color) : base(b, new[] { color.R / 255f, color.G / 255f, color.B / 255f }) { }
+            internal RgbPaint(Color color) : base(DeviceRgb, new[] { color.R / 255f, color.G / 255f, color.B / 255f }) { }
         }
     }
 
     /// <summary>The DeviceCMYK space.</summary>
-    internal sealed class ie : ColorSpace2
+    internal sealed class CmykColorSpace2 : ColorSpace2
     {
-        internal ie() : base(PdfName.Std.DeviceCMYK) { }
+        internal CmykColorSpace2() : base(PdfName.Std.DeviceCMYK) { }
 
-        internal ie(IPdfObject obj) : base(obj) { }
+        internal CmykColorSpace2(IPdfObject obj) : base(obj) { }
 
-        internal override int x => 4;
+        internal override int ComponentCount => 4;
 
-        private protected override ColorSpaceConverter CreateConverter() => ColorSpaceDefaults.c;
+        private protected override ColorSpaceConverter CreateConverter() => ColorSpaceDefaults.Cmyk;
 
-        private protected override PatternPaint CreatePaint(float[] components) => new aam(this, components);
+        private protected override PatternPaint CreatePaint(float[] components) => new CmykPaint(this, components);
 
         /// <summary>A CMYK colour (k, K).</summary>
-        internal sealed class aam : PatternPaint
+        internal sealed class CmykPaint : PatternPaint
         {
-            internal aam(ColorSpace2 space, float[] components) : base(space, components) { }
+            internal CmykPaint(ColorSpace2 space, float[] components) : base(space, components) { }
         }
     }
 
@@ -409,15 +409,15 @@ namespace GrapeCity.Documents.Fonts
             Underlying = underlying;
         }
 
-        internal override int x => Underlying?.x ?? 0;
+        internal override int ComponentCount => Underlying?.ComponentCount ?? 0;
 
-        private protected override ColorSpaceConverter CreateConverter() => Underlying?.ia();
+        private protected override ColorSpaceConverter CreateConverter() => Underlying?.GetConverter();
 
         /// <summary>
         /// The last operand names the pattern; an uncoloured pattern (with an underlying space)
         /// takes its colour from the operands before it (a TilePaint), any other is a ShadingPaint.
         /// </summary>
-        internal override PatternPaint hz(IPdfObject[] operands, int start, IPdfDict patterns)
+        internal override PatternPaint TryParseColor(IPdfObject[] operands, int start, IPdfDict patterns)
         {
             if (operands == null || operands.Length <= start || !(operands[operands.Length - 1].Resolve() is IPdfName name))
                 return null;
@@ -426,7 +426,7 @@ namespace GrapeCity.Documents.Fonts
                 pattern = entry?.Resolve();
             if (Underlying != null)
             {
-                var underlying = Underlying.hz(operands, start, null);
+                var underlying = Underlying.TryParseColor(operands, start, null);
                 return underlying == null ? null : new PdfArrayWrapper.TilePaint(this, name.Name, pattern, underlying);
             }
             return new ShadingPaint(this, name.Name, pattern);
@@ -448,9 +448,9 @@ namespace GrapeCity.Documents.Fonts
                 Pattern = pattern;
             }
 
-            internal override void ib(ContentWriter wr)
+            internal override void WriteComponents(ContentWriter wr)
             {
-                base.ib(wr);
+                base.WriteComponents(wr);
                 wr.WriteName(PatternName);
             }
 
@@ -472,7 +472,7 @@ namespace GrapeCity.Documents.Fonts
             {
             }
 
-            internal override bool id(int alpha, out Color color)
+            internal override bool TryGetColor(int alpha, out Color color)
             {
                 color = Color.Empty;
                 return false;

@@ -229,7 +229,7 @@ internal class PdfImageReader : ImageDecoder
             else
             {
                 values[0] = min + (sample * scale);
-                converter.ig(values, out palette[sample]);
+                converter.TryDecodeToArgb(values, out palette[sample]);
             }
         }
 
@@ -275,7 +275,7 @@ internal class PdfImageReader : ImageDecoder
             values[1] = min1 + (c1 * scale1);
             values[0] = min0 + (c0 * scale0);
             uint color;
-            converter.ig(values, out color);
+            converter.TryDecodeToArgb(values, out color);
             *target = color;
         }
 
@@ -641,7 +641,7 @@ internal class PdfImageReader : ImageDecoder
             }
         }
 
-        DecodeRange[] ranges = ImageDecoder.GetDecodeRanges(decode, DecodeDefaults.b, 1, bits);
+        DecodeRange[] ranges = ImageDecoder.GetDecodeRanges(decode, DecodeDefaults.SampleConverter, 1, bits);
         float min = ranges[0].Min;
         float scale = ranges[0].Range;
         // Builds a lookup table with one output byte for every possible sample, for example 2
@@ -698,7 +698,7 @@ internal class PdfImageReader : ImageDecoder
             throw new Exception(Strings.v);
         }
 
-        unpacker.ComponentCount = colorSpace.x;
+        unpacker.ComponentCount = colorSpace.ComponentCount;
         if (unpacker.ComponentCount <= 0)
         {
             throw new Exception(string.Format(Strings.t, colorSpace.GetType().Name));
@@ -710,7 +710,7 @@ internal class PdfImageReader : ImageDecoder
             throw new Exception(string.Format(Strings.aj, unpacker.BitsPerComponent));
         }
 
-        unpacker.ColorSpace = colorSpace.ia();
+        unpacker.ColorSpace = colorSpace.GetConverter();
         if (unpacker.ColorSpace == null)
         {
             throw new Exception(string.Format(Strings.t, colorSpace.GetType().Name));
@@ -723,7 +723,7 @@ internal class PdfImageReader : ImageDecoder
             // The direct copy applies only to 8-bit samples with no Decode array, when the
             // converter is ColorSpaceDefaults.b itself or a wrapper around it, and when keyed
             // pixels would get 0 anyway. In that case the bytes need no scaling or conversion.
-            if (unpacker.BitsPerComponent == 8 && decode == null && (unpacker.ColorKey == null || unpacker.OpaqueColor == 0) && (unpacker.ColorSpace == ColorSpaceDefaults.b || (unpacker.ColorSpace is ColorSpaceWrapper wrapper && wrapper.g == ColorSpaceDefaults.b)) && TryCopyRgb8(streamInfo.Stream, unpacker.Target, unpacker.ColorKey))
+            if (unpacker.BitsPerComponent == 8 && decode == null && (unpacker.ColorKey == null || unpacker.OpaqueColor == 0) && (unpacker.ColorSpace == ColorSpaceDefaults.Rgb || (unpacker.ColorSpace is ColorSpaceWrapper wrapper && wrapper.Inner == ColorSpaceDefaults.Rgb)) && TryCopyRgb8(streamInfo.Stream, unpacker.Target, unpacker.ColorKey))
             {
                 return unpacker.Target;
             }
@@ -943,7 +943,7 @@ internal class PdfImageReader : ImageDecoder
                     this.ComponentValues[component] = range.Min + (this.Components[component] * range.Range);
                 }
 
-                this.ColorSpace.ig(this.ComponentValues, out color);
+                this.ColorSpace.TryDecodeToArgb(this.ComponentValues, out color);
                 color |= 0xFF000000u;
             }
 

@@ -100,7 +100,7 @@ namespace GrapeCity.Documents.Fonts
 			PdfShading r = new PdfShading(new PdfDictObject());
 
 			r.Set(PdfName.Std.ShadingType, PdfNumber.Std.V2);
-			r.Set(PdfName.Std.ColorSpace, ColorSpace2.b);
+			r.Set(PdfName.Std.ColorSpace, ColorSpace2.DeviceRgb);
 
 			r.Set(PdfName.Std.Coords, new PdfArray(new IPdfObject[]
 			{
@@ -128,7 +128,7 @@ namespace GrapeCity.Documents.Fonts
 			PdfShading r = new PdfShading(new PdfDictObject());
 
 			r.Set(PdfName.Std.ShadingType, PdfNumber.Std.V2);
-			r.Set(PdfName.Std.ColorSpace, ColorSpace2.a);
+			r.Set(PdfName.Std.ColorSpace, ColorSpace2.DeviceGray);
 
 			r.Set(PdfName.Std.Coords, new PdfArray(new IPdfObject[]
 			{
@@ -155,7 +155,7 @@ namespace GrapeCity.Documents.Fonts
 			PdfShading r = new PdfShading(new PdfDictObject());
 
 			r.Set(PdfName.Std.ShadingType, PdfNumber.Std.V3);
-			r.Set(PdfName.Std.ColorSpace, ColorSpace2.b);
+			r.Set(PdfName.Std.ColorSpace, ColorSpace2.DeviceRgb);
 
 			r.Set(PdfName.Std.Coords, new PdfArray(new IPdfObject[]
 			{
@@ -195,7 +195,7 @@ namespace GrapeCity.Documents.Fonts
 			PdfShading r = new PdfShading(new PdfDictObject());
 
 			r.Set(PdfName.Std.ShadingType, PdfNumber.Std.V3);
-			r.Set(PdfName.Std.ColorSpace, ColorSpace2.a);
+			r.Set(PdfName.Std.ColorSpace, ColorSpace2.DeviceGray);
 
 			r.Set(PdfName.Std.Coords, new PdfArray(new IPdfObject[]
 			{
@@ -643,9 +643,9 @@ namespace GrapeCity.Documents.Fonts
 
 			// The outputs are wrapped as PdfNumber so they can go through the same conversion used
 			// for colour operands.
-			ColorSpace2.PatternPaint paint = colorSpace.hz(components, 0, null);
+			ColorSpace2.PatternPaint paint = colorSpace.TryParseColor(components, 0, null);
 			Color result;
-			if (paint != null && paint.id(255, out result))
+			if (paint != null && paint.TryGetColor(255, out result))
 			{
 				return result;
 			}
@@ -718,8 +718,8 @@ namespace GrapeCity.Documents.Fonts
 			{
 				// If the background can't be converted, it falls back to transparent. Without a
 				// Background entry it stays transparent.
-				ColorSpace2.PatternPaint paint = color.hz(backgroundComponents, 0, null);
-				if (paint != null && !paint.id(255, out background))
+				ColorSpace2.PatternPaint paint = color.TryParseColor(backgroundComponents, 0, null);
+				if (paint != null && !paint.TryGetColor(255, out background))
 				{
 					background = Color.Transparent;
 				}
@@ -1052,7 +1052,7 @@ namespace GrapeCity.Documents.Fonts
 				// null.
 				if (count == 1)
 				{
-					array[0] = loaded[0].d(colorSpace.x);
+					array[0] = loaded[0].d(colorSpace.ComponentCount);
 					if (array[0] == null)
 					{
 						return null;
@@ -1060,7 +1060,7 @@ namespace GrapeCity.Documents.Fonts
 				}
 				else
 				{
-					if (count != colorSpace.x)
+					if (count != colorSpace.ComponentCount)
 					{
 						return null;
 					}
@@ -1079,7 +1079,7 @@ namespace GrapeCity.Documents.Fonts
 				{
 					functions = array,
 					Inputs = new float[1],
-					Outputs = new float[colorSpace.x],
+					Outputs = new float[colorSpace.ComponentCount],
 				};
 			}
 		}

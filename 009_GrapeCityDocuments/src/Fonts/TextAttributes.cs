@@ -86,7 +86,7 @@ namespace GrapeCity.Documents.Fonts
             get
             {
                 // Returns null when the colour space cannot produce a Color for the stored value.
-                if (StrokeColorSpace.id(StrokeColorValue, out var color)) { return color; }
+                if (StrokeColorSpace.TryGetColor(StrokeColorValue, out var color)) { return color; }
                 return null;
             }
         }
@@ -94,7 +94,7 @@ namespace GrapeCity.Documents.Fonts
         {
             get
             {
-                if (NonstrokeColorSpace.id(NonstrokeColorValue, out var color)) { return color; }
+                if (NonstrokeColorSpace.TryGetColor(NonstrokeColorValue, out var color)) { return color; }
                 return null;
             }
         }

@@ -1447,7 +1447,7 @@ namespace GrapeCity.Documents.Fonts {
 
 		private void InsertSetColor(OperatorList c, int pos, ref int opCount, ColorSpace2.PatternPaint color, bool stroking, PageResources fontManager)
 		{
-			ie.aam cmyk = color as ie.aam;
+			CmykColorSpace2.CmykPaint cmyk = color as CmykColorSpace2.CmykPaint;
 			if (cmyk != null)
 			{
 				if (stroking)
@@ -1461,7 +1461,7 @@ namespace GrapeCity.Documents.Fonts {
 				opCount++;
 				return;
 			}
-			DecodeDefaults.aaq gray = color as DecodeDefaults.aaq;
+			DecodeDefaults.GrayPaint gray = color as DecodeDefaults.GrayPaint;
 			if (gray != null)
 			{
 				if (stroking)
@@ -1475,7 +1475,7 @@ namespace GrapeCity.Documents.Fonts {
 				opCount++;
 				return;
 			}
-			ii.aav rgb = color as ii.aav;
+			RgbColorSpace2.RgbPaint rgb = color as RgbColorSpace2.RgbPaint;
 			if (rgb != null)
 			{
 				if (stroking)
@@ -1497,27 +1497,27 @@ namespace GrapeCity.Documents.Fonts {
 					c.Insert(pos, new SetColor2Stroking(shading));
 					// Both operators are inserted at the same index, so the colour-space operator
 					// ends up before the colour operator that depends on it.
-					c.Insert(pos, new SetColorSpaceStroking(PdfName.Std.Pattern, ColorSpace2.d));
+					c.Insert(pos, new SetColorSpaceStroking(PdfName.Std.Pattern, ColorSpace2.PatternSpace));
 				}
 				else
 				{
 					c.Insert(pos, new SetColor2NonStroking(shading));
-					c.Insert(pos, new SetColorSpaceNonStroking(PdfName.Std.Pattern, ColorSpace2.d));
+					c.Insert(pos, new SetColorSpaceNonStroking(PdfName.Std.Pattern, ColorSpace2.PatternSpace));
 				}
 				opCount += 2;
 				return;
 			}
 			// Other paints need a named colour space resource before the colour can be set.
-			PdfName pdfName = fontManager.GetColorSpaceName(color.z);
+			PdfName pdfName = fontManager.GetColorSpaceName(color.Space);
 			if (stroking)
 			{
 				c.Insert(pos, new SetColor2Stroking(color));
-				c.Insert(pos, new SetColorSpaceStroking(pdfName, color.z));
+				c.Insert(pos, new SetColorSpaceStroking(pdfName, color.Space));
 			}
 			else
 			{
 				c.Insert(pos, new SetColor2NonStroking(color));
-				c.Insert(pos, new SetColorSpaceNonStroking(pdfName, color.z));
+				c.Insert(pos, new SetColorSpaceNonStroking(pdfName, color.Space));
 			}
 			opCount += 2;
 		}
@@ -1531,7 +1531,7 @@ namespace GrapeCity.Documents.Fonts {
 			Color color;
 			// If the current paint cannot be turned into a Color, it is treated as different so
 			// the new colour is always written.
-			if (!current.id(255, out color))
+			if (!current.TryGetColor(255, out color))
 			{
 				return true;
 			}
@@ -1579,7 +1579,7 @@ namespace GrapeCity.Documents.Fonts {
 				graphicsState.a = strokeAlpha;
 				graphicsState.b = fillAlpha;
 			}
-			ii.aav strokeColor = null;
+			RgbColorSpace2.RgbPaint strokeColor = null;
 			float[] dashPattern = null;
 			float phase = 0f;
 			GrapeCity.Documents.Pdf.LineCapStyle lineCap = GrapeCity.Documents.Pdf.LineCapStyle.Butt;
@@ -1588,7 +1588,7 @@ namespace GrapeCity.Documents.Fonts {
 			float width = 1f;
 			if (attrs.StrokePen != null)
 			{
-				strokeColor = new ii.aav(attrs.StrokePen.Color);
+				strokeColor = new RgbColorSpace2.RgbPaint(attrs.StrokePen.Color);
 				float[] array = GrapeCity.Documents.Pdf.EldeRaGraphics.aml[attrs.StrokePen.DashStyle];
 				if (array != null)
 				{
@@ -1607,10 +1607,10 @@ namespace GrapeCity.Documents.Fonts {
 				miterLimit = attrs.StrokePen.MiterLimit;
 				width = attrs.StrokePen.Width;
 			}
-			ii.aav fill = null;
+			RgbColorSpace2.RgbPaint fill = null;
 			if (attrs.FillColor != null)
 			{
-				fill = new ii.aav(attrs.FillColor.Value);
+				fill = new RgbColorSpace2.RgbPaint(attrs.FillColor.Value);
 			}
 			Dictionary<TextRunMapper.GraphicsStateKey, ColorValue> stateCache = new Dictionary<TextRunMapper.GraphicsStateKey, ColorValue>();
 			foreach (LineGroup line in this.Lines)

@@ -188,7 +188,7 @@ namespace GrapeCity.Documents.Fonts
 				Color value2;
 				// The colour is converted with the current alpha scaled to 0..255, e.g. 0.5 gives
 				// 128.
-				if (parser.d.ay != null && parser.d.ay.id((byte)Math.Round(parser.d.aw * 255f), out value2))
+				if (parser.d.ay != null && parser.d.ay.TryGetColor((byte)Math.Round(parser.d.aw * 255f), out value2))
 				{
 					color = new Color?(value2);
 				}

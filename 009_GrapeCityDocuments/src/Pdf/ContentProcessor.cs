@@ -468,8 +468,8 @@ namespace GrapeCity.Documents.Pdf
                             break;
                         // A new space starts with its initial color: all components 0 (black in
                         // DeviceCMYK too, whose K is 1).
-                        var components = new float[space.x];
-                        if (space == ColorSpace2.c)
+                        var components = new float[space.ComponentCount];
+                        if (space == ColorSpace2.DeviceCmyk)
                             components[3] = 1f;
                         var paint = new ColorSpace2.PatternPaint(space, components);
                         if (op == "CS")
@@ -480,24 +480,24 @@ namespace GrapeCity.Documents.Pdf
                     break;
                 case "SC":
                 case "SCN":
-                    State.StrokePaint = State.StrokePaint?.z.hz(ops.ToArray(), 0, PatternResources()) ?? State.StrokePaint;
+                    State.StrokePaint = State.StrokePaint?.Space.TryParseColor(ops.ToArray(), 0, PatternResources()) ?? State.StrokePaint;
                     break;
                 case "sc":
                 case "scn":
-                    State.FillPaint = State.FillPaint?.z.hz(ops.ToArray(), 0, PatternResources()) ?? State.FillPaint;
+                    State.FillPaint = State.FillPaint?.Space.TryParseColor(ops.ToArray(), 0, PatternResources()) ?? State.FillPaint;
                     break;
-                case "G": State.StrokePaint = DevicePaint(ColorSpace2.a, ops) ?? State.StrokePaint; break;
-                case "g": State.FillPaint = DevicePaint(ColorSpace2.a, ops) ?? State.FillPaint; break;
-                case "RG": State.StrokePaint = DevicePaint(ColorSpace2.b, ops) ?? State.StrokePaint; break;
-                case "rg": State.FillPaint = DevicePaint(ColorSpace2.b, ops) ?? State.FillPaint; break;
-                case "K": State.StrokePaint = DevicePaint(ColorSpace2.c, ops) ?? State.StrokePaint; break;
-                case "k": State.FillPaint = DevicePaint(ColorSpace2.c, ops) ?? State.FillPaint; break;
+                case "G": State.StrokePaint = DevicePaint(ColorSpace2.DeviceGray, ops) ?? State.StrokePaint; break;
+                case "g": State.FillPaint = DevicePaint(ColorSpace2.DeviceGray, ops) ?? State.FillPaint; break;
+                case "RG": State.StrokePaint = DevicePaint(ColorSpace2.DeviceRgb, ops) ?? State.StrokePaint; break;
+                case "rg": State.FillPaint = DevicePaint(ColorSpace2.DeviceRgb, ops) ?? State.FillPaint; break;
+                case "K": State.StrokePaint = DevicePaint(ColorSpace2.DeviceCmyk, ops) ?? State.StrokePaint; break;
+                case "k": State.FillPaint = DevicePaint(ColorSpace2.DeviceCmyk, ops) ?? State.FillPaint; break;
             }
         }
 
         /// <summary>The color of a device space from the last operands (as many as the space has components).</summary>
         private static ColorSpace2.PatternPaint DevicePaint(ColorSpace2 space, List<IPdfObject> ops)
-            => space.hz(ops.ToArray(), ops.Count - space.x, null);
+            => space.TryParseColor(ops.ToArray(), ops.Count - space.ComponentCount, null);
 
         /// <summary>The Pattern dictionary of the resources, where scn looks up pattern names.</summary>
         private IPdfDict PatternResources() => (Resources as IPdfDict)?.Get<IPdfDict>(PdfName.Std.Pattern, true);
@@ -740,8 +740,8 @@ namespace GrapeCity.Documents.Pdf
             public float[] DashArray;
             public float DashPhase;
             /// <summary>The current stroking and nonstroking colors with their spaces; black in DeviceGray at first.</summary>
-            public ColorSpace2.PatternPaint StrokePaint = new ColorSpace2.PatternPaint(ColorSpace2.a, new float[] { 0f });
-            public ColorSpace2.PatternPaint FillPaint = new ColorSpace2.PatternPaint(ColorSpace2.a, new float[] { 0f });
+            public ColorSpace2.PatternPaint StrokePaint = new ColorSpace2.PatternPaint(ColorSpace2.DeviceGray, new float[] { 0f });
+            public ColorSpace2.PatternPaint FillPaint = new ColorSpace2.PatternPaint(ColorSpace2.DeviceGray, new float[] { 0f });
 
             /// <summary>The stroking color with its space (the name the text layout reads it under).</summary>
             public ColorSpace2.PatternPaint StrokeColorSpace => StrokePaint;
@@ -759,7 +759,7 @@ namespace GrapeCity.Documents.Pdf
             {
                 color = Color.Empty;
                 int a = (int)Math.Round(Math.Max(0f, Math.Min(1f, alpha)) * 255f);
-                return paint != null && paint.id(a, out color);
+                return paint != null && paint.TryGetColor(a, out color);
             }
 
             public Matrix3x2 Ctm { get => an; set => an = value; }

@@ -9,26 +9,26 @@ using GrapeCity.Documents.Pdf.Graphics;
 namespace GrapeCity.Documents.Pdf.Annotations
 {
 	/// <summary>Colours, sizes and coordinates of the drawing of markup annotations.</summary>
-	internal static class gy
+	internal static class MarkupGeometry
 	{
 		/// <summary>How far a line ending reaches from its end point, in line widths.</summary>
 		internal const float LineEndingReach = 6f;
 
 		/// <summary>The colour with its alpha multiplied by the opacity (0 to 1).</summary>
-		internal static Color aq(float opacity, Color color)
+		internal static Color ApplyOpacity(float opacity, Color color)
 		{
 			var alpha = (int)Math.Round(color.A * Math.Max(0f, Math.Min(1f, opacity)));
 			return Color.FromArgb(alpha, color);
 		}
 
 		/// <summary>How far a line ending of a line of this width reaches from the line's end point.</summary>
-		internal static float c(float lineWidth) => LineEndingReach * Math.Max(lineWidth, 1f);
+		internal static float LineEndingSize(float lineWidth) => LineEndingReach * Math.Max(lineWidth, 1f);
 
 		/// <summary>
 		/// A dash pattern in user space units (as PDF gives it) in line widths (as pens take it);
 		/// null for a solid line.
 		/// </summary>
-		internal static float[]? ak(float[]? dash, float lineWidth)
+		internal static float[]? DashInLineWidths(float[]? dash, float lineWidth)
 		{
 			if (dash == null || dash.Length == 0)
 				return null;
@@ -40,7 +40,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
 		}
 
 		/// <summary>Maps points of the page's PDF space (y up) to page space (y down from the top), in place.</summary>
-		internal static void j(Page page, PointF[] points)
+		internal static void ToPageSpace(Page page, PointF[] points)
 		{
 			if (page == null || points == null)
 				return;
@@ -51,10 +51,10 @@ namespace GrapeCity.Documents.Pdf.Annotations
 	}
 
 	/// <summary>Colour tests of annotation drawing.</summary>
-	internal static class aji
+	internal static class AnnotationColors
 	{
 		/// <summary>True when the colour paints something (it is not fully transparent).</summary>
-		internal static bool a(Color color) => color.A > 0;
+		internal static bool PaintsSomething(Color color) => color.A > 0;
 	}
 
 	/// <summary>Number comparisons of annotation geometry.</summary>
@@ -64,7 +64,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
 		internal const float Epsilon = 1e-5f;
 
 		/// <summary>True when the two values are equal within <see cref="Epsilon"/>.</summary>
-		internal static bool i(float a, float b) => Math.Abs(a - b) <= Epsilon;
+		internal static bool AreClose(float a, float b) => Math.Abs(a - b) <= Epsilon;
 	}
 
 	/// <summary>Drawing of lines with line endings (polyline and line annotations).</summary>
@@ -73,7 +73,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
 		/// <summary>
 		/// Draws an open line through the points with the line endings at its first and last
 		/// points; closed endings (square, circle, diamond, closed arrows) are filled with the
-		/// interior colour. Each ending fits within <see cref="gy.c"/> of its end point.
+		/// interior colour. Each ending fits within <see cref="MarkupGeometry.LineEndingSize"/> of its end point.
 		/// </summary>
 		internal static void DrawPdfLine(this GcGraphics g, PointF[] points, float width, Color color, float[]? dash, LineEndingStyle start, LineEndingStyle end, Color interior)
 		{
@@ -103,7 +103,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
 			// The unit vector along the line towards the end point, and its normal.
 			float ux = len > 0 ? dx / len : 1f, uy = len > 0 ? dy / len : 0f;
 			float nx = -uy, ny = ux;
-			float size = gy.c(width) / 2f;
+			float size = MarkupGeometry.LineEndingSize(width) / 2f;
 			PointF At(float along, float across) => new PointF(p.X + ux * along + nx * across, p.Y + uy * along + ny * across);
 			switch (style)
 			{

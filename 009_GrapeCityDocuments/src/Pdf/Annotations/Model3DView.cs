@@ -126,19 +126,19 @@ namespace GrapeCity.Documents.Pdf.Annotations
 
             // A missing colour space entry falls back to DeviceRGB, matching
             // SetBackgroundColor, which writes components without one.
-            var cs = PdfObjectHelper.Get<ColorSpace2, IPdfObject>(bg, PdfName.Std.CS, null, ColorSpace2.Create) ?? ColorSpace2.b;
+            var cs = PdfObjectHelper.Get<ColorSpace2, IPdfObject>(bg, PdfName.Std.CS, null, ColorSpace2.Create) ?? ColorSpace2.DeviceRgb;
             var c = bg.Get<IPdfObject>(PdfName.Std.C);
             // A background dictionary without components is also treated as the white default.
             if (c == null)
                 return true;
 
-            var cc = cs.hz((c as IPdfArray)?.Array.ToArray() ?? new[] { c }, 0, null);
+            var cc = cs.TryParseColor((c as IPdfArray)?.Array.ToArray() ?? new[] { c }, 0, null);
             // The colour space could not interpret the components, so the colour cannot be
             // determined.
             if (cc == null)
                 return false;
 
-            if (cc.id(255, out value))
+            if (cc.TryGetColor(255, out value))
                 return true;
 
             // id has already assigned the out value, so it is reset to keep the documented

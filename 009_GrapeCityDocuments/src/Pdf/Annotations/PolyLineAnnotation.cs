@@ -65,7 +65,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
 
       // Each styled end adds a square around that point. Example: end (100,50) with ext 6 adds
       // corners spanning 94..106 by 44..56.
-      var ext = gy.c(wid);
+      var ext = MarkupGeometry.LineEndingSize(wid);
       if (styleStart != LineEndingStyle.None)
       {
         var p = points[0];
@@ -118,10 +118,10 @@ namespace GrapeCity.Documents.Pdf.Annotations
       }
 
       var clrInterior = FillColor;
-      if (aji.a(clrInterior))
-        clrInterior = gy.aq(opacity, clrInterior);
+      if (AnnotationColors.PaintsSomething(clrInterior))
+        clrInterior = MarkupGeometry.ApplyOpacity(opacity, clrInterior);
 
-      appearance.Graphics.DrawPdfLine(pts, wid, clr, gy.ak(LineDashPattern, wid), styleStart, styleEnd, clrInterior);
+      appearance.Graphics.DrawPdfLine(pts, wid, clr, MarkupGeometry.DashInLineWidths(LineDashPattern, wid), styleStart, styleEnd, clrInterior);
     }
 
     internal override void DrawOnPage(Page page, GcGraphics g, Matrix3x2 transform, Matrix3x2 otherTransform)
@@ -139,15 +139,15 @@ namespace GrapeCity.Documents.Pdf.Annotations
       var styleEnd = LineEndStyle;
 
       var clrInterior = FillColor;
-      if (aji.a(clrInterior))
-        clrInterior = gy.aq(opacity, clrInterior);
+      if (AnnotationColors.PaintsSomething(clrInterior))
+        clrInterior = MarkupGeometry.ApplyOpacity(opacity, clrInterior);
 
       var oldmx = g.h();
       g.i(Matrix3x2.Multiply(transform, oldmx));
 
-      gy.j(page, pts);
+      MarkupGeometry.ToPageSpace(page, pts);
 
-      g.DrawPdfLine(pts, wid, clr, gy.ak(LineDashPattern, wid), styleStart, styleEnd, clrInterior);
+      g.DrawPdfLine(pts, wid, clr, MarkupGeometry.DashInLineWidths(LineDashPattern, wid), styleStart, styleEnd, clrInterior);
   
       g.i(oldmx);
     }

@@ -77,8 +77,8 @@ namespace GrapeCity.Documents.Pdf.Annotations
       }
       //draw appearance
       var clrInterior = FillColor;
-      if (aji.a(clrInterior))
-        clrInterior = gy.aq(opacity, clrInterior);
+      if (AnnotationColors.PaintsSomething(clrInterior))
+        clrInterior = MarkupGeometry.ApplyOpacity(opacity, clrInterior);
       // Points are shifted by -minx and -miny so the box corner maps to the appearance origin.
       GcGraphicsExt.t(appearance.Graphics, points, -minx, -miny, clr, clrInterior, wid, LineDashPattern, BorderEffect);
     }
@@ -96,15 +96,15 @@ namespace GrapeCity.Documents.Pdf.Annotations
         return;
 
       var clrInterior = FillColor;
-      if (aji.a(clrInterior))
-        clrInterior = gy.aq(opacity, clrInterior);
+      if (AnnotationColors.PaintsSomething(clrInterior))
+        clrInterior = MarkupGeometry.ApplyOpacity(opacity, clrInterior);
 
       var oldmx = g.h();
       // The combined transform is applied only for this drawing; the old matrix is put back after
       // drawing.
       g.i(Matrix3x2.Multiply(transform, oldmx));
 
-      gy.j(page, pts);
+      MarkupGeometry.ToPageSpace(page, pts);
 
       GcGraphicsExt.t(g, pts, 0, 0, clr, clrInterior, wid, LineDashPattern, BorderEffect);
   

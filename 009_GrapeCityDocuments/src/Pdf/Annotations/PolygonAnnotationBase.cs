@@ -80,7 +80,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
       clrB = new Color();
 
       opacity = Opacity;
-      if (QuadGeometry.i(opacity, 0))
+      if (QuadGeometry.AreClose(opacity, 0))
         return false;
 
       wid = LineWidth;
@@ -88,10 +88,10 @@ namespace GrapeCity.Documents.Pdf.Annotations
         return false;
 
       clrB = Color;
-      if (!aji.a(clrB))
+      if (!AnnotationColors.PaintsSomething(clrB))
         return false;
 
-      clrB = gy.aq(opacity, clrB);
+      clrB = MarkupGeometry.ApplyOpacity(opacity, clrB);
       return true;
 
     }

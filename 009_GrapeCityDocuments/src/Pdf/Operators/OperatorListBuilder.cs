@@ -278,9 +278,9 @@ namespace GrapeCity.Documents.Pdf.Operators
                         return new SetGraphicsState(name, name == null ? null : Resources?.GetExtGState(name));
                     }
                 case "CS":
-                    return new SetColorSpaceStroking(LastName(ops), State.StrokePaint?.z);
+                    return new SetColorSpaceStroking(LastName(ops), State.StrokePaint?.Space);
                 case "cs":
-                    return new SetColorSpaceNonStroking(LastName(ops), State.FillPaint?.z);
+                    return new SetColorSpaceNonStroking(LastName(ops), State.FillPaint?.Space);
                 case "SC": return new SetColor1Stroking(State.StrokePaint);
                 case "SCN": return new SetColor2Stroking(State.StrokePaint);
                 case "sc": return new SetColor1NonStroking(State.FillPaint);

@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Pdf.Operators
 
     internal override void WriteOperands(ContentWriter wr)
     {
-      ColorValues.ib(wr);
+      ColorValues.WriteComponents(wr);
     }
 
     /// <inheritdoc />
@@ -39,7 +39,7 @@ namespace GrapeCity.Documents.Pdf.Operators
           // Any two SetColor subclasses with matching paint are also compared here after
           // base.IsSame; whether that call tells the operator kinds apart is not decided by this
           // method.
-          return ColorValues.ic(sc.ColorValues);
+          return ColorValues.IsSameColor(sc.ColorValues);
         }
       }
 

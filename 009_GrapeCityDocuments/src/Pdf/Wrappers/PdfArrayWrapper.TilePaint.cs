@@ -22,7 +22,7 @@ namespace GrapeCity.Documents.Pdf.Wrappers
             }
 
             /// <summary>The colour of the pattern is the underlying colour.</summary>
-            internal override bool id(int alpha, out Color color) => UnderlyingColor.id(alpha, out color);
+            internal override bool TryGetColor(int alpha, out Color color) => UnderlyingColor.TryGetColor(alpha, out color);
         }
     }
 }

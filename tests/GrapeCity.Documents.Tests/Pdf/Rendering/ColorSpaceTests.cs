@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Tests.Pdf.Rendering
 
         private static uint Convert(ColorSpace2 space, params float[] components)
         {
-            Assert.True(space.ia().ig(components, out uint color));
+            Assert.True(space.GetConverter().TryDecodeToArgb(components, out uint color));
             return color;
         }
 
@@ -37,7 +37,7 @@ namespace GrapeCity.Documents.Tests.Pdf.Rendering
             var labDict = new PdfDictObject();
             labDict.Set(N("WhitePoint"), new PdfArray(0.9505f, 1f, 1.089f));
             var lab = ColorSpace2.Create(null, new PdfArray(N("Lab"), labDict));
-            Assert.Equal(3, lab.x);
+            Assert.Equal(3, lab.ComponentCount);
             Assert.Equal(0xFFFFFFFFu, Convert(lab, 100f, 0f, 0f));
             Assert.Equal(0xFF777777u, Convert(lab, 50f, 0f, 0f));
             uint red = Convert(lab, 50f, 80f, 0f);
@@ -55,8 +55,8 @@ namespace GrapeCity.Documents.Tests.Pdf.Rendering
 
             var spot = ColorSpace2.Create(null, new PdfArray(N("Separation"), N("Spot"), N("DeviceCMYK"), Function2(new[] { 0f, 0f, 0f, 0f }, new[] { 0f, 0f, 0f, 1f })));
             Assert.Equal(0xFF808080u, Convert(spot, 0.5f));
-            var paint = spot.hz(new IPdfObject[] { new PdfNumber(1) }, 0, null);
-            Assert.True(paint.id(255, out var black));
+            var paint = spot.TryParseColor(new IPdfObject[] { new PdfNumber(1) }, 0, null);
+            Assert.True(paint.TryGetColor(255, out var black));
             Assert.Equal(System.Drawing.Color.FromArgb(255, 0, 0, 0), black);
 
             // A calculator function: two tints to RGB (1 - t1, 1 - t2, 1).
@@ -65,11 +65,11 @@ namespace GrapeCity.Documents.Tests.Pdf.Rendering
             program.Set(N("Domain"), new PdfArray(0f, 1f, 0f, 1f));
             program.Set(N("Range"), new PdfArray(0f, 1f, 0f, 1f, 0f, 1f));
             var deviceN = ColorSpace2.Create(null, new PdfArray(N("DeviceN"), new PdfArray(N("A"), N("B")), N("DeviceRGB"), program));
-            Assert.Equal(2, deviceN.x);
+            Assert.Equal(2, deviceN.ComponentCount);
             Assert.Equal(0xFF00FFFFu, Convert(deviceN, 1f, 0f));
 
             var none = ColorSpace2.Create(null, new PdfArray(N("Separation"), N("None"), N("DeviceGray"), Function2(new[] { 1f }, new[] { 0f })));
-            Assert.False(none.ia().ig(new[] { 1f }, out _));
+            Assert.False(none.GetConverter().TryDecodeToArgb(new[] { 1f }, out _));
         }
 
         /// <summary>A stitching function picks its part by Bounds and maps it through Encode; a sampled one interpolates its table.</summary>
@@ -117,15 +117,15 @@ namespace GrapeCity.Documents.Tests.Pdf.Rendering
         {
             var operands = new IPdfObject[] { new PdfNumber(1), new PdfNumber(0), new PdfNumber(0), N("P1") };
             var uncoloured = ColorSpace2.Create(null, new PdfArray(N("Pattern"), N("DeviceRGB")));
-            var tile = Assert.IsType<GrapeCity.Documents.Pdf.Wrappers.PdfArrayWrapper.TilePaint>(uncoloured.hz(operands, 0, null));
+            var tile = Assert.IsType<GrapeCity.Documents.Pdf.Wrappers.PdfArrayWrapper.TilePaint>(uncoloured.TryParseColor(operands, 0, null));
             Assert.Equal(N("P1"), tile.PatternName);
-            Assert.True(tile.id(255, out var red));
+            Assert.True(tile.TryGetColor(255, out var red));
             Assert.Equal(System.Drawing.Color.FromArgb(255, 255, 0, 0), red);
-            Assert.Null(uncoloured.hz(new IPdfObject[] { new PdfNumber(1), N("P1") }, 0, null));
+            Assert.Null(uncoloured.TryParseColor(new IPdfObject[] { new PdfNumber(1), N("P1") }, 0, null));
 
-            var shading = Assert.IsType<PatternColorSpace.ShadingPaint>(ColorSpace2.d.hz(new IPdfObject[] { N("Sh") }, 0, null));
-            Assert.False(shading.id(255, out _));
-            Assert.NotEqual<ColorSpace2.PatternPaint>(shading, ColorSpace2.d.hz(new IPdfObject[] { N("Other") }, 0, null));
+            var shading = Assert.IsType<PatternColorSpace.ShadingPaint>(ColorSpace2.PatternSpace.TryParseColor(new IPdfObject[] { N("Sh") }, 0, null));
+            Assert.False(shading.TryGetColor(255, out _));
+            Assert.NotEqual<ColorSpace2.PatternPaint>(shading, ColorSpace2.PatternSpace.TryParseColor(new IPdfObject[] { N("Other") }, 0, null));
         }
 
         private static PdfStreamInfo Samples(params byte[] data) => new PdfStreamInfo(null, null, false, null, new MemoryStream(data), data.Length);
@@ -138,7 +138,7 @@ namespace GrapeCity.Documents.Tests.Pdf.Rendering
             var dict = new PdfDictObject();
             dict.Set(N("BitsPerComponent"), new PdfNumber(1));
             dict.Set(N("Decode"), new PdfArray(1f, 0f));
-            using (var bmp = PdfImageReader.Instance.ReadBitmap(null, new ImageSource(dict), Samples(0b10100000), 3, 1, null, ColorSpace2.a, 0, 0))
+            using (var bmp = PdfImageReader.Instance.ReadBitmap(null, new ImageSource(dict), Samples(0b10100000), 3, 1, null, ColorSpace2.DeviceGray, 0, 0))
             {
                 Assert.Equal(0xFF000000u, bmp[0, 0]);
                 Assert.Equal(0xFFFFFFFFu, bmp[1, 0]);

@@ -250,7 +250,7 @@ namespace GrapeCity.Documents.Pdf.Graphics.Images
                 // Fax data decodes to one bit a pixel: a stencil mask, or gray samples.
                 if (dict.GetBool(PdfName.GetOrCreate("ImageMask"), false))
                     return StencilMask(CcittFaxFilter.Instance.ReadBytes(doc, source, info, width, height), width, height, color);
-                return CcittFaxFilter.Instance.ReadBitmap(doc, source, info, width, height, null, ColorSpace2.a, (uint)color.ToArgb(), 0u);
+                return CcittFaxFilter.Instance.ReadBitmap(doc, source, info, width, height, null, ColorSpace2.DeviceGray, (uint)color.ToArgb(), 0u);
             }
             if (info.ImageFilter != null)
             {
@@ -265,7 +265,7 @@ namespace GrapeCity.Documents.Pdf.Graphics.Images
                 // through the Decode array, so a painted pixel reads as 0.
                 return StencilMask(PdfImageReader.Instance.ReadBytes(doc, source, info, width, height), width, height, color);
             }
-            var space = ColorSpace2.Create(doc, dict.Get<IPdfObject>(PdfName.Std.ColorSpace, true)) ?? ColorSpace2.a;
+            var space = ColorSpace2.Create(doc, dict.Get<IPdfObject>(PdfName.Std.ColorSpace, true)) ?? ColorSpace2.DeviceGray;
             ColorKeyMask colorKey = null;
             if (dict.Get<IPdfObject>(s_Mask, true) is IPdfArray keys && !(keys is IPdfDict))
             {
