@@ -141,14 +141,14 @@ namespace GrapeCity.Documents.Fonts
     {
       public readonly Dictionary<uint, string> glyphNames = new Dictionary<uint, string>();
 
-      public CustomCMapTable() => this.auf = PdfName.Std.AdobeIdentityUCS;
+      public CustomCMapTable() => this.CMapNameEntry = PdfName.Std.AdobeIdentityUCS;
 
-      internal override void CopyTable(int kind, CMapTable.b builder)
+      internal override void CopyTable(int kind, CMapTable.CodeTable builder)
       {
         if (kind != 1)
           return;
         foreach (KeyValuePair<uint, string> keyValuePair in this.glyphNames)
-          builder.auh.Add(keyValuePair.Key, keyValuePair.Value);
+          builder.TextByCode.Add(keyValuePair.Key, keyValuePair.Value);
       }
 
       internal override bool TryReadCode(PdfString bytes, ref int offset, out uint code)
@@ -214,12 +214,12 @@ namespace GrapeCity.Documents.Fonts
       public override void Save(Stream stream)
       {
         CMapStreamWriter writer = new CMapStreamWriter(stream);
-        writer.WriteCMapBody(this.auf, this.Dict, this.SyntaxType, (IPdfObject) PdfNumber.Std.V2, (IPdfObject) null);
+        writer.WriteCMapBody(this.CMapNameEntry, this.Dict, this.SyntaxType, (IPdfObject) PdfNumber.Std.V2, (IPdfObject) null);
         // Codes are sorted so the code-space ranges and bfchar entries come out in ascending
         // order.
         List<uint> codes = this.glyphNames.Select<KeyValuePair<uint, string>, uint>((Func<KeyValuePair<uint, string>, uint>) (pair => pair.Key)).OrderBy<uint, uint>((Func<uint, uint>) (key => key)).ToList<uint>();
         List<CMapTable.CMapPair>[] ranges = new List<CMapTable.CMapPair>[4];
-        ranges[1] = CMapTable.CMapPair.a(codes);
+        ranges[1] = CMapTable.CMapPair.FromSortedCodes(codes);
         if (ranges[1].Count > 0)
           writer.WriteCodeMappings(ranges, ranges[1].Count);
         if (codes.Count > 0)

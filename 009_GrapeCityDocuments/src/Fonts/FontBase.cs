@@ -218,11 +218,11 @@ namespace GrapeCity.Documents.Fonts
 
       public CMapState()
       {
-        this.auf = PdfName.Std.AdobeIdentityUCS;
-        this.o = FontBase.ati;
-        this.p = "Adobe";
-        this.q = "UCS";
-        this.m = new PdfNumber(2);
+        this.CMapNameEntry = PdfName.Std.AdobeIdentityUCS;
+        this.SystemInfoDict = FontBase.ati;
+        this.SystemInfoRegistry = "Adobe";
+        this.SystemInfoOrdering = "UCS";
+        this.CMapTypeEntry = new PdfNumber(2);
         this.d = new CodeTexts(this);
       }
 
@@ -237,13 +237,13 @@ namespace GrapeCity.Documents.Fonts
 
         public string this[int code]
         {
-          get => this.owner.r[0].auh.TryGetValue((uint) code, out string text) ? text : null;
+          get => this.owner.Tables[0].TextByCode.TryGetValue((uint) code, out string text) ? text : null;
           set
           {
             if (string.IsNullOrEmpty(value))
-              this.owner.r[0].auh.Remove((uint) code);
+              this.owner.Tables[0].TextByCode.Remove((uint) code);
             else
-              this.owner.r[0].auh[(uint) code] = value;
+              this.owner.Tables[0].TextByCode[(uint) code] = value;
           }
         }
       }

@@ -92,7 +92,7 @@ namespace GrapeCity.Documents.Fonts
       {
         if (TextState.Font != null)
         {
-          Matrix3x2 matrix = TextState.c();
+          Matrix3x2 matrix = TextState.GetTextRenderingMatrix();
           GrapeCity.Documents.Pdf.Text.Font.TextLayout2 layout = TextState.Font.Layout(this, array, true);
           if (layout != null && layout.Count > 0 && this.IsContentVisible())
             Result.AddText(layout, TextState, matrix, _bounds, this._index, _options, _depth.CurrentDepth);
@@ -946,7 +946,7 @@ namespace GrapeCity.Documents.Fonts
         else if (op is ShowTextBase opShowText)
         {
           if (active)
-            AddText(opShowText.GlyphRun, opShowText.TextState, opShowText.TextState.c(), bounds, index, options, depth.CurrentDepth);
+            AddText(opShowText.GlyphRun, opShowText.TextState, opShowText.TextState.GetTextRenderingMatrix(), bounds, index, options, depth.CurrentDepth);
           // The index counts text operators, whether they are shown or not. Images and paths reuse
           // the current value.
           ++index;

@@ -59,12 +59,12 @@ namespace GrapeCity.Documents.Fonts
       if (this.atk.i == FontEmbedMode.NoEmbedding)
         return;
       // The font tag must hold the standard font metrics; any other tag makes this cast throw.
-      GrapeCity.Documents.Pdf.StandardFonts.b metrics = ((GrapeCity.Documents.Pdf.StandardFonts.ok) this.atk.Font.Tag).b;
-      EmbeddedFontFile fontFile = new EmbeddedFontFile(new FontDataSource(metrics.d));
+      GrapeCity.Documents.Pdf.StandardFonts.FontProgram metrics = ((GrapeCity.Documents.Pdf.StandardFonts.StandardFont) this.atk.Font.Tag).Program;
+      EmbeddedFontFile fontFile = new EmbeddedFontFile(new FontDataSource(metrics.Data));
       ((ContentStreamSet) fontFile).d = PdfName.Std.Type1;
-      fontFile.d = new int?(metrics.aqv);
-      fontFile.e = new int?(metrics.aqw);
-      fontFile.f = new int?(metrics.c);
+      fontFile.d = new int?(metrics.Length1);
+      fontFile.e = new int?(metrics.Length2);
+      fontFile.f = new int?(metrics.Length3);
       this.type1Font.Descriptor.d = fontFile;
     }
 

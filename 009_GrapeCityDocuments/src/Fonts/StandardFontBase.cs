@@ -22,13 +22,13 @@ namespace GrapeCity.Documents.Fonts
     protected void InitializeFont()
     {
       GrapeCity.Documents.Text.Font font = base.a;
-      ok fontInfo = (ok) font.Tag;
+      StandardFont fontInfo = (StandardFont) font.Tag;
       // The encoding starts from an empty table, so each used code gets a Differences entry the
       // first time it is needed.
       this.encoding = new EncodingDictionaryWrapper();
       this.encoding.SetTable(new GlyphEncodingTable());
       FontDescriptor descriptor = new FontDescriptor();
-      descriptor.ae_ = fontInfo.a;
+      descriptor.ae_ = fontInfo.BaseFont;
       descriptor.Flags = new FontDescriptorFlags?(FontBase.f(font));
       descriptor.FontBBox = new System.Nullable<System.Drawing.RectangleF>(System.Drawing.RectangleF.FromLTRB((float) font.LeftBBoxPdf, (float) font.TopBBoxPdf, (float) font.RightBBoxPdf, (float) font.BottomBBoxPdf));
       descriptor.ItalicAngle = new float?((float) (font.FontItalic ? font.ItalicAngle / 10f : 0f));
@@ -41,7 +41,7 @@ namespace GrapeCity.Documents.Fonts
       descriptor.XHeight = new float?((float) font.SmallXHeightPdf);
       descriptor.StemV = new float?((float) (font.FontBold ? 144 : 72));
       this.type1Font = new FontType1();
-      this.type1Font.BaseFont = fontInfo.a;
+      this.type1Font.BaseFont = fontInfo.BaseFont;
       this.type1Font.Descriptor = descriptor;
       this.type1Font.ToUnicodeMap = new CMapEncoding.DictCMap((CMapTable) this.cmapTable);
       this.type1Font.c = this.encoding;

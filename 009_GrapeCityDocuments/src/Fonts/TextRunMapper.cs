@@ -707,14 +707,14 @@ namespace GrapeCity.Documents.Fonts {
 								{
 									ContentProcessor.GraphicsContext state = succeedingFragment.bcc.TextState;
 									DMatrix matrix;
-									if (DMatrix.TryCreate(state.c(), out matrix))
+									if (DMatrix.TryCreate(state.GetTextRenderingMatrix(), out matrix))
 									{
 										float fontSize = state.bn;
 										GrapeCity.Documents.Pdf.Text.Font font = state.bl;
-										PdfName fontName = state.bm;
-										float charSpace = state.bo;
-										float wordSpace = state.bp;
-										float hScale = state.bq;
+										PdfName fontName = state.FontName;
+										float charSpace = state.CharSpacing;
+										float wordSpace = state.WordSpacing;
+										float hScale = state.HorizontalScaling;
 										float displayFontSize = xobjectFontSize ?? fontSize;
 										TextRunMapper.GlyphRun run = null;
 										if (xobjectFont != null && xobjectFontSize != null)
@@ -764,7 +764,7 @@ namespace GrapeCity.Documents.Fonts {
 													this.FindAnchorEntry(fragment.e, fragment.f, out nextAnchor, out nextFollowingSamePos);
 													if (nextAnchor != null)
 													{
-														if (!DMatrix.TryCreate(nextAnchor.bcc.TextState.c(), out nextMatrix))
+														if (!DMatrix.TryCreate(nextAnchor.bcc.TextState.GetTextRenderingMatrix(), out nextMatrix))
 														{
 															nextAnchor = null;
 														}
@@ -817,9 +817,9 @@ namespace GrapeCity.Documents.Fonts {
 												matrix = nextMatrix;
 												followingSamePos = nextFollowingSamePos;
 												state = succeedingFragment.bcc.TextState;
-												charSpace = state.bo;
-												wordSpace = state.bp;
-												hScale = state.bq;
+												charSpace = state.CharSpacing;
+												wordSpace = state.WordSpacing;
+												hScale = state.HorizontalScaling;
 											}
 											// Any continuations that are not reached keep null
 											// entries so that their original text is still removed
@@ -894,7 +894,7 @@ namespace GrapeCity.Documents.Fonts {
 
 		private Matrix3x2 OffsetTextMatrix(ContentProcessor.GraphicsContext pos, float deltaX)
 		{
-			Matrix3x2 matrix = pos.bu;
+			Matrix3x2 matrix = pos.TextMatrix;
 			DMatrix textMatrix;
 			if (!DMatrix.TryCreate(matrix, out textMatrix))
 			{
@@ -1060,14 +1060,14 @@ namespace GrapeCity.Documents.Fonts {
 						Matrix3x2 textMatrix;
 						if (FloatComparer.AreEqual(value.Offset, 0f))
 						{
-							textMatrix = value.State.bu;
+							textMatrix = value.State.TextMatrix;
 						}
 						else
 						{
 							textMatrix = this.OffsetTextMatrix(value.State, value.Offset);
 						}
 						int opCount = this.SetTextMatrixBefore(list, ref insertAt, textMatrix);
-						PdfName pdfName = value.State.bm;
+						PdfName pdfName = value.State.FontName;
 						float currentSize = value.State.bn;
 						ShowTextBase showTextBase = null;
 						int showTextIndex = 0;
@@ -1175,7 +1175,7 @@ namespace GrapeCity.Documents.Fonts {
 									}
 									else
 									{
-										newMatrix = entry.bcc.TextState.bu;
+										newMatrix = entry.bcc.TextState.TextMatrix;
 									}
 									int added = this.SetTextMatrixBefore(content2, ref opIndex2, newMatrix);
 									if (added != 0)
@@ -1206,7 +1206,7 @@ namespace GrapeCity.Documents.Fonts {
 						{
 							foreach (FragmentEntry entry2 in group3[index3].h)
 							{
-								this.RestoreTextMatrix(xc, entry2.bcb, entry2.bcc.TextState.bv, blocks);
+								this.RestoreTextMatrix(xc, entry2.bcb, entry2.bcc.TextState.TextLineMatrix, blocks);
 							}
 							index3 += 2;
 						}
@@ -1217,7 +1217,7 @@ namespace GrapeCity.Documents.Fonts {
 			{
 				foreach (TextRunMapper.PendingPosition pending in blocks)
 				{
-					this.RestoreTextMatrix(xc, pending.Position, pending.State.bv, blocks);
+					this.RestoreTextMatrix(xc, pending.Position, pending.State.TextLineMatrix, blocks);
 				}
 			}
 		}
@@ -2063,15 +2063,15 @@ namespace GrapeCity.Documents.Fonts {
 					}
 				}
 				showTextBase.GlyphRun = layout;
-				showTextBase.TextState = (ContentProcessor.GraphicsContext)this.Source.TextState.hr();
+				showTextBase.TextState = (ContentProcessor.GraphicsContext)this.Source.TextState.Copy();
 				float tx;
 				float ty;
 				this.Source.MeasureSpan(0, first, out tx, out ty);
 				Matrix3x2 translation = Matrix3x2.Identity;
 				translation.M31 = tx;
 				translation.M32 = ty;
-				showTextBase.TextState.bu = Matrix3x2.Multiply(translation, showTextBase.TextState.bu);
-				layout.Matrix = showTextBase.TextState.c();
+				showTextBase.TextState.TextMatrix = Matrix3x2.Multiply(translation, showTextBase.TextState.TextMatrix);
+				layout.Matrix = showTextBase.TextState.GetTextRenderingMatrix();
 				this.Operators.Insert(this.Index, showTextBase);
 				this.Index++;
 				this.Position.Inc();

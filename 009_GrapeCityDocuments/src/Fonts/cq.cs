@@ -67,7 +67,7 @@ namespace GrapeCity.Documents.Fonts
 		{
 			if (state != null)
 			{
-				this.d.hb(state);
+				this.d.CopyFrom(state);
 			}
 		}
 

@@ -57,7 +57,7 @@ namespace GrapeCity.Documents.Fonts
 			if (!noInfo)
 			{
 				Quadrilateral transformedBounds = Matrix3x2.Multiply(ContentProcessor.r, this.u.an).Transform(new RectangleF(0f, 0f, 1f, 1f));
-				Quadrilateral contentStreamBounds = Matrix3x2.Multiply(ContentProcessor.r, this.u.bgn).Transform(new RectangleF(0f, 0f, 1f, 1f));
+				Quadrilateral contentStreamBounds = Matrix3x2.Multiply(ContentProcessor.r, this.u.StartMatrix).Transform(new RectangleF(0f, 0f, 1f, 1f));
 				PdfImageLocation item = new PdfImageLocation(this.ContentPage, this.Annotation, this.FormObject, transformedBounds, contentStreamBounds);
 				pdfImageInfo.Locations.Add(item);
 			}

@@ -50,10 +50,10 @@ namespace GrapeCity.Documents.Fonts
 			}
 			foreach (PdfFont font3 in candidates)
 			{
-				StandardFonts.ok value;
-				if (font3 is FontType1 && StandardFonts.o.TryGetValue(font3.BaseFont, out value))
+				StandardFonts.StandardFont value;
+				if (font3 is FontType1 && StandardFonts.ByName.TryGetValue(font3.BaseFont, out value))
 				{
-					return value.c;
+					return value.Font;
 				}
 			}
 			foreach (PdfFont candidate in candidates)
@@ -100,10 +100,10 @@ namespace GrapeCity.Documents.Fonts
 				{
 					fontSize = new float?(parser.d.bn);
 				}
-				if (!PdfName.IsNullOrEmpty(parser.d.bm) && resolveFont)
+				if (!PdfName.IsNullOrEmpty(parser.d.FontName) && resolveFont)
 				{
 					var matcher = new FontNameMatcher();
-					matcher.FontName = parser.d.bm;
+					matcher.FontName = parser.d.FontName;
 					string text = matcher.FontName.AsString();
 					List<PdfFont> list = new List<PdfFont>();
 					foreach (PageResources pageResources in resources)
@@ -179,10 +179,10 @@ namespace GrapeCity.Documents.Fonts
 					{
 						font = FontSpecParser.SelectFont(doc, list, out substituted);
 					}
-					StandardFonts.ok value;
-					if (font == null && StandardFonts.o.TryGetValue(text, out value))
+					StandardFonts.StandardFont value;
+					if (font == null && StandardFonts.ByName.TryGetValue(text, out value))
 					{
-						font = value.c;
+						font = value.Font;
 					}
 				}
 				Color value2;

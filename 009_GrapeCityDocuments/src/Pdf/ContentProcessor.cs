@@ -80,7 +80,7 @@ namespace GrapeCity.Documents.Pdf
             Resources = resources;
             Options = options;
             ViewState = viewState;
-            State = new GraphicsContext { Ctm = matrix, bgn = matrix };
+            State = new GraphicsContext { Ctm = matrix, StartMatrix = matrix };
         }
 
 
@@ -152,7 +152,7 @@ namespace GrapeCity.Documents.Pdf
         internal void PushState()
         {
             StateStack.Push(State);
-            State = State.hr();
+            State = State.Copy();
             State.ClipCount = 0;
             // Content run inside (a pattern cell, a glyph, a form painted as the path is) builds
             // its own paths: the path being painted is kept aside until Q.
@@ -190,32 +190,32 @@ namespace GrapeCity.Documents.Pdf
         internal Matrix3x2 GetTextMatrix() => State.GetTextMatrix();
 
         /// <summary>Gets the text rendering matrix: text space to the device.</summary>
-        internal Matrix3x2 GetTextRenderingMatrix() => State.c();
+        internal Matrix3x2 GetTextRenderingMatrix() => State.GetTextRenderingMatrix();
 
         /// <summary>The text rendering matrix (<see cref="GetTextRenderingMatrix"/>).</summary>
-        internal Matrix3x2 c() => State.c();
+        internal Matrix3x2 c() => State.GetTextRenderingMatrix();
 
         #endregion
 
         #region text advance
 
-        /// <summary>The horizontal displacement of shown glyphs (see <see cref="GraphicsContext.a"/>).</summary>
-        internal float f(float advances, int count, int spaces) => State.a(advances, count, spaces);
+        /// <summary>The horizontal displacement of shown glyphs (see <see cref="GraphicsContext.HorizontalDisplacement"/>).</summary>
+        internal float HorizontalDisplacement(float advances, int count, int spaces) => State.HorizontalDisplacement(advances, count, spaces);
 
-        /// <summary>The vertical displacement of shown glyphs (see <see cref="GraphicsContext.b"/>).</summary>
-        internal float h(float advances, int count, int spaces) => State.b(advances, count, spaces);
+        /// <summary>The vertical displacement of shown glyphs (see <see cref="GraphicsContext.VerticalDisplacement"/>).</summary>
+        internal float VerticalDisplacement(float advances, int count, int spaces) => State.VerticalDisplacement(advances, count, spaces);
 
         /// <summary>
         /// Applies the numbers that stand before the first string of a TJ array of horizontal
         /// text (each moves the text position left by n/1000 of the font size, scaled by Tz);
         /// position is the index of the first string (the array's length when none).
         /// </summary>
-        internal void l(PdfArray array, out int position)
+        internal void ApplyHorizontalAdjustments(PdfArray array, out int position)
         {
             position = 0;
             while (position < array.Count && ((IPdfArray)array).TryGetFloat(position, out float adjustment, true))
             {
-                gy(-adjustment / 1000f * State.bn * State.bq / 100f);
+                MoveTextX(-adjustment / 1000f * State.bn * State.HorizontalScaling / 100f);
                 position++;
             }
         }
@@ -225,21 +225,21 @@ namespace GrapeCity.Documents.Pdf
         /// (each moves the text position down by n/1000 of the font size); position is the index
         /// of the first string (the array's length when none).
         /// </summary>
-        internal void m(PdfArray array, out int position)
+        internal void ApplyVerticalAdjustments(PdfArray array, out int position)
         {
             position = 0;
             while (position < array.Count && ((IPdfArray)array).TryGetFloat(position, out float adjustment, true))
             {
-                gz(-adjustment / 1000f * State.bn);
+                MoveTextY(-adjustment / 1000f * State.bn);
                 position++;
             }
         }
 
         /// <summary>Moves the text matrix right by dx text space units.</summary>
-        internal void gy(float dx) => State.bu = Matrix3x2.CreateTranslation(dx, 0) * State.bu;
+        internal void MoveTextX(float dx) => State.TextMatrix = Matrix3x2.CreateTranslation(dx, 0) * State.TextMatrix;
 
         /// <summary>Moves the text matrix up by dy text space units (vertical writing goes down).</summary>
-        internal void gz(float dy) => State.bu = Matrix3x2.CreateTranslation(0, dy) * State.bu;
+        internal void MoveTextY(float dy) => State.TextMatrix = Matrix3x2.CreateTranslation(0, dy) * State.TextMatrix;
 
         #endregion
 
@@ -328,24 +328,24 @@ namespace GrapeCity.Documents.Pdf
 
                 // Text objects and state.
                 case "BT":
-                    State.bu = Matrix3x2.Identity;
-                    State.bv = Matrix3x2.Identity;
+                    State.TextMatrix = Matrix3x2.Identity;
+                    State.TextLineMatrix = Matrix3x2.Identity;
                     break;
                 case "ET":
                     FlushPendingClip();
                     break;
-                case "Tc": State.bo = Num(ops, 0, 1); break;
-                case "Tw": State.bp = Num(ops, 0, 1); break;
-                case "Tz": State.bq = Num(ops, 0, 1); break;
-                case "TL": State.br = Num(ops, 0, 1); break;
-                case "Ts": State.bt = Num(ops, 0, 1); break;
+                case "Tc": State.CharSpacing = Num(ops, 0, 1); break;
+                case "Tw": State.WordSpacing = Num(ops, 0, 1); break;
+                case "Tz": State.HorizontalScaling = Num(ops, 0, 1); break;
+                case "TL": State.Leading = Num(ops, 0, 1); break;
+                case "Ts": State.TextRise = Num(ops, 0, 1); break;
                 case "Tr": State.RenderingMode = (TextRenderingMode)(int)Num(ops, 0, 1); break;
                 case "Tf":
                     {
                         var name = NameAt(ops, ops.Count - 2);
                         float size = Num(ops, 0, 1);
                         var font = name == null ? null : Lookup(r => r.GetFont(name));
-                        State.bm = name;
+                        State.FontName = name;
                         State.bn = size;
                         State.Font = font;
                         RecordFontUsage(name, font, size);
@@ -355,15 +355,15 @@ namespace GrapeCity.Documents.Pdf
                     MoveText(Num(ops, 0, 2), Num(ops, 1, 2));
                     break;
                 case "TD":
-                    State.br = -Num(ops, 1, 2);
+                    State.Leading = -Num(ops, 1, 2);
                     MoveText(Num(ops, 0, 2), Num(ops, 1, 2));
                     break;
                 case "Tm":
-                    State.bv = new Matrix3x2(Num(ops, 0, 6), Num(ops, 1, 6), Num(ops, 2, 6), Num(ops, 3, 6), Num(ops, 4, 6), Num(ops, 5, 6));
-                    State.bu = State.bv;
+                    State.TextLineMatrix = new Matrix3x2(Num(ops, 0, 6), Num(ops, 1, 6), Num(ops, 2, 6), Num(ops, 3, 6), Num(ops, 4, 6), Num(ops, 5, 6));
+                    State.TextMatrix = State.TextLineMatrix;
                     break;
                 case "T*":
-                    MoveText(0, -State.br);
+                    MoveText(0, -State.Leading);
                     break;
 
                 // Text showing: every form is passed on as a TJ array.
@@ -372,14 +372,14 @@ namespace GrapeCity.Documents.Pdf
                         ShowTextArray(new PdfArray(ops[ops.Count - 1]));
                     break;
                 case "'":
-                    MoveText(0, -State.br);
+                    MoveText(0, -State.Leading);
                     if (ops.Count > 0)
                         ShowTextArray(new PdfArray(ops[ops.Count - 1]));
                     break;
                 case "\"":
-                    State.bp = Num(ops, 0, 3);
-                    State.bo = Num(ops, 1, 3);
-                    MoveText(0, -State.br);
+                    State.WordSpacing = Num(ops, 0, 3);
+                    State.CharSpacing = Num(ops, 1, 3);
+                    MoveText(0, -State.Leading);
                     if (ops.Count > 0)
                         ShowTextArray(new PdfArray(ops[ops.Count - 1]));
                     break;
@@ -539,8 +539,8 @@ namespace GrapeCity.Documents.Pdf
 
         private void MoveText(float tx, float ty)
         {
-            State.bv = Matrix3x2.CreateTranslation(tx, ty) * State.bv;
-            State.bu = State.bv;
+            State.TextLineMatrix = Matrix3x2.CreateTranslation(tx, ty) * State.TextLineMatrix;
+            State.TextMatrix = State.TextLineMatrix;
         }
 
         private void EndOfPath()
@@ -703,27 +703,27 @@ namespace GrapeCity.Documents.Pdf
             /// <summary>The current transformation matrix.</summary>
             public Matrix3x2 an = Matrix3x2.Identity;
             /// <summary>The matrix the content started with.</summary>
-            public Matrix3x2 bgn = Matrix3x2.Identity;
+            public Matrix3x2 StartMatrix = Matrix3x2.Identity;
             /// <summary>The text matrix (Tm).</summary>
-            public Matrix3x2 bu = Matrix3x2.Identity;
+            public Matrix3x2 TextMatrix = Matrix3x2.Identity;
             /// <summary>The text line matrix.</summary>
-            public Matrix3x2 bv = Matrix3x2.Identity;
+            public Matrix3x2 TextLineMatrix = Matrix3x2.Identity;
             /// <summary>The current font.</summary>
             public PdfFont bl;
             /// <summary>The resource name of the current font.</summary>
-            public PdfName bm;
+            public PdfName FontName;
             /// <summary>The font size (Tfs); -1 before any Tf.</summary>
             public float bn = -1f;
             /// <summary>The character spacing (Tc).</summary>
-            public float bo;
+            public float CharSpacing;
             /// <summary>The word spacing (Tw).</summary>
-            public float bp;
+            public float WordSpacing;
             /// <summary>The horizontal scaling in percent (Tz).</summary>
-            public float bq = 100f;
+            public float HorizontalScaling = 100f;
             /// <summary>The leading (TL).</summary>
-            public float br;
+            public float Leading;
             /// <summary>The text rise (Ts).</summary>
-            public float bt;
+            public float TextRise;
 
             public TextRenderingMode RenderingMode;
             public float LineWidth = 1f;
@@ -796,12 +796,12 @@ namespace GrapeCity.Documents.Pdf
             public bool d(out Color color) => TryGetFillColor(out color);
 
             /// <summary>Takes over all the values of another state (the caller's state a form is run with).</summary>
-            public void hb(GraphicsContext other)
+            public void CopyFrom(GraphicsContext other)
             {
                 if (other == null)
                     return;
-                an = other.an; bgn = other.bgn; bu = other.bu; bv = other.bv; RelativeCtm = other.RelativeCtm;
-                bl = other.bl; bm = other.bm; bn = other.bn; bo = other.bo; bp = other.bp; bq = other.bq; br = other.br; bt = other.bt;
+                an = other.an; StartMatrix = other.StartMatrix; TextMatrix = other.TextMatrix; TextLineMatrix = other.TextLineMatrix; RelativeCtm = other.RelativeCtm;
+                bl = other.bl; FontName = other.FontName; bn = other.bn; CharSpacing = other.CharSpacing; WordSpacing = other.WordSpacing; HorizontalScaling = other.HorizontalScaling; Leading = other.Leading; TextRise = other.TextRise;
                 RenderingMode = other.RenderingMode; LineWidth = other.LineWidth; StrokeAlpha = other.StrokeAlpha; FillAlpha = other.FillAlpha;
                 ActiveSoftMask = other.ActiveSoftMask; LineCap = other.LineCap; LineJoin = other.LineJoin; MiterLimit = other.MiterLimit;
                 DashArray = other.DashArray; DashPhase = other.DashPhase; StrokePaint = other.StrokePaint; FillPaint = other.FillPaint;
@@ -814,23 +814,23 @@ namespace GrapeCity.Documents.Pdf
             public Matrix3x2 RelativeCtm = Matrix3x2.Identity;
 
             /// <summary>Gets the text matrix (Tm).</summary>
-            public Matrix3x2 GetTextMatrix() => bu;
+            public Matrix3x2 GetTextMatrix() => TextMatrix;
 
             /// <summary>
             /// The horizontal displacement of glyphs in text space: ((sum of advances) * Tfs +
             /// Tc * glyphs + Tw * spaces) * Th, where advances are in text space units per unit
             /// of font size.
             /// </summary>
-            public float a(float advances, int count, int spaces) => (advances * bn + bo * count + bp * spaces) * bq / 100f;
+            public float HorizontalDisplacement(float advances, int count, int spaces) => (advances * bn + CharSpacing * count + WordSpacing * spaces) * HorizontalScaling / 100f;
 
             /// <summary>The vertical displacement of glyphs: sum of advances * Tfs + Tc * glyphs + Tw * spaces.</summary>
-            public float b(float advances, int count, int spaces) => advances * bn + bo * count + bp * spaces;
+            public float VerticalDisplacement(float advances, int count, int spaces) => advances * bn + CharSpacing * count + WordSpacing * spaces;
 
             /// <summary>The text rendering matrix: [Tfs*Th 0 0 Tfs 0 Trise] x Tm x CTM.</summary>
-            public Matrix3x2 c() => new Matrix3x2(bn * bq / 100f, 0, 0, bn, 0, bt) * bu * an;
+            public Matrix3x2 GetTextRenderingMatrix() => new Matrix3x2(bn * HorizontalScaling / 100f, 0, 0, bn, 0, TextRise) * TextMatrix * an;
 
             /// <summary>A copy of the state, as q saves it.</summary>
-            public GraphicsContext hr() => (GraphicsContext)MemberwiseClone();
+            public GraphicsContext Copy() => (GraphicsContext)MemberwiseClone();
         }
 
         /// <summary>

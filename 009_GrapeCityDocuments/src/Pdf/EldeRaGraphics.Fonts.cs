@@ -56,7 +56,7 @@ namespace GrapeCity.Documents.Pdf
             var doc = Doc;
             if (doc == null || doc.FontHandlers == null)
                 return false;
-            return !(font.Tag is StandardFonts.ok && doc.FontHandlers.GetFontHandler(font).i == FontEmbedMode.NotEmbed);
+            return !(font.Tag is StandardFonts.StandardFont && doc.FontHandlers.GetFontHandler(font).i == FontEmbedMode.NotEmbed);
         }
 
         partial void WriteGlyphRunWithFontHandler(TextLayout textLayout, GlyphRun run, Matrix3x2 tm, ref bool drawn)

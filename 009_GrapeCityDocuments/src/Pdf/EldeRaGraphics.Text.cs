@@ -54,10 +54,10 @@ namespace GrapeCity.Documents.Pdf
                 // An indirect object, as fonts are written (the page refers to it).
                 var dict = new PdfDictObject();
                 dict.Set(PdfName.Std.Type, s_Font);
-                if (kv.Value.Tag is StandardFonts.ok standard)
+                if (kv.Value.Tag is StandardFonts.StandardFont standard)
                 {
                     dict.Set(PdfName.Std.Subtype, PdfName.Std.Type1);
-                    dict.Set(PdfName.Std.BaseFont, PdfName.GetOrCreate(standard.a));
+                    dict.Set(PdfName.Std.BaseFont, PdfName.GetOrCreate(standard.BaseFont));
                 }
                 else
                 {

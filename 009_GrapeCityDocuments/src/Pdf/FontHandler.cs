@@ -42,7 +42,7 @@ namespace GrapeCity.Documents.Pdf
         internal bool UsedInForms { get; set; }
 
         /// <summary>Gets whether the font is one of the standard 14 PDF fonts.</summary>
-        internal bool IsStandardFont => Font.Tag is StandardFonts.ok;
+        internal bool IsStandardFont => Font.Tag is StandardFonts.StandardFont;
 
         /// <summary>
         /// The embedding mode that applies: the handler's own when set, else the document's; a
@@ -90,8 +90,8 @@ namespace GrapeCity.Documents.Pdf
             {
                 if (m_Embedder == null)
                 {
-                    if (Font.Tag is StandardFonts.ok standard && i == FontEmbedMode.NotEmbed)
-                        m_Embedder = standard.a == "Symbol" || standard.a == "ZapfDingbats" ? (FontBase)StandardSymbolFont.Create(this) : StandardNonSymbolFont.Create(this);
+                    if (Font.Tag is StandardFonts.StandardFont standard && i == FontEmbedMode.NotEmbed)
+                        m_Embedder = standard.BaseFont == "Symbol" || standard.BaseFont == "ZapfDingbats" ? (FontBase)StandardSymbolFont.Create(this) : StandardNonSymbolFont.Create(this);
                     else
                         m_Embedder = new CompositeFont(this);
                 }

@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Pdf
     /// Symbol and ZapfDingbats). A PDF that uses one names it by its BaseFont and does not embed
     /// it. To measure and draw the text, each stands for a metric-compatible font of the machine:
     /// Liberation Serif, Sans and Mono for Times, Helvetica and Courier, DejaVu for the symbols.
-    /// The font's <see cref="GrapeCity.Documents.Text.Font.Tag"/> holds its <see cref="ok"/>.
+    /// The font's <see cref="GrapeCity.Documents.Text.Font.Tag"/> holds its <see cref="StandardFont"/>.
     /// </summary>
     public static class StandardFonts
     {
@@ -17,38 +17,38 @@ namespace GrapeCity.Documents.Pdf
         /// The font program of a standard font when it is embedded: the data of the font file that
         /// stands for it (a TrueType program, so Length1 is its length and the others are 0).
         /// </summary>
-        internal sealed class b
+        internal sealed class FontProgram
         {
             /// <summary>The font program.</summary>
-            public byte[] d;
+            public byte[] Data;
             /// <summary>Length1.</summary>
-            public int aqv;
+            public int Length1;
             /// <summary>Length2.</summary>
-            public int aqw;
+            public int Length2;
             /// <summary>Length3.</summary>
-            public int c;
+            public int Length3;
         }
 
         /// <summary>
         /// A standard font: its BaseFont name, and the font file of the machine that stands for it,
         /// read when it is first used.
         /// </summary>
-        internal sealed class ok
+        internal sealed class StandardFont
         {
             /// <summary>The BaseFont name (Times-Roman, Helvetica-Bold...).</summary>
-            public readonly string a;
+            public readonly string BaseFont;
             private readonly string[] m_FileNames;
-            private b m_Program;
+            private FontProgram m_Program;
             private GrapeCity.Documents.Text.Font m_Font;
 
-            internal ok(string baseFont, params string[] fileNames)
+            internal StandardFont(string baseFont, params string[] fileNames)
             {
-                a = baseFont;
+                BaseFont = baseFont;
                 m_FileNames = fileNames;
             }
 
             /// <summary>The font program.</summary>
-            public b b
+            public FontProgram Program
             {
                 get
                 {
@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Pdf
             }
 
             /// <summary>The font of the machine that stands for the standard font.</summary>
-            public GrapeCity.Documents.Text.Font c
+            public GrapeCity.Documents.Text.Font Font
             {
                 get
                 {
@@ -76,10 +76,10 @@ namespace GrapeCity.Documents.Pdf
                         return;
                     var path = FindFontFile(m_FileNames);
                     if (path == null)
-                        throw new FileNotFoundException(string.Format("No font file for the standard PDF font {0} ({1}) was found in the font folders.", a, string.Join(", ", m_FileNames)));
-                    var program = new b { d = File.ReadAllBytes(path) };
-                    program.aqv = program.d.Length;
-                    var font = GrapeCity.Documents.Text.Font.FromArray(program.d);
+                        throw new FileNotFoundException(string.Format("No font file for the standard PDF font {0} ({1}) was found in the font folders.", BaseFont, string.Join(", ", m_FileNames)));
+                    var program = new FontProgram { Data = File.ReadAllBytes(path) };
+                    program.Length1 = program.Data.Length;
+                    var font = GrapeCity.Documents.Text.Font.FromArray(program.Data);
                     font.Tag = this;
                     m_Program = program;
                     m_Font = font;
@@ -88,22 +88,22 @@ namespace GrapeCity.Documents.Pdf
         }
 
         /// <summary>The standard fonts by BaseFont name.</summary>
-        internal static readonly Dictionary<string, ok> o = new Dictionary<string, ok>(StringComparer.Ordinal)
+        internal static readonly Dictionary<string, StandardFont> ByName = new Dictionary<string, StandardFont>(StringComparer.Ordinal)
         {
-            { "Times-Roman", new ok("Times-Roman", "LiberationSerif-Regular.ttf") },
-            { "Times-Bold", new ok("Times-Bold", "LiberationSerif-Bold.ttf") },
-            { "Times-Italic", new ok("Times-Italic", "LiberationSerif-Italic.ttf") },
-            { "Times-BoldItalic", new ok("Times-BoldItalic", "LiberationSerif-BoldItalic.ttf") },
-            { "Helvetica", new ok("Helvetica", "LiberationSans-Regular.ttf") },
-            { "Helvetica-Bold", new ok("Helvetica-Bold", "LiberationSans-Bold.ttf") },
-            { "Helvetica-Oblique", new ok("Helvetica-Oblique", "LiberationSans-Italic.ttf") },
-            { "Helvetica-BoldOblique", new ok("Helvetica-BoldOblique", "LiberationSans-BoldItalic.ttf") },
-            { "Courier", new ok("Courier", "LiberationMono-Regular.ttf") },
-            { "Courier-Bold", new ok("Courier-Bold", "LiberationMono-Bold.ttf") },
-            { "Courier-Oblique", new ok("Courier-Oblique", "LiberationMono-Italic.ttf") },
-            { "Courier-BoldOblique", new ok("Courier-BoldOblique", "LiberationMono-BoldItalic.ttf") },
-            { "Symbol", new ok("Symbol", "DejaVuSans.ttf") },
-            { "ZapfDingbats", new ok("ZapfDingbats", "DejaVuSans.ttf") },
+            { "Times-Roman", new StandardFont("Times-Roman", "LiberationSerif-Regular.ttf") },
+            { "Times-Bold", new StandardFont("Times-Bold", "LiberationSerif-Bold.ttf") },
+            { "Times-Italic", new StandardFont("Times-Italic", "LiberationSerif-Italic.ttf") },
+            { "Times-BoldItalic", new StandardFont("Times-BoldItalic", "LiberationSerif-BoldItalic.ttf") },
+            { "Helvetica", new StandardFont("Helvetica", "LiberationSans-Regular.ttf") },
+            { "Helvetica-Bold", new StandardFont("Helvetica-Bold", "LiberationSans-Bold.ttf") },
+            { "Helvetica-Oblique", new StandardFont("Helvetica-Oblique", "LiberationSans-Italic.ttf") },
+            { "Helvetica-BoldOblique", new StandardFont("Helvetica-BoldOblique", "LiberationSans-BoldItalic.ttf") },
+            { "Courier", new StandardFont("Courier", "LiberationMono-Regular.ttf") },
+            { "Courier-Bold", new StandardFont("Courier-Bold", "LiberationMono-Bold.ttf") },
+            { "Courier-Oblique", new StandardFont("Courier-Oblique", "LiberationMono-Italic.ttf") },
+            { "Courier-BoldOblique", new StandardFont("Courier-BoldOblique", "LiberationMono-BoldItalic.ttf") },
+            { "Symbol", new StandardFont("Symbol", "DejaVuSans.ttf") },
+            { "ZapfDingbats", new StandardFont("ZapfDingbats", "DejaVuSans.ttf") },
         };
 
         /// <summary>The font folders searched, in order.</summary>
@@ -147,32 +147,32 @@ namespace GrapeCity.Documents.Pdf
         }
 
         /// <summary>Times-Roman.</summary>
-        public static GrapeCity.Documents.Text.Font Times => o["Times-Roman"].c;
+        public static GrapeCity.Documents.Text.Font Times => ByName["Times-Roman"].Font;
         /// <summary>Times-Bold.</summary>
-        public static GrapeCity.Documents.Text.Font TimesBold => o["Times-Bold"].c;
+        public static GrapeCity.Documents.Text.Font TimesBold => ByName["Times-Bold"].Font;
         /// <summary>Times-Italic.</summary>
-        public static GrapeCity.Documents.Text.Font TimesItalic => o["Times-Italic"].c;
+        public static GrapeCity.Documents.Text.Font TimesItalic => ByName["Times-Italic"].Font;
         /// <summary>Times-BoldItalic.</summary>
-        public static GrapeCity.Documents.Text.Font TimesBoldItalic => o["Times-BoldItalic"].c;
+        public static GrapeCity.Documents.Text.Font TimesBoldItalic => ByName["Times-BoldItalic"].Font;
         /// <summary>Helvetica.</summary>
-        public static GrapeCity.Documents.Text.Font Helvetica => o["Helvetica"].c;
+        public static GrapeCity.Documents.Text.Font Helvetica => ByName["Helvetica"].Font;
         /// <summary>Helvetica-Bold.</summary>
-        public static GrapeCity.Documents.Text.Font HelveticaBold => o["Helvetica-Bold"].c;
+        public static GrapeCity.Documents.Text.Font HelveticaBold => ByName["Helvetica-Bold"].Font;
         /// <summary>Helvetica-Oblique.</summary>
-        public static GrapeCity.Documents.Text.Font HelveticaItalic => o["Helvetica-Oblique"].c;
+        public static GrapeCity.Documents.Text.Font HelveticaItalic => ByName["Helvetica-Oblique"].Font;
         /// <summary>Helvetica-BoldOblique.</summary>
-        public static GrapeCity.Documents.Text.Font HelveticaBoldItalic => o["Helvetica-BoldOblique"].c;
+        public static GrapeCity.Documents.Text.Font HelveticaBoldItalic => ByName["Helvetica-BoldOblique"].Font;
         /// <summary>Courier.</summary>
-        public static GrapeCity.Documents.Text.Font Courier => o["Courier"].c;
+        public static GrapeCity.Documents.Text.Font Courier => ByName["Courier"].Font;
         /// <summary>Courier-Bold.</summary>
-        public static GrapeCity.Documents.Text.Font CourierBold => o["Courier-Bold"].c;
+        public static GrapeCity.Documents.Text.Font CourierBold => ByName["Courier-Bold"].Font;
         /// <summary>Courier-Oblique.</summary>
-        public static GrapeCity.Documents.Text.Font CourierItalic => o["Courier-Oblique"].c;
+        public static GrapeCity.Documents.Text.Font CourierItalic => ByName["Courier-Oblique"].Font;
         /// <summary>Courier-BoldOblique.</summary>
-        public static GrapeCity.Documents.Text.Font CourierBoldItalic => o["Courier-BoldOblique"].c;
+        public static GrapeCity.Documents.Text.Font CourierBoldItalic => ByName["Courier-BoldOblique"].Font;
         /// <summary>Symbol.</summary>
-        public static GrapeCity.Documents.Text.Font Symbol => o["Symbol"].c;
+        public static GrapeCity.Documents.Text.Font Symbol => ByName["Symbol"].Font;
         /// <summary>ZapfDingbats.</summary>
-        public static GrapeCity.Documents.Text.Font ZapfDingbats => o["ZapfDingbats"].c;
+        public static GrapeCity.Documents.Text.Font ZapfDingbats => ByName["ZapfDingbats"].Font;
     }
 }

@@ -97,7 +97,7 @@ namespace GrapeCity.Documents.Pdf.Operators
             return builder.Result;
         }
 
-        private GraphicsContext Snapshot() => State.hr();
+        private GraphicsContext Snapshot() => State.Copy();
 
         #region hooks
 
@@ -148,9 +148,9 @@ namespace GrapeCity.Documents.Pdf.Operators
                 {
                     var nested = new OperatorListBuilder(new ContentSource(Document, stream, (Options & RenderOptions.Throw) == 0), matrix, form.InternalResources ?? Resources, Options, ViewState, m_Depth + 1);
                     // The form runs with the state of the caller, its matrix put before the CTM.
-                    nested.State.hb(State);
+                    nested.State.CopyFrom(State);
                     nested.State.Ctm = matrix;
-                    nested.State.bgn = matrix;
+                    nested.State.StartMatrix = matrix;
                     // The CTM relative to the page's space takes the form's matrix too, as the renderer does.
                     nested.State.RelativeCtm = form.Matrix * State.RelativeCtm;
                     nested.Process();
@@ -270,7 +270,7 @@ namespace GrapeCity.Documents.Pdf.Operators
                 case "T*": return MoveToStartNextLine.Instance;
                 case "Tr": return new SetTextRenderingMode((int)Num(ops, 0));
                 case "d": return new SetLineDashPattern(State.DashPhase, State.DashArray);
-                case "Tm": return new SetTextMatrix(State.bv);
+                case "Tm": return new SetTextMatrix(State.TextLineMatrix);
                 case "Tf": return new SetTextFontAndSize(State.Font, LastName(ops, 1), Num(ops, 0));
                 case "gs":
                     {

@@ -44,7 +44,7 @@ namespace GrapeCity.Documents.Pdf.Operators
 
       if (TextState != null)
       {
-        fr = TextState.bm;
+        fr = TextState.FontName;
         fs = TextState.bn;
         pdfFont = TextState.bl;
       }
@@ -115,11 +115,11 @@ namespace GrapeCity.Documents.Pdf.Operators
       // Only one of the two outputs is set; the other stays 0, depending on the layout kind.
       if (IsType3Font())
       {
-        fz = TextState.b(cn, ch, ug);
+        fz = TextState.VerticalDisplacement(cn, ch, ug);
       }
       else
       {
-        fy = TextState.a(cn, ch, ug);
+        fy = TextState.HorizontalDisplacement(cn, ch, ug);
       }
     }
 

@@ -87,7 +87,7 @@ namespace GrapeCity.Documents.Pdf.Operators
     /// Transform uses a separate state field from Matrix, and GetImageContentStreamBounds relies on
     /// that difference.
     /// </summary>
-    System.Numerics.Matrix3x2 IImageOperator.Transform => GraphicsState.bgn;
+    System.Numerics.Matrix3x2 IImageOperator.Transform => GraphicsState.StartMatrix;
   }
 
   /// <summary>

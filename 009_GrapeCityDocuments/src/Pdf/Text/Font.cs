@@ -492,8 +492,8 @@ namespace GrapeCity.Documents.Pdf.Text
 			// Character and word spacing are divided by the value from rd.d.bn so that they are in
 			// the same units as the glyph advances. Each becomes the glyph's Offset, not its
 			// Advance.
-			float extraCharSpacingFontSpace = rd.d.bo / fontTopPageSpace;
-			float extraWordSpacingFontSpace = rd.d.bp / fontTopPageSpace;
+			float extraCharSpacingFontSpace = rd.d.CharSpacing / fontTopPageSpace;
+			float extraWordSpacingFontSpace = rd.d.WordSpacing / fontTopPageSpace;
 
 			int numCodeWords = 0, numSpaces = 0;
 			float advancesSum = 0f;
@@ -540,8 +540,8 @@ namespace GrapeCity.Documents.Pdf.Text
 			{
 				// The totals of advances, glyphs and spaces are passed on only when the caller
 				// asks for the text position to be moved.
-				var dx = rd.f(advancesSum, numCodeWords, numSpaces);
-				rd.gy(dx);
+				var dx = rd.HorizontalDisplacement(advancesSum, numCodeWords, numSpaces);
+				rd.MoveTextX(dx);
 			}
 
 			return res;
@@ -558,8 +558,8 @@ namespace GrapeCity.Documents.Pdf.Text
 			res.Renderer = m_Renderer;
 
 			float fontTopPageSpace = rf.d.bn;
-			float extraCharSpacingFontSpace = rf.d.bo / fontTopPageSpace;
-			float extraWordSpacingFontSpace = rf.d.bp / fontTopPageSpace;
+			float extraCharSpacingFontSpace = rf.d.CharSpacing / fontTopPageSpace;
+			float extraWordSpacingFontSpace = rf.d.WordSpacing / fontTopPageSpace;
 
 			int numCodeWords = 0, numSpaces = 0;
 			float advancesSum = 0f;
@@ -612,8 +612,8 @@ namespace GrapeCity.Documents.Pdf.Text
             res.Right = maxY;
 			if (incTextLength)
 			{
-				var dx = rf.h(advancesSum, numCodeWords, numSpaces);
-				rf.gz(dx);
+				var dx = rf.VerticalDisplacement(advancesSum, numCodeWords, numSpaces);
+				rf.MoveTextY(dx);
 			}
 
 			return res;

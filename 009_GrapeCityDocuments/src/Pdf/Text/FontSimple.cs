@@ -195,8 +195,8 @@ namespace GrapeCity.Documents.Pdf.Text
             // A program the font loader does not read (a bare Type 1 or CFF) falls through to the
             // standard fonts.
             string baseFont = BaseFont;
-            if (baseFont != null && StandardFonts.o.TryGetValue(baseFont, out var standard))
-                return standard.c;
+            if (baseFont != null && StandardFonts.ByName.TryGetValue(baseFont, out var standard))
+                return standard.Font;
             return null;
         }
 
@@ -373,8 +373,8 @@ namespace GrapeCity.Documents.Pdf.Text
             {
                 var state = renderer.d;
                 float size = state.bn;
-                float charSpacing = state.bo / size;
-                float wordSpacing = state.bp / size;
+                float charSpacing = state.CharSpacing / size;
+                float wordSpacing = state.WordSpacing / size;
                 EnsureCapacity(CountCodes(array, 0));
                 int index = 0;
                 float total = 0f;
@@ -403,7 +403,7 @@ namespace GrapeCity.Documents.Pdf.Text
                 }
                 if (state.TextMode != TextRenderingMode.Invisible)
                     renderer.DrawGlyph(this, index);
-                renderer.gy(total * size * state.bq / 100f);
+                renderer.MoveTextX(total * size * state.HorizontalScaling / 100f);
             }
         }
     }

@@ -56,7 +56,7 @@ namespace GrapeCity.Documents.Pdf.Text
       CMapTable cmapTable1 = EncodingObject?.GetCMapTable();
       // Identity and non-predefined encodings carry no collection of their own, so the descendant
       // font's metrics decide which UCS2 table applies.
-      if (cmapTable1 == null || !cmapTable1.IsPredefined || (cmapTable1.auf == PdfName.Std.IdentityH || cmapTable1.auf == PdfName.Std.IdentityV))
+      if (cmapTable1 == null || !cmapTable1.IsPredefined || (cmapTable1.CMapNameEntry == PdfName.Std.IdentityH || cmapTable1.CMapNameEntry == PdfName.Std.IdentityV))
       {
         CIDFont descendantFont = DescendantFont;
         if (descendantFont == null)
@@ -70,7 +70,7 @@ namespace GrapeCity.Documents.Pdf.Text
         // no Unicode here.
         if (str == "Adobe-GB1" || str == "Adobe-CNS1" || (str == "Adobe-Japan1" || str == "Adobe-Korea1"))
         {
-          CMapTable cmapTable2 = CMapTable.a(new PdfName(str + "-UCS2"));
+          CMapTable cmapTable2 = CMapTable.CreateNamed(new PdfName(str + "-UCS2"));
           if (cmapTable2 != null && cmapTable2.TryDecode(cid, out unicode))
             return true;
         }
@@ -84,7 +84,7 @@ namespace GrapeCity.Documents.Pdf.Text
         unicode = (string) null;
         return false;
       }
-      CMapTable cmapTable = CMapTable.a(new PdfName(string.Format("{0}-{1}-UCS2", (object) cmapTable1.Registry, (object) cmapTable1.Ordering)));
+      CMapTable cmapTable = CMapTable.CreateNamed(new PdfName(string.Format("{0}-{1}-UCS2", (object) cmapTable1.Registry, (object) cmapTable1.Ordering)));
       if (cmapTable != null && cmapTable.TryDecode(cid, out unicode))
         return true;
       unicode = (string) null;
@@ -284,7 +284,7 @@ namespace GrapeCity.Documents.Pdf.Text
       if (toUnicodeMap != null && toUnicodeMap.TryGetCode(unicode, out pdfCode, out pdfCodeLength))
         return true;
       CMapTable cmapTable1 = EncodingObject?.GetCMapTable();
-      if (cmapTable1 == null || !cmapTable1.IsPredefined || (cmapTable1.auf == PdfName.Std.IdentityH || cmapTable1.auf == PdfName.Std.IdentityV))
+      if (cmapTable1 == null || !cmapTable1.IsPredefined || (cmapTable1.CMapNameEntry == PdfName.Std.IdentityH || cmapTable1.CMapNameEntry == PdfName.Std.IdentityV))
       {
         CIDFont descendantFont = DescendantFont;
         if (descendantFont == null)
@@ -297,7 +297,7 @@ namespace GrapeCity.Documents.Pdf.Text
         string str = metrics.ask + "-" + metrics.asl;
         if (str == "Adobe-GB1" || str == "Adobe-CNS1" || (str == "Adobe-Japan1" || str == "Adobe-Korea1"))
         {
-          CMapTable cmapTable2 = CMapTable.a(new PdfName(str + "-UCS2"));
+          CMapTable cmapTable2 = CMapTable.CreateNamed(new PdfName(str + "-UCS2"));
           if (cmapTable2 != null && cmapTable2.TryEncode(unicode, out pdfCode, out pdfCodeLength))
             return true;
         }
@@ -311,7 +311,7 @@ namespace GrapeCity.Documents.Pdf.Text
         pdfCodeLength = 0;
         return false;
       }
-      CMapTable cmapTable = CMapTable.a(new PdfName(string.Format("{0}-{1}-UCS2", (object) cmapTable1.Registry, (object) cmapTable1.Ordering)));
+      CMapTable cmapTable = CMapTable.CreateNamed(new PdfName(string.Format("{0}-{1}-UCS2", (object) cmapTable1.Registry, (object) cmapTable1.Ordering)));
       if (cmapTable != null && cmapTable.TryEncode(unicode, out pdfCode, out pdfCodeLength))
         return true;
       pdfCode = 0U;
@@ -365,10 +365,10 @@ namespace GrapeCity.Documents.Pdf.Text
         // Character spacing is negated and divided by font size because vertical advances run
         // downward and are kept in text-space units per unit font size; with size 12 and spacing
         // 1.2 this gives -0.1.
-        float num1 = (float) -renderer.d.bo / bn;
-        float num2 = (float) renderer.d.bp / bn;
+        float num1 = (float) -renderer.d.CharSpacing / bn;
+        float num2 = (float) renderer.d.WordSpacing / bn;
         int position;
-        renderer.m(array, out position);
+        renderer.ApplyVerticalAdjustments(array, out position);
         int count = Font.FontRenderer.CountCodes(array, position);
         this.EnsureCapacity(count);
         int index = 0;
@@ -413,7 +413,7 @@ namespace GrapeCity.Documents.Pdf.Text
           renderer.DrawGlyph(this, index);
         // The accumulated advance is scaled back by font size and negated so the text position
         // moves along the vertical axis by the run's total length.
-        renderer.gz(-num3 * bn);
+        renderer.MoveTextY(-num3 * bn);
       }
 
       protected void LayoutHorizontalGlyphs(PdfGraphicsRenderer renderer, PdfArray array)
@@ -421,10 +421,10 @@ namespace GrapeCity.Documents.Pdf.Text
         float bn = renderer.d.bn;
         // Spacing values are divided by font size because advances are stored per unit font size
         // and only multiplied back by size when the text matrix is moved.
-        float num1 = renderer.d.bo / bn;
-        float num2 = (float) renderer.d.bp / bn;
+        float num1 = renderer.d.CharSpacing / bn;
+        float num2 = (float) renderer.d.WordSpacing / bn;
         int position;
-        renderer.l(array, out position);
+        renderer.ApplyHorizontalAdjustments(array, out position);
         int count = Font.FontRenderer.CountCodes(array, position);
         this.EnsureCapacity(count);
         int index = 0;
@@ -465,7 +465,7 @@ namespace GrapeCity.Documents.Pdf.Text
           renderer.DrawGlyph(this, index);
         // Horizontal scaling (a percentage) only affects the horizontal move: an advance total of
         // 2.0 at size 10 and 90% moves by 18.
-        renderer.gy(num3 * bn * renderer.d.bq / 100f);
+        renderer.MoveTextX(num3 * bn * renderer.d.HorizontalScaling / 100f);
       }
     }
 

@@ -196,7 +196,7 @@ namespace GrapeCity.Documents.Pdf.Text
             {
                 var state = renderer.d;
                 float size = state.bn;
-                float scaling = state.bq / 100f;
+                float scaling = state.HorizontalScaling / 100f;
                 for (int position = 0; position < array.Count; ++position)
                 {
                     if (((IPdfArray)array).TryGet(position, out PdfString str, false))
@@ -206,13 +206,13 @@ namespace GrapeCity.Documents.Pdf.Text
                         {
                             if (state.TextMode != TextRenderingMode.Invisible)
                                 renderer.DrawType3Glyph(this, GetType3Glyph(glyph.Code));
-                            float advance = glyph.Width * size + state.bo + (glyph.IsWordSpace ? state.bp : 0f);
-                            renderer.gy(advance * scaling);
+                            float advance = glyph.Width * size + state.CharSpacing + (glyph.IsWordSpace ? state.WordSpacing : 0f);
+                            renderer.MoveTextX(advance * scaling);
                         }
                     }
                     else if (((IPdfArray)array).TryGetFloat(position, out float adjustment, true))
                     {
-                        renderer.gy(-adjustment / 1000f * size * scaling);
+                        renderer.MoveTextX(-adjustment / 1000f * size * scaling);
                     }
                 }
             }

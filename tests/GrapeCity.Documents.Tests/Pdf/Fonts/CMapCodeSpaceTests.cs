@@ -11,12 +11,12 @@ namespace GrapeCity.Documents.Tests.Pdf.Fonts
         [Fact]
         public void CodeSpaceRangesSplitWhereTheHighBytesChange()
         {
-            var ranges = CMapTable.CMapPair.a(new List<uint> { 0x0003, 0x0011, 0x00FF, 0x0100, 0x0142, 0x2000 });
+            var ranges = CMapTable.CMapPair.FromSortedCodes(new List<uint> { 0x0003, 0x0011, 0x00FF, 0x0100, 0x0142, 0x2000 });
             Assert.Equal(3, ranges.Count);
             Assert.Equal((0x0003u, 0x00FFu), (ranges[0].code, ranges[0].unicode));
             Assert.Equal((0x0100u, 0x0142u), (ranges[1].code, ranges[1].unicode));
             Assert.Equal((0x2000u, 0x2000u), (ranges[2].code, ranges[2].unicode));
-            Assert.Empty(CMapTable.CMapPair.a(new List<uint>()));
+            Assert.Empty(CMapTable.CMapPair.FromSortedCodes(new List<uint>()));
         }
 
         [Fact]
@@ -26,11 +26,11 @@ namespace GrapeCity.Documents.Tests.Pdf.Fonts
                 "1 begincodespacerange\n<0000> <FFFF>\nendcodespacerange\n1 beginbfchar\n<0105> <0041>\nendbfchar\n" +
                 "1 begincidrange\n<0010> <0012> 7\nendcidrange\nendcmap\nend\nend";
             var cmap = CMapTable.Load(new MemoryStream(Encoding.ASCII.GetBytes(text)));
-            var ranges = cmap.r[1].c();
+            var ranges = cmap.Tables[1].CodeSpaceRanges();
             Assert.Equal(2, ranges.Count);
             Assert.Equal((0x0010u, 0x0012u), (ranges[0].code, ranges[0].unicode));
             Assert.Equal((0x0105u, 0x0105u), (ranges[1].code, ranges[1].unicode));
-            Assert.Null(cmap.r[0].c());
+            Assert.Null(cmap.Tables[0].CodeSpaceRanges());
         }
     }
 }

@@ -91,7 +91,7 @@ end";
             ms.Position = 0;
             var again = CMapTable.Load(ms);
             for (int k = 0; k < 4; k++)
-                Assert.True(cmap.r[k].a(again.r[k]));
+                Assert.True(cmap.Tables[k].SameMappings(again.Tables[k]));
             Assert.Equal("Adobe-Identity-UCS", again.CMapName.Value);
         }
     }

@@ -12,9 +12,9 @@ namespace GrapeCity.Documents.Tests.Pdf.Fonts
             Assert.Same(times, StandardFonts.Times);
             Assert.Equal("Liberation Serif", times.FontFamilyName);
             // The font knows the BaseFont it is written under.
-            var info = (StandardFonts.ok)times.Tag;
-            Assert.Equal("Times-Roman", info.a);
-            Assert.Same(times, StandardFonts.o["Times-Roman"].c);
+            var info = (StandardFonts.StandardFont)times.Tag;
+            Assert.Equal("Times-Roman", info.BaseFont);
+            Assert.Same(times, StandardFonts.ByName["Times-Roman"].Font);
             Assert.NotSame(times, StandardFonts.HelveticaBold);
         }
 

@@ -28,49 +28,49 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
         /// <summary>
         /// The mappings of the codes of one length.
         /// </summary>
-        internal class b
+        internal class CodeTable
         {
             /// <summary>Code to Unicode text (bfchar, bfrange).</summary>
-            internal readonly Dictionary<uint, string> auh = new Dictionary<uint, string>();
+            internal readonly Dictionary<uint, string> TextByCode = new Dictionary<uint, string>();
             /// <summary>Code to CID (cidchar, cidrange).</summary>
-            internal readonly Dictionary<uint, uint> aui = new Dictionary<uint, uint>();
+            internal readonly Dictionary<uint, uint> CidByCode = new Dictionary<uint, uint>();
             /// <summary>Code to the CID shown for an undefined character (notdefchar, notdefrange).</summary>
-            internal readonly Dictionary<uint, uint> auj = new Dictionary<uint, uint>();
+            internal readonly Dictionary<uint, uint> NotdefCidByCode = new Dictionary<uint, uint>();
 
             /// <summary>Copies the mappings into another table; entries already there are replaced.</summary>
-            internal void auk(b target)
+            internal void CopyTo(CodeTable target)
             {
-                foreach (var kv in auh)
-                    target.auh[kv.Key] = kv.Value;
-                foreach (var kv in aui)
-                    target.aui[kv.Key] = kv.Value;
-                foreach (var kv in auj)
-                    target.auj[kv.Key] = kv.Value;
+                foreach (var kv in TextByCode)
+                    target.TextByCode[kv.Key] = kv.Value;
+                foreach (var kv in CidByCode)
+                    target.CidByCode[kv.Key] = kv.Value;
+                foreach (var kv in NotdefCidByCode)
+                    target.NotdefCidByCode[kv.Key] = kv.Value;
             }
 
             /// <summary>
             /// Gets the CID mappings as ranges of consecutive codes mapped to consecutive CIDs, in
             /// code order; null when there are none.
             /// </summary>
-            internal List<ry> CidRanges()
+            internal List<CodeRange> CidRanges()
             {
-                if (aui.Count == 0)
+                if (CidByCode.Count == 0)
                     return null;
-                var codes = new List<uint>(aui.Keys);
+                var codes = new List<uint>(CidByCode.Keys);
                 codes.Sort();
-                var result = new List<ry>();
-                var current = new ry(codes[0], codes[0], aui[codes[0]]);
+                var result = new List<CodeRange>();
+                var current = new CodeRange(codes[0], codes[0], CidByCode[codes[0]]);
                 for (int k = 1; k < codes.Count; k++)
                 {
                     uint code = codes[k];
-                    uint cid = aui[code];
+                    uint cid = CidByCode[code];
                     // A range stays within one last byte, as CMap ranges must.
                     if (code == current.End + 1 && cid == current.Value + (code - current.Start) && (code & 0xFFFFFF00) == (current.Start & 0xFFFFFF00))
                         current.End = code;
                     else
                     {
                         result.Add(current);
-                        current = new ry(code, code, cid);
+                        current = new CodeRange(code, code, cid);
                     }
                 }
                 result.Add(current);
@@ -81,22 +81,22 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
             /// Gets the code space ranges of the codes this table maps (to text, CIDs or notdef
             /// CIDs), in code order; null when it maps none.
             /// </summary>
-            internal List<CMapPair> c()
+            internal List<CMapPair> CodeSpaceRanges()
             {
-                var codes = new HashSet<uint>(auh.Keys);
-                codes.UnionWith(aui.Keys);
-                codes.UnionWith(auj.Keys);
+                var codes = new HashSet<uint>(TextByCode.Keys);
+                codes.UnionWith(CidByCode.Keys);
+                codes.UnionWith(NotdefCidByCode.Keys);
                 if (codes.Count == 0)
                     return null;
                 var sorted = new List<uint>(codes);
                 sorted.Sort();
-                return CMapPair.a(sorted);
+                return CMapPair.FromSortedCodes(sorted);
             }
 
             /// <summary>Returns true when both tables hold the same mappings.</summary>
-            internal bool a(b other)
+            internal bool SameMappings(CodeTable other)
             {
-                return Same(auh, other.auh) && Same(aui, other.aui) && Same(auj, other.auj);
+                return Same(TextByCode, other.TextByCode) && Same(CidByCode, other.CidByCode) && Same(NotdefCidByCode, other.NotdefCidByCode);
             }
 
             private static bool Same<T>(Dictionary<uint, T> x, Dictionary<uint, T> y)
@@ -113,13 +113,13 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
         /// <summary>
         /// A range of codes: Start to End, mapped from Value on (or, for code space ranges, no value).
         /// </summary>
-        internal struct ry
+        internal struct CodeRange
         {
             public uint Start;
             public uint End;
             public uint Value;
 
-            public ry(uint start, uint end, uint value)
+            public CodeRange(uint start, uint end, uint value)
             {
                 Start = start;
                 End = end;
@@ -137,7 +137,7 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
             /// Makes code space ranges (code = low, unicode = high) that hold sorted codes: one
             /// range per run of codes with the same high bytes.
             /// </summary>
-            internal static List<CMapPair> a(List<uint> codes)
+            internal static List<CMapPair> FromSortedCodes(List<uint> codes)
             {
                 var result = new List<CMapPair>();
                 foreach (var code in codes)
@@ -158,44 +158,44 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
             }
         }
 
-        /// <summary>The mappings by code length: r[0] for 1-byte codes ... r[3] for 4-byte codes.</summary>
-        internal readonly b[] r = new b[4];
+        /// <summary>The mappings by code length: Tables[0] for 1-byte codes ... Tables[3] for 4-byte codes.</summary>
+        internal readonly CodeTable[] Tables = new CodeTable[4];
         /// <summary>The one table in use when all codes have the same length, else null.</summary>
-        internal b aup;
-        /// <summary>The length of all codes when <see cref="aup"/> is set, else 0.</summary>
-        internal int i;
+        internal CodeTable SingleTable;
+        /// <summary>The length of all codes when <see cref="SingleTable"/> is set, else 0.</summary>
+        internal int SingleCodeLength;
         /// <summary>The CMap name (CMapName).</summary>
-        internal PdfName auf;
+        internal PdfName CMapNameEntry;
         /// <summary>The name the CMap was found under.</summary>
-        internal PdfName n;
+        internal PdfName FoundName;
         /// <summary>The CMap type (CMapType).</summary>
-        internal PdfNumber m;
+        internal PdfNumber CMapTypeEntry;
         /// <summary>The writing mode (WMode): 1 for vertical.</summary>
-        internal IPdfObject l;
+        internal IPdfObject WModeEntry;
         /// <summary>The CIDSystemInfo dictionary.</summary>
-        internal PdfDict o;
+        internal PdfDict SystemInfoDict;
         /// <summary>The registry of the CIDSystemInfo.</summary>
-        internal string p;
+        internal string SystemInfoRegistry;
         /// <summary>The ordering of the CIDSystemInfo.</summary>
-        internal string q;
+        internal string SystemInfoOrdering;
         /// <summary>How the CIDSystemInfo is written.</summary>
-        internal DictSyntaxType auq = DictSyntaxType.BeginEnd;
+        internal DictSyntaxType SystemInfoSyntax = DictSyntaxType.BeginEnd;
 
         /// <summary>The code space ranges, by code length (index 0 for 1-byte codes).</summary>
-        private readonly List<ry>[] m_CodeSpace = new List<ry>[4];
+        private readonly List<CodeRange>[] m_CodeSpace = new List<CodeRange>[4];
 
         internal CMapTable()
         {
             for (int k = 0; k < 4; k++)
-                r[k] = new b();
+                Tables[k] = new CodeTable();
         }
 
         #region the mappings
 
         /// <summary>Copies the table of codes index + 1 bytes long into another table.</summary>
-        internal virtual void CopyTable(int index, b table)
+        internal virtual void CopyTable(int index, CodeTable table)
         {
-            r[index].auk(table);
+            Tables[index].CopyTo(table);
         }
 
         private bool InCodeSpace(int length, uint code)
@@ -250,8 +250,8 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
             for (int len = 1; len <= 4 && index + len <= bytes.Length; len++)
             {
                 code = (code << 8) | bytes[index + len - 1];
-                var table = r[len - 1];
-                if (table.auh.ContainsKey(code) || table.aui.ContainsKey(code))
+                var table = Tables[len - 1];
+                if (table.TextByCode.ContainsKey(code) || table.CidByCode.ContainsKey(code))
                 {
                     index += len;
                     return true;
@@ -269,7 +269,7 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
         {
             for (int k = 0; k < 4; k++)
             {
-                foreach (var pair in r[k].auh)
+                foreach (var pair in Tables[k].TextByCode)
                 {
                     if (pair.Value == value)
                     {
@@ -293,7 +293,7 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
             uint mask = 0xFF;
             for (int k = 0; k < 4; k++)
             {
-                if (r[k].auh.TryGetValue(code & mask, out value) && (code & ~mask) == 0)
+                if (Tables[k].TextByCode.TryGetValue(code & mask, out value) && (code & ~mask) == 0)
                     return true;
                 mask = (mask << 8) | 0xFF;
             }
@@ -307,14 +307,14 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
             uint mask = 0xFF;
             for (int k = 0; k < 4; k++)
             {
-                if ((code & ~mask) == 0 && r[k].aui.TryGetValue(code, out value))
+                if ((code & ~mask) == 0 && Tables[k].CidByCode.TryGetValue(code, out value))
                     return true;
                 mask = (mask << 8) | 0xFF;
             }
             mask = 0xFF;
             for (int k = 0; k < 4; k++)
             {
-                if ((code & ~mask) == 0 && r[k].auj.TryGetValue(code, out value))
+                if ((code & ~mask) == 0 && Tables[k].NotdefCidByCode.TryGetValue(code, out value))
                     return true;
                 mask = (mask << 8) | 0xFF;
             }
@@ -327,7 +327,7 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
         {
             for (int k = 0; k < 4; k++)
             {
-                foreach (var pair in r[k].aui)
+                foreach (var pair in Tables[k].CidByCode)
                 {
                     if (pair.Value == value)
                     {
@@ -342,19 +342,19 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
             return false;
         }
 
-        internal virtual DictSyntaxType SyntaxType => auq;
+        internal virtual DictSyntaxType SyntaxType => SystemInfoSyntax;
 
-        internal virtual PdfDict Dict => o;
+        internal virtual PdfDict Dict => SystemInfoDict;
 
-        internal virtual string Ordering => q;
+        internal virtual string Ordering => SystemInfoOrdering;
 
-        internal virtual string Registry => p;
+        internal virtual string Registry => SystemInfoRegistry;
 
         /// <summary>Gets whether this is one of the CMaps the PDF specification names.</summary>
         public virtual bool IsPredefined => false;
 
         /// <summary>Gets whether the CMap is for vertical writing (WMode 1).</summary>
-        public virtual bool Vertical => l is IPdfNumber wmode && wmode.AsInt() == 1;
+        public virtual bool Vertical => WModeEntry is IPdfNumber wmode && wmode.AsInt() == 1;
 
         /// <summary>
         /// Writes the CMap in CMap syntax: header, code space ranges, CID ranges and Unicode
@@ -364,13 +364,13 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
         {
             var sb = new StringBuilder();
             sb.Append("/CIDInit /ProcSet findresource begin\n12 dict begin\nbegincmap\n");
-            if (o != null)
+            if (SystemInfoDict != null)
             {
                 sb.Append("/CIDSystemInfo << /Registry (").Append(Registry ?? "Adobe").Append(") /Ordering (")
-                  .Append(Ordering ?? "UCS").Append(") /Supplement ").Append(o.GetInt(PdfName.Std.Supplement, 0)).Append(" >> def\n");
+                  .Append(Ordering ?? "UCS").Append(") /Supplement ").Append(SystemInfoDict.GetInt(PdfName.Std.Supplement, 0)).Append(" >> def\n");
             }
-            sb.Append("/CMapName ").Append(auf?.ToString() ?? "/Adobe-Identity-UCS").Append(" def\n");
-            sb.Append("/CMapType ").Append(m == null ? 2 : (int)m.Number).Append(" def\n");
+            sb.Append("/CMapName ").Append(CMapNameEntry?.ToString() ?? "/Adobe-Identity-UCS").Append(" def\n");
+            sb.Append("/CMapType ").Append(CMapTypeEntry == null ? 2 : (int)CMapTypeEntry.Number).Append(" def\n");
             if (Vertical)
                 sb.Append("/WMode 1 def\n");
             for (int k = 0; k < 4; k++)
@@ -379,9 +379,9 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
                 if (ranges == null)
                 {
                     // Without code space ranges, the lengths of the codes mapped give them.
-                    if (r[k].auh.Count == 0 && r[k].aui.Count == 0)
+                    if (Tables[k].TextByCode.Count == 0 && Tables[k].CidByCode.Count == 0)
                         continue;
-                    ranges = new List<ry> { new ry(0, k == 3 ? 0xFFFFFFFF : (1u << (8 * (k + 1))) - 1, 0) };
+                    ranges = new List<CodeRange> { new CodeRange(0, k == 3 ? 0xFFFFFFFF : (1u << (8 * (k + 1))) - 1, 0) };
                 }
                 string format = "X" + (2 * (k + 1));
                 sb.Append(ranges.Count).Append(" begincodespacerange\n");
@@ -392,7 +392,7 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
             for (int k = 0; k < 4; k++)
             {
                 string format = "X" + (2 * (k + 1));
-                var cidRanges = r[k].CidRanges();
+                var cidRanges = Tables[k].CidRanges();
                 if (cidRanges != null)
                 {
                     sb.Append(cidRanges.Count).Append(" begincidrange\n");
@@ -400,15 +400,15 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
                         sb.Append('<').Append(range.Start.ToString(format)).Append("> <").Append(range.End.ToString(format)).Append("> ").Append(range.Value).Append('\n');
                     sb.Append("endcidrange\n");
                 }
-                if (r[k].auh.Count > 0)
+                if (Tables[k].TextByCode.Count > 0)
                 {
-                    var codes = new List<uint>(r[k].auh.Keys);
+                    var codes = new List<uint>(Tables[k].TextByCode.Keys);
                     codes.Sort();
                     sb.Append(codes.Count).Append(" beginbfchar\n");
                     foreach (var code in codes)
                     {
                         sb.Append('<').Append(code.ToString(format)).Append("> <");
-                        foreach (char ch in r[k].auh[code])
+                        foreach (char ch in Tables[k].TextByCode[code])
                             sb.Append(((int)ch).ToString("X4"));
                         sb.Append(">\n");
                     }
@@ -440,7 +440,7 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
         public PdfDict CIDSystemInfo => Dict;
 
         /// <summary>Gets the name of the CMap.</summary>
-        public PdfName CMapName => auf;
+        public PdfName CMapName => CMapNameEntry;
 
         #endregion
 
@@ -460,7 +460,7 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
             {
                 if (!s_Predefined.TryGetValue(name.Value, out var table))
                 {
-                    table = a(name);
+                    table = CreateNamed(name);
                     s_Predefined[name.Value] = table;
                 }
                 return table;
@@ -468,7 +468,7 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
         }
 
         /// <summary>Makes a CMap the PDF specification names (others from EldeRaDocument.CMapProvider); null for one not known.</summary>
-        internal static CMapTable a(PdfName name)
+        internal static CMapTable CreateNamed(PdfName name)
         {
             switch (name?.Value)
             {
@@ -491,18 +491,18 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
         {
             public IdentityCMap(PdfName name, bool vertical)
             {
-                auf = name;
-                n = name;
-                m = new PdfNumber(1);
-                l = new PdfNumber(vertical ? 1 : 0);
-                p = "Adobe";
-                q = "Identity";
-                o = new PdfDict();
-                o.Set(PdfName.Std.Registry, Ascii(p));
-                o.Set(PdfName.Std.Ordering, Ascii(q));
-                o.SetInt(PdfName.Std.Supplement, 0);
+                CMapNameEntry = name;
+                FoundName = name;
+                CMapTypeEntry = new PdfNumber(1);
+                WModeEntry = new PdfNumber(vertical ? 1 : 0);
+                SystemInfoRegistry = "Adobe";
+                SystemInfoOrdering = "Identity";
+                SystemInfoDict = new PdfDict();
+                SystemInfoDict.Set(PdfName.Std.Registry, Ascii(SystemInfoRegistry));
+                SystemInfoDict.Set(PdfName.Std.Ordering, Ascii(SystemInfoOrdering));
+                SystemInfoDict.SetInt(PdfName.Std.Supplement, 0);
                 AddCodeSpace(2, 0, 0xFFFF);
-                i = 2;
+                SingleCodeLength = 2;
             }
 
             public override bool IsPredefined => true;
@@ -529,7 +529,7 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
         {
             if (length < 1 || length > 4)
                 return;
-            (m_CodeSpace[length - 1] ??= new List<ry>()).Add(new ry(start, end, 0));
+            (m_CodeSpace[length - 1] ??= new List<CodeRange>()).Add(new CodeRange(start, end, 0));
         }
 
         /// <summary>A string of ASCII text (registry and ordering names are ASCII).</summary>
@@ -557,7 +557,7 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
         private void Map(int length, uint code, string text)
         {
             if (length >= 1 && length <= 4)
-                r[length - 1].auh[code] = text;
+                Tables[length - 1].TextByCode[code] = text;
         }
 
         private void MapCid(int length, uint code, uint cid, bool notdef)
@@ -565,9 +565,9 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
             if (length < 1 || length > 4)
                 return;
             if (notdef)
-                r[length - 1].auj[code] = cid;
+                Tables[length - 1].NotdefCidByCode[code] = cid;
             else
-                r[length - 1].aui[code] = cid;
+                Tables[length - 1].CidByCode[code] = cid;
         }
 
         /// <summary>
@@ -595,9 +595,9 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
                             {
                                 for (int k = 0; k < 4; k++)
                                 {
-                                    parent.CopyTable(k, table.r[k]);
+                                    parent.CopyTable(k, table.Tables[k]);
                                     if (parent.m_CodeSpace[k] != null)
-                                        (table.m_CodeSpace[k] ??= new List<ry>()).AddRange(parent.m_CodeSpace[k]);
+                                        (table.m_CodeSpace[k] ??= new List<CodeRange>()).AddRange(parent.m_CodeSpace[k]);
                                 }
                             }
                         }
@@ -702,36 +702,36 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
             switch (key)
             {
                 case "CMapName":
-                    auf = value as PdfName;
-                    n = auf;
+                    CMapNameEntry = value as PdfName;
+                    FoundName = CMapNameEntry;
                     break;
                 case "CMapType":
-                    m = value as PdfNumber;
+                    CMapTypeEntry = value as PdfNumber;
                     break;
                 case "WMode":
-                    l = value;
+                    WModeEntry = value;
                     break;
                 case "Registry":
                     // Inside "/CIDSystemInfo n dict dup begin ... end def".
-                    p = (value as IPdfString)?.AsString();
-                    auq = DictSyntaxType.BeginEnd;
-                    (o ??= new PdfDict()).Set(PdfName.Std.Registry, Ascii(p ?? string.Empty));
+                    SystemInfoRegistry = (value as IPdfString)?.AsString();
+                    SystemInfoSyntax = DictSyntaxType.BeginEnd;
+                    (SystemInfoDict ??= new PdfDict()).Set(PdfName.Std.Registry, Ascii(SystemInfoRegistry ?? string.Empty));
                     break;
                 case "Ordering":
-                    q = (value as IPdfString)?.AsString();
-                    (o ??= new PdfDict()).Set(PdfName.Std.Ordering, Ascii(q ?? string.Empty));
+                    SystemInfoOrdering = (value as IPdfString)?.AsString();
+                    (SystemInfoDict ??= new PdfDict()).Set(PdfName.Std.Ordering, Ascii(SystemInfoOrdering ?? string.Empty));
                     break;
                 case "Supplement":
                     if (value is IPdfNumber supplement)
-                        (o ??= new PdfDict()).SetInt(PdfName.Std.Supplement, supplement.AsInt());
+                        (SystemInfoDict ??= new PdfDict()).SetInt(PdfName.Std.Supplement, supplement.AsInt());
                     break;
                 case "CIDSystemInfo":
                     if (value is PdfDict dict)
                     {
-                        o = dict;
-                        auq = DictSyntaxType.Pdf;
-                        p = dict.GetString(PdfName.Std.Registry, null);
-                        q = dict.GetString(PdfName.Std.Ordering, null);
+                        SystemInfoDict = dict;
+                        SystemInfoSyntax = DictSyntaxType.Pdf;
+                        SystemInfoRegistry = dict.GetString(PdfName.Std.Registry, null);
+                        SystemInfoOrdering = dict.GetString(PdfName.Std.Ordering, null);
                     }
                     break;
             }
@@ -740,20 +740,20 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
         /// <summary>Notes the code length when all codes mapped have the same one.</summary>
         private void DetectSingleLength()
         {
-            aup = null;
-            i = 0;
+            SingleTable = null;
+            SingleCodeLength = 0;
             for (int k = 0; k < 4; k++)
             {
-                if (r[k].auh.Count > 0 || r[k].aui.Count > 0)
+                if (Tables[k].TextByCode.Count > 0 || Tables[k].CidByCode.Count > 0)
                 {
-                    if (aup != null)
+                    if (SingleTable != null)
                     {
-                        aup = null;
-                        i = 0;
+                        SingleTable = null;
+                        SingleCodeLength = 0;
                         return;
                     }
-                    aup = r[k];
-                    i = k + 1;
+                    SingleTable = Tables[k];
+                    SingleCodeLength = k + 1;
                 }
             }
         }
