@@ -8,67 +8,67 @@ using GrapeCity.Documents.Pdf.Structure;
 
 namespace GrapeCity.Documents.Fonts
 {
-    // The state DocumentCatalog.cs works on (the first commit does not declare it).
+    // The state DocumentCatalog.cs works on.
     internal partial class DocumentCatalog
     {
         /// <summary>The document.</summary>
-        internal EldeRaDocument afh;
+        internal EldeRaDocument OwnerDocument;
 
         /// <summary>The version given when the catalog has no Version entry.</summary>
-        internal PdfName afi;
+        internal PdfName HeaderVersion;
 
         /// <summary>Optional content (layers).</summary>
-        private OptionalContentProperties afj;
+        private OptionalContentProperties m_OptionalContent;
 
         /// <summary>The document security store (DSS).</summary>
-        private DocumentSecurityStore afk;
+        private DocumentSecurityStore m_SecurityStore;
 
         /// <summary>The interactive form.</summary>
-        private AcroForm afl;
+        private AcroForm m_AcroForm;
 
         /// <summary>The root of the page tree.</summary>
-        private PageTreeNode afm;
+        private PageTreeNode m_PageTree;
 
         /// <summary>The structure tree.</summary>
-        private StructTreeRoot afn;
+        private StructTreeRoot m_StructTreeRoot;
 
         /// <summary>The outline, once asked for.</summary>
-        private OutlineTree afo;
+        private OutlineTree m_Outlines;
 
-        private ViewerPreferences afp;
+        private ViewerPreferences m_ViewerPreferences;
 
         /// <summary>The catalog's Dests dictionary (named destinations of PDF 1.1).</summary>
-        private NamedDestinations afq;
+        private NamedDestinations m_Dests;
 
         /// <summary>The Names dictionary.</summary>
-        private NameDictionaryWrapper afr;
+        private NameDictionaryWrapper m_Names;
 
         /// <summary>Named destinations of both kinds, by name.</summary>
-        private DestinationNameDictionary afs;
+        private DestinationNameDictionary m_DestinationNames;
 
-        private PageLabelTree aft;
+        private PageLabelTree m_PageLabels;
 
         /// <summary>True once the catalog was read from a file (Load).</summary>
-        private bool t_;
+        private bool m_Loaded;
 
         /// <summary>The document (the security store reads it).</summary>
-        internal EldeRaDocument Doc => afh;
+        internal EldeRaDocument Doc => OwnerDocument;
 
         /// <summary>The catalog dictionary.</summary>
         internal IPdfDict PdfDict => m_PdfObject;
 
-        internal AcroForm AcroForm => afl;
+        internal AcroForm AcroForm => m_AcroForm;
 
         /// <summary>The root of the page tree (its Items are the pages).</summary>
-        internal PageTreeNode PageTree => afm;
+        internal PageTreeNode PageTree => m_PageTree;
 
-        internal PageTreeNode _allPages => afm;
+        internal PageTreeNode _allPages => m_PageTree;
 
-        internal OptionalContentProperties OptionalContent => afj;
+        internal OptionalContentProperties OptionalContent => m_OptionalContent;
 
-        internal OptionalContentProperties _optionalContent => afj;
+        internal OptionalContentProperties _optionalContent => m_OptionalContent;
 
-        internal DocumentSecurityStore SecurityStore => afk;
+        internal DocumentSecurityStore SecurityStore => m_SecurityStore;
 
         /// <summary>The document-level scripts (JavaScript name tree of the Names dictionary).</summary>
         internal JavaScriptTree _jsscript => Names.JavaScript;
@@ -78,8 +78,8 @@ namespace GrapeCity.Documents.Fonts
 
         internal partial class NamedDestinations
         {
-            private DocumentCatalog p;
-            private DestinationMap q;
+            private DocumentCatalog m_Catalog;
+            private DestinationMap m_Map;
 
             /// <summary>Before a linearized save: every entry is read as a destination (wrapped), so the written ones are the wrappers.</summary>
             internal void PrepareForWrite()
@@ -90,36 +90,36 @@ namespace GrapeCity.Documents.Fonts
 
             private protected partial class DestinationMap
             {
-                private readonly NamedDestinations afu;
+                private readonly NamedDestinations m_Owner;
 
                 partial class DestinationEnumerator
                 {
-                    private readonly IEnumerator<KeyValuePair<PdfName, IPdfObject>> afv;
-                    private KeyValuePair<PdfName, IDestination> b;
+                    private readonly IEnumerator<KeyValuePair<PdfName, IPdfObject>> m_Source;
+                    private KeyValuePair<PdfName, IDestination> m_Current;
                 }
             }
         }
 
         internal partial class DestinationNameDictionary
         {
-            private readonly DocumentCatalog afy;
-            private readonly NamedDestinations afz;
-            private readonly DestinationTree aga;
+            private readonly DocumentCatalog m_Catalog;
+            private readonly NamedDestinations m_Dests;
+            private readonly DestinationTree m_DestTree;
         }
 
         internal partial class NameDictionaryWrapper
         {
-            private DocumentCatalog p;
-            private DestinationTree l;
-            private EmbeddedFileTree r;
-            private JavaScriptTree s;
+            private DocumentCatalog m_Catalog;
+            private DestinationTree m_Destinations;
+            private EmbeddedFileTree m_EmbeddedFiles;
+            private JavaScriptTree m_JavaScript;
 
             /// <summary>Before a linearized save: the name trees in use are brought up to date.</summary>
             internal void PrepareForWrite()
             {
-                l?.PrepareTree();
-                r?.PrepareTree();
-                s?.PrepareTree();
+                m_Destinations?.PrepareTree();
+                m_EmbeddedFiles?.PrepareTree();
+                m_JavaScript?.PrepareTree();
             }
         }
     }

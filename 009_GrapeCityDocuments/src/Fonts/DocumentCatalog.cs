@@ -20,13 +20,13 @@ namespace GrapeCity.Documents.Fonts
 		public DocumentCatalog(EldeRaDocument doc)
 			: base(new PdfDictObject())
 		{
-			afh = doc;
+			OwnerDocument = doc;
 
-			afj = new OptionalContentProperties(this);
-			afk = new DocumentSecurityStore(this);
-			afl = new AcroForm(this);
-			afm = new PageTreeNode(this);
-			afn = new StructTreeRoot(this);
+			m_OptionalContent = new OptionalContentProperties(this);
+			m_SecurityStore = new DocumentSecurityStore(this);
+			m_AcroForm = new AcroForm(this);
+			m_PageTree = new PageTreeNode(this);
+			m_StructTreeRoot = new StructTreeRoot(this);
 
 			// A new document has no parsed structure tree to load, so it is marked as resolved
 			// from the start.
@@ -60,33 +60,33 @@ namespace GrapeCity.Documents.Fonts
 
 			IPdfDict ocp;
 			if (IPdfDictExt.TryGet(pdfDict, PdfName.Std.OCProperties, out ocp))
-				afj.Load(afh.incrementalState, ocp);
+				m_OptionalContent.Load(OwnerDocument.incrementalState, ocp);
 			// Each sub-object is placed into the parsed dictionary even when the key was absent,
 			// so the written catalog always refers to the live wrapper rather than to the parsed
 			// value.
-			IPdfDictExt.SetSilent(m_PdfObject, PdfName.Std.OCProperties, afj);
+			IPdfDictExt.SetSilent(m_PdfObject, PdfName.Std.OCProperties, m_OptionalContent);
 
 			IPdfDict dss;
 			if (IPdfDictExt.TryGet(pdfDict, PdfName.Std.DSS, out dss))
-				afk.Load(afh.incrementalState, dss);
-			IPdfDictExt.SetSilent(m_PdfObject, PdfName.Std.DSS, afk);
+				m_SecurityStore.Load(OwnerDocument.incrementalState, dss);
+			IPdfDictExt.SetSilent(m_PdfObject, PdfName.Std.DSS, m_SecurityStore);
 
 			IPdfDict af;
 			if (IPdfDictExt.TryGet(pdfDict, PdfName.Std.AcroForm, out af))
-				afl.ParseForm(af);
-			IPdfDictExt.SetSilent(m_PdfObject, PdfName.Std.AcroForm, afl);
+				m_AcroForm.ParseForm(af);
+			IPdfDictExt.SetSilent(m_PdfObject, PdfName.Std.AcroForm, m_AcroForm);
 
 			IPdfDict pages;
 			if (IPdfDictExt.TryGet(pdfDict, PdfName.Std.Pages, out pages))
-				afm.Load(pages);
-			IPdfDictExt.SetSilent(m_PdfObject, PdfName.Std.Pages, afm);
+				m_PageTree.Load(pages);
+			IPdfDictExt.SetSilent(m_PdfObject, PdfName.Std.Pages, m_PageTree);
 
 			// The structure tree is not loaded here. It is loaded on first access through
 			// EnsureStructTree, so documents that never touch it skip parsing it.
 			StructTreeResolved = false;
-			t_ = true;
+			m_Loaded = true;
 
-			afh.AddParsedObject(pdfDict, this);
+			OwnerDocument.AddParsedObject(pdfDict, this);
 
 			EldeRaDocument.ParserLog?.EndOperation();
 		}
@@ -130,34 +130,34 @@ namespace GrapeCity.Documents.Fonts
 			// Stored with Set, while the other entries use SetSilent. PageMode starts as
 			// Automatic.
 			IPdfDictExt.Set(m_PdfObject, PdfName.Std.Type, (IPdfObject)PdfName.Std.Catalog);
-			IPdfDictExt.SetSilent(m_PdfObject, PdfName.Std.OCProperties, afj);
-			IPdfDictExt.SetSilent(m_PdfObject, PdfName.Std.DSS, afk);
-			IPdfDictExt.SetSilent(m_PdfObject, PdfName.Std.AcroForm, afl);
-			IPdfDictExt.SetSilent(m_PdfObject, PdfName.Std.Pages, afm);
-			IPdfDictExt.SetSilent(m_PdfObject, PdfName.Std.StructTreeRoot, afn);
+			IPdfDictExt.SetSilent(m_PdfObject, PdfName.Std.OCProperties, m_OptionalContent);
+			IPdfDictExt.SetSilent(m_PdfObject, PdfName.Std.DSS, m_SecurityStore);
+			IPdfDictExt.SetSilent(m_PdfObject, PdfName.Std.AcroForm, m_AcroForm);
+			IPdfDictExt.SetSilent(m_PdfObject, PdfName.Std.Pages, m_PageTree);
+			IPdfDictExt.SetSilent(m_PdfObject, PdfName.Std.StructTreeRoot, m_StructTreeRoot);
 			IPdfDictExt.SetSilent(m_PdfObject, PdfName.Std.PageMode, PdfName.Std.Automatic);
 		}
 
 		private void EnsureDests()
 		{
-			if (afq != null)
+			if (m_Dests != null)
 				return;
 
 			//initialize Dests as early as possible, to check if the doc already contains existing Dests
 			//note that named Dests is a deprecated method of navigation in PDF
-			afh.ThrowIfDecryptionFailed();
+			OwnerDocument.ThrowIfDecryptionFailed();
 			// Wraps an existing /Dests dictionary, or creates an empty wrapper when there is none.
 			// Decryption is checked first, because reading Dests from a document that failed to
 			// decrypt is not allowed.
-			afq = PdfObjectHelper.GetOrCreate<NamedDestinations, IPdfDict>(
-				m_PdfObject, PdfName.Std.Dests, afh,
+			m_Dests = PdfObjectHelper.GetOrCreate<NamedDestinations, IPdfDict>(
+				m_PdfObject, PdfName.Std.Dests, OwnerDocument,
 
 				() => new NamedDestinations(this),
 				NamedDestinations.Create);
 
 			// Must come after afq is assigned: the DestinationNameDictionary constructor reads
 			// catalog.Dests, which would re-enter here while afq is still null.
-			afs = new DestinationNameDictionary(this);
+			m_DestinationNames = new DestinationNameDictionary(this);
 		}
 
 		internal void Reset3()
@@ -168,22 +168,22 @@ namespace GrapeCity.Documents.Fonts
 
 			m_PdfObject = new PdfDictObject();
 
-			afj.Clear();
-			afk.Clear();
-			afl.Reset();
-			afm.Reset2();
-			afn.Reset();
+			m_OptionalContent.Clear();
+			m_SecurityStore.Clear();
+			m_AcroForm.Reset();
+			m_PageTree.Reset2();
+			m_StructTreeRoot.Reset();
 			StructTreeResolved = true;
 
 			// The cached wrappers point into the old root dictionary. They are dropped so the lazy
 			// getters rebuild them from the new one.
-			afi = null;
-			afo = null;
-			afp = null;
-			afq = null;
-			afr = null;
-			afs = null;
-			aft = null;
+			HeaderVersion = null;
+			m_Outlines = null;
+			m_ViewerPreferences = null;
+			m_Dests = null;
+			m_Names = null;
+			m_DestinationNames = null;
+			m_PageLabels = null;
 
 			// Assigning fresh Metadata also detaches the previous metadata object from the
 			// document through the Metadata setter.
@@ -205,20 +205,20 @@ namespace GrapeCity.Documents.Fonts
 
 			m_PdfObject = new PdfDictObject();
 
-			afj.Clear();
-			afk.Clear();
-			afl.Reset();
-			afm.Reset2();
-			afn.Reset();
+			m_OptionalContent.Clear();
+			m_SecurityStore.Clear();
+			m_AcroForm.Reset();
+			m_PageTree.Reset2();
+			m_StructTreeRoot.Reset();
 			StructTreeResolved = true;
 
-			afi = null;
-			afo = null;
-			afp = null;
-			afq = null;
-			afr = null;
-			afs = null;
-			aft = null;
+			HeaderVersion = null;
+			m_Outlines = null;
+			m_ViewerPreferences = null;
+			m_Dests = null;
+			m_Names = null;
+			m_DestinationNames = null;
+			m_PageLabels = null;
 
 			AddReferences();
 
@@ -241,8 +241,8 @@ namespace GrapeCity.Documents.Fonts
 
 			IPdfDict str;
 			if (IPdfDictExt.TryGet(m_PdfObject, PdfName.Std.StructTreeRoot, out str))
-				afn.Load(str);
-			IPdfDictExt.SetSilent(m_PdfObject, PdfName.Std.StructTreeRoot, afn);
+				m_StructTreeRoot.Load(str);
+			IPdfDictExt.SetSilent(m_PdfObject, PdfName.Std.StructTreeRoot, m_StructTreeRoot);
 		}
 
 		internal void EnsurePageMode()
@@ -259,7 +259,7 @@ namespace GrapeCity.Documents.Fonts
 
 		internal void EnsureFields()
 		{
-			afl.RefreshFields();
+			m_AcroForm.RefreshFields();
 		}
 
 		public PageMode PageMode
@@ -276,9 +276,9 @@ namespace GrapeCity.Documents.Fonts
 				// The required PDF version is raised to match the mode: UseOC needs 1.5 and
 				// UseAttachments needs 1.6.
 				if (value == PageMode.UseOC)
-					afh.UpdateMinorVersion("1.5");
+					OwnerDocument.UpdateMinorVersion("1.5");
 				else if (value == PageMode.UseAttachments)
-					afh.UpdateMinorVersion("1.6");
+					OwnerDocument.UpdateMinorVersion("1.6");
 			}
 		}
 
@@ -299,7 +299,7 @@ namespace GrapeCity.Documents.Fonts
 				if (value != null &&
 					(value.Value == Pdf.PageLayout.TwoPageLeft || value.Value == Pdf.PageLayout.TwoPageRight))
 				{
-					afh.UpdateMinorVersion("1.5");
+					OwnerDocument.UpdateMinorVersion("1.5");
 				}
 			}
 		}
@@ -308,7 +308,7 @@ namespace GrapeCity.Documents.Fonts
 		{
 			get
 			{
-				return AssociatedFiles.CreateFromDict(afh, this.m_PdfObject, PdfName.Std.AF, true);
+				return AssociatedFiles.CreateFromDict(OwnerDocument, this.m_PdfObject, PdfName.Std.AF, true);
 			}
 		}
 
@@ -343,7 +343,7 @@ namespace GrapeCity.Documents.Fonts
 
 		public OutputIntentCollection OutputIntents
 		{
-			get { return OutputIntentCollection.WrapFromDict(afh, m_PdfObject, PdfName.Std.OutputIntents, true); }
+			get { return OutputIntentCollection.WrapFromDict(OwnerDocument, m_PdfObject, PdfName.Std.OutputIntents, true); }
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -355,14 +355,14 @@ namespace GrapeCity.Documents.Fonts
 
 		public void RefreshOutlinePage(int pageIndex)
 		{
-			if (afo != null)
-				afo.b(pageIndex);
+			if (m_Outlines != null)
+				m_Outlines.b(pageIndex);
 		}
 
 		public void CollectOutlineObjects()
 		{
-			if (afo != null)
-				afo.c();
+			if (m_Outlines != null)
+				m_Outlines.c();
 
 			var outlines = this.GetOutlinesObject() as IPdfDict;
 			if (outlines != null)
@@ -373,7 +373,7 @@ namespace GrapeCity.Documents.Fonts
 				// The collected outline dictionaries are handed to the stream writer.
 				// WriteReferencedObjects then writes each of them instead of only the outline
 				// root.
-				afh.streamWriter.OutlineObjects = parents;
+				OwnerDocument.streamWriter.OutlineObjects = parents;
 			}
 		}
 
@@ -398,14 +398,14 @@ namespace GrapeCity.Documents.Fonts
 		{
 			get
 			{
-				if (afo == null)
-					afo = PdfObjectHelper.GetOrCreate<OutlineTree, IPdfDict>(
-						m_PdfObject, PdfName.Std.Outlines, afh,
+				if (m_Outlines == null)
+					m_Outlines = PdfObjectHelper.GetOrCreate<OutlineTree, IPdfDict>(
+						m_PdfObject, PdfName.Std.Outlines, OwnerDocument,
 
-						() => new OutlineTree(afh),
+						() => new OutlineTree(OwnerDocument),
 						OutlineTree.a);
 
-				return afo;
+				return m_Outlines;
 			}
 		}
 
@@ -422,9 +422,9 @@ namespace GrapeCity.Documents.Fonts
 		{
 			// With a live wrapper, its contents are cleared and the /Outlines entry stays, so the
 			// cached wrapper stays valid. Without one, the entry is removed outright.
-			if (afo != null)
+			if (m_Outlines != null)
 			{
-				IPdfDictExt.Clear(afo);
+				IPdfDictExt.Clear(m_Outlines);
 				return;
 			}
 
@@ -444,13 +444,13 @@ namespace GrapeCity.Documents.Fonts
 		{
 			get
 			{
-				if (afp == null)
-					afp = PdfObjectHelper.GetOrCreate<ViewerPreferences, IPdfDict>(
-						m_PdfObject, PdfName.Std.ViewerPreferences, afh,
+				if (m_ViewerPreferences == null)
+					m_ViewerPreferences = PdfObjectHelper.GetOrCreate<ViewerPreferences, IPdfDict>(
+						m_PdfObject, PdfName.Std.ViewerPreferences, OwnerDocument,
 
 						() => new ViewerPreferences(this),
 						ViewerPreferences.a);
-				return afp;
+				return m_ViewerPreferences;
 			}
 		}
 
@@ -469,7 +469,7 @@ namespace GrapeCity.Documents.Fonts
 			get
 			{
 				this.EnsureDests();
-				return afq;
+				return m_Dests;
 			}
 		}
 
@@ -487,13 +487,13 @@ namespace GrapeCity.Documents.Fonts
 		{
 			get
 			{
-				if (afr == null)
-					afr = PdfObjectHelper.GetOrCreate<NameDictionaryWrapper, IPdfDict>(
-						m_PdfObject, PdfName.Std.Names, afh,
+				if (m_Names == null)
+					m_Names = PdfObjectHelper.GetOrCreate<NameDictionaryWrapper, IPdfDict>(
+						m_PdfObject, PdfName.Std.Names, OwnerDocument,
 
 						() => new NameDictionaryWrapper(this),
 						NameDictionaryWrapper.Create);
-				return afr;
+				return m_Names;
 			}
 		}
 
@@ -502,7 +502,7 @@ namespace GrapeCity.Documents.Fonts
 			get
 			{
 				this.EnsureDests();
-				return afs;
+				return m_DestinationNames;
 			}
 		}
 
@@ -511,7 +511,7 @@ namespace GrapeCity.Documents.Fonts
 			get
 			{
 				//not a parent wrapper
-				return ArticleThreads.b(afh, m_PdfObject, PdfName.Std.Threads, this, false);
+				return ArticleThreads.b(OwnerDocument, m_PdfObject, PdfName.Std.Threads, this, false);
 			}
 		}
 
@@ -540,7 +540,7 @@ namespace GrapeCity.Documents.Fonts
 			get
 			{
 				return PdfObjectHelper.GetOrCreate<MarkInfo, IPdfDict>(
-					m_PdfObject, PdfName.Std.MarkInfo, afh,
+					m_PdfObject, PdfName.Std.MarkInfo, OwnerDocument,
 
 					() => new MarkInfo(),
 					MarkInfo.a);
@@ -561,9 +561,9 @@ namespace GrapeCity.Documents.Fonts
 		{
 			get
 			{
-				if (aft == null)
-					aft = PageLabelTree.b(afh, m_PdfObject, PdfName.Std.PageLabels);
-				return aft;
+				if (m_PageLabels == null)
+					m_PageLabels = PageLabelTree.b(OwnerDocument, m_PdfObject, PdfName.Std.PageLabels);
+				return m_PageLabels;
 			}
 		}
 
@@ -572,7 +572,7 @@ namespace GrapeCity.Documents.Fonts
 			get
 			{
 				EnsureStructTree();
-				return afn;
+				return m_StructTreeRoot;
 			}
 		}
 
@@ -580,7 +580,7 @@ namespace GrapeCity.Documents.Fonts
 		{
 			get
 			{
-				return PdfObjectHelper.Get<Metadata, PdfDict>(m_PdfObject, PdfName.Std.Metadata, afh,
+				return PdfObjectHelper.Get<Metadata, PdfDict>(m_PdfObject, PdfName.Std.Metadata, OwnerDocument,
 
 					Metadata.Create);
 			}
@@ -594,7 +594,7 @@ namespace GrapeCity.Documents.Fonts
 				if (old == value)
 					return;
 
-				if (value != null && value.Doc != null && value.Doc != this.afh)
+				if (value != null && value.Doc != null && value.Doc != this.OwnerDocument)
 					throw new ArgumentException("The object already belongs to another document");
 
 				// The old object is detached before the new one is stored and attached, so there
@@ -605,7 +605,7 @@ namespace GrapeCity.Documents.Fonts
 				IPdfDictExt.Set(m_PdfObject, PdfName.Std.Metadata, (IPdfObject)value);
 
 				if (value != null)
-					value.SetDocument(afh);
+					value.SetDocument(OwnerDocument);
 			}
 		}
 
@@ -619,7 +619,7 @@ namespace GrapeCity.Documents.Fonts
 			{
 				// When decryption failed, the metadata stream cannot be read, so the level is
 				// reported as None.
-				if (afh.Security.DecryptionStatus == DecryptionStatus.Failed)
+				if (OwnerDocument.Security.DecryptionStatus == DecryptionStatus.Failed)
 					return PdfAConformanceLevel.None;
 
 				Metadata md = this.Metadata;
@@ -643,7 +643,7 @@ namespace GrapeCity.Documents.Fonts
 		{
 			get
 			{
-				return PdfObjectHelper.Get<DocAction, IPdfObject>(m_PdfObject, PdfName.Std.OpenAction, afh,
+				return PdfObjectHelper.Get<DocAction, IPdfObject>(m_PdfObject, PdfName.Std.OpenAction, OwnerDocument,
 
 					(doc, value) => DocAction.a(doc, value));
 			}
@@ -664,7 +664,7 @@ namespace GrapeCity.Documents.Fonts
 			get
 			{
 				// When the document has no /Version entry, afi is returned instead.
-				return IPdfDictExt.GetName(m_PdfObject, PdfName.Std.Version, afi);
+				return IPdfDictExt.GetName(m_PdfObject, PdfName.Std.Version, HeaderVersion);
 			}
 			set
 			{
@@ -697,7 +697,7 @@ namespace GrapeCity.Documents.Fonts
 			IPdfDict aa = this.GetAdditionalActions(false);
 			if (aa == null)
 				return null;
-			return PdfObjectHelper.Get<ActionJavaScript, IPdfDict>(aa, ev, afh,
+			return PdfObjectHelper.Get<ActionJavaScript, IPdfDict>(aa, ev, OwnerDocument,
 				(doc, dict) => ActionJavaScript.a(doc, dict));
 		}
 
@@ -724,7 +724,7 @@ namespace GrapeCity.Documents.Fonts
 		public bool HasNamedDestinations()
 		{
 			//checks if there are Dests without touching existing NameToDest catalog object
-			if (afq != null && IPdfDictExt.Count(afq) > 0)
+			if (m_Dests != null && IPdfDictExt.Count(m_Dests) > 0)
 				return true;
 			if (IPdfDictExt.TryGet(m_PdfObject, PdfName.Std.Dests, out IPdfDict dict, true) && IPdfDictExt.Count(dict) > 0)
 				return true;
@@ -736,8 +736,8 @@ namespace GrapeCity.Documents.Fonts
 			private NamedDestinations(DocumentCatalog catalog, IPdfDict dests)
 				: base(dests)
 			{
-				p = catalog;
-				q = new DestinationMap(this);
+				m_Catalog = catalog;
+				m_Map = new DestinationMap(this);
 			}
 
 			public NamedDestinations(DocumentCatalog catalog)
@@ -760,7 +760,7 @@ namespace GrapeCity.Documents.Fonts
 
 			public EldeRaDocument Document
 			{
-				get { return p.afh; }
+				get { return m_Catalog.OwnerDocument; }
 			}
 
 			public IDictionary<PdfName, IPdfObject> Dictionary
@@ -770,12 +770,12 @@ namespace GrapeCity.Documents.Fonts
 
 			public DestinationNameDictionary Files
 			{
-				get { return p.afs; }
+				get { return m_Catalog.m_DestinationNames; }
 			}
 
 			public IDictionary<PdfName, IDestination> TypedDestinations
 			{
-				get { return q; }
+				get { return m_Map; }
 			}
 
 			public void Clear2()
@@ -787,35 +787,35 @@ namespace GrapeCity.Documents.Fonts
 			{
 				public DestinationMap(NamedDestinations proxy)
 				{
-					afu = proxy;
+					m_Owner = proxy;
 				}
 
 				public IDestination this[PdfName key]
 				{
 					get
 					{
-						return (IDestination)afu.Dictionary[key];
+						return (IDestination)m_Owner.Dictionary[key];
 					}
 
 					set
 					{
-						afu.Dictionary[key] = (IPdfObject)value;
+						m_Owner.Dictionary[key] = (IPdfObject)value;
 						// Every write to the raw Dests dictionary is mirrored into
 						// DestinationsByName, so both views show the same entries.
-						afu.Files.SetNameItem(key, value);
+						m_Owner.Files.SetNameItem(key, value);
 					}
 				}
 
 				public ICollection<PdfName> Keys
 				{
-					get { return afu.Dictionary.Keys; }
+					get { return m_Owner.Dictionary.Keys; }
 				}
 
 				public ICollection<IDestination> Values
 				{
 					get
 					{
-						var values = afu.Dictionary.Values;
+						var values = m_Owner.Dictionary.Values;
 						List<IDestination> list = new List<IDestination>(values.Count);
 						foreach (var ipo in values)
 							list.Add((IDestination)ipo);
@@ -825,7 +825,7 @@ namespace GrapeCity.Documents.Fonts
 
 				public int Count
 				{
-					get { return afu.Dictionary.Count; }
+					get { return m_Owner.Dictionary.Count; }
 				}
 
 				public bool IsReadOnly
@@ -835,8 +835,8 @@ namespace GrapeCity.Documents.Fonts
 
 				public void Add(PdfName key, IDestination value)
 				{
-					afu.Dictionary.Add(key, (IPdfObject)value);
-					afu.Files.AddNameItem(key, value);
+					m_Owner.Dictionary.Add(key, (IPdfObject)value);
+					m_Owner.Files.AddNameItem(key, value);
 				}
 
 				public void Add(KeyValuePair<PdfName, IDestination> item)
@@ -848,8 +848,8 @@ namespace GrapeCity.Documents.Fonts
 				{
 					// The name map is cleared before the PDF dictionary, because clearing uses the
 					// dictionary's keys and would find none afterwards.
-					afu.Files.RemoveNameItems(afu.Dictionary.Keys);
-					afu.Dictionary.Clear();
+					m_Owner.Files.RemoveNameItems(m_Owner.Dictionary.Keys);
+					m_Owner.Dictionary.Clear();
 				}
 
 				public bool Contains(KeyValuePair<PdfName, IDestination> item)
@@ -859,27 +859,27 @@ namespace GrapeCity.Documents.Fonts
 
 				public bool ContainsKey(PdfName key)
 				{
-					return afu.Dictionary.ContainsKey(key);
+					return m_Owner.Dictionary.ContainsKey(key);
 				}
 
 				public void CopyTo(KeyValuePair<PdfName, IDestination>[] array, int arrayIndex)
 				{
 					// Nothing checks the array length. The caller must provide room for Count
 					// items starting at arrayIndex.
-					foreach (var item in afu.Dictionary)
+					foreach (var item in m_Owner.Dictionary)
 						array[arrayIndex++] = new KeyValuePair<PdfName, IDestination>(item.Key, (IDestination)item.Value);
 				}
 
 				public IEnumerator<KeyValuePair<PdfName, IDestination>> GetEnumerator()
 				{
-					return new DestinationEnumerator(afu.Dictionary);
+					return new DestinationEnumerator(m_Owner.Dictionary);
 				}
 
 				public bool Remove(PdfName key)
 				{
-					bool removed = afu.Dictionary.Remove(key);
+					bool removed = m_Owner.Dictionary.Remove(key);
 					if (removed)
-						afu.Files.RemoveNameItem(key);
+						m_Owner.Files.RemoveNameItem(key);
 					return removed;
 				}
 
@@ -891,7 +891,7 @@ namespace GrapeCity.Documents.Fonts
 				public bool TryGetValue(PdfName key, out IDestination value)
 				{
 					IPdfObject ipo;
-					if (afu.Dictionary.TryGetValue(key, out ipo))
+					if (m_Owner.Dictionary.TryGetValue(key, out ipo))
 					{
 						value = (IDestination)ipo;
 						return true;
@@ -902,7 +902,7 @@ namespace GrapeCity.Documents.Fonts
 
 				System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
 				{
-					return new DestinationEnumerator(afu.Dictionary);
+					return new DestinationEnumerator(m_Owner.Dictionary);
 				}
 
 				//the enumerator can be used only so long as destinations aren't modified
@@ -910,17 +910,17 @@ namespace GrapeCity.Documents.Fonts
 				{
 					public DestinationEnumerator(IEnumerable<KeyValuePair<PdfName, IPdfObject>> dests)
 					{
-						afv = dests.GetEnumerator();
+						m_Source = dests.GetEnumerator();
 					}
 
 					public KeyValuePair<PdfName, IDestination> Current
 					{
-						get { return b; }
+						get { return m_Current; }
 					}
 
 					object System.Collections.IEnumerator.Current
 					{
-						get { return b; }
+						get { return m_Current; }
 					}
 
 					public void Dispose()
@@ -929,18 +929,18 @@ namespace GrapeCity.Documents.Fonts
 
 					public bool MoveNext()
 					{
-						bool result = afv.MoveNext();
+						bool result = m_Source.MoveNext();
 						if (result)
-							b = new KeyValuePair<PdfName, IDestination>(afv.Current.Key, (IDestination)afv.Current.Value);
+							m_Current = new KeyValuePair<PdfName, IDestination>(m_Source.Current.Key, (IDestination)m_Source.Current.Value);
 						else
-							b = default(KeyValuePair<PdfName, IDestination>);
+							m_Current = default(KeyValuePair<PdfName, IDestination>);
 						return result;
 					}
 
 					public void Reset()
 					{
-						afv.Reset();
-						b = default(KeyValuePair<PdfName, IDestination>);
+						m_Source.Reset();
+						m_Current = default(KeyValuePair<PdfName, IDestination>);
 					}
 				}
 			}
@@ -950,22 +950,22 @@ namespace GrapeCity.Documents.Fonts
 		{
 			public DestinationNameDictionary(DocumentCatalog catalog)
 			{
-				afy = catalog;
+				m_Catalog = catalog;
 
 				// Reads catalog.Dests and catalog.Names.Destinations, and both getters can run
 				// EnsureDests, which builds this dictionary. It is safe only because EnsureDests
 				// assigns the Dests wrapper before constructing this object.
-				afz = catalog.Dests;
-				aga = catalog.Names.Destinations;
+				m_Dests = catalog.Dests;
+				m_DestTree = catalog.Names.Destinations;
 
 				// IsLoading stays true while both sources are copied in, so AddItem/SetItem fill
 				// only the in-memory map and do not write entries back to Dests or the Names tree.
 				// Names entries are copied second, so on a duplicate key they win over Dests.
 				BeginUpdate();
 				IsLoading = true;
-				foreach (var kvp in afz.Dictionary)
+				foreach (var kvp in m_Dests.Dictionary)
 					this[kvp.Key.AsString()] = (IDestination)kvp.Value;
-				foreach (KeyValuePair<PdfString, IDestination> kvp in (IEnumerable<KeyValuePair<PdfString, IDestination>>)aga.axf)
+				foreach (KeyValuePair<PdfString, IDestination> kvp in (IEnumerable<KeyValuePair<PdfString, IDestination>>)m_DestTree.axf)
 					this[kvp.Key.AsString()] = kvp.Value;
 				IsLoading = false;
 				EndUpdate();
@@ -989,9 +989,9 @@ namespace GrapeCity.Documents.Fonts
 				// Once the Names destination tree has any entry, new items always go there. A
 				// non-empty catalog Dests keeps new items in Dests. Only when both are empty does
 				// the document setting decide.
-				if (aga.axf.Count > 0)
+				if (m_DestTree.axf.Count > 0)
 					return true;
-				if (IPdfDictExt.Count(afz) > 0)
+				if (IPdfDictExt.Count(m_Dests) > 0)
 					return false;
 
 				//the doc has no dests, so we can decide to write new dests as names
@@ -1004,9 +1004,9 @@ namespace GrapeCity.Documents.Fonts
 				if (!IsLoading)
 				{
 					if (ShouldWriteToNames())
-						aga.axf[PdfString.FromString(key)] = value;
+						m_DestTree.axf[PdfString.FromString(key)] = value;
 					else
-						IPdfDictExt.Set((IPdfDict)afz, PdfName.GetOrCreate(key), (IPdfObject)value);
+						IPdfDictExt.Set((IPdfDict)m_Dests, PdfName.GetOrCreate(key), (IPdfObject)value);
 				}
 			}
 
@@ -1016,9 +1016,9 @@ namespace GrapeCity.Documents.Fonts
 				if (!IsLoading)
 				{
 					if (ShouldWriteToNames())
-						aga.axf[PdfString.FromString(key)] = value;
+						m_DestTree.axf[PdfString.FromString(key)] = value;
 					else
-						IPdfDictExt.Set((IPdfDict)afz, PdfName.GetOrCreate(key), (IPdfObject)value);
+						IPdfDictExt.Set((IPdfDict)m_Dests, PdfName.GetOrCreate(key), (IPdfObject)value);
 				}
 			}
 
@@ -1029,8 +1029,8 @@ namespace GrapeCity.Documents.Fonts
 				{
 					// The key is removed from both stores, because an item may have been written
 					// to either one depending on the state when it was added.
-					aga.axf.Remove(PdfString.FromString(key));
-					IPdfDictExt.Remove(afz, PdfName.GetOrCreate(key));
+					m_DestTree.axf.Remove(PdfString.FromString(key));
+					IPdfDictExt.Remove(m_Dests, PdfName.GetOrCreate(key));
 				}
 				return r;
 			}
@@ -1040,8 +1040,8 @@ namespace GrapeCity.Documents.Fonts
 				base.ClearItems();
 				if (!IsLoading)
 				{
-					aga.axf.Clear();
-					afz.Clear2();
+					m_DestTree.axf.Clear();
+					m_Dests.Clear2();
 				}
 			}
 
@@ -1090,7 +1090,7 @@ namespace GrapeCity.Documents.Fonts
 
 			public EldeRaDocument Document
 			{
-				get { return afy.afh; }
+				get { return m_Catalog.OwnerDocument; }
 			}
 		}
 		internal partial class NameDictionaryWrapper : Pdf.Wrappers.PdfDictWrapper
@@ -1098,7 +1098,7 @@ namespace GrapeCity.Documents.Fonts
 			private NameDictionaryWrapper(DocumentCatalog catalog, IPdfDict names)
 				: base(names)
 			{
-				p = catalog;
+				m_Catalog = catalog;
 			}
 
 			public NameDictionaryWrapper(DocumentCatalog catalog)
@@ -1124,22 +1124,22 @@ namespace GrapeCity.Documents.Fonts
 
 			public EldeRaDocument Document
 			{
-				get { return p.afh; }
+				get { return m_Catalog.OwnerDocument; }
 			}
 
 			public DestinationTree Destinations
 			{
 				get
 				{
-					if (l == null)
+					if (m_Destinations == null)
 					{
-						l = DestinationTree.b(this.Document, m_PdfObject, PdfName.Std.Dests);
+						m_Destinations = DestinationTree.b(this.Document, m_PdfObject, PdfName.Std.Dests);
 						// Building the name tree first lets EnsureDests run the
 						// DestinationNameDictionary constructor, which reads this Destinations
 						// property and gets back the cached tree instead of recursing.
-						p.EnsureDests();
+						m_Catalog.EnsureDests();
 					}
-					return l;
+					return m_Destinations;
 				}
 			}
 
@@ -1147,9 +1147,9 @@ namespace GrapeCity.Documents.Fonts
 			{
 				get
 				{
-					if (r == null)
-						r = EmbeddedFileTree.b(this.Document, m_PdfObject, PdfName.Std.EmbeddedFiles);
-					return r;
+					if (m_EmbeddedFiles == null)
+						m_EmbeddedFiles = EmbeddedFileTree.b(this.Document, m_PdfObject, PdfName.Std.EmbeddedFiles);
+					return m_EmbeddedFiles;
 				}
 			}
 
@@ -1157,9 +1157,9 @@ namespace GrapeCity.Documents.Fonts
 			{
 				get
 				{
-					if (s == null)
-						s = JavaScriptTree.b(this.Document, m_PdfObject, PdfName.Std.JavaScript);
-					return s;
+					if (m_JavaScript == null)
+						m_JavaScript = JavaScriptTree.b(this.Document, m_PdfObject, PdfName.Std.JavaScript);
+					return m_JavaScript;
 				}
 			}
 
@@ -1169,7 +1169,7 @@ namespace GrapeCity.Documents.Fonts
 			/// </summary>
 			public bool HasDestinations()
 			{
-				if (l != null && l.axf.Count > 0)
+				if (m_Destinations != null && m_Destinations.axf.Count > 0)
 					return true;
 
 				//do not touch existing dests wrapper

@@ -331,7 +331,7 @@ namespace GrapeCity.Documents.Fonts
 
 
 
-        public EldeRaDocument Document => ap.afh;
+        public EldeRaDocument Document => ap.OwnerDocument;
 
         internal void Load(IPdfDict pages)
         {

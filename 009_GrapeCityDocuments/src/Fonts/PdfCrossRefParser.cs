@@ -52,31 +52,31 @@ namespace GrapeCity.Documents.Fonts
 
         private long FindStartXrefOffset()
         {
-            long num = GeneralHelpers.LastIndexOfBytes(this.aa, CMapOperators.bp, -1L);
+            long num = GeneralHelpers.LastIndexOfBytes(this.aa, CMapOperators.Eof, -1L);
             if (num < 0L)
             {
-                num = GeneralHelpers.LastIndexOfBytes(this.aa, CMapOperators.bq, -1L);
+                num = GeneralHelpers.LastIndexOfBytes(this.aa, CMapOperators.ShortEof, -1L);
                 if (num < 0L)
                 {
                     EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bf));
                     return -1L;
                 }
             }
-            long num2 = GeneralHelpers.LastIndexOfBytes(this.aa, CMapOperators.br, num);
+            long num2 = GeneralHelpers.LastIndexOfBytes(this.aa, CMapOperators.StartXref, num);
             int count;
             if (num2 < 0L)
             {
-                num2 = GeneralHelpers.LastIndexOfBytes(this.aa, CMapOperators.bs, num);
+                num2 = GeneralHelpers.LastIndexOfBytes(this.aa, CMapOperators.StartRef, num);
                 if (num2 < 0L)
                 {
                     EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.cr));
                     return -1L;
                 }
-                count = CMapOperators.bs.Length;
+                count = CMapOperators.StartRef.Length;
             }
             else
             {
-                count = CMapOperators.br.Length;
+                count = CMapOperators.StartXref.Length;
             }
             v(num2 + count);
             if (k() < 0)
@@ -133,12 +133,12 @@ namespace GrapeCity.Documents.Fonts
                 {
                     if (PdfTokenReader.d(array[num6]))
                     {
-                        if (BitFlags.aw(CMapOperators.bl, 0, array, num6 + 1, CMapOperators.bl.Length) && PdfTokenReader.d(array[num6 + CMapOperators.bl.Length + 1]))
+                        if (BitFlags.aw(CMapOperators.Xref, 0, array, num6 + 1, CMapOperators.Xref.Length) && PdfTokenReader.d(array[num6 + CMapOperators.Xref.Length + 1]))
                         {
                             return num + num6 + 1;
                         }
                     }
-                    else if (BitFlags.aw(CMapOperators.bm, 0, array, num6, CMapOperators.bm.Length))
+                    else if (BitFlags.aw(CMapOperators.EndObj, 0, array, num6, CMapOperators.EndObj.Length))
                     {
                         return -1L;
                     }
@@ -249,7 +249,7 @@ namespace GrapeCity.Documents.Fonts
             {
                 var item = aa.Position - 1;
                 hashSet.Add(item);
-                if (this.o(CMapOperators.bl) && PdfTokenReader.c(ab))
+                if (this.o(CMapOperators.Xref) && PdfTokenReader.c(ab))
                 {
                     XrefMode = XrefSource.Table;
                     if (ReadXrefChain(trailer, true, hashSet, ref num2, ref num))
@@ -659,7 +659,7 @@ namespace GrapeCity.Documents.Fonts
                 {
                     Array.Clear(buffer, Math.Max(read, 0), 11 - Math.Max(read, 0));
                 }
-                if (!BitFlags.aw(buffer, 0, CMapOperators.bd, 0, CMapOperators.bd.Length) && !BitFlags.aw(buffer, 0, CMapOperators.be, 0, CMapOperators.be.Length) && !BitFlags.aw(buffer, 0, CMapOperators.bf, 0, CMapOperators.bf.Length) && !BitFlags.aw(buffer, 0, CMapOperators.bg, 0, CMapOperators.bg.Length) && !BitFlags.aw(buffer, 0, CMapOperators.bc, 0, CMapOperators.bc.Length))
+                if (!BitFlags.aw(buffer, 0, CMapOperators.CrLfEndStream, 0, CMapOperators.CrLfEndStream.Length) && !BitFlags.aw(buffer, 0, CMapOperators.LfEndStream, 0, CMapOperators.LfEndStream.Length) && !BitFlags.aw(buffer, 0, CMapOperators.CrEndStream, 0, CMapOperators.CrEndStream.Length) && !BitFlags.aw(buffer, 0, CMapOperators.SpaceEndStream, 0, CMapOperators.SpaceEndStream.Length) && !BitFlags.aw(buffer, 0, CMapOperators.EndStream, 0, CMapOperators.EndStream.Length))
                 {
                     num = -1L;
                 }
@@ -668,7 +668,7 @@ namespace GrapeCity.Documents.Fonts
             if (num < 0)
             {
                 aa.Seek(streamObject.g, SeekOrigin.Begin);
-                var loc2 = BitFlags.al(aa, out var length2, new[] { CMapOperators.bc, CMapOperators.bm });
+                var loc2 = BitFlags.al(aa, out var length2, new[] { CMapOperators.EndStream, CMapOperators.EndObj });
                 if (loc2 < 0 || length2 != 0)
                 {
                     num = -1L;
@@ -1052,7 +1052,7 @@ namespace GrapeCity.Documents.Fonts
         {
             text = null;
             v(0L);
-            if (o(CMapOperators.bt))
+            if (o(CMapOperators.PdfHeader))
             {
                 text = p();
             }

@@ -75,7 +75,7 @@ namespace GrapeCity.Documents.Fonts
           SkipStreamData(result);
         }
         k();
-        o(CMapOperators.bm);
+        o(CMapOperators.EndObj);
         return result;
       }
       finally
@@ -91,14 +91,14 @@ namespace GrapeCity.Documents.Fonts
       {
         v(obj.g + (long) n.Number);
         k();
-        if (o(CMapOperators.bc))
+        if (o(CMapOperators.EndStream))
         {
           obj.DataLength = (long) n.Number;
           return;
         }
       }
       aa.Seek(obj.g, SeekOrigin.Begin);
-      long found = BitFlags.al(aa, out int index, new[] { CMapOperators.bc });
+      long found = BitFlags.al(aa, out int index, new[] { CMapOperators.EndStream });
       if (found < 0)
       {
         aa.Seek(0, SeekOrigin.End);
@@ -114,7 +114,7 @@ namespace GrapeCity.Documents.Fonts
       if (end > obj.g && aa.ReadByte() == 13)
         end--;
       obj.DataLength = end - obj.g;
-      v(found + CMapOperators.bc.Length);
+      v(found + CMapOperators.EndStream.Length);
     }
   }
 }

@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Pdf
         IPdfDict infoDict;
         IPdfDict pageTree;
         this.incrementalState.ReadDocumentStructure(decryptionOptions, out catDict, out infoDict, out pageTree, out this.IsLinearizedSave, out string headerVersion);
-        this.Catalog.afi = headerVersion == null ? null : PdfName.GetOrCreate(headerVersion);
+        this.Catalog.HeaderVersion = headerVersion == null ? null : PdfName.GetOrCreate(headerVersion);
         if (infoDict != null)
           this.documentInfo = PdfObjectHelper.GetDirectObject<DocumentInfo, IPdfDict>(this, infoDict, (Action<DocumentInfo>) null, new Func<EldeRaDocument, IPdfDict, DocumentInfo>(DocumentInfo.a));
         else
