@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Fonts
         int c = input.ReadByte();
         if (c < 0 || c == '~')
           break;
-        if (PdfTokenReader.d((byte) c))
+        if (PdfTokenReader.IsWhiteSpace((byte) c))
           continue;
         if (c == 'z' && count == 0)
         {
@@ -69,7 +69,7 @@ namespace GrapeCity.Documents.Fonts
         int c = input.ReadByte();
         if (c < 0 || c == '>')
           break;
-        if (PdfTokenReader.d((byte) c))
+        if (PdfTokenReader.IsWhiteSpace((byte) c))
           continue;
         int digit = HexValue(c);
         if (digit < 0)

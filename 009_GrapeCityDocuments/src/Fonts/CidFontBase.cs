@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Fonts
     public CidFontBase(FontHandler handler)
       : base(handler)
     {
-      GrapeCity.Documents.Text.Font font = base.a;
+      GrapeCity.Documents.Text.Font font = base.MachineFont;
       // For CFF outlines the CFF table is kept only when it is CID-keyed, so MapToSid maps glyph
       // ids only in that case.
       if (font.HasCffTable)
@@ -44,7 +44,7 @@ namespace GrapeCity.Documents.Fonts
         {
           a = CidGlyphMap.b
         };
-      string baseFont = this.e(true);
+      string baseFont = this.GetBaseFontName(true);
       this.cidFont.BaseFont = baseFont;
       this.cidFont.Descriptor = CidFontBase.CreateDescriptor(baseFont, font);
       ((IPdfDict) this.cidFont).Set(PdfName.Std.CIDSystemInfo, (IPdfObject) CidFontBase.cidSystemInfo);
@@ -56,7 +56,7 @@ namespace GrapeCity.Documents.Fonts
     {
       FontDescriptor fontDescriptor = new FontDescriptor();
       fontDescriptor.ae_ = fontName;
-      FontDescriptorFlags? flags = new FontDescriptorFlags?(FontBase.f(font));
+      FontDescriptorFlags? flags = new FontDescriptorFlags?(FontBase.GetDescriptorFlags(font));
       fontDescriptor.Flags = flags;
       System.Drawing.RectangleF? bbox = new System.Drawing.RectangleF?(System.Drawing.RectangleF.FromLTRB((float) font.LeftBBoxPdf, (float) font.TopBBoxPdf, (float) font.RightBBoxPdf, (float) font.BottomBBoxPdf));
       fontDescriptor.FontBBox = bbox;
@@ -90,33 +90,33 @@ namespace GrapeCity.Documents.Fonts
     public override void UpdateFontDescriptor()
     {
       FontDescriptor descriptor = this.cidFont.Descriptor;
-      string baseFont = this.e(true);
-      this.cidFont.BaseFont = this.e(true);
+      string baseFont = this.GetBaseFontName(true);
+      this.cidFont.BaseFont = this.GetBaseFontName(true);
       descriptor.ae_ = baseFont;
-      PdfAConformanceLevel conformanceLevel = this.c.ConformanceLevel;
+      PdfAConformanceLevel conformanceLevel = this.Document.ConformanceLevel;
       if (conformanceLevel == PdfAConformanceLevel.PdfA1a || conformanceLevel == PdfAConformanceLevel.PdfA1b)
       {
         // The PDF/A-1 glyph set must span the largest used glyph id, so its size is that id plus
         // one; ids 0, 5 and 9 give 10. An empty set gives -1 and nothing is written.
-        int glyphCount = this.atl.Count <= 0 ? -1 : this.atl.Max<GlyphInfo2, ushort>((Func<GlyphInfo2, ushort>) (glyph => glyph.a)) + 1;
+        int glyphCount = this.Glyphs.Count <= 0 ? -1 : this.Glyphs.Max<GlyphInfo2, ushort>((Func<GlyphInfo2, ushort>) (glyph => glyph.GlyphId)) + 1;
         if (glyphCount > 0)
         {
           GlyphTable.GlyphTableBuilder builder = new GlyphTable.GlyphTableBuilder(glyphCount);
-          foreach (GlyphInfo2 glyph in this.atl)
-            builder.b(glyph.a, true);
+          foreach (GlyphInfo2 glyph in this.Glyphs)
+            builder.b(glyph.GlyphId, true);
           descriptor.e = new GlyphTable(new FontDataSource(builder.asn));
         }
       }
       // A font program already stored in the font tag is reused as is, and no new program is
       // built.
-      if (this.atk.Font.Tag is ContentStreamSet fontFile)
+      if (this.Handler.Font.Tag is ContentStreamSet fontFile)
       {
         descriptor.d = fontFile;
         return;
       }
-      PdfName subtype = base.a.HasCffTable ? PdfName.Std.CIDFontType0C : PdfName.Std.TrueType;
+      PdfName subtype = base.MachineFont.HasCffTable ? PdfName.Std.CIDFontType0C : PdfName.Std.TrueType;
       // With NoEmbedding no font program is attached.
-      switch (this.atk.i)
+      switch (this.Handler.i)
       {
         case FontEmbedMode.EmbedFullFont:
           if (subtype == PdfName.Std.CIDFontType0C)
@@ -201,7 +201,7 @@ namespace GrapeCity.Documents.Fonts
 
       internal override DictSyntaxType SyntaxType => DictSyntaxType.Pdf;
 
-      internal override PdfDict Dict => FontBase.ati;
+      internal override PdfDict Dict => FontBase.UcsSystemInfo;
 
       internal override string Registry => "Adobe";
 

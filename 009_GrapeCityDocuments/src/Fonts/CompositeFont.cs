@@ -55,7 +55,7 @@ namespace GrapeCity.Documents.Fonts
     public override GlyphEntry GetGlyph(ushort glyphId, bool vertical)
     {
       GlyphEntry entry;
-      (vertical ? this.verticalState : this.horizontalState).glyphEntries.a(glyphId, out entry);
+      (vertical ? this.verticalState : this.horizontalState).glyphEntries.TryGetValue(glyphId, out entry);
       return entry;
     }
 
@@ -63,7 +63,7 @@ namespace GrapeCity.Documents.Fonts
     {
       GlyphInfo2 glyph;
       // A glyph already collected for the font is reused; otherwise its info is built.
-      if (!this.atl.a(glyphId, out glyph))
+      if (!this.Glyphs.TryGetValue(glyphId, out glyph))
         glyph = this.CreateGlyphInfo(glyphId);
       CompositeFont.CompositeFontState state = vertical ? this.verticalState : this.horizontalState;
       if (state.type0Font == null)
@@ -71,16 +71,16 @@ namespace GrapeCity.Documents.Fonts
       GlyphEntry entry = new GlyphEntry();
       // For CID-keyed CFF fonts the glyph id is mapped to its CID; otherwise the glyph id is used
       // unchanged.
-      ushort cid = this.MapToSid(glyph.a);
+      ushort cid = this.MapToSid(glyph.GlyphId);
       // The high byte marks a two-byte CID code; the low bits are the CID.
-      entry.atg = 33554432U /*0x02000000*/ | (uint) cid;
-      entry.b = glyph;
-      entry.c = (Font) state.type0Font;
+      entry.PackedCode = 33554432U /*0x02000000*/ | (uint) cid;
+      entry.Glyph = glyph;
+      entry.PdfFont = (Font) state.type0Font;
       state.glyphEntries.Add(entry);
       // Widths are keyed by CID and are shared by both writing modes.
-      this.glyphWidths.asm[(uint) cid] = (float) glyph.d;
+      this.glyphWidths.asm[(uint) cid] = (float) glyph.Width;
       if (vertical)
-        this.glyphWidths.h[(uint) cid] = new CIDFont.GlyphWidthInfo(glyph.e, glyph.f, glyph.g);
+        this.glyphWidths.h[(uint) cid] = new CIDFont.GlyphWidthInfo(glyph.VerticalAdvance, glyph.PositionX, glyph.PositionY);
       // Empty text adds no mapping, so that CID has no ToUnicode entry.
       if (!string.IsNullOrEmpty(text))
         this.toUnicodeTable.glyphNames[(uint) cid] = text;

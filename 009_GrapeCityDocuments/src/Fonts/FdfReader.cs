@@ -23,22 +23,22 @@ namespace GrapeCity.Documents.Fonts
     /// <summary>Reads the file; false when it has no trailer with a Root dictionary.</summary>
     public bool Read()
     {
-      v(0L);
+      MoveTo(0L);
       IPdfObject rootRef = null;
-      while (k() >= 0)
+      while (SkipWhiteSpaceAndComments() >= 0)
       {
         long start = SavePosition();
-        if (o(Trailer))
+        if (TryMatchKeyword(Trailer))
         {
-          if (hg() is IPdfDict trailer)
+          if (ReadDirectObject() is IPdfDict trailer)
             trailer.Dict.TryGetValue(PdfName.Std.Root, out rootRef);
           break;
         }
-        var obj = c();
+        var obj = ReadAnyObject();
         if (obj is PdfIndirectObject io)
           objects[io.h] = io.Value is PdfDict d ? new PdfDictObject(d) { ObjID = io.h } : io.Value;
         else if (SavePosition() == start)
-          p();
+          ReadToken();
       }
       Root = rootRef.Resolve() as IPdfDict;
       return Root != null;

@@ -11,36 +11,36 @@ using System.IO;
 namespace GrapeCity.Documents.Fonts
 {
   /// <summary>
-  /// A glyph of the font being embedded: its id, its advance in thousandths of an em (d), and
-  /// for vertical writing its vertical advance (e, w1y), and the position vector (f = vx, g = vy).
+  /// A glyph of the font being embedded: its id, its advance in thousandths of an em (Width), and
+  /// for vertical writing its vertical advance (VerticalAdvance, w1y), and the position vector (PositionX = vx, PositionY = vy).
   /// </summary>
   internal sealed class GlyphInfo2
   {
-    public ushort a;
-    public int d;
-    public float e;
-    public float f;
-    public float g;
+    public ushort GlyphId;
+    public int Width;
+    public float VerticalAdvance;
+    public float PositionX;
+    public float PositionY;
   }
 
   /// <summary>
-  /// A glyph as it is shown with a PDF font: atg holds the code length in its high byte and the
-  /// code in the low bytes; b is the glyph, c the PDF font the code belongs to.
+  /// A glyph as it is shown with a PDF font: PackedCode holds the code length in its high byte and the
+  /// code in the low bytes; Glyph is the glyph, PdfFont the PDF font the code belongs to.
   /// </summary>
   internal sealed class GlyphEntry
   {
-    public uint atg;
-    public GlyphInfo2 b;
-    public GrapeCity.Documents.Pdf.Text.Font c;
+    public uint PackedCode;
+    public GlyphInfo2 Glyph;
+    public GrapeCity.Documents.Pdf.Text.Font PdfFont;
 
     /// <summary>The code's length in bytes (1 or 2).</summary>
-    public int CodeLength => (int) (this.atg >> 24);
+    public int CodeLength => (int) (this.PackedCode >> 24);
 
     /// <summary>The code.</summary>
-    public uint Code => this.atg & 0xFFFFFFU;
+    public uint Code => this.PackedCode & 0xFFFFFFU;
 
     /// <summary>Writes the code big-endian into buf from byteCount on, and moves byteCount past it.</summary>
-    public void a(byte[] buf, ref int byteCount)
+    public void WriteCode(byte[] buf, ref int byteCount)
     {
       int length = this.CodeLength;
       uint code = this.Code;
@@ -57,37 +57,37 @@ namespace GrapeCity.Documents.Fonts
   internal abstract class FontBase
   {
     /// <summary>The CIDSystemInfo of ToUnicode CMaps: Adobe, UCS, 0.</summary>
-    internal static readonly PdfDict ati = new PdfDict(PdfName.Std.Registry, (IPdfObject) new PdfString("Adobe"), PdfName.Std.Ordering, (IPdfObject) new PdfString("UCS"), PdfName.Std.Supplement, (IPdfObject) PdfNumber.Std.V0);
+    internal static readonly PdfDict UcsSystemInfo = new PdfDict(PdfName.Std.Registry, (IPdfObject) new PdfString("Adobe"), PdfName.Std.Ordering, (IPdfObject) new PdfString("UCS"), PdfName.Std.Supplement, (IPdfObject) PdfNumber.Std.V0);
 
     /// <summary>The handler of the font.</summary>
-    internal readonly FontHandler atk;
+    internal readonly FontHandler Handler;
 
     /// <summary>The glyphs of the font used so far, by glyph id.</summary>
-    internal readonly FontBase.GlyphCollection atl = new FontBase.GlyphCollection();
+    internal readonly FontBase.GlyphCollection Glyphs = new FontBase.GlyphCollection();
 
     private FontTables tables;
 
     protected FontBase(FontHandler handler)
     {
-      this.atk = handler ?? throw new ArgumentNullException(nameof(handler));
+      this.Handler = handler ?? throw new ArgumentNullException(nameof(handler));
     }
 
     /// <summary>The font of the machine.</summary>
-    internal GrapeCity.Documents.Text.Font a => this.atk.Font;
+    internal GrapeCity.Documents.Text.Font MachineFont => this.Handler.Font;
 
     /// <summary>The tables of the font (metrics, glyph names, character map).</summary>
-    internal FontTables b
+    internal FontTables Tables
     {
       get
       {
         if (this.tables == null)
-          this.tables = this.a.CreateFontTables(TableTag.hhea, TableTag.hmtx, TableTag.vhea, TableTag.vmtx, TableTag.post, TableTag.cmap, TableTag.CFF);
+          this.tables = this.MachineFont.CreateFontTables(TableTag.hhea, TableTag.hmtx, TableTag.vhea, TableTag.vmtx, TableTag.post, TableTag.cmap, TableTag.CFF);
         return this.tables;
       }
     }
 
     /// <summary>The document the font is written into.</summary>
-    internal EldeRaDocument c => this.atk.Document;
+    internal EldeRaDocument Document => this.Handler.Document;
 
     public abstract GrapeCity.Documents.Pdf.Text.Font GetFont();
 
@@ -119,22 +119,22 @@ namespace GrapeCity.Documents.Fonts
     internal GlyphInfo2 CreateGlyphInfo(ushort glyphId)
     {
       GlyphInfo2 glyph;
-      if (this.atl.a(glyphId, out glyph))
+      if (this.Glyphs.TryGetValue(glyphId, out glyph))
         return glyph;
-      GrapeCity.Documents.Text.Font font = this.a;
+      GrapeCity.Documents.Text.Font font = this.MachineFont;
       float scale = 1000f / font.UnitsPerEm;
       glyph = new GlyphInfo2();
-      glyph.a = glyphId;
-      glyph.d = (int) Math.Round(this.b.GetGlyphWidth(glyphId) * scale);
+      glyph.GlyphId = glyphId;
+      glyph.Width = (int) Math.Round(this.Tables.GetGlyphWidth(glyphId) * scale);
       // Vertical metrics: the advance downward (negative w1y) and the position vector from the
       // horizontal origin to the vertical one (half the width, and the ascent or the glyph's
       // vertical origin when the font has one).
-      float height = this.b.GetGlyphHeight(glyphId);
-      glyph.e = -(height > 0 ? height * scale : 1000f);
-      glyph.f = glyph.d / 2f;
-      short originY = this.b.GetGlyphVertOriginY(glyphId);
-      glyph.g = originY != 0 ? originY * scale : font.AscentPdf;
-      this.atl.Add(glyph);
+      float height = this.Tables.GetGlyphHeight(glyphId);
+      glyph.VerticalAdvance = -(height > 0 ? height * scale : 1000f);
+      glyph.PositionX = glyph.Width / 2f;
+      short originY = this.Tables.GetGlyphVertOriginY(glyphId);
+      glyph.PositionY = originY != 0 ? originY * scale : font.AscentPdf;
+      this.Glyphs.Add(glyph);
       return glyph;
     }
 
@@ -142,8 +142,8 @@ namespace GrapeCity.Documents.Fonts
     internal HashSet<ushort> UsedGlyphIds()
     {
       var ids = new HashSet<ushort> { 0 };
-      foreach (GlyphInfo2 glyph in this.atl)
-        ids.Add(glyph.a);
+      foreach (GlyphInfo2 glyph in this.Glyphs)
+        ids.Add(glyph.GlyphId);
       return ids;
     }
 
@@ -151,23 +151,23 @@ namespace GrapeCity.Documents.Fonts
     /// The BaseFont name: the PostScript name (without spaces), after a six-letter subset tag
     /// when the font is embedded as a subset and withTag is true.
     /// </summary>
-    internal string e(bool withTag)
+    internal string GetBaseFontName(bool withTag)
     {
-      GrapeCity.Documents.Text.Font font = this.a;
+      GrapeCity.Documents.Text.Font font = this.MachineFont;
       string name = font.PostScriptName;
       if (string.IsNullOrEmpty(name))
         name = font.FullFontName;
       if (string.IsNullOrEmpty(name))
         name = font.FontFamilyName ?? "Font";
       name = name.Replace(" ", string.Empty);
-      FontEmbedMode mode = this.atk.i;
-      if (withTag && (mode == FontEmbedMode.EmbedSubset || mode == FontEmbedMode.EmbedSubsetNoForms) && !this.atk.f())
-        name = this.atk.SubsetTag + "+" + name;
+      FontEmbedMode mode = this.Handler.i;
+      if (withTag && (mode == FontEmbedMode.EmbedSubset || mode == FontEmbedMode.EmbedSubsetNoForms) && !this.Handler.f())
+        name = this.Handler.SubsetTag + "+" + name;
       return name;
     }
 
     /// <summary>The descriptor flags of a font.</summary>
-    internal static FontDescriptorFlags f(GrapeCity.Documents.Text.Font font)
+    internal static FontDescriptorFlags GetDescriptorFlags(GrapeCity.Documents.Text.Font font)
     {
       FontDescriptorFlags flags = font.IsSymbolicFont ? FontDescriptorFlags.Symbolic : FontDescriptorFlags.Nonsymbolic;
       if (font.IsFixedPitch)
@@ -188,9 +188,9 @@ namespace GrapeCity.Documents.Fonts
 
       public int Count => this.glyphs.Count;
 
-      public bool a(ushort glyphId, out GlyphInfo2 glyph) => this.glyphs.TryGetValue(glyphId, out glyph);
+      public bool TryGetValue(ushort glyphId, out GlyphInfo2 glyph) => this.glyphs.TryGetValue(glyphId, out glyph);
 
-      public void Add(GlyphInfo2 glyph) => this.glyphs[glyph.a] = glyph;
+      public void Add(GlyphInfo2 glyph) => this.glyphs[glyph.GlyphId] = glyph;
 
       public IEnumerator<GlyphInfo2> GetEnumerator() => this.glyphs.Values.GetEnumerator();
 
@@ -204,26 +204,26 @@ namespace GrapeCity.Documents.Fonts
 
       public int Count => this.entries.Count;
 
-      public void Add(GlyphEntry entry) => this.entries[entry.b.a] = entry;
+      public void Add(GlyphEntry entry) => this.entries[entry.Glyph.GlyphId] = entry;
 
-      public bool a(ushort glyphId, out GlyphEntry entry) => this.entries.TryGetValue(glyphId, out entry);
+      public bool TryGetValue(ushort glyphId, out GlyphEntry entry) => this.entries.TryGetValue(glyphId, out entry);
     }
 
     /// <summary>
-    /// The ToUnicode CMap of a simple font: one-byte codes; d[code] = text sets a code's text.
+    /// The ToUnicode CMap of a simple font: one-byte codes; Texts[code] = text sets a code's text.
     /// </summary>
     internal class CMapState : CMapTable
     {
-      public readonly CodeTexts d;
+      public readonly CodeTexts Texts;
 
       public CMapState()
       {
         this.CMapNameEntry = PdfName.Std.AdobeIdentityUCS;
-        this.SystemInfoDict = FontBase.ati;
+        this.SystemInfoDict = FontBase.UcsSystemInfo;
         this.SystemInfoRegistry = "Adobe";
         this.SystemInfoOrdering = "UCS";
         this.CMapTypeEntry = new PdfNumber(2);
-        this.d = new CodeTexts(this);
+        this.Texts = new CodeTexts(this);
       }
 
       internal override DictSyntaxType SyntaxType => DictSyntaxType.Pdf;
@@ -284,7 +284,7 @@ namespace GrapeCity.Documents.Fonts
       {
       }
 
-      protected override byte[] CreateData() => new FontWriter().WholeCffToArray(this.owner.a);
+      protected override byte[] CreateData() => new FontWriter().WholeCffToArray(this.owner.MachineFont);
     }
 
     /// <summary>The whole TrueType program (a font of a collection written as a font file of its own).</summary>
@@ -294,7 +294,7 @@ namespace GrapeCity.Documents.Fonts
       {
       }
 
-      protected override byte[] CreateData() => new FontWriter().WholeFontToArray(this.owner.a);
+      protected override byte[] CreateData() => new FontWriter().WholeFontToArray(this.owner.MachineFont);
     }
 
     /// <summary>The compact font program of the glyphs used (glyph 0 always).</summary>
@@ -304,7 +304,7 @@ namespace GrapeCity.Documents.Fonts
       {
       }
 
-      protected override byte[] CreateData() => new FontWriter().CffGlyphsToArray(this.owner.a, this.owner.UsedGlyphIds());
+      protected override byte[] CreateData() => new FontWriter().CffGlyphsToArray(this.owner.MachineFont, this.owner.UsedGlyphIds());
     }
 
     /// <summary>The TrueType program of the glyphs used (glyph 0 always), with the tables a PDF reader needs.</summary>
@@ -314,7 +314,7 @@ namespace GrapeCity.Documents.Fonts
       {
       }
 
-      protected override byte[] CreateData() => new FontWriter().GlyphsToArray(this.owner.a, this.owner.UsedGlyphIds(), FontSubsetFlags.PdfRenderer);
+      protected override byte[] CreateData() => new FontWriter().GlyphsToArray(this.owner.MachineFont, this.owner.UsedGlyphIds(), FontSubsetFlags.PdfRenderer);
     }
   }
 }

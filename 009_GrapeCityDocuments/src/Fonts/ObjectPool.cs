@@ -165,8 +165,8 @@ namespace GrapeCity.Documents.Fonts
       if (r == null || !(i(first) is IndirectObjectRef slot) || slot.Offset < 0)
         return;
       long saved = r.SavePosition();
-      r.v(slot.Offset);
-      int shift = PdfTokenReader.y(r.q(), out int actual) ? actual - first : 0;
+      r.MoveTo(slot.Offset);
+      int shift = PdfTokenReader.TryParseInt(r.NextToken(), out int actual) ? actual - first : 0;
       r.RestorePosition(saved);
       if (shift == 0 || first + shift < 0)
         return;
@@ -199,8 +199,8 @@ namespace GrapeCity.Documents.Fonts
         if (reader == null || slot.Offset < 0)
           return null;
         long saved = reader.SavePosition();
-        reader.v(slot.Offset);
-        raw = reader.c();
+        reader.MoveTo(slot.Offset);
+        raw = reader.ReadAnyObject();
         reader.RestorePosition(saved);
       }
       var value = raw is PdfIndirectObject io ? Convert(io) : raw;
@@ -222,7 +222,7 @@ namespace GrapeCity.Documents.Fonts
           parser.LoadStreamContent(io, buffer, false);
         else
         {
-          buffer.c = io.Reader.aa;
+          buffer.c = io.Reader.m_Stream;
           buffer.d = io.g;
           buffer.e = io.DataLength;
         }

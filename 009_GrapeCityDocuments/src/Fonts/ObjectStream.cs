@@ -51,8 +51,8 @@ namespace GrapeCity.Documents.Fonts
     public PdfIndirectObject ReadObject(int index)
     {
       var entry = Entries[index];
-      reader.v(entry.b);
-      var value = reader.hg();
+      reader.MoveTo(entry.b);
+      var value = reader.ReadDirectObject();
       return new PdfIndirectObject(reader, new PdfObjID(entry.awi, 0), value);
     }
   }

@@ -34,39 +34,39 @@ namespace GrapeCity.Documents.Fonts
             private FlagScope(PdfCrossRefParser parser)
             {
                 this.parser = parser;
-                savedFlags = parser.af;
+                savedFlags = parser.m_State;
             }
 
             public void Dispose()
             {
-                parser.af = savedFlags;
+                parser.m_State = savedFlags;
             }
 
             public static FlagScope Enter(PdfCrossRefParser parser, int flags)
             {
                 FlagScope result = new FlagScope(parser);
-                parser.af |= flags;
+                parser.m_State |= flags;
                 return result;
             }
         }
 
         private long FindStartXrefOffset()
         {
-            long num = GeneralHelpers.LastIndexOfBytes(this.aa, CMapOperators.Eof, -1L);
+            long num = GeneralHelpers.LastIndexOfBytes(this.m_Stream, CMapOperators.Eof, -1L);
             if (num < 0L)
             {
-                num = GeneralHelpers.LastIndexOfBytes(this.aa, CMapOperators.ShortEof, -1L);
+                num = GeneralHelpers.LastIndexOfBytes(this.m_Stream, CMapOperators.ShortEof, -1L);
                 if (num < 0L)
                 {
                     EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bf));
                     return -1L;
                 }
             }
-            long num2 = GeneralHelpers.LastIndexOfBytes(this.aa, CMapOperators.StartXref, num);
+            long num2 = GeneralHelpers.LastIndexOfBytes(this.m_Stream, CMapOperators.StartXref, num);
             int count;
             if (num2 < 0L)
             {
-                num2 = GeneralHelpers.LastIndexOfBytes(this.aa, CMapOperators.StartRef, num);
+                num2 = GeneralHelpers.LastIndexOfBytes(this.m_Stream, CMapOperators.StartRef, num);
                 if (num2 < 0L)
                 {
                     EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.cr));
@@ -78,13 +78,13 @@ namespace GrapeCity.Documents.Fonts
             {
                 count = CMapOperators.StartXref.Length;
             }
-            v(num2 + count);
-            if (k() < 0)
+            MoveTo(num2 + count);
+            if (SkipWhiteSpaceAndComments() < 0)
             {
                 EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Warning, Strings.ch));
                 return -1L;
             }
-            if (!n(out var objectOffset))
+            if (!TryReadLong(out var objectOffset))
             {
                 EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Warning, Strings.ch));
                 return -1L;
@@ -99,7 +99,7 @@ namespace GrapeCity.Documents.Fonts
 
         private long ScanForXrefOffset()
         {
-            long length = aa.Length;
+            long length = m_Stream.Length;
             if (length < 6L)
             {
                 return -1L;
@@ -116,11 +116,11 @@ namespace GrapeCity.Documents.Fonts
                     Buffer.BlockCopy(array, 0, array, num3, num2);
                 }
                 num -= num3;
-                aa.Seek(num, SeekOrigin.Begin);
+                m_Stream.Seek(num, SeekOrigin.Begin);
                 int num4 = 0;
                 while (num4 != num3)
                 {
-                    var i = aa.Read(array, num4, num3 - num4);
+                    var i = m_Stream.Read(array, num4, num3 - num4);
                     if (i <= 0)
                     {
                         return -1L;
@@ -131,9 +131,9 @@ namespace GrapeCity.Documents.Fonts
 
                 for (var num6 = num3 + num2 - 6; num6 >= 0; num6--)
                 {
-                    if (PdfTokenReader.d(array[num6]))
+                    if (PdfTokenReader.IsWhiteSpace(array[num6]))
                     {
-                        if (BitFlags.aw(CMapOperators.Xref, 0, array, num6 + 1, CMapOperators.Xref.Length) && PdfTokenReader.d(array[num6 + CMapOperators.Xref.Length + 1]))
+                        if (BitFlags.aw(CMapOperators.Xref, 0, array, num6 + 1, CMapOperators.Xref.Length) && PdfTokenReader.IsWhiteSpace(array[num6 + CMapOperators.Xref.Length + 1]))
                         {
                             return num + num6 + 1;
                         }
@@ -180,18 +180,18 @@ namespace GrapeCity.Documents.Fonts
 
             var reader = new ObjectStreamReader(this, stream);
             var list = new List<ObjectStreamEntry>();
-            reader.v(0L);
+            reader.MoveTo(0L);
             bool flag = true;
             for (int i = 0; i < count; i++)
             {
-                flag = PdfTokenReader.y(reader.q(), out var objectNumber);
+                flag = PdfTokenReader.TryParseInt(reader.NextToken(), out var objectNumber);
                 if (!flag)
                 {
                     EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, string.Format(Strings.cd, objID)));
                     break;
                 }
 
-                flag = PdfTokenReader.z(reader.q(), out var offset);
+                flag = PdfTokenReader.TryParseLong(reader.NextToken(), out var offset);
                 if (!flag)
                 {
                     EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, string.Format(Strings.cd, objID)));
@@ -235,8 +235,8 @@ namespace GrapeCity.Documents.Fonts
                 }
 
                 hashSet.Add(StartXrefOffset);
-                v(StartXrefOffset);
-                if (q() != "xref")
+                MoveTo(StartXrefOffset);
+                if (NextToken() != "xref")
                 {
                     return false;
                 }
@@ -244,12 +244,12 @@ namespace GrapeCity.Documents.Fonts
                 return ReadXrefChain(trailer, true, hashSet, ref num2, ref num);
             }
 
-            this.v(StartXrefOffset);
-            if (this.k() >= 0)
+            this.MoveTo(StartXrefOffset);
+            if (this.SkipWhiteSpaceAndComments() >= 0)
             {
-                var item = aa.Position - 1;
+                var item = m_Stream.Position - 1;
                 hashSet.Add(item);
-                if (this.o(CMapOperators.Xref) && PdfTokenReader.c(ab))
+                if (this.TryMatchKeyword(CMapOperators.Xref) && PdfTokenReader.EndsToken(m_Current))
                 {
                     XrefMode = XrefSource.Table;
                     if (ReadXrefChain(trailer, true, hashSet, ref num2, ref num))
@@ -259,7 +259,7 @@ namespace GrapeCity.Documents.Fonts
                 }
                 else
                 {
-                    v(item);
+                    MoveTo(item);
                     XrefMode = XrefSource.Stream;
                     if (ReadXrefChain(trailer, false, hashSet, ref num2, ref num))
                     {
@@ -275,8 +275,8 @@ namespace GrapeCity.Documents.Fonts
             }
 
             hashSet.Add(StartXrefOffset);
-            v(StartXrefOffset);
-            if (q() != "xref")
+            MoveTo(StartXrefOffset);
+            if (NextToken() != "xref")
             {
                 return false;
             }
@@ -335,7 +335,7 @@ namespace GrapeCity.Documents.Fonts
 
                         num6++;
                         num++;
-                        v(obj);
+                        MoveTo(obj);
                         if (!ReadXrefStream(trailer, num, out obj))
                         {
                             return false;
@@ -349,10 +349,10 @@ namespace GrapeCity.Documents.Fonts
 
                     var num7 = num2 + 1;
                     num++;
-                    v(num5);
-                    if (q() != "xref")
+                    MoveTo(num5);
+                    if (NextToken() != "xref")
                     {
-                        EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.cp, aa.Position));
+                        EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.cp, m_Stream.Position));
                         return false;
                     }
 
@@ -374,7 +374,7 @@ namespace GrapeCity.Documents.Fonts
                         return false;
                     }
 
-                    v(obj);
+                    MoveTo(obj);
                     if (!ReadXrefStream(trailer, num, out obj))
                     {
                         return false;
@@ -389,10 +389,10 @@ namespace GrapeCity.Documents.Fonts
                     return false;
                 }
 
-                v(num5);
-                if (q() != "xref")
+                MoveTo(num5);
+                if (NextToken() != "xref")
                 {
-                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.cp, aa.Position));
+                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.cp, m_Stream.Position));
                     return false;
                 }
 
@@ -412,22 +412,22 @@ namespace GrapeCity.Documents.Fonts
             num2 = -1;
             while (true)
             {
-                var text = q();
+                var text = NextToken();
                 if (text == "trailer")
                 {
                     break;
                 }
 
-                if (!PdfTokenReader.y(text, out var num5))
+                if (!PdfTokenReader.TryParseInt(text, out var num5))
                 {
-                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.br, aa.Position));
+                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.br, m_Stream.Position));
                     return false;
                 }
 
-                text = q();
-                if (!PdfTokenReader.y(text, out var num6))
+                text = NextToken();
+                if (!PdfTokenReader.TryParseInt(text, out var num6))
                 {
-                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.br, aa.Position));
+                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.br, m_Stream.Position));
                     return false;
                 }
 
@@ -438,21 +438,21 @@ namespace GrapeCity.Documents.Fonts
 
                 for (var i = 0; i < num6; i++)
                 {
-                    text = q();
-                    if (!PdfTokenReader.z(text, out var num7))
+                    text = NextToken();
+                    if (!PdfTokenReader.TryParseLong(text, out var num7))
                     {
-                        EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.br, aa.Position));
+                        EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.br, m_Stream.Position));
                         return false;
                     }
 
-                    text = q();
-                    if (!PdfTokenReader.y(text, out var gen))
+                    text = NextToken();
+                    if (!PdfTokenReader.TryParseInt(text, out var gen))
                     {
-                        EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.br, aa.Position));
+                        EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.br, m_Stream.Position));
                         return false;
                     }
 
-                    var c = (char)f();
+                    var c = (char)SkipWhiteSpace();
                     var num8 = num5 + i;
                     if (c == 'n')
                     {
@@ -462,7 +462,7 @@ namespace GrapeCity.Documents.Fonts
                         }
                         else
                         {
-                            EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Warning, Strings.br, aa.Position));
+                            EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Warning, Strings.br, m_Stream.Position));
                         }
                     }
                     else if (c == 'f')
@@ -471,17 +471,17 @@ namespace GrapeCity.Documents.Fonts
                     }
                     else
                     {
-                        EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.br, aa.Position));
+                        EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.br, m_Stream.Position));
                         return false;
                     }
 
-                    ab = aa.ReadByte();
+                    m_Current = m_Stream.ReadByte();
                 }
             }
 
-            if (!(hg() is PdfDict pdfDict))
+            if (!(ReadDirectObject() is PdfDict pdfDict))
             {
-                EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.ct, aa.Position));
+                EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.ct, m_Stream.Position));
                 return false;
             }
 
@@ -503,22 +503,22 @@ namespace GrapeCity.Documents.Fonts
         {
             var state = default(XrefStreamState);
             num2 = -1;
-            if (!(c() is PdfIndirectObject xrefObject))
+            if (!(ReadAnyObject() is PdfIndirectObject xrefObject))
             {
-                EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, aa.Position));
+                EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, m_Stream.Position));
                 return false;
             }
 
             if (!xrefObject.TryGetInt(PdfName.Std.Size, out var num3))
             {
-                EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, aa.Position));
+                EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, m_Stream.Position));
                 return false;
             }
 
             var intArray = xrefObject.GetIntArray(PdfName.Std.W, false);
             if (intArray == null || intArray.Length != 3)
             {
-                EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, aa.Position));
+                EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, m_Stream.Position));
                 return false;
             }
 
@@ -528,7 +528,7 @@ namespace GrapeCity.Documents.Fonts
                 var intArray2 = xrefObject.GetIntArray(PdfName.Std.Index, false);
                 if (intArray2 == null || intArray2.Length == 0 || intArray2.Length % 2 != 0)
                 {
-                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, aa.Position));
+                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, m_Stream.Position));
                     return false;
                 }
 
@@ -559,7 +559,7 @@ namespace GrapeCity.Documents.Fonts
                 state.Data = pdfStreamInfo?.Stream;
                 if (state.Data == null)
                 {
-                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, aa.Position));
+                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, m_Stream.Position));
                     return false;
                 }
 
@@ -588,7 +588,7 @@ namespace GrapeCity.Documents.Fonts
                             switch (num7)
                             {
                                 default:
-                                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, aa.Position));
+                                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, m_Stream.Position));
                                     GeneralHelpers.ReadBigEndianFromStream(state.Data, state.Field2Width);
                                     GeneralHelpers.ReadBigEndianFromStream(state.Data, state.Field3Width);
                                     return false;
@@ -645,16 +645,16 @@ namespace GrapeCity.Documents.Fonts
 
             var num2 = document.ar();
             num = length;
-            if (num > aa.Length - streamObject.g)
+            if (num > m_Stream.Length - streamObject.g)
             {
                 num = -1L;
             }
 
             if (num >= 0)
             {
-                aa.Seek(streamObject.g + num, SeekOrigin.Begin);
-                var buffer = ad.Buffer;
-                var read = aa.Read(buffer, 0, 11);
+                m_Stream.Seek(streamObject.g + num, SeekOrigin.Begin);
+                var buffer = m_Token.Buffer;
+                var read = m_Stream.Read(buffer, 0, 11);
                 if (read < 11)
                 {
                     Array.Clear(buffer, Math.Max(read, 0), 11 - Math.Max(read, 0));
@@ -667,8 +667,8 @@ namespace GrapeCity.Documents.Fonts
 
             if (num < 0)
             {
-                aa.Seek(streamObject.g, SeekOrigin.Begin);
-                var loc2 = BitFlags.al(aa, out var length2, new[] { CMapOperators.EndStream, CMapOperators.EndObj });
+                m_Stream.Seek(streamObject.g, SeekOrigin.Begin);
+                var loc2 = BitFlags.al(m_Stream, out var length2, new[] { CMapOperators.EndStream, CMapOperators.EndObj });
                 if (loc2 < 0 || length2 != 0)
                 {
                     num = -1L;
@@ -685,8 +685,8 @@ namespace GrapeCity.Documents.Fonts
 
         private bool ReadTrailerDuringScan(TrailerInfo trailer)
         {
-            var position = base.a - 1L;
-            if (this.f() < 0)
+            var position = base.Position - 1L;
+            if (this.SkipWhiteSpace() < 0)
             {
                 return false;
             }
@@ -696,22 +696,22 @@ namespace GrapeCity.Documents.Fonts
                 return false;
             }
 
-            if (ab != 60)
+            if (m_Current != 60)
             {
-                v(position);
+                MoveTo(position);
                 return true;
             }
 
-            ab = aa.ReadByte();
-            if (ab != 60)
+            m_Current = m_Stream.ReadByte();
+            if (m_Current != 60)
             {
-                v(position);
+                MoveTo(position);
                 return true;
             }
 
             try
             {
-                var pdfDict = ((PdfTokenReader)this).a();
+                var pdfDict = ((PdfTokenReader)this).ReadDict();
                 if (pdfDict.ContainsKey(PdfName.Std.Root))
                 {
                     trailer.Merge(pdfDict, true);
@@ -719,7 +719,7 @@ namespace GrapeCity.Documents.Fonts
             }
             catch
             {
-                v(position);
+                MoveTo(position);
             }
 
             return true;
@@ -800,7 +800,7 @@ namespace GrapeCity.Documents.Fonts
                             switch (num5)
                             {
                                 default:
-                                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, string.Format(Strings.cx, num5), aa.Position));
+                                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, string.Format(Strings.cx, num5), m_Stream.Position));
                                     GeneralHelpers.ReadBigEndianFromStream(stream, num3);
                                     GeneralHelpers.ReadBigEndianFromStream(stream, num4);
                                     break;
@@ -856,7 +856,7 @@ namespace GrapeCity.Documents.Fonts
                 return false;
             }
 
-            if (!int.TryParse(p(), out var num2))
+            if (!int.TryParse(ReadToken(), out var num2))
             {
                 return true;
             }
@@ -866,7 +866,7 @@ namespace GrapeCity.Documents.Fonts
                 return false;
             }
 
-            if (p() != "obj")
+            if (ReadToken() != "obj")
             {
                 return true;
             }
@@ -876,14 +876,14 @@ namespace GrapeCity.Documents.Fonts
                 return false;
             }
 
-            if (ab != 60 && ab != 37 && ab != 13 && ab != 10)
+            if (m_Current != 60 && m_Current != 37 && m_Current != 13 && m_Current != 10)
             {
                 return true;
             }
 
             document.objectPool.k(0, objectNumber, num2, num);
-            v(num);
-            var pdfObject = c();
+            MoveTo(num);
+            var pdfObject = ReadAnyObject();
             if (pdfObject != null)
             {
                 ReadScannedXrefStream(trailer, pdfObject);
@@ -894,11 +894,11 @@ namespace GrapeCity.Documents.Fonts
 
         private bool RebuildCrossReference(TrailerInfo trailer)
         {
-            v(0L);
-            while (ab >= 0)
+            MoveTo(0L);
+            while (m_Current >= 0)
             {
-                var num = base.a - 1L;
-                var text = p();
+                var num = base.Position - 1L;
+                var text = ReadToken();
                 if (text == "trailer")
                 {
                     if (!ReadTrailerDuringScan(trailer))
@@ -911,9 +911,9 @@ namespace GrapeCity.Documents.Fonts
                     break;
                 }
 
-                if (h() > 0)
+                if (SkipSpaces() > 0)
                 {
-                    i();
+                    SkipLine();
                 }
             }
 
@@ -1030,14 +1030,14 @@ namespace GrapeCity.Documents.Fonts
             var pdfString = base.CreateDecryptedString();
             if (this.Document.Security.DecryptionState == DecryptionStatus.Failed)
             {
-                if (!UndecryptedObjects.Contains(bgx) && this.Document.Security.DecryptHandler.IsEncryptionSupported())
+                if (!UndecryptedObjects.Contains(m_ObjectId) && this.Document.Security.DecryptHandler.IsEncryptionSupported())
                 {
                     pdfString.Flags |= PdfStringFlags.Encrypted;
                 }
             }
-            else if (this.Document.Security.DecryptionState == DecryptionStatus.Success && !UndecryptedObjects.Contains(bgx) && ((af & 6) == 0 || (ae != PdfName.Std.Contents && ae != PdfName.Std.DigestValue)))
+            else if (this.Document.Security.DecryptionState == DecryptionStatus.Success && !UndecryptedObjects.Contains(m_ObjectId) && ((m_State & 6) == 0 || (m_Key != PdfName.Std.Contents && m_Key != PdfName.Std.DigestValue)))
             {
-                this.Document.Security.DecryptHandler.DecryptString(pdfString, bgx.ID, bgx.Gen);
+                this.Document.Security.DecryptHandler.DecryptString(pdfString, m_ObjectId.ID, m_ObjectId.Gen);
             }
 
             return pdfString;
@@ -1051,14 +1051,14 @@ namespace GrapeCity.Documents.Fonts
         public void ReadDocumentStructure(DecryptionOptions decryptionOptions, out IPdfDict catalog, out IPdfDict info, out IPdfDict pages, out bool flag, out string text)
         {
             text = null;
-            v(0L);
-            if (o(CMapOperators.PdfHeader))
+            MoveTo(0L);
+            if (TryMatchKeyword(CMapOperators.PdfHeader))
             {
-                text = p();
+                text = ReadToken();
             }
 
             flag = false;
-            if (c() is IPdfDict pdfDict4)
+            if (ReadAnyObject() is IPdfDict pdfDict4)
             {
                 flag = pdfDict4.ContainsKey(PdfName.Std.Linearized);
             }
@@ -1096,7 +1096,7 @@ namespace GrapeCity.Documents.Fonts
 
         public Stream OpenRawStream(PdfIndirectObject streamObject, EncryptionStreamType encryptionStreamType, bool flag)
         {
-            GeneralHelpers.EnsureReadableOrSeekable(aa);
+            GeneralHelpers.EnsureReadableOrSeekable(m_Stream);
             if (!TryGetStreamLength(streamObject, out var _, out var num))
             {
                 return null;
@@ -1107,19 +1107,19 @@ namespace GrapeCity.Documents.Fonts
             if (flag && this.Document.Security.DecryptionState == DecryptionStatus.Success && !UndecryptedObjects.Contains(streamObject.h))
             {
                 stream = new MemoryStream((int)num);
-                aa.Seek(streamObject.g, SeekOrigin.Begin);
-                this.Document.Security.DecryptHandler.ProcessStream(aa, stream, (int)num, encryptionStreamType, streamObject.h.ID, streamObject.h.Gen);
+                m_Stream.Seek(streamObject.g, SeekOrigin.Begin);
+                this.Document.Security.DecryptHandler.ProcessStream(m_Stream, stream, (int)num, encryptionStreamType, streamObject.h.ID, streamObject.h.Gen);
                 stream.Seek(0L, SeekOrigin.Begin);
             }
             else if (num2 == -1)
             {
-                stream = new RangeStream(aa, streamObject.g, num);
+                stream = new RangeStream(m_Stream, streamObject.g, num);
             }
             else
             {
                 var buffer = new byte[num];
-                aa.Seek(streamObject.g, SeekOrigin.Begin);
-                aa.Read(buffer, 0, buffer.Length);
+                m_Stream.Seek(streamObject.g, SeekOrigin.Begin);
+                m_Stream.Read(buffer, 0, buffer.Length);
                 stream = new MemoryStream(buffer);
             }
 
@@ -1139,7 +1139,7 @@ namespace GrapeCity.Documents.Fonts
 
         public bool TryOpenStream(PdfIndirectObject streamObject, EncryptionStreamType encryptionStreamType, out Stream stream, out PdfName filter, out IPdfDict decodeParams, out bool isStreamDecrypted, out IPdfDict cryptParams, out long length)
         {
-            GeneralHelpers.EnsureReadableOrSeekable(aa);
+            GeneralHelpers.EnsureReadableOrSeekable(m_Stream);
             long num;
             if (!TryGetStreamLength(streamObject, out _, out length))
             {
@@ -1156,8 +1156,8 @@ namespace GrapeCity.Documents.Fonts
             if (Document.Security.DecryptionState == DecryptionStatus.Success && !UndecryptedObjects.Contains(streamObject.h))
             {
                 stream2 = new MemoryStream((int)length);
-                aa.Seek(streamObject.g, SeekOrigin.Begin);
-                Document.Security.DecryptHandler.ProcessStream(aa, stream2, (int)length, encryptionStreamType, streamObject.h.ID, streamObject.h.Gen);
+                m_Stream.Seek(streamObject.g, SeekOrigin.Begin);
+                Document.Security.DecryptHandler.ProcessStream(m_Stream, stream2, (int)length, encryptionStreamType, streamObject.h.ID, streamObject.h.Gen);
                 stream2.Seek(0L, SeekOrigin.Begin);
             }
             else
@@ -1173,13 +1173,13 @@ namespace GrapeCity.Documents.Fonts
 
                 if (num == -1)
                 {
-                    stream2 = new RangeStream(aa, streamObject.g, length);
+                    stream2 = new RangeStream(m_Stream, streamObject.g, length);
                 }
                 else
                 {
                     var buffer = new byte[length];
-                    aa.Seek(streamObject.g, SeekOrigin.Begin);
-                    aa.Read(buffer, 0, buffer.Length);
+                    m_Stream.Seek(streamObject.g, SeekOrigin.Begin);
+                    m_Stream.Read(buffer, 0, buffer.Length);
                     stream2 = new MemoryStream(buffer);
                 }
             }
@@ -1197,7 +1197,7 @@ namespace GrapeCity.Documents.Fonts
 
         public void LoadStreamContent(PdfIndirectObject streamObject, StreamBuffer buffer, bool reuse)
         {
-            GeneralHelpers.EnsureReadableOrSeekable(aa);
+            GeneralHelpers.EnsureReadableOrSeekable(m_Stream);
             TryGetStreamLength(streamObject, out var _, out var num);
             if (num <= 0)
             {
@@ -1210,8 +1210,8 @@ namespace GrapeCity.Documents.Fonts
             {
                 using (var memoryStream = new MemoryStream((int)num))
                 {
-                    aa.Seek(streamObject.g, SeekOrigin.Begin);
-                    Document.Security.DecryptHandler.ProcessStream(aa, memoryStream, (int)num, encryptionStreamType, streamObject.ObjID.ID, streamObject.ObjID.Gen);
+                    m_Stream.Seek(streamObject.g, SeekOrigin.Begin);
+                    Document.Security.DecryptHandler.ProcessStream(m_Stream, memoryStream, (int)num, encryptionStreamType, streamObject.ObjID.ID, streamObject.ObjID.Gen);
                     buffer.b = memoryStream.ToArray();
                     buffer.Set(PdfName.Std.Length, PdfNumber.GetOrCreate(buffer.b.Length));
                 }
@@ -1227,7 +1227,7 @@ namespace GrapeCity.Documents.Fonts
             }
             else
             {
-                buffer.c = aa;
+                buffer.c = m_Stream;
                 buffer.d = streamObject.g;
                 buffer.e = num;
             }

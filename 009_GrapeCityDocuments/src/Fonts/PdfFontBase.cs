@@ -29,10 +29,10 @@ namespace GrapeCity.Documents.Fonts
 
     public override void ApplyFontDescriptor()
     {
-      FontEmbedMode embedMode = this.atk.i;
+      FontEmbedMode embedMode = this.Handler.i;
       // Widths are rewritten only when the whole code range may be shown; a subset keeps the
       // widths that AddGlyph set for the glyphs actually used.
-      if (this.atk.f() || embedMode == FontEmbedMode.NoEmbedding || embedMode == FontEmbedMode.EmbedFullFont)
+      if (this.Handler.f() || embedMode == FontEmbedMode.NoEmbedding || embedMode == FontEmbedMode.EmbedFullFont)
       {
         GlyphEncodingTable encodingTable = this.GetEncodingTable();
         // Codes 0 to 31 are skipped, so their widths stay as the font object holds them.
@@ -45,21 +45,21 @@ namespace GrapeCity.Documents.Fonts
           ushort glyphIndex;
           // A glyph already added is skipped because AddGlyph has set its width from the glyph
           // data.
-          if (glyphName != ".notdef" && this.b.TryGetGlyphIndex(glyphName, out glyphIndex) && this.GetGlyph(glyphIndex, false) == null)
+          if (glyphName != ".notdef" && this.Tables.TryGetGlyphIndex(glyphName, out glyphIndex) && this.GetGlyph(glyphIndex, false) == null)
           {
-            short glyphWidth = (short) this.b.GetGlyphWidth((int) glyphIndex);
+            short glyphWidth = (short) this.Tables.GetGlyphWidth((int) glyphIndex);
             // Scales font units to the 1000-unit text space and rounds half up; for example 1229
             // units in a 2048 em gives 600.08 + 0.5, truncated to 600.
-            width = (float) (short) (1000f / this.a.UnitsPerEm * glyphWidth + 0.5f);
+            width = (float) (short) (1000f / this.MachineFont.UnitsPerEm * glyphWidth + 0.5f);
           }
           this.type1Font.TryAdjustWidth(code, width);
         }
       }
       // The steps below run only when the font program is embedded.
-      if (this.atk.i == FontEmbedMode.NoEmbedding)
+      if (this.Handler.i == FontEmbedMode.NoEmbedding)
         return;
       // The font tag must hold the standard font metrics; any other tag makes this cast throw.
-      GrapeCity.Documents.Pdf.StandardFonts.FontProgram metrics = ((GrapeCity.Documents.Pdf.StandardFonts.StandardFont) this.atk.Font.Tag).Program;
+      GrapeCity.Documents.Pdf.StandardFonts.FontProgram metrics = ((GrapeCity.Documents.Pdf.StandardFonts.StandardFont) this.Handler.Font.Tag).Program;
       EmbeddedFontFile fontFile = new EmbeddedFontFile(new FontDataSource(metrics.Data));
       ((ContentStreamSet) fontFile).d = PdfName.Std.Type1;
       fontFile.d = new int?(metrics.Length1);
@@ -75,7 +75,7 @@ namespace GrapeCity.Documents.Fonts
       if (vertical)
         throw new Exception("Standard PDF font [" + this.type1Font.BaseFont + "] can not be used to render vertical text.");
       GlyphEntry entry;
-      this.glyphEntries.a(glyphId, out entry);
+      this.glyphEntries.TryGetValue(glyphId, out entry);
       return entry;
     }
   }

@@ -15,10 +15,10 @@ namespace GrapeCity.Documents.Fonts
     }
 
     /// <summary>The position of the stream (one after the byte under the reader).</summary>
-    protected new long a => aa.Position;
+    protected long Position => m_Stream.Position;
 
     /// <summary>The file read.</summary>
-    public Stream SourceStream => aa;
+    public Stream SourceStream => m_Stream;
 
     /// <summary>
     /// The position of the file, saved and put back around reads when the file is also written
@@ -26,8 +26,8 @@ namespace GrapeCity.Documents.Fonts
     /// </summary>
     public long StreamPosition
     {
-      get => aa.Position;
-      set => aa.Position = value;
+      get => m_Stream.Position;
+      set => m_Stream.Position = value;
     }
 
     /// <summary>
@@ -35,86 +35,86 @@ namespace GrapeCity.Documents.Fonts
     /// (for a stream, with the position of its data; the reader then stands after "endobj"),
     /// anything else the direct object.
     /// </summary>
-    public IPdfObject c()
+    public IPdfObject ReadAnyObject()
     {
-      k();
-      long start = aa.Position - 1;
-      if (ab >= '0' && ab <= '9')
+      SkipWhiteSpaceAndComments();
+      long start = m_Stream.Position - 1;
+      if (m_Current >= '0' && m_Current <= '9')
       {
-        string first = p();
-        k();
-        if (ab >= '0' && ab <= '9' && y(first, out int number))
+        string first = ReadToken();
+        SkipWhiteSpaceAndComments();
+        if (m_Current >= '0' && m_Current <= '9' && TryParseInt(first, out int number))
         {
-          string second = p();
-          k();
-          if (y(second, out int gen) && o(CMapOperators.Obj) && c(ab))
+          string second = ReadToken();
+          SkipWhiteSpaceAndComments();
+          if (TryParseInt(second, out int gen) && TryMatchKeyword(CMapOperators.Obj) && EndsToken(m_Current))
             return ReadIndirectBody(new PdfObjID(number, gen));
         }
-        v(start);
+        MoveTo(start);
       }
-      return hg();
+      return ReadDirectObject();
     }
 
     private PdfIndirectObject ReadIndirectBody(PdfObjID id)
     {
-      var saved = bgx;
-      bgx = id;
+      var saved = m_ObjectId;
+      m_ObjectId = id;
       try
       {
-        var value = hg();
+        var value = ReadDirectObject();
         var result = new PdfIndirectObject(this, id, value);
-        k();
-        if (o(CMapOperators.StreamKeyword))
+        SkipWhiteSpaceAndComments();
+        if (TryMatchKeyword(CMapOperators.StreamKeyword))
         {
           // The data starts after the end of line that follows the keyword (CR LF or LF; a lone
           // CR is taken too).
-          if (ab == 13)
-            ab = aa.ReadByte();
-          long dataStart = ab == 10 ? aa.Position : aa.Position - 1;
+          if (m_Current == 13)
+            m_Current = m_Stream.ReadByte();
+          long dataStart = m_Current == 10 ? m_Stream.Position : m_Stream.Position - 1;
           result.g = dataStart;
           SkipStreamData(result);
         }
-        k();
-        o(CMapOperators.EndObj);
+        SkipWhiteSpaceAndComments();
+        TryMatchKeyword(CMapOperators.EndObj);
         return result;
       }
       finally
       {
-        bgx = saved;
+        m_ObjectId = saved;
       }
     }
 
     /// <summary>Moves past the data of a stream: by its direct Length when "endstream" stands there, else to the next "endstream".</summary>
     private void SkipStreamData(PdfIndirectObject obj)
     {
-      if (obj.Dict.TryGetValue(PdfName.Std.Length, out var lengthObj) && lengthObj is IPdfNumber n && n.Number >= 0 && obj.g + (long) n.Number <= aa.Length)
+      if (obj.Dict.TryGetValue(PdfName.Std.Length, out var lengthObj) && lengthObj is IPdfNumber n && n.Number >= 0 && obj.g + (long) n.Number <= m_Stream.Length)
       {
-        v(obj.g + (long) n.Number);
-        k();
-        if (o(CMapOperators.EndStream))
+        MoveTo(obj.g + (long) n.Number);
+        SkipWhiteSpaceAndComments();
+        if (TryMatchKeyword(CMapOperators.EndStream))
         {
           obj.DataLength = (long) n.Number;
           return;
         }
       }
-      aa.Seek(obj.g, SeekOrigin.Begin);
-      long found = BitFlags.al(aa, out int index, new[] { CMapOperators.EndStream });
+      m_Stream.Seek(obj.g, SeekOrigin.Begin);
+      long found = BitFlags.al(m_Stream, out int index, new[] { CMapOperators.EndStream });
       if (found < 0)
       {
-        aa.Seek(0, SeekOrigin.End);
-        ab = -1;
+        m_Stream.Seek(0, SeekOrigin.End);
+        m_Current = -1;
         return;
       }
       // The end of line before "endstream" is no part of the data.
       long end = found;
-      aa.Seek(end - 1, SeekOrigin.Begin);
-      if (end > obj.g && aa.ReadByte() == 10)
+      m_Stream.Seek(end - 1, SeekOrigin.Begin);
+      if (end > obj.g && m_Stream.ReadByte() == 10)
         end--;
-      aa.Seek(end - 1, SeekOrigin.Begin);
-      if (end > obj.g && aa.ReadByte() == 13)
+      m_Stream.Seek(end - 1, SeekOrigin.Begin);
+      if (end > obj.g && m_Stream.ReadByte() == 13)
         end--;
       obj.DataLength = end - obj.g;
-      v(found + CMapOperators.EndStream.Length);
+      MoveTo(found + CMapOperators.EndStream.Length);
     }
   }
 }

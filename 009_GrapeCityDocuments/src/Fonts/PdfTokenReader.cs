@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Fonts
   /// <summary>
   /// Reads the tokens and direct objects of PDF syntax from a stream: numbers, names, strings,
   /// arrays, dictionaries, true/false/null and references ("N G R").
-  /// The byte under the reader is kept in ab, the stream stands one byte after it.
+  /// The byte under the reader is kept in m_Current, the stream stands one byte after it.
   /// </summary>
   internal partial class PdfTokenReader
   {
@@ -40,22 +40,22 @@ namespace GrapeCity.Documents.Fonts
     }
 
     /// <summary>The data read.</summary>
-    protected internal Stream aa;
+    protected internal Stream m_Stream;
     /// <summary>The byte under the reader, -1 at the end of the data.</summary>
-    protected int ab;
+    protected int m_Current;
     /// <summary>The bytes of the last token.</summary>
-    protected TokenBuffer ad = new TokenBuffer();
+    protected TokenBuffer m_Token = new TokenBuffer();
     /// <summary>The key of the dictionary entry whose value is read.</summary>
-    protected PdfName ae;
+    protected PdfName m_Key;
     /// <summary>State bits of the reader (see PdfCrossRefParser).</summary>
-    protected int af;
+    protected int m_State;
     /// <summary>The indirect object being read (strings of it are decrypted with its number).</summary>
-    protected PdfObjID bgx;
+    protected PdfObjID m_ObjectId;
 
     public PdfTokenReader(Stream s)
     {
-      aa = s;
-      ab = -1;
+      m_Stream = s;
+      m_Current = -1;
     }
 
     /// <summary>The document whose objects references point to.</summary>
@@ -63,19 +63,19 @@ namespace GrapeCity.Documents.Fonts
 
     #region character classes
     /// <summary>White space of PDF syntax: NUL, tab, line feed, form feed, carriage return, space.</summary>
-    internal static bool d(byte b) => b == 32 || b == 10 || b == 13 || b == 9 || b == 12 || b == 0;
+    internal static bool IsWhiteSpace(byte b) => b == 32 || b == 10 || b == 13 || b == 9 || b == 12 || b == 0;
 
     /// <summary>True when the byte ends a regular token: white space, a delimiter or the end of the data.</summary>
-    internal static bool c(int b) => b < 0 || d((byte) b) || Pdf.Writer.PdfStreamWriterBase.IsDelimiter(b);
+    internal static bool EndsToken(int b) => b < 0 || IsWhiteSpace((byte) b) || Pdf.Writer.PdfStreamWriterBase.IsDelimiter(b);
 
     /// <summary>Parses a non-negative integer token (an object number, a count, a generation).</summary>
-    internal static bool y(string token, out int value)
+    internal static bool TryParseInt(string token, out int value)
     {
       return int.TryParse(token, NumberStyles.None, CultureInfo.InvariantCulture, out value);
     }
 
     /// <summary>Parses a non-negative long token (a byte offset).</summary>
-    internal static bool z(string token, out long value)
+    internal static bool TryParseLong(string token, out long value)
     {
       return long.TryParse(token, NumberStyles.None, CultureInfo.InvariantCulture, out value);
     }
@@ -83,135 +83,135 @@ namespace GrapeCity.Documents.Fonts
 
     #region moving
     /// <summary>Moves the reader to a position of the data.</summary>
-    public void v(long position)
+    public void MoveTo(long position)
     {
-      aa.Seek(position, SeekOrigin.Begin);
-      ab = aa.ReadByte();
+      m_Stream.Seek(position, SeekOrigin.Begin);
+      m_Current = m_Stream.ReadByte();
     }
 
     /// <summary>Where the reader stands (the position of the byte under it; -1 at the end), for RestorePosition.</summary>
-    internal long SavePosition() => ab < 0 ? -1L : aa.Position - 1;
+    internal long SavePosition() => m_Current < 0 ? -1L : m_Stream.Position - 1;
 
     /// <summary>Puts the reader back where SavePosition found it.</summary>
     internal void RestorePosition(long position)
     {
       if (position < 0)
       {
-        aa.Seek(0, SeekOrigin.End);
-        ab = -1;
+        m_Stream.Seek(0, SeekOrigin.End);
+        m_Current = -1;
       }
       else
-        v(position);
+        MoveTo(position);
     }
 
     protected int Next()
     {
-      ab = aa.ReadByte();
-      return ab;
+      m_Current = m_Stream.ReadByte();
+      return m_Current;
     }
 
     /// <summary>Skips white space; returns the byte reached.</summary>
-    public int f()
+    public int SkipWhiteSpace()
     {
-      while (ab >= 0 && d((byte) ab))
-        ab = aa.ReadByte();
-      return ab;
+      while (m_Current >= 0 && IsWhiteSpace((byte) m_Current))
+        m_Current = m_Stream.ReadByte();
+      return m_Current;
     }
 
     /// <summary>Skips white space and comments; returns the byte reached.</summary>
-    public int k()
+    public int SkipWhiteSpaceAndComments()
     {
-      while (ab >= 0)
+      while (m_Current >= 0)
       {
-        if (d((byte) ab))
-          ab = aa.ReadByte();
-        else if (ab == '%')
+        if (IsWhiteSpace((byte) m_Current))
+          m_Current = m_Stream.ReadByte();
+        else if (m_Current == '%')
         {
-          while (ab >= 0 && ab != 10 && ab != 13)
-            ab = aa.ReadByte();
+          while (m_Current >= 0 && m_Current != 10 && m_Current != 13)
+            m_Current = m_Stream.ReadByte();
         }
         else
           break;
       }
-      return ab;
+      return m_Current;
     }
 
-    /// <summary>Same as k: skips white space and comments.</summary>
-    public int j() => k();
+    /// <summary>Same as SkipWhiteSpaceAndComments: skips white space and comments.</summary>
+    public int j() => SkipWhiteSpaceAndComments();
 
-    public int l() => k();
+    public int l() => SkipWhiteSpaceAndComments();
 
     /// <summary>Skips spaces and tabs (not the end of the line); returns the byte reached.</summary>
-    public int h()
+    public int SkipSpaces()
     {
-      while (ab == 32 || ab == 9 || ab == 0 || ab == 12)
-        ab = aa.ReadByte();
-      return ab;
+      while (m_Current == 32 || m_Current == 9 || m_Current == 0 || m_Current == 12)
+        m_Current = m_Stream.ReadByte();
+      return m_Current;
     }
 
     /// <summary>Skips the rest of the line and its end.</summary>
-    public void i()
+    public void SkipLine()
     {
-      while (ab >= 0 && ab != 10 && ab != 13)
-        ab = aa.ReadByte();
-      while (ab == 10 || ab == 13)
-        ab = aa.ReadByte();
+      while (m_Current >= 0 && m_Current != 10 && m_Current != 13)
+        m_Current = m_Stream.ReadByte();
+      while (m_Current == 10 || m_Current == 13)
+        m_Current = m_Stream.ReadByte();
     }
 
     /// <summary>
     /// Reads a regular token where the reader stands (a delimiter alone is a token of one byte);
     /// "" at the end of the data.
     /// </summary>
-    public string p()
+    public string ReadToken()
     {
-      ad.Length = 0;
-      if (ab < 0)
+      m_Token.Length = 0;
+      if (m_Current < 0)
         return string.Empty;
-      if (c(ab))
+      if (EndsToken(m_Current))
       {
-        ad.Add(ab);
-        ab = aa.ReadByte();
-        return ad.AsAscii();
+        m_Token.Add(m_Current);
+        m_Current = m_Stream.ReadByte();
+        return m_Token.AsAscii();
       }
-      while (!c(ab))
+      while (!EndsToken(m_Current))
       {
-        ad.Add(ab);
-        ab = aa.ReadByte();
+        m_Token.Add(m_Current);
+        m_Current = m_Stream.ReadByte();
       }
-      return ad.AsAscii();
+      return m_Token.AsAscii();
     }
 
     /// <summary>Skips white space and comments and reads the next token.</summary>
-    public string q()
+    public string NextToken()
     {
-      k();
-      return p();
+      SkipWhiteSpaceAndComments();
+      return ReadToken();
     }
 
     /// <summary>Reads the next token as a non-negative long.</summary>
-    public bool n(out long value)
+    public bool TryReadLong(out long value)
     {
-      return z(q(), out value);
+      return TryParseLong(NextToken(), out value);
     }
 
     /// <summary>
     /// True when the bytes where the reader stands are the keyword; the reader then stands after
     /// it, else it does not move.
     /// </summary>
-    public bool o(byte[] keyword)
+    public bool TryMatchKeyword(byte[] keyword)
     {
-      if (ab != keyword[0])
+      if (m_Current != keyword[0])
         return false;
-      long start = aa.Position - 1;
+      long start = m_Stream.Position - 1;
       for (int i = 1; i < keyword.Length; i++)
       {
-        if (aa.ReadByte() != keyword[i])
+        if (m_Stream.ReadByte() != keyword[i])
         {
-          v(start);
+          MoveTo(start);
           return false;
         }
       }
-      ab = aa.ReadByte();
+      m_Current = m_Stream.ReadByte();
       return true;
     }
     #endregion
@@ -221,22 +221,22 @@ namespace GrapeCity.Documents.Fonts
     /// Reads a dictionary whose "&lt;&lt;" the reader stands in (on its first or its second
     /// '&lt;', as the scan of a damaged file leaves it).
     /// </summary>
-    public IPdfDict a()
+    public IPdfDict ReadDict()
     {
-      k();
-      if (ab != '<')
+      SkipWhiteSpaceAndComments();
+      if (m_Current != '<')
         throw new PdfException("A dictionary was expected.");
-      ab = aa.ReadByte();
-      if (ab == '<')
-        ab = aa.ReadByte();
+      m_Current = m_Stream.ReadByte();
+      if (m_Current == '<')
+        m_Current = m_Stream.ReadByte();
       return ReadDictBody();
     }
 
     /// <summary>Reads the next direct object; null at the end of the data or at a closing delimiter.</summary>
-    public IPdfObject hg()
+    public IPdfObject ReadDirectObject()
     {
-      k();
-      switch (ab)
+      SkipWhiteSpaceAndComments();
+      switch (m_Current)
       {
         case -1:
           return null;
@@ -249,7 +249,7 @@ namespace GrapeCity.Documents.Fonts
         case '<':
           if (Next() == '<')
           {
-            ab = aa.ReadByte();
+            m_Current = m_Stream.ReadByte();
             return ReadDictBody();
           }
           return ReadHexString();
@@ -260,7 +260,7 @@ namespace GrapeCity.Documents.Fonts
         case '{':
           return null;
       }
-      string token = p();
+      string token = ReadToken();
       switch (token)
       {
         case "true":
@@ -286,27 +286,27 @@ namespace GrapeCity.Documents.Fonts
     /// <summary>After an integer: when "G R" follows, the reference; else the reader goes back.</summary>
     private IPdfObject TryReadReference(int objNumber)
     {
-      long saved = aa.Position - 1;
-      int savedByte = ab;
-      k();
-      if (ab >= '0' && ab <= '9')
+      long saved = m_Stream.Position - 1;
+      int savedByte = m_Current;
+      SkipWhiteSpaceAndComments();
+      if (m_Current >= '0' && m_Current <= '9')
       {
-        string gen = p();
-        k();
-        if (ab == 'R' && y(gen, out int g))
+        string gen = ReadToken();
+        SkipWhiteSpaceAndComments();
+        if (m_Current == 'R' && TryParseInt(gen, out int g))
         {
-          ab = aa.ReadByte();
-          if (c(ab))
+          m_Current = m_Stream.ReadByte();
+          if (EndsToken(m_Current))
             return CreateReference(new PdfObjID(objNumber, g));
         }
       }
       if (savedByte < 0)
       {
-        aa.Seek(0, SeekOrigin.End);
-        ab = -1;
+        m_Stream.Seek(0, SeekOrigin.End);
+        m_Current = -1;
       }
       else
-        v(saved);
+        MoveTo(saved);
       return null;
     }
 
@@ -337,43 +337,43 @@ namespace GrapeCity.Documents.Fonts
 
     private PdfName ReadName()
     {
-      ad.Length = 0;
-      ab = aa.ReadByte();
-      while (!c(ab))
+      m_Token.Length = 0;
+      m_Current = m_Stream.ReadByte();
+      while (!EndsToken(m_Current))
       {
-        if (ab == '#')
+        if (m_Current == '#')
         {
-          int h1 = AsciiHexFilter.HexValue(aa.ReadByte());
-          int h2 = AsciiHexFilter.HexValue(aa.ReadByte());
+          int h1 = AsciiHexFilter.HexValue(m_Stream.ReadByte());
+          int h2 = AsciiHexFilter.HexValue(m_Stream.ReadByte());
           if (h1 >= 0 && h2 >= 0)
-            ad.Add(h1 * 16 + h2);
+            m_Token.Add(h1 * 16 + h2);
         }
         else
-          ad.Add(ab);
-        ab = aa.ReadByte();
+          m_Token.Add(m_Current);
+        m_Current = m_Stream.ReadByte();
       }
-      return PdfName.GetOrCreate(ad.ToArray());
+      return PdfName.GetOrCreate(m_Token.ToArray());
     }
 
     private PdfArray ReadArray()
     {
-      ab = aa.ReadByte();
+      m_Current = m_Stream.ReadByte();
       var array = new PdfArray();
       while (true)
       {
-        k();
-        if (ab < 0)
+        SkipWhiteSpaceAndComments();
+        if (m_Current < 0)
           break;
-        if (ab == ']')
+        if (m_Current == ']')
         {
-          ab = aa.ReadByte();
+          m_Current = m_Stream.ReadByte();
           break;
         }
-        var item = hg();
+        var item = ReadDirectObject();
         if (item == null)
         {
           // A stray closing delimiter: skip it.
-          ab = aa.ReadByte();
+          m_Current = m_Stream.ReadByte();
           continue;
         }
         array.Array.Add(item);
@@ -386,27 +386,27 @@ namespace GrapeCity.Documents.Fonts
       var dict = new PdfDict();
       while (true)
       {
-        k();
-        if (ab < 0)
+        SkipWhiteSpaceAndComments();
+        if (m_Current < 0)
           break;
-        if (ab == '>')
+        if (m_Current == '>')
         {
           if (Next() == '>')
-            ab = aa.ReadByte();
+            m_Current = m_Stream.ReadByte();
           break;
         }
-        if (ab != '/')
+        if (m_Current != '/')
         {
           // Not a key: skip the token and go on with the next entry.
-          if (hg() == null)
-            ab = aa.ReadByte();
+          if (ReadDirectObject() == null)
+            m_Current = m_Stream.ReadByte();
           continue;
         }
         var key = ReadName();
-        var saved = ae;
-        ae = key;
-        var value = hg();
-        ae = saved;
+        var saved = m_Key;
+        m_Key = key;
+        var value = ReadDirectObject();
+        m_Key = saved;
         if (value == null)
           continue;
         if (value != PdfNull.Instance)
@@ -417,25 +417,25 @@ namespace GrapeCity.Documents.Fonts
 
     private PdfString ReadLiteralString()
     {
-      ad.Length = 0;
+      m_Token.Length = 0;
       int depth = 1;
-      ab = aa.ReadByte();
-      while (ab >= 0)
+      m_Current = m_Stream.ReadByte();
+      while (m_Current >= 0)
       {
-        if (ab == '\\')
+        if (m_Current == '\\')
         {
-          ab = aa.ReadByte();
-          switch (ab)
+          m_Current = m_Stream.ReadByte();
+          switch (m_Current)
           {
-            case 'n': ad.Add(10); break;
-            case 'r': ad.Add(13); break;
-            case 't': ad.Add(9); break;
-            case 'b': ad.Add(8); break;
-            case 'f': ad.Add(12); break;
+            case 'n': m_Token.Add(10); break;
+            case 'r': m_Token.Add(13); break;
+            case 't': m_Token.Add(9); break;
+            case 'b': m_Token.Add(8); break;
+            case 'f': m_Token.Add(12); break;
             case 13:
               // A backslash at the end of a line joins the lines.
-              ab = aa.ReadByte();
-              if (ab != 10)
+              m_Current = m_Stream.ReadByte();
+              if (m_Current != 10)
                 continue;
               break;
             case 10:
@@ -443,72 +443,72 @@ namespace GrapeCity.Documents.Fonts
             case -1:
               continue;
             default:
-              if (ab >= '0' && ab <= '7')
+              if (m_Current >= '0' && m_Current <= '7')
               {
-                int code = ab - '0';
+                int code = m_Current - '0';
                 for (int i = 0; i < 2; i++)
                 {
-                  ab = aa.ReadByte();
-                  if (ab < '0' || ab > '7')
+                  m_Current = m_Stream.ReadByte();
+                  if (m_Current < '0' || m_Current > '7')
                     break;
-                  code = code * 8 + (ab - '0');
+                  code = code * 8 + (m_Current - '0');
                 }
-                ad.Add(code & 255);
-                if (ab < '0' || ab > '7')
+                m_Token.Add(code & 255);
+                if (m_Current < '0' || m_Current > '7')
                   continue;
               }
               else
-                ad.Add(ab);
+                m_Token.Add(m_Current);
               break;
           }
-          ab = aa.ReadByte();
+          m_Current = m_Stream.ReadByte();
           continue;
         }
-        if (ab == '(')
+        if (m_Current == '(')
           depth++;
-        else if (ab == ')' && --depth == 0)
+        else if (m_Current == ')' && --depth == 0)
         {
-          ab = aa.ReadByte();
+          m_Current = m_Stream.ReadByte();
           break;
         }
-        if (ab == 13)
+        if (m_Current == 13)
         {
           // An end of line in a string reads as a line feed.
-          ad.Add(10);
-          ab = aa.ReadByte();
-          if (ab == 10)
-            ab = aa.ReadByte();
+          m_Token.Add(10);
+          m_Current = m_Stream.ReadByte();
+          if (m_Current == 10)
+            m_Current = m_Stream.ReadByte();
           continue;
         }
-        ad.Add(ab);
-        ab = aa.ReadByte();
+        m_Token.Add(m_Current);
+        m_Current = m_Stream.ReadByte();
       }
       return CreateDecryptedString();
     }
 
     private PdfString ReadHexString()
     {
-      ad.Length = 0;
+      m_Token.Length = 0;
       int high = -1;
-      while (ab >= 0 && ab != '>')
+      while (m_Current >= 0 && m_Current != '>')
       {
-        int digit = AsciiHexFilter.HexValue(ab);
+        int digit = AsciiHexFilter.HexValue(m_Current);
         if (digit >= 0)
         {
           if (high < 0)
             high = digit;
           else
           {
-            ad.Add(high * 16 + digit);
+            m_Token.Add(high * 16 + digit);
             high = -1;
           }
         }
-        ab = aa.ReadByte();
+        m_Current = m_Stream.ReadByte();
       }
       if (high >= 0)
-        ad.Add(high * 16);
-      if (ab == '>')
-        ab = aa.ReadByte();
+        m_Token.Add(high * 16);
+      if (m_Current == '>')
+        m_Current = m_Stream.ReadByte();
       var s = CreateDecryptedString();
       s.Flags |= PdfStringFlags.HexFormat;
       return s;
@@ -521,32 +521,32 @@ namespace GrapeCity.Documents.Fonts
     /// </summary>
     public byte[] ReadInlineImageData()
     {
-      if (ab >= 0 && d((byte) ab))
-        ab = aa.ReadByte();
+      if (m_Current >= 0 && IsWhiteSpace((byte) m_Current))
+        m_Current = m_Stream.ReadByte();
       var data = new List<byte>();
-      while (ab >= 0)
+      while (m_Current >= 0)
       {
-        if (ab == 'E' && data.Count > 0 && d(data[data.Count - 1]))
+        if (m_Current == 'E' && data.Count > 0 && IsWhiteSpace(data[data.Count - 1]))
         {
-          long mark = aa.Position;
-          int next = aa.ReadByte();
-          int after = next == 'I' ? aa.ReadByte() : -2;
-          if (next == 'I' && (after < 0 || c(after)))
+          long mark = m_Stream.Position;
+          int next = m_Stream.ReadByte();
+          int after = next == 'I' ? m_Stream.ReadByte() : -2;
+          if (next == 'I' && (after < 0 || EndsToken(after)))
           {
             data.RemoveAt(data.Count - 1);
-            ab = after;
+            m_Current = after;
             return data.ToArray();
           }
-          aa.Position = mark;
+          m_Stream.Position = mark;
         }
-        data.Add((byte) ab);
-        ab = aa.ReadByte();
+        data.Add((byte) m_Current);
+        m_Current = m_Stream.ReadByte();
       }
       return data.ToArray();
     }
 
     /// <summary>The string of the bytes of the last token; a document reader decrypts it.</summary>
-    protected virtual PdfString CreateDecryptedString() => new PdfString(ad.ToArray());
+    protected virtual PdfString CreateDecryptedString() => new PdfString(m_Token.ToArray());
     #endregion
   }
 

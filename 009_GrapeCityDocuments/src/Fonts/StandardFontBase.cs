@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Fonts
 
     protected void InitializeFont()
     {
-      GrapeCity.Documents.Text.Font font = base.a;
+      GrapeCity.Documents.Text.Font font = base.MachineFont;
       StandardFont fontInfo = (StandardFont) font.Tag;
       // The encoding starts from an empty table, so each used code gets a Differences entry the
       // first time it is needed.
@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Fonts
       this.encoding.SetTable(new GlyphEncodingTable());
       FontDescriptor descriptor = new FontDescriptor();
       descriptor.ae_ = fontInfo.BaseFont;
-      descriptor.Flags = new FontDescriptorFlags?(FontBase.f(font));
+      descriptor.Flags = new FontDescriptorFlags?(FontBase.GetDescriptorFlags(font));
       descriptor.FontBBox = new System.Nullable<System.Drawing.RectangleF>(System.Drawing.RectangleF.FromLTRB((float) font.LeftBBoxPdf, (float) font.TopBBoxPdf, (float) font.RightBBoxPdf, (float) font.BottomBBoxPdf));
       descriptor.ItalicAngle = new float?((float) (font.FontItalic ? font.ItalicAngle / 10f : 0f));
       descriptor.Ascent = new float?((float) font.AscentPdf);
@@ -51,24 +51,24 @@ namespace GrapeCity.Documents.Fonts
     {
       GlyphInfo2 glyph = this.CreateGlyphInfo(glyphId);
       GlyphEntry entry = new GlyphEntry();
-      entry.b = glyph;
-      entry.c = (Font) this.type1Font;
-      string glyphName = this.b.GetGlyphName((int) glyphId);
+      entry.Glyph = glyph;
+      entry.PdfFont = (Font) this.type1Font;
+      string glyphName = this.Tables.GetGlyphName((int) glyphId);
       byte code;
       // A glyph with no code in this font's encoding table cannot be shown with one-byte codes, so
       // the call throws.
       if (!this.GetEncodingTable().CodeByName.TryGetValue(glyphName, out code))
-        throw new Exception(string.Format(GrapeCity.Documents.Pdf.Localization.Strings.i, (object) base.a.FontFamilyName));
+        throw new Exception(string.Format(GrapeCity.Documents.Pdf.Localization.Strings.i, (object) base.MachineFont.FontFamilyName));
       // Only codes still undefined get a Differences entry, so a code used again adds no
       // duplicate.
       if (this.encoding.GetEncodingTable().GlyphNames[(int) code] == ".notdef")
         this.encoding.SetDifference(code, glyphName);
       // The high byte marks this as a one-byte simple font code; the low byte is the code.
-      entry.atg = 16777216U /*0x01000000*/ | (uint) code;
+      entry.PackedCode = 16777216U /*0x01000000*/ | (uint) code;
       this.glyphEntries.Add(entry);
       if (!string.IsNullOrEmpty(text))
-        this.cmapTable.d[(int) code] = text;
-      this.type1Font.TryAdjustWidth(code, (float) glyph.d);
+        this.cmapTable.Texts[(int) code] = text;
+      this.type1Font.TryAdjustWidth(code, (float) glyph.Width);
       return entry;
     }
   }

@@ -55,25 +55,25 @@ namespace GrapeCity.Documents.Fonts {
 			if (firstRun == lastRun)
 			{
 				RunFragmentFragment part = TextRunMapper.CreateRunPart(rf, firstRun, firstIndex, lastIndex - firstIndex + 1);
-				fragment.g.Add(part);
-				fragment.b = part.BoundsR.X;
-				fragment.c += part.BoundsR.Width;
+				fragment.RunFragments.Add(part);
+				fragment.Left = part.BoundsR.X;
+				fragment.Width += part.BoundsR.Width;
 			}
 			else
 			{
 				RunFragmentFragment part = TextRunMapper.CreateRunPart(rf, firstRun, firstIndex, rf[firstRun].Count - firstIndex);
-				fragment.g.Add(part);
-				fragment.b = part.BoundsR.X;
-				fragment.c += part.BoundsR.Width;
+				fragment.RunFragments.Add(part);
+				fragment.Left = part.BoundsR.X;
+				fragment.Width += part.BoundsR.Width;
 				for (int i = firstRun + 1; i < lastRun; i++)
 				{
 					part = TextRunMapper.CreateRunPart(rf, i, 0, rf[i].Count);
-					fragment.g.Add(part);
-					fragment.c += part.BoundsR.Width;
+					fragment.RunFragments.Add(part);
+					fragment.Width += part.BoundsR.Width;
 				}
 				part = TextRunMapper.CreateRunPart(rf, lastRun, 0, lastIndex + 1);
-				fragment.g.Add(part);
-				fragment.c += part.BoundsR.Width;
+				fragment.RunFragments.Add(part);
+				fragment.Width += part.BoundsR.Width;
 			}
 			return fragment;
 		}
@@ -104,22 +104,22 @@ namespace GrapeCity.Documents.Fonts {
 				TextRunMapper.LineMatcher matcher = new TextRunMapper.LineMatcher();
 				RunGroup group = new RunGroup
 				{
-					a = fragment[i].LineIndex
+					LineIndex = fragment[i].LineIndex
 				};
-				matcher.Line = pdfPage[group.a];
+				matcher.Line = pdfPage[group.LineIndex];
 				LineGroup line = visitor.Owner.Lines.FirstOrDefault(new Func<LineGroup, bool>(matcher.HasSameBaseline));
 				if (line == null)
 				{
 					line = new LineGroup
 					{
-						a = matcher.Line.Transform.Angle
+						Angle = matcher.Line.Transform.Angle
 					};
 					visitor.Owner.Lines.Add(line);
 				}
 				line.Add(group);
 				TextFragment part;
 				int next = 0;
-				while (i < fragment.Count && group.a == fragment[i].LineIndex)
+				while (i < fragment.Count && group.LineIndex == fragment[i].LineIndex)
 				{
 					TextLineFragment textLineFragment = fragment[i];
 					if (textLineFragment.StartIndex > next)
@@ -129,15 +129,15 @@ namespace GrapeCity.Documents.Fonts {
 						previous = part;
 					}
 					part = TextRunMapper.CreateFragment(matcher.Line, textLineFragment.StartIndex, textLineFragment.Length);
-					part.a = true;
+					part.Selected = true;
 					group.Add(part);
 					// This links a selection that ran to the end of the previous line with the
 					// selection on this line, so overflowing replacement text can continue on this
 					// line.
-					if (previous != null && previous.a && i > 0 && fragment[i - 1].Length < 0 && fragment[i - 1].LineIndex == textLineFragment.LineIndex - 1)
+					if (previous != null && previous.Selected && i > 0 && fragment[i - 1].Length < 0 && fragment[i - 1].LineIndex == textLineFragment.LineIndex - 1)
 					{
-						previous.e = group;
-						previous.f = group.Count - 1;
+						previous.ContinuationLine = group;
+						previous.ContinuationIndex = group.Count - 1;
 					}
 					previous = part;
 					if (textLineFragment.Length < 0)
@@ -173,7 +173,7 @@ namespace GrapeCity.Documents.Fonts {
 					{
 						if (filter == null || filter(fragment))
 						{
-							foreach (FragmentEntry arg in fragment.h)
+							foreach (FragmentEntry arg in fragment.Entries)
 							{
 								action(fragment, arg);
 							}
@@ -247,11 +247,11 @@ namespace GrapeCity.Documents.Fonts {
 			}
 			TextRunMapper.GlyphInfoEntry entry = new TextRunMapper.GlyphInfoEntry();
 			entry.CodePoint = tl.CodePoints[g.CodePointIndex];
-			entry.Font = glyph.c;
+			entry.Font = glyph.PdfFont;
 			entry.IsWordBreak = false;
 			// The advance is in em units, so it is independent of font size.
 			entry.Advance = Math.Abs((float)g.GlyphAdvance / (float)font.UnitsPerEm);
-			glyph.a(buf, ref entry.ByteCount);
+			glyph.WriteCode(buf, ref entry.ByteCount);
 			entry.Code = 0u;
 			// The bytes are packed big-endian into Code, and RewriteContent unpacks them in the
 			// same order.
@@ -425,11 +425,11 @@ namespace GrapeCity.Documents.Fonts {
 		{
 			FragmentEntry result = null;
 			float maxRight = float.MinValue;
-			foreach (FragmentEntry entry in bfrag.h)
+			foreach (FragmentEntry entry in bfrag.Entries)
 			{
 				float left;
 				float right;
-				if (entry.b(out left, out right) && maxRight < right)
+				if (entry.TryGetHorizontalExtent(out left, out right) && maxRight < right)
 				{
 					maxRight = right;
 					result = entry;
@@ -442,11 +442,11 @@ namespace GrapeCity.Documents.Fonts {
 		{
 			FragmentEntry result = null;
 			float minLeft = float.MaxValue;
-			foreach (FragmentEntry entry in bfrag.h)
+			foreach (FragmentEntry entry in bfrag.Entries)
 			{
 				float left;
 				float right;
-				if (entry.b(out left, out right) && minLeft > left)
+				if (entry.TryGetHorizontalExtent(out left, out right) && minLeft > left)
 				{
 					minLeft = left;
 					result = entry;
@@ -497,13 +497,13 @@ namespace GrapeCity.Documents.Fonts {
 				followingSamePos = false;
 				return;
 			}
-			if (preceding.bcb.Length < following.bcb.Length)
+			if (preceding.Position.Length < following.Position.Length)
 			{
 				brfrag = preceding;
 				followingSamePos = false;
 				return;
 			}
-			if (preceding.bcb.Length > following.bcb.Length)
+			if (preceding.Position.Length > following.Position.Length)
 			{
 				brfrag = following;
 				return;
@@ -521,33 +521,33 @@ namespace GrapeCity.Documents.Fonts {
 			TextRunMapper.FragmentSplitter splitter = new TextRunMapper.FragmentSplitter();
 			splitter.Group = fragments;
 			FragmentEntry entry = splitter.Group[0];
-			splitter.Source = entry.bcc;
+			splitter.Source = entry.Operator;
 			splitter.Glyphs = splitter.Source.GlyphRun;
-			splitter.Anchor = entry.bcb;
+			splitter.Anchor = entry.Position;
 			splitter.Position = splitter.Anchor.Clone();
 			content.GetOperator(splitter.Position, out splitter.Operators, out splitter.Index);
 			int startIndex = splitter.Index;
 			splitter.Operators.RemoveAt(splitter.Index);
-			if (entry.bcd > 0)
+			if (entry.FirstGlyph > 0)
 			{
-				splitter.CreateShowText(0, entry.bcd);
+				splitter.CreateShowText(0, entry.FirstGlyph);
 			}
 			for (int i = 0; i < splitter.Group.Count; i++)
 			{
 				entry = splitter.Group[i];
-				int start = entry.bcd;
-				int length = entry.bce;
-				entry.bcb = splitter.Position.Clone();
+				int start = entry.FirstGlyph;
+				int length = entry.GlyphCount;
+				entry.Position = splitter.Position.Clone();
 				ShowTextBase showTextBase = splitter.CreateShowText(start, length);
-				entry.bcc = showTextBase;
+				entry.Operator = showTextBase;
 				// A start index of -1 marks the entry as covering its whole new operator, so it is
 				// no longer treated as partial.
-				entry.bcd = -1;
-				entry.bce = 0;
+				entry.FirstGlyph = -1;
+				entry.GlyphCount = 0;
 				int nextStart;
 				if (i < splitter.Group.Count - 1)
 				{
-					nextStart = splitter.Group[i + 1].bcd;
+					nextStart = splitter.Group[i + 1].FirstGlyph;
 				}
 				else
 				{
@@ -572,35 +572,35 @@ namespace GrapeCity.Documents.Fonts {
 		/// </summary>
 		private void NormalizeShowText(OperatorList content, FragmentEntry dfrag)
 		{
-			ShowText1 showText = dfrag.bcc as ShowText1;
+			ShowText1 showText = dfrag.Operator as ShowText1;
 			if (showText != null)
 			{
 				OperatorList list;
 				int index;
-				content.GetOperator(dfrag.bcb, out list, out index);
-				dfrag.bcc = new ShowText(showText.GlyphRun, showText.TextState, showText.Text);
-				list[index] = dfrag.bcc;
+				content.GetOperator(dfrag.Position, out list, out index);
+				dfrag.Operator = new ShowText(showText.GlyphRun, showText.TextState, showText.Text);
+				list[index] = dfrag.Operator;
 				// The T* insert goes before the Tj, so entries at this position and later ones all
 				// shift.
 				list.Insert(index, MoveToStartNextLine.Instance);
-				this.ShiftPositions(dfrag.bcb, 1, false);
-				dfrag.bcb.Inc();
+				this.ShiftPositions(dfrag.Position, 1, false);
+				dfrag.Position.Inc();
 				return;
 			}
-			ShowText2 showText2 = dfrag.bcc as ShowText2;
+			ShowText2 showText2 = dfrag.Operator as ShowText2;
 			if (showText2 == null)
 			{
 				return;
 			}
 			OperatorList list2;
 			int index2;
-			content.GetOperator(dfrag.bcb, out list2, out index2);
-			dfrag.bcc = new ShowText(showText2.GlyphRun, showText2.TextState, showText2.Text);
-			list2[index2] = dfrag.bcc;
+			content.GetOperator(dfrag.Position, out list2, out index2);
+			dfrag.Operator = new ShowText(showText2.GlyphRun, showText2.TextState, showText2.Text);
+			list2[index2] = dfrag.Operator;
 			list2.Insert(index2, new SetCharacterSpacing(showText2.CharSpacing));
 			list2.Insert(index2, new SetWordSpacing(showText2.WordSpacing));
-			this.ShiftPositions(dfrag.bcb, 2, false);
-			dfrag.bcb.Inc();
+			this.ShiftPositions(dfrag.Position, 2, false);
+			dfrag.Position.Inc();
 		}
 
 		private void SplitMarkedRuns(OperatorList c)
@@ -692,7 +692,7 @@ namespace GrapeCity.Documents.Fonts {
 			{
 				foreach (RunGroup group in line)
 				{
-					int index = group.FindIndex((TextFragment x) => x.a);
+					int index = group.FindIndex((TextFragment x) => x.Selected);
 					if (index >= 0)
 					{
 						while (index < group.Count)
@@ -705,7 +705,7 @@ namespace GrapeCity.Documents.Fonts {
 								this.FindAnchorEntry(group, index, out succeedingFragment, out followingSamePos);
 								if (succeedingFragment != null)
 								{
-									ContentProcessor.GraphicsContext state = succeedingFragment.bcc.TextState;
+									ContentProcessor.GraphicsContext state = succeedingFragment.Operator.TextState;
 									DMatrix matrix;
 									if (DMatrix.TryCreate(state.GetTextRenderingMatrix(), out matrix))
 									{
@@ -759,19 +759,19 @@ namespace GrapeCity.Documents.Fonts {
 												// The overflow is split only when the fragment has a
 												// continuation and the measured width is over the
 												// fragment's width.
-												if (fragment.e != null && FloatComparer.IsGreaterOrEqual(width, fragment.c))
+												if (fragment.ContinuationLine != null && FloatComparer.IsGreaterOrEqual(width, fragment.Width))
 												{
-													this.FindAnchorEntry(fragment.e, fragment.f, out nextAnchor, out nextFollowingSamePos);
+													this.FindAnchorEntry(fragment.ContinuationLine, fragment.ContinuationIndex, out nextAnchor, out nextFollowingSamePos);
 													if (nextAnchor != null)
 													{
-														if (!DMatrix.TryCreate(nextAnchor.bcc.TextState.GetTextRenderingMatrix(), out nextMatrix))
+														if (!DMatrix.TryCreate(nextAnchor.Operator.TextState.GetTextRenderingMatrix(), out nextMatrix))
 														{
 															nextAnchor = null;
 														}
 														if (nextAnchor != null)
 														{
 															remainder = run;
-															run = this.SplitAtWordBreak(remainder, fragment.c, displayFontSize, font, fontSize, matrix, charSpace, wordSpace, hScale);
+															run = this.SplitAtWordBreak(remainder, fragment.Width, displayFontSize, font, fontSize, matrix, charSpace, wordSpace, hScale);
 														}
 													}
 												}
@@ -781,7 +781,7 @@ namespace GrapeCity.Documents.Fonts {
 													location.Font = font;
 													location.FontName = fontName;
 													location.FontSize = fontSize;
-													location.Position = succeedingFragment.bcb.Clone();
+													location.Position = succeedingFragment.Position.Clone();
 													// When the anchor is the preceding run, the
 													// replacement goes after that operator rather than
 													// before it.
@@ -789,14 +789,14 @@ namespace GrapeCity.Documents.Fonts {
 													{
 														location.Position.Inc();
 													}
-													location.State = succeedingFragment.bcc.TextState;
+													location.State = succeedingFragment.Operator.TextState;
 													location.Width = width;
 													location.Glyphs = run;
 													float left;
 													float right;
-													if (succeedingFragment.b(out left, out right))
+													if (succeedingFragment.TryGetHorizontalExtent(out left, out right))
 													{
-														location.Offset = fragment.b - left;
+														location.Offset = fragment.Left - left;
 													}
 													locationsMap.Add(fragment, location);
 												}
@@ -811,12 +811,12 @@ namespace GrapeCity.Documents.Fonts {
 												{
 													break;
 												}
-												fragment = fragment.e[fragment.f];
+												fragment = fragment.ContinuationLine[fragment.ContinuationIndex];
 												run = remainder;
 												succeedingFragment = nextAnchor;
 												matrix = nextMatrix;
 												followingSamePos = nextFollowingSamePos;
-												state = succeedingFragment.bcc.TextState;
+												state = succeedingFragment.Operator.TextState;
 												charSpace = state.CharSpacing;
 												wordSpace = state.WordSpacing;
 												hScale = state.HorizontalScaling;
@@ -824,9 +824,9 @@ namespace GrapeCity.Documents.Fonts {
 											// Any continuations that are not reached keep null
 											// entries so that their original text is still removed
 											// and nothing is drawn in its place.
-											while (fragment.e != null)
+											while (fragment.ContinuationLine != null)
 											{
-												TextFragment continuation = fragment.e[fragment.f];
+												TextFragment continuation = fragment.ContinuationLine[fragment.ContinuationIndex];
 												locationsMap.Add(continuation, null);
 												fragment = continuation;
 											}
@@ -854,7 +854,7 @@ namespace GrapeCity.Documents.Fonts {
 			{
 				foreach (RunGroup group in line)
 				{
-					int index = group.FindIndex((TextFragment x) => x.a);
+					int index = group.FindIndex((TextFragment x) => x.Selected);
 					if (index >= 0)
 					{
 						while (index < group.Count)
@@ -868,10 +868,10 @@ namespace GrapeCity.Documents.Fonts {
 							}
 							// With no replacement the width is 0, so deleting text pulls the
 							// following text left by the full width of the removed fragment.
-							float delta = width - fragment.c;
+							float delta = width - fragment.Width;
 							for (int i = index + 1; i < group.Count; i += 2)
 							{
-								group[i].d += delta;
+								group[i].Shift += delta;
 							}
 							if (locationsMap.Count > 0)
 							{
@@ -1018,24 +1018,24 @@ namespace GrapeCity.Documents.Fonts {
 			{
 				foreach (RunGroup group in line)
 				{
-					int index = group.FindIndex((TextFragment x) => x.a);
+					int index = group.FindIndex((TextFragment x) => x.Selected);
 					if (index >= 0)
 					{
 						while (index < group.Count)
 						{
-							foreach (FragmentEntry runFragment in group[index].h)
+							foreach (FragmentEntry runFragment in group[index].Entries)
 							{
 								OperatorList content;
 								int opIndex;
-								if (xc.GetOperator(runFragment.bcb, out content, out opIndex))
+								if (xc.GetOperator(runFragment.Position, out content, out opIndex))
 								{
 									// Positions after the removed operator move back by one before
 									// the removal, so later lookups in this same loop still
 									// resolve.
-									this.ShiftPositions(runFragment.bcb, -1, false);
+									this.ShiftPositions(runFragment.Position, -1, false);
 									if (locationsMap.Count > 0)
 									{
-										this.ShiftLocations(locationsMap, runFragment.bcb, -1, false);
+										this.ShiftLocations(locationsMap, runFragment.Position, -1, false);
 									}
 									content.RemoveAt(opIndex);
 								}
@@ -1154,36 +1154,36 @@ namespace GrapeCity.Documents.Fonts {
 				{
 					// This pass covers the unselected fragments, which re-anchor their text matrix
 					// so they shift by the accumulated width delta.
-					int index2 = group2.FindIndex((TextFragment x) => !x.a);
+					int index2 = group2.FindIndex((TextFragment x) => !x.Selected);
 					if (index2 >= 0)
 					{
 						while (index2 < group2.Count)
 						{
 							TextFragment fragment = group2[index2];
-							float delta = fragment.d;
+							float delta = fragment.Shift;
 							bool shifted = !FloatComparer.AreEqual(delta, 0f);
-							foreach (FragmentEntry entry in fragment.h)
+							foreach (FragmentEntry entry in fragment.Entries)
 							{
 								OperatorList content2;
 								int opIndex2;
-								if (xc.GetOperator(entry.bcb, out content2, out opIndex2))
+								if (xc.GetOperator(entry.Position, out content2, out opIndex2))
 								{
 									Matrix3x2 newMatrix;
 									if (shifted)
 									{
-										newMatrix = this.OffsetTextMatrix(entry.bcc.TextState, delta);
+										newMatrix = this.OffsetTextMatrix(entry.Operator.TextState, delta);
 									}
 									else
 									{
-										newMatrix = entry.bcc.TextState.TextMatrix;
+										newMatrix = entry.Operator.TextState.TextMatrix;
 									}
 									int added = this.SetTextMatrixBefore(content2, ref opIndex2, newMatrix);
 									if (added != 0)
 									{
-										this.ShiftPositions(entry.bcb, added, true);
+										this.ShiftPositions(entry.Position, added, true);
 										if (blocks != null)
 										{
-											this.ShiftPendingPositions(blocks, entry.bcb, added, true);
+											this.ShiftPendingPositions(blocks, entry.Position, added, true);
 										}
 									}
 								}
@@ -1199,14 +1199,14 @@ namespace GrapeCity.Documents.Fonts {
 			{
 				foreach (RunGroup group3 in line3)
 				{
-					int index3 = group3.FindIndex((TextFragment x) => !x.a);
+					int index3 = group3.FindIndex((TextFragment x) => !x.Selected);
 					if (index3 >= 0)
 					{
 						while (index3 < group3.Count)
 						{
-							foreach (FragmentEntry entry2 in group3[index3].h)
+							foreach (FragmentEntry entry2 in group3[index3].Entries)
 							{
-								this.RestoreTextMatrix(xc, entry2.bcb, entry2.bcc.TextState.TextLineMatrix, blocks);
+								this.RestoreTextMatrix(xc, entry2.Position, entry2.Operator.TextState.TextLineMatrix, blocks);
 							}
 							index3 += 2;
 						}
@@ -1237,9 +1237,9 @@ namespace GrapeCity.Documents.Fonts {
 				{
 					foreach (TextFragment fragment in group)
 					{
-						if (fragment.a)
+						if (fragment.Selected)
 						{
-							using (IEnumerator<FragmentEntry> enumerator = fragment.h.GetEnumerator())
+							using (IEnumerator<FragmentEntry> enumerator = fragment.Entries.GetEnumerator())
 							{
 								while (enumerator.MoveNext())
 								{
@@ -1249,22 +1249,22 @@ namespace GrapeCity.Documents.Fonts {
 									ranges.Collector = strings;
 									OperatorList operatorList;
 									int index;
-									if (content.GetOperator(ranges.Collector.Entry.bcb, out operatorList, out index))
+									if (content.GetOperator(ranges.Collector.Entry.Position, out operatorList, out index))
 									{
 										int added = 0;
-										bool partial = ranges.Collector.Entry.a();
+										bool partial = ranges.Collector.Entry.IsPartial();
 										ranges.Ranges = null;
 										if (partial)
 										{
 											// Each partial operator is rebuilt only once, from the
 											// union of all selected ranges that refer to it.
-											if (!processed.Add(ranges.Collector.Entry.bcc))
+											if (!processed.Add(ranges.Collector.Entry.Operator))
 											{
 												continue;
 											}
 											ranges.Ranges = new List<OffsetRange>();
-											this.ForEachEntry(new Action<TextFragment, FragmentEntry>(ranges.CollectRanges), (TextFragment x) => x.a);
-											ranges.Ranges.Sort((OffsetRange a, OffsetRange b) => a.a - b.a);
+											this.ForEachEntry(new Action<TextFragment, FragmentEntry>(ranges.CollectRanges), (TextFragment x) => x.Selected);
+											ranges.Ranges.Sort((OffsetRange a, OffsetRange b) => a.Start - b.Start);
 											int k = 0;
 											while (k < ranges.Ranges.Count - 1)
 											{
@@ -1272,9 +1272,9 @@ namespace GrapeCity.Documents.Fonts {
 												OffsetRange following = ranges.Ranges[k + 1];
 												// Overlapping or touching ranges are merged.
 												// Example: (0,3) and (3,2) become (0,5).
-												if (current.a + current.b >= following.a)
+												if (current.Start + current.Length >= following.Start)
 												{
-													current.b = Math.Max(current.a + current.b, following.a + following.b) - current.a;
+													current.Length = Math.Max(current.Start + current.Length, following.Start + following.Length) - current.Start;
 													ranges.Ranges[k] = current;
 													ranges.Ranges.RemoveAt(k + 1);
 												}
@@ -1288,7 +1288,7 @@ namespace GrapeCity.Documents.Fonts {
 											if (ranges.Ranges.Count == 1)
 											{
 												OffsetRange single = ranges.Ranges[0];
-												if (single.a == 0 && single.b == ranges.Collector.Entry.bcc.GlyphRun.Count)
+												if (single.Start == 0 && single.Length == ranges.Collector.Entry.Operator.GlyphRun.Count)
 												{
 													partial = false;
 												}
@@ -1312,25 +1312,25 @@ namespace GrapeCity.Documents.Fonts {
 											}
 											if (!lastInLine)
 											{
-												float totalWidth = ranges.Collector.Entry.bcc.GlyphRun.Sum((GrapeCity.Documents.Pdf.Text.Font.PositionedGlyph x) => x.Advance + x.Offset);
+												float totalWidth = ranges.Collector.Entry.Operator.GlyphRun.Sum((GrapeCity.Documents.Pdf.Text.Font.PositionedGlyph x) => x.Advance + x.Offset);
 												PdfArray pdfArray = new PdfArray();
 												pdfArray.Add(new PdfNumber((double)(-totalWidth * 1000f)));
 												ShowTextGlyphPositioning showTextGlyphPositioning = new ShowTextGlyphPositioning(null, null, pdfArray);
 												operatorList[index] = showTextGlyphPositioning;
 											}
-											else if (ranges.Collector.Entry.bcc is ShowText || ranges.Collector.Entry.bcc is ShowTextGlyphPositioning)
+											else if (ranges.Collector.Entry.Operator is ShowText || ranges.Collector.Entry.Operator is ShowTextGlyphPositioning)
 											{
 												operatorList.RemoveAt(index);
 												added = -1;
 											}
-											else if (ranges.Collector.Entry.bcc is ShowText1)
+											else if (ranges.Collector.Entry.Operator is ShowText1)
 											{
 												// A removed ' or " keeps its T* line move.
 												operatorList[index] = MoveToStartNextLine.Instance;
 											}
 											else
 											{
-												ShowText2 showText = ranges.Collector.Entry.bcc as ShowText2;
+												ShowText2 showText = ranges.Collector.Entry.Operator as ShowText2;
 												if (showText != null)
 												{
 													operatorList[index] = MoveToStartNextLine.Instance;
@@ -1345,43 +1345,43 @@ namespace GrapeCity.Documents.Fonts {
 											TextRunMapper.OperandItems items;
 											items.Items = new PdfArray();
 											ShowTextGlyphPositioning showTextGlyphPositioning2 = new ShowTextGlyphPositioning(null, null, items.Items);
-											if (ranges.Ranges[0].a > 0)
+											if (ranges.Ranges[0].Start > 0)
 											{
-												ranges.Collector.CollectStrings(0, ranges.Ranges[0].a, ref items);
+												ranges.Collector.CollectStrings(0, ranges.Ranges[0].Start, ref items);
 											}
 											for (int i = 0; i < ranges.Ranges.Count; i++)
 											{
 												OffsetRange range = ranges.Ranges[i];
-												if (range.b > 0)
+												if (range.Length > 0)
 												{
 													float rangeWidth = 0f;
-													for (int j = 0; j < range.b; j++)
+													for (int j = 0; j < range.Length; j++)
 													{
-														GrapeCity.Documents.Pdf.Text.Font.PositionedGlyph glyph = ranges.Collector.Entry.bcc.GlyphRun[j + range.a];
+														GrapeCity.Documents.Pdf.Text.Font.PositionedGlyph glyph = ranges.Collector.Entry.Operator.GlyphRun[j + range.Start];
 														rangeWidth += glyph.Advance + glyph.Offset;
 													}
 													items.Items.Add(new PdfNumber((double)(-rangeWidth * 1000f)));
 												}
-												int rangeEnd = range.a + range.b;
+												int rangeEnd = range.Start + range.Length;
 												int keptLength;
 												if (i < ranges.Ranges.Count - 1)
 												{
-													keptLength = ranges.Ranges[i + 1].a - rangeEnd;
+													keptLength = ranges.Ranges[i + 1].Start - rangeEnd;
 												}
 												else
 												{
-													keptLength = ranges.Collector.Entry.bcc.GlyphRun.Count - rangeEnd;
+													keptLength = ranges.Collector.Entry.Operator.GlyphRun.Count - rangeEnd;
 												}
 												if (keptLength > 0)
 												{
 													ranges.Collector.CollectStrings(rangeEnd, keptLength, ref items);
 												}
 											}
-											if (ranges.Collector.Entry.bcc is ShowText || ranges.Collector.Entry.bcc is ShowTextGlyphPositioning)
+											if (ranges.Collector.Entry.Operator is ShowText || ranges.Collector.Entry.Operator is ShowTextGlyphPositioning)
 											{
 												operatorList[index] = showTextGlyphPositioning2;
 											}
-											else if (ranges.Collector.Entry.bcc is ShowText1)
+											else if (ranges.Collector.Entry.Operator is ShowText1)
 											{
 												operatorList[index] = showTextGlyphPositioning2;
 												operatorList.Insert(index, MoveToStartNextLine.Instance);
@@ -1389,7 +1389,7 @@ namespace GrapeCity.Documents.Fonts {
 											}
 											else
 											{
-												ShowText2 showText2 = ranges.Collector.Entry.bcc as ShowText2;
+												ShowText2 showText2 = ranges.Collector.Entry.Operator as ShowText2;
 												if (showText2 != null)
 												{
 													operatorList[index] = showTextGlyphPositioning2;
@@ -1402,7 +1402,7 @@ namespace GrapeCity.Documents.Fonts {
 										}
 										if (added != 0)
 										{
-											this.ShiftPositions(ranges.Collector.Entry.bcb, added, false);
+											this.ShiftPositions(ranges.Collector.Entry.Position, added, false);
 										}
 									}
 								}
@@ -1619,16 +1619,16 @@ namespace GrapeCity.Documents.Fonts {
 				{
 					foreach (TextFragment fragment in group)
 					{
-						if (fragment.a)
+						if (fragment.Selected)
 						{
-							foreach (FragmentEntry entry in fragment.h)
+							foreach (FragmentEntry entry in fragment.Entries)
 							{
 								OperatorList operatorList;
 								int insertAt;
 								PageResources resources;
-								if (content.a(entry.bcb, pageResources, out operatorList, out insertAt, out resources))
+								if (content.a(entry.Position, pageResources, out operatorList, out insertAt, out resources))
 								{
-									ContentProcessor.GraphicsContext state = entry.bcc.TextState;
+									ContentProcessor.GraphicsContext state = entry.Operator.TextState;
 									int opCount = 0;
 									// An ExtGState is emitted only when a requested alpha differs
 									// from the current one; a null requested alpha never triggers
@@ -1765,8 +1765,8 @@ namespace GrapeCity.Documents.Fonts {
 									// here, and the entry is advanced by hand on the next line;
 									// every operator inserted before or after the run still shifts
 									// later positions by opCount.
-									this.ShiftPositions(entry.bcb, opCount, false);
-									entry.bcb.Inc(insertedBefore);
+									this.ShiftPositions(entry.Position, opCount, false);
+									entry.Position.Inc(insertedBefore);
 								}
 							}
 						}
@@ -1916,11 +1916,11 @@ namespace GrapeCity.Documents.Fonts {
 				{
 					foreach (TextFragment fragment in group)
 					{
-						foreach (RunFragmentFragment runFragmentFragment in fragment.g)
+						foreach (RunFragmentFragment runFragmentFragment in fragment.RunFragments)
 						{
 							if (FloatComparer.AreEqual(runFragmentFragment.BoundsR, matcher.Metrics.Box))
 							{
-								fragment.h.b(pos, showTextBase);
+								fragment.Entries.AddWhole(pos, showTextBase);
 								return true;
 							}
 							if (FloatComparer.Overlaps(runFragmentFragment.BoundsR, matcher.Metrics.Box))
@@ -1941,10 +1941,10 @@ namespace GrapeCity.Documents.Fonts {
 									int count = last - first + 1;
 									if (first == 0 && count == matcher.Metrics.Count)
 									{
-										fragment.h.b(pos, showTextBase);
+										fragment.Entries.AddWhole(pos, showTextBase);
 										return true;
 									}
-									fragment.h.c(pos, showTextBase, first, last - first + 1);
+									fragment.Entries.AddGlyphs(pos, showTextBase, first, last - first + 1);
 								}
 							}
 						}
@@ -1962,7 +1962,7 @@ namespace GrapeCity.Documents.Fonts {
 		{
 			internal bool HasSameBaseline(LineGroup x)
 			{
-				return FloatComparer.AreEqual(x.a, this.Line.Transform.Angle);
+				return FloatComparer.AreEqual(x.Angle, this.Line.Transform.Angle);
 			}
 
 			public ColorSpaces.TextLine Line;
@@ -1972,7 +1972,7 @@ namespace GrapeCity.Documents.Fonts {
 		{
 			internal bool MatchesMetrics(LineGroup x)
 			{
-				return FloatComparer.AreEqual(x.a, this.Metrics.Rotation);
+				return FloatComparer.AreEqual(x.Angle, this.Metrics.Rotation);
 			}
 
 			public ShowTextBase.GlyphRunBounds Metrics;
@@ -1982,14 +1982,14 @@ namespace GrapeCity.Documents.Fonts {
 		{
 			internal void ShiftEntry(TextFragment fragment, FragmentEntry runFragment)
 			{
-				if (runFragment.bcb.Length < this.Position.Length)
+				if (runFragment.Position.Length < this.Position.Length)
 				{
 					return;
 				}
-				int compare = PdfOperatorPosition.Compare(runFragment.bcb, this.Position);
+				int compare = PdfOperatorPosition.Compare(runFragment.Position, this.Position);
 				if (compare > 0 || (compare == 0 && this.IncludeEqual))
 				{
-					runFragment.bcb.Inc(this.Delta, this.Position.Length - 1);
+					runFragment.Position.Inc(this.Delta, this.Position.Length - 1);
 				}
 			}
 
@@ -2080,7 +2080,7 @@ namespace GrapeCity.Documents.Fonts {
 
 			internal void ShiftAfterAnchor(TextFragment fragment, FragmentEntry runFragment)
 			{
-				if (runFragment.bcb.Length < this.Anchor.Length)
+				if (runFragment.Position.Length < this.Anchor.Length)
 				{
 					return;
 				}
@@ -2088,9 +2088,9 @@ namespace GrapeCity.Documents.Fonts {
 				{
 					return;
 				}
-				if (PdfOperatorPosition.Compare(runFragment.bcb, this.Anchor) > 0)
+				if (PdfOperatorPosition.Compare(runFragment.Position, this.Anchor) > 0)
 				{
-					runFragment.bcb.Inc(this.InsertOffset, this.Anchor.Length - 1);
+					runFragment.Position.Inc(this.InsertOffset, this.Anchor.Length - 1);
 				}
 			}
 
@@ -2117,14 +2117,14 @@ namespace GrapeCity.Documents.Fonts {
 			{
 				TextRunMapper.SameTargetCollector collector = new TextRunMapper.SameTargetCollector();
 				collector.Target = y;
-				if (!collector.Target.a())
+				if (!collector.Target.IsPartial())
 				{
 					this.Owner.NormalizeShowText(this.Operators, collector.Target);
 					return;
 				}
 				collector.Matches = new List<FragmentEntry>();
 				this.Owner.ForEachEntry(new Action<TextFragment, FragmentEntry>(collector.CollectMatches), null);
-				collector.Matches.Sort((FragmentEntry a, FragmentEntry b) => a.bcd - b.bcd);
+				collector.Matches.Sort((FragmentEntry a, FragmentEntry b) => a.FirstGlyph - b.FirstGlyph);
 				this.Owner.SplitShowText(this.Operators, collector.Matches);
 				this.Owner.NormalizeShowText(this.Operators, collector.Matches[0]);
 			}
@@ -2138,7 +2138,7 @@ namespace GrapeCity.Documents.Fonts {
 		{
 			internal void CollectMatches(TextFragment x, FragmentEntry y)
 			{
-				if (!object.ReferenceEquals(y.bcc, this.Target.bcc))
+				if (!object.ReferenceEquals(y.Operator, this.Target.Operator))
 				{
 					return;
 				}
@@ -2154,7 +2154,7 @@ namespace GrapeCity.Documents.Fonts {
 		{
 			internal void CollectStrings(int first, int lineLength, ref TextRunMapper.OperandItems s)
 			{
-				object obj = this.Entry.bcc.GlyphRun.ToPdfObject(first, lineLength);
+				object obj = this.Entry.Operator.GlyphRun.ToPdfObject(first, lineLength);
 				PdfString pdfString = obj as PdfString;
 				if (pdfString != null)
 				{
@@ -2175,15 +2175,15 @@ namespace GrapeCity.Documents.Fonts {
 		{
 			internal void CollectRanges(TextFragment x, FragmentEntry y)
 			{
-				if (!object.ReferenceEquals(y.bcc, this.Collector.Entry.bcc))
+				if (!object.ReferenceEquals(y.Operator, this.Collector.Entry.Operator))
 				{
 					return;
 				}
-				if (!y.a())
+				if (!y.IsPartial())
 				{
 					return;
 				}
-				this.Ranges.Add(new OffsetRange(y.bcd, y.bce));
+				this.Ranges.Add(new OffsetRange(y.FirstGlyph, y.GlyphCount));
 			}
 
 			public List<OffsetRange> Ranges;

@@ -123,7 +123,7 @@ namespace GrapeCity.Documents.Pdf
 
     public Stream LoadStream
     {
-      get => this.incrementalState == null ? (Stream) null : this.incrementalState.aa;
+      get => this.incrementalState == null ? (Stream) null : this.incrementalState.m_Stream;
     }
 
     private bool ProcessPageContent(MergeDocumentsData data, PageResources objStreamProps, Action<Func<Stream, bool>> genData)

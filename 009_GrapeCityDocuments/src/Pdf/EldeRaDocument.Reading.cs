@@ -28,7 +28,7 @@ namespace GrapeCity.Documents.Pdf
         /// </summary>
         internal long ar()
         {
-            var file = incrementalState?.aa;
+            var file = incrementalState?.m_Stream;
             long position = m_FileReads > 0 && file != null ? file.Position : -1L;
             m_FileReads++;
             return position;
@@ -40,7 +40,7 @@ namespace GrapeCity.Documents.Pdf
             if (m_FileReads > 0)
                 m_FileReads--;
             if (position >= 0 && incrementalState != null)
-                incrementalState.aa.Position = position;
+                incrementalState.m_Stream.Position = position;
         }
 
         /// <summary>
@@ -57,8 +57,8 @@ namespace GrapeCity.Documents.Pdf
             if (parser == null || slot.Offset < 0)
                 return null;
             long position = parser.SavePosition();
-            parser.v(slot.Offset);
-            var obj = parser.c();
+            parser.MoveTo(slot.Offset);
+            var obj = parser.ReadAnyObject();
             parser.RestorePosition(position);
             return obj;
         }

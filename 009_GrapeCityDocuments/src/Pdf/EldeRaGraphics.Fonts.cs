@@ -83,7 +83,7 @@ namespace GrapeCity.Documents.Pdf
                 string text = g.ClusterStart ? textLayout.GetText(g.CodePointIndex, 1 + Math.Max(0, g.ExtraCodePointCount)) : null;
                 GlyphEntry entry = embedder.ap(g.GlyphIndex, false) ?? embedder.aq(g.GlyphIndex, text, false);
                 int length = 0;
-                entry.a(code, ref length);
+                entry.WriteCode(code, ref length);
                 float x = penX + g.XPlacement / upem;
                 float y = g.YPlacement / upem;
                 WriteOp("Td", x - lastX, y);

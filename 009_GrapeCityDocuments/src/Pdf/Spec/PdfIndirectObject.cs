@@ -69,7 +69,7 @@ namespace GrapeCity.Documents.Pdf.Spec
         {
             if (m_Reader is PdfCrossRefParser parser)
                 return parser.OpenRawStream(this, type, decrypt);
-            return g < 0 ? null : new RangeStream(m_Reader.aa, g, DataLength);
+            return g < 0 ? null : new RangeStream(m_Reader.m_Stream, g, DataLength);
         }
 
         public override void Write(PdfStreamWriterBase w)

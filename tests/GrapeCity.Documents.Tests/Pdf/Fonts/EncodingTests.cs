@@ -51,8 +51,8 @@ namespace GrapeCity.Documents.Tests.Pdf.Fonts
         public void EncodingDictionaryAppliesDifferences(string syntax, int code, string text)
         {
             var reader = new PdfStreamReader(new MemoryStream(System.Text.Encoding.ASCII.GetBytes(syntax)));
-            reader.v(0);
-            var encoding = new EncodingDictionaryWrapper((GrapeCity.Documents.Pdf.Spec.IPdfDict)reader.hg());
+            reader.MoveTo(0);
+            var encoding = new EncodingDictionaryWrapper((GrapeCity.Documents.Pdf.Spec.IPdfDict)reader.ReadDirectObject());
             Assert.True(encoding.GetEncodingTable().TryGetText((uint)code, out var s));
             Assert.Equal(text, s);
         }

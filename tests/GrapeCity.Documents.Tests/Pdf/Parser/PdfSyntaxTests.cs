@@ -175,8 +175,8 @@ namespace GrapeCity.Documents.Tests.Pdf.Parser
         {
             var parser = new PdfStreamReader(new MemoryStream(Encoding.ASCII.GetBytes(
                 "<</PageLabels <</Kids [<</Nums [0 <</S /r>>]>> <</Nums [3 <</S /D /P (A-) /St 7>> 5 <</S /A>>]>>]>>>>")));
-            parser.v(0);
-            var catalog = (IPdfDict)parser.hg();
+            parser.MoveTo(0);
+            var catalog = (IPdfDict)parser.ReadDirectObject();
             var labels = PageLabelTree.b(null, catalog, PdfName.Std.PageLabels);
             Assert.Equal(new[] { "i", "iii", "A-7", "A-8", "A", "C" }, new[] { 0, 2, 3, 4, 5, 7 }.Select(labels.GetPageLabel));
 
@@ -402,10 +402,10 @@ namespace GrapeCity.Documents.Tests.Pdf.Parser
         {
             var bytes = Encoding.Latin1.GetBytes("q 1 0 0 1 72 720 cm BI /W 2 /H 1 /BPC 8 /CS /G ID \u0001EI\u0002 EI Q");
             var reader = new PdfTokenReader(new MemoryStream(bytes));
-            reader.v(0);
+            reader.MoveTo(0);
             var tokens = new List<IPdfObject>();
             IPdfObject token;
-            while ((token = reader.hg()) != null)
+            while ((token = reader.ReadDirectObject()) != null)
             {
                 tokens.Add(token);
                 if (token is PdfKeyword { Keyword: "ID" })

@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Pdf.Recognition.TextReplaceMap
         /// <summary>
         /// The angle (radians) of the lines' baseline.
         /// </summary>
-        public float a;
+        public float Angle;
     }
 
     /// <summary>
@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Pdf.Recognition.TextReplaceMap
         /// <summary>
         /// The index of the line in the text map.
         /// </summary>
-        public int a;
+        public int LineIndex;
     }
 
     /// <summary>
@@ -37,40 +37,40 @@ namespace GrapeCity.Documents.Pdf.Recognition.TextReplaceMap
         /// <summary>
         /// The piece is part of the selection.
         /// </summary>
-        public bool a;
+        public bool Selected;
 
         /// <summary>
         /// The left of the piece in layout space.
         /// </summary>
-        public float b;
+        public float Left;
 
         /// <summary>
         /// The width of the piece in layout space.
         /// </summary>
-        public float c;
+        public float Width;
 
         /// <summary>
         /// How far the text after an edit moved this piece (the width the replacement added).
         /// </summary>
-        public float d;
+        public float Shift;
 
         /// <summary>
         /// For a selection that runs to the end of its line: the line the selection goes on in,
-        /// and (f) the index of the piece there, so replacement text that does not fit can go on.
+        /// and (ContinuationIndex) the index of the piece there, so replacement text that does not fit can go on.
         /// </summary>
-        public RunGroup e;
+        public RunGroup ContinuationLine;
 
-        public int f;
+        public int ContinuationIndex;
 
         /// <summary>
         /// The parts of run fragments the piece covers.
         /// </summary>
-        public readonly List<RunFragmentFragment> g = new List<RunFragmentFragment>();
+        public readonly List<RunFragmentFragment> RunFragments = new List<RunFragmentFragment>();
 
         /// <summary>
         /// The operators that draw the piece.
         /// </summary>
-        public readonly FragmentEntryList h = new FragmentEntryList();
+        public readonly FragmentEntryList Entries = new FragmentEntryList();
     }
 
     /// <summary>
@@ -93,44 +93,44 @@ namespace GrapeCity.Documents.Pdf.Recognition.TextReplaceMap
         /// <summary>
         /// The position of the operator in the operator list (and nested forms).
         /// </summary>
-        public PdfOperatorPosition bcb;
+        public PdfOperatorPosition Position;
 
         /// <summary>
         /// The operator.
         /// </summary>
-        public ShowTextBase bcc;
+        public ShowTextBase Operator;
 
         /// <summary>
         /// The first glyph the piece takes of the operator, or -1 for all of them.
         /// </summary>
-        public int bcd = -1;
+        public int FirstGlyph = -1;
 
         /// <summary>
-        /// The number of glyphs from bcd.
+        /// The number of glyphs from FirstGlyph.
         /// </summary>
-        public int bce;
+        public int GlyphCount;
 
         /// <summary>
         /// The piece takes only some of the operator's glyphs.
         /// </summary>
-        public bool a()
+        public bool IsPartial()
         {
-            return bcd >= 0;
+            return FirstGlyph >= 0;
         }
 
         /// <summary>
         /// Gives the left and right ends of the glyphs the entry takes, on the device; false when
         /// the operator has no glyph boxes.
         /// </summary>
-        public bool b(out float left, out float right)
+        public bool TryGetHorizontalExtent(out float left, out float right)
         {
             left = float.MaxValue;
             right = float.MinValue;
-            var bounds = bcc?.GetGlyphBounds();
+            var bounds = Operator?.GetGlyphBounds();
             if (bounds == null || bounds.Count == 0)
                 return false;
-            int first = a() ? Math.Max(0, bcd) : 0;
-            int last = a() ? Math.Min(bounds.Count, bcd + bce) : bounds.Count;
+            int first = IsPartial() ? Math.Max(0, FirstGlyph) : 0;
+            int last = IsPartial() ? Math.Min(bounds.Count, FirstGlyph + GlyphCount) : bounds.Count;
             for (int i = first; i < last; i++)
             {
                 left = Math.Min(left, bounds[i].Left);
@@ -148,32 +148,32 @@ namespace GrapeCity.Documents.Pdf.Recognition.TextReplaceMap
         /// <summary>
         /// Adds an operator that the piece takes whole.
         /// </summary>
-        public void b(PdfOperatorPosition position, ShowTextBase showText)
+        public void AddWhole(PdfOperatorPosition position, ShowTextBase showText)
         {
-            Add(new FragmentEntry { bcb = position.Clone(), bcc = showText, bcd = -1, bce = 0 });
+            Add(new FragmentEntry { Position = position.Clone(), Operator = showText, FirstGlyph = -1, GlyphCount = 0 });
         }
 
         /// <summary>
         /// Adds the glyphs [first, first + count) of an operator.
         /// </summary>
-        public void c(PdfOperatorPosition position, ShowTextBase showText, int first, int count)
+        public void AddGlyphs(PdfOperatorPosition position, ShowTextBase showText, int first, int count)
         {
-            Add(new FragmentEntry { bcb = position.Clone(), bcc = showText, bcd = first, bce = count });
+            Add(new FragmentEntry { Position = position.Clone(), Operator = showText, FirstGlyph = first, GlyphCount = count });
         }
     }
 
     /// <summary>
-    /// A range of glyphs of an operator: a, the first, and b, the count.
+    /// A range of glyphs of an operator: Start, the first, and Length, the count.
     /// </summary>
     internal struct OffsetRange
     {
-        public int a;
-        public int b;
+        public int Start;
+        public int Length;
 
         public OffsetRange(int start, int length)
         {
-            a = start;
-            b = length;
+            Start = start;
+            Length = length;
         }
     }
 }
