@@ -42,14 +42,14 @@ namespace GrapeCity.Documents.Fonts
       else
         this.cidFont = (CIDFont) new CIDFontType2()
         {
-          a = CidGlyphMap.b
+          CidToGidMap = CidGlyphMap.b
         };
       string baseFont = this.GetBaseFontName(true);
       this.cidFont.BaseFont = baseFont;
       this.cidFont.Descriptor = CidFontBase.CreateDescriptor(baseFont, font);
       ((IPdfDict) this.cidFont).Set(PdfName.Std.CIDSystemInfo, (IPdfObject) CidFontBase.cidSystemInfo);
-      this.glyphWidths = this.cidFont.c();
-      this.cidFont.w_ = true;
+      this.glyphWidths = this.cidFont.GetMetrics();
+      this.cidFont.MadeByEmbedder = true;
     }
 
     protected static FontDescriptor CreateDescriptor(string fontName, GrapeCity.Documents.Text.Font font)

@@ -78,9 +78,9 @@ namespace GrapeCity.Documents.Fonts
       entry.PdfFont = (Font) state.type0Font;
       state.glyphEntries.Add(entry);
       // Widths are keyed by CID and are shared by both writing modes.
-      this.glyphWidths.asm[(uint) cid] = (float) glyph.Width;
+      this.glyphWidths.Widths[(uint) cid] = (float) glyph.Width;
       if (vertical)
-        this.glyphWidths.h[(uint) cid] = new CIDFont.GlyphWidthInfo(glyph.VerticalAdvance, glyph.PositionX, glyph.PositionY);
+        this.glyphWidths.VerticalMetrics[(uint) cid] = new CIDFont.GlyphWidthInfo(glyph.VerticalAdvance, glyph.PositionX, glyph.PositionY);
       // Empty text adds no mapping, so that CID has no ToUnicode entry.
       if (!string.IsNullOrEmpty(text))
         this.toUnicodeTable.glyphNames[(uint) cid] = text;

@@ -10,11 +10,11 @@ namespace GrapeCity.Documents.Fonts
   /// </summary>
   internal class ObjectSlot
   {
-    public PdfObjID f;
-    public int g;
+    public PdfObjID Id;
+    public int Section;
 
     /// <summary>The object of the entry; null for a free entry.</summary>
-    public virtual IPdfObject a() => null;
+    public virtual IPdfObject GetObject() => null;
   }
 
   /// <summary>An object number marked free ("f") in the cross-reference data.</summary>
@@ -42,7 +42,7 @@ namespace GrapeCity.Documents.Fonts
       this.pool = pool;
     }
 
-    public override IPdfObject a() => Resolve();
+    public override IPdfObject GetObject() => Resolve();
 
     /// <summary>The value, read from the file on first use (null while it is being read, against loops).</summary>
     public IPdfObject Resolve()
@@ -87,25 +87,25 @@ namespace GrapeCity.Documents.Fonts
     }
 
     /// <summary>The highest object number in the pool.</summary>
-    public int e => slots.Count - 1;
+    public int MaxNumber => slots.Count - 1;
 
     /// <summary>The entry of an object number (null when there is none).</summary>
-    public ObjectSlot i(int number) => number >= 0 && number < slots.Count ? slots[number] : null;
+    public ObjectSlot GetSlot(int number) => number >= 0 && number < slots.Count ? slots[number] : null;
 
-    public ObjectSlot FindByIndex(int number) => i(number);
+    public ObjectSlot FindByIndex(int number) => GetSlot(number);
 
     /// <summary>The entry of an object when its generation matches.</summary>
     public ObjectSlot Find(PdfObjID id)
     {
-      var slot = i(id.ID);
-      return slot != null && slot.f.Gen == id.Gen ? slot : null;
+      var slot = GetSlot(id.ID);
+      return slot != null && slot.Id.Gen == id.Gen ? slot : null;
     }
 
     /// <summary>An entry replaces an older one: one of an older section, or any of a rebuilt table.</summary>
     private bool CanSet(int section, int number)
     {
-      var existing = i(number);
-      return existing == null || section == 0 || existing.g > section;
+      var existing = GetSlot(number);
+      return existing == null || section == 0 || existing.Section > section;
     }
 
     private void Put(int number, ObjectSlot slot)
@@ -116,39 +116,39 @@ namespace GrapeCity.Documents.Fonts
     }
 
     /// <summary>Registers an object in use at a byte offset.</summary>
-    public void k(int section, int number, int gen, long offset)
+    public void AddInUse(int section, int number, int gen, long offset)
     {
       if (number < 0 || !CanSet(section, number))
         return;
-      Put(number, new IndirectObjectRef(this) { f = new PdfObjID(number, gen), g = section, Offset = offset });
+      Put(number, new IndirectObjectRef(this) { Id = new PdfObjID(number, gen), Section = section, Offset = offset });
     }
 
     /// <summary>Registers a free object number.</summary>
-    public void j(int section, int number, int gen, long offset)
+    public void AddFree(int section, int number, int gen, long offset)
     {
       if (number < 0 || !CanSet(section, number))
         return;
-      Put(number, new FreeObjectSlot { f = new PdfObjID(number, gen), g = section });
+      Put(number, new FreeObjectSlot { Id = new PdfObjID(number, gen), Section = section });
     }
 
     /// <summary>Registers the index-th object of an object stream.</summary>
-    public void l(int section, ObjectStream stream, int index)
+    public void AddInStream(int section, ObjectStream stream, int index)
     {
       if (stream == null || index < 0 || index >= stream.Entries.Count)
         return;
-      int number = stream.Entries[index].awi;
+      int number = stream.Entries[index].Number;
       if (!CanSet(section, number))
         return;
-      Put(number, new IndirectObjectRef(this) { f = new PdfObjID(number, 0), g = section, Stream = stream, StreamIndex = index });
+      Put(number, new IndirectObjectRef(this) { Id = new PdfObjID(number, 0), Section = section, Stream = stream, StreamIndex = index });
     }
 
     /// <summary>Gives a new object the next free number.</summary>
-    public IndirectObjectRef m(IPdfObject obj)
+    public IndirectObjectRef AddNew(IPdfObject obj)
     {
       int number = slots.Count == 0 ? 1 : slots.Count;
-      var slot = new IndirectObjectRef(this) { f = new PdfObjID(number, 0), Value = obj };
+      var slot = new IndirectObjectRef(this) { Id = new PdfObjID(number, 0), Value = obj };
       Put(number, slot);
-      obj.ObjID = slot.f;
+      obj.ObjID = slot.Id;
       return slot;
     }
 
@@ -159,10 +159,10 @@ namespace GrapeCity.Documents.Fonts
     /// its offsets carry other numbers (a table numbered from 1 where it should start at 0), the
     /// entries are moved to the numbers the objects have.
     /// </summary>
-    public void f(int first)
+    public void RenumberFromOffsets(int first)
     {
       var r = Reader;
-      if (r == null || !(i(first) is IndirectObjectRef slot) || slot.Offset < 0)
+      if (r == null || !(GetSlot(first) is IndirectObjectRef slot) || slot.Offset < 0)
         return;
       long saved = r.SavePosition();
       r.MoveTo(slot.Offset);
@@ -175,13 +175,13 @@ namespace GrapeCity.Documents.Fonts
       {
         if (s == null)
           continue;
-        s.f = new PdfObjID(s.f.ID + shift, s.f.Gen);
+        s.Id = new PdfObjID(s.Id.ID + shift, s.Id.Gen);
         moved.Add(s);
       }
       slots.Clear();
       foreach (var s in moved)
-        if (s.f.ID >= 0)
-          Put(s.f.ID, s);
+        if (s.Id.ID >= 0)
+          Put(s.Id.ID, s);
     }
 
     /// <summary>
@@ -208,7 +208,7 @@ namespace GrapeCity.Documents.Fonts
       {
         value.WasLoaded = true;
         if (value.Indirect)
-          value.ObjID = slot.f;
+          value.ObjID = slot.Id;
       }
       return value;
     }

@@ -9,9 +9,9 @@ namespace GrapeCity.Documents.Fonts
   internal struct ObjectStreamEntry
   {
     /// <summary>The object number.</summary>
-    public int awi;
+    public int Number;
     /// <summary>The offset of the value in the decoded data (First already added).</summary>
-    public long b;
+    public long Offset;
   }
 
   /// <summary>
@@ -51,9 +51,9 @@ namespace GrapeCity.Documents.Fonts
     public PdfIndirectObject ReadObject(int index)
     {
       var entry = Entries[index];
-      reader.MoveTo(entry.b);
+      reader.MoveTo(entry.Offset);
       var value = reader.ReadDirectObject();
-      return new PdfIndirectObject(reader, new PdfObjID(entry.awi, 0), value);
+      return new PdfIndirectObject(reader, new PdfObjID(entry.Number, 0), value);
     }
   }
 }

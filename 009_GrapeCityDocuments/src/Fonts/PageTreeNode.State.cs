@@ -3,43 +3,43 @@ using GrapeCity.Documents.Pdf.Spec;
 
 namespace GrapeCity.Documents.Fonts
 {
-    // The state PageTreeNode.cs works on (the first commit does not declare it).
+    // The state PageTreeNode.cs works on.
     internal partial class PageTreeNode
     {
         /// <summary>The catalog the page tree belongs to.</summary>
-        internal DocumentCatalog ap;
+        internal DocumentCatalog Catalog;
 
         /// <summary>The pages of the document, in order.</summary>
-        internal PageCollection api;
+        internal PageCollection m_Pages;
 
         /// <summary>The pages of the document, in order.</summary>
-        internal PageCollection Items => api;
+        internal PageCollection Items => m_Pages;
 
         /// <summary>True once the tree was read from a file (Load); a tree never loaded is built anew on save.</summary>
-        private bool t_;
+        private bool m_Loaded;
 
         private partial class PageKidsArray
         {
             /// <summary>The node whose pages the array shows.</summary>
-            private readonly PageTreeNode e;
+            private readonly PageTreeNode m_Node;
 
             /// <summary>The first page index shown.</summary>
-            private readonly int f;
+            private readonly int m_Start;
 
             /// <summary>The index after the last page shown.</summary>
-            private readonly int g;
+            private readonly int m_End;
 
             /// <summary>State bits: 1 loaded, 2 changed.</summary>
-            private int d;
+            private int m_State;
 
             private partial class PageKidsEnumerator
             {
-                private readonly PageKidsArray apk;
+                private readonly PageKidsArray m_Array;
 
                 /// <summary>The current page index.</summary>
-                private int b;
+                private int m_Index;
 
-                private IPdfObject c;
+                private IPdfObject m_Current;
             }
         }
     }

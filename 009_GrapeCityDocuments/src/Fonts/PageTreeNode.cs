@@ -39,37 +39,37 @@ namespace GrapeCity.Documents.Fonts
         {
             public PageKidsArray(PageTreeNode node, int start, int count)
             {
-                e = node;
-                f = start;
-                g = start + count;
+                m_Node = node;
+                m_Start = start;
+                m_End = start + count;
                 // Starts out changed so the array is written on the next save.
                 ChangedFlag = true;
             }
 
             bool ICollection<IPdfObject>.Contains(IPdfObject item)
             {
-                for (int k = f; k < g; k++)
+                for (int k = m_Start; k < m_End; k++)
                 {
-                    if (e.api[k] == item)
+                    if (m_Node.m_Pages[k] == item)
                         return true;
                 }
                 return false;
             }
 
-            int ICollection<IPdfObject>.Count => g - f;
+            int ICollection<IPdfObject>.Count => m_End - m_Start;
 
             IPdfObject IList<IPdfObject>.this[int index]
             {
-                get => e.api[f + index];
+                get => m_Node.m_Pages[m_Start + index];
                 set => throw new NotSupportedException();
             }
 
             int IList<IPdfObject>.IndexOf(IPdfObject item)
             {
-                for (int k = f; k < g; k++)
+                for (int k = m_Start; k < m_End; k++)
                 {
-                    if (e.api[k] == item)
-                        return k - f;
+                    if (m_Node.m_Pages[k] == item)
+                        return k - m_Start;
                 }
                 return -1;
             }
@@ -96,9 +96,9 @@ namespace GrapeCity.Documents.Fonts
 
             void ICollection<IPdfObject>.CopyTo(IPdfObject[] array, int arrayIndex)
             {
-                for (int k = f; k < g; k++)
+                for (int k = m_Start; k < m_End; k++)
                 {
-                    array[k - f + arrayIndex] = e.api[k];
+                    array[k - m_Start + arrayIndex] = m_Node.m_Pages[k];
                 }
             }
 
@@ -166,9 +166,9 @@ namespace GrapeCity.Documents.Fonts
             void IPdfObject.Write(PdfStreamWriterBase w)
             {
                 w.BeginArray();
-                for (int k = f; k < g; k ++)
+                for (int k = m_Start; k < m_End; k ++)
                 {
-                    w.Write((IPdfObject)e.api[k]);
+                    w.Write((IPdfObject)m_Node.m_Pages[k]);
                 }
                 w.EndArray();
             }
@@ -180,14 +180,14 @@ namespace GrapeCity.Documents.Fonts
 
             public bool ChangedFlag
             {
-                get => BitFlags.f(d, 2);
-                set => BitFlags.g(ref d, 2, value);
+                get => BitFlags.f(m_State, 2);
+                set => BitFlags.g(ref m_State, 2, value);
             }
 
             public bool LoadedFlag
             {
-                get => BitFlags.f(d, 1);
-                set => BitFlags.g(ref d, 1, value);
+                get => BitFlags.f(m_State, 1);
+                set => BitFlags.g(ref m_State, 1, value);
             }
 
             private partial class PageKidsEnumerator : IEnumerator<IPdfObject>
@@ -195,15 +195,15 @@ namespace GrapeCity.Documents.Fonts
 
                 public PageKidsEnumerator(PageKidsArray owner)
                 {
-                    apk = owner;
+                    m_Array = owner;
                     // Starts one before the first index so the first MoveNext lands on it.
-                    b = owner.f - 1;
+                    m_Index = owner.m_Start - 1;
                 }
 
 
-                public IPdfObject Current => c;
+                public IPdfObject Current => m_Current;
 
-                object System.Collections.IEnumerator.Current => c;
+                object System.Collections.IEnumerator.Current => m_Current;
 
                 public void Dispose()
                 {
@@ -213,23 +213,23 @@ namespace GrapeCity.Documents.Fonts
                 {
                     // Once past the end the index stops moving, so repeated MoveNext calls keep
                     // returning false.
-                    if (b >= apk.g)
+                    if (m_Index >= m_Array.m_End)
                         return false;
-                    b++;
-                    bool has = b < apk.g;
+                    m_Index++;
+                    bool has = m_Index < m_Array.m_End;
                     if (has)
                     {
-                        c = apk.e.api[b];
+                        m_Current = m_Array.m_Node.m_Pages[m_Index];
                         return has;
                     }
-                    c = null;
+                    m_Current = null;
                     return has;
                 }
 
                 public void Reset()
                 {
-                    b = apk.f - 1;
-                    c = null;
+                    m_Index = m_Array.m_Start - 1;
+                    m_Current = null;
                 }
 
             }
@@ -240,8 +240,8 @@ namespace GrapeCity.Documents.Fonts
         {
 
             m_PdfObject.Set(PdfName.Std.Type, PdfName.Std.Pages);
-            this.ap = catalog;
-            api = new PageCollection(this);
+            this.Catalog = catalog;
+            m_Pages = new PageCollection(this);
         }
 
         bool CollectPages(IPdfDict root, IPdfDict parent, int max, HashSet<IPdfDict> hash, ref bool b)
@@ -287,7 +287,7 @@ namespace GrapeCity.Documents.Fonts
                             // Reaching the page limit stops the whole walk and returns false, so
                             // Load flags the collection dirty and the tree is rebuilt from the
                             // truncated list.
-                            if (api.Count >= max)
+                            if (m_Pages.Count >= max)
                             {
                                 return false;
                             }
@@ -304,7 +304,7 @@ namespace GrapeCity.Documents.Fonts
                                     // The wrapper replaces the raw dictionary in the Kids array
                                     // without marking the array changed.
                                     array.SetSilent(i, page);
-                                    ((Collection<Page>)api).Add(page);
+                                    ((Collection<Page>)m_Pages).Add(page);
                                 }
                                 else
                                 {
@@ -331,7 +331,7 @@ namespace GrapeCity.Documents.Fonts
 
 
 
-        public EldeRaDocument Document => ap.OwnerDocument;
+        public EldeRaDocument Document => Catalog.OwnerDocument;
 
         internal void Load(IPdfDict pages)
         {
@@ -345,13 +345,13 @@ namespace GrapeCity.Documents.Fonts
             // tree is written back as loaded.
             if (b || !h)
             {
-                api.IsDirty = true;
+                m_Pages.IsDirty = true;
             }
             else
             {
-                api.IsDirty = false;
+                m_Pages.IsDirty = false;
             }
-            t_ = true;
+            m_Loaded = true;
             EldeRaDocument.ParserLog?.EndOperation();
         }
 
@@ -359,15 +359,15 @@ namespace GrapeCity.Documents.Fonts
         {
             m_PdfObject = new PdfDictObject();
             m_PdfObject.Set(PdfName.Std.Type, PdfName.Std.Pages);
-            t_ = false;
-            api.Clear();
-            api.IsDirty = false;
+            m_Loaded = false;
+            m_Pages.Clear();
+            m_Pages.IsDirty = false;
         }
 
 
         void BuildKids(bool asParent, out IPdfDict[] ad)
         {
-            int l = api.Count;
+            int l = m_Pages.Count;
             // Up to KidsPerNode - 1 pages go directly under this node. At KidsPerNode or more, the
             // pages are split into chunks.
             if (l < KidsPerNode)
@@ -376,7 +376,7 @@ namespace GrapeCity.Documents.Fonts
                 m_PdfObject.Set(PdfName.Std.Kids, new PageKidsArray(this, 0, l));
                 if (asParent)
                 {
-                    foreach (var k in api)
+                    foreach (var k in m_Pages)
                     {
                         k.au = this;
                         k.SetSilent(PdfName.Std.Parent, this);
@@ -416,7 +416,7 @@ namespace GrapeCity.Documents.Fonts
                     {
                         for (int u = i + imax, y = i; y < u; y++)
                         {
-                            var pi = api[y];
+                            var pi = m_Pages[y];
                             pi.au = ii;
                             pi.SetSilent(PdfName.Std.Parent, ii);
                         }
@@ -440,7 +440,7 @@ namespace GrapeCity.Documents.Fonts
             // skipped for linearized output.
             if (!Document.Linearized)
             {
-                foreach (var i in api)
+                foreach (var i in m_Pages)
                 {
                     if (i.MediaBox == rect)
                     {
@@ -466,10 +466,10 @@ namespace GrapeCity.Documents.Fonts
             // ad is never null here because BuildKids was called with asParent false, which always
             // fills it with this node or the chunk nodes.
             var pg = ad[j];
-            int i = api.Count;
+            int i = m_Pages.Count;
             for (int m = 0; m < i; m++)
             {
-                var page = api[m];
+                var page = m_Pages[m];
                 // A null pn appears to mean the value is inherited from an ancestor rather than
                 // set on the page. An inherited value that differs from this root's value is
                 // copied onto the page, because the rebuilt tree drops the old intermediate nodes
@@ -555,12 +555,12 @@ namespace GrapeCity.Documents.Fonts
         {
             // A tree that was never loaded is always built fresh. A loaded tree is rebuilt only
             // when the page list has changed.
-            if (!t_)
+            if (!m_Loaded)
             {
                 BuildNewTree();
                 return;
             }
-            if (!api.IsDirty)
+            if (!m_Pages.IsDirty)
                 return;
             RebuildLoadedTree();
         }
@@ -568,7 +568,7 @@ namespace GrapeCity.Documents.Fonts
         internal override void ResetContentChanged(EldeRaDocument g)
         {
             base.ResetContentChanged(g);
-            api.IsDirty = false;
+            m_Pages.IsDirty = false;
         }
     }
 }

@@ -200,8 +200,8 @@ namespace GrapeCity.Documents.Fonts
 
                 list.Add(new ObjectStreamEntry
                 {
-                    awi = objectNumber,
-                    b = offset + first
+                    Number = objectNumber,
+                    Offset = offset + first
                 });
             }
 
@@ -300,7 +300,7 @@ namespace GrapeCity.Documents.Fonts
                 {
                     if (num4 > 0)
                     {
-                        this.document.objectPool.f(num4);
+                        this.document.objectPool.RenumberFromOffsets(num4);
                     }
 
                     return true;
@@ -458,7 +458,7 @@ namespace GrapeCity.Documents.Fonts
                     {
                         if (num7 > 0)
                         {
-                            this.document.objectPool.k(num, num8, gen, num7);
+                            this.document.objectPool.AddInUse(num, num8, gen, num7);
                         }
                         else
                         {
@@ -467,7 +467,7 @@ namespace GrapeCity.Documents.Fonts
                     }
                     else if (c == 'f')
                     {
-                        this.document.objectPool.j(num, num8, gen, num7);
+                        this.document.objectPool.AddFree(num, num8, gen, num7);
                     }
                     else
                     {
@@ -595,13 +595,13 @@ namespace GrapeCity.Documents.Fonts
                                 case 0L:
                                     var num8 = (int)GeneralHelpers.ReadBigEndianFromStream(state.Data, intArray[1]);
                                     var num9 = (int)GeneralHelpers.ReadBigEndianFromStream(state.Data, intArray[2]);
-                                    var location = document.objectPool.i(num8);
-                                    if (location != null && num >= location.g)
+                                    var location = document.objectPool.GetSlot(num8);
+                                    if (location != null && num >= location.Section)
                                     {
                                         break;
                                     }
 
-                                    this.document.objectPool.j(num, num8, num9, 0L);
+                                    this.document.objectPool.AddFree(num, num8, num9, 0L);
                                     break;
                                 case 1L:
                                     ReadXrefStreamEntry(num, subsection2.FirstObject + m, ref state);
@@ -807,12 +807,12 @@ namespace GrapeCity.Documents.Fonts
                                 case 0L:
                                     var num6 = (int)GeneralHelpers.ReadBigEndianFromStream(stream, num3);
                                     var num7 = (int)GeneralHelpers.ReadBigEndianFromStream(stream, num4);
-                                    if (document.objectPool.i(num6) != null)
+                                    if (document.objectPool.GetSlot(num6) != null)
                                     {
                                         break;
                                     }
 
-                                    this.document.objectPool.j(0, num6, num7, 0L);
+                                    this.document.objectPool.AddFree(0, num6, num7, 0L);
                                     break;
                                 case 1L:
                                     GeneralHelpers.ReadBigEndianFromStream(stream, num3);
@@ -881,7 +881,7 @@ namespace GrapeCity.Documents.Fonts
                 return true;
             }
 
-            document.objectPool.k(0, objectNumber, num2, num);
+            document.objectPool.AddInUse(0, objectNumber, num2, num);
             MoveTo(num);
             var pdfObject = ReadAnyObject();
             if (pdfObject != null)
@@ -953,7 +953,7 @@ namespace GrapeCity.Documents.Fonts
                 var objectStream = GetObjectStream(entry.ObjectNumber);
                 if (objectStream != null)
                 {
-                    document.objectPool.l(entry.Section, objectStream, entry.StreamIndex);
+                    document.objectPool.AddInStream(entry.Section, objectStream, entry.StreamIndex);
                 }
             }
 
@@ -1004,17 +1004,17 @@ namespace GrapeCity.Documents.Fonts
 
                 if (pdfDict2 == null && !flag)
                 {
-                    for (var j = 0; j <= this.Document.objectPool.e; j++)
+                    for (var j = 0; j <= this.Document.objectPool.MaxNumber; j++)
                     {
-                        if (Document.objectPool.i(j) is ObjectSlot slot)
+                        if (Document.objectPool.GetSlot(j) is ObjectSlot slot)
                         {
-                            if (slot.a() is IPdfDict pdfDict6 && pdfDict6.TryGet<IPdfName>(PdfName.Std.Type, out var value, true) && value.Name == PdfName.Std.Page)
+                            if (slot.GetObject() is IPdfDict pdfDict6 && pdfDict6.TryGet<IPdfName>(PdfName.Std.Type, out var value, true) && value.Name == PdfName.Std.Page)
                             {
                                 pdfDict2 = new PdfDictObject();
                                 pdfDict2.Set(PdfName.Std.Type, PdfName.Std.Pages);
                                 pdfDict2.Set(PdfName.Std.Count, PdfNumber.Std.V1);
                                 var pdfArray = new PdfArray();
-                                pdfArray.Add(new PdfRef(this.Document, slot.f));
+                                pdfArray.Add(new PdfRef(this.Document, slot.Id));
                                 pdfDict2.Set(PdfName.Std.Kids, pdfArray);
                                 pdfDict6.Set(PdfName.Std.Parent, pdfDict2);
                                 break;
@@ -1237,7 +1237,7 @@ namespace GrapeCity.Documents.Fonts
         {
             var num = GeneralHelpers.ReadBigEndianFromStream(state.Data, state.Field2Width);
             var gen = state.Field3Width == 0 ? 0 : (int)GeneralHelpers.ReadBigEndianFromStream(state.Data, state.Field3Width);
-            this.document.objectPool.k(section, objectNumber, gen, num);
+            this.document.objectPool.AddInUse(section, objectNumber, gen, num);
         }
 
         public override EldeRaDocument Document => document;

@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Pdf
         // loaded.
         IPdfDictExt.Set(catDict, PdfName.Std.Pages, (IPdfObject) pageTree);
         this.Catalog.Load(catDict);
-        this.SaveCount = this.objectPool.e;
+        this.SaveCount = this.objectPool.MaxNumber;
         // The loaded file's startxref offset is kept for later writes that chain to it.
         this.PreviousXRefOffset = this.incrementalState.StartXrefOffset;
         loaded = true;
@@ -107,7 +107,7 @@ namespace GrapeCity.Documents.Pdf
       if (objectRef == null)
         return (Stream) null;
       // Returns null when there is no loaded file, no such object, or the object is not a stream.
-      if (!(objectRef.a() is PdfStreamObjectBase streamObjectBase))
+      if (!(objectRef.GetObject() is PdfStreamObjectBase streamObjectBase))
         return (Stream) null;
       if (decode)
         return streamObjectBase.GetDecodedStream();
@@ -118,7 +118,7 @@ namespace GrapeCity.Documents.Pdf
     {
       if (ipo == null)
         throw new ArgumentNullException(nameof (ipo));
-      return this.objectPool.m(ipo).f;
+      return this.objectPool.AddNew(ipo).Id;
     }
 
     public Stream LoadStream
@@ -715,11 +715,11 @@ namespace GrapeCity.Documents.Pdf
       if (this.incrementalState != null)
       {
         // The loop bound is inclusive, so the highest object number is also visited.
-        for (int index = 0; index <= this.objectPool.e; ++index)
+        for (int index = 0; index <= this.objectPool.MaxNumber; ++index)
         {
-          if (this.objectPool.i(index) is IndirectObjectRef objectRef)
+          if (this.objectPool.GetSlot(index) is IndirectObjectRef objectRef)
           {
-            IPdfObject obj = objectRef.a();
+            IPdfObject obj = objectRef.GetObject();
             if (obj is PdfStreamObjectBase globals)
             {
               using (Stream stream = globals.GetRawStream())

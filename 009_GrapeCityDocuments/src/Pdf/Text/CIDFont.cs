@@ -33,7 +33,7 @@ namespace GrapeCity.Documents.Pdf.Text
         }
 
         /// <summary>Makes the wrapper of a CID font dictionary by its Subtype.</summary>
-        internal static CIDFont a(EldeRaDocument doc, IPdfDict d)
+        internal static CIDFont Create(EldeRaDocument doc, IPdfDict d)
         {
             if (d == null)
                 return null;
@@ -64,7 +64,7 @@ namespace GrapeCity.Documents.Pdf.Text
         public bool IsEmbedded => Descriptor != null && Descriptor.HasFontProgram;
 
         /// <summary>Gets or sets the embedded font program.</summary>
-        internal ContentStreamSet x_
+        internal ContentStreamSet FontProgram
         {
             get => Descriptor?.d;
             set
@@ -84,23 +84,23 @@ namespace GrapeCity.Documents.Pdf.Text
         /// Set for a font made by an embedder: its metrics are kept in memory while glyphs are added,
         /// and written into W (and W2) by <see cref="UpdateMetrics"/>.
         /// </summary>
-        internal bool w_ { get; set; }
+        internal bool MadeByEmbedder { get; set; }
 
         /// <summary>Gets the metrics: read from the dictionary once, or kept for a new font.</summary>
-        internal CidFontMetrics c()
+        internal CidFontMetrics GetMetrics()
         {
             if (m_Metrics == null)
-                m_Metrics = w_ ? new CidFontMetrics() : CidFontMetrics.Read(m_PdfObject);
+                m_Metrics = MadeByEmbedder ? new CidFontMetrics() : CidFontMetrics.Read(m_PdfObject);
             return m_Metrics;
         }
 
         /// <summary>An embedded font is drawn with its own program, not with a standard font.</summary>
-        internal bool b() => IsEmbedded;
+        internal bool HasOwnProgram() => IsEmbedded;
 
         /// <summary>
         /// Removes the embedded font program (and CIDSet), and the subset tag of the font's name.
         /// </summary>
-        internal void d(EldeRaDocument doc, FontType0 owner)
+        internal void RemoveFontProgram(EldeRaDocument doc, FontType0 owner)
         {
             var descriptor = Descriptor;
             if (descriptor != null)
@@ -116,10 +116,10 @@ namespace GrapeCity.Documents.Pdf.Text
         /// <summary>Writes the widths (W, and W2 for vertical metrics) of a font made by an embedder.</summary>
         internal void UpdateMetrics()
         {
-            if (!w_ || m_Metrics == null)
+            if (!MadeByEmbedder || m_Metrics == null)
                 return;
             var w = new PdfArray();
-            var cids = new List<uint>(m_Metrics.asm.Keys);
+            var cids = new List<uint>(m_Metrics.Widths.Keys);
             cids.Sort();
             int i = 0;
             while (i < cids.Count)
@@ -127,31 +127,31 @@ namespace GrapeCity.Documents.Pdf.Text
                 // Consecutive CIDs share one array: c [w1 w2 ...].
                 var widths = new PdfArray();
                 uint first = cids[i];
-                widths.Add(new PdfNumber(m_Metrics.asm[cids[i]]));
+                widths.Add(new PdfNumber(m_Metrics.Widths[cids[i]]));
                 while (i + 1 < cids.Count && cids[i + 1] == cids[i] + 1)
                 {
                     i++;
-                    widths.Add(new PdfNumber(m_Metrics.asm[cids[i]]));
+                    widths.Add(new PdfNumber(m_Metrics.Widths[cids[i]]));
                 }
                 w.Add(new PdfNumber((long)first));
                 w.Add(widths);
                 i++;
             }
             m_PdfObject.Set(s_W, w.Count > 0 ? w : null);
-            if (m_Metrics.h.Count > 0)
+            if (m_Metrics.VerticalMetrics.Count > 0)
             {
                 var w2 = new PdfArray();
-                var vcids = new List<uint>(m_Metrics.h.Keys);
+                var vcids = new List<uint>(m_Metrics.VerticalMetrics.Keys);
                 vcids.Sort();
                 foreach (uint cid in vcids)
                 {
-                    var info = m_Metrics.h[cid];
+                    var info = m_Metrics.VerticalMetrics[cid];
                     // c c w1y vx vy
                     w2.Add(new PdfNumber((long)cid));
                     w2.Add(new PdfNumber((long)cid));
-                    w2.Add(new PdfNumber(info.a));
-                    w2.Add(new PdfNumber(info.b));
-                    w2.Add(new PdfNumber(info.c));
+                    w2.Add(new PdfNumber(info.W1y));
+                    w2.Add(new PdfNumber(info.Vx));
+                    w2.Add(new PdfNumber(info.Vy));
                 }
                 m_PdfObject.Set(s_W2, w2);
             }
@@ -159,63 +159,63 @@ namespace GrapeCity.Documents.Pdf.Text
 
         public override string ToString() => BaseFont;
 
-        /// <summary>The vertical metrics of a CID: w1y (a), vx (b), vy (c).</summary>
+        /// <summary>The vertical metrics of a CID: w1y, vx, vy.</summary>
         internal struct GlyphWidthInfo
         {
-            public float a;
-            public float b;
-            public float c;
+            public float W1y;
+            public float Vx;
+            public float Vy;
 
             public GlyphWidthInfo(float a, float b, float c)
             {
-                this.a = a;
-                this.b = b;
-                this.c = c;
+                this.W1y = a;
+                this.Vx = b;
+                this.Vy = c;
             }
         }
 
-        /// <summary>The default vertical metrics (DW2): w1y (a), vy (b).</summary>
+        /// <summary>The default vertical metrics (DW2): w1y, vy.</summary>
         internal struct DefaultVerticalMetrics
         {
-            public float a;
-            public float b;
+            public float W1y;
+            public float Vy;
         }
 
         /// <summary>
-        /// The metrics of a CID font in thousandths of an em: Registry (ask), Ordering (asl),
-        /// widths by CID (asm), the default width (e), the default vertical metrics (g) and the
-        /// vertical metrics by CID (h).
+        /// The metrics of a CID font in thousandths of an em: Registry, Ordering,
+        /// widths by CID (Widths), the default width, the default vertical metrics and the
+        /// vertical metrics by CID.
         /// </summary>
         internal sealed class CidFontMetrics
         {
-            public string ask;
-            public string asl;
-            public readonly Dictionary<uint, float> asm = new Dictionary<uint, float>();
-            public float e = 1000f;
-            public DefaultVerticalMetrics g = new DefaultVerticalMetrics { a = -1000f, b = 880f };
-            public readonly Dictionary<uint, GlyphWidthInfo> h = new Dictionary<uint, GlyphWidthInfo>();
+            public string Registry;
+            public string Ordering;
+            public readonly Dictionary<uint, float> Widths = new Dictionary<uint, float>();
+            public float DefaultWidth = 1000f;
+            public DefaultVerticalMetrics DefaultVertical = new DefaultVerticalMetrics { W1y = -1000f, Vy = 880f };
+            public readonly Dictionary<uint, GlyphWidthInfo> VerticalMetrics = new Dictionary<uint, GlyphWidthInfo>();
 
             internal static CidFontMetrics Read(IPdfDict font)
             {
                 var m = new CidFontMetrics();
                 if (font.TryGet(PdfName.Std.CIDSystemInfo, out IPdfDict info, true))
                 {
-                    m.ask = info.GetString(PdfName.Std.Registry);
-                    m.asl = info.GetString(PdfName.Std.Ordering);
+                    m.Registry = info.GetString(PdfName.Std.Registry);
+                    m.Ordering = info.GetString(PdfName.Std.Ordering);
                 }
                 if (font.TryGetFloat(s_DW, out float dw))
-                    m.e = dw;
+                    m.DefaultWidth = dw;
                 if (font.TryGet(s_DW2, out IPdfArray dw2, true) && dw2.Count() >= 2)
                 {
                     if (dw2.TryGetFloat(0, out float vy, true))
-                        m.g.b = vy;
+                        m.DefaultVertical.Vy = vy;
                     if (dw2.TryGetFloat(1, out float w1y, true))
-                        m.g.a = w1y;
+                        m.DefaultVertical.W1y = w1y;
                 }
                 if (font.TryGet(s_W, out IPdfArray w, true))
-                    ReadRanges(w, 1, (cid, v) => m.asm[cid] = v[0]);
+                    ReadRanges(w, 1, (cid, v) => m.Widths[cid] = v[0]);
                 if (font.TryGet(s_W2, out IPdfArray w2, true))
-                    ReadRanges(w2, 3, (cid, v) => m.h[cid] = new GlyphWidthInfo(v[0], v[1], v[2]));
+                    ReadRanges(w2, 3, (cid, v) => m.VerticalMetrics[cid] = new GlyphWidthInfo(v[0], v[1], v[2]));
                 return m;
             }
 
@@ -283,7 +283,7 @@ namespace GrapeCity.Documents.Pdf.Text
         internal CIDFontType2() : base(s_CIDFontType2) { }
 
         /// <summary>Gets or sets the CID to glyph id map (null: the CIDs are the glyph ids).</summary>
-        internal CidGlyphMap a
+        internal CidGlyphMap CidToGidMap
         {
             get
             {

@@ -64,8 +64,8 @@ namespace GrapeCity.Documents.Pdf.Text
           unicode = (string) null;
           return false;
         }
-        CIDFont.CidFontMetrics metrics = descendantFont.c();
-        string str = metrics.ask + "-" + metrics.asl;
+        CIDFont.CidFontMetrics metrics = descendantFont.GetMetrics();
+        string str = metrics.Registry + "-" + metrics.Ordering;
         // Only these four Adobe collections get a UCS2 lookup; any other Registry-Ordering yields
         // no Unicode here.
         if (str == "Adobe-GB1" || str == "Adobe-CNS1" || (str == "Adobe-Japan1" || str == "Adobe-Korea1"))
@@ -107,9 +107,9 @@ namespace GrapeCity.Documents.Pdf.Text
       // Widths in the W array are keyed by CID, not by the raw code, so the code is mapped through
       // the encoding first; missing CIDs take the default width.
       uint cid = this.GetCid(code);
-      CIDFont.CidFontMetrics metrics = descendantFont.c();
-      if (!metrics.asm.TryGetValue(cid, out width))
-        width = metrics.e;
+      CIDFont.CidFontMetrics metrics = descendantFont.GetMetrics();
+      if (!metrics.Widths.TryGetValue(cid, out width))
+        width = metrics.DefaultWidth;
       return true;
     }
 
@@ -133,7 +133,7 @@ namespace GrapeCity.Documents.Pdf.Text
     internal override bool IsStandardFontCandidate()
     {
       CIDFont descendantFont = this.DescendantFont;
-      return descendantFont != null && descendantFont.b();
+      return descendantFont != null && descendantFont.HasOwnProgram();
     }
 
     private bool EncodingParsed
@@ -171,7 +171,7 @@ namespace GrapeCity.Documents.Pdf.Text
 
     internal override ContentStreamSet UnderlyingFontData
     {
-      get => DescendantFont?.x_;
+      get => DescendantFont?.FontProgram;
       // Setting font data requires a descendant font; clearing it without one does nothing.
       set
       {
@@ -180,13 +180,13 @@ namespace GrapeCity.Documents.Pdf.Text
         {
           if (descendantFont == null)
             return;
-          descendantFont.x_ = (ContentStreamSet) null;
+          descendantFont.FontProgram = (ContentStreamSet) null;
         }
         else
         {
           if (descendantFont == null)
             throw new InvalidOperationException();
-          descendantFont.x_ = value;
+          descendantFont.FontProgram = value;
         }
       }
     }
@@ -210,7 +210,7 @@ namespace GrapeCity.Documents.Pdf.Text
           DescendantFontParsed = true;
           IPdfArray arr;
           if (m_PdfObject.TryGet(PdfName.Std.DescendantFonts, out arr, true))
-            m_DescendantFont = PdfObjectHelper.GetItem<CIDFont, IPdfDict>(arr, 0, null, CIDFont.a);
+            m_DescendantFont = PdfObjectHelper.GetItem<CIDFont, IPdfDict>(arr, 0, null, CIDFont.Create);
           else
             m_DescendantFont = (CIDFont) null;
         }
@@ -255,7 +255,7 @@ namespace GrapeCity.Documents.Pdf.Text
       CIDFont descendantFont = DescendantFont;
       if (descendantFont == null)
         return;
-      descendantFont.d(doc, this);
+      descendantFont.RemoveFontProgram(doc, this);
       BaseFont = descendantFont.BaseFont;
     }
 
@@ -293,8 +293,8 @@ namespace GrapeCity.Documents.Pdf.Text
           pdfCodeLength = 0;
           return false;
         }
-        CIDFont.CidFontMetrics metrics = descendantFont.c();
-        string str = metrics.ask + "-" + metrics.asl;
+        CIDFont.CidFontMetrics metrics = descendantFont.GetMetrics();
+        string str = metrics.Registry + "-" + metrics.Ordering;
         if (str == "Adobe-GB1" || str == "Adobe-CNS1" || (str == "Adobe-Japan1" || str == "Adobe-Korea1"))
         {
           CMapTable cmapTable2 = CMapTable.CreateNamed(new PdfName(str + "-UCS2"));
@@ -340,17 +340,17 @@ namespace GrapeCity.Documents.Pdf.Text
         CIDFont descendantFont = fontType0.DescendantFont;
         if (descendantFont != null)
         {
-          CIDFont.CidFontMetrics metrics = descendantFont.c();
-          if (!metrics.asm.TryGetValue(glyph.GlyphIndex, out glyph.Width))
-            glyph.Width = metrics.e / 1000f;
+          CIDFont.CidFontMetrics metrics = descendantFont.GetMetrics();
+          if (!metrics.Widths.TryGetValue(glyph.GlyphIndex, out glyph.Width))
+            glyph.Width = metrics.DefaultWidth / 1000f;
           else
             glyph.Width /= 1000f;
           CIDFont.GlyphWidthInfo widthInfo;
-          if (!metrics.h.TryGetValue(glyph.GlyphIndex, out widthInfo))
-            widthInfo = new CIDFont.GlyphWidthInfo(metrics.g.a, 500f, metrics.g.b);
-          glyph.Height = widthInfo.a / 1000f;
-          glyph.Bearing = widthInfo.b / 1000f;
-          glyph.Ascent = widthInfo.c / 1000f;
+          if (!metrics.VerticalMetrics.TryGetValue(glyph.GlyphIndex, out widthInfo))
+            widthInfo = new CIDFont.GlyphWidthInfo(metrics.DefaultVertical.W1y, 500f, metrics.DefaultVertical.Vy);
+          glyph.Height = widthInfo.W1y / 1000f;
+          glyph.Bearing = widthInfo.Vx / 1000f;
+          glyph.Ascent = widthInfo.Vy / 1000f;
         }
         if (fontType0.TryMapToUnicode(code, glyph.GlyphIndex, out glyph.Unicode))
           glyph.IsWordSpace = codeLength == 1 && !string.IsNullOrEmpty(glyph.Unicode) && glyph.Unicode.Length == 1 && (int) glyph.Unicode[0] == 32;
@@ -564,7 +564,7 @@ namespace GrapeCity.Documents.Pdf.Text
       {
         if (!(((FontType0) this.Owner).DescendantFont is CIDFontType2 descendantFont))
           return (ushort) glyph.GlyphIndex;
-        CidGlyphMap glyphMap = descendantFont.a;
+        CidGlyphMap glyphMap = descendantFont.CidToGidMap;
         return glyphMap != null ? glyphMap.w(glyph.GlyphIndex) : (ushort) glyph.GlyphIndex;
       }
 

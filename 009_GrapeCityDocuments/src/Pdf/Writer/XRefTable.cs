@@ -59,7 +59,7 @@ namespace GrapeCity.Documents.Pdf.Writer
         /// </summary>
         public int ReserveObjectId()
         {
-            int fileCount = m_Doc?.incrementalState != null && m_Doc.objectPool != null ? m_Doc.objectPool.e + 1 : 0;
+            int fileCount = m_Doc?.incrementalState != null && m_Doc.objectPool != null ? m_Doc.objectPool.MaxNumber + 1 : 0;
             while (m_Entries.Count < fileCount)
                 m_Entries.Add(new XRefEntry());
             m_Entries.Add(new XRefEntry());
