@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.ColorSpaces
         /// </summary>
         public void WriteCMapBody(IPdfObject cmapName, PdfDict cidSystemInfo, DictSyntaxType syntaxType, IPdfObject cmapType, IPdfObject wMode)
         {
-            Write(CMapTokens.ab);
+            Write(CMapTokens.Header);
             WriteEntry(PdfName.Std.CMapName, cmapName);
             if (cidSystemInfo != null)
             {
@@ -39,19 +39,19 @@ namespace GrapeCity.Documents.ColorSpaces
                             // per line, then a closing token.
                             Write((IPdfObject)PdfName.Std.CIDSystemInfo);
                             WriteInt(cidSystemInfo.Count);
-                            Write(CMapTokens.ac);
+                            Write(CMapTokens.BeginEndDictOpen);
                             WriteCRLF();
                             foreach (var de in cidSystemInfo)
                             {
                                 WriteEntry(de.Key, de.Value);
                             }
-                            Write(CMapTokens.at);
+                            Write(CMapTokens.BeginEndDictClose);
                             WriteCRLF();
                         }
                         break;
                     case DictSyntaxType.Pdf:
                         {
-                            Write(CMapTokens.ad);
+                            Write(CMapTokens.PdfDictOpen);
                             WriteCRLF();
                             foreach (var de in cidSystemInfo)
                             {
@@ -60,7 +60,7 @@ namespace GrapeCity.Documents.ColorSpaces
                                 AddDictEntry(de.Key, de.Value);
                                 WriteCRLF();
                             }
-                            Write(CMapTokens.ae);
+                            Write(CMapTokens.PdfDictClose);
                             WriteCRLF();
                         }
                         break;
@@ -72,7 +72,7 @@ namespace GrapeCity.Documents.ColorSpaces
 
         public void WriteEndCMap()
         {
-            Write(CMapTokens.af);
+            Write(CMapTokens.Trailer);
         }
 
         public void WriteUnicodeMapping(uint index, string format, string str, StringBuilder sb)
@@ -123,7 +123,7 @@ namespace GrapeCity.Documents.ColorSpaces
         {
             // count is written as given and is not checked against the number of pairs written
             // below.
-            WriteCountAndKeyword(CMapTokens.ag, count);
+            WriteCountAndKeyword(CMapTokens.BeginCodeSpaceRange, count);
             for (int i = 0; i < tables.Length; i++)
             {
                 if (tables[i] != null)
@@ -137,7 +137,7 @@ namespace GrapeCity.Documents.ColorSpaces
                     }
                 }
             }
-            WriteKeyword(CMapTokens.ah);
+            WriteKeyword(CMapTokens.EndCodeSpaceRange);
         }
         public void WriteEntry(PdfName key, IPdfObject obj)
         {
@@ -147,7 +147,7 @@ namespace GrapeCity.Documents.ColorSpaces
             obj.Write(this);
             // Byte 32 is a space separating the value from the trailing token.
             WriteByte(32);
-            Write(CMapTokens.@as);
+            Write(CMapTokens.Def);
             WriteCRLF();
         }
         public void WriteCountAndKeyword(byte[] key, int value)

@@ -12,28 +12,28 @@ namespace GrapeCity.Documents.ColorSpaces
         private static byte[] B(string s) => Encoding.ASCII.GetBytes(s);
 
         /// <summary>The header: the CIDInit procedure set, the CMap dictionary, begincmap.</summary>
-        internal static readonly byte[] ab = B("/CIDInit /ProcSet findresource begin\r\n12 dict begin\r\nbegincmap\r\n");
+        internal static readonly byte[] Header = B("/CIDInit /ProcSet findresource begin\r\n12 dict begin\r\nbegincmap\r\n");
 
         /// <summary>After "/CIDSystemInfo n": a PostScript dictionary of n entries opened (the BeginEnd syntax).</summary>
-        internal static readonly byte[] ac = B(" dict dup begin");
+        internal static readonly byte[] BeginEndDictOpen = B(" dict dup begin");
 
         /// <summary>The closing of the BeginEnd CIDSystemInfo dictionary.</summary>
-        internal static readonly byte[] at = B("end def");
+        internal static readonly byte[] BeginEndDictClose = B("end def");
 
         /// <summary>CIDSystemInfo as a PDF dictionary opened (the Pdf syntax).</summary>
-        internal static readonly byte[] ad = B("/CIDSystemInfo <<");
+        internal static readonly byte[] PdfDictOpen = B("/CIDSystemInfo <<");
 
         /// <summary>The closing of the PDF-syntax CIDSystemInfo dictionary.</summary>
-        internal static readonly byte[] ae = B(">> def");
+        internal static readonly byte[] PdfDictClose = B(">> def");
 
         /// <summary>The end: endcmap, the CMap defined as a resource, the two dictionaries closed.</summary>
-        internal static readonly byte[] af = B("endcmap\r\nCMapName currentdict /CMap defineresource pop\r\nend\r\nend\r\n");
+        internal static readonly byte[] Trailer = B("endcmap\r\nCMapName currentdict /CMap defineresource pop\r\nend\r\nend\r\n");
 
         /// <summary>The keywords around the code space ranges.</summary>
-        internal static readonly byte[] ag = B("begincodespacerange");
-        internal static readonly byte[] ah = B("endcodespacerange");
+        internal static readonly byte[] BeginCodeSpaceRange = B("begincodespacerange");
+        internal static readonly byte[] EndCodeSpaceRange = B("endcodespacerange");
 
         /// <summary>"def", after the value of each entry of the CMap dictionary.</summary>
-        internal static readonly byte[] @as = B("def");
+        internal static readonly byte[] Def = B("def");
     }
 }

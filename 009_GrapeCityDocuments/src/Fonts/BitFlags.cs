@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Fonts
   internal static partial class BitFlags
   {
     /// <summary>An empty array of bytes, shared.</summary>
-    internal static readonly byte[] b = Array.Empty<byte>();
+    internal static readonly byte[] EmptyBytes = Array.Empty<byte>();
 
     /// <summary>The ASCII bytes of the hexadecimal digits 0-9 and A-F.</summary>
     internal static readonly byte[] HexDigits = System.Text.Encoding.ASCII.GetBytes("0123456789ABCDEF");
@@ -26,10 +26,10 @@ namespace GrapeCity.Documents.Fonts
     }
 
     /// <summary>True when any bit of mask is set in flags.</summary>
-    internal static bool f(int flags, int mask) => (flags & mask) != 0;
+    internal static bool HasAny(int flags, int mask) => (flags & mask) != 0;
 
     /// <summary>Sets or clears the bits of mask.</summary>
-    internal static void g(ref int flags, int mask, bool value)
+    internal static void SetBits(ref int flags, int mask, bool value)
     {
       if (value)
         flags |= mask;
@@ -46,7 +46,7 @@ namespace GrapeCity.Documents.Fonts
     }
 
     /// <summary>True when count bytes of a from aOffset equal those of b from bOffset.</summary>
-    internal static bool aw(byte[] a, int aOffset, byte[] b, int bOffset, int count)
+    internal static bool BytesEqual(byte[] a, int aOffset, byte[] b, int bOffset, int count)
     {
       if (aOffset < 0 || bOffset < 0 || aOffset + count > a.Length || bOffset + count > b.Length)
         return false;
@@ -54,7 +54,7 @@ namespace GrapeCity.Documents.Fonts
     }
 
     /// <summary>Copies up to length bytes (all when length is negative).</summary>
-    internal static void bm(Stream input, Stream output, long length)
+    internal static void CopyBytes(Stream input, Stream output, long length)
     {
       byte[] buffer = new byte[81920];
       long left = length < 0 ? long.MaxValue : length;
@@ -73,7 +73,7 @@ namespace GrapeCity.Documents.Fonts
     /// and data after a damaged part (or a wrong checksum) is dropped rather than failing the whole
     /// stream, as readers do with such files; with nothing inflated the error is thrown.
     /// </summary>
-    internal static void bn(Stream input, Stream output, bool closeInput)
+    internal static void Inflate(Stream input, Stream output, bool closeInput)
     {
       try
       {
@@ -120,7 +120,7 @@ namespace GrapeCity.Documents.Fonts
     /// Finds the first of the patterns at or after the stream position; returns its position and
     /// (in index) which pattern it is, or -1 when none is found. The stream is left after the match.
     /// </summary>
-    internal static long al(Stream stream, out int index, byte[][] patterns)
+    internal static long FindFirst(Stream stream, out int index, byte[][] patterns)
     {
       int max = 0;
       foreach (var p in patterns)
@@ -169,7 +169,7 @@ namespace GrapeCity.Documents.Fonts
     }
 
     /// <summary>The code points of a string (surrogate pairs joined).</summary>
-    internal static int[] bz(string s)
+    internal static int[] ToCodePoints(string s)
     {
       if (string.IsNullOrEmpty(s))
         return Array.Empty<int>();
@@ -188,7 +188,7 @@ namespace GrapeCity.Documents.Fonts
     }
 
     /// <summary>The string of count code points from start.</summary>
-    internal static string cb(IList<int> codePoints, int start, int count)
+    internal static string FromCodePoints(IList<int> codePoints, int start, int count)
     {
       var sb = new StringBuilder(count);
       for (int i = start; i < start + count && i < codePoints.Count; i++)

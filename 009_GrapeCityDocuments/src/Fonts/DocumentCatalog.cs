@@ -39,11 +39,11 @@ namespace GrapeCity.Documents.Fonts
 		{
 			get
 			{
-				return BitFlags.f(m_PdfFlags, 2);
+				return BitFlags.HasAny(m_PdfFlags, 2);
 			}
 			set
 			{
-				BitFlags.g(ref m_PdfFlags, 2, value);
+				BitFlags.SetBits(ref m_PdfFlags, 2, value);
 			}
 		}
 
@@ -975,11 +975,11 @@ namespace GrapeCity.Documents.Fonts
 			{
 				get
 				{
-					return BitFlags.f(m_Flags, 2);
+					return BitFlags.HasAny(m_Flags, 2);
 				}
 				set
 				{
-					BitFlags.g(ref m_Flags, 2, value);
+					BitFlags.SetBits(ref m_Flags, 2, value);
 				}
 			}
 

@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Fonts
       {
         if (limited == null)
           return false;
-        BitFlags.bn((Stream) limited, output, false);
+        BitFlags.Inflate((Stream) limited, output, false);
         return true;
       }
     }

@@ -33,7 +33,7 @@ namespace GrapeCity.Documents.Fonts
         }
         for (int i = read - pattern.Length; i >= 0; i--)
         {
-          if (buffer[i] == pattern[0] && BitFlags.aw(buffer, i, pattern, 0, pattern.Length))
+          if (buffer[i] == pattern[0] && BitFlags.BytesEqual(buffer, i, pattern, 0, pattern.Length))
             return blockStart + i;
         }
         blockEnd = blockStart;

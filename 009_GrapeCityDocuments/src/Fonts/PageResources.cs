@@ -426,8 +426,8 @@ namespace GrapeCity.Documents.Fonts
         /// </summary>
         bool m_HFonts
         {
-            get { return BitFlags.f(m_PdfFlags, FontLoadedFlag); }
-            set { BitFlags.g(ref m_PdfFlags, FontLoadedFlag, value); }
+            get { return BitFlags.HasAny(m_PdfFlags, FontLoadedFlag); }
+            set { BitFlags.SetBits(ref m_PdfFlags, FontLoadedFlag, value); }
         }
 
         /// <summary>
@@ -466,8 +466,8 @@ namespace GrapeCity.Documents.Fonts
 
         bool m_HExGStates
         {
-            get { return BitFlags.f(m_PdfFlags, ExtGStateLoadedFlag); }
-            set { BitFlags.g(ref m_PdfFlags, ExtGStateLoadedFlag, value); }
+            get { return BitFlags.HasAny(m_PdfFlags, ExtGStateLoadedFlag); }
+            set { BitFlags.SetBits(ref m_PdfFlags, ExtGStateLoadedFlag, value); }
         }
 
         public ExtGStateMap ExtGStates
@@ -487,8 +487,8 @@ namespace GrapeCity.Documents.Fonts
 
         bool m_HXObjects
         {
-            get { return BitFlags.f(m_PdfFlags, XObjectLoadedFlag); }
-            set { BitFlags.g(ref m_PdfFlags, XObjectLoadedFlag, value); }
+            get { return BitFlags.HasAny(m_PdfFlags, XObjectLoadedFlag); }
+            set { BitFlags.SetBits(ref m_PdfFlags, XObjectLoadedFlag, value); }
         }
 
         /// <summary>
@@ -521,8 +521,8 @@ namespace GrapeCity.Documents.Fonts
 
         bool m_HShading
         {
-            get { return BitFlags.f(m_PdfFlags, ShadingLoadedFlag); }
-            set { BitFlags.g(ref m_PdfFlags, ShadingLoadedFlag, value); }
+            get { return BitFlags.HasAny(m_PdfFlags, ShadingLoadedFlag); }
+            set { BitFlags.SetBits(ref m_PdfFlags, ShadingLoadedFlag, value); }
         }
 
         public ShadingMap Shadings
@@ -542,8 +542,8 @@ namespace GrapeCity.Documents.Fonts
 
         bool m_HPattern
         {
-            get { return BitFlags.f(m_PdfFlags, PatternLoadedFlag); }
-            set { BitFlags.g(ref m_PdfFlags, PatternLoadedFlag, value); }
+            get { return BitFlags.HasAny(m_PdfFlags, PatternLoadedFlag); }
+            set { BitFlags.SetBits(ref m_PdfFlags, PatternLoadedFlag, value); }
         }
 
         public PatternMap Patterns
@@ -563,8 +563,8 @@ namespace GrapeCity.Documents.Fonts
 
         bool m_HColorSpace
         {
-            get { return BitFlags.f(m_PdfFlags, ColorSpaceLoadedFlag); }
-            set { BitFlags.g(ref m_PdfFlags, ColorSpaceLoadedFlag, value); }
+            get { return BitFlags.HasAny(m_PdfFlags, ColorSpaceLoadedFlag); }
+            set { BitFlags.SetBits(ref m_PdfFlags, ColorSpaceLoadedFlag, value); }
         }
 
         public ColorSpaceMap ColorSpaces
@@ -584,8 +584,8 @@ namespace GrapeCity.Documents.Fonts
 
         bool m_HProperty
         {
-            get { return BitFlags.f(m_PdfFlags, PropertiesLoadedFlag); }
-            set { BitFlags.g(ref m_PdfFlags, PropertiesLoadedFlag, value); }
+            get { return BitFlags.HasAny(m_PdfFlags, PropertiesLoadedFlag); }
+            set { BitFlags.SetBits(ref m_PdfFlags, PropertiesLoadedFlag, value); }
         }
 
         public PropertiesMap Properties

@@ -180,14 +180,14 @@ namespace GrapeCity.Documents.Fonts
 
             public bool ChangedFlag
             {
-                get => BitFlags.f(m_State, 2);
-                set => BitFlags.g(ref m_State, 2, value);
+                get => BitFlags.HasAny(m_State, 2);
+                set => BitFlags.SetBits(ref m_State, 2, value);
             }
 
             public bool LoadedFlag
             {
-                get => BitFlags.f(m_State, 1);
-                set => BitFlags.g(ref m_State, 1, value);
+                get => BitFlags.HasAny(m_State, 1);
+                set => BitFlags.SetBits(ref m_State, 1, value);
             }
 
             private partial class PageKidsEnumerator : IEnumerator<IPdfObject>

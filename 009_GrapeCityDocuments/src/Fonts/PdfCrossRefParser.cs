@@ -133,12 +133,12 @@ namespace GrapeCity.Documents.Fonts
                 {
                     if (PdfTokenReader.IsWhiteSpace(array[num6]))
                     {
-                        if (BitFlags.aw(CMapOperators.Xref, 0, array, num6 + 1, CMapOperators.Xref.Length) && PdfTokenReader.IsWhiteSpace(array[num6 + CMapOperators.Xref.Length + 1]))
+                        if (BitFlags.BytesEqual(CMapOperators.Xref, 0, array, num6 + 1, CMapOperators.Xref.Length) && PdfTokenReader.IsWhiteSpace(array[num6 + CMapOperators.Xref.Length + 1]))
                         {
                             return num + num6 + 1;
                         }
                     }
-                    else if (BitFlags.aw(CMapOperators.EndObj, 0, array, num6, CMapOperators.EndObj.Length))
+                    else if (BitFlags.BytesEqual(CMapOperators.EndObj, 0, array, num6, CMapOperators.EndObj.Length))
                     {
                         return -1L;
                     }
@@ -659,7 +659,7 @@ namespace GrapeCity.Documents.Fonts
                 {
                     Array.Clear(buffer, Math.Max(read, 0), 11 - Math.Max(read, 0));
                 }
-                if (!BitFlags.aw(buffer, 0, CMapOperators.CrLfEndStream, 0, CMapOperators.CrLfEndStream.Length) && !BitFlags.aw(buffer, 0, CMapOperators.LfEndStream, 0, CMapOperators.LfEndStream.Length) && !BitFlags.aw(buffer, 0, CMapOperators.CrEndStream, 0, CMapOperators.CrEndStream.Length) && !BitFlags.aw(buffer, 0, CMapOperators.SpaceEndStream, 0, CMapOperators.SpaceEndStream.Length) && !BitFlags.aw(buffer, 0, CMapOperators.EndStream, 0, CMapOperators.EndStream.Length))
+                if (!BitFlags.BytesEqual(buffer, 0, CMapOperators.CrLfEndStream, 0, CMapOperators.CrLfEndStream.Length) && !BitFlags.BytesEqual(buffer, 0, CMapOperators.LfEndStream, 0, CMapOperators.LfEndStream.Length) && !BitFlags.BytesEqual(buffer, 0, CMapOperators.CrEndStream, 0, CMapOperators.CrEndStream.Length) && !BitFlags.BytesEqual(buffer, 0, CMapOperators.SpaceEndStream, 0, CMapOperators.SpaceEndStream.Length) && !BitFlags.BytesEqual(buffer, 0, CMapOperators.EndStream, 0, CMapOperators.EndStream.Length))
                 {
                     num = -1L;
                 }
@@ -668,7 +668,7 @@ namespace GrapeCity.Documents.Fonts
             if (num < 0)
             {
                 m_Stream.Seek(streamObject.g, SeekOrigin.Begin);
-                var loc2 = BitFlags.al(m_Stream, out var length2, new[] { CMapOperators.EndStream, CMapOperators.EndObj });
+                var loc2 = BitFlags.FindFirst(m_Stream, out var length2, new[] { CMapOperators.EndStream, CMapOperators.EndObj });
                 if (loc2 < 0 || length2 != 0)
                 {
                     num = -1L;
@@ -1201,7 +1201,7 @@ namespace GrapeCity.Documents.Fonts
             TryGetStreamLength(streamObject, out var _, out var num);
             if (num <= 0)
             {
-                buffer.b = BitFlags.b;
+                buffer.b = BitFlags.EmptyBytes;
                 return;
             }
 

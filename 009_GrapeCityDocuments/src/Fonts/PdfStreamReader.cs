@@ -98,7 +98,7 @@ namespace GrapeCity.Documents.Fonts
         }
       }
       m_Stream.Seek(obj.g, SeekOrigin.Begin);
-      long found = BitFlags.al(m_Stream, out int index, new[] { CMapOperators.EndStream });
+      long found = BitFlags.FindFirst(m_Stream, out int index, new[] { CMapOperators.EndStream });
       if (found < 0)
       {
         m_Stream.Seek(0, SeekOrigin.End);

@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Fonts
 
     protected override bool Decode(Stream input, Stream output, int length, IPdfDict parms)
     {
-      BitFlags.bm(input, output, (long) length);
+      BitFlags.CopyBytes(input, output, (long) length);
       return true;
     }
   }

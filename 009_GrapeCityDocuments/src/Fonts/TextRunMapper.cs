@@ -237,7 +237,7 @@ namespace GrapeCity.Documents.Fonts {
 				}
 				else if (g.ClusterStart)
 				{
-					cs = BitFlags.cb((IList<int>)tl.CodePoints, g.CodePointIndex, g.ExtraCodePointCount + 1);
+					cs = BitFlags.FromCodePoints((IList<int>)tl.CodePoints, g.CodePointIndex, g.ExtraCodePointCount + 1);
 				}
 				else
 				{
@@ -335,7 +335,7 @@ namespace GrapeCity.Documents.Fonts {
 		/// </summary>
 		private TextRunMapper.GlyphRun LayoutWithPdfFont(string s, GrapeCity.Documents.Pdf.Text.Font font, float fontSize, bool forceUseAscentDescent)
 		{
-			int[] codePoints = BitFlags.bz(s);
+			int[] codePoints = BitFlags.ToCodePoints(s);
 			if (codePoints == null || codePoints.Length == 0)
 			{
 				return null;
@@ -349,7 +349,7 @@ namespace GrapeCity.Documents.Fonts {
 				{
 					uint code;
 					int bytesInCode;
-					if (!font.TryGetPdfCode(BitFlags.cb((IList<int>)codePoints, i, 1), out code, out bytesInCode))
+					if (!font.TryGetPdfCode(BitFlags.FromCodePoints((IList<int>)codePoints, i, 1), out code, out bytesInCode))
 					{
 						allMapped = false;
 						break;
@@ -372,7 +372,7 @@ namespace GrapeCity.Documents.Fonts {
 				{
 					for (int j = 0; j < codePoints.Length; j++)
 					{
-						TextRunMapper.GlyphInfoEntry entry = this.CreatePdfGlyphEntry(font, BitFlags.cb((IList<int>)codePoints, j, 1), codePoints[j]);
+						TextRunMapper.GlyphInfoEntry entry = this.CreatePdfGlyphEntry(font, BitFlags.FromCodePoints((IList<int>)codePoints, j, 1), codePoints[j]);
 						if (entry != null)
 						{
 							run.Add(entry);
@@ -405,7 +405,7 @@ namespace GrapeCity.Documents.Fonts {
 				TextRunMapper.GlyphInfoEntry entry2 = null;
 				if (object.ReferenceEquals(glyphFont, nativeFont))
 				{
-					string s2 = BitFlags.cb((IList<int>)codePoints, k, 1);
+					string s2 = BitFlags.FromCodePoints((IList<int>)codePoints, k, 1);
 					entry2 = this.CreatePdfGlyphEntry(font, s2, codePoints[k]);
 				}
 				if (entry2 == null)

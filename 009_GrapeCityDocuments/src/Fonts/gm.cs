@@ -83,7 +83,7 @@ namespace GrapeCity.Documents.Fonts
 							string text;
 							if (this.font.TryGetUnicode(code, out text))
 							{
-								glyph.b = BitFlags.bz(text);
+								glyph.b = BitFlags.ToCodePoints(text);
 							}
 							this.glyphs.Add(code, glyph);
 						}

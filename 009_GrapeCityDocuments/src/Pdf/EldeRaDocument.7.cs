@@ -501,7 +501,7 @@ namespace GrapeCity.Documents.Pdf
 
 				// With no target resources, a scan that fails its check ends the whole validation
 				// at once; nested forms, graphics states and Type 3 fonts are not visited then.
-				if (TargetResources == null && !scan.a())
+				if (TargetResources == null && !scan.AllFound())
 				{
 					Succeeded = false;
 					return false;
@@ -510,7 +510,7 @@ namespace GrapeCity.Documents.Pdf
 				// Each nested content stream (form XObjects, graphics states, Type 3 glyph
 				// procedures) is validated recursively; the first failure sets Succeeded to false
 				// and stops, so later streams are not checked.
-				foreach (var wrapper in scan.c.Values)
+				foreach (var wrapper in scan.XObjects.Values)
 				{
 					var form = wrapper as FormXObject;
 					if (form != null)
@@ -523,7 +523,7 @@ namespace GrapeCity.Documents.Pdf
 					}
 				}
 
-				foreach (ExtGStateResource gstate in scan.e.Values)
+				foreach (ExtGStateResource gstate in scan.Patterns.Values)
 				{
 					if (!Owner.ProcessPageContent(MergeData, gstate.i, new Action<Func<Stream, bool>>(gstate.c)))
 					{
@@ -532,7 +532,7 @@ namespace GrapeCity.Documents.Pdf
 					}
 				}
 
-				foreach (Font font in scan.bio.Values)
+				foreach (Font font in scan.Fonts.Values)
 				{
 					var type3 = font as FontType3;
 					if (type3 != null)

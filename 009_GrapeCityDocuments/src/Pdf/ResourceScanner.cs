@@ -16,25 +16,25 @@ namespace GrapeCity.Documents.Pdf
     internal sealed class ScanResult
     {
         /// <summary>The fonts (Tf).</summary>
-        internal readonly Dictionary<PdfName, PdfFont> bio = new Dictionary<PdfName, PdfFont>();
+        internal readonly Dictionary<PdfName, PdfFont> Fonts = new Dictionary<PdfName, PdfFont>();
         /// <summary>The XObjects, forms and images (Do).</summary>
-        internal readonly Dictionary<PdfName, PdfWrapperBase> c = new Dictionary<PdfName, PdfWrapperBase>();
+        internal readonly Dictionary<PdfName, PdfWrapperBase> XObjects = new Dictionary<PdfName, PdfWrapperBase>();
         /// <summary>The graphics state parameters (gs).</summary>
-        internal readonly Dictionary<PdfName, ColorValue> d = new Dictionary<PdfName, ColorValue>();
+        internal readonly Dictionary<PdfName, ColorValue> ExtGStates = new Dictionary<PdfName, ColorValue>();
         /// <summary>The patterns (scn and SCN with a pattern name).</summary>
-        internal readonly Dictionary<PdfName, ExtGStateResource> e = new Dictionary<PdfName, ExtGStateResource>();
+        internal readonly Dictionary<PdfName, ExtGStateResource> Patterns = new Dictionary<PdfName, ExtGStateResource>();
         /// <summary>The shadings (sh).</summary>
-        internal readonly Dictionary<PdfName, PdfShading> f = new Dictionary<PdfName, PdfShading>();
+        internal readonly Dictionary<PdfName, PdfShading> Shadings = new Dictionary<PdfName, PdfShading>();
         /// <summary>The colour spaces (CS, cs).</summary>
-        internal readonly Dictionary<PdfName, ColorSpace2> g = new Dictionary<PdfName, ColorSpace2>();
+        internal readonly Dictionary<PdfName, ColorSpace2> ColorSpaces = new Dictionary<PdfName, ColorSpace2>();
         /// <summary>The property lists of marked content (BDC).</summary>
-        internal readonly Dictionary<PdfName, PdfDictWrapper> h = new Dictionary<PdfName, PdfDictWrapper>();
+        internal readonly Dictionary<PdfName, PdfDictWrapper> Properties = new Dictionary<PdfName, PdfDictWrapper>();
 
         /// <summary>How many names the content uses that its resources do not hold.</summary>
         internal int MissingCount;
 
         /// <summary>Returns true when every name the content uses was found in its resources.</summary>
-        internal bool a() => MissingCount == 0;
+        internal bool AllFound() => MissingCount == 0;
 
         /// <summary>
         /// Makes resources for the copy of the content in the merge target: those the content
@@ -43,19 +43,19 @@ namespace GrapeCity.Documents.Pdf
         internal PageResources Build(MergeDocumentsData data)
         {
             var result = new PageResources(new PdfDictObject());
-            foreach (var kv in bio)
+            foreach (var kv in Fonts)
                 result.Fonts.Add(data.CloneObject(kv.Value), kv.Key);
-            foreach (var kv in c)
+            foreach (var kv in XObjects)
                 result.XObjects.Add(data.CloneObject(kv.Value), kv.Key);
-            foreach (var kv in d)
+            foreach (var kv in ExtGStates)
                 result.ExtGStates.Add(data.CloneObject(kv.Value), kv.Key);
-            foreach (var kv in e)
+            foreach (var kv in Patterns)
                 result.Patterns.Add(data.CloneObject(kv.Value), kv.Key);
-            foreach (var kv in f)
+            foreach (var kv in Shadings)
                 result.Shadings.Add(data.CloneObject(kv.Value), kv.Key);
-            foreach (var kv in g)
+            foreach (var kv in ColorSpaces)
                 result.ColorSpaces.Add(data.CloneObject(kv.Value), kv.Key);
-            foreach (var kv in h)
+            foreach (var kv in Properties)
                 result.Properties.Add(data.CloneObject(kv.Value), kv.Key);
             return result;
         }
@@ -104,26 +104,26 @@ namespace GrapeCity.Documents.Pdf
                 case "Tf":
                     {
                         var fontName = operands.Count > 1 ? operands[operands.Count - 2] as PdfName : null;
-                        Found(m_Result.bio, fontName, fontName == null ? null : res.GetFont(fontName));
+                        Found(m_Result.Fonts, fontName, fontName == null ? null : res.GetFont(fontName));
                     }
                     break;
-                case "Do": Found(m_Result.c, name, name == null ? null : res.GetXObject(name)); break;
-                case "gs": Found(m_Result.d, name, name == null ? null : res.GetExtGState(name)); break;
-                case "sh": Found(m_Result.f, name, name == null ? null : res.GetShading(name)); break;
+                case "Do": Found(m_Result.XObjects, name, name == null ? null : res.GetXObject(name)); break;
+                case "gs": Found(m_Result.ExtGStates, name, name == null ? null : res.GetExtGState(name)); break;
+                case "sh": Found(m_Result.Shadings, name, name == null ? null : res.GetShading(name)); break;
                 case "CS":
                 case "cs":
                     // The device spaces and Pattern are names of their own, not resources.
                     if (name != null && res.GetColorSpace(name) is ColorSpace2 space)
-                        Found(m_Result.g, name, space);
+                        Found(m_Result.ColorSpaces, name, space);
                     break;
                 case "SCN":
                 case "scn":
                     if (name != null)
-                        Found(m_Result.e, name, res.GetPattern(name));
+                        Found(m_Result.Patterns, name, res.GetPattern(name));
                     break;
                 case "BDC":
                     if (name != null)
-                        Found(m_Result.h, name, res.GetProperties(name));
+                        Found(m_Result.Properties, name, res.GetProperties(name));
                     break;
             }
         }

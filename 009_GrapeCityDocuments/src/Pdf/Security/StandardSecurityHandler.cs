@@ -472,7 +472,7 @@ namespace GrapeCity.Documents.Pdf.Security
             var key = ComputeKey(password, o, p, id);
             var check = ComputeU(key, id);
             int n = Revision == 2 ? 32 : 16;
-            return u.Length >= n && BitFlags.aw(u, 0, check, 0, n) ? key : null;
+            return u.Length >= n && BitFlags.BytesEqual(u, 0, check, 0, n) ? key : null;
         }
 
         private protected byte[] AuthenticateOwnerRc4(EldeRaDocument doc, byte[] password)
@@ -722,7 +722,7 @@ namespace GrapeCity.Documents.Pdf.Security
             if (h.Length < 48 || encryptedKey.Length < 32)
                 return null;
             var check = Hash(password, Slice(h, 32, 8), userKey);
-            if (!BitFlags.aw(check, 0, h, 0, 32))
+            if (!BitFlags.BytesEqual(check, 0, h, 0, 32))
                 return null;
             var key = Hash(password, Slice(h, 40, 8), userKey);
             return AesNoIv(key, Slice(encryptedKey, 0, 32), false);

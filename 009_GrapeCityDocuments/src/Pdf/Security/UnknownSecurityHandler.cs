@@ -38,7 +38,7 @@ namespace GrapeCity.Documents.Pdf.Security
 
         internal override void ProcessStream(Stream source, Stream destination, int count, EncryptionStreamType type, int objNum, int genNum)
         {
-            BitFlags.bm(source, destination, count);
+            BitFlags.CopyBytes(source, destination, count);
         }
 
         internal override byte[] DecryptBytes(byte[] bytes, int objNum, int genNum) => bytes;
@@ -80,7 +80,7 @@ namespace GrapeCity.Documents.Pdf.Security
 
             internal override void ProcessStream(Stream source, Stream destination, int count, EncryptionStreamType type, int objNum, int genNum)
             {
-                BitFlags.bm(source, destination, count);
+                BitFlags.CopyBytes(source, destination, count);
             }
 
             internal override byte[] DecryptBytes(byte[] bytes, int objNum, int genNum) => bytes;

@@ -44,8 +44,8 @@ namespace GrapeCity.Documents.Pdf.Text
 
         private bool this_ToUnicodeParsed
         {
-            get { return BitFlags.f(this.m_PdfFlags, c_flgToUnicodeParsed); }
-            set { BitFlags.g(ref this.m_PdfFlags, c_flgToUnicodeParsed, value); }
+            get { return BitFlags.HasAny(this.m_PdfFlags, c_flgToUnicodeParsed); }
+            set { BitFlags.SetBits(ref this.m_PdfFlags, c_flgToUnicodeParsed, value); }
         }
 
 		internal static string GetStyleSuffix(bool bold, bool italic)

@@ -138,8 +138,8 @@ namespace GrapeCity.Documents.Pdf.Text
 
     private bool EncodingParsed
     {
-      get => BitFlags.f(m_PdfFlags, FontType0.c_flgEncodingParsed);
-      set => BitFlags.g(ref m_PdfFlags, FontType0.c_flgEncodingParsed, value);
+      get => BitFlags.HasAny(m_PdfFlags, FontType0.c_flgEncodingParsed);
+      set => BitFlags.SetBits(ref m_PdfFlags, FontType0.c_flgEncodingParsed, value);
     }
 
     /// <summary>
@@ -193,8 +193,8 @@ namespace GrapeCity.Documents.Pdf.Text
 
     private bool DescendantFontParsed
     {
-      get => BitFlags.f(m_PdfFlags, FontType0.c_flgDescendantFontParsed);
-      set => BitFlags.g(ref m_PdfFlags, FontType0.c_flgDescendantFontParsed, value);
+      get => BitFlags.HasAny(m_PdfFlags, FontType0.c_flgDescendantFontParsed);
+      set => BitFlags.SetBits(ref m_PdfFlags, FontType0.c_flgDescendantFontParsed, value);
     }
 
     /// <summary>
@@ -493,7 +493,7 @@ namespace GrapeCity.Documents.Pdf.Text
         }
         else
         {
-          int[] codePoints = BitFlags.bz(glyph.Unicode);
+          int[] codePoints = BitFlags.ToCodePoints(glyph.Unicode);
           if (codePoints != null && codePoints.Length == 1)
           {
             glyph.CharIndex = this.fontTables.MapChar(codePoints[0]);
