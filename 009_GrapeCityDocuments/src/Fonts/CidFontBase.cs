@@ -103,8 +103,8 @@ namespace GrapeCity.Documents.Fonts
         {
           GlyphTable.GlyphTableBuilder builder = new GlyphTable.GlyphTableBuilder(glyphCount);
           foreach (GlyphInfo2 glyph in this.Glyphs)
-            builder.b(glyph.GlyphId, true);
-          descriptor.e = new GlyphTable(new FontDataSource(builder.asn));
+            builder.SetBit(glyph.GlyphId, true);
+          descriptor.e = new GlyphTable(new FontDataSource(builder.Bits));
         }
       }
       // A font program already stored in the font tag is reused as is, and no new program is
@@ -116,7 +116,7 @@ namespace GrapeCity.Documents.Fonts
       }
       PdfName subtype = base.MachineFont.HasCffTable ? PdfName.Std.CIDFontType0C : PdfName.Std.TrueType;
       // With NoEmbedding no font program is attached.
-      switch (this.Handler.i)
+      switch (this.Handler.ResolvedEmbedMode)
       {
         case FontEmbedMode.EmbedFullFont:
           if (subtype == PdfName.Std.CIDFontType0C)

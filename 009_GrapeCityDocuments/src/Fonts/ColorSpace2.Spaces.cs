@@ -324,7 +324,7 @@ namespace GrapeCity.Documents.Fonts
                 return null;
             var alternate = ColorSpace2.Create(null, array.GetItem(2));
             var tint = SoftMaskLoader.Load(array.GetItem(3));
-            if (alternate == null || alternate is PatternColorSpace || tint == null || tint.c() != n)
+            if (alternate == null || alternate is PatternColorSpace || tint == null || tint.InputCount() != n)
                 return null;
             bool none = n == 1 && array.Get<IPdfName>(1, true)?.Name.AsString() == "None";
             return new TintColorSpace2(obj, n, none, alternate, tint);
@@ -334,7 +334,7 @@ namespace GrapeCity.Documents.Fonts
 
         private protected override ColorSpaceConverter CreateConverter()
         {
-            var function = TintTransform.d(Alternate.ComponentCount);
+            var function = TintTransform.GetEvaluator(Alternate.ComponentCount);
             return function == null ? null : new Converter(this, function);
         }
 

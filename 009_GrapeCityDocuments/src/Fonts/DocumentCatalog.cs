@@ -105,7 +105,7 @@ namespace GrapeCity.Documents.Fonts
 
 		internal override void WriteIndirectObject(PdfDocStreamWriter writer)
 		{
-			IPdfObjectExt.c(this, writer, false);
+			IPdfObjectExt.WriteIndirect(this, writer, false);
 		}
 
 		/// <summary>
@@ -369,7 +369,7 @@ namespace GrapeCity.Documents.Fonts
 			{
 				//preserve outlines
 				HashSet<IPdfDict> parents = new HashSet<IPdfDict>();
-				OutlineTree.e(outlines, parents);
+				OutlineTree.CollectObjects(outlines, parents);
 				// The collected outline dictionaries are handed to the stream writer.
 				// WriteReferencedObjects then writes each of them instead of only the outline
 				// root.
@@ -403,7 +403,7 @@ namespace GrapeCity.Documents.Fonts
 						m_PdfObject, PdfName.Std.Outlines, OwnerDocument,
 
 						() => new OutlineTree(OwnerDocument),
-						OutlineTree.a);
+						OutlineTree.Read);
 
 				return m_Outlines;
 			}
@@ -449,7 +449,7 @@ namespace GrapeCity.Documents.Fonts
 						m_PdfObject, PdfName.Std.ViewerPreferences, OwnerDocument,
 
 						() => new ViewerPreferences(this),
-						ViewerPreferences.a);
+						ViewerPreferences.Create);
 				return m_ViewerPreferences;
 			}
 		}
@@ -543,7 +543,7 @@ namespace GrapeCity.Documents.Fonts
 					m_PdfObject, PdfName.Std.MarkInfo, OwnerDocument,
 
 					() => new MarkInfo(),
-					MarkInfo.a);
+					MarkInfo.Create);
 			}
 		}
 
@@ -562,7 +562,7 @@ namespace GrapeCity.Documents.Fonts
 			get
 			{
 				if (m_PageLabels == null)
-					m_PageLabels = PageLabelTree.b(OwnerDocument, m_PdfObject, PdfName.Std.PageLabels);
+					m_PageLabels = PageLabelTree.GetOrCreate(OwnerDocument, m_PdfObject, PdfName.Std.PageLabels);
 				return m_PageLabels;
 			}
 		}

@@ -319,14 +319,14 @@ namespace GrapeCity.Documents.Fonts
         /// <summary>
         /// The number of rows that could not be decoded in the last run.
         /// </summary>
-        public int blx;
+        public int FailedRows;
 
         /// <summary>
         /// Sets the coding: compression 3 (T.4, end-of-line codes) or 2 (modified Huffman rows
         /// without them); options bit 1 for 2D coding, bit 4 for rows (or their end-of-line codes)
         /// aligned on bytes.
         /// </summary>
-        public void a(bool msbFirst, int compression, int options, int reserved)
+        public void SetCoding(bool msbFirst, int compression, int options, int reserved)
         {
             this.compression = compression;
             twoDimensional = (options & 1) != 0;
@@ -335,12 +335,12 @@ namespace GrapeCity.Documents.Fonts
 
         /// <summary>
         /// Decodes data into height rows of width pixels; a row that fails is left white and
-        /// counted in blx, and decoding goes on at the next end-of-line code.
+        /// counted in FailedRows, and decoding goes on at the next end-of-line code.
         /// </summary>
-        public void b(byte[] result, byte[] data, int width, int height)
+        public void DecodeImage(byte[] result, byte[] data, int width, int height)
         {
             Array.Clear(result, 0, result.Length);
-            blx = 0;
+            FailedRows = 0;
             SetData(data);
             int rowBytes = (width + 7) >> 3;
             var reference = new List<int>();
@@ -370,7 +370,7 @@ namespace GrapeCity.Documents.Fonts
                 }
                 if (!ok)
                 {
-                    blx++;
+                    FailedRows++;
                     Array.Clear(result, rowOffset, rowBytes);
                     changes.Clear();
                 }
@@ -398,7 +398,7 @@ namespace GrapeCity.Documents.Fonts
         /// <summary>
         /// Sets whether each row starts on a byte.
         /// </summary>
-        public void p(bool encodedByteAlign)
+        public void SetByteAlign(bool encodedByteAlign)
         {
             byteAligned = encodedByteAlign;
         }
@@ -407,7 +407,7 @@ namespace GrapeCity.Documents.Fonts
         /// Decodes rows [startRow, startRow + rowCount) into result; decoding stops at the end of
         /// the data, at the end-of-block code or at a bad code, leaving the remaining rows white.
         /// </summary>
-        public void g(byte[] result, byte[] data, int startRow, int rowCount)
+        public void DecodeRows(byte[] result, byte[] data, int startRow, int rowCount)
         {
             SetData(data);
             int rowBytes = (columns + 7) >> 3;

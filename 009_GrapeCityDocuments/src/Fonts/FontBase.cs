@@ -160,7 +160,7 @@ namespace GrapeCity.Documents.Fonts
       if (string.IsNullOrEmpty(name))
         name = font.FontFamilyName ?? "Font";
       name = name.Replace(" ", string.Empty);
-      FontEmbedMode mode = this.Handler.i;
+      FontEmbedMode mode = this.Handler.ResolvedEmbedMode;
       if (withTag && (mode == FontEmbedMode.EmbedSubset || mode == FontEmbedMode.EmbedSubsetNoForms) && !this.Handler.f())
         name = this.Handler.SubsetTag + "+" + name;
       return name;
@@ -255,7 +255,7 @@ namespace GrapeCity.Documents.Fonts
       public FontProgramSource(FontBase.FontProgramWriter writer, PdfName subtype)
         : base(new FontDataSource(writer))
       {
-        this.d = subtype;
+        this.Kind = subtype;
         // A TrueType program gives its length as Length1.
         if (subtype == PdfName.Std.TrueType)
           this.m_PdfObject.Set(PdfName.Std.Length1, new PdfNumber(writer.GetData().Length));

@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Fonts
     }
 
     /// <summary>The kind of font program.</summary>
-    public PdfName d
+    public PdfName Kind
     {
       get => kind;
       set
@@ -35,8 +35,8 @@ namespace GrapeCity.Documents.Fonts
   }
 
   /// <summary>
-  /// A font program embedded from data in memory; d, e and f give the Length1, Length2 and
-  /// Length3 entries (the parts of a Type 1 program, or the length of a TrueType one).
+  /// A font program embedded from data in memory; Length1, Length2 and Length3 give those
+  /// entries (the parts of a Type 1 program, or the length of a TrueType one).
   /// </summary>
   internal sealed class EmbeddedFontFile : ContentStreamSet
   {
@@ -44,19 +44,19 @@ namespace GrapeCity.Documents.Fonts
     {
     }
 
-    public new int? d
+    public int? Length1
     {
       get => m_PdfObject.TryGetInt(PdfName.Std.Length1, out int v) ? v : (int?) null;
       set => m_PdfObject.Set(PdfName.Std.Length1, value.HasValue ? PdfNumber.GetOrCreate(value.Value) : null);
     }
 
-    public int? e
+    public int? Length2
     {
       get => m_PdfObject.TryGetInt(PdfName.Std.Length2, out int v) ? v : (int?) null;
       set => m_PdfObject.Set(PdfName.Std.Length2, value.HasValue ? PdfNumber.GetOrCreate(value.Value) : null);
     }
 
-    public int? f
+    public int? Length3
     {
       get => m_PdfObject.TryGetInt(PdfName.Std.Length3, out int v) ? v : (int?) null;
       set => m_PdfObject.Set(PdfName.Std.Length3, value.HasValue ? PdfNumber.GetOrCreate(value.Value) : null);
@@ -76,24 +76,24 @@ namespace GrapeCity.Documents.Fonts
     internal sealed class GlyphTableBuilder
     {
       /// <summary>The bits, glyph 0 in the high bit of the first byte.</summary>
-      public readonly byte[] asn;
+      public readonly byte[] Bits;
 
       public GlyphTableBuilder(int glyphCount)
       {
-        asn = new byte[(glyphCount + 7) / 8];
+        Bits = new byte[(glyphCount + 7) / 8];
       }
 
       /// <summary>Sets or clears the bit of a glyph.</summary>
-      public void b(int glyphId, bool value)
+      public void SetBit(int glyphId, bool value)
       {
         int index = glyphId >> 3;
-        if (index < 0 || index >= asn.Length)
+        if (index < 0 || index >= Bits.Length)
           return;
         byte mask = (byte) (0x80 >> (glyphId & 7));
         if (value)
-          asn[index] |= mask;
+          Bits[index] |= mask;
         else
-          asn[index] &= (byte) ~mask;
+          Bits[index] &= (byte) ~mask;
       }
     }
   }

@@ -291,7 +291,7 @@ namespace GrapeCity.Documents.Fonts
                             {
                                 return false;
                             }
-                            var page = PdfObjectHelper.GetDirectObject<GrapeCity.Documents.Pdf.Page, IPdfDict>(Document, dict, Page.c);
+                            var page = PdfObjectHelper.GetDirectObject<GrapeCity.Documents.Pdf.Page, IPdfDict>(Document, dict, Page.CreateLoaded);
                             if (page != null)
                             {
                                 // A page that already belongs to a document is not added a second
@@ -300,7 +300,7 @@ namespace GrapeCity.Documents.Fonts
                                 if (page.Doc == null)
                                 {
 
-                                    page.au = parent;
+                                    page.ParentNode = parent;
                                     // The wrapper replaces the raw dictionary in the Kids array
                                     // without marking the array changed.
                                     array.SetSilent(i, page);
@@ -378,7 +378,7 @@ namespace GrapeCity.Documents.Fonts
                 {
                     foreach (var k in m_Pages)
                     {
-                        k.au = this;
+                        k.ParentNode = this;
                         k.SetSilent(PdfName.Std.Parent, this);
                     }
                     ad = null;
@@ -417,7 +417,7 @@ namespace GrapeCity.Documents.Fonts
                         for (int u = i + imax, y = i; y < u; y++)
                         {
                             var pi = m_Pages[y];
-                            pi.au = ii;
+                            pi.ParentNode = ii;
                             pi.SetSilent(PdfName.Std.Parent, ii);
                         }
                     }
@@ -474,7 +474,7 @@ namespace GrapeCity.Documents.Fonts
                 // set on the page. An inherited value that differs from this root's value is
                 // copied onto the page, because the rebuilt tree drops the old intermediate nodes
                 // it came from.
-                var mb = page.q(out var pn);
+                var mb = page.GetInheritedMediaBox(out var pn);
                 // Pages with no MediaBox anywhere get 612 x 792 as a fallback, and the same
                 // rectangle is used for a missing CropBox.
                 var def = mb ?? new RectangleF(0, 0, 612, 792);
@@ -490,7 +490,7 @@ namespace GrapeCity.Documents.Fonts
                         page.Set(PdfName.Std.MediaBox, new PdfArray(def));
                     }
                 }
-                var cb = page.r(out pn);
+                var cb = page.GetInheritedCropBox(out pn);
                 if (cb != cropBox)
                 {
                     if (cb != null)
@@ -503,7 +503,7 @@ namespace GrapeCity.Documents.Fonts
                         page.SetRect(PdfName.Std.CropBox, def);
                     }
                 }
-                int? r = page.s(out pn);
+                int? r = page.GetInheritedRotate(out pn);
                 if (r != rotate)
                 {
                     if (r != null)
@@ -528,14 +528,14 @@ namespace GrapeCity.Documents.Fonts
 
                 // Set marks the page as changed only when its parent really moves; otherwise
                 // SetSilent keeps the page from being rewritten.
-                if (page.au != pg)
+                if (page.ParentNode != pg)
                 {
-                    page.au = pg;
+                    page.ParentNode = pg;
                     page.Set(PdfName.Std.Parent, pg);
                 }
                 else
                 {
-                    page.au = pg;
+                    page.ParentNode = pg;
                     page.SetSilent(PdfName.Std.Parent, pg);
                 }
                 parent++;

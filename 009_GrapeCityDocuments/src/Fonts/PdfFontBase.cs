@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Fonts
 
     public override void ApplyFontDescriptor()
     {
-      FontEmbedMode embedMode = this.Handler.i;
+      FontEmbedMode embedMode = this.Handler.ResolvedEmbedMode;
       // Widths are rewritten only when the whole code range may be shown; a subset keeps the
       // widths that AddGlyph set for the glyphs actually used.
       if (this.Handler.f() || embedMode == FontEmbedMode.NoEmbedding || embedMode == FontEmbedMode.EmbedFullFont)
@@ -56,15 +56,15 @@ namespace GrapeCity.Documents.Fonts
         }
       }
       // The steps below run only when the font program is embedded.
-      if (this.Handler.i == FontEmbedMode.NoEmbedding)
+      if (this.Handler.ResolvedEmbedMode == FontEmbedMode.NoEmbedding)
         return;
       // The font tag must hold the standard font metrics; any other tag makes this cast throw.
       GrapeCity.Documents.Pdf.StandardFonts.FontProgram metrics = ((GrapeCity.Documents.Pdf.StandardFonts.StandardFont) this.Handler.Font.Tag).Program;
       EmbeddedFontFile fontFile = new EmbeddedFontFile(new FontDataSource(metrics.Data));
-      ((ContentStreamSet) fontFile).d = PdfName.Std.Type1;
-      fontFile.d = new int?(metrics.Length1);
-      fontFile.e = new int?(metrics.Length2);
-      fontFile.f = new int?(metrics.Length3);
+      ((ContentStreamSet) fontFile).Kind = PdfName.Std.Type1;
+      fontFile.Length1 = new int?(metrics.Length1);
+      fontFile.Length2 = new int?(metrics.Length2);
+      fontFile.Length3 = new int?(metrics.Length3);
       this.type1Font.Descriptor.d = fontFile;
     }
 

@@ -314,9 +314,9 @@ namespace GrapeCity.Documents.Fonts
 			// start-to-end function.
 			if (stops == null || stops.Count <= 0 || twoColorsOnly)
 			{
-				r.Add(SoftMaskLoader.f(doc, startColor.R, endColor.R));
-				r.Add(SoftMaskLoader.f(doc, startColor.G, endColor.G));
-				r.Add(SoftMaskLoader.f(doc, startColor.B, endColor.B));
+				r.Add(SoftMaskLoader.CreateLinear(doc, startColor.R, endColor.R));
+				r.Add(SoftMaskLoader.CreateLinear(doc, startColor.G, endColor.G));
+				r.Add(SoftMaskLoader.CreateLinear(doc, startColor.B, endColor.B));
 			}
 			else
 			{
@@ -459,19 +459,19 @@ namespace GrapeCity.Documents.Fonts
 
 				// The red channel's values were filled in by the loops above; green and blue are
 				// refilled below over the same offsets.
-				r.Add(SoftMaskLoader.g(doc, startColor.R, endColor.R, offsets, values));
+				r.Add(SoftMaskLoader.CreateStitched(doc, startColor.R, endColor.R, offsets, values));
 
 				for (int i = 0; i < offsets.Length; i++)
 				{
 					values[i] = list[i].Color.G;
 				}
-				r.Add(SoftMaskLoader.g(doc, startColor.G, endColor.G, offsets, values));
+				r.Add(SoftMaskLoader.CreateStitched(doc, startColor.G, endColor.G, offsets, values));
 
 				for (int j = 0; j < offsets.Length; j++)
 				{
 					values[j] = list[j].Color.B;
 				}
-				r.Add(SoftMaskLoader.g(doc, startColor.B, endColor.B, offsets, values));
+				r.Add(SoftMaskLoader.CreateStitched(doc, startColor.B, endColor.B, offsets, values));
 			}
 
 			return r;
@@ -491,7 +491,7 @@ namespace GrapeCity.Documents.Fonts
 			SoftMaskLoader r;
 			if (stops == null || stops.Count <= 0 || twoColorsOnly)
 			{
-				r = SoftMaskLoader.f(doc, startColor.A, endColor.A);
+				r = SoftMaskLoader.CreateLinear(doc, startColor.A, endColor.A);
 			}
 			else
 			{
@@ -619,7 +619,7 @@ namespace GrapeCity.Documents.Fonts
 					}
 				}
 
-				r = SoftMaskLoader.g(doc, startColor.A, endColor.A, offsets, values);
+				r = SoftMaskLoader.CreateStitched(doc, startColor.A, endColor.A, offsets, values);
 			}
 			return r;
 		}
@@ -698,7 +698,7 @@ namespace GrapeCity.Documents.Fonts
 
 			FunctionLoader loaded;
 			if ((loaded = FunctionLoader.b(doc, m_PdfObject, PdfName.Std.Function, true)) == null
-				|| loaded.FirstOrDefault(t => t.c() != 1) != null)
+				|| loaded.FirstOrDefault(t => t.InputCount() != 1) != null)
 			{
 				EldeRaDocument.ParserLog?.AddItem(new LogEntryInvalidObjectContent(this, "Invalid Functions."));
 				return false;
@@ -1052,7 +1052,7 @@ namespace GrapeCity.Documents.Fonts
 				// null.
 				if (count == 1)
 				{
-					array[0] = loaded[0].d(colorSpace.ComponentCount);
+					array[0] = loaded[0].GetEvaluator(colorSpace.ComponentCount);
 					if (array[0] == null)
 					{
 						return null;
@@ -1067,7 +1067,7 @@ namespace GrapeCity.Documents.Fonts
 
 					for (int j = 0; j < count; j++)
 					{
-						array[j] = loaded[j].d(1);
+						array[j] = loaded[j].GetEvaluator(1);
 						if (array[j] == null)
 						{
 							return null;

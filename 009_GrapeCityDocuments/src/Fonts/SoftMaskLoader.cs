@@ -30,19 +30,19 @@ namespace GrapeCity.Documents.Fonts
         internal static byte[] GetSamples(IPdfDict dict) => (dict as PdfStreamObjectBase)?.GetData();
 
         /// <summary>
-        /// Gets the evaluator giving the number of outputs (see <see cref="d"/>); for a sampled
+        /// Gets the evaluator giving the number of outputs (see <see cref="GetEvaluator"/>); for a sampled
         /// function of one input and one output, a table lookup, an <see cref="IdentityTransferFunction"/>.
         /// </summary>
         internal MaskTransferFunction GetFunction(int outputs)
         {
-            var f = d(outputs);
-            if (f != null && this is SampledFunction && c() == 1 && outputs == 1)
+            var f = GetEvaluator(outputs);
+            if (f != null && this is SampledFunction && InputCount() == 1 && outputs == 1)
                 return new IdentityTransferFunction(this);
             return f;
         }
 
         /// <summary>A type 2 function of one input from one byte value (0..255) to another: C0 + x * (C1 - C0) on [0 1].</summary>
-        internal static SoftMaskLoader f(GrapeCity.Documents.Pdf.EldeRaDocument doc, byte from, byte to)
+        internal static SoftMaskLoader CreateLinear(GrapeCity.Documents.Pdf.EldeRaDocument doc, byte from, byte to)
         {
             var dict = new PdfDict();
             dict.Set(PdfName.GetOrCreate("FunctionType"), new PdfNumber(2));
@@ -57,7 +57,7 @@ namespace GrapeCity.Documents.Fonts
         /// A type 3 function of one input on [0 1] through the byte values (0..255) of stops:
         /// from at 0, values[i] at offsets[i] (increasing, inside 0..1), to at 1, linear between.
         /// </summary>
-        internal static SoftMaskLoader g(GrapeCity.Documents.Pdf.EldeRaDocument doc, byte from, byte to, float[] offsets, byte[] values)
+        internal static SoftMaskLoader CreateStitched(GrapeCity.Documents.Pdf.EldeRaDocument doc, byte from, byte to, float[] offsets, byte[] values)
         {
             int n = offsets.Length;
             var functions = new PdfArray();
@@ -67,7 +67,7 @@ namespace GrapeCity.Documents.Fonts
             for (int i = 0; i <= n; i++)
             {
                 byte next = i < n ? values[i] : to;
-                functions.Add(f(doc, previous, next).PdfDict);
+                functions.Add(CreateLinear(doc, previous, next).PdfDict);
                 encode.Add(new PdfNumber(0));
                 encode.Add(new PdfNumber(1));
                 if (i < n)
@@ -112,13 +112,13 @@ namespace GrapeCity.Documents.Fonts
         }
 
         /// <summary>Gets the number of inputs.</summary>
-        internal int c() => m_Domain.Length / 2;
+        internal int InputCount() => m_Domain.Length / 2;
 
         /// <summary>Gets the number of outputs; -1 when the function does not tell.</summary>
         internal virtual int OutputCount => m_Range == null ? -1 : m_Range.Length / 2;
 
         /// <summary>Gets the evaluator giving the number of outputs; null when the function gives another number.</summary>
-        internal MaskTransferFunction d(int outputs)
+        internal MaskTransferFunction GetEvaluator(int outputs)
         {
             int count = OutputCount;
             if (outputs <= 0 || (count >= 0 && count != outputs))
@@ -155,7 +155,7 @@ namespace GrapeCity.Documents.Fonts
             internal void ij(float[] input, int inputOffset, float[] output, int outputOffset, int count)
             {
                 var f = m_Function;
-                int m = f.c();
+                int m = f.InputCount();
                 var inputs = new float[m];
                 for (int i = 0; i < m; i++)
                 {
@@ -334,7 +334,7 @@ namespace GrapeCity.Documents.Fonts
                 for (int i = 0; i < k; i++)
                 {
                     functions[i] = Load(array.GetItem(i));
-                    if (functions[i] == null || functions[i].c() != 1)
+                    if (functions[i] == null || functions[i].InputCount() != 1)
                         return null;
                 }
                 return new StitchingFunction { m_Functions = functions, m_Bounds = bounds, m_Encode = encode };

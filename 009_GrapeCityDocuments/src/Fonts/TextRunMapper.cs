@@ -226,7 +226,7 @@ namespace GrapeCity.Documents.Fonts {
 		private TextRunMapper.GlyphInfoEntry CreateGlyphEntry(EldeRaDocument doc, GrapeCity.Documents.Text.TextLayout tl, GlyphInfo g, byte[] buf, bool forceUseAscentDescent)
 		{
 			GrapeCity.Documents.Text.Font font = tl.CodePointFormats[g.CodePointIndex].Font;
-			FontBase fontHandler = doc.FontHandlers.GetFontHandler(font).j;
+			FontBase fontHandler = doc.FontHandlers.GetFontHandler(font).Embedder;
 			GlyphEntry glyph = fontHandler.ap(g.GlyphIndex, forceUseAscentDescent);
 			if (glyph == null)
 			{

@@ -129,16 +129,16 @@ namespace GrapeCity.Documents.Fonts
 				FaxMixedDecoder decoder = new FaxMixedDecoder();
 				int options = (k > 0) ? 1 : 0;
 				options |= (encodedByteAlign ? 4 : 0);
-				decoder.a(true, 3, options, 0);
-				decoder.b(result, data, width, height);
-				bool retry = decoder.blx > 0;
+				decoder.SetCoding(true, 3, options, 0);
+				decoder.DecodeImage(result, data, width, height);
+				bool retry = decoder.FailedRows > 0;
 				if (retry)
 				{
 					byte[] alternative = new byte[(width + 7) / 8 * height];
-					int previousCount = decoder.blx;
-					decoder.a(true, 2, options, 0);
-					decoder.b(alternative, data, width, height);
-					bool better = decoder.blx < previousCount;
+					int previousCount = decoder.FailedRows;
+					decoder.SetCoding(true, 2, options, 0);
+					decoder.DecodeImage(alternative, data, width, height);
+					bool better = decoder.FailedRows < previousCount;
 					if (better)
 					{
 						result = alternative;
@@ -148,8 +148,8 @@ namespace GrapeCity.Documents.Fonts
 			else
 			{
 				FaxGroup4Decoder decoder = new FaxGroup4Decoder(1, columns);
-				decoder.p(encodedByteAlign);
-				decoder.g(result, data, 0, height);
+				decoder.SetByteAlign(encodedByteAlign);
+				decoder.DecodeRows(result, data, 0, height);
 			}
 			bool invertOutput = !blackIs1 ^ invert;
 			if (invertOutput)

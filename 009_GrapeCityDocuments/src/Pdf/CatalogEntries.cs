@@ -26,7 +26,7 @@ namespace GrapeCity.Documents.Pdf
         {
         }
 
-        internal static ViewerPreferences a(EldeRaDocument doc, IPdfDict dict) => new ViewerPreferences(dict);
+        internal static ViewerPreferences Create(EldeRaDocument doc, IPdfDict dict) => new ViewerPreferences(dict);
 
         private bool GetFlag(PdfName key) => m_PdfObject.GetBool(key, false);
 
@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Pdf
         {
         }
 
-        internal static MarkInfo a(EldeRaDocument doc, IPdfDict dict) => new MarkInfo(dict);
+        internal static MarkInfo Create(EldeRaDocument doc, IPdfDict dict) => new MarkInfo(dict);
 
         /// <summary>The document follows the tagged PDF conventions.</summary>
         public bool Marked { get => m_PdfObject.GetBool(PdfName.Std.Marked, false); set => m_PdfObject.SetBool(PdfName.Std.Marked, value, false); }
@@ -109,7 +109,7 @@ namespace GrapeCity.Documents.Pdf
         {
         }
 
-        internal static PageLabelingRange a(EldeRaDocument doc, IPdfDict dict) => new PageLabelingRange(dict);
+        internal static PageLabelingRange Create(EldeRaDocument doc, IPdfDict dict) => new PageLabelingRange(dict);
 
         private static readonly PdfName[] s_StyleNames = { null, PdfName.GetOrCreate("D"), PdfName.GetOrCreate("R"), PdfName.GetOrCreate("r"), PdfName.GetOrCreate("A"), PdfName.GetOrCreate("a") };
 
@@ -192,25 +192,25 @@ namespace GrapeCity.Documents.Pdf
         private bool m_Changed;
 
         /// <summary>The ranges by the index of their first page.</summary>
-        internal readonly ObservableDictionary<int, PageLabelingRange> axf = new ObservableDictionary<int, PageLabelingRange>();
+        internal readonly ObservableDictionary<int, PageLabelingRange> RangeMap = new ObservableDictionary<int, PageLabelingRange>();
 
         private PageLabelTree(EldeRaDocument doc, IPdfDict dict) : base(dict ?? new PdfDict())
         {
             if (dict != null)
                 Read(doc, dict, new HashSet<IPdfDict>());
-            axf.Changed += (s, e) => m_Changed = true;
-            Ranges = new ReadOnlyDictionary<int, PageLabelingRange>(axf);
+            RangeMap.Changed += (s, e) => m_Changed = true;
+            Ranges = new ReadOnlyDictionary<int, PageLabelingRange>(RangeMap);
         }
 
         /// <summary>The page labels stored under key in the catalog, put there when missing.</summary>
-        internal static PageLabelTree b(EldeRaDocument doc, IPdfDict catalog, PdfName key)
+        internal static PageLabelTree GetOrCreate(EldeRaDocument doc, IPdfDict catalog, PdfName key)
         {
             return PdfObjectHelper.GetOrCreate<PageLabelTree, IPdfDict>(catalog, key, doc, () => new PageLabelTree(doc, null), (d, dict) => new PageLabelTree(d, dict));
         }
 
         public IDictionary<int, PageLabelingRange> Ranges { get; }
 
-        internal override bool Empty => axf.Count == 0;
+        internal override bool Empty => RangeMap.Count == 0;
 
         private void Read(EldeRaDocument doc, IPdfDict node, HashSet<IPdfDict> visited)
         {
@@ -221,7 +221,7 @@ namespace GrapeCity.Documents.Pdf
                 for (int i = 0; i + 1 < nums.Array.Count; i += 2)
                 {
                     if (nums.Array[i].Resolve() is IPdfNumber index && nums.Array[i + 1].Resolve() is IPdfDict range)
-                        axf.Add(index.AsInt(), PageLabelingRange.a(doc, range));
+                        RangeMap.Add(index.AsInt(), PageLabelingRange.Create(doc, range));
                 }
             }
             if (node.Get<IPdfArray>(PdfName.Std.Kids) is IPdfArray kids)
@@ -236,10 +236,10 @@ namespace GrapeCity.Documents.Pdf
         public string GetPageLabel(int pageIndex)
         {
             int start = -1;
-            foreach (var key in axf.Keys)
+            foreach (var key in RangeMap.Keys)
                 if (key <= pageIndex && key > start)
                     start = key;
-            return start < 0 ? null : axf[start].GetLabel(pageIndex - start);
+            return start < 0 ? null : RangeMap[start].GetLabel(pageIndex - start);
         }
 
         /// <summary>Writes the ranges into the tree's dictionary (one leaf, by page index) when they changed.</summary>
@@ -248,14 +248,14 @@ namespace GrapeCity.Documents.Pdf
             if (!m_Changed)
                 return;
             m_Changed = false;
-            var nums = new PdfArray(axf.Count * 2);
-            foreach (var kv in axf.OrderBy(kv => kv.Key))
+            var nums = new PdfArray(RangeMap.Count * 2);
+            foreach (var kv in RangeMap.OrderBy(kv => kv.Key))
             {
                 nums.Array.Add(PdfNumber.GetOrCreate(kv.Key));
                 nums.Array.Add(kv.Value);
             }
             m_PdfObject.Dict.Clear();
-            if (axf.Count > 0)
+            if (RangeMap.Count > 0)
                 m_PdfObject.Set(PdfName.Std.Nums, nums);
         }
     }

@@ -503,7 +503,7 @@ namespace GrapeCity.Documents.Pdf
           // Source label ranges are shifted by the insertion point. With 10 target pages, a source
           // range keyed 0 becomes key 10, and its first number (St) also grows by 10.
           newRange.FirstNumber += insertIndex;
-          this.Catalog.PageLabels.axf.Add(pageLabelingRange.Key + insertIndex, newRange);
+          this.Catalog.PageLabels.RangeMap.Add(pageLabelingRange.Key + insertIndex, newRange);
         }
       }
       if (!sameDoc && options.CopyArticleThreads && sourceDoc.ArticleThreads.Count > 0)

@@ -226,10 +226,10 @@ namespace GrapeCity.Documents.Pdf
                                 // EmbeddedFontFile instance, so a single font stream is written
                                 // for the whole group.
                                 EmbeddedFontFile fontFile = new EmbeddedFontFile(new FontDataSource(mergeInfo.NewFont));
-                                ((ContentStreamSet)fontFile).d = PdfName.Std.TrueType;
+                                ((ContentStreamSet)fontFile).Kind = PdfName.Std.TrueType;
                                 // The stored length must match the merged byte array. For example,
                                 // a 48,000-byte merged font records 48000 here.
-                                fontFile.d = mergeInfo.NewFont.Length;
+                                fontFile.Length1 = mergeInfo.NewFont.Length;
                                 foreach (var font in mergeInfo.MergedFonts) {
                                     font.f = fontFile;
                                 }
@@ -274,8 +274,8 @@ namespace GrapeCity.Documents.Pdf
                         }
                         byte[] fontBytes = new GrapeCity.Documents.Text.FontWriter().GlyphsToArray(fontInfo.Font, glyphs, (GrapeCity.Documents.Text.FontSubsetFlags)139);
                         var fObj = new EmbeddedFontFile(new FontDataSource(fontBytes));
-                        ((ContentStreamSet)fObj).d = PdfName.Std.TrueType;
-                        fObj.d = fontBytes.Length;
+                        ((ContentStreamSet)fObj).Kind = PdfName.Std.TrueType;
+                        fObj.Length1 = fontBytes.Length;
                         {
                             var finalFObj = fObj;
                             foreach (var font in fontInfo.PdfFonts) {

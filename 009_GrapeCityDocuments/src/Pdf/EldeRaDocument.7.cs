@@ -319,14 +319,14 @@ namespace GrapeCity.Documents.Pdf
 		{
 			public Font TargetFont;
 
-			public bool Matches (FontHandler j) => j.e(TargetFont);
+			public bool Matches (FontHandler j) => j.OwnsFont(TargetFont);
 		}
 
 		class FontHandlerLookup
 		{
 			public Font TargetFont;
 
-			public bool Matches (FontHandler j) => j.e(TargetFont);
+			public bool Matches (FontHandler j) => j.OwnsFont(TargetFont);
 		}
 
 		class ImageCollector

@@ -56,7 +56,7 @@ namespace GrapeCity.Documents.Pdf
             var doc = Doc;
             if (doc == null || doc.FontHandlers == null)
                 return false;
-            return !(font.Tag is StandardFonts.StandardFont && doc.FontHandlers.GetFontHandler(font).i == FontEmbedMode.NotEmbed);
+            return !(font.Tag is StandardFonts.StandardFont && doc.FontHandlers.GetFontHandler(font).ResolvedEmbedMode == FontEmbedMode.NotEmbed);
         }
 
         partial void WriteGlyphRunWithFontHandler(TextLayout textLayout, GlyphRun run, Matrix3x2 tm, ref bool drawn)
@@ -64,7 +64,7 @@ namespace GrapeCity.Documents.Pdf
             var font = run.Format.Font;
             if (!UsesFontHandler(font))
                 return;
-            FontBase embedder = Doc.FontHandlers.GetFontHandler(font).j;
+            FontBase embedder = Doc.FontHandlers.GetFontHandler(font).Embedder;
             var pdfFont = embedder.GetFont();
             var name = GetPdfFontName(pdfFont);
 

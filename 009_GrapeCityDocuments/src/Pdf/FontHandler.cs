@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Pdf
         }
 
         /// <summary>The embedding mode of the font in its document (a subset of a font of forms is embedded whole).</summary>
-        internal FontEmbedMode i
+        internal FontEmbedMode ResolvedEmbedMode
         {
             get
             {
@@ -84,13 +84,13 @@ namespace GrapeCity.Documents.Pdf
         /// Type 1 fonts by name (symbol fonts with their own encoding), other fonts, and standard
         /// ones that are embedded (their TrueType stand-ins), as composite Type 0 fonts.
         /// </summary>
-        internal FontBase j
+        internal FontBase Embedder
         {
             get
             {
                 if (m_Embedder == null)
                 {
-                    if (Font.Tag is StandardFonts.StandardFont standard && i == FontEmbedMode.NotEmbed)
+                    if (Font.Tag is StandardFonts.StandardFont standard && ResolvedEmbedMode == FontEmbedMode.NotEmbed)
                         m_Embedder = standard.BaseFont == "Symbol" || standard.BaseFont == "ZapfDingbats" ? (FontBase)StandardSymbolFont.Create(this) : StandardNonSymbolFont.Create(this);
                     else
                         m_Embedder = new CompositeFont(this);
@@ -120,7 +120,7 @@ namespace GrapeCity.Documents.Pdf
         }
 
         /// <summary>Gets whether a PDF font object was made by this handler.</summary>
-        internal bool e(GrapeCity.Documents.Pdf.Text.Font font) => m_Embedder != null && m_Embedder.OwnsFont(font);
+        internal bool OwnsFont(GrapeCity.Documents.Pdf.Text.Font font) => m_Embedder != null && m_Embedder.OwnsFont(font);
 
         /// <summary>Brings the font objects up to date (before the document's objects are copied elsewhere).</summary>
         internal void c() => PrepareFontTK();

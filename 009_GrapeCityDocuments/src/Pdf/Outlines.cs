@@ -37,7 +37,7 @@ namespace GrapeCity.Documents.Pdf
         }
 
         /// <summary>Reads the outline of a loaded document (its items along First and Next, at every level).</summary>
-        internal static OutlineTree a(EldeRaDocument doc, IPdfDict dict)
+        internal static OutlineTree Read(EldeRaDocument doc, IPdfDict dict)
         {
             var tree = new OutlineTree(doc, dict);
             var seen = new HashSet<IPdfDict> { dict };
@@ -76,14 +76,14 @@ namespace GrapeCity.Documents.Pdf
         }
 
         /// <summary>Adds the outline dictionary and every item dictionary under it (along First and Next) to objects.</summary>
-        internal static void e(IPdfDict outlines, HashSet<IPdfDict> objects)
+        internal static void CollectObjects(IPdfDict outlines, HashSet<IPdfDict> objects)
         {
             if (outlines == null || !objects.Add(outlines))
                 return;
             var item = outlines.Get<IPdfDict>(PdfName.Std.First);
             while (item != null && !objects.Contains(item))
             {
-                e(item, objects);
+                CollectObjects(item, objects);
                 item = item.Get<IPdfDict>(PdfName.Std.Next);
             }
         }

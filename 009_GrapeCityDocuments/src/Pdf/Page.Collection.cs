@@ -42,7 +42,7 @@ namespace GrapeCity.Documents.Pdf
                 }
                 var parent = dict.Get<IPdfDict>(PdfName.Std.Parent, true);
                 if (parent == null && depth == 0)
-                    parent = au?.Resolve() as IPdfDict;
+                    parent = ParentNode?.Resolve() as IPdfDict;
                 dict = parent;
             }
             return null;

@@ -9,13 +9,13 @@ namespace GrapeCity.Documents.Pdf
         /// The Pages node the page is a kid of (the page tree node or one of its chunks, or the
         /// node's dictionary while the tree is read); null for a page in no tree.
         /// </summary>
-        internal IPdfObject au;
+        internal IPdfObject ParentNode;
 
         /// <summary>
         /// Makes the wrapper of a page dictionary read from a file (the page tree's loader); it is
         /// kept by the document, so references to the page (structure tree, destinations) find it.
         /// </summary>
-        internal static Page c(EldeRaDocument doc, IPdfDict dict)
+        internal static Page CreateLoaded(EldeRaDocument doc, IPdfDict dict)
         {
             var page = new Page(dict);
             doc?.AddParsedObject(dict, page);
@@ -23,13 +23,13 @@ namespace GrapeCity.Documents.Pdf
         }
 
         /// <summary>Gets the media box as the page or its page tree holds it; from is the node it is inherited from, null when it is on the page itself.</summary>
-        internal RectangleF? q(out IPdfDict from) => FindInherited(PdfName.Std.MediaBox, (d, k) => d.GetRect(k), out from);
+        internal RectangleF? GetInheritedMediaBox(out IPdfDict from) => FindInherited(PdfName.Std.MediaBox, (d, k) => d.GetRect(k), out from);
 
-        /// <summary>Gets the crop box as the page or its page tree holds it; from as for <see cref="q"/>.</summary>
-        internal RectangleF? r(out IPdfDict from) => FindInherited(PdfName.Std.CropBox, (d, k) => d.GetRect(k), out from);
+        /// <summary>Gets the crop box as the page or its page tree holds it; from as for <see cref="GetInheritedMediaBox"/>.</summary>
+        internal RectangleF? GetInheritedCropBox(out IPdfDict from) => FindInherited(PdfName.Std.CropBox, (d, k) => d.GetRect(k), out from);
 
-        /// <summary>Gets the rotation as the page or its page tree holds it; from as for <see cref="q"/>.</summary>
-        internal int? s(out IPdfDict from) => FindInherited(PdfName.Std.Rotate, (d, k) => d.GetInt(k), out from);
+        /// <summary>Gets the rotation as the page or its page tree holds it; from as for <see cref="GetInheritedMediaBox"/>.</summary>
+        internal int? GetInheritedRotate(out IPdfDict from) => FindInherited(PdfName.Std.Rotate, (d, k) => d.GetInt(k), out from);
 
         /// <summary>
         /// Looks for an inheritable entry on the page, then up its Parent chain (or the node the
@@ -51,7 +51,7 @@ namespace GrapeCity.Documents.Pdf
                 }
                 var parent = dict.Get<IPdfDict>(PdfName.Std.Parent, true);
                 if (parent == null && depth == 0)
-                    parent = au?.Resolve() as IPdfDict;
+                    parent = ParentNode?.Resolve() as IPdfDict;
                 dict = parent;
             }
             return null;

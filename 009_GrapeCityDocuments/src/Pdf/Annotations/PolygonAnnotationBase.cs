@@ -51,7 +51,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
     private protected override void SaveVertexFlags()
     {
       base.SaveVertexFlags();
-      IPdfDictExt.t(m_PdfObject, PdfName.Std.Vertices, ref m_PdfFlags, c_flgTopLeftPoints, Page);
+      IPdfDictExt.ConvertPagePoints(m_PdfObject, PdfName.Std.Vertices, ref m_PdfFlags, c_flgTopLeftPoints, Page);
     }
 
     private protected override void CopyPropertiesFrom(PdfWrapperBase created, MergeDocumentsData data)
@@ -67,7 +67,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
 
     private protected PointF[] GetVertices()
     {
-      return IPdfDictExt.r(m_PdfObject, PdfName.Std.Vertices, m_PdfFlags, c_flgTopLeftPoints, Page);
+      return IPdfDictExt.GetPdfPoints(m_PdfObject, PdfName.Std.Vertices, m_PdfFlags, c_flgTopLeftPoints, Page);
     }
 
     /// <summary>
@@ -118,11 +118,11 @@ namespace GrapeCity.Documents.Pdf.Annotations
       {
         // Points and PdfPoints read the same Vertices entry through different helpers. Setting
         // either one overwrites it and can change the top-left flag, which is passed by ref.
-        return IPdfDictExt.p(m_PdfObject, PdfName.Std.Vertices, m_PdfFlags, c_flgTopLeftPoints, Page);
+        return IPdfDictExt.GetPagePoints(m_PdfObject, PdfName.Std.Vertices, m_PdfFlags, c_flgTopLeftPoints, Page);
       }
       set
       {
-        IPdfDictExt.q(m_PdfObject, PdfName.Std.Vertices, value, ref m_PdfFlags, c_flgTopLeftPoints);
+        IPdfDictExt.SetPagePoints(m_PdfObject, PdfName.Std.Vertices, value, ref m_PdfFlags, c_flgTopLeftPoints);
         UpdateAppearanceStream();
       }
     }
@@ -135,7 +135,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
       }
       set
       {
-        IPdfDictExt.s(m_PdfObject, PdfName.Std.Vertices, value, ref m_PdfFlags, c_flgTopLeftPoints);
+        IPdfDictExt.SetPdfPoints(m_PdfObject, PdfName.Std.Vertices, value, ref m_PdfFlags, c_flgTopLeftPoints);
         UpdateAppearanceStream();
       }
     }

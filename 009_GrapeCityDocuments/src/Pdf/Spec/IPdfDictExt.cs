@@ -77,7 +77,7 @@ namespace GrapeCity.Documents.Pdf.Spec
         public static string AsString(this IPdfName name) => name?.Name?.AsString();
 
         /// <summary>Writes a dictionary (a wrapper of one) as an indirect object: "N G obj", its entries, "endobj".</summary>
-        internal static void c(IPdfObject obj, Writer.PdfDocStreamWriter w, bool compressible)
+        internal static void WriteIndirect(IPdfObject obj, Writer.PdfDocStreamWriter w, bool compressible)
         {
             w.BeginObj(obj.ObjID, compressible);
             if (obj is IPdfDict dict)
@@ -116,7 +116,7 @@ namespace GrapeCity.Documents.Pdf.Spec
         // box), as an annotation given points before it had a page keeps them until it is saved.
 
         /// <summary>The points of an entry in page space (y down from the top of the media box).</summary>
-        internal static System.Collections.Generic.IReadOnlyList<System.Drawing.PointF> p(IPdfDict dict, PdfName key, int flags, int flag, Page page)
+        internal static System.Collections.Generic.IReadOnlyList<System.Drawing.PointF> GetPagePoints(IPdfDict dict, PdfName key, int flags, int flag, Page page)
         {
             var pts = ReadPoints(dict, key);
             if (pts != null && (flags & flag) == 0)
@@ -124,15 +124,15 @@ namespace GrapeCity.Documents.Pdf.Spec
             return pts;
         }
 
-        /// <summary>Sets the points of an entry given in page space; they are kept so (the flag is set) until t converts them.</summary>
-        internal static void q(IPdfDict dict, PdfName key, System.Collections.Generic.IReadOnlyList<System.Drawing.PointF> value, ref int flags, int flag)
+        /// <summary>Sets the points of an entry given in page space; they are kept so (the flag is set) until ConvertPagePoints converts them.</summary>
+        internal static void SetPagePoints(IPdfDict dict, PdfName key, System.Collections.Generic.IReadOnlyList<System.Drawing.PointF> value, ref int flags, int flag)
         {
             WritePoints(dict, key, value);
             flags |= flag;
         }
 
         /// <summary>The points of an entry in the page's PDF space.</summary>
-        internal static System.Drawing.PointF[] r(IPdfDict dict, PdfName key, int flags, int flag, Page page)
+        internal static System.Drawing.PointF[] GetPdfPoints(IPdfDict dict, PdfName key, int flags, int flag, Page page)
         {
             var pts = ReadPoints(dict, key);
             if (pts != null && (flags & flag) != 0)
@@ -141,14 +141,14 @@ namespace GrapeCity.Documents.Pdf.Spec
         }
 
         /// <summary>Sets the points of an entry given in the page's PDF space (the flag is cleared).</summary>
-        internal static void s(IPdfDict dict, PdfName key, System.Collections.Generic.IReadOnlyList<System.Drawing.PointF> value, ref int flags, int flag)
+        internal static void SetPdfPoints(IPdfDict dict, PdfName key, System.Collections.Generic.IReadOnlyList<System.Drawing.PointF> value, ref int flags, int flag)
         {
             WritePoints(dict, key, value);
             flags &= ~flag;
         }
 
         /// <summary>Before a save: points kept in page space are written in the page's PDF space (when the page is known).</summary>
-        internal static void t(IPdfDict dict, PdfName key, ref int flags, int flag, Page page)
+        internal static void ConvertPagePoints(IPdfDict dict, PdfName key, ref int flags, int flag, Page page)
         {
             if ((flags & flag) == 0 || page == null)
                 return;

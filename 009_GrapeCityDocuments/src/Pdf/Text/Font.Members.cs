@@ -30,7 +30,7 @@ namespace GrapeCity.Documents.Pdf.Text
       /// The bounds of all the glyphs of a TrueType glyph table, in ems (the rectangle's Y is its
       /// top, y growing upward as in font space); empty for a font without outlines.
       /// </summary>
-      protected static RectangleF a(GlyfTable glyf, int unitsPerEm)
+      protected static RectangleF GetGlyphTableBounds(GlyfTable glyf, int unitsPerEm)
       {
         if (glyf == null)
           return RectangleF.Empty;
@@ -56,7 +56,7 @@ namespace GrapeCity.Documents.Pdf.Text
       /// The bounds of a glyph of a TrueType glyph table, in ems, stretched horizontally by
       /// scaleX; empty for a glyph without outline.
       /// </summary>
-      protected static RectangleF e(GlyfTable glyf, ushort glyphId, int unitsPerEm, float scaleX)
+      protected static RectangleF GetGlyphBounds(GlyfTable glyf, ushort glyphId, int unitsPerEm, float scaleX)
       {
         if (glyf == null || glyphId >= glyf.Glyphs.Length || glyf.Glyphs[glyphId] == null)
           return RectangleF.Empty;

@@ -263,7 +263,7 @@ namespace GrapeCity.Documents.Pdf.Text
                     {
                         // The wrapper takes the entry's place, so the same program is given each time.
                         var wrapper = new ContentStreamSet(stream);
-                        wrapper.d = key == FontDescriptorNames.FontFile ? PdfName.Std.Type1 : key == FontDescriptorNames.FontFile2 ? PdfName.Std.TrueType : stream.GetName(PdfName.Std.Subtype);
+                        wrapper.Kind = key == FontDescriptorNames.FontFile ? PdfName.Std.Type1 : key == FontDescriptorNames.FontFile2 ? PdfName.Std.TrueType : stream.GetName(PdfName.Std.Subtype);
                         m_PdfObject.Dict[key] = wrapper;
                         return wrapper;
                     }

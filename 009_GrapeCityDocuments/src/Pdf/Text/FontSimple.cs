@@ -315,7 +315,7 @@ namespace GrapeCity.Documents.Pdf.Text
                     glyph.Rise = tables.GetGlyphHeight(glyph.CharIndex) / (float)SourceFont.UnitsPerEm;
                     // The glyph's ink in ems (Y its top); a stand-in font's glyph is stretched to the PDF width.
                     if (tables.bz != null)
-                        glyph.GlyphBounds = e(tables.bz, glyph.CharIndex, SourceFont.UnitsPerEm, Embedded || glyph.Scale <= 0f ? 1f : glyph.Width / glyph.Scale);
+                        glyph.GlyphBounds = GetGlyphBounds(tables.bz, glyph.CharIndex, SourceFont.UnitsPerEm, Embedded || glyph.Scale <= 0f ? 1f : glyph.Width / glyph.Scale);
                     else if (tables.bb != null)
                         glyph.GlyphBounds = GetCffGlyphBounds(tables.bb, glyph.CharIndex);
                 }

@@ -476,7 +476,7 @@ namespace GrapeCity.Documents.Pdf.Text
 
       protected override RectangleF ComputeBounds()
       {
-        return Font.FontRenderer.a(this.fontTables.bz, this.SourceFont.UnitsPerEm);
+        return Font.FontRenderer.GetGlyphTableBounds(this.fontTables.bz, this.SourceFont.UnitsPerEm);
       }
 
       protected override Font.GlyphInfo2 CreateGlyph(uint code, int codeLength)
@@ -508,7 +508,7 @@ namespace GrapeCity.Documents.Pdf.Text
         // the bounds are stretched by Width / Scale so the glyph fills the PDF width.
         glyph.Scale = (float) this.fontTables.GetGlyphWidth((int) glyph.CharIndex) / (float) this.SourceFont.UnitsPerEm;
         glyph.Rise = (float) this.fontTables.GetGlyphHeight((int) glyph.CharIndex) / (float) this.SourceFont.UnitsPerEm;
-        glyph.GlyphBounds = Font.FontRenderer.e(this.fontTables.bz, glyph.CharIndex, this.SourceFont.UnitsPerEm, glyph.Width / glyph.Scale);
+        glyph.GlyphBounds = Font.FontRenderer.GetGlyphBounds(this.fontTables.bz, glyph.CharIndex, this.SourceFont.UnitsPerEm, glyph.Width / glyph.Scale);
         return glyph;
       }
 
@@ -552,7 +552,7 @@ namespace GrapeCity.Documents.Pdf.Text
       protected override RectangleF ComputeBounds()
       {
         if (this.fontTables.bz != null)
-          return Font.FontRenderer.a(this.fontTables.bz, this.SourceFont.UnitsPerEm);
+          return Font.FontRenderer.GetGlyphTableBounds(this.fontTables.bz, this.SourceFont.UnitsPerEm);
         return this.fontTables.bb != null ? Font.FontRenderer.GetCffBounds(this.fontTables.bb) : RectangleF.Empty;
       }
 
@@ -575,7 +575,7 @@ namespace GrapeCity.Documents.Pdf.Text
         glyph.Scale = (float) this.fontTables.GetGlyphWidth((int) glyph.CharIndex) / (float) this.SourceFont.UnitsPerEm;
         glyph.Rise = (float) this.fontTables.GetGlyphHeight((int) glyph.CharIndex) / (float) this.SourceFont.UnitsPerEm;
         if (this.fontTables.bz != null)
-          glyph.GlyphBounds = Font.FontRenderer.e(this.fontTables.bz, glyph.CharIndex, this.SourceFont.UnitsPerEm, 1f);
+          glyph.GlyphBounds = Font.FontRenderer.GetGlyphBounds(this.fontTables.bz, glyph.CharIndex, this.SourceFont.UnitsPerEm, 1f);
         else
           glyph.GlyphBounds = this.fontTables.bb == null ? RectangleF.Empty : Font.FontRenderer.GetCffGlyphBounds(this.fontTables.bb, glyph.CharIndex);
         return glyph;

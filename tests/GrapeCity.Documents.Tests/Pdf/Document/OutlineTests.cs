@@ -38,7 +38,7 @@ namespace GrapeCity.Documents.Tests.Pdf.Document
             Assert.Same(root, last.Get<IPdfDict>(PdfName.Std.Parent));
             Assert.Same(chapter1, chapter1.Children[0].Parent.Children[0].Parent);
 
-            var read = OutlineTree.a(null, root);
+            var read = OutlineTree.Read(null, root);
             Assert.Equal(2, read.Items.Count);
             Assert.Equal("Chapter 1", read.Items[0].Title);
             Assert.True(read.Items[0].Expanded);
@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Tests.Pdf.Document
             Assert.Equal("2.1", read.Items[1].Children[0].Title);
 
             var all = new HashSet<IPdfDict>();
-            OutlineTree.e(root, all);
+            OutlineTree.CollectObjects(root, all);
             Assert.Equal(6, all.Count);
 
             read.Items.RemoveAt(1);

@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Tests.Pdf.Document
         public void ContentStreamsOfAPageAreJoinedWithALineBreak()
         {
             var dict = new PdfDict(PdfName.Std.Type, PdfName.Std.Page);
-            var page = Page.c(null, dict);
+            var page = Page.CreateLoaded(null, dict);
             Assert.Null(page.GetStream());
 
             dict.Set(PdfName.Std.Contents, new PdfArray(Stream("0 0 m"), Stream("10 10 l S")));

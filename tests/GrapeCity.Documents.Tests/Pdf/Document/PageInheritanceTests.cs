@@ -15,20 +15,20 @@ namespace GrapeCity.Documents.Tests.Pdf.Document
             var node = new PdfDict(PdfName.Std.Type, PdfName.Std.Pages, PdfName.Std.Parent, root);
             var dict = new PdfDict(PdfName.Std.Type, PdfName.Std.Page, PdfName.Std.Parent, node,
                 PdfName.Std.CropBox, new PdfArray(10f, 20f, 110f, 220f));
-            var page = Page.c(null, dict);
+            var page = Page.CreateLoaded(null, dict);
 
-            Assert.Equal(new RectangleF(0, 0, 595, 842), page.q(out var from));
+            Assert.Equal(new RectangleF(0, 0, 595, 842), page.GetInheritedMediaBox(out var from));
             Assert.Same(root, from);
-            Assert.Equal(new RectangleF(10, 20, 100, 200), page.r(out from));
+            Assert.Equal(new RectangleF(10, 20, 100, 200), page.GetInheritedCropBox(out from));
             Assert.Null(from);
-            Assert.Equal(90, page.s(out from));
+            Assert.Equal(90, page.GetInheritedRotate(out from));
             Assert.Same(root, from);
 
             // A page not yet linked by Parent inherits through the node it was put under.
-            var loose = Page.c(null, new PdfDict(PdfName.Std.Type, PdfName.Std.Page));
-            Assert.Null(loose.s(out from));
-            loose.au = root;
-            Assert.Equal(90, loose.s(out from));
+            var loose = Page.CreateLoaded(null, new PdfDict(PdfName.Std.Type, PdfName.Std.Page));
+            Assert.Null(loose.GetInheritedRotate(out from));
+            loose.ParentNode = root;
+            Assert.Equal(90, loose.GetInheritedRotate(out from));
             Assert.Same(root, from);
         }
     }

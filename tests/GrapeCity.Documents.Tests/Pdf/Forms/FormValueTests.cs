@@ -104,7 +104,7 @@ namespace GrapeCity.Documents.Tests.Pdf.Forms
             var pageDict = new PdfDict();
             pageDict.Set(N("Type"), N("Page"));
             pageDict.Set(N("Annots"), new PdfArray(new PdfRef(doc, new PdfObjID(8, 0)), new PdfRef(doc, new PdfObjID(9, 0))));
-            var page = Page.c(doc, pageDict);
+            var page = Page.CreateLoaded(doc, pageDict);
             Assert.Equal(2, page.Annotations.Count);
             Assert.Same(phone.Widgets[0], page.Annotations[0]);
             Assert.Same(contact.Widgets[0], page.Annotations[1]);

@@ -57,10 +57,10 @@ namespace GrapeCity.Documents.Tests.Pdf.Parser
             var rows = MakeRows();
             byte[] data = CcittEncoder.Encode(rows, Width, compression);
             var decoder = new FaxMixedDecoder();
-            decoder.a(true, mode, 0, 0);
+            decoder.SetCoding(true, mode, 0, 0);
             var result = new byte[Height * ((Width + 7) / 8)];
-            decoder.b(result, data, Width, Height);
-            Assert.Equal(0, decoder.blx);
+            decoder.DecodeImage(result, data, Width, Height);
+            Assert.Equal(0, decoder.FailedRows);
             AssertPixels(rows, result);
         }
 
@@ -70,9 +70,9 @@ namespace GrapeCity.Documents.Tests.Pdf.Parser
             var rows = MakeRows();
             byte[] data = CcittEncoder.Encode(rows, Width, TiffCompression.CcittG4Fax);
             var decoder = new FaxGroup4Decoder(1, Width);
-            decoder.p(false);
+            decoder.SetByteAlign(false);
             var result = new byte[Height * ((Width + 7) / 8)];
-            decoder.g(result, data, 0, Height);
+            decoder.DecodeRows(result, data, 0, Height);
             AssertPixels(rows, result);
         }
     }

@@ -177,10 +177,10 @@ namespace GrapeCity.Documents.Tests.Pdf.Parser
                 "<</PageLabels <</Kids [<</Nums [0 <</S /r>>]>> <</Nums [3 <</S /D /P (A-) /St 7>> 5 <</S /A>>]>>]>>>>")));
             parser.MoveTo(0);
             var catalog = (IPdfDict)parser.ReadDirectObject();
-            var labels = PageLabelTree.b(null, catalog, PdfName.Std.PageLabels);
+            var labels = PageLabelTree.GetOrCreate(null, catalog, PdfName.Std.PageLabels);
             Assert.Equal(new[] { "i", "iii", "A-7", "A-8", "A", "C" }, new[] { 0, 2, 3, 4, 5, 7 }.Select(labels.GetPageLabel));
 
-            labels.axf.Add(1, new PageLabelingRange("x", NumberingStyle.Decimal, 1));
+            labels.RangeMap.Add(1, new PageLabelingRange("x", NumberingStyle.Decimal, 1));
             labels.PrepareTree();
             var nums = catalog.Get<IPdfDict>(PdfName.Std.PageLabels).Get<IPdfArray>(PdfName.Std.Nums);
             Assert.Equal(new[] { 0, 1, 3, 5 }, Enumerable.Range(0, 4).Select(i => ((IPdfNumber)nums.Array[i * 2]).AsInt()));

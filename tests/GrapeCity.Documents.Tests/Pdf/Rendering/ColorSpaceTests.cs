@@ -87,7 +87,7 @@ namespace GrapeCity.Documents.Tests.Pdf.Rendering
             var holder = new PdfDictObject();
             holder.Set(N("Function"), stitch);
             loaded = FunctionLoader.b(null, holder, N("Function"), true);
-            var f = loaded[0].d(1);
+            var f = loaded[0].GetEvaluator(1);
             var output = new float[1];
             f.ij(new[] { 0.25f }, 0, output, 0, 1);
             Assert.Equal(0.5f, output[0], 3);
@@ -103,12 +103,12 @@ namespace GrapeCity.Documents.Tests.Pdf.Rendering
             sampled.Set(N("Range"), new PdfArray(0f, 1f));
             sampled.Set(N("Size"), new PdfArray(new PdfNumber(3)));
             sampled.Set(N("BitsPerSample"), new PdfNumber(8));
-            var g = SoftMaskLoader.Load(sampled).d(1);
+            var g = SoftMaskLoader.Load(sampled).GetEvaluator(1);
             g.ij(new[] { 0.25f }, 0, output, 0, 1);
             Assert.Equal(0.5f, output[0], 3);
             g.ij(new[] { 1f }, 0, output, 0, 1);
             Assert.Equal(0.2f, output[0], 3);
-            Assert.Null(SoftMaskLoader.Load(sampled).d(3));
+            Assert.Null(SoftMaskLoader.Load(sampled).GetEvaluator(3));
         }
 
         /// <summary>Pattern operands: the name comes last; an uncoloured pattern takes its colour from the underlying space.</summary>

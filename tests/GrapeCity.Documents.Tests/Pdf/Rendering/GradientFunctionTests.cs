@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Tests.Pdf.Rendering
         public void StopsAreReachedAndInterpolatedBetween()
         {
             // 0 at x=0, 255 at the stop 0.25, 0 at the stop 0.5, 51 at x=1.
-            var f = SoftMaskLoader.g(null, 0, 51, new[] { 0.25f, 0.5f }, new byte[] { 255, 0 });
+            var f = SoftMaskLoader.CreateStitched(null, 0, 51, new[] { 0.25f, 0.5f }, new byte[] { 255, 0 });
             Assert.Equal(0.5f, Eval(f, 0.125f), 3);
             Assert.Equal(1f, Eval(f, 0.25f), 3);
             Assert.Equal(0.5f, Eval(f, 0.375f), 3);
@@ -57,7 +57,7 @@ namespace GrapeCity.Documents.Tests.Pdf.Rendering
             Assert.Equal(1f, Eval(f, 0f), 3);
             Assert.Equal(0f, Eval(f, 1f), 3);
             // Type 2 functions are evaluated, not looked up.
-            Assert.IsNotType<SoftMaskLoader.IdentityTransferFunction>(SoftMaskLoader.f(null, 0, 255).GetFunction(1));
+            Assert.IsNotType<SoftMaskLoader.IdentityTransferFunction>(SoftMaskLoader.CreateLinear(null, 0, 255).GetFunction(1));
         }
     }
 }

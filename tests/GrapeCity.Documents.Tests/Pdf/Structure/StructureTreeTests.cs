@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Tests.Pdf.Structure
             var doc = new EldeRaDocument();
             var pageDict = Dict(5);
             pageDict.Set(N("Type"), N("Page"));
-            var page = Page.c(doc, pageDict);
+            var page = Page.CreateLoaded(doc, pageDict);
             doc.AddParsedObject(pageDict, page);
 
             // <</S /P /Pg 5 0 R /K [0 <</Type /MCR /Pg 5 0 R /MCID 1>> <</S /Span /K 2>>]>>
