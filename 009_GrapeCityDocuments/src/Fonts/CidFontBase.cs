@@ -42,7 +42,7 @@ namespace GrapeCity.Documents.Fonts
       else
         this.cidFont = (CIDFont) new CIDFontType2()
         {
-          CidToGidMap = CidGlyphMap.b
+          CidToGidMap = CidGlyphMap.Identity
         };
       string baseFont = this.GetBaseFontName(true);
       this.cidFont.BaseFont = baseFont;
@@ -55,7 +55,7 @@ namespace GrapeCity.Documents.Fonts
     protected static FontDescriptor CreateDescriptor(string fontName, GrapeCity.Documents.Text.Font font)
     {
       FontDescriptor fontDescriptor = new FontDescriptor();
-      fontDescriptor.ae_ = fontName;
+      fontDescriptor.FontName = fontName;
       FontDescriptorFlags? flags = new FontDescriptorFlags?(FontBase.GetDescriptorFlags(font));
       fontDescriptor.Flags = flags;
       System.Drawing.RectangleF? bbox = new System.Drawing.RectangleF?(System.Drawing.RectangleF.FromLTRB((float) font.LeftBBoxPdf, (float) font.TopBBoxPdf, (float) font.RightBBoxPdf, (float) font.BottomBBoxPdf));
@@ -92,7 +92,7 @@ namespace GrapeCity.Documents.Fonts
       FontDescriptor descriptor = this.cidFont.Descriptor;
       string baseFont = this.GetBaseFontName(true);
       this.cidFont.BaseFont = this.GetBaseFontName(true);
-      descriptor.ae_ = baseFont;
+      descriptor.FontName = baseFont;
       PdfAConformanceLevel conformanceLevel = this.Document.ConformanceLevel;
       if (conformanceLevel == PdfAConformanceLevel.PdfA1a || conformanceLevel == PdfAConformanceLevel.PdfA1b)
       {
@@ -104,14 +104,14 @@ namespace GrapeCity.Documents.Fonts
           GlyphTable.GlyphTableBuilder builder = new GlyphTable.GlyphTableBuilder(glyphCount);
           foreach (GlyphInfo2 glyph in this.Glyphs)
             builder.SetBit(glyph.GlyphId, true);
-          descriptor.e = new GlyphTable(new FontDataSource(builder.Bits));
+          descriptor.CidSet = new GlyphTable(new FontDataSource(builder.Bits));
         }
       }
       // A font program already stored in the font tag is reused as is, and no new program is
       // built.
       if (this.Handler.Font.Tag is ContentStreamSet fontFile)
       {
-        descriptor.d = fontFile;
+        descriptor.FontProgram = fontFile;
         return;
       }
       PdfName subtype = base.MachineFont.HasCffTable ? PdfName.Std.CIDFontType0C : PdfName.Std.TrueType;
@@ -120,16 +120,16 @@ namespace GrapeCity.Documents.Fonts
       {
         case FontEmbedMode.EmbedFullFont:
           if (subtype == PdfName.Std.CIDFontType0C)
-            descriptor.d = new FontBase.FontProgramSource(new FontBase.FullFontWriter(this), subtype);
+            descriptor.FontProgram = new FontBase.FontProgramSource(new FontBase.FullFontWriter(this), subtype);
           else
-            descriptor.d = new FontBase.FontProgramSource(new FontBase.FullFontDataWriter(this), subtype);
+            descriptor.FontProgram = new FontBase.FontProgramSource(new FontBase.FullFontDataWriter(this), subtype);
           break;
         case FontEmbedMode.EmbedSubset:
         case FontEmbedMode.EmbedSubsetNoForms:
           if (subtype == PdfName.Std.CIDFontType0C)
-            descriptor.d = new FontBase.FontProgramSource(new FontBase.SubsetFontWriter(this), subtype);
+            descriptor.FontProgram = new FontBase.FontProgramSource(new FontBase.SubsetFontWriter(this), subtype);
           else
-            descriptor.d = new FontBase.FontProgramSource(new FontBase.SubsetFontDataWriter(this), subtype);
+            descriptor.FontProgram = new FontBase.FontProgramSource(new FontBase.SubsetFontDataWriter(this), subtype);
           break;
       }
     }

@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Fonts
   internal sealed class CidGlyphMap
   {
     /// <summary>The Identity map.</summary>
-    public static readonly CidGlyphMap b = new CidGlyphMap(null);
+    public static readonly CidGlyphMap Identity = new CidGlyphMap(null);
 
     private readonly byte[] map;
 
@@ -26,7 +26,7 @@ namespace GrapeCity.Documents.Fonts
       if (entry == null)
         return null;
       if (entry is PdfName name)
-        return name == PdfName.Std.Identity ? CidGlyphMap.b : null;
+        return name == PdfName.Std.Identity ? CidGlyphMap.Identity : null;
       if (entry is PdfStreamObjectBase stream)
       {
         using (Stream s = stream.GetStream())
@@ -42,7 +42,7 @@ namespace GrapeCity.Documents.Fonts
     }
 
     /// <summary>The glyph id of a CID (0 for a CID past the end of the map).</summary>
-    public ushort w(uint cid)
+    public ushort GetGlyphId(uint cid)
     {
       if (this.map == null)
         return (ushort) cid;

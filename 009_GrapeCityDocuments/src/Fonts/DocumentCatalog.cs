@@ -517,12 +517,12 @@ namespace GrapeCity.Documents.Fonts
 
 		public IDictionary<string, FileSpecification> EmbeddedDestinations
 		{
-			get => ((NameTreeView<FileSpecification>)Names.EmbeddedFiles).b;
+			get => ((NameTreeView<FileSpecification>)Names.EmbeddedFiles).ByText;
 		}
 
 		public IDictionary<string, ActionJavaScript> EmbeddedScripts
 		{
-			get => ((NameTreeView<ActionJavaScript>)Names.JavaScript).b;
+			get => ((NameTreeView<ActionJavaScript>)Names.JavaScript).ByText;
 		}
 
 		/// <summary>
@@ -965,7 +965,7 @@ namespace GrapeCity.Documents.Fonts
 				IsLoading = true;
 				foreach (var kvp in m_Dests.Dictionary)
 					this[kvp.Key.AsString()] = (IDestination)kvp.Value;
-				foreach (KeyValuePair<PdfString, IDestination> kvp in (IEnumerable<KeyValuePair<PdfString, IDestination>>)m_DestTree.axf)
+				foreach (KeyValuePair<PdfString, IDestination> kvp in (IEnumerable<KeyValuePair<PdfString, IDestination>>)m_DestTree.ByKey)
 					this[kvp.Key.AsString()] = kvp.Value;
 				IsLoading = false;
 				EndUpdate();
@@ -989,7 +989,7 @@ namespace GrapeCity.Documents.Fonts
 				// Once the Names destination tree has any entry, new items always go there. A
 				// non-empty catalog Dests keeps new items in Dests. Only when both are empty does
 				// the document setting decide.
-				if (m_DestTree.axf.Count > 0)
+				if (m_DestTree.ByKey.Count > 0)
 					return true;
 				if (IPdfDictExt.Count(m_Dests) > 0)
 					return false;
@@ -1004,7 +1004,7 @@ namespace GrapeCity.Documents.Fonts
 				if (!IsLoading)
 				{
 					if (ShouldWriteToNames())
-						m_DestTree.axf[PdfString.FromString(key)] = value;
+						m_DestTree.ByKey[PdfString.FromString(key)] = value;
 					else
 						IPdfDictExt.Set((IPdfDict)m_Dests, PdfName.GetOrCreate(key), (IPdfObject)value);
 				}
@@ -1016,7 +1016,7 @@ namespace GrapeCity.Documents.Fonts
 				if (!IsLoading)
 				{
 					if (ShouldWriteToNames())
-						m_DestTree.axf[PdfString.FromString(key)] = value;
+						m_DestTree.ByKey[PdfString.FromString(key)] = value;
 					else
 						IPdfDictExt.Set((IPdfDict)m_Dests, PdfName.GetOrCreate(key), (IPdfObject)value);
 				}
@@ -1029,7 +1029,7 @@ namespace GrapeCity.Documents.Fonts
 				{
 					// The key is removed from both stores, because an item may have been written
 					// to either one depending on the state when it was added.
-					m_DestTree.axf.Remove(PdfString.FromString(key));
+					m_DestTree.ByKey.Remove(PdfString.FromString(key));
 					IPdfDictExt.Remove(m_Dests, PdfName.GetOrCreate(key));
 				}
 				return r;
@@ -1040,7 +1040,7 @@ namespace GrapeCity.Documents.Fonts
 				base.ClearItems();
 				if (!IsLoading)
 				{
-					m_DestTree.axf.Clear();
+					m_DestTree.ByKey.Clear();
 					m_Dests.Clear2();
 				}
 			}
@@ -1169,7 +1169,7 @@ namespace GrapeCity.Documents.Fonts
 			/// </summary>
 			public bool HasDestinations()
 			{
-				if (m_Destinations != null && m_Destinations.axf.Count > 0)
+				if (m_Destinations != null && m_Destinations.ByKey.Count > 0)
 					return true;
 
 				//do not touch existing dests wrapper

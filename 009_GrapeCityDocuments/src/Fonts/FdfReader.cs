@@ -36,7 +36,7 @@ namespace GrapeCity.Documents.Fonts
         }
         var obj = ReadAnyObject();
         if (obj is PdfIndirectObject io)
-          objects[io.h] = io.Value is PdfDict d ? new PdfDictObject(d) { ObjID = io.h } : io.Value;
+          objects[io.Id] = io.Value is PdfDict d ? new PdfDictObject(d) { ObjID = io.Id } : io.Value;
         else if (SavePosition() == start)
           ReadToken();
       }

@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Fonts
     private bool changed;
 
     /// <summary>The entries by key.</summary>
-    public readonly ObservableDictionary<PdfString, T> axf = new ObservableDictionary<PdfString, T>();
+    public readonly ObservableDictionary<PdfString, T> ByKey = new ObservableDictionary<PdfString, T>();
 
     private protected NameTreeView(EldeRaDocument doc, IPdfDict dict, Func<EldeRaDocument, IPdfObject, T> wrap)
       : base(dict ?? new PdfDictObject())
@@ -27,18 +27,18 @@ namespace GrapeCity.Documents.Fonts
       this.doc = doc;
       if (dict != null)
         Read(dict, wrap, new HashSet<IPdfDict>());
-      axf.Changed += (s, e) => changed = true;
-      b = new StringKeys(axf);
+      ByKey.Changed += (s, e) => changed = true;
+      ByText = new StringKeys(ByKey);
     }
 
     public EldeRaDocument Document => doc;
 
     /// <summary>The entries by key as text.</summary>
-    public readonly IDictionary<string, T> b;
+    public readonly IDictionary<string, T> ByText;
 
-    public IDictionary<string, T> Entries => b;
+    public IDictionary<string, T> Entries => ByText;
 
-    internal override bool Empty => axf.Count == 0;
+    internal override bool Empty => ByKey.Count == 0;
 
     private void Read(IPdfDict node, Func<EldeRaDocument, IPdfObject, T> wrap, HashSet<IPdfDict> visited)
     {
@@ -54,7 +54,7 @@ namespace GrapeCity.Documents.Fonts
             continue;
           var item = value as T ?? wrap(doc, value.Resolve() ?? value);
           if (item != null)
-            axf.Add(key, item);
+            ByKey.Add(key, item);
         }
       }
       if (node.Get<IPdfArray>(PdfName.Std.Kids) is IPdfArray kids)
@@ -68,7 +68,7 @@ namespace GrapeCity.Documents.Fonts
     }
 
     /// <summary>Marks the tree changed after entries were changed in place.</summary>
-    public void e() => changed = true;
+    public void MarkChanged() => changed = true;
 
     /// <summary>Writes the entries into the tree's dictionary (one leaf, keys in byte order) when they changed.</summary>
     public void PrepareTree()
@@ -76,14 +76,14 @@ namespace GrapeCity.Documents.Fonts
       if (!changed)
         return;
       changed = false;
-      var names = new PdfArray(axf.Count * 2);
-      foreach (var kv in axf.OrderBy(kv => kv.Key.Bytes, ByteOrder.Instance))
+      var names = new PdfArray(ByKey.Count * 2);
+      foreach (var kv in ByKey.OrderBy(kv => kv.Key.Bytes, ByteOrder.Instance))
       {
         names.Array.Add(kv.Key);
         names.Array.Add(kv.Value as IPdfObject ?? PdfNull.Instance);
       }
       m_PdfObject.Dict.Clear();
-      if (axf.Count > 0)
+      if (ByKey.Count > 0)
         m_PdfObject.Set(PdfName.Std.Names, names);
       m_PdfObject.Changed = true;
     }

@@ -217,14 +217,14 @@ namespace GrapeCity.Documents.Fonts
     {
       if (io.IsStream)
       {
-        var buffer = new StreamBuffer(io.Value as PdfDict) { ObjID = io.h };
+        var buffer = new StreamBuffer(io.Value as PdfDict) { ObjID = io.Id };
         if (Reader is PdfCrossRefParser parser)
           parser.LoadStreamContent(io, buffer, false);
         else
         {
-          buffer.c = io.Reader.m_Stream;
-          buffer.d = io.g;
-          buffer.e = io.DataLength;
+          buffer.SourceFile = io.Reader.m_Stream;
+          buffer.FileOffset = io.DataOffset;
+          buffer.FileLength = io.DataLength;
         }
         return buffer;
       }

@@ -157,7 +157,7 @@ namespace GrapeCity.Documents.Fonts
                 return value;
             }
             var objID = new PdfObjID(num, 0);
-            if (!(((PdfTokenReader)this).Document.at(objID) is PdfIndirectObject streamObject))
+            if (!(((PdfTokenReader)this).Document.GetStoredObject(objID) is PdfIndirectObject streamObject))
             {
                 EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Warning, string.Format(Strings.cn, objID)));
                 ObjectCache.Add(num, null);
@@ -643,16 +643,16 @@ namespace GrapeCity.Documents.Fonts
                 length = -1L;
             }
 
-            var num2 = document.ar();
+            var num2 = document.BeginRead();
             num = length;
-            if (num > m_Stream.Length - streamObject.g)
+            if (num > m_Stream.Length - streamObject.DataOffset)
             {
                 num = -1L;
             }
 
             if (num >= 0)
             {
-                m_Stream.Seek(streamObject.g + num, SeekOrigin.Begin);
+                m_Stream.Seek(streamObject.DataOffset + num, SeekOrigin.Begin);
                 var buffer = m_Token.Buffer;
                 var read = m_Stream.Read(buffer, 0, 11);
                 if (read < 11)
@@ -667,7 +667,7 @@ namespace GrapeCity.Documents.Fonts
 
             if (num < 0)
             {
-                m_Stream.Seek(streamObject.g, SeekOrigin.Begin);
+                m_Stream.Seek(streamObject.DataOffset, SeekOrigin.Begin);
                 var loc2 = BitFlags.FindFirst(m_Stream, out var length2, new[] { CMapOperators.EndStream, CMapOperators.EndObj });
                 if (loc2 < 0 || length2 != 0)
                 {
@@ -675,11 +675,11 @@ namespace GrapeCity.Documents.Fonts
                 }
                 else
                 {
-                    num = (int)(loc2 - streamObject.g);
+                    num = (int)(loc2 - streamObject.DataOffset);
                 }
             }
 
-            document.@as(num2);
+            document.EndRead(num2);
             return num >= 0;
         }
 
@@ -1102,28 +1102,28 @@ namespace GrapeCity.Documents.Fonts
                 return null;
             }
 
-            var num2 = document.ar();
+            var num2 = document.BeginRead();
             Stream stream;
-            if (flag && this.Document.Security.DecryptionState == DecryptionStatus.Success && !UndecryptedObjects.Contains(streamObject.h))
+            if (flag && this.Document.Security.DecryptionState == DecryptionStatus.Success && !UndecryptedObjects.Contains(streamObject.Id))
             {
                 stream = new MemoryStream((int)num);
-                m_Stream.Seek(streamObject.g, SeekOrigin.Begin);
-                this.Document.Security.DecryptHandler.ProcessStream(m_Stream, stream, (int)num, encryptionStreamType, streamObject.h.ID, streamObject.h.Gen);
+                m_Stream.Seek(streamObject.DataOffset, SeekOrigin.Begin);
+                this.Document.Security.DecryptHandler.ProcessStream(m_Stream, stream, (int)num, encryptionStreamType, streamObject.Id.ID, streamObject.Id.Gen);
                 stream.Seek(0L, SeekOrigin.Begin);
             }
             else if (num2 == -1)
             {
-                stream = new RangeStream(m_Stream, streamObject.g, num);
+                stream = new RangeStream(m_Stream, streamObject.DataOffset, num);
             }
             else
             {
                 var buffer = new byte[num];
-                m_Stream.Seek(streamObject.g, SeekOrigin.Begin);
+                m_Stream.Seek(streamObject.DataOffset, SeekOrigin.Begin);
                 m_Stream.Read(buffer, 0, buffer.Length);
                 stream = new MemoryStream(buffer);
             }
 
-            document.@as(num2);
+            document.EndRead(num2);
             return stream;
         }
 
@@ -1151,18 +1151,18 @@ namespace GrapeCity.Documents.Fonts
                 return false;
             }
 
-            num = document.ar();
+            num = document.BeginRead();
             Stream stream2;
-            if (Document.Security.DecryptionState == DecryptionStatus.Success && !UndecryptedObjects.Contains(streamObject.h))
+            if (Document.Security.DecryptionState == DecryptionStatus.Success && !UndecryptedObjects.Contains(streamObject.Id))
             {
                 stream2 = new MemoryStream((int)length);
-                m_Stream.Seek(streamObject.g, SeekOrigin.Begin);
-                Document.Security.DecryptHandler.ProcessStream(m_Stream, stream2, (int)length, encryptionStreamType, streamObject.h.ID, streamObject.h.Gen);
+                m_Stream.Seek(streamObject.DataOffset, SeekOrigin.Begin);
+                Document.Security.DecryptHandler.ProcessStream(m_Stream, stream2, (int)length, encryptionStreamType, streamObject.Id.ID, streamObject.Id.Gen);
                 stream2.Seek(0L, SeekOrigin.Begin);
             }
             else
             {
-                if (Document.Security.DecryptionState == DecryptionStatus.Failed && !UndecryptedObjects.Contains(streamObject.h) && Document.Security.DecryptHandler.IsStreamTypeEncrypted(encryptionStreamType))
+                if (Document.Security.DecryptionState == DecryptionStatus.Failed && !UndecryptedObjects.Contains(streamObject.Id) && Document.Security.DecryptHandler.IsStreamTypeEncrypted(encryptionStreamType))
                 {
                     var nameArray = streamObject.GetNameArray(PdfName.Std.Filter, true);
                     if (nameArray != null && nameArray.Length != 0)
@@ -1173,12 +1173,12 @@ namespace GrapeCity.Documents.Fonts
 
                 if (num == -1)
                 {
-                    stream2 = new RangeStream(m_Stream, streamObject.g, length);
+                    stream2 = new RangeStream(m_Stream, streamObject.DataOffset, length);
                 }
                 else
                 {
                     var buffer = new byte[length];
-                    m_Stream.Seek(streamObject.g, SeekOrigin.Begin);
+                    m_Stream.Seek(streamObject.DataOffset, SeekOrigin.Begin);
                     m_Stream.Read(buffer, 0, buffer.Length);
                     stream2 = new MemoryStream(buffer);
                 }
@@ -1191,7 +1191,7 @@ namespace GrapeCity.Documents.Fonts
             }
 
             stream?.Seek(0L, SeekOrigin.Begin);
-            document.@as(num);
+            document.EndRead(num);
             return stream != null;
         }
 
@@ -1201,35 +1201,35 @@ namespace GrapeCity.Documents.Fonts
             TryGetStreamLength(streamObject, out var _, out var num);
             if (num <= 0)
             {
-                buffer.b = BitFlags.EmptyBytes;
+                buffer.Data = BitFlags.EmptyBytes;
                 return;
             }
 
-            var encryptionStreamType = streamObject.c();
+            var encryptionStreamType = streamObject.GetEncryptionType();
             if (Document.Security.DecryptionState == DecryptionStatus.Success && !UndecryptedObjects.Contains(streamObject.ObjID))
             {
                 using (var memoryStream = new MemoryStream((int)num))
                 {
-                    m_Stream.Seek(streamObject.g, SeekOrigin.Begin);
+                    m_Stream.Seek(streamObject.DataOffset, SeekOrigin.Begin);
                     Document.Security.DecryptHandler.ProcessStream(m_Stream, memoryStream, (int)num, encryptionStreamType, streamObject.ObjID.ID, streamObject.ObjID.Gen);
-                    buffer.b = memoryStream.ToArray();
-                    buffer.Set(PdfName.Std.Length, PdfNumber.GetOrCreate(buffer.b.Length));
+                    buffer.Data = memoryStream.ToArray();
+                    buffer.Set(PdfName.Std.Length, PdfNumber.GetOrCreate(buffer.Data.Length));
                 }
             }
             else if (reuse)
             {
-                using (var stream = streamObject.bx(encryptionStreamType, false))
+                using (var stream = streamObject.OpenStoredData(encryptionStreamType, false))
                 {
                     var array = new byte[stream.Length];
                     stream.Read(array, 0, array.Length);
-                    buffer.b = array;
+                    buffer.Data = array;
                 }
             }
             else
             {
-                buffer.c = m_Stream;
-                buffer.d = streamObject.g;
-                buffer.e = num;
+                buffer.SourceFile = m_Stream;
+                buffer.FileOffset = streamObject.DataOffset;
+                buffer.FileLength = num;
             }
         }
 

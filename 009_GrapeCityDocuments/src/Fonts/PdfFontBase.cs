@@ -65,7 +65,7 @@ namespace GrapeCity.Documents.Fonts
       fontFile.Length1 = new int?(metrics.Length1);
       fontFile.Length2 = new int?(metrics.Length2);
       fontFile.Length3 = new int?(metrics.Length3);
-      this.type1Font.Descriptor.d = fontFile;
+      this.type1Font.Descriptor.FontProgram = fontFile;
     }
 
     public override GlyphEntry GetGlyph(ushort glyphId, bool vertical)

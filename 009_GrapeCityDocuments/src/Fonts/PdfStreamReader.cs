@@ -71,7 +71,7 @@ namespace GrapeCity.Documents.Fonts
           if (m_Current == 13)
             m_Current = m_Stream.ReadByte();
           long dataStart = m_Current == 10 ? m_Stream.Position : m_Stream.Position - 1;
-          result.g = dataStart;
+          result.DataOffset = dataStart;
           SkipStreamData(result);
         }
         SkipWhiteSpaceAndComments();
@@ -87,9 +87,9 @@ namespace GrapeCity.Documents.Fonts
     /// <summary>Moves past the data of a stream: by its direct Length when "endstream" stands there, else to the next "endstream".</summary>
     private void SkipStreamData(PdfIndirectObject obj)
     {
-      if (obj.Dict.TryGetValue(PdfName.Std.Length, out var lengthObj) && lengthObj is IPdfNumber n && n.Number >= 0 && obj.g + (long) n.Number <= m_Stream.Length)
+      if (obj.Dict.TryGetValue(PdfName.Std.Length, out var lengthObj) && lengthObj is IPdfNumber n && n.Number >= 0 && obj.DataOffset + (long) n.Number <= m_Stream.Length)
       {
-        MoveTo(obj.g + (long) n.Number);
+        MoveTo(obj.DataOffset + (long) n.Number);
         SkipWhiteSpaceAndComments();
         if (TryMatchKeyword(CMapOperators.EndStream))
         {
@@ -97,7 +97,7 @@ namespace GrapeCity.Documents.Fonts
           return;
         }
       }
-      m_Stream.Seek(obj.g, SeekOrigin.Begin);
+      m_Stream.Seek(obj.DataOffset, SeekOrigin.Begin);
       long found = BitFlags.FindFirst(m_Stream, out int index, new[] { CMapOperators.EndStream });
       if (found < 0)
       {
@@ -108,12 +108,12 @@ namespace GrapeCity.Documents.Fonts
       // The end of line before "endstream" is no part of the data.
       long end = found;
       m_Stream.Seek(end - 1, SeekOrigin.Begin);
-      if (end > obj.g && m_Stream.ReadByte() == 10)
+      if (end > obj.DataOffset && m_Stream.ReadByte() == 10)
         end--;
       m_Stream.Seek(end - 1, SeekOrigin.Begin);
-      if (end > obj.g && m_Stream.ReadByte() == 13)
+      if (end > obj.DataOffset && m_Stream.ReadByte() == 13)
         end--;
-      obj.DataLength = end - obj.g;
+      obj.DataLength = end - obj.DataOffset;
       MoveTo(found + CMapOperators.EndStream.Length);
     }
   }

@@ -28,7 +28,7 @@ namespace GrapeCity.Documents.Fonts
       this.encoding = new EncodingDictionaryWrapper();
       this.encoding.SetTable(new GlyphEncodingTable());
       FontDescriptor descriptor = new FontDescriptor();
-      descriptor.ae_ = fontInfo.BaseFont;
+      descriptor.FontName = fontInfo.BaseFont;
       descriptor.Flags = new FontDescriptorFlags?(FontBase.GetDescriptorFlags(font));
       descriptor.FontBBox = new System.Nullable<System.Drawing.RectangleF>(System.Drawing.RectangleF.FromLTRB((float) font.LeftBBoxPdf, (float) font.TopBBoxPdf, (float) font.RightBBoxPdf, (float) font.BottomBBoxPdf));
       descriptor.ItalicAngle = new float?((float) (font.FontItalic ? font.ItalicAngle / 10f : 0f));

@@ -1589,7 +1589,7 @@ namespace GrapeCity.Documents.Fonts {
 			if (attrs.StrokePen != null)
 			{
 				strokeColor = new RgbColorSpace2.RgbPaint(attrs.StrokePen.Color);
-				float[] array = GrapeCity.Documents.Pdf.EldeRaGraphics.aml[attrs.StrokePen.DashStyle];
+				float[] array = GrapeCity.Documents.Pdf.EldeRaGraphics.DashPatterns[attrs.StrokePen.DashStyle];
 				if (array != null)
 				{
 					dashPattern = (float[])array.Clone();
@@ -1602,8 +1602,8 @@ namespace GrapeCity.Documents.Fonts {
 					}
 				}
 				phase = attrs.StrokePen.DashOffset * attrs.StrokePen.Width;
-				lineCap = GrapeCity.Documents.Pdf.EldeRaGraphics.amm[attrs.StrokePen.LineCap];
-				lineJoin = GrapeCity.Documents.Pdf.EldeRaGraphics.amn[attrs.StrokePen.LineJoin];
+				lineCap = GrapeCity.Documents.Pdf.EldeRaGraphics.LineCaps[attrs.StrokePen.LineCap];
+				lineJoin = GrapeCity.Documents.Pdf.EldeRaGraphics.LineJoins[attrs.StrokePen.LineJoin];
 				miterLimit = attrs.StrokePen.MiterLimit;
 				width = attrs.StrokePen.Width;
 			}

@@ -379,14 +379,14 @@ namespace GrapeCity.Documents.Pdf
         DestinationTree destNames = this.Catalog.Names.Destinations;
         // BeginUpdate and EndUpdate bracket the bulk adds to the name tree. Existing names are
         // never overwritten.
-        destNames.axf.BeginUpdate();
-        foreach (KeyValuePair<PdfString, IDestination> keyValuePair in (IEnumerable<KeyValuePair<PdfString, IDestination>>) srcNames.axf)
+        destNames.ByKey.BeginUpdate();
+        foreach (KeyValuePair<PdfString, IDestination> keyValuePair in (IEnumerable<KeyValuePair<PdfString, IDestination>>) srcNames.ByKey)
         {
-          if (!destNames.axf.ContainsKey(keyValuePair.Key))
-            destNames.axf.Add(keyValuePair.Key, (IDestination)data.CloneObject<IPdfObject>((IPdfObject)keyValuePair.Value));
+          if (!destNames.ByKey.ContainsKey(keyValuePair.Key))
+            destNames.ByKey.Add(keyValuePair.Key, (IDestination)data.CloneObject<IPdfObject>((IPdfObject)keyValuePair.Value));
         }
-        destNames.axf.EndUpdate();
-        destNames.e();
+        destNames.ByKey.EndUpdate();
+        destNames.MarkChanged();
       }
       if (!sameDoc && options.CopyDocumentLevelEmbeddedFiles)
       {

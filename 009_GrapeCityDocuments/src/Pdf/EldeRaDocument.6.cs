@@ -626,7 +626,7 @@ namespace GrapeCity.Documents.Pdf
                 var fd = ff.GetFontDescriptor();
                 if (fd != null)
                 {
-                    var e = fd.d as ContentStreamSet;
+                    var e = fd.FontProgram as ContentStreamSet;
                     if (e != null && !snapshot.referencedObjects.Contains(e))
                     {
                         snapshot.referencedObjects.Add(e);

@@ -515,7 +515,7 @@ namespace GrapeCity.Documents.Pdf
 					var form = wrapper as FormXObject;
 					if (form != null)
 					{
-						if (!Owner.ProcessPageContent(MergeData, form.bn_, new Action<Func<Stream, bool>>(form.d)))
+						if (!Owner.ProcessPageContent(MergeData, form.bn_, new Action<Func<Stream, bool>>(form.ReadContent)))
 						{
 							Succeeded = false;
 							return false;

@@ -26,7 +26,7 @@ namespace GrapeCity.Documents.Pdf
         /// of the file to go back to (and the read must copy what it needs); else -1, and the data
         /// can be read later through a view of the file.
         /// </summary>
-        internal long ar()
+        internal long BeginRead()
         {
             var file = incrementalState?.m_Stream;
             long position = m_FileReads > 0 && file != null ? file.Position : -1L;
@@ -34,8 +34,8 @@ namespace GrapeCity.Documents.Pdf
             return position;
         }
 
-        /// <summary>Ends a read begun by ar, putting the file back where the other read left it.</summary>
-        internal void @as(long position)
+        /// <summary>Ends a read begun by BeginRead, putting the file back where the other read left it.</summary>
+        internal void EndRead(long position)
         {
             if (m_FileReads > 0)
                 m_FileReads--;
@@ -47,7 +47,7 @@ namespace GrapeCity.Documents.Pdf
         /// The indirect object of a number as it stands in the file (an object stream, a
         /// cross-reference stream), not converted; null when the file has no such object.
         /// </summary>
-        internal IPdfObject at(PdfObjID id)
+        internal IPdfObject GetStoredObject(PdfObjID id)
         {
             if (!(objectPool?.Find(id) is IndirectObjectRef slot))
                 return null;

@@ -712,7 +712,7 @@ namespace GrapeCity.Documents.Pdf
         /// </summary>
         public IDictionary<PdfString, IDestination> DestinationsNamesDests
         {
-            get { return Catalog.Names.Destinations.axf; }
+            get { return Catalog.Names.Destinations.ByKey; }
         }
 
     /// <summary>

@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Pdf
         /// The dash patterns of the pens' dash styles, in line widths (dash, gap, ...); null for a
         /// solid line or a custom pattern (the pen's own DashPattern).
         /// </summary>
-        internal static readonly Dictionary<DashStyle, float[]> aml = new Dictionary<DashStyle, float[]>
+        internal static readonly Dictionary<DashStyle, float[]> DashPatterns = new Dictionary<DashStyle, float[]>
         {
             { DashStyle.Solid, null },
             { DashStyle.Dash, new float[] { 3f, 1f } },
@@ -42,7 +42,7 @@ namespace GrapeCity.Documents.Pdf
         };
 
         /// <summary>The PDF line cap of each pen line cap.</summary>
-        internal static readonly Dictionary<PenLineCap, LineCapStyle> amm = new Dictionary<PenLineCap, LineCapStyle>
+        internal static readonly Dictionary<PenLineCap, LineCapStyle> LineCaps = new Dictionary<PenLineCap, LineCapStyle>
         {
             { PenLineCap.Flat, LineCapStyle.Butt },
             { PenLineCap.Square, LineCapStyle.Square },
@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Pdf
         };
 
         /// <summary>The PDF line join of each pen line join (a clipped miter is a miter with the limit).</summary>
-        internal static readonly Dictionary<PenLineJoin, LineJoinStyle> amn = new Dictionary<PenLineJoin, LineJoinStyle>
+        internal static readonly Dictionary<PenLineJoin, LineJoinStyle> LineJoins = new Dictionary<PenLineJoin, LineJoinStyle>
         {
             { PenLineJoin.Miter, LineJoinStyle.Miter },
             { PenLineJoin.MiterClipped, LineJoinStyle.Miter },

@@ -173,9 +173,9 @@ namespace GrapeCity.Documents.Pdf
             float width = pen.Width * UnitInPoints();
             WriteOp("w", width);
             // PDF line caps: 0 butt, 1 round, 2 projecting square.
-            WriteOp("J", (int)amm[pen.LineCap]);
+            WriteOp("J", (int)LineCaps[pen.LineCap]);
             // PDF line joins: 0 miter, 1 round, 2 bevel.
-            WriteOp("j", (int)amn[pen.LineJoin]);
+            WriteOp("j", (int)LineJoins[pen.LineJoin]);
             if (pen.LineJoin == PenLineJoin.Miter || pen.LineJoin == PenLineJoin.MiterClipped)
                 WriteOp("M", Math.Max(1f, pen.MiterLimit));
             var dashes = pen.DashPattern;

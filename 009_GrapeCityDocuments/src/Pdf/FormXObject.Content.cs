@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Pdf
         internal TransparencyInfo bq_ => TransparencyGroupInfo;
 
         /// <summary>Gives the content of the form (its decoded stream) to the callback.</summary>
-        internal void d(Func<Stream, bool> use)
+        internal void ReadContent(Func<Stream, bool> use)
         {
             using (var stream = GetStream())
                 use(stream);

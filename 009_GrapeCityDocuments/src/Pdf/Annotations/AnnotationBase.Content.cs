@@ -36,7 +36,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
 		/// Sets the rectangle of the annotation (Rect) from a rectangle in page space (y down from
 		/// the top of the page's media box); without a page the rectangle is taken as it is.
 		/// </summary>
-		private protected void o(System.Drawing.RectangleF pageRect)
+		private protected void SetPageRect(System.Drawing.RectangleF pageRect)
 		{
 			var page = Page;
 			if (page == null)
@@ -51,7 +51,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
 		private static readonly string[] s_LineEndingNames = { "None", "Square", "Circle", "Diamond", "OpenArrow", "ClosedArrow", "Butt", "ROpenArrow", "RClosedArrow", "Slash" };
 
 		/// <summary>The line ending at the index (0 the start, 1 the end) of the line endings array (LE); None when there is none.</summary>
-		private protected LineEndingStyle h(int index)
+		private protected LineEndingStyle GetLineEnding(int index)
 		{
 			var names = m_PdfObject.GetNameArray(s_LE, true);
 			if (names == null || index < 0 || index >= names.Length)
@@ -61,11 +61,11 @@ namespace GrapeCity.Documents.Pdf.Annotations
 		}
 
 		/// <summary>Sets the line ending at the index (0 the start, 1 the end) in LE; returns false when it was that already.</summary>
-		private protected bool i(int index, LineEndingStyle style)
+		private protected bool SetLineEnding(int index, LineEndingStyle style)
 		{
-			if (h(index) == style)
+			if (GetLineEnding(index) == style)
 				return false;
-			var values = new IPdfObject[] { PdfName.GetOrCreate(s_LineEndingNames[(int)h(0)]), PdfName.GetOrCreate(s_LineEndingNames[(int)h(1)]) };
+			var values = new IPdfObject[] { PdfName.GetOrCreate(s_LineEndingNames[(int)GetLineEnding(0)]), PdfName.GetOrCreate(s_LineEndingNames[(int)GetLineEnding(1)]) };
 			values[index] = PdfName.GetOrCreate(s_LineEndingNames[(int)style]);
 			m_PdfObject.Set(s_LE, new PdfArray(values));
 			return true;

@@ -54,7 +54,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
         appearance.Bounds = new RectangleF(0, 0, rc.Width, rc.Height);
         appearance.SetContent(null, false);
       }
-      GcGraphicsExt.x(appearance.Graphics, appearance.Bounds, System.Drawing.Color.Transparent, 0, System.Drawing.Color.LightGray);
+      GcGraphicsExt.DrawRect(appearance.Graphics, appearance.Bounds, System.Drawing.Color.Transparent, 0, System.Drawing.Color.LightGray);
     }
 
     /// <summary>

@@ -92,7 +92,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
       bottom += ext;
 
       var rc = RectangleF.FromLTRB(left, top, right, bottom);
-      o(rc);
+      SetPageRect(rc);
 
       //generate content of appearance
 
@@ -160,12 +160,12 @@ namespace GrapeCity.Documents.Pdf.Annotations
       get
       {
         // Index 0 is the start ending and index 1 the end ending.
-        return h(0);
+        return GetLineEnding(0);
       }
       set
       {
         // The follow-up call runs only when the write returns true.
-        if (i(0, value))
+        if (SetLineEnding(0, value))
           UpdateAppearanceStream();
       }
     }
@@ -177,11 +177,11 @@ namespace GrapeCity.Documents.Pdf.Annotations
     {
       get
       {
-        return h(1);
+        return GetLineEnding(1);
       }
       set
       {
-        if (i(1, value))
+        if (SetLineEnding(1, value))
           UpdateAppearanceStream();
       }
     }

@@ -63,7 +63,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
       maxx += be;
       maxy += be;
       var rc = RectangleF.FromLTRB(minx, miny, maxx, maxy);
-      o(rc);
+      SetPageRect(rc);
       var appearance = GetAppearanceXObject();
       if (appearance == null)
       {
@@ -80,7 +80,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
       if (AnnotationColors.PaintsSomething(clrInterior))
         clrInterior = MarkupGeometry.ApplyOpacity(opacity, clrInterior);
       // Points are shifted by -minx and -miny so the box corner maps to the appearance origin.
-      GcGraphicsExt.t(appearance.Graphics, points, -minx, -miny, clr, clrInterior, wid, LineDashPattern, BorderEffect);
+      GcGraphicsExt.DrawPolygon(appearance.Graphics, points, -minx, -miny, clr, clrInterior, wid, LineDashPattern, BorderEffect);
     }
 
     internal override void DrawOnPage(Page page, GcGraphics g, Matrix3x2 transform, Matrix3x2 otherTransform)
@@ -106,7 +106,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
 
       MarkupGeometry.ToPageSpace(page, pts);
 
-      GcGraphicsExt.t(g, pts, 0, 0, clr, clrInterior, wid, LineDashPattern, BorderEffect);
+      GcGraphicsExt.DrawPolygon(g, pts, 0, 0, clr, clrInterior, wid, LineDashPattern, BorderEffect);
   
       g.i(oldmx);
     }

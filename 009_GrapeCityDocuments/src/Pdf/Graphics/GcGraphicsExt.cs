@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Pdf
         /// Draws a rectangle: filled with fillColor (when it shows), then outlined with
         /// borderColor at borderWidth (when the width is above 0 and the colour shows).
         /// </summary>
-        internal static void x(GcGraphics g, RectangleF rect, Color borderColor, float borderWidth, Color fillColor)
+        internal static void DrawRect(GcGraphics g, RectangleF rect, Color borderColor, float borderWidth, Color fillColor)
         {
             if (fillColor.A > 0)
                 g.FillRectangle(rect, fillColor);
@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Pdf
         /// border effect draws each edge as arcs bulging out of the polygon by the effect's
         /// intensity.
         /// </summary>
-        internal static void t(GcGraphics g, IReadOnlyList<PointF> points, float dx, float dy, Color stroke, Color fill, float width, float[] dash, BorderEffect effect)
+        internal static void DrawPolygon(GcGraphics g, IReadOnlyList<PointF> points, float dx, float dy, Color stroke, Color fill, float width, float[] dash, BorderEffect effect)
         {
             if (points == null || points.Count < 2)
                 return;

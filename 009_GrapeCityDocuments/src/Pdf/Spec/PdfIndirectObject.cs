@@ -17,22 +17,22 @@ namespace GrapeCity.Documents.Pdf.Spec
         private readonly IDictionary<PdfName, IPdfObject> m_Dict;
 
         /// <summary>The position of the stream data in the file; -1 when the object is no stream.</summary>
-        public long g = -1;
+        public long DataOffset = -1;
 
         public PdfIndirectObject(PdfTokenReader reader, PdfObjID id, IPdfObject value)
         {
             m_Reader = reader;
-            h = id;
+            Id = id;
             m_Value = value;
             m_Dict = (value as IPdfDict)?.Dict ?? new Dictionary<PdfName, IPdfObject>();
         }
 
         /// <summary>The number and generation written before "obj".</summary>
-        public PdfObjID h { get; }
+        public PdfObjID Id { get; }
 
         public override PdfObjID ObjID
         {
-            get => h;
+            get => Id;
             set { }
         }
 
@@ -40,7 +40,7 @@ namespace GrapeCity.Documents.Pdf.Spec
 
         public IPdfObject Value => m_Value;
 
-        public bool IsStream => g >= 0;
+        public bool IsStream => DataOffset >= 0;
 
         public PdfTokenReader Reader => m_Reader;
 
@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Pdf.Spec
         public bool Changed { get; set; }
 
         /// <summary>How the stream data is encrypted, by the stream's type.</summary>
-        public EncryptionStreamType c()
+        public EncryptionStreamType GetEncryptionType()
         {
             var type = this.Get<PdfName>(PdfName.Std.Type, true);
             if (type == PdfName.Std.XRef)
@@ -65,11 +65,11 @@ namespace GrapeCity.Documents.Pdf.Spec
         }
 
         /// <summary>The data of the stream as stored, decrypted when decrypt is set and the document is.</summary>
-        public Stream bx(EncryptionStreamType type, bool decrypt)
+        public Stream OpenStoredData(EncryptionStreamType type, bool decrypt)
         {
             if (m_Reader is PdfCrossRefParser parser)
                 return parser.OpenRawStream(this, type, decrypt);
-            return g < 0 ? null : new RangeStream(m_Reader.m_Stream, g, DataLength);
+            return DataOffset < 0 ? null : new RangeStream(m_Reader.m_Stream, DataOffset, DataLength);
         }
 
         public override void Write(PdfStreamWriterBase w)

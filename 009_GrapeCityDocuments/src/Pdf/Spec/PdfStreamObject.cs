@@ -67,7 +67,7 @@ namespace GrapeCity.Documents.Pdf.Spec
                 raw?.CopyTo(ms);
                 bytes = ms.ToArray();
             }
-            var copy = new StreamBuffer(new PdfDict()) { b = bytes };
+            var copy = new StreamBuffer(new PdfDict()) { Data = bytes };
             data.RegisterMapping(this, copy);
             foreach (var kv in (PdfDict)CloneDict(data))
                 copy.Dict[kv.Key] = kv.Value;

@@ -66,7 +66,7 @@ namespace GrapeCity.Documents.Pdf.Text
         /// <summary>Gets or sets the embedded font program.</summary>
         internal ContentStreamSet FontProgram
         {
-            get => Descriptor?.d;
+            get => Descriptor?.FontProgram;
             set
             {
                 var descriptor = Descriptor;
@@ -76,7 +76,7 @@ namespace GrapeCity.Documents.Pdf.Text
                         return;
                     Descriptor = descriptor = new FontDescriptor();
                 }
-                descriptor.d = value;
+                descriptor.FontProgram = value;
             }
         }
 

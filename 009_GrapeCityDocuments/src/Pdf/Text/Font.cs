@@ -311,7 +311,7 @@ namespace GrapeCity.Documents.Pdf.Text
 
 				// Descriptor values take priority. The descriptor's name only fills in attributes
 				// that are still missing.
-				ParseFontName(fd.ae_, ref fontFamily, ref fontWeight, ref fontStretch, ref fontItalic);
+				ParseFontName(fd.FontName, ref fontFamily, ref fontWeight, ref fontStretch, ref fontItalic);
             }
 			// BaseFont is the last source and is consulted only if something is still unknown.
 			if (string.IsNullOrEmpty(fontFamily) || !fontWeight.HasValue || !fontStretch.HasValue || !fontItalic.HasValue)
@@ -921,7 +921,7 @@ namespace GrapeCity.Documents.Pdf.Text
 
                 var fd = Owner.GetFontDescriptor();
                 if (fd != null)
-                    fd.b(out ascent, out descent, out capHeight);
+                    fd.GetMetrics(out ascent, out descent, out capHeight);
             }
 
             public abstract void Draw(GcGraphics g, int fontSize, Color color, Matrix3x2 textMatrix);

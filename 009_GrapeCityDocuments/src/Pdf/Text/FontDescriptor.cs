@@ -101,7 +101,7 @@ namespace GrapeCity.Documents.Pdf.Text
         }
 
         /// <summary>Gets or sets the PostScript name of the font (FontName).</summary>
-        internal string ae_
+        internal string FontName
         {
             get => m_PdfObject.GetName(FontDescriptorNames.FontName)?.AsString();
             set
@@ -218,7 +218,7 @@ namespace GrapeCity.Documents.Pdf.Text
         /// Gets the ascent, descent (negative) and cap height in text space units (1/1000 of the
         /// font size); a missing cap height is taken as the ascent.
         /// </summary>
-        internal void b(out float ascent, out float descent, out float capHeight)
+        internal void GetMetrics(out float ascent, out float descent, out float capHeight)
         {
             ascent = (Ascent ?? 0f) / 1000f;
             descent = (Descent ?? 0f) / 1000f;
@@ -249,7 +249,7 @@ namespace GrapeCity.Documents.Pdf.Text
         /// Gets or sets the embedded font program (FontFile, FontFile2 or FontFile3); null when the
         /// font is not embedded.
         /// </summary>
-        internal ContentStreamSet d
+        internal ContentStreamSet FontProgram
         {
             get
             {
@@ -281,7 +281,7 @@ namespace GrapeCity.Documents.Pdf.Text
         }
 
         /// <summary>Gets or sets the set of CIDs the embedded subset holds (CIDSet).</summary>
-        internal IPdfObject e
+        internal IPdfObject CidSet
         {
             get => m_PdfObject.Get<IPdfObject>(FontDescriptorNames.CIDSet, true);
             set
@@ -307,13 +307,13 @@ namespace GrapeCity.Documents.Pdf.Text
         /// </summary>
         internal string RemoveProgram(string baseFont)
         {
-            d = null;
-            e = null;
+            FontProgram = null;
+            CidSet = null;
             int plus = baseFont == null ? -1 : baseFont.IndexOf('+');
             if (plus != 6)
                 return baseFont;
             baseFont = baseFont.Substring(plus + 1);
-            ae_ = baseFont;
+            FontName = baseFont;
             return baseFont;
         }
 
@@ -348,7 +348,7 @@ namespace GrapeCity.Documents.Pdf.Text
         }
 
         /// <summary>Gets whether the descriptor holds a font program.</summary>
-        public bool HasFontProgram => d != null;
+        public bool HasFontProgram => FontProgram != null;
 
         /// <summary>
         /// Gets the decoded data of the embedded font program, or null when the font is not
@@ -356,7 +356,7 @@ namespace GrapeCity.Documents.Pdf.Text
         /// </summary>
         public Stream GetStreamData()
         {
-            IPdfObject program = d?.PdfObject;
+            IPdfObject program = FontProgram?.PdfObject;
             if (program is IPdfRef r)
                 program = r.Ref;
             return (program as PdfStreamObjectBase)?.GetStream();

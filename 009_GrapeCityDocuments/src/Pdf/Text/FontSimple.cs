@@ -159,7 +159,7 @@ namespace GrapeCity.Documents.Pdf.Text
 
         internal override ContentStreamSet UnderlyingFontData
         {
-            get => Descriptor?.d;
+            get => Descriptor?.FontProgram;
             set
             {
                 var fd = Descriptor;
@@ -169,7 +169,7 @@ namespace GrapeCity.Documents.Pdf.Text
                         return;
                     Descriptor = fd = new FontDescriptor();
                 }
-                fd.d = value;
+                fd.FontProgram = value;
             }
         }
 

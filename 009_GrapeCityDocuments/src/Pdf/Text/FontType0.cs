@@ -565,7 +565,7 @@ namespace GrapeCity.Documents.Pdf.Text
         if (!(((FontType0) this.Owner).DescendantFont is CIDFontType2 descendantFont))
           return (ushort) glyph.GlyphIndex;
         CidGlyphMap glyphMap = descendantFont.CidToGidMap;
-        return glyphMap != null ? glyphMap.w(glyph.GlyphIndex) : (ushort) glyph.GlyphIndex;
+        return glyphMap != null ? glyphMap.GetGlyphId(glyph.GlyphIndex) : (ushort) glyph.GlyphIndex;
       }
 
       protected override Font.GlyphInfo2 CreateGlyph(uint code, int codeLength)

@@ -18,16 +18,16 @@ namespace GrapeCity.Documents.Tests.Pdf.Fonts
             Assert.Equal(FontStretch.Condensed, fd.FontStretch);
             // Weights between the hundreds round to the nearest hundred.
             Assert.Equal(FontWeight.Bold, fd.FontWeight);
-            fd.b(out float ascent, out float descent, out float capHeight);
+            fd.GetMetrics(out float ascent, out float descent, out float capHeight);
             Assert.Equal((0.891f, -0.216f, 0.891f), (ascent, descent, capHeight));
             Assert.False(fd.HasFontProgram);
 
             // A CFF program (with a Subtype) goes to FontFile3, a TrueType one to FontFile2.
             var cff = new PdfDict();
             cff.Set(PdfName.Std.Subtype, PdfName.GetOrCreate("Type1C"));
-            fd.d = new GrapeCity.Documents.Fonts.ContentStreamSet(cff);
+            fd.FontProgram = new GrapeCity.Documents.Fonts.ContentStreamSet(cff);
             Assert.True(dict.ContainsKey(PdfName.GetOrCreate("FontFile3")));
-            fd.d = new GrapeCity.Documents.Fonts.ContentStreamSet(new PdfDict());
+            fd.FontProgram = new GrapeCity.Documents.Fonts.ContentStreamSet(new PdfDict());
             Assert.False(dict.ContainsKey(PdfName.GetOrCreate("FontFile3")));
             Assert.True(dict.ContainsKey(PdfName.GetOrCreate("FontFile2")));
         }

@@ -195,7 +195,7 @@ namespace GrapeCity.Documents.Tests.Pdf.Parser
         public void ObjectStreamsWrittenAndRead()
         {
             var doc = new EldeRaDocument { ObjectStreamLimit = 100, CompressionLevel = CompressionLevel.Optimal };
-            var content = new StreamBuffer(new PdfDict()) { b = Encoding.ASCII.GetBytes("BT (Hello World) Tj ET") };
+            var content = new StreamBuffer(new PdfDict()) { Data = Encoding.ASCII.GetBytes("BT (Hello World) Tj ET") };
             var page = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Page, PdfName.Std.Contents, content));
             var pages = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Pages, PdfName.Std.Kids, new PdfArray(page), PdfName.Std.Count, PdfNumber.Std.V1));
             var catalog = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Catalog, PdfName.Std.Pages, pages));

@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Tests.Pdf.Security
             var handler = new StandardSecurityHandlerRev4 { UserPassword = "u", OwnerPassword = "o" };
             doc.Security.EncryptHandler = handler;
             handler.Initialize(doc);
-            var content = new GrapeCity.Documents.Fonts.StreamBuffer(new PdfDict()) { b = Encoding.ASCII.GetBytes("BT (Secret) Tj ET") };
+            var content = new GrapeCity.Documents.Fonts.StreamBuffer(new PdfDict()) { Data = Encoding.ASCII.GetBytes("BT (Secret) Tj ET") };
             var page = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Page, PdfName.Std.Contents, content, PdfName.Std.T, PdfString.FromString("Secret title")));
             var pages = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Pages, PdfName.Std.Kids, new PdfArray(page), PdfName.Std.Count, PdfNumber.Std.V1));
             var catalog = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Catalog, PdfName.Std.Pages, pages));

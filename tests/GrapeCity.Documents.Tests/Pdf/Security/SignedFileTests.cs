@@ -46,7 +46,7 @@ namespace GrapeCity.Documents.Tests.Pdf.Security
             doc.objectPool = new ObjectPool(doc);
             doc.incrementalState = new PdfCrossRefParser(doc, new MemoryStream(file));
             doc.incrementalState.ReadDocumentStructure(new DecryptionOptions(), out _, out _, out _, out _, out _);
-            var dict = (IPdfDict)doc.at(new PdfObjID(3, 0));
+            var dict = (IPdfDict)doc.GetStoredObject(new PdfObjID(3, 0));
             var signature = Signature.Create(doc, dict);
             subFilter = signature.SubFilter;
             return signature.VerifySignatureValue();
