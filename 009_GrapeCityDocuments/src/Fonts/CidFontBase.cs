@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Fonts
     public CidFontBase(FontHandler handler)
       : base(handler)
     {
-      GrapeCity.Documents.Text.Font font = base.a;
+      GrapeCity.Documents.Text.Font font = base.MachineFont;
       // For CFF outlines the CFF table is kept only when it is CID-keyed, so MapToSid maps glyph
       // ids only in that case.
       if (font.HasCffTable)
@@ -42,21 +42,21 @@ namespace GrapeCity.Documents.Fonts
       else
         this.cidFont = (CIDFont) new CIDFontType2()
         {
-          a = CidGlyphMap.b
+          CidToGidMap = CidGlyphMap.Identity
         };
-      string baseFont = this.e(true);
+      string baseFont = this.GetBaseFontName(true);
       this.cidFont.BaseFont = baseFont;
       this.cidFont.Descriptor = CidFontBase.CreateDescriptor(baseFont, font);
       ((IPdfDict) this.cidFont).Set(PdfName.Std.CIDSystemInfo, (IPdfObject) CidFontBase.cidSystemInfo);
-      this.glyphWidths = this.cidFont.c();
-      this.cidFont.w_ = true;
+      this.glyphWidths = this.cidFont.GetMetrics();
+      this.cidFont.MadeByEmbedder = true;
     }
 
     protected static FontDescriptor CreateDescriptor(string fontName, GrapeCity.Documents.Text.Font font)
     {
       FontDescriptor fontDescriptor = new FontDescriptor();
-      fontDescriptor.ae_ = fontName;
-      FontDescriptorFlags? flags = new FontDescriptorFlags?(FontBase.f(font));
+      fontDescriptor.FontName = fontName;
+      FontDescriptorFlags? flags = new FontDescriptorFlags?(FontBase.GetDescriptorFlags(font));
       fontDescriptor.Flags = flags;
       System.Drawing.RectangleF? bbox = new System.Drawing.RectangleF?(System.Drawing.RectangleF.FromLTRB((float) font.LeftBBoxPdf, (float) font.TopBBoxPdf, (float) font.RightBBoxPdf, (float) font.BottomBBoxPdf));
       fontDescriptor.FontBBox = bbox;
@@ -90,46 +90,46 @@ namespace GrapeCity.Documents.Fonts
     public override void UpdateFontDescriptor()
     {
       FontDescriptor descriptor = this.cidFont.Descriptor;
-      string baseFont = this.e(true);
-      this.cidFont.BaseFont = this.e(true);
-      descriptor.ae_ = baseFont;
-      PdfAConformanceLevel conformanceLevel = this.c.ConformanceLevel;
+      string baseFont = this.GetBaseFontName(true);
+      this.cidFont.BaseFont = this.GetBaseFontName(true);
+      descriptor.FontName = baseFont;
+      PdfAConformanceLevel conformanceLevel = this.Document.ConformanceLevel;
       if (conformanceLevel == PdfAConformanceLevel.PdfA1a || conformanceLevel == PdfAConformanceLevel.PdfA1b)
       {
         // The PDF/A-1 glyph set must span the largest used glyph id, so its size is that id plus
         // one; ids 0, 5 and 9 give 10. An empty set gives -1 and nothing is written.
-        int glyphCount = this.atl.Count <= 0 ? -1 : this.atl.Max<GlyphInfo2, ushort>((Func<GlyphInfo2, ushort>) (glyph => glyph.a)) + 1;
+        int glyphCount = this.Glyphs.Count <= 0 ? -1 : this.Glyphs.Max<GlyphInfo2, ushort>((Func<GlyphInfo2, ushort>) (glyph => glyph.GlyphId)) + 1;
         if (glyphCount > 0)
         {
           GlyphTable.GlyphTableBuilder builder = new GlyphTable.GlyphTableBuilder(glyphCount);
-          foreach (GlyphInfo2 glyph in this.atl)
-            builder.b(glyph.a, true);
-          descriptor.e = new GlyphTable(new FontDataSource(builder.asn));
+          foreach (GlyphInfo2 glyph in this.Glyphs)
+            builder.SetBit(glyph.GlyphId, true);
+          descriptor.CidSet = new GlyphTable(new FontDataSource(builder.Bits));
         }
       }
       // A font program already stored in the font tag is reused as is, and no new program is
       // built.
-      if (this.atk.Font.Tag is ContentStreamSet fontFile)
+      if (this.Handler.Font.Tag is ContentStreamSet fontFile)
       {
-        descriptor.d = fontFile;
+        descriptor.FontProgram = fontFile;
         return;
       }
-      PdfName subtype = base.a.HasCffTable ? PdfName.Std.CIDFontType0C : PdfName.Std.TrueType;
+      PdfName subtype = base.MachineFont.HasCffTable ? PdfName.Std.CIDFontType0C : PdfName.Std.TrueType;
       // With NoEmbedding no font program is attached.
-      switch (this.atk.i)
+      switch (this.Handler.ResolvedEmbedMode)
       {
         case FontEmbedMode.EmbedFullFont:
           if (subtype == PdfName.Std.CIDFontType0C)
-            descriptor.d = new FontBase.FontProgramSource(new FontBase.FullFontWriter(this), subtype);
+            descriptor.FontProgram = new FontBase.FontProgramSource(new FontBase.FullFontWriter(this), subtype);
           else
-            descriptor.d = new FontBase.FontProgramSource(new FontBase.FullFontDataWriter(this), subtype);
+            descriptor.FontProgram = new FontBase.FontProgramSource(new FontBase.FullFontDataWriter(this), subtype);
           break;
         case FontEmbedMode.EmbedSubset:
         case FontEmbedMode.EmbedSubsetNoForms:
           if (subtype == PdfName.Std.CIDFontType0C)
-            descriptor.d = new FontBase.FontProgramSource(new FontBase.SubsetFontWriter(this), subtype);
+            descriptor.FontProgram = new FontBase.FontProgramSource(new FontBase.SubsetFontWriter(this), subtype);
           else
-            descriptor.d = new FontBase.FontProgramSource(new FontBase.SubsetFontDataWriter(this), subtype);
+            descriptor.FontProgram = new FontBase.FontProgramSource(new FontBase.SubsetFontDataWriter(this), subtype);
           break;
       }
     }
@@ -141,14 +141,14 @@ namespace GrapeCity.Documents.Fonts
     {
       public readonly Dictionary<uint, string> glyphNames = new Dictionary<uint, string>();
 
-      public CustomCMapTable() => this.auf = PdfName.Std.AdobeIdentityUCS;
+      public CustomCMapTable() => this.CMapNameEntry = PdfName.Std.AdobeIdentityUCS;
 
-      internal override void CopyTable(int kind, CMapTable.b builder)
+      internal override void CopyTable(int kind, CMapTable.CodeTable builder)
       {
         if (kind != 1)
           return;
         foreach (KeyValuePair<uint, string> keyValuePair in this.glyphNames)
-          builder.auh.Add(keyValuePair.Key, keyValuePair.Value);
+          builder.TextByCode.Add(keyValuePair.Key, keyValuePair.Value);
       }
 
       internal override bool TryReadCode(PdfString bytes, ref int offset, out uint code)
@@ -201,7 +201,7 @@ namespace GrapeCity.Documents.Fonts
 
       internal override DictSyntaxType SyntaxType => DictSyntaxType.Pdf;
 
-      internal override PdfDict Dict => FontBase.ati;
+      internal override PdfDict Dict => FontBase.UcsSystemInfo;
 
       internal override string Registry => "Adobe";
 
@@ -214,12 +214,12 @@ namespace GrapeCity.Documents.Fonts
       public override void Save(Stream stream)
       {
         CMapStreamWriter writer = new CMapStreamWriter(stream);
-        writer.WriteCMapBody(this.auf, this.Dict, this.SyntaxType, (IPdfObject) PdfNumber.Std.V2, (IPdfObject) null);
+        writer.WriteCMapBody(this.CMapNameEntry, this.Dict, this.SyntaxType, (IPdfObject) PdfNumber.Std.V2, (IPdfObject) null);
         // Codes are sorted so the code-space ranges and bfchar entries come out in ascending
         // order.
         List<uint> codes = this.glyphNames.Select<KeyValuePair<uint, string>, uint>((Func<KeyValuePair<uint, string>, uint>) (pair => pair.Key)).OrderBy<uint, uint>((Func<uint, uint>) (key => key)).ToList<uint>();
         List<CMapTable.CMapPair>[] ranges = new List<CMapTable.CMapPair>[4];
-        ranges[1] = CMapTable.CMapPair.a(codes);
+        ranges[1] = CMapTable.CMapPair.FromSortedCodes(codes);
         if (ranges[1].Count > 0)
           writer.WriteCodeMappings(ranges, ranges[1].Count);
         if (codes.Count > 0)

@@ -34,57 +34,57 @@ namespace GrapeCity.Documents.Fonts
             private FlagScope(PdfCrossRefParser parser)
             {
                 this.parser = parser;
-                savedFlags = parser.af;
+                savedFlags = parser.m_State;
             }
 
             public void Dispose()
             {
-                parser.af = savedFlags;
+                parser.m_State = savedFlags;
             }
 
             public static FlagScope Enter(PdfCrossRefParser parser, int flags)
             {
                 FlagScope result = new FlagScope(parser);
-                parser.af |= flags;
+                parser.m_State |= flags;
                 return result;
             }
         }
 
         private long FindStartXrefOffset()
         {
-            long num = GeneralHelpers.LastIndexOfBytes(this.aa, CMapOperators.bp, -1L);
+            long num = GeneralHelpers.LastIndexOfBytes(this.m_Stream, CMapOperators.Eof, -1L);
             if (num < 0L)
             {
-                num = GeneralHelpers.LastIndexOfBytes(this.aa, CMapOperators.bq, -1L);
+                num = GeneralHelpers.LastIndexOfBytes(this.m_Stream, CMapOperators.ShortEof, -1L);
                 if (num < 0L)
                 {
                     EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bf));
                     return -1L;
                 }
             }
-            long num2 = GeneralHelpers.LastIndexOfBytes(this.aa, CMapOperators.br, num);
+            long num2 = GeneralHelpers.LastIndexOfBytes(this.m_Stream, CMapOperators.StartXref, num);
             int count;
             if (num2 < 0L)
             {
-                num2 = GeneralHelpers.LastIndexOfBytes(this.aa, CMapOperators.bs, num);
+                num2 = GeneralHelpers.LastIndexOfBytes(this.m_Stream, CMapOperators.StartRef, num);
                 if (num2 < 0L)
                 {
                     EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.cr));
                     return -1L;
                 }
-                count = CMapOperators.bs.Length;
+                count = CMapOperators.StartRef.Length;
             }
             else
             {
-                count = CMapOperators.br.Length;
+                count = CMapOperators.StartXref.Length;
             }
-            v(num2 + count);
-            if (k() < 0)
+            MoveTo(num2 + count);
+            if (SkipWhiteSpaceAndComments() < 0)
             {
                 EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Warning, Strings.ch));
                 return -1L;
             }
-            if (!n(out var objectOffset))
+            if (!TryReadLong(out var objectOffset))
             {
                 EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Warning, Strings.ch));
                 return -1L;
@@ -99,7 +99,7 @@ namespace GrapeCity.Documents.Fonts
 
         private long ScanForXrefOffset()
         {
-            long length = aa.Length;
+            long length = m_Stream.Length;
             if (length < 6L)
             {
                 return -1L;
@@ -116,11 +116,11 @@ namespace GrapeCity.Documents.Fonts
                     Buffer.BlockCopy(array, 0, array, num3, num2);
                 }
                 num -= num3;
-                aa.Seek(num, SeekOrigin.Begin);
+                m_Stream.Seek(num, SeekOrigin.Begin);
                 int num4 = 0;
                 while (num4 != num3)
                 {
-                    var i = aa.Read(array, num4, num3 - num4);
+                    var i = m_Stream.Read(array, num4, num3 - num4);
                     if (i <= 0)
                     {
                         return -1L;
@@ -131,14 +131,14 @@ namespace GrapeCity.Documents.Fonts
 
                 for (var num6 = num3 + num2 - 6; num6 >= 0; num6--)
                 {
-                    if (PdfTokenReader.d(array[num6]))
+                    if (PdfTokenReader.IsWhiteSpace(array[num6]))
                     {
-                        if (BitFlags.aw(CMapOperators.bl, 0, array, num6 + 1, CMapOperators.bl.Length) && PdfTokenReader.d(array[num6 + CMapOperators.bl.Length + 1]))
+                        if (BitFlags.BytesEqual(CMapOperators.Xref, 0, array, num6 + 1, CMapOperators.Xref.Length) && PdfTokenReader.IsWhiteSpace(array[num6 + CMapOperators.Xref.Length + 1]))
                         {
                             return num + num6 + 1;
                         }
                     }
-                    else if (BitFlags.aw(CMapOperators.bm, 0, array, num6, CMapOperators.bm.Length))
+                    else if (BitFlags.BytesEqual(CMapOperators.EndObj, 0, array, num6, CMapOperators.EndObj.Length))
                     {
                         return -1L;
                     }
@@ -157,7 +157,7 @@ namespace GrapeCity.Documents.Fonts
                 return value;
             }
             var objID = new PdfObjID(num, 0);
-            if (!(((PdfTokenReader)this).Document.at(objID) is PdfIndirectObject streamObject))
+            if (!(((PdfTokenReader)this).Document.GetStoredObject(objID) is PdfIndirectObject streamObject))
             {
                 EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Warning, string.Format(Strings.cn, objID)));
                 ObjectCache.Add(num, null);
@@ -180,18 +180,18 @@ namespace GrapeCity.Documents.Fonts
 
             var reader = new ObjectStreamReader(this, stream);
             var list = new List<ObjectStreamEntry>();
-            reader.v(0L);
+            reader.MoveTo(0L);
             bool flag = true;
             for (int i = 0; i < count; i++)
             {
-                flag = PdfTokenReader.y(reader.q(), out var objectNumber);
+                flag = PdfTokenReader.TryParseInt(reader.NextToken(), out var objectNumber);
                 if (!flag)
                 {
                     EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, string.Format(Strings.cd, objID)));
                     break;
                 }
 
-                flag = PdfTokenReader.z(reader.q(), out var offset);
+                flag = PdfTokenReader.TryParseLong(reader.NextToken(), out var offset);
                 if (!flag)
                 {
                     EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, string.Format(Strings.cd, objID)));
@@ -200,8 +200,8 @@ namespace GrapeCity.Documents.Fonts
 
                 list.Add(new ObjectStreamEntry
                 {
-                    awi = objectNumber,
-                    b = offset + first
+                    Number = objectNumber,
+                    Offset = offset + first
                 });
             }
 
@@ -235,8 +235,8 @@ namespace GrapeCity.Documents.Fonts
                 }
 
                 hashSet.Add(StartXrefOffset);
-                v(StartXrefOffset);
-                if (q() != "xref")
+                MoveTo(StartXrefOffset);
+                if (NextToken() != "xref")
                 {
                     return false;
                 }
@@ -244,12 +244,12 @@ namespace GrapeCity.Documents.Fonts
                 return ReadXrefChain(trailer, true, hashSet, ref num2, ref num);
             }
 
-            this.v(StartXrefOffset);
-            if (this.k() >= 0)
+            this.MoveTo(StartXrefOffset);
+            if (this.SkipWhiteSpaceAndComments() >= 0)
             {
-                var item = aa.Position - 1;
+                var item = m_Stream.Position - 1;
                 hashSet.Add(item);
-                if (this.o(CMapOperators.bl) && PdfTokenReader.c(ab))
+                if (this.TryMatchKeyword(CMapOperators.Xref) && PdfTokenReader.EndsToken(m_Current))
                 {
                     XrefMode = XrefSource.Table;
                     if (ReadXrefChain(trailer, true, hashSet, ref num2, ref num))
@@ -259,7 +259,7 @@ namespace GrapeCity.Documents.Fonts
                 }
                 else
                 {
-                    v(item);
+                    MoveTo(item);
                     XrefMode = XrefSource.Stream;
                     if (ReadXrefChain(trailer, false, hashSet, ref num2, ref num))
                     {
@@ -275,8 +275,8 @@ namespace GrapeCity.Documents.Fonts
             }
 
             hashSet.Add(StartXrefOffset);
-            v(StartXrefOffset);
-            if (q() != "xref")
+            MoveTo(StartXrefOffset);
+            if (NextToken() != "xref")
             {
                 return false;
             }
@@ -300,7 +300,7 @@ namespace GrapeCity.Documents.Fonts
                 {
                     if (num4 > 0)
                     {
-                        this.document.objectPool.f(num4);
+                        this.document.objectPool.RenumberFromOffsets(num4);
                     }
 
                     return true;
@@ -335,7 +335,7 @@ namespace GrapeCity.Documents.Fonts
 
                         num6++;
                         num++;
-                        v(obj);
+                        MoveTo(obj);
                         if (!ReadXrefStream(trailer, num, out obj))
                         {
                             return false;
@@ -349,10 +349,10 @@ namespace GrapeCity.Documents.Fonts
 
                     var num7 = num2 + 1;
                     num++;
-                    v(num5);
-                    if (q() != "xref")
+                    MoveTo(num5);
+                    if (NextToken() != "xref")
                     {
-                        EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.cp, aa.Position));
+                        EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.cp, m_Stream.Position));
                         return false;
                     }
 
@@ -374,7 +374,7 @@ namespace GrapeCity.Documents.Fonts
                         return false;
                     }
 
-                    v(obj);
+                    MoveTo(obj);
                     if (!ReadXrefStream(trailer, num, out obj))
                     {
                         return false;
@@ -389,10 +389,10 @@ namespace GrapeCity.Documents.Fonts
                     return false;
                 }
 
-                v(num5);
-                if (q() != "xref")
+                MoveTo(num5);
+                if (NextToken() != "xref")
                 {
-                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.cp, aa.Position));
+                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.cp, m_Stream.Position));
                     return false;
                 }
 
@@ -412,22 +412,22 @@ namespace GrapeCity.Documents.Fonts
             num2 = -1;
             while (true)
             {
-                var text = q();
+                var text = NextToken();
                 if (text == "trailer")
                 {
                     break;
                 }
 
-                if (!PdfTokenReader.y(text, out var num5))
+                if (!PdfTokenReader.TryParseInt(text, out var num5))
                 {
-                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.br, aa.Position));
+                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.br, m_Stream.Position));
                     return false;
                 }
 
-                text = q();
-                if (!PdfTokenReader.y(text, out var num6))
+                text = NextToken();
+                if (!PdfTokenReader.TryParseInt(text, out var num6))
                 {
-                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.br, aa.Position));
+                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.br, m_Stream.Position));
                     return false;
                 }
 
@@ -438,50 +438,50 @@ namespace GrapeCity.Documents.Fonts
 
                 for (var i = 0; i < num6; i++)
                 {
-                    text = q();
-                    if (!PdfTokenReader.z(text, out var num7))
+                    text = NextToken();
+                    if (!PdfTokenReader.TryParseLong(text, out var num7))
                     {
-                        EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.br, aa.Position));
+                        EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.br, m_Stream.Position));
                         return false;
                     }
 
-                    text = q();
-                    if (!PdfTokenReader.y(text, out var gen))
+                    text = NextToken();
+                    if (!PdfTokenReader.TryParseInt(text, out var gen))
                     {
-                        EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.br, aa.Position));
+                        EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.br, m_Stream.Position));
                         return false;
                     }
 
-                    var c = (char)f();
+                    var c = (char)SkipWhiteSpace();
                     var num8 = num5 + i;
                     if (c == 'n')
                     {
                         if (num7 > 0)
                         {
-                            this.document.objectPool.k(num, num8, gen, num7);
+                            this.document.objectPool.AddInUse(num, num8, gen, num7);
                         }
                         else
                         {
-                            EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Warning, Strings.br, aa.Position));
+                            EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Warning, Strings.br, m_Stream.Position));
                         }
                     }
                     else if (c == 'f')
                     {
-                        this.document.objectPool.j(num, num8, gen, num7);
+                        this.document.objectPool.AddFree(num, num8, gen, num7);
                     }
                     else
                     {
-                        EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.br, aa.Position));
+                        EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.br, m_Stream.Position));
                         return false;
                     }
 
-                    ab = aa.ReadByte();
+                    m_Current = m_Stream.ReadByte();
                 }
             }
 
-            if (!(hg() is PdfDict pdfDict))
+            if (!(ReadDirectObject() is PdfDict pdfDict))
             {
-                EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.ct, aa.Position));
+                EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.ct, m_Stream.Position));
                 return false;
             }
 
@@ -503,22 +503,22 @@ namespace GrapeCity.Documents.Fonts
         {
             var state = default(XrefStreamState);
             num2 = -1;
-            if (!(c() is PdfIndirectObject xrefObject))
+            if (!(ReadAnyObject() is PdfIndirectObject xrefObject))
             {
-                EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, aa.Position));
+                EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, m_Stream.Position));
                 return false;
             }
 
             if (!xrefObject.TryGetInt(PdfName.Std.Size, out var num3))
             {
-                EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, aa.Position));
+                EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, m_Stream.Position));
                 return false;
             }
 
             var intArray = xrefObject.GetIntArray(PdfName.Std.W, false);
             if (intArray == null || intArray.Length != 3)
             {
-                EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, aa.Position));
+                EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, m_Stream.Position));
                 return false;
             }
 
@@ -528,7 +528,7 @@ namespace GrapeCity.Documents.Fonts
                 var intArray2 = xrefObject.GetIntArray(PdfName.Std.Index, false);
                 if (intArray2 == null || intArray2.Length == 0 || intArray2.Length % 2 != 0)
                 {
-                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, aa.Position));
+                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, m_Stream.Position));
                     return false;
                 }
 
@@ -559,7 +559,7 @@ namespace GrapeCity.Documents.Fonts
                 state.Data = pdfStreamInfo?.Stream;
                 if (state.Data == null)
                 {
-                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, aa.Position));
+                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, m_Stream.Position));
                     return false;
                 }
 
@@ -588,20 +588,20 @@ namespace GrapeCity.Documents.Fonts
                             switch (num7)
                             {
                                 default:
-                                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, aa.Position));
+                                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, m_Stream.Position));
                                     GeneralHelpers.ReadBigEndianFromStream(state.Data, state.Field2Width);
                                     GeneralHelpers.ReadBigEndianFromStream(state.Data, state.Field3Width);
                                     return false;
                                 case 0L:
                                     var num8 = (int)GeneralHelpers.ReadBigEndianFromStream(state.Data, intArray[1]);
                                     var num9 = (int)GeneralHelpers.ReadBigEndianFromStream(state.Data, intArray[2]);
-                                    var location = document.objectPool.i(num8);
-                                    if (location != null && num >= location.g)
+                                    var location = document.objectPool.GetSlot(num8);
+                                    if (location != null && num >= location.Section)
                                     {
                                         break;
                                     }
 
-                                    this.document.objectPool.j(num, num8, num9, 0L);
+                                    this.document.objectPool.AddFree(num, num8, num9, 0L);
                                     break;
                                 case 1L:
                                     ReadXrefStreamEntry(num, subsection2.FirstObject + m, ref state);
@@ -643,23 +643,23 @@ namespace GrapeCity.Documents.Fonts
                 length = -1L;
             }
 
-            var num2 = document.ar();
+            var num2 = document.BeginRead();
             num = length;
-            if (num > aa.Length - streamObject.g)
+            if (num > m_Stream.Length - streamObject.DataOffset)
             {
                 num = -1L;
             }
 
             if (num >= 0)
             {
-                aa.Seek(streamObject.g + num, SeekOrigin.Begin);
-                var buffer = ad.Buffer;
-                var read = aa.Read(buffer, 0, 11);
+                m_Stream.Seek(streamObject.DataOffset + num, SeekOrigin.Begin);
+                var buffer = m_Token.Buffer;
+                var read = m_Stream.Read(buffer, 0, 11);
                 if (read < 11)
                 {
                     Array.Clear(buffer, Math.Max(read, 0), 11 - Math.Max(read, 0));
                 }
-                if (!BitFlags.aw(buffer, 0, CMapOperators.bd, 0, CMapOperators.bd.Length) && !BitFlags.aw(buffer, 0, CMapOperators.be, 0, CMapOperators.be.Length) && !BitFlags.aw(buffer, 0, CMapOperators.bf, 0, CMapOperators.bf.Length) && !BitFlags.aw(buffer, 0, CMapOperators.bg, 0, CMapOperators.bg.Length) && !BitFlags.aw(buffer, 0, CMapOperators.bc, 0, CMapOperators.bc.Length))
+                if (!BitFlags.BytesEqual(buffer, 0, CMapOperators.CrLfEndStream, 0, CMapOperators.CrLfEndStream.Length) && !BitFlags.BytesEqual(buffer, 0, CMapOperators.LfEndStream, 0, CMapOperators.LfEndStream.Length) && !BitFlags.BytesEqual(buffer, 0, CMapOperators.CrEndStream, 0, CMapOperators.CrEndStream.Length) && !BitFlags.BytesEqual(buffer, 0, CMapOperators.SpaceEndStream, 0, CMapOperators.SpaceEndStream.Length) && !BitFlags.BytesEqual(buffer, 0, CMapOperators.EndStream, 0, CMapOperators.EndStream.Length))
                 {
                     num = -1L;
                 }
@@ -667,26 +667,26 @@ namespace GrapeCity.Documents.Fonts
 
             if (num < 0)
             {
-                aa.Seek(streamObject.g, SeekOrigin.Begin);
-                var loc2 = BitFlags.al(aa, out var length2, new[] { CMapOperators.bc, CMapOperators.bm });
+                m_Stream.Seek(streamObject.DataOffset, SeekOrigin.Begin);
+                var loc2 = BitFlags.FindFirst(m_Stream, out var length2, new[] { CMapOperators.EndStream, CMapOperators.EndObj });
                 if (loc2 < 0 || length2 != 0)
                 {
                     num = -1L;
                 }
                 else
                 {
-                    num = (int)(loc2 - streamObject.g);
+                    num = (int)(loc2 - streamObject.DataOffset);
                 }
             }
 
-            document.@as(num2);
+            document.EndRead(num2);
             return num >= 0;
         }
 
         private bool ReadTrailerDuringScan(TrailerInfo trailer)
         {
-            var position = base.a - 1L;
-            if (this.f() < 0)
+            var position = base.Position - 1L;
+            if (this.SkipWhiteSpace() < 0)
             {
                 return false;
             }
@@ -696,22 +696,22 @@ namespace GrapeCity.Documents.Fonts
                 return false;
             }
 
-            if (ab != 60)
+            if (m_Current != 60)
             {
-                v(position);
+                MoveTo(position);
                 return true;
             }
 
-            ab = aa.ReadByte();
-            if (ab != 60)
+            m_Current = m_Stream.ReadByte();
+            if (m_Current != 60)
             {
-                v(position);
+                MoveTo(position);
                 return true;
             }
 
             try
             {
-                var pdfDict = ((PdfTokenReader)this).a();
+                var pdfDict = ((PdfTokenReader)this).ReadDict();
                 if (pdfDict.ContainsKey(PdfName.Std.Root))
                 {
                     trailer.Merge(pdfDict, true);
@@ -719,7 +719,7 @@ namespace GrapeCity.Documents.Fonts
             }
             catch
             {
-                v(position);
+                MoveTo(position);
             }
 
             return true;
@@ -800,19 +800,19 @@ namespace GrapeCity.Documents.Fonts
                             switch (num5)
                             {
                                 default:
-                                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, string.Format(Strings.cx, num5), aa.Position));
+                                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, string.Format(Strings.cx, num5), m_Stream.Position));
                                     GeneralHelpers.ReadBigEndianFromStream(stream, num3);
                                     GeneralHelpers.ReadBigEndianFromStream(stream, num4);
                                     break;
                                 case 0L:
                                     var num6 = (int)GeneralHelpers.ReadBigEndianFromStream(stream, num3);
                                     var num7 = (int)GeneralHelpers.ReadBigEndianFromStream(stream, num4);
-                                    if (document.objectPool.i(num6) != null)
+                                    if (document.objectPool.GetSlot(num6) != null)
                                     {
                                         break;
                                     }
 
-                                    this.document.objectPool.j(0, num6, num7, 0L);
+                                    this.document.objectPool.AddFree(0, num6, num7, 0L);
                                     break;
                                 case 1L:
                                     GeneralHelpers.ReadBigEndianFromStream(stream, num3);
@@ -856,7 +856,7 @@ namespace GrapeCity.Documents.Fonts
                 return false;
             }
 
-            if (!int.TryParse(p(), out var num2))
+            if (!int.TryParse(ReadToken(), out var num2))
             {
                 return true;
             }
@@ -866,7 +866,7 @@ namespace GrapeCity.Documents.Fonts
                 return false;
             }
 
-            if (p() != "obj")
+            if (ReadToken() != "obj")
             {
                 return true;
             }
@@ -876,14 +876,14 @@ namespace GrapeCity.Documents.Fonts
                 return false;
             }
 
-            if (ab != 60 && ab != 37 && ab != 13 && ab != 10)
+            if (m_Current != 60 && m_Current != 37 && m_Current != 13 && m_Current != 10)
             {
                 return true;
             }
 
-            document.objectPool.k(0, objectNumber, num2, num);
-            v(num);
-            var pdfObject = c();
+            document.objectPool.AddInUse(0, objectNumber, num2, num);
+            MoveTo(num);
+            var pdfObject = ReadAnyObject();
             if (pdfObject != null)
             {
                 ReadScannedXrefStream(trailer, pdfObject);
@@ -894,11 +894,11 @@ namespace GrapeCity.Documents.Fonts
 
         private bool RebuildCrossReference(TrailerInfo trailer)
         {
-            v(0L);
-            while (ab >= 0)
+            MoveTo(0L);
+            while (m_Current >= 0)
             {
-                var num = base.a - 1L;
-                var text = p();
+                var num = base.Position - 1L;
+                var text = ReadToken();
                 if (text == "trailer")
                 {
                     if (!ReadTrailerDuringScan(trailer))
@@ -911,9 +911,9 @@ namespace GrapeCity.Documents.Fonts
                     break;
                 }
 
-                if (h() > 0)
+                if (SkipSpaces() > 0)
                 {
-                    i();
+                    SkipLine();
                 }
             }
 
@@ -953,7 +953,7 @@ namespace GrapeCity.Documents.Fonts
                 var objectStream = GetObjectStream(entry.ObjectNumber);
                 if (objectStream != null)
                 {
-                    document.objectPool.l(entry.Section, objectStream, entry.StreamIndex);
+                    document.objectPool.AddInStream(entry.Section, objectStream, entry.StreamIndex);
                 }
             }
 
@@ -1004,17 +1004,17 @@ namespace GrapeCity.Documents.Fonts
 
                 if (pdfDict2 == null && !flag)
                 {
-                    for (var j = 0; j <= this.Document.objectPool.e; j++)
+                    for (var j = 0; j <= this.Document.objectPool.MaxNumber; j++)
                     {
-                        if (Document.objectPool.i(j) is ObjectSlot slot)
+                        if (Document.objectPool.GetSlot(j) is ObjectSlot slot)
                         {
-                            if (slot.a() is IPdfDict pdfDict6 && pdfDict6.TryGet<IPdfName>(PdfName.Std.Type, out var value, true) && value.Name == PdfName.Std.Page)
+                            if (slot.GetObject() is IPdfDict pdfDict6 && pdfDict6.TryGet<IPdfName>(PdfName.Std.Type, out var value, true) && value.Name == PdfName.Std.Page)
                             {
                                 pdfDict2 = new PdfDictObject();
                                 pdfDict2.Set(PdfName.Std.Type, PdfName.Std.Pages);
                                 pdfDict2.Set(PdfName.Std.Count, PdfNumber.Std.V1);
                                 var pdfArray = new PdfArray();
-                                pdfArray.Add(new PdfRef(this.Document, slot.f));
+                                pdfArray.Add(new PdfRef(this.Document, slot.Id));
                                 pdfDict2.Set(PdfName.Std.Kids, pdfArray);
                                 pdfDict6.Set(PdfName.Std.Parent, pdfDict2);
                                 break;
@@ -1030,14 +1030,14 @@ namespace GrapeCity.Documents.Fonts
             var pdfString = base.CreateDecryptedString();
             if (this.Document.Security.DecryptionState == DecryptionStatus.Failed)
             {
-                if (!UndecryptedObjects.Contains(bgx) && this.Document.Security.DecryptHandler.IsEncryptionSupported())
+                if (!UndecryptedObjects.Contains(m_ObjectId) && this.Document.Security.DecryptHandler.IsEncryptionSupported())
                 {
                     pdfString.Flags |= PdfStringFlags.Encrypted;
                 }
             }
-            else if (this.Document.Security.DecryptionState == DecryptionStatus.Success && !UndecryptedObjects.Contains(bgx) && ((af & 6) == 0 || (ae != PdfName.Std.Contents && ae != PdfName.Std.DigestValue)))
+            else if (this.Document.Security.DecryptionState == DecryptionStatus.Success && !UndecryptedObjects.Contains(m_ObjectId) && ((m_State & 6) == 0 || (m_Key != PdfName.Std.Contents && m_Key != PdfName.Std.DigestValue)))
             {
-                this.Document.Security.DecryptHandler.DecryptString(pdfString, bgx.ID, bgx.Gen);
+                this.Document.Security.DecryptHandler.DecryptString(pdfString, m_ObjectId.ID, m_ObjectId.Gen);
             }
 
             return pdfString;
@@ -1051,14 +1051,14 @@ namespace GrapeCity.Documents.Fonts
         public void ReadDocumentStructure(DecryptionOptions decryptionOptions, out IPdfDict catalog, out IPdfDict info, out IPdfDict pages, out bool flag, out string text)
         {
             text = null;
-            v(0L);
-            if (o(CMapOperators.bt))
+            MoveTo(0L);
+            if (TryMatchKeyword(CMapOperators.PdfHeader))
             {
-                text = p();
+                text = ReadToken();
             }
 
             flag = false;
-            if (c() is IPdfDict pdfDict4)
+            if (ReadAnyObject() is IPdfDict pdfDict4)
             {
                 flag = pdfDict4.ContainsKey(PdfName.Std.Linearized);
             }
@@ -1096,34 +1096,34 @@ namespace GrapeCity.Documents.Fonts
 
         public Stream OpenRawStream(PdfIndirectObject streamObject, EncryptionStreamType encryptionStreamType, bool flag)
         {
-            GeneralHelpers.EnsureReadableOrSeekable(aa);
+            GeneralHelpers.EnsureReadableOrSeekable(m_Stream);
             if (!TryGetStreamLength(streamObject, out var _, out var num))
             {
                 return null;
             }
 
-            var num2 = document.ar();
+            var num2 = document.BeginRead();
             Stream stream;
-            if (flag && this.Document.Security.DecryptionState == DecryptionStatus.Success && !UndecryptedObjects.Contains(streamObject.h))
+            if (flag && this.Document.Security.DecryptionState == DecryptionStatus.Success && !UndecryptedObjects.Contains(streamObject.Id))
             {
                 stream = new MemoryStream((int)num);
-                aa.Seek(streamObject.g, SeekOrigin.Begin);
-                this.Document.Security.DecryptHandler.ProcessStream(aa, stream, (int)num, encryptionStreamType, streamObject.h.ID, streamObject.h.Gen);
+                m_Stream.Seek(streamObject.DataOffset, SeekOrigin.Begin);
+                this.Document.Security.DecryptHandler.ProcessStream(m_Stream, stream, (int)num, encryptionStreamType, streamObject.Id.ID, streamObject.Id.Gen);
                 stream.Seek(0L, SeekOrigin.Begin);
             }
             else if (num2 == -1)
             {
-                stream = new RangeStream(aa, streamObject.g, num);
+                stream = new RangeStream(m_Stream, streamObject.DataOffset, num);
             }
             else
             {
                 var buffer = new byte[num];
-                aa.Seek(streamObject.g, SeekOrigin.Begin);
-                aa.Read(buffer, 0, buffer.Length);
+                m_Stream.Seek(streamObject.DataOffset, SeekOrigin.Begin);
+                m_Stream.Read(buffer, 0, buffer.Length);
                 stream = new MemoryStream(buffer);
             }
 
-            document.@as(num2);
+            document.EndRead(num2);
             return stream;
         }
 
@@ -1139,7 +1139,7 @@ namespace GrapeCity.Documents.Fonts
 
         public bool TryOpenStream(PdfIndirectObject streamObject, EncryptionStreamType encryptionStreamType, out Stream stream, out PdfName filter, out IPdfDict decodeParams, out bool isStreamDecrypted, out IPdfDict cryptParams, out long length)
         {
-            GeneralHelpers.EnsureReadableOrSeekable(aa);
+            GeneralHelpers.EnsureReadableOrSeekable(m_Stream);
             long num;
             if (!TryGetStreamLength(streamObject, out _, out length))
             {
@@ -1151,18 +1151,18 @@ namespace GrapeCity.Documents.Fonts
                 return false;
             }
 
-            num = document.ar();
+            num = document.BeginRead();
             Stream stream2;
-            if (Document.Security.DecryptionState == DecryptionStatus.Success && !UndecryptedObjects.Contains(streamObject.h))
+            if (Document.Security.DecryptionState == DecryptionStatus.Success && !UndecryptedObjects.Contains(streamObject.Id))
             {
                 stream2 = new MemoryStream((int)length);
-                aa.Seek(streamObject.g, SeekOrigin.Begin);
-                Document.Security.DecryptHandler.ProcessStream(aa, stream2, (int)length, encryptionStreamType, streamObject.h.ID, streamObject.h.Gen);
+                m_Stream.Seek(streamObject.DataOffset, SeekOrigin.Begin);
+                Document.Security.DecryptHandler.ProcessStream(m_Stream, stream2, (int)length, encryptionStreamType, streamObject.Id.ID, streamObject.Id.Gen);
                 stream2.Seek(0L, SeekOrigin.Begin);
             }
             else
             {
-                if (Document.Security.DecryptionState == DecryptionStatus.Failed && !UndecryptedObjects.Contains(streamObject.h) && Document.Security.DecryptHandler.IsStreamTypeEncrypted(encryptionStreamType))
+                if (Document.Security.DecryptionState == DecryptionStatus.Failed && !UndecryptedObjects.Contains(streamObject.Id) && Document.Security.DecryptHandler.IsStreamTypeEncrypted(encryptionStreamType))
                 {
                     var nameArray = streamObject.GetNameArray(PdfName.Std.Filter, true);
                     if (nameArray != null && nameArray.Length != 0)
@@ -1173,13 +1173,13 @@ namespace GrapeCity.Documents.Fonts
 
                 if (num == -1)
                 {
-                    stream2 = new RangeStream(aa, streamObject.g, length);
+                    stream2 = new RangeStream(m_Stream, streamObject.DataOffset, length);
                 }
                 else
                 {
                     var buffer = new byte[length];
-                    aa.Seek(streamObject.g, SeekOrigin.Begin);
-                    aa.Read(buffer, 0, buffer.Length);
+                    m_Stream.Seek(streamObject.DataOffset, SeekOrigin.Begin);
+                    m_Stream.Read(buffer, 0, buffer.Length);
                     stream2 = new MemoryStream(buffer);
                 }
             }
@@ -1191,45 +1191,45 @@ namespace GrapeCity.Documents.Fonts
             }
 
             stream?.Seek(0L, SeekOrigin.Begin);
-            document.@as(num);
+            document.EndRead(num);
             return stream != null;
         }
 
         public void LoadStreamContent(PdfIndirectObject streamObject, StreamBuffer buffer, bool reuse)
         {
-            GeneralHelpers.EnsureReadableOrSeekable(aa);
+            GeneralHelpers.EnsureReadableOrSeekable(m_Stream);
             TryGetStreamLength(streamObject, out var _, out var num);
             if (num <= 0)
             {
-                buffer.b = BitFlags.b;
+                buffer.Data = BitFlags.EmptyBytes;
                 return;
             }
 
-            var encryptionStreamType = streamObject.c();
+            var encryptionStreamType = streamObject.GetEncryptionType();
             if (Document.Security.DecryptionState == DecryptionStatus.Success && !UndecryptedObjects.Contains(streamObject.ObjID))
             {
                 using (var memoryStream = new MemoryStream((int)num))
                 {
-                    aa.Seek(streamObject.g, SeekOrigin.Begin);
-                    Document.Security.DecryptHandler.ProcessStream(aa, memoryStream, (int)num, encryptionStreamType, streamObject.ObjID.ID, streamObject.ObjID.Gen);
-                    buffer.b = memoryStream.ToArray();
-                    buffer.Set(PdfName.Std.Length, PdfNumber.GetOrCreate(buffer.b.Length));
+                    m_Stream.Seek(streamObject.DataOffset, SeekOrigin.Begin);
+                    Document.Security.DecryptHandler.ProcessStream(m_Stream, memoryStream, (int)num, encryptionStreamType, streamObject.ObjID.ID, streamObject.ObjID.Gen);
+                    buffer.Data = memoryStream.ToArray();
+                    buffer.Set(PdfName.Std.Length, PdfNumber.GetOrCreate(buffer.Data.Length));
                 }
             }
             else if (reuse)
             {
-                using (var stream = streamObject.bx(encryptionStreamType, false))
+                using (var stream = streamObject.OpenStoredData(encryptionStreamType, false))
                 {
                     var array = new byte[stream.Length];
                     stream.Read(array, 0, array.Length);
-                    buffer.b = array;
+                    buffer.Data = array;
                 }
             }
             else
             {
-                buffer.c = aa;
-                buffer.d = streamObject.g;
-                buffer.e = num;
+                buffer.SourceFile = m_Stream;
+                buffer.FileOffset = streamObject.DataOffset;
+                buffer.FileLength = num;
             }
         }
 
@@ -1237,7 +1237,7 @@ namespace GrapeCity.Documents.Fonts
         {
             var num = GeneralHelpers.ReadBigEndianFromStream(state.Data, state.Field2Width);
             var gen = state.Field3Width == 0 ? 0 : (int)GeneralHelpers.ReadBigEndianFromStream(state.Data, state.Field3Width);
-            this.document.objectPool.k(section, objectNumber, gen, num);
+            this.document.objectPool.AddInUse(section, objectNumber, gen, num);
         }
 
         public override EldeRaDocument Document => document;

@@ -100,7 +100,7 @@ namespace GrapeCity.Documents.Fonts
 			PdfShading r = new PdfShading(new PdfDictObject());
 
 			r.Set(PdfName.Std.ShadingType, PdfNumber.Std.V2);
-			r.Set(PdfName.Std.ColorSpace, ColorSpace2.b);
+			r.Set(PdfName.Std.ColorSpace, ColorSpace2.DeviceRgb);
 
 			r.Set(PdfName.Std.Coords, new PdfArray(new IPdfObject[]
 			{
@@ -128,7 +128,7 @@ namespace GrapeCity.Documents.Fonts
 			PdfShading r = new PdfShading(new PdfDictObject());
 
 			r.Set(PdfName.Std.ShadingType, PdfNumber.Std.V2);
-			r.Set(PdfName.Std.ColorSpace, ColorSpace2.a);
+			r.Set(PdfName.Std.ColorSpace, ColorSpace2.DeviceGray);
 
 			r.Set(PdfName.Std.Coords, new PdfArray(new IPdfObject[]
 			{
@@ -155,7 +155,7 @@ namespace GrapeCity.Documents.Fonts
 			PdfShading r = new PdfShading(new PdfDictObject());
 
 			r.Set(PdfName.Std.ShadingType, PdfNumber.Std.V3);
-			r.Set(PdfName.Std.ColorSpace, ColorSpace2.b);
+			r.Set(PdfName.Std.ColorSpace, ColorSpace2.DeviceRgb);
 
 			r.Set(PdfName.Std.Coords, new PdfArray(new IPdfObject[]
 			{
@@ -195,7 +195,7 @@ namespace GrapeCity.Documents.Fonts
 			PdfShading r = new PdfShading(new PdfDictObject());
 
 			r.Set(PdfName.Std.ShadingType, PdfNumber.Std.V3);
-			r.Set(PdfName.Std.ColorSpace, ColorSpace2.a);
+			r.Set(PdfName.Std.ColorSpace, ColorSpace2.DeviceGray);
 
 			r.Set(PdfName.Std.Coords, new PdfArray(new IPdfObject[]
 			{
@@ -314,9 +314,9 @@ namespace GrapeCity.Documents.Fonts
 			// start-to-end function.
 			if (stops == null || stops.Count <= 0 || twoColorsOnly)
 			{
-				r.Add(SoftMaskLoader.f(doc, startColor.R, endColor.R));
-				r.Add(SoftMaskLoader.f(doc, startColor.G, endColor.G));
-				r.Add(SoftMaskLoader.f(doc, startColor.B, endColor.B));
+				r.Add(SoftMaskLoader.CreateLinear(doc, startColor.R, endColor.R));
+				r.Add(SoftMaskLoader.CreateLinear(doc, startColor.G, endColor.G));
+				r.Add(SoftMaskLoader.CreateLinear(doc, startColor.B, endColor.B));
 			}
 			else
 			{
@@ -459,19 +459,19 @@ namespace GrapeCity.Documents.Fonts
 
 				// The red channel's values were filled in by the loops above; green and blue are
 				// refilled below over the same offsets.
-				r.Add(SoftMaskLoader.g(doc, startColor.R, endColor.R, offsets, values));
+				r.Add(SoftMaskLoader.CreateStitched(doc, startColor.R, endColor.R, offsets, values));
 
 				for (int i = 0; i < offsets.Length; i++)
 				{
 					values[i] = list[i].Color.G;
 				}
-				r.Add(SoftMaskLoader.g(doc, startColor.G, endColor.G, offsets, values));
+				r.Add(SoftMaskLoader.CreateStitched(doc, startColor.G, endColor.G, offsets, values));
 
 				for (int j = 0; j < offsets.Length; j++)
 				{
 					values[j] = list[j].Color.B;
 				}
-				r.Add(SoftMaskLoader.g(doc, startColor.B, endColor.B, offsets, values));
+				r.Add(SoftMaskLoader.CreateStitched(doc, startColor.B, endColor.B, offsets, values));
 			}
 
 			return r;
@@ -491,7 +491,7 @@ namespace GrapeCity.Documents.Fonts
 			SoftMaskLoader r;
 			if (stops == null || stops.Count <= 0 || twoColorsOnly)
 			{
-				r = SoftMaskLoader.f(doc, startColor.A, endColor.A);
+				r = SoftMaskLoader.CreateLinear(doc, startColor.A, endColor.A);
 			}
 			else
 			{
@@ -619,7 +619,7 @@ namespace GrapeCity.Documents.Fonts
 					}
 				}
 
-				r = SoftMaskLoader.g(doc, startColor.A, endColor.A, offsets, values);
+				r = SoftMaskLoader.CreateStitched(doc, startColor.A, endColor.A, offsets, values);
 			}
 			return r;
 		}
@@ -643,9 +643,9 @@ namespace GrapeCity.Documents.Fonts
 
 			// The outputs are wrapped as PdfNumber so they can go through the same conversion used
 			// for colour operands.
-			ColorSpace2.PatternPaint paint = colorSpace.hz(components, 0, null);
+			ColorSpace2.PatternPaint paint = colorSpace.TryParseColor(components, 0, null);
 			Color result;
-			if (paint != null && paint.id(255, out result))
+			if (paint != null && paint.TryGetColor(255, out result))
 			{
 				return result;
 			}
@@ -698,7 +698,7 @@ namespace GrapeCity.Documents.Fonts
 
 			FunctionLoader loaded;
 			if ((loaded = FunctionLoader.b(doc, m_PdfObject, PdfName.Std.Function, true)) == null
-				|| loaded.FirstOrDefault(t => t.c() != 1) != null)
+				|| loaded.FirstOrDefault(t => t.InputCount() != 1) != null)
 			{
 				EldeRaDocument.ParserLog?.AddItem(new LogEntryInvalidObjectContent(this, "Invalid Functions."));
 				return false;
@@ -718,8 +718,8 @@ namespace GrapeCity.Documents.Fonts
 			{
 				// If the background can't be converted, it falls back to transparent. Without a
 				// Background entry it stays transparent.
-				ColorSpace2.PatternPaint paint = color.hz(backgroundComponents, 0, null);
-				if (paint != null && !paint.id(255, out background))
+				ColorSpace2.PatternPaint paint = color.TryParseColor(backgroundComponents, 0, null);
+				if (paint != null && !paint.TryGetColor(255, out background))
 				{
 					background = Color.Transparent;
 				}
@@ -1052,7 +1052,7 @@ namespace GrapeCity.Documents.Fonts
 				// null.
 				if (count == 1)
 				{
-					array[0] = loaded[0].d(colorSpace.x);
+					array[0] = loaded[0].GetEvaluator(colorSpace.ComponentCount);
 					if (array[0] == null)
 					{
 						return null;
@@ -1060,14 +1060,14 @@ namespace GrapeCity.Documents.Fonts
 				}
 				else
 				{
-					if (count != colorSpace.x)
+					if (count != colorSpace.ComponentCount)
 					{
 						return null;
 					}
 
 					for (int j = 0; j < count; j++)
 					{
-						array[j] = loaded[j].d(1);
+						array[j] = loaded[j].GetEvaluator(1);
 						if (array[j] == null)
 						{
 							return null;
@@ -1079,7 +1079,7 @@ namespace GrapeCity.Documents.Fonts
 				{
 					functions = array,
 					Inputs = new float[1],
-					Outputs = new float[colorSpace.x],
+					Outputs = new float[colorSpace.ComponentCount],
 				};
 			}
 		}

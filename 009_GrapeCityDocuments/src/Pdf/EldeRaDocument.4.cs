@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Pdf
         IPdfDict infoDict;
         IPdfDict pageTree;
         this.incrementalState.ReadDocumentStructure(decryptionOptions, out catDict, out infoDict, out pageTree, out this.IsLinearizedSave, out string headerVersion);
-        this.Catalog.afi = headerVersion == null ? null : PdfName.GetOrCreate(headerVersion);
+        this.Catalog.HeaderVersion = headerVersion == null ? null : PdfName.GetOrCreate(headerVersion);
         if (infoDict != null)
           this.documentInfo = PdfObjectHelper.GetDirectObject<DocumentInfo, IPdfDict>(this, infoDict, (Action<DocumentInfo>) null, new Func<EldeRaDocument, IPdfDict, DocumentInfo>(DocumentInfo.a));
         else
@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Pdf
         // loaded.
         IPdfDictExt.Set(catDict, PdfName.Std.Pages, (IPdfObject) pageTree);
         this.Catalog.Load(catDict);
-        this.SaveCount = this.objectPool.e;
+        this.SaveCount = this.objectPool.MaxNumber;
         // The loaded file's startxref offset is kept for later writes that chain to it.
         this.PreviousXRefOffset = this.incrementalState.StartXrefOffset;
         loaded = true;
@@ -107,7 +107,7 @@ namespace GrapeCity.Documents.Pdf
       if (objectRef == null)
         return (Stream) null;
       // Returns null when there is no loaded file, no such object, or the object is not a stream.
-      if (!(objectRef.a() is PdfStreamObjectBase streamObjectBase))
+      if (!(objectRef.GetObject() is PdfStreamObjectBase streamObjectBase))
         return (Stream) null;
       if (decode)
         return streamObjectBase.GetDecodedStream();
@@ -118,12 +118,12 @@ namespace GrapeCity.Documents.Pdf
     {
       if (ipo == null)
         throw new ArgumentNullException(nameof (ipo));
-      return this.objectPool.m(ipo).f;
+      return this.objectPool.AddNew(ipo).Id;
     }
 
     public Stream LoadStream
     {
-      get => this.incrementalState == null ? (Stream) null : this.incrementalState.aa;
+      get => this.incrementalState == null ? (Stream) null : this.incrementalState.m_Stream;
     }
 
     private bool ProcessPageContent(MergeDocumentsData data, PageResources objStreamProps, Action<Func<Stream, bool>> genData)
@@ -379,14 +379,14 @@ namespace GrapeCity.Documents.Pdf
         DestinationTree destNames = this.Catalog.Names.Destinations;
         // BeginUpdate and EndUpdate bracket the bulk adds to the name tree. Existing names are
         // never overwritten.
-        destNames.axf.BeginUpdate();
-        foreach (KeyValuePair<PdfString, IDestination> keyValuePair in (IEnumerable<KeyValuePair<PdfString, IDestination>>) srcNames.axf)
+        destNames.ByKey.BeginUpdate();
+        foreach (KeyValuePair<PdfString, IDestination> keyValuePair in (IEnumerable<KeyValuePair<PdfString, IDestination>>) srcNames.ByKey)
         {
-          if (!destNames.axf.ContainsKey(keyValuePair.Key))
-            destNames.axf.Add(keyValuePair.Key, (IDestination)data.CloneObject<IPdfObject>((IPdfObject)keyValuePair.Value));
+          if (!destNames.ByKey.ContainsKey(keyValuePair.Key))
+            destNames.ByKey.Add(keyValuePair.Key, (IDestination)data.CloneObject<IPdfObject>((IPdfObject)keyValuePair.Value));
         }
-        destNames.axf.EndUpdate();
-        destNames.e();
+        destNames.ByKey.EndUpdate();
+        destNames.MarkChanged();
       }
       if (!sameDoc && options.CopyDocumentLevelEmbeddedFiles)
       {
@@ -503,7 +503,7 @@ namespace GrapeCity.Documents.Pdf
           // Source label ranges are shifted by the insertion point. With 10 target pages, a source
           // range keyed 0 becomes key 10, and its first number (St) also grows by 10.
           newRange.FirstNumber += insertIndex;
-          this.Catalog.PageLabels.axf.Add(pageLabelingRange.Key + insertIndex, newRange);
+          this.Catalog.PageLabels.RangeMap.Add(pageLabelingRange.Key + insertIndex, newRange);
         }
       }
       if (!sameDoc && options.CopyArticleThreads && sourceDoc.ArticleThreads.Count > 0)
@@ -715,11 +715,11 @@ namespace GrapeCity.Documents.Pdf
       if (this.incrementalState != null)
       {
         // The loop bound is inclusive, so the highest object number is also visited.
-        for (int index = 0; index <= this.objectPool.e; ++index)
+        for (int index = 0; index <= this.objectPool.MaxNumber; ++index)
         {
-          if (this.objectPool.i(index) is IndirectObjectRef objectRef)
+          if (this.objectPool.GetSlot(index) is IndirectObjectRef objectRef)
           {
-            IPdfObject obj = objectRef.a();
+            IPdfObject obj = objectRef.GetObject();
             if (obj is PdfStreamObjectBase globals)
             {
               using (Stream stream = globals.GetRawStream())

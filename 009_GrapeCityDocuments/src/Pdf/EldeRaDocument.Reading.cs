@@ -26,28 +26,28 @@ namespace GrapeCity.Documents.Pdf
         /// of the file to go back to (and the read must copy what it needs); else -1, and the data
         /// can be read later through a view of the file.
         /// </summary>
-        internal long ar()
+        internal long BeginRead()
         {
-            var file = incrementalState?.aa;
+            var file = incrementalState?.m_Stream;
             long position = m_FileReads > 0 && file != null ? file.Position : -1L;
             m_FileReads++;
             return position;
         }
 
-        /// <summary>Ends a read begun by ar, putting the file back where the other read left it.</summary>
-        internal void @as(long position)
+        /// <summary>Ends a read begun by BeginRead, putting the file back where the other read left it.</summary>
+        internal void EndRead(long position)
         {
             if (m_FileReads > 0)
                 m_FileReads--;
             if (position >= 0 && incrementalState != null)
-                incrementalState.aa.Position = position;
+                incrementalState.m_Stream.Position = position;
         }
 
         /// <summary>
         /// The indirect object of a number as it stands in the file (an object stream, a
         /// cross-reference stream), not converted; null when the file has no such object.
         /// </summary>
-        internal IPdfObject at(PdfObjID id)
+        internal IPdfObject GetStoredObject(PdfObjID id)
         {
             if (!(objectPool?.Find(id) is IndirectObjectRef slot))
                 return null;
@@ -57,8 +57,8 @@ namespace GrapeCity.Documents.Pdf
             if (parser == null || slot.Offset < 0)
                 return null;
             long position = parser.SavePosition();
-            parser.v(slot.Offset);
-            var obj = parser.c();
+            parser.MoveTo(slot.Offset);
+            var obj = parser.ReadAnyObject();
             parser.RestorePosition(position);
             return obj;
         }

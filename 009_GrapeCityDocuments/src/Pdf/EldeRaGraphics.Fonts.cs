@@ -56,7 +56,7 @@ namespace GrapeCity.Documents.Pdf
             var doc = Doc;
             if (doc == null || doc.FontHandlers == null)
                 return false;
-            return !(font.Tag is StandardFonts.ok && doc.FontHandlers.GetFontHandler(font).i == FontEmbedMode.NotEmbed);
+            return !(font.Tag is StandardFonts.StandardFont && doc.FontHandlers.GetFontHandler(font).ResolvedEmbedMode == FontEmbedMode.NotEmbed);
         }
 
         partial void WriteGlyphRunWithFontHandler(TextLayout textLayout, GlyphRun run, Matrix3x2 tm, ref bool drawn)
@@ -64,7 +64,7 @@ namespace GrapeCity.Documents.Pdf
             var font = run.Format.Font;
             if (!UsesFontHandler(font))
                 return;
-            FontBase embedder = Doc.FontHandlers.GetFontHandler(font).j;
+            FontBase embedder = Doc.FontHandlers.GetFontHandler(font).Embedder;
             var pdfFont = embedder.GetFont();
             var name = GetPdfFontName(pdfFont);
 
@@ -83,7 +83,7 @@ namespace GrapeCity.Documents.Pdf
                 string text = g.ClusterStart ? textLayout.GetText(g.CodePointIndex, 1 + Math.Max(0, g.ExtraCodePointCount)) : null;
                 GlyphEntry entry = embedder.ap(g.GlyphIndex, false) ?? embedder.aq(g.GlyphIndex, text, false);
                 int length = 0;
-                entry.a(code, ref length);
+                entry.WriteCode(code, ref length);
                 float x = penX + g.XPlacement / upem;
                 float y = g.YPlacement / upem;
                 WriteOp("Td", x - lastX, y);

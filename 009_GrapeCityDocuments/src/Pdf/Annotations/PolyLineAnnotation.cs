@@ -65,7 +65,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
 
       // Each styled end adds a square around that point. Example: end (100,50) with ext 6 adds
       // corners spanning 94..106 by 44..56.
-      var ext = gy.c(wid);
+      var ext = MarkupGeometry.LineEndingSize(wid);
       if (styleStart != LineEndingStyle.None)
       {
         var p = points[0];
@@ -92,7 +92,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
       bottom += ext;
 
       var rc = RectangleF.FromLTRB(left, top, right, bottom);
-      o(rc);
+      SetPageRect(rc);
 
       //generate content of appearance
 
@@ -118,10 +118,10 @@ namespace GrapeCity.Documents.Pdf.Annotations
       }
 
       var clrInterior = FillColor;
-      if (aji.a(clrInterior))
-        clrInterior = gy.aq(opacity, clrInterior);
+      if (AnnotationColors.PaintsSomething(clrInterior))
+        clrInterior = MarkupGeometry.ApplyOpacity(opacity, clrInterior);
 
-      appearance.Graphics.DrawPdfLine(pts, wid, clr, gy.ak(LineDashPattern, wid), styleStart, styleEnd, clrInterior);
+      appearance.Graphics.DrawPdfLine(pts, wid, clr, MarkupGeometry.DashInLineWidths(LineDashPattern, wid), styleStart, styleEnd, clrInterior);
     }
 
     internal override void DrawOnPage(Page page, GcGraphics g, Matrix3x2 transform, Matrix3x2 otherTransform)
@@ -139,15 +139,15 @@ namespace GrapeCity.Documents.Pdf.Annotations
       var styleEnd = LineEndStyle;
 
       var clrInterior = FillColor;
-      if (aji.a(clrInterior))
-        clrInterior = gy.aq(opacity, clrInterior);
+      if (AnnotationColors.PaintsSomething(clrInterior))
+        clrInterior = MarkupGeometry.ApplyOpacity(opacity, clrInterior);
 
       var oldmx = g.h();
       g.i(Matrix3x2.Multiply(transform, oldmx));
 
-      gy.j(page, pts);
+      MarkupGeometry.ToPageSpace(page, pts);
 
-      g.DrawPdfLine(pts, wid, clr, gy.ak(LineDashPattern, wid), styleStart, styleEnd, clrInterior);
+      g.DrawPdfLine(pts, wid, clr, MarkupGeometry.DashInLineWidths(LineDashPattern, wid), styleStart, styleEnd, clrInterior);
   
       g.i(oldmx);
     }
@@ -160,12 +160,12 @@ namespace GrapeCity.Documents.Pdf.Annotations
       get
       {
         // Index 0 is the start ending and index 1 the end ending.
-        return h(0);
+        return GetLineEnding(0);
       }
       set
       {
         // The follow-up call runs only when the write returns true.
-        if (i(0, value))
+        if (SetLineEnding(0, value))
           UpdateAppearanceStream();
       }
     }
@@ -177,11 +177,11 @@ namespace GrapeCity.Documents.Pdf.Annotations
     {
       get
       {
-        return h(1);
+        return GetLineEnding(1);
       }
       set
       {
-        if (i(1, value))
+        if (SetLineEnding(1, value))
           UpdateAppearanceStream();
       }
     }

@@ -56,7 +56,7 @@ namespace GrapeCity.Documents.Pdf.Text
       CMapTable cmapTable1 = EncodingObject?.GetCMapTable();
       // Identity and non-predefined encodings carry no collection of their own, so the descendant
       // font's metrics decide which UCS2 table applies.
-      if (cmapTable1 == null || !cmapTable1.IsPredefined || (cmapTable1.auf == PdfName.Std.IdentityH || cmapTable1.auf == PdfName.Std.IdentityV))
+      if (cmapTable1 == null || !cmapTable1.IsPredefined || (cmapTable1.CMapNameEntry == PdfName.Std.IdentityH || cmapTable1.CMapNameEntry == PdfName.Std.IdentityV))
       {
         CIDFont descendantFont = DescendantFont;
         if (descendantFont == null)
@@ -64,13 +64,13 @@ namespace GrapeCity.Documents.Pdf.Text
           unicode = (string) null;
           return false;
         }
-        CIDFont.CidFontMetrics metrics = descendantFont.c();
-        string str = metrics.ask + "-" + metrics.asl;
+        CIDFont.CidFontMetrics metrics = descendantFont.GetMetrics();
+        string str = metrics.Registry + "-" + metrics.Ordering;
         // Only these four Adobe collections get a UCS2 lookup; any other Registry-Ordering yields
         // no Unicode here.
         if (str == "Adobe-GB1" || str == "Adobe-CNS1" || (str == "Adobe-Japan1" || str == "Adobe-Korea1"))
         {
-          CMapTable cmapTable2 = CMapTable.a(new PdfName(str + "-UCS2"));
+          CMapTable cmapTable2 = CMapTable.CreateNamed(new PdfName(str + "-UCS2"));
           if (cmapTable2 != null && cmapTable2.TryDecode(cid, out unicode))
             return true;
         }
@@ -84,7 +84,7 @@ namespace GrapeCity.Documents.Pdf.Text
         unicode = (string) null;
         return false;
       }
-      CMapTable cmapTable = CMapTable.a(new PdfName(string.Format("{0}-{1}-UCS2", (object) cmapTable1.Registry, (object) cmapTable1.Ordering)));
+      CMapTable cmapTable = CMapTable.CreateNamed(new PdfName(string.Format("{0}-{1}-UCS2", (object) cmapTable1.Registry, (object) cmapTable1.Ordering)));
       if (cmapTable != null && cmapTable.TryDecode(cid, out unicode))
         return true;
       unicode = (string) null;
@@ -107,9 +107,9 @@ namespace GrapeCity.Documents.Pdf.Text
       // Widths in the W array are keyed by CID, not by the raw code, so the code is mapped through
       // the encoding first; missing CIDs take the default width.
       uint cid = this.GetCid(code);
-      CIDFont.CidFontMetrics metrics = descendantFont.c();
-      if (!metrics.asm.TryGetValue(cid, out width))
-        width = metrics.e;
+      CIDFont.CidFontMetrics metrics = descendantFont.GetMetrics();
+      if (!metrics.Widths.TryGetValue(cid, out width))
+        width = metrics.DefaultWidth;
       return true;
     }
 
@@ -133,13 +133,13 @@ namespace GrapeCity.Documents.Pdf.Text
     internal override bool IsStandardFontCandidate()
     {
       CIDFont descendantFont = this.DescendantFont;
-      return descendantFont != null && descendantFont.b();
+      return descendantFont != null && descendantFont.HasOwnProgram();
     }
 
     private bool EncodingParsed
     {
-      get => BitFlags.f(m_PdfFlags, FontType0.c_flgEncodingParsed);
-      set => BitFlags.g(ref m_PdfFlags, FontType0.c_flgEncodingParsed, value);
+      get => BitFlags.HasAny(m_PdfFlags, FontType0.c_flgEncodingParsed);
+      set => BitFlags.SetBits(ref m_PdfFlags, FontType0.c_flgEncodingParsed, value);
     }
 
     /// <summary>
@@ -171,7 +171,7 @@ namespace GrapeCity.Documents.Pdf.Text
 
     internal override ContentStreamSet UnderlyingFontData
     {
-      get => DescendantFont?.x_;
+      get => DescendantFont?.FontProgram;
       // Setting font data requires a descendant font; clearing it without one does nothing.
       set
       {
@@ -180,21 +180,21 @@ namespace GrapeCity.Documents.Pdf.Text
         {
           if (descendantFont == null)
             return;
-          descendantFont.x_ = (ContentStreamSet) null;
+          descendantFont.FontProgram = (ContentStreamSet) null;
         }
         else
         {
           if (descendantFont == null)
             throw new InvalidOperationException();
-          descendantFont.x_ = value;
+          descendantFont.FontProgram = value;
         }
       }
     }
 
     private bool DescendantFontParsed
     {
-      get => BitFlags.f(m_PdfFlags, FontType0.c_flgDescendantFontParsed);
-      set => BitFlags.g(ref m_PdfFlags, FontType0.c_flgDescendantFontParsed, value);
+      get => BitFlags.HasAny(m_PdfFlags, FontType0.c_flgDescendantFontParsed);
+      set => BitFlags.SetBits(ref m_PdfFlags, FontType0.c_flgDescendantFontParsed, value);
     }
 
     /// <summary>
@@ -210,7 +210,7 @@ namespace GrapeCity.Documents.Pdf.Text
           DescendantFontParsed = true;
           IPdfArray arr;
           if (m_PdfObject.TryGet(PdfName.Std.DescendantFonts, out arr, true))
-            m_DescendantFont = PdfObjectHelper.GetItem<CIDFont, IPdfDict>(arr, 0, null, CIDFont.a);
+            m_DescendantFont = PdfObjectHelper.GetItem<CIDFont, IPdfDict>(arr, 0, null, CIDFont.Create);
           else
             m_DescendantFont = (CIDFont) null;
         }
@@ -255,7 +255,7 @@ namespace GrapeCity.Documents.Pdf.Text
       CIDFont descendantFont = DescendantFont;
       if (descendantFont == null)
         return;
-      descendantFont.d(doc, this);
+      descendantFont.RemoveFontProgram(doc, this);
       BaseFont = descendantFont.BaseFont;
     }
 
@@ -284,7 +284,7 @@ namespace GrapeCity.Documents.Pdf.Text
       if (toUnicodeMap != null && toUnicodeMap.TryGetCode(unicode, out pdfCode, out pdfCodeLength))
         return true;
       CMapTable cmapTable1 = EncodingObject?.GetCMapTable();
-      if (cmapTable1 == null || !cmapTable1.IsPredefined || (cmapTable1.auf == PdfName.Std.IdentityH || cmapTable1.auf == PdfName.Std.IdentityV))
+      if (cmapTable1 == null || !cmapTable1.IsPredefined || (cmapTable1.CMapNameEntry == PdfName.Std.IdentityH || cmapTable1.CMapNameEntry == PdfName.Std.IdentityV))
       {
         CIDFont descendantFont = DescendantFont;
         if (descendantFont == null)
@@ -293,11 +293,11 @@ namespace GrapeCity.Documents.Pdf.Text
           pdfCodeLength = 0;
           return false;
         }
-        CIDFont.CidFontMetrics metrics = descendantFont.c();
-        string str = metrics.ask + "-" + metrics.asl;
+        CIDFont.CidFontMetrics metrics = descendantFont.GetMetrics();
+        string str = metrics.Registry + "-" + metrics.Ordering;
         if (str == "Adobe-GB1" || str == "Adobe-CNS1" || (str == "Adobe-Japan1" || str == "Adobe-Korea1"))
         {
-          CMapTable cmapTable2 = CMapTable.a(new PdfName(str + "-UCS2"));
+          CMapTable cmapTable2 = CMapTable.CreateNamed(new PdfName(str + "-UCS2"));
           if (cmapTable2 != null && cmapTable2.TryEncode(unicode, out pdfCode, out pdfCodeLength))
             return true;
         }
@@ -311,7 +311,7 @@ namespace GrapeCity.Documents.Pdf.Text
         pdfCodeLength = 0;
         return false;
       }
-      CMapTable cmapTable = CMapTable.a(new PdfName(string.Format("{0}-{1}-UCS2", (object) cmapTable1.Registry, (object) cmapTable1.Ordering)));
+      CMapTable cmapTable = CMapTable.CreateNamed(new PdfName(string.Format("{0}-{1}-UCS2", (object) cmapTable1.Registry, (object) cmapTable1.Ordering)));
       if (cmapTable != null && cmapTable.TryEncode(unicode, out pdfCode, out pdfCodeLength))
         return true;
       pdfCode = 0U;
@@ -340,17 +340,17 @@ namespace GrapeCity.Documents.Pdf.Text
         CIDFont descendantFont = fontType0.DescendantFont;
         if (descendantFont != null)
         {
-          CIDFont.CidFontMetrics metrics = descendantFont.c();
-          if (!metrics.asm.TryGetValue(glyph.GlyphIndex, out glyph.Width))
-            glyph.Width = metrics.e / 1000f;
+          CIDFont.CidFontMetrics metrics = descendantFont.GetMetrics();
+          if (!metrics.Widths.TryGetValue(glyph.GlyphIndex, out glyph.Width))
+            glyph.Width = metrics.DefaultWidth / 1000f;
           else
             glyph.Width /= 1000f;
           CIDFont.GlyphWidthInfo widthInfo;
-          if (!metrics.h.TryGetValue(glyph.GlyphIndex, out widthInfo))
-            widthInfo = new CIDFont.GlyphWidthInfo(metrics.g.a, 500f, metrics.g.b);
-          glyph.Height = widthInfo.a / 1000f;
-          glyph.Bearing = widthInfo.b / 1000f;
-          glyph.Ascent = widthInfo.c / 1000f;
+          if (!metrics.VerticalMetrics.TryGetValue(glyph.GlyphIndex, out widthInfo))
+            widthInfo = new CIDFont.GlyphWidthInfo(metrics.DefaultVertical.W1y, 500f, metrics.DefaultVertical.Vy);
+          glyph.Height = widthInfo.W1y / 1000f;
+          glyph.Bearing = widthInfo.Vx / 1000f;
+          glyph.Ascent = widthInfo.Vy / 1000f;
         }
         if (fontType0.TryMapToUnicode(code, glyph.GlyphIndex, out glyph.Unicode))
           glyph.IsWordSpace = codeLength == 1 && !string.IsNullOrEmpty(glyph.Unicode) && glyph.Unicode.Length == 1 && (int) glyph.Unicode[0] == 32;
@@ -365,10 +365,10 @@ namespace GrapeCity.Documents.Pdf.Text
         // Character spacing is negated and divided by font size because vertical advances run
         // downward and are kept in text-space units per unit font size; with size 12 and spacing
         // 1.2 this gives -0.1.
-        float num1 = (float) -renderer.d.bo / bn;
-        float num2 = (float) renderer.d.bp / bn;
+        float num1 = (float) -renderer.d.CharSpacing / bn;
+        float num2 = (float) renderer.d.WordSpacing / bn;
         int position;
-        renderer.m(array, out position);
+        renderer.ApplyVerticalAdjustments(array, out position);
         int count = Font.FontRenderer.CountCodes(array, position);
         this.EnsureCapacity(count);
         int index = 0;
@@ -413,7 +413,7 @@ namespace GrapeCity.Documents.Pdf.Text
           renderer.DrawGlyph(this, index);
         // The accumulated advance is scaled back by font size and negated so the text position
         // moves along the vertical axis by the run's total length.
-        renderer.gz(-num3 * bn);
+        renderer.MoveTextY(-num3 * bn);
       }
 
       protected void LayoutHorizontalGlyphs(PdfGraphicsRenderer renderer, PdfArray array)
@@ -421,10 +421,10 @@ namespace GrapeCity.Documents.Pdf.Text
         float bn = renderer.d.bn;
         // Spacing values are divided by font size because advances are stored per unit font size
         // and only multiplied back by size when the text matrix is moved.
-        float num1 = renderer.d.bo / bn;
-        float num2 = (float) renderer.d.bp / bn;
+        float num1 = renderer.d.CharSpacing / bn;
+        float num2 = (float) renderer.d.WordSpacing / bn;
         int position;
-        renderer.l(array, out position);
+        renderer.ApplyHorizontalAdjustments(array, out position);
         int count = Font.FontRenderer.CountCodes(array, position);
         this.EnsureCapacity(count);
         int index = 0;
@@ -465,7 +465,7 @@ namespace GrapeCity.Documents.Pdf.Text
           renderer.DrawGlyph(this, index);
         // Horizontal scaling (a percentage) only affects the horizontal move: an advance total of
         // 2.0 at size 10 and 90% moves by 18.
-        renderer.gy(num3 * bn * renderer.d.bq / 100f);
+        renderer.MoveTextX(num3 * bn * renderer.d.HorizontalScaling / 100f);
       }
     }
 
@@ -476,7 +476,7 @@ namespace GrapeCity.Documents.Pdf.Text
 
       protected override RectangleF ComputeBounds()
       {
-        return Font.FontRenderer.a(this.fontTables.bz, this.SourceFont.UnitsPerEm);
+        return Font.FontRenderer.GetGlyphTableBounds(this.fontTables.bz, this.SourceFont.UnitsPerEm);
       }
 
       protected override Font.GlyphInfo2 CreateGlyph(uint code, int codeLength)
@@ -493,7 +493,7 @@ namespace GrapeCity.Documents.Pdf.Text
         }
         else
         {
-          int[] codePoints = BitFlags.bz(glyph.Unicode);
+          int[] codePoints = BitFlags.ToCodePoints(glyph.Unicode);
           if (codePoints != null && codePoints.Length == 1)
           {
             glyph.CharIndex = this.fontTables.MapChar(codePoints[0]);
@@ -508,7 +508,7 @@ namespace GrapeCity.Documents.Pdf.Text
         // the bounds are stretched by Width / Scale so the glyph fills the PDF width.
         glyph.Scale = (float) this.fontTables.GetGlyphWidth((int) glyph.CharIndex) / (float) this.SourceFont.UnitsPerEm;
         glyph.Rise = (float) this.fontTables.GetGlyphHeight((int) glyph.CharIndex) / (float) this.SourceFont.UnitsPerEm;
-        glyph.GlyphBounds = Font.FontRenderer.e(this.fontTables.bz, glyph.CharIndex, this.SourceFont.UnitsPerEm, glyph.Width / glyph.Scale);
+        glyph.GlyphBounds = Font.FontRenderer.GetGlyphBounds(this.fontTables.bz, glyph.CharIndex, this.SourceFont.UnitsPerEm, glyph.Width / glyph.Scale);
         return glyph;
       }
 
@@ -552,7 +552,7 @@ namespace GrapeCity.Documents.Pdf.Text
       protected override RectangleF ComputeBounds()
       {
         if (this.fontTables.bz != null)
-          return Font.FontRenderer.a(this.fontTables.bz, this.SourceFont.UnitsPerEm);
+          return Font.FontRenderer.GetGlyphTableBounds(this.fontTables.bz, this.SourceFont.UnitsPerEm);
         return this.fontTables.bb != null ? Font.FontRenderer.GetCffBounds(this.fontTables.bb) : RectangleF.Empty;
       }
 
@@ -564,8 +564,8 @@ namespace GrapeCity.Documents.Pdf.Text
       {
         if (!(((FontType0) this.Owner).DescendantFont is CIDFontType2 descendantFont))
           return (ushort) glyph.GlyphIndex;
-        CidGlyphMap glyphMap = descendantFont.a;
-        return glyphMap != null ? glyphMap.w(glyph.GlyphIndex) : (ushort) glyph.GlyphIndex;
+        CidGlyphMap glyphMap = descendantFont.CidToGidMap;
+        return glyphMap != null ? glyphMap.GetGlyphId(glyph.GlyphIndex) : (ushort) glyph.GlyphIndex;
       }
 
       protected override Font.GlyphInfo2 CreateGlyph(uint code, int codeLength)
@@ -575,7 +575,7 @@ namespace GrapeCity.Documents.Pdf.Text
         glyph.Scale = (float) this.fontTables.GetGlyphWidth((int) glyph.CharIndex) / (float) this.SourceFont.UnitsPerEm;
         glyph.Rise = (float) this.fontTables.GetGlyphHeight((int) glyph.CharIndex) / (float) this.SourceFont.UnitsPerEm;
         if (this.fontTables.bz != null)
-          glyph.GlyphBounds = Font.FontRenderer.e(this.fontTables.bz, glyph.CharIndex, this.SourceFont.UnitsPerEm, 1f);
+          glyph.GlyphBounds = Font.FontRenderer.GetGlyphBounds(this.fontTables.bz, glyph.CharIndex, this.SourceFont.UnitsPerEm, 1f);
         else
           glyph.GlyphBounds = this.fontTables.bb == null ? RectangleF.Empty : Font.FontRenderer.GetCffGlyphBounds(this.fontTables.bb, glyph.CharIndex);
         return glyph;

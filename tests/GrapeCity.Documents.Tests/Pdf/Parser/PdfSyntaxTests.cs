@@ -175,12 +175,12 @@ namespace GrapeCity.Documents.Tests.Pdf.Parser
         {
             var parser = new PdfStreamReader(new MemoryStream(Encoding.ASCII.GetBytes(
                 "<</PageLabels <</Kids [<</Nums [0 <</S /r>>]>> <</Nums [3 <</S /D /P (A-) /St 7>> 5 <</S /A>>]>>]>>>>")));
-            parser.v(0);
-            var catalog = (IPdfDict)parser.hg();
-            var labels = PageLabelTree.b(null, catalog, PdfName.Std.PageLabels);
+            parser.MoveTo(0);
+            var catalog = (IPdfDict)parser.ReadDirectObject();
+            var labels = PageLabelTree.GetOrCreate(null, catalog, PdfName.Std.PageLabels);
             Assert.Equal(new[] { "i", "iii", "A-7", "A-8", "A", "C" }, new[] { 0, 2, 3, 4, 5, 7 }.Select(labels.GetPageLabel));
 
-            labels.axf.Add(1, new PageLabelingRange("x", NumberingStyle.Decimal, 1));
+            labels.RangeMap.Add(1, new PageLabelingRange("x", NumberingStyle.Decimal, 1));
             labels.PrepareTree();
             var nums = catalog.Get<IPdfDict>(PdfName.Std.PageLabels).Get<IPdfArray>(PdfName.Std.Nums);
             Assert.Equal(new[] { 0, 1, 3, 5 }, Enumerable.Range(0, 4).Select(i => ((IPdfNumber)nums.Array[i * 2]).AsInt()));
@@ -195,7 +195,7 @@ namespace GrapeCity.Documents.Tests.Pdf.Parser
         public void ObjectStreamsWrittenAndRead()
         {
             var doc = new EldeRaDocument { ObjectStreamLimit = 100, CompressionLevel = CompressionLevel.Optimal };
-            var content = new StreamBuffer(new PdfDict()) { b = Encoding.ASCII.GetBytes("BT (Hello World) Tj ET") };
+            var content = new StreamBuffer(new PdfDict()) { Data = Encoding.ASCII.GetBytes("BT (Hello World) Tj ET") };
             var page = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Page, PdfName.Std.Contents, content));
             var pages = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Pages, PdfName.Std.Kids, new PdfArray(page), PdfName.Std.Count, PdfNumber.Std.V1));
             var catalog = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Catalog, PdfName.Std.Pages, pages));
@@ -402,10 +402,10 @@ namespace GrapeCity.Documents.Tests.Pdf.Parser
         {
             var bytes = Encoding.Latin1.GetBytes("q 1 0 0 1 72 720 cm BI /W 2 /H 1 /BPC 8 /CS /G ID \u0001EI\u0002 EI Q");
             var reader = new PdfTokenReader(new MemoryStream(bytes));
-            reader.v(0);
+            reader.MoveTo(0);
             var tokens = new List<IPdfObject>();
             IPdfObject token;
-            while ((token = reader.hg()) != null)
+            while ((token = reader.ReadDirectObject()) != null)
             {
                 tokens.Add(token);
                 if (token is PdfKeyword { Keyword: "ID" })
