@@ -120,7 +120,7 @@ namespace GrapeCity.Documents.Excel
         private string extendedProperty2;
         private string extendedProperty3;
         private string extendedProperty4;
-        private Cryptography.dcg signatureManager;
+        private Cryptography.SignatureManager signatureManager;
         private string localeTag;
         private bool isReadOnly;
         private IAsyncStreamWorker templateProcessor;
@@ -2279,11 +2279,11 @@ namespace GrapeCity.Documents.Excel
                             }
                         }
                     }
-                    foreach (Cryptography.dce signature in this.SignatureManager)
+                    foreach (Cryptography.WorkbookSignature signature in this.SignatureManager)
                     {
-                        if (signature.h)
+                        if (signature.ForSignatureLine)
                         {
-                            Drawing.SignatureShape signatureLine = signature.f;
+                            Drawing.SignatureShape signatureLine = signature.Line;
                             // Signature lines already pending removal are left alone; others lying
                             // on this sheet's shapes are marked, and e() below applies the marks.
                             if (signatureLine.d != Drawing.SignatureShape.SignaturesCollectionSynchronizationState.PendingRemove)
@@ -2298,7 +2298,7 @@ namespace GrapeCity.Documents.Excel
                             }
                         }
                     }
-                    this.SignatureManager.e();
+                    this.SignatureManager.RemovePendingLines();
                     // The active sheet moves before removal: to the previous sheet when removing
                     // the last one, otherwise to the next one, and to null when this is the only
                     // worksheet.
@@ -3718,7 +3718,7 @@ namespace GrapeCity.Documents.Excel
 
         private void FinishSignatures()
         {
-            this.SignatureManager.g();
+            this.SignatureManager.Revalidate();
         }
 
         public void RecalculateAll()
@@ -3815,13 +3815,13 @@ namespace GrapeCity.Documents.Excel
             this.TemplateProcessor.ReadAsync(source, cancellationToken, state);
         }
 
-        public Cryptography.dcg SignatureManager
+        public Cryptography.SignatureManager SignatureManager
         {
             get
             {
                 if (this.signatureManager == null)
                 {
-                    this.signatureManager = new Cryptography.dcg(this);
+                    this.signatureManager = new Cryptography.SignatureManager(this);
                 }
                 return this.signatureManager;
             }
@@ -3833,12 +3833,12 @@ namespace GrapeCity.Documents.Excel
 
         public void Prepare()
         {
-            this.SignatureManager.e();
+            this.SignatureManager.RemovePendingLines();
         }
 
         public void Finish()
         {
-            this.SignatureManager.f();
+            this.SignatureManager.SettleAddedLines();
         }
 
         /// <summary>

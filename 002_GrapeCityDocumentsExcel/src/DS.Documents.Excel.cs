@@ -813,7 +813,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public static string FontsFolderPath { get { return fontsFolderPath; } set { fontsFolderPath = value; } }
 
-        private GrapeCity.Documents.Excel.Cryptography.dck signatures;
+        private GrapeCity.Documents.Excel.Cryptography.SignatureCollection signatures;
         /// <summary>
         /// Returns a <see cref="ISignatureSet" /> object that represents the Digital Signatures attached to the workbook.
         /// </summary>
@@ -822,7 +822,7 @@ namespace GrapeCity.Documents.Excel
             get
             {
                 if (signatures == null)
-                    signatures = new GrapeCity.Documents.Excel.Cryptography.dck(this);
+                    signatures = new GrapeCity.Documents.Excel.Cryptography.SignatureCollection(this);
 
                 return signatures;
             }
@@ -1916,11 +1916,11 @@ namespace GrapeCity.Documents.Excel
             {
                 Calculate();
             }
-            GrapeCity.Documents.Excel.Cryptography.dcg signatureManager = ((SpreadsheetDocument)document).SignatureManager;
+            GrapeCity.Documents.Excel.Cryptography.SignatureManager signatureManager = ((SpreadsheetDocument)document).SignatureManager;
             System.IO.Stream output = null;
             // Signing needs to rewrite the finished package. The real output stream is kept aside
             // and the package is built in memory first.
-            bool sign = signatureManager.h.Count > 0;
+            bool sign = signatureManager.PendingSigned.Count > 0;
             if (sign)
             {
                 output = stream;
@@ -1955,7 +1955,7 @@ namespace GrapeCity.Documents.Excel
             if (sign)
             {
                 stream.Position = 0L;
-                ((SpreadsheetDocument)document).SignatureManager.a(stream);
+                ((SpreadsheetDocument)document).SignatureManager.SignPackage(stream);
             }
             // Without a password this does nothing, because the package was written straight into
             // target.
@@ -1977,17 +1977,17 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private System.IO.Stream GetSignedStream()
         {
-            GrapeCity.Documents.Excel.Cryptography.dcg signatureManager = ((SpreadsheetDocument)document).SignatureManager;
+            GrapeCity.Documents.Excel.Cryptography.SignatureManager signatureManager = ((SpreadsheetDocument)document).SignatureManager;
             System.IO.Stream stream = document.OpenStream();
             bool changed = false;
-            if (signatureManager.i.Count > 0)
+            if (signatureManager.PendingRemoved.Count > 0)
             {
-                signatureManager.b(stream);
+                signatureManager.RemoveDeletedParts(stream);
                 changed = true;
             }
-            if (signatureManager.h.Count > 0)
+            if (signatureManager.PendingSigned.Count > 0)
             {
-                signatureManager.a(stream);
+                signatureManager.SignPackage(stream);
                 changed = true;
             }
             if (changed)

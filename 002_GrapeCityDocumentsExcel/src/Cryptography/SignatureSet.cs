@@ -10,25 +10,25 @@ namespace GrapeCity.Documents.Excel.Cryptography
 {
     /// <summary>
     /// The workbook's digital signatures (SpreadsheetDocument.SignatureManager): those the
-    /// package was read with and those added since, each a dce. Signing and deleting act on the
-    /// model first: a signature signed since the load waits in h until the package is written
-    /// (a(stream) signs the written package with it), a deleted one that stands in the package
-    /// waits in i (b(stream) takes its part out). Signature lines are shapes (Drawing.SignatureShape) whose
-    /// pending removal (a deleted sheet) e() carries over to their signatures.
+    /// package was read with and those added since, each a WorkbookSignature. Signing and deleting act on the
+    /// model first: a signature signed since the load waits in PendingSigned until the package is written
+    /// (SignPackage(stream) signs the written package with it), a deleted one that stands in the package
+    /// waits in PendingRemoved (RemoveDeletedParts(stream) takes its part out). Signature lines are shapes (Drawing.SignatureShape) whose
+    /// pending removal (a deleted sheet) RemovePendingLines() carries over to their signatures.
     /// </summary>
-    internal sealed class dcg : IEnumerable<dce>
+    internal sealed class SignatureManager : IEnumerable<WorkbookSignature>
     {
         private readonly SpreadsheetDocument document;
 
-        private readonly List<dce> items = new List<dce>();
+        private readonly List<WorkbookSignature> items = new List<WorkbookSignature>();
 
         /// <summary>Signed since the load: written into the package at save.</summary>
-        public readonly List<dce> h = new List<dce>();
+        public readonly List<WorkbookSignature> PendingSigned = new List<WorkbookSignature>();
 
         /// <summary>Deleted since the load while standing in the package: taken out at save.</summary>
-        public readonly List<dce> i = new List<dce>();
+        public readonly List<WorkbookSignature> PendingRemoved = new List<WorkbookSignature>();
 
-        public dcg(SpreadsheetDocument document)
+        public SignatureManager(SpreadsheetDocument document)
         {
             this.document = document;
         }
@@ -43,25 +43,25 @@ namespace GrapeCity.Documents.Excel.Cryptography
 
         public int Count => this.items.Count;
 
-        public dce this[int index] => this.items[index];
+        public WorkbookSignature this[int index] => this.items[index];
 
-        public IEnumerator<dce> GetEnumerator() => this.items.GetEnumerator();
+        public IEnumerator<WorkbookSignature> GetEnumerator() => this.items.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => this.items.GetEnumerator();
 
-        internal dce Add(Drawing.SignatureShape line)
+        internal WorkbookSignature Add(Drawing.SignatureShape line)
         {
-            dce signature = new dce(this, line);
+            WorkbookSignature signature = new WorkbookSignature(this, line);
             this.items.Add(signature);
             return signature;
         }
 
         /// <summary>A signature signed in the model: it goes into the package at the next save.</summary>
-        internal void MarkSigned(dce signature)
+        internal void MarkSigned(WorkbookSignature signature)
         {
-            if (!this.h.Contains(signature))
+            if (!this.PendingSigned.Contains(signature))
             {
-                this.h.Add(signature);
+                this.PendingSigned.Add(signature);
             }
         }
 
@@ -69,16 +69,16 @@ namespace GrapeCity.Documents.Excel.Cryptography
         /// Deletes a signature: one still waiting to be written is dropped, one standing in the
         /// package waits for its part to be taken out.
         /// </summary>
-        internal void Remove(dce signature)
+        internal void Remove(WorkbookSignature signature)
         {
             if (!this.items.Remove(signature))
             {
                 return;
             }
-            this.h.Remove(signature);
-            if (signature.Data != null && signature.Data.PartName != null && !this.i.Contains(signature))
+            this.PendingSigned.Remove(signature);
+            if (signature.Data != null && signature.Data.PartName != null && !this.PendingRemoved.Contains(signature))
             {
-                this.i.Add(signature);
+                this.PendingRemoved.Add(signature);
             }
         }
 
@@ -90,8 +90,8 @@ namespace GrapeCity.Documents.Excel.Cryptography
         internal void Load(Func<string, byte[]> read)
         {
             this.items.Clear();
-            this.h.Clear();
-            this.i.Clear();
+            this.PendingSigned.Clear();
+            this.PendingRemoved.Clear();
             List<string> names;
             try
             {
@@ -120,53 +120,53 @@ namespace GrapeCity.Documents.Excel.Cryptography
                     // A signature part that cannot be read is listed, and does not hold.
                     data.IsValid = false;
                 }
-                dce signature = new dce(this, null) { Data = data, h = data.IsSignatureLine };
+                WorkbookSignature signature = new WorkbookSignature(this, null) { Data = data, ForSignatureLine = data.IsSignatureLine };
                 this.items.Add(signature);
             }
         }
 
-        /// <summary>Signs the written package in the stream with every signature waiting in h.</summary>
-        public void a(Stream stream)
+        /// <summary>Signs the written package in the stream with every signature waiting in PendingSigned.</summary>
+        public void SignPackage(Stream stream)
         {
-            if (this.h.Count == 0)
+            if (this.PendingSigned.Count == 0)
             {
                 return;
             }
             Dictionary<string, byte[]> parts = PackageSignatureParts.ReadAll(stream);
             Func<string, byte[]> read = name => parts.TryGetValue(name, out byte[] data) ? data : null;
-            foreach (dce signature in this.h)
+            foreach (WorkbookSignature signature in this.PendingSigned)
             {
                 byte[] part = PackageSignatureParts.Sign(read, new List<string>(parts.Keys), signature.Data, signature.SigningCertificate);
                 signature.Data.PartName = PackageSignatureParts.AddSignaturePart(parts, part);
                 signature.Data.IsValid = true;
             }
             PackageSignatureParts.WriteAll(stream, parts);
-            this.h.Clear();
+            this.PendingSigned.Clear();
         }
 
-        /// <summary>Takes the parts of the signatures waiting in i out of the package in the stream.</summary>
-        public void b(Stream stream)
+        /// <summary>Takes the parts of the signatures waiting in PendingRemoved out of the package in the stream.</summary>
+        public void RemoveDeletedParts(Stream stream)
         {
-            if (this.i.Count == 0)
+            if (this.PendingRemoved.Count == 0)
             {
                 return;
             }
             Dictionary<string, byte[]> parts = PackageSignatureParts.ReadAll(stream);
-            foreach (dce signature in this.i)
+            foreach (WorkbookSignature signature in this.PendingRemoved)
             {
                 PackageSignatureParts.RemoveSignaturePart(parts, signature.Data.PartName);
                 signature.Data.PartName = null;
             }
             PackageSignatureParts.WriteAll(stream, parts);
-            this.i.Clear();
+            this.PendingRemoved.Clear();
         }
 
         /// <summary>The signatures of the lines marked for removal (their sheet went) are deleted.</summary>
-        public void e()
+        public void RemovePendingLines()
         {
-            foreach (dce signature in this.items.ToArray())
+            foreach (WorkbookSignature signature in this.items.ToArray())
             {
-                if (signature.f != null && signature.f.d == Drawing.SignatureShape.SignaturesCollectionSynchronizationState.PendingRemove)
+                if (signature.Line != null && signature.Line.d == Drawing.SignatureShape.SignaturesCollectionSynchronizationState.PendingRemove)
                 {
                     this.Remove(signature);
                 }
@@ -174,13 +174,13 @@ namespace GrapeCity.Documents.Excel.Cryptography
         }
 
         /// <summary>The lines added to the model since are taken into the signatures: their marks are settled.</summary>
-        public void f()
+        public void SettleAddedLines()
         {
-            foreach (dce signature in this.items)
+            foreach (WorkbookSignature signature in this.items)
             {
-                if (signature.f != null && signature.f.d == Drawing.SignatureShape.SignaturesCollectionSynchronizationState.PendingAdd)
+                if (signature.Line != null && signature.Line.d == Drawing.SignatureShape.SignaturesCollectionSynchronizationState.PendingAdd)
                 {
-                    signature.f.d = Drawing.SignatureShape.SignaturesCollectionSynchronizationState.Synchronized;
+                    signature.Line.d = Drawing.SignatureShape.SignaturesCollectionSynchronizationState.Synchronized;
                 }
             }
         }
@@ -189,7 +189,7 @@ namespace GrapeCity.Documents.Excel.Cryptography
         /// The signatures that stand in the package are checked again against the package the
         /// document keeps (a workbook opened for its signatures only).
         /// </summary>
-        public void g()
+        public void Revalidate()
         {
             if (!this.document.IsOpen)
             {
@@ -199,7 +199,7 @@ namespace GrapeCity.Documents.Excel.Cryptography
             {
                 Dictionary<string, byte[]> parts = PackageSignatureParts.ReadAll(package);
                 Func<string, byte[]> read = name => parts.TryGetValue(name, out byte[] data) ? data : null;
-                foreach (dce signature in this.items)
+                foreach (WorkbookSignature signature in this.items)
                 {
                     if (signature.Data != null && signature.Data.PartName != null && read(signature.Data.PartName) is byte[] part)
                     {
@@ -213,50 +213,50 @@ namespace GrapeCity.Documents.Excel.Cryptography
         internal void BindLine(Drawing.SignatureShape line)
         {
             Guid id = ((ISignatureSetup)line).Id;
-            foreach (dce signature in this.items)
+            foreach (WorkbookSignature signature in this.items)
             {
-                if (signature.h && signature.f == null && signature.Data != null && signature.Data.SetupId == id)
+                if (signature.ForSignatureLine && signature.Line == null && signature.Data != null && signature.Data.SetupId == id)
                 {
-                    signature.f = line;
+                    signature.Line = line;
                     return;
                 }
             }
-            this.Add(line).h = true;
+            this.Add(line).ForSignatureLine = true;
         }
     }
 
     /// <summary>
-    /// A digital signature of the workbook: a signature line's (h, its shape f) or an invisible
+    /// A digital signature of the workbook: a signature line's (ForSignatureLine, its shape Line) or an invisible
     /// one. Signing records the signer's certificate and what was signed; the package signature
-    /// itself is computed when the workbook is saved (dcg.a).
+    /// itself is computed when the workbook is saved (SignatureManager.SignPackage).
     /// </summary>
-    internal sealed class dce : ISignature
+    internal sealed class WorkbookSignature : ISignature
     {
-        private readonly dcg manager;
+        private readonly SignatureManager manager;
 
-        internal dce(dcg manager, Drawing.SignatureShape line)
+        internal WorkbookSignature(SignatureManager manager, Drawing.SignatureShape line)
         {
             this.manager = manager;
-            this.f = line;
-            this.h = line != null;
+            this.Line = line;
+            this.ForSignatureLine = line != null;
         }
 
         /// <summary>The signature line shape (null for an invisible signature).</summary>
-        public Drawing.SignatureShape f;
+        public Drawing.SignatureShape Line;
 
         /// <summary>Whether the signature belongs to a signature line.</summary>
-        public bool h;
+        public bool ForSignatureLine;
 
         /// <summary>The signature as its part holds it (null while unsigned).</summary>
         internal PackageSignature Data { get; set; }
 
         internal X509Certificate2 SigningCertificate { get; private set; }
 
-        public bool CanSetup => this.h && !this.IsSigned;
+        public bool CanSetup => this.ForSignatureLine && !this.IsSigned;
 
         public IReadOnlySignatureDetails Details => this.Data == null ? null : new SignatureDetailsView(this.Data);
 
-        public bool IsSignatureLine => this.h;
+        public bool IsSignatureLine => this.ForSignatureLine;
 
         public bool IsSigned => this.Data != null;
 
@@ -264,9 +264,9 @@ namespace GrapeCity.Documents.Excel.Cryptography
 
         public ISignatureSet Parent => this.manager.Set;
 
-        public ISignatureSetup Setup => this.f as ISignatureSetup;
+        public ISignatureSetup Setup => this.Line as ISignatureSetup;
 
-        public IShape SignatureLineShape => this.f as IShape;
+        public IShape SignatureLineShape => this.Line as IShape;
 
         public DateTime? SignDate => this.Data?.SignDate;
 
@@ -309,7 +309,7 @@ namespace GrapeCity.Documents.Excel.Cryptography
             {
                 throw new InvalidOperationException("Only a signed signature can be countersigned.");
             }
-            dce counter = this.manager.Add(null);
+            WorkbookSignature counter = this.manager.Add(null);
             counter.SignWith(certificate, null, null);
         }
 
@@ -331,7 +331,7 @@ namespace GrapeCity.Documents.Excel.Cryptography
                 SetupId = this.Setup?.Id ?? Guid.Empty,
                 SignatureText = text,
                 SignatureImage = image,
-                IsSignatureLine = this.h,
+                IsSignatureLine = this.ForSignatureLine,
                 IsValid = true,
             };
             this.manager.MarkSigned(this);
@@ -382,13 +382,13 @@ namespace GrapeCity.Documents.Excel.Cryptography
     /// The workbook's signatures as the public collection (Workbook.Signatures) over the
     /// document's signature manager.
     /// </summary>
-    internal sealed class dck : ISignatureSet
+    internal sealed class SignatureCollection : ISignatureSet
     {
         private readonly Workbook workbook;
 
-        private readonly dcg manager;
+        private readonly SignatureManager manager;
 
-        public dck(Workbook workbook)
+        public SignatureCollection(Workbook workbook)
         {
             this.workbook = workbook;
             this.manager = ((SpreadsheetDocument)workbook.Model).SignatureManager;
@@ -428,7 +428,7 @@ namespace GrapeCity.Documents.Excel.Cryptography
 
         public IEnumerator<ISignature> GetEnumerator()
         {
-            foreach (dce signature in this.manager)
+            foreach (WorkbookSignature signature in this.manager)
             {
                 yield return signature;
             }

@@ -3,9 +3,9 @@ namespace System.IO.Packaging
     /// <summary>
     /// The argument of <see cref="PackagePartEventHandler"/>: the part an event is about.
     /// </summary>
-    internal class k : EventArgs
+    internal class PackagePartEventArgs : EventArgs
     {
-        public k(string partName)
+        public PackagePartEventArgs(string partName)
         {
             PartName = partName;
         }
