@@ -695,14 +695,14 @@ namespace GrapeCity.Documents.Excel
         {
             if (SheetName == RefErrorText)
             {
-                writer.e("#REF!");
+                writer.Append("#REF!");
             }
             else
             {
-                writer.e(GetSheetPrefix(null, format));
+                writer.Append(GetSheetPrefix(null, format));
                 if ((Flags & CellReferenceFlags.Error) == CellReferenceFlags.Error)
                 {
-                    writer.e("#REF!");
+                    writer.Append("#REF!");
                 }
                 else
                 {
@@ -710,39 +710,39 @@ namespace GrapeCity.Documents.Excel
                     {
                         // Relative parts go to the writer as objects rather than text.
                         if (IsColumnRelative)
-                            writer.f(new ColumnReference(startColumn));
+                            writer.AppendOffset(new ColumnReference(startColumn));
                         else
-                            writer.e("$" + CellReferenceHelper.e(startColumn));
+                            writer.Append("$" + CellReferenceHelper.e(startColumn));
                     }
                     if ((Flags & CellReferenceFlags.Row) == CellReferenceFlags.Row)
                     {
                         if (IsRowRelative)
-                            writer.f(new RowReference(startRow));
+                            writer.AppendOffset(new RowReference(startRow));
                         else
-                            writer.e("$" + (startRow + 1).ToString(CultureInfo.InvariantCulture));
+                            writer.Append("$" + (startRow + 1).ToString(CultureInfo.InvariantCulture));
                     }
                     if (IsRange)
                     {
                         if (format != null && format.IsVisible)
-                            writer.e(".");
-                        writer.e(":");
+                            writer.Append(".");
+                        writer.Append(":");
                         // The dot after the colon depends on IsBold while the dot before it
                         // depends on IsVisible; the two are not tied together.
                         if (format != null && format.IsBold)
-                            writer.e(".");
+                            writer.Append(".");
                         if ((Flags & CellReferenceFlags.Column) == CellReferenceFlags.Column)
                         {
                             if (IsLastColumnRelative)
-                                writer.f(new ColumnReference(endColumn));
+                                writer.AppendOffset(new ColumnReference(endColumn));
                             else
-                                writer.e("$" + CellReferenceHelper.e(endColumn));
+                                writer.Append("$" + CellReferenceHelper.e(endColumn));
                         }
                         if ((Flags & CellReferenceFlags.Row) == CellReferenceFlags.Row)
                         {
                             if (IsLastRowRelative)
-                                writer.f(new RowReference(endRow));
+                                writer.AppendOffset(new RowReference(endRow));
                             else
-                                writer.e("$" + (endRow + 1).ToString(CultureInfo.InvariantCulture));
+                                writer.Append("$" + (endRow + 1).ToString(CultureInfo.InvariantCulture));
                         }
                     }
                 }

@@ -50,23 +50,23 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		public override void Write(ValueWriter writer, WriteContext context)
 		{
-			writer.e("{");
+			writer.Append("{");
 			for (int i = 0; i < this.values.po(0); i++)
 			{
 				if (i > 0)
 				{
-					writer.e(";");
+					writer.Append(";");
 				}
 				for (int j = 0; j < this.values.po(1); j++)
 				{
 					if (j > 0)
 					{
-						writer.e(",");
+						writer.Append(",");
 					}
 					ArrayConstant.WriteValue(writer, this.values[i, j]);
 				}
 			}
-			writer.e("}");
+			writer.Append("}");
 		}
 
 		private static void WriteValue(ValueWriter writer, CalcValue2 value)
@@ -74,22 +74,22 @@ namespace GrapeCity.Documents.Excel
 			switch (value.h)
 			{
 				case CellValueType.Empty:
-					writer.e("Empty");
+					writer.Append("Empty");
 					return;
 				case CellValueType.Number:
 					// Invariant culture keeps the decimal separator as "." whatever the current
 					// locale is, so 1.5 is written as 1.5 and not 1,5.
-					writer.e(value.j.ToString(System.Globalization.CultureInfo.InvariantCulture));
+					writer.Append(value.j.ToString(System.Globalization.CultureInfo.InvariantCulture));
 					return;
 				case CellValueType.Text:
-					writer.e("\"" + (value.n ?? string.Empty).Replace("\"", "\"\"") + "\"");
+					writer.Append("\"" + (value.n ?? string.Empty).Replace("\"", "\"\"") + "\"");
 					return;
 				case CellValueType.Logical:
 					// bool.ToString gives "True" or "False", so this writes TRUE or FALSE.
-					writer.e(value.l.ToString().ToUpperInvariant());
+					writer.Append(value.l.ToString().ToUpperInvariant());
 					return;
 				case CellValueType.Error:
-					writer.e(ErrorText.a(value.m));
+					writer.Append(ErrorText.a(value.m));
 					return;
 				// Any other value type writes nothing, leaving an empty slot between separators.
 				default:
@@ -119,7 +119,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		public override void Write(ValueWriter writer, WriteContext context)
 		{
-			writer.e(ErrorText.a(CalcError.Ref));
+			writer.Append(ErrorText.a(CalcError.Ref));
 		}
 	}
 

@@ -260,14 +260,14 @@ namespace GrapeCity.Documents.Excel
 				if (flag3)
 				{
 					this.Arguments[0].Write(writer, formula);
-					writer.e("#");
+					writer.Append("#");
 				}
 				else
 				{
 					bool flag4 = this.FunctionName == "SINGLE" && formula.Alignment == OutputFormat.Invalid;
 					if (flag4)
 					{
-						writer.e("@");
+						writer.Append("@");
 						this.Arguments[0].Write(writer, formula);
 					}
 					else
@@ -291,7 +291,7 @@ namespace GrapeCity.Documents.Excel
 						bool flag7 = this.SheetIndex > 0;
 						if (flag7)
 						{
-							writer.e("[" + this.SheetIndex.ToString() + "]!");
+							writer.Append("[" + this.SheetIndex.ToString() + "]!");
 						}
 						string text = this.FunctionName;
 						bool flag8 = formula.Alignment == OutputFormat.File;
@@ -322,7 +322,7 @@ namespace GrapeCity.Documents.Excel
 						{
 							text = text.Substring("_xludf.".Length);
 						}
-						writer.e(text);
+						writer.Append(text);
 						int num = this.Arguments.Count;
 						// IMAGE is cut to at most five arguments in file output when the formula
 						// is flagged skipped.
@@ -345,7 +345,7 @@ namespace GrapeCity.Documents.Excel
 				bool flag2 = token.IsImplicitIntersection && formula.IsInvalid && formula.Alignment == OutputFormat.Invalid;
 				if (flag2)
 				{
-					writer.e("@");
+					writer.Append("@");
 					FunctionToken functionToken = token as FunctionToken;
 					bool flag3 = functionToken != null && functionToken.HasOperator;
 					if (flag3)
@@ -355,9 +355,9 @@ namespace GrapeCity.Documents.Excel
 						bool flag4 = !OperatorHelper.IsUnaryOperator(functionToken.Op) && OperatorHelper.GetPrecedence(functionToken.Op) < OperatorHelper.GetPrecedence(OperatorCode.Single);
 						if (flag4)
 						{
-							writer.e("(");
+							writer.Append("(");
 							token.Write(writer, formula);
-							writer.e(")");
+							writer.Append(")");
 						}
 						else
 						{
@@ -383,58 +383,58 @@ namespace GrapeCity.Documents.Excel
 			default:
 				return;
 			case OperatorCode.Add:
-				writer.e("+");
+				writer.Append("+");
 				return;
 			case OperatorCode.Sub:
-				writer.e("-");
+				writer.Append("-");
 				return;
 			case OperatorCode.Mul:
-				writer.e("*");
+				writer.Append("*");
 				return;
 			case OperatorCode.Div:
-				writer.e("/");
+				writer.Append("/");
 				return;
 			case OperatorCode.Exp:
-				writer.e("^");
+				writer.Append("^");
 				return;
 			case OperatorCode.Per:
-				writer.e("%");
+				writer.Append("%");
 				return;
 			case OperatorCode.Concat:
-				writer.e("&");
+				writer.Append("&");
 				return;
 			case OperatorCode.Range:
-				writer.e(":");
+				writer.Append(":");
 				return;
 			case OperatorCode.Union:
-				writer.e(",");
+				writer.Append(",");
 				return;
 			case OperatorCode.Intersect:
-				writer.e(" ");
+				writer.Append(" ");
 				return;
 			case OperatorCode.DynamicRange:
-				writer.e("#");
+				writer.Append("#");
 				return;
 			case OperatorCode.Single:
-				writer.e("@");
+				writer.Append("@");
 				return;
 			case OperatorCode.EqualTo:
-				writer.e("=");
+				writer.Append("=");
 				return;
 			case OperatorCode.NotEqualTo:
-				writer.e("<>");
+				writer.Append("<>");
 				return;
 			case OperatorCode.LessThan:
-				writer.e("<");
+				writer.Append("<");
 				return;
 			case OperatorCode.LessThanOrEqualTo:
-				writer.e("<=");
+				writer.Append("<=");
 				return;
 			case OperatorCode.GreaterThan:
-				writer.e(">");
+				writer.Append(">");
 				return;
 			case OperatorCode.GreaterThanOrEqualTo:
-				writer.e(">=");
+				writer.Append(">=");
 				return;
 			}
 		}

@@ -32,6 +32,6 @@ namespace GrapeCity.Documents.Excel
     /// that tree is evaluated, never written back as text (the formula's text comes from its parsed
     /// tree), so the token writes the entry slot it stands for.
     /// </summary>
-    public override void Write(FormulaWriter writer, ParsedFormula formula) => writer.e("#" + this.Index.ToString(System.Globalization.CultureInfo.InvariantCulture));
+    public override void Write(FormulaWriter writer, ParsedFormula formula) => writer.Append("#" + this.Index.ToString(System.Globalization.CultureInfo.InvariantCulture));
   }
 }

@@ -135,7 +135,7 @@ namespace GrapeCity.Documents.Excel
 
         public override void Write(FormulaWriter writer, ParsedFormula formula)
         {
-            writer.e("$" + this.ai.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            writer.Append("$" + this.ai.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
     }
 }

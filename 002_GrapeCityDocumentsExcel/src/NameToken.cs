@@ -366,13 +366,13 @@ namespace GrapeCity.Documents.Excel
 			bool flag10 = this.IsOperatorName && formula.Alignment == OutputFormat.Invalid;
 			if (flag10)
 			{
-				writer.e("[");
+				writer.Append("[");
 			}
-			writer.e(text + text2);
+			writer.Append(text + text2);
 			bool flag11 = this.IsOperatorName && formula.Alignment == OutputFormat.Invalid;
 			if (flag11)
 			{
-				writer.e("]");
+				writer.Append("]");
 			}
 			this.WriteArrayRows(writer, formula);
 		}

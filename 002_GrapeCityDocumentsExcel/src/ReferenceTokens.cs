@@ -96,7 +96,7 @@ namespace GrapeCity.Documents.Excel
 
         public override void Write(FormulaWriter writer, ParsedFormula formula)
         {
-            writer.e(this.GetBookPrefix(formula) + this.w + this.GetItems(formula != null && formula.Alignment == OutputFormat.Invalid));
+            writer.Append(this.GetBookPrefix(formula) + this.w + this.GetItems(formula != null && formula.Alignment == OutputFormat.Invalid));
             this.WriteArrayRows(writer, formula);
         }
 
@@ -246,7 +246,7 @@ namespace GrapeCity.Documents.Excel
 
         public override void Write(FormulaWriter writer, ParsedFormula formula)
         {
-            writer.e(TokenText.Number(this.a));
+            writer.Append(TokenText.Number(this.a));
             this.WriteArrayRows(writer, formula);
         }
     }
@@ -269,7 +269,7 @@ namespace GrapeCity.Documents.Excel
 
         public override void Write(FormulaWriter writer, ParsedFormula formula)
         {
-            writer.e(TokenText.Quoted(this.a));
+            writer.Append(TokenText.Quoted(this.a));
             this.WriteArrayRows(writer, formula);
         }
     }
@@ -292,7 +292,7 @@ namespace GrapeCity.Documents.Excel
 
         public override void Write(FormulaWriter writer, ParsedFormula formula)
         {
-            writer.e(this.a ? "TRUE" : "FALSE");
+            writer.Append(this.a ? "TRUE" : "FALSE");
             this.WriteArrayRows(writer, formula);
         }
     }
@@ -315,7 +315,7 @@ namespace GrapeCity.Documents.Excel
 
         public override void Write(FormulaWriter writer, ParsedFormula formula)
         {
-            writer.e(CalcErrors.GetErrorText(this.a));
+            writer.Append(CalcErrors.GetErrorText(this.a));
             this.WriteArrayRows(writer, formula);
         }
     }
@@ -337,19 +337,19 @@ namespace GrapeCity.Documents.Excel
 
         public override void Write(FormulaWriter writer, ParsedFormula formula)
         {
-            writer.e("(");
+            writer.Append("(");
             for (int i = 0; i < this.Arguments.Count; i++)
             {
                 if (i > 0)
                 {
-                    writer.e(",");
+                    writer.Append(",");
                 }
                 if (this.Arguments[i] != null)
                 {
                     this.Arguments[i].Write(writer, formula);
                 }
             }
-            writer.e(")");
+            writer.Append(")");
             this.WriteArrayRows(writer, formula);
         }
     }

@@ -17,13 +17,13 @@ namespace GrapeCity.Documents.Excel
 				foreach (FormulaToken current in token.ArrayRows)
 				{
 					bool flag2 = true;
-					writer.e("(");
+					writer.Append("(");
 					foreach (FormulaToken current2 in current.Arguments)
 					{
 						bool flag3 = !flag2;
 						if (flag3)
 						{
-							writer.e(",");
+							writer.Append(",");
 						}
 						bool flag4 = current2 != null;
 						if (flag4)
@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Excel
 						}
 						flag2 = false;
 					}
-					writer.e(")");
+					writer.Append(")");
 				}
 			}
 		}
@@ -41,7 +41,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		internal static void WriteArguments(this FormulaToken token, FormulaWriter writer, ParsedFormula formula, int count)
 		{
-			writer.e("(");
+			writer.Append("(");
 			bool flag = true;
 			for (int i = 0; i < count; i++)
 			{
@@ -49,12 +49,12 @@ namespace GrapeCity.Documents.Excel
 				bool flag2 = !flag;
 				if (flag2)
 				{
-					writer.e(",");
+					writer.Append(",");
 				}
 				TokenWriterExtensions.WriteArgument(writer, formula, argument);
 				flag = false;
 			}
-			writer.e(")");
+			writer.Append(")");
 		}
 		private static void WriteArgument(FormulaWriter writer, ParsedFormula formula, FormulaToken token)
 		{
@@ -66,13 +66,13 @@ namespace GrapeCity.Documents.Excel
 				bool flag2 = token.IsImplicitIntersection && formula.IsInvalid && formula.Alignment == OutputFormat.Invalid;
 				if (flag2)
 				{
-					writer.e("@");
+					writer.Append("@");
 					bool flag3 = token is FunctionToken && (token as FunctionToken).HasOperator;
 					if (flag3)
 					{
-						writer.e("(");
+						writer.Append("(");
 						token.Write(writer, formula);
-						writer.e(")");
+						writer.Append(")");
 					}
 					else
 					{

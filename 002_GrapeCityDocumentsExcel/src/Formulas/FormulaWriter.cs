@@ -36,8 +36,8 @@ namespace GrapeCity.Documents.Excel.Formulas
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// Collects a formula's text as its tokens write it (e, or Append), with relative rows and
-    /// columns kept as offsets (f), so the one tree gives the text for any cell:
+    /// Collects a formula's text as its tokens write it (Append), with relative rows and
+    /// columns kept as offsets (AppendOffset), so the one tree gives the text for any cell:
     /// <see cref="GetText"/> puts each offset at the given cell, wrapping around the sheet's
     /// 1048576 rows and 16384 columns as relative references do (a column offset of -1 from A1
     /// is XFD).
@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Excel
 
         private readonly List<object> parts = new List<object>();
 
-        public void e(string text)
+        public void Append(string text)
         {
             if (!string.IsNullOrEmpty(text))
             {
@@ -58,11 +58,9 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        public void Append(string text) => e(text);
+        public void AppendOffset(ColumnReference column) => parts.Add(column);
 
-        public void f(ColumnReference column) => parts.Add(column);
-
-        public void f(RowReference row) => parts.Add(row);
+        public void AppendOffset(RowReference row) => parts.Add(row);
 
         /// <summary>
         /// The formula's text for the cell at (row, column), both 0-based.
@@ -87,8 +85,6 @@ namespace GrapeCity.Documents.Excel
             }
             return text.ToString();
         }
-
-        public string h(int row, int column) => GetText(row, column);
 
         public override string ToString() => GetText(0, 0);
 

@@ -18,14 +18,14 @@ namespace GrapeCity.Documents.Excel.Template
 
         public override bool IsVolatile => false;
 
-        public override void axf(FormulaWriter writer, FormulaContext2 context)
+        public override void WriteFormula(FormulaWriter writer, FormulaContext2 context)
         {
             List<string> items = new List<string>();
             foreach (object value in this.Values)
             {
                 items.Add(System.Convert.ToString(value, CultureInfo.InvariantCulture));
             }
-            writer.e("{" + string.Join(",", items) + "}");
+            writer.Append("{" + string.Join(",", items) + "}");
         }
     }
 }

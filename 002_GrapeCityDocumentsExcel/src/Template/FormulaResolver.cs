@@ -76,7 +76,7 @@ namespace GrapeCity.Documents.Excel.Template
       NameReference nameReference = expression as NameReference;
       if (nameReference != null)
       {
-        return new NamedRangeReference(nameReference.NameParts.ToArray());
+        return new NamedRangeReference(nameReference.Path.ToArray());
       }
       FunctionCall functionCall = expression as FunctionCall;
       if (functionCall != null)

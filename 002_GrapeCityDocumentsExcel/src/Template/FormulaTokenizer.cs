@@ -1598,13 +1598,13 @@ namespace GrapeCity.Documents.Excel.Template
 				return false;
 			}
 			FormulaToken last = this.tokens[this.tokens.Count - 1];
-			if (last.a != TokenKind.Name || last.g != RegexFunctionName.Length)
+			if (last.Kind != TokenKind.Name || last.Length != RegexFunctionName.Length)
 			{
 				return false;
 			}
-			for (int i = 0; i < last.g; i++)
+			for (int i = 0; i < last.Length; i++)
 			{
-				if (char.ToLower(this.chars[last.c + i]) != RegexFunctionName[i])
+				if (char.ToLower(this.chars[last.Start + i]) != RegexFunctionName[i])
 				{
 					return false;
 				}

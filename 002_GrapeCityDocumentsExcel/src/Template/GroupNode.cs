@@ -190,7 +190,7 @@ namespace GrapeCity.Documents.Excel.Template
 
                 // フィルタ後の行番号配列を取得
                 List<int> r = new List<int>();
-                var indis = context.Scope.GetTable((Definition.Binding as NameReference).Names[0]);
+                var indis = context.Scope.GetTable((Definition.Binding as NameReference).Path[0]);
 
                 if (filter == null || filter.Count == 0)
                 {

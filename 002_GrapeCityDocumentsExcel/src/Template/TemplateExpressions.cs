@@ -3,86 +3,81 @@ using System.Collections.Generic;
 namespace GrapeCity.Documents.Excel.Template
 {
     /// <summary>
-    /// A call in a template formula: an operator (a, with its one or two operands in l) or a function
-    /// by name (c) with its arguments in l; f marks a call that may take a null literal.
+    /// A call in a template formula: an Operator (with its one or two operands in OperandList) or a function
+    /// by Name with its arguments in OperandList; AcceptsNull marks a call that may take a null literal.
     /// </summary>
     internal class FunctionCall : Expression2
     {
-        public FunctionOperator a;
-        public string c;
-        public bool f;
+        public FunctionOperator Operator;
+        public string Name;
+        public bool AcceptsNull;
 
         public FunctionCall(FunctionOperator op)
         {
-            this.a = op;
+            this.Operator = op;
         }
 
         public FunctionCall(string name)
         {
-            this.c = name;
-        }
-
-        public string Name
-        {
-            get { return this.c; }
+            this.Name = name;
         }
 
         public bool IsOperator
         {
-            get { return this.a != FunctionOperator.None; }
+            get { return this.Operator != FunctionOperator.None; }
         }
 
         /// <summary>
         /// An operator between its operands (a prefix operator before its one operand, % after it),
         /// a function as name(arg,arg) with empty arguments left empty.
         /// </summary>
-        public override void axf(FormulaWriter writer, FormulaContext2 context)
+        public override void WriteFormula(FormulaWriter writer, FormulaContext2 context)
         {
             if (this.IsOperator)
             {
-                string symbol = OperatorText(this.a);
-                if (this.l.Count == 1)
+                string symbol = OperatorText(this.Operator);
+                if (this.OperandList.Count == 1)
                 {
-                    if (this.a == FunctionOperator.Per)
+                    if (this.Operator == FunctionOperator.Per)
                     {
-                        Write(writer, this.l[0], context);
-                        writer.e(symbol);
+                        Write(writer, this.OperandList[0], context);
+                        writer.Append(symbol);
                     }
                     else
                     {
-                        writer.e(symbol);
-                        Write(writer, this.l[0], context);
+                        writer.Append(symbol);
+                        Write(writer, this.OperandList[0], context);
                     }
                     return;
                 }
-                for (int i = 0; i < this.l.Count; i++)
+                for (int i = 0; i < this.OperandList.Count; i++)
                 {
                     if (i > 0)
                     {
-                        writer.e(symbol);
+                        writer.Append(symbol);
                     }
-                    Write(writer, this.l[i], context);
+                    Write(writer, this.OperandList[i], context);
                 }
                 return;
             }
-            writer.e(this.c);
-            writer.e("(");
-            for (int i = 0; i < this.l.Count; i++)
+            writer.Append(this.Name);
+            writer.Append("(");
+            for (int i = 0; i < this.OperandList.Count; i++)
             {
                 if (i > 0)
                 {
-                    writer.e(",");
+                    writer.Append(",");
                 }
-                Write(writer, this.l[i], context);
+                Write(writer, this.OperandList[i], context);
             }
-            writer.e(")");
+            writer.Append(")");
         }
 
         private static void Write(FormulaWriter writer, Expression2 operand, FormulaContext2 context)
         {
             if (operand != null)
             {
-                operand.axf(writer, context);
+                operand.WriteFormula(writer, context);
             }
         }
 
@@ -120,18 +115,18 @@ namespace GrapeCity.Documents.Excel.Template
     }
 
     /// <summary>
-    /// A cell reference in a template formula: the reference as written (l, with its sheet names) and
+    /// A cell reference in a template formula: the Reference as written (with its sheet names) and
     /// the cell it names (Row, Column) in the template sheet.
     /// </summary>
     internal class CellReferenceOperand : Expression2
     {
-        public new CellReference l;
+        public CellReference Reference;
         private readonly int row;
         private readonly int column;
 
         public CellReferenceOperand(CellReference reference, int row, int column)
         {
-            this.l = reference;
+            this.Reference = reference;
             this.row = row;
             this.column = column;
         }
@@ -146,30 +141,30 @@ namespace GrapeCity.Documents.Excel.Template
             get { return this.column; }
         }
 
-        public override void axf(FormulaWriter writer, FormulaContext2 context)
+        public override void WriteFormula(FormulaWriter writer, FormulaContext2 context)
         {
-            this.l.WriteTo(writer, null);
+            this.Reference.WriteTo(writer, null);
         }
     }
 
     /// <summary>
-    /// Argument lists applied to an expression, x(1,,2)(3): the expression (a) and its lists (b),
+    /// Argument lists applied to an expression, x(1,,2)(3): the expression (Target) and its lists (ArgumentLists),
     /// empty slots null.
     /// </summary>
     internal class OperatorChain : Expression2
     {
-        public Expression2 a;
-        public List<List<Expression2>> b = new List<List<Expression2>>();
+        public Expression2 Target;
+        public List<List<Expression2>> ArgumentLists = new List<List<Expression2>>();
 
         public override bool IsVolatile
         {
             get
             {
-                if (this.a != null && this.a.IsVolatile)
+                if (this.Target != null && this.Target.IsVolatile)
                 {
                     return true;
                 }
-                foreach (List<Expression2> items in this.b)
+                foreach (List<Expression2> items in this.ArgumentLists)
                 {
                     foreach (Expression2 item in items)
                     {
@@ -183,27 +178,27 @@ namespace GrapeCity.Documents.Excel.Template
             }
         }
 
-        public override void axf(FormulaWriter writer, FormulaContext2 context)
+        public override void WriteFormula(FormulaWriter writer, FormulaContext2 context)
         {
-            if (this.a != null)
+            if (this.Target != null)
             {
-                this.a.axf(writer, context);
+                this.Target.WriteFormula(writer, context);
             }
-            foreach (List<Expression2> items in this.b)
+            foreach (List<Expression2> items in this.ArgumentLists)
             {
-                writer.e("(");
+                writer.Append("(");
                 for (int i = 0; i < items.Count; i++)
                 {
                     if (i > 0)
                     {
-                        writer.e(",");
+                        writer.Append(",");
                     }
                     if (items[i] != null)
                     {
-                        items[i].axf(writer, context);
+                        items[i].WriteFormula(writer, context);
                     }
                 }
-                writer.e(")");
+                writer.Append(")");
             }
         }
     }

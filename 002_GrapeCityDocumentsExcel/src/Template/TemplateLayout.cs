@@ -95,8 +95,8 @@ namespace GrapeCity.Documents.Excel.Template
 
     /// <summary>
     /// A data field of a template formula in brackets, as the parser reads it: its table (null for the
-    /// current one), the items it takes (w: #All, #Data, #Headers, #Totals, #This Row) and the field or
-    /// the first and last fields of a run (x, y); Position is where it starts in the formula. It is
+    /// current one), the Items it takes (#All, #Data, #Headers, #Totals, #This Row) and the field or
+    /// the first and last fields of a run (Column, LastColumn); Position is where it starts in the formula. It is
     /// written back as it was given: the table, then one bracketed part, or the parts in brackets
     /// within brackets ([[#Headers],[A]:[B]]).
     /// </summary>
@@ -106,58 +106,58 @@ namespace GrapeCity.Documents.Excel.Template
         {
             this.Position = position;
             this.TableName = tableName;
-            this.w = items;
-            this.x = column;
+            this.Items = items;
+            this.Column = column;
         }
 
         public int Position { get; }
 
         public string TableName { get; }
 
-        public TableItemKind w;
+        public TableItemKind Items;
 
-        public string x;
+        public string Column;
 
-        public string y;
+        public string LastColumn;
 
-        public override void axf(FormulaWriter writer, FormulaContext2 context)
+        public override void WriteFormula(FormulaWriter writer, FormulaContext2 context)
         {
-            writer.e(this.ToText());
+            writer.Append(this.ToText());
         }
 
         /// <summary>The reference as formula text.</summary>
         internal string ToText()
         {
             List<string> parts = new List<string>();
-            if ((this.w & TableItemKind.All) == TableItemKind.All)
+            if ((this.Items & TableItemKind.All) == TableItemKind.All)
             {
                 parts.Add("[#All]");
             }
             else
             {
-                if ((this.w & TableItemKind.Headers) != 0)
+                if ((this.Items & TableItemKind.Headers) != 0)
                 {
                     parts.Add("[#Headers]");
                 }
-                if ((this.w & TableItemKind.Data) != 0)
+                if ((this.Items & TableItemKind.Data) != 0)
                 {
                     parts.Add("[#Data]");
                 }
-                if ((this.w & TableItemKind.Totals) != 0)
+                if ((this.Items & TableItemKind.Totals) != 0)
                 {
                     parts.Add("[#Totals]");
                 }
             }
-            if ((this.w & TableItemKind.ThisRow) != 0)
+            if ((this.Items & TableItemKind.ThisRow) != 0)
             {
                 parts.Add("[#This Row]");
             }
-            if (this.x != null)
+            if (this.Column != null)
             {
-                parts.Add(this.y != null ? "[" + this.x + "]:[" + this.y + "]" : "[" + this.x + "]");
+                parts.Add(this.LastColumn != null ? "[" + this.Column + "]:[" + this.LastColumn + "]" : "[" + this.Column + "]");
             }
             StringBuilder text = new StringBuilder(this.TableName ?? string.Empty);
-            if (parts.Count == 1 && this.y == null)
+            if (parts.Count == 1 && this.LastColumn == null)
             {
                 text.Append(parts[0]);
             }

@@ -3,83 +3,75 @@ using System.Globalization;
 
 namespace GrapeCity.Documents.Excel.Template
 {
-    /// <summary>A text constant of a template formula ("abc", or a table column item read as text): a its text.</summary>
+    /// <summary>A text constant of a template formula ("abc", or a table column item read as text): Value its text.</summary>
     internal sealed class TextLiteral : Expression2
     {
-        public string a;
+        public string Value;
 
         public TextLiteral(string text)
         {
-            this.a = text;
+            this.Value = text;
         }
-
-        public string Value => this.a;
 
         public override bool IsVolatile => false;
 
-        public override void axf(FormulaWriter writer, FormulaContext2 context)
+        public override void WriteFormula(FormulaWriter writer, FormulaContext2 context)
         {
-            writer.e("\"" + (this.a ?? string.Empty).Replace("\"", "\"\"") + "\"");
+            writer.Append("\"" + (this.Value ?? string.Empty).Replace("\"", "\"\"") + "\"");
         }
     }
 
-    /// <summary>A number constant of a template formula: a its value.</summary>
+    /// <summary>A number constant of a template formula: Value its value.</summary>
     internal sealed class NumberLiteral : Expression2
     {
-        public double a;
+        public double Value;
 
         public NumberLiteral(double number)
         {
-            this.a = number;
+            this.Value = number;
         }
-
-        public double Value => this.a;
 
         public override bool IsVolatile => false;
 
-        public override void axf(FormulaWriter writer, FormulaContext2 context)
+        public override void WriteFormula(FormulaWriter writer, FormulaContext2 context)
         {
-            writer.e(this.a.ToString("R", CultureInfo.InvariantCulture));
+            writer.Append(this.Value.ToString("R", CultureInfo.InvariantCulture));
         }
     }
 
-    /// <summary>A logical constant (TRUE/FALSE) of a template formula: a its value.</summary>
+    /// <summary>A logical constant (TRUE/FALSE) of a template formula: Value its value.</summary>
     internal sealed class LogicalLiteral : Expression2
     {
-        public bool a;
+        public bool Value;
 
         public LogicalLiteral(bool value)
         {
-            this.a = value;
+            this.Value = value;
         }
-
-        public bool Value => this.a;
 
         public override bool IsVolatile => false;
 
-        public override void axf(FormulaWriter writer, FormulaContext2 context)
+        public override void WriteFormula(FormulaWriter writer, FormulaContext2 context)
         {
-            writer.e(this.a ? "TRUE" : "FALSE");
+            writer.Append(this.Value ? "TRUE" : "FALSE");
         }
     }
 
-    /// <summary>An error constant (#N/A, #DIV/0!, ...) of a template formula: a the error (#REF! is read as an invalid reference instead).</summary>
+    /// <summary>An error constant (#N/A, #DIV/0!, ...) of a template formula: Value the error (#REF! is read as an invalid reference instead).</summary>
     internal sealed class ErrorLiteral : Expression2
     {
-        public CalcError a;
+        public CalcError Value;
 
         public ErrorLiteral(CalcError error)
         {
-            this.a = error;
+            this.Value = error;
         }
-
-        public CalcError Value => this.a;
 
         public override bool IsVolatile => false;
 
-        public override void axf(FormulaWriter writer, FormulaContext2 context)
+        public override void WriteFormula(FormulaWriter writer, FormulaContext2 context)
         {
-            writer.e(ErrorText(this.a));
+            writer.Append(ErrorText(this.Value));
         }
 
         internal static string ErrorText(CalcError error)
@@ -105,12 +97,12 @@ namespace GrapeCity.Documents.Excel.Template
     }
 
     /// <summary>
-    /// The template keyword null (k the one instance): a filter's "= null" / "&lt;&gt; null" asks for blank or
+    /// The template keyword null (Instance the one instance): a filter's "= null" / "&lt;&gt; null" asks for blank or
     /// non-blank values (the parser turns those into IsBlank filters), and nothing else may compare with it.
     /// </summary>
     internal sealed class NullLiteral : Expression2
     {
-        public static readonly NullLiteral k = new NullLiteral();
+        public static readonly NullLiteral Instance = new NullLiteral();
 
         private NullLiteral()
         {
@@ -118,9 +110,9 @@ namespace GrapeCity.Documents.Excel.Template
 
         public override bool IsVolatile => false;
 
-        public override void axf(FormulaWriter writer, FormulaContext2 context)
+        public override void WriteFormula(FormulaWriter writer, FormulaContext2 context)
         {
-            writer.e("null");
+            writer.Append("null");
         }
     }
 
@@ -130,59 +122,53 @@ namespace GrapeCity.Documents.Excel.Template
     /// </summary>
     internal sealed class ParenthesizedExpression : Expression2
     {
-        public new List<Expression2> Operands => this.l;
+        public new List<Expression2> Operands => this.OperandList;
 
-        public override void axf(FormulaWriter writer, FormulaContext2 context)
+        public override void WriteFormula(FormulaWriter writer, FormulaContext2 context)
         {
-            writer.e("(");
-            for (int i = 0; i < this.l.Count; i++)
+            writer.Append("(");
+            for (int i = 0; i < this.OperandList.Count; i++)
             {
                 if (i > 0)
                 {
-                    writer.e(",");
+                    writer.Append(",");
                 }
-                if (this.l[i] != null)
+                if (this.OperandList[i] != null)
                 {
-                    this.l[i].axf(writer, context);
+                    this.OperandList[i].WriteFormula(writer, context);
                 }
             }
-            writer.e(")");
+            writer.Append(")");
         }
     }
 
     /// <summary>
     /// A scoped name of a template formula (ds.Orders.Amount, 'My Source'.Name): its parts in order, unquoted
-    /// (e; Path, NameParts and Names are the same list), FullName the parts joined by dots. The resolver reads it
+    /// (Path), FullName the parts joined by dots. The resolver reads it
     /// as a named range over those parts, bindings take the first part as the data source's table.
     /// </summary>
     internal sealed class NameReference : Expression2
     {
-        public List<string> e;
+        public List<string> Path;
 
         public NameReference(List<string> names)
         {
-            this.e = names ?? new List<string>();
+            this.Path = names ?? new List<string>();
         }
 
-        public List<string> Path => this.e;
-
-        public List<string> NameParts => this.e;
-
-        public List<string> Names => this.e;
-
-        public string FullName => string.Join(".", this.e);
+        public string FullName => string.Join(".", this.Path);
 
         public override bool IsVolatile => false;
 
-        public override void axf(FormulaWriter writer, FormulaContext2 context)
+        public override void WriteFormula(FormulaWriter writer, FormulaContext2 context)
         {
-            for (int i = 0; i < this.e.Count; i++)
+            for (int i = 0; i < this.Path.Count; i++)
             {
                 if (i > 0)
                 {
-                    writer.e(".");
+                    writer.Append(".");
                 }
-                writer.e(Quoted(this.e[i]));
+                writer.Append(Quoted(this.Path[i]));
             }
         }
 

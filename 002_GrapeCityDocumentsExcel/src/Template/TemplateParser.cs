@@ -231,11 +231,11 @@ namespace GrapeCity.Documents.Excel.Template
                 // formula, so "SUM(A1" parses as "SUM(A1)".
                 foreach (FormulaToken token in tokenList)
                 {
-                    if (token.a == TokenKind.LeftParenthesis)
+                    if (token.Kind == TokenKind.LeftParenthesis)
                     {
                         depth++;
                     }
-                    else if (token.a == TokenKind.RightParenthesis)
+                    else if (token.Kind == TokenKind.RightParenthesis)
                     {
                         depth--;
                     }
@@ -257,10 +257,10 @@ namespace GrapeCity.Documents.Excel.Template
                 Expression2 ret = AnalyzeSubExpr(false);
 
                 // null リテラルの参照チェック
-                ret.k = CheckNull(ret, out bool invalidNull);
-                // A formula that contains both a call with k set (for example PAGENUMBER or
-                // PAGECOUNT) and a call with neither k nor f set is rejected with its own message.
-                if (invalidNull && ret.k)
+                ret.RefersToNull = CheckNull(ret, out bool invalidNull);
+                // A formula that contains both a call with RefersToNull set (for example PAGENUMBER or
+                // PAGECOUNT) and a call with neither RefersToNull nor AcceptsNull set is rejected with its own message.
+                if (invalidNull && ret.RefersToNull)
                 {
                     throw new InvalidTemplateException(string.Format(LocalizedMessages.da, new string(chars)));
                 }
@@ -281,8 +281,8 @@ namespace GrapeCity.Documents.Excel.Template
         }
 
         /// <summary>
-        /// Returns true when any call in the subtree has k set. Calls named pagenumber or pagecount
-        /// are marked here first. invalidNull reports whether any call has neither k nor f set.
+        /// Returns true when any call in the subtree has RefersToNull set. Calls named pagenumber or pagecount
+        /// are marked here first. invalidNull reports whether any call has neither RefersToNull nor AcceptsNull set.
         /// </summary>
         bool CheckNull(Expression2 node, out bool invalidNull)
         {
@@ -295,25 +295,25 @@ namespace GrapeCity.Documents.Excel.Template
 
             if (node is FunctionCall fc)
             {
-                string name = fc.c.ToLower();
+                string name = fc.Name.ToLower();
                 if (name == "pagenumber"
                     || name == "pagecount"
                    )
                 {
-                    node.k = true;
+                    node.RefersToNull = true;
                 }
 
-                if (node.k)
+                if (node.RefersToNull)
                 {
                     retNull = true;
                 }
-                else if (!fc.f)
+                else if (!fc.AcceptsNull)
                 {
                     invalidNull = true;
                 }
             }
 
-            foreach (Expression2 p in node.l)
+            foreach (Expression2 p in node.OperandList)
             {
                 retNull |= CheckNull(p, out bool invalidChild);
                 invalidNull |= invalidChild;
@@ -344,11 +344,11 @@ namespace GrapeCity.Documents.Excel.Template
                 int depth = 0;
                 foreach (FormulaToken token in tokenList)
                 {
-                    if (token.a == TokenKind.LeftParenthesis)
+                    if (token.Kind == TokenKind.LeftParenthesis)
                     {
                         depth++;
                     }
-                    else if (token.a == TokenKind.RightParenthesis)
+                    else if (token.Kind == TokenKind.RightParenthesis)
                     {
                         depth--;
                     }
@@ -370,7 +370,7 @@ namespace GrapeCity.Documents.Excel.Template
                 IList<ExpressionToken> ret = AnalyzeFilter(out int endIndex);
                 if (endIndex >= 0)
                 {
-                    filterBracketPos = tokens[endIndex].c;
+                    filterBracketPos = tokens[endIndex].Start;
                 }
 
                 return ret;
@@ -394,44 +394,44 @@ namespace GrapeCity.Documents.Excel.Template
         /// </summary>
         void MakeFilterSpecialName(FormulaToken current)
         {
-            if (current.a == TokenKind.Name)
+            if (current.Kind == TokenKind.Name)
             {
-                if (current.g >= 2 || current.g <= 4)
+                if (current.Length >= 2 || current.Length <= 4)
                 {
                     string name = GetString(current);
                     if (string.Equals(name, AndKeyword, StringComparison.OrdinalIgnoreCase))
                     {
-                        current.a = TokenKind.And;
-                        current.b = 19;
+                        current.Kind = TokenKind.And;
+                        current.Value = 19;
                     }
 
                     if (string.Equals(name, OrKeyword, StringComparison.OrdinalIgnoreCase))
                     {
-                        current.a = TokenKind.Or;
-                        current.b = 20;
+                        current.Kind = TokenKind.Or;
+                        current.Value = 20;
                     }
 
                     if (string.Equals(name, NotKeyword, StringComparison.OrdinalIgnoreCase))
                     {
-                        current.a = TokenKind.Not;
-                        current.b = 21;
+                        current.Kind = TokenKind.Not;
+                        current.Value = 21;
                     }
 
                     if (string.Equals(name, LikeKeyword, StringComparison.OrdinalIgnoreCase))
                     {
-                        current.a = TokenKind.Like;
-                        current.b = 22;
+                        current.Kind = TokenKind.Like;
+                        current.Value = 22;
                     }
 
                     if (string.Equals(name, RegexKeyword, StringComparison.OrdinalIgnoreCase))
                     {
-                        current.a = TokenKind.Regex;
-                        current.b = 23;
+                        current.Kind = TokenKind.Regex;
+                        current.Value = 23;
                     }
 
                     if (string.Equals(name, NullKeyword, StringComparison.OrdinalIgnoreCase))
                     {
-                        current.a = TokenKind.Null;
+                        current.Kind = TokenKind.Null;
                     }
                 }
             }
@@ -443,7 +443,7 @@ namespace GrapeCity.Documents.Excel.Template
 
             // The option list must end with ")"; a value without a closing parenthesis is not an
             // option list and yields null, so filterBracketPos stays -1.
-            if (tokens[tokens.Length - 1].a != TokenKind.RightParenthesis)
+            if (tokens[tokens.Length - 1].Kind != TokenKind.RightParenthesis)
             {
                 return null;
             }
@@ -456,11 +456,11 @@ namespace GrapeCity.Documents.Excel.Template
             for (int i = 0; i < tokens.Length; i++)
             {
                 FormulaToken current = tokens[i];
-                if (current.a == TokenKind.LeftParenthesis)
+                if (current.Kind == TokenKind.LeftParenthesis)
                 {
                     bracketStack.Push((0, i));
                 }
-                else if (current.a == TokenKind.RightParenthesis)
+                else if (current.Kind == TokenKind.RightParenthesis)
                 {
                     pair = bracketStack.Pop();
                     if (pair.Item1 != 0)
@@ -468,11 +468,11 @@ namespace GrapeCity.Documents.Excel.Template
                         Error();
                     }
                 }
-                else if (current.a == TokenKind.LeftBracket)
+                else if (current.Kind == TokenKind.LeftBracket)
                 {
                     bracketStack.Push((1, i));
                 }
-                else if (current.a == TokenKind.RightBracket)
+                else if (current.Kind == TokenKind.RightBracket)
                 {
                     pair = bracketStack.Pop();
                     if (pair.Item1 != 1)
@@ -480,11 +480,11 @@ namespace GrapeCity.Documents.Excel.Template
                         Error();
                     }
                 }
-                else if (current.a == TokenKind.LeftBrace)
+                else if (current.Kind == TokenKind.LeftBrace)
                 {
                     bracketStack.Push((2, i));
                 }
-                else if (current.a == TokenKind.RightBrace)
+                else if (current.Kind == TokenKind.RightBrace)
                 {
                     pair = bracketStack.Pop();
                     if (pair.Item1 != 2)
@@ -513,7 +513,7 @@ namespace GrapeCity.Documents.Excel.Template
                 {
                     // Anything other than name, dot, name ... "=" before a value means this is not
                     // an option list, so null is returned instead of raising an error.
-                    if (current.a != TokenKind.Name)
+                    if (current.Kind != TokenKind.Name)
                     {
                         return null;
                     }
@@ -526,12 +526,12 @@ namespace GrapeCity.Documents.Excel.Template
                     fieldBuilder.Append(GetString(current));
 
                     current = tokens[++index];
-                    if (current.a == TokenKind.EqualTo)
+                    if (current.Kind == TokenKind.EqualTo)
                     {
                         break;
                     }
 
-                    if (current.a != TokenKind.Dot)
+                    if (current.Kind != TokenKind.Dot)
                     {
                         return null;
                     }
@@ -546,18 +546,18 @@ namespace GrapeCity.Documents.Excel.Template
                 while (true)
                 {
                     current = tokens[index];
-                    if (depth == 0 && (current.a == TokenKind.Comma || current.a == TokenKind.RightParenthesis))
+                    if (depth == 0 && (current.Kind == TokenKind.Comma || current.Kind == TokenKind.RightParenthesis))
                     {
                         break;
                     }
 
-                    if (current.a == TokenKind.LeftBrace || current.a == TokenKind.LeftBracket ||
-                        current.a == TokenKind.LeftParenthesis)
+                    if (current.Kind == TokenKind.LeftBrace || current.Kind == TokenKind.LeftBracket ||
+                        current.Kind == TokenKind.LeftParenthesis)
                     {
                         depth++;
                     }
-                    else if (current.a == TokenKind.RightBrace || current.a == TokenKind.RightBracket ||
-                        current.a == TokenKind.RightParenthesis)
+                    else if (current.Kind == TokenKind.RightBrace || current.Kind == TokenKind.RightBracket ||
+                        current.Kind == TokenKind.RightParenthesis)
                     {
                         depth--;
                     }
@@ -571,7 +571,7 @@ namespace GrapeCity.Documents.Excel.Template
                 index++;
 
                 // Extra commas between pairs are skipped, so "C=A,,R=A1" reads two options.
-                for (; index < tokens.Length - 1 && tokens[index].a == TokenKind.Comma; index++)
+                for (; index < tokens.Length - 1 && tokens[index].Kind == TokenKind.Comma; index++)
                 {
                 }
             }
@@ -826,20 +826,20 @@ namespace GrapeCity.Documents.Excel.Template
             // the same two fields.
             TemplateReference refAddr = new TemplateReference()
             {
-                ipr = (CellRangeFlags)(byte)r.b,
+                ipr = (CellRangeFlags)(byte)r.Value,
             };
 
             if (refAddr.x) // for single row/column refenece
             {
                 if ((refAddr.ipr & CellRangeFlags.Row) == CellRangeFlags.Row)
                 {
-                    refAddr.m = r.e;
-                    refAddr.o = r.f;
+                    refAddr.m = r.Row;
+                    refAddr.o = r.Column;
                 }
                 else
                 {
-                    refAddr.n = r.e;
-                    refAddr.p = r.f;
+                    refAddr.n = r.Row;
+                    refAddr.p = r.Column;
                 }
 
                 tokenIndex += 1;
@@ -847,29 +847,29 @@ namespace GrapeCity.Documents.Excel.Template
             else
             {
                 // A reference directly followed by "." is rejected in option values.
-                if (Peek(1).a == TokenKind.Dot)
+                if (Peek(1).Kind == TokenKind.Dot)
                 {
                     // [S.](address) is not yet supported
                     Error();
                 }
 
-                refAddr.m = r.e;
-                refAddr.n = r.f;
+                refAddr.m = r.Row;
+                refAddr.n = r.Column;
 
                 // lookahead to check if this is cell range(e.g.A1:A2)
                 FormulaToken la = Lookahead();
                 // Lookahead moves onto the token after the reference. For A1:B2, a second
                 // reference that is not itself a range is merged into this one and both extra
                 // tokens are consumed, so tokenIndex ends after B2.
-                if (la.a == TokenKind.Range)
+                if (la.Kind == TokenKind.Range)
                 {
                     // for possible range reference
                     la = Peek(1);
-                    CellRangeFlags lookahead = (CellRangeFlags)(byte)la.b;
+                    CellRangeFlags lookahead = (CellRangeFlags)(byte)la.Value;
 
                     // Relative flags of the second address are copied into the Last* flags so each
                     // corner keeps its own absolute or relative state.
-                    if (la.i && ((lookahead & CellRangeFlags.Range) != CellRangeFlags.Range))
+                    if (la.IsReference && ((lookahead & CellRangeFlags.Range) != CellRangeFlags.Range))
                     {
                         refAddr.ipr |= CellRangeFlags.Range;
                         if ((lookahead & CellRangeFlags.RowIsRelative) == CellRangeFlags.RowIsRelative)
@@ -882,8 +882,8 @@ namespace GrapeCity.Documents.Excel.Template
                             refAddr.ipr |= CellRangeFlags.LastColumnIsRelative;
                         }
 
-                        refAddr.o = la.e;
-                        refAddr.p = la.f;
+                        refAddr.o = la.Row;
+                        refAddr.p = la.Column;
                         tokenIndex += 2;
                     }
                 }
@@ -931,18 +931,18 @@ namespace GrapeCity.Documents.Excel.Template
             FormulaToken current = Current();
 
             ObjectPairToken ctx = new ObjectPairToken();
-            if (current.a == TokenKind.Name)
+            if (current.Kind == TokenKind.Name)
             {
                 StringBuilder sectionBuilder = new StringBuilder();
                 // Stops at "*", the end of the value, or a comma. Any token other than a name or a
                 // dot in between is a syntax error.
-                while (current.a != TokenKind.Mul && current.a != TokenKind.Eof && current.a != TokenKind.Comma)
+                while (current.Kind != TokenKind.Mul && current.Kind != TokenKind.Eof && current.Kind != TokenKind.Comma)
                 {
-                    if (current.a == TokenKind.Name)
+                    if (current.Kind == TokenKind.Name)
                     {
                         sectionBuilder.Append(ConvertQuoted(current, false).ToUpper());
                     }
-                    else if (current.a == TokenKind.Dot)
+                    else if (current.Kind == TokenKind.Dot)
                     {
                         sectionBuilder.Append('.');
                     }
@@ -960,7 +960,7 @@ namespace GrapeCity.Documents.Excel.Template
                     ctx.First = sectionBuilder.ToString();
                 }
             }
-            else if (current.a == TokenKind.Reference)
+            else if (current.Kind == TokenKind.Reference)
             {
                 TemplateReference addr = this.AnalyzeReference(current);
                 // Whole-row or whole-column references are not accepted as a context.
@@ -977,24 +977,24 @@ namespace GrapeCity.Documents.Excel.Template
                 Error();
             }
 
-            if (current.a == TokenKind.Mul)
+            if (current.Kind == TokenKind.Mul)
             {
                 tokenIndex++;
                 current = Current();
 
-                if (current.a == TokenKind.Name)
+                if (current.Kind == TokenKind.Name)
                 {
                     StringBuilder columnBuilder = new StringBuilder();
                     // The second side ends at ")" as well as at a comma or another "*". The value
                     // window's Eof also ends it.
-                    while (current.a != TokenKind.Mul && current.a != TokenKind.RightParenthesis &&
-                        current.a != TokenKind.Comma && current.a != TokenKind.Eof)
+                    while (current.Kind != TokenKind.Mul && current.Kind != TokenKind.RightParenthesis &&
+                        current.Kind != TokenKind.Comma && current.Kind != TokenKind.Eof)
                     {
-                        if (current.a == TokenKind.Name)
+                        if (current.Kind == TokenKind.Name)
                         {
                             columnBuilder.Append(ConvertQuoted(current, false).ToUpper());
                         }
-                        else if (current.a == TokenKind.Dot)
+                        else if (current.Kind == TokenKind.Dot)
                         {
                             columnBuilder.Append('.');
                         }
@@ -1012,7 +1012,7 @@ namespace GrapeCity.Documents.Excel.Template
                         ctx.Second = columnBuilder.ToString();
                     }
                 }
-                else if (current.a == TokenKind.Reference)
+                else if (current.Kind == TokenKind.Reference)
                 {
                     TemplateReference addr = this.AnalyzeReference(current);
                     if (addr.x) // for single row/column refenece
@@ -1038,16 +1038,16 @@ namespace GrapeCity.Documents.Excel.Template
         NameToken AnalyzeRange()
         {
             FormulaToken current = Current();
-            if (current.a == TokenKind.Reference)
+            if (current.Kind == TokenKind.Reference)
             {
                 TemplateReference addr = this.AnalyzeReference(current);
                 return new NameToken() { Reference = addr };
             }
 
-            if (current.a == TokenKind.Name)
+            if (current.Kind == TokenKind.Name)
             {
                 tokenIndex++;
-                if (Current().a == TokenKind.Exclamation)
+                if (Current().Kind == TokenKind.Exclamation)
                 {
                     tokenIndex++;
                     return AnalyzeRange();
@@ -1065,13 +1065,13 @@ namespace GrapeCity.Documents.Excel.Template
         ArrayToken AnalyzeSort()
         {
             FormulaToken current = Current();
-            if (current.a == TokenKind.LeftParenthesis)
+            if (current.Kind == TokenKind.LeftParenthesis)
             {
                 List<(CellReference, SortOrder2, object[])> sortInfoList = new List<(CellReference, SortOrder2, object[])>();
                 current = Lookahead();
-                while (current.a != TokenKind.RightParenthesis)
+                while (current.Kind != TokenKind.RightParenthesis)
                 {
-                    if (current.a != TokenKind.Reference)
+                    if (current.Kind != TokenKind.Reference)
                     {
                         Error();
                     }
@@ -1083,16 +1083,16 @@ namespace GrapeCity.Documents.Excel.Template
                     current = Current();
                     // The custom order list may follow the reference directly, and the order then
                     // stays ascending.
-                    if (current.a == TokenKind.LeftBrace)
+                    if (current.Kind == TokenKind.LeftBrace)
                     {
                         any = AnalyzeAny();
                         current = Current();
                     }
-                    else if (current.a == TokenKind.Name)
+                    else if (current.Kind == TokenKind.Name)
                     {
                         order = AnalyzeRangeOrder(current);
                         current = Lookahead();
-                        if (current.a == TokenKind.LeftBrace)
+                        if (current.Kind == TokenKind.LeftBrace)
                         {
                             any = AnalyzeAny();
                             current = Current();
@@ -1100,16 +1100,16 @@ namespace GrapeCity.Documents.Excel.Template
                     }
 
                     // A trailing comma before ")" is a syntax error, for example "(A1 asc,)".
-                    if (current.a == TokenKind.Comma)
+                    if (current.Kind == TokenKind.Comma)
                     {
                         current = Lookahead();
-                        if (current.a == TokenKind.RightParenthesis)
+                        if (current.Kind == TokenKind.RightParenthesis)
                         {
                             // Syntax Error: should not have comma(,) before right parenthesis())
                             Error();
                         }
                     }
-                    else if (current.a != TokenKind.RightParenthesis)
+                    else if (current.Kind != TokenKind.RightParenthesis)
                     {
                         Error();
                     }
@@ -1127,7 +1127,7 @@ namespace GrapeCity.Documents.Excel.Template
                 return new ArrayToken() { Arguments = sortInfoList };
             }
 
-            if (current.a == TokenKind.LeftBrace)
+            if (current.Kind == TokenKind.LeftBrace)
             {
                 object[] any = AnalyzeAny();
                 TemplateReference addr;
@@ -1142,7 +1142,7 @@ namespace GrapeCity.Documents.Excel.Template
                 return new ArrayToken() { Arguments = sortInfoList };
             }
 
-            if (current.a != TokenKind.Name)
+            if (current.Kind != TokenKind.Name)
             {
                 Error();
             }
@@ -1190,40 +1190,40 @@ namespace GrapeCity.Documents.Excel.Template
             List<object> dataList = new List<object>();
             FormulaToken current = Lookahead();
 
-            while (current.a != TokenKind.RightBrace)
+            while (current.Kind != TokenKind.RightBrace)
             {
-                if (current.a == TokenKind.Number)
+                if (current.Kind == TokenKind.Number)
                 {
-                    string s = new string(chars, current.c, current.g);
+                    string s = new string(chars, current.Start, current.Length);
                     // Numbers use the parse context's number format.
                     dataList.Add(double.Parse(s, parseContext.i));
                 }
-                else if (current.a == TokenKind.Text)
+                else if (current.Kind == TokenKind.Text)
                 {
                     // Drops the surrounding quotes and turns doubled quotes into one, so "a""b"
                     // becomes a"b.
                     string s = new string(
                         chars,
-                        current.c + 1,
-                        current.g - 2);
+                        current.Start + 1,
+                        current.Length - 2);
                     s = s.Replace("\"\"", "\"");
                     dataList.Add(s);
                 }
-                else if (current.a == TokenKind.Logical)
+                else if (current.Kind == TokenKind.Logical)
                 {
-                    dataList.Add(current.b != 0);
+                    dataList.Add(current.Value != 0);
                 }
-                else if (current.a == TokenKind.Error)
+                else if (current.Kind == TokenKind.Error)
                 {
                     tokenIndex++;
                     // #REF! is not allowed as a list value.
-                    if (current.b == (int)CalcError.Ref)
+                    if (current.Value == (int)CalcError.Ref)
                     {
                         Error();
                     }
                     else
                     {
-                        dataList.Add((CalcError)current.b);
+                        dataList.Add((CalcError)current.Value);
                     }
                 }
                 else
@@ -1232,10 +1232,10 @@ namespace GrapeCity.Documents.Excel.Template
                 }
 
                 current = Lookahead();
-                if (current.a == TokenKind.Comma)
+                if (current.Kind == TokenKind.Comma)
                 {
                     current = Lookahead();
-                    if (current.a == TokenKind.RightBrace)
+                    if (current.Kind == TokenKind.RightBrace)
                     {
                         // Syntax Error: should not have comma(,) before right brace(})
                         Error();
@@ -1262,29 +1262,29 @@ namespace GrapeCity.Documents.Excel.Template
         {
             FormulaToken current = Current();
             RangeBoundsToken ret = new RangeBoundsToken();
-            if (current.a == TokenKind.LeftParenthesis)
+            if (current.Kind == TokenKind.LeftParenthesis)
             {
                 Expression2 expression = this.AnalyzeSubExpr(false);
                 ret.Start = BuildCriteria(expression);
                 FormulaToken next = Current();
-                if (next.a == TokenKind.TableItem)
+                if (next.Kind == TokenKind.TableItem)
                 {
                     RangeBoundsToken slice = new RangeBoundsToken();
                     AnalyzeRowSlice(next, slice);
                     ret.End = slice.Start;
                 }
             }
-            else if (current.a == TokenKind.TableItem)
+            else if (current.Kind == TokenKind.TableItem)
             {
                 AnalyzeRowSlice(current, ret);
-                if (Current().a == TokenKind.LeftParenthesis)
+                if (Current().Kind == TokenKind.LeftParenthesis)
                 {
                     RangeBoundsToken criteria = new RangeBoundsToken();
                     Expression2 expression = this.AnalyzeSubExpr(false);
                     criteria.Start = BuildCriteria(expression);
                     AndFilter combined = new AndFilter(ret.Start, criteria.Start);
                     ret.Start = combined;
-                    if (Current().a == TokenKind.TableItem)
+                    if (Current().Kind == TokenKind.TableItem)
                     {
                         Error();
                     }
@@ -1302,12 +1302,12 @@ namespace GrapeCity.Documents.Excel.Template
         {
             // The token text includes its brackets, so fewer than three characters cannot hold a
             // slice.
-            if (token.g < 3)
+            if (token.Length < 3)
             {
                 Error();
             }
 
-            string text = new string(chars, token.c + 1, token.g - 2);
+            string text = new string(chars, token.Start + 1, token.Length - 2);
             // Two or three parts: "[1:10]" gives start 1 and end 10. "[:5:2]" gives no start, end
             // 5 and step 2. Empty parts stay null.
             string[] parts = text.Split(':');
@@ -1364,18 +1364,18 @@ namespace GrapeCity.Documents.Excel.Template
         {
             if (expression is ParenthesizedExpression)
             {
-                if (expression.l == null || expression.l.Count != 1)
+                if (expression.OperandList == null || expression.OperandList.Count != 1)
                 {
                     Error();
                     return null;
                 }
 
-                return BuildCriteria(expression.l[0]);
+                return BuildCriteria(expression.OperandList[0]);
             }
 
             if (expression is FunctionCall call)
             {
-                switch (call.a)
+                switch (call.Operator)
                 {
                     case FunctionOperator.EqualTo:
                     case FunctionOperator.NotEqualTo:
@@ -1391,11 +1391,11 @@ namespace GrapeCity.Documents.Excel.Template
                     case FunctionOperator.And:
                         // And/Or come from binary operators, so both operands are present. Not has
                         // a single operand.
-                        return new AndFilter(BuildCriteria(call.l[0]), BuildCriteria(call.l[1]));
+                        return new AndFilter(BuildCriteria(call.OperandList[0]), BuildCriteria(call.OperandList[1]));
                     case FunctionOperator.Or:
-                        return new OrFilter(BuildCriteria(call.l[0]), BuildCriteria(call.l[1]));
+                        return new OrFilter(BuildCriteria(call.OperandList[0]), BuildCriteria(call.OperandList[1]));
                     case FunctionOperator.Not:
-                        return new NotFilter(BuildCriteria(call.l[0]));
+                        return new NotFilter(BuildCriteria(call.OperandList[0]));
                     default:
                         Error();
                         return null;
@@ -1413,43 +1413,43 @@ namespace GrapeCity.Documents.Excel.Template
         Criteria BuildLikeFilter(FunctionCall call)
         {
             Expression2 field = GetFieldOperand(call);
-            Expression2 pattern = call.l[1];
+            Expression2 pattern = call.OperandList[1];
             if (!(pattern is TextLiteral))
             {
                 Error();
             }
-            else if (((TextLiteral)pattern).a == null)
+            else if (((TextLiteral)pattern).Value == null)
             {
                 Error();
             }
 
-            TextEqualFilter filter = new TextEqualFilter(((NameReference)field).e.ToArray());
-            filter.SetText(((TextLiteral)pattern).a);
+            TextEqualFilter filter = new TextEqualFilter(((NameReference)field).Path.ToArray());
+            filter.SetText(((TextLiteral)pattern).Value);
             return filter;
         }
 
         Criteria BuildRegexFilter(FunctionCall call)
         {
             Expression2 field = GetFieldOperand(call);
-            Expression2 pattern = call.l[1];
+            Expression2 pattern = call.OperandList[1];
             if (!(pattern is TextLiteral))
             {
                 Error();
             }
-            else if (((TextLiteral)pattern).a == null)
+            else if (((TextLiteral)pattern).Value == null)
             {
                 Error();
             }
 
-            RegexFilter filter = new RegexFilter(((NameReference)field).e.ToArray());
-            filter.SetText(((TextLiteral)pattern).a);
+            RegexFilter filter = new RegexFilter(((NameReference)field).Path.ToArray());
+            filter.SetText(((TextLiteral)pattern).Value);
             return filter;
         }
 
         Criteria BuildComparisonFilter(FunctionCall call)
         {
             Expression2 left = GetFieldOperand(call);
-            Expression2 right = call.l[1];
+            Expression2 right = call.OperandList[1];
             NameReference field = left as NameReference;
             if (field == null)
             {
@@ -1458,23 +1458,23 @@ namespace GrapeCity.Documents.Excel.Template
             }
 
             // The field path has one or two segments, for example "Price" or "Order.Price".
-            if (field.e == null || field.e.Count == 0 || field.e.Count > 2)
+            if (field.Path == null || field.Path.Count == 0 || field.Path.Count > 2)
             {
                 Error();
                 return null;
             }
 
-            string[] fieldPath = field.e.ToArray();
+            string[] fieldPath = field.Path.ToArray();
             // A null literal is allowed only with "=" (blank) or "<>" (not blank). Other
             // comparisons with null are a syntax error.
             if (right is NullLiteral)
             {
-                if (call.a == FunctionOperator.EqualTo)
+                if (call.Operator == FunctionOperator.EqualTo)
                 {
                     return new IsBlankFilter(fieldPath);
                 }
 
-                if (call.a == FunctionOperator.NotEqualTo)
+                if (call.Operator == FunctionOperator.NotEqualTo)
                 {
                     return new IsNotBlankFilter(fieldPath);
                 }
@@ -1484,7 +1484,7 @@ namespace GrapeCity.Documents.Excel.Template
             }
 
             FilterBase filter;
-            switch (call.a)
+            switch (call.Operator)
             {
                 case FunctionOperator.EqualTo:
                     filter = new EqualFilter(fieldPath);
@@ -1513,9 +1513,9 @@ namespace GrapeCity.Documents.Excel.Template
             // Comparing with another field needs exactly a two-segment path.
             if (right is NameReference otherField)
             {
-                if (otherField.e != null && otherField.e.Count == 2)
+                if (otherField.Path != null && otherField.Path.Count == 2)
                 {
-                    filter.SetFieldPath(otherField.e.ToArray());
+                    filter.SetFieldPath(otherField.Path.ToArray());
                 }
                 else
                 {
@@ -1524,50 +1524,50 @@ namespace GrapeCity.Documents.Excel.Template
             }
             else if (right is NumberLiteral number)
             {
-                filter.SetNumber(number.a);
+                filter.SetNumber(number.Value);
             }
             else if (right is LogicalLiteral logical)
             {
-                filter.SetBool(logical.a);
+                filter.SetBool(logical.Value);
             }
             else if (right is TextLiteral text)
             {
-                filter.SetText(text.a);
+                filter.SetText(text.Value);
             }
             else if (right is FunctionCall function)
             {
-                if (function.l == null || function.l.Count != 1)
+                if (function.OperandList == null || function.OperandList.Count != 1)
                 {
                     Error();
                 }
 
                 // The DATETIME name matches case-insensitively, and its argument must be a text
                 // literal.
-                if (string.Equals(function.c, "DATETIME", StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(function.Name, "DATETIME", StringComparison.OrdinalIgnoreCase))
                 {
-                    if (!(function.l[0] is TextLiteral))
+                    if (!(function.OperandList[0] is TextLiteral))
                     {
                         Error();
                     }
 
-                    string dateText = ((TextLiteral)function.l[0]).a;
+                    string dateText = ((TextLiteral)function.OperandList[0]).Value;
                     DateTimeKey date = ParseDateTime(dateText);
                     filter.SetDateValue(date);
                 }
                 else
                 {
-                    Expression2 argument = function.l[0];
+                    Expression2 argument = function.OperandList[0];
                     if (!(argument is NumberLiteral))
                     {
                         Error();
                     }
 
-                    double value = ((NumberLiteral)argument).a;
-                    if (function.a == FunctionOperator.Add)
+                    double value = ((NumberLiteral)argument).Value;
+                    if (function.Operator == FunctionOperator.Add)
                     {
                         filter.SetNumber(value);
                     }
-                    else if (function.a == FunctionOperator.Sub)
+                    else if (function.Operator == FunctionOperator.Sub)
                     {
                         filter.SetNumber(-value);
                     }
@@ -1591,17 +1591,17 @@ namespace GrapeCity.Documents.Excel.Template
         /// </summary>
         Expression2 GetFieldOperand(FunctionCall call)
         {
-            if (call.l == null || call.l.Count != 2)
+            if (call.OperandList == null || call.OperandList.Count != 2)
             {
                 Error();
             }
 
-            Expression2 field = call.l[0];
+            Expression2 field = call.OperandList[0];
             if (!(field is NameReference))
             {
                 Error();
             }
-            else if (((NameReference)field).e == null || ((NameReference)field).e.Count == 0)
+            else if (((NameReference)field).Path == null || ((NameReference)field).Path.Count == 0)
             {
                 Error();
             }
@@ -1686,7 +1686,7 @@ namespace GrapeCity.Documents.Excel.Template
         {
             FormulaToken current = Current();
 
-            if (current.a != TokenKind.Name)
+            if (current.Kind != TokenKind.Name)
             {
                 Error();
             }
@@ -1721,7 +1721,7 @@ namespace GrapeCity.Documents.Excel.Template
         {
             FormulaToken current = Current();
 
-            if (current.a != TokenKind.Name)
+            if (current.Kind != TokenKind.Name)
             {
                 Error();
             }
@@ -1760,7 +1760,7 @@ namespace GrapeCity.Documents.Excel.Template
         {
             FormulaToken current = Current();
 
-            if (current.a != TokenKind.Name)
+            if (current.Kind != TokenKind.Name)
             {
                 Error();
             }
@@ -1791,7 +1791,7 @@ namespace GrapeCity.Documents.Excel.Template
         SheetRefToken AnalyzeFillRange()
         {
             FormulaToken current = Current();
-            if (current.a == TokenKind.Reference)
+            if (current.Kind == TokenKind.Reference)
             {
                 TemplateReference addrInfo = this.AnalyzeReference(current);
                 return new SheetRefToken() { Target = addrInfo };
@@ -1810,30 +1810,30 @@ namespace GrapeCity.Documents.Excel.Template
         {
             ValueToken r = new ValueToken();
             FormulaToken current = Current();
-            if (current.a == TokenKind.Number)
+            if (current.Kind == TokenKind.Number)
             {
-                string s = new string(chars, current.c, current.g);
+                string s = new string(chars, current.Start, current.Length);
                 r.Content = double.Parse(s, parseContext.i);
             }
-            else if (current.a == TokenKind.Text)
+            else if (current.Kind == TokenKind.Text)
             {
                 string s = new string(
                     chars,
-                    current.c + 1,
-                    current.g - 2);
+                    current.Start + 1,
+                    current.Length - 2);
                 r.Content = s.Replace("\"\"", "\"");
             }
-            else if (current.a == TokenKind.Logical)
+            else if (current.Kind == TokenKind.Logical)
             {
-                r.Content = current.b != 0;
+                r.Content = current.Value != 0;
             }
-            else if (current.a == TokenKind.Error)
+            else if (current.Kind == TokenKind.Error)
             {
-                r.Content = (CalcError)current.b;
+                r.Content = (CalcError)current.Value;
             }
             else if (options.r)
             {
-                string s = new string(chars, current.c, current.g);
+                string s = new string(chars, current.Start, current.Length);
                 r.Content = s;
             }
             else
@@ -1853,14 +1853,14 @@ namespace GrapeCity.Documents.Excel.Template
         {
             IntegerToken ret = new IntegerToken();
             FormulaToken current = Current();
-            if (current.a == TokenKind.Number)
+            if (current.Kind == TokenKind.Number)
             {
-                string s = new string(chars, current.c, current.g);
+                string s = new string(chars, current.Start, current.Length);
                 ret.Index = int.Parse(s, parseContext.i);
                 tokenIndex++;
                 return ret;
             }
-            else if (current.a == TokenKind.Mul)
+            else if (current.Kind == TokenKind.Mul)
             {
                 ret.Index = -1;
                 tokenIndex++;
@@ -1877,7 +1877,7 @@ namespace GrapeCity.Documents.Excel.Template
         RangeToken AnalyzeRepeatType()
         {
             FormulaToken current = Current();
-            if (current.a != TokenKind.Name)
+            if (current.Kind != TokenKind.Name)
             {
                 Error();
             }
@@ -1911,7 +1911,7 @@ namespace GrapeCity.Documents.Excel.Template
         StructureToken AnalyzeNoRepeatAction()
         {
             FormulaToken current = Current();
-            if (current.a != TokenKind.Name)
+            if (current.Kind != TokenKind.Name)
             {
                 Error();
             }
@@ -1942,7 +1942,7 @@ namespace GrapeCity.Documents.Excel.Template
         TableToken AnalyzeRepeatWithGroup()
         {
             FormulaToken current = Current();
-            if (current.a == TokenKind.Reference)
+            if (current.Kind == TokenKind.Reference)
             {
                 TemplateReference addrInfo = this.AnalyzeReference(current);
                 return new TableToken() { Table = addrInfo };
@@ -1955,13 +1955,13 @@ namespace GrapeCity.Documents.Excel.Template
         FlagToken AnalyseRepeatOutput()
         {
             FormulaToken current = Current();
-            if (current.a != TokenKind.Logical)
+            if (current.Kind != TokenKind.Logical)
             {
                 Error();
             }
 
             FlagToken ret = new FlagToken();
-            ret.Flag = current.b != 0;
+            ret.Flag = current.Value != 0;
             tokenIndex++;
             return ret;
         }
@@ -1972,7 +1972,7 @@ namespace GrapeCity.Documents.Excel.Template
         PrefixToken AnalyzeKeepTogether()
         {
             FormulaToken current = Current();
-            if (current.a != TokenKind.Name)
+            if (current.Kind != TokenKind.Name)
             {
                 Error();
             }
@@ -2007,7 +2007,7 @@ namespace GrapeCity.Documents.Excel.Template
         CellToken AnalyzeAttachTo()
         {
             FormulaToken current = Current();
-            if (current.a == TokenKind.Reference)
+            if (current.Kind == TokenKind.Reference)
             {
                 TemplateReference addrInfo = this.AnalyzeReference(current);
                 return new CellToken() { CellRef = addrInfo };
@@ -2024,12 +2024,12 @@ namespace GrapeCity.Documents.Excel.Template
         MissingToken AnalyzePageBreak()
         {
             FormulaToken current = Current();
-            if (current.a != TokenKind.Logical)
+            if (current.Kind != TokenKind.Logical)
             {
                 Error();
             }
 
-            if (current.b != 0)
+            if (current.Value != 0)
             {
                 MissingToken ret = new MissingToken();
                 tokenIndex++;
@@ -2048,13 +2048,13 @@ namespace GrapeCity.Documents.Excel.Template
         NegationToken AnalyzeImage()
         {
             FormulaToken current = Current();
-            if (current.a != TokenKind.Logical)
+            if (current.Kind != TokenKind.Logical)
             {
                 Error();
             }
 
             NegationToken ret = new NegationToken();
-            ret.IsNegated = current.b != 0;
+            ret.IsNegated = current.Value != 0;
             tokenIndex++;
             return ret;
         }
@@ -2062,17 +2062,17 @@ namespace GrapeCity.Documents.Excel.Template
         NumberToken AnalyzeImageWidth()
         {
             FormulaToken current = Current();
-            if (current.a != TokenKind.Number)
+            if (current.Kind != TokenKind.Number)
             {
                 Error();
             }
 
             // Width is parsed with FormatContext.e and NumberStyles.Float. A following name token
             // "px" in any case converts it with FontMetrics.PointsToPixels.
-            double width = double.Parse(new string(chars, current.c, current.g), NumberStyles.Float, FormatContext.e);
+            double width = double.Parse(new string(chars, current.Start, current.Length), NumberStyles.Float, FormatContext.e);
 
             var nextToken = Lookahead();
-            if (nextToken.a == TokenKind.Name && GetString(nextToken).ToUpperInvariant() == "PX")
+            if (nextToken.Kind == TokenKind.Name && GetString(nextToken).ToUpperInvariant() == "PX")
             {
                 width = FontMetrics.PointsToPixels(width, -1);
             }
@@ -2085,15 +2085,15 @@ namespace GrapeCity.Documents.Excel.Template
         PercentToken AnalyzeImageHeight()
         {
             FormulaToken current = Current();
-            if (current.a != TokenKind.Number)
+            if (current.Kind != TokenKind.Number)
             {
                 Error();
             }
 
             // Height uses the same parsing and "px" handling as width.
-            double height = double.Parse(new string(chars, current.c, current.g), NumberStyles.Float, FormatContext.e);
+            double height = double.Parse(new string(chars, current.Start, current.Length), NumberStyles.Float, FormatContext.e);
             var nextToken = Lookahead();
-            if (nextToken.a == TokenKind.Name && GetString(nextToken).ToUpperInvariant() == "PX")
+            if (nextToken.Kind == TokenKind.Name && GetString(nextToken).ToUpperInvariant() == "PX")
             {
                 height = FontMetrics.PointsToPixels(height, -1);
             }
@@ -2106,13 +2106,13 @@ namespace GrapeCity.Documents.Excel.Template
         LogicalToken AnalyzeImageKeepAspect()
         {
             FormulaToken current = Current();
-            if (current.a != TokenKind.Logical)
+            if (current.Kind != TokenKind.Logical)
             {
                 Error();
             }
 
             LogicalToken ret = new LogicalToken();
-            ret.Logical = current.b != 0;
+            ret.Logical = current.Value != 0;
             tokenIndex++;
             return ret;
         }
@@ -2124,31 +2124,31 @@ namespace GrapeCity.Documents.Excel.Template
         TextToken AnalyzeForm()
         {
             FormulaToken current = Current();
-            if (current.a != TokenKind.LeftBrace)
+            if (current.Kind != TokenKind.LeftBrace)
             {
                 Error();
             }
 
             // Character offsets are used, not token indexes, so the substring keeps the original
             // spacing.
-            int startIndex = tokens[tokenIndex].c;
+            int startIndex = tokens[tokenIndex].Start;
             int endIndex = startIndex;
             int depth = 0;
             while (true)
             {
                 current = Current();
-                if (current.a == TokenKind.LeftBrace)
+                if (current.Kind == TokenKind.LeftBrace)
                 {
                     depth++;
                 }
-                else if (current.a == TokenKind.RightBrace)
+                else if (current.Kind == TokenKind.RightBrace)
                 {
                     depth--;
                 }
 
                 if (depth == 0)
                 {
-                    endIndex = current.c;
+                    endIndex = current.Start;
                     break;
                 }
 
@@ -2162,19 +2162,19 @@ namespace GrapeCity.Documents.Excel.Template
         }
 
         /// <summary>
-        /// Writes a parsed tree back to formula text. Each node writes itself through axf.
+        /// Writes a parsed tree back to formula text. Each node writes itself through WriteFormula.
         /// </summary>
         public string Format(Expression2 node, FormulaContext2 context)
         {
             FormulaWriter writer = new FormulaWriter();
             this.Visit(writer, node, context);
 
-            return writer.h(context.ogi, context.b);
+            return writer.GetText(context.ogi, context.b);
         }
 
         public void Visit(FormulaWriter builder, Expression2 node, FormulaContext2 context)
         {
-            node?.axf(builder, context);
+            node?.WriteFormula(builder, context);
         }
 
         /// <summary>
@@ -2185,7 +2185,7 @@ namespace GrapeCity.Documents.Excel.Template
         {
             Expression2 item = null;
             FormulaToken current = Current();
-            if (current.m)
+            if (current.IsOperator)
             {
                 item = AnalyzeLeading(item);
             }
@@ -2195,7 +2195,7 @@ namespace GrapeCity.Documents.Excel.Template
             }
 
             current = Current();
-            while (current.m)
+            while (current.IsOperator)
             {
                 item = AnalyzeLeading(item);
                 current = Current();
@@ -2213,13 +2213,13 @@ namespace GrapeCity.Documents.Excel.Template
             // with q set but n not set cannot follow.
             if (left == null)
             {
-                if (!current.q)
+                if (!current.IsPrefixOperator)
                 {
                     Error();
                     return null;
                 }
             }
-            else if (current.q && !current.n)
+            else if (current.IsPrefixOperator && !current.IsBinaryOperator)
             {
                 Error();
                 return null;
@@ -2229,11 +2229,11 @@ namespace GrapeCity.Documents.Excel.Template
             // Tokens with n or q set take a right operand. It keeps absorbing later operators
             // whose p is greater than this one's, so those bind into the right side. The left side
             // is folded only by the caller's loop.
-            if (current.n || current.q)
+            if (current.IsBinaryOperator || current.IsPrefixOperator)
             {
                 // if prefix. do not call AnalyzePostfix() yet. we need to parse leading op's right node.
                 FormulaToken next = Current();
-                if (next.m)
+                if (next.IsOperator)
                 {
                     l = AnalyzeLeading(null);
                 }
@@ -2243,7 +2243,7 @@ namespace GrapeCity.Documents.Excel.Template
                 }
 
                 next = Current();
-                while (next.m && next.p > current.p)
+                while (next.IsOperator && next.Precedence > current.Precedence)
                 {
                     l = AnalyzeLeading(l);
                     next = Current();
@@ -2252,15 +2252,15 @@ namespace GrapeCity.Documents.Excel.Template
 
             // The token's b holds the operator code. Operands are left first, then right, and a
             // missing one is not added.
-            FunctionCall node = new FunctionCall((FunctionOperator)(byte)current.b);
+            FunctionCall node = new FunctionCall((FunctionOperator)(byte)current.Value);
             if (left != null)
             {
-                node.l.Add(left);
+                node.OperandList.Add(left);
             }
 
             if (l != null)
             {
-                node.l.Add(l);
+                node.OperandList.Add(l);
             }
 
             return node;
@@ -2275,9 +2275,9 @@ namespace GrapeCity.Documents.Excel.Template
         {
             List<Expression2> items = new List<Expression2>();
             FormulaToken current = Lookahead();
-            while (current.a != TokenKind.RightParenthesis)
+            while (current.Kind != TokenKind.RightParenthesis)
             {
-                if (current.a == TokenKind.Comma)
+                if (current.Kind == TokenKind.Comma)
                 {
                     items.Add(null);
                     current = Lookahead();
@@ -2286,12 +2286,12 @@ namespace GrapeCity.Documents.Excel.Template
                 {
                     items.Add(AnalyzeSubExpr(false));
                     current = Current();
-                    if (current.a == TokenKind.RightParenthesis)
+                    if (current.Kind == TokenKind.RightParenthesis)
                     {
                         break;
                     }
 
-                    if (current.a != TokenKind.Comma)
+                    if (current.Kind != TokenKind.Comma)
                     {
                         Error();
                     }
@@ -2299,7 +2299,7 @@ namespace GrapeCity.Documents.Excel.Template
                     current = Lookahead();
                 }
 
-                if (current.a == TokenKind.RightParenthesis)
+                if (current.Kind == TokenKind.RightParenthesis)
                 {
                     items.Add(null);
                     break;
@@ -2312,13 +2312,13 @@ namespace GrapeCity.Documents.Excel.Template
             if (ref_ == null)
             {
                 ref_ = new OperatorChain();
-                ref_.a = r;
+                ref_.Target = r;
             }
 
-            ref_.b.Add(items);
+            ref_.ArgumentLists.Add(items);
 
             current = Lookahead();
-            if (current.a == TokenKind.LeftParenthesis)
+            if (current.Kind == TokenKind.LeftParenthesis)
             {
                 ref_ = AnalyzeArray(ref_);
             }
@@ -2336,15 +2336,15 @@ namespace GrapeCity.Documents.Excel.Template
 
             Expression2 inner = AnalyzeSubExpr(true);
 
-            if (Current().a != TokenKind.RightParenthesis)
+            if (Current().Kind != TokenKind.RightParenthesis)
             {
                 Error();
             }
 
             Expression2 l = new ParenthesizedExpression();
-            l.l.Add(inner);
+            l.OperandList.Add(inner);
 
-            if (Lookahead().a == TokenKind.LeftParenthesis)
+            if (Lookahead().Kind == TokenKind.LeftParenthesis)
             {
                 l = AnalyzeArray(l);
             }
@@ -2362,25 +2362,25 @@ namespace GrapeCity.Documents.Excel.Template
             this.tokenIndex++;
 
             FormulaToken current = Current();
-            while (current.a != TokenKind.RightParenthesis)
+            while (current.Kind != TokenKind.RightParenthesis)
             {
-                if (current.a == TokenKind.Comma)
+                if (current.Kind == TokenKind.Comma)
                 {
-                    ret.l.Add(null);
+                    ret.OperandList.Add(null);
                     current = Lookahead();
                     continue;
                 }
 
                 Expression2 n = this.AnalyzeSubExpr(false);
-                ret.l.Add(n);
+                ret.OperandList.Add(n);
 
                 current = Current();
-                if (current.a == TokenKind.RightParenthesis)
+                if (current.Kind == TokenKind.RightParenthesis)
                 {
                     break;
                 }
 
-                if (current.a != TokenKind.Comma)
+                if (current.Kind != TokenKind.Comma)
                 {
                     Error();
                 }
@@ -2388,9 +2388,9 @@ namespace GrapeCity.Documents.Excel.Template
                 current = Lookahead();
             }
 
-            if (this.Peek(-1).a == TokenKind.Comma)
+            if (this.Peek(-1).Kind == TokenKind.Comma)
             {
-                ret.l.Add(null);
+                ret.OperandList.Add(null);
             }
 
             this.tokenIndex++;
@@ -2399,16 +2399,16 @@ namespace GrapeCity.Documents.Excel.Template
 
         string GetString(FormulaToken tok)
         {
-            return new string(chars, tok.c, tok.g);
+            return new string(chars, tok.Start, tok.Length);
         }
 
         Expression2 AnalyzeArrayConst()
         {
             FormulaToken current = Lookahead();
             List<object> values = new List<object>();
-            for (; current.a != TokenKind.RightBrace; current = Lookahead())
+            for (; current.Kind != TokenKind.RightBrace; current = Lookahead())
             {
-                if (current.a == TokenKind.Number)
+                if (current.Kind == TokenKind.Number)
                 {
                     values.Add(double.Parse(this.GetString(current)));
                 }
@@ -2428,11 +2428,11 @@ namespace GrapeCity.Documents.Excel.Template
             string sheetName = null;
             var flickCommaCount = removeFormatChar ? 1 : 0;
 
-            if (chars[current.c] == '\'')
+            if (chars[current.Start] == '\'')
             {
                 List<char> buf = new List<char>();
 
-                for (int i = current.c + 1; i < current.c + current.g - 1 - flickCommaCount; i++)
+                for (int i = current.Start + 1; i < current.Start + current.Length - 1 - flickCommaCount; i++)
                 {
                     buf.Add(chars[i]);
                     if (chars[i] == '\'' && chars[i + 1] == '\'')
@@ -2445,7 +2445,7 @@ namespace GrapeCity.Documents.Excel.Template
                 return sheetName;
             }
 
-            sheetName = new string(chars, current.c, current.g - flickCommaCount);
+            sheetName = new string(chars, current.Start, current.Length - flickCommaCount);
             return sheetName;
         }
 
@@ -2520,13 +2520,13 @@ namespace GrapeCity.Documents.Excel.Template
         {
             string text = null;
 
-            if (chars[tok.c] == '[')
+            if (chars[tok.Start] == '[')
             {
-                text = new string(chars, tok.c + 1, tok.g - 2);
+                text = new string(chars, tok.Start + 1, tok.Length - 2);
             }
             else
             {
-                text = new string(chars, tok.c, tok.g);
+                text = new string(chars, tok.Start, tok.Length);
             }
 
             text = text.Replace("'#", "#");
@@ -2543,13 +2543,13 @@ namespace GrapeCity.Documents.Excel.Template
         /// </summary>
         void AnalyzeTableDataRef(TableReference dtor, FormulaToken tok)
         {
-            TableItemKind item = (TableItemKind)tok.b;
+            TableItemKind item = (TableItemKind)tok.Value;
             if (item == TableItemKind.At)
             {
                 Error();
             }
 
-            if ((dtor.w & item) != 0)
+            if ((dtor.Items & item) != 0)
             {
                 // [[#All], [#All]] is a syntax error
                 Error();
@@ -2559,9 +2559,9 @@ namespace GrapeCity.Documents.Excel.Template
             // below.
             if (item != TableItemKind.Column)
             {
-                dtor.w |= item;
+                dtor.Items |= item;
 
-                if (dtor.w == TableItemKind.All && item != TableItemKind.All)
+                if (dtor.Items == TableItemKind.All && item != TableItemKind.All)
                 {
                     // Syntax Error: [[#All],[#ThisRow]]
                     Error();
@@ -2571,7 +2571,7 @@ namespace GrapeCity.Documents.Excel.Template
                 return;
             }
 
-            if (dtor.x != null)
+            if (dtor.Column != null)
             {
                 // [[#Headers], Column1, Column2] case is a syntax error.
                 Error();
@@ -2583,11 +2583,11 @@ namespace GrapeCity.Documents.Excel.Template
             // "Col1:Col2" is a column range. The token after ":" must be another column, and both
             // tokens are consumed. For a single column, the Lookahead above has already consumed
             // it.
-            if (nextTok.a == TokenKind.Range)
+            if (nextTok.Kind == TokenKind.Range)
             {
                 // Column1:Column2 case
                 nextTok = Lookahead();
-                if (nextTok.a != TokenKind.TableItem || nextTok.b != (int)TableItemKind.Column)
+                if (nextTok.Kind != TokenKind.TableItem || nextTok.Value != (int)TableItemKind.Column)
                 {
                     // Syntax Error after ':'
                     Error();
@@ -2595,8 +2595,8 @@ namespace GrapeCity.Documents.Excel.Template
                 column2 = this.FormatIdentifier(nextTok);
                 tokenIndex++;
             }
-            dtor.x = column1;
-            dtor.y = column2;
+            dtor.Column = column1;
+            dtor.LastColumn = column2;
         }
 
         /// <summary>
@@ -2604,7 +2604,7 @@ namespace GrapeCity.Documents.Excel.Template
         /// </summary>
         string AnalyzeTableColumnItem(FormulaToken tok)
         {
-            string strTok = new string(chars, tok.c + 1, tok.g - 2);
+            string strTok = new string(chars, tok.Start + 1, tok.Length - 2);
             return strTok.Replace("\"\"", "\"");
         }
 
@@ -2614,8 +2614,8 @@ namespace GrapeCity.Documents.Excel.Template
         /// </summary>
         string ConvertToSingleDoubleQuoted(FormulaToken tok)
         {
-            StringBuilder buf = new StringBuilder(tok.g - 2);
-            for (int i = tok.c + 1, end = tok.d - 1; i < end; i++)
+            StringBuilder buf = new StringBuilder(tok.Length - 2);
+            for (int i = tok.Start + 1, end = tok.End - 1; i < end; i++)
             {
                 char ch = chars[i];
                 if ((ch == '\\') && (i + 1 < end) && (chars[i + 1] == '\"'))
@@ -2637,17 +2637,17 @@ namespace GrapeCity.Documents.Excel.Template
         /// </summary>
         Expression2 AnalyzeOperand(FormulaToken tok)
         {
-            if (tok.a == TokenKind.Number)
+            if (tok.Kind == TokenKind.Number)
             {
                 tokenIndex++;
-                string s = new string(chars, tok.c, tok.g);
+                string s = new string(chars, tok.Start, tok.Length);
                 return new NumberLiteral(double.Parse(s, parseContext.i));
             }
 
-            if (tok.a == TokenKind.Text)
+            if (tok.Kind == TokenKind.Text)
             {
                 tokenIndex++;
-                if ((tok.b == 1))
+                if ((tok.Value == 1))
                 {
                     return new TextLiteral(this.ConvertToSingleDoubleQuoted(tok));
                 }
@@ -2655,27 +2655,27 @@ namespace GrapeCity.Documents.Excel.Template
                 return new TextLiteral(this.AnalyzeTableColumnItem(tok));
             }
 
-            if (tok.a == TokenKind.Logical)
+            if (tok.Kind == TokenKind.Logical)
             {
                 tokenIndex++;
-                return new LogicalLiteral(tok.b != 0);
+                return new LogicalLiteral(tok.Value != 0);
             }
 
-            if (tok.a == TokenKind.Null)
+            if (tok.Kind == TokenKind.Null)
             {
                 tokenIndex++;
-                return NullLiteral.k;
+                return NullLiteral.Instance;
             }
 
-            if (tok.a == TokenKind.Error)
+            if (tok.Kind == TokenKind.Error)
             {
                 tokenIndex++;
-                if ((tok.b == (int)CalcError.Ref))
+                if ((tok.Value == (int)CalcError.Ref))
                 {
                     return new CellReferenceOperand(new CellReference() { ohh = CellReferenceFlags.Error }, 0, 0);
                 }
 
-                return new ErrorLiteral((CalcError)tok.b);
+                return new ErrorLiteral((CalcError)tok.Value);
             }
 
             Error();
@@ -2691,36 +2691,36 @@ namespace GrapeCity.Documents.Excel.Template
         {
             FormulaToken tok = Current();
 
-            CellReference addrInfo = new CellReference() { ohh = (CellReferenceFlags)(byte)tok.b };
+            CellReference addrInfo = new CellReference() { ohh = (CellReferenceFlags)(byte)tok.Value };
             if (addrInfo.x) // for single row/column refenece
             {
                 if ((addrInfo.ohh & CellReferenceFlags.Row) == CellReferenceFlags.Row)
                 {
-                    addrInfo.m = tok.e;
-                    addrInfo.o = tok.f;
+                    addrInfo.m = tok.Row;
+                    addrInfo.o = tok.Column;
                 }
                 else
                 {
-                    addrInfo.n = tok.e;
-                    addrInfo.p = tok.f;
+                    addrInfo.n = tok.Row;
+                    addrInfo.p = tok.Column;
                 }
 
                 tokenIndex++;
             }
             else
             {
-                addrInfo.m = tok.e;
-                addrInfo.n = tok.f;
+                addrInfo.m = tok.Row;
+                addrInfo.n = tok.Column;
 
                 // lookahead to check if this is cell range(e.g.A1:A2)
                 FormulaToken la = Lookahead();
-                if (la.a == TokenKind.Range)
+                if (la.Kind == TokenKind.Range)
                 {
                     // for possible range reference
                     la = Peek(1);
-                    CellReferenceFlags lookahead = (CellReferenceFlags)(byte)la.b;
+                    CellReferenceFlags lookahead = (CellReferenceFlags)(byte)la.Value;
 
-                    if (la.i && ((lookahead & CellReferenceFlags.Range) != CellReferenceFlags.Range))
+                    if (la.IsReference && ((lookahead & CellReferenceFlags.Range) != CellReferenceFlags.Range))
                     {
                         addrInfo.ohh |= CellReferenceFlags.Range;
                         if ((lookahead & CellReferenceFlags.RowIsRelative) == CellReferenceFlags.RowIsRelative)
@@ -2733,8 +2733,8 @@ namespace GrapeCity.Documents.Excel.Template
                             addrInfo.ohh |= CellReferenceFlags.LastColumnIsRelative;
                         }
 
-                        addrInfo.o = la.e;
-                        addrInfo.p = la.f;
+                        addrInfo.o = la.Row;
+                        addrInfo.p = la.Column;
                         tokenIndex += 2;
                     }
                 }
@@ -2814,7 +2814,7 @@ namespace GrapeCity.Documents.Excel.Template
         /// </summary>
         bool IsRowNumber(FormulaToken tok)
         {
-            return tok.a == TokenKind.Number && tok.c < chars.Length && chars[tok.c] == '.';
+            return tok.Kind == TokenKind.Number && tok.Start < chars.Length && chars[tok.Start] == '.';
         }
 
         /// <summary>
@@ -2834,41 +2834,41 @@ namespace GrapeCity.Documents.Excel.Template
 
             while (true)
             {
-                if (next.a == TokenKind.Name || next.a == TokenKind.Reference)
+                if (next.Kind == TokenKind.Name || next.Kind == TokenKind.Reference)
                 {
-                    if (chars[next.c] == '\'')
+                    if (chars[next.Start] == '\'')
                     {
-                        names.Add(new string(chars, next.c + 1, next.d - next.c - 2));
+                        names.Add(new string(chars, next.Start + 1, next.End - next.Start - 2));
                     }
                     else
                     {
-                        names.Add(new string(chars, next.c, next.d - next.c));
+                        names.Add(new string(chars, next.Start, next.End - next.Start));
                     }
                 }
-                else if (next.a == TokenKind.Number)
+                else if (next.Kind == TokenKind.Number)
                 {
                     var next2 = Peek(1);
-                    if (next2.a == TokenKind.Name || next2.a == TokenKind.Reference)
+                    if (next2.Kind == TokenKind.Name || next2.Kind == TokenKind.Reference)
                     {
                         // 例： "123.abc!A1"
-                        names.Add(new string(chars, next.c, next2.d - next.c));
+                        names.Add(new string(chars, next.Start, next2.End - next.Start));
                         Lookahead();
                     }
-                    else if (next2.a == TokenKind.Dot || next2.a == TokenKind.Eof || IsRowNumber(next2))
+                    else if (next2.Kind == TokenKind.Dot || next2.Kind == TokenKind.Eof || IsRowNumber(next2))
                     {
-                        names.Add(new string(chars, next.c, next.d - next.c));
+                        names.Add(new string(chars, next.Start, next.End - next.Start));
                     }
                 }
 
                 next = Lookahead();
 
-                if (next.a != TokenKind.Dot)
+                if (next.Kind != TokenKind.Dot)
                 {
                     if (this.IsRowNumber(next))
                     {
                         // Replaces the ".5"-style token with a number token starting one character
                         // later, so the next pass adds "5" as its own segment.
-                        next = new FormulaToken(TokenKind.Number, 0, next.c + 1, next.g - 1);
+                        next = new FormulaToken(TokenKind.Number, 0, next.Start + 1, next.Length - 1);
                     }
                     else
                     {
@@ -2878,11 +2878,11 @@ namespace GrapeCity.Documents.Excel.Template
                 else
                 {
                     next = Lookahead();
-                    if (next.a != TokenKind.Name)
+                    if (next.Kind != TokenKind.Name)
                     {
-                        if (next.a != TokenKind.Reference)
+                        if (next.Kind != TokenKind.Reference)
                         {
-                            if (next.a != TokenKind.Number)
+                            if (next.Kind != TokenKind.Number)
                             {
                                 Error();
                             }
@@ -2897,12 +2897,12 @@ namespace GrapeCity.Documents.Excel.Template
 
             // What follows the segments decides the kind: "(" for a function call, "!" for a sheet
             // reference, "Sheet1:Sheet3!" for a sheet range, otherwise a scoped name.
-            if (next.a == TokenKind.LeftParenthesis)
+            if (next.Kind == TokenKind.LeftParenthesis)
             {
                 return this.AnalyzeFunction(JoinName(names));
             }
 
-            if (next.a == TokenKind.Exclamation)
+            if (next.Kind == TokenKind.Exclamation)
             {
                 // Sheet-qualified references allow only a single, undotted sheet name.
                 if (names.Count > 1)
@@ -2913,7 +2913,7 @@ namespace GrapeCity.Documents.Excel.Template
                 return this.AnalyzeSheetNameRef(names[0], null);
             }
 
-            if (next.a == TokenKind.Range)
+            if (next.Kind == TokenKind.Range)
             {
                 if (names.Count > 1)
                 {
@@ -2921,15 +2921,15 @@ namespace GrapeCity.Documents.Excel.Template
                 }
 
                 next = Lookahead();
-                if (next.a == TokenKind.Name)
+                if (next.Kind == TokenKind.Name)
                 {
-                    if (chars[next.c] == '\'')
+                    if (chars[next.Start] == '\'')
                     {
-                        names.Add(new string(chars, next.c + 1, next.d - next.c - 2));
+                        names.Add(new string(chars, next.Start + 1, next.End - next.Start - 2));
                     }
                     else
                     {
-                        names.Add(new string(chars, next.c, next.d - next.c));
+                        names.Add(new string(chars, next.Start, next.End - next.Start));
                     }
                 }
                 else
@@ -2937,7 +2937,7 @@ namespace GrapeCity.Documents.Excel.Template
                     Error();
                 }
 
-                if (Lookahead().a != TokenKind.Exclamation)
+                if (Lookahead().Kind != TokenKind.Exclamation)
                 {
                     Error();
                 }
@@ -2984,8 +2984,8 @@ namespace GrapeCity.Documents.Excel.Template
         {
             tokenIndex++;
             CellReferenceOperand lhs = this.AnalyzeReference();
-            lhs.l.ohf = firstName;
-            lhs.l.ohg = lastName;
+            lhs.Reference.ohf = firstName;
+            lhs.Reference.ohg = lastName;
             return lhs;
         }
 
@@ -3000,25 +3000,25 @@ namespace GrapeCity.Documents.Excel.Template
             Expression2 r = new FunctionCall(funcName);
 
             tok = Lookahead();
-            while (tok.a != TokenKind.RightParenthesis)
+            while (tok.Kind != TokenKind.RightParenthesis)
             {
-                if (tok.a == TokenKind.Comma)
+                if (tok.Kind == TokenKind.Comma)
                 {
-                    r.l.Add(null);
+                    r.OperandList.Add(null);
                     tok = Lookahead();
                     continue;
                 }
 
                 Expression2 arg = this.AnalyzeSubExpr(false);
-                r.l.Add(arg);
+                r.OperandList.Add(arg);
 
                 tok = Current();
-                if (tok.a == TokenKind.RightParenthesis)
+                if (tok.Kind == TokenKind.RightParenthesis)
                 {
                     break;
                 }
 
-                if (tok.a != TokenKind.Comma)
+                if (tok.Kind != TokenKind.Comma)
                 {
                     Error();
                 }
@@ -3026,14 +3026,14 @@ namespace GrapeCity.Documents.Excel.Template
                 tok = Lookahead();
             }
 
-            if (this.Peek(-1).a == TokenKind.Comma) // it means last argument is void
+            if (this.Peek(-1).Kind == TokenKind.Comma) // it means last argument is void
             {
-                r.l.Add(null);
+                r.OperandList.Add(null);
             }
 
             tok = Lookahead();
 
-            if (tok.a == TokenKind.LeftParenthesis)
+            if (tok.Kind == TokenKind.LeftParenthesis)
             {
                 this.AnalyzeVoidList();
             }
@@ -3045,29 +3045,29 @@ namespace GrapeCity.Documents.Excel.Template
         {
             FormulaToken tok = Current();
 
-            if (tok.a == TokenKind.LeftParenthesis)
+            if (tok.Kind == TokenKind.LeftParenthesis)
             {
                 return this.AnalyzeList();
             }
 
-            if (tok.a == TokenKind.LeftBrace)
+            if (tok.Kind == TokenKind.LeftBrace)
             {
                 return this.AnalyzeArrayConst();
             }
 
             // A number directly followed by a name or reference starts a name such as
             // "123.abc!A1", not a numeric literal.
-            if (tok.a == TokenKind.Name || (tok.a == TokenKind.Number && ((Peek(1).a == TokenKind.Name) || (Peek(1).a == TokenKind.Reference))))
+            if (tok.Kind == TokenKind.Name || (tok.Kind == TokenKind.Number && ((Peek(1).Kind == TokenKind.Name) || (Peek(1).Kind == TokenKind.Reference))))
             {
                 return this.AnalyzeName();
             }
 
-            if (tok.a == TokenKind.Reference)
+            if (tok.Kind == TokenKind.Reference)
             {
                 FormulaToken check = Peek(1);
                 // A reference followed by "." or ".5" is part of a dotted name rather than an
                 // address.
-                if (check.a == TokenKind.Dot || IsRowNumber(check))
+                if (check.Kind == TokenKind.Dot || IsRowNumber(check))
                 {
                     return this.AnalyzeName();
                 }
@@ -3079,18 +3079,18 @@ namespace GrapeCity.Documents.Excel.Template
         Expression2 AnalyzePrimary(FormulaToken tok)
         {
             // Tokens with i set are read as references.
-            if (tok.i)
+            if (tok.IsReference)
             {
                 return this.AnalyzeReference();
             }
 
-            if (tok.a == TokenKind.TableItem)
+            if (tok.Kind == TokenKind.TableItem)
             {
                 // A table item directly before a reference or name (i or j set) only prefixes it,
                 // and the reference or name operand is returned in its place. Any other operand is
                 // a syntax error.
                 var next = Peek(1);
-                if (next.i || next.j)
+                if (next.IsReference || next.IsName)
                 {
                     next = Lookahead();
                     var operand = AnalyzePrimary(next);
@@ -3110,7 +3110,7 @@ namespace GrapeCity.Documents.Excel.Template
                 return this.AnalyzeDataField(tok);
             }
 
-            if (tok.a == TokenKind.LeftBracket)
+            if (tok.Kind == TokenKind.LeftBracket)
             {
                 return this.AnalyzeDataField(tok);
             }
@@ -3122,38 +3122,38 @@ namespace GrapeCity.Documents.Excel.Template
         {
             TableReference dtor = new TableReference(0, null, TableItemKind.None, null);
 
-            if (tok.a == TokenKind.LeftBracket)
+            if (tok.Kind == TokenKind.LeftBracket)
             {
                 // => [section1.section2.section3]
                 FormulaToken next = Lookahead();
-                if (next.a == TokenKind.RightBracket)
+                if (next.Kind == TokenKind.RightBracket)
                 {
                     // [Empty] case
                     tokenIndex++;
                     return dtor;
                 }
 
-                if (next.a != TokenKind.TableItem)
+                if (next.Kind != TokenKind.TableItem)
                 {
                     Error();
                 }
 
-                if (next.b != (int)TableItemKind.At)
+                if (next.Value != (int)TableItemKind.At)
                 {
                     while (true)
                     {
                         this.AnalyzeTableDataRef(dtor, next);
                         next = Current();
-                        if (next.a == TokenKind.RightBracket)
+                        if (next.Kind == TokenKind.RightBracket)
                         {
                             // "@" is valid only as the first item and never combined with "#"
                             // items.
-                            if ((dtor.w & TableItemKind.At) == TableItemKind.At)
+                            if ((dtor.Items & TableItemKind.At) == TableItemKind.At)
                             {
                                 Error();
                             }
 
-                            if ((dtor.w & TableItemKind.ThisRow) == TableItemKind.ThisRow && ((dtor.w & TableItemKind.All) != 0))
+                            if ((dtor.Items & TableItemKind.ThisRow) == TableItemKind.ThisRow && ((dtor.Items & TableItemKind.All) != 0))
                             {
                                 // [[#ThisRow], [#All]] is syntax error
                                 Error();
@@ -3163,7 +3163,7 @@ namespace GrapeCity.Documents.Excel.Template
                             return dtor;
                         }
 
-                        if (next.a != TokenKind.Comma)
+                        if (next.Kind != TokenKind.Comma)
                         {
                             // ColumnN1:ColumnN2], [[#All]:ColumnN
                             Error();
@@ -3174,16 +3174,16 @@ namespace GrapeCity.Documents.Excel.Template
                 }
 
                 // "@" form: ThisRow followed by either "]" or exactly one column or column range.
-                dtor.w = TableItemKind.ThisRow;
+                dtor.Items = TableItemKind.ThisRow;
                 next = Lookahead();
-                if (next.a == TokenKind.RightBracket)
+                if (next.Kind == TokenKind.RightBracket)
                 {
                     // [[#ThisRow]] case
                     tokenIndex++;
                     return dtor;
                 }
 
-                if (next.a != TokenKind.TableItem || next.b != (int)TableItemKind.Column)
+                if (next.Kind != TokenKind.TableItem || next.Value != (int)TableItemKind.Column)
                 {
                     // [[#ThisRow], ColumnN ... ] case only
                     Error();
@@ -3191,7 +3191,7 @@ namespace GrapeCity.Documents.Excel.Template
 
                 this.AnalyzeTableDataRef(dtor, next);
                 next = Current();
-                if (next.a != TokenKind.RightBracket)
+                if (next.Kind != TokenKind.RightBracket)
                 {
                     Error();
                 }
@@ -3200,9 +3200,9 @@ namespace GrapeCity.Documents.Excel.Template
                 return dtor;
             }
 
-            if (tok.a == TokenKind.TableItem)
+            if (tok.Kind == TokenKind.TableItem)
             {
-                TableItemKind tableItem = (TableItemKind)tok.b;
+                TableItemKind tableItem = (TableItemKind)tok.Value;
                 string dataFieldIdentifier = null;
                 // A bare column token becomes a field name with no item flags. An empty name is
                 // stored as null.

@@ -3,27 +3,28 @@ namespace GrapeCity.Documents.Excel.Template
     /// <summary>
     /// A token of a template formula as the template tokenizer makes it and the template parser reads
     /// it (their files name it FormulaToken, the calculation engine's token of the same shape under the
-    /// template's kinds): its kind (a), its value or flags (b: an operator's code, a reference's flags),
-    /// where it starts and ends in the text (c, d) and its length (g), the row and column a reference
-    /// names (e, f); whether it is a reference (i) or a name (j); whether it is an operator (m: the
-    /// arithmetic, text, comparison, range, union, intersection, dot, percent, spill and implicit
-    /// intersection operators), one that stands between two operands (n: all but percent, spill and
-    /// implicit intersection), or one that may stand before its operand (q: plus, minus, implicit
-    /// intersection), and how tightly an operator binds (p: a higher value first).
+    /// template's kinds): its Kind, its Value or flags (an operator's code, a reference's flags),
+    /// where it starts and ends in the text (Start, End) and its Length, the Row and Column a reference
+    /// names; whether it is a reference (IsReference) or a name (IsName); whether it is an operator
+    /// (IsOperator: the arithmetic, text, comparison, range, union, intersection, dot, percent, spill and
+    /// implicit intersection operators), one that stands between two operands (IsBinaryOperator: all but
+    /// percent, spill and implicit intersection), or one that may stand before its operand
+    /// (IsPrefixOperator: plus, minus, implicit intersection), and how tightly an operator binds
+    /// (Precedence: a higher value first).
     /// </summary>
     internal class TemplateToken
     {
-        public TokenKind a;
+        public TokenKind Kind;
 
-        public int b;
+        public int Value;
 
-        public int c;
+        public int Start;
 
-        public int d;
+        public int End;
 
-        public int e;
+        public int Row;
 
-        public int f;
+        public int Column;
 
         public TemplateToken()
         {
@@ -32,37 +33,37 @@ namespace GrapeCity.Documents.Excel.Template
         /// <summary>A token of the kind and value from start, length characters long.</summary>
         public TemplateToken(TokenKind kind, int value, int start, int length)
         {
-            this.a = kind;
-            this.b = value;
-            this.c = start;
-            this.d = start + length;
+            this.Kind = kind;
+            this.Value = value;
+            this.Start = start;
+            this.End = start + length;
         }
 
         /// <summary>A reference token that also gives the row and column it names.</summary>
         public TemplateToken(TokenKind kind, int value, int start, int length, int row, int column)
             : this(kind, value, start, length)
         {
-            this.e = row;
-            this.f = column;
+            this.Row = row;
+            this.Column = column;
         }
 
-        public int g => this.d - this.c;
+        public int Length => this.End - this.Start;
 
-        public bool i => this.a == TokenKind.Reference;
+        public bool IsReference => this.Kind == TokenKind.Reference;
 
-        public bool j => this.a == TokenKind.Name;
+        public bool IsName => this.Kind == TokenKind.Name;
 
-        public bool m => this.a >= TokenKind.Add && this.a <= TokenKind.GreaterThanOrEqualTo;
+        public bool IsOperator => this.Kind >= TokenKind.Add && this.Kind <= TokenKind.GreaterThanOrEqualTo;
 
-        public bool n => this.m && this.a != TokenKind.Per && this.a != TokenKind.DynamicRange && this.a != TokenKind.Single;
+        public bool IsBinaryOperator => this.IsOperator && this.Kind != TokenKind.Per && this.Kind != TokenKind.DynamicRange && this.Kind != TokenKind.Single;
 
-        public bool q => this.a == TokenKind.Add || this.a == TokenKind.Sub || this.a == TokenKind.Single;
+        public bool IsPrefixOperator => this.Kind == TokenKind.Add || this.Kind == TokenKind.Sub || this.Kind == TokenKind.Single;
 
-        public int p
+        public int Precedence
         {
             get
             {
-                switch (this.a)
+                switch (this.Kind)
                 {
                     case TokenKind.Concat:
                         return 1;

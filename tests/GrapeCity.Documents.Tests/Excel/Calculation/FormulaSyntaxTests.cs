@@ -142,7 +142,7 @@ namespace GrapeCity.Documents.Tests.Excel.Calculation
         public void ReadsTheAddressAfterTheSheetName()
         {
             var reference = Assert.IsType<CellReferenceOperand>(new TemplateParser(new ParserOptions()).Parse("Sheet2!B3", new ParseState()));
-            Assert.Equal(("Sheet2", 2, 1), (reference.l.ohf, reference.l.m, reference.l.n));
+            Assert.Equal(("Sheet2", 2, 1), (reference.Reference.ohf, reference.Reference.m, reference.Reference.n));
         }
     }
 }
