@@ -9,14 +9,14 @@ namespace GrapeCity.Documents.Excel
         /// Every edge defaults to -1. Left, right, top, bottom, inner horizontal, inner vertical
         /// and both diagonals are each set on their own.
         /// </summary>
-        public static readonly PropertyKey LeftProperty = PropertyKey.b("Left", -1, typeof(int), typeof(BorderSet));
-        public static readonly PropertyKey RightProperty = PropertyKey.b("Right", -1, typeof(int), typeof(BorderSet));
-        public static readonly PropertyKey TopProperty = PropertyKey.b("Top", -1, typeof(int), typeof(BorderSet));
-        public static readonly PropertyKey BottomProperty = PropertyKey.b("Bottom", -1, typeof(int), typeof(BorderSet));
-        public static readonly PropertyKey HorizontalProperty = PropertyKey.b("Horizontal", -1, typeof(int), typeof(BorderSet));
-        public static readonly PropertyKey VerticalProperty = PropertyKey.b("Vertical", -1, typeof(int), typeof(BorderSet));
-        public static readonly PropertyKey DiagonalUpProperty = PropertyKey.b("DiagonalUp", -1, typeof(int), typeof(BorderSet));
-        public static readonly PropertyKey DiagonalDownProperty = PropertyKey.b("DiagonalDown", -1, typeof(int), typeof(BorderSet));
+        public static readonly PropertyKey LeftProperty = PropertyKey.Define("Left", -1, typeof(int), typeof(BorderSet));
+        public static readonly PropertyKey RightProperty = PropertyKey.Define("Right", -1, typeof(int), typeof(BorderSet));
+        public static readonly PropertyKey TopProperty = PropertyKey.Define("Top", -1, typeof(int), typeof(BorderSet));
+        public static readonly PropertyKey BottomProperty = PropertyKey.Define("Bottom", -1, typeof(int), typeof(BorderSet));
+        public static readonly PropertyKey HorizontalProperty = PropertyKey.Define("Horizontal", -1, typeof(int), typeof(BorderSet));
+        public static readonly PropertyKey VerticalProperty = PropertyKey.Define("Vertical", -1, typeof(int), typeof(BorderSet));
+        public static readonly PropertyKey DiagonalUpProperty = PropertyKey.Define("DiagonalUp", -1, typeof(int), typeof(BorderSet));
+        public static readonly PropertyKey DiagonalDownProperty = PropertyKey.Define("DiagonalDown", -1, typeof(int), typeof(BorderSet));
 
         public int Left
         {

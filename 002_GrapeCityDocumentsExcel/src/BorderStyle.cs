@@ -5,8 +5,8 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal class BorderStyle : PropertyBag
     {
-        public static readonly PropertyKey ColorIndexProperty = PropertyKey.b("ColorIndex", -1, typeof(int), typeof(BorderStyle));
-        public static readonly PropertyKey StyleProperty = PropertyKey.b("Style", GrapeCity.Documents.Excel.AutoIo.Styles.BorderLineStyle2.Empty, typeof(GrapeCity.Documents.Excel.AutoIo.Styles.BorderLineStyle2), typeof(BorderStyle));
+        public static readonly PropertyKey ColorIndexProperty = PropertyKey.Define("ColorIndex", -1, typeof(int), typeof(BorderStyle));
+        public static readonly PropertyKey StyleProperty = PropertyKey.Define("Style", GrapeCity.Documents.Excel.AutoIo.Styles.BorderLineStyle2.Empty, typeof(GrapeCity.Documents.Excel.AutoIo.Styles.BorderLineStyle2), typeof(BorderStyle));
         public int ColorIndex
         {
             get { return GetValue<int>(ColorIndexProperty); }

@@ -205,36 +205,36 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     static CellFormat()
     {
-      CellFormat.FontProperty = PropertyKey.b(nameof (Font), (object) null, typeof (BindingModel), typeof (CellFormat));
-      CellFormat.FillProperty = PropertyKey.b(nameof (Fill), (object) null, typeof (FillStyle), typeof (CellFormat));
-      CellFormat.BorderProperty = PropertyKey.b(nameof (Border), (object) null, typeof (GradientModel), typeof (CellFormat));
-      CellFormat.NumberFormatProperty = PropertyKey.b(nameof (NumberFormat), (object) null, typeof (NumberFormatStyle), typeof (CellFormat));
-      CellFormat.AlignmentProperty = PropertyKey.b(nameof (Alignment), (object) null, typeof (StyleOptions), typeof (CellFormat));
-      CellFormat.LockedProperty = PropertyKey.b(nameof (Locked), (object) false, typeof (bool), typeof (CellFormat));
-      CellFormat.HiddenProperty = PropertyKey.b(nameof (Hidden), (object) false, typeof (bool), typeof (CellFormat));
+      CellFormat.FontProperty = PropertyKey.Define(nameof (Font), (object) null, typeof (BindingModel), typeof (CellFormat));
+      CellFormat.FillProperty = PropertyKey.Define(nameof (Fill), (object) null, typeof (FillStyle), typeof (CellFormat));
+      CellFormat.BorderProperty = PropertyKey.Define(nameof (Border), (object) null, typeof (GradientModel), typeof (CellFormat));
+      CellFormat.NumberFormatProperty = PropertyKey.Define(nameof (NumberFormat), (object) null, typeof (NumberFormatStyle), typeof (CellFormat));
+      CellFormat.AlignmentProperty = PropertyKey.Define(nameof (Alignment), (object) null, typeof (StyleOptions), typeof (CellFormat));
+      CellFormat.LockedProperty = PropertyKey.Define(nameof (Locked), (object) false, typeof (bool), typeof (CellFormat));
+      CellFormat.HiddenProperty = PropertyKey.Define(nameof (Hidden), (object) false, typeof (bool), typeof (CellFormat));
       // Editing in the cell is allowed unless a format turns it off, the only flag whose default
       // is true.
-      CellFormat.AllowEditInCellProperty = PropertyKey.b(nameof (AllowEditInCell), (object) true, typeof (bool), typeof (CellFormat));
-      CellFormat.QuotePrefixProperty = PropertyKey.b(nameof (QuotePrefix), (object) false, typeof (bool), typeof (CellFormat));
-      CellFormat.CellTypeProperty = PropertyKey.b(nameof (CellType), (object) null, typeof (CellStyle), typeof (CellFormat));
-      CellFormat.ShowEllipsisProperty = PropertyKey.b(nameof (ShowEllipsis), (object) false, typeof (bool), typeof (CellFormat));
-      CellFormat.ShowTipProperty = PropertyKey.b(nameof (ShowTip), (object) false, typeof (bool), typeof (CellFormat));
-      CellFormat.TabStopProperty = PropertyKey.b(nameof (TabStop), (object) false, typeof (bool), typeof (CellFormat));
-      CellFormat.CellPaddingProperty = PropertyKey.b(nameof (CellPadding), (object) null, typeof (string), typeof (CellFormat));
-      CellFormat.LabelOptionsProperty = PropertyKey.b(nameof (LabelOptions), (object) null, typeof (AutoIo.WorksheetStyles.LabelOptions), typeof (CellFormat));
-      CellFormat.DecorationProperty = PropertyKey.b(nameof (Decoration), (object) null, typeof (BorderItem), typeof (CellFormat));
-      CellFormat.MaskProperty = PropertyKey.b(nameof (Mask), (object) null, typeof (BorderItem), typeof (CellFormat));
+      CellFormat.AllowEditInCellProperty = PropertyKey.Define(nameof (AllowEditInCell), (object) true, typeof (bool), typeof (CellFormat));
+      CellFormat.QuotePrefixProperty = PropertyKey.Define(nameof (QuotePrefix), (object) false, typeof (bool), typeof (CellFormat));
+      CellFormat.CellTypeProperty = PropertyKey.Define(nameof (CellType), (object) null, typeof (CellStyle), typeof (CellFormat));
+      CellFormat.ShowEllipsisProperty = PropertyKey.Define(nameof (ShowEllipsis), (object) false, typeof (bool), typeof (CellFormat));
+      CellFormat.ShowTipProperty = PropertyKey.Define(nameof (ShowTip), (object) false, typeof (bool), typeof (CellFormat));
+      CellFormat.TabStopProperty = PropertyKey.Define(nameof (TabStop), (object) false, typeof (bool), typeof (CellFormat));
+      CellFormat.CellPaddingProperty = PropertyKey.Define(nameof (CellPadding), (object) null, typeof (string), typeof (CellFormat));
+      CellFormat.LabelOptionsProperty = PropertyKey.Define(nameof (LabelOptions), (object) null, typeof (AutoIo.WorksheetStyles.LabelOptions), typeof (CellFormat));
+      CellFormat.DecorationProperty = PropertyKey.Define(nameof (Decoration), (object) null, typeof (BorderItem), typeof (CellFormat));
+      CellFormat.MaskProperty = PropertyKey.Define(nameof (Mask), (object) null, typeof (BorderItem), typeof (CellFormat));
       // Layout defaults to None, so a format with no background image set also carries no layout.
-      CellFormat.BackgroundImageLayoutProperty = PropertyKey.b(nameof (BackgroundImageLayout), (object) BackgroundImageLayout.None, typeof (BackgroundImageLayout), typeof (CellFormat));
-      CellFormat.BackgroundImageProperty = PropertyKey.b(nameof (BackgroundImage), (object) null, typeof (BackgroundImage), typeof (CellFormat));
+      CellFormat.BackgroundImageLayoutProperty = PropertyKey.Define(nameof (BackgroundImageLayout), (object) BackgroundImageLayout.None, typeof (BackgroundImageLayout), typeof (CellFormat));
+      CellFormat.BackgroundImageProperty = PropertyKey.Define(nameof (BackgroundImage), (object) null, typeof (BackgroundImage), typeof (CellFormat));
       // Registered under the same name as the property, like the other keys, though written as a
       // literal here.
-      CellFormat.WatermarkProperty = PropertyKey.b("Watermark", (object) null, typeof (string), typeof (CellFormat));
-      CellFormat.CellButtonsProperty = PropertyKey.b(nameof (CellButtons), (object) null, typeof (IReadOnlyList<ButtonCellType2>), typeof (CellFormat));
-      CellFormat.DropDownsProperty = PropertyKey.b(nameof (DropDowns), (object) null, typeof (IReadOnlyList<ButtonCellType2>), typeof (CellFormat));
+      CellFormat.WatermarkProperty = PropertyKey.Define("Watermark", (object) null, typeof (string), typeof (CellFormat));
+      CellFormat.CellButtonsProperty = PropertyKey.Define(nameof (CellButtons), (object) null, typeof (IReadOnlyList<ButtonCellType2>), typeof (CellFormat));
+      CellFormat.DropDownsProperty = PropertyKey.Define(nameof (DropDowns), (object) null, typeof (IReadOnlyList<ButtonCellType2>), typeof (CellFormat));
       // XfId defaults to -1 rather than 0, so an unset value stays apart from a real index of 0.
-      CellFormat.XfIdProperty = PropertyKey.b(nameof (XfId), (object) -1, typeof (int), typeof (CellFormat));
-      CellFormat.FormatStringProperty = PropertyKey.b(nameof (FormatString), (object) null, typeof (string), typeof (CellFormat));
+      CellFormat.XfIdProperty = PropertyKey.Define(nameof (XfId), (object) -1, typeof (int), typeof (CellFormat));
+      CellFormat.FormatStringProperty = PropertyKey.Define(nameof (FormatString), (object) null, typeof (string), typeof (CellFormat));
     }
   }
 }

@@ -13,8 +13,8 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal partial class CellFormat2
     {
-        public static readonly PropertyKey NameProperty = PropertyKey.b("Name", null, typeof(string), typeof(CellFormat2));
-        public static readonly PropertyKey ValueProperty = PropertyKey.b("Value", null, typeof(string), typeof(CellFormat2));
+        public static readonly PropertyKey NameProperty = PropertyKey.Define("Name", null, typeof(string), typeof(CellFormat2));
+        public static readonly PropertyKey ValueProperty = PropertyKey.Define("Value", null, typeof(string), typeof(CellFormat2));
 
         private FontStyle2 font;
 
@@ -121,8 +121,8 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal class ListCellFormat : DerivedCellFormat
     {
-        public static readonly PropertyKey TextProperty = PropertyKey.b("Text", null, typeof(string), typeof(ListCellFormat));
-        public static readonly PropertyKey InnerProperty = PropertyKey.b("Inner", null, typeof(CellFormat2), typeof(ListCellFormat));
+        public static readonly PropertyKey TextProperty = PropertyKey.Define("Text", null, typeof(string), typeof(ListCellFormat));
+        public static readonly PropertyKey InnerProperty = PropertyKey.Define("Inner", null, typeof(CellFormat2), typeof(ListCellFormat));
 
         public string Text
         {

@@ -9,81 +9,81 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Fill, font, partial font and border are ids that default to -1.
         /// </summary>
-        public static readonly PropertyKey FillIdProperty = PropertyKey.b("FillId", -1, typeof(int), typeof(CellFormat2));
-        public static readonly PropertyKey FontIdProperty = PropertyKey.b("FontId", -1, typeof(int), typeof(CellFormat2));
-        public static readonly PropertyKey PartialFontIdProperty = PropertyKey.b("PartialFontId", -1, typeof(int), typeof(CellFormat2));
+        public static readonly PropertyKey FillIdProperty = PropertyKey.Define("FillId", -1, typeof(int), typeof(CellFormat2));
+        public static readonly PropertyKey FontIdProperty = PropertyKey.Define("FontId", -1, typeof(int), typeof(CellFormat2));
+        public static readonly PropertyKey PartialFontIdProperty = PropertyKey.Define("PartialFontId", -1, typeof(int), typeof(CellFormat2));
         /// <summary>
         /// The registered names here are "Halign" and "Valign", not the property names. Horizontal
         /// defaults to Left and vertical defaults to Top.
         /// </summary>
-        public static readonly PropertyKey HorizontalAlignmentProperty = PropertyKey.b("Halign", GrapeCity.Documents.Excel.AutoIo.Styles.HorizontalAlignment2.Left, typeof(GrapeCity.Documents.Excel.AutoIo.Styles.HorizontalAlignment2), typeof(CellFormat2));
-        public static readonly PropertyKey VerticalAlignmentProperty = PropertyKey.b("Valign", GrapeCity.Documents.Excel.AutoIo.Styles.VerticalAlignment2.Top, typeof(GrapeCity.Documents.Excel.AutoIo.Styles.VerticalAlignment2), typeof(CellFormat2));
-        public static readonly PropertyKey BorderIdProperty = PropertyKey.b("BorderId", -1, typeof(int), typeof(CellFormat2));
+        public static readonly PropertyKey HorizontalAlignmentProperty = PropertyKey.Define("Halign", GrapeCity.Documents.Excel.AutoIo.Styles.HorizontalAlignment2.Left, typeof(GrapeCity.Documents.Excel.AutoIo.Styles.HorizontalAlignment2), typeof(CellFormat2));
+        public static readonly PropertyKey VerticalAlignmentProperty = PropertyKey.Define("Valign", GrapeCity.Documents.Excel.AutoIo.Styles.VerticalAlignment2.Top, typeof(GrapeCity.Documents.Excel.AutoIo.Styles.VerticalAlignment2), typeof(CellFormat2));
+        public static readonly PropertyKey BorderIdProperty = PropertyKey.Define("BorderId", -1, typeof(int), typeof(CellFormat2));
         /// <summary>
         /// Every flag defaults to false except AllowEditInCell, which is declared with a default of
         /// true.
         /// </summary>
-        public static readonly PropertyKey LockedProperty = PropertyKey.b("Locked", false, typeof(bool), typeof(CellFormat2));
-        public static readonly PropertyKey WordWrapProperty = PropertyKey.b("WordWrap", false, typeof(bool), typeof(CellFormat2));
-        public static readonly PropertyKey ShowEllipsisProperty = PropertyKey.b("ShowEllipsis", false, typeof(bool), typeof(CellFormat2));
-        public static readonly PropertyKey ShowTipProperty = PropertyKey.b("ShowTip", false, typeof(bool), typeof(CellFormat2));
-        public static readonly PropertyKey ShrinkToFitProperty = PropertyKey.b("ShrinkToFit", false, typeof(bool), typeof(CellFormat2));
-        public static readonly PropertyKey TabStopProperty = PropertyKey.b("TabStop", false, typeof(bool), typeof(CellFormat2));
-        public static readonly PropertyKey QuotePrefixProperty = PropertyKey.b("QuotePrefix", false, typeof(bool), typeof(CellFormat2));
-        public static readonly PropertyKey IsVerticalTextProperty = PropertyKey.b("IsVerticalText", false, typeof(bool), typeof(CellFormat2));
+        public static readonly PropertyKey LockedProperty = PropertyKey.Define("Locked", false, typeof(bool), typeof(CellFormat2));
+        public static readonly PropertyKey WordWrapProperty = PropertyKey.Define("WordWrap", false, typeof(bool), typeof(CellFormat2));
+        public static readonly PropertyKey ShowEllipsisProperty = PropertyKey.Define("ShowEllipsis", false, typeof(bool), typeof(CellFormat2));
+        public static readonly PropertyKey ShowTipProperty = PropertyKey.Define("ShowTip", false, typeof(bool), typeof(CellFormat2));
+        public static readonly PropertyKey ShrinkToFitProperty = PropertyKey.Define("ShrinkToFit", false, typeof(bool), typeof(CellFormat2));
+        public static readonly PropertyKey TabStopProperty = PropertyKey.Define("TabStop", false, typeof(bool), typeof(CellFormat2));
+        public static readonly PropertyKey QuotePrefixProperty = PropertyKey.Define("QuotePrefix", false, typeof(bool), typeof(CellFormat2));
+        public static readonly PropertyKey IsVerticalTextProperty = PropertyKey.Define("IsVerticalText", false, typeof(bool), typeof(CellFormat2));
 
         /// <summary>
         /// Hidden and AllowEditInCell are declared apart from the other flags. AllowEditInCell is
         /// the only flag whose default is true.
         /// </summary>
-        public static readonly PropertyKey HiddenProperty = PropertyKey.b("Hidden", false, typeof(bool), typeof(CellFormat2));
-        public static readonly PropertyKey AllowEditInCellProperty = PropertyKey.b("AllowEditInCell", true, typeof(bool), typeof(CellFormat2));
+        public static readonly PropertyKey HiddenProperty = PropertyKey.Define("Hidden", false, typeof(bool), typeof(CellFormat2));
+        public static readonly PropertyKey AllowEditInCellProperty = PropertyKey.Define("AllowEditInCell", true, typeof(bool), typeof(CellFormat2));
         /// <summary>
         /// The Apply flags all default to false. A new format therefore marks none of its font,
         /// fill, alignment, border, protection or number format parts as applied.
         /// </summary>
-        public static readonly PropertyKey ApplyFontProperty = PropertyKey.b("ApplyFont", false, typeof(bool), typeof(CellFormat2));
-        public static readonly PropertyKey ApplyFillProperty = PropertyKey.b("ApplyFill", false, typeof(bool), typeof(CellFormat2));
-        public static readonly PropertyKey ApplyAlignmentProperty = PropertyKey.b("ApplyAlignment", false, typeof(bool), typeof(CellFormat2));
-        public static readonly PropertyKey ApplyBorderProperty = PropertyKey.b("ApplyBorder", false, typeof(bool), typeof(CellFormat2));
-        public static readonly PropertyKey ApplyProtectionProperty = PropertyKey.b("ApplyProtection", false, typeof(bool), typeof(CellFormat2));
-        public static readonly PropertyKey ApplyNumberFormatProperty = PropertyKey.b("ApplyNumberFormat", false, typeof(bool), typeof(CellFormat2));
+        public static readonly PropertyKey ApplyFontProperty = PropertyKey.Define("ApplyFont", false, typeof(bool), typeof(CellFormat2));
+        public static readonly PropertyKey ApplyFillProperty = PropertyKey.Define("ApplyFill", false, typeof(bool), typeof(CellFormat2));
+        public static readonly PropertyKey ApplyAlignmentProperty = PropertyKey.Define("ApplyAlignment", false, typeof(bool), typeof(CellFormat2));
+        public static readonly PropertyKey ApplyBorderProperty = PropertyKey.Define("ApplyBorder", false, typeof(bool), typeof(CellFormat2));
+        public static readonly PropertyKey ApplyProtectionProperty = PropertyKey.Define("ApplyProtection", false, typeof(bool), typeof(CellFormat2));
+        public static readonly PropertyKey ApplyNumberFormatProperty = PropertyKey.Define("ApplyNumberFormat", false, typeof(bool), typeof(CellFormat2));
 
         /// <summary>
         /// The int entries from here onward mostly default to -1. The exceptions are SheetId at 0,
         /// Decoration at 1 and Mask at 2.
         /// </summary>
-        public static readonly PropertyKey TextIndentProperty = PropertyKey.b("TextIndent", -1, typeof(int), typeof(CellFormat2));
-        public static readonly PropertyKey ImeModeProperty = PropertyKey.b("ImeMode", -1, typeof(int), typeof(CellFormat2));
-        public static readonly PropertyKey OpacityProperty = PropertyKey.b("Opacity", -1d, typeof(double), typeof(CellFormat2));
-        public static readonly PropertyKey BackgroundImageLayoutProperty = PropertyKey.b("BackgroundImageLayout", -1, typeof(int), typeof(CellFormat2));
-        public static readonly PropertyKey TextOrientationProperty = PropertyKey.b("TextOrientation", -1d, typeof(double), typeof(CellFormat2));
-        public static readonly PropertyKey BackgroundImageProperty = PropertyKey.b("BackgroundImage", -1, typeof(int), typeof(CellFormat2));
-        public static readonly PropertyKey StyleNameProperty = PropertyKey.b("StyleName", -1, typeof(int), typeof(CellFormat2));
-        public static readonly PropertyKey WatermarkProperty = PropertyKey.b("Watermark", -1, typeof(int), typeof(CellFormat2));
-        public static readonly PropertyKey CellPaddingProperty = PropertyKey.b("CellPadding", -1, typeof(int), typeof(CellFormat2));
-        public static readonly PropertyKey TextBaselineProperty = PropertyKey.b("TextBaseline", -1, typeof(int), typeof(CellFormat2));
-        public static readonly PropertyKey LabelOptionsProperty = PropertyKey.b("LabelOptions", -1, typeof(int), typeof(CellFormat2));
-        public static readonly PropertyKey CellTypeProperty = PropertyKey.b("CellType", -1, typeof(int), typeof(CellFormat2));
-        public static readonly PropertyKey CellButtonsProperty = PropertyKey.b("CellButtons", -1, typeof(int), typeof(CellFormat2));
-        public static readonly PropertyKey DropDownsProperty = PropertyKey.b("DropDowns", -1, typeof(int), typeof(CellFormat2));
-        public static readonly PropertyKey NumberFormatIdProperty = PropertyKey.b("NumberFormatId", -1, typeof(int), typeof(CellFormat2));
+        public static readonly PropertyKey TextIndentProperty = PropertyKey.Define("TextIndent", -1, typeof(int), typeof(CellFormat2));
+        public static readonly PropertyKey ImeModeProperty = PropertyKey.Define("ImeMode", -1, typeof(int), typeof(CellFormat2));
+        public static readonly PropertyKey OpacityProperty = PropertyKey.Define("Opacity", -1d, typeof(double), typeof(CellFormat2));
+        public static readonly PropertyKey BackgroundImageLayoutProperty = PropertyKey.Define("BackgroundImageLayout", -1, typeof(int), typeof(CellFormat2));
+        public static readonly PropertyKey TextOrientationProperty = PropertyKey.Define("TextOrientation", -1d, typeof(double), typeof(CellFormat2));
+        public static readonly PropertyKey BackgroundImageProperty = PropertyKey.Define("BackgroundImage", -1, typeof(int), typeof(CellFormat2));
+        public static readonly PropertyKey StyleNameProperty = PropertyKey.Define("StyleName", -1, typeof(int), typeof(CellFormat2));
+        public static readonly PropertyKey WatermarkProperty = PropertyKey.Define("Watermark", -1, typeof(int), typeof(CellFormat2));
+        public static readonly PropertyKey CellPaddingProperty = PropertyKey.Define("CellPadding", -1, typeof(int), typeof(CellFormat2));
+        public static readonly PropertyKey TextBaselineProperty = PropertyKey.Define("TextBaseline", -1, typeof(int), typeof(CellFormat2));
+        public static readonly PropertyKey LabelOptionsProperty = PropertyKey.Define("LabelOptions", -1, typeof(int), typeof(CellFormat2));
+        public static readonly PropertyKey CellTypeProperty = PropertyKey.Define("CellType", -1, typeof(int), typeof(CellFormat2));
+        public static readonly PropertyKey CellButtonsProperty = PropertyKey.Define("CellButtons", -1, typeof(int), typeof(CellFormat2));
+        public static readonly PropertyKey DropDownsProperty = PropertyKey.Define("DropDowns", -1, typeof(int), typeof(CellFormat2));
+        public static readonly PropertyKey NumberFormatIdProperty = PropertyKey.Define("NumberFormatId", -1, typeof(int), typeof(CellFormat2));
         /// <summary>
         /// SheetId defaults to 0, not -1, so an unset value cannot be told apart from sheet 0.
         /// </summary>
-        public static readonly PropertyKey SheetIdProperty = PropertyKey.b("SheetId", 0, typeof(int), typeof(CellFormat2));
+        public static readonly PropertyKey SheetIdProperty = PropertyKey.Define("SheetId", 0, typeof(int), typeof(CellFormat2));
         /// <summary>
         /// Decoration defaults to 1 and Mask defaults to 2. Code that treats -1 as unset must not
         /// be applied to these two entries.
         /// </summary>
-        public static readonly PropertyKey DecorationProperty = PropertyKey.b("Decoration", 1, typeof(int), typeof(CellFormat2));
-        public static readonly PropertyKey MaskProperty = PropertyKey.b("Mask", 2, typeof(int), typeof(CellFormat2));
+        public static readonly PropertyKey DecorationProperty = PropertyKey.Define("Decoration", 1, typeof(int), typeof(CellFormat2));
+        public static readonly PropertyKey MaskProperty = PropertyKey.Define("Mask", 2, typeof(int), typeof(CellFormat2));
         /// <summary>
         /// XfId, AlignmentId and FormatStringId are further index entries, and each defaults to -1.
         /// </summary>
-        public static readonly PropertyKey XfIdProperty = PropertyKey.b("XfId", -1, typeof(int), typeof(CellFormat2));
-        public static readonly PropertyKey AlignmentIdProperty = PropertyKey.b("AlignmentId", -1, typeof(int), typeof(CellFormat2));
-        public static readonly PropertyKey FormatStringIdProperty = PropertyKey.b("FormatStringId", -1, typeof(int), typeof(CellFormat2));
+        public static readonly PropertyKey XfIdProperty = PropertyKey.Define("XfId", -1, typeof(int), typeof(CellFormat2));
+        public static readonly PropertyKey AlignmentIdProperty = PropertyKey.Define("AlignmentId", -1, typeof(int), typeof(CellFormat2));
+        public static readonly PropertyKey FormatStringIdProperty = PropertyKey.Define("FormatStringId", -1, typeof(int), typeof(CellFormat2));
 
         public int FillId
         {

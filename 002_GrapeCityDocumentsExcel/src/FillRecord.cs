@@ -10,9 +10,9 @@ namespace GrapeCity.Documents.Excel
         /// The registered key name is "PatterType". Stored or serialized entries may match on that
         /// string, so it is left as it stands.
         /// </summary>
-        public static readonly PropertyKey PatternTypeProperty = PropertyKey.b("PatterType", GrapeCity.Documents.Excel.AutoIo.Styles.FillPatternKind.None, typeof(GrapeCity.Documents.Excel.AutoIo.Styles.FillPatternKind), typeof(FillRecord));
-        public static readonly PropertyKey ForegroundIndexProperty = PropertyKey.b("ForegroundIndex", -1, typeof(int), typeof(FillRecord));
-        public static readonly PropertyKey BackgroundIndexProperty = PropertyKey.b("BackgroundIndex", -1, typeof(int), typeof(FillRecord));
+        public static readonly PropertyKey PatternTypeProperty = PropertyKey.Define("PatterType", GrapeCity.Documents.Excel.AutoIo.Styles.FillPatternKind.None, typeof(GrapeCity.Documents.Excel.AutoIo.Styles.FillPatternKind), typeof(FillRecord));
+        public static readonly PropertyKey ForegroundIndexProperty = PropertyKey.Define("ForegroundIndex", -1, typeof(int), typeof(FillRecord));
+        public static readonly PropertyKey BackgroundIndexProperty = PropertyKey.Define("BackgroundIndex", -1, typeof(int), typeof(FillRecord));
         public GrapeCity.Documents.Excel.AutoIo.Styles.FillPatternKind PatternType
         {
             get { return GetValue<GrapeCity.Documents.Excel.AutoIo.Styles.FillPatternKind>(PatternTypeProperty); }

@@ -10,23 +10,23 @@ namespace GrapeCity.Documents.Excel
         /// Each key carries its name, default value, value type and owner type. The defaults here
         /// are -1 for the indexes, Bottom for vertical alignment and None for decoration.
         /// </summary>
-        public static readonly PropertyKey HtmlFontIndexProperty = PropertyKey.b("HtmlFontIndex", -1, typeof(int), typeof(FontData));
+        public static readonly PropertyKey HtmlFontIndexProperty = PropertyKey.Define("HtmlFontIndex", -1, typeof(int), typeof(FontData));
         /// <summary>
         /// This default of Bottom differs from CellFormat2's vertical alignment default of Top, so
         /// the two must not be copied across without care.
         /// </summary>
-        public static readonly PropertyKey VerticalAlignmentProperty = PropertyKey.b("VerticalAlignment", GrapeCity.Documents.Excel.AutoIo.Styles.VerticalAlignment2.Bottom, typeof(GrapeCity.Documents.Excel.AutoIo.Styles.VerticalAlignment2), typeof(FontData));
-        public static readonly PropertyKey TextDecorationProperty = PropertyKey.b("TextDecoration", GrapeCity.Documents.Excel.AutoIo.Styles.FontUnderlineKinds.None, typeof(GrapeCity.Documents.Excel.AutoIo.Styles.FontUnderlineKinds), typeof(FontData));
+        public static readonly PropertyKey VerticalAlignmentProperty = PropertyKey.Define("VerticalAlignment", GrapeCity.Documents.Excel.AutoIo.Styles.VerticalAlignment2.Bottom, typeof(GrapeCity.Documents.Excel.AutoIo.Styles.VerticalAlignment2), typeof(FontData));
+        public static readonly PropertyKey TextDecorationProperty = PropertyKey.Define("TextDecoration", GrapeCity.Documents.Excel.AutoIo.Styles.FontUnderlineKinds.None, typeof(GrapeCity.Documents.Excel.AutoIo.Styles.FontUnderlineKinds), typeof(FontData));
         /// <summary>
         /// Color, theme, style, weight, size and family are stored as int indexes rather than
         /// values. -1 is the default for each.
         /// </summary>
-        public static readonly PropertyKey ForegroundColorIndexProperty = PropertyKey.b("ForegroundColorIndex", -1, typeof(int), typeof(FontData));
-        public static readonly PropertyKey ThemeFontIndexProperty = PropertyKey.b("ThemeFontIndex", -1, typeof(int), typeof(FontData));
-        public static readonly PropertyKey FontStyleIndexProperty = PropertyKey.b("FontStyleIndex", -1, typeof(int), typeof(FontData));
-        public static readonly PropertyKey FontWeightIndexProperty = PropertyKey.b("FontWeightIndex", -1, typeof(int), typeof(FontData));
-        public static readonly PropertyKey FontSizeIndexProperty = PropertyKey.b("FontSizeIndex", -1, typeof(int), typeof(FontData));
-        public static readonly PropertyKey FontFamilyIndexProperty = PropertyKey.b("FontFamilyIndex", -1, typeof(int), typeof(FontData));
+        public static readonly PropertyKey ForegroundColorIndexProperty = PropertyKey.Define("ForegroundColorIndex", -1, typeof(int), typeof(FontData));
+        public static readonly PropertyKey ThemeFontIndexProperty = PropertyKey.Define("ThemeFontIndex", -1, typeof(int), typeof(FontData));
+        public static readonly PropertyKey FontStyleIndexProperty = PropertyKey.Define("FontStyleIndex", -1, typeof(int), typeof(FontData));
+        public static readonly PropertyKey FontWeightIndexProperty = PropertyKey.Define("FontWeightIndex", -1, typeof(int), typeof(FontData));
+        public static readonly PropertyKey FontSizeIndexProperty = PropertyKey.Define("FontSizeIndex", -1, typeof(int), typeof(FontData));
+        public static readonly PropertyKey FontFamilyIndexProperty = PropertyKey.Define("FontFamilyIndex", -1, typeof(int), typeof(FontData));
         public int HtmlFontIndex
         {
             get { return GetValue<int>(HtmlFontIndexProperty); }

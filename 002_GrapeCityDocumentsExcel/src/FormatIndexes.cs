@@ -5,8 +5,8 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal class FormatIndexes : PropertyBag
     {
-        public static readonly PropertyKey StandardFormatIndexProperty = PropertyKey.b("StandardFormatIndex", -1, typeof(int), typeof(FormatIndexes));
-        public static readonly PropertyKey AutoFormatIndexProperty = PropertyKey.b("AutoFormatIndex", -1, typeof(int), typeof(FormatIndexes));
+        public static readonly PropertyKey StandardFormatIndexProperty = PropertyKey.Define("StandardFormatIndex", -1, typeof(int), typeof(FormatIndexes));
+        public static readonly PropertyKey AutoFormatIndexProperty = PropertyKey.Define("AutoFormatIndex", -1, typeof(int), typeof(FormatIndexes));
         public int StandardFormatIndex
         {
             get { return GetValue<int>(StandardFormatIndexProperty); }

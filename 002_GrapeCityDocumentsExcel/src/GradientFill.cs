@@ -9,16 +9,16 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal class GradientFill : StyleRecordBase
     {
-        public static readonly PropertyKey StopsProperty = PropertyKey.b("Stops", null, typeof(OwnedList<GradientStop2>), typeof(GradientFill));
+        public static readonly PropertyKey StopsProperty = PropertyKey.Define("Stops", null, typeof(OwnedList<GradientStop2>), typeof(GradientFill));
         /// <summary>
         /// Left, Right, Top, Bottom and Degree are doubles with a default of 0. An unset gradient
         /// therefore reads as zero on every edge and at zero degrees.
         /// </summary>
-        public static readonly PropertyKey LeftProperty = PropertyKey.b("Left", 0, typeof(double), typeof(GradientFill));
-        public static readonly PropertyKey RightProperty = PropertyKey.b("Right", 0, typeof(double), typeof(GradientFill));
-        public static readonly PropertyKey TopProperty = PropertyKey.b("Top", 0, typeof(double), typeof(GradientFill));
-        public static readonly PropertyKey BottomProperty = PropertyKey.b("Bottom", 0, typeof(double), typeof(GradientFill));
-        public static readonly PropertyKey DegreeProperty = PropertyKey.b("Degree", 0, typeof(double), typeof(GradientFill));
+        public static readonly PropertyKey LeftProperty = PropertyKey.Define("Left", 0, typeof(double), typeof(GradientFill));
+        public static readonly PropertyKey RightProperty = PropertyKey.Define("Right", 0, typeof(double), typeof(GradientFill));
+        public static readonly PropertyKey TopProperty = PropertyKey.Define("Top", 0, typeof(double), typeof(GradientFill));
+        public static readonly PropertyKey BottomProperty = PropertyKey.Define("Bottom", 0, typeof(double), typeof(GradientFill));
+        public static readonly PropertyKey DegreeProperty = PropertyKey.Define("Degree", 0, typeof(double), typeof(GradientFill));
         /// <summary>
         /// An OwnedList of GradientStop2. The value is null until a list is assigned.
         /// </summary>

@@ -5,8 +5,8 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal class GradientStop2 : PropertyBag
     {
-        public static readonly PropertyKey PositionProperty = PropertyKey.b("Position", 0, typeof(double), typeof(GradientStop2));
-        public static readonly PropertyKey ColorIndexProperty = PropertyKey.b("ColorIndex", -1, typeof(int), typeof(GradientStop2));
+        public static readonly PropertyKey PositionProperty = PropertyKey.Define("Position", 0, typeof(double), typeof(GradientStop2));
+        public static readonly PropertyKey ColorIndexProperty = PropertyKey.Define("ColorIndex", -1, typeof(int), typeof(GradientStop2));
         public double Position
         {
             get { return GetValue<double>(PositionProperty); }

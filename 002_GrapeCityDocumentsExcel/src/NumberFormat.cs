@@ -7,9 +7,9 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal class NumberFormat : PropertyBag, System.IEquatable<NumberFormat>
     {
-        public static readonly PropertyKey NumberFormatIdProperty = PropertyKey.b("NumberFormatId", -1, typeof(int), typeof(NumberFormat));
-        public static readonly PropertyKey FormatCodeProperty = PropertyKey.b("FormatCode", null, typeof(GrapeCity.Documents.Excel.AutoIo.WorksheetStyles.CellFormatWrapper), typeof(NumberFormat));
-        public static readonly PropertyKey JsonProperty = PropertyKey.b("Json", -1, typeof(int), typeof(NumberFormat));
+        public static readonly PropertyKey NumberFormatIdProperty = PropertyKey.Define("NumberFormatId", -1, typeof(int), typeof(NumberFormat));
+        public static readonly PropertyKey FormatCodeProperty = PropertyKey.Define("FormatCode", null, typeof(GrapeCity.Documents.Excel.AutoIo.WorksheetStyles.CellFormatWrapper), typeof(NumberFormat));
+        public static readonly PropertyKey JsonProperty = PropertyKey.Define("Json", -1, typeof(int), typeof(NumberFormat));
 
         public int NumberFormatId
         {

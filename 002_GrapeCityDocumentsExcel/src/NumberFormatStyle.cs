@@ -12,9 +12,9 @@ namespace GrapeCity.Documents.Excel
     /// Registered with value type int but a null default, which is why NumFmtId is exposed as int?:
     /// an unset id reads as null rather than 0.
     /// </summary>
-    public static readonly PropertyKey NumFmtIdProperty = PropertyKey.b(nameof (NumFmtId), (object) null, typeof (int), typeof (NumberFormatStyle));
-    public static readonly PropertyKey FormatCodeProperty = PropertyKey.b(nameof (FormatCode), (object) null, typeof (string), typeof (NumberFormatStyle));
-    public static readonly PropertyKey CustomFormatterProperty = PropertyKey.b(nameof (CustomFormatter), (object) null, typeof (IWorksheetStyleData), typeof (NumberFormatStyle));
+    public static readonly PropertyKey NumFmtIdProperty = PropertyKey.Define(nameof (NumFmtId), (object) null, typeof (int), typeof (NumberFormatStyle));
+    public static readonly PropertyKey FormatCodeProperty = PropertyKey.Define(nameof (FormatCode), (object) null, typeof (string), typeof (NumberFormatStyle));
+    public static readonly PropertyKey CustomFormatterProperty = PropertyKey.Define(nameof (CustomFormatter), (object) null, typeof (IWorksheetStyleData), typeof (NumberFormatStyle));
 
     public int? NumFmtId
     {

@@ -157,8 +157,8 @@ namespace GrapeCity.Documents.Excel.Template
         {
             if (Direction == ExpansionDirection.V)
             {
-                target.origin.g = target.Element.FittedBounds.g + offset;
-                target.origin.i = target.Element.FittedBounds.i;
+                target.origin.g = target.Element.FittedBounds.Row + offset;
+                target.origin.i = target.Element.FittedBounds.RowCount;
                 target.RowOffset = target.Element.RowIndex + offset;
                 if (!target.Element.IsDefined && target.Element.HasContent)
                 {
@@ -171,8 +171,8 @@ namespace GrapeCity.Documents.Excel.Template
             }
             else
             {
-                target.origin.h = target.Element.FittedBounds.h + offset;
-                target.origin.j = target.Element.FittedBounds.j;
+                target.origin.h = target.Element.FittedBounds.Column + offset;
+                target.origin.j = target.Element.FittedBounds.ColumnCount;
                 target.ColumnOffset = target.Element.ColumnIndex + offset;
                 if (!target.Element.IsDefined && target.Element.HasContent)
                 {
@@ -228,8 +228,8 @@ namespace GrapeCity.Documents.Excel.Template
         {
             if (Direction == ExpansionDirection.V)
             {
-                target.origin.g = mapper.MapPosition(target.Element.FittedBounds.g);
-                target.origin.i = mapper.MapPosition(target.Element.FittedBounds.r) - mapper.MapPosition(target.Element.FittedBounds.g);
+                target.origin.g = mapper.MapPosition(target.Element.FittedBounds.Row);
+                target.origin.i = mapper.MapPosition(target.Element.FittedBounds.EndRow) - mapper.MapPosition(target.Element.FittedBounds.Row);
                 target.RowOffset = mapper.MapPosition(target.Element.RowIndex);
                 if (!target.Element.IsDefined && target.Element.HasContent)
                 {
@@ -249,8 +249,8 @@ namespace GrapeCity.Documents.Excel.Template
             }
             else
             {
-                target.origin.h = mapper.MapPosition(target.Element.FittedBounds.h);
-                target.origin.j = mapper.MapPosition(target.Element.FittedBounds.q) - mapper.MapPosition(target.Element.FittedBounds.h);
+                target.origin.h = mapper.MapPosition(target.Element.FittedBounds.Column);
+                target.origin.j = mapper.MapPosition(target.Element.FittedBounds.EndColumn) - mapper.MapPosition(target.Element.FittedBounds.Column);
                 target.ColumnOffset = mapper.MapPosition(target.Element.ColumnIndex);
                 if (!target.Element.IsDefined && target.Element.HasContent)
                 {

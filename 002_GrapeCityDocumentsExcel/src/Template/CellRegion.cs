@@ -3,90 +3,67 @@ using System;
 namespace GrapeCity.Documents.Excel.Template
 {
     /// <summary>
-    /// A block of cells of a template: first row (g, Row), first column (h, Column), row count
-    /// (i, RowCount) and column count (j, ColumnCount). o/p are its first column and row and q/r
-    /// the column and row after it (ends are exclusive); s is whether it holds no cell.
+    /// A block of cells of a template: first Row, first Column, RowCount and ColumnCount; EndColumn
+    /// and EndRow are the column and row after it (ends are exclusive); IsEmpty is whether it holds
+    /// no cell.
     /// </summary>
     internal struct CellRegion
     {
-        public int g;
-        public int h;
-        public int i;
-        public int j;
+        public int Row;
+        public int Column;
+        public int RowCount;
+        public int ColumnCount;
 
         public CellRegion(int row, int column, int rowCount, int columnCount)
         {
-            g = row;
-            h = column;
-            i = rowCount;
-            j = columnCount;
+            Row = row;
+            Column = column;
+            RowCount = rowCount;
+            ColumnCount = columnCount;
         }
 
-        public int Row => g;
+        public int EndColumn => Column + ColumnCount;
 
-        public int Column => h;
+        public int EndRow => Row + RowCount;
 
-        public int RowCount => i;
-
-        public int ColumnCount => j;
-
-        public int o => h;
-
-        public int p => g;
-
-        public int q => h + j;
-
-        public int r => g + i;
-
-        public int EndRow => r;
-
-        public int EndColumn => q;
-
-        public bool s => i <= 0 || j <= 0;
-
-        public bool IsEmpty => s;
+        public bool IsEmpty => RowCount <= 0 || ColumnCount <= 0;
 
         /// <summary>Whether the cell (column, row) lies in the block.</summary>
         public bool ContainsCell(int column, int row)
         {
-            return !s && column >= h && column < q && row >= g && row < r;
-        }
-
-        public bool b(int column, int row)
-        {
-            return ContainsCell(column, row);
+            return !IsEmpty && column >= Column && column < EndColumn && row >= Row && row < EndRow;
         }
 
         /// <summary>Whether the other block lies wholly in this one.</summary>
-        public bool c(CellRegion other)
+        public bool Contains(CellRegion other)
         {
-            return !s && !other.s && other.h >= h && other.q <= q && other.g >= g && other.r <= r;
+            return !IsEmpty && !other.IsEmpty && other.Column >= Column && other.EndColumn <= EndColumn && other.Row >= Row && other.EndRow <= EndRow;
         }
 
         /// <summary>Whether the two blocks share a cell.</summary>
-        public bool f(CellRegion other)
+        public bool Intersects(CellRegion other)
         {
-            return !s && !other.s && other.h < q && h < other.q && other.g < r && g < other.r;
+            return !IsEmpty && !other.IsEmpty && other.Column < EndColumn && Column < other.EndColumn && other.Row < EndRow && Row < other.EndRow;
         }
 
         /// <summary>Grows the block to take in the other one too (an empty block becomes the other).</summary>
         public void ExpandTo(CellRegion other)
         {
-            if (other.s)
+            if (other.IsEmpty)
                 return;
-            if (s)
+            if (IsEmpty)
             {
                 this = other;
                 return;
             }
-            int top = Math.Min(g, other.g);
-            int left = Math.Min(h, other.h);
-            int bottom = Math.Max(r, other.r);
-            int right = Math.Max(q, other.q);
-            g = top;
-            h = left;
-            i = bottom - top;
-            j = right - left;
+            int top = Math.Min(Row, other.Row);
+            int left = Math.Min(Column, other.Column);
+            int bottom = Math.Max(EndRow, other.EndRow);
+            int right = Math.Max(EndColumn, other.EndColumn);
+            Row = top;
+            Column = left;
+            RowCount = bottom - top;
+            ColumnCount = right - left;
         }
 
         public void ExpandTo(CellRange5 range)
@@ -96,7 +73,7 @@ namespace GrapeCity.Documents.Excel.Template
 
         /// <summary>The block as a range of the sheet model.</summary>
         /// <summary>The empty region (no cell) that bounds are grown from.</summary>
-        public static CellRegion itz => new CellRegion(0, 0, 0, 0);
+        public static CellRegion Empty => new CellRegion(0, 0, 0, 0);
 
         /// <summary>A sheet's cell range as a template block of the same cells.</summary>
         public static implicit operator CellRegion(CellRange5 range)
@@ -106,13 +83,13 @@ namespace GrapeCity.Documents.Excel.Template
 
         public static implicit operator CellRange5(CellRegion region)
         {
-            return new CellRange5(region.g, region.h, region.i, region.j);
+            return new CellRange5(region.Row, region.Column, region.RowCount, region.ColumnCount);
         }
 
         /// <summary>The block as text (first row and column, from 1, and its size), as a key.</summary>
         public override string ToString()
         {
-            return "R" + (g + 1) + "C" + (h + 1) + ":" + i + "x" + j;
+            return "R" + (Row + 1) + "C" + (Column + 1) + ":" + RowCount + "x" + ColumnCount;
         }
     }
 }

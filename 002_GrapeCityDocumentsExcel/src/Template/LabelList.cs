@@ -5,41 +5,41 @@ using System.Collections.Generic;
 namespace GrapeCity.Documents.Excel.Template
 {
     /// <summary>
-    /// A run of positions [iuz, iva) that carries a label ivb (for the layout lines, the shift from
+    /// A run of positions [Start, End) that carries a Label (for the layout lines, the shift from
     /// the template position to the output position).
     /// </summary>
     internal struct LabelSpan<T>
     {
         /// <summary>The first position.</summary>
-        public int iuz;
+        public int Start;
 
         /// <summary>The position after the last one.</summary>
-        public int iva;
+        public int End;
 
         /// <summary>The label.</summary>
-        public T ivb;
+        public T Label;
 
         /// <summary>
         /// The length; setting it moves the end, e.g. start 95 and length 5 end at 100.
         /// </summary>
-        public int d
+        public int Length
         {
-            get { return iva - iuz; }
-            set { iva = iuz + value; }
+            get { return End - Start; }
+            set { End = Start + value; }
         }
 
         /// <summary>
         /// Moves the run by offset, keeping its length and label.
         /// </summary>
-        public void b(int offset)
+        public void Shift(int offset)
         {
-            iuz += offset;
-            iva += offset;
+            Start += offset;
+            End += offset;
         }
     }
 
     /// <summary>
-    /// Labelled runs in ascending position order. j is the list's default label and k whether empty
+    /// Labelled runs in ascending position order. DefaultLabel is the list's default label and KeepEmpty whether empty
     /// runs are kept; lists built from this one take both over.
     /// </summary>
     internal class LabelList<T> : IEnumerable<LabelSpan<T>>
@@ -54,18 +54,18 @@ namespace GrapeCity.Documents.Excel.Template
             this.keepEmpty = keepEmpty;
         }
 
-        public T j
+        public T DefaultLabel
         {
             get { return defaultLabel; }
         }
 
-        public bool k
+        public bool KeepEmpty
         {
             get { return keepEmpty; }
         }
 
         /// <summary>The number of runs.</summary>
-        public int h
+        public int Count
         {
             get { return spans.Count; }
         }
@@ -78,19 +78,19 @@ namespace GrapeCity.Documents.Excel.Template
 
         /// <summary>
         /// Appends a run after the last one; with merge, a run that starts where the last one ends
-        /// and has the same label lengthens it instead. Empty runs are dropped unless k.
+        /// and has the same label lengthens it instead. Empty runs are dropped unless KeepEmpty.
         /// </summary>
-        public void i(LabelSpan<T> span, bool merge)
+        public void Add(LabelSpan<T> span, bool merge)
         {
-            if (span.iva <= span.iuz && !keepEmpty)
+            if (span.End <= span.Start && !keepEmpty)
             {
                 return;
             }
             int last = spans.Count - 1;
-            if (merge && last >= 0 && spans[last].iva == span.iuz && EqualityComparer<T>.Default.Equals(spans[last].ivb, span.ivb))
+            if (merge && last >= 0 && spans[last].End == span.Start && EqualityComparer<T>.Default.Equals(spans[last].Label, span.Label))
             {
                 LabelSpan<T> previous = spans[last];
-                previous.iva = span.iva;
+                previous.End = span.End;
                 spans[last] = previous;
                 return;
             }
@@ -100,7 +100,7 @@ namespace GrapeCity.Documents.Excel.Template
         /// <summary>
         /// The index of the run holding position, or -1 when no run holds it.
         /// </summary>
-        public int a(int position)
+        public int IndexOf(int position)
         {
             int low = 0;
             int high = spans.Count - 1;
@@ -108,11 +108,11 @@ namespace GrapeCity.Documents.Excel.Template
             {
                 int middle = (low + high) / 2;
                 LabelSpan<T> span = spans[middle];
-                if (position < span.iuz)
+                if (position < span.Start)
                 {
                     high = middle - 1;
                 }
-                else if (position >= span.iva)
+                else if (position >= span.End)
                 {
                     low = middle + 1;
                 }
@@ -127,7 +127,7 @@ namespace GrapeCity.Documents.Excel.Template
         /// <summary>
         /// A copy with the same settings and runs.
         /// </summary>
-        public LabelList<T> au()
+        public LabelList<T> Clone()
         {
             LabelList<T> copy = new LabelList<T>(defaultLabel, keepEmpty);
             copy.spans.AddRange(spans);

@@ -166,20 +166,20 @@ namespace GrapeCity.Documents.Excel.Template
                 }
 
                 LabelSpan<int> value = default(LabelSpan<int>);
-                value.iuz = item.MappedStart;
+                value.Start = item.MappedStart;
                 if (item.MappedEnd > Axis.UnitSize)
                 {
-                    value.d = Axis.UnitSize - value.iuz;
+                    value.Length = Axis.UnitSize - value.Start;
                 }
                 else
                 {
-                    value.d = item.Length;
+                    value.Length = item.Length;
                 }
 
                 // This value is the shift from the template position to the output position, which
                 // OffsetMapper later subtracts.
-                value.ivb = item.MappedStart - item.Start;
-                spans.i(value, true);
+                value.Label = item.MappedStart - item.Start;
+                spans.Add(value, true);
             }
 
             return spans;

@@ -17,22 +17,22 @@ namespace GrapeCity.Documents.Excel.Template
 
         public int ToContentOffset(int position)
         {
-            int num = spans.a(position);
+            int num = spans.IndexOf(position);
             // A position in no span maps to 0 when the list is empty. Otherwise it maps to a value
             // taken from the last span.
             if (num < 0)
             {
-                if (spans.h == 0)
+                if (spans.Count == 0)
                 {
                     return 0;
                 }
 
-                return spans.Last().iva;
+                return spans.Last().End;
             }
 
             LabelSpan<int> span = spans[num];
             // Subtracts the shift stored when the span was built.
-            return position - span.ivb;
+            return position - span.Label;
         }
     }
 }

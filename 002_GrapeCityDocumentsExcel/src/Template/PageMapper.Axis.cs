@@ -36,13 +36,13 @@ namespace GrapeCity.Documents.Excel.Template
                 LabelList<T> labels = new LabelList<T>(runs.j, false);
                 foreach (RangeEntry<T> run in runs)
                 {
-                    labels.i(new LabelSpan<T> { iuz = run.iuz, iva = run.iva, ivb = run.ivb }, false);
+                    labels.Add(new LabelSpan<T> { Start = run.iuz, End = run.iva, Label = run.ivb }, false);
                 }
                 LabelList<T> mapped = this.MapLabels<T>(labels);
                 AnchorCollection<T> result = new AnchorCollection<T>(runs.j, runs.IsSizeZeroMeansHidden);
                 foreach (LabelSpan<T> span in mapped)
                 {
-                    result.i(new RangeEntry<T> { iuz = span.iuz, iva = span.iva, ivb = span.ivb }, false);
+                    result.i(new RangeEntry<T> { iuz = span.Start, iva = span.End, ivb = span.Label }, false);
                 }
                 return result;
             }

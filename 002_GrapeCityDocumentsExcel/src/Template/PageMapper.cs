@@ -18,8 +18,8 @@ namespace GrapeCity.Documents.Excel.Template
         /// </summary>
         public PageMapper(CellRegion bounds)
         {
-            this.rowMap = new PageMapper.AxisMap(bounds.p, bounds.r, 1048576);
-            this.columnMap = new PageMapper.AxisMap(bounds.o, bounds.q, 16384);
+            this.rowMap = new PageMapper.AxisMap(bounds.Row, bounds.EndRow, 1048576);
+            this.columnMap = new PageMapper.AxisMap(bounds.Column, bounds.EndColumn, 16384);
         }
 
         private PageMapper()
@@ -391,49 +391,49 @@ namespace GrapeCity.Documents.Excel.Template
             {
                 int index = 0;
                 int segmentIndex = 0;
-                LabelList<T> result = new LabelList<T>(labels.j, labels.k);
-                while (index < labels.h && segmentIndex < this.Segments.Count)
+                LabelList<T> result = new LabelList<T>(labels.DefaultLabel, labels.KeepEmpty);
+                while (index < labels.Count && segmentIndex < this.Segments.Count)
                 {
                     LabelSpan<T> span = labels[index];
                     var segment = this.Segments[segmentIndex];
-                    if (span.iuz < segment.Start)
+                    if (span.Start < segment.Start)
                     {
-                        if (span.iva <= segment.Start)
+                        if (span.End <= segment.Start)
                         {
-                            result.i(span, true);
+                            result.Add(span, true);
                             index++;
                         }
                         else
                         {
                             LabelSpan<T> head;
                             head = default;
-                            head.iuz = span.iuz;
-                            head.iva = segment.Start;
-                            head.ivb = span.ivb;
-                            head.b(segment.MappedStart - segment.Start);
-                            result.i(head, true);
-                            span.iuz = segment.Start;
+                            head.Start = span.Start;
+                            head.End = segment.Start;
+                            head.Label = span.Label;
+                            head.Shift(segment.MappedStart - segment.Start);
+                            result.Add(head, true);
+                            span.Start = segment.Start;
                             labels[index] = span;
                         }
                     }
-                    else if (span.iuz < segment.End)
+                    else if (span.Start < segment.End)
                     {
-                        if (span.iva <= segment.End)
+                        if (span.End <= segment.End)
                         {
-                            span.b(segment.MappedStart - segment.Start);
-                            result.i(span, true);
+                            span.Shift(segment.MappedStart - segment.Start);
+                            result.Add(span, true);
                             index++;
                         }
                         else
                         {
                             LabelSpan<T> part;
                             part = default;
-                            part.iuz = span.iuz;
-                            part.iva = segment.End;
-                            part.ivb = span.ivb;
-                            part.b(segment.MappedStart - segment.Start);
-                            result.i(part, true);
-                            span.iuz = segment.End;
+                            part.Start = span.Start;
+                            part.End = segment.End;
+                            part.Label = span.Label;
+                            part.Shift(segment.MappedStart - segment.Start);
+                            result.Add(part, true);
+                            span.Start = segment.End;
                             labels[index] = span;
                             segmentIndex++;
                         }
@@ -444,24 +444,24 @@ namespace GrapeCity.Documents.Excel.Template
                     }
                 }
 
-                if (index < labels.h)
+                if (index < labels.Count)
                 {
                     int shift = this.Segments.Last<PageMapper.AxisSegment>().MappedStart - this.Segments.Last<PageMapper.AxisSegment>().Start;
-                    for (int k = index; k < labels.h; k++)
+                    for (int k = index; k < labels.Count; k++)
                     {
                         LabelSpan<T> rest = labels[k];
-                        rest.b(shift);
-                        if (rest.iuz >= this.Limit)
+                        rest.Shift(shift);
+                        if (rest.Start >= this.Limit)
                         {
                             break;
                         }
 
-                        if (rest.iva > this.Limit)
+                        if (rest.End > this.Limit)
                         {
-                            rest.iva = this.Limit;
+                            rest.End = this.Limit;
                         }
 
-                        result.i(rest, true);
+                        result.Add(rest, true);
                     }
                 }
 

@@ -83,21 +83,21 @@ namespace GrapeCity.Documents.Excel.Template
                     break;
                 }
                 var v = default(LabelSpan<int>);
-                v.iuz = item.MappedStart;
+                v.Start = item.MappedStart;
                 // A segment that crosses the limit is cut. For example, with UnitSize 100,
                 // MappedStart 95 and Length 10, only 5 units are kept.
                 if (item.MappedEnd > Source.UnitSize)
                 {
-                    v.d = Source.UnitSize - v.iuz;
+                    v.Length = Source.UnitSize - v.Start;
                 }
                 else
                 {
-                    v.d = item.Length;
+                    v.Length = item.Length;
                 }
                 // The offset from the original to the mapped start, e.g. 12 for a segment moved
                 // from 30 to 42.
-                v.ivb = item.MappedStart - item.Start;
-                result.i(v, true);
+                v.Label = item.MappedStart - item.Start;
+                result.Add(v, true);
             }
             return result;
         }

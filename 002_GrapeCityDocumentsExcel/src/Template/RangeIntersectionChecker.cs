@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Excel.Template
       // Existing siblings that the new cell fully contains move under the new node.
       foreach (var child in parent.Children)
       {
-        if (cell.Bounds.c(child.Cell.Bounds))
+        if (cell.Bounds.Contains(child.Cell.Bounds))
         {
           node.Children.Add(child);
         }
@@ -88,7 +88,7 @@ namespace GrapeCity.Documents.Excel.Template
 
       // A cell that is an ancestor of the searched cell is skipped, so a cell is never placed
       // under its own descendant.
-      if (node.Cell != null && node.Cell.Bounds.b(cell.ColumnIndex, cell.RowIndex) && !WorkbookTemplateProcessor.IsDescendant(cell, node.Cell))
+      if (node.Cell != null && node.Cell.Bounds.ContainsCell(cell.ColumnIndex, cell.RowIndex) && !WorkbookTemplateProcessor.IsDescendant(cell, node.Cell))
       {
         return node;
       }
@@ -111,7 +111,7 @@ namespace GrapeCity.Documents.Excel.Template
         }
       }
 
-      if (node.Cell != null && node.Cell.Bounds.f(cell.Bounds) && !node.Cell.Bounds.c(cell.Bounds) && !cell.Bounds.c(node.Cell.Bounds))
+      if (node.Cell != null && node.Cell.Bounds.Intersects(cell.Bounds) && !node.Cell.Bounds.Contains(cell.Bounds) && !cell.Bounds.Contains(node.Cell.Bounds))
       {
         return node;
       }

@@ -452,13 +452,13 @@ namespace GrapeCity.Documents.Excel.Template
         /// </summary>
         public void ComputeBounds()
         {
-            CellRegion bounds = CellRegion.itz;
+            CellRegion bounds = CellRegion.Empty;
             if (this.RowIndex >= 0 && this.ColumnIndex >= 0)
             {
                 bounds = new CellRegion(this.RowIndex, this.ColumnIndex, this.RowSpan, this.ColumnSpan);
             }
 
-            if (!Bounds.s)
+            if (!Bounds.IsEmpty)
             {
                 bounds = Combine(bounds, Bounds);
             }
@@ -489,20 +489,20 @@ namespace GrapeCity.Documents.Excel.Template
         /// </summary>
         private static CellRegion Combine(CellRegion first, CellRegion second)
         {
-            if (first.s)
+            if (first.IsEmpty)
             {
                 return second;
             }
 
-            if (second.s)
+            if (second.IsEmpty)
             {
                 return first;
             }
 
-            var startColumn = Math.Min(first.o, second.o);
-            var endColumn = Math.Max(first.q, second.q);
-            var startRow = Math.Min(first.p, second.p);
-            var endRow = Math.Max(first.r, second.r);
+            var startColumn = Math.Min(first.Column, second.Column);
+            var endColumn = Math.Max(first.EndColumn, second.EndColumn);
+            var startRow = Math.Min(first.Row, second.Row);
+            var endRow = Math.Max(first.EndRow, second.EndRow);
             return new CellRegion(startRow, startColumn, endRow - startRow, endColumn - startColumn);
         }
 
@@ -617,11 +617,11 @@ namespace GrapeCity.Documents.Excel.Template
             {
                 if (Direction == ExpansionDirection.None)
                 {
-                    region.NestedLayout.j = ContentBounds.i;
+                    region.NestedLayout.j = ContentBounds.RowCount;
                 }
                 else
                 {
-                    region.NestedLayout.j = ContentBounds.j;
+                    region.NestedLayout.j = ContentBounds.ColumnCount;
                 }
             }
 

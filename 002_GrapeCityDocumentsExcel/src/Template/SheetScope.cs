@@ -144,7 +144,7 @@ namespace GrapeCity.Documents.Excel.Template
 
       // 1048576 rows and 16384 columns are the full sheet height and width, so this tests for a
       // whole column or whole row.
-      bool isWholeLine = range.i == 1048576 || range.j == 16384;
+      bool isWholeLine = range.RowCount == 1048576 || range.ColumnCount == 16384;
       RangeMap<int> matches = regionIndex.au();
       matches.ah(range);
       var result = new System.Collections.Generic.List<ReportBinding>();

@@ -97,26 +97,26 @@ namespace GrapeCity.Documents.Excel.Template
                 {
                     if (type == ExpansionDirection.V)
                     {
-                        if (start > item.FittedBounds.p)
+                        if (start > item.FittedBounds.Row)
                         {
-                            start = item.FittedBounds.p;
+                            start = item.FittedBounds.Row;
                         }
 
-                        if (end < item.FittedBounds.r)
+                        if (end < item.FittedBounds.EndRow)
                         {
-                            end = item.FittedBounds.r;
+                            end = item.FittedBounds.EndRow;
                         }
                     }
                     else
                     {
-                        if (start > item.FittedBounds.o)
+                        if (start > item.FittedBounds.Column)
                         {
-                            start = item.FittedBounds.o;
+                            start = item.FittedBounds.Column;
                         }
 
-                        if (end < item.FittedBounds.q)
+                        if (end < item.FittedBounds.EndColumn)
                         {
-                            end = item.FittedBounds.q;
+                            end = item.FittedBounds.EndColumn;
                         }
                     }
                 }
@@ -170,13 +170,13 @@ namespace GrapeCity.Documents.Excel.Template
 
                 if (type == ExpansionDirection.V)
                 {
-                    line.Start = graph.FittedBounds.p;
-                    line.End = graph.FittedBounds.r;
+                    line.Start = graph.FittedBounds.Row;
+                    line.End = graph.FittedBounds.EndRow;
                 }
                 else
                 {
-                    line.Start = graph.FittedBounds.o;
-                    line.End = graph.FittedBounds.q;
+                    line.Start = graph.FittedBounds.Column;
+                    line.End = graph.FittedBounds.EndColumn;
                 }
 
                 foreach (ReportNode item in graph.EnumerateChildren(type))

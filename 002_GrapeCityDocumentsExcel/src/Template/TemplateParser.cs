@@ -826,20 +826,20 @@ namespace GrapeCity.Documents.Excel.Template
             // the same two fields.
             TemplateReference refAddr = new TemplateReference()
             {
-                ipr = (CellRangeFlags)(byte)r.Value,
+                Flags = (CellRangeFlags)(byte)r.Value,
             };
 
-            if (refAddr.x) // for single row/column refenece
+            if (refAddr.IsWholeRowsOrColumns) // for single row/column refenece
             {
-                if ((refAddr.ipr & CellRangeFlags.Row) == CellRangeFlags.Row)
+                if ((refAddr.Flags & CellRangeFlags.Row) == CellRangeFlags.Row)
                 {
-                    refAddr.m = r.Row;
-                    refAddr.o = r.Column;
+                    refAddr.StartRow = r.Row;
+                    refAddr.EndRow = r.Column;
                 }
                 else
                 {
-                    refAddr.n = r.Row;
-                    refAddr.p = r.Column;
+                    refAddr.StartColumn = r.Row;
+                    refAddr.EndColumn = r.Column;
                 }
 
                 tokenIndex += 1;
@@ -853,8 +853,8 @@ namespace GrapeCity.Documents.Excel.Template
                     Error();
                 }
 
-                refAddr.m = r.Row;
-                refAddr.n = r.Column;
+                refAddr.StartRow = r.Row;
+                refAddr.StartColumn = r.Column;
 
                 // lookahead to check if this is cell range(e.g.A1:A2)
                 FormulaToken la = Lookahead();
@@ -871,19 +871,19 @@ namespace GrapeCity.Documents.Excel.Template
                     // corner keeps its own absolute or relative state.
                     if (la.IsReference && ((lookahead & CellRangeFlags.Range) != CellRangeFlags.Range))
                     {
-                        refAddr.ipr |= CellRangeFlags.Range;
+                        refAddr.Flags |= CellRangeFlags.Range;
                         if ((lookahead & CellRangeFlags.RowIsRelative) == CellRangeFlags.RowIsRelative)
                         {
-                            refAddr.ipr |= CellRangeFlags.LastRowIsRelative;
+                            refAddr.Flags |= CellRangeFlags.LastRowIsRelative;
                         }
 
                         if ((lookahead & CellRangeFlags.ColumnIsRelative) == CellRangeFlags.ColumnIsRelative)
                         {
-                            refAddr.ipr |= CellRangeFlags.LastColumnIsRelative;
+                            refAddr.Flags |= CellRangeFlags.LastColumnIsRelative;
                         }
 
-                        refAddr.o = la.Row;
-                        refAddr.p = la.Column;
+                        refAddr.EndRow = la.Row;
+                        refAddr.EndColumn = la.Column;
                         tokenIndex += 2;
                     }
                 }
@@ -892,30 +892,30 @@ namespace GrapeCity.Documents.Excel.Template
             // Relative rows are stored as offsets and made absolute by adding the template cell's
             // row. For example, offset 2 in a template cell on row 5 becomes row 7. Columns use
             // the cell's column the same way.
-            if ((refAddr.ipr & CellRangeFlags.Row) == CellRangeFlags.Row)
+            if ((refAddr.Flags & CellRangeFlags.Row) == CellRangeFlags.Row)
             {
-                if (refAddr.s)
+                if (refAddr.IsRowRelative)
                 {
-                    refAddr.m += parseContext.c;
+                    refAddr.StartRow += parseContext.c;
                 }
 
                 // The end row and end column are shifted only in the single row/column case.
-                if (refAddr.x && refAddr.v)
+                if (refAddr.IsWholeRowsOrColumns && refAddr.IsEndRowRelative)
                 {
-                    refAddr.o += parseContext.c;
+                    refAddr.EndRow += parseContext.c;
                 }
             }
 
-            if ((refAddr.ipr & CellRangeFlags.Column) == CellRangeFlags.Column)
+            if ((refAddr.Flags & CellRangeFlags.Column) == CellRangeFlags.Column)
             {
-                if (refAddr.t)
+                if (refAddr.IsColumnRelative)
                 {
-                    refAddr.n += parseContext.d;
+                    refAddr.StartColumn += parseContext.d;
                 }
 
-                if (refAddr.x && refAddr.w)
+                if (refAddr.IsWholeRowsOrColumns && refAddr.IsEndColumnRelative)
                 {
-                    refAddr.p += parseContext.d;
+                    refAddr.EndColumn += parseContext.d;
                 }
             }
 
@@ -964,7 +964,7 @@ namespace GrapeCity.Documents.Excel.Template
             {
                 TemplateReference addr = this.AnalyzeReference(current);
                 // Whole-row or whole-column references are not accepted as a context.
-                if (addr.x) // for single row/column refenece
+                if (addr.IsWholeRowsOrColumns) // for single row/column refenece
                 {
                     Error();
                 }
@@ -1015,7 +1015,7 @@ namespace GrapeCity.Documents.Excel.Template
                 else if (current.Kind == TokenKind.Reference)
                 {
                     TemplateReference addr = this.AnalyzeReference(current);
-                    if (addr.x) // for single row/column refenece
+                    if (addr.IsWholeRowsOrColumns) // for single row/column refenece
                     {
                         Error();
                     }
@@ -1134,9 +1134,9 @@ namespace GrapeCity.Documents.Excel.Template
                 addr = default(TemplateReference);
                 // The key is the template cell itself, with an absolute row and column taken from
                 // the parse context.
-                addr.ipr = CellRangeFlags.Row | CellRangeFlags.Column;
-                addr.m = parseContext.c;
-                addr.n = parseContext.d;
+                addr.Flags = CellRangeFlags.Row | CellRangeFlags.Column;
+                addr.StartRow = parseContext.c;
+                addr.StartColumn = parseContext.d;
                 List<(CellReference, SortOrder2, object[])> sortInfoList = new List<(CellReference, SortOrder2, object[])>();
                 sortInfoList.Add((addr, SortOrder2.Asc, any));
                 return new ArrayToken() { Arguments = sortInfoList };

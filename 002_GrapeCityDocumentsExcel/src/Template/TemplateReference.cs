@@ -2,46 +2,47 @@ namespace GrapeCity.Documents.Excel.Template
 {
     /// <summary>
     /// A cell reference written in a template expression (A1, $A$1:B3, a whole row 2:2 or column
-    /// B:B) as the template parser reads it: its flags (ipr, the CellRangeFlags bits), the row and
-    /// column (m, n) and the last row and column (o, p), each relative part made absolute from the
-    /// template cell. s, t, v and w tell whether the row, the column, the last row and the last
-    /// column are relative; x is a reference to whole rows or whole columns (it lacks the row or
-    /// the column part).
+    /// B:B) as the template parser reads it: its Flags (the CellRangeFlags bits), the row and
+    /// column (StartRow, StartColumn) and the last row and column (EndRow, EndColumn), each relative
+    /// part made absolute from the template cell. IsRowRelative, IsColumnRelative, IsEndRowRelative
+    /// and IsEndColumnRelative tell whether the row, the column, the last row and the last column
+    /// are relative; IsWholeRowsOrColumns is a reference to whole rows or whole columns (it lacks the
+    /// row or the column part).
     /// </summary>
     internal struct TemplateReference
     {
-        public CellRangeFlags ipr;
+        public CellRangeFlags Flags;
 
-        public int m;
+        public int StartRow;
 
-        public int n;
+        public int StartColumn;
 
-        public int o;
+        public int EndRow;
 
-        public int p;
+        public int EndColumn;
 
-        public bool s => (this.ipr & CellRangeFlags.RowIsRelative) == CellRangeFlags.RowIsRelative;
+        public bool IsRowRelative => (this.Flags & CellRangeFlags.RowIsRelative) == CellRangeFlags.RowIsRelative;
 
-        public bool t => (this.ipr & CellRangeFlags.ColumnIsRelative) == CellRangeFlags.ColumnIsRelative;
+        public bool IsColumnRelative => (this.Flags & CellRangeFlags.ColumnIsRelative) == CellRangeFlags.ColumnIsRelative;
 
-        public bool v => (this.ipr & CellRangeFlags.LastRowIsRelative) == CellRangeFlags.LastRowIsRelative;
+        public bool IsEndRowRelative => (this.Flags & CellRangeFlags.LastRowIsRelative) == CellRangeFlags.LastRowIsRelative;
 
-        public bool w => (this.ipr & CellRangeFlags.LastColumnIsRelative) == CellRangeFlags.LastColumnIsRelative;
+        public bool IsEndColumnRelative => (this.Flags & CellRangeFlags.LastColumnIsRelative) == CellRangeFlags.LastColumnIsRelative;
 
-        public bool x => (this.ipr & CellRangeFlags.Row) != CellRangeFlags.Row || (this.ipr & CellRangeFlags.Column) != CellRangeFlags.Column;
+        public bool IsWholeRowsOrColumns => (this.Flags & CellRangeFlags.Row) != CellRangeFlags.Row || (this.Flags & CellRangeFlags.Column) != CellRangeFlags.Column;
     
         /// <summary>The reference as the workbook's formulas keep it (the same flag bits; the end only for a range).</summary>
         public static implicit operator CellReference(TemplateReference reference)
         {
             CellReference result = new CellReference();
-            result.StartRow = reference.m;
-            result.StartColumn = reference.n;
-            if ((reference.ipr & CellRangeFlags.Range) == CellRangeFlags.Range)
+            result.StartRow = reference.StartRow;
+            result.StartColumn = reference.StartColumn;
+            if ((reference.Flags & CellRangeFlags.Range) == CellRangeFlags.Range)
             {
-                result.EndRow = reference.o;
-                result.EndColumn = reference.p;
+                result.EndRow = reference.EndRow;
+                result.EndColumn = reference.EndColumn;
             }
-            result.Flags = (CellReferenceFlags)reference.ipr;
+            result.Flags = (CellReferenceFlags)reference.Flags;
             return result;
         }
     }

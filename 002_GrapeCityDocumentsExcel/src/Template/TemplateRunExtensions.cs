@@ -64,10 +64,10 @@ namespace GrapeCity.Documents.Excel.Template
             public AnchorCollection<int> GetGaps()
             {
                 LabelList<int> spans = axis.BuildSpans();
-                AnchorCollection<int> gaps = new AnchorCollection<int>(spans.j, spans.k);
+                AnchorCollection<int> gaps = new AnchorCollection<int>(spans.DefaultLabel, spans.KeepEmpty);
                 foreach (LabelSpan<int> span in spans)
                 {
-                    gaps.k(span.iuz, span.d, span.ivb, false);
+                    gaps.k(span.Start, span.Length, span.Label, false);
                 }
                 return gaps;
             }

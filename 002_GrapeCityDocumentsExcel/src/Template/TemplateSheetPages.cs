@@ -47,7 +47,7 @@ namespace GrapeCity.Documents.Excel.Template
         extension<T>(LabelList<T> runs)
         {
             /// <summary>The number of runs (h).</summary>
-            public int Count => runs.h;
+            public int Count => runs.Count;
         }
 
         /// <summary>The row runs of a rows text such as "$1:$6" or "Sheet1!$1:$2,$8:$9" (1-based rows in the text).</summary>
@@ -77,7 +77,7 @@ namespace GrapeCity.Documents.Excel.Template
                 {
                     last = first;
                 }
-                runs.i(new LabelSpan<int> { iuz = first - 1, iva = last, ivb = 0 }, true);
+                runs.Add(new LabelSpan<int> { Start = first - 1, End = last, Label = 0 }, true);
             }
             return runs;
         }
