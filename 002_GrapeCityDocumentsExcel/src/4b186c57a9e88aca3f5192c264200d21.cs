@@ -258,7 +258,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				foreach (TableDefinition table in sheet.Tables.Tables)
 				{
-					foreach (SortFieldData sortField in table.l.a)
+					foreach (SortFieldData sortField in table.SortState.a)
 					{
 						_ = sortField.f;
 					}

@@ -246,7 +246,7 @@ internal static class ContentTypesWriter
             foreach (GrapeCity.Documents.Excel.Core.Table.TableDefinition table in sheet.Tables.Tables)
             {
                 ContentTypesWriter.WriteOverrideElement(xmlWriter, "/xl/tables/table" + tableIndex++ + ".xml", "application/vnd.openxmlformats-officedocument.spreadsheetml.table+xml");
-                if (table.fw_ != null)
+                if (table.RawPartData != null)
                 {
                     ContentTypesWriter.WriteOverrideElement(xmlWriter, "/xl/queryTables/queryTable" + queryTableIndex++ + ".xml", "application/vnd.openxmlformats-officedocument.spreadsheetml.queryTable+xml");
                 }

@@ -2259,11 +2259,11 @@ namespace GrapeCity.Documents.Excel
                     {
                         // Only non-negative table ids are collected; slicer caches with a negative
                         // pz are never matched.
-                        if (table.s >= 0)
+                        if (table.Id >= 0)
                         {
-                            tableIds.Add(table.s);
+                            tableIds.Add(table.Id);
                         }
-                        this.CellMap.Names.RemoveName(table.t);
+                        this.CellMap.Names.RemoveName(table.Name);
                     }
                     if (this.charts != null)
                     {
@@ -2349,9 +2349,9 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (TableDefinition table in sheet.Tables.Tables)
                 {
-                    if (table.ol > maxId)
+                    if (table.Id > maxId)
                     {
-                        maxId = table.ol;
+                        maxId = table.Id;
                     }
                 }
             }
@@ -3282,9 +3282,9 @@ namespace GrapeCity.Documents.Excel
                 Worksheet2 sheet = this.Worksheets2[i];
                 foreach (TableDefinition table in sheet.Tables.Tables)
                 {
-                    if (styleName.Equals(table.q.j, StringComparison.OrdinalIgnoreCase))
+                    if (styleName.Equals(table.TableStyleInfo.j, StringComparison.OrdinalIgnoreCase))
                     {
-                        table.q.j = styleContext.vl;
+                        table.TableStyleInfo.j = styleContext.vl;
                     }
                 }
                 foreach (PivotTableModel pivot in sheet.Conditions.Tables)
@@ -3310,7 +3310,7 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (TableDefinition table in ((TableContainer)((Worksheet3)sheet).ld).Tables)
                 {
-                    if (table.t == tableName)
+                    if (table.Name == tableName)
                     {
                         return true;
                     }
@@ -3335,7 +3335,7 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (TableDefinition candidate in ((TableContainer)sheet.ld).Tables)
                 {
-                    if (candidate.t == tableName)
+                    if (candidate.Name == tableName)
                     {
                         table = candidate;
                         sheetName = sheet.Name;
@@ -3384,8 +3384,8 @@ namespace GrapeCity.Documents.Excel
             // the - 1.
             if (firstIndex == -1 && lastIndex == -1)
             {
-                reference.StartColumn = table.b.o;
-                reference.EndColumn = table.b.q - 1;
+                reference.StartColumn = table.Range.o;
+                reference.EndColumn = table.Range.q - 1;
             }
             else
             {
@@ -3406,29 +3406,29 @@ namespace GrapeCity.Documents.Excel
             switch (area)
             {
                 case TableArea.All:
-                    reference.StartRow = table.b.g;
-                    reference.EndRow = table.b.g + table.b.i - 1;
+                    reference.StartRow = table.Range.g;
+                    reference.EndRow = table.Range.g + table.Range.i - 1;
                     break;
                 case TableArea.None:
                 case TableArea.Data:
-                    reference.StartRow = table.d.g;
-                    reference.EndRow = table.d.g + table.d.i - 1;
+                    reference.StartRow = table.DataRange.g;
+                    reference.EndRow = table.DataRange.g + table.DataRange.i - 1;
                     break;
                 case TableArea.Headers:
-                    reference.StartRow = table.c.g;
-                    reference.EndRow = table.c.g + table.c.i - 1;
+                    reference.StartRow = table.HeaderRange.g;
+                    reference.EndRow = table.HeaderRange.g + table.HeaderRange.i - 1;
                     break;
                 case TableArea.Totals:
-                    reference.StartRow = table.e.g;
-                    reference.EndRow = table.e.g + table.e.i - 1;
+                    reference.StartRow = table.TotalsRange.g;
+                    reference.EndRow = table.TotalsRange.g + table.TotalsRange.i - 1;
                     break;
                 case TableArea.HeadersAndData:
-                    reference.StartRow = table.b.g;
-                    reference.EndRow = table.d.g + table.d.i - 1;
+                    reference.StartRow = table.Range.g;
+                    reference.EndRow = table.DataRange.g + table.DataRange.i - 1;
                     break;
                 case TableArea.DataAndTotals:
-                    reference.StartRow = table.d.g;
-                    reference.EndRow = table.b.g + table.b.i - 1;
+                    reference.StartRow = table.DataRange.g;
+                    reference.EndRow = table.Range.g + table.Range.i - 1;
                     break;
                 // ThisRow gives a row-relative reference at offset 0; the data rows are reported
                 // through startRow and rowCount so the caller can pick the current row.
@@ -3443,8 +3443,8 @@ namespace GrapeCity.Documents.Excel
                     {
                         reference.Flags |= CellReferenceFlags.RowIsRelative;
                     }
-                    startRow = table.d.g;
-                    rowCount = table.d.i;
+                    startRow = table.DataRange.g;
+                    rowCount = table.DataRange.i;
                     break;
                 default:
                     reference.Flags = CellReferenceFlags.Error;
@@ -3490,11 +3490,11 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private static int FindColumnIndex(TableDefinition table, string columnName)
         {
-            for (int i = 0; i < table.o.Count; i++)
+            for (int i = 0; i < table.Columns.Count; i++)
             {
-                if (table.o[i].Name == columnName)
+                if (table.Columns[i].Name == columnName)
                 {
-                    return i + table.b.h;
+                    return i + table.Range.h;
                 }
             }
             return -1;
@@ -3663,12 +3663,12 @@ namespace GrapeCity.Documents.Excel
                         {
                             // Only the first table with the matching id is used, and only when the
                             // cache has no table name yet.
-                            if (cache.Filter != null && cache.Filter.TableIndex == table.s)
+                            if (cache.Filter != null && cache.Filter.TableIndex == table.Id)
                             {
                                 if (string.IsNullOrEmpty(cache.Filter.b))
                                 {
-                                    cache.Filter.b = table.t;
-                                    foreach (Core.Table.TableColumn column in table.o)
+                                    cache.Filter.b = table.Name;
+                                    foreach (Core.Table.TableColumn column in table.Columns)
                                     {
                                         if (cache.Filter.c == column.Options)
                                         {

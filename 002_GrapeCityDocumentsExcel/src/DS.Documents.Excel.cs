@@ -546,9 +546,9 @@ namespace GrapeCity.Documents.Excel
                     {
                         foreach (GrapeCity.Documents.Excel.Core.Table.TableDefinition table in sheet.Tables.Tables)
                         {
-                            if (table.t.Equals(tableName))
+                            if (table.Name.Equals(tableName))
                             {
-                                CellRange5 range = table.b;
+                                CellRange5 range = table.Range;
                                 return ImportData(stream, worksheetName, range.Row, range.Column, range.RowCount, range.ColumnCount);
                             }
                         }
@@ -3564,7 +3564,7 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (TableWrapper table in sheet.Tables)
                 {
-                    if (table.f.s == id)
+                    if (table.f.Id == id)
                     {
                         itable = table;
                         break;

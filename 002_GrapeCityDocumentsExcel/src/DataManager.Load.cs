@@ -107,7 +107,7 @@ namespace GrapeCity.Documents.Excel
                     // formulas are imported.
                     foreach (var t in book.Worksheets2)
                     {
-                        t.Tables.aye();
+                        t.Tables.ParseColumnFormulas();
                     }
                 }
 

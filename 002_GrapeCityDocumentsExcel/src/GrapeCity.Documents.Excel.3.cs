@@ -1099,12 +1099,12 @@ namespace GrapeCity.Documents.Excel
 			{
 				throw new System.InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.cv);
 			}
-			System.Collections.Generic.IList<GrapeCity.Documents.Excel.Core.Table.TableDefinition> tables = this.Tables.ayf(new System.Collections.Generic.List<CellRange5> { a });
+			System.Collections.Generic.IList<GrapeCity.Documents.Excel.Core.Table.TableDefinition> tables = this.Tables.GetIntersectedTables(new System.Collections.Generic.List<CellRange5> { a });
 			// A range inside a table uses that table's filter; otherwise the sheet's own filter
 			// applies. Nothing happens unless that filter is currently active.
-			if (tables.Count > 0 ? tables[0].k.FilterMode : this.Hyperlinks.FilterMode)
+			if (tables.Count > 0 ? tables[0].AutoFilter.FilterMode : this.Hyperlinks.FilterMode)
 			{
-				ISheetModel filter = tables.Count > 0 ? tables[0].k : this.Hyperlinks;
+				ISheetModel filter = tables.Count > 0 ? tables[0].AutoFilter : this.Hyperlinks;
 				// A table filter takes b as it is. The sheet filter needs the column relative to
 				// its own start. Example: a starts at column 5, b = 2 and the filter starts at
 				// column 3, giving 4.
@@ -1112,10 +1112,10 @@ namespace GrapeCity.Documents.Excel
 				((AutoFilterSheet)filter).ClearColumnFilter(column, (Worksheet3)this);
 				if (tables.Count > 0)
 				{
-					tables[0].be();
+					tables[0].UpdateFormulaReferences();
 					// Register runs only when removing this column's criteria left the table with
 					// no active filtering.
-					if (!tables[0].k.FilterMode)
+					if (!tables[0].AutoFilter.FilterMode)
 					{
 						this.Formulas.Register(a);
 					}
@@ -1146,15 +1146,15 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		public void AddTable(GrapeCity.Documents.Excel.Core.Table.TableDefinition a)
 		{
-			bool filterMode = a.k.FilterMode;
+			bool filterMode = a.AutoFilter.FilterMode;
 			if (filterMode)
 			{
-				a.k.ShowAllRows(a.i);
-				a.be();
+				a.AutoFilter.ShowAllRows(a.Worksheet);
+				a.UpdateFormulaReferences();
 			}
-			if (filterMode && !a.k.FilterMode)
+			if (filterMode && !a.AutoFilter.FilterMode)
 			{
-				this.Formulas.Register(a.b);
+				this.Formulas.Register(a.Range);
 			}
 		}
 
@@ -1172,11 +1172,11 @@ namespace GrapeCity.Documents.Excel
 		{
 			foreach (GrapeCity.Documents.Excel.Core.Table.TableDefinition table in this.Tables.Tables)
 			{
-				if (table.b.ContainsRange(a))
+				if (table.Range.ContainsRange(a))
 				{
 					return true;
 				}
-				if (table.b.Intersects(a))
+				if (table.Range.Intersects(a))
 				{
 					return false;
 				}
@@ -1191,7 +1191,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			foreach (GrapeCity.Documents.Excel.Core.Table.TableDefinition table in this.Tables.Tables)
 			{
-				if (table.b.Intersects(a))
+				if (table.Range.Intersects(a))
 				{
 					return true;
 				}
@@ -1243,10 +1243,10 @@ namespace GrapeCity.Documents.Excel
 			}
 			System.Collections.Generic.IEnumerable<IndexSpan> firstRanges;
 			System.Collections.Generic.IEnumerable<IndexSpan> secondRanges;
-			System.Collections.Generic.IList<GrapeCity.Documents.Excel.Core.Table.TableDefinition> tables = this.Tables.ayf(new System.Collections.Generic.List<CellRange5> { a });
+			System.Collections.Generic.IList<GrapeCity.Documents.Excel.Core.Table.TableDefinition> tables = this.Tables.GetIntersectedTables(new System.Collections.Generic.List<CellRange5> { a });
 			if (tables.Count == 1)
 			{
-				tables[0].k.ApplyFilter(this, tables[0].b, b, c, d, out firstRanges, out secondRanges, false);
+				tables[0].AutoFilter.ApplyFilter(this, tables[0].Range, b, c, d, out firstRanges, out secondRanges, false);
 			}
 			else
 			{
@@ -1258,7 +1258,7 @@ namespace GrapeCity.Documents.Excel
 			this.Rows.SetHidden(secondRanges, true);
 			if (tables.Count == 1)
 			{
-				tables[0].be();
+				tables[0].UpdateFormulaReferences();
 			}
 			// Registers a on every call, unlike SetRangeSize, which registers only when filtering
 			// ends.
@@ -1284,11 +1284,11 @@ namespace GrapeCity.Documents.Excel
 			{
 				foreach (GrapeCity.Documents.Excel.Core.Table.TableDefinition table in this.pivotTables.Tables)
 				{
-					if (a.Contains(table.s) && table.k.FilterMode)
+					if (a.Contains(table.Id) && table.AutoFilter.FilterMode)
 					{
 						System.Collections.Generic.IEnumerable<IndexSpan> firstRanges = null;
 						System.Collections.Generic.IEnumerable<IndexSpan> secondRanges = null;
-						table.k.AutoFilter.CalculateVisibleRanges(this, out firstRanges, out secondRanges);
+						table.AutoFilter.AutoFilter.CalculateVisibleRanges(this, out firstRanges, out secondRanges);
 						this.Rows.SetHidden(firstRanges, false);
 						this.Rows.SetHidden(secondRanges, true);
 					}

@@ -289,9 +289,9 @@ internal partial class SheetSerializer
                     {
                         foreach (TableDefinition table in sheet.Tables.Tables)
                         {
-                            if (table.k != null)
+                            if (table.AutoFilter != null)
                             {
-                                AutoFilterColumn tableFilter = table.k.AutoFilter;
+                                AutoFilterColumn tableFilter = table.AutoFilter.AutoFilter;
                                 int firstRow = tableFilter.Range.Row;
                                 int lastRow = tableFilter.Range.Row + tableFilter.Range.RowCount - 1;
                                 if (row >= firstRow && row <= lastRow && !isFilter)

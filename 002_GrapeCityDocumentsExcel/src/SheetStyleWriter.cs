@@ -462,7 +462,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private void WriteCellValues(WorkbookExportContext stylePara, SheetModel worksheet)
         {
-            var l_styleInfo = (worksheet.Owner.Tables as TableContainer).uz();
+            var l_styleInfo = (worksheet.Owner.Tables as TableContainer).GetCells();
             l_styleInfo.n((worksheet.Owner.Conditions as PivotSheet).GetAllRanges());
             var l_rangeStyle = new pp<int>();
             var l_colWideArray = worksheet.GetRowIndices();
@@ -702,7 +702,7 @@ namespace GrapeCity.Documents.Excel
             foreach (TableDefinition table in (writer.Owner as Worksheet2).Tables.Tables)
             {
                 var l_tableStyle = new CellFormatList<CellFormat4>();
-                table.ak(l_tableStyle, table.b);
+                table.ApplyStyleFormats(l_tableStyle, table.Range);
                 foreach (var item in l_tableStyle.p())
                 {
                     writer.ApplyStyle(item.Value, item.Key, true, false);
@@ -716,7 +716,7 @@ namespace GrapeCity.Documents.Excel
                 if (l_wb_def_style.Fill != null) { l_wb_def_style.Fill.Normalize(); }
                 if (l_wb_def_style.Border != null) { l_wb_def_style.Border.Normalize(); }
                 CalcOperand l_def_area = null;
-                CalcOperand l_styleInfo = Context.Workbook.Tables.uz();
+                CalcOperand l_styleInfo = Context.Workbook.Tables.GetCells();
                 l_styleInfo.n(Context.Workbook.Conditions.GetAllRanges());
                 // Table and condition areas with no per-cell style still need the workbook default
                 // font, fill and border so that table formatting does not show through. That

@@ -143,7 +143,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return;
             }
-            CellRange5 header = this.table.c;
+            CellRange5 header = this.table.HeaderRange;
             for (int i = 0; i < this.table.Columns.Count && i < header.ColumnCount; i++)
             {
                 object value = this.sheet.SheetDataAccess.GetCellValue(header.Row, header.Column + i, false, false);
@@ -209,9 +209,9 @@ namespace GrapeCity.Documents.Excel
 
         public IRange DataRange => this.RangeOf(this.table.DataRange);
 
-        public IRange HeaderRange => this.RangeOf(this.table.c);
+        public IRange HeaderRange => this.RangeOf(this.table.HeaderRange);
 
-        public IRange TotalsRange => this.RangeOf(this.table.e);
+        public IRange TotalsRange => this.RangeOf(this.table.TotalsRange);
 
         public bool ShowAutoFilter
         {
@@ -560,7 +560,7 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                CellRange5 totals = this.table.e;
+                CellRange5 totals = this.table.TotalsRange;
                 return totals.RowCount <= 0 ? null : new RangeImpl(this.sheet, new CellRange5(totals.Row, this.SheetColumn, 1, 1), SelectionScope.Cell);
             }
         }
@@ -575,7 +575,7 @@ namespace GrapeCity.Documents.Excel
             set
             {
                 this.column.TotalsFunction = (TotalsRowFunction)(int)value;
-                CellRange5 totals = this.table.e;
+                CellRange5 totals = this.table.TotalsRange;
                 if (totals.RowCount <= 0)
                 {
                     return;

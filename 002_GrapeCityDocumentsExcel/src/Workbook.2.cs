@@ -135,7 +135,7 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		public ITable Table => ((Workbook)workbook).FindTable(this.cache.Table.s);
+		public ITable Table => ((Workbook)workbook).FindTable(this.cache.Table.Id);
 
 		public string Name
 		{
@@ -817,13 +817,13 @@ namespace GrapeCity.Documents.Excel
 
 		private bool header;
 
-		internal IWorksheet2 Sheet => (definition.i as IWorksheet2);
+		internal IWorksheet2 Sheet => (definition.Worksheet as IWorksheet2);
 
 		internal IRange SortRange
 		{
 			get
 			{
-				return RangeFactory.CreateFromItem(this.table.g, definition.l.ex, SelectionScope.Cell);
+				return RangeFactory.CreateFromItem(this.table.g, definition.SortState.ex, SelectionScope.Cell);
 			}
 		}
 
@@ -835,12 +835,12 @@ namespace GrapeCity.Documents.Excel
 				// above it is added back to report the full table range.
 				if (definition.ShowHeaderRow)
 				{
-					CellRange5 area = definition.l.ex;
+					CellRange5 area = definition.SortState.ex;
 					area.Row -= 1;
 					area.RowCount += 1;
 					return RangeFactory.CreateFromItem(table.g, area, SelectionScope.Cell);
 				}
-				return RangeFactory.CreateFromItem(this.table.g, definition.l.ex, SelectionScope.Cell);
+				return RangeFactory.CreateFromItem(this.table.g, definition.SortState.ex, SelectionScope.Cell);
 			}
 			set
 			{
@@ -874,7 +874,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				if (sortFields == null) sortFields = new SortFieldCollection(this, this.definition.l, table.g);
+				if (sortFields == null) sortFields = new SortFieldCollection(this, this.definition.SortState, table.g);
 				return this.sortFields;
 			}
 		}

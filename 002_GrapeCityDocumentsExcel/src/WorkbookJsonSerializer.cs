@@ -827,7 +827,7 @@ namespace GrapeCity.Documents.Excel
             if (sheet.Tables != null && sheet.Tables.Tables != null)
             {
               foreach (TableDefinition table in (IEnumerable<TableDefinition>) sheet.Tables.Tables)
-                tablesById[table.s] = table;
+                tablesById[table.Id] = table;
             }
           }
           break;
@@ -841,12 +841,12 @@ namespace GrapeCity.Documents.Excel
         if (cache.Filter != null && tablesById.ContainsKey(cache.Filter.TableIndex))
         {
           TableDefinition table = tablesById[cache.Filter.TableIndex];
-          var column = table.o.FindByIndex(cache.Filter.c);
+          var column = table.Columns.FindByIndex(cache.Filter.c);
           if (column != null)
           {
             // The filter's table and column names are refreshed from the live table before
             // writing. This means writing mutates the cache.
-            cache.Filter.b = table.t;
+            cache.Filter.b = table.Name;
             cache.Filter.d = column.Name;
             writer.WriteStartObject();
             writer.WriteProperty("name", cache.Name);
@@ -1973,7 +1973,7 @@ namespace GrapeCity.Documents.Excel
         {
           if (string.IsNullOrEmpty(table.aq))
           {
-            table.k.AutoFilter.CalculateVisibleRanges(sheet, out visibleRanges, out hiddenRanges);
+            table.AutoFilter.AutoFilter.CalculateVisibleRanges(sheet, out visibleRanges, out hiddenRanges);
             sheet.Rows.SetHidden(hiddenRanges, true);
           }
         }
@@ -3020,7 +3020,7 @@ namespace GrapeCity.Documents.Excel
       foreach (Worksheet2 sheet in (IEnumerable<Worksheet2>) document.Worksheets2)
       {
         foreach (TableDefinition table in (IEnumerable<TableDefinition>) sheet.Tables.Tables)
-          table.az();
+          table.UpdateRangeRoute();
       }
       document.Restore();
       ApplyFieldGroupDates(pivotCaches);
@@ -3145,7 +3145,7 @@ namespace GrapeCity.Documents.Excel
         foreach (TableDefinition table in (IEnumerable<TableDefinition>) sheet.Tables.Tables)
         {
           List<PivotCache2> caches;
-          if (cachesBySource.TryGetValue(table.t, out caches))
+          if (cachesBySource.TryGetValue(table.Name, out caches))
           {
             foreach (PivotCache2 cache in caches)
               cache.lol = table;
@@ -3623,8 +3623,8 @@ namespace GrapeCity.Documents.Excel
               TableDefinition table = sheet.Tables.Tables[cache.Filter.b];
               if (table != null)
               {
-                cache.Filter.TableIndex = table.s;
-                cache.Filter.c = table.o[cache.Filter.d].Options;
+                cache.Filter.TableIndex = table.Id;
+                cache.Filter.c = table.Columns[cache.Filter.d].Options;
                 break;
               }
             }
@@ -3639,7 +3639,7 @@ namespace GrapeCity.Documents.Excel
         {
           if (cache.Filter != null)
           {
-            cache.Table.bd(cache);
+            cache.Table.AddSlicerCache(cache);
           }
           else if (cache.Tables != null)
           {
@@ -3840,14 +3840,14 @@ namespace GrapeCity.Documents.Excel
                   {
                     tableRanges = new CalcOperand();
                     foreach (TableDefinition table in (IEnumerable<TableDefinition>) sheet.Tables.Tables)
-                      tableRanges.o(table.b);
+                      tableRanges.o(table.Range);
                     tableRangesBySheet.Add(selector.Name, tableRanges);
                   }
                   // Table formats under the styled ranges are reapplied after the style, so table
                   // formatting still shows on top.
                   if (!tableRanges.j)
                   {
-                    CellFormatList<CellFormat4> tableFormats = sheet.Tables.afs(tableRanges, !(kind == StyleTargets.CellStyle), true);
+                    CellFormatList<CellFormat4> tableFormats = sheet.Tables.GetStyleFormats(tableRanges, !(kind == StyleTargets.CellStyle), true);
                     tableFormats.k(ranges);
                     foreach (KeyValuePair<CellFormat4, CalcOperand> formatEntry in tableFormats.p())
                     {

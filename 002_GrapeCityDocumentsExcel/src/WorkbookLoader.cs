@@ -245,7 +245,7 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (GrapeCity.Documents.Excel.Core.Table.TableDefinition table in sheet.Tables.Tables)
                 {
-                    table.az();
+                    table.UpdateRangeRoute();
                 }
             }
 
@@ -316,7 +316,7 @@ namespace GrapeCity.Documents.Excel
                 foreach (GrapeCity.Documents.Excel.Core.Table.TableDefinition table in sheet.Tables.Tables)
                 {
                     System.Collections.Generic.List<PivotCache2> list;
-                    if (cachesByTable.TryGetValue(table.t, out list))
+                    if (cachesByTable.TryGetValue(table.Name, out list))
                     {
                         foreach (PivotCache2 cache in list)
                         {

@@ -77,8 +77,8 @@ namespace GrapeCity.Documents.Excel
                 // rows reaches row count 10.
                 foreach (TableDefinition table in Tables.Tables) //Check tableregion
                 {
-                    lastRow = Math.Max(table.b.g + table.b.i, lastRow);
-                    lastCol = Math.Max(table.b.h + table.b.j, lastCol);
+                    lastRow = Math.Max(table.Range.g + table.Range.i, lastRow);
+                    lastCol = Math.Max(table.Range.h + table.Range.j, lastCol);
                 }
             }
 
@@ -400,7 +400,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (table.BindingPath != null)
                 {
-                    CellRange5 region = table.d;
+                    CellRange5 region = table.DataRange;
                     rs.o(region);
                 }
             }
@@ -459,10 +459,10 @@ namespace GrapeCity.Documents.Excel
                     targetTable.BindingPath = item.BindingPath;
                     targetTable.CanAutoExpand = item.CanAutoExpand;
                     targetTable.IsExpandBoundRows = item.IsExpandBoundRows;
-                    for (int j = 0; j < item.o.Count; j++)
+                    for (int j = 0; j < item.Columns.Count; j++)
                     {
-                        var column = item.o[j];
-                        targetTable.o[j].SetColumnFormulaSilently = column.ColumnFormula;
+                        var column = item.Columns[j];
+                        targetTable.Columns[j].SetColumnFormulaSilently = column.ColumnFormula;
                     }
                 }
             }

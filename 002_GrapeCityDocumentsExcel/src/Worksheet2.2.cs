@@ -40,7 +40,7 @@ namespace GrapeCity.Documents.Excel
             this.DataValidations.OffsetColumns(row, count);
             this.PivotTables.MoveRuleDown(row, count);
             this.Rows.DeleteRows(row, count);
-            this.Tables.cg(row, count);
+            this.Tables.DeleteRows(row, count);
             this.Names.OffsetColumns(row, count);
             this.CellComments.cg(row, count);
             this.Sparklines.DeleteRows(row, count);
@@ -126,7 +126,7 @@ namespace GrapeCity.Documents.Excel
             this.PivotTables.ClearRule(column, count);
             this.Columns.InsertRows(column, count);
             this.Hyperlinks.InsertColumns(column, count);
-            this.Tables.cf(column, count);
+            this.Tables.InsertColumns(column, count);
             this.Names.ResizeRows(column, count);
             this.CellComments.cf(column, count);
             this.Sparklines.InsertColumns(column, count);
@@ -189,7 +189,7 @@ namespace GrapeCity.Documents.Excel
             this.DataValidations.ResizeColumns(column, count);
             this.PivotTables.ResetRule(column, count);
             this.Columns.DeleteRows(column, count);
-            this.Tables.ch(column, count);
+            this.Tables.DeleteColumns(column, count);
             this.Names.ResizeColumns(column, count);
             this.CellComments.ch(column, count);
             this.Sparklines.DeleteColumns(column, count);
@@ -245,7 +245,7 @@ namespace GrapeCity.Documents.Excel
         #region ShiftInsertCells
         public CellRange5 ResolveShiftRange(int row, int column, int rowCount, int columnCount, bool shiftRight)
         {
-            return this.Tables.tt(row, column, rowCount, columnCount, shiftRight);
+            return this.Tables.GetShiftBlock(row, column, rowCount, columnCount, shiftRight);
         }
 
         public void ShiftInsertCells(int row, int column, int rowCount, int columnCount, bool shiftRight)
@@ -269,7 +269,7 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (TableDefinition table in Tables.Tables)
                 {
-                    var tableRange = table.d;
+                    var tableRange = table.DataRange;
                     if ((range.StartRow == tableRange.StartRow || range.StartRow == tableRange.EndRow)
                         && (range.StartColumn == tableRange.StartColumn && range.EndColumn == tableRange.EndColumn))
                     {
@@ -355,7 +355,7 @@ namespace GrapeCity.Documents.Excel
             this.Alignments.arn(row, column, rowCount, columnCount, shiftRight);
             this.RowStyles.arn(row, column, rowCount, columnCount, shiftRight);
             this.CellTexts.arn(row, column, rowCount, columnCount, shiftRight);
-            this.Tables.ci(row, column, rowCount, columnCount, shiftRight);
+            this.Tables.InsertCells(row, column, rowCount, columnCount, shiftRight);
             this.CellComments.ci(row, column, rowCount, columnCount, shiftRight);
             this.Sparklines.InsertCells(row, column, rowCount, columnCount, shiftRight);
             this.Names.IsInRange(row, column, rowCount, columnCount, shiftRight);
@@ -436,7 +436,7 @@ namespace GrapeCity.Documents.Excel
             this.Alignments.ark(row, column, rowCount, columnCount, shiftLeft);
             this.RowStyles.ark(row, column, rowCount, columnCount, shiftLeft);
             this.CellTexts.ark(row, column, rowCount, columnCount, shiftLeft);
-            this.Tables.cj(row, column, rowCount, columnCount, shiftLeft);
+            this.Tables.DeleteCells(row, column, rowCount, columnCount, shiftLeft);
             this.CellComments.cj(row, column, rowCount, columnCount, shiftLeft);
             this.Sparklines.DeleteCells(row, column, rowCount, columnCount, shiftLeft);
             this.Names.IsOverlapping(row, column, rowCount, columnCount, shiftLeft);
@@ -632,7 +632,7 @@ namespace GrapeCity.Documents.Excel
                 // them fails, the general message is thrown.
                 if (!CanWriteRange(range, direction == InsertShiftDirection.Right))
                 {
-                    if (!this.Tables.nd(range, direction == InsertShiftDirection.Right))
+                    if (!this.Tables.CanInsertOrDeleteArea(range, direction == InsertShiftDirection.Right))
                         throw new InvalidOperationException(WorkbookMessages.InsertInTable);
 
                     if (!this.Conditions.CanInsertOrDeleteArea(range, direction == InsertShiftDirection.Right))
@@ -686,7 +686,7 @@ namespace GrapeCity.Documents.Excel
                 // unchanged.
                 if (!CanClearRange(range, direction == DeleteShiftDirection.Left))
                 {
-                    if (!this.Tables.ne(range, direction == DeleteShiftDirection.Left))
+                    if (!this.Tables.CanInsertOrDeleteCells(range, direction == DeleteShiftDirection.Left))
                         throw new InvalidOperationException(WorkbookMessages.DeleteInTable);
 
                     if (!this.Conditions.CanInsertOrDeleteCells(range, direction == DeleteShiftDirection.Left))
@@ -860,7 +860,7 @@ namespace GrapeCity.Documents.Excel
 
                 this.Conditions.Copy(source, destination, target.Conditions);
                 this.Book.Styles.afg(source, destination, this);
-                this.Tables.ck(source, destination, target.Tables);
+                this.Tables.CopyTo(source, destination, target.Tables);
                 this.Hyperlinks.Copy(source, destination, target.Hyperlinks);
                 this.Filters.Copy(source, destination, target.Filters);
                 this.ChartObjects.at(source, destination, target.ChartObjects);
@@ -988,7 +988,7 @@ namespace GrapeCity.Documents.Excel
                 this.CellTexts.ari(source, row, column, target.CellTexts);
                 this.CellFormats.ari(source, row, column, target.CellFormats);
 
-                this.Tables.ck(source, row, column, target.Tables);
+                this.Tables.CopyTo(source, row, column, target.Tables);
                 this.Conditions.Copy(source, row, column, target.Conditions);
 
                 this.Book.Styles.afg(source, row, column, this);

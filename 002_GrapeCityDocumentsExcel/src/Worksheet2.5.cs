@@ -530,7 +530,7 @@ namespace GrapeCity.Documents.Excel
         private void RefreshCell(int row, int column, int rowCount = 1, int columnCount = 1)
         {
             PivotTables.ApplyRuleRange(row, column, rowCount, columnCount);
-            Tables.dh(row, column, rowCount, columnCount);
+            Tables.UpdateHeaderNames(row, column, rowCount, columnCount);
         }
 
         private void RefreshRanges(CalcOperand ranges)
@@ -538,7 +538,7 @@ namespace GrapeCity.Documents.Excel
             foreach (CellRange5 range in ranges.ac())
             {
                 PivotTables.ApplyRuleRange(range.Row, range.Column, range.RowCount, range.ColumnCount);
-                Tables.dh(range.Row, range.Column, range.RowCount, range.ColumnCount);
+                Tables.UpdateHeaderNames(range.Row, range.Column, range.RowCount, range.ColumnCount);
             }
         }
 
@@ -1025,7 +1025,7 @@ namespace GrapeCity.Documents.Excel
 
         public CalcOperand GetLayoutRanges()
         {
-            return Tables.uz();
+            return Tables.GetCells();
         }
 
         public CellFormat4 GetRangesStyle(IEnumerable<CellRange5> ranges)

@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Excel
 
       if (includeTables)
       {
-        var tableFormats = this.Tables.afs(ranges, true);
+        var tableFormats = this.Tables.GetStyleFormats(ranges, true);
         tableRanges = tableFormats.r();
         if (tableFormats != null && !tableFormats.c)
         {
@@ -370,7 +370,7 @@ namespace GrapeCity.Documents.Excel
     {
       var defaultFormat = this.Book.GetSheetFormat(0).FormatCode;
       var allFormatCells =
-        this.Tables.aft(range);
+        this.Tables.GetStyleNumberFormats(range);
       var formatCells = allFormatCells.av();
 
       var conditionFormatCells =
@@ -492,7 +492,7 @@ namespace GrapeCity.Documents.Excel
       CellFormat4 tableFormulaData = null;
       if (queryTableCells)
       {
-        tableFormulaData = this.Tables.afs(row, column);
+        tableFormulaData = this.Tables.GetStyleFormats(row, column);
         var conditionFormulaData = this.Conditions.GetCellFormat(row, column);
         if (tableFormulaData == null)
         {
@@ -792,7 +792,7 @@ namespace GrapeCity.Documents.Excel
         query.ColumnCount++;
       }
 
-      var spanResult = this.Tables.afq(query);
+      var spanResult = this.Tables.GetStyleVerticalLines(query);
       if (!spanResult.c)
       {
         var tableEdges = new CalcOperand();
@@ -800,10 +800,10 @@ namespace GrapeCity.Documents.Excel
         // are added before the default border is filled.
         foreach (TableDefinition spanTable in this.Tables.Tables)
         {
-          tableEdges.o(new CellRange5(spanTable.b.StartRow, spanTable.b.StartColumn,
-            spanTable.b.RowCount, 1));
-          tableEdges.o(new CellRange5(spanTable.b.StartRow, spanTable.b.EndColumn,
-            spanTable.b.RowCount, 1));
+          tableEdges.o(new CellRange5(spanTable.Range.StartRow, spanTable.Range.StartColumn,
+            spanTable.Range.RowCount, 1));
+          tableEdges.o(new CellRange5(spanTable.Range.StartRow, spanTable.Range.EndColumn,
+            spanTable.Range.RowCount, 1));
         }
 
         var edgeLines = spanResult.r();
@@ -950,17 +950,17 @@ namespace GrapeCity.Documents.Excel
         query.RowCount++;
       }
 
-      var spanResult = this.Tables.afr(query);
+      var spanResult = this.Tables.GetStyleHorizontalLines(query);
       if (!spanResult.c)
       {
         var tableEdges = new CalcOperand();
         // Each table's first and last row is handled apart from the interior table lines.
         foreach (TableDefinition spanTable in this.Tables.Tables)
         {
-          tableEdges.o(new CellRange5(spanTable.b.StartRow, spanTable.b.StartColumn, 1,
-            spanTable.b.ColumnCount));
-          tableEdges.o(new CellRange5(spanTable.b.EndRow, spanTable.b.StartColumn, 1,
-            spanTable.b.ColumnCount));
+          tableEdges.o(new CellRange5(spanTable.Range.StartRow, spanTable.Range.StartColumn, 1,
+            spanTable.Range.ColumnCount));
+          tableEdges.o(new CellRange5(spanTable.Range.EndRow, spanTable.Range.StartColumn, 1,
+            spanTable.Range.ColumnCount));
         }
 
         var edgeLines = spanResult.r();

@@ -459,7 +459,7 @@ namespace GrapeCity.Documents.Excel
                     foreach (CellRange5 item in li)
                         ApplyRangeFormat(item.Row, item.Column, item.RowCount, item.ColumnCount, clearArrays);
 
-                    Tables.ayi(ranges, clearArrays, false);
+                    Tables.OnContentsCleared(ranges, clearArrays, false);
                     Conditions.ht(ranges);
                     Names.ht(ranges);
                 }
@@ -710,7 +710,7 @@ namespace GrapeCity.Documents.Excel
 
         string IWorksheet4.GetText(int row, int column)
         {
-            return Tables.ia(row, column);
+            return Tables.GetHeaderColumnName(row, column);
         }
 
         CellRange5 IWorksheet4.GetCellByAddress(string name)
@@ -721,8 +721,8 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (GrapeCity.Documents.Excel.Core.Table.TableDefinition table in item.Tables.Tables)
                 {
-                    if (table.t == name)
-                        return table.d;
+                    if (table.Name == name)
+                        return table.DataRange;
                 }
             }
 
@@ -734,7 +734,7 @@ namespace GrapeCity.Documents.Excel
             var lst = new List<CellRange5>();
             foreach (var table in Tables.Tables)
             {
-                lst.Add(table.b);
+                lst.Add(table.Range);
             }
             return lst;
         }
@@ -744,7 +744,7 @@ namespace GrapeCity.Documents.Excel
             var lst = new List<CellRange5>();
             foreach (var table in Tables.Tables)
             {
-                lst.Add(table.e);
+                lst.Add(table.TotalsRange);
             }
             return lst;
         }
@@ -847,12 +847,12 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (GrapeCity.Documents.Excel.Core.Table.TableDefinition table in item.Tables.Tables)
                 {
-                    if (table.t == tableName)
+                    if (table.Name == tableName)
                     {
                         // The column index is made relative to the table's start column, so a
                         // sheet column left of the table, or past its last column, is out of range
                         // for the table's column list.
-                        GrapeCity.Documents.Excel.Core.Table.TableColumn tableColumn = table.o[column - table.b.StartColumn];
+                        GrapeCity.Documents.Excel.Core.Table.TableColumn tableColumn = table.Columns[column - table.Range.StartColumn];
                         tableColumn.DataFormulaText = formula;
                         tableColumn.ParseFormulas();
                     }
@@ -868,7 +868,7 @@ namespace GrapeCity.Documents.Excel
 
             foreach (var table in Tables.Tables)
             {
-                if (table.k.FilterMode)
+                if (table.AutoFilter.FilterMode)
                     return true;
             }
 

@@ -10,15 +10,15 @@ namespace GrapeCity.Documents.Excel.Core.Table
     /// The tables of a sheet as the sheet reaches them (TableContainer holds them): the list, the
     /// cells they cover, the formats and texts they give their cells, the checks made before cells
     /// are inserted or deleted, and the edits the sheet passes on when its cells move, are copied
-    /// or cleared.
-    /// The sheet's edit code of another version names the edits by letters: cf inserts columns,
-    /// cg deletes rows, ch deletes columns, ci inserts and cj deletes cells, ck fills a range (from a
-    /// block or at a cell); nd and ne tell whether cells may be inserted or deleted there, tt gives
-    /// the block an insert shifts, dh refreshes the tables over a block, ayi clears the tables'
-    /// contents in ranges, aye resolves the formulas of the tables once the workbook is loaded,
-    /// ayf gives the tables that meet ranges, ia the text of a cell in a table (its column's name in
-    /// a header), uz the cells of all tables. (The table style formats the sheet asks for, afs, afq,
-    /// afr and aft, wait on the style model's CellFormatList.)
+    /// or cleared: InsertColumns, DeleteRows, DeleteColumns, InsertCells and DeleteCells, CopyTo
+    /// (a block, block after block, or at a cell); CanInsertOrDeleteArea and CanInsertOrDeleteCells
+    /// tell whether cells may be inserted or deleted there, GetShiftBlock gives the block an insert
+    /// shifts, UpdateHeaderNames refreshes the tables over a block, OnContentsCleared follows the
+    /// clearing of ranges, ParseColumnFormulas resolves the formulas of the tables once the workbook
+    /// is loaded, GetIntersectedTables gives the tables that meet ranges, GetHeaderColumnName the
+    /// text of a cell in a table (its column's name in a header), GetCells the cells of all tables.
+    /// (The table style formats the sheet asks for: GetStyleFormats, GetStyleVerticalLines,
+    /// GetStyleHorizontalLines and GetStyleNumberFormats.)
     /// </summary>
     internal partial interface TableCollection2
     {
@@ -56,36 +56,28 @@ namespace GrapeCity.Documents.Excel.Core.Table
         /// <summary>Copies all tables to another sheet (a copy of this one).</summary>
         void CopyTo(Worksheet2 target);
 
-        void cf(int index, int count);
+        void InsertColumns(int index, int count);
 
-        void cg(int index, int count);
+        void DeleteRows(int index, int count);
 
-        void ch(int index, int count);
+        void DeleteColumns(int index, int count);
 
-        void ci(int row, int column, int rowCount, int columnCount, bool shift);
+        void InsertCells(int row, int column, int rowCount, int columnCount, bool shift);
 
-        void cj(int row, int column, int rowCount, int columnCount, bool shift);
+        void DeleteCells(int row, int column, int rowCount, int columnCount, bool shift);
 
-        void ck(CellRange5 source, CellRange5 destination, TableCollection2 target);
+        void CopyTo(CellRange5 source, CellRange5 destination, TableCollection2 target);
 
-        void ck(CellRange5 source, int row, int column, TableCollection2 target);
+        CellRange5 GetShiftBlock(int row, int column, int rowCount, int columnCount, bool shift);
 
-        bool nd(CellRange5 range, bool shift);
+        void UpdateHeaderNames(int row, int column, int rowCount, int columnCount);
 
-        bool ne(CellRange5 range, bool shift);
+        void OnContentsCleared(IEnumerable<CellRange5> ranges, bool clearArrays, bool notify);
 
-        CellRange5 tt(int row, int column, int rowCount, int columnCount, bool shift);
+        void ParseColumnFormulas();
 
-        void dh(int row, int column, int rowCount, int columnCount);
+        string GetHeaderColumnName(int row, int column);
 
-        void ayi(IEnumerable<CellRange5> ranges, bool clearArrays, bool notify);
-
-        void aye();
-
-        IList<TableDefinition> ayf(List<CellRange5> ranges);
-
-        string ia(int row, int column);
-
-        CalcOperand uz();
+        CalcOperand GetCells();
     }
 }

@@ -4,29 +4,29 @@ namespace GrapeCity.Documents.Excel.Core.Table
 {
     /// <summary>
     /// The formats the tables' styles give their cells, as the sheet's style resolution and its
-    /// border and number format passes read them (Worksheet2.6.cs), under the letters it calls.
+    /// border and number format passes read them (Worksheet2.6.cs).
     /// </summary>
     internal partial interface TableCollection2
     {
         /// <summary>The formats the tables' styles give the cells of the ranges (with clip, only those cells; else the tables' cells over the ranges' bounds).</summary>
-        CellFormatList<CellFormat4> afs(CalcOperand ranges, bool clip);
+        CellFormatList<CellFormat4> GetStyleFormats(CalcOperand ranges, bool clip);
 
         /// <summary>The format the tables' styles give one cell, null when no table style formats it.</summary>
-        CellFormat4 afs(int row, int column);
+        CellFormat4 GetStyleFormats(int row, int column);
 
         /// <summary>The number format codes the tables' styles give the cells of the range.</summary>
-        RangeMap<string> aft(CellRange5 range);
+        RangeMap<string> GetStyleNumberFormats(CellRange5 range);
 
         /// <summary>The tables' style lines at the cells' left and right edges over the range (a cell's right edge on the next column's boundary).</summary>
-        CellFormatList<BorderLine> afq(CellRange5 range);
+        CellFormatList<BorderLine> GetStyleVerticalLines(CellRange5 range);
 
         /// <summary>The tables' style lines at the cells' top and bottom edges over the range (a cell's bottom edge on the next row's boundary).</summary>
-        CellFormatList<BorderLine> afr(CellRange5 range);
+        CellFormatList<BorderLine> GetStyleHorizontalLines(CellRange5 range);
     }
 
     internal partial class TableContainer
     {
-        public CellFormatList<CellFormat4> afs(CalcOperand ranges, bool clip)
+        public CellFormatList<CellFormat4> GetStyleFormats(CalcOperand ranges, bool clip)
         {
             CellFormatList<CellFormat4> formats = new CellFormatList<CellFormat4>();
             if (ranges == null || ranges.IsEmpty)
@@ -38,7 +38,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
             {
                 if (table.Range.Intersects(bounds))
                 {
-                    table.ak(formats, bounds);
+                    table.ApplyStyleFormats(formats, bounds);
                 }
             }
             if (clip && !formats.c)
@@ -48,16 +48,16 @@ namespace GrapeCity.Documents.Excel.Core.Table
             return formats;
         }
 
-        public CellFormat4 afs(int row, int column)
+        public CellFormat4 GetStyleFormats(int row, int column)
         {
-            CellFormatList<CellFormat4> formats = this.afs(new CalcOperand(new CellRange5(row, column, 1, 1)), true);
+            CellFormatList<CellFormat4> formats = this.GetStyleFormats(new CalcOperand(new CellRange5(row, column, 1, 1)), true);
             return formats.c ? null : formats.b(row, column);
         }
 
-        public RangeMap<string> aft(CellRange5 range)
+        public RangeMap<string> GetStyleNumberFormats(CellRange5 range)
         {
             RangeMap<string> codes = new RangeMap<string>(null, true);
-            CellFormatList<CellFormat4> formats = this.afs(new CalcOperand(range), true);
+            CellFormatList<CellFormat4> formats = this.GetStyleFormats(new CalcOperand(range), true);
             foreach (KeyValuePair<CellFormat4, CalcOperand> part in formats.p())
             {
                 if (part.Key != null && part.Key.FormatCode != null)
@@ -68,12 +68,12 @@ namespace GrapeCity.Documents.Excel.Core.Table
             return codes;
         }
 
-        public CellFormatList<BorderLine> afq(CellRange5 range)
+        public CellFormatList<BorderLine> GetStyleVerticalLines(CellRange5 range)
         {
             return this.StyleLines(range, true);
         }
 
-        public CellFormatList<BorderLine> afr(CellRange5 range)
+        public CellFormatList<BorderLine> GetStyleHorizontalLines(CellRange5 range)
         {
             return this.StyleLines(range, false);
         }
@@ -86,7 +86,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
         {
             CellFormatList<BorderLine> first = new CellFormatList<BorderLine>();
             CellFormatList<BorderLine> second = new CellFormatList<BorderLine>();
-            CellFormatList<CellFormat4> formats = this.afs(new CalcOperand(range), true);
+            CellFormatList<CellFormat4> formats = this.GetStyleFormats(new CalcOperand(range), true);
             foreach (KeyValuePair<CellFormat4, CalcOperand> part in formats.p())
             {
                 BorderCollection border = part.Key == null ? null : part.Key.Border;

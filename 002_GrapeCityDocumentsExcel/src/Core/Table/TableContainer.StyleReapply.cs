@@ -3,20 +3,20 @@ namespace GrapeCity.Documents.Excel.Core.Table
     internal partial interface TableCollection2
     {
         /// <summary>
-        /// The formats the tables' styles give the cells of the ranges, as afs(ranges, clip); with
+        /// The formats the tables' styles give the cells of the ranges, as GetStyleFormats(ranges, clip); with
         /// underRanges only the tables under the ranges' own cells give formats (not every table
         /// within the ranges' bounds), as the workbook JSON reader reapplies them after a style.
         /// </summary>
-        CellFormatList<CellFormat4> afs(CalcOperand ranges, bool clip, bool underRanges);
+        CellFormatList<CellFormat4> GetStyleFormats(CalcOperand ranges, bool clip, bool underRanges);
     }
 
     internal partial class TableContainer
     {
-        public CellFormatList<CellFormat4> afs(CalcOperand ranges, bool clip, bool underRanges)
+        public CellFormatList<CellFormat4> GetStyleFormats(CalcOperand ranges, bool clip, bool underRanges)
         {
             if (!underRanges)
             {
-                return this.afs(ranges, clip);
+                return this.GetStyleFormats(ranges, clip);
             }
             CellFormatList<CellFormat4> formats = new CellFormatList<CellFormat4>();
             if (ranges == null || ranges.IsEmpty)
@@ -28,7 +28,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
             {
                 if (ranges.Intersects(table.Range))
                 {
-                    table.ak(formats, bounds);
+                    table.ApplyStyleFormats(formats, bounds);
                 }
             }
             if (clip && !formats.c)

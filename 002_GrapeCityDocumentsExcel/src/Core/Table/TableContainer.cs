@@ -107,11 +107,6 @@ namespace GrapeCity.Documents.Excel.Core.Table
             return result;
         }
 
-        public IList<TableDefinition> ayf(List<CellRange5> ranges)
-        {
-            return this.GetIntersectedTables(ranges);
-        }
-
         /// <summary>Whether count rows can be inserted at row: no table is pushed past the last row.</summary>
         public bool IsColumnFree(int row, int count)
         {
@@ -146,7 +141,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
         {
             foreach (TableDefinition table in this.tables)
             {
-                if (DeletesHeaderOnly(table.c, table.Range.StartRow, table.Range.EndRow, row, count))
+                if (DeletesHeaderOnly(table.HeaderRange, table.Range.StartRow, table.Range.EndRow, row, count))
                 {
                     return false;
                 }
@@ -197,22 +192,12 @@ namespace GrapeCity.Documents.Excel.Core.Table
             return true;
         }
 
-        public bool nd(CellRange5 range, bool shiftRight)
-        {
-            return this.CanInsertOrDeleteArea(range, shiftRight);
-        }
-
-        public bool ne(CellRange5 range, bool shiftRight)
-        {
-            return this.CanInsertOrDeleteCells(range, shiftRight);
-        }
-
         /// <summary>
         /// The block an insert or delete of cells works on: a block that starts inside a table's
         /// rows (columns when shifting right) and lies within its columns (rows) takes the table's
         /// whole width (height), so table rows (columns) are inserted or deleted as a whole.
         /// </summary>
-        public CellRange5 tt(int row, int column, int rowCount, int columnCount, bool shiftRight)
+        public CellRange5 GetShiftBlock(int row, int column, int rowCount, int columnCount, bool shiftRight)
         {
             CellRange5 block = new CellRange5(row, column, rowCount, columnCount);
             foreach (TableDefinition table in this.tables)
@@ -244,7 +229,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
         }
 
         /// <summary>Inserts whole columns: the tables after them move, the tables across them widen.</summary>
-        public void cf(int index, int count)
+        public void InsertColumns(int index, int count)
         {
             foreach (TableDefinition table in this.tables)
             {
@@ -259,7 +244,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
         }
 
         /// <summary>Deletes whole rows: the tables after them move back, the tables across them shrink or go.</summary>
-        public void cg(int index, int count)
+        public void DeleteRows(int index, int count)
         {
             for (int n = this.tables.Count - 1; n >= 0; n--)
             {
@@ -277,7 +262,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
         }
 
         /// <summary>Deletes whole columns: the tables after them move back, the tables across them narrow or go.</summary>
-        public void ch(int index, int count)
+        public void DeleteColumns(int index, int count)
         {
             for (int n = this.tables.Count - 1; n >= 0; n--)
             {
@@ -304,7 +289,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
         /// Inserts a block of cells: the tables wholly across the band below it (right of it when
         /// shiftRight) move on, or widen when the block starts inside them.
         /// </summary>
-        public void ci(int row, int column, int rowCount, int columnCount, bool shiftRight)
+        public void InsertCells(int row, int column, int rowCount, int columnCount, bool shiftRight)
         {
             CellRange5 block = new CellRange5(row, column, rowCount, columnCount);
             foreach (TableDefinition table in this.tables)
@@ -334,7 +319,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
         /// Deletes a block of cells: the tables inside it go; the tables wholly across the band
         /// below it (right of it when shiftRight) move back or shrink.
         /// </summary>
-        public void cj(int row, int column, int rowCount, int columnCount, bool shiftRight)
+        public void DeleteCells(int row, int column, int rowCount, int columnCount, bool shiftRight)
         {
             CellRange5 block = new CellRange5(row, column, rowCount, columnCount);
             for (int n = this.tables.Count - 1; n >= 0; n--)
@@ -376,7 +361,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
         }
 
         /// <summary>Fills destination block after block with copies of the tables inside source.</summary>
-        public void ck(CellRange5 source, CellRange5 destination, TableCollection2 target)
+        public void CopyTo(CellRange5 source, CellRange5 destination, TableCollection2 target)
         {
             if (source.RowCount <= 0 || source.ColumnCount <= 0)
             {
@@ -389,11 +374,6 @@ namespace GrapeCity.Documents.Excel.Core.Table
                     this.CopyTo(source, destination.Row + r * source.RowCount, destination.Column + c * source.ColumnCount, target);
                 }
             }
-        }
-
-        public void ck(CellRange5 source, int row, int column, TableCollection2 target)
-        {
-            this.CopyTo(source, row, column, target);
         }
 
         /// <summary>
@@ -439,7 +419,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
         }
 
         /// <summary>Header cells were written: their columns take the cells' texts as names.</summary>
-        public void dh(int row, int column, int rowCount, int columnCount)
+        public void UpdateHeaderNames(int row, int column, int rowCount, int columnCount)
         {
             CellRange5 block = new CellRange5(row, column, rowCount, columnCount);
             foreach (TableDefinition table in this.tables)
@@ -448,7 +428,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
                 {
                     continue;
                 }
-                CellRange5 header = table.c;
+                CellRange5 header = table.HeaderRange;
                 header.Intersect(block);
                 if (header.IsEmpty)
                 {
@@ -462,11 +442,11 @@ namespace GrapeCity.Documents.Excel.Core.Table
         }
 
         /// <summary>The contents of ranges were cleared: header cells cleared there rename their columns.</summary>
-        public void ayi(IEnumerable<CellRange5> ranges, bool clearArrays, bool notify)
+        public void OnContentsCleared(IEnumerable<CellRange5> ranges, bool clearArrays, bool notify)
         {
             foreach (CellRange5 range in ranges)
             {
-                this.dh(range.Row, range.Column, range.RowCount, range.ColumnCount);
+                this.UpdateHeaderNames(range.Row, range.Column, range.RowCount, range.ColumnCount);
             }
         }
 
@@ -474,7 +454,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
         /// Parses the formulas of the tables' columns once the workbook is loaded; a formula that
         /// does not parse is kept as its text (it is tried again at the next parse).
         /// </summary>
-        public void aye()
+        public void ParseColumnFormulas()
         {
             foreach (TableDefinition table in this.tables)
             {
@@ -493,11 +473,11 @@ namespace GrapeCity.Documents.Excel.Core.Table
         }
 
         /// <summary>The name of the column a header cell stands over, or null outside the header rows.</summary>
-        public string ia(int row, int column)
+        public string GetHeaderColumnName(int row, int column)
         {
             foreach (TableDefinition table in this.tables)
             {
-                if (table.ShowHeaderRow && table.c.ContainsCell(column, row))
+                if (table.ShowHeaderRow && table.HeaderRange.ContainsCell(column, row))
                 {
                     TableColumn item = table.Columns[column - table.Range.StartColumn];
                     return item?.Name;
@@ -507,7 +487,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
         }
 
         /// <summary>The cells of all tables.</summary>
-        public CalcOperand uz()
+        public CalcOperand GetCells()
         {
             CalcOperand cells = new CalcOperand();
             foreach (TableDefinition table in this.tables)

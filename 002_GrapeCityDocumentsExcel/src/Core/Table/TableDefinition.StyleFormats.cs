@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
         /// first and last cells; a later element over an earlier one. Nothing is laid when the
         /// workbook has no style of that name.
         /// </summary>
-        public void ak(CellFormatList<CellFormat4> formats, CellRange5 range)
+        public void ApplyStyleFormats(CellFormatList<CellFormat4> formats, CellRange5 range)
         {
             TableStyleDefinition style = this.GetTableStyle();
             if (style == null)
@@ -90,9 +90,9 @@ namespace GrapeCity.Documents.Excel.Core.Table
         private IEnumerable<CellRange5> GetStyleParts(TableStyleElementType type, TableStyleDefinition style)
         {
             CellRange5 whole = this.Range;
-            CellRange5 header = this.c;
-            CellRange5 data = this.d;
-            CellRange5 totals = this.e;
+            CellRange5 header = this.HeaderRange;
+            CellRange5 data = this.DataRange;
+            CellRange5 totals = this.TotalsRange;
             switch (type)
             {
                 case TableStyleElementType.WholeTable:

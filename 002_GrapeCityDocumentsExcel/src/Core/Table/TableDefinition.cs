@@ -1,5 +1,5 @@
 // The sheet files name a table unqualified without the tables' namespace in scope, and the files of
-// another version name the same table TableItem (its name u, its sheet i, its columns o, its range b).
+// another version name the same table TableItem.
 global using TableDefinition = GrapeCity.Documents.Excel.Core.Table.TableDefinition;
 global using TableItem = GrapeCity.Documents.Excel.Core.Table.TableDefinition;
 
@@ -9,11 +9,11 @@ namespace GrapeCity.Documents.Excel.Core.Table
 {
     /// <summary>
     /// A table of a sheet (a list object, the table part): its id and name, the cells it covers
-    /// (b, the whole range with its header and totals rows; c the header rows, d the data rows,
-    /// e the totals rows), its columns (o), the settings the table part keeps (type, connection,
+    /// (Range, the whole range with its header and totals rows; HeaderRange the header rows, DataRange
+    /// the data rows, TotalsRange the totals rows), its Columns, the settings the table part keeps (type, connection,
     /// differential formats and cell styles of its parts, insert row, published, the lossless
-    /// settings of the JSON form), its style options, its auto filter (k) and sort state (l).
-    /// A table belongs to the table list of a sheet (TableContainer), which gives it its sheet (i).
+    /// settings of the JSON form), its style options, its AutoFilter and SortState.
+    /// A table belongs to the table list of a sheet (TableContainer), which gives it its Worksheet.
     /// The names of the readers, writers and the template writer for the same settings all stand.
     /// </summary>
     internal partial class TableDefinition : DocumentBase
@@ -46,11 +46,6 @@ namespace GrapeCity.Documents.Excel.Core.Table
             get { return this.Container?.Worksheet; }
         }
 
-        public Worksheet2 i
-        {
-            get { return this.Worksheet; }
-        }
-
         public Worksheet2 Sheet
         {
             get { return this.Worksheet; }
@@ -69,18 +64,6 @@ namespace GrapeCity.Documents.Excel.Core.Table
             set { this.id = value; }
         }
 
-        public int s
-        {
-            get { return this.id; }
-            set { this.id = value; }
-        }
-
-        public int ol
-        {
-            get { return this.id; }
-            set { this.id = value; }
-        }
-
         /// <summary>displayName: the name formulas use for the table.</summary>
         public string Name
         {
@@ -89,18 +72,6 @@ namespace GrapeCity.Documents.Excel.Core.Table
         }
 
         public string TableName
-        {
-            get { return this.name; }
-            set { this.name = value; }
-        }
-
-        public string t
-        {
-            get { return this.name; }
-            set { this.name = value; }
-        }
-
-        public string u
         {
             get { return this.name; }
             set { this.name = value; }
@@ -141,20 +112,14 @@ namespace GrapeCity.Documents.Excel.Core.Table
             get { return this.range; }
         }
 
-        public CellRange5 b
-        {
-            get { return this.range; }
-            set { this.range = value; }
-        }
-
         /// <summary>The header rows (none when the header row is off).</summary>
-        public CellRange5 c
+        public CellRange5 HeaderRange
         {
             get { return new CellRange5(this.range.Row, this.range.Column, Math.Min(this.headerRowCount, this.range.RowCount), this.range.ColumnCount); }
         }
 
         /// <summary>The data rows: the range without its header and totals rows.</summary>
-        public CellRange5 d
+        public CellRange5 DataRange
         {
             get
             {
@@ -164,13 +129,8 @@ namespace GrapeCity.Documents.Excel.Core.Table
             }
         }
 
-        public CellRange5 DataRange
-        {
-            get { return this.d; }
-        }
-
         /// <summary>The totals rows (none when the totals row is off; the table's list is its owner, base.e).</summary>
-        public new CellRange5 e
+        public CellRange5 TotalsRange
         {
             get
             {
@@ -178,12 +138,6 @@ namespace GrapeCity.Documents.Excel.Core.Table
                 int totals = Math.Min(this.totalsRowCount, this.range.RowCount - header);
                 return new CellRange5(this.range.EndRow - totals, this.range.Column, totals, this.range.ColumnCount);
             }
-        }
-
-        /// <summary>The totals rows (as e; empty when the totals row is off).</summary>
-        public CellRange5 TotalsRange
-        {
-            get { return this.e; }
         }
 
         /// <summary>headerRowCount: 1 with the header row shown, 0 without.</summary>
@@ -329,15 +283,6 @@ namespace GrapeCity.Documents.Excel.Core.Table
 
         public bool AutoColumnGeneration { get; set; }
 
-        /// <summary>The table grows by itself at its end (CanAutoExpand), under the letter the sheet model's data binding reads it by.</summary>
-        public bool ab { get => this.CanAutoExpand; set => this.CanAutoExpand = value; }
-
-        /// <summary>The table's style options under the letter the workbook's style renames read them by (q.j the style name).</summary>
-        public TableStyleOptions q
-        {
-            get { return this.TableStyleInfo; }
-        }
-
         public bool UseFooterDropDownList { get; set; }
 
         public bool IsShowResizeHandle { get; set; }
@@ -355,18 +300,6 @@ namespace GrapeCity.Documents.Excel.Core.Table
         /// </summary>
         public byte[] RawPartData { get; set; }
 
-        public byte[] ge_
-        {
-            get { return this.RawPartData; }
-            set { this.RawPartData = value; }
-        }
-
-        public byte[] fw_
-        {
-            get { return this.RawPartData; }
-            set { this.RawPartData = value; }
-        }
-
         /// <summary>The columns, one a column of the range, left to right.</summary>
         public ColumnCollection Columns
         {
@@ -374,11 +307,6 @@ namespace GrapeCity.Documents.Excel.Core.Table
         }
 
         public ColumnCollection TableColumns
-        {
-            get { return this.columns; }
-        }
-
-        public ColumnCollection o
         {
             get { return this.columns; }
         }
@@ -451,19 +379,8 @@ namespace GrapeCity.Documents.Excel.Core.Table
             get { return this.AutoFilter; }
         }
 
-        public AutoFilterSheet k
-        {
-            get { return this.AutoFilter; }
-        }
-
         /// <summary>The sort state of the table, or null.</summary>
         public SortState2 SortState
-        {
-            get { return this.sortState; }
-            set { base.d(ref this.sortState, value); }
-        }
-
-        public SortState2 l
         {
             get { return this.sortState; }
             set { base.d(ref this.sortState, value); }
@@ -494,19 +411,13 @@ namespace GrapeCity.Documents.Excel.Core.Table
         /// brought in step with its range and their formulas (calculated column, totals row) parsed,
         /// which may name other sheets and tables read after this one.
         /// </summary>
-        public void az()
+        public void UpdateRangeRoute()
         {
             this.FinishInitTableColumns();
             foreach (TableColumn column in this.columns)
             {
                 column.ParseFormulas();
             }
-        }
-
-        /// <summary>The after-load step (az) under the name the JSON workbook reader calls it by: it may throw InvalidFormulaException for a column formula that does not parse.</summary>
-        public void UpdateRangeRoute()
-        {
-            this.az();
         }
 
         /// <summary>The slicer and timeline caches that filter this table, in the order they were attached.</summary>
@@ -556,7 +467,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
             {
                 return;
             }
-            CellRange5[] cell = new[] { new CellRange5(this.e.Row, this.range.Column + index, 1, 1) };
+            CellRange5[] cell = new[] { new CellRange5(this.TotalsRange.Row, this.range.Column + index, 1, 1) };
             int number = SubtotalNumber(function);
             if (number > 0)
             {
@@ -580,7 +491,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
             {
                 return 0;
             }
-            string text = ((IFormulaService)sheet.Formulas).ToText(formulaIndex, this.e.Row, this.range.Column + column.Index, null, OutputFormat.File, false);
+            string text = ((IFormulaService)sheet.Formulas).ToText(formulaIndex, this.TotalsRange.Row, this.range.Column + column.Index, null, OutputFormat.File, false);
             if (string.IsNullOrEmpty(text))
             {
                 return 0;
@@ -612,7 +523,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
         public void ApplyColumnFormula(int index, string formula)
         {
             Worksheet2 sheet = this.Worksheet;
-            CellRange5 data = this.d;
+            CellRange5 data = this.DataRange;
             if (sheet == null || string.IsNullOrEmpty(formula) || index < 0 || index >= this.columns.Count || data.RowCount <= 0)
             {
                 return;
@@ -648,12 +559,6 @@ namespace GrapeCity.Documents.Excel.Core.Table
             }
         }
 
-        /// <summary>The table's formulas worked out again after its filter changed (UpdateFormulaReferences).</summary>
-        public void be()
-        {
-            this.UpdateFormulaReferences();
-        }
-
         /// <summary>
         /// The workbook's formulas read the table by its name, columns and cells: after one of them
         /// changed (a column renamed or removed, the table removed) they are worked out again when
@@ -667,12 +572,6 @@ namespace GrapeCity.Documents.Excel.Core.Table
             {
                 engine.Recalculate();
             }
-        }
-
-        /// <summary>A table slicer's cache registers with its table (AddSlicerCache), under the letter the JSON workbook reader calls.</summary>
-        public void bd(SlicerCache3 cache)
-        {
-            this.AddSlicerCache(cache);
         }
 
         /// <summary>Brings the columns back in step with the range after the table's settings were set.</summary>
