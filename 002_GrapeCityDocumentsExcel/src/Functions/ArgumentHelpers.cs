@@ -3,18 +3,14 @@ namespace GrapeCity.Documents.Excel.Functions
     /// <summary>
     /// The argument helpers the statistical function files of another version call (Var.cs, GrpS.cs,
     /// Statistical.cs, SumProductFunction.cs) over this engine's argument list: the operands from
-    /// an index on as a list (Operands, k: Nest) or as evaluated results (OperandsWithCase, l,
+    /// an index on as a list (Operands: Nest) or as evaluated results (OperandsWithCase,
     /// GetValues: GetValues), and the checks they make on those results.
     /// </summary>
     internal static class ArgHelper
     {
         public static IEvaluationContext Operands(IEvaluationContext args, int index) => args.Nest(index);
 
-        public static IEvaluationContext k(IEvaluationContext args, int index) => args.Nest(index);
-
         public static RangeReference[] OperandsWithCase(ICalcState state, IEvaluationContext args, int index) => args.GetValues(state, index);
-
-        public static RangeReference[] l(ICalcState state, IEvaluationContext args, int index) => args.GetValues(state, index);
 
         public static RangeReference[] GetValues(ICalcState state, IEvaluationContext args, int index) => args.GetValues(state, index);
 
@@ -48,11 +44,9 @@ namespace GrapeCity.Documents.Excel.Functions
         public static bool ConversionNeeded(RangeReference operand) => operand != null && operand.IsSingleCell;
     }
 
-    /// <summary>The presence check of those files (HasValues, c): every result is there.</summary>
+    /// <summary>The presence check of those files (HasValues): every result is there.</summary>
     internal static class ArgChecker
     {
         public static bool HasValues(RangeReference[] operands) => operands != null && !FunctionArgumentChecks.AnyMissing(operands);
-
-        public static bool c(RangeReference[] operands) => HasValues(operands);
     }
 }

@@ -88,7 +88,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     for (var j = 0; j < columnCount; j++)
                     {
                         CalcValue value = array.GetCell(i, j);
-                        var valueText = CalcHelpers.n(args, value);
+                        var valueText = CalcHelpers.ValueToText(args, value);
                         if (value.RawKind == CellValueType2.UserDefined && string.IsNullOrEmpty(valueText))
                         {
                             context.Error = CalcError.Value;
@@ -121,7 +121,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     for (var l = 0; l < columnCount; l++)
                     {
                         CalcValue value = array.GetCell(k, l);
-                        var valueText = CalcHelpers.n(args, value);
+                        var valueText = CalcHelpers.ValueToText(args, value);
                         if (l > 0)
                         {
                             stringBuilder.Append(separator);

@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// The value to encode (argument 0) must be given and not empty; the colour and background
         /// colour (1, 2) must be text when given.
         /// </summary>
-        public static bool l(ICalcState state, IEvaluationContext args)
+        public static bool CheckValueAndColors(ICalcState state, IEvaluationContext args)
         {
             if (args.IsMissing(0) || string.IsNullOrEmpty(args.GetText(state, 0)))
             {
@@ -40,7 +40,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// A number argument that may also say "auto" (a QR code's version or mask): the number,
         /// or autoValue for "auto" and for anything that is no number.
         /// </summary>
-        public static int c(CalcValue value, int autoValue)
+        public static int GetNumberOrAuto(CalcValue value, int autoValue)
         {
             if (value.Kind == CellValueType2.Number)
             {
@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// The quiet zone from four number arguments from index on (left, right, top, bottom); a
         /// side not given stays unset, so the renderer's default applies.
         /// </summary>
-        public static QuietZone d(ICalcState state, IEvaluationContext args, int index)
+        public static QuietZone ReadQuietZone(ICalcState state, IEvaluationContext args, int index)
         {
             return new QuietZone
             {
@@ -112,7 +112,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// <summary>
         /// A text argument that is "auto" or a whole number from min to max.
         /// </summary>
-        public static bool f(ICalcState state, string text, IEvaluationContext args, int min, int max)
+        public static bool IsAutoOrInRange(ICalcState state, string text, IEvaluationContext args, int min, int max)
         {
             if (string.Equals(text, BarcodeBase.Auto, StringComparison.OrdinalIgnoreCase))
             {
@@ -120,7 +120,7 @@ namespace GrapeCity.Documents.Excel.Functions
             }
             if (int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int number))
             {
-                return g(state, number, args, min, max);
+                return IsInRange(state, number, args, min, max);
             }
             state.Error = CalcError.Value;
             return false;
@@ -129,7 +129,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// <summary>
         /// A whole number from min to max (a structure's or connection's number).
         /// </summary>
-        public static bool g(ICalcState state, int value, IEvaluationContext args, int min, int max)
+        public static bool IsInRange(ICalcState state, int value, IEvaluationContext args, int min, int max)
         {
             if (value < min || value > max)
             {

@@ -17,8 +17,6 @@ namespace GrapeCity.Documents.Excel.Functions
             }
         }
 
-        public static void w(ref CellGrid3 grid, CalcError error) => FillWithError(ref grid, error);
-
         /// <summary>
         /// A value as a plain object that serializes as a JSON primitive (the AI functions' data): a
         /// number, text or logical as it is, an error as its text (#DIV/0! ...), a user object's
@@ -44,8 +42,6 @@ namespace GrapeCity.Documents.Excel.Functions
             return ValueConverter.ToText(value, ref error, scope, culture);
         }
 
-        public static string m(ref CalcError error, IIndexedValues scope, CalcValue value, FormatContext culture) => ToText(ref error, scope, value, culture);
-
         /// <summary>
         /// A value as VALUETOTEXT and ARRAYTOTEXT show it: an error as its text (#DIV/0! ...), any
         /// other value as text in the call's culture (a value with no text form gives "").
@@ -61,11 +57,8 @@ namespace GrapeCity.Documents.Excel.Functions
             return error == CalcError.None ? (text ?? string.Empty) : string.Empty;
         }
 
-        /// <summary>ValueToText under the letter ARRAYTOTEXT calls it by.</summary>
-        public static string n(IEvaluationContext context, CalcValue value) => ValueToText(context, value);
-
         /// <summary>Whether an argument is a reference of more than one area, which the text functions refuse.</summary>
-        public static bool x(List<RangeReference> arguments)
+        public static bool HasMultipleAreas(List<RangeReference> arguments)
         {
             foreach (RangeReference argument in arguments)
             {
@@ -208,7 +201,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// (tried in their order at each position), empty pieces kept when keepEmpty is set (the
         /// caller drops them itself when asked to ignore them).
         /// </summary>
-        public static string[] a(string text, string[] delimiters, bool keepEmpty)
+        public static string[] SplitAtDelimiters(string text, string[] delimiters, bool keepEmpty)
         {
             return text.Split(delimiters, keepEmpty ? System.StringSplitOptions.None : System.StringSplitOptions.RemoveEmptyEntries);
         }
@@ -220,7 +213,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// </summary>
         public static bool GetBoolean(ICalcState context, RangeReference argument, ref CalcError error, int row, int column)
         {
-            CalcValue value = t(argument, row, column);
+            CalcValue value = GetArgumentCell(argument, row, column);
             switch (value.Kind)
             {
                 case CellValueType2.Logical:

@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// The argument's cell for result position (row, column); positions past a larger argument
         /// give #N/A, an omitted argument an empty cell.
         /// </summary>
-        public static CalcValue t(RangeReference argument, int row, int column)
+        public static CalcValue GetArgumentCell(RangeReference argument, int row, int column)
         {
             if (argument == null)
             {
@@ -47,7 +47,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// </summary>
         public static int GetInteger(ICalcState context, RangeReference argument, ref CalcError error, int row, int column, ReferenceValidationMode mode)
         {
-            CalcValue value = t(argument, row, column);
+            CalcValue value = GetArgumentCell(argument, row, column);
             double number;
             switch (value.Kind)
             {
@@ -85,12 +85,6 @@ namespace GrapeCity.Documents.Excel.Functions
                 return 0;
             }
             return (int)number;
-        }
-
-        /// <summary>GetInteger under the name the text functions call it by.</summary>
-        public static int v(ICalcState context, RangeReference argument, ref CalcError error, int row, int column, ReferenceValidationMode mode)
-        {
-            return GetInteger(context, argument, ref error, row, column, mode);
         }
     }
 }

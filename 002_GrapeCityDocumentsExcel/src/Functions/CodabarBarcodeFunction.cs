@@ -38,7 +38,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
         protected override CalcValue EvaluateValue(ICalcState a, IEvaluationContext b)
         {
-            if (!FunctionArgChecks.l(a, b))
+            if (!FunctionArgChecks.CheckValueAndColors(a, b))
             {
                 return default;
             }
@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Excel.Functions
             result.BackgroundColor=b.GetText(a, 5);
             result.Text=b.GetText(a, 6);
             result.QuietZone=FunctionArgChecks.ReadFont(a, b, 7);
-            ((BarcodeBase)result).QuietZone=FunctionArgChecks.d(a, b, 13);
+            ((BarcodeBase)result).QuietZone=FunctionArgChecks.ReadQuietZone(a, b, 13);
             return new CalcValue()
             {
                 ObjectValue=result

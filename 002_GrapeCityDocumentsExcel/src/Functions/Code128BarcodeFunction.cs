@@ -37,7 +37,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
         protected override CalcValue EvaluateValue(ICalcState a, IEvaluationContext b)
         {
-            if (!FunctionArgChecks.l(a, b))
+            if (!FunctionArgChecks.CheckValueAndColors(a, b))
             {
                 return default;
             }
@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Excel.Functions
             result.Color=b.GetText(a, 4);
             result.BackgroundColor=b.GetText(a, 5);
             result.Text=FunctionArgChecks.ReadFont(a, b, 6);
-            ((BarcodeBase)result).QuietZone=FunctionArgChecks.d(a, b, 12);
+            ((BarcodeBase)result).QuietZone=FunctionArgChecks.ReadQuietZone(a, b, 12);
             return new CalcValue()
             {
                 ObjectValue=result

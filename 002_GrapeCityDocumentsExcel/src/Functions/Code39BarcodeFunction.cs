@@ -41,7 +41,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
         protected override CalcValue EvaluateValue(ICalcState a, IEvaluationContext b)
         {
-            if (!FunctionArgChecks.l(a, b))
+            if (!FunctionArgChecks.CheckValueAndColors(a, b))
             {
                 return default;
             }
@@ -57,7 +57,7 @@ namespace GrapeCity.Documents.Excel.Functions
             result.QuietZone=b.GetText(a, 7);
             result.FullAscii=b.GetText(a, 8);
             result.Font=FunctionArgChecks.ReadFont(a, b, 9);
-            ((BarcodeBase)result).QuietZone=FunctionArgChecks.d(a, b, 15);
+            ((BarcodeBase)result).QuietZone=FunctionArgChecks.ReadQuietZone(a, b, 15);
             return new CalcValue()
             {
                 ObjectValue=result

@@ -38,7 +38,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 result.QuietZone=b.GetFlag(a, 7);
                 result.StructureNumber=(int)b.GetNumber( a, 8);
                 result.FileIdentifier=b.GetText(a, 9);
-                ((BarcodeBase)result).QuietZone=FunctionArgChecks.d( a, b, 10);
+                ((BarcodeBase)result).QuietZone=FunctionArgChecks.ReadQuietZone( a, b, 10);
                 return new CalcValue()
                 {
                     ObjectValue=result
@@ -49,12 +49,12 @@ namespace GrapeCity.Documents.Excel.Functions
 
         private bool ValidateThen(ICalcState a, IEvaluationContext b)
         {
-            if (!FunctionArgChecks.l(a, b)) return false;
+            if (!FunctionArgChecks.CheckValueAndColors(a, b)) return false;
             if (!ValidateEccMode(a, b)) return false;
             if (!ValidateShape(a, b)) return false;
             if (!ValidateSizeMode(a, b)) return false;
             if (!ValidateMode(a, b)) return false;
-            if (!FunctionArgChecks.g(a, (int)b.GetNumber( a, 8), b, 0, 15)) return false;
+            if (!FunctionArgChecks.IsInRange(a, (int)b.GetNumber( a, 8), b, 0, 15)) return false;
             return true;
         }
 

@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Excel.Functions
             double places = 1.0;
             if (context.IsOmitted(1))
             {
-                places = ArgumentReader.j(state, context, 1, 1.0, 10.0);
+                places = ArgumentReader.GetIntegerInRange(state, context, 1, 1.0, 10.0);
                 if (state.Error != CalcError.None)
                     return string.Empty;
             }
@@ -36,10 +36,10 @@ namespace GrapeCity.Documents.Excel.Functions
             }
             // The number must lie in -536870912 to 536870911, the signed range that fits in ten
             // octal digits.
-            double number = ArgumentReader.j(state, context, 0, -5.36870912E+08, 5.36870911E+08);
+            double number = ArgumentReader.GetIntegerInRange(state, context, 0, -5.36870912E+08, 5.36870911E+08);
             if (state.Error != CalcError.None)
                 return string.Empty;
-            string result = ArgumentReader.v((long)number, 8L, (long)places);
+            string result = ArgumentReader.ToBase((long)number, 8L, (long)places);
             // Negative results are exempt from this check. Only a non-negative result longer than
             // the requested places gives #NUM!.
             if (context.IsOmitted(1) && number >= 0.0 && places < (double)result.Length)

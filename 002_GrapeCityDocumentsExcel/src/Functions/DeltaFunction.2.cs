@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel.Functions
             if (state.Error != CalcError.None)
                 return 0.0;
             CalcError error2 = CalcError.None;
-            number2 = ArgumentReader.g(value2, ref error2, culture, state);
+            number2 = ArgumentReader.ToNumber(value2, ref error2, culture, state);
             if (error2 != CalcError.None)
             {
                 state.Error = error2;
@@ -44,7 +44,7 @@ namespace GrapeCity.Documents.Excel.Functions
             if (state.Error != CalcError.None)
                 return 0.0;
             CalcError error1 = CalcError.None;
-            number1 = ArgumentReader.g(value1, ref error1, culture, state);
+            number1 = ArgumentReader.ToNumber(value1, ref error1, culture, state);
             if (error1 != CalcError.None)
             {
                 state.Error = error1;

@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
             // ArgumentReader.g converts the cell to a number using the culture of the context, so
             // date text can be parsed.
-            var r = ArgumentReader.g(parameter2, ref result1Error, b.Culture, a);
+            var r = ArgumentReader.ToNumber(parameter2, ref result1Error, b.Culture, a);
             if (result1Error != CalcError.None)
             {
                 a.Error = result1Error;
@@ -55,7 +55,7 @@ namespace GrapeCity.Documents.Excel.Functions
             if (a.Error != 0)
                 return 0;
 
-            var r1 = ArgumentReader.g(parameter6, ref result2Error, b.Culture, a);
+            var r1 = ArgumentReader.ToNumber(parameter6, ref result2Error, b.Culture, a);
             if (result2Error != CalcError.None)
             {
                 a.Error = result2Error;

@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
             var ear = double.NaN;
             var earError = CalcError.None;
-            var r = ArgumentReader.g(b.GetCellInfo(a, 0), ref earError, bg, a);
+            var r = ArgumentReader.ToNumber(b.GetCellInfo(a, 0), ref earError, bg, a);
             if (earError != CalcError.None)
             {
                 a.Error = earError;
@@ -42,7 +42,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
             var npery = double.NaN;
             var nperError = CalcError.None;
-            var r1 = ArgumentReader.g(b.GetCellInfo(a, 1), ref nperError, bg, a);
+            var r1 = ArgumentReader.ToNumber(b.GetCellInfo(a, 1), ref nperError, bg, a);
             if (nperError != CalcError.None)
             {
                 a.Error = nperError;

@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 return 0.0;
             }
             CalcError argumentError = CalcError.None;
-            double x = ArgumentReader.g(context.GetCellInfo(state, 0), ref argumentError, context.Culture, state);
+            double x = ArgumentReader.ToNumber(context.GetCellInfo(state, 0), ref argumentError, context.Culture, state);
             if (argumentError != CalcError.None)
             {
                 state.Error = argumentError;
@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Excel.Functions
             // The error is carried through the helper and written back, so a failure inside the
             // computation is not lost.
             CalcError error = state.Error;
-            double result = ArgumentReader.e(ref error, x, 0.0);
+            double result = ArgumentReader.Erf(ref error, x, 0.0);
             state.Error = error;
             return result;
         }

@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel.Functions
         protected override double EvaluateNumber2(ICalcState state, IEvaluationContext context)
         {
             CalcError argumentError = CalcError.None;
-            double x = ArgumentReader.g(context.GetCellInfo(state, 0), ref argumentError, context.Culture, state);
+            double x = ArgumentReader.ToNumber(context.GetCellInfo(state, 0), ref argumentError, context.Culture, state);
             if (argumentError != CalcError.None)
             {
                 state.Error = argumentError;
@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Excel.Functions
             // The error is carried through the helper and written back, so a failure inside the
             // computation reaches the caller.
             CalcError error = state.Error;
-            double result = ArgumentReader.a(ref error, x, null);
+            double result = ArgumentReader.ErfPrecise(ref error, x, null);
             state.Error = error;
             return result;
         }

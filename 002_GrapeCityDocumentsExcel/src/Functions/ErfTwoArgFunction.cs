@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel.Functions
             // The limits are read and checked in order, so the first failing argument sets the
             // reported error.
             CalcError lowerError = CalcError.None;
-            double lowerLimit = ArgumentReader.g(context.GetCellInfo(state, 0), ref lowerError, culture, state);
+            double lowerLimit = ArgumentReader.ToNumber(context.GetCellInfo(state, 0), ref lowerError, culture, state);
             if (lowerError != CalcError.None)
             {
                 state.Error = lowerError;
@@ -41,7 +41,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 return 0.0;
             }
             CalcError upperError = CalcError.None;
-            double upperLimit = ArgumentReader.g(context.GetCellInfo(state, 1), ref upperError, culture, state);
+            double upperLimit = ArgumentReader.ToNumber(context.GetCellInfo(state, 1), ref upperError, culture, state);
             if (upperError != CalcError.None)
             {
                 state.Error = upperError;
@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Excel.Functions
             // The current state error is passed in and the helper's error is written back, so a
             // failure inside the computation reaches the caller.
             CalcError error = state.Error;
-            double result = ArgumentReader.e(ref error, lowerLimit, upperLimit);
+            double result = ArgumentReader.Erf(ref error, lowerLimit, upperLimit);
             state.Error = error;
             return result;
         }

@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel.Functions
         protected override double EvaluateNumber2(ICalcState state, IEvaluationContext context)
         {
             CalcError error = CalcError.None;
-            double x = ArgumentReader.g(context.GetCellInfo(state, 0), ref error, context.Culture, state);
+            double x = ArgumentReader.ToNumber(context.GetCellInfo(state, 0), ref error, context.Culture, state);
             if (error != CalcError.None)
             {
                 state.Error = error;
@@ -28,7 +28,7 @@ namespace GrapeCity.Documents.Excel.Functions
             if (isNegative)
                 x = -x;
             CalcError erfError = CalcError.None;
-            double erf = ArgumentReader.e(ref erfError, x, 0.0);
+            double erf = ArgumentReader.Erf(ref erfError, x, 0.0);
             if (erfError != CalcError.None)
             {
                 state.Error = erfError;

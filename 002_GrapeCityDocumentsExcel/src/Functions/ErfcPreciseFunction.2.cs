@@ -16,14 +16,14 @@ namespace GrapeCity.Documents.Excel.Functions
         protected override double EvaluateNumber2(ICalcState state, IEvaluationContext context)
         {
             CalcError error = CalcError.None;
-            double x = ArgumentReader.g(context.GetCellInfo(state, 0), ref error, context.Culture, state);
+            double x = ArgumentReader.ToNumber(context.GetCellInfo(state, 0), ref error, context.Culture, state);
             if (error != CalcError.None)
             {
                 state.Error = error;
                 return 0.0;
             }
             CalcError erfError = CalcError.None;
-            double erf = ArgumentReader.a(ref erfError, x, null);
+            double erf = ArgumentReader.ErfPrecise(ref erfError, x, null);
             if (erfError != CalcError.None)
             {
                 state.Error = erfError;

@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
             var principalDoub = double.NaN;
             var pError = CalcError.None;
-            principalDoub = ArgumentReader.g(principal, ref pError, b.Culture, a);
+            principalDoub = ArgumentReader.ToNumber(principal, ref pError, b.Culture, a);
             if (pError != CalcError.None)
             {
                 a.Error = pError;
@@ -71,7 +71,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 // parsed.
                 var stackItem = residual.GetValue();
                 var err = CalcError.None;
-                principalDoub *= 1.0 + ArgumentReader.g(stackItem, ref err, b.Culture, a);
+                principalDoub *= 1.0 + ArgumentReader.ToNumber(stackItem, ref err, b.Culture, a);
                 if (err != CalcError.None)
                 {
                     a.Error = err;

@@ -26,7 +26,7 @@ namespace GrapeCity.Documents.Excel.Functions
             if (state.Error != CalcError.None)
                 return 0.0;
             CalcError stepError = CalcError.None;
-            double step = ArgumentReader.g(stepValue, ref stepError, culture, state);
+            double step = ArgumentReader.ToNumber(stepValue, ref stepError, culture, state);
             if (stepError != CalcError.None)
             {
                 state.Error = stepError;
@@ -41,7 +41,7 @@ namespace GrapeCity.Documents.Excel.Functions
             if (state.Error != CalcError.None)
                 return 0.0;
             CalcError numberError = CalcError.None;
-            double number = ArgumentReader.g(numberValue, ref numberError, culture, state);
+            double number = ArgumentReader.ToNumber(numberValue, ref numberError, culture, state);
             if (numberError != CalcError.None)
             {
                 state.Error = numberError;

@@ -37,7 +37,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
         protected override CalcValue EvaluateValue(ICalcState a, IEvaluationContext b)
         {
-            if (!FunctionArgChecks.l(a, b))
+            if (!FunctionArgChecks.CheckValueAndColors(a, b))
             {
                 return default;
             }
@@ -49,7 +49,7 @@ namespace GrapeCity.Documents.Excel.Functions
             result.Kind=b.GetFlag(a, 3);
             result.Color=b.GetText(a, 4);
             result.BackgroundColor=FunctionArgChecks.ReadFont(a, b, 5);
-            ((BarcodeBase)result).QuietZone=FunctionArgChecks.d(a, b, 11);
+            ((BarcodeBase)result).QuietZone=FunctionArgChecks.ReadQuietZone(a, b, 11);
             return new CalcValue()
             {
                 ObjectValue=result

@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Excel.Functions
             {
                 hasPlaces = true;
                 CalcError placesError = CalcError.None;
-                places = ArgumentReader.g(context.GetCellInfo(state, 1), ref placesError, context.Culture, state);
+                places = ArgumentReader.ToNumber(context.GetCellInfo(state, 1), ref placesError, context.Culture, state);
                 if (placesError != CalcError.None)
                 {
                     state.Error = placesError;
@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 return "";
             }
             string text = context.GetText(state, 0);
-            if (ArgumentReader.i(text))
+            if (ArgumentReader.IsLogicalText(text))
             {
                 state.Error = CalcError.Value;
                 return "";
@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 return string.Empty;
             }
             int parsedLength;
-            long number = ArgumentReader.u(text, 16, out parsedLength);
+            long number = ArgumentReader.ParseBase(text, 16, out parsedLength);
             // Any character left unconsumed by the parse rejects the whole input, rather than
             // converting only a prefix.
             if (parsedLength < text.Length)
@@ -76,7 +76,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 state.Error = CalcError.Num;
                 return string.Empty;
             }
-            string result = ArgumentReader.v(number, 2L, NumberConverter.ToIntOrSetError(places, state, CalcError.Num));
+            string result = ArgumentReader.ToBase(number, 2L, NumberConverter.ToIntOrSetError(places, state, CalcError.Num));
             // Negative results are exempt. Only a non-negative result longer than the requested
             // places gives #NUM!.
             if (hasPlaces && 0L <= number && places < (double)result.Length)

@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 return 0.0;
             }
             string text = context.GetText(state, 0);
-            if (ArgumentReader.i(text))
+            if (ArgumentReader.IsLogicalText(text))
             {
                 state.Error = CalcError.Value;
                 return 0.0;
@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Excel.Functions
             }
             long number;
             int parsedLength;
-            number = ArgumentReader.u(text, 16, out parsedLength);
+            number = ArgumentReader.ParseBase(text, 16, out parsedLength);
             // A partial parse rejects the input, so trailing non-hex characters give #NUM!.
             if (parsedLength < text.Length)
             {

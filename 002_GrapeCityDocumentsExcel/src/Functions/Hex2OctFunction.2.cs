@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Excel.Functions
             {
                 hasPlaces = true;
                 CalcError placesError = CalcError.None;
-                places = ArgumentReader.g(context.GetCellInfo(state, 1), ref placesError, context.Culture, state);
+                places = ArgumentReader.ToNumber(context.GetCellInfo(state, 1), ref placesError, context.Culture, state);
                 if (placesError != CalcError.None)
                 {
                     state.Error = placesError;
@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 return "";
             }
             string text = context.GetText(state, 0);
-            if (ArgumentReader.i(text))
+            if (ArgumentReader.IsLogicalText(text))
             {
                 state.Error = CalcError.Value;
                 return "";
@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 return string.Empty;
             }
             int parsedLength;
-            long number = ArgumentReader.u(text, 16, out parsedLength);
+            long number = ArgumentReader.ParseBase(text, 16, out parsedLength);
             // A partial parse rejects the input, so trailing non-hex characters give #NUM!.
             if (parsedLength < text.Length)
             {
@@ -74,7 +74,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 state.Error = CalcError.Num;
                 return string.Empty;
             }
-            string result = ArgumentReader.v(number, 8L, (long)places);
+            string result = ArgumentReader.ToBase(number, 8L, (long)places);
             // Negative results are exempt. Only a non-negative result longer than the requested
             // places gives #NUM!.
             if (hasPlaces && 0L <= number && places < (double)result.Length)

@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Excel.Functions
         protected override double EvaluateNumber2(ICalcState state, IEvaluationContext context)
         {
             RangeReference argument = context.GetValue(state, 0);
-            ArgumentReader.h(argument, state);
+            ArgumentReader.ThrowIfError(argument, state);
             if (state.Error != CalcError.None)
                 return 0.0;
             CalcValue value = argument.GetValue();

@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Excel.Functions
         public override string EvaluateText(ICalcState state, IEvaluationContext context)
         {
             RangeReference argument = context.GetValue(state, 0);
-            ArgumentReader.h(argument, state);
+            ArgumentReader.ThrowIfError(argument, state);
             if (state.Error != CalcError.None)
                 return string.Empty;
             CalcValue value = argument.GetValue();

@@ -22,11 +22,11 @@ namespace GrapeCity.Documents.Excel.Functions
         public override string EvaluateText(ICalcState state, IEvaluationContext context)
         {
             RangeReference dividendArgument = context.GetValue(state, 0);
-            ArgumentReader.h(dividendArgument, state);
+            ArgumentReader.ThrowIfError(dividendArgument, state);
             if (state.Error != CalcError.None)
                 return string.Empty;
             RangeReference divisorArgument = context.GetValue(state, 1);
-            ArgumentReader.h(divisorArgument, state);
+            ArgumentReader.ThrowIfError(divisorArgument, state);
             if (state.Error != CalcError.None)
                 return string.Empty;
             if (dividendArgument == null || divisorArgument == null)

@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel.Functions
         protected override double EvaluateNumber2(ICalcState state, IEvaluationContext context)
         {
             RangeReference argument = context.GetValue(state, 0);
-            ArgumentReader.h(argument, state);
+            ArgumentReader.ThrowIfError(argument, state);
             CalcValue value = argument.GetValue();
             CalcError error = CalcError.None;
             string suffix;

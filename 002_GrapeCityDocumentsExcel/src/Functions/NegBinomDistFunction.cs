@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Excel.Functions
         {
             // Both counts are floored, so fractional counts are truncated; for example 2.7 becomes
             // 2.
-            double number_s = System.Math.Floor(ArgumentReader.k(a, b, 0));
+            double number_s = System.Math.Floor(ArgumentReader.GetNumberArgument(a, b, 0));
             if (a.Error != CalcError.None)
                 return 0d;
             double number_f = System.Math.Floor(NegBinomDistFunction.ReadNumber(a, b, 1));

@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 return 0;
             var bg = b.Culture;
             var result1Error = CalcError.None;
-            var r = ArgumentReader.g(paran1, ref result1Error, bg, a);
+            var r = ArgumentReader.ToNumber(paran1, ref result1Error, bg, a);
             if (result1Error != CalcError.None)
             {
                 a.Error = result1Error;
@@ -33,7 +33,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
             var result1Doub = r;
             var result2Error = CalcError.None;
-            var r1 = ArgumentReader.g(paran2, ref result2Error, bg, a);
+            var r1 = ArgumentReader.ToNumber(paran2, ref result2Error, bg, a);
             if (result2Error != CalcError.None)
             {
                 a.Error = result2Error;

@@ -20,14 +20,14 @@ namespace GrapeCity.Documents.Excel.Functions
                 state.Error = CalcError.NA;
                 return 0.0;
             }
-            double octalNumber = ArgumentReader.l(state, context, 0, 0.0, 7777777777.0, false);
+            double octalNumber = ArgumentReader.GetNumberInRange(state, context, 0, 0.0, 7777777777.0, false);
             if (state.Error != CalcError.None)
                 return 0.0;
             // The digits are reparsed in base 8, so an input containing 8 or 9 gives #NUM! through
             // the partial-parse check.
             string text = octalNumber.ToString();
             int parsedLength;
-            long number = ArgumentReader.u(text, 8, out parsedLength);
+            long number = ArgumentReader.ParseBase(text, 8, out parsedLength);
             if (parsedLength < text.Length)
             {
                 state.Error = CalcError.Num;

@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Excel.Functions
             double places = 1.0;
             if (hasPlaces)
             {
-                places = ArgumentReader.l(state, context, 1, 1.0, 10.0, true);
+                places = ArgumentReader.GetNumberInRange(state, context, 1, 1.0, 10.0, true);
                 if (state.Error != CalcError.None)
                     return string.Empty;
             }
@@ -33,14 +33,14 @@ namespace GrapeCity.Documents.Excel.Functions
                 state.Error = CalcError.NA;
                 return string.Empty;
             }
-            double octalNumber = ArgumentReader.l(state, context, 0, 0.0, 7777777777.0, false);
+            double octalNumber = ArgumentReader.GetNumberInRange(state, context, 0, 0.0, 7777777777.0, false);
             if (state.Error != CalcError.None)
                 return string.Empty;
             // The digits are reparsed in base 8, so an input containing 8 or 9 gives #NUM! through
             // the partial-parse check.
             string text = octalNumber.ToString();
             int parsedLength;
-            long number = ArgumentReader.u(text, 8, out parsedLength);
+            long number = ArgumentReader.ParseBase(text, 8, out parsedLength);
             if (parsedLength < text.Length)
             {
                 state.Error = CalcError.Num;
@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 state.Error = CalcError.Num;
                 return string.Empty;
             }
-            string result = ArgumentReader.v(number, 16L, (long)places);
+            string result = ArgumentReader.ToBase(number, 16L, (long)places);
             // Negative results are exempt. Only a non-negative result longer than the requested
             // places gives #NUM!.
             if (hasPlaces && number >= 0L && places < (double)result.Length)

@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
         protected override CalcValue EvaluateValue(ICalcState a, IEvaluationContext b)
         {
-            if (!FunctionArgChecks.l(a, b))
+            if (!FunctionArgChecks.CheckValueAndColors(a, b))
             {
                 return default;
             }
@@ -45,7 +45,7 @@ namespace GrapeCity.Documents.Excel.Functions
             result.BackgroundColor=(int)b.GetNumber(a, 4);
             result.Text=(int)b.GetNumber(a, 5);
             result.QuietZone=b.GetFlag(a, 6);
-            ((BarcodeBase)result).QuietZone=FunctionArgChecks.d(a, b, 7);
+            ((BarcodeBase)result).QuietZone=FunctionArgChecks.ReadQuietZone(a, b, 7);
             return new CalcValue()
             {
                 ObjectValue=result

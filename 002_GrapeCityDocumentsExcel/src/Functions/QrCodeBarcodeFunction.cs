@@ -36,13 +36,13 @@ namespace GrapeCity.Documents.Excel.Functions
                     BackgroundColor=b.GetText(a, 2),
                     CorrectionLevel=(ErrorCorrectionLevel)System.Enum.Parse(typeof(ErrorCorrectionLevel), b.GetCellInfo(a, 3).GetText(b.Scope)),
                     Model=(int)b.GetNumber( a, 4),
-                    Version = FunctionArgChecks.c(b.GetCellInfo(a, 5), -1),
-                    Mask = FunctionArgChecks.c(b.GetCellInfo(a, 6), -1),
+                    Version = FunctionArgChecks.GetNumberOrAuto(b.GetCellInfo(a, 5), -1),
+                    Mask = FunctionArgChecks.GetNumberOrAuto(b.GetCellInfo(a, 6), -1),
                     Connection=b.GetFlag( a, 7),
                     ConnectionNo=(int)b.GetNumber( a, 8),
                     CharCode=b.GetText( a, 9),
                     CharSet=b.GetText( a, 10),
-                    QuietZone=FunctionArgChecks.d( a, b, 11),
+                    QuietZone=FunctionArgChecks.ReadQuietZone( a, b, 11),
                 };
                 return new CalcValue()
                 {
@@ -58,12 +58,12 @@ namespace GrapeCity.Documents.Excel.Functions
             string mask = b.GetText(a, 6);
             double connectionNo = b.GetNumber(a, 8);
 
-            if (!FunctionArgChecks.l(a, b)) return false;
+            if (!FunctionArgChecks.CheckValueAndColors(a, b)) return false;
             if (!ValidateEccLevel(a, b)) return false;
             if (!ValidateMode(a, b)) return false;
-            if (!FunctionArgChecks.f(a, version, b, 1, 40)) return false;
-            if (!FunctionArgChecks.f(a, mask, b, 0, 7)) return false;
-            if (!FunctionArgChecks.g(a, (int)connectionNo, b, 0, 15)) return false;
+            if (!FunctionArgChecks.IsAutoOrInRange(a, version, b, 1, 40)) return false;
+            if (!FunctionArgChecks.IsAutoOrInRange(a, mask, b, 0, 7)) return false;
+            if (!FunctionArgChecks.IsInRange(a, (int)connectionNo, b, 0, 15)) return false;
             if (!ValidateVersion( a, b, (int)connectionNo)) return false;
             if (!ValidateEncode(a, b)) return false;
 

@@ -23,7 +23,7 @@ internal class StdevFunction : FunctionBase2
     protected override double EvaluateNumber2(CalcContext2 context, Dependency args)
     {
         CalcError error = CalcError.None;
-        CalcReferenceResult[] operands = ArgHelper.l(context, args, 0);
+        CalcReferenceResult[] operands = ArgHelper.OperandsWithCase(context, args, 0);
         // ArgHelper.l may report an error through the context, and nothing is computed then.
         if (context.jz != 0)
         {
@@ -157,7 +157,7 @@ internal class PopulationStdevAFunction : FunctionBase2
 
     protected override double EvaluateNumber2(CalcContext2 context, Dependency args)
     {
-        Dependency values = ArgHelper.k(args, 0);
+        Dependency values = ArgHelper.Operands(args, 0);
         // A missing argument list throws an exception instead of producing a spreadsheet error.
         if (values == null || values.hn < 1)
         {
@@ -267,7 +267,7 @@ internal class PopulationStdevFunction : FunctionBase2
     protected override double EvaluateNumber2(CalcContext2 context, Dependency args)
     {
         CalcError error = CalcError.None;
-        CalcReferenceResult[] operands = ArgHelper.l(context, args, 0);
+        CalcReferenceResult[] operands = ArgHelper.OperandsWithCase(context, args, 0);
         if (context.jz != 0)
         {
             return 0.0;
@@ -417,7 +417,7 @@ internal class SteyxFunction : FunctionBase2
     {
         CalcReferenceResult knownYs = args.ol(context, 0);
         CalcReferenceResult knownXs = args.ol(context, 1);
-        if (!ArgChecker.c(new CalcReferenceResult[] { knownYs, knownXs }))
+        if (!ArgChecker.HasValues(new CalcReferenceResult[] { knownYs, knownXs }))
         {
             context.jz = CalcError.Value;
             return 0.0;
@@ -761,7 +761,7 @@ internal class TrendFunction : ArrayFunctionBase
         object[,] constValues = null;
         CalcError calcError = CalcError.None;
         bool useConstant = true;
-        if (!ArgChecker.c(new CalcReferenceResult[] { knownYs }))
+        if (!ArgChecker.HasValues(new CalcReferenceResult[] { knownYs }))
         {
             context.jz = CalcError.Value;
             return null;
@@ -1287,7 +1287,7 @@ internal class TrimMeanFunction : FunctionBase2
     {
         CalcReferenceResult values = args.ol(context, 0);
         double percent = args.oo(context, 1);
-        if (!ArgChecker.c(new CalcReferenceResult[] { values }))
+        if (!ArgChecker.HasValues(new CalcReferenceResult[] { values }))
         {
             return 0.0;
         }
@@ -1382,7 +1382,7 @@ internal class TTestFunction : FunctionBase2
         CalcReferenceResult second = args.ol(context, 1);
         double tails = args.oo(context, 2);
         double type = args.oo(context, 3);
-        if (!ArgChecker.c(new CalcReferenceResult[] { first, second }))
+        if (!ArgChecker.HasValues(new CalcReferenceResult[] { first, second }))
         {
             context.jz = CalcError.Value;
             return 0.0;
@@ -1541,7 +1541,7 @@ internal class VarianceAFunction : FunctionBase2
 
     protected override double EvaluateNumber2(CalcContext2 context, Dependency args)
     {
-        Dependency values = ArgHelper.k(args, 0);
+        Dependency values = ArgHelper.Operands(args, 0);
         if (values == null || values.hn < 1)
         {
             throw new ArgumentException("values");
@@ -1636,7 +1636,7 @@ internal class VarianceFunction : FunctionBase2
     protected override double EvaluateNumber2(CalcContext2 context, Dependency args)
     {
         CalcError error = CalcError.None;
-        CalcReferenceResult[] operands = ArgHelper.l(context, args, 0);
+        CalcReferenceResult[] operands = ArgHelper.OperandsWithCase(context, args, 0);
         if (context.jz != 0)
         {
             return 0.0;

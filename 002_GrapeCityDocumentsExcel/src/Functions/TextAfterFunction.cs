@@ -60,9 +60,9 @@ namespace GrapeCity.Documents.Excel.Functions
             checkedArguments.Add(matchMode);
             checkedArguments.Add(matchEnd);
             var error = CalcError.None;
-            if (CalcHelpers.x(checkedArguments))
+            if (CalcHelpers.HasMultipleAreas(checkedArguments))
             {
-                CalcHelpers.w(ref result, CalcError.Value);
+                CalcHelpers.FillWithError(ref result, CalcError.Value);
                 CellRange4 errorRange = new CellRange4(context.Options, true);
                 errorRange.OnSetArea(result);
                 return errorRange;
@@ -80,14 +80,14 @@ namespace GrapeCity.Documents.Excel.Functions
                         var value = delimiter.GetCell(k, l);
                         if (value.Kind == CellValueType2.Error)
                         {
-                            CalcHelpers.w(ref result, value.Error);
+                            CalcHelpers.FillWithError(ref result, value.Error);
                             CellRange4 errorRange = new CellRange4(context.Options, true);
                             errorRange.OnSetArea(result);
                             return errorRange;
                         }
 
                         var delimiterError = CalcError.None;
-                        var delimiterText = CalcHelpers.m(ref delimiterError, delimiter.SheetInfo, delimiter.GetCell(k, l), delimiter.Owner.hq);
+                        var delimiterText = CalcHelpers.ToText(ref delimiterError, delimiter.SheetInfo, delimiter.GetCell(k, l), delimiter.Owner.hq);
                         if (delimiterText != null)
                         {
                             minDelimiterLength = Math.Min(minDelimiterLength, delimiterText.Length);
@@ -106,7 +106,7 @@ namespace GrapeCity.Documents.Excel.Functions
             {
                 for (var column = 0; column < columns; column++)
                 {
-                    var cellValue = CalcHelpers.t(text, row, column);
+                    var cellValue = CalcHelpers.GetArgumentCell(text, row, column);
                     if (cellValue.Kind == CellValueType2.Error)
                     {
                         result[row, column] = new CalcValue
@@ -116,9 +116,9 @@ namespace GrapeCity.Documents.Excel.Functions
                     }
                     else
                     {
-                        var cellText = CalcHelpers.m(ref error, args.Scope, cellValue, args.Culture);
+                        var cellText = CalcHelpers.ToText(ref error, args.Scope, cellValue, args.Culture);
                         error = CalcError.None;
-                        var instanceNumber = CalcHelpers.v(context, instance, ref error, row, column,
+                        var instanceNumber = CalcHelpers.GetInteger(context, instance, ref error, row, column,
                             CalcHelpers.ReferenceValidationMode.None);
                         if (error != 0)
                         {
@@ -156,7 +156,7 @@ namespace GrapeCity.Documents.Excel.Functions
                             else
                             {
                                 error = CalcError.None;
-                                var mode = CalcHelpers.v(context, matchMode, ref error, row, column,
+                                var mode = CalcHelpers.GetInteger(context, matchMode, ref error, row, column,
                                     CalcHelpers.ReferenceValidationMode.None);
                                 if (error != 0)
                                 {
@@ -175,7 +175,7 @@ namespace GrapeCity.Documents.Excel.Functions
                                 else
                                 {
                                     error = CalcError.None;
-                                    var endMode = CalcHelpers.v(context, matchEnd, ref error, row, column,
+                                    var endMode = CalcHelpers.GetInteger(context, matchEnd, ref error, row, column,
                                         CalcHelpers.ReferenceValidationMode.None);
                                     if (error != 0)
                                     {
@@ -193,7 +193,7 @@ namespace GrapeCity.Documents.Excel.Functions
                                     }
                                     else
                                     {
-                                        var fallback = CalcHelpers.t(ifNotFound, row, column);
+                                        var fallback = CalcHelpers.GetArgumentCell(ifNotFound, row, column);
                                         // The second value returned is the end of the match, and
                                         // it uses the same negative codes: -1 fallback, -2
                                         // #VALUE!, -3 #N/A.
@@ -206,7 +206,7 @@ namespace GrapeCity.Documents.Excel.Functions
                                                 error = CalcError.None;
                                                 result[row, column] = new CalcValue
                                                 {
-                                                    Text = CalcHelpers.m(ref error, args.Scope, fallback, args.Culture)
+                                                    Text = CalcHelpers.ToText(ref error, args.Scope, fallback, args.Culture)
                                                 };
                                             }
                                             else

@@ -59,9 +59,9 @@ namespace GrapeCity.Documents.Excel.Functions
             checkedArguments.Add(instance);
             checkedArguments.Add(matchMode);
             checkedArguments.Add(matchEnd);
-            if (CalcHelpers.x(checkedArguments))
+            if (CalcHelpers.HasMultipleAreas(checkedArguments))
             {
-                CalcHelpers.w(ref result, CalcError.Value);
+                CalcHelpers.FillWithError(ref result, CalcError.Value);
                 CellRange4 errorRange = new CellRange4(context.Options, true);
                 errorRange.OnSetArea(result);
                 return errorRange;
@@ -71,7 +71,7 @@ namespace GrapeCity.Documents.Excel.Functions
             // #VALUE!.
             if (text.AreaCount == 0 || text.AreaCount > 1)
             {
-                CalcHelpers.w(ref result, CalcError.Value);
+                CalcHelpers.FillWithError(ref result, CalcError.Value);
                 CellRange4 errorRange = new CellRange4(context.Options, true);
                 errorRange.OnSetArea(result);
                 return errorRange;
@@ -90,14 +90,14 @@ namespace GrapeCity.Documents.Excel.Functions
                         // An error in any delimiter cell fills the whole result with that error.
                         if (value.Kind == CellValueType2.Error)
                         {
-                            CalcHelpers.w(ref result, value.Error);
+                            CalcHelpers.FillWithError(ref result, value.Error);
                             CellRange4 errorRange = new CellRange4(context.Options, true);
                             errorRange.OnSetArea(result);
                             return errorRange;
                         }
 
                         var delimiterError = CalcError.None;
-                        var delimiterText = CalcHelpers.m(ref delimiterError, delimiter.SheetInfo, delimiter.GetCell(k, l), delimiter.Owner.hq);
+                        var delimiterText = CalcHelpers.ToText(ref delimiterError, delimiter.SheetInfo, delimiter.GetCell(k, l), delimiter.Owner.hq);
                         if (delimiterText != null)
                         {
                             minDelimiterLength = Math.Min(minDelimiterLength, delimiterText.Length);
@@ -119,7 +119,7 @@ namespace GrapeCity.Documents.Excel.Functions
             {
                 for (var column = 0; column < columns; column++)
                 {
-                    var cellValue = CalcHelpers.t(text, row, column);
+                    var cellValue = CalcHelpers.GetArgumentCell(text, row, column);
                     if (cellValue.Kind == CellValueType2.Error)
                     {
                         result[row, column] = new CalcValue
@@ -130,9 +130,9 @@ namespace GrapeCity.Documents.Excel.Functions
                     else
                     {
                         var error = CalcError.None;
-                        var cellText = CalcHelpers.m(ref error, args.Scope, cellValue, args.Culture);
+                        var cellText = CalcHelpers.ToText(ref error, args.Scope, cellValue, args.Culture);
                         error = CalcError.None;
-                        var instanceNumber = CalcHelpers.v(context, instance, ref error, row, column,
+                        var instanceNumber = CalcHelpers.GetInteger(context, instance, ref error, row, column,
                             CalcHelpers.ReferenceValidationMode.None);
                         if (error != 0)
                         {
@@ -170,7 +170,7 @@ namespace GrapeCity.Documents.Excel.Functions
                             else
                             {
                                 error = CalcError.None;
-                                var mode = CalcHelpers.v(context, matchMode, ref error, row, column,
+                                var mode = CalcHelpers.GetInteger(context, matchMode, ref error, row, column,
                                     CalcHelpers.ReferenceValidationMode.None);
                                 if (error != 0)
                                 {
@@ -189,7 +189,7 @@ namespace GrapeCity.Documents.Excel.Functions
                                 else
                                 {
                                     error = CalcError.None;
-                                    var endMode = CalcHelpers.v(context, matchEnd, ref error, row, column,
+                                    var endMode = CalcHelpers.GetInteger(context, matchEnd, ref error, row, column,
                                         CalcHelpers.ReferenceValidationMode.None);
                                     if (error != 0)
                                     {
@@ -207,7 +207,7 @@ namespace GrapeCity.Documents.Excel.Functions
                                     }
                                     else
                                     {
-                                        var fallback = CalcHelpers.t(ifNotFound, row, column);
+                                        var fallback = CalcHelpers.GetArgumentCell(ifNotFound, row, column);
                                         // The first value returned is where the matched delimiter
                                         // starts. -1 means use the fallback, -2 means the instance
                                         // is out of range, and -3 means #N/A.
@@ -222,7 +222,7 @@ namespace GrapeCity.Documents.Excel.Functions
                                                 error = CalcError.None;
                                                 result[row, column] = new CalcValue
                                                 {
-                                                    Text = CalcHelpers.m(ref error, args.Scope, fallback, args.Culture)
+                                                    Text = CalcHelpers.ToText(ref error, args.Scope, fallback, args.Culture)
                                                 };
                                             }
                                             else

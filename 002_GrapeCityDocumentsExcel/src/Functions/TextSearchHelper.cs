@@ -185,7 +185,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     for (var column = 0; column < range.ColumnCount; column++)
                     {
                         CalcError error = CalcError.None;
-                        texts.Add(CalcHelpers.m(ref error, range.SheetInfo, range.GetCell(row, column), range.Owner.hq));
+                        texts.Add(CalcHelpers.ToText(ref error, range.SheetInfo, range.GetCell(row, column), range.Owner.hq));
                     }
                 }
             }

@@ -69,7 +69,7 @@ namespace GrapeCity.Documents.Excel.Functions
             checkedArguments.Add(matchMode);
             // If any of these arguments fails the shared check, the whole call is a #VALUE! error
             // rather than a per-cell one.
-            if (CalcHelpers.x(checkedArguments))
+            if (CalcHelpers.HasMultipleAreas(checkedArguments))
             {
                 context.Error = CalcError.Value;
                 return null;
@@ -100,7 +100,7 @@ namespace GrapeCity.Documents.Excel.Functions
                             // error and returns at once.
                             if (value.Kind == CellValueType2.Error)
                             {
-                                CalcHelpers.w(ref result, value.Error);
+                                CalcHelpers.FillWithError(ref result, value.Error);
                                 CellRange4 errorRange = new CellRange4(context.Options, true);
                                 errorRange.OnSetArea(result);
                                 return errorRange;
@@ -120,7 +120,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 {
                     // Each text cell is handled on its own, so one bad cell does not spoil its
                     // neighbours.
-                    var value = CalcHelpers.t(text, row, column);
+                    var value = CalcHelpers.GetArgumentCell(text, row, column);
                     if (value.Kind == CellValueType2.Error)
                     {
                         result[row, column] = new CalcValue
@@ -130,7 +130,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     }
                     else
                     {
-                        var cellText = CalcHelpers.m(ref error, args.Scope, value, args.Culture);
+                        var cellText = CalcHelpers.ToText(ref error, args.Scope, value, args.Culture);
                         // Both an empty delimiter and empty input text give #VALUE! for that cell.
                         if (hasEmptyDelimiter || cellText == "")
                         {
@@ -155,7 +155,7 @@ namespace GrapeCity.Documents.Excel.Functions
                             else
                             {
                                 error = CalcError.None;
-                                var mode = CalcHelpers.v(context, matchMode, ref error, row, column,
+                                var mode = CalcHelpers.GetInteger(context, matchMode, ref error, row, column,
                                     CalcHelpers.ReferenceValidationMode.None);
                                 if (error != 0)
                                 {
@@ -173,7 +173,7 @@ namespace GrapeCity.Documents.Excel.Functions
                                 }
                                 else
                                 {
-                                    var padding = CalcHelpers.t(padWith, row, column);
+                                    var padding = CalcHelpers.GetArgumentCell(padWith, row, column);
                                     // In case-insensitive mode only the text is lowered. The
                                     // delimiters keep their case and are passed on to the split
                                     // helper as written.
@@ -337,7 +337,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 };
             }
 
-            return CalcHelpers.a(text, delimiters, true);
+            return CalcHelpers.SplitAtDelimiters(text, delimiters, true);
         }
 
         /// <summary>
@@ -357,7 +357,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 for (var j = 0; j < range.ColumnCount; j++)
                 {
                     CalcError error = CalcError.None;
-                    list.Add(CalcHelpers.m(ref error, range.SheetInfo, range.GetCell(i, j), range.Owner.hq));
+                    list.Add(CalcHelpers.ToText(ref error, range.SheetInfo, range.GetCell(i, j), range.Owner.hq));
                 }
             }
 

@@ -1,21 +1,19 @@
 namespace GrapeCity.Documents.Excel.Functions
 {
     /// <summary>
-    /// The argument readers of the engineering, complex-number and finance functions under the
-    /// names their files call them by: u and v are ParseBase and ToBase, h is ThrowIfError, g reads
-    /// a value as a number, l and j read number arguments within a range.
+    /// The argument readers of the engineering, complex-number and finance functions: ToBase with a
+    /// long radix, ThrowIfError, ToNumber (and GetNumber) read a value as a number, GetNumberInRange
+    /// and GetIntegerInRange read number arguments within a range; and the error functions.
     /// </summary>
     internal static partial class ArgumentReader
     {
-        public static long u(string text, int radix, out int read) => ParseBase(text, radix, out read);
-
-        public static string v(long number, long radix, long places) => ToBase(number, (int)radix, places);
+        public static string ToBase(long number, long radix, long places) => ToBase(number, (int)radix, places);
 
         /// <summary>
         /// The text is a logical's (TRUE or FALSE in any case, as a logical argument reads as text):
         /// the base converters (HEX2BIN, HEX2DEC, HEX2OCT) give #VALUE! for it.
         /// </summary>
-        public static bool i(string text)
+        public static bool IsLogicalText(string text)
         {
             return string.Equals(text, "TRUE", System.StringComparison.OrdinalIgnoreCase) || string.Equals(text, "FALSE", System.StringComparison.OrdinalIgnoreCase);
         }
@@ -29,24 +27,20 @@ namespace GrapeCity.Documents.Excel.Functions
             }
         }
 
-        public static void h(RangeReference argument, ICalcState state) => ThrowIfError(argument, state);
-
         /// <summary>The value as a number (text read in the culture, logical values as 1 and 0), or the conversion's error.</summary>
-        public static double g(CalcValue value, ref CalcError error, FormatContext culture, ICalcState state)
+        public static double ToNumber(CalcValue value, ref CalcError error, FormatContext culture, ICalcState state)
         {
             return ValueConverter.ToNumber(value, ref error, state.Options.Scope, culture);
         }
-        /// <summary>The value as a number under the names COMPLEX's power and MULTINOMIAL call (g).</summary>
-        public static double GetNumber(CalcValue value, ref CalcError error, FormatContext culture, ICalcState state) => g(value, ref error, culture, state);
-
-        public static double ToNumber(CalcValue value, ref CalcError error, FormatContext culture, ICalcState state) => g(value, ref error, culture, state);
+        /// <summary>The value as a number under the names COMPLEX's power and MULTINOMIAL call (ToNumber).</summary>
+        public static double GetNumber(CalcValue value, ref CalcError error, FormatContext culture, ICalcState state) => ToNumber(value, ref error, culture, state);
 
         /// <summary>
         /// The number argument at index (NEGBINOMDIST's counts and probability): a number as it is,
         /// text read as a number in the culture, an error passed on; an empty argument is #NUM!
         /// and any other value #VALUE!.
         /// </summary>
-        public static double k(ICalcState state, IEvaluationContext context, int index)
+        public static double GetNumberArgument(ICalcState state, IEvaluationContext context, int index)
         {
             CalcValue value = context.GetCellInfo(state, index);
             if (state.Error != CalcError.None)
@@ -81,7 +75,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// The error function from 0 to x (ERF.PRECISE, ERFC.PRECISE), or between x and upper when
         /// upper is given.
         /// </summary>
-        public static double a(ref CalcError error, double x, double? upper)
+        public static double ErfPrecise(ref CalcError error, double x, double? upper)
         {
             return upper.HasValue ? NormSDistFunction.Erf(upper.Value) - NormSDistFunction.Erf(x) : NormSDistFunction.Erf(x);
         }
@@ -90,7 +84,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// The error function of ERF: from 0 to lower when upper is 0 (the one-argument form, which
         /// ERF, ERFC pass as 0), else from lower to upper.
         /// </summary>
-        public static double e(ref CalcError error, double lower, double upper)
+        public static double Erf(ref CalcError error, double lower, double upper)
         {
             return upper == 0d ? NormSDistFunction.Erf(lower) : NormSDistFunction.Erf(upper) - NormSDistFunction.Erf(lower);
         }
@@ -123,9 +117,5 @@ namespace GrapeCity.Documents.Excel.Functions
         {
             return GetNumberInRange(state, context, index, min, max, true);
         }
-
-        public static double l(ICalcState state, IEvaluationContext context, int index, double min, double max, bool truncate) => GetNumberInRange(state, context, index, min, max, truncate);
-
-        public static double j(ICalcState state, IEvaluationContext context, int index, double min, double max) => GetIntegerInRange(state, context, index, min, max);
     }
 }
