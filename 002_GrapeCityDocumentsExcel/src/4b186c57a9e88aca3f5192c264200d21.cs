@@ -569,7 +569,7 @@ namespace GrapeCity.Documents.Excel
 			int num = 0;
 			foreach (Worksheet2 item in document.GetSheets(false))
 			{
-				eyx pictures = (eyx)item.Pictures;
+				ISheetDrawingLayer pictures = (ISheetDrawingLayer)item.Pictures;
 				if (pictures.aev)
 				{
 					WorksheetDrawing drawing = new WorksheetDrawing();

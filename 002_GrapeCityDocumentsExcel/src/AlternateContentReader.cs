@@ -51,14 +51,14 @@ namespace GrapeCity.Documents.Excel
         /// match at each level. This returns an empty list when nothing matches, and null only when
         /// the root is not AlternateContent.
         /// </summary>
-        private esu<eta> BuildControls(dhf _this)
+        private AlternateContent<SheetControlList> BuildControls(dhf _this)
         {
             if (_this?.c != "AlternateContent")
             {
                 return null;
             }
 
-            var list = new List<esu<esx>>();
+            var list = new List<AlternateContent<ControlElement>>();
             foreach (var choice in _this.d)
             {
                 if (!(choice?.c != "Choice"))
@@ -79,7 +79,7 @@ namespace GrapeCity.Documents.Excel
                                             {
                                                 if (!(control?.i != "control"))
                                                 {
-                                                    list.Add(new esu<esx>
+                                                    list.Add(new AlternateContent<ControlElement>
                                                     {
                                                         f = ReadControl(control),
                                                         e = "x14"
@@ -95,12 +95,12 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            var eta = new eta
+            var eta = new SheetControlList
             {
-                c = new esu<esz>("x14", new esz(list, null), null)
+                c = new AlternateContent<SheetControlsElement>("x14", new SheetControlsElement(list, null), null)
             };
 
-            return new esu<eta>
+            return new AlternateContent<SheetControlList>
             {
                 e = "x14",
                 f = eta
@@ -108,7 +108,7 @@ namespace GrapeCity.Documents.Excel
 
         }
 
-        private esx ReadControl(dhq _this)
+        private ControlElement ReadControl(dhq _this)
         {
             if (_this == null)
             {
@@ -126,7 +126,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private esy ReadControlProperties(IReadOnlyList<dhr> _this)
+        private ControlPropertiesElement ReadControlProperties(IReadOnlyList<dhr> _this)
         {
             if (_this == null || _this.Count == 0)
             {
@@ -141,7 +141,7 @@ namespace GrapeCity.Documents.Excel
                 return default;
             }
 
-            return new esy
+            return new ControlPropertiesElement
             {
                 l = BoolAttribute.j(properties.f, null),
                 p = BoolAttribute.j(properties.g, null),

@@ -374,7 +374,7 @@ namespace GrapeCity.Documents.Excel
             {
               var validValues = sheet.GetNumericValues(Context).ToArray();
               int count = validValues.Length;
-              System.Array.Sort(validValues, new gr());
+              System.Array.Sort(validValues, new NaNFirstDoubleComparer());
               double d = (count - 1) * (dv.Value * 0.01);
               double de = d % 1;
               if (de == 0)

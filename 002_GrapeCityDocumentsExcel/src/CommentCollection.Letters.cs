@@ -7,12 +7,12 @@ namespace GrapeCity.Documents.Excel
     /// sheet model, the readers and the writers call them by: e the authors (Strings), f the cells
     /// of the notes (Positions), g the notes in row and column order (SortedComments, also Items),
     /// h(row, column) the note of a cell, a(author) an author's index (added when new), b(sheet) a
-    /// copy for another sheet; it is what the sheet's drawings add notes to (Drawing.etk).
+    /// copy for another sheet; it is what the sheet's drawings add notes to (Drawing.ILegacyCommentList).
     /// </summary>
-    internal partial class CommentCollection : Drawing.etk
+    internal partial class CommentCollection : Drawing.ILegacyCommentList
     {
         /// <summary>A note added (as the drawings add one: the comment shape's note).</summary>
-        void Drawing.etk.Add(LegacyComment comment) => this.Add(comment);
+        void Drawing.ILegacyCommentList.Add(LegacyComment comment) => this.Add(comment);
 
         public List<string> e
         {

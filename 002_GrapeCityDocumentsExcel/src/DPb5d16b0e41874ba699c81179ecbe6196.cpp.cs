@@ -24,7 +24,7 @@ using Newtonsoft.Json;
 
 namespace GrapeCity.Documents.Excel
 {
-    internal partial class SpreadsheetDocument : DocumentBase, IWorkbook2, ICultureProvider, IWorkbookDocument, IWorkbook3, IServiceLocator, Drawing.etu, IBinaryValueEncoder
+    internal partial class SpreadsheetDocument : DocumentBase, IWorkbook2, ICultureProvider, IWorkbookDocument, IWorkbook3, IServiceLocator, Drawing.IDrawingWorkbook, IBinaryValueEncoder
     {
         private static readonly ILogger logger;
         private SheetCollection worksheets;
@@ -44,8 +44,8 @@ namespace GrapeCity.Documents.Excel
         private SheetContext<CellData> dataCache;
         private Worksheet2 activeWorksheet;
         private PivotCacheRegistry styles;
-        private Drawing.eto charts;
-        private Drawing.etq pictures;
+        private Drawing.ISlicerCacheNameMap charts;
+        private Drawing.ITimelineCacheList pictures;
         private IDataSourceRegistry printer;
         private DefinedNameScope objectModel;
         private List<FontStyle2> context;
@@ -64,7 +64,7 @@ namespace GrapeCity.Documents.Excel
         private NumbersFitMode fitMode;
         private FlagHolder printing;
         private Dictionary<string, int> nameIndexMap;
-        private AutoIo.ddc autoIoDocument;
+        private AutoIo.IAutoIoDocument autoIoDocument;
         internal string reservedName;
         internal static IJsonSerializer defaultJsonSerializer;
         private static IJsonSerializer jsonSerializer;
@@ -235,7 +235,7 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        internal AutoIo.ddc AutoIoDocument
+        internal AutoIo.IAutoIoDocument AutoIoDocument
         {
             get
             {
@@ -680,7 +680,7 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        public Drawing.eto Charts
+        public Drawing.ISlicerCacheNameMap Charts
         {
             get
             {
@@ -692,7 +692,7 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        public Drawing.etq Pictures
+        public Drawing.ITimelineCacheList Pictures
         {
             get
             {
@@ -704,7 +704,7 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        Drawing.etl Drawing.etu.auq(string slicerName)
+        Drawing.IDrawingSlicer Drawing.IDrawingWorkbook.auq(string slicerName)
         {
             Drawing.SlicerCacheListBase caches = this.Charts.pv;
             for (int i = 0; i < caches.Count; i++)
@@ -720,9 +720,9 @@ namespace GrapeCity.Documents.Excel
             return null;
         }
 
-        Drawing.IShape2 Drawing.etu.aur(string shapeName)
+        Drawing.IShape2 Drawing.IDrawingWorkbook.aur(string shapeName)
         {
-            Drawing.etp items = this.Pictures.qe;
+            Drawing.ISlicerCacheList items = this.Pictures.qe;
             for (int i = 0; i < items.Count; i++)
             {
                 ShapeList shapes = (object)((IList<Drawing.DrawingObject>)items)[i].qi as ShapeList;
@@ -3869,7 +3869,7 @@ namespace GrapeCity.Documents.Excel
             return stream;
         }
 
-        IEnumerable<Drawing.IDrawingAnchor> Drawing.etu.Worksheets
+        IEnumerable<Drawing.IDrawingAnchor> Drawing.IDrawingWorkbook.Worksheets
         {
             get
             {
@@ -4114,7 +4114,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public bool TrySetOption(object owner, string key)
         {
-            Drawing.etp items = this.Pictures.qe;
+            Drawing.ISlicerCacheList items = this.Pictures.qe;
             if (items == null)
             {
                 return false;

@@ -527,7 +527,7 @@ namespace GrapeCity.Documents.Excel
             ExportContext ret = new ExportContext();
             foreach (Worksheet2 item in coll.GetSheets(false))
             {
-                Drawing.eyx shape = (Drawing.eyx)item.Pictures;
+                Drawing.ISheetDrawingLayer shape = (Drawing.ISheetDrawingLayer)item.Pictures;
                 if (shape.aev)
                 {
                     WorksheetDrawing wsDr = new WorksheetDrawing();

@@ -723,7 +723,7 @@ namespace GrapeCity.Documents.Excel
 		}
 
 		/// <summary>The sheet's embedded objects (oleObjects), which the loader resolves and the shapes find by id.</summary>
-		public GrapeCity.Documents.Excel.Drawing.etd Drawing
+		public GrapeCity.Documents.Excel.Drawing.OleObjectList Drawing
 		{
 			get
 			{
@@ -811,7 +811,7 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		GrapeCity.Documents.Excel.Drawing.etu GrapeCity.Documents.Excel.Drawing.IDrawingAnchor.Workbook
+		GrapeCity.Documents.Excel.Drawing.IDrawingWorkbook GrapeCity.Documents.Excel.Drawing.IDrawingAnchor.Workbook
 		{
 			get
 			{
@@ -1711,7 +1711,7 @@ namespace GrapeCity.Documents.Excel
 
 		private SortState2 drawings;
 
-		private cfs rangeProvider;
+		private SheetRangeProvider rangeProvider;
 
 		private GrapeCity.Documents.Excel.Drawing.ShapeCollection shapes;
 
@@ -1857,7 +1857,7 @@ namespace GrapeCity.Documents.Excel
 
 		private DataPoint dataPoint;
 
-		private GrapeCity.Documents.Excel.Drawing.etd oleObjects;
+		private GrapeCity.Documents.Excel.Drawing.OleObjectList oleObjects;
 
 		private StringList defaultStyle;
 

@@ -347,8 +347,8 @@ namespace GrapeCity.Documents.Excel
         bool DeferUpdateDirtyState { get; set; }
         ICalcEngine CellMap { get; }
         PivotCacheRegistry Styles { get; }
-        GrapeCity.Documents.Excel.Drawing.eto Charts { get; }
-        GrapeCity.Documents.Excel.Drawing.etq Pictures { get; }
+        GrapeCity.Documents.Excel.Drawing.ISlicerCacheNameMap Charts { get; }
+        GrapeCity.Documents.Excel.Drawing.ITimelineCacheList Pictures { get; }
         bool IsCalculating { get; set; }
         WorkbookContext Events { get; }
         object Workbook { get; set; }

@@ -1108,11 +1108,11 @@ namespace GrapeCity.Documents.Excel
     /// A sheet that carries drawings and form controls; FormControlsByName and FormControls
     /// describe the same controls by name and in order.
     /// </summary>
-    internal interface IDrawingSheet : GrapeCity.Documents.Excel.Drawing.etc
+    internal interface IDrawingSheet : GrapeCity.Documents.Excel.Drawing.ISheetControlParts
     {
         GrapeCity.Documents.Excel.Drawing.DrawingData DrawingContext { get; set; }
         IList<GrapeCity.Documents.Excel.Drawing.OOModels.DrawingAnchor> DrawingObjects { get; set; }
-        GrapeCity.Documents.Excel.Drawing.eta DrawingOptions { get; set; }
+        GrapeCity.Documents.Excel.Drawing.SheetControlList DrawingOptions { get; set; }
 
         Dictionary<string, GrapeCity.Documents.Excel.Forms.FormControlState> FormControlsByName { get; }
         List<GrapeCity.Documents.Excel.Forms.FormControlState> FormControls { get; }

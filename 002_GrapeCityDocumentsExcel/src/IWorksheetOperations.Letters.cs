@@ -76,7 +76,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>The workbook's slicer caches (Charts, a SlicerCacheStore) under the letter the slicer facades read them by.</summary>
     internal partial interface IWorkbookDocument
     {
-        GrapeCity.Documents.Excel.Drawing.eto kf => Charts;
+        GrapeCity.Documents.Excel.Drawing.ISlicerCacheNameMap kf => Charts;
 
         /// <summary>The document's extended properties (app.xml's), which the document property collections name by what they hold.</summary>
         string ExtendedProperty1 { get; set; }

@@ -28,10 +28,10 @@ namespace GrapeCity.Documents.Excel
     /// Removes the slicer from this list and from the workbook's chart registry; with deleteShape,
     /// also removes the first shape on the sheet whose slicer cache is this slicer.
     /// </summary>
-    public void RemoveShape(etl slicer, bool deleteShape)
+    public void RemoveShape(IDrawingSlicer slicer, bool deleteShape)
     {
       this.Slicers.Remove((object) slicer as Slicer3);
-      ((eto) this.worksheet.Workbook.Charts).ahp((object) slicer as Slicer3);
+      ((ISlicerCacheNameMap) this.worksheet.Workbook.Charts).ahp((object) slicer as Slicer3);
       if (!deleteShape)
         return;
       ShapeCollection shapes = this.worksheet.Shapes as ShapeCollection;

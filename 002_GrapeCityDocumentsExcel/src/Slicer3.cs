@@ -6,7 +6,7 @@ namespace GrapeCity.Documents.Excel
   /// A slicer on a worksheet, with its name, caption, style, cache name and the table it is bound
   /// to.
   /// </summary>
-  internal class Slicer3 : etl
+  internal class Slicer3 : IDrawingSlicer
   {
     private string styleName;
     private string cacheName;
@@ -48,7 +48,7 @@ namespace GrapeCity.Documents.Excel
       set => this.styleName = value;
     }
 
-    string etl.qd
+    string IDrawingSlicer.qd
     {
       get => this.Name;
       set => this.Name = value;
@@ -69,12 +69,12 @@ namespace GrapeCity.Documents.Excel
     /// The clone is shallow: its table name is set to the anchor's name and its connection is
     /// cleared, so it is not tied to the source's host.
     /// </summary>
-    public etl CloneForSheet(IDrawingAnchor anchor)
+    public IDrawingSlicer CloneForSheet(IDrawingAnchor anchor)
     {
       Slicer3 clone = (Slicer3) this.MemberwiseClone();
       clone.TableName = anchor.Name;
       clone.Connection = (ISlicerHost) null;
-      return (etl) clone;
+      return (IDrawingSlicer) clone;
     }
 
     /// <summary>
@@ -83,7 +83,7 @@ namespace GrapeCity.Documents.Excel
     public void RemoveFromSheet(IDrawingAnchor anchor)
     {
       this.Connection = (ISlicerHost) null;
-      ((ShapeHolder) ((Worksheet3) anchor).le).RemoveShape((etl) this, false);
+      ((ShapeHolder) ((Worksheet3) anchor).le).RemoveShape((IDrawingSlicer) this, false);
     }
   }
 }

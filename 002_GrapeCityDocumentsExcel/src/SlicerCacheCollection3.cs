@@ -6,20 +6,20 @@ namespace GrapeCity.Documents.Excel
   /// <summary>
   /// 表示带 Slicer 对象的缓存管理器。
   /// </summary>
-  internal class SlicerCacheCollection3 : etq
+  internal class SlicerCacheCollection3 : ITimelineCacheList
   {
     public IWorkbook2 Workbook;
     private List<DrawingObject> caches = new List<DrawingObject>();
 
-    public etp Caches => (etp) new SlicerCacheList((IList<DrawingObject>) this.caches);
+    public ISlicerCacheList Caches => (ISlicerCacheList) new SlicerCacheList((IList<DrawingObject>) this.caches);
 
-    etp etq.qe => this.Caches;
+    ISlicerCacheList ITimelineCacheList.qe => this.Caches;
 
     public SlicerCacheCollection3(IWorkbook2 workbook) => this.Workbook = workbook;
 
-    public string BuildName(etp caches, string name, string sourceName) => SlicerNameGenerator.CreateTimelineName((SlicerCacheList) caches, name, sourceName);
+    public string BuildName(ISlicerCacheList caches, string name, string sourceName) => SlicerNameGenerator.CreateTimelineName((SlicerCacheList) caches, name, sourceName);
 
-    string etq.ahy(etp caches, string name, string sourceName) => this.BuildName(caches, name, sourceName);
+    string ITimelineCacheList.ahy(ISlicerCacheList caches, string name, string sourceName) => this.BuildName(caches, name, sourceName);
 
     /// <summary>
     /// Removes the cache whose field name matches the shape, but only once no slicer on any sheet

@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel
   /// <summary>
   /// 表示带 Slicer 对象的缓存的集合。
   /// </summary>
-  internal class SlicerCacheList : etp, IList<DrawingObject>, ICollection<DrawingObject>, IEnumerable<DrawingObject>, IEnumerable
+  internal class SlicerCacheList : ISlicerCacheList, IList<DrawingObject>, ICollection<DrawingObject>, IEnumerable<DrawingObject>, IEnumerable
   {
     /// <summary>
     /// Wraps the list it is given, so changes here change the owner's list too.

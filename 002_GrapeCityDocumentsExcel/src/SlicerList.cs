@@ -69,7 +69,7 @@ namespace GrapeCity.Documents.Excel
       this.items.Add(item);
     }
 
-    void ISlicerItemSource.Add(etl slicer) => this.Add((Slicer3) slicer);
+    void ISlicerItemSource.Add(IDrawingSlicer slicer) => this.Add((Slicer3) slicer);
 
     /// <summary>
     /// Creates a slicer with a fixed Id and the workbook's default slicer style; null name or
@@ -94,7 +94,7 @@ namespace GrapeCity.Documents.Excel
       return slicer;
     }
 
-    etl ISlicerItemSource.Add(string name, string caption, string cacheName) => (etl) this.Add(name, caption, cacheName);
+    IDrawingSlicer ISlicerItemSource.Add(string name, string caption, string cacheName) => (IDrawingSlicer) this.Add(name, caption, cacheName);
 
     public void Clear() => this.items.Clear();
 
@@ -119,7 +119,7 @@ namespace GrapeCity.Documents.Excel
       return removed;
     }
 
-    bool ISlicerItemSource.Remove(etl slicer) => this.Remove(slicer as Slicer3);
+    bool ISlicerItemSource.Remove(IDrawingSlicer slicer) => this.Remove(slicer as Slicer3);
 
     /// <summary>
     /// Goes through Remove so the connection is also notified.

@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Excel
     {
       // The cache is removed from the workbook only once no sheet uses its field any more.
       this.TableSlicers.Remove((object) slicerCacheObject as ShapeItem);
-      ((etq) this.worksheet.Workbook.Pictures).RemoveCache((object) slicerCacheObject as ShapeItem);
+      ((ITimelineCacheList) this.worksheet.Workbook.Pictures).RemoveCache((object) slicerCacheObject as ShapeItem);
       if (!deleteSlicer)
         return;
       ShapeCollection shapes = this.worksheet.Shapes as ShapeCollection;

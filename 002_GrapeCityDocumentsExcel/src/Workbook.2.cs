@@ -47,10 +47,10 @@ namespace GrapeCity.Documents.Excel
 
 	internal class SlicerCacheCollection : ISlicerCaches
 	{
-		private readonly GrapeCity.Documents.Excel.Drawing.eto slicerCaches;
+		private readonly GrapeCity.Documents.Excel.Drawing.ISlicerCacheNameMap slicerCaches;
 		private readonly IWorkbook workbook;
 
-		public SlicerCacheCollection(IWorkbook workbook, GrapeCity.Documents.Excel.Drawing.eto slicerCaches)
+		public SlicerCacheCollection(IWorkbook workbook, GrapeCity.Documents.Excel.Drawing.ISlicerCacheNameMap slicerCaches)
 		{
 			this.workbook = workbook;
 			this.slicerCaches = slicerCaches;

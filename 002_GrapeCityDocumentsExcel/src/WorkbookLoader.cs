@@ -754,27 +754,27 @@ namespace GrapeCity.Documents.Excel
             var drawingLayer = sheet.Drawing;
             if (drawingLayer != null)
             {
-                foreach (GrapeCity.Documents.Excel.Drawing.esu<GrapeCity.Documents.Excel.Drawing.ess> danmaku in drawingLayer.d)
+                foreach (GrapeCity.Documents.Excel.Drawing.AlternateContent<GrapeCity.Documents.Excel.Drawing.OleObjectElement> danmaku in drawingLayer.d)
                 {
-                    GrapeCity.Documents.Excel.Drawing.ess f = danmaku.f;
+                    GrapeCity.Documents.Excel.Drawing.OleObjectElement f = danmaku.f;
                     if (f != null)
                     {
                         WorkbookLoader.ResolveDrawingLinks(resIdToPath, package, f);
                     }
-                    GrapeCity.Documents.Excel.Drawing.ess g = danmaku.g;
+                    GrapeCity.Documents.Excel.Drawing.OleObjectElement g = danmaku.g;
                     if (g != null)
                     {
                         WorkbookLoader.ResolveDrawingLinks(resIdToPath, package, g);
                     }
                 }
-                foreach (GrapeCity.Documents.Excel.Drawing.ess drawing2 in drawingLayer.c)
+                foreach (GrapeCity.Documents.Excel.Drawing.OleObjectElement drawing2 in drawingLayer.c)
                 {
                     WorkbookLoader.ResolveDrawingLinks(resIdToPath, package, drawing2);
                 }
             }
         }
 
-        private static void ResolveDrawingLinks(Dictionary<string, string> resIdToPath, IPackage package, GrapeCity.Documents.Excel.Drawing.ess drawing)
+        private static void ResolveDrawingLinks(Dictionary<string, string> resIdToPath, IPackage package, GrapeCity.Documents.Excel.Drawing.OleObjectElement drawing)
         {
             if (drawing.k != null)
             {
@@ -800,10 +800,10 @@ namespace GrapeCity.Documents.Excel
 
         private static void ResolveDiagramImages(Dictionary<string, string> map, Worksheet2 sheet, IPackage package)
         {
-            GrapeCity.Documents.Excel.Drawing.eta diagramLayouts = sheet.Extents.cb;
+            GrapeCity.Documents.Excel.Drawing.SheetControlList diagramLayouts = sheet.Extents.cb;
             if (diagramLayouts != null)
             {
-                foreach (GrapeCity.Documents.Excel.Drawing.esx current in diagramLayouts)
+                foreach (GrapeCity.Documents.Excel.Drawing.ControlElement current in diagramLayouts)
                 {
                     // Only layouts whose key g is not registered in cc are marked through j and
                     // get their image payload loaded.

@@ -66,7 +66,7 @@ namespace GrapeCity.Documents.Excel{
         public IDrawingSheet Extents{
             get{
                 if(this.pictureCache==null){
-                    this.pictureCache=new gw(this);
+                    this.pictureCache=new WorksheetDrawingSheet(this);
                 }
                 return this.pictureCache;
             }
@@ -470,10 +470,10 @@ namespace GrapeCity.Documents.Excel{
             // value.
             return result.Kind==OperandKind.Reference ? new List<CellReference>(result.Cells) : result.ToObjectValue();
         }
-        public ete Range{
+        public IDrawingRangeProvider Range{
             get{
                 if(rangeProvider==null) {
-                    rangeProvider=new cfs(this);
+                    rangeProvider=new SheetRangeProvider(this);
                 }
 
                 return rangeProvider;
@@ -520,7 +520,7 @@ namespace GrapeCity.Documents.Excel{
                 return this.ds(UsedRangeType.Data|UsedRangeType.Style|UsedRangeType.Axis|UsedRangeType.Comment|UsedRangeType.Merge);
             }
         }
-        public etk Comments {
+        public ILegacyCommentList Comments {
             get {
                 return this.Comments2.bl;
             }

@@ -1393,7 +1393,7 @@ namespace GrapeCity.Documents.Excel
             }
             set
             {
-                Drawing = value as GrapeCity.Documents.Excel.Drawing.etd;
+                Drawing = value as GrapeCity.Documents.Excel.Drawing.OleObjectList;
             }
         }
 

@@ -183,7 +183,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>The sheet's embedded objects, which the shapes find by id (ShapeLocator).</summary>
-        etd IDrawingAnchor.aai
+        OleObjectList IDrawingAnchor.aai
         {
             get { return this.Drawing; }
         }

@@ -2117,7 +2117,7 @@ namespace GrapeCity.Documents.Excel
             return this.CoreHost.IsHiddenAt(index, isRow);
         }
 
-        Drawing.ete Drawing.IDrawingHost.Range
+        Drawing.IDrawingRangeProvider Drawing.IDrawingHost.Range
         {
             get { return this.CoreHost.Range; }
         }

@@ -1065,9 +1065,9 @@ namespace GrapeCity.Documents.Excel
 			schema.a.@as = BuildExtendedStyles(converter.Workbook.Events.sr as StyleSheet, converter.Converters);
 			schema.azb(stream);
 		}
-		private GrapeCity.Documents.Excel.AutoIo.Styles.dks BuildExtendedStyles(StyleSheet styleSheet, StyleCollection styles)
+		private GrapeCity.Documents.Excel.AutoIo.Styles.ExtendedStylesModel BuildExtendedStyles(StyleSheet styleSheet, StyleCollection styles)
 		{
-			GrapeCity.Documents.Excel.AutoIo.Styles.dks dks = new GrapeCity.Documents.Excel.AutoIo.Styles.dks();
+			GrapeCity.Documents.Excel.AutoIo.Styles.ExtendedStylesModel dks = new GrapeCity.Documents.Excel.AutoIo.Styles.ExtendedStylesModel();
 			dks.i = styles.Column.a() as ExtendedStyleSheetModel;
 			dks.j = styles.Column.b()?.ToList();
 			dks.k = styles.Column.c()?.ToList();

@@ -5,7 +5,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
     /// handed on to the next document when the workbook swaps its document. Nothing in this
     /// library sets one or calls into it.
     /// </summary>
-    internal interface ddc
+    internal interface IAutoIoDocument
     {
     }
 }

@@ -13,24 +13,24 @@ namespace GrapeCity.Documents.Excel.AutoIo
     /// under "style" (read as a cell style is, with "vertAlign", "isOutlineStyle" and
     /// "isShadowStyle" beside it).
     /// </summary>
-    internal sealed class deg
+    internal sealed class JsonRichTextValue
     {
         private readonly List<RichTextRun> runs;
 
-        private deg(List<RichTextRun> runs)
+        private JsonRichTextValue(List<RichTextRun> runs)
         {
             this.runs = runs;
         }
 
         /// <summary>Reads the value the reader stands before; null when it is not a JSON object.</summary>
-        public static deg c(JsonReader reader, ReaderContext context)
+        public static JsonRichTextValue c(JsonReader reader, ReaderContext context)
         {
             JObject root = JToken.ReadFrom(reader) as JObject;
             if (root == null)
             {
                 return null;
             }
-            return new deg(ReadRuns(root["richText"] as JArray) ?? new List<RichTextRun>());
+            return new JsonRichTextValue(ReadRuns(root["richText"] as JArray) ?? new List<RichTextRun>());
         }
 
         /// <summary>The value's runs.</summary>

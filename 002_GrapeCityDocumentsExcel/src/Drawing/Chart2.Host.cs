@@ -78,7 +78,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         bool IDrawingHost.IsHiddenAt(int index, bool isRow) => this.SheetHost is IDrawingHost h && h.IsHiddenAt(index, isRow);
 
-        ete IDrawingHost.Range => this.SheetHost is IDrawingHost h ? h.Range : null;
+        IDrawingRangeProvider IDrawingHost.Range => this.SheetHost is IDrawingHost h ? h.Range : null;
 
         string IDrawingHost.GetCellText(int row, int column, bool formatted) => this.SheetHost is IDrawingHost h ? h.GetCellText(row, column, formatted) : string.Empty;
 

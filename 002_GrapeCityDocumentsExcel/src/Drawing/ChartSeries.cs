@@ -105,7 +105,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         private readonly double? autoBinEnd;
         private readonly double? autoBinStart;
 
-        private eyk multiLevelData;
+        private SeriesCategoryLabels multiLevelData;
         private int pivotLastIndex;
         private List<Dictionary<int, string>> pivotCategoryLevels;
         private Dictionary<int, object> pivotValues;
@@ -887,7 +887,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
         internal bool HasEmptyValueRanges => ((this.valueRanges != null) && (this.valueRanges.Count > 0)) && (this.IsRangeHidden(this.valueRanges));
-        internal eyk MultiLevelData => this.multiLevelData;
+        internal SeriesCategoryLabels MultiLevelData => this.multiLevelData;
 
         internal int DefaultIndex => this.chart.f(this);
 
@@ -1354,7 +1354,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>
         /// Determines whether the data of the given kind should be serialized.
         /// </summary>
-        public bool HasDataFor(exz kind)
+        public bool HasDataFor(SeriesDataKind kind)
         {
             // Dirty formulas are re-applied first so the answer reflects current cells.
             this.EnsureAllLoaded();
@@ -1362,16 +1362,16 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             switch (kind)
             {
-                case exz.Name:
+                case SeriesDataKind.Name:
                     result = this.nameCell.HasValue;
                     break;
-                case exz.Values:
+                case SeriesDataKind.Values:
                     result = (this.valueRanges != null) && (this.valueRanges.Count > 0);
                     break;
-                case exz.XValues:
+                case SeriesDataKind.XValues:
                     result = (this.xValueRanges != null) && (this.xValueRanges.Count > 0);
                     break;
-                case exz.BubbleSzies:
+                case SeriesDataKind.BubbleSzies:
                     result = (this.bubbleSizeRanges != null) && (this.bubbleSizeRanges.Count > 0);
                     break;
             }
@@ -1672,7 +1672,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // Only AnchorHelper.o types get multi-level data; others keep what they had.
             if (AnchorHelper.o(this.ChartType))
             {
-                this.multiLevelData = new eyk(this);
+                this.multiLevelData = new SeriesCategoryLabels(this);
             }
         }
         #endregion
@@ -4320,8 +4320,8 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             if ((this.SheetData == null) || this.SheetData.Workbook == null)
             {
-                // Without a sheet or workbook, the shared ne.d context supplies the culture.
-                return ne.d;
+                // Without a sheet or workbook, the shared FallbackCulture.d context supplies the culture.
+                return FallbackCulture.d;
             }
             DrawingContext2 workbook = this.SheetData.Workbook;
             return workbook;
@@ -4394,7 +4394,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 return this.Values[index];
             }
-            else if (this.HasDataFor(exz.Values))
+            else if (this.HasDataFor(SeriesDataKind.Values))
             {
                 this.FindPointCell(this.ValueRanges, index, out var sheet, out var row, out var column);
                 if ((sheet != null) && (row != -1) && (column != -1))
@@ -6486,7 +6486,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 if (this.dataLabels.al.gp_ != null || this.dataLabels.al.q != null)
                 {
                     GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionItem extension = new GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionItem();
-                    extension.g = new GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache() { c = ((ewy)this.dataLabels.al).j };
+                    extension.g = new GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache() { c = ((DataLabelsRange)this.dataLabels.al).j };
                     ret.c.Add(extension);
                 }
             }
@@ -6539,7 +6539,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     else if (extension.g is GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache)
                     {
                         GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache rangeCache = (GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache)extension.g;
-                        ((ewy)this.dataLabels.al).j = rangeCache.c;
+                        ((DataLabelsRange)this.dataLabels.al).j = rangeCache.c;
 
                         this.dataLabels.ad = true;
                     }

@@ -7,12 +7,12 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// straight, elbow, curve) and the shapes and connection sites its ends are glued to, as read
     /// from and written to the connector's connection properties (azt loads them, azu builds them).
     /// </summary>
-    internal class fag : fbz
+    internal class ConnectorFormat : IConnectorFormat
     {
         private readonly IDrawingAnchor sheet;
         private readonly ConnectorShape connector;
 
-        public fag(IDrawingAnchor sheet, ConnectorShape connector)
+        public ConnectorFormat(IDrawingAnchor sheet, ConnectorShape connector)
         {
             this.sheet = sheet;
             this.connector = connector;

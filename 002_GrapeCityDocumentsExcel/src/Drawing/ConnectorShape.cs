@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 	/// </summary>
 	internal class ConnectorShape : Shape2
 	{
-		public override fag ConnectorFormat
+		public override ConnectorFormat ConnectorFormat
 		{
 			get
 			{
@@ -103,7 +103,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
 		public ConnectorShape(IDrawingAnchor a) : base(a)
 		{
-			this.connectorFormat = new fag(a, this);
+			this.connectorFormat = new ConnectorFormat(a, this);
 		}
 
 		/// <summary>
@@ -133,7 +133,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			{
 				this.ie = true;
 			}
-			this.connectorFormat = new fag(a, this);
+			this.connectorFormat = new ConnectorFormat(a, this);
 			this.ConnectorFormat.i = b;
 			this.ApplyDefaultLine();
 			this.connectorKind = this.GetAdjustCount(b);
@@ -349,7 +349,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			this.cn(shapes.GenerateConnectorName(this.ConnectorFormat.i));
 		}
 
-		private fag connectorFormat;
+		private ConnectorFormat connectorFormat;
 
 		private int connectorKind = 2;
 

@@ -36,7 +36,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     }
 
     /// <summary>The data of a series that can be written: its name, values, x values, bubble sizes.</summary>
-    internal enum exz
+    internal enum SeriesDataKind
     {
         Name,
         Values,

@@ -70,7 +70,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         bool IsHiddenAt(int index, bool isRow);
 
         /// <summary>The sheet's cells as its drawings read them (Range[row, column]).</summary>
-        ete Range { get; }
+        IDrawingRangeProvider Range { get; }
 
         /// <summary>A cell's text as the sheet shows it (formatted) or its value as text.</summary>
         string GetCellText(int row, int column, bool formatted);
@@ -199,8 +199,8 @@ namespace GrapeCity.Documents.Excel.Drawing
     {
         new string Name { get; }
 
-        /// <summary>The workbook as the shapes' comments and slicers reach it (etu).</summary>
-        new etu Workbook { get; }
+        /// <summary>The workbook as the shapes' comments and slicers reach it (IDrawingWorkbook).</summary>
+        new IDrawingWorkbook Workbook { get; }
 
         IWorkbook2 Book { get; }
 
@@ -216,7 +216,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         VmlDrawingDocument LegacyVmlDrawing { get; }
 
-        etk Comments { get; }
+        ILegacyCommentList Comments { get; }
 
         IEnumerable<GrapeCity.Documents.Excel.CommentThread> CommentsThreaded { get; }
 
@@ -238,7 +238,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         IThreadedCommentHost Sparklines { get; }
 
-        etd aai { get; }
+        OleObjectList aai { get; }
 
         void AddThreadedComment(GrapeCity.Documents.Excel.CommentThread thread);
 

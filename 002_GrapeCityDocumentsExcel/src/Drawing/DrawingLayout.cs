@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// sheet has a drawing part to write, aew whether anything follows number formats, bba a shifted
     /// cell block, bbb a number format change.
     /// </summary>
-    internal partial class DrawingLayout : eyx
+    internal partial class DrawingLayout : ISheetDrawingLayer
     {
         private readonly List<OOModels.DrawingAnchor> anchors = new List<OOModels.DrawingAnchor>();
         private readonly List<OOModels.AlternateContentShape> alternateContents = new List<OOModels.AlternateContentShape>();
@@ -186,7 +186,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// A sheet's drawing layer as the drawing part writers of another version reach it: whether the
     /// sheet has a drawing part (aev), its anchors (aet) and the alternate content beside them (aeu).
     /// </summary>
-    internal interface eyx
+    internal interface ISheetDrawingLayer
     {
         bool aev { get; }
 

@@ -1008,7 +1008,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// </summary>
         public virtual bool Connector { get { return false; } }
 
-        public virtual fbz ConnectorFormat { get { return null; } }
+        public virtual IConnectorFormat ConnectorFormat { get { return null; } }
 
         /// <summary>
         /// 塗りつぶしの形式を制御するオブジェクトです。

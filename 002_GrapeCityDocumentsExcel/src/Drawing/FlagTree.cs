@@ -57,8 +57,8 @@ namespace GrapeCity.Documents.Excel.Drawing
         protected abstract void SetParent(IChildNode<T> other);
     }
 
-    /// <summary>A shape's connector settings; only connectors have them (fag).</summary>
-    internal interface fbz
+    /// <summary>A shape's connector settings; only connectors have them (ConnectorFormat).</summary>
+    internal interface IConnectorFormat
     {
     }
 
@@ -67,7 +67,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// its node: the fill, the line and the font reference. Each is a bit of the node's mask.
     /// </summary>
     [System.Flags]
-    internal enum fbh
+    internal enum ShapeStyleParts
     {
         None = 0,
         Fill = 1,

@@ -7,21 +7,21 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// drawing host's aai): those written twice for readers that know the x14 namespace
     /// (mc:AlternateContent; d, each with its choice f and fallback g) and the plain ones (c).
     /// </summary>
-    internal class etd : IDrawingViewState
+    internal class OleObjectList : IDrawingViewState
     {
         /// <summary>the plain oleObject elements</summary>
-        public List<ess> c = new List<ess>();
+        public List<OleObjectElement> c = new List<OleObjectElement>();
         /// <summary>the oleObject elements inside mc:AlternateContent</summary>
-        public List<esu<ess>> d = new List<esu<ess>>();
+        public List<AlternateContent<OleObjectElement>> d = new List<AlternateContent<OleObjectElement>>();
 
         /// <summary>Every object of the list: the plain ones, then each choice and fallback.</summary>
-        public IEnumerable<ess> All()
+        public IEnumerable<OleObjectElement> All()
         {
-            foreach (ess item in this.c)
+            foreach (OleObjectElement item in this.c)
             {
                 yield return item;
             }
-            foreach (esu<ess> item in this.d)
+            foreach (AlternateContent<OleObjectElement> item in this.d)
             {
                 if (item.f != null)
                 {
@@ -41,7 +41,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// the shape that shows it (m, shapeId) and the picture shown for it (p: its relationship id
     /// as Name, its bytes as Payload).
     /// </summary>
-    internal class ess
+    internal class OleObjectElement
     {
         /// <summary>r:id</summary>
         public string k;

@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// The context a chart series falls back on when it belongs to no sheet or workbook: the
     /// invariant culture.
     /// </summary>
-    internal static class ne
+    internal static class FallbackCulture
     {
         public static readonly ICultureProvider d = new InvariantContext();
 

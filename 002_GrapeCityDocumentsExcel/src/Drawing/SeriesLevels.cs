@@ -10,14 +10,14 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// of the point's category levels joined by a space, taken from the series' x values (a
     /// rebuilds them); the series colours its points by them.
     /// </summary>
-    internal class eyk
+    internal class SeriesCategoryLabels
     {
         private readonly ChartSeries series;
 
         /// <summary>The points' labels, in point order.</summary>
         public List<string> ic_ = new List<string>();
 
-        public eyk(ChartSeries series)
+        public SeriesCategoryLabels(ChartSeries series)
         {
             this.series = series;
             this.a();

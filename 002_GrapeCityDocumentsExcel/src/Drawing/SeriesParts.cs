@@ -39,7 +39,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             this.series = series;
             this.textFrame = new TextFrame(series.Chart.Container, series.Chart.PlotArea?.b as FontImpl, null);
-            this.al = new ewy(series);
+            this.al = new DataLabelsRange(series);
             this.bbd();
         }
 
@@ -83,7 +83,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         public DataLabelPosition2? y { get; set; }
 
         /// <summary>The cells the labels take their text from.</summary>
-        public ewy al { get; }
+        public DataLabelsRange al { get; }
 
         /// <summary>The labels' number format (empty: the source's).</summary>
         public string NumberFormat { get; set; }
@@ -903,11 +903,11 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// (gp_) on the chart's sheet, or, without one, the cached array of texts (q); j is the cache
     /// the part keeps of those texts (c15:dlblRangeCache).
     /// </summary>
-    internal class ewy
+    internal class DataLabelsRange
     {
         private readonly ChartSeries series;
 
-        public ewy(ChartSeries series)
+        public DataLabelsRange(ChartSeries series)
         {
             this.series = series;
         }

@@ -1521,7 +1521,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       return cms;
     }
 
-    internal Shape2 AddShapeFromEtl(etl backing, double x, double y, double rwidth, double rheight)
+    internal Shape2 AddShapeFromEtl(IDrawingSlicer backing, double x, double y, double rwidth, double rheight)
     {
       Shape2 slicer = new SlicerShape(sheet, backing, x, y, rwidth, rheight);
       this.AddShapeInternal(slicer);
@@ -1535,7 +1535,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       return slicer;
     }
 
-    internal Shape2 AddShapeFromEtlWithOffsets(etl backing, double x, double y, double rwidth, double rheight, AnchorCollection<double> dims, AnchorCollection<double> dimw)
+    internal Shape2 AddShapeFromEtlWithOffsets(IDrawingSlicer backing, double x, double y, double rwidth, double rheight, AnchorCollection<double> dims, AnchorCollection<double> dimw)
     {
       Shape2 slicer = new SlicerShape(sheet, backing, x, y, rwidth, rheight, dims, dimw);
       this.AddShapeInternal(slicer);

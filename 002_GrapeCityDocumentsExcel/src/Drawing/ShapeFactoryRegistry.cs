@@ -5,7 +5,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// drawing shape of a control copied or pasted), registered once per process by the
     /// workbook's static constructor so the drawing code reaches the forms code without naming it.
     /// </summary>
-    internal static class fdm
+    internal static class ShapeFactoryRegistry
     {
         public static ShapeFactoryBase b;
     }

@@ -5,7 +5,7 @@ namespace GrapeCity.Documents.Excel.Drawing;
 /// Holds the fill, line and font style of a shape together with the model it was loaded from. The
 /// format objects are created only on first access.
 /// </summary>
-internal class ShapeStyleState : FlagNode<fbh>, FormatConverter<fxq>
+internal class ShapeStyleState : FlagNode<ShapeStyleParts>, FormatConverter<fxq>
 {
 	private ShapeFill fillFormat;
 

@@ -11,11 +11,11 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// parts (Controls) and the same by relationship id (ControlsById, cc), and the control property
     /// records (ce).
     /// </summary>
-    internal interface etc : IDrawingExtents
+    internal interface ISheetControlParts : IDrawingExtents
     {
         DrawingData bz { get; set; }
 
-        eta cb { get; set; }
+        SheetControlList cb { get; set; }
 
         List<FormControlState> Controls { get; }
 
@@ -39,7 +39,7 @@ namespace GrapeCity.Documents.Excel
     /// from the live controls (a control's properties go there when the control is deleted and leave
     /// when it comes back).
     /// </summary>
-    internal sealed class gw : IDrawingSheet
+    internal sealed class WorksheetDrawingSheet : IDrawingSheet
     {
         private readonly Worksheet2 sheet;
         private readonly List<FormControlState> controls = new List<FormControlState>();
@@ -47,7 +47,7 @@ namespace GrapeCity.Documents.Excel
         private readonly Dictionary<string, FormControlState> controlsByName = new Dictionary<string, FormControlState>();
         private readonly List<ControlProperties> history = new List<ControlProperties>();
 
-        public gw(Worksheet2 sheet)
+        public WorksheetDrawingSheet(Worksheet2 sheet)
         {
             this.sheet = sheet;
         }
@@ -84,9 +84,9 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>The sheet's x14 controls (mc:AlternateContent of x14:controls), or null.</summary>
-        public eta DrawingOptions { get; set; }
+        public SheetControlList DrawingOptions { get; set; }
 
-        public eta cb
+        public SheetControlList cb
         {
             get { return this.DrawingOptions; }
             set { this.DrawingOptions = value; }
@@ -155,7 +155,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return;
             }
-            foreach (esx entry in this.DrawingOptions)
+            foreach (ControlElement entry in this.DrawingOptions)
             {
                 FormControlState state;
                 if (entry == null || entry.g == null || !this.controlsById.TryGetValue(entry.g, out state))

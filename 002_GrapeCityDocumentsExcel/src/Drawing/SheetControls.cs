@@ -7,13 +7,13 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// An mc:AlternateContent of a sheet part: the content for readers that know the namespace
     /// its Choice requires (e, "x14"; f) and the fallback for the others (g).
     /// </summary>
-    internal class esu<T>
+    internal class AlternateContent<T>
     {
-        public esu()
+        public AlternateContent()
         {
         }
 
-        public esu(string requires, T choice, T fallback)
+        public AlternateContent(string requires, T choice, T fallback)
         {
             e = requires;
             f = choice;
@@ -31,15 +31,15 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// A sheet's x14:controls: its controls, each in its own AlternateContent, and what else the
     /// element held (kept as read; none from the JSON sheet part).
     /// </summary>
-    internal class esz
+    internal class SheetControlsElement
     {
-        public esz(List<esu<esx>> controls, object others)
+        public SheetControlsElement(List<AlternateContent<ControlElement>> controls, object others)
         {
-            Controls = controls ?? new List<esu<esx>>();
+            Controls = controls ?? new List<AlternateContent<ControlElement>>();
             Others = others;
         }
 
-        public List<esu<esx>> Controls { get; }
+        public List<AlternateContent<ControlElement>> Controls { get; }
 
         public object Others { get; }
     }
@@ -49,20 +49,20 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// AlternateContent (c). Enumerating gives each control: its Choice content, or its fallback
     /// when it has no Choice.
     /// </summary>
-    internal class eta : IEnumerable<esx>
+    internal class SheetControlList : IEnumerable<ControlElement>
     {
-        public esu<esz> c;
+        public AlternateContent<SheetControlsElement> c;
 
-        public IEnumerator<esx> GetEnumerator()
+        public IEnumerator<ControlElement> GetEnumerator()
         {
-            esz controls = c?.f ?? c?.g;
+            SheetControlsElement controls = c?.f ?? c?.g;
             if (controls == null)
             {
                 yield break;
             }
-            foreach (esu<esx> control in controls.Controls)
+            foreach (AlternateContent<ControlElement> control in controls.Controls)
             {
-                esx item = control?.f ?? control?.g;
+                ControlElement item = control?.f ?? control?.g;
                 if (item != null)
                 {
                     yield return item;
@@ -81,7 +81,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// relationship id of its control properties part (g), its name (h), its properties (i),
     /// and whether its shape was found among the sheet's drawings (j).
     /// </summary>
-    internal class esx
+    internal class ControlElement
     {
         public int f = -1;
 
@@ -89,7 +89,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         public string h;
 
-        public esy i;
+        public ControlPropertiesElement i;
 
         public bool j;
 
@@ -108,9 +108,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>
         /// A copy with its own properties, so renaming or moving the copy leaves this one.
         /// </summary>
-        public esx Clone()
+        public ControlElement Clone()
         {
-            esx copy = (esx)MemberwiseClone();
+            ControlElement copy = (ControlElement)MemberwiseClone();
             copy.i = i?.Clone();
             return copy;
         }
@@ -123,7 +123,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// it is linked to (s), the relationship id of its picture (t) and the picture's bytes once
     /// read (v), and where it is anchored (u).
     /// </summary>
-    internal class esy
+    internal class ControlPropertiesElement
     {
         public int? l;
 
@@ -143,9 +143,9 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         public byte[] v;
 
-        public esy Clone()
+        public ControlPropertiesElement Clone()
         {
-            esy copy = (esy)MemberwiseClone();
+            ControlPropertiesElement copy = (ControlPropertiesElement)MemberwiseClone();
             copy.u = u?.Clone();
             return copy;
         }

@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// the template processor's pu): set before the copy, read as the slicer caches are cloned
     /// under new names, dropped after.
     /// </summary>
-    internal partial interface eto
+    internal partial interface ISlicerCacheNameMap
     {
         Dictionary<string, string> NameRemap { get; set; }
 

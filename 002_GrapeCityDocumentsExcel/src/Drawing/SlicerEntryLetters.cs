@@ -2,11 +2,11 @@ namespace GrapeCity.Documents.Excel.Drawing
 {
     /// <summary>
     /// The letters the slicer shapes (SlicerShape) read a sheet's slicer by; each stands on the
-    /// slicer (Slicer3, the one kind of etl) under its full name.
+    /// slicer (Slicer3, the one kind of IDrawingSlicer) under its full name.
     /// </summary>
     internal static class SlicerEntryLetters
     {
-        extension(etl slicer)
+        extension(IDrawingSlicer slicer)
         {
             /// <summary>The name of the workbook slicer cache the slicer shows (CacheName).</summary>
             public string qb

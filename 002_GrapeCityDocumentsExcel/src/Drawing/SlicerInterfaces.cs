@@ -4,11 +4,11 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// A slicer of a worksheet as the drawing model handles it: its name (qd), a copy for
     /// another sheet, and its removal from a sheet.
     /// </summary>
-    internal interface etl
+    internal interface IDrawingSlicer
     {
         string qd { get; set; }
 
-        etl CloneForSheet(IDrawingAnchor anchor);
+        IDrawingSlicer CloneForSheet(IDrawingAnchor anchor);
 
         void RemoveFromSheet(IDrawingAnchor anchor);
     }
@@ -25,11 +25,11 @@ namespace GrapeCity.Documents.Excel
     {
         int Count { get; }
 
-        void Add(etl slicer);
+        void Add(IDrawingSlicer slicer);
 
-        etl Add(string name, string caption, string cacheName);
+        IDrawingSlicer Add(string name, string caption, string cacheName);
 
-        bool Remove(etl slicer);
+        bool Remove(IDrawingSlicer slicer);
     }
 
     /// <summary>
@@ -47,7 +47,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <summary>
     /// A list of slicer caches of a workbook: count, add, remove and look up by name.
     /// </summary>
-    internal interface etp : System.Collections.Generic.IEnumerable<DrawingObject>
+    internal interface ISlicerCacheList : System.Collections.Generic.IEnumerable<DrawingObject>
     {
         int Count { get; }
 
@@ -65,13 +65,13 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// The timeline slicer caches of a workbook (qe) and the removal of the cache a deleted
     /// timeline shape no longer needs.
     /// </summary>
-    internal interface etq
+    internal interface ITimelineCacheList
     {
-        etp qe { get; }
+        ISlicerCacheList qe { get; }
 
         void RemoveCache(IShape2 shape);
 
         /// <summary>A free name for a new timeline cache of the source (SlicerCacheCollection3.BuildName).</summary>
-        string ahy(etp caches, string name, string sourceName);
+        string ahy(ISlicerCacheList caches, string name, string sourceName);
     }
 }

@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Excel.Drawing;
 /// </summary>
 internal class SlicerShape : Shape2
 {
-	private readonly etl cache;
+	private readonly IDrawingSlicer cache;
 
 	private AlternateChartFrame frame;
 
@@ -49,9 +49,9 @@ internal class SlicerShape : Shape2
 		}
 	}
 
-	public etl SlicerCache => cache;
+	public IDrawingSlicer SlicerCache => cache;
 
-	public SlicerShape(IDrawingAnchor sl, etl slc, double left = 0.0, double top = 0.0, double width = 0.0, double height = 0.0)
+	public SlicerShape(IDrawingAnchor sl, IDrawingSlicer slc, double left = 0.0, double top = 0.0, double width = 0.0, double height = 0.0)
 		: base(sl, slc.qd, left, top, width, height)
 	{
 		// This check runs only after the base constructor has already used the sizes.
@@ -63,7 +63,7 @@ internal class SlicerShape : Shape2
 		ig = Placement.FreeFloating;
 	}
 
-	public SlicerShape(IDrawingAnchor sl, etl slc, double left, double top, double width, double height, AnchorCollection<double> w, AnchorCollection<double> h)
+	public SlicerShape(IDrawingAnchor sl, IDrawingSlicer slc, double left, double top, double width, double height, AnchorCollection<double> w, AnchorCollection<double> h)
 		: base(sl, slc.qd, left, top, width, height, w, h)
 	{
 		if (width < 0.0 || height < 0.0)
@@ -258,7 +258,7 @@ internal class SlicerShape : Shape2
 		// names.
 		if (jk_.Workbook == worksheet.Workbook)
 		{
-			etl cacheCopy = cache.CloneForSheet(worksheet);
+			IDrawingSlicer cacheCopy = cache.CloneForSheet(worksheet);
 			if (!fromCopy)
 			{
 				cacheCopy.qd = EnsureUniqueName(worksheet, cacheCopy.qd);
@@ -303,7 +303,7 @@ internal class SlicerShape : Shape2
 		IDrawingAnchor sl = (IDrawingAnchor)host;
 		// The model is taken as a copy because ApplyFrom changes it for the new shape.
 		OOModels.DrawingAnchor mdDrawing = BuildModel(sl.Workbook, false);
-		etl cacheCopy = cache.CloneForSheet(sl);
+		IDrawingSlicer cacheCopy = cache.CloneForSheet(sl);
 		cacheCopy.qd = EnsureUniqueName(sl, cacheCopy.qd);
 		if (jk_.Workbook == sl.Workbook)
 		{

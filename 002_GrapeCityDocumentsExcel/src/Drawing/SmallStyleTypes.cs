@@ -38,7 +38,7 @@ namespace GrapeCity.Documents.Excel
     /// Orders numbers from the smallest up (the colour scale's percentile threshold sorts the
     /// range's numbers with it); NaN comes first, as double.CompareTo puts it.
     /// </summary>
-    internal sealed class gr : System.Collections.Generic.IComparer<double>
+    internal sealed class NaNFirstDoubleComparer : System.Collections.Generic.IComparer<double>
     {
         public int Compare(double x, double y) => x.CompareTo(y);
     }

@@ -106,7 +106,7 @@ internal class TableSlicerShape : Shape2
 			{
 				newName = cache.qm;
 				DrawingObject tableCache = jk_.Workbook.kg.qe[cache.qm].aia(sl.aac);
-				etp targetCaches = sl.Workbook.kg.qe;
+				ISlicerCacheList targetCaches = sl.Workbook.kg.qe;
 				if (targetCaches.Contains(newName))
 				{
 					newName = sl.Workbook.kg.ahy(targetCaches, tableCache.qg, null);

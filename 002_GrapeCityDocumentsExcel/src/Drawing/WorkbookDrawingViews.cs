@@ -12,16 +12,16 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// caches (kf) and timeline caches (kg), the sheets that hold drawings, a slicer or shape found
     /// by name, the culture and the measurer of text the chart layout uses.
     /// </summary>
-    internal interface etu : ICultureProvider
+    internal interface IDrawingWorkbook : ICultureProvider
     {
-        eto kf { get; }
+        ISlicerCacheNameMap kf { get; }
 
-        etq kg { get; }
+        ITimelineCacheList kg { get; }
 
         IEnumerable<IDrawingAnchor> Worksheets { get; }
 
         /// <summary>The slicer of a name on any cache of the workbook; null when there is none.</summary>
-        etl auq(string slicerName);
+        IDrawingSlicer auq(string slicerName);
 
         /// <summary>The shape of a name on the workbook's drawings; null when there is none.</summary>
         IShape2 aur(string shapeName);
@@ -38,7 +38,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// free cache name for a source (ahq), and the release of a slicer's cache when the slicer
     /// leaves its sheet (ahp).
     /// </summary>
-    internal partial interface eto
+    internal partial interface ISlicerCacheNameMap
     {
         SlicerCacheCollection2 pv { get; }
 
@@ -60,17 +60,17 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// (Worksheet2.Comments): a note added to the list, and the notes in row and column order
     /// (a comment shape looks up the note of its cell among them).
     /// </summary>
-    internal interface etk : System.Collections.IEnumerable
+    internal interface ILegacyCommentList : System.Collections.IEnumerable
     {
         void Add(LegacyComment comment);
     }
 
     /// <summary>
-    /// What a sheet gives its drawings under Range (Worksheet2.Range, a cfs made once per sheet
+    /// What a sheet gives its drawings under Range (Worksheet2.Range, a SheetRangeProvider made once per sheet
     /// and dropped from sheet copies): a cell by row and column, as a shape's corners and a chart
     /// series' hidden rows and columns read it.
     /// </summary>
-    internal interface ete
+    internal interface IDrawingRangeProvider
     {
         IDrawingRange this[int row, int column] { get; }
     }
@@ -93,7 +93,7 @@ namespace GrapeCity.Documents.Excel
     /// The workbook's slicer caches (SpreadsheetDocument.Charts): the list of caches, their names,
     /// and dropping a cache once no slicer uses it.
     /// </summary>
-    internal partial class SlicerCacheStore : eto
+    internal partial class SlicerCacheStore : ISlicerCacheNameMap
     {
         private readonly SpreadsheetDocument document;
         private readonly SlicerCacheCollection2 caches = new SlicerCacheCollection2();
@@ -151,11 +151,11 @@ namespace GrapeCity.Documents.Excel
     /// A sheet's range provider as its drawings hold it (Worksheet2.Range): it stands for the sheet
     /// it was made for.
     /// </summary>
-    internal class cfs : ete
+    internal class SheetRangeProvider : IDrawingRangeProvider
     {
         private readonly Worksheet2 sheet;
 
-        public cfs(Worksheet2 sheet)
+        public SheetRangeProvider(Worksheet2 sheet)
         {
             this.sheet = sheet;
         }
@@ -173,12 +173,12 @@ namespace GrapeCity.Documents.Excel
 
     internal partial class SpreadsheetDocument
     {
-        eto etu.kf
+        ISlicerCacheNameMap IDrawingWorkbook.kf
         {
             get { return this.Charts; }
         }
 
-        etq etu.kg
+        ITimelineCacheList IDrawingWorkbook.kg
         {
             get { return this.Pictures; }
         }

@@ -231,7 +231,7 @@ namespace GrapeCity.Documents.Excel.Forms
                 var s = Shape;
                 if (s != null)
                 {
-                    return new ffd(s);
+                    return new ShapeRangeOfShapes(s);
                 }
 
                 return null;

@@ -17,9 +17,9 @@ namespace GrapeCity.Documents.Excel.Forms
         /// <summary>the control properties (ctrlProp)</summary>
         public FormControlState h;
         /// <summary>the x14 control entry</summary>
-        public esx i;
+        public ControlElement i;
 
-        public ControlProperties(Drawing.OOModels.DrawingAnchor anchor, FormControlState controlPr, CommentShape clientShape, esx shapeInfo)
+        public ControlProperties(Drawing.OOModels.DrawingAnchor anchor, FormControlState controlPr, CommentShape clientShape, ControlElement shapeInfo)
         {
             this.g = anchor;
             this.h = controlPr;
@@ -42,7 +42,7 @@ namespace GrapeCity.Documents.Excel.Forms
             get { return this.f; }
         }
 
-        public esx ShapeInfo
+        public ControlElement ShapeInfo
         {
             get { return this.i; }
         }

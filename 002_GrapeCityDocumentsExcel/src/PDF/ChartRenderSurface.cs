@@ -13,13 +13,13 @@ namespace GrapeCity.Documents.Excel.PDF
     /// colours are CSS text (#rrggbb, rgb(...), rgba(...), names). Nothing is drawn outside the
     /// chart's box.
     /// </summary>
-    internal class gvz : GrapeCity.DataVisualization.Chart.IRender
+    internal class ChartRenderSurface : GrapeCity.DataVisualization.Chart.IRender
     {
         private readonly GcGraphics graphics;
         private readonly RectD bounds;
 
         /// <summary>A surface for the chart in bounds; its texts take their fonts from the graphics' font collection.</summary>
-        public gvz(GcGraphics graphics, IFontCollection fonts, RectD bounds)
+        public ChartRenderSurface(GcGraphics graphics, IFontCollection fonts, RectD bounds)
         {
             this.graphics = graphics;
             this.bounds = bounds;

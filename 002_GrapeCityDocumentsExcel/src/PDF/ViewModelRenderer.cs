@@ -1300,7 +1300,7 @@ namespace GrapeCity.Documents.Excel.PDF
                 pc.register(GrapeCity.DataVisualization.Chart.ExcelWaterfallOverlayPlugin.defaultPlugin);
             }
 
-            var re = new gvz(this.graphics, this.fontCollection, chart.h);
+            var re = new ChartRenderSurface(this.graphics, this.fontCollection, chart.h);
 
             var flex = new GrapeCity.DataVisualization.Chart.FlexDV(chart.fy, size, re, pc, null);
 

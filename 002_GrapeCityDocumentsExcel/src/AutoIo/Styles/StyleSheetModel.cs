@@ -95,14 +95,14 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
 
         /// <summary>The extended styles: column and row models, slicer and timeline styles.</summary>
         [JsonProperty("extendedStyles")]
-        public dks @as;
+        public ExtendedStylesModel @as;
 
         [JsonIgnore]
         public TableStylesPart TableStyles { get => ah; set => ah = value; }
 
         /// <summary>The slicer styles (RowStyles) and timeline styles (ColumnStyles).</summary>
         [JsonIgnore]
-        public dks PivotStyles { get => @as; set => @as = value; }
+        public ExtendedStylesModel PivotStyles { get => @as; set => @as = value; }
     }
 
     /// <summary>
@@ -174,7 +174,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     /// (j) and texts (k), the slicer styles (l), the row level style model (m) with its tags (n)
     /// and texts (o), and the timeline styles (p). An empty list is left null.
     /// </summary>
-    internal class dks
+    internal class ExtendedStylesModel
     {
         [JsonProperty("columnStyles")]
         public ExtendedStyleSheetModel i;

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace GrapeCity.Documents.Tests.Excel.Shapes
 {
-    // The chart engine draws its rectangles through gvz on the page's graphics: the style's CSS fill
+    // The chart engine draws its rectangles through ChartRenderSurface on the page's graphics: the style's CSS fill
     // colour fills, the stroke outlines, and nothing lands outside the chart's box.
     public class ChartRenderSurfaceTests
     {
@@ -22,7 +22,7 @@ namespace GrapeCity.Documents.Tests.Excel.Shapes
             var bitmap = new GcBitmap(100, 100, true, 72, 72);
             using (var g = bitmap.CreateGraphics(Color.White))
             {
-                var surface = new gvz(g, null, new RectD(0, 0, 50, 50));
+                var surface = new ChartRenderSurface(g, null, new RectD(0, 0, 50, 50));
                 surface.drawRect(10, 10, 20, 20, Fill("#FF0000"));
                 // Half of this one lies outside the 50 x 50 chart box: only the inside is drawn.
                 surface.drawRect(40, 40, 30, 30, Fill("rgb(0, 0, 255)"));
@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Tests.Excel.Shapes
             var bitmap = new GcBitmap(60, 60, true, 72, 72);
             using (var g = bitmap.CreateGraphics(Color.White))
             {
-                var surface = new gvz(g, null, new RectD(0, 0, 60, 60));
+                var surface = new ChartRenderSurface(g, null, new RectD(0, 0, 60, 60));
                 surface.drawRect(10, 10, 40, 40, new _StyleOption { stroke = new _CssColorOption { color = "#000000" }, strokeWidth = 4 });
             }
             Assert.Equal(Color.Black.ToArgb(), (int)bitmap[10, 30]);
