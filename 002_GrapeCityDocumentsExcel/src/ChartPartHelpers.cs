@@ -16,13 +16,13 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// The element of a boolean value ("1" or "0"); none for a value the model does not hold.
         /// </summary>
-        public static ehz m(BooleanValue value)
+        public static ValueXml m(BooleanValue value)
         {
             if (value == null)
             {
                 return null;
             }
-            return new ehz { b = value.c ? "1" : "0" };
+            return new ValueXml { b = value.c ? "1" : "0" };
         }
 
         /// <summary>

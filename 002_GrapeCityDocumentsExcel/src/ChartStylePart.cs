@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Excel
     {
         private readonly ChartDocument chart;
         private readonly AnimationModel styleModel;
-        private readonly dxh colorRelationships;
+        private readonly RelationshipsXml colorRelationships;
 
 
         public ChartStylePart(fst p, WorkbookExportContext context)
@@ -70,7 +70,7 @@ namespace GrapeCity.Documents.Excel
         /// use, so if ItemSequence starts at 0 the first chart with colours gets "colors1". The
         /// name and p are queued on the context for a separate part to write.
         /// </summary>
-        public static dxh CreateColorStyleRelationships(DataLabelBlock p, WorkbookExportContext context)
+        public static RelationshipsXml CreateColorStyleRelationships(DataLabelBlock p, WorkbookExportContext context)
         {
             if (p == null || p.ColorSpecs.Count < 1 && p.ColorGroups.Count < 1)
             {
@@ -79,13 +79,13 @@ namespace GrapeCity.Documents.Excel
             context.ItemSequence++;
             string name = $"colors{context.ItemSequence}";
             context.Relationships.Add((name, p));
-            return new dxh
+            return new RelationshipsXml
             {
                 d = "Relationships",
                 e = "http://schemas.openxmlformats.org/package/2006/relationships",
-                f = new dxg[]
+                f = new RelationshipXml[]
                 {
-                    new dxg
+                    new RelationshipXml
                     {
                         // The id is always "rId1" because this relationship set holds exactly one
                         // entry. The target is relative to the chart part, for example
@@ -103,13 +103,13 @@ namespace GrapeCity.Documents.Excel
         /// Every child builder returns null for null input, so absent parts of the source model are
         /// simply left out of the tree.
         /// </summary>
-        private ehy CreateChartSpace(ChartDocument p)
+        private ChartSpaceXml CreateChartSpace(ChartDocument p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new ehy
+            return new ChartSpaceXml
             {
                 n = BoolAttribute.m(p.v),
                 o = this.CreateRoundedCorners(p.w),
@@ -127,31 +127,31 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private ehz CreateRoundedCorners(LanguageValue p)
+        private ValueXml CreateRoundedCorners(LanguageValue p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new ehz { b = p.b };
+            return new ValueXml { b = p.b };
         }
 
-        private eia CreateStyle(ChartStyle p)
+        private StyleXml CreateStyle(ChartStyle p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eia { b = ElementModel.b(p.aj) };
+            return new StyleXml { b = ElementModel.b(p.aj) };
         }
 
-        private eib CreateColorMapOverride(fnf p)
+        private ColorMapOverrideXml CreateColorMapOverride(fnf p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eib
+            return new ColorMapOverrideXml
             {
                 m = p.o.ToString(),
                 n = p.p.ToString(),
@@ -168,13 +168,13 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private eic CreateProtection(ChartProtection p)
+        private ProtectionXml CreateProtection(ChartProtection p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eic
+            return new ProtectionXml
             {
                 f = BoolAttribute.m(p.f),
                 g = BoolAttribute.m(p.g),
@@ -184,13 +184,13 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private eid CreateChart(Drawing.OOModels.ChartModel p)
+        private ChartXml CreateChart(Drawing.OOModels.ChartModel p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eid
+            return new ChartXml
             {
                 m = this.CreateTitle(p.o),
                 n = BoolAttribute.m(p.p),
@@ -207,13 +207,13 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private eie CreateTitle(fhb p)
+        private TitleXml CreateTitle(fhb p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eie
+            return new TitleXml
             {
                 g = this.CreateText(p.i),
                 h = this.CreateLayout(p.j),
@@ -224,99 +224,99 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private eih CreateText(fgo p)
+        private ChartTextXml CreateText(fgo p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eih
+            return new ChartTextXml
             {
                 c = this.CreateStringReference(p.d),
                 d = DrawingXmlPart.j(p.e, null)
             };
         }
 
-        private eii CreateStringReference(fgn p)
+        private StringReferenceXml CreateStringReference(fgn p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eii
+            return new StringReferenceXml
             {
-                d = new dvw(p.d),
+                d = new TextContentXml(p.d),
                 e = this.CreateStringCache(p.e),
                 f = this.CreateExtensionList(p.f)
             };
         }
 
-        private eij CreateStringPoint(NamedItem p)
+        private StringPointXml CreateStringPoint(NamedItem p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eij
+            return new StringPointXml
             {
                 c = ElementModel.b(p.d),
-                d = new dvw(p.c)
+                d = new TextContentXml(p.c)
             };
         }
 
-        private eil CreateStringCache(fgm p)
+        private StringCacheXml CreateStringCache(fgm p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eil
+            return new StringCacheXml
             {
                 d = this.CreateIndexValue(p.d),
-                e = (eik)new eik().b<NamedItem>(p.e, this.CreateStringPoint),
+                e = (StringPointsXml)new StringPointsXml().b<NamedItem>(p.e, this.CreateStringPoint),
                 f = this.CreateExtensionList(p.f)
             };
         }
 
-        private eim CreateAxisId(IndexedItem p)
+        private IntegerValueXml CreateAxisId(IndexedItem p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eim { b = ElementModel.b(p.b) };
+            return new IntegerValueXml { b = ElementModel.b(p.b) };
         }
 
-        private eim CreateIndexValue(DataPointIndex p)
+        private IntegerValueXml CreateIndexValue(DataPointIndex p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eim { b = ElementModel.b(p.b) };
+            return new IntegerValueXml { b = ElementModel.b(p.b) };
         }
 
         /// <summary>
         /// Only one of the two payloads is produced. If p.g is an fgg, the text branch is never
         /// tried, even when the fgg yields no flag.
         /// </summary>
-        private ein CreateExtension(ExtensionEntry p)
+        private ExtensionXml CreateExtension(ExtensionEntry p)
         {
             if (p == null)
             {
                 return null;
             }
-            eiq flagElement = null;
-            eio textElement = null;
+            ExtensionFlagXml flagElement = null;
+            ExtensionTextXml textElement = null;
             fgg flagModel = p.g as fgg;
-            ehz valueElement;
+            ValueXml valueElement;
             if (flagModel != null)
             {
                 // The flag is emitted only when its holder is present and its d is set. The
                 // boolean c is then written as the literal "1" or "0".
                 if (flagModel.b != null && flagModel.b.d)
                 {
-                    flagElement = new eiq { b = new dww { b = flagModel.b.c ? "1" : "0" } };
+                    flagElement = new ExtensionFlagXml { b = new FlagXml { b = flagModel.b.c ? "1" : "0" } };
                 }
             }
             else
@@ -324,7 +324,7 @@ namespace GrapeCity.Documents.Excel
                 fnu textModel = p.g as fnu;
                 if (textModel != null && textModel.c != null)
                 {
-                    textElement = new eio { b = new eip { b = textModel.c } };
+                    textElement = new ExtensionTextXml { b = new ExtensionTextValueXml { b = textModel.c } };
                 }
             }
             valueElement = null;
@@ -332,9 +332,9 @@ namespace GrapeCity.Documents.Excel
             // present and p.f.d is set.
             if (p.f != null && p.f.d)
             {
-                valueElement = new ehz { b = p.f.c ? "1" : "0" };
+                valueElement = new ValueXml { b = p.f.c ? "1" : "0" };
             }
-            return new ein
+            return new ExtensionXml
             {
                 e = p.h,
                 f = flagElement,
@@ -347,38 +347,38 @@ namespace GrapeCity.Documents.Excel
         /// A null model, a null list or an empty list all give null. This keeps an empty
         /// extension-list element out of the output.
         /// </summary>
-        private eir CreateExtensionList(ExtensionModel p)
+        private ExtensionListXml CreateExtensionList(ExtensionModel p)
         {
             if (p == null || p.c == null || p.c.Count == 0)
             {
                 return null;
             }
-            return new eir
+            return new ExtensionListXml
             {
-                b = new eis { acx = BoolAttribute.n<ein, ExtensionEntry>(p.c, this.CreateExtension) }
+                b = new ExtensionItemsXml { acx = BoolAttribute.n<ExtensionXml, ExtensionEntry>(p.c, this.CreateExtension) }
             };
         }
 
-        private eiy CreateLayout(fha p)
+        private LayoutXml CreateLayout(fha p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eiy
+            return new LayoutXml
             {
                 c = this.CreateManualLayout(p.c),
                 d = this.CreateExtensionList(p.d)
             };
         }
 
-        private eiz CreateManualLayout(fgz p)
+        private ManualLayoutXml CreateManualLayout(fgz p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eiz
+            return new ManualLayoutXml
             {
                 k = this.CreateLayoutTarget(p.l),
                 l = this.CreateLayoutMode(p.m),
@@ -393,7 +393,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private eja CreateLayoutTarget(fgw p)
+        private LayoutTargetXml CreateLayoutTarget(fgw p)
         {
             if (p == null)
             {
@@ -401,34 +401,34 @@ namespace GrapeCity.Documents.Excel
             }
             // For enum-backed values, ToString writes the member name. That name must match the
             // string the target schema expects.
-            return new eja { b = p.b.ToString() };
+            return new LayoutTargetXml { b = p.b.ToString() };
         }
 
-        private ejb CreateLayoutMode(fgy p)
+        private LayoutModeXml CreateLayoutMode(fgy p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new ejb { b = p.b.ToString() };
+            return new LayoutModeXml { b = p.b.ToString() };
         }
 
-        private ejc CreateDoubleValue(ffz p)
+        private DoubleValueXml CreateDoubleValue(ffz p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new ejc { b = new BoxSizeInfo { c = p.b } };
+            return new DoubleValueXml { b = new BoxSizeInfo { c = p.b } };
         }
 
-        private ejl CreateView3D(fhh p)
+        private View3DXml CreateView3D(fhh p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new ejl
+            return new View3DXml
             {
                 h = this.CreateRotationX(p.h),
                 i = this.CreateHeightPercent(p.i),
@@ -440,58 +440,58 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private ejm CreateRotationX(fhc p)
+        private RotationXXml CreateRotationX(fhc p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new ejm { b = ElementModel.b(p.b) };
+            return new RotationXXml { b = ElementModel.b(p.b) };
         }
 
-        private ejn CreateHeightPercent(fhd p)
+        private HeightPercentXml CreateHeightPercent(fhd p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new ejn { b = ElementModel.b(p.b) };
+            return new HeightPercentXml { b = ElementModel.b(p.b) };
         }
 
-        private ejo CreateRotationY(fhe p)
+        private RotationYXml CreateRotationY(fhe p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new ejo { b = ElementModel.b(p.b) };
+            return new RotationYXml { b = ElementModel.b(p.b) };
         }
 
-        private ejp CreateDepthPercent(fhf p)
+        private DepthPercentXml CreateDepthPercent(fhf p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new ejp { b = ElementModel.b(p.b) };
+            return new DepthPercentXml { b = ElementModel.b(p.b) };
         }
 
-        private ejq CreatePerspective(fhg p)
+        private PerspectiveXml CreatePerspective(fhg p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new ejq { b = ElementModel.b(p.b) };
+            return new PerspectiveXml { b = ElementModel.b(p.b) };
         }
 
-        private ejr CreateSurface(WallModel p)
+        private SurfaceXml CreateSurface(WallModel p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new ejr
+            return new SurfaceXml
             {
                 d = this.CreateThickness(p.e),
                 e = DrawingXmlPart.ag(p.f, null, false),
@@ -499,29 +499,29 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private ejs CreateThickness(DataPointIndex p)
+        private ThicknessXml CreateThickness(DataPointIndex p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new ejs { b = ElementModel.b(p.b) };
+            return new ThicknessXml { b = ElementModel.b(p.b) };
         }
 
-        private ekp CreateValueAxis(ValueAxis p)
+        private ValueAxisXml CreateValueAxis(ValueAxis p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new ekp
+            return new ValueAxisXml
             {
                 e = this.CreateCrossBetween(p.a),
                 f = this.CreateAxisUnit(p.b),
                 g = this.CreateAxisUnit(p.c),
                 h = this.CreateDisplayUnits(p.d),
                 i = this.CreateExtensionList(p.al),
-                j = new eim { b = p.v == null ? null : ElementModel.b(p.v.b) },
+                j = new IntegerValueXml { b = p.v == null ? null : ElementModel.b(p.v.b) },
                 k = this.CreateScaling(p.x),
                 l = BoolAttribute.m(p.y),
                 m = this.CreateAxisPosition(p.z),
@@ -540,13 +540,13 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private eks CreateCategoryAxis(CategoryAxis p)
+        private CategoryAxisXml CreateCategoryAxis(CategoryAxis p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eks
+            return new CategoryAxisXml
             {
                 e = BoolAttribute.m(p.a),
                 f = this.CreateLabelAlignment(p.b),
@@ -574,13 +574,13 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private ekv CreateDateAxis(DateAxis p)
+        private DateAxisXml CreateDateAxis(DateAxis p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new ekv
+            return new DateAxisXml
             {
                 e = BoolAttribute.m(p.a),
                 f = this.CreateLabelOffset(p.b),
@@ -609,13 +609,13 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private eky CreateSeriesAxis(SeriesAxis p)
+        private SeriesAxisXml CreateSeriesAxis(SeriesAxis p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eky
+            return new SeriesAxisXml
             {
                 e = this.CreateSkip(p.a),
                 f = this.CreateSkip(p.b),
@@ -639,13 +639,13 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private elj CreatePlotArea(PlotArea p)
+        private PlotAreaXml CreatePlotArea(PlotArea p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new elj
+            return new PlotAreaXml
             {
                 ba = "plotArea",
                 bb = this.CreatePlotAreaItems(p)
@@ -657,19 +657,19 @@ namespace GrapeCity.Documents.Excel
         /// then shape properties, and the extension list last. Moving a block changes the order of
         /// the children in the written plotArea.
         /// </summary>
-        private IReadOnlyList<erf> CreatePlotAreaItems(PlotArea p)
+        private IReadOnlyList<PlotAreaItemXml> CreatePlotAreaItems(PlotArea p)
         {
-            var items = new List<erf>();
+            var items = new List<PlotAreaItemXml>();
             // The layout item is added even when p.h is null. In that case it carries a null
             // layout rather than being left out.
-            items.Add(new erf { x = this.CreateLayout(p.h) });
+            items.Add(new PlotAreaItemXml { x = this.CreateLayout(p.h) });
             if (p.i != null && p.i.Count > 0)
             {
                 foreach (ChartGroup group in p.i)
                 {
                     // The item is added before its type is tested. A group that matches none of
                     // the branches still leaves an empty entry in the list.
-                    var item = new erf();
+                    var item = new PlotAreaItemXml();
                     items.Add(item);
                     if (group is fkd areaChart)
                         item.y = this.CreateAreaChart(areaChart);
@@ -712,7 +712,7 @@ namespace GrapeCity.Documents.Excel
                     // As with chart groups, the item is added first. An axis of an unmatched type
                     // still yields an empty entry. The type tests run top to bottom and the first
                     // match wins.
-                    var item = new erf();
+                    var item = new PlotAreaItemXml();
                     items.Add(item);
                     if (axis is CategoryAxis categoryAxis)
                         item.ao = this.CreateCategoryAxis(categoryAxis);
@@ -724,18 +724,18 @@ namespace GrapeCity.Documents.Excel
                         item.ap = this.CreateValueAxis(valueAxis);
                 }
             }
-            items.Add(new erf { @as = DrawingXmlPart.ag(p.ag, null, false) });
-            items.Add(new erf { at = this.CreateExtensionList(p.ah) });
+            items.Add(new PlotAreaItemXml { @as = DrawingXmlPart.ag(p.ag, null, false) });
+            items.Add(new PlotAreaItemXml { at = this.CreateExtensionList(p.ah) });
             return items;
         }
 
-        private ell CreateDataPoint(Drawing.OOModels.DataPoint p)
+        private DataPointXml CreateDataPoint(Drawing.OOModels.DataPoint p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new ell
+            return new DataPointXml
             {
                 h = this.CreateIndexValue(p.i),
                 i = BoolAttribute.m(p.j),
@@ -747,15 +747,15 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private elm CreateTrendline(TrendlineModel p)
+        private TrendlineXml CreateTrendline(TrendlineModel p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new elm
+            return new TrendlineXml
             {
-                m = new dvw { b = p.m },
+                m = new TextContentXml { b = p.m },
                 n = DrawingXmlPart.ag(p.n, null, false),
                 o = this.CreateTrendlineType(p.o),
                 p = this.CreateTrendlineOrder(p.p),
@@ -770,13 +770,13 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private eln CreateErrorBars(ErrorBarsModel p)
+        private ErrorBarsXml CreateErrorBars(ErrorBarsModel p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eln
+            return new ErrorBarsXml
             {
                 j = this.CreateErrorBarDirection(p.j),
                 k = this.CreateErrorBarType(p.k),
@@ -790,18 +790,18 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private elr CreateAreaSeries(fjc p)
+        private AreaSeriesXml CreateAreaSeries(fjc p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new elr
+            return new AreaSeriesXml
             {
-                c = BoolAttribute.n<ell, Drawing.OOModels.DataPoint>(p.f, this.CreateDataPoint),
+                c = BoolAttribute.n<DataPointXml, Drawing.OOModels.DataPoint>(p.f, this.CreateDataPoint),
                 d = this.CreateDataLabels(p.g),
-                e = BoolAttribute.n<elm, TrendlineModel>(p.r, this.CreateTrendline),
-                f = (elo)new elo().b<ErrorBarsModel>(p.s, this.CreateErrorBars),
+                e = BoolAttribute.n<TrendlineXml, TrendlineModel>(p.r, this.CreateTrendline),
+                f = (ErrorBarsListXml)new ErrorBarsListXml().b<ErrorBarsModel>(p.s, this.CreateErrorBars),
                 g = this.CreateAxisDataSource(((BarSeriesModel)p).a),
                 h = this.CreateNumberDataSource(p.b),
                 i = this.CreateExtensionList(p.t),
@@ -812,53 +812,53 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private elt CreateAreaChart(fkd p)
+        private AreaChartXml CreateAreaChart(fkd p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new elt
+            return new AreaChartXml
             {
-                c = BoolAttribute.n<eim, IndexedItem>(p.a, this.CreateAxisId),
+                c = BoolAttribute.n<IntegerValueXml, IndexedItem>(p.a, this.CreateAxisId),
                 d = this.CreateExtensionList(p.b),
                 e = this.CreateGrouping(p.f),
                 f = BoolAttribute.m(p.g),
-                g = BoolAttribute.n<elr, fjc>(p.h, this.CreateAreaSeries),
+                g = BoolAttribute.n<AreaSeriesXml, fjc>(p.h, this.CreateAreaSeries),
                 h = this.CreateDataLabels(p.i),
                 i = this.CreateChartLines(p.j)
             };
         }
 
-        private elu CreateGrouping(fjh p)
+        private GroupingXml CreateGrouping(fjh p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new elu { b = p.b.ToString() };
+            return new GroupingXml { b = p.b.ToString() };
         }
 
-        private elx CreateReferenceData(fgu p)
+        private ReferenceDataXml CreateReferenceData(fgu p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new elx
+            return new ReferenceDataXml
             {
                 c = this.CreateStringReference(p.c),
-                d = new dvw(p.d)
+                d = new TextContentXml(p.d)
             };
         }
 
-        private ely CreateMarker(fih p)
+        private MarkerXml CreateMarker(fih p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new ely
+            return new MarkerXml
             {
                 e = this.CreateMarkerStyle(p.e),
                 f = this.CreateMarkerSize(p.f),
@@ -867,34 +867,34 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private elz CreateMarkerStyle(fif p)
+        private MarkerStyleXml CreateMarkerStyle(fif p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new elz { b = p.b.ToString() };
+            return new MarkerStyleXml { b = p.b.ToString() };
         }
 
-        private ema CreateMarkerSize(fig p)
+        private MarkerSizeXml CreateMarkerSize(fig p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new ema
+            return new MarkerSizeXml
             {
                 b = new BoxSizeInfo { c = Convert.ToDouble(p.b, CultureInfo.InvariantCulture) }
             };
         }
 
-        private eme CreateDataLabel(fic p)
+        private DataLabelXml CreateDataLabel(fic p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eme
+            return new DataLabelXml
             {
                 e = this.CreateIndexValue(p.a),
                 f = this.CreateChartExtensionList(p.d),
@@ -911,53 +911,53 @@ namespace GrapeCity.Documents.Excel
                 q = BoolAttribute.m(p.v),
                 r = BoolAttribute.m(p.w),
                 s = BoolAttribute.m(p.x),
-                t = new dvw(p.y)
+                t = new TextContentXml(p.y)
             };
         }
 
-        private eir CreateChartExtensionList(ChartExtensionListModel p)
+        private ExtensionListXml CreateChartExtensionList(ChartExtensionListModel p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eir
+            return new ExtensionListXml
             {
-                b = new eis { acx = BoolAttribute.n<ein, ChartExtensionModel>(p.c, this.CreateChartExtension) }
+                b = new ExtensionItemsXml { acx = BoolAttribute.n<ExtensionXml, ChartExtensionModel>(p.c, this.CreateChartExtension) }
             };
         }
 
-        private ein CreateChartExtension(ChartExtensionModel p)
+        private ExtensionXml CreateChartExtension(ChartExtensionModel p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new ein
+            return new ExtensionXml
             {
                 e = p.h,
                 g = this.CreateChartExtensionFlag(p.g)
             };
         }
 
-        private ehz CreateChartExtensionFlag(BooleanValue p)
+        private ValueXml CreateChartExtensionFlag(BooleanValue p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new ehz { b = p.c ? "1" : "0" };
+            return new ValueXml { b = p.c ? "1" : "0" };
         }
 
-        private emh CreateDataLabels(DataLabels p)
+        private DataLabelsXml CreateDataLabels(DataLabels p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new emh
+            return new DataLabelsXml
             {
-                e = BoolAttribute.n<eme, fic>(p.a, this.CreateDataLabel),
+                e = BoolAttribute.n<DataLabelXml, fic>(p.a, this.CreateDataLabel),
                 f = this.CreateDataLabelExtensionList(p.d),
                 g = p.n != null ? BoolAttribute.m(p.n) : null,
                 h = BoolAttribute.m(p.b),
@@ -972,109 +972,109 @@ namespace GrapeCity.Documents.Excel
                 q = BoolAttribute.m(p.v),
                 r = BoolAttribute.m(p.w),
                 s = BoolAttribute.m(p.x),
-                t = new dvw(p.y)
+                t = new TextContentXml(p.y)
             };
         }
 
-        private eir CreateDataLabelExtensionList(DataLabelExtensionListModel p)
+        private ExtensionListXml CreateDataLabelExtensionList(DataLabelExtensionListModel p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eir
+            return new ExtensionListXml
             {
-                b = new eis { acx = BoolAttribute.n<ein, DataLabelExtensionModel>(p.c, this.CreateDataLabelExtension) }
+                b = new ExtensionItemsXml { acx = BoolAttribute.n<ExtensionXml, DataLabelExtensionModel>(p.c, this.CreateDataLabelExtension) }
             };
         }
 
-        private ein CreateDataLabelExtension(DataLabelExtensionModel p)
+        private ExtensionXml CreateDataLabelExtension(DataLabelExtensionModel p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new ein
+            return new ExtensionXml
             {
                 e = p.l,
                 g = this.CreateDataLabelExtensionFlag(p.h)
             };
         }
 
-        private ehz CreateDataLabelExtensionFlag(BooleanValue p)
+        private ValueXml CreateDataLabelExtensionFlag(BooleanValue p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new ehz { b = p.c ? "1" : "0" };
+            return new ValueXml { b = p.c ? "1" : "0" };
         }
 
-        private emj CreateNumberFormat(fhw p)
+        private NumberFormatXml CreateNumberFormat(fhw p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new emj
+            return new NumberFormatXml
             {
                 c = p.d,
                 d = BoolAttribute.g(p.e, null)
             };
         }
 
-        private emk CreateDataLabelPosition(DataLabelPositionValue p)
+        private DataLabelPositionXml CreateDataLabelPosition(DataLabelPositionValue p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new emk { b = p.b.ToString() };
+            return new DataLabelPositionXml { b = p.b.ToString() };
         }
 
-        private emm CreateChartLines(fji p)
+        private ChartLinesXml CreateChartLines(fji p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new emm { b = DrawingXmlPart.ag(p.c, null, false) };
+            return new ChartLinesXml { b = DrawingXmlPart.ag(p.c, null, false) };
         }
 
-        private emn CreateTrendlineType(fik p)
+        private TrendlineTypeXml CreateTrendlineType(fik p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new emn { b = p.c.ToString() };
+            return new TrendlineTypeXml { b = p.c.ToString() };
         }
 
-        private emo CreateTrendlineOrder(fil p)
+        private TrendlineOrderXml CreateTrendlineOrder(fil p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new emo { b = ElementModel.b(p.b) };
+            return new TrendlineOrderXml { b = ElementModel.b(p.b) };
         }
 
-        private emp CreateTrendlinePeriod(fim p)
+        private TrendlinePeriodXml CreateTrendlinePeriod(fim p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new emp { b = ElementModel.b(p.c) };
+            return new TrendlinePeriodXml { b = ElementModel.b(p.c) };
         }
 
-        private emq CreateTrendlineLabel(fin p)
+        private TrendlineLabelXml CreateTrendlineLabel(fin p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new emq
+            return new TrendlineLabelXml
             {
                 g = this.CreateLayout(p.g),
                 h = this.CreateText(p.h),
@@ -1085,96 +1085,96 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private emr CreateErrorBarDirection(fiq p)
+        private ErrorBarDirectionXml CreateErrorBarDirection(fiq p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new emr { b = p.b.ToString() };
+            return new ErrorBarDirectionXml { b = p.b.ToString() };
         }
 
-        private ems CreateErrorBarType(fis p)
+        private ErrorBarTypeXml CreateErrorBarType(fis p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new ems { b = p.b.ToString() };
+            return new ErrorBarTypeXml { b = p.b.ToString() };
         }
 
-        private emt CreateErrorValueType(fiu p)
+        private ErrorValueTypeXml CreateErrorValueType(fiu p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new emt { b = p.b.ToString() };
+            return new ErrorValueTypeXml { b = p.b.ToString() };
         }
 
-        private emw CreateNumberDataSource(fgk p)
+        private NumberDataSourceXml CreateNumberDataSource(fgk p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new emw
+            return new NumberDataSourceXml
             {
                 c = this.CreateNumberReference(p.c),
                 d = this.CreateNumberData(p.d)
             };
         }
 
-        private emx CreateNumberReference(fgj p)
+        private NumberReferenceXml CreateNumberReference(fgj p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new emx
+            return new NumberReferenceXml
             {
-                d = new dvw(p.e),
+                d = new TextContentXml(p.e),
                 e = this.CreateNumberData(p.g),
                 f = this.CreateExtensionList(p.h)
             };
         }
 
-        private emy CreateNumberPoint(LabeledItem p)
+        private NumberPointXml CreateNumberPoint(LabeledItem p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new emy
+            return new NumberPointXml
             {
                 d = ElementModel.b(p.e),
-                e = new dvw(p.f),
-                f = new dvw(p.d)
+                e = new TextContentXml(p.f),
+                f = new TextContentXml(p.d)
             };
         }
 
-        private emz CreateNumberData(fgi p)
+        private NumberDataXml CreateNumberData(fgi p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new emz
+            return new NumberDataXml
             {
-                e = new dvw(p.e),
+                e = new TextContentXml(p.e),
                 f = this.CreateIndexValue(p.f),
-                g = BoolAttribute.n<emy, LabeledItem>(p.g, this.CreateNumberPoint),
+                g = BoolAttribute.n<NumberPointXml, LabeledItem>(p.g, this.CreateNumberPoint),
                 h = this.CreateExtensionList(p.h)
             };
         }
 
-        private enc CreateAxisDataSource(fgt p)
+        private AxisDataSourceXml CreateAxisDataSource(fgt p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new enc
+            return new AxisDataSourceXml
             {
                 f = this.CreateMultiLevelStringReference(p.f),
                 g = this.CreateNumberReference(p.g),
@@ -1184,28 +1184,28 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private end CreateMultiLevelStringReference(fgs p)
+        private MultiLevelStringReferenceXml CreateMultiLevelStringReference(fgs p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new end
+            return new MultiLevelStringReferenceXml
             {
-                d = new dvw(p.d),
+                d = new TextContentXml(p.d),
                 e = this.CreateMultiLevelStringCache(p.e),
                 f = this.CreateExtensionList(p.f)
             };
         }
 
-        private enf CreateMultiLevelStringCache(fgr p)
+        private MultiLevelStringCacheXml CreateMultiLevelStringCache(fgr p)
         {
             if (p == null)
             {
                 return null;
             }
             // e starts as null and is filled in only when levels exist.
-            enf cache = new enf
+            MultiLevelStringCacheXml cache = new MultiLevelStringCacheXml
             {
                 d = this.CreateIndexValue(p.d),
                 e = null,
@@ -1215,12 +1215,12 @@ namespace GrapeCity.Documents.Excel
             // collection. Each level contributes only its points.
             if (p.e != null)
             {
-                var levels = new List<ene>();
+                var levels = new List<StringLevelXml>();
                 foreach (fgm level in p.e)
                 {
                     // Each level's points are converted with the same builder used for
                     // single-level string caches.
-                    ene levelElement = new ene { b = BoolAttribute.n<eij, NamedItem>(level.e, this.CreateStringPoint) };
+                    StringLevelXml levelElement = new StringLevelXml { b = BoolAttribute.n<StringPointXml, NamedItem>(level.e, this.CreateStringPoint) };
                     levels.Add(levelElement);
                 }
                 cache.e = levels;
@@ -1228,7 +1228,7 @@ namespace GrapeCity.Documents.Excel
             return cache;
         }
 
-        private enh CreateArea3DChart(fke p)
+        private Area3DChartXml CreateArea3DChart(fke p)
         {
             if (p == null)
             {
@@ -1236,41 +1236,41 @@ namespace GrapeCity.Documents.Excel
             }
             // The gap amount here comes from p.a, and the axis ids come from the ChartGroup member
             // of the same name.
-            return new enh
+            return new Area3DChartXml
             {
                 c = this.CreateGapAmount(p.a),
-                d = BoolAttribute.n<eim, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
+                d = BoolAttribute.n<IntegerValueXml, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
                 e = this.CreateExtensionList(p.b),
                 f = this.CreateGrouping(p.f),
                 g = BoolAttribute.m(p.g),
-                h = BoolAttribute.n<elr, fjc>(p.h, this.CreateAreaSeries),
+                h = BoolAttribute.n<AreaSeriesXml, fjc>(p.h, this.CreateAreaSeries),
                 i = this.CreateDataLabels(p.i),
                 j = this.CreateChartLines(p.j)
             };
         }
 
-        private eni CreateGapAmount(fhk p)
+        private GapAmountXml CreateGapAmount(fhk p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eni { b = ElementModel.b(p.b) };
+            return new GapAmountXml { b = ElementModel.b(p.b) };
         }
 
-        private enl CreateLineSeries(fiy p)
+        private LineSeriesXml CreateLineSeries(fiy p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new enl
+            return new LineSeriesXml
             {
                 c = this.CreateMarker(p.e),
-                d = BoolAttribute.n<ell, Drawing.OOModels.DataPoint>(p.f, this.CreateDataPoint),
+                d = BoolAttribute.n<DataPointXml, Drawing.OOModels.DataPoint>(p.f, this.CreateDataPoint),
                 e = this.CreateDataLabels(p.g),
-                f = BoolAttribute.n<elm, TrendlineModel>(p.r, this.CreateTrendline),
-                g = (elo)new elo().b<ErrorBarsModel>(p.s, this.CreateErrorBars),
+                f = BoolAttribute.n<TrendlineXml, TrendlineModel>(p.r, this.CreateTrendline),
+                g = (ErrorBarsListXml)new ErrorBarsListXml().b<ErrorBarsModel>(p.s, this.CreateErrorBars),
                 h = this.CreateAxisDataSource(((BarSeriesModel)p).a),
                 i = this.CreateNumberDataSource(((BarSeriesModel)p).b),
                 j = BoolAttribute.m(p.b),
@@ -1282,35 +1282,35 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private enn CreateLineChart(fjk p)
+        private LineChartXml CreateLineChart(fjk p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new enn
+            return new LineChartXml
             {
                 c = this.CreateChartLines(p.a),
                 d = this.CreateUpDownBars(p.b),
                 e = BoolAttribute.m(p.c),
                 f = BoolAttribute.m(p.d),
-                g = BoolAttribute.n<eim, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
+                g = BoolAttribute.n<IntegerValueXml, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
                 h = this.CreateExtensionList(((ChartGroup)p).b),
                 i = this.CreateGrouping(p.f),
                 j = BoolAttribute.m(p.g),
-                k = BoolAttribute.n<enl, fiy>(p.h, this.CreateLineSeries),
+                k = BoolAttribute.n<LineSeriesXml, fiy>(p.h, this.CreateLineSeries),
                 l = this.CreateDataLabels(p.i),
                 m = this.CreateChartLines(p.j)
             };
         }
 
-        private eno CreateUpDownBars(fix p)
+        private UpDownBarsXml CreateUpDownBars(fix p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eno
+            return new UpDownBarsXml
             {
                 e = this.CreateGapAmount(p.e),
                 f = this.CreateUpDownBar(p.f),
@@ -1319,62 +1319,62 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private enp CreateUpDownBar(fiw p)
+        private UpDownBarXml CreateUpDownBar(fiw p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new enp { b = DrawingXmlPart.ag(p.b, null, false) };
+            return new UpDownBarXml { b = DrawingXmlPart.ag(p.b, null, false) };
         }
 
-        private enr CreateLine3DChart(fjl p)
+        private Line3DChartXml CreateLine3DChart(fjl p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new enr
+            return new Line3DChartXml
             {
                 c = this.CreateGapAmount(p.a),
-                d = BoolAttribute.n<eim, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
+                d = BoolAttribute.n<IntegerValueXml, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
                 e = this.CreateExtensionList(p.b),
                 f = this.CreateGrouping(p.f),
                 g = BoolAttribute.m(p.g),
-                h = BoolAttribute.n<enl, fiy>(p.h, this.CreateLineSeries),
+                h = BoolAttribute.n<LineSeriesXml, fiy>(p.h, this.CreateLineSeries),
                 i = this.CreateDataLabels(p.i),
                 j = this.CreateChartLines(p.j)
             };
         }
 
-        private ens CreateStockChart(fjm p)
+        private StockChartXml CreateStockChart(fjm p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new ens
+            return new StockChartXml
             {
-                h = BoolAttribute.n<enl, fiy>(p.a, this.CreateLineSeries),
+                h = BoolAttribute.n<LineSeriesXml, fiy>(p.a, this.CreateLineSeries),
                 i = this.CreateDataLabels(p.b),
                 j = this.CreateChartLines(p.h),
                 k = this.CreateChartLines(p.i),
                 l = this.CreateUpDownBars(p.j),
-                m = BoolAttribute.n<eim, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
+                m = BoolAttribute.n<IntegerValueXml, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
                 n = this.CreateExtensionList(((ChartGroup)p).b)
             };
         }
 
-        private enu CreateRadarSeries(fja p)
+        private RadarSeriesXml CreateRadarSeries(fja p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new enu
+            return new RadarSeriesXml
             {
                 c = this.CreateMarker(p.e),
-                d = BoolAttribute.n<ell, Drawing.OOModels.DataPoint>(p.f, this.CreateDataPoint),
+                d = BoolAttribute.n<DataPointXml, Drawing.OOModels.DataPoint>(p.f, this.CreateDataPoint),
                 e = this.CreateDataLabels(p.g),
                 f = this.CreateAxisDataSource(((BarSeriesModel)p).a),
                 g = this.CreateNumberDataSource(p.b),
@@ -1386,45 +1386,45 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private env CreateRadarChart(fjs p)
+        private RadarChartXml CreateRadarChart(fjs p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new env
+            return new RadarChartXml
             {
                 g = this.CreateRadarStyle(p.a),
                 h = BoolAttribute.m(p.e),
-                i = BoolAttribute.n<enu, fja>(p.f, this.CreateRadarSeries),
+                i = BoolAttribute.n<RadarSeriesXml, fja>(p.f, this.CreateRadarSeries),
                 j = this.CreateDataLabels(p.g),
-                k = BoolAttribute.n<eim, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
+                k = BoolAttribute.n<IntegerValueXml, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
                 l = this.CreateExtensionList(p.b)
             };
         }
 
-        private enw CreateRadarStyle(fjr p)
+        private RadarStyleXml CreateRadarStyle(fjr p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new enw { b = p.b.ToString() };
+            return new RadarStyleXml { b = p.b.ToString() };
         }
 
-        private eny CreateScatterSeries(fiz p)
+        private ScatterSeriesXml CreateScatterSeries(fiz p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eny
+            return new ScatterSeriesXml
             {
                 c = this.CreateMarker(p.e),
-                d = BoolAttribute.n<ell, Drawing.OOModels.DataPoint>(p.f, this.CreateDataPoint),
+                d = BoolAttribute.n<DataPointXml, Drawing.OOModels.DataPoint>(p.f, this.CreateDataPoint),
                 e = this.CreateDataLabels(p.g),
-                f = BoolAttribute.n<elm, TrendlineModel>(p.r, this.CreateTrendline),
-                g = (elo)new elo().b<ErrorBarsModel>(p.s, this.CreateErrorBars),
+                f = BoolAttribute.n<TrendlineXml, TrendlineModel>(p.r, this.CreateTrendline),
+                g = (ErrorBarsListXml)new ErrorBarsListXml().b<ErrorBarsModel>(p.s, this.CreateErrorBars),
                 h = this.CreateAxisDataSource(((ScatterSeriesModel)p).a),
                 i = this.CreateNumberDataSource(((ScatterSeriesModel)p).b),
                 j = BoolAttribute.m(p.b),
@@ -1436,7 +1436,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private enz CreateScatterChart(fjp p)
+        private ScatterChartXml CreateScatterChart(fjp p)
         {
             // Scatter and bubble series read their category and value sources through
             // ScatterSeriesModel, not BarSeriesModel.
@@ -1444,36 +1444,36 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return new enz
+            return new ScatterChartXml
             {
                 g = this.CreateScatterStyle(p.a),
                 h = BoolAttribute.m(p.e),
-                i = BoolAttribute.n<eny, fiz>(p.f, this.CreateScatterSeries),
+                i = BoolAttribute.n<ScatterSeriesXml, fiz>(p.f, this.CreateScatterSeries),
                 j = this.CreateDataLabels(p.g),
-                k = BoolAttribute.n<eim, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
+                k = BoolAttribute.n<IntegerValueXml, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
                 l = this.CreateExtensionList(p.b)
             };
         }
 
-        private eoa CreateScatterStyle(fjo p)
+        private ScatterStyleXml CreateScatterStyle(fjo p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eoa { b = p.b.ToString() };
+            return new ScatterStyleXml { b = p.b.ToString() };
         }
 
-        private eod CreatePieSeries(fjd p)
+        private PieSeriesXml CreatePieSeries(fjd p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eod
+            return new PieSeriesXml
             {
                 c = this.CreateIndexValue(p.a),
-                d = BoolAttribute.n<ell, Drawing.OOModels.DataPoint>(p.f, this.CreateDataPoint),
+                d = BoolAttribute.n<DataPointXml, Drawing.OOModels.DataPoint>(p.f, this.CreateDataPoint),
                 e = this.CreateDataLabels(p.g),
                 f = this.CreateAxisDataSource(((BarSeriesModel)p).a),
                 g = this.CreateNumberDataSource(p.b),
@@ -1485,84 +1485,84 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private eof CreatePieChart(fkg p)
+        private PieChartXml CreatePieChart(fkg p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eof
+            return new PieChartXml
             {
                 c = this.CreateFirstSliceAngle(p.g),
                 d = this.CreateExtensionList(p.b),
                 e = BoolAttribute.m(p.a),
-                f = BoolAttribute.n<eod, fjd>(p.e, this.CreatePieSeries),
+                f = BoolAttribute.n<PieSeriesXml, fjd>(p.e, this.CreatePieSeries),
                 g = this.CreateDataLabels(p.f)
             };
         }
 
-        private eog CreateFirstSliceAngle(fhq p)
+        private FirstSliceAngleXml CreateFirstSliceAngle(fhq p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eog { b = ElementModel.b(p.b) };
+            return new FirstSliceAngleXml { b = ElementModel.b(p.b) };
         }
 
-        private eoi CreatePie3DChart(fkh p)
+        private Pie3DChartXml CreatePie3DChart(fkh p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eoi
+            return new Pie3DChartXml
             {
                 c = this.CreateExtensionList(p.b),
                 d = BoolAttribute.m(p.a),
-                e = BoolAttribute.n<eod, fjd>(p.e, this.CreatePieSeries),
+                e = BoolAttribute.n<PieSeriesXml, fjd>(p.e, this.CreatePieSeries),
                 f = this.CreateDataLabels(p.f)
             };
         }
 
-        private eok CreateDoughnutChart(fki p)
+        private DoughnutChartXml CreateDoughnutChart(fki p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eok
+            return new DoughnutChartXml
             {
                 c = this.CreateFirstSliceAngle(p.g),
                 d = this.CreateHoleSize(p.a),
                 e = this.CreateExtensionList(p.b),
                 f = BoolAttribute.m(((fkf)p).a),
-                g = BoolAttribute.n<eod, fjd>(p.e, this.CreatePieSeries),
+                g = BoolAttribute.n<PieSeriesXml, fjd>(p.e, this.CreatePieSeries),
                 h = this.CreateDataLabels(p.f)
             };
         }
 
-        private eol CreateHoleSize(fhr p)
+        private HoleSizeXml CreateHoleSize(fhr p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eol { b = ElementModel.b(p.b) };
+            return new HoleSizeXml { b = ElementModel.b(p.b) };
         }
 
-        private eoo CreateBarSeries(fjb p)
+        private BarSeriesXml CreateBarSeries(fjb p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eoo
+            return new BarSeriesXml
             {
                 c = BoolAttribute.m(p.a),
-                d = BoolAttribute.n<ell, Drawing.OOModels.DataPoint>(((DataLabelsBase)p).f, this.CreateDataPoint),
+                d = BoolAttribute.n<DataPointXml, Drawing.OOModels.DataPoint>(((DataLabelsBase)p).f, this.CreateDataPoint),
                 e = this.CreateDataLabels(p.g),
-                f = BoolAttribute.n<elm, TrendlineModel>(p.r, this.CreateTrendline),
+                f = BoolAttribute.n<TrendlineXml, TrendlineModel>(p.r, this.CreateTrendline),
                 h = this.CreateAxisDataSource(((BarSeriesModel)p).a),
                 i = this.CreateNumberDataSource(p.b),
                 j = this.CreateShape(p.f),
@@ -1571,95 +1571,95 @@ namespace GrapeCity.Documents.Excel
                 m = this.CreateIndexValue(((DataLabelsBase)p).b),
                 n = this.CreateReferenceData(p.c),
                 o = DrawingXmlPart.ag(p.d, null, false),
-                g = (elo)new elo().b<ErrorBarsModel>(p.s, this.CreateErrorBars)
+                g = (ErrorBarsListXml)new ErrorBarsListXml().b<ErrorBarsModel>(p.s, this.CreateErrorBars)
             };
         }
 
-        private eoq CreateBarChart(fka p)
+        private BarChartXml CreateBarChart(fka p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eoq
+            return new BarChartXml
             {
                 c = this.CreateGapAmount(p.j),
                 d = this.CreateOverlap(p.a),
-                e = BoolAttribute.n<emm, fji>(p.b, this.CreateChartLines),
-                f = BoolAttribute.n<eim, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
+                e = BoolAttribute.n<ChartLinesXml, fji>(p.b, this.CreateChartLines),
+                f = BoolAttribute.n<IntegerValueXml, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
                 g = this.CreateExtensionList(((ChartGroup)p).b),
                 h = this.CreateBarDirection(p.e),
                 i = this.CreateBarGrouping(p.f),
                 j = BoolAttribute.m(p.g),
-                k = BoolAttribute.n<eoo, fjb>(p.h, this.CreateBarSeries),
+                k = BoolAttribute.n<BarSeriesXml, fjb>(p.h, this.CreateBarSeries),
                 l = this.CreateDataLabels(p.i)
             };
         }
 
-        private eor CreateBarDirection(fjw p)
+        private BarDirectionXml CreateBarDirection(fjw p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eor { b = p.c.ToString() };
+            return new BarDirectionXml { b = p.c.ToString() };
         }
 
-        private eos CreateBarGrouping(fju p)
+        private BarGroupingXml CreateBarGrouping(fju p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eos { b = p.c.ToString() };
+            return new BarGroupingXml { b = p.c.ToString() };
         }
 
-        private eot CreateShape(fhm p)
+        private ShapeXml CreateShape(fhm p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eot { b = p.b.ToString() };
+            return new ShapeXml { b = p.b.ToString() };
         }
 
-        private eou CreateOverlap(fhl p)
+        private OverlapXml CreateOverlap(fhl p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eou { b = ElementModel.b(p.b) };
+            return new OverlapXml { b = ElementModel.b(p.b) };
         }
 
-        private eow CreateBar3DChart(fkb p)
+        private Bar3DChartXml CreateBar3DChart(fkb p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eow
+            return new Bar3DChartXml
             {
                 c = this.CreateGapAmount(p.j),
                 d = this.CreateGapAmount(p.a),
                 e = this.CreateShape(p.b),
-                f = BoolAttribute.n<eim, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
+                f = BoolAttribute.n<IntegerValueXml, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
                 g = this.CreateExtensionList(((ChartGroup)p).b),
                 h = this.CreateBarDirection(p.e),
                 i = this.CreateBarGrouping(p.f),
                 j = BoolAttribute.m(p.g),
-                k = BoolAttribute.n<eoo, fjb>(p.h, this.CreateBarSeries),
+                k = BoolAttribute.n<BarSeriesXml, fjb>(p.h, this.CreateBarSeries),
                 l = this.CreateDataLabels(p.i)
             };
         }
 
-        private eoy CreateOfPieChart(fkl p)
+        private OfPieChartXml CreateOfPieChart(fkl p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eoy
+            return new OfPieChartXml
             {
                 c = this.CreateOfPieType(p.a),
                 d = this.CreateGapAmount(p.b),
@@ -1667,33 +1667,33 @@ namespace GrapeCity.Documents.Excel
                 f = this.CreateDoubleValue(p.d),
                 g = this.CreateCustomSplit(p.e),
                 h = this.CreateSecondPieSize(p.f),
-                i = BoolAttribute.n<emm, fji>(p.g, this.CreateChartLines),
+                i = BoolAttribute.n<ChartLinesXml, fji>(p.g, this.CreateChartLines),
                 j = this.CreateExtensionList(((ChartGroup)p).b),
                 k = BoolAttribute.m(((fkf)p).a),
-                l = BoolAttribute.n<eod, fjd>(((fkf)p).e, this.CreatePieSeries),
+                l = BoolAttribute.n<PieSeriesXml, fjd>(((fkf)p).e, this.CreatePieSeries),
                 m = this.CreateDataLabels(((fkf)p).f)
             };
         }
 
-        private eoz CreateOfPieType(fkk p)
+        private OfPieTypeXml CreateOfPieType(fkk p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eoz { b = p.c.ToString() };
+            return new OfPieTypeXml { b = p.c.ToString() };
         }
 
-        private epa CreateSplitType(fht p)
+        private SplitTypeXml CreateSplitType(fht p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new epa { b = p.b.ToString() };
+            return new SplitTypeXml { b = p.b.ToString() };
         }
 
-        private epb CreateCustomSplit(fhu p)
+        private CustomSplitXml CreateCustomSplit(fhu p)
         {
             if (p == null)
             {
@@ -1701,25 +1701,25 @@ namespace GrapeCity.Documents.Excel
             }
             // Each custom-split index reuses the index-value builder, so null entries are handled
             // by that builder.
-            return new epb { b = BoolAttribute.n<eim, DataPointIndex>(p.b, this.CreateIndexValue) };
+            return new CustomSplitXml { b = BoolAttribute.n<IntegerValueXml, DataPointIndex>(p.b, this.CreateIndexValue) };
         }
 
-        private epc CreateSecondPieSize(fhv p)
+        private SecondPieSizeXml CreateSecondPieSize(fhv p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new epc { b = ElementModel.b(p.b) };
+            return new SecondPieSizeXml { b = ElementModel.b(p.b) };
         }
 
-        private epe CreateSurfaceSeries(fjf p)
+        private SurfaceSeriesXml CreateSurfaceSeries(fjf p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new epe
+            return new SurfaceSeriesXml
             {
                 c = this.CreateAxisDataSource(((BarSeriesModel)p).a),
                 d = this.CreateNumberDataSource(p.b),
@@ -1731,36 +1731,36 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private epg CreateSurfaceChart(fkq p)
+        private SurfaceChartXml CreateSurfaceChart(fkq p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new epg
+            return new SurfaceChartXml
             {
-                c = BoolAttribute.n<eim, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
+                c = BoolAttribute.n<IntegerValueXml, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
                 d = this.CreateExtensionList(((ChartGroup)p).b),
                 e = BoolAttribute.m(p.a),
-                f = BoolAttribute.n<epe, fjf>(p.b, this.CreateSurfaceSeries),
+                f = BoolAttribute.n<SurfaceSeriesXml, fjf>(p.b, this.CreateSurfaceSeries),
                 g = this.CreateBandFormats(p.d)
             };
         }
 
-        private eph CreateBandFormat(fkn p)
+        private BandFormatXml CreateBandFormat(fkn p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eph
+            return new BandFormatXml
             {
                 c = this.CreateIndexValue(p.c),
                 d = DrawingXmlPart.ag(p.d, null, false)
             };
         }
 
-        private epi CreateBandFormats(fko p)
+        private BandFormatsXml CreateBandFormats(fko p)
         {
             if (p == null)
             {
@@ -1768,38 +1768,38 @@ namespace GrapeCity.Documents.Excel
             }
             // Band formats are converted one by one, and each keeps its index and shape
             // properties.
-            return new epi { b = BoolAttribute.n<eph, fkn>(p.c, this.CreateBandFormat) };
+            return new BandFormatsXml { b = BoolAttribute.n<BandFormatXml, fkn>(p.c, this.CreateBandFormat) };
         }
 
-        private epj CreateSurface3DChart(fkr p)
+        private Surface3DChartXml CreateSurface3DChart(fkr p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new epj
+            return new Surface3DChartXml
             {
-                c = BoolAttribute.n<eim, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
+                c = BoolAttribute.n<IntegerValueXml, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
                 d = this.CreateExtensionList(((ChartGroup)p).b),
                 e = BoolAttribute.m(p.a),
-                f = BoolAttribute.n<epe, fjf>(p.b, this.CreateSurfaceSeries),
+                f = BoolAttribute.n<SurfaceSeriesXml, fjf>(p.b, this.CreateSurfaceSeries),
                 g = this.CreateBandFormats(p.d)
             };
         }
 
-        private epl CreateBubbleSeries(fje p)
+        private BubbleSeriesXml CreateBubbleSeries(fje p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new epl
+            return new BubbleSeriesXml
             {
                 c = BoolAttribute.m(p.a),
-                d = BoolAttribute.n<ell, Drawing.OOModels.DataPoint>(p.f, this.CreateDataPoint),
+                d = BoolAttribute.n<DataPointXml, Drawing.OOModels.DataPoint>(p.f, this.CreateDataPoint),
                 e = this.CreateDataLabels(p.g),
-                f = BoolAttribute.n<elm, TrendlineModel>(p.r, this.CreateTrendline),
-                g = (elo)new elo().b<ErrorBarsModel>(p.s, this.CreateErrorBars),
+                f = BoolAttribute.n<TrendlineXml, TrendlineModel>(p.r, this.CreateTrendline),
+                g = (ErrorBarsListXml)new ErrorBarsListXml().b<ErrorBarsModel>(p.s, this.CreateErrorBars),
                 h = this.CreateAxisDataSource(((ScatterSeriesModel)p).a),
                 i = this.CreateNumberDataSource(p.b),
                 j = this.CreateNumberDataSource(p.c),
@@ -1812,51 +1812,51 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private epm CreateBubbleChart(fkm p)
+        private BubbleChartXml CreateBubbleChart(fkm p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new epm
+            return new BubbleChartXml
             {
                 j = BoolAttribute.m(p.a),
-                k = BoolAttribute.n<epl, fje>(p.e, this.CreateBubbleSeries),
+                k = BoolAttribute.n<BubbleSeriesXml, fje>(p.e, this.CreateBubbleSeries),
                 l = this.CreateDataLabels(p.f),
                 m = BoolAttribute.m(p.g),
                 n = this.CreateBubbleScale(p.h),
                 o = BoolAttribute.m(p.i),
                 p = this.CreateSizeRepresents(p.j),
-                q = BoolAttribute.n<eim, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
+                q = BoolAttribute.n<IntegerValueXml, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
                 r = this.CreateExtensionList(p.b)
             };
         }
 
-        private epn CreateBubbleScale(fhn p)
+        private BubbleScaleXml CreateBubbleScale(fhn p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new epn { b = ElementModel.b(p.b) };
+            return new BubbleScaleXml { b = ElementModel.b(p.b) };
         }
 
-        private epo CreateSizeRepresents(fhp p)
+        private SizeRepresentsXml CreateSizeRepresents(fhp p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new epo { b = p.b.ToString() };
+            return new SizeRepresentsXml { b = p.b.ToString() };
         }
 
-        private epq CreateScaling(flr p)
+        private ScalingXml CreateScaling(flr p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new epq
+            return new ScalingXml
             {
                 f = this.CreateLogBase(p.f),
                 g = this.CreateOrientation(p.g),
@@ -1866,85 +1866,85 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private epr CreateLogBase(flq p)
+        private LogBaseXml CreateLogBase(flq p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new epr { b = new BoxSizeInfo { c = p.b } };
+            return new LogBaseXml { b = new BoxSizeInfo { c = p.b } };
         }
 
-        private eps CreateOrientation(flp p)
+        private OrientationXml CreateOrientation(flp p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eps { b = p.b.ToString() };
+            return new OrientationXml { b = p.b.ToString() };
         }
 
-        private ept CreateAxisPosition(fkt p)
+        private AxisPositionXml CreateAxisPosition(fkt p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new ept { b = p.b.ToString() };
+            return new AxisPositionXml { b = p.b.ToString() };
         }
 
-        private epu CreateTickMark(fkz p)
+        private TickMarkXml CreateTickMark(fkz p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new epu { b = p.b.ToString() };
+            return new TickMarkXml { b = p.b.ToString() };
         }
 
-        private epv CreateTickLabelPosition(flb p)
+        private TickLabelPositionXml CreateTickLabelPosition(flb p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new epv { b = p.b.ToString() };
+            return new TickLabelPositionXml { b = p.b.ToString() };
         }
 
-        private epw CreateCrosses(fkv p)
+        private CrossesXml CreateCrosses(fkv p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new epw { b = p.b.ToString() };
+            return new CrossesXml { b = p.b.ToString() };
         }
 
-        private epx CreateCrossBetween(fkx p)
+        private CrossBetweenXml CreateCrossBetween(fkx p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new epx { b = p.b.ToString() };
+            return new CrossBetweenXml { b = p.b.ToString() };
         }
 
-        private epy CreateAxisUnit(flf p)
+        private AxisUnitXml CreateAxisUnit(flf p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new epy { b = new BoxSizeInfo { c = p.b } };
+            return new AxisUnitXml { b = new BoxSizeInfo { c = p.b } };
         }
 
-        private eqc CreateDisplayUnits(fln p)
+        private DisplayUnitsXml CreateDisplayUnits(fln p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eqc
+            return new DisplayUnitsXml
             {
                 d = this.CreateDisplayUnitsLabel(p.g),
                 e = this.CreateExtensionList(p.h),
@@ -1953,22 +1953,22 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private eqd CreateBuiltInUnit(flh p)
+        private BuiltInUnitXml CreateBuiltInUnit(flh p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eqd { b = p.c.ToString() };
+            return new BuiltInUnitXml { b = p.c.ToString() };
         }
 
-        private eqe CreateDisplayUnitsLabel(flm p)
+        private DisplayUnitsLabelXml CreateDisplayUnitsLabel(flm p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eqe
+            return new DisplayUnitsLabelXml
             {
                 e = this.CreateLayout(p.e),
                 f = this.CreateText(p.f),
@@ -1977,49 +1977,49 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private eqf CreateLabelAlignment(fhy p)
+        private LabelAlignmentXml CreateLabelAlignment(fhy p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eqf { b = p.b.ToString() };
+            return new LabelAlignmentXml { b = p.b.ToString() };
         }
 
-        private eqg CreateLabelOffset(fls p)
+        private LabelOffsetXml CreateLabelOffset(fls p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eqg { b = ElementModel.b(p.b) };
+            return new LabelOffsetXml { b = ElementModel.b(p.b) };
         }
 
-        private eqh CreateSkip(flc p)
+        private SkipXml CreateSkip(flc p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eqh { b = ElementModel.b(p.b) };
+            return new SkipXml { b = ElementModel.b(p.b) };
         }
 
-        private eqi CreateTimeUnit(fle p)
+        private TimeUnitXml CreateTimeUnit(fle p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eqi { b = p.b.ToString() };
+            return new TimeUnitXml { b = p.b.ToString() };
         }
 
-        private eqm CreateLegendEntry(LegendEntry p)
+        private LegendEntryXml CreateLegendEntry(LegendEntry p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eqm
+            return new LegendEntryXml
             {
                 d = this.CreateIndexValue(p.e),
                 e = this.CreateExtensionList(p.h),
@@ -2028,16 +2028,16 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private eqn CreateLegend(Legend p)
+        private LegendXml CreateLegend(Legend p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eqn
+            return new LegendXml
             {
                 h = this.CreateLegendPosition(p.j),
-                i = BoolAttribute.n<eqm, LegendEntry>(p.k, this.CreateLegendEntry),
+                i = BoolAttribute.n<LegendEntryXml, LegendEntry>(p.k, this.CreateLegendEntry),
                 j = this.CreateLayout(p.l),
                 k = BoolAttribute.m(p.m),
                 l = DrawingXmlPart.ag(p.n, null, false),
@@ -2046,44 +2046,44 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private eqo CreateLegendPosition(LegendPosition2 p)
+        private LegendPositionXml CreateLegendPosition(LegendPosition2 p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eqo { b = p.b.ToString() };
+            return new LegendPositionXml { b = p.b.ToString() };
         }
 
-        private eqp CreateDisplayBlanksAs(DisplayBlanksAs2 p)
+        private DisplayBlanksAsXml CreateDisplayBlanksAs(DisplayBlanksAs2 p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eqp { b = p.b.ToString() };
+            return new DisplayBlanksAsXml { b = p.b.ToString() };
         }
 
-        private eqq CreateExternalData(ExternalData p)
+        private ExternalDataXml CreateExternalData(ExternalData p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eqq
+            return new ExternalDataXml
             {
                 c = p.d,
                 d = BoolAttribute.m(p.c)
             };
         }
 
-        private eqr CreatePrintSettings(ChartPrintSettings p)
+        private PrintSettingsXml CreatePrintSettings(ChartPrintSettings p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eqr
+            return new PrintSettingsXml
             {
                 d = this.CreateHeaderFooter(p.e),
                 e = this.CreatePageMargins(p.f),
@@ -2091,33 +2091,33 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private eqs CreateHeaderFooter(HeaderFooter p)
+        private HeaderFooterXml CreateHeaderFooter(HeaderFooter p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eqs
+            return new HeaderFooterXml
             {
                 j = BoolAttribute.g(p.p, "1"),
                 k = BoolAttribute.g(p.q, "0"),
                 l = BoolAttribute.g(p.r, "0"),
-                m = new dvw(p.j),
-                n = new dvw(p.k),
-                o = new dvw(p.l),
-                p = new dvw(p.m),
-                q = new dvw(p.n),
-                r = new dvw(p.o)
+                m = new TextContentXml(p.j),
+                n = new TextContentXml(p.k),
+                o = new TextContentXml(p.l),
+                p = new TextContentXml(p.m),
+                q = new TextContentXml(p.n),
+                r = new TextContentXml(p.o)
             };
         }
 
-        private eqt CreatePageMargins(PageMargins p)
+        private PageMarginsXml CreatePageMargins(PageMargins p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new eqt
+            return new PageMarginsXml
             {
                 g = new BoxSizeInfo { c = p.h },
                 h = new BoxSizeInfo { c = p.i },
@@ -2128,13 +2128,13 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private equ CreatePageSetup(ChartPageSetup p)
+        private PageSetupXml CreatePageSetup(ChartPageSetup p)
         {
             if (p == null)
             {
                 return null;
             }
-            return new equ
+            return new PageSetupXml
             {
                 l = ElementModel.b(p.j),
                 o = ElementModel.b(p.k),
@@ -2148,7 +2148,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private eqv CreateUserShapes(fgc p)
+        private UserShapesXml CreateUserShapes(fgc p)
         {
             // When called from CreateChartSpace, this branch is never taken.
             if (p == null)
@@ -2156,7 +2156,7 @@ namespace GrapeCity.Documents.Excel
                 return null;
             }
             // b is copied across as is, and may be null.
-            return new eqv { b = p.b };
+            return new UserShapesXml { b = p.b };
         }
     }
 }

@@ -17,9 +17,9 @@ namespace GrapeCity.Documents.Excel.AutoIo.Chart
     /// </summary>
     internal class ChartModel
     {
-        public ehy d;
+        public ChartSpaceXml d;
         public AnimationModel e;
-        public dxh f;
+        public RelationshipsXml f;
     }
 
     /// <summary>
@@ -42,47 +42,47 @@ namespace GrapeCity.Documents.Excel.AutoIo.Chart
     }
 
     /// <summary>The string points of a string cache (ChartStylePart.CreateStringCache).</summary>
-    internal class eik : ChartElementList<eij>
+    internal class StringPointsXml : ChartElementList<StringPointXml>
     {
     }
 
     /// <summary>The error bars of a series (ChartStylePart's series builders).</summary>
-    internal class elo : ChartElementList<eln>
+    internal class ErrorBarsListXml : ChartElementList<ErrorBarsXml>
     {
     }
 
     /// <summary>Made by ChartStylePart.CreateChartSpace.</summary>
-    internal class ehy
+    internal class ChartSpaceXml
     {
-        public ehz n;
-        public ehz o;
-        public ehz p;
-        public eia q;
-        public eib r;
-        public eic s;
-        public eid t;
+        public ValueXml n;
+        public ValueXml o;
+        public ValueXml p;
+        public StyleXml q;
+        public ColorMapOverrideXml r;
+        public ProtectionXml s;
+        public ChartXml t;
         public object u;
         public object v;
-        public eqq w;
-        public eqr x;
-        public eqv y;
-        public eir z;
+        public ExternalDataXml w;
+        public PrintSettingsXml x;
+        public UserShapesXml y;
+        public ExtensionListXml z;
     }
 
     /// <summary>Made by ChartStylePart.CreateRoundedCorners.</summary>
-    internal class ehz
+    internal class ValueXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateStyle.</summary>
-    internal class eia
+    internal class StyleXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateColorMapOverride.</summary>
-    internal class eib
+    internal class ColorMapOverrideXml
     {
         public string m;
         public string n;
@@ -99,642 +99,642 @@ namespace GrapeCity.Documents.Excel.AutoIo.Chart
     }
 
     /// <summary>Made by ChartStylePart.CreateProtection.</summary>
-    internal class eic
+    internal class ProtectionXml
     {
-        public ehz f;
-        public ehz g;
-        public ehz h;
-        public ehz i;
-        public ehz j;
+        public ValueXml f;
+        public ValueXml g;
+        public ValueXml h;
+        public ValueXml i;
+        public ValueXml j;
     }
 
     /// <summary>Made by ChartStylePart.CreateChart.</summary>
-    internal class eid
+    internal class ChartXml
     {
-        public eie m;
-        public ehz n;
-        public ejl o;
-        public ejr p;
-        public ejr q;
-        public ejr r;
-        public elj s;
-        public eqn t;
-        public ehz u;
-        public eqp v;
-        public ehz w;
-        public eir x;
+        public TitleXml m;
+        public ValueXml n;
+        public View3DXml o;
+        public SurfaceXml p;
+        public SurfaceXml q;
+        public SurfaceXml r;
+        public PlotAreaXml s;
+        public LegendXml t;
+        public ValueXml u;
+        public DisplayBlanksAsXml v;
+        public ValueXml w;
+        public ExtensionListXml x;
     }
 
     /// <summary>Made by ChartStylePart.CreateTitle.</summary>
-    internal class eie
+    internal class TitleXml
     {
-        public eih g;
-        public eiy h;
-        public ehz i;
+        public ChartTextXml g;
+        public LayoutXml h;
+        public ValueXml i;
         public object j;
         public object k;
-        public eir l;
+        public ExtensionListXml l;
     }
 
     /// <summary>Made by ChartStylePart.CreateText.</summary>
-    internal class eih
+    internal class ChartTextXml
     {
-        public eii c;
+        public StringReferenceXml c;
         public object d;
     }
 
     /// <summary>Made by ChartStylePart.CreateStringReference.</summary>
-    internal class eii
+    internal class StringReferenceXml
     {
-        public dvw d;
-        public eil e;
-        public eir f;
+        public TextContentXml d;
+        public StringCacheXml e;
+        public ExtensionListXml f;
     }
 
     /// <summary>Made by ChartStylePart.CreateStringPoint.</summary>
-    internal class eij
+    internal class StringPointXml
     {
         public string c;
-        public dvw d;
+        public TextContentXml d;
     }
 
     /// <summary>Made by ChartStylePart.CreateStringCache.</summary>
-    internal class eil
+    internal class StringCacheXml
     {
-        public eim d;
-        public eik e;
-        public eir f;
+        public IntegerValueXml d;
+        public StringPointsXml e;
+        public ExtensionListXml f;
     }
 
     /// <summary>Made by ChartStylePart.CreateAxisId.</summary>
-    internal class eim
+    internal class IntegerValueXml
     {
         public string b;
     }
 
-    internal class eiq
+    internal class ExtensionFlagXml
     {
-        public dww b;
+        public FlagXml b;
     }
 
-    internal class eio
+    internal class ExtensionTextXml
     {
-        public eip b;
+        public ExtensionTextValueXml b;
     }
 
-    internal class eip
+    internal class ExtensionTextValueXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateExtension.</summary>
-    internal class ein
+    internal class ExtensionXml
     {
         public string e;
-        public eiq f;
-        public eio h;
-        public ehz g;
+        public ExtensionFlagXml f;
+        public ExtensionTextXml h;
+        public ValueXml g;
     }
 
     /// <summary>Made by ChartStylePart.CreateExtensionList.</summary>
-    internal class eir
+    internal class ExtensionListXml
     {
-        public eis b;
+        public ExtensionItemsXml b;
     }
 
-    internal class eis
+    internal class ExtensionItemsXml
     {
-        public List<ein> acx;
+        public List<ExtensionXml> acx;
     }
 
     /// <summary>Made by ChartStylePart.CreateLayout.</summary>
-    internal class eiy
+    internal class LayoutXml
     {
-        public eiz c;
-        public eir d;
+        public ManualLayoutXml c;
+        public ExtensionListXml d;
     }
 
     /// <summary>Made by ChartStylePart.CreateManualLayout.</summary>
-    internal class eiz
+    internal class ManualLayoutXml
     {
-        public eja k;
-        public ejb l;
-        public ejb m;
-        public ejb n;
-        public ejb o;
-        public ejc p;
-        public ejc q;
-        public ejc r;
-        public ejc s;
-        public eir t;
+        public LayoutTargetXml k;
+        public LayoutModeXml l;
+        public LayoutModeXml m;
+        public LayoutModeXml n;
+        public LayoutModeXml o;
+        public DoubleValueXml p;
+        public DoubleValueXml q;
+        public DoubleValueXml r;
+        public DoubleValueXml s;
+        public ExtensionListXml t;
     }
 
     /// <summary>Made by ChartStylePart.CreateLayoutTarget.</summary>
-    internal class eja
+    internal class LayoutTargetXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateLayoutMode.</summary>
-    internal class ejb
+    internal class LayoutModeXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateDoubleValue.</summary>
-    internal class ejc
+    internal class DoubleValueXml
     {
         public BoxSizeInfo b;
     }
 
     /// <summary>Made by ChartStylePart.CreateView3D.</summary>
-    internal class ejl
+    internal class View3DXml
     {
-        public ejm h;
-        public ejn i;
-        public ejo j;
-        public ejp k;
-        public ehz l;
-        public ejq m;
-        public eir n;
+        public RotationXXml h;
+        public HeightPercentXml i;
+        public RotationYXml j;
+        public DepthPercentXml k;
+        public ValueXml l;
+        public PerspectiveXml m;
+        public ExtensionListXml n;
     }
 
     /// <summary>Made by ChartStylePart.CreateRotationX.</summary>
-    internal class ejm
+    internal class RotationXXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateHeightPercent.</summary>
-    internal class ejn
+    internal class HeightPercentXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateRotationY.</summary>
-    internal class ejo
+    internal class RotationYXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateDepthPercent.</summary>
-    internal class ejp
+    internal class DepthPercentXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreatePerspective.</summary>
-    internal class ejq
+    internal class PerspectiveXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateSurface.</summary>
-    internal class ejr
+    internal class SurfaceXml
     {
-        public ejs d;
+        public ThicknessXml d;
         public object e;
-        public eir f;
+        public ExtensionListXml f;
     }
 
     /// <summary>Made by ChartStylePart.CreateThickness.</summary>
-    internal class ejs
+    internal class ThicknessXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateValueAxis.</summary>
-    internal class ekp
+    internal class ValueAxisXml
     {
-        public epx e;
-        public epy f;
-        public epy g;
-        public eqc h;
-        public eir i;
-        public eim j;
-        public epq k;
-        public ehz l;
-        public ept m;
-        public emm n;
-        public emm o;
-        public eie p;
-        public emj q;
-        public epu r;
-        public epu s;
-        public epv t;
+        public CrossBetweenXml e;
+        public AxisUnitXml f;
+        public AxisUnitXml g;
+        public DisplayUnitsXml h;
+        public ExtensionListXml i;
+        public IntegerValueXml j;
+        public ScalingXml k;
+        public ValueXml l;
+        public AxisPositionXml m;
+        public ChartLinesXml n;
+        public ChartLinesXml o;
+        public TitleXml p;
+        public NumberFormatXml q;
+        public TickMarkXml r;
+        public TickMarkXml s;
+        public TickLabelPositionXml t;
         public object u;
         public object v;
-        public eim w;
-        public epw x;
-        public ejc y;
+        public IntegerValueXml w;
+        public CrossesXml x;
+        public DoubleValueXml y;
     }
 
     /// <summary>Made by ChartStylePart.CreateCategoryAxis.</summary>
-    internal class eks
+    internal class CategoryAxisXml
     {
-        public ehz e;
-        public eqf f;
-        public eqg g;
-        public eqh h;
-        public eqh i;
-        public ehz j;
-        public eir k;
-        public eim l;
-        public epq m;
-        public ehz n;
-        public ept o;
-        public emm p;
-        public emm q;
-        public eie r;
-        public emj s;
-        public epu t;
-        public epu u;
-        public epv v;
+        public ValueXml e;
+        public LabelAlignmentXml f;
+        public LabelOffsetXml g;
+        public SkipXml h;
+        public SkipXml i;
+        public ValueXml j;
+        public ExtensionListXml k;
+        public IntegerValueXml l;
+        public ScalingXml m;
+        public ValueXml n;
+        public AxisPositionXml o;
+        public ChartLinesXml p;
+        public ChartLinesXml q;
+        public TitleXml r;
+        public NumberFormatXml s;
+        public TickMarkXml t;
+        public TickMarkXml u;
+        public TickLabelPositionXml v;
         public object w;
         public object x;
-        public eim y;
-        public epw z;
-        public ejc aa;
+        public IntegerValueXml y;
+        public CrossesXml z;
+        public DoubleValueXml aa;
     }
 
     /// <summary>Made by ChartStylePart.CreateDateAxis.</summary>
-    internal class ekv
+    internal class DateAxisXml
     {
-        public ehz e;
-        public eqg f;
-        public eqi g;
-        public epy h;
-        public eqi i;
-        public epy j;
-        public eqi k;
-        public eir l;
-        public eim m;
-        public epq n;
-        public ehz o;
-        public ept p;
-        public emm q;
-        public emm r;
-        public eie s;
-        public emj t;
-        public epu u;
-        public epu v;
-        public epv w;
+        public ValueXml e;
+        public LabelOffsetXml f;
+        public TimeUnitXml g;
+        public AxisUnitXml h;
+        public TimeUnitXml i;
+        public AxisUnitXml j;
+        public TimeUnitXml k;
+        public ExtensionListXml l;
+        public IntegerValueXml m;
+        public ScalingXml n;
+        public ValueXml o;
+        public AxisPositionXml p;
+        public ChartLinesXml q;
+        public ChartLinesXml r;
+        public TitleXml s;
+        public NumberFormatXml t;
+        public TickMarkXml u;
+        public TickMarkXml v;
+        public TickLabelPositionXml w;
         public object x;
         public object y;
-        public eim z;
-        public epw aa;
-        public ejc ab;
+        public IntegerValueXml z;
+        public CrossesXml aa;
+        public DoubleValueXml ab;
     }
 
     /// <summary>Made by ChartStylePart.CreateSeriesAxis.</summary>
-    internal class eky
+    internal class SeriesAxisXml
     {
-        public eqh e;
-        public eqh f;
-        public eir g;
-        public eim h;
-        public epq i;
-        public ehz j;
-        public ept k;
-        public emm l;
-        public emm m;
-        public eie n;
-        public emj o;
-        public epu p;
-        public epu q;
-        public epv r;
+        public SkipXml e;
+        public SkipXml f;
+        public ExtensionListXml g;
+        public IntegerValueXml h;
+        public ScalingXml i;
+        public ValueXml j;
+        public AxisPositionXml k;
+        public ChartLinesXml l;
+        public ChartLinesXml m;
+        public TitleXml n;
+        public NumberFormatXml o;
+        public TickMarkXml p;
+        public TickMarkXml q;
+        public TickLabelPositionXml r;
         public object s;
         public object t;
-        public eim u;
-        public epw v;
-        public ejc w;
+        public IntegerValueXml u;
+        public CrossesXml v;
+        public DoubleValueXml w;
     }
 
     /// <summary>Made by ChartStylePart.CreatePlotArea.</summary>
-    internal class elj
+    internal class PlotAreaXml
     {
         public string ba;
-        public IReadOnlyList<erf> bb;
+        public IReadOnlyList<PlotAreaItemXml> bb;
     }
 
-    internal class erf
+    internal class PlotAreaItemXml
     {
-        public eiy x;
+        public LayoutXml x;
         public object @as;
-        public eir at;
-        public elt y;
-        public enh z;
-        public eoq ai;
-        public eow aj;
-        public enn aa;
-        public enr ab;
-        public ens ac;
-        public env ad;
-        public enz ae;
-        public eof af;
-        public eoy ak;
-        public eok ah;
-        public eoi ag;
-        public epg al;
-        public epj am;
-        public epm an;
-        public eks ao;
-        public ekv aq;
-        public eky ar;
-        public ekp ap;
+        public ExtensionListXml at;
+        public AreaChartXml y;
+        public Area3DChartXml z;
+        public BarChartXml ai;
+        public Bar3DChartXml aj;
+        public LineChartXml aa;
+        public Line3DChartXml ab;
+        public StockChartXml ac;
+        public RadarChartXml ad;
+        public ScatterChartXml ae;
+        public PieChartXml af;
+        public OfPieChartXml ak;
+        public DoughnutChartXml ah;
+        public Pie3DChartXml ag;
+        public SurfaceChartXml al;
+        public Surface3DChartXml am;
+        public BubbleChartXml an;
+        public CategoryAxisXml ao;
+        public DateAxisXml aq;
+        public SeriesAxisXml ar;
+        public ValueAxisXml ap;
     }
 
     /// <summary>Made by ChartStylePart.CreateDataPoint.</summary>
-    internal class ell
+    internal class DataPointXml
     {
-        public eim h;
-        public ehz i;
-        public ely j;
-        public ehz k;
-        public eim l;
+        public IntegerValueXml h;
+        public ValueXml i;
+        public MarkerXml j;
+        public ValueXml k;
+        public IntegerValueXml l;
         public object m;
-        public eir n;
+        public ExtensionListXml n;
     }
 
     /// <summary>Made by ChartStylePart.CreateTrendline.</summary>
-    internal class elm
+    internal class TrendlineXml
     {
-        public dvw m;
+        public TextContentXml m;
         public object n;
-        public emn o;
-        public emo p;
-        public emp q;
-        public ejc r;
-        public ejc s;
-        public ejc t;
-        public ehz u;
-        public ehz v;
-        public emq w;
-        public eir x;
+        public TrendlineTypeXml o;
+        public TrendlineOrderXml p;
+        public TrendlinePeriodXml q;
+        public DoubleValueXml r;
+        public DoubleValueXml s;
+        public DoubleValueXml t;
+        public ValueXml u;
+        public ValueXml v;
+        public TrendlineLabelXml w;
+        public ExtensionListXml x;
     }
 
     /// <summary>Made by ChartStylePart.CreateErrorBars.</summary>
-    internal class eln
+    internal class ErrorBarsXml
     {
-        public emr j;
-        public ems k;
-        public emt l;
-        public ehz m;
-        public emw n;
-        public emw o;
-        public ejc p;
+        public ErrorBarDirectionXml j;
+        public ErrorBarTypeXml k;
+        public ErrorValueTypeXml l;
+        public ValueXml m;
+        public NumberDataSourceXml n;
+        public NumberDataSourceXml o;
+        public DoubleValueXml p;
         public object q;
-        public eir r;
+        public ExtensionListXml r;
     }
 
     /// <summary>Made by ChartStylePart.CreateAreaSeries.</summary>
-    internal class elr
+    internal class AreaSeriesXml
     {
-        public List<ell> c;
-        public emh d;
-        public List<elm> e;
-        public elo f;
-        public enc g;
-        public emw h;
-        public eir i;
-        public eim j;
-        public eim k;
-        public elx l;
+        public List<DataPointXml> c;
+        public DataLabelsXml d;
+        public List<TrendlineXml> e;
+        public ErrorBarsListXml f;
+        public AxisDataSourceXml g;
+        public NumberDataSourceXml h;
+        public ExtensionListXml i;
+        public IntegerValueXml j;
+        public IntegerValueXml k;
+        public ReferenceDataXml l;
         public object m;
     }
 
     /// <summary>Made by ChartStylePart.CreateAreaChart.</summary>
-    internal class elt
+    internal class AreaChartXml
     {
-        public List<eim> c;
-        public eir d;
-        public elu e;
-        public ehz f;
-        public List<elr> g;
-        public emh h;
-        public emm i;
+        public List<IntegerValueXml> c;
+        public ExtensionListXml d;
+        public GroupingXml e;
+        public ValueXml f;
+        public List<AreaSeriesXml> g;
+        public DataLabelsXml h;
+        public ChartLinesXml i;
     }
 
     /// <summary>Made by ChartStylePart.CreateGrouping.</summary>
-    internal class elu
+    internal class GroupingXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateReferenceData.</summary>
-    internal class elx
+    internal class ReferenceDataXml
     {
-        public eii c;
-        public dvw d;
+        public StringReferenceXml c;
+        public TextContentXml d;
     }
 
     /// <summary>Made by ChartStylePart.CreateMarker.</summary>
-    internal class ely
+    internal class MarkerXml
     {
-        public elz e;
-        public ema f;
+        public MarkerStyleXml e;
+        public MarkerSizeXml f;
         public object g;
-        public eir h;
+        public ExtensionListXml h;
     }
 
     /// <summary>Made by ChartStylePart.CreateMarkerStyle.</summary>
-    internal class elz
+    internal class MarkerStyleXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateMarkerSize.</summary>
-    internal class ema
+    internal class MarkerSizeXml
     {
         public BoxSizeInfo b;
     }
 
     /// <summary>Made by ChartStylePart.CreateDataLabel.</summary>
-    internal class eme
+    internal class DataLabelXml
     {
-        public eim e;
-        public eir f;
-        public ehz g;
-        public eiy h;
-        public eih i;
-        public emj j;
+        public IntegerValueXml e;
+        public ExtensionListXml f;
+        public ValueXml g;
+        public LayoutXml h;
+        public ChartTextXml i;
+        public NumberFormatXml j;
         public object k;
         public object l;
-        public emk m;
-        public ehz n;
-        public ehz o;
-        public ehz p;
-        public ehz q;
-        public ehz r;
-        public ehz s;
-        public dvw t;
+        public DataLabelPositionXml m;
+        public ValueXml n;
+        public ValueXml o;
+        public ValueXml p;
+        public ValueXml q;
+        public ValueXml r;
+        public ValueXml s;
+        public TextContentXml t;
     }
 
     /// <summary>Made by ChartStylePart.CreateDataLabels.</summary>
-    internal class emh
+    internal class DataLabelsXml
     {
-        public List<eme> e;
-        public eir f;
-        public ehz g;
-        public ehz h;
-        public emm i;
-        public emj j;
+        public List<DataLabelXml> e;
+        public ExtensionListXml f;
+        public ValueXml g;
+        public ValueXml h;
+        public ChartLinesXml i;
+        public NumberFormatXml j;
         public object k;
         public object l;
-        public emk m;
-        public ehz n;
-        public ehz o;
-        public ehz p;
-        public ehz q;
-        public ehz r;
-        public ehz s;
-        public dvw t;
+        public DataLabelPositionXml m;
+        public ValueXml n;
+        public ValueXml o;
+        public ValueXml p;
+        public ValueXml q;
+        public ValueXml r;
+        public ValueXml s;
+        public TextContentXml t;
     }
 
     /// <summary>Made by ChartStylePart.CreateNumberFormat.</summary>
-    internal class emj
+    internal class NumberFormatXml
     {
         public string c;
         public string d;
     }
 
     /// <summary>Made by ChartStylePart.CreateDataLabelPosition.</summary>
-    internal class emk
+    internal class DataLabelPositionXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateChartLines.</summary>
-    internal class emm
+    internal class ChartLinesXml
     {
         public object b;
     }
 
     /// <summary>Made by ChartStylePart.CreateTrendlineType.</summary>
-    internal class emn
+    internal class TrendlineTypeXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateTrendlineOrder.</summary>
-    internal class emo
+    internal class TrendlineOrderXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateTrendlinePeriod.</summary>
-    internal class emp
+    internal class TrendlinePeriodXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateTrendlineLabel.</summary>
-    internal class emq
+    internal class TrendlineLabelXml
     {
-        public eiy g;
-        public eih h;
-        public emj i;
+        public LayoutXml g;
+        public ChartTextXml h;
+        public NumberFormatXml i;
         public object j;
         public object k;
-        public eir l;
+        public ExtensionListXml l;
     }
 
     /// <summary>Made by ChartStylePart.CreateErrorBarDirection.</summary>
-    internal class emr
+    internal class ErrorBarDirectionXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateErrorBarType.</summary>
-    internal class ems
+    internal class ErrorBarTypeXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateErrorValueType.</summary>
-    internal class emt
+    internal class ErrorValueTypeXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateNumberDataSource.</summary>
-    internal class emw
+    internal class NumberDataSourceXml
     {
-        public emx c;
-        public emz d;
+        public NumberReferenceXml c;
+        public NumberDataXml d;
     }
 
     /// <summary>Made by ChartStylePart.CreateNumberReference.</summary>
-    internal class emx
+    internal class NumberReferenceXml
     {
-        public dvw d;
-        public emz e;
-        public eir f;
+        public TextContentXml d;
+        public NumberDataXml e;
+        public ExtensionListXml f;
     }
 
     /// <summary>Made by ChartStylePart.CreateNumberPoint.</summary>
-    internal class emy
+    internal class NumberPointXml
     {
         public string d;
-        public dvw e;
-        public dvw f;
+        public TextContentXml e;
+        public TextContentXml f;
     }
 
     /// <summary>Made by ChartStylePart.CreateNumberData.</summary>
-    internal class emz
+    internal class NumberDataXml
     {
-        public dvw e;
-        public eim f;
-        public List<emy> g;
-        public eir h;
+        public TextContentXml e;
+        public IntegerValueXml f;
+        public List<NumberPointXml> g;
+        public ExtensionListXml h;
     }
 
     /// <summary>Made by ChartStylePart.CreateAxisDataSource.</summary>
-    internal class enc
+    internal class AxisDataSourceXml
     {
-        public end f;
-        public emx g;
-        public emz h;
-        public eii i;
-        public eil j;
+        public MultiLevelStringReferenceXml f;
+        public NumberReferenceXml g;
+        public NumberDataXml h;
+        public StringReferenceXml i;
+        public StringCacheXml j;
     }
 
     /// <summary>Made by ChartStylePart.CreateMultiLevelStringReference.</summary>
-    internal class end
+    internal class MultiLevelStringReferenceXml
     {
-        public dvw d;
-        public enf e;
-        public eir f;
+        public TextContentXml d;
+        public MultiLevelStringCacheXml e;
+        public ExtensionListXml f;
     }
 
     /// <summary>Made by ChartStylePart.CreateMultiLevelStringCache.</summary>
-    internal class enf
+    internal class MultiLevelStringCacheXml
     {
-        public eim d;
-        public List<ene> e;
-        public eir f;
+        public IntegerValueXml d;
+        public List<StringLevelXml> e;
+        public ExtensionListXml f;
     }
 
-    internal class ene
+    internal class StringLevelXml
     {
-        public List<eij> b;
+        public List<StringPointXml> b;
     }
 
     /// <summary>Made by ChartStylePart.CreateArea3DChart.</summary>
-    internal class enh
+    internal class Area3DChartXml
     {
-        public eni c;
-        public List<eim> d;
-        public eir e;
-        public elu f;
-        public ehz g;
-        public List<elr> h;
-        public emh i;
-        public emm j;
+        public GapAmountXml c;
+        public List<IntegerValueXml> d;
+        public ExtensionListXml e;
+        public GroupingXml f;
+        public ValueXml g;
+        public List<AreaSeriesXml> h;
+        public DataLabelsXml i;
+        public ChartLinesXml j;
     }
 
     /// <summary>Made by ChartStylePart.CreateGapAmount.</summary>
-    internal class eni
+    internal class GapAmountXml
     {
         public string b;
     }
@@ -747,565 +747,565 @@ namespace GrapeCity.Documents.Excel.AutoIo.Chart
     /// </summary>
     internal abstract class MarkerSeriesElement
     {
-        public ely c;
-        public List<ell> d;
-        public emh e;
-        public List<elm> f;
-        public elo g;
-        public enc h;
-        public emw i;
-        public ehz j;
-        public eir k;
-        public eim l;
-        public eim m;
-        public elx n;
+        public MarkerXml c;
+        public List<DataPointXml> d;
+        public DataLabelsXml e;
+        public List<TrendlineXml> f;
+        public ErrorBarsListXml g;
+        public AxisDataSourceXml h;
+        public NumberDataSourceXml i;
+        public ValueXml j;
+        public ExtensionListXml k;
+        public IntegerValueXml l;
+        public IntegerValueXml m;
+        public ReferenceDataXml n;
         public object o;
     }
 
     /// <summary>Made by ChartStylePart.CreateLineSeries.</summary>
-    internal class enl : MarkerSeriesElement
+    internal class LineSeriesXml : MarkerSeriesElement
     {
     }
 
     /// <summary>Made by ChartStylePart.CreateLineChart.</summary>
-    internal class enn
+    internal class LineChartXml
     {
-        public emm c;
-        public eno d;
-        public ehz e;
-        public ehz f;
-        public List<eim> g;
-        public eir h;
-        public elu i;
-        public ehz j;
-        public List<enl> k;
-        public emh l;
-        public emm m;
+        public ChartLinesXml c;
+        public UpDownBarsXml d;
+        public ValueXml e;
+        public ValueXml f;
+        public List<IntegerValueXml> g;
+        public ExtensionListXml h;
+        public GroupingXml i;
+        public ValueXml j;
+        public List<LineSeriesXml> k;
+        public DataLabelsXml l;
+        public ChartLinesXml m;
     }
 
     /// <summary>Made by ChartStylePart.CreateUpDownBars.</summary>
-    internal class eno
+    internal class UpDownBarsXml
     {
-        public eni e;
-        public enp f;
-        public enp g;
-        public eir h;
+        public GapAmountXml e;
+        public UpDownBarXml f;
+        public UpDownBarXml g;
+        public ExtensionListXml h;
     }
 
     /// <summary>Made by ChartStylePart.CreateUpDownBar.</summary>
-    internal class enp
+    internal class UpDownBarXml
     {
         public object b;
     }
 
     /// <summary>Made by ChartStylePart.CreateLine3DChart.</summary>
-    internal class enr
+    internal class Line3DChartXml
     {
-        public eni c;
-        public List<eim> d;
-        public eir e;
-        public elu f;
-        public ehz g;
-        public List<enl> h;
-        public emh i;
-        public emm j;
+        public GapAmountXml c;
+        public List<IntegerValueXml> d;
+        public ExtensionListXml e;
+        public GroupingXml f;
+        public ValueXml g;
+        public List<LineSeriesXml> h;
+        public DataLabelsXml i;
+        public ChartLinesXml j;
     }
 
     /// <summary>Made by ChartStylePart.CreateStockChart.</summary>
-    internal class ens
+    internal class StockChartXml
     {
-        public List<enl> h;
-        public emh i;
-        public emm j;
-        public emm k;
-        public eno l;
-        public List<eim> m;
-        public eir n;
+        public List<LineSeriesXml> h;
+        public DataLabelsXml i;
+        public ChartLinesXml j;
+        public ChartLinesXml k;
+        public UpDownBarsXml l;
+        public List<IntegerValueXml> m;
+        public ExtensionListXml n;
     }
 
     /// <summary>Made by ChartStylePart.CreateRadarSeries.</summary>
-    internal class enu
+    internal class RadarSeriesXml
     {
-        public ely c;
-        public List<ell> d;
-        public emh e;
-        public enc f;
-        public emw g;
-        public eir h;
-        public eim i;
-        public eim j;
-        public elx k;
+        public MarkerXml c;
+        public List<DataPointXml> d;
+        public DataLabelsXml e;
+        public AxisDataSourceXml f;
+        public NumberDataSourceXml g;
+        public ExtensionListXml h;
+        public IntegerValueXml i;
+        public IntegerValueXml j;
+        public ReferenceDataXml k;
         public object l;
     }
 
     /// <summary>Made by ChartStylePart.CreateRadarChart.</summary>
-    internal class env
+    internal class RadarChartXml
     {
-        public enw g;
-        public ehz h;
-        public List<enu> i;
-        public emh j;
-        public List<eim> k;
-        public eir l;
+        public RadarStyleXml g;
+        public ValueXml h;
+        public List<RadarSeriesXml> i;
+        public DataLabelsXml j;
+        public List<IntegerValueXml> k;
+        public ExtensionListXml l;
     }
 
     /// <summary>Made by ChartStylePart.CreateRadarStyle.</summary>
-    internal class enw
+    internal class RadarStyleXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateScatterSeries.</summary>
-    internal class eny : MarkerSeriesElement
+    internal class ScatterSeriesXml : MarkerSeriesElement
     {
     }
 
     /// <summary>Made by ChartStylePart.CreateScatterChart.</summary>
-    internal class enz
+    internal class ScatterChartXml
     {
-        public eoa g;
-        public ehz h;
-        public List<eny> i;
-        public emh j;
-        public List<eim> k;
-        public eir l;
+        public ScatterStyleXml g;
+        public ValueXml h;
+        public List<ScatterSeriesXml> i;
+        public DataLabelsXml j;
+        public List<IntegerValueXml> k;
+        public ExtensionListXml l;
     }
 
     /// <summary>Made by ChartStylePart.CreateScatterStyle.</summary>
-    internal class eoa
+    internal class ScatterStyleXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreatePieSeries.</summary>
-    internal class eod
+    internal class PieSeriesXml
     {
-        public eim c;
-        public List<ell> d;
-        public emh e;
-        public enc f;
-        public emw g;
-        public eir h;
-        public eim i;
-        public eim j;
-        public elx k;
+        public IntegerValueXml c;
+        public List<DataPointXml> d;
+        public DataLabelsXml e;
+        public AxisDataSourceXml f;
+        public NumberDataSourceXml g;
+        public ExtensionListXml h;
+        public IntegerValueXml i;
+        public IntegerValueXml j;
+        public ReferenceDataXml k;
         public object l;
     }
 
     /// <summary>Made by ChartStylePart.CreatePieChart.</summary>
-    internal class eof
+    internal class PieChartXml
     {
-        public eog c;
-        public eir d;
-        public ehz e;
-        public List<eod> f;
-        public emh g;
+        public FirstSliceAngleXml c;
+        public ExtensionListXml d;
+        public ValueXml e;
+        public List<PieSeriesXml> f;
+        public DataLabelsXml g;
     }
 
     /// <summary>Made by ChartStylePart.CreateFirstSliceAngle.</summary>
-    internal class eog
+    internal class FirstSliceAngleXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreatePie3DChart.</summary>
-    internal class eoi
+    internal class Pie3DChartXml
     {
-        public eir c;
-        public ehz d;
-        public List<eod> e;
-        public emh f;
+        public ExtensionListXml c;
+        public ValueXml d;
+        public List<PieSeriesXml> e;
+        public DataLabelsXml f;
     }
 
     /// <summary>Made by ChartStylePart.CreateDoughnutChart.</summary>
-    internal class eok
+    internal class DoughnutChartXml
     {
-        public eog c;
-        public eol d;
-        public eir e;
-        public ehz f;
-        public List<eod> g;
-        public emh h;
+        public FirstSliceAngleXml c;
+        public HoleSizeXml d;
+        public ExtensionListXml e;
+        public ValueXml f;
+        public List<PieSeriesXml> g;
+        public DataLabelsXml h;
     }
 
     /// <summary>Made by ChartStylePart.CreateHoleSize.</summary>
-    internal class eol
+    internal class HoleSizeXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateBarSeries.</summary>
-    internal class eoo
+    internal class BarSeriesXml
     {
-        public ehz c;
-        public List<ell> d;
-        public emh e;
-        public List<elm> f;
-        public enc h;
-        public emw i;
-        public eot j;
-        public eir k;
-        public eim l;
-        public eim m;
-        public elx n;
+        public ValueXml c;
+        public List<DataPointXml> d;
+        public DataLabelsXml e;
+        public List<TrendlineXml> f;
+        public AxisDataSourceXml h;
+        public NumberDataSourceXml i;
+        public ShapeXml j;
+        public ExtensionListXml k;
+        public IntegerValueXml l;
+        public IntegerValueXml m;
+        public ReferenceDataXml n;
         public object o;
-        public elo g;
+        public ErrorBarsListXml g;
     }
 
     /// <summary>Made by ChartStylePart.CreateBarChart.</summary>
-    internal class eoq
+    internal class BarChartXml
     {
-        public eni c;
-        public eou d;
-        public List<emm> e;
-        public List<eim> f;
-        public eir g;
-        public eor h;
-        public eos i;
-        public ehz j;
-        public List<eoo> k;
-        public emh l;
+        public GapAmountXml c;
+        public OverlapXml d;
+        public List<ChartLinesXml> e;
+        public List<IntegerValueXml> f;
+        public ExtensionListXml g;
+        public BarDirectionXml h;
+        public BarGroupingXml i;
+        public ValueXml j;
+        public List<BarSeriesXml> k;
+        public DataLabelsXml l;
     }
 
     /// <summary>Made by ChartStylePart.CreateBarDirection.</summary>
-    internal class eor
+    internal class BarDirectionXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateBarGrouping.</summary>
-    internal class eos
+    internal class BarGroupingXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateShape.</summary>
-    internal class eot
+    internal class ShapeXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateOverlap.</summary>
-    internal class eou
+    internal class OverlapXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateBar3DChart.</summary>
-    internal class eow
+    internal class Bar3DChartXml
     {
-        public eni c;
-        public eni d;
-        public eot e;
-        public List<eim> f;
-        public eir g;
-        public eor h;
-        public eos i;
-        public ehz j;
-        public List<eoo> k;
-        public emh l;
+        public GapAmountXml c;
+        public GapAmountXml d;
+        public ShapeXml e;
+        public List<IntegerValueXml> f;
+        public ExtensionListXml g;
+        public BarDirectionXml h;
+        public BarGroupingXml i;
+        public ValueXml j;
+        public List<BarSeriesXml> k;
+        public DataLabelsXml l;
     }
 
     /// <summary>Made by ChartStylePart.CreateOfPieChart.</summary>
-    internal class eoy
+    internal class OfPieChartXml
     {
-        public eoz c;
-        public eni d;
-        public epa e;
-        public ejc f;
-        public epb g;
-        public epc h;
-        public List<emm> i;
-        public eir j;
-        public ehz k;
-        public List<eod> l;
-        public emh m;
+        public OfPieTypeXml c;
+        public GapAmountXml d;
+        public SplitTypeXml e;
+        public DoubleValueXml f;
+        public CustomSplitXml g;
+        public SecondPieSizeXml h;
+        public List<ChartLinesXml> i;
+        public ExtensionListXml j;
+        public ValueXml k;
+        public List<PieSeriesXml> l;
+        public DataLabelsXml m;
     }
 
     /// <summary>Made by ChartStylePart.CreateOfPieType.</summary>
-    internal class eoz
+    internal class OfPieTypeXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateSplitType.</summary>
-    internal class epa
+    internal class SplitTypeXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateCustomSplit.</summary>
-    internal class epb
+    internal class CustomSplitXml
     {
-        public List<eim> b;
+        public List<IntegerValueXml> b;
     }
 
     /// <summary>Made by ChartStylePart.CreateSecondPieSize.</summary>
-    internal class epc
+    internal class SecondPieSizeXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateSurfaceSeries.</summary>
-    internal class epe
+    internal class SurfaceSeriesXml
     {
-        public enc c;
-        public emw d;
-        public eir e;
-        public eim f;
-        public eim g;
-        public elx h;
+        public AxisDataSourceXml c;
+        public NumberDataSourceXml d;
+        public ExtensionListXml e;
+        public IntegerValueXml f;
+        public IntegerValueXml g;
+        public ReferenceDataXml h;
         public object i;
     }
 
     /// <summary>Made by ChartStylePart.CreateSurfaceChart.</summary>
-    internal class epg
+    internal class SurfaceChartXml
     {
-        public List<eim> c;
-        public eir d;
-        public ehz e;
-        public List<epe> f;
-        public epi g;
+        public List<IntegerValueXml> c;
+        public ExtensionListXml d;
+        public ValueXml e;
+        public List<SurfaceSeriesXml> f;
+        public BandFormatsXml g;
     }
 
     /// <summary>Made by ChartStylePart.CreateBandFormat.</summary>
-    internal class eph
+    internal class BandFormatXml
     {
-        public eim c;
+        public IntegerValueXml c;
         public object d;
     }
 
     /// <summary>Made by ChartStylePart.CreateBandFormats.</summary>
-    internal class epi
+    internal class BandFormatsXml
     {
-        public List<eph> b;
+        public List<BandFormatXml> b;
     }
 
     /// <summary>Made by ChartStylePart.CreateSurface3DChart.</summary>
-    internal class epj
+    internal class Surface3DChartXml
     {
-        public List<eim> c;
-        public eir d;
-        public ehz e;
-        public List<epe> f;
-        public epi g;
+        public List<IntegerValueXml> c;
+        public ExtensionListXml d;
+        public ValueXml e;
+        public List<SurfaceSeriesXml> f;
+        public BandFormatsXml g;
     }
 
     /// <summary>Made by ChartStylePart.CreateBubbleSeries.</summary>
-    internal class epl
+    internal class BubbleSeriesXml
     {
-        public ehz c;
-        public List<ell> d;
-        public emh e;
-        public List<elm> f;
-        public elo g;
-        public enc h;
-        public emw i;
-        public emw j;
-        public ehz k;
-        public eir l;
-        public eim m;
-        public eim n;
-        public elx o;
+        public ValueXml c;
+        public List<DataPointXml> d;
+        public DataLabelsXml e;
+        public List<TrendlineXml> f;
+        public ErrorBarsListXml g;
+        public AxisDataSourceXml h;
+        public NumberDataSourceXml i;
+        public NumberDataSourceXml j;
+        public ValueXml k;
+        public ExtensionListXml l;
+        public IntegerValueXml m;
+        public IntegerValueXml n;
+        public ReferenceDataXml o;
         public object p;
     }
 
     /// <summary>Made by ChartStylePart.CreateBubbleChart.</summary>
-    internal class epm
+    internal class BubbleChartXml
     {
-        public ehz j;
-        public List<epl> k;
-        public emh l;
-        public ehz m;
-        public epn n;
-        public ehz o;
-        public epo p;
-        public List<eim> q;
-        public eir r;
+        public ValueXml j;
+        public List<BubbleSeriesXml> k;
+        public DataLabelsXml l;
+        public ValueXml m;
+        public BubbleScaleXml n;
+        public ValueXml o;
+        public SizeRepresentsXml p;
+        public List<IntegerValueXml> q;
+        public ExtensionListXml r;
     }
 
     /// <summary>Made by ChartStylePart.CreateBubbleScale.</summary>
-    internal class epn
+    internal class BubbleScaleXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateSizeRepresents.</summary>
-    internal class epo
+    internal class SizeRepresentsXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateScaling.</summary>
-    internal class epq
+    internal class ScalingXml
     {
-        public epr f;
-        public eps g;
-        public ejc h;
-        public ejc i;
-        public eir j;
+        public LogBaseXml f;
+        public OrientationXml g;
+        public DoubleValueXml h;
+        public DoubleValueXml i;
+        public ExtensionListXml j;
     }
 
     /// <summary>Made by ChartStylePart.CreateLogBase.</summary>
-    internal class epr
+    internal class LogBaseXml
     {
         public BoxSizeInfo b;
     }
 
     /// <summary>Made by ChartStylePart.CreateOrientation.</summary>
-    internal class eps
+    internal class OrientationXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateAxisPosition.</summary>
-    internal class ept
+    internal class AxisPositionXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateTickMark.</summary>
-    internal class epu
+    internal class TickMarkXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateTickLabelPosition.</summary>
-    internal class epv
+    internal class TickLabelPositionXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateCrosses.</summary>
-    internal class epw
+    internal class CrossesXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateCrossBetween.</summary>
-    internal class epx
+    internal class CrossBetweenXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateAxisUnit.</summary>
-    internal class epy
+    internal class AxisUnitXml
     {
         public BoxSizeInfo b;
     }
 
     /// <summary>Made by ChartStylePart.CreateDisplayUnits.</summary>
-    internal class eqc
+    internal class DisplayUnitsXml
     {
-        public eqe d;
-        public eir e;
-        public ejc f;
-        public eqd g;
+        public DisplayUnitsLabelXml d;
+        public ExtensionListXml e;
+        public DoubleValueXml f;
+        public BuiltInUnitXml g;
     }
 
     /// <summary>Made by ChartStylePart.CreateBuiltInUnit.</summary>
-    internal class eqd
+    internal class BuiltInUnitXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateDisplayUnitsLabel.</summary>
-    internal class eqe
+    internal class DisplayUnitsLabelXml
     {
-        public eiy e;
-        public eih f;
+        public LayoutXml e;
+        public ChartTextXml f;
         public object g;
         public object h;
     }
 
     /// <summary>Made by ChartStylePart.CreateLabelAlignment.</summary>
-    internal class eqf
+    internal class LabelAlignmentXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateLabelOffset.</summary>
-    internal class eqg
+    internal class LabelOffsetXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateSkip.</summary>
-    internal class eqh
+    internal class SkipXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateTimeUnit.</summary>
-    internal class eqi
+    internal class TimeUnitXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateLegendEntry.</summary>
-    internal class eqm
+    internal class LegendEntryXml
     {
-        public eim d;
-        public eir e;
-        public ehz f;
+        public IntegerValueXml d;
+        public ExtensionListXml e;
+        public ValueXml f;
         public object g;
     }
 
     /// <summary>Made by ChartStylePart.CreateLegend.</summary>
-    internal class eqn
+    internal class LegendXml
     {
-        public eqo h;
-        public List<eqm> i;
-        public eiy j;
-        public ehz k;
+        public LegendPositionXml h;
+        public List<LegendEntryXml> i;
+        public LayoutXml j;
+        public ValueXml k;
         public object l;
         public object m;
-        public eir n;
+        public ExtensionListXml n;
     }
 
     /// <summary>Made by ChartStylePart.CreateLegendPosition.</summary>
-    internal class eqo
+    internal class LegendPositionXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateDisplayBlanksAs.</summary>
-    internal class eqp
+    internal class DisplayBlanksAsXml
     {
         public string b;
     }
 
     /// <summary>Made by ChartStylePart.CreateExternalData.</summary>
-    internal class eqq
+    internal class ExternalDataXml
     {
         public string c;
-        public ehz d;
+        public ValueXml d;
     }
 
     /// <summary>Made by ChartStylePart.CreatePrintSettings.</summary>
-    internal class eqr
+    internal class PrintSettingsXml
     {
-        public eqs d;
-        public eqt e;
-        public equ f;
+        public HeaderFooterXml d;
+        public PageMarginsXml e;
+        public PageSetupXml f;
     }
 
     /// <summary>Made by ChartStylePart.CreateHeaderFooter.</summary>
-    internal class eqs
+    internal class HeaderFooterXml
     {
         public string j;
         public string k;
         public string l;
-        public dvw m;
-        public dvw n;
-        public dvw o;
-        public dvw p;
-        public dvw q;
-        public dvw r;
+        public TextContentXml m;
+        public TextContentXml n;
+        public TextContentXml o;
+        public TextContentXml p;
+        public TextContentXml q;
+        public TextContentXml r;
     }
 
     /// <summary>Made by ChartStylePart.CreatePageMargins.</summary>
-    internal class eqt
+    internal class PageMarginsXml
     {
         public BoxSizeInfo g;
         public BoxSizeInfo h;
@@ -1316,7 +1316,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Chart
     }
 
     /// <summary>Made by ChartStylePart.CreatePageSetup.</summary>
-    internal class equ
+    internal class PageSetupXml
     {
         public string l;
         public string o;
@@ -1330,7 +1330,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Chart
     }
 
     /// <summary>Made by ChartStylePart.CreateUserShapes.</summary>
-    internal class eqv
+    internal class UserShapesXml
     {
         public string b;
     }
@@ -1340,15 +1340,15 @@ namespace GrapeCity.Documents.Excel.AutoIo.Drawing
 {
     /// <summary>The relationships of a part (Relationships: its name, namespace and entries), made by
     /// ChartStylePart.CreateColorStyleRelationships.</summary>
-    internal class dxh
+    internal class RelationshipsXml
     {
         public string d;
         public string e;
-        public dxg[] f;
+        public RelationshipXml[] f;
     }
 
     /// <summary>A relationship (Relationship: its element name, id, type and target).</summary>
-    internal class dxg
+    internal class RelationshipXml
     {
         public string f;
         public string g;
@@ -1357,13 +1357,13 @@ namespace GrapeCity.Documents.Excel.AutoIo.Drawing
     }
 
     /// <summary>An element holding one text (a formula, a value, a header or footer).</summary>
-    internal class dvw
+    internal class TextContentXml
     {
-        public dvw()
+        public TextContentXml()
         {
         }
 
-        public dvw(string value)
+        public TextContentXml(string value)
         {
             this.b = value;
         }
@@ -1372,7 +1372,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Drawing
     }
 
     /// <summary>A flag element holding "1" or "0".</summary>
-    internal class dww
+    internal class FlagXml
     {
         public string b;
     }
