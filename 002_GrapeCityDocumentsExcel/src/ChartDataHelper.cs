@@ -282,7 +282,7 @@ namespace GrapeCity.Documents.Excel
                         labels.a.Add(ReadDataLabel(reader));
                         break;
                     case "dataLabelHidden":
-                        labels.a.Add(new OO.fic { a = new OO.UnsignedIntValue { b = ReadUInt(reader, "idx") ?? 0 }, n = new BooleanValue { c = true } });
+                        labels.a.Add(new OO.ChartDataLabel { a = new OO.UnsignedIntValue { b = ReadUInt(reader, "idx") ?? 0 }, n = new BooleanValue { c = true } });
                         Skip(reader);
                         break;
                 }
@@ -291,9 +291,9 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>cx:dataLabel: one point's label (idx, pos) and what it shows (as showSerName, showCatName, showVal).</summary>
-        private static OO.fic ReadDataLabel(XmlReader reader)
+        private static OO.ChartDataLabel ReadDataLabel(XmlReader reader)
         {
-            OO.fic label = new OO.fic { a = new OO.UnsignedIntValue { b = ReadUInt(reader, "idx") ?? 0 } };
+            OO.ChartDataLabel label = new OO.ChartDataLabel { a = new OO.UnsignedIntValue { b = ReadUInt(reader, "idx") ?? 0 } };
             label.r = ReadPosition(reader);
             foreach (string name in Children(reader))
             {
@@ -381,7 +381,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public static OO.Axis2 y(XmlReader reader)
         {
-            OO.fpf axis = new OO.fpf { h = ReadUInt(reader, "id") ?? 0, u = OO.flu.Value };
+            OO.fpf axis = new OO.fpf { h = ReadUInt(reader, "id") ?? 0, u = OO.ChartExAxisKind.Value };
             string hidden = reader.GetAttribute("hidden");
             if (hidden != null)
             {
@@ -393,12 +393,12 @@ namespace GrapeCity.Documents.Excel
                 switch (name)
                 {
                     case "catScaling":
-                        axis.u = OO.flu.Ary;
+                        axis.u = OO.ChartExAxisKind.Ary;
                         axis.a = new OO.ChartExCategoryScaling { GapWidth = ReadDouble(reader, "gapWidth") };
                         Skip(reader);
                         break;
                     case "valScaling":
-                        axis.u = OO.flu.Value;
+                        axis.u = OO.ChartExAxisKind.Value;
                         axis.b = new OO.ChartExValueScaling
                         {
                             Maximum = ReadDouble(reader, "max"),
@@ -438,13 +438,13 @@ namespace GrapeCity.Documents.Excel
                         break;
                 }
             }
-            axis.ag = new OO.flb { b = tickLabels ? OO.TickLabelPosition2.nextTo : OO.TickLabelPosition2.none };
+            axis.ag = new OO.TickLabelPositionElement { b = tickLabels ? OO.TickLabelPosition2.nextTo : OO.TickLabelPosition2.none };
             return axis;
         }
 
-        private static OO.fkz ReadTickMarks(XmlReader reader)
+        private static OO.TickMarkElement ReadTickMarks(XmlReader reader)
         {
-            OO.fkz marks = new OO.fkz();
+            OO.TickMarkElement marks = new OO.TickMarkElement();
             OO.TickMark2 type;
             if (System.Enum.TryParse(reader.GetAttribute("type"), out type))
             {
@@ -455,15 +455,15 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>cx:txData: a text's formula (f) and its cached value (v).</summary>
-        public static OO.fqm n(XmlReader reader)
+        public static OO.ChartExTextData n(XmlReader reader)
         {
-            OO.fqm data = new OO.fqm();
+            OO.ChartExTextData data = new OO.ChartExTextData();
             foreach (string name in Children(reader))
             {
                 switch (name)
                 {
                     case "f":
-                        data.c = new OO.fpz { d = ReadText(reader) };
+                        data.c = new OO.ChartExFormula { d = ReadText(reader) };
                         break;
                     case "v":
                         data.d = ReadText(reader);

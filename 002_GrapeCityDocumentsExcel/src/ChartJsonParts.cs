@@ -28,13 +28,13 @@ namespace GrapeCity.Documents.Excel
         public static void bo(JsonWriter2 a, SeriesText2 b) => ChartModelJson.Write(a, b, typeof(SeriesText2));
 
         /// <summary>A layout (read by ChartModelReader.bw).</summary>
-        public static void bu(JsonWriter2 a, fha b) => ChartModelJson.Write(a, b, typeof(fha));
+        public static void bu(JsonWriter2 a, ChartLayout b) => ChartModelJson.Write(a, b, typeof(ChartLayout));
 
         /// <summary>A title (read by ChartModelReader.bx).</summary>
-        public static void bv(JsonWriter2 a, fhb b) => ChartModelJson.Write(a, b, typeof(fhb));
+        public static void bv(JsonWriter2 a, ChartTitleModel b) => ChartModelJson.Write(a, b, typeof(ChartTitleModel));
 
         /// <summary>The 3-D view (read by ChartModelReader.ce).</summary>
-        public static void cc(JsonWriter2 a, fhh b) => ChartModelJson.Write(a, b, typeof(fhh));
+        public static void cc(JsonWriter2 a, View3D b) => ChartModelJson.Write(a, b, typeof(View3D));
 
         /// <summary>A floor or wall (read by ChartModelReader.cf).</summary>
         public static void cd(JsonWriter2 a, WallModel b) => ChartModelJson.Write(a, b, typeof(WallModel));
@@ -51,7 +51,7 @@ namespace GrapeCity.Documents.Excel
         public static void dr(JsonWriter2 a, ErrorBarsElement b) => ChartModelJson.Write(a, b, typeof(ErrorBarsElement));
 
         /// <summary>Chart lines (read by ChartModelReader.eo).</summary>
-        public static void ee(JsonWriter2 a, fji b) => ChartModelJson.Write(a, b, typeof(fji));
+        public static void ee(JsonWriter2 a, ChartLines b) => ChartModelJson.Write(a, b, typeof(ChartLines));
 
         /// <summary>A colour modifier (read by ChartModelReader.h).</summary>
         public static void i(JsonWriter2 a, ColorModifierModel b) => ChartModelJson.Write(a, b, typeof(ColorModifierModel));
@@ -118,7 +118,7 @@ namespace GrapeCity.Documents.Excel
             WritePart(a, "spPr", b.h, typeof(AxisStyle));
             WritePart(a, "txPr", b.i, typeof(TextPropertiesModel));
             WritePart(a, "marker", b.j, typeof(MarkerElement));
-            WritePart(a, "dLbl", b.k, typeof(fic));
+            WritePart(a, "dLbl", b.k, typeof(ChartDataLabel));
             if (b.l != null)
             {
                 a.WritePropertyName("extLst");
@@ -169,7 +169,7 @@ namespace GrapeCity.Documents.Excel
                 a.WriteEndArray();
                 a.WriteEmptyProperty();
             }
-            WritePart(a, "layout", b.l, typeof(fha));
+            WritePart(a, "layout", b.l, typeof(ChartLayout));
             if (b.m != null)
             {
                 a.WritePropertyName("overlay");
@@ -194,7 +194,7 @@ namespace GrapeCity.Documents.Excel
         public static void hh(JsonWriter2 a, PlotArea b)
         {
             a.WriteStartObject();
-            WritePart(a, "layout", b.h, typeof(fha));
+            WritePart(a, "layout", b.h, typeof(ChartLayout));
             if (b.i != null && b.i.Count > 0)
             {
                 a.WritePropertyName("chartGroups");
@@ -268,22 +268,22 @@ namespace GrapeCity.Documents.Excel
 
         static MarkerElement de(JsonTokenReader a) => ChartModelJson.Read<MarkerElement>(a);
 
-        static fic cz(JsonTokenReader a) => ChartModelJson.Read<fic>(a);
+        static ChartDataLabel cz(JsonTokenReader a) => ChartModelJson.Read<ChartDataLabel>(a);
 
         /// <summary>An extended series' text (tx), the chart text model.</summary>
         static SeriesText bj(JsonTokenReader a) => ChartModelJson.Read<SeriesText>(a);
 
-        static fha bw(JsonTokenReader a) => ChartModelJson.Read<fha>(a);
+        static ChartLayout bw(JsonTokenReader a) => ChartModelJson.Read<ChartLayout>(a);
 
-        static fhb bx(JsonTokenReader a) => ChartModelJson.Read<fhb>(a);
+        static ChartTitleModel bx(JsonTokenReader a) => ChartModelJson.Read<ChartTitleModel>(a);
 
-        static fhh ce(JsonTokenReader a) => ChartModelJson.Read<fhh>(a);
+        static View3D ce(JsonTokenReader a) => ChartModelJson.Read<View3D>(a);
 
         static WallModel cf(JsonTokenReader a) => ChartModelJson.Read<WallModel>(a);
 
         static DataTableModel cg(JsonTokenReader a) => ChartModelJson.Read<DataTableModel>(a);
 
-        static fji eo(JsonTokenReader a) => ChartModelJson.Read<fji>(a);
+        static ChartLines eo(JsonTokenReader a) => ChartModelJson.Read<ChartLines>(a);
 
         static ChartGroup fh(JsonTokenReader a) => ChartModelJson.Read<ChartGroup>(a);
 

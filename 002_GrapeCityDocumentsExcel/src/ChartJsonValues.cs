@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Excel
         /// scheme colours stands for, by the attribute names, as numbers (the enum values, as the
         /// page setup's orientation is written).
         /// </summary>
-        public static void jj(JsonWriter2 a, fnf b)
+        public static void jj(JsonWriter2 a, ColorMapOverride b)
         {
             a.WriteStartObject();
             a.WriteProperty("bg1", (int)b.o);
@@ -231,9 +231,9 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>A chart's colour map override as ChartXmlWriter.jj writes it; a colour not given keeps its default.</summary>
-        private static fnf ju(JsonTokenReader a)
+        private static ColorMapOverride ju(JsonTokenReader a)
         {
-            var map = new fnf();
+            var map = new ColorMapOverride();
             ReadProperties(a, name =>
             {
                 a.Read();

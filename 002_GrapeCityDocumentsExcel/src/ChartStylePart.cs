@@ -145,7 +145,7 @@ namespace GrapeCity.Documents.Excel
             return new StyleXml { b = ElementModel.b(p.aj) };
         }
 
-        private ColorMapOverrideXml CreateColorMapOverride(fnf p)
+        private ColorMapOverrideXml CreateColorMapOverride(ColorMapOverride p)
         {
             if (p == null)
             {
@@ -207,7 +207,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private TitleXml CreateTitle(fhb p)
+        private TitleXml CreateTitle(ChartTitleModel p)
         {
             if (p == null)
             {
@@ -359,7 +359,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private LayoutXml CreateLayout(fha p)
+        private LayoutXml CreateLayout(ChartLayout p)
         {
             if (p == null)
             {
@@ -372,7 +372,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private ManualLayoutXml CreateManualLayout(fgz p)
+        private ManualLayoutXml CreateManualLayout(ManualLayout p)
         {
             if (p == null)
             {
@@ -393,7 +393,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private LayoutTargetXml CreateLayoutTarget(fgw p)
+        private LayoutTargetXml CreateLayoutTarget(LayoutTargetElement p)
         {
             if (p == null)
             {
@@ -404,7 +404,7 @@ namespace GrapeCity.Documents.Excel
             return new LayoutTargetXml { b = p.b.ToString() };
         }
 
-        private LayoutModeXml CreateLayoutMode(fgy p)
+        private LayoutModeXml CreateLayoutMode(LayoutModeElement p)
         {
             if (p == null)
             {
@@ -413,7 +413,7 @@ namespace GrapeCity.Documents.Excel
             return new LayoutModeXml { b = p.b.ToString() };
         }
 
-        private DoubleValueXml CreateDoubleValue(ffz p)
+        private DoubleValueXml CreateDoubleValue(DoubleValue p)
         {
             if (p == null)
             {
@@ -422,7 +422,7 @@ namespace GrapeCity.Documents.Excel
             return new DoubleValueXml { b = new BoxSizeInfo { c = p.b } };
         }
 
-        private View3DXml CreateView3D(fhh p)
+        private View3DXml CreateView3D(View3D p)
         {
             if (p == null)
             {
@@ -440,7 +440,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private RotationXXml CreateRotationX(fhc p)
+        private RotationXXml CreateRotationX(RotationXElement p)
         {
             if (p == null)
             {
@@ -449,7 +449,7 @@ namespace GrapeCity.Documents.Excel
             return new RotationXXml { b = ElementModel.b(p.b) };
         }
 
-        private HeightPercentXml CreateHeightPercent(fhd p)
+        private HeightPercentXml CreateHeightPercent(HeightPercentElement p)
         {
             if (p == null)
             {
@@ -458,7 +458,7 @@ namespace GrapeCity.Documents.Excel
             return new HeightPercentXml { b = ElementModel.b(p.b) };
         }
 
-        private RotationYXml CreateRotationY(fhe p)
+        private RotationYXml CreateRotationY(RotationYElement p)
         {
             if (p == null)
             {
@@ -467,7 +467,7 @@ namespace GrapeCity.Documents.Excel
             return new RotationYXml { b = ElementModel.b(p.b) };
         }
 
-        private DepthPercentXml CreateDepthPercent(fhf p)
+        private DepthPercentXml CreateDepthPercent(DepthPercentElement p)
         {
             if (p == null)
             {
@@ -476,7 +476,7 @@ namespace GrapeCity.Documents.Excel
             return new DepthPercentXml { b = ElementModel.b(p.b) };
         }
 
-        private PerspectiveXml CreatePerspective(fhg p)
+        private PerspectiveXml CreatePerspective(PerspectiveElement p)
         {
             if (p == null)
             {
@@ -830,7 +830,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private GroupingXml CreateGrouping(fjh p)
+        private GroupingXml CreateGrouping(GroupingElement p)
         {
             if (p == null)
             {
@@ -888,7 +888,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private DataLabelXml CreateDataLabel(fic p)
+        private DataLabelXml CreateDataLabel(ChartDataLabel p)
         {
             if (p == null)
             {
@@ -957,7 +957,7 @@ namespace GrapeCity.Documents.Excel
             }
             return new DataLabelsXml
             {
-                e = BoolAttribute.n<DataLabelXml, fic>(p.a, this.CreateDataLabel),
+                e = BoolAttribute.n<DataLabelXml, ChartDataLabel>(p.a, this.CreateDataLabel),
                 f = this.CreateDataLabelExtensionList(p.d),
                 g = p.n != null ? BoolAttribute.m(p.n) : null,
                 h = BoolAttribute.m(p.b),
@@ -1010,7 +1010,7 @@ namespace GrapeCity.Documents.Excel
             return new ValueXml { b = p.c ? "1" : "0" };
         }
 
-        private NumberFormatXml CreateNumberFormat(fhw p)
+        private NumberFormatXml CreateNumberFormat(ChartNumberFormat p)
         {
             if (p == null)
             {
@@ -1032,7 +1032,7 @@ namespace GrapeCity.Documents.Excel
             return new DataLabelPositionXml { b = p.b.ToString() };
         }
 
-        private ChartLinesXml CreateChartLines(fji p)
+        private ChartLinesXml CreateChartLines(ChartLines p)
         {
             if (p == null)
             {
@@ -1041,7 +1041,7 @@ namespace GrapeCity.Documents.Excel
             return new ChartLinesXml { b = DrawingXmlPart.ag(p.c, null, false) };
         }
 
-        private TrendlineTypeXml CreateTrendlineType(fik p)
+        private TrendlineTypeXml CreateTrendlineType(TrendlineTypeElement p)
         {
             if (p == null)
             {
@@ -1050,7 +1050,7 @@ namespace GrapeCity.Documents.Excel
             return new TrendlineTypeXml { b = p.c.ToString() };
         }
 
-        private TrendlineOrderXml CreateTrendlineOrder(fil p)
+        private TrendlineOrderXml CreateTrendlineOrder(TrendlineOrderElement p)
         {
             if (p == null)
             {
@@ -1059,7 +1059,7 @@ namespace GrapeCity.Documents.Excel
             return new TrendlineOrderXml { b = ElementModel.b(p.b) };
         }
 
-        private TrendlinePeriodXml CreateTrendlinePeriod(fim p)
+        private TrendlinePeriodXml CreateTrendlinePeriod(TrendlinePeriodElement p)
         {
             if (p == null)
             {
@@ -1068,7 +1068,7 @@ namespace GrapeCity.Documents.Excel
             return new TrendlinePeriodXml { b = ElementModel.b(p.c) };
         }
 
-        private TrendlineLabelXml CreateTrendlineLabel(fin p)
+        private TrendlineLabelXml CreateTrendlineLabel(TrendlineLabelElement p)
         {
             if (p == null)
             {
@@ -1085,7 +1085,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private ErrorBarDirectionXml CreateErrorBarDirection(fiq p)
+        private ErrorBarDirectionXml CreateErrorBarDirection(ErrorDirectionElement p)
         {
             if (p == null)
             {
@@ -1094,7 +1094,7 @@ namespace GrapeCity.Documents.Excel
             return new ErrorBarDirectionXml { b = p.b.ToString() };
         }
 
-        private ErrorBarTypeXml CreateErrorBarType(fis p)
+        private ErrorBarTypeXml CreateErrorBarType(ErrorBarTypeElement p)
         {
             if (p == null)
             {
@@ -1103,7 +1103,7 @@ namespace GrapeCity.Documents.Excel
             return new ErrorBarTypeXml { b = p.b.ToString() };
         }
 
-        private ErrorValueTypeXml CreateErrorValueType(fiu p)
+        private ErrorValueTypeXml CreateErrorValueType(ErrorValueTypeElement p)
         {
             if (p == null)
             {
@@ -1249,7 +1249,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private GapAmountXml CreateGapAmount(fhk p)
+        private GapAmountXml CreateGapAmount(GapAmountElement p)
         {
             if (p == null)
             {
@@ -1304,7 +1304,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private UpDownBarsXml CreateUpDownBars(fix p)
+        private UpDownBarsXml CreateUpDownBars(UpDownBars p)
         {
             if (p == null)
             {
@@ -1319,7 +1319,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private UpDownBarXml CreateUpDownBar(fiw p)
+        private UpDownBarXml CreateUpDownBar(UpDownBar p)
         {
             if (p == null)
             {
@@ -1403,7 +1403,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private RadarStyleXml CreateRadarStyle(fjr p)
+        private RadarStyleXml CreateRadarStyle(RadarStyleElement p)
         {
             if (p == null)
             {
@@ -1455,7 +1455,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private ScatterStyleXml CreateScatterStyle(fjo p)
+        private ScatterStyleXml CreateScatterStyle(ScatterStyleElement p)
         {
             if (p == null)
             {
@@ -1501,7 +1501,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private FirstSliceAngleXml CreateFirstSliceAngle(fhq p)
+        private FirstSliceAngleXml CreateFirstSliceAngle(FirstSliceAngleElement p)
         {
             if (p == null)
             {
@@ -1542,7 +1542,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private HoleSizeXml CreateHoleSize(fhr p)
+        private HoleSizeXml CreateHoleSize(HoleSizeElement p)
         {
             if (p == null)
             {
@@ -1585,7 +1585,7 @@ namespace GrapeCity.Documents.Excel
             {
                 c = this.CreateGapAmount(p.j),
                 d = this.CreateOverlap(p.a),
-                e = BoolAttribute.n<ChartLinesXml, fji>(p.b, this.CreateChartLines),
+                e = BoolAttribute.n<ChartLinesXml, ChartLines>(p.b, this.CreateChartLines),
                 f = BoolAttribute.n<IntegerValueXml, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
                 g = this.CreateExtensionList(((ChartGroup)p).b),
                 h = this.CreateBarDirection(p.e),
@@ -1596,7 +1596,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private BarDirectionXml CreateBarDirection(fjw p)
+        private BarDirectionXml CreateBarDirection(BarDirectionElement p)
         {
             if (p == null)
             {
@@ -1605,7 +1605,7 @@ namespace GrapeCity.Documents.Excel
             return new BarDirectionXml { b = p.c.ToString() };
         }
 
-        private BarGroupingXml CreateBarGrouping(fju p)
+        private BarGroupingXml CreateBarGrouping(BarGroupingElement p)
         {
             if (p == null)
             {
@@ -1623,7 +1623,7 @@ namespace GrapeCity.Documents.Excel
             return new ShapeXml { b = p.b.ToString() };
         }
 
-        private OverlapXml CreateOverlap(fhl p)
+        private OverlapXml CreateOverlap(OverlapElement p)
         {
             if (p == null)
             {
@@ -1667,7 +1667,7 @@ namespace GrapeCity.Documents.Excel
                 f = this.CreateDoubleValue(p.d),
                 g = this.CreateCustomSplit(p.e),
                 h = this.CreateSecondPieSize(p.f),
-                i = BoolAttribute.n<ChartLinesXml, fji>(p.g, this.CreateChartLines),
+                i = BoolAttribute.n<ChartLinesXml, ChartLines>(p.g, this.CreateChartLines),
                 j = this.CreateExtensionList(((ChartGroup)p).b),
                 k = BoolAttribute.m(((fkf)p).a),
                 l = BoolAttribute.n<PieSeriesXml, fjd>(((fkf)p).e, this.CreatePieSeries),
@@ -1675,7 +1675,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private OfPieTypeXml CreateOfPieType(fkk p)
+        private OfPieTypeXml CreateOfPieType(OfPieTypeElement p)
         {
             if (p == null)
             {
@@ -1684,7 +1684,7 @@ namespace GrapeCity.Documents.Excel
             return new OfPieTypeXml { b = p.c.ToString() };
         }
 
-        private SplitTypeXml CreateSplitType(fht p)
+        private SplitTypeXml CreateSplitType(SplitTypeElement p)
         {
             if (p == null)
             {
@@ -1693,7 +1693,7 @@ namespace GrapeCity.Documents.Excel
             return new SplitTypeXml { b = p.b.ToString() };
         }
 
-        private CustomSplitXml CreateCustomSplit(fhu p)
+        private CustomSplitXml CreateCustomSplit(CustomSplitElement p)
         {
             if (p == null)
             {
@@ -1704,7 +1704,7 @@ namespace GrapeCity.Documents.Excel
             return new CustomSplitXml { b = BoolAttribute.n<IntegerValueXml, DataPointIndex>(p.b, this.CreateIndexValue) };
         }
 
-        private SecondPieSizeXml CreateSecondPieSize(fhv p)
+        private SecondPieSizeXml CreateSecondPieSize(SecondPieSizeElement p)
         {
             if (p == null)
             {
@@ -1747,7 +1747,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private BandFormatXml CreateBandFormat(fkn p)
+        private BandFormatXml CreateBandFormat(BandFormat p)
         {
             if (p == null)
             {
@@ -1760,7 +1760,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private BandFormatsXml CreateBandFormats(fko p)
+        private BandFormatsXml CreateBandFormats(BandFormats p)
         {
             if (p == null)
             {
@@ -1768,7 +1768,7 @@ namespace GrapeCity.Documents.Excel
             }
             // Band formats are converted one by one, and each keeps its index and shape
             // properties.
-            return new BandFormatsXml { b = BoolAttribute.n<BandFormatXml, fkn>(p.c, this.CreateBandFormat) };
+            return new BandFormatsXml { b = BoolAttribute.n<BandFormatXml, BandFormat>(p.c, this.CreateBandFormat) };
         }
 
         private Surface3DChartXml CreateSurface3DChart(fkr p)
@@ -1832,7 +1832,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private BubbleScaleXml CreateBubbleScale(fhn p)
+        private BubbleScaleXml CreateBubbleScale(BubbleScalePercentElement p)
         {
             if (p == null)
             {
@@ -1841,7 +1841,7 @@ namespace GrapeCity.Documents.Excel
             return new BubbleScaleXml { b = ElementModel.b(p.b) };
         }
 
-        private SizeRepresentsXml CreateSizeRepresents(fhp p)
+        private SizeRepresentsXml CreateSizeRepresents(SizeRepresentsElement p)
         {
             if (p == null)
             {
@@ -1850,7 +1850,7 @@ namespace GrapeCity.Documents.Excel
             return new SizeRepresentsXml { b = p.b.ToString() };
         }
 
-        private ScalingXml CreateScaling(flr p)
+        private ScalingXml CreateScaling(AxisScaling p)
         {
             if (p == null)
             {
@@ -1866,7 +1866,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private LogBaseXml CreateLogBase(flq p)
+        private LogBaseXml CreateLogBase(LogBaseElement p)
         {
             if (p == null)
             {
@@ -1875,7 +1875,7 @@ namespace GrapeCity.Documents.Excel
             return new LogBaseXml { b = new BoxSizeInfo { c = p.b } };
         }
 
-        private OrientationXml CreateOrientation(flp p)
+        private OrientationXml CreateOrientation(OrientationElement p)
         {
             if (p == null)
             {
@@ -1884,7 +1884,7 @@ namespace GrapeCity.Documents.Excel
             return new OrientationXml { b = p.b.ToString() };
         }
 
-        private AxisPositionXml CreateAxisPosition(fkt p)
+        private AxisPositionXml CreateAxisPosition(AxisPositionElement p)
         {
             if (p == null)
             {
@@ -1893,7 +1893,7 @@ namespace GrapeCity.Documents.Excel
             return new AxisPositionXml { b = p.b.ToString() };
         }
 
-        private TickMarkXml CreateTickMark(fkz p)
+        private TickMarkXml CreateTickMark(TickMarkElement p)
         {
             if (p == null)
             {
@@ -1902,7 +1902,7 @@ namespace GrapeCity.Documents.Excel
             return new TickMarkXml { b = p.b.ToString() };
         }
 
-        private TickLabelPositionXml CreateTickLabelPosition(flb p)
+        private TickLabelPositionXml CreateTickLabelPosition(TickLabelPositionElement p)
         {
             if (p == null)
             {
@@ -1911,7 +1911,7 @@ namespace GrapeCity.Documents.Excel
             return new TickLabelPositionXml { b = p.b.ToString() };
         }
 
-        private CrossesXml CreateCrosses(fkv p)
+        private CrossesXml CreateCrosses(CrossesElement p)
         {
             if (p == null)
             {
@@ -1920,7 +1920,7 @@ namespace GrapeCity.Documents.Excel
             return new CrossesXml { b = p.b.ToString() };
         }
 
-        private CrossBetweenXml CreateCrossBetween(fkx p)
+        private CrossBetweenXml CreateCrossBetween(CrossBetweenElement p)
         {
             if (p == null)
             {
@@ -1929,7 +1929,7 @@ namespace GrapeCity.Documents.Excel
             return new CrossBetweenXml { b = p.b.ToString() };
         }
 
-        private AxisUnitXml CreateAxisUnit(flf p)
+        private AxisUnitXml CreateAxisUnit(AxisUnitElement p)
         {
             if (p == null)
             {
@@ -1938,7 +1938,7 @@ namespace GrapeCity.Documents.Excel
             return new AxisUnitXml { b = new BoxSizeInfo { c = p.b } };
         }
 
-        private DisplayUnitsXml CreateDisplayUnits(fln p)
+        private DisplayUnitsXml CreateDisplayUnits(DisplayUnits p)
         {
             if (p == null)
             {
@@ -1953,7 +1953,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private BuiltInUnitXml CreateBuiltInUnit(flh p)
+        private BuiltInUnitXml CreateBuiltInUnit(BuiltInUnitElement p)
         {
             if (p == null)
             {
@@ -1962,7 +1962,7 @@ namespace GrapeCity.Documents.Excel
             return new BuiltInUnitXml { b = p.c.ToString() };
         }
 
-        private DisplayUnitsLabelXml CreateDisplayUnitsLabel(flm p)
+        private DisplayUnitsLabelXml CreateDisplayUnitsLabel(DisplayUnitsLabel p)
         {
             if (p == null)
             {
@@ -1977,7 +1977,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private LabelAlignmentXml CreateLabelAlignment(fhy p)
+        private LabelAlignmentXml CreateLabelAlignment(LabelAlignmentElement p)
         {
             if (p == null)
             {
@@ -1986,7 +1986,7 @@ namespace GrapeCity.Documents.Excel
             return new LabelAlignmentXml { b = p.b.ToString() };
         }
 
-        private LabelOffsetXml CreateLabelOffset(fls p)
+        private LabelOffsetXml CreateLabelOffset(LabelOffsetElement p)
         {
             if (p == null)
             {
@@ -1995,7 +1995,7 @@ namespace GrapeCity.Documents.Excel
             return new LabelOffsetXml { b = ElementModel.b(p.b) };
         }
 
-        private SkipXml CreateSkip(flc p)
+        private SkipXml CreateSkip(SkipElement p)
         {
             if (p == null)
             {
@@ -2004,7 +2004,7 @@ namespace GrapeCity.Documents.Excel
             return new SkipXml { b = ElementModel.b(p.b) };
         }
 
-        private TimeUnitXml CreateTimeUnit(fle p)
+        private TimeUnitXml CreateTimeUnit(TimeUnitElement p)
         {
             if (p == null)
             {

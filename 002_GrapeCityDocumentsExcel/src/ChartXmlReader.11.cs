@@ -606,9 +606,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Reads nvSpPr: cNvPr and cNvSpPr, with no attributes.
         /// </summary>
-        public static GrapeCity.Documents.Excel.Drawing.OOModels.fxw ReadNonVisualShapeProps(XmlReader reader)
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualShapeModel ReadNonVisualShapeProps(XmlReader reader)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.fxw result = new GrapeCity.Documents.Excel.Drawing.OOModels.fxw();
+            GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualShapeModel result = new GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualShapeModel();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return result;
             if (reader.IsEmptyElement)

@@ -391,9 +391,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads run properties: attributes first, then child elements. A repeated child replaces
         /// the earlier value of its property.
         /// </summary>
-        public static fzx ReadRunProperties2(System.Xml.XmlReader reader)
+        public static RunPropertiesModel ReadRunProperties2(System.Xml.XmlReader reader)
         {
-            var oObj = new fzx();
+            var oObj = new RunPropertiesModel();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             for (var iAttr = 0; iAttr < reader.AttributeCount; iAttr++)
@@ -725,9 +725,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads one tab stop. pos is a DrawingML coordinate in EMU (914400 per inch), stored
         /// unscaled.
         /// </summary>
-        public static gab ReadTabStop(System.Xml.XmlReader reader)
+        public static TabStopModel ReadTabStop(System.Xml.XmlReader reader)
         {
-            var oObj = new gab();
+            var oObj = new TabStopModel();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             for (var iAttr = 0; iAttr < reader.AttributeCount; iAttr++)
@@ -756,9 +756,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Tab stops are appended in document order.
         /// </summary>
-        public static gac ReadTabList(System.Xml.XmlReader reader)
+        public static TabStopListModel ReadTabList(System.Xml.XmlReader reader)
         {
-            var oObj = new gac();
+            var oObj = new TabStopListModel();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             if (reader.IsEmptyElement) return oObj;

@@ -314,8 +314,8 @@ namespace GrapeCity.Documents.Excel {
     /// Reads the legend attributes first, then its child elements. The reader must be on the legend
     /// start tag.
     /// </summary>
-    public static fhb ReadLegend(System.Xml.XmlReader reader) {
-      fhb obj = new fhb();
+    public static ChartTitleModel ReadLegend(System.Xml.XmlReader reader) {
+      ChartTitleModel obj = new ChartTitleModel();
       if (reader.IsEmptyElement && !reader.HasAttributes) return obj;
       while (reader.MoveToNextAttribute()) {
         switch (reader.LocalName) {
@@ -609,8 +609,8 @@ namespace GrapeCity.Documents.Excel {
     /// <summary>
     /// ushort caps the scale at 65535, and larger or negative text throws.
     /// </summary>
-    public static BubbleScaleElement ReadBubbleScale(System.Xml.XmlReader reader) {
-      BubbleScaleElement obj = new BubbleScaleElement();
+    public static GapAmountElement ReadBubbleScale(System.Xml.XmlReader reader) {
+      GapAmountElement obj = new GapAmountElement();
       if (reader.IsEmptyElement && !reader.HasAttributes) return obj;
       while (reader.MoveToNextAttribute()) {
         switch (reader.LocalName) {
@@ -627,8 +627,8 @@ namespace GrapeCity.Documents.Excel {
     /// <summary>
     /// Used wherever a signed value in -128..127 is stored. Text outside that range throws.
     /// </summary>
-    public static SignedByteValueElement ReadSignedByteValue(System.Xml.XmlReader reader) {
-      SignedByteValueElement obj = new SignedByteValueElement();
+    public static OverlapElement ReadSignedByteValue(System.Xml.XmlReader reader) {
+      OverlapElement obj = new OverlapElement();
       if (reader.IsEmptyElement && !reader.HasAttributes) return obj;
       while (reader.MoveToNextAttribute()) {
         switch (reader.LocalName) {
@@ -657,8 +657,8 @@ namespace GrapeCity.Documents.Excel {
       return obj;
     }
 
-    public static UnsignedIntValueElement ReadUnsignedIntValue2(System.Xml.XmlReader reader) {
-      UnsignedIntValueElement obj = new UnsignedIntValueElement();
+    public static BubbleScalePercentElement ReadUnsignedIntValue2(System.Xml.XmlReader reader) {
+      BubbleScalePercentElement obj = new BubbleScalePercentElement();
       if (reader.IsEmptyElement && !reader.HasAttributes) return obj;
       while (reader.MoveToNextAttribute()) {
         switch (reader.LocalName) {
@@ -673,8 +673,8 @@ namespace GrapeCity.Documents.Excel {
       return obj;
     }
 
-    public static EnumValueElement ReadEnumValueElement(System.Xml.XmlReader reader) {
-      EnumValueElement obj = new EnumValueElement();
+    public static SizeRepresentsElement ReadEnumValueElement(System.Xml.XmlReader reader) {
+      SizeRepresentsElement obj = new SizeRepresentsElement();
       if (reader.IsEmptyElement && !reader.HasAttributes) return obj;
       while (reader.MoveToNextAttribute()) {
         switch (reader.LocalName) {
@@ -706,8 +706,8 @@ namespace GrapeCity.Documents.Excel {
       return obj;
     }
 
-    public static ByteValueElement ReadByteValue(System.Xml.XmlReader reader) {
-      ByteValueElement obj = new ByteValueElement();
+    public static HoleSizeElement ReadByteValue(System.Xml.XmlReader reader) {
+      HoleSizeElement obj = new HoleSizeElement();
       if (reader.IsEmptyElement && !reader.HasAttributes) return obj;
       while (reader.MoveToNextAttribute()) {
         switch (reader.LocalName) {
@@ -721,8 +721,8 @@ namespace GrapeCity.Documents.Excel {
       return obj;
     }
 
-    public static EnumOptionElement ReadEnumOptionElement(System.Xml.XmlReader reader) {
-      EnumOptionElement obj = new EnumOptionElement();
+    public static SplitTypeElement ReadEnumOptionElement(System.Xml.XmlReader reader) {
+      SplitTypeElement obj = new SplitTypeElement();
       if (reader.IsEmptyElement && !reader.HasAttributes) return obj;
       while (reader.MoveToNextAttribute()) {
         switch (reader.LocalName) {
@@ -740,8 +740,8 @@ namespace GrapeCity.Documents.Excel {
     /// Each secondPiePt is appended in document order, and repeats are kept. Other children are
     /// ignored.
     /// </summary>
-    public static SecondPiePoints ReadSecondPiePoints(System.Xml.XmlReader reader) {
-      SecondPiePoints obj = new SecondPiePoints();
+    public static CustomSplitElement ReadSecondPiePoints(System.Xml.XmlReader reader) {
+      CustomSplitElement obj = new CustomSplitElement();
       if (reader.IsEmptyElement && !reader.HasAttributes) return obj;
       if (reader.IsEmptyElement) return obj;
       int depth = reader.Depth;
@@ -774,8 +774,8 @@ namespace GrapeCity.Documents.Excel {
     }
 
     // numFmt
-    public static fhw ReadNumberFormat(System.Xml.XmlReader reader) {
-      fhw obj = new fhw();
+    public static ChartNumberFormat ReadNumberFormat(System.Xml.XmlReader reader) {
+      ChartNumberFormat obj = new ChartNumberFormat();
       if (reader.IsEmptyElement && !reader.HasAttributes) return obj;
       while (reader.MoveToNextAttribute()) {
         switch (reader.LocalName) {
@@ -794,8 +794,8 @@ namespace GrapeCity.Documents.Excel {
       return obj;
     }
 
-    public static TextAlignmentElement ReadTextAlignment(System.Xml.XmlReader reader) {
-      TextAlignmentElement obj = new TextAlignmentElement();
+    public static LabelAlignmentElement ReadTextAlignment(System.Xml.XmlReader reader) {
+      LabelAlignmentElement obj = new LabelAlignmentElement();
       if (reader.IsEmptyElement && !reader.HasAttributes) return obj;
       while (reader.MoveToNextAttribute()) {
         switch (reader.LocalName) {
@@ -825,8 +825,8 @@ namespace GrapeCity.Documents.Excel {
     }
 
     // dLbl
-    public static DataLabel ReadDataLabel(System.Xml.XmlReader reader) {
-      DataLabel obj = new DataLabel();
+    public static ChartDataLabel ReadDataLabel(System.Xml.XmlReader reader) {
+      ChartDataLabel obj = new ChartDataLabel();
       if (reader.IsEmptyElement && !reader.HasAttributes) return obj;
       if (reader.IsEmptyElement) return obj;
       bool attemptRead = false;

@@ -497,9 +497,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Only spPr is stored. Other children are read through and not kept.
         /// </summary>
-        public static UpDownBarsElement ReadUpDownBars(XmlReader reader)
+        public static UpDownBar ReadUpDownBars(XmlReader reader)
         {
-            UpDownBarsElement result = new UpDownBarsElement();
+            UpDownBar result = new UpDownBar();
             if (!reader.IsEmptyElement || reader.HasAttributes)
             {
                 if (!reader.IsEmptyElement)
@@ -531,9 +531,9 @@ namespace GrapeCity.Documents.Excel
         /// upBars and downBars share one reader but are stored in different members. A second
         /// upBars replaces the first.
         /// </summary>
-        public static BarChartGroupElement ReadBarChartGroup(XmlReader reader)
+        public static UpDownBars ReadBarChartGroup(XmlReader reader)
         {
-            BarChartGroupElement result = new BarChartGroupElement();
+            UpDownBars result = new UpDownBars();
             if (!reader.IsEmptyElement || reader.HasAttributes)
             {
                 if (!reader.IsEmptyElement)
@@ -1170,9 +1170,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// The value must name an EnumValue2 member exactly, otherwise Enum.Parse throws.
         /// </summary>
-        public static EnumValueElement2 ReadEnumValueElement2(XmlReader reader)
+        public static GroupingElement ReadEnumValueElement2(XmlReader reader)
         {
-            EnumValueElement2 result = new EnumValueElement2();
+            GroupingElement result = new GroupingElement();
             if (!reader.IsEmptyElement || reader.HasAttributes)
             {
                 while (reader.MoveToNextAttribute())
@@ -1190,9 +1190,9 @@ namespace GrapeCity.Documents.Excel
         /// Only spPr is stored. Other children are read through, and a repeated spPr replaces the
         /// earlier one.
         /// </summary>
-        public static SeriesFormatElement ReadSeriesFormat(XmlReader reader)
+        public static ChartLines ReadSeriesFormat(XmlReader reader)
         {
-            SeriesFormatElement result = new SeriesFormatElement();
+            ChartLines result = new ChartLines();
             if (!reader.IsEmptyElement || reader.HasAttributes)
             {
                 if (!reader.IsEmptyElement)

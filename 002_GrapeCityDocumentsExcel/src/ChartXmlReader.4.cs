@@ -229,9 +229,9 @@ internal partial class ChartXmlReader
         return stockChart;
     }
 
-    public static ScatterStyleHolder ReadScatterStyle(XmlReader reader)
+    public static ScatterStyleElement ReadScatterStyle(XmlReader reader)
     {
-        ScatterStyleHolder scatterStyle = new ScatterStyleHolder();
+        ScatterStyleElement scatterStyle = new ScatterStyleElement();
         // An empty element without attributes carries no val, so Value stays at its default.
         if (reader.IsEmptyElement && !reader.HasAttributes)
         {
@@ -310,9 +310,9 @@ internal partial class ChartXmlReader
         return scatterChart;
     }
 
-    public static RadarStyleHolder ReadRadarStyle(XmlReader reader)
+    public static RadarStyleElement ReadRadarStyle(XmlReader reader)
     {
-        RadarStyleHolder radarStyle = new RadarStyleHolder();
+        RadarStyleElement radarStyle = new RadarStyleElement();
         if (reader.IsEmptyElement && !reader.HasAttributes)
         {
             return radarStyle;
@@ -386,9 +386,9 @@ internal partial class ChartXmlReader
         return radarChart;
     }
 
-    public static GroupingHolder ReadGrouping(XmlReader reader)
+    public static BarGroupingElement ReadGrouping(XmlReader reader)
     {
-        GroupingHolder grouping = new GroupingHolder();
+        BarGroupingElement grouping = new BarGroupingElement();
         if (reader.IsEmptyElement && !reader.HasAttributes)
         {
             return grouping;
@@ -406,9 +406,9 @@ internal partial class ChartXmlReader
         return grouping;
     }
 
-    public static BarDirectionHolder ReadBarDirection(XmlReader reader)
+    public static BarDirectionElement ReadBarDirection(XmlReader reader)
     {
-        BarDirectionHolder barDirection = new BarDirectionHolder();
+        BarDirectionElement barDirection = new BarDirectionElement();
         if (reader.IsEmptyElement && !reader.HasAttributes)
         {
             return barDirection;
@@ -848,9 +848,9 @@ internal partial class ChartXmlReader
         return doughnutChart;
     }
 
-    public static OfPieTypeHolder ReadOfPieType(XmlReader reader)
+    public static OfPieTypeElement ReadOfPieType(XmlReader reader)
     {
-        OfPieTypeHolder ofPieType = new OfPieTypeHolder();
+        OfPieTypeElement ofPieType = new OfPieTypeElement();
         if (reader.IsEmptyElement && !reader.HasAttributes)
         {
             return ofPieType;
@@ -1010,9 +1010,9 @@ internal partial class ChartXmlReader
     /// <summary>
     /// Reads a band format entry. Only idx and spPr are taken; all other children are ignored.
     /// </summary>
-    public static fkn ReadDataPoint2(XmlReader reader)
+    public static BandFormat ReadDataPoint2(XmlReader reader)
     {
-        fkn dataPoint = new fkn();
+        BandFormat dataPoint = new BandFormat();
         if (reader.IsEmptyElement && !reader.HasAttributes)
         {
             return dataPoint;
@@ -1055,9 +1055,9 @@ internal partial class ChartXmlReader
     /// <summary>
     /// Collects every bandFmt in order, plus the dumy flag.
     /// </summary>
-    public static BandFormatsModel ReadBandFormats(XmlReader reader)
+    public static BandFormats ReadBandFormats(XmlReader reader)
     {
-        BandFormatsModel bandFormats = new BandFormatsModel();
+        BandFormats bandFormats = new BandFormats();
         if (reader.IsEmptyElement && !reader.HasAttributes)
         {
             return bandFormats;
@@ -1215,9 +1215,9 @@ internal partial class ChartXmlReader
         return surface3DChart;
     }
 
-    public static fkt ReadShape(XmlReader reader)
+    public static AxisPositionElement ReadShape(XmlReader reader)
     {
-        fkt shape = new fkt();
+        AxisPositionElement shape = new AxisPositionElement();
         if (reader.IsEmptyElement && !reader.HasAttributes)
         {
             return shape;
@@ -1234,9 +1234,9 @@ internal partial class ChartXmlReader
         return shape;
     }
 
-    public static fkv ReadDisplayBlanksAs(XmlReader reader)
+    public static CrossesElement ReadDisplayBlanksAs(XmlReader reader)
     {
-        fkv displayBlanks = new fkv();
+        CrossesElement displayBlanks = new CrossesElement();
         if (reader.IsEmptyElement && !reader.HasAttributes)
         {
             return displayBlanks;

@@ -9,9 +9,9 @@ namespace GrapeCity.Documents.Excel
 	/// </summary>	
 	internal partial class ChartXmlReader
 	{
-		public static fkx ReadCrossBetween(System.Xml.XmlReader r)
+		public static CrossBetweenElement ReadCrossBetween(System.Xml.XmlReader r)
 		{
-			fkx a = new fkx();
+			CrossBetweenElement a = new CrossBetweenElement();
 
 			// Returns defaults for a bare empty element. An empty element that carries attributes
 			// still falls through, because its data is in the "val" attribute.
@@ -33,9 +33,9 @@ namespace GrapeCity.Documents.Excel
 			return a;
 		}
 
-		public static fkz ReadTickMark(System.Xml.XmlReader r)
+		public static TickMarkElement ReadTickMark(System.Xml.XmlReader r)
 		{
-			fkz a = new fkz();
+			TickMarkElement a = new TickMarkElement();
 
 			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
@@ -50,9 +50,9 @@ namespace GrapeCity.Documents.Excel
 			return a;
 		}
 
-		public static flb ReadTickLabelPosition(System.Xml.XmlReader r)
+		public static TickLabelPositionElement ReadTickLabelPosition(System.Xml.XmlReader r)
 		{
-			flb a = new flb();
+			TickLabelPositionElement a = new TickLabelPositionElement();
 
 			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
@@ -67,9 +67,9 @@ namespace GrapeCity.Documents.Excel
 			return a;
 		}
 
-		public static TickSkip ReadTickSkip(System.Xml.XmlReader r)
+		public static SkipElement ReadTickSkip(System.Xml.XmlReader r)
 		{
-			TickSkip a = new TickSkip();
+			SkipElement a = new SkipElement();
 
 			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
@@ -86,9 +86,9 @@ namespace GrapeCity.Documents.Excel
 			return a;
 		}
 
-		public static fle ReadTimeUnit(System.Xml.XmlReader r)
+		public static TimeUnitElement ReadTimeUnit(System.Xml.XmlReader r)
 		{
-			fle a = new fle();
+			TimeUnitElement a = new TimeUnitElement();
 
 			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
@@ -103,9 +103,9 @@ namespace GrapeCity.Documents.Excel
 			return a;
 		}
 
-		public static UnitValue ReadUnitValue(System.Xml.XmlReader r)
+		public static AxisUnitElement ReadUnitValue(System.Xml.XmlReader r)
 		{
-			UnitValue a = new UnitValue();
+			AxisUnitElement a = new AxisUnitElement();
 
 			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
@@ -122,9 +122,9 @@ namespace GrapeCity.Documents.Excel
 			return a;
 		}
 
-		public static flh ReadBuiltInUnit(System.Xml.XmlReader r)
+		public static BuiltInUnitElement ReadBuiltInUnit(System.Xml.XmlReader r)
 		{
-			flh a = new flh();
+			BuiltInUnitElement a = new BuiltInUnitElement();
 
 			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
@@ -230,9 +230,9 @@ namespace GrapeCity.Documents.Excel
 			return a;
 		}
 
-		public static DispUnitsLabel ReadDispUnitsLabel(System.Xml.XmlReader r)
+		public static DisplayUnitsLabel ReadDispUnitsLabel(System.Xml.XmlReader r)
 		{
-			DispUnitsLabel a = new DispUnitsLabel();
+			DisplayUnitsLabel a = new DisplayUnitsLabel();
 
 			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
@@ -326,9 +326,9 @@ namespace GrapeCity.Documents.Excel
 			return a;
 		}
 
-		public static flp ReadOrientation(System.Xml.XmlReader r)
+		public static OrientationElement ReadOrientation(System.Xml.XmlReader r)
 		{
-			flp a = new flp();
+			OrientationElement a = new OrientationElement();
 
 			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
@@ -343,9 +343,9 @@ namespace GrapeCity.Documents.Excel
 			return a;
 		}
 
-		public static LogBase ReadLogBase(System.Xml.XmlReader r)
+		public static LogBaseElement ReadLogBase(System.Xml.XmlReader r)
 		{
-			LogBase a = new LogBase();
+			LogBaseElement a = new LogBaseElement();
 
 			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
@@ -362,9 +362,9 @@ namespace GrapeCity.Documents.Excel
 			return a;
 		}
 
-		public static Scaling ReadScaling(System.Xml.XmlReader r)
+		public static AxisScaling ReadScaling(System.Xml.XmlReader r)
 		{
-			Scaling a = new Scaling();
+			AxisScaling a = new AxisScaling();
 
 			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
@@ -414,9 +414,9 @@ namespace GrapeCity.Documents.Excel
 			return a;
 		}
 
-		public static LabelOffset ReadLabelOffset(System.Xml.XmlReader r)
+		public static LabelOffsetElement ReadLabelOffset(System.Xml.XmlReader r)
 		{
-			LabelOffset a = new LabelOffset();
+			LabelOffsetElement a = new LabelOffsetElement();
 
 			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;

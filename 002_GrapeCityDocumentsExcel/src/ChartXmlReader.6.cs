@@ -926,9 +926,9 @@ namespace GrapeCity.Documents.Excel
 		/// throws on an unknown name. The extLst child uses ReadExtensionList, not the WithFlag
 		/// variant used elsewhere here.
 		/// </summary>
-		public static ColorMap ParseColorMapOverride(XmlReader reader)
+		public static ColorMapOverride ParseColorMapOverride(XmlReader reader)
 		{
-			ColorMap result = new ColorMap();
+			ColorMapOverride result = new ColorMapOverride();
 			if (!reader.IsEmptyElement || reader.HasAttributes)
 			{
 				while (reader.MoveToNextAttribute())

@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Excel
         /// schema's fixed sequence, so reordering the blocks below would produce XML that does not
         /// match that sequence.
         /// </summary>
-        public static void WriteRunProperties(XmlWriter writer, string prefix, string localName, string nsUri, fzx runProperties, Drawing.DrawingContext ctx)
+        public static void WriteRunProperties(XmlWriter writer, string prefix, string localName, string nsUri, RunPropertiesModel runProperties, Drawing.DrawingContext ctx)
         {
             WriteStartElement(writer, prefix, localName, nsUri);
             if (runProperties.bs)
@@ -226,7 +226,7 @@ namespace GrapeCity.Documents.Excel
             writer.WriteEndElement();
         }
 
-        public static void WriteTab(XmlWriter writer, string prefix, string localName, string nsUri, gab tab)
+        public static void WriteTab(XmlWriter writer, string prefix, string localName, string nsUri, TabStopModel tab)
         {
             WriteStartElement(writer, prefix, localName, nsUri);
 
@@ -240,7 +240,7 @@ namespace GrapeCity.Documents.Excel
         /// Null entries in the tab list are skipped, so the written list can be shorter than the
         /// source list.
         /// </summary>
-        public static void WriteTabList(XmlWriter writer, string prefix, string localName, string nsUri, gac tabLst)
+        public static void WriteTabList(XmlWriter writer, string prefix, string localName, string nsUri, TabStopListModel tabLst)
         {
             WriteStartElement(writer, prefix, localName, nsUri);
             for (int index1 = 0; index1 < tabLst.c.Count; index1++)
@@ -269,7 +269,7 @@ namespace GrapeCity.Documents.Excel
         /// Used for line spacing and for spacing before and after a paragraph. A percentage and a
         /// point value are each written when present.
         /// </summary>
-        public static void WriteSpacing(XmlWriter writer, string prefix, string localName, string nsUri, gae lnSpc)
+        public static void WriteSpacing(XmlWriter writer, string prefix, string localName, string nsUri, LineSpacing lnSpc)
         {
             WriteStartElement(writer, prefix, localName, nsUri);
 
@@ -910,7 +910,7 @@ namespace GrapeCity.Documents.Excel
                 }
             }
         }
-        private static void CollectShapeBlip(fzx shapeProperty, List<CacheKey> list)
+        private static void CollectShapeBlip(RunPropertiesModel shapeProperty, List<CacheKey> list)
         {
             if (shapeProperty != null)
             {

@@ -93,7 +93,7 @@ namespace GrapeCity.Documents.Excel
                 c.Start("chart");
                 if (chart.o != null)
                 {
-                    M.fhb title = chart.o;
+                    M.ChartTitleModel title = chart.o;
                     c.Start("title");
                     if (title.o.HasValue)
                     {
@@ -223,7 +223,7 @@ namespace GrapeCity.Documents.Excel
                 c.w.WriteEndElement();
             }
 
-            private static void TickMarks(ChartPartXml c, string name, M.fkz marks)
+            private static void TickMarks(ChartPartXml c, string name, M.TickMarkElement marks)
             {
                 if (marks != null)
                 {

@@ -48,7 +48,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (chart.ac != null)
             {
-                M.fnf map = chart.ac;
+                M.ColorMapOverride map = chart.ac;
                 c.Start("clrMapOvr");
                 writer.WriteAttributeString("bg1", map.o.ToString());
                 writer.WriteAttributeString("tx1", map.p.ToString());
@@ -130,7 +130,7 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            internal void Double(string name, M.ffz value)
+            internal void Double(string name, M.DoubleValue value)
             {
                 if (value != null)
                 {
@@ -183,7 +183,7 @@ namespace GrapeCity.Documents.Excel
             }
 
             /// <summary>A line element that holds only its shape properties (gridlines, drop lines, ...).</summary>
-            internal void Lines(string name, M.fji lines)
+            internal void Lines(string name, M.ChartLines lines)
             {
                 if (lines != null)
                 {
@@ -193,7 +193,7 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            internal void NumberFormat(M.fhw format)
+            internal void NumberFormat(M.ChartNumberFormat format)
             {
                 if (format != null)
                 {
@@ -204,14 +204,14 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            internal void Layout(M.fha layout)
+            internal void Layout(M.ChartLayout layout)
             {
                 if (layout == null)
                 {
                     return;
                 }
                 this.Start("layout");
-                M.fgz manual = layout.c;
+                M.ManualLayout manual = layout.c;
                 if (manual != null)
                 {
                     this.Start("manualLayout");
@@ -276,7 +276,7 @@ namespace GrapeCity.Documents.Excel
                 this.w.WriteEndElement();
             }
 
-            internal void Title(string name, M.fhb title)
+            internal void Title(string name, M.ChartTitleModel title)
             {
                 if (title == null)
                 {
@@ -313,7 +313,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (chart.r != null)
                 {
-                    M.fhh view = chart.r;
+                    M.View3D view = chart.r;
                     this.Start("view3D");
                     if (view.h != null)
                     {
@@ -434,7 +434,7 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            private void Grouping(M.fjh grouping)
+            private void Grouping(M.GroupingElement grouping)
             {
                 if (grouping != null)
                 {
@@ -442,7 +442,7 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            private void GapWidth(string name, M.fhk gap)
+            private void GapWidth(string name, M.GapAmountElement gap)
             {
                 if (gap != null)
                 {
@@ -484,7 +484,7 @@ namespace GrapeCity.Documents.Excel
                         {
                             this.Val("overlap", bar.a.b.ToString(CultureInfo.InvariantCulture));
                         }
-                        foreach (M.fji lines in bar.b)
+                        foreach (M.ChartLines lines in bar.b)
                         {
                             this.Lines("serLines", lines);
                         }
@@ -603,7 +603,7 @@ namespace GrapeCity.Documents.Excel
                         {
                             this.Val("secondPieSize", ofPie.f.b.ToString(CultureInfo.InvariantCulture));
                         }
-                        foreach (M.fji lines in ofPie.g)
+                        foreach (M.ChartLines lines in ofPie.g)
                         {
                             this.Lines("serLines", lines);
                         }
@@ -673,7 +673,7 @@ namespace GrapeCity.Documents.Excel
                 this.w.WriteEndElement();
             }
 
-            private void UpDownBars(M.fix bars)
+            private void UpDownBars(M.UpDownBars bars)
             {
                 if (bars == null)
                 {
@@ -696,14 +696,14 @@ namespace GrapeCity.Documents.Excel
                 this.w.WriteEndElement();
             }
 
-            private void BandFormats(M.fko formats)
+            private void BandFormats(M.BandFormats formats)
             {
                 if (formats == null)
                 {
                     return;
                 }
                 this.Start("bandFmts");
-                foreach (M.fkn format in formats.c)
+                foreach (M.BandFormat format in formats.c)
                 {
                     this.Start("bandFmt");
                     this.UInt("idx", format.c);
@@ -874,7 +874,7 @@ namespace GrapeCity.Documents.Excel
                     return;
                 }
                 this.Start("dLbls");
-                foreach (M.fic label in labels.a)
+                foreach (M.ChartDataLabel label in labels.a)
                 {
                     this.Label(label);
                 }
@@ -891,7 +891,7 @@ namespace GrapeCity.Documents.Excel
                 this.w.WriteEndElement();
             }
 
-            private void Label(M.fic label)
+            private void Label(M.ChartDataLabel label)
             {
                 if (label == null)
                 {
@@ -912,7 +912,7 @@ namespace GrapeCity.Documents.Excel
                 this.w.WriteEndElement();
             }
 
-            private void LabelOptions(M.fhw format, M.AxisStyle shape, M.TextPropertiesModel text, M.DataLabelPositionValue position,
+            private void LabelOptions(M.ChartNumberFormat format, M.AxisStyle shape, M.TextPropertiesModel text, M.DataLabelPositionValue position,
                 BooleanValue legendKey, BooleanValue value, BooleanValue category, BooleanValue seriesName,
                 BooleanValue percent, BooleanValue bubbleSize, string separator)
             {
@@ -962,7 +962,7 @@ namespace GrapeCity.Documents.Excel
                 this.Bool("dispEq", trendline.v);
                 if (trendline.w != null)
                 {
-                    M.fin label = trendline.w;
+                    M.TrendlineLabelElement label = trendline.w;
                     this.Start("trendlineLbl");
                     this.Layout(label.g);
                     this.Text(label.h);
@@ -1220,7 +1220,7 @@ namespace GrapeCity.Documents.Excel
                         this.Unit("minorUnit", value.c);
                         if (value.d != null)
                         {
-                            M.fln units = value.d;
+                            M.DisplayUnits units = value.d;
                             this.Start("dispUnits");
                             if (units.e != null)
                             {
@@ -1262,7 +1262,7 @@ namespace GrapeCity.Documents.Excel
                 this.w.WriteEndElement();
             }
 
-            private void Skip(string name, M.flc skip)
+            private void Skip(string name, M.SkipElement skip)
             {
                 if (skip != null)
                 {
@@ -1270,7 +1270,7 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            private void Unit(string name, M.flf unit)
+            private void Unit(string name, M.AxisUnitElement unit)
             {
                 if (unit != null)
                 {
@@ -1278,7 +1278,7 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            private void TimeUnit(string name, M.fle unit)
+            private void TimeUnit(string name, M.TimeUnitElement unit)
             {
                 if (unit != null)
                 {

@@ -140,18 +140,18 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>nvSpPr of a chart's user shape (cdr): cNvPr and cNvSpPr in the chart drawing namespace.</summary>
-        internal static void lr(XmlWriter writer, string prefix, string localName, string ns, fxw nonVisual, DrawingContext context)
+        internal static void lr(XmlWriter writer, string prefix, string localName, string ns, NonVisualShapeModel nonVisual, DrawingContext context)
         {
             WriteShapeNonVisual(writer, prefix, localName, ns, nonVisual, context);
         }
 
         /// <summary>nvSpPr of a sheet's shape (xdr): cNvPr and cNvSpPr in the spreadsheet drawing namespace.</summary>
-        internal static void ls(XmlWriter writer, string prefix, string localName, string ns, fxw nonVisual, DrawingContext context)
+        internal static void ls(XmlWriter writer, string prefix, string localName, string ns, NonVisualShapeModel nonVisual, DrawingContext context)
         {
             WriteShapeNonVisual(writer, prefix, localName, ns, nonVisual, context);
         }
 
-        private static void WriteShapeNonVisual(XmlWriter writer, string prefix, string localName, string ns, fxw nonVisual, DrawingContext context)
+        private static void WriteShapeNonVisual(XmlWriter writer, string prefix, string localName, string ns, NonVisualShapeModel nonVisual, DrawingContext context)
         {
             WriteStartElement(writer, prefix, localName, ns);
             if (nonVisual.c != null)

@@ -661,9 +661,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads the useA attribute, then the clrFrom and clrTo children, each through
         /// ReadColorChoice into its own field.
         /// </summary>
-        public static fvo ReadColorReplace(XmlReader reader)
+        public static BlipColorChange ReadColorReplace(XmlReader reader)
         {
-            fvo item = new fvo();
+            BlipColorChange item = new BlipColorChange();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;
@@ -1074,9 +1074,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads bright and contrast through ReadPercentageValue into c and d. Children are not
         /// consumed.
         /// </summary>
-        public static fvv ReadLuminanceEffect(XmlReader reader)
+        public static LuminanceEffect ReadLuminanceEffect(XmlReader reader)
         {
-            fvv item = new fvv();
+            LuminanceEffect item = new LuminanceEffect();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;

@@ -197,12 +197,12 @@ namespace GrapeCity.Documents.Excel.Drawing
       return ShapeTextBodies.Build(this.sul, txBody, context, cloneCustomPart); // cloneCustomPart
     }
 
-    public OOModels.fxw CreateBodyProperties(OOModels.ShapeBody shape, bool cloneCustomPart = true)
+    public OOModels.NonVisualShapeModel CreateBodyProperties(OOModels.ShapeBody shape, bool cloneCustomPart = true)
     {
       bool cloneX = cloneCustomPart && shape != null && shape.k != null;
       // Existing non-visual parts are reused only when cloning custom parts; otherwise fresh ones
       // are built and filled from this shape.
-      var nonVisualProps = cloneCustomPart && cloneX ? shape.k : new OOModels.fxw();
+      var nonVisualProps = cloneCustomPart && cloneX ? shape.k : new OOModels.NonVisualShapeModel();
       var cNvPr = cloneCustomPart && cloneX && shape.k.c != null ? shape.k.c : new OOModels.BodyModel();
       nonVisualProps.c = this.ce(cNvPr);
       nonVisualProps.d = cloneCustomPart && cloneX && shape.k.d != null ? shape.k.d : new OOModels.NonVisualShapeProperties();
@@ -211,7 +211,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     }
 
 
-    void LoadNonVisualProperties(OOModels.fxw nonVisualProps)
+    void LoadNonVisualProperties(OOModels.NonVisualShapeModel nonVisualProps)
     {
       if (nonVisualProps == null)
         return;

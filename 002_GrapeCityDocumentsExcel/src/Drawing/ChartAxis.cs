@@ -811,7 +811,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        private void LoadScaling(flr scaling)
+        private void LoadScaling(AxisScaling scaling)
         {
             if (scaling == null)
             {
@@ -846,57 +846,57 @@ namespace GrapeCity.Documents.Excel.Drawing
             model.v = new IndexedItem { b = this.ModelId };
             model.w = new IndexedItem { b = crossAxisId };
             model.y = new BooleanValue { c = !this.IsVisible };
-            model.z = new fkt { b = this.position };
+            model.z = new AxisPositionElement { b = this.position };
             model.aa = this.HasMajorGridlines ? this.MajorGridlines.SaveModel(context, reuse) : null;
             model.ab = this.HasMinorGridlines ? this.MinorGridlines.SaveModel(context, reuse) : null;
             model.ac = this.HasTitle ? this.AxisTitle.ToTitleModel(context, false, reuse) : null;
             model.ad = this.TickLabels.SaveLinkedModel(context, reuse).Text;
-            model.ae = new fkz { b = ToModelTickMark(this.MajorTickMark) };
-            model.af = new fkz { b = ToModelTickMark(this.MinorTickMark) };
-            model.ag = new flb { b = ToModelTickLabelPosition(this.TickLabelPosition) };
+            model.ae = new TickMarkElement { b = ToModelTickMark(this.MajorTickMark) };
+            model.af = new TickMarkElement { b = ToModelTickMark(this.MinorTickMark) };
+            model.ag = new TickLabelPositionElement { b = ToModelTickLabelPosition(this.TickLabelPosition) };
             model.ah = this.Format.ToModel(context, reuse);
             model.aj = null;
             model.ak = null;
             if (this.Crosses == AxisCrosses.Custom)
             {
-                model.ak = (ffz)this.CrossesAt;
+                model.ak = (DoubleValue)this.CrossesAt;
             }
             else
             {
-                model.aj = new fkv { b = this.Crosses == AxisCrosses.Maximum ? CrossesValue.max : this.Crosses == AxisCrosses.Minimum ? CrossesValue.min : CrossesValue.autoZero };
+                model.aj = new CrossesElement { b = this.Crosses == AxisCrosses.Maximum ? CrossesValue.max : this.Crosses == AxisCrosses.Minimum ? CrossesValue.min : CrossesValue.autoZero };
             }
-            model.x = new flr
+            model.x = new AxisScaling
             {
-                f = this.ScaleType == ScaleType.Logarithmic ? new flq { b = this.LogBase } : null,
-                g = new flp { b = this.ReversePlotOrder ? AxisOrientation.maxMin : AxisOrientation.minMax },
-                h = this.MaximumScaleIsAuto ? null : (ffz)this.maximumScale,
-                i = this.MinimumScaleIsAuto ? null : (ffz)this.minimumScale,
+                f = this.ScaleType == ScaleType.Logarithmic ? new LogBaseElement { b = this.LogBase } : null,
+                g = new OrientationElement { b = this.ReversePlotOrder ? AxisOrientation.maxMin : AxisOrientation.minMax },
+                h = this.MaximumScaleIsAuto ? null : (DoubleValue)this.maximumScale,
+                i = this.MinimumScaleIsAuto ? null : (DoubleValue)this.minimumScale,
                 j = model.x?.j
             };
             switch (model)
             {
                 case OOModels.ValueAxis value:
-                    value.a = new fkx { b = this.IsBetweenCategories ? CrossBetween.between : CrossBetween.midCat };
-                    value.b = this.MajorUnitIsAuto ? null : new flf { b = this.majorUnit };
-                    value.c = this.MinorUnitIsAuto ? null : new flf { b = this.minorUnit };
+                    value.a = new CrossBetweenElement { b = this.IsBetweenCategories ? CrossBetween.between : CrossBetween.midCat };
+                    value.b = this.MajorUnitIsAuto ? null : new AxisUnitElement { b = this.majorUnit };
+                    value.c = this.MinorUnitIsAuto ? null : new AxisUnitElement { b = this.minorUnit };
                     value.d = this.DisplayUnit == DisplayUnit.None ? null : this.DisplayUnitLabel.SaveModel(context, reuse);
                     break;
                 case OOModels.CategoryAxis category:
                     category.a = new BooleanValue { c = this.categoryType == default(CategoryType) };
-                    category.d = this.IsTickLabelSpacingAuto ? null : new flc { b = this.TickLabelSpacing };
-                    category.e = this.TickMarkSpacing == 1 ? null : new flc { b = this.TickMarkSpacing };
+                    category.d = this.IsTickLabelSpacingAuto ? null : new SkipElement { b = this.TickLabelSpacing };
+                    category.e = this.TickMarkSpacing == 1 ? null : new SkipElement { b = this.TickMarkSpacing };
                     category.f = new BooleanValue { c = this.NoMultiLevelLabels };
                     break;
                 case OOModels.DateAxis date:
-                    date.c = new fle { b = ToModelTimeUnit(this.BaseUnit) };
-                    date.d = this.MajorUnitIsAuto ? null : new flf { b = this.majorUnit };
-                    date.e = this.MajorUnitIsAuto ? null : new fle { b = ToModelTimeUnit(this.MajorUnitScale) };
-                    date.f = this.MinorUnitIsAuto ? null : new flf { b = this.minorUnit };
-                    date.g = this.MinorUnitIsAuto ? null : new fle { b = ToModelTimeUnit(this.MinorUnitScale) };
+                    date.c = new TimeUnitElement { b = ToModelTimeUnit(this.BaseUnit) };
+                    date.d = this.MajorUnitIsAuto ? null : new AxisUnitElement { b = this.majorUnit };
+                    date.e = this.MajorUnitIsAuto ? null : new TimeUnitElement { b = ToModelTimeUnit(this.MajorUnitScale) };
+                    date.f = this.MinorUnitIsAuto ? null : new AxisUnitElement { b = this.minorUnit };
+                    date.g = this.MinorUnitIsAuto ? null : new TimeUnitElement { b = ToModelTimeUnit(this.MinorUnitScale) };
                     break;
                 case OOModels.SeriesAxis series:
-                    series.a = this.IsTickLabelSpacingAuto ? null : new flc { b = this.TickLabelSpacing };
-                    series.b = this.TickMarkSpacing == 1 ? null : new flc { b = this.TickMarkSpacing };
+                    series.a = this.IsTickLabelSpacingAuto ? null : new SkipElement { b = this.TickLabelSpacing };
+                    series.b = this.TickMarkSpacing == 1 ? null : new SkipElement { b = this.TickMarkSpacing };
                     break;
             }
             return model;

@@ -248,7 +248,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        private static ChartType GetBarType(fjw direction, fju grouping, bool is3D)
+        private static ChartType GetBarType(BarDirectionElement direction, BarGroupingElement grouping, bool is3D)
         {
             bool horizontal = direction != null && direction.c == BarDirection.bar;
             BarGrouping kind = grouping != null ? grouping.c : BarGrouping.clustered;
@@ -265,7 +265,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        private static ChartType GetLineType(fjh grouping, bool markers)
+        private static ChartType GetLineType(GroupingElement grouping, bool markers)
         {
             ChartGrouping kind = grouping != null ? grouping.b : ChartGrouping.standard;
             switch (kind)
@@ -279,7 +279,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        private static ChartType Pick(fjh grouping, ChartType standard, ChartType stacked, ChartType percentStacked)
+        private static ChartType Pick(GroupingElement grouping, ChartType standard, ChartType stacked, ChartType percentStacked)
         {
             ChartGrouping kind = grouping != null ? grouping.b : ChartGrouping.standard;
             return kind == ChartGrouping.stacked ? stacked : kind == ChartGrouping.percentStacked ? percentStacked : standard;

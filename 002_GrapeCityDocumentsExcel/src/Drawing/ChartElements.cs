@@ -75,7 +75,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private readonly TextFrame textFrame;
 
-        private fhb stored;
+        private ChartTitleModel stored;
 
         private bool isOverlay;
 
@@ -132,7 +132,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// Takes the title from the chart part: its format, overlay and text (the given text, or
         /// only the text properties when the title shows its default text).
         /// </summary>
-        public void LoadFromModel(fhb model, DrawingContext2 context)
+        public void LoadFromModel(ChartTitleModel model, DrawingContext2 context)
         {
             this.stored = model;
             if (model == null)
@@ -156,9 +156,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// default text only with its text properties. An extended chart's title always carries its
         /// text, since its part has no default title text.
         /// </summary>
-        public fhb ToTitleModel(DrawingContext2 context, bool isChartEx, bool reuse = true)
+        public ChartTitleModel ToTitleModel(DrawingContext2 context, bool isChartEx, bool reuse = true)
         {
-            fhb model = (this.stored != null) ? (reuse ? this.stored : this.stored.a()) : new fhb();
+            ChartTitleModel model = (this.stored != null) ? (reuse ? this.stored : this.stored.a()) : new ChartTitleModel();
             model.l = this.b(context, reuse);
             model.k = new BooleanValue { c = this.isOverlay };
             fgo text = this.Block.azu(context, reuse);
@@ -295,7 +295,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         private PlotArea stored;
 
         /// <summary>The plot area's layout as the part gave it (null: none), which the chart view lays the plots out by.</summary>
-        internal fha Layout => this.stored?.h;
+        internal ChartLayout Layout => this.stored?.h;
 
         public ChartDataLabels(Chart2 chart)
         {
@@ -736,7 +736,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         private Legend stored;
 
         /// <summary>The legend's layout as the part gave it (null: none), which the chart view places the legend by.</summary>
-        internal fha Layout => this.stored?.l;
+        internal ChartLayout Layout => this.stored?.l;
 
         public ChartLegend(Chart2 chart)
         {

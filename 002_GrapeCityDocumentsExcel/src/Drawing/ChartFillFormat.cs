@@ -293,7 +293,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private bool visible = true;
 
-        private fhh stored;
+        private View3D stored;
 
         /// <summary>Whether a setting was changed or loaded.</summary>
         public bool HasChanges { get; private set; }
@@ -369,7 +369,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.stored = info.View;
             this.Scene = info.Scene;
             this.Shape3D = info.Shape3D;
-            fhh view = info.View;
+            View3D view = info.View;
             if (view != null)
             {
                 if (view.h != null)
@@ -403,12 +403,12 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>The 3-D view (the loaded one, or a copy without reuse, with the settings written over it) with the scene and shape.</summary>
         public ThreeDModelInfo ToModel(DrawingContext2 context, bool reuse = true)
         {
-            fhh view = (this.stored != null && reuse) ? this.stored : new fhh { n = this.stored?.n };
-            view.h = new fhc { b = (sbyte)Math.Round(this.rotationX) };
-            view.j = new fhe { b = (ushort)Math.Round(this.rotationY) };
-            view.i = new fhd { b = (ushort)this.heightPercent };
-            view.k = new fhf { b = (ushort)this.depthPercent };
-            view.m = new fhg { b = (byte)this.perspective };
+            View3D view = (this.stored != null && reuse) ? this.stored : new View3D { n = this.stored?.n };
+            view.h = new RotationXElement { b = (sbyte)Math.Round(this.rotationX) };
+            view.j = new RotationYElement { b = (ushort)Math.Round(this.rotationY) };
+            view.i = new HeightPercentElement { b = (ushort)this.heightPercent };
+            view.k = new DepthPercentElement { b = (ushort)this.depthPercent };
+            view.m = new PerspectiveElement { b = (byte)this.perspective };
             view.l = new BooleanValue { c = this.rightAngleAxes };
             return new ThreeDModelInfo
             {
@@ -423,7 +423,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     internal class ThreeDModelInfo
     {
         /// <summary>The chart's 3-D view (c:view3D).</summary>
-        public fhh View { get; set; }
+        public View3D View { get; set; }
 
         /// <summary>The 3-D scene of the chart space's shape properties.</summary>
         public Scene3D Scene { get; set; }

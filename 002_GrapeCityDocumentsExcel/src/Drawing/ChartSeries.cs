@@ -84,7 +84,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         private List<GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionItem> extensions = new List<GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionItem>();
         private readonly List<uint> axisIds = new List<uint>();
 
-        private GrapeCity.Documents.Excel.Drawing.OOModels.ftn colorPalette;
+        private GrapeCity.Documents.Excel.Drawing.OOModels.ColorPalette colorPalette;
 
         private bool isNameLoaded;
         private bool autoPlotOrder = true;
@@ -117,12 +117,12 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase cachedModel;
         private GrapeCity.Documents.Excel.Drawing.OOModels.ftf extendedModel;
-        private List<GrapeCity.Documents.Excel.Drawing.OOModels.fqb> axisIdModels;
-        private GrapeCity.Documents.Excel.Drawing.OOModels.ftg dataRefsModel;
-        private GrapeCity.Documents.Excel.Drawing.OOModels.fpx layoutPropertiesModel;
-        private GrapeCity.Documents.Excel.Drawing.OOModels.fsx formatOverridesModel;
-        private GrapeCity.Documents.Excel.Drawing.OOModels.fsq layoutSettingsModel;
-        private GrapeCity.Documents.Excel.Drawing.OOModels.fsm extraOptionsModel;
+        private List<GrapeCity.Documents.Excel.Drawing.OOModels.ChartExAxisId> axisIdModels;
+        private GrapeCity.Documents.Excel.Drawing.OOModels.ChartExSeriesData dataRefsModel;
+        private GrapeCity.Documents.Excel.Drawing.OOModels.ValueColors layoutPropertiesModel;
+        private GrapeCity.Documents.Excel.Drawing.OOModels.ValueColorPositions formatOverridesModel;
+        private GrapeCity.Documents.Excel.Drawing.OOModels.ChartExLayoutProperties layoutSettingsModel;
+        private GrapeCity.Documents.Excel.Drawing.OOModels.Geography extraOptionsModel;
         private GrapeCity.Documents.Excel.Drawing.OOModels.SeriesText seriesTextModel;
 
         /// <summary>
@@ -152,9 +152,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// LoadExtendedModel). It has six accent colours and nine brightness rows, consumed by
         /// BuildCycleColors.
         /// </summary>
-        private GrapeCity.Documents.Excel.Drawing.OOModels.ftn CreateDefaultColorPalette()
+        private GrapeCity.Documents.Excel.Drawing.OOModels.ColorPalette CreateDefaultColorPalette()
         {
-            return new GrapeCity.Documents.Excel.Drawing.OOModels.ftn()
+            return new GrapeCity.Documents.Excel.Drawing.OOModels.ColorPalette()
             {
                 k = "cycle",
                 j = "10",
@@ -164,18 +164,18 @@ namespace GrapeCity.Documents.Excel.Drawing
                     new GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor() { bf = PresetColorName.accent4},
                     new GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor() { bf = PresetColorName.accent5},
                     new GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor() { bf = PresetColorName.accent6},},
-                h = {new GrapeCity.Documents.Excel.Drawing.OOModels.ftl(),
-                    new GrapeCity.Documents.Excel.Drawing.OOModels.ftl() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 60000} },
-                    new GrapeCity.Documents.Excel.Drawing.OOModels.ftl() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 80000},
+                h = {new GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation(),
+                    new GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 60000} },
+                    new GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 80000},
                         d = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 20000} },
-                    new GrapeCity.Documents.Excel.Drawing.OOModels.ftl() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 80000} },
-                    new GrapeCity.Documents.Excel.Drawing.OOModels.ftl() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 60000},
+                    new GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 80000} },
+                    new GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 60000},
                         d = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 40000} },
-                    new GrapeCity.Documents.Excel.Drawing.OOModels.ftl() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 50000} },
-                    new GrapeCity.Documents.Excel.Drawing.OOModels.ftl() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 70000},
+                    new GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 50000} },
+                    new GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 70000},
                         d = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 30000} },
-                    new GrapeCity.Documents.Excel.Drawing.OOModels.ftl() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 70000} },
-                    new GrapeCity.Documents.Excel.Drawing.OOModels.ftl() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 50000},
+                    new GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 70000} },
+                    new GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 50000},
                         d = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 50000} } }
             };
         }
@@ -1195,7 +1195,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             return null;
         }
-        private List<ColorFill> BuildColorList(GrapeCity.Documents.Excel.Drawing.OOModels.ftn fills, int count)
+        private List<ColorFill> BuildColorList(GrapeCity.Documents.Excel.Drawing.OOModels.ColorPalette fills, int count)
         {
             var colors = fills.g;
             var bright = fills.h;
@@ -1215,7 +1215,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        private List<ColorFill> BuildReversedLinearColors(List<GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor> colors, List<GrapeCity.Documents.Excel.Drawing.OOModels.ftl> brights, int count)
+        private List<ColorFill> BuildReversedLinearColors(List<GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor> colors, List<GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation> brights, int count)
         {
             // Same colours as the linear method, assigned from the last point backwards.
             var fillList = this.BuildLinearColors(colors, brights, count);
@@ -1223,7 +1223,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return fillList;
         }
 
-        private List<ColorFill> BuildCycleColors(List<GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor> colors, List<GrapeCity.Documents.Excel.Drawing.OOModels.ftl> brights, int count)
+        private List<ColorFill> BuildCycleColors(List<GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor> colors, List<GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation> brights, int count)
         {
             int colorCount = colors.Count;
             List<ColorFill> fillList = new List<ColorFill>();
@@ -1245,7 +1245,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     // full pass over the colours. With 6 colours and 9 brightness rows, points
                     // 0..5 use row 0, points 6..11 use row 1, and point 13 uses colour 1 with row
                     // 2.
-                    GrapeCity.Documents.Excel.Drawing.OOModels.ftl bright = brights[i / colorCount % brightCount];
+                    GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation bright = brights[i / colorCount % brightCount];
                     if (bright != null)
                     {
                         List<GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform> list = new List<GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform>();
@@ -1266,7 +1266,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return fillList;
         }
 
-        private List<ColorFill> BuildLinearColors(List<GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor> colors, List<GrapeCity.Documents.Excel.Drawing.OOModels.ftl> brights, int count)
+        private List<ColorFill> BuildLinearColors(List<GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor> colors, List<GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation> brights, int count)
         {
             int colorCount = colors.Count;
             List<ColorFill> fillList = new List<ColorFill>();
@@ -1289,7 +1289,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 if (brights != null && brights.Count > 0)
                 {
                     int brightCount = brights.Count;
-                    GrapeCity.Documents.Excel.Drawing.OOModels.ftl bright = brights[i / colorCount % brightCount];
+                    GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation bright = brights[i / colorCount % brightCount];
                     if (bright != null)
                     {
                         List<GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform> list = new List<GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform>();
@@ -4562,7 +4562,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // as it was.
             if (this.indexOverride != -1)
             {
-                chartSeries.g = new GrapeCity.Documents.Excel.Drawing.OOModels.fqa()
+                chartSeries.g = new GrapeCity.Documents.Excel.Drawing.OOModels.ChartExIndexValue()
                 {
                     b = (uint)this.indexOverride
                 };
@@ -5003,9 +5003,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.LoadExtensionList(data.t);
         }
 
-        List<GrapeCity.Documents.Excel.Drawing.OOModels.fqb> BuildAxisIds(DrawingContext2 context, bool reuse = true)
+        List<GrapeCity.Documents.Excel.Drawing.OOModels.ChartExAxisId> BuildAxisIds(DrawingContext2 context, bool reuse = true)
         {
-            List<GrapeCity.Documents.Excel.Drawing.OOModels.fqb> ids;
+            List<GrapeCity.Documents.Excel.Drawing.OOModels.ChartExAxisId> ids;
             if (this.axisIdModels != null)
             {
                 if (reuse)
@@ -5014,7 +5014,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 }
                 else
                 {
-                    ids = new List<GrapeCity.Documents.Excel.Drawing.OOModels.fqb>();
+                    ids = new List<GrapeCity.Documents.Excel.Drawing.OOModels.ChartExAxisId>();
                     foreach (var item in this.axisIdModels)
                     {
                         ids.Add(item.a());
@@ -5023,14 +5023,14 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else
             {
-                ids = new List<GrapeCity.Documents.Excel.Drawing.OOModels.fqb>();
+                ids = new List<GrapeCity.Documents.Excel.Drawing.OOModels.ChartExAxisId>();
             }
             foreach (Axis2 axis in this.Chart.Axes)
             {
                 if (axis.AxisGroup == this.axisGroup &&
                     axis.Type == AxisType.Value)
                 {
-                    ids.Add(new GrapeCity.Documents.Excel.Drawing.OOModels.fqb()
+                    ids.Add(new GrapeCity.Documents.Excel.Drawing.OOModels.ChartExAxisId()
                     {
                         b = axis.a
                     });
@@ -5040,7 +5040,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return ids;
         }
 
-        void LoadAxisIds(List<GrapeCity.Documents.Excel.Drawing.OOModels.fqb> ids, DrawingContext2 context)
+        void LoadAxisIds(List<GrapeCity.Documents.Excel.Drawing.OOModels.ChartExAxisId> ids, DrawingContext2 context)
         {
             this.axisIdModels = ids;
             if ((ids != null) && (ids.Count > 0))
@@ -5053,16 +5053,16 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.ftg BuildDataRefs(DrawingContext2 context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.ChartExSeriesData BuildDataRefs(DrawingContext2 context, bool reuse = true)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.ftg ret = null;
+            GrapeCity.Documents.Excel.Drawing.OOModels.ChartExSeriesData ret = null;
             if (this.dataRefsModel != null)
             {
                 ret = reuse ? this.dataRefsModel : this.dataRefsModel.a();
             }
             else
             {
-                ret = new GrapeCity.Documents.Excel.Drawing.OOModels.ftg();
+                ret = new GrapeCity.Documents.Excel.Drawing.OOModels.ChartExSeriesData();
             }
             string categories = this.GetXValuesFormula(false, false);
             if (!string.IsNullOrEmpty(categories))
@@ -5078,7 +5078,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return ret;
         }
 
-        void LoadDataRefs(GrapeCity.Documents.Excel.Drawing.OOModels.ftg model, DrawingContext2 context)
+        void LoadDataRefs(GrapeCity.Documents.Excel.Drawing.OOModels.ChartExSeriesData model, DrawingContext2 context)
         {
             this.dataRefsModel = model;
             INameCollection names = this.SheetData.aaj.CellMap.Names;
@@ -5125,60 +5125,60 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.fpx BuildLayoutProperties(DrawingContext2 context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.ValueColors BuildLayoutProperties(DrawingContext2 context, bool reuse = true)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.fpx retval;
+            GrapeCity.Documents.Excel.Drawing.OOModels.ValueColors retval;
             if (this.layoutPropertiesModel != null)
             {
                 retval = reuse ? this.layoutPropertiesModel : this.layoutPropertiesModel.a();
             }
             else
             {
-                retval = new GrapeCity.Documents.Excel.Drawing.OOModels.fpx();
+                retval = new GrapeCity.Documents.Excel.Drawing.OOModels.ValueColors();
             }
             return retval;
         }
 
-        void LoadLayoutProperties(GrapeCity.Documents.Excel.Drawing.OOModels.fpx model)
+        void LoadLayoutProperties(GrapeCity.Documents.Excel.Drawing.OOModels.ValueColors model)
         {
             this.layoutPropertiesModel = model;
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.fsx BuildFormatOverrides(DrawingContext2 context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.ValueColorPositions BuildFormatOverrides(DrawingContext2 context, bool reuse = true)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.fsx retval;
+            GrapeCity.Documents.Excel.Drawing.OOModels.ValueColorPositions retval;
             if (this.formatOverridesModel != null)
             {
                 retval = reuse ? this.formatOverridesModel : this.formatOverridesModel.a();
             }
             else
             {
-                retval = new GrapeCity.Documents.Excel.Drawing.OOModels.fsx();
+                retval = new GrapeCity.Documents.Excel.Drawing.OOModels.ValueColorPositions();
             }
             return retval;
         }
 
-        void LoadFormatOverrides(GrapeCity.Documents.Excel.Drawing.OOModels.fsx model)
+        void LoadFormatOverrides(GrapeCity.Documents.Excel.Drawing.OOModels.ValueColorPositions model)
         {
             this.formatOverridesModel = model;
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.fsq BuildLayoutSettings(DrawingContext2 context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.ChartExLayoutProperties BuildLayoutSettings(DrawingContext2 context, bool reuse = true)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.fsq retval;
+            GrapeCity.Documents.Excel.Drawing.OOModels.ChartExLayoutProperties retval;
             if (this.layoutSettingsModel != null)
             {
                 retval = reuse ? this.layoutSettingsModel : this.layoutSettingsModel.a();
             }
             else
             {
-                retval = new GrapeCity.Documents.Excel.Drawing.OOModels.fsq();
+                retval = new GrapeCity.Documents.Excel.Drawing.OOModels.ChartExLayoutProperties();
             }
 
             retval.q = this.BuildSubtotals(context, reuse);
             retval.l = this.BuildVisibilitySettings(context, reuse);
             retval.p = this.BuildStatistics(context, reuse);
-            // Only Histogram writes bin settings. A categorical histogram writes an empty fre
+            // Only Histogram writes bin settings. A categorical histogram writes an empty HistogramAggregation
             // marker when hasCategoricalBins is set, and the other bin kinds write binning and
             // drop that marker.
             if (this.ChartType == ChartType.Histogram)
@@ -5187,7 +5187,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     if (this.hasCategoricalBins)
                     {
-                        retval.m = new GrapeCity.Documents.Excel.Drawing.OOModels.fre();
+                        retval.m = new GrapeCity.Documents.Excel.Drawing.OOModels.HistogramAggregation();
                     }
                 }
                 else
@@ -5204,7 +5204,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 if (this.layoutSettingsModel.k != null)
                 {
-                    retval.k = new GrapeCity.Documents.Excel.Drawing.OOModels.frb() { b = this.layoutSettingsModel.k.b };
+                    retval.k = new GrapeCity.Documents.Excel.Drawing.OOModels.RegionLabelLayoutElement() { b = this.layoutSettingsModel.k.b };
                 }
                 if (this.layoutSettingsModel.o != null)
                 {
@@ -5218,7 +5218,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return retval;
         }
 
-        void LoadLayoutSettings(GrapeCity.Documents.Excel.Drawing.OOModels.fsq model, DrawingContext2 context)
+        void LoadLayoutSettings(GrapeCity.Documents.Excel.Drawing.OOModels.ChartExLayoutProperties model, DrawingContext2 context)
         {
             this.layoutSettingsModel = model;
             if (model != null)
@@ -5248,7 +5248,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 }
                 if (model.p != null)
                 {
-                    this.binsAreInclusive = model.p.c == GrapeCity.Documents.Excel.Drawing.OOModels.fsn.inclusive;
+                    this.binsAreInclusive = model.p.c == GrapeCity.Documents.Excel.Drawing.OOModels.QuartileMethod.inclusive;
                 }
             }
         }
@@ -5272,13 +5272,13 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.autoPlotOrder = model.s;
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.fso BuildStatistics(DrawingContext2 context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.BoxWhiskerStatistics BuildStatistics(DrawingContext2 context, bool reuse = true)
         {
             if (this.ChartType != ChartType.BoxWhisker)
             {
                 return null;
             }
-            return new GrapeCity.Documents.Excel.Drawing.OOModels.fso { c = this.binsAreInclusive ? GrapeCity.Documents.Excel.Drawing.OOModels.fsn.inclusive : GrapeCity.Documents.Excel.Drawing.OOModels.fsn.exclusive };
+            return new GrapeCity.Documents.Excel.Drawing.OOModels.BoxWhiskerStatistics { c = this.binsAreInclusive ? GrapeCity.Documents.Excel.Drawing.OOModels.QuartileMethod.inclusive : GrapeCity.Documents.Excel.Drawing.OOModels.QuartileMethod.exclusive };
         }
 
         GrapeCity.Documents.Excel.Drawing.OOModels.IndexList BuildSubtotals(DrawingContext2 context, bool reuse = true)
@@ -5313,10 +5313,10 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.frf BuildBinning(DrawingContext2 context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.HistogramBinning BuildBinning(DrawingContext2 context, bool reuse = true)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.frf retval = new GrapeCity.Documents.Excel.Drawing.OOModels.frf();
-            retval.h = GrapeCity.Documents.Excel.Drawing.OOModels.frd.r;
+            GrapeCity.Documents.Excel.Drawing.OOModels.HistogramBinning retval = new GrapeCity.Documents.Excel.Drawing.OOModels.HistogramBinning();
+            retval.h = GrapeCity.Documents.Excel.Drawing.OOModels.IntervalClosedSide.r;
             if (this.binsType == BinsType.BinsTypeBinSize)
             {
                 retval.f = this.binWidth;
@@ -5354,7 +5354,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return retval;
         }
 
-        void LoadBinning(GrapeCity.Documents.Excel.Drawing.OOModels.frf model, DrawingContext2 context)
+        void LoadBinning(GrapeCity.Documents.Excel.Drawing.OOModels.HistogramBinning model, DrawingContext2 context)
         {
             // -1 marks an absent field, so a bin width wins over a bin count, and a count wins
             // over the automatic setting.
@@ -5408,21 +5408,21 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.fsm BuildExtraOptions(DrawingContext2 context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.Geography BuildExtraOptions(DrawingContext2 context, bool reuse = true)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.fsm retval;
+            GrapeCity.Documents.Excel.Drawing.OOModels.Geography retval;
             if (this.extraOptionsModel != null)
             {
                 retval = reuse ? this.extraOptionsModel : this.extraOptionsModel.a();
             }
             else
             {
-                retval = new GrapeCity.Documents.Excel.Drawing.OOModels.fsm();
+                retval = new GrapeCity.Documents.Excel.Drawing.OOModels.Geography();
             }
             return retval;
         }
 
-        void LoadExtraOptions(GrapeCity.Documents.Excel.Drawing.OOModels.fsm model)
+        void LoadExtraOptions(GrapeCity.Documents.Excel.Drawing.OOModels.Geography model)
         {
             this.extraOptionsModel = model;
         }
@@ -5765,10 +5765,10 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             if (this.hasTextTitle)
             {
-                GrapeCity.Documents.Excel.Drawing.OOModels.fqm text = new GrapeCity.Documents.Excel.Drawing.OOModels.fqm();
+                GrapeCity.Documents.Excel.Drawing.OOModels.ChartExTextData text = new GrapeCity.Documents.Excel.Drawing.OOModels.ChartExTextData();
                 if (this.nameCell != null)
                 {
-                    text.c = new GrapeCity.Documents.Excel.Drawing.OOModels.fpz()
+                    text.c = new GrapeCity.Documents.Excel.Drawing.OOModels.ChartExFormula()
                     {
                         d = this.GetNameFormula(false, true)
                     };
@@ -5798,7 +5798,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             string title = null;
             if (model.f != null)
             {
-                GrapeCity.Documents.Excel.Drawing.OOModels.fqm text = model.f;
+                GrapeCity.Documents.Excel.Drawing.OOModels.ChartExTextData text = model.f;
                 if (text.c != null && text.c.d != null)
                 {
                     formula = text.c.d;

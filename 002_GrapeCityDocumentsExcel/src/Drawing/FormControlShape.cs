@@ -322,7 +322,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             if (shape.k == null)
             {
-                shape.k = new GrapeCity.Documents.Excel.Drawing.OOModels.fxw();
+                shape.k = new GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualShapeModel();
             }
 
             shape.k.c = this.SaveNonVisualProperties(shape.k.c ?? new GrapeCity.Documents.Excel.Drawing.OOModels.BodyModel());

@@ -998,7 +998,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       return fill;
     }
 
-    private void ApplyColorChange(fvo effList)
+    private void ApplyColorChange(BlipColorChange effList)
     {
       if (effList == null)
         return;
@@ -1009,11 +1009,11 @@ namespace GrapeCity.Documents.Excel.Drawing
       }
     }
 
-    private fvo CreateColorChange()
+    private BlipColorChange CreateColorChange()
     {
       //Gets hex of selected color
       var bgr = ToRgbBytes(this.transparencyColor);
-      return new fvo()
+      return new BlipColorChange()
       {
         d = new ColorChoice()
         {
@@ -1056,7 +1056,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       return b;
     }
 
-    private void ApplyLuminance(fvv effectLst)
+    private void ApplyLuminance(LuminanceEffect effectLst)
     {
       if (effectLst == null)
         return;
@@ -1066,10 +1066,10 @@ namespace GrapeCity.Documents.Excel.Drawing
       this.Contrast = LineDashConverter.ak(effectLst.d.b);
     }
 
-    private fvv CreateLuminance()
+    private LuminanceEffect CreateLuminance()
     {
       //Brightness and Contrast of effect. -50% – 50%
-      return new fvv
+      return new LuminanceEffect
       {
         c =
                 {

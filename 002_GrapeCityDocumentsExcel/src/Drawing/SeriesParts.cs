@@ -155,7 +155,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 this.textFrame.e.azt(new fgo { e = model.q }, context);
             }
-            foreach (fic label in model.a)
+            foreach (ChartDataLabel label in model.a)
             {
                 if (label?.a != null)
                 {
@@ -181,7 +181,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 model = new OOModels.DataLabels();
                 if (this.stored != null)
                 {
-                    model.a = new List<fic>(this.stored.a);
+                    model.a = new List<ChartDataLabel>(this.stored.a);
                     model.c = this.stored.c;
                     model.d = this.stored.d;
                     model.z = this.stored.z;
@@ -199,7 +199,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             model.r = this.y.HasValue ? new DataLabelPositionValue { b = this.y.Value } : null;
             if (!string.IsNullOrEmpty(this.NumberFormat))
             {
-                model.o = new fhw { d = this.NumberFormat, e = false };
+                model.o = new ChartNumberFormat { d = this.NumberFormat, e = false };
             }
             model.p = this.b(context, reuse);
             model.q = this.textFrame.e.azu(context, reuse).e;
@@ -626,11 +626,11 @@ namespace GrapeCity.Documents.Excel.Drawing
         public ErrorBarsElement BuildModel(DrawingContext2 context, bool reuse = true)
         {
             ErrorBarsElement model = (this.stored != null && reuse) ? this.stored : new ErrorBarsElement { r = this.stored?.r };
-            model.j = new fiq { b = this.direction == ErrorBarDirection.X ? ErrorDirection.x : ErrorDirection.y };
-            model.k = new fis { b = this.q == ErrorBarInclude.Plus ? ErrorBarKind.plus : this.q == ErrorBarInclude.Minus ? ErrorBarKind.minus : ErrorBarKind.both };
-            model.l = new fiu { b = ToKind(this.s) };
+            model.j = new ErrorDirectionElement { b = this.direction == ErrorBarDirection.X ? ErrorDirection.x : ErrorDirection.y };
+            model.k = new ErrorBarTypeElement { b = this.q == ErrorBarInclude.Plus ? ErrorBarKind.plus : this.q == ErrorBarInclude.Minus ? ErrorBarKind.minus : ErrorBarKind.both };
+            model.l = new ErrorValueTypeElement { b = ToKind(this.s) };
             model.m = new BooleanValue { c = this.t == EndStyleCap.NoCap };
-            model.p = this.s == ErrorBarType.Custom ? null : (ffz)this.u;
+            model.p = this.s == ErrorBarType.Custom ? null : (DoubleValue)this.u;
             if (this.s == ErrorBarType.Custom)
             {
                 model.n = WriteSource(this.v, this.x);
@@ -796,12 +796,12 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             TrendlineElement model = (this.stored != null && reuse) ? this.stored : new TrendlineElement { w = this.stored?.w, x = this.stored?.x };
             model.m = this.Name;
-            model.o = new fik { c = ToKind(this.Type) };
-            model.p = this.Type == TrendlineType.Polynomial ? new fil { b = (byte)this.Order } : null;
-            model.q = this.Type == TrendlineType.MovingAvg ? new fim { c = (uint)this.Period } : null;
-            model.r = this.Forward != 0 ? (ffz)this.Forward : null;
-            model.s = this.Backward != 0 ? (ffz)this.Backward : null;
-            model.t = this.Intercept.HasValue ? (ffz)this.Intercept.Value : null;
+            model.o = new TrendlineTypeElement { c = ToKind(this.Type) };
+            model.p = this.Type == TrendlineType.Polynomial ? new TrendlineOrderElement { b = (byte)this.Order } : null;
+            model.q = this.Type == TrendlineType.MovingAvg ? new TrendlinePeriodElement { c = (uint)this.Period } : null;
+            model.r = this.Forward != 0 ? (DoubleValue)this.Forward : null;
+            model.s = this.Backward != 0 ? (DoubleValue)this.Backward : null;
+            model.t = this.Intercept.HasValue ? (DoubleValue)this.Intercept.Value : null;
             model.u = new BooleanValue { c = this.DisplayRSquared };
             model.v = new BooleanValue { c = this.DisplayEquation };
             model.n = this.Format.ToModel(context, reuse);

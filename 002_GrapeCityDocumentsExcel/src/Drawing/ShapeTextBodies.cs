@@ -112,7 +112,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The parts of a run's properties (a:rPr) a text frame's font keeps: typeface, size, bold, italic, underline and strike.</summary>
-        private static void ApplyRunProperties(FontImpl font, fzx properties)
+        private static void ApplyRunProperties(FontImpl font, RunPropertiesModel properties)
         {
             if (font == null || properties == null)
             {
@@ -146,9 +146,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>A run's properties (a:rPr) of a text frame's font as it is drawn.</summary>
-        private static fzx ToRunProperties(FontImpl font)
+        private static RunPropertiesModel ToRunProperties(FontImpl font)
         {
-            fzx properties = new fzx();
+            RunPropertiesModel properties = new RunPropertiesModel();
             properties.bl = new RunProperties { Typeface = font.Name };
             properties.bv = (int)Math.Round(font.Size * 100d);
             properties.bx = font.Bold;

@@ -6,13 +6,13 @@ namespace GrapeCity.Documents.Excel.Drawing
   /// <summary>
   /// Represents the display unit label of a chart axis.
   /// </summary>
-  internal class DisplayUnitLabel : ChartElement, IModelProvider<fln>
+  internal class DisplayUnitLabel : ChartElement, IModelProvider<DisplayUnits>
   {
     private readonly Axis2 axis;
     private readonly TextFrame textFrame;
 
-    private fln storedLabel;
-    private fpc storedUnitsLabel;
+    private DisplayUnits storedLabel;
+    private DisplayUnits storedUnitsLabel;
 
     /// <summary>
     /// Create new instance of <see cref="DisplayUnitLabel"/>.
@@ -141,7 +141,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <summary>
     /// Inits excel-specific members from ChartNS specific.
     /// </summary>
-    public void LoadModel(fln storedData, DrawingContext2 ctx)
+    public void LoadModel(DisplayUnits storedData, DrawingContext2 ctx)
     {
       storedLabel = storedData;
       if (storedData == null)
@@ -158,26 +158,26 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <summary>
     /// Gets excel-specific members for save.
     /// </summary>
-    fln IModelProvider<fln>.ToModel(DrawingContext2 ctx, bool clone) => this.SaveModel(ctx, clone);
+    DisplayUnits IModelProvider<DisplayUnits>.ToModel(DrawingContext2 ctx, bool clone) => this.SaveModel(ctx, clone);
 
-    public fln SaveModel(DrawingContext2 ctx, bool clone = true)
+    public DisplayUnits SaveModel(DrawingContext2 ctx, bool clone = true)
     {
-      fln r = null;
+      DisplayUnits r = null;
       if (this.storedLabel != null)
         r = clone ? this.storedLabel : this.storedLabel.a();
       else
-        r = new fln();
+        r = new DisplayUnits();
       // Only one of the custom value or the built-in unit is written; the other part keeps
       // whatever the reused stored model already had.
       if (this.axis.bw == DisplayUnit.Custom)
-        r.e = (ffz)this.axis.bx;
+        r.e = (DoubleValue)this.axis.bx;
       else
-        r.f = (flh)ChartConverter.dk(this.axis.bw);
+        r.f = (BuiltInUnitElement)ChartConverter.dk(this.axis.bw);
       r.g = SaveLabel(ctx, clone);
       return r;
     }
 
-    public void LoadUnitsLabel(fpc dispUnitsLbl, DrawingContext2 ctx)
+    public void LoadUnitsLabel(DisplayUnits dispUnitsLbl, DrawingContext2 ctx)
     {
       this.storedUnitsLabel = dispUnitsLbl;
       if (dispUnitsLbl == null)
@@ -187,19 +187,19 @@ namespace GrapeCity.Documents.Excel.Drawing
       LoadLabel(dispUnitsLbl.g, ctx);
     }
 
-    public fpc SaveUnitsLabel(DrawingContext2 ctx, bool clone = true)
+    public DisplayUnits SaveUnitsLabel(DrawingContext2 ctx, bool clone = true)
     {
       // With no display unit nothing is written, even if a label was loaded.
       if (axis.bw == DisplayUnit.None) return null;
-      fpc r = null;
+      DisplayUnits r = null;
       if (this.storedUnitsLabel != null)
         r = clone ? this.storedUnitsLabel : this.storedUnitsLabel.a();
       else
-        r = new fpc();
+        r = new DisplayUnits();
       if (this.axis.bw == DisplayUnit.Custom)
-        r.e = (ffz)this.axis.bx;
+        r.e = (DoubleValue)this.axis.bx;
       else
-        r.f = (flh)ChartConverter.dk(this.axis.bw);
+        r.f = (BuiltInUnitElement)ChartConverter.dk(this.axis.bw);
       // The label body is written only while the label is shown; otherwise any label already on
       // the reused stored model is kept.
       if (this.Axis.bz)
@@ -236,15 +236,15 @@ namespace GrapeCity.Documents.Excel.Drawing
       }
       }
 
-    private flm SaveLabel(DrawingContext2 ctx, bool clone = true)
+    private DisplayUnitsLabel SaveLabel(DrawingContext2 ctx, bool clone = true)
     {
       if (this.axis.bz)
       {
-        flm storedData = null;
+        DisplayUnitsLabel storedData = null;
         if (this.storedLabel != null && this.storedLabel.g != null)
           storedData = clone ? storedLabel.g : storedLabel.g.a();
         else
-          storedData = new flm();
+          storedData = new DisplayUnitsLabel();
         storedData.g = b(ctx, clone);
         fgo cdt = Block.azu(ctx, clone);
         // With no user text only the text body is saved; with user text the rich text is saved and
@@ -273,7 +273,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         return null;
     }
 
-    private void LoadLabel(flm storedData, DrawingContext2 ctx)
+    private void LoadLabel(DisplayUnitsLabel storedData, DrawingContext2 ctx)
     {
       // A missing label hides the label and resets its format.
       if (storedData == null)
@@ -308,11 +308,11 @@ namespace GrapeCity.Documents.Excel.Drawing
   /// <summary>
   /// Represents a major gridlines in the chart.
   /// </summary>
-  internal class ChartFormatSection : ChartElement, IModelProvider<fji>
+  internal class ChartFormatSection : ChartElement, IModelProvider<ChartLines>
   {
     private readonly Axis2 axis;
 
-    private fji storedModel;
+    private ChartLines storedModel;
 
     /// <summary>
     /// Create new instance of <see cref="ChartFormatSection"/>.
@@ -336,7 +336,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <summary>
     /// Inits excel-specific members from ChartNS specific.
     /// </summary>
-    public void LoadModel(fji storedData, DrawingContext2 ctx)
+    public void LoadModel(ChartLines storedData, DrawingContext2 ctx)
     {
       storedModel = storedData;
       // Throws when the stored data is null.
@@ -346,15 +346,15 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <summary>
     /// Gets excel-specific members for save.
     /// </summary>
-    fji IModelProvider<fji>.ToModel(DrawingContext2 ctx, bool clone) => this.SaveModel(ctx, clone);
+    ChartLines IModelProvider<ChartLines>.ToModel(DrawingContext2 ctx, bool clone) => this.SaveModel(ctx, clone);
 
-    public fji SaveModel(DrawingContext2 ctx, bool clone = true)
+    public ChartLines SaveModel(DrawingContext2 ctx, bool clone = true)
     {
-      fji r = null;
+      ChartLines r = null;
       if (this.storedModel != null)
         r = clone ? this.storedModel : this.storedModel.a();
       else
-        r = new fji();
+        r = new ChartLines();
       r.c = b(ctx, clone);
       return r;
     }
@@ -621,7 +621,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     public AxisNumberFormatModel SaveModel(DrawingContext2 ctx, bool clone = true)
     {
       var chartData = Block.azu(ctx, clone).e;
-      var axsData = new fhw();
+      var axsData = new ChartNumberFormat();
       axsData.d = this.ResolveFormatCode();
       axsData.e = this.LinkedToSource;
       // Linked format takes the number format of the first cell of the chosen reference in the
@@ -640,7 +640,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     public AxisNumberFormatModel SaveLinkedModel(DrawingContext2 ctx, bool clone = true)
     {
       var chartData = Block.azu(ctx, clone).e;
-      var axsData = new fhw();
+      var axsData = new ChartNumberFormat();
       axsData.d = this.customFormat;
       axsData.e = this.linkedToSource;
       return new AxisNumberFormatModel()
@@ -666,12 +666,12 @@ namespace GrapeCity.Documents.Excel.Drawing
   }
 
   /// <summary>
-  /// Represents chart specific format for <see cref="GrapeCity.Documents.Excel.Drawing.AxisNumberFormat"/> and <see cref="fhw"/>.
+  /// Represents chart specific format for <see cref="GrapeCity.Documents.Excel.Drawing.AxisNumberFormat"/> and <see cref="ChartNumberFormat"/>.
   /// </summary>
   internal class AxisNumberFormatModel
   {
     private TextPropertiesModel format;
-    private fhw text;
+    private ChartNumberFormat text;
 
     /// <summary>
     /// Gets or sets the <see cref="TextPropertiesModel"/> object (the txPr), which contains the chart format details.
@@ -683,9 +683,9 @@ namespace GrapeCity.Documents.Excel.Drawing
     }
 
     /// <summary>
-    /// Gets or sets the <see cref="fhw"/> object, which contains the axis format details.
+    /// Gets or sets the <see cref="ChartNumberFormat"/> object, which contains the axis format details.
     /// </summary>
-    public fhw Text
+    public ChartNumberFormat Text
     {
       get { return text; }
       set { text = value; }
@@ -838,7 +838,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       {
         // Only axes of this kind that carry the category-specific part are kept; the value filter
         // below checks the value-specific part.
-        if (axis.u == flu.Ary && axis is fpf && ((fpf)axis).a != null)
+        if (axis.u == ChartExAxisKind.Ary && axis is fpf && ((fpf)axis).a != null)
           r.Add(axis);
       }
       return r;
@@ -849,7 +849,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       List<OOModels.Axis2> r = new List<OOModels.Axis2>();
       foreach (OOModels.Axis2 axis in axes)
       {
-        if (axis.u == flu.Value && axis is fpf && ((fpf)axis).b != null)
+        if (axis.u == ChartExAxisKind.Value && axis is fpf && ((fpf)axis).b != null)
           r.Add(axis);
       }
       return r;
@@ -988,8 +988,8 @@ namespace GrapeCity.Documents.Excel.Drawing
           valA.azt(valAx, ctx);
 
           //根据VerticalCrossingValue或VerticalCrossingPoint的设置，在刷新图表显示的基础类型下设置axis.VerticalCrossing
-          fkv axvcp = null;
-          ffz axvcv = null;
+          CrossesElement axvcp = null;
+          DoubleValue axvcv = null;
           if (categoryLine != null)
           {
             axvcp = categoryLine.aj;

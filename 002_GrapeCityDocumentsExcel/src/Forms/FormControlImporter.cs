@@ -137,7 +137,7 @@ namespace GrapeCity.Documents.Excel.Forms
         private static void AssignClientData(ControlPeer peer, DrawingBounds bounds, FormContextBinding control)
         {
             var ctrlPropDataModel = control.ShapeModel;
-            ctrlPropDataModel.k ??= new fxw();
+            ctrlPropDataModel.k ??= new NonVisualShapeModel();
             ctrlPropDataModel.k.c ??= new BodyModel();
 
             var shape = ctrlPropDataModel.k.c;

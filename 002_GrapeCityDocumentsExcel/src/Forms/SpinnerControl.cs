@@ -28,9 +28,9 @@ namespace GrapeCity.Documents.Excel.Forms
             obj = new ShapeBody();
             {
                 var withBlock = obj;
-                withBlock.k = new fxw();
+                withBlock.k = new NonVisualShapeModel();
                 {
-                    fxw withBlock1 = withBlock.k;
+                    NonVisualShapeModel withBlock1 = withBlock.k;
                     withBlock1.d = new NonVisualShapeProperties();
                     withBlock1.c = new BodyModel();
                     {

@@ -60,7 +60,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             public int Count => points.a;
         }
 
-        extension(GrapeCity.Documents.Excel.Drawing.OOModels.ffz number)
+        extension(GrapeCity.Documents.Excel.Drawing.OOModels.DoubleValue number)
         {
             /// <summary>The number a layout element gives (b).</summary>
             public double Value => number.b;

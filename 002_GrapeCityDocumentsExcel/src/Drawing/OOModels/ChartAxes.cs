@@ -12,34 +12,34 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public IndexedItem v;
         /// <summary>crossAx</summary>
         public IndexedItem w;
-        public flr x;
+        public AxisScaling x;
         /// <summary>delete</summary>
         public BooleanValue y;
-        public fkt z;
+        public AxisPositionElement z;
         /// <summary>majorGridlines</summary>
-        public fji aa;
+        public ChartLines aa;
         /// <summary>minorGridlines</summary>
-        public fji ab;
-        public fhb ac;
-        public fhw ad;
+        public ChartLines ab;
+        public ChartTitleModel ac;
+        public ChartNumberFormat ad;
         /// <summary>majorTickMark</summary>
-        public fkz ae;
+        public TickMarkElement ae;
         /// <summary>minorTickMark</summary>
-        public fkz af;
-        public flb ag;
+        public TickMarkElement af;
+        public TickLabelPositionElement ag;
         public AxisStyle ah;
         public TextPropertiesModel ai;
         /// <summary>crosses (where crossesAt is not given)</summary>
-        public fkv aj;
+        public CrossesElement aj;
         /// <summary>crossesAt</summary>
-        public ffz ak;
+        public DoubleValue ak;
         public ExtensionListWithFlag al;
         /// <summary>The kind of an extended chart's axis (cx:axis): category or value.</summary>
-        public flu u;
+        public ChartExAxisKind u;
     }
 
     /// <summary>The kinds of an extended chart's axis: its categories (Ary) or its values.</summary>
-    internal enum flu
+    internal enum ChartExAxisKind
     {
         Ary,
         Value,
@@ -76,12 +76,12 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>A value axis (CT_ValAx): how it crosses between categories, its units.</summary>
     internal class ValueAxis : Axis2
     {
-        public fkx a;
+        public CrossBetweenElement a;
         /// <summary>majorUnit</summary>
-        public flf b;
+        public AxisUnitElement b;
         /// <summary>minorUnit</summary>
-        public flf c;
-        public fln d;
+        public AxisUnitElement c;
+        public DisplayUnits d;
     }
 
     /// <summary>A category axis (CT_CatAx): label alignment, offset and skips.</summary>
@@ -89,12 +89,12 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         /// <summary>auto</summary>
         public BooleanValue a;
-        public fhy b;
-        public fls c;
+        public LabelAlignmentElement b;
+        public LabelOffsetElement c;
         /// <summary>tickLblSkip</summary>
-        public flc d;
+        public SkipElement d;
         /// <summary>tickMarkSkip</summary>
-        public flc e;
+        public SkipElement e;
         /// <summary>noMultiLvlLbl</summary>
         public BooleanValue f;
     }
@@ -104,37 +104,37 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         /// <summary>auto</summary>
         public BooleanValue a;
-        public fls b;
+        public LabelOffsetElement b;
         /// <summary>baseTimeUnit</summary>
-        public fle c;
+        public TimeUnitElement c;
         /// <summary>majorUnit</summary>
-        public flf d;
+        public AxisUnitElement d;
         /// <summary>majorTimeUnit</summary>
-        public fle e;
+        public TimeUnitElement e;
         /// <summary>minorUnit</summary>
-        public flf f;
+        public AxisUnitElement f;
         /// <summary>minorTimeUnit</summary>
-        public fle g;
+        public TimeUnitElement g;
     }
 
     /// <summary>A series (depth) axis (CT_SerAx): its label and mark skips.</summary>
     internal class SeriesAxis : Axis2
     {
         /// <summary>tickLblSkip</summary>
-        public flc a;
+        public SkipElement a;
         /// <summary>tickMarkSkip</summary>
-        public flc b;
+        public SkipElement b;
     }
 
     /// <summary>The scaling of an axis (CT_Scaling): log base, orientation, maximum, minimum.</summary>
-    internal class flr
+    internal class AxisScaling
     {
-        public flq f;
-        public flp g;
+        public LogBaseElement f;
+        public OrientationElement g;
         /// <summary>max</summary>
-        public ffz h;
+        public DoubleValue h;
         /// <summary>min</summary>
-        public ffz i;
+        public DoubleValue i;
         public ExtensionListWithFlag j;
     }
 
@@ -142,27 +142,27 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// The display units of a value axis (CT_DispUnits): a custom unit or a built-in one, and
     /// the units label.
     /// </summary>
-    internal class fln
+    internal class DisplayUnits
     {
         /// <summary>custUnit</summary>
-        public ffz e;
-        public flh f;
-        public flm g;
+        public DoubleValue e;
+        public BuiltInUnitElement f;
+        public DisplayUnitsLabel g;
         public ExtensionListWithFlag h;
 
         /// <summary>A copy of the display units; the label and extensions are shared.</summary>
-        public fln a() => (fln)this.MemberwiseClone();
+        public DisplayUnits a() => (DisplayUnits)this.MemberwiseClone();
     }
 
     /// <summary>The display units label (CT_DispUnitsLbl): layout, text, properties.</summary>
-    internal class flm
+    internal class DisplayUnitsLabel
     {
-        public fha e;
+        public ChartLayout e;
         public SeriesText f;
         public AxisStyle g;
         public TextPropertiesModel h;
 
         /// <summary>A copy of the label; its parts are shared.</summary>
-        public flm a() => (flm)this.MemberwiseClone();
+        public DisplayUnitsLabel a() => (DisplayUnitsLabel)this.MemberwiseClone();
     }
 }

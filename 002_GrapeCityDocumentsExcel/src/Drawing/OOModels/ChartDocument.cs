@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public string aa;
         public bool ab;
         /// <summary>clrMapOvr</summary>
-        public fnf ac;
+        public ColorMapOverride ac;
         public PivotSource ad;
         public ChartProtection ae;
         public ChartModel af;

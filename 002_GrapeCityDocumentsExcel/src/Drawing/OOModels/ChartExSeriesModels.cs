@@ -18,17 +18,17 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>spPr</summary>
         public new AxisStyle b;
         /// <summary>valueColors (kept as read)</summary>
-        public new fpx c;
+        public new ValueColors c;
         /// <summary>valueColorPositions (kept as read)</summary>
-        public new fsx d;
+        public new ValueColorPositions d;
         /// <summary>dataPt</summary>
         public new List<DataPoint> e = new List<DataPoint>();
         /// <summary>The series index, when one was given.</summary>
-        public new fqa g;
+        public new ChartExIndexValue g;
         /// <summary>layoutPr</summary>
-        public fsq h;
+        public ChartExLayoutProperties h;
         /// <summary>axisId</summary>
-        public List<fqb> i = new List<fqb>();
+        public List<ChartExAxisId> i = new List<ChartExAxisId>();
         /// <summary>extLst</summary>
         public List<ExtensionItem> l = new List<ExtensionItem>();
         /// <summary>layoutId</summary>
@@ -42,9 +42,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>formatIdx</summary>
         public uint? s;
         /// <summary>The colour palette the series' points take their colours from.</summary>
-        public ftn u;
+        public ColorPalette u;
         /// <summary>dataId: the references of the categories and values.</summary>
-        public ftg al;
+        public ChartExSeriesData al;
 
         /// <summary>
         /// A copy of the series element; the lists are new, the parts they hold are shared.
@@ -53,53 +53,53 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         {
             var copy = (ftf)this.MemberwiseClone();
             copy.e = this.e != null ? new List<DataPoint>(this.e) : null;
-            copy.i = this.i != null ? new List<fqb>(this.i) : null;
+            copy.i = this.i != null ? new List<ChartExAxisId>(this.i) : null;
             copy.l = this.l != null ? new List<ExtensionItem>(this.l) : null;
             return copy;
         }
     }
 
     /// <summary>An unsigned index element of an extended series.</summary>
-    internal class fqa
+    internal class ChartExIndexValue
     {
         public uint b;
     }
 
     /// <summary>An axis id of an extended series (cx:axisId: val).</summary>
-    internal class fqb
+    internal class ChartExAxisId
     {
         public uint b;
 
-        public fqb a()
+        public ChartExAxisId a()
         {
-            return (fqb)this.MemberwiseClone();
+            return (ChartExAxisId)this.MemberwiseClone();
         }
     }
 
     /// <summary>The colours by value of a region map series (cx:valueColors), kept as read.</summary>
-    internal class fpx
+    internal class ValueColors
     {
-        public fpx a()
+        public ValueColors a()
         {
-            return (fpx)this.MemberwiseClone();
+            return (ValueColors)this.MemberwiseClone();
         }
     }
 
     /// <summary>The value positions of those colours (cx:valueColorPositions), kept as read.</summary>
-    internal class fsx
+    internal class ValueColorPositions
     {
-        public fsx a()
+        public ValueColorPositions a()
         {
-            return (fsx)this.MemberwiseClone();
+            return (ValueColorPositions)this.MemberwiseClone();
         }
     }
 
     /// <summary>The geography of a region map series (cx:geography), kept as read.</summary>
-    internal class fsm
+    internal class Geography
     {
-        public fsm a()
+        public Geography a()
         {
-            return (fsm)this.MemberwiseClone();
+            return (Geography)this.MemberwiseClone();
         }
     }
 
@@ -107,14 +107,14 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// The data reference of an extended series: the formulas of its categories (c) and of its
     /// values (d).
     /// </summary>
-    internal class ftg
+    internal class ChartExSeriesData
     {
         public string c;
         public string d;
 
-        public ftg a()
+        public ChartExSeriesData a()
         {
-            return (ftg)this.MemberwiseClone();
+            return (ChartExSeriesData)this.MemberwiseClone();
         }
     }
 
@@ -122,22 +122,22 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// The layout settings of an extended series (cx:layoutPr): parent label layout, region
     /// label layout, visibility flags, aggregation, binning, geography, statistics, subtotals.
     /// </summary>
-    internal class fsq
+    internal class ChartExLayoutProperties
     {
         /// <summary>parentLabelLayout</summary>
         public ParentLabelLayout j;
         /// <summary>regionLabelLayout</summary>
-        public frb k;
+        public RegionLabelLayoutElement k;
         /// <summary>visibility</summary>
         public StatisticsVisibility l;
         /// <summary>aggregation (categorical bins)</summary>
-        public fre m;
+        public HistogramAggregation m;
         /// <summary>binning</summary>
-        public frf n;
+        public HistogramBinning n;
         /// <summary>geography</summary>
-        public fsm o;
+        public Geography o;
         /// <summary>statistics</summary>
-        public fso p;
+        public BoxWhiskerStatistics p;
         /// <summary>subtotals</summary>
         public IndexList q;
         /// <summary>extLst</summary>
@@ -146,16 +146,16 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>
         /// A copy of the settings; the extension list is new, the parts are shared.
         /// </summary>
-        public fsq a()
+        public ChartExLayoutProperties a()
         {
-            var copy = (fsq)this.MemberwiseClone();
+            var copy = (ChartExLayoutProperties)this.MemberwiseClone();
             copy.r = this.r != null ? new List<ExtensionItem>(this.r) : null;
             return copy;
         }
     }
 
     /// <summary>regionLabelLayout (val).</summary>
-    internal class frb
+    internal class RegionLabelLayoutElement
     {
         public RegionLabelLayoutKind b;
     }
@@ -169,7 +169,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>The aggregation of a histogram by category (cx:aggregation): no content.</summary>
-    internal class fre
+    internal class HistogramAggregation
     {
     }
 
@@ -178,30 +178,30 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// the closed side of the intervals (h), and the overflow (i) and underflow (j) texts, each
     /// "auto" or a number.
     /// </summary>
-    internal class frf
+    internal class HistogramBinning
     {
         public double f = -1;
         public long g = -1;
-        public frd? h;
+        public IntervalClosedSide? h;
         public string i;
         public string j;
     }
 
     /// <summary>The closed side of a bin's interval (ST_IntervalClosedSide): left or right.</summary>
-    internal enum frd
+    internal enum IntervalClosedSide
     {
         l,
         r,
     }
 
     /// <summary>The statistics of a box and whisker series (cx:statistics: quartileMethod).</summary>
-    internal class fso
+    internal class BoxWhiskerStatistics
     {
-        public fsn c;
+        public QuartileMethod c;
     }
 
     /// <summary>How quartiles are computed (ST_QuartileMethod).</summary>
-    internal enum fsn
+    internal enum QuartileMethod
     {
         inclusive,
         exclusive,
@@ -211,12 +211,12 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// A colour palette (meth, id, the colours and their brightness variations), as a chart
     /// colour style gives it.
     /// </summary>
-    internal class ftn
+    internal class ColorPalette
     {
         /// <summary>the colours</summary>
         public List<PresetColor> g = new List<PresetColor>();
         /// <summary>the variations, one brightness row each</summary>
-        public List<ftl> h = new List<ftl>();
+        public List<ColorPaletteVariation> h = new List<ColorPaletteVariation>();
         /// <summary>id</summary>
         public string j;
         /// <summary>meth: cycle, withinLinear or withinLinearReversed</summary>
@@ -224,13 +224,13 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>The text data of an extended series' text (cx:txData): its formula (c) and its value (d).</summary>
-    internal class fqm
+    internal class ChartExTextData
     {
-        public fpz c;
+        public ChartExFormula c;
         /// <summary>v</summary>
         public string d;
 
-        public fpz Reference
+        public ChartExFormula Reference
         {
             get { return this.c; }
             set { this.c = value; }
@@ -238,7 +238,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A formula of an extended chart's text (cx:f): its text.</summary>
-    internal class fpz
+    internal class ChartExFormula
     {
         public string d;
 
@@ -250,7 +250,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A variation of a colour palette: its luminance modulation (c) and offset (d).</summary>
-    internal class ftl
+    internal class ColorPaletteVariation
     {
         public PercentageTransform c;
         public PercentageTransform d;

@@ -17,102 +17,102 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public List<PictureSeriesElement> Series => this.h;
 
-        public fjh Grouping { get => this.f; set => this.f = value; }
+        public GroupingElement Grouping { get => this.f; set => this.f = value; }
 
         public BooleanValue VaryColors { get => this.g; set => this.g = value; }
 
         public DataLabels DataLabels { get => this.i; set => this.i = value; }
 
-        public fji DropLines { get => this.j; set => this.j = value; }
+        public ChartLines DropLines { get => this.j; set => this.j = value; }
     }
 
     internal partial class fke
     {
         public List<PictureSeriesElement> Series => this.h;
 
-        public fhk GapDepth { get => this.a; set => this.a = value; }
+        public GapAmountElement GapDepth { get => this.a; set => this.a = value; }
 
-        public fjh Grouping { get => this.f; set => this.f = value; }
+        public GroupingElement Grouping { get => this.f; set => this.f = value; }
 
         public BooleanValue VaryColors { get => this.g; set => this.g = value; }
 
         public DataLabels DataLabels { get => this.i; set => this.i = value; }
 
-        public fji DropLines { get => this.j; set => this.j = value; }
+        public ChartLines DropLines { get => this.j; set => this.j = value; }
     }
 
     internal partial class fka
     {
         public List<BarSeriesElement> Series => this.h;
 
-        public List<fji> SeriesLines => this.b;
+        public List<ChartLines> SeriesLines => this.b;
 
-        public fhl Overlap { get => this.a; set => this.a = value; }
+        public OverlapElement Overlap { get => this.a; set => this.a = value; }
 
-        public fjw BarDirection { get => this.e; set => this.e = value; }
+        public BarDirectionElement BarDirection { get => this.e; set => this.e = value; }
 
-        public fju Grouping { get => this.f; set => this.f = value; }
+        public BarGroupingElement Grouping { get => this.f; set => this.f = value; }
 
         public BooleanValue VaryColors { get => this.g; set => this.g = value; }
 
         public DataLabels DataLabels { get => this.i; set => this.i = value; }
 
-        public fhk GapWidth { get => this.j; set => this.j = value; }
+        public GapAmountElement GapWidth { get => this.j; set => this.j = value; }
     }
 
     internal partial class fkb
     {
         public List<BarSeriesElement> Series => this.h;
 
-        public fhk GapDepth { get => this.a; set => this.a = value; }
+        public GapAmountElement GapDepth { get => this.a; set => this.a = value; }
 
         public FlowEnumElement Shape { get => this.b; set => this.b = value; }
 
-        public fjw BarDirection { get => this.e; set => this.e = value; }
+        public BarDirectionElement BarDirection { get => this.e; set => this.e = value; }
 
-        public fju Grouping { get => this.f; set => this.f = value; }
+        public BarGroupingElement Grouping { get => this.f; set => this.f = value; }
 
         public BooleanValue VaryColors { get => this.g; set => this.g = value; }
 
         public DataLabels DataLabels { get => this.i; set => this.i = value; }
 
-        public fhk GapWidth { get => this.j; set => this.j = value; }
+        public GapAmountElement GapWidth { get => this.j; set => this.j = value; }
     }
 
     internal partial class fjk
     {
         public List<LineSeriesElement> Series => this.h;
 
-        public fji HiLowLines { get => this.a; set => this.a = value; }
+        public ChartLines HiLowLines { get => this.a; set => this.a = value; }
 
-        public fix UpDownBars { get => this.b; set => this.b = value; }
+        public UpDownBars UpDownBars { get => this.b; set => this.b = value; }
 
         public BooleanValue Marker { get => this.c; set => this.c = value; }
 
         public BooleanValue Smooth { get => this.d; set => this.d = value; }
 
-        public fjh Grouping { get => this.f; set => this.f = value; }
+        public GroupingElement Grouping { get => this.f; set => this.f = value; }
 
         public BooleanValue VaryColors { get => this.g; set => this.g = value; }
 
         public DataLabels DataLabels { get => this.i; set => this.i = value; }
 
-        public fji DropLines { get => this.j; set => this.j = value; }
+        public ChartLines DropLines { get => this.j; set => this.j = value; }
     }
 
     internal partial class fjl
     {
         public List<LineSeriesElement> Series => this.h;
 
-        public fhk GapDepth { get => this.a; set => this.a = value; }
+        public GapAmountElement GapDepth { get => this.a; set => this.a = value; }
 
-        public fjh Grouping { get => this.f; set => this.f = value; }
+        public GroupingElement Grouping { get => this.f; set => this.f = value; }
 
         public BooleanValue VaryColors { get => this.g; set => this.g = value; }
 
         public DataLabels DataLabels { get => this.i; set => this.i = value; }
 
-        public fji DropLines { get => this.j; set => this.j = value; }
+        public ChartLines DropLines { get => this.j; set => this.j = value; }
     }
 
     internal partial class fjm
@@ -121,18 +121,18 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         public DataLabels DataLabels { get => this.b; set => this.b = value; }
 
-        public fji DropLines { get => this.h; set => this.h = value; }
+        public ChartLines DropLines { get => this.h; set => this.h = value; }
 
-        public fji HiLowLines { get => this.i; set => this.i = value; }
+        public ChartLines HiLowLines { get => this.i; set => this.i = value; }
 
-        public fix UpDownBars { get => this.j; set => this.j = value; }
+        public UpDownBars UpDownBars { get => this.j; set => this.j = value; }
     }
 
     internal partial class fjs
     {
         public List<CategorySeriesElement> Series => this.f;
 
-        public fjr RadarStyle { get => this.a; set => this.a = value; }
+        public RadarStyleElement RadarStyle { get => this.a; set => this.a = value; }
 
         public BooleanValue VaryColors { get => this.e; set => this.e = value; }
 
@@ -143,7 +143,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public List<ScatterSeriesElement> Series => this.f;
 
-        public fjo ScatterStyle { get => this.a; set => this.a = value; }
+        public ScatterStyleElement ScatterStyle { get => this.a; set => this.a = value; }
 
         public BooleanValue VaryColors { get => this.e; set => this.e = value; }
 
@@ -161,31 +161,31 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
     internal partial class fkg
     {
-        public fhq FirstSliceAngle { get => this.g; set => this.g = value; }
+        public FirstSliceAngleElement FirstSliceAngle { get => this.g; set => this.g = value; }
     }
 
     internal partial class fki
     {
-        public fhr HoleSize { get => this.a; set => this.a = value; }
+        public HoleSizeElement HoleSize { get => this.a; set => this.a = value; }
 
-        public fhq FirstSliceAngle { get => this.g; set => this.g = value; }
+        public FirstSliceAngleElement FirstSliceAngle { get => this.g; set => this.g = value; }
     }
 
     internal partial class fkl
     {
-        public List<fji> SeriesLines => this.g;
+        public List<ChartLines> SeriesLines => this.g;
 
-        public fkk OfPieType { get => this.a; set => this.a = value; }
+        public OfPieTypeElement OfPieType { get => this.a; set => this.a = value; }
 
-        public fhk GapWidth { get => this.b; set => this.b = value; }
+        public GapAmountElement GapWidth { get => this.b; set => this.b = value; }
 
-        public fht SplitType { get => this.c; set => this.c = value; }
+        public SplitTypeElement SplitType { get => this.c; set => this.c = value; }
 
-        public ffz SplitPosition { get => this.d; set => this.d = value; }
+        public DoubleValue SplitPosition { get => this.d; set => this.d = value; }
 
-        public fhu CustomSplit { get => this.e; set => this.e = value; }
+        public CustomSplitElement CustomSplit { get => this.e; set => this.e = value; }
 
-        public fhv SecondPieSize { get => this.f; set => this.f = value; }
+        public SecondPieSizeElement SecondPieSize { get => this.f; set => this.f = value; }
     }
 
     internal partial class fkq
@@ -194,7 +194,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         public BooleanValue Wireframe { get => this.a; set => this.a = value; }
 
-        public fko BandFormats { get => this.d; set => this.d = value; }
+        public BandFormats BandFormats { get => this.d; set => this.d = value; }
     }
 
     internal partial class fkr
@@ -203,7 +203,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         public BooleanValue Wireframe { get => this.a; set => this.a = value; }
 
-        public fko BandFormats { get => this.d; set => this.d = value; }
+        public BandFormats BandFormats { get => this.d; set => this.d = value; }
     }
 
     internal partial class fkm
@@ -216,14 +216,14 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         public BooleanValue Bubble3D { get => this.g; set => this.g = value; }
 
-        public fhn BubbleScale { get => this.h; set => this.h = value; }
+        public BubbleScalePercentElement BubbleScale { get => this.h; set => this.h = value; }
 
         public BooleanValue ShowNegativeBubbles { get => this.i; set => this.i = value; }
 
-        public fhp SizeRepresents { get => this.j; set => this.j = value; }
+        public SizeRepresentsElement SizeRepresents { get => this.j; set => this.j = value; }
     }
     // A chart's colour map override (c:clrMapOvr) under the names the chart reader sets it by.
-    internal partial class fnf
+    internal partial class ColorMapOverride
     {
         public OoThemeColorKind Background1 { get => this.o; set => this.o = value; }
 

@@ -25,78 +25,78 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>An area chart (CT_AreaChart).</summary>
     internal partial class fkd : ChartGroup
     {
-        public fjh f;
+        public GroupingElement f;
         /// <summary>varyColors</summary>
         public BooleanValue g;
         public List<PictureSeriesElement> h = new List<PictureSeriesElement>();
         public DataLabels i;
         /// <summary>dropLines</summary>
-        public fji j;
+        public ChartLines j;
     }
 
     /// <summary>A 3-D area chart (CT_Area3DChart): gapDepth.</summary>
     internal partial class fke : ChartGroup
     {
-        public new fhk a;
-        public fjh f;
+        public new GapAmountElement a;
+        public GroupingElement f;
         public BooleanValue g;
         public List<PictureSeriesElement> h = new List<PictureSeriesElement>();
         public DataLabels i;
-        public fji j;
+        public ChartLines j;
     }
 
     /// <summary>A bar chart (CT_BarChart): overlap, series lines, direction, grouping, gap width.</summary>
     internal partial class fka : ChartGroup
     {
-        public new fhl a;
-        public new List<fji> b = new List<fji>();
-        public fjw e;
-        public fju f;
+        public new OverlapElement a;
+        public new List<ChartLines> b = new List<ChartLines>();
+        public BarDirectionElement e;
+        public BarGroupingElement f;
         public BooleanValue g;
         public List<BarSeriesElement> h = new List<BarSeriesElement>();
         public DataLabels i;
         /// <summary>gapWidth</summary>
-        public fhk j;
+        public GapAmountElement j;
     }
 
     /// <summary>A 3-D bar chart (CT_Bar3DChart): gap depth, shape, direction, grouping, gap width.</summary>
     internal partial class fkb : ChartGroup
     {
-        public new fhk a;
+        public new GapAmountElement a;
         public new FlowEnumElement b;
-        public fjw e;
-        public fju f;
+        public BarDirectionElement e;
+        public BarGroupingElement f;
         public BooleanValue g;
         public List<BarSeriesElement> h = new List<BarSeriesElement>();
         public DataLabels i;
-        public fhk j;
+        public GapAmountElement j;
     }
 
     /// <summary>A line chart (CT_LineChart): high-low lines, up-down bars, markers, smoothing.</summary>
     internal partial class fjk : ChartGroup
     {
-        public new fji a;
-        public new fix b;
+        public new ChartLines a;
+        public new UpDownBars b;
         /// <summary>marker</summary>
         public BooleanValue c;
         /// <summary>smooth</summary>
         public BooleanValue d;
-        public fjh f;
+        public GroupingElement f;
         public BooleanValue g;
         public List<LineSeriesElement> h = new List<LineSeriesElement>();
         public DataLabels i;
-        public fji j;
+        public ChartLines j;
     }
 
     /// <summary>A 3-D line chart (CT_Line3DChart): gap depth.</summary>
     internal partial class fjl : ChartGroup
     {
-        public new fhk a;
-        public fjh f;
+        public new GapAmountElement a;
+        public GroupingElement f;
         public BooleanValue g;
         public List<LineSeriesElement> h = new List<LineSeriesElement>();
         public DataLabels i;
-        public fji j;
+        public ChartLines j;
     }
 
     /// <summary>A stock chart (CT_StockChart): its line series, drop and high-low lines, up-down bars.</summary>
@@ -104,15 +104,15 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public new List<LineSeriesElement> a = new List<LineSeriesElement>();
         public new DataLabels b;
-        public fji h;
-        public fji i;
-        public fix j;
+        public ChartLines h;
+        public ChartLines i;
+        public UpDownBars j;
     }
 
     /// <summary>A radar chart (CT_RadarChart).</summary>
     internal partial class fjs : ChartGroup
     {
-        public new fjr a;
+        public new RadarStyleElement a;
         public BooleanValue e;
         public List<CategorySeriesElement> f = new List<CategorySeriesElement>();
         public DataLabels g;
@@ -121,7 +121,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>A scatter chart (CT_ScatterChart).</summary>
     internal partial class fjp : ChartGroup
     {
-        public new fjo a;
+        public new ScatterStyleElement a;
         public BooleanValue e;
         public List<ScatterSeriesElement> f = new List<ScatterSeriesElement>();
         public DataLabels g;
@@ -138,7 +138,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>A pie chart (CT_PieChart): first slice angle.</summary>
     internal partial class fkg : fkf
     {
-        public fhq g;
+        public FirstSliceAngleElement g;
     }
 
     /// <summary>A 3-D pie chart (CT_Pie3DChart).</summary>
@@ -149,8 +149,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>A doughnut chart (CT_DoughnutChart): first slice angle and hole size.</summary>
     internal partial class fki : fkf
     {
-        public new fhr a;
-        public fhq g;
+        public new HoleSizeElement a;
+        public FirstSliceAngleElement g;
     }
 
     /// <summary>
@@ -159,14 +159,14 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// </summary>
     internal partial class fkl : fkf
     {
-        public new fkk a;
-        public new fhk b;
-        public fht c;
+        public new OfPieTypeElement a;
+        public new GapAmountElement b;
+        public SplitTypeElement c;
         /// <summary>splitPos</summary>
-        public ffz d;
-        public new fhu e;
-        public new fhv f;
-        public List<fji> g = new List<fji>();
+        public DoubleValue d;
+        public new CustomSplitElement e;
+        public new SecondPieSizeElement f;
+        public List<ChartLines> g = new List<ChartLines>();
     }
 
     /// <summary>A surface chart (CT_SurfaceChart): wireframe, series, band formats.</summary>
@@ -174,7 +174,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public new BooleanValue a;
         public new List<RadarSeriesElement> b = new List<RadarSeriesElement>();
-        public fko d;
+        public BandFormats d;
     }
 
     /// <summary>A 3-D surface chart (CT_Surface3DChart).</summary>
@@ -182,7 +182,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public new BooleanValue a;
         public new List<RadarSeriesElement> b = new List<RadarSeriesElement>();
-        public fko d;
+        public BandFormats d;
     }
 
     /// <summary>A bubble chart (CT_BubbleChart): 3-D bubbles, scale, negative bubbles, what the size shows.</summary>
@@ -193,38 +193,38 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public DataLabels f;
         /// <summary>bubble3D</summary>
         public BooleanValue g;
-        public fhn h;
+        public BubbleScalePercentElement h;
         /// <summary>showNegBubbles</summary>
         public BooleanValue i;
-        public fhp j;
+        public SizeRepresentsElement j;
     }
 
     /// <summary>bandFmts (CT_BandFmts).</summary>
-    internal class fko
+    internal class BandFormats
     {
-        public List<fkn> c = new List<fkn>();
+        public List<BandFormat> c = new List<BandFormat>();
         /// <summary>dumy: the placeholder flag some files write among the band formats</summary>
         public bool Dummy;
     }
 
     /// <summary>One band format of a surface chart (CT_BandFmt): its index and shape properties.</summary>
-    internal class fkn
+    internal class BandFormat
     {
         public UnsignedIntValue c;
         public AxisStyle d;
     }
 
     /// <summary>upDownBars (CT_UpDownBars): gap width, up bars, down bars.</summary>
-    internal class fix
+    internal class UpDownBars
     {
-        public fhk e;
-        public fiw f;
-        public fiw g;
+        public GapAmountElement e;
+        public UpDownBar f;
+        public UpDownBar g;
         public ExtensionListWithFlag h;
     }
 
     /// <summary>upBars, downBars (CT_UpDownBar): their shape properties.</summary>
-    internal class fiw
+    internal class UpDownBar
     {
         public AxisStyle b;
     }

@@ -9,11 +9,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// </summary>
     internal class ChartModel
     {
-        public fhb o;
+        public ChartTitleModel o;
         /// <summary>autoTitleDeleted</summary>
         public BooleanValue p;
         public List<PivotFormat> q = new List<PivotFormat>();
-        public fhh r;
+        public View3D r;
         /// <summary>floor</summary>
         public WallModel s;
         /// <summary>sideWall</summary>
@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public BooleanValue aa;
         public ExtensionListWithFlag ab;
 
-        public fhb Title
+        public ChartTitleModel Title
         {
             get { return this.o; }
             set { this.o = value; }
@@ -49,7 +49,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
             set { this.q = value; }
         }
 
-        public fhh View3D
+        public View3D View3D
         {
             get { return this.r; }
             set { this.r = value; }
@@ -133,7 +133,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// </summary>
     internal class PlotArea
     {
-        public fha h;
+        public ChartLayout h;
         public List<ChartGroup> i = new List<ChartGroup>();
         /// <summary>The category, value, date and series axes, in the order read.</summary>
         public List<Axis2> aa = new List<Axis2>();
@@ -174,7 +174,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public LegendPosition2 j;
         public List<LegendEntry> k = new List<LegendEntry>();
-        public fha l;
+        public ChartLayout l;
         /// <summary>overlay</summary>
         public BooleanValue m;
         public AxisStyle n;
@@ -203,10 +203,10 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A title (CT_Title): text, layout, overlay, shape and text properties.</summary>
-    internal class fhb
+    internal class ChartTitleModel
     {
         public SeriesText i;
-        public fha j;
+        public ChartLayout j;
         /// <summary>overlay</summary>
         public BooleanValue k;
         public AxisStyle l;
@@ -218,7 +218,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public AlignValue? p;
 
         /// <summary>A copy of the title; the parts it holds are shared.</summary>
-        public fhb a() => (fhb)this.MemberwiseClone();
+        public ChartTitleModel a() => (ChartTitleModel)this.MemberwiseClone();
     }
 
     /// <summary>A chart text (CT_Tx): a string reference or rich text.</summary>
@@ -227,7 +227,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fgn d;
         public TextPropertiesModel e;
         /// <summary>txData: the text of an extended series (its formula and its value).</summary>
-        public fqm f;
+        public ChartExTextData f;
 
         /// <summary>A copy of the text; its parts are shared.</summary>
         public SeriesText a() => (SeriesText)this.MemberwiseClone();
@@ -236,7 +236,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public SeriesText Clone() => this.a();
 
         /// <summary>The text data of an extended series' text (txData), as the extended chart's data formulas name it.</summary>
-        public fqm TextSource
+        public ChartExTextData TextSource
         {
             get { return this.f; }
             set { this.f = value; }
@@ -260,9 +260,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A layout (CT_Layout): an optional manual layout.</summary>
-    internal class fha
+    internal class ChartLayout
     {
-        public fgz c;
+        public ManualLayout c;
         public ExtensionListWithFlag d;
     }
 
@@ -270,30 +270,30 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// A manual layout (CT_ManualLayout): the target, how x, y, w and h are meant (edge or
     /// factor) and their values as fractions of the chart.
     /// </summary>
-    internal class fgz
+    internal class ManualLayout
     {
-        public fgw l;
-        public fgy m;
-        public fgy n;
-        public fgy o;
-        public fgy p;
-        public ffz q;
-        public ffz r;
-        public ffz s;
-        public ffz t;
+        public LayoutTargetElement l;
+        public LayoutModeElement m;
+        public LayoutModeElement n;
+        public LayoutModeElement o;
+        public LayoutModeElement p;
+        public DoubleValue q;
+        public DoubleValue r;
+        public DoubleValue s;
+        public DoubleValue t;
         public ExtensionListWithFlag u;
     }
 
     /// <summary>The 3-D view (CT_View3D): rotations, height and depth, right angles, perspective.</summary>
-    internal class fhh
+    internal class View3D
     {
-        public fhc h;
-        public fhd i;
-        public fhe j;
-        public fhf k;
+        public RotationXElement h;
+        public HeightPercentElement i;
+        public RotationYElement j;
+        public DepthPercentElement k;
         /// <summary>rAngAx</summary>
         public BooleanValue l;
-        public fhg m;
+        public PerspectiveElement m;
         public ExtensionListWithFlag n;
     }
 

@@ -174,21 +174,21 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// Lines of a chart (gridlines, drop lines, high-low lines, series lines, leader lines): their
     /// shape properties.
     /// </summary>
-    internal class fji
+    internal class ChartLines
     {
         public AxisStyle c;
 
         /// <summary>A copy with its own shape properties.</summary>
-        public fji a()
+        public ChartLines a()
         {
-            var copy = (fji)this.MemberwiseClone();
+            var copy = (ChartLines)this.MemberwiseClone();
             copy.c = this.c?.Clone();
             return copy;
         }
     }
 
     /// <summary>A number format of a chart element (c:numFmt): the format code and whether it follows the source cells.</summary>
-    internal class fhw
+    internal class ChartNumberFormat
     {
         public string d;
         /// <summary>sourceLinked</summary>

@@ -60,22 +60,22 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public bool d;
     }
 
-    internal partial class gac
+    internal partial class TabStopListModel
     {
         /// <summary>dumy: the placeholder flag some files write among the tab stops</summary>
         public bool Dummy;
     }
 
     /// <summary>The run properties of the math runs (a:rPr): the equation's fill format copies them by a(), its runs by Clone().</summary>
-    internal partial class fzx
+    internal partial class RunPropertiesModel
     {
         /// <summary>A copy of the run properties; the fills, effects and links they hold are shared.</summary>
-        public fzx a()
+        public RunPropertiesModel a()
         {
-            return (fzx)this.MemberwiseClone();
+            return (RunPropertiesModel)this.MemberwiseClone();
         }
 
-        public fzx Clone()
+        public RunPropertiesModel Clone()
         {
             return this.a();
         }

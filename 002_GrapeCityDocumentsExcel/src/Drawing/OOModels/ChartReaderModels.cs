@@ -145,7 +145,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public BooleanValue k;
         public BooleanValue l;
         public MarkerElement m;
-        public DataLabel n;
+        public ChartDataLabel n;
     }
 
     /// <summary>The category filter exceptions of a series (b), in document order.</summary>
@@ -192,6 +192,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public List<GrapeCity.Documents.Excel.Drawing.math.Drawing2> d = new List<GrapeCity.Documents.Excel.Drawing.math.Drawing2>();
 
         /// <summary>The run properties of the equation's place in the paragraph (none are read).</summary>
-        public override fzx RunProperties { get; set; }
+        public override RunPropertiesModel RunProperties { get; set; }
     }
 }

@@ -131,21 +131,21 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A number element (CT_Double: val).</summary>
-    internal class ffz
+    internal class DoubleValue
     {
         public double b;
 
-        public static explicit operator ffz(double value) => new ffz { b = value };
+        public static explicit operator DoubleValue(double value) => new DoubleValue { b = value };
     }
 
     /// <summary>layoutTarget (CT_LayoutTarget: val).</summary>
-    internal class fgw
+    internal class LayoutTargetElement
     {
         public LayoutTarget b = LayoutTarget.outer;
     }
 
     /// <summary>xMode, yMode, wMode, hMode (CT_LayoutMode: val).</summary>
-    internal class fgy
+    internal class LayoutModeElement
     {
         public LayoutMode b = LayoutMode.factor;
     }
@@ -163,111 +163,111 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>rotX (CT_RotX: val, -90 to 90 degrees).</summary>
-    internal class fhc
+    internal class RotationXElement
     {
         public sbyte b;
     }
 
     /// <summary>hPercent (CT_HPercent: val, 5 to 500).</summary>
-    internal class fhd
+    internal class HeightPercentElement
     {
         public ushort b = 100;
     }
 
     /// <summary>rotY (CT_RotY: val, 0 to 360 degrees).</summary>
-    internal class fhe
+    internal class RotationYElement
     {
         public ushort b;
     }
 
     /// <summary>depthPercent (CT_DepthPercent: val, 20 to 2000).</summary>
-    internal class fhf
+    internal class DepthPercentElement
     {
         public ushort b = 100;
     }
 
     /// <summary>perspective (CT_Perspective: val, 0 to 240).</summary>
-    internal class fhg
+    internal class PerspectiveElement
     {
         public byte b = 30;
     }
 
     /// <summary>logBase (CT_LogBase: val, 2 to 1000).</summary>
-    internal class flq
+    internal class LogBaseElement
     {
         public double b = 10;
     }
 
     /// <summary>orientation (CT_Orientation: val).</summary>
-    internal class flp
+    internal class OrientationElement
     {
         public AxisOrientation b = AxisOrientation.minMax;
     }
 
     /// <summary>axPos (CT_AxPos: val).</summary>
-    internal class fkt
+    internal class AxisPositionElement
     {
         public AxisSide b;
     }
 
     /// <summary>majorTickMark, minorTickMark (CT_TickMark: val).</summary>
-    internal class fkz
+    internal class TickMarkElement
     {
         public TickMark2 b = TickMark2.cross;
     }
 
     /// <summary>tickLblPos (CT_TickLblPos: val).</summary>
-    internal class flb
+    internal class TickLabelPositionElement
     {
         public TickLabelPosition2 b = TickLabelPosition2.nextTo;
     }
 
     /// <summary>crosses (CT_Crosses: val).</summary>
-    internal class fkv
+    internal class CrossesElement
     {
         public CrossesValue b = CrossesValue.autoZero;
     }
 
     /// <summary>crossBetween (CT_CrossBetween: val).</summary>
-    internal class fkx
+    internal class CrossBetweenElement
     {
         public CrossBetween b = CrossBetween.between;
     }
 
     /// <summary>majorUnit, minorUnit (CT_AxisUnit: val).</summary>
-    internal class flf
+    internal class AxisUnitElement
     {
         public double b;
     }
 
     /// <summary>builtInUnit (CT_BuiltInUnit: val).</summary>
-    internal class flh
+    internal class BuiltInUnitElement
     {
         public BuiltInUnit c = BuiltInUnit.thousands;
 
-        public static explicit operator flh(BuiltInUnit unit) => new flh { c = unit };
+        public static explicit operator BuiltInUnitElement(BuiltInUnit unit) => new BuiltInUnitElement { c = unit };
     }
 
     /// <summary>lblAlgn (CT_LblAlgn: val).</summary>
-    internal class fhy
+    internal class LabelAlignmentElement
     {
         public LabelAlignment b = LabelAlignment.ctr;
     }
 
     /// <summary>lblOffset (CT_LblOffset: val, 0 to 1000 percent).</summary>
-    internal class fls
+    internal class LabelOffsetElement
     {
         public ushort b = 100;
     }
 
     /// <summary>tickLblSkip, tickMarkSkip (CT_Skip: val, at least 1).</summary>
-    internal class flc
+    internal class SkipElement
     {
         public int b = 1;
     }
 
     /// <summary>baseTimeUnit, majorTimeUnit, minorTimeUnit (CT_TimeUnit: val).</summary>
-    internal class fle
+    internal class TimeUnitElement
     {
         public TimeUnit2 b = TimeUnit2.days;
     }
@@ -385,7 +385,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// A colour map override (CT_ColorMapping): the theme colour each scheme slot of the chart
     /// takes (bg1, tx1, bg2, tx2, accent1 to accent6, hlink, folHlink).
     /// </summary>
-    internal partial class fnf
+    internal partial class ColorMapOverride
     {
         public OoThemeColorKind o = OoThemeColorKind.lt1;
         public OoThemeColorKind p = OoThemeColorKind.dk1;
@@ -453,37 +453,37 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>trendlineType (CT_TrendlineType: val).</summary>
-    internal class fik
+    internal class TrendlineTypeElement
     {
         public TrendlineKind c = TrendlineKind.linear;
     }
 
     /// <summary>order of a polynomial trendline (CT_Order: val, 2 to 6).</summary>
-    internal class fil
+    internal class TrendlineOrderElement
     {
         public byte b = 2;
     }
 
     /// <summary>period of a moving average (CT_Period: val, at least 2).</summary>
-    internal class fim
+    internal class TrendlinePeriodElement
     {
         public uint c = 2;
     }
 
     /// <summary>errDir (CT_ErrDir: val).</summary>
-    internal class fiq
+    internal class ErrorDirectionElement
     {
         public ErrorDirection b = ErrorDirection.y;
     }
 
     /// <summary>errBarType (CT_ErrBarType: val).</summary>
-    internal class fis
+    internal class ErrorBarTypeElement
     {
         public ErrorBarKind b = ErrorBarKind.both;
     }
 
     /// <summary>errValType (CT_ErrValType: val).</summary>
-    internal class fiu
+    internal class ErrorValueTypeElement
     {
         public ErrorValueKind b = ErrorValueKind.fixedVal;
     }
@@ -521,31 +521,31 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>grouping of area and line charts (CT_Grouping: val).</summary>
-    internal class fjh
+    internal class GroupingElement
     {
         public ChartGrouping b = ChartGrouping.standard;
     }
 
     /// <summary>grouping of bar charts (CT_BarGrouping: val).</summary>
-    internal class fju
+    internal class BarGroupingElement
     {
         public BarGrouping c = BarGrouping.clustered;
     }
 
     /// <summary>barDir (CT_BarDir: val).</summary>
-    internal class fjw
+    internal class BarDirectionElement
     {
         public BarDirection c = BarDirection.col;
     }
 
     /// <summary>gapWidth, gapDepth (CT_GapAmount: val, 0 to 500 percent).</summary>
-    internal class fhk
+    internal class GapAmountElement
     {
         public ushort b = 150;
     }
 
     /// <summary>overlap (CT_Overlap: val, -100 to 100 percent).</summary>
-    internal class fhl
+    internal class OverlapElement
     {
         public sbyte b;
     }
@@ -559,61 +559,61 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>firstSliceAng (CT_FirstSliceAng: val, 0 to 360 degrees).</summary>
-    internal class fhq
+    internal class FirstSliceAngleElement
     {
         public ushort b;
     }
 
     /// <summary>holeSize (CT_HoleSize: val, 1 to 90 percent).</summary>
-    internal class fhr
+    internal class HoleSizeElement
     {
         public byte b = 10;
     }
 
     /// <summary>ofPieType (CT_OfPieType: val).</summary>
-    internal class fkk
+    internal class OfPieTypeElement
     {
         public OfPieKind c = OfPieKind.pie;
     }
 
     /// <summary>splitType (CT_SplitType: val).</summary>
-    internal class fht
+    internal class SplitTypeElement
     {
         public SplitKind b = SplitKind.auto;
     }
 
     /// <summary>custSplit (CT_CustSplit): the points of the second plot.</summary>
-    internal class fhu
+    internal class CustomSplitElement
     {
         public List<UnsignedIntValue> b = new List<UnsignedIntValue>();
     }
 
     /// <summary>secondPieSize (CT_SecondPieSize: val, 5 to 200 percent).</summary>
-    internal class fhv
+    internal class SecondPieSizeElement
     {
         public ushort b = 75;
     }
 
     /// <summary>radarStyle (CT_RadarStyle: val).</summary>
-    internal class fjr
+    internal class RadarStyleElement
     {
         public RadarStyle b = RadarStyle.standard;
     }
 
     /// <summary>scatterStyle (CT_ScatterStyle: val).</summary>
-    internal class fjo
+    internal class ScatterStyleElement
     {
         public ScatterStyle b = ScatterStyle.marker;
     }
 
     /// <summary>bubbleScale (CT_BubbleScale: val, 0 to 300 percent).</summary>
-    internal class fhn
+    internal class BubbleScalePercentElement
     {
         public uint b = 100;
     }
 
     /// <summary>sizeRepresents (CT_SizeRepresents: val).</summary>
-    internal class fhp
+    internal class SizeRepresentsElement
     {
         public SizeRepresents b = SizeRepresents.area;
     }

@@ -184,11 +184,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>biLevel</summary>
         public fvm ad;
         /// <summary>clrChange</summary>
-        public fvo af;
+        public BlipColorChange af;
         /// <summary>grayscl</summary>
         public fvs aj;
         /// <summary>lum</summary>
-        public fvv al;
+        public LuminanceEffect al;
         /// <summary>the picture data</summary>
         public BlipBlob an;
         /// <summary>extLst</summary>
@@ -243,7 +243,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A colour change of a blip (a:clrChange): from, to, and whether alpha counts.</summary>
-    internal class fvo
+    internal class BlipColorChange
     {
         /// <summary>clrFrom</summary>
         public ColorChoice d;
@@ -254,7 +254,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>The luminance effect of a blip (a:lum): brightness and contrast.</summary>
-    internal class fvv
+    internal class LuminanceEffect
     {
         /// <summary>bright (0 at first: unchanged; the picture format fills it in place)</summary>
         public PercentageValue c = new PercentageValue();

@@ -40,7 +40,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fvm aq;
         public BlendEffect ar;
         public BlurEffect @as;
-        public fvo at;
+        public BlipColorChange at;
         public ColorChoice au;
         public ColorList av;
         public FillProperties aw;
@@ -49,7 +49,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fvs az;
         public HslAdjust ba;
         public OuterShadow bb;
-        public fvv bc;
+        public LuminanceEffect bc;
         public fvw bd;
         public PresetShadow be;
         public GradientFillEffect bf;

@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>marker</summary>
         public MarkerElement j;
         /// <summary>dLbl</summary>
-        public fic k;
+        public ChartDataLabel k;
         /// <summary>extLst</summary>
         public ExtensionListWithFlag l;
     }

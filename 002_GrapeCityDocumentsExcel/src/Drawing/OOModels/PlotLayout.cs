@@ -6,18 +6,18 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// </summary>
     internal class PlotLayout
     {
-        public ffz Left;
+        public DoubleValue Left;
 
-        public ffz Top;
+        public DoubleValue Top;
 
-        public ffz Width;
+        public DoubleValue Width;
 
-        public ffz Height;
+        public DoubleValue Height;
 
         /// <summary>The manual layout of a layout element (c:layout/c:manualLayout x, y, w, h); null when there is none.</summary>
-        public static PlotLayout From(fha layout)
+        public static PlotLayout From(ChartLayout layout)
         {
-            fgz manual = layout?.c;
+            ManualLayout manual = layout?.c;
             if (manual == null)
             {
                 return null;

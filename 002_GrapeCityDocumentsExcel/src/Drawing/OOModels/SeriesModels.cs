@@ -154,29 +154,29 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public string m;
         public AxisStyle n;
-        public fik o;
-        public fil p;
-        public fim q;
+        public TrendlineTypeElement o;
+        public TrendlineOrderElement p;
+        public TrendlinePeriodElement q;
         /// <summary>forward</summary>
-        public ffz r;
+        public DoubleValue r;
         /// <summary>backward</summary>
-        public ffz s;
+        public DoubleValue s;
         /// <summary>intercept</summary>
-        public ffz t;
+        public DoubleValue t;
         /// <summary>dispRSqr</summary>
         public BooleanValue u;
         /// <summary>dispEq</summary>
         public BooleanValue v;
-        public fin w;
+        public TrendlineLabelElement w;
         public ExtensionListWithFlag x;
     }
 
     /// <summary>A trendline's label (CT_TrendlineLbl).</summary>
-    internal class fin
+    internal class TrendlineLabelElement
     {
-        public fha g;
+        public ChartLayout g;
         public SeriesText h;
-        public fhw i;
+        public ChartNumberFormat i;
         public AxisStyle j;
         public TextPropertiesModel k;
         public ExtensionListWithFlag l;
@@ -185,9 +185,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>Error bars (CT_ErrBars).</summary>
     internal class ErrorBarsElement
     {
-        public fiq j;
-        public fis k;
-        public fiu l;
+        public ErrorDirectionElement j;
+        public ErrorBarTypeElement k;
+        public ErrorValueTypeElement l;
         /// <summary>noEndCap</summary>
         public BooleanValue m;
         /// <summary>plus</summary>
@@ -195,7 +195,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>minus</summary>
         public fgk o;
         /// <summary>val</summary>
-        public ffz p;
+        public DoubleValue p;
         public AxisStyle q;
         public ExtensionListWithFlag r;
     }
@@ -241,15 +241,15 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// </summary>
     internal class DataLabels
     {
-        public List<fic> a = new List<fic>();
+        public List<ChartDataLabel> a = new List<ChartDataLabel>();
         /// <summary>showLeaderLines</summary>
         public BooleanValue b;
         /// <summary>leaderLines</summary>
-        public fji c;
+        public ChartLines c;
         public DataLabelExtensionListModel d;
         /// <summary>delete</summary>
         public BooleanValue n;
-        public fhw o;
+        public ChartNumberFormat o;
         public AxisStyle p;
         public TextPropertiesModel q;
         public DataLabelPositionValue r;
@@ -271,15 +271,15 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>One data label (CT_DLbl).</summary>
-    internal class fic
+    internal class ChartDataLabel
     {
         public UnsignedIntValue a;
-        public fha b;
+        public ChartLayout b;
         public SeriesText c;
         public ChartExtensionListModel d;
         /// <summary>delete</summary>
         public BooleanValue n;
-        public fhw o;
+        public ChartNumberFormat o;
         public AxisStyle p;
         public TextPropertiesModel q;
         public DataLabelPositionValue r;
@@ -329,7 +329,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// </summary>
     internal class ChartExtensionModel
     {
-        public fha e;
+        public ChartLayout e;
         /// <summary>dlblFieldTable</summary>
         public DataLabelFieldTable f;
         /// <summary>showDataLabelsRange</summary>
@@ -351,13 +351,13 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// </summary>
     internal class DataLabelExtensionModel
     {
-        public fha g;
+        public ChartLayout g;
         /// <summary>showDataLabelsRange</summary>
         public BooleanValue h;
         /// <summary>showLeaderLines</summary>
         public BooleanValue i;
         /// <summary>leaderLines</summary>
-        public fji j;
+        public ChartLines j;
         public AxisStyle k;
         /// <summary>uri</summary>
         public string l;

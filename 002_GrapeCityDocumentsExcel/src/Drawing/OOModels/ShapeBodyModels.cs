@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class ShapeBody : GroupNode
     {
         /// <summary>nvSpPr</summary>
-        public fxw k;
+        public NonVisualShapeModel k;
         /// <summary>spPr</summary>
         public AxisStyle l;
         /// <summary>style</summary>
@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>what a kept shape stands for (the form control), which the copy makes its shape from</summary>
         public object y;
 
-        public fxw NonVisualShape { get { return this.k; } set { this.k = value; } }
+        public NonVisualShapeModel NonVisualShape { get { return this.k; } set { this.k = value; } }
 
         /// <summary>A copy of the shape with its own non-visual properties; the other parts are shared.</summary>
         public ShapeBody a()
@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// The non-visual properties of a shape (nvSpPr): its drawing properties (c, cNvPr: id, name,
     /// description ...) and its shape properties (d, cNvSpPr: text box, locks).
     /// </summary>
-    internal class fxw
+    internal class NonVisualShapeModel
     {
         /// <summary>cNvPr</summary>
         public BodyModel c;
@@ -71,9 +71,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public BodyModel Body { get { return this.c; } set { this.c = value; } }
 
         /// <summary>A copy with its own drawing properties.</summary>
-        public fxw Clone()
+        public NonVisualShapeModel Clone()
         {
-            fxw copy = (fxw)this.MemberwiseClone();
+            NonVisualShapeModel copy = (NonVisualShapeModel)this.MemberwiseClone();
             copy.c = this.c?.Clone();
             return copy;
         }

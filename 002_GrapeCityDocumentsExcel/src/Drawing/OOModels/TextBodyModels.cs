@@ -63,9 +63,9 @@ namespace GrapeCity.Documents.Excel
     /// <summary>A line break in a paragraph of shape or chart text (a:br), with its run properties (b, a:rPr).</summary>
     internal class TextLineBreak : ParagraphRunBase
     {
-        public fzx b;
+        public RunPropertiesModel b;
 
-        public override fzx RunProperties
+        public override RunPropertiesModel RunProperties
         {
             get => b;
             set => b = value;
@@ -78,7 +78,7 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal abstract class ParagraphRunBase
     {
-        public abstract fzx RunProperties { get; set; }
+        public abstract RunPropertiesModel RunProperties { get; set; }
     }
 }
 
@@ -225,7 +225,7 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal class TextField : ParagraphRunBase
     {
-        public fzx b;
+        public RunPropertiesModel b;
 
         public ParagraphProperties e;
 
@@ -235,7 +235,7 @@ namespace GrapeCity.Documents.Excel
 
         public string h;
 
-        public override fzx RunProperties
+        public override RunPropertiesModel RunProperties
         {
             get => b;
             set => b = value;

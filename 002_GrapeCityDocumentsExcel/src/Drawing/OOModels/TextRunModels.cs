@@ -1,21 +1,20 @@
 // The part writer's letters name the spacing percentage fzy and the spacing points fzz.
 global using fzy = GrapeCity.Documents.Excel.Drawing.OOModels.SpacingInfo;
 global using fzz = GrapeCity.Documents.Excel.Drawing.OOModels.SpacingPoints;
-// The chart style entries' default run properties (cs:defRPr, RunPropertiesModel) are run
-// properties (fzx).
-global using RunPropertiesModel = GrapeCity.Documents.Excel.Drawing.OOModels.fzx;
+// The chart style entries' default run properties (cs:defRPr) reach the run properties by this
+// name outside namespace OOModels.
+global using RunPropertiesModel = GrapeCity.Documents.Excel.Drawing.OOModels.RunPropertiesModel;
 // The text list styles and text fields name the run and paragraph properties outside
 // namespace OOModels.
-global using fzx = GrapeCity.Documents.Excel.Drawing.OOModels.fzx;
 global using ParagraphProperties = GrapeCity.Documents.Excel.Drawing.OOModels.ParagraphProperties;
 
 using System.Collections.Generic;
 
 // The text of drawing shapes (a:p, a:pPr, a:rPr and their parts) as the drawing part writer and the
-// shape view model read it: run properties (fzx), spacing (gae), tab stops (gac, gab), bullets,
-// fonts (RunProperties = a:latin/a:ea/a:cs/a:sym/a:buFont), and the empty flag elements. Its
-// enumerations are the first commit's OOModels enums (ParagraphAlignment2, TextJustification,
-// TextVerticalAlignment, UnderlineStyle, StrikeStyle, CapsStyle).
+// shape view model read it: run properties (RunPropertiesModel), spacing (LineSpacing), tab stops
+// (TabStopListModel, TabStopModel), bullets, fonts (RunProperties = a:latin/a:ea/a:cs/a:sym/a:buFont),
+// and the empty flag elements. Its enumerations are the first commit's OOModels enums
+// (ParagraphAlignment2, TextJustification, TextVerticalAlignment, UnderlineStyle, StrikeStyle, CapsStyle).
 namespace GrapeCity.Documents.Excel.Drawing.OOModels
 {
     /// <summary>A font of a run or a bullet (a:latin, a:ea, a:cs, a:sym, a:buFont).</summary>
@@ -66,7 +65,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A line or paragraph spacing (a:lnSpc, a:spcBef, a:spcAft): a percentage or points.</summary>
-    internal class gae
+    internal class LineSpacing
     {
         /// <summary>spcPct</summary>
         public SpacingInfo c;
@@ -79,7 +78,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A tab stop (a:tab): its position in EMUs and alignment.</summary>
-    internal class gab
+    internal class TabStopModel
     {
         /// <summary>pos</summary>
         public int e;
@@ -88,9 +87,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>The tab stops of a paragraph (a:tabLst).</summary>
-    internal partial class gac
+    internal partial class TabStopListModel
     {
-        public List<gab> c = new List<gab>();
+        public List<TabStopModel> c = new List<TabStopModel>();
     }
 
     /// <summary>A character bullet (a:buChar char).</summary>
@@ -146,7 +145,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// normalizeH, baseline, noProof, dirty, err, smtClean, smtId, bmk) with the flags that say
     /// whether bold, italic, underline and strike were given.
     /// </summary>
-    internal partial class fzx
+    internal partial class RunPropertiesModel
     {
         /// <summary>ln</summary>
         public AxisStyleSettings ay;
@@ -249,11 +248,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class ParagraphProperties
     {
         /// <summary>lnSpc</summary>
-        public gae ac;
+        public LineSpacing ac;
         /// <summary>spcBef</summary>
-        public gae ad;
+        public LineSpacing ad;
         /// <summary>spcAft</summary>
-        public gae ae;
+        public LineSpacing ae;
         /// <summary>buClrTx</summary>
         public EmptyElementH af;
         /// <summary>buClr</summary>
@@ -277,9 +276,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>buBlip</summary>
         public BlipHolder ap;
         /// <summary>tabLst</summary>
-        public gac aq;
+        public TabStopListModel aq;
         /// <summary>defRPr</summary>
-        public fzx ar;
+        public RunPropertiesModel ar;
         /// <summary>extLst</summary>
         public ExtensionList @as;
         /// <summary>marL</summary>
@@ -323,11 +322,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         public int? Indent { get { return this.aw; } set { this.aw = value; } }
 
-        public gae LineSpacing { get { return this.ac; } set { this.ac = value; } }
+        public LineSpacing LineSpacing { get { return this.ac; } set { this.ac = value; } }
 
-        public gae SpaceBefore { get { return this.ad; } set { this.ad = value; } }
+        public LineSpacing SpaceBefore { get { return this.ad; } set { this.ad = value; } }
 
-        public gae SpaceAfter { get { return this.ae; } set { this.ae = value; } }
+        public LineSpacing SpaceAfter { get { return this.ae; } set { this.ae = value; } }
     }
 
     /// <summary>
@@ -339,11 +338,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>t</summary>
         public string a;
         /// <summary>rPr</summary>
-        public fzx b;
+        public RunPropertiesModel b;
 
         public string Text { get { return this.a; } set { this.a = value; } }
 
-        public override fzx RunProperties { get { return this.b; } set { this.b = value; } }
+        public override RunPropertiesModel RunProperties { get { return this.b; } set { this.b = value; } }
     }
 
     /// <summary>
@@ -360,7 +359,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         public List<ParagraphRunBase> TextRuns { get; set; } = new List<ParagraphRunBase>();
 
-        public fzx EndParagraphRunProperties { get; set; }
+        public RunPropertiesModel EndParagraphRunProperties { get; set; }
 
         /// <summary>The properties (pPr) under the letter the form control readers read them by.</summary>
         public ParagraphProperties d { get { return this.properties; } set { this.properties = value; } }

@@ -2,9 +2,9 @@ namespace GrapeCity.Documents.Excel.Drawing.math
 {
     internal class FillFormat
     {
-        private GrapeCity.Documents.Excel.Drawing.OOModels.fzx format;
+        private GrapeCity.Documents.Excel.Drawing.OOModels.RunPropertiesModel format;
 
-        public GrapeCity.Documents.Excel.Drawing.OOModels.fzx Format { get => format; set => format = value; }
+        public GrapeCity.Documents.Excel.Drawing.OOModels.RunPropertiesModel Format { get => format; set => format = value; }
 
         public FillFormat Clone()
         {

@@ -6,7 +6,7 @@ namespace GrapeCity.Documents.Excel.Drawing.math
     {
         public MathNaryOperator Shape { get; set; }
 
-        public fzx Fill { get; set; }
+        public RunPropertiesModel Fill { get; set; }
 
         public MathTextHolder Outline { get; set; }
 
