@@ -7,7 +7,7 @@ using System.Collections.Generic;
 namespace GrapeCity.Documents.Excel.Drawing
 {
     /// <summary>
-    /// A series as its chart (Chart2.cs) and the chart view model (ChartOptionBuilder.2.cs) ask
+    /// A series as its chart (Chart2.cs) and the chart view model (ChartOptionBuilder.DataVisualization.cs) ask
     /// it, under the names they use: its categories and their kind, its types, index, colours,
     /// points and error bars, following the chart's bar shape and plotted cells, and cutting its
     /// links to the sheet.
