@@ -1847,7 +1847,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			// Moving a single point to the secondary plot switches the group to a custom split.
 			if (propertyName == "SecondaryPlot")
 			{
-				this.GetChartGroup(point.y.ChartType, point.y.AxisGroup).SplitType = ChartSplitType.SplitByCustomSplit;
+				this.GetChartGroup(point.Series.ChartType, point.Series.AxisGroup).SplitType = ChartSplitType.SplitByCustomSplit;
 			}
 		}
 

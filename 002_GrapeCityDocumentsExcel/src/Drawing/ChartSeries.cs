@@ -443,12 +443,12 @@ namespace GrapeCity.Documents.Excel.Drawing
                 // inverse of the new value.
                 if (value)
                 {
-                    this.DataLabels.ah = true;
-                    this.DataLabels.ai = true;
+                    this.DataLabels.ShowValue = true;
+                    this.DataLabels.ShowLeaderLines = true;
                 }
                 if (this.dataLabels != null)
                 {
-                    this.dataLabels.c(!value);
+                    this.dataLabels.SetDeleted(!value);
                 }
             }
         }
@@ -1483,7 +1483,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // stay marked.
             foreach (var point in this.DataPoints)
             {
-                point.c(false);
+                point.SetInSecondPlot(false);
             }
 
             if (split != null && this.values != null)
@@ -1504,7 +1504,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
                             for (var i = start; i < this.values.Length; i++)
                             {
-                                this.DataPoints[i].c(true);
+                                this.DataPoints[i].SetInSecondPlot(true);
                             }
                             break;
                         }
@@ -1519,7 +1519,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                                 // first part.
                                 if (value.HasValue && value.Value < split.x)
                                 {
-                                    this.DataPoints[j].c(true);
+                                    this.DataPoints[j].SetInSecondPlot(true);
                                 }
                             }
                             break;
@@ -1548,7 +1548,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                                 // (20 %) is marked.
                                 if (doubleList[m] / total * 100.0 < split.x)
                                 {
-                                    this.DataPoints[m].c(true);
+                                    this.DataPoints[m].SetInSecondPlot(true);
                                 }
                             }
 
@@ -1651,7 +1651,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             if (this.HasDataLabels)
             {
                 // Labels already shown pick up the new type through bbd.
-                this.DataLabels.bbd();
+                this.DataLabels.ResetToChartTypeDefaults();
             }
         }
 
@@ -1664,7 +1664,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             // Colours are rebuilt after the multi-level data so they match its label count. A null
             // result clears point colours.
-            this.DataPoints.gs_ = this.BuildPointColors();
+            this.DataPoints.AutomaticColors = this.BuildPointColors();
         }
 
         private void CreateMultiLevelData()
@@ -3052,9 +3052,9 @@ namespace GrapeCity.Documents.Excel.Drawing
                     // AnchorHelper.aj types also mark every data point with the new state.
                     if (AnchorHelper.aj(this.SeriesChartType))
                     {
-                        for (var i = 0; i < this.DataPoints.a; i++)
+                        for (var i = 0; i < this.DataPoints.PointCount; i++)
                         {
-                            this.DataPoints[i].a(value);
+                            this.DataPoints[i].SetValuesDirty(value);
                         }
                     }
 
@@ -3734,7 +3734,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             for (int i = 0; i < this.values.Length; i++)
             {
                 double? val;
-                if (this.DataPoints[i].ab &&
+                if (this.DataPoints[i].InSecondPlot &&
                     AnchorHelper.ad((object)this.values[i], out val) &&
                     val.HasValue)
                 {
@@ -3995,17 +3995,17 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             // Label text comes from the label range when gp_ is set, otherwise from the first row
             // of the cached label array. Positions past either give an empty string.
-            if (this.dataLabels.al.gp_ != null)
+            if (this.dataLabels.Range.gp_ != null)
             {
-                var labels = this.dataLabels.al.e(this.dataLabels.al.gp_.Value);
+                var labels = this.dataLabels.Range.e(this.dataLabels.Range.gp_.Value);
                 if (labels.Count > 0 && index < labels.Count)
                 {
                     return labels[index];
                 }
             }
-            else if (this.dataLabels.al.q != null && this.dataLabels.al.q.Values != null && this.dataLabels.al.q.Values.ig > index)
+            else if (this.dataLabels.Range.q != null && this.dataLabels.Range.q.Values != null && this.dataLabels.Range.q.Values.ig > index)
             {
-                return this.dataLabels.al.q.Values[0, index].n;
+                return this.dataLabels.Range.q.Values[0, index].n;
             }
             return "";
         }
@@ -4321,7 +4321,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             if ((this.SheetData == null) || this.SheetData.Workbook == null)
             {
                 // Without a sheet or workbook, the shared FallbackCulture.d context supplies the culture.
-                return FallbackCulture.d;
+                return FallbackCulture.Invariant;
             }
             DrawingContext2 workbook = this.SheetData.Workbook;
             return workbook;
@@ -4641,7 +4641,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 // Colours are assigned before the stored point formats so that those formats
                 // override them.
-                this.dataPoints.gs_ = this.BuildPointColors();
+                this.dataPoints.AutomaticColors = this.BuildPointColors();
                 if (this.multiLevelData != null)
                 {
                     bool useSequentialIndex = false;
@@ -4664,15 +4664,15 @@ namespace GrapeCity.Documents.Excel.Drawing
                         LabelContext label = this.dataPoints[pointIndex];
                         if (label == null)
                         {
-                            this.dataPoints.c(i, pointIndex, 0);
+                            this.dataPoints.AddPlacement(i, pointIndex, 0);
                             label = this.dataPoints[pointIndex];
                         }
-                        this.dataPoints.d(i, pointIndex, label, 0);
+                        this.dataPoints.Place(i, pointIndex, label, 0);
                     }
                 }
                 // g is called after the point-index handling above, using the stored point models
                 // and the workbook.
-                this.dataPoints.g(model.e, this.GetWorkbook());
+                this.dataPoints.LoadPlacedModels(model.e, this.GetWorkbook());
             }
             if (model.h != null)
             {
@@ -4731,7 +4731,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 this.InvertIfNegative = model.a.c;
             }
 
-            this.dataPoints.f(((GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase)model).f, this.GetWorkbook());
+            this.dataPoints.LoadModels(((GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase)model).f, this.GetWorkbook());
             this.LoadPictureOptions(model.e);
             // A non-automatic line without a loaded weight (-1) gets 0.75, and the method returns
             // before the a(model.d, ...) step.
@@ -4775,7 +4775,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             this.LoadMarker(model.e);
 
-            this.dataPoints.f(model.f, this.GetWorkbook());
+            this.dataPoints.LoadModels(model.f, this.GetWorkbook());
             // AnchorHelper.ba line types keep the weight as loaded; the others default a missing
             // weight to 1.5.
             if (!AnchorHelper.ba(this.ChartType))
@@ -4817,7 +4817,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 this.Explosion = (int)model.a.b;
             }
-            this.dataPoints.f(model.f, this.GetWorkbook());
+            this.dataPoints.LoadModels(model.f, this.GetWorkbook());
         }
 
         GrapeCity.Documents.Excel.Drawing.OOModels.PictureSeriesElement BuildAreaModel(DrawingContext2 context, bool reuse = true)
@@ -4873,7 +4873,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             this.LoadCategoryData(model);
             this.LoadMarker(model.e);
-            this.dataPoints.f(model.f, this.GetWorkbook());
+            this.dataPoints.LoadModels(model.f, this.GetWorkbook());
         }
 
         GrapeCity.Documents.Excel.Drawing.OOModels.ScatterSeriesElement BuildScatterModel(DrawingContext2 context, bool reuse = true)
@@ -4904,7 +4904,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
 
             this.LoadMarker(model.e);
-            this.dataPoints.f(model.f, this.GetWorkbook());
+            this.dataPoints.LoadModels(model.f, this.GetWorkbook());
             if (this.Format.Line.Weight == -1)
             {
                 this.Format.Line.Weight = 1.5;
@@ -4944,7 +4944,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 this.Has3DEffect = true;
             }
-            this.dataPoints.f(model.f, this.GetWorkbook());
+            this.dataPoints.LoadModels(model.f, this.GetWorkbook());
         }
 
         void FillCategoryData(GrapeCity.Documents.Excel.Drawing.OOModels.CategoryData data, DrawingContext2 context, bool reuse = true)
@@ -5289,12 +5289,12 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
 
             GrapeCity.Documents.Excel.Drawing.OOModels.IndexList retval = new GrapeCity.Documents.Excel.Drawing.OOModels.IndexList();
-            for (int i = 0; i < this.dataPoints.a; i++)
+            for (int i = 0; i < this.dataPoints.PointCount; i++)
             {
                 // Records the ad index of every point flagged with o.
-                if (this.dataPoints[i].o)
+                if (this.dataPoints[i].IsTotal)
                 {
-                    retval.Indices.Add((uint)this.dataPoints[i].ad);
+                    retval.Indices.Add((uint)this.dataPoints[i].Index);
                 }
             }
             return retval;
@@ -5305,10 +5305,10 @@ namespace GrapeCity.Documents.Excel.Drawing
             foreach (uint index in model.Indices)
             {
                 // Indexes without a point are skipped.
-                LabelContext point = this.dataPoints.e((int)index);
+                LabelContext point = this.dataPoints.GetExistingPoint((int)index);
                 if (point != null)
                 {
-                    point.o = true;
+                    point.IsTotal = true;
                 }
             }
         }
@@ -5484,7 +5484,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             // Labels are written when the series shows them or when any point asks for them, and
             // only if DataLabels exists.
-            if (this.HasDataLabels || this.dataPoints.gt_)
+            if (this.HasDataLabels || this.dataPoints.AnyPointHasOwnLabel)
             {
                 if (this.dataLabels != null)
                 {
@@ -5513,7 +5513,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             if (model != null)
             {
                 this.hasDataLabels = true;
-                this.DataLabels.baf(model, this.GetWorkbook());
+                this.DataLabels.LoadFromModel(model, this.GetWorkbook());
             }
             else
             {
@@ -6483,10 +6483,10 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 // A label-range cache is written only when the labels come from a range or a
                 // cached array.
-                if (this.dataLabels.al.gp_ != null || this.dataLabels.al.q != null)
+                if (this.dataLabels.Range.gp_ != null || this.dataLabels.Range.q != null)
                 {
                     GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionItem extension = new GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionItem();
-                    extension.g = new GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache() { c = ((DataLabelsRange)this.dataLabels.al).j };
+                    extension.g = new GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache() { c = ((DataLabelsRange)this.dataLabels.Range).j };
                     ret.c.Add(extension);
                 }
             }
@@ -6539,9 +6539,9 @@ namespace GrapeCity.Documents.Excel.Drawing
                     else if (extension.g is GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache)
                     {
                         GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache rangeCache = (GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache)extension.g;
-                        ((DataLabelsRange)this.dataLabels.al).j = rangeCache.c;
+                        ((DataLabelsRange)this.dataLabels.Range).j = rangeCache.c;
 
-                        this.dataLabels.ad = true;
+                        this.dataLabels.ShowRange = true;
                     }
                 }
             }

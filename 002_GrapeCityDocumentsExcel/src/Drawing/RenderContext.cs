@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// </summary>
     internal static class FallbackCulture
     {
-        public static readonly ICultureProvider d = new InvariantContext();
+        public static readonly ICultureProvider Invariant = new InvariantContext();
 
         private sealed class InvariantContext : ICultureProvider
         {

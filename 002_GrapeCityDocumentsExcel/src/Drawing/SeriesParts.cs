@@ -39,60 +39,60 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             this.series = series;
             this.textFrame = new TextFrame(series.Chart.Container, series.Chart.PlotArea?.b as FontImpl, null);
-            this.al = new DataLabelsRange(series);
-            this.bbd();
+            this.Range = new DataLabelsRange(series);
+            this.ResetToChartTypeDefaults();
         }
 
         /// <summary>The series of the labels.</summary>
         public ChartSeries Series => this.series;
 
         /// <summary>The chart of the labels.</summary>
-        public Chart2 ak => this.series.Chart;
+        public Chart2 Chart => this.series.Chart;
 
         /// <summary>Show the bubble size.</summary>
-        public bool ab { get; set; }
+        public bool ShowBubbleSize { get; set; }
 
         /// <summary>Show the category name.</summary>
-        public bool ac { get; set; }
+        public bool ShowCategoryName { get; set; }
 
         /// <summary>Show the text of the label range (c15:showDataLabelsRange).</summary>
-        public bool ad { get; set; }
+        public bool ShowRange { get; set; }
 
         /// <summary>Show the legend key.</summary>
-        public bool ae { get; set; }
+        public bool ShowLegendKey { get; set; }
 
         /// <summary>Show the percentage.</summary>
-        public bool af { get; set; }
+        public bool ShowPercentage { get; set; }
 
         /// <summary>Show the series name.</summary>
-        public bool ag { get; set; }
+        public bool ShowSeriesName { get; set; }
 
         /// <summary>Show the value.</summary>
-        public bool ah { get; set; }
+        public bool ShowValue { get; set; }
 
         /// <summary>Show leader lines (pie charts).</summary>
-        public bool ai { get; set; }
+        public bool ShowLeaderLines { get; set; }
 
         /// <summary>Whether the labels show nothing beyond the defaults (no part of theirs is set).</summary>
-        public bool aa => !this.ab && !this.ac && !this.ad && !this.af && !this.ag && !this.ah;
+        public bool IsEmpty => !this.ShowBubbleSize && !this.ShowCategoryName && !this.ShowRange && !this.ShowPercentage && !this.ShowSeriesName && !this.ShowValue;
 
         /// <summary>The separator between the parts of a label.</summary>
-        public string z { get; set; } = ", ";
+        public string Separator { get; set; } = ", ";
 
         /// <summary>Where the labels stand (null: where the chart type puts them).</summary>
-        public DataLabelPosition2? y { get; set; }
+        public DataLabelPosition2? Position { get; set; }
 
         /// <summary>The cells the labels take their text from.</summary>
-        public DataLabelsRange al { get; }
+        public DataLabelsRange Range { get; }
 
         /// <summary>The labels' number format (empty: the source's).</summary>
         public string NumberFormat { get; set; }
 
         /// <summary>The font of the labels.</summary>
-        public IFontFormat w => this.textFrame.e.a.Font;
+        public IFontFormat Font => this.textFrame.e.a.Font;
 
         /// <summary>The labels' format.</summary>
-        public IChartFormat x => this.Format;
+        public IChartFormat ChartFormat => this.Format;
 
         protected override eut CreateLayout()
         {
@@ -100,7 +100,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Deletes the labels (the series shows none) or brings them back.</summary>
-        public void c(bool delete)
+        public void SetDeleted(bool delete)
         {
             this.deleted = delete;
         }
@@ -115,15 +115,15 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// The labels take what a new label of the series' chart type has: the automatic position
         /// (the chart type's own) and, on pie and doughnut charts, leader lines.
         /// </summary>
-        public void bbd()
+        public void ResetToChartTypeDefaults()
         {
             ChartType chartType = this.series.ChartType;
-            this.y = null;
-            this.ai = ChartConverter.IsPie(chartType) || ChartConverter.IsDoughnut(chartType);
+            this.Position = null;
+            this.ShowLeaderLines = ChartConverter.IsPie(chartType) || ChartConverter.IsDoughnut(chartType);
         }
 
         /// <summary>Takes the labels of the part: what they show, their format, font, position and the labels of single points.</summary>
-        public void baf(OOModels.DataLabels model, DrawingContext2 context)
+        public void LoadFromModel(OOModels.DataLabels model, DrawingContext2 context)
         {
             this.stored = model;
             if (model == null)
@@ -131,20 +131,20 @@ namespace GrapeCity.Documents.Excel.Drawing
                 return;
             }
             this.deleted = model.n != null && model.n.c;
-            this.ah = model.t != null && model.t.c;
-            this.ac = model.u != null && model.u.c;
-            this.ag = model.v != null && model.v.c;
-            this.af = model.w != null && model.w.c;
-            this.ab = model.x != null && model.x.c;
-            this.ae = model.s != null && model.s.c;
-            this.ai = model.b != null && model.b.c;
+            this.ShowValue = model.t != null && model.t.c;
+            this.ShowCategoryName = model.u != null && model.u.c;
+            this.ShowSeriesName = model.v != null && model.v.c;
+            this.ShowPercentage = model.w != null && model.w.c;
+            this.ShowBubbleSize = model.x != null && model.x.c;
+            this.ShowLegendKey = model.s != null && model.s.c;
+            this.ShowLeaderLines = model.b != null && model.b.c;
             if (model.y != null)
             {
-                this.z = model.y;
+                this.Separator = model.y;
             }
             if (model.r != null)
             {
-                this.y = model.r.b;
+                this.Position = model.r.b;
             }
             if (model.o != null)
             {
@@ -188,15 +188,15 @@ namespace GrapeCity.Documents.Excel.Drawing
                 }
             }
             model.n = this.deleted ? new BooleanValue { c = true } : null;
-            model.t = new BooleanValue { c = this.ah };
-            model.u = new BooleanValue { c = this.ac };
-            model.v = new BooleanValue { c = this.ag };
-            model.w = new BooleanValue { c = this.af };
-            model.x = new BooleanValue { c = this.ab };
-            model.s = new BooleanValue { c = this.ae };
-            model.b = new BooleanValue { c = this.ai };
-            model.y = this.z;
-            model.r = this.y.HasValue ? new DataLabelPositionValue { b = this.y.Value } : null;
+            model.t = new BooleanValue { c = this.ShowValue };
+            model.u = new BooleanValue { c = this.ShowCategoryName };
+            model.v = new BooleanValue { c = this.ShowSeriesName };
+            model.w = new BooleanValue { c = this.ShowPercentage };
+            model.x = new BooleanValue { c = this.ShowBubbleSize };
+            model.s = new BooleanValue { c = this.ShowLegendKey };
+            model.b = new BooleanValue { c = this.ShowLeaderLines };
+            model.y = this.Separator;
+            model.r = this.Position.HasValue ? new DataLabelPositionValue { b = this.Position.Value } : null;
             if (!string.IsNullOrEmpty(this.NumberFormat))
             {
                 model.o = new ChartNumberFormat { d = this.NumberFormat, e = false };
@@ -229,22 +229,22 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The series of the point.</summary>
-        public ChartSeries y => this.points.Series;
+        public ChartSeries Series => this.points.Series;
 
         /// <summary>The point's format.</summary>
         public ChartFillFormat Format => (ChartFillFormat)base.c;
 
         /// <summary>The point's format (the chart view model's letter).</summary>
-        public IChartFormat r => base.c;
+        public IChartFormat ChartFormat => base.c;
 
         /// <summary>The point's index in its series.</summary>
-        public int ad => this.index;
+        public int Index => this.index;
 
         /// <summary>Whether the point goes to the second plot (pie of pie, bar of pie).</summary>
-        public bool ab { get; private set; }
+        public bool InSecondPlot { get; private set; }
 
         /// <summary>Whether the point is a total (waterfall).</summary>
-        public bool o { get; set; }
+        public bool IsTotal { get; set; }
 
         /// <summary>Whether the point's values changed since the chart was last laid out.</summary>
         public bool ValuesDirty { get; private set; }
@@ -265,28 +265,28 @@ namespace GrapeCity.Documents.Excel.Drawing
         public bool? Bubble3D { get; set; }
 
         /// <summary>Marks the point for the second plot, or takes it back.</summary>
-        public void c(bool inSecondPlot)
+        public void SetInSecondPlot(bool inSecondPlot)
         {
-            this.ab = inSecondPlot;
+            this.InSecondPlot = inSecondPlot;
         }
 
         /// <summary>Marks the point's values as changed or laid out.</summary>
-        public void a(bool dirty)
+        public void SetValuesDirty(bool dirty)
         {
             this.ValuesDirty = dirty;
         }
 
         /// <summary>The point's category.</summary>
-        public object g()
+        public object GetCategory()
         {
-            object[] categories = this.y.XValues;
+            object[] categories = this.Series.XValues;
             return (categories != null && this.index < categories.Length) ? categories[this.index] : null;
         }
 
         /// <summary>The point's value.</summary>
-        public object e()
+        public object GetValue()
         {
-            double?[] values = this.y.Values;
+            double?[] values = this.Series.Values;
             return (values != null && this.index < values.Length) ? (object)values[this.index] : null;
         }
 
@@ -294,12 +294,12 @@ namespace GrapeCity.Documents.Excel.Drawing
         protected override ewm CreateLineFormat()
         {
             Func<ColorFill> pointColor = null;
-            if (this.points.gs_ != null && this.index < this.points.gs_.Count)
+            if (this.points.AutomaticColors != null && this.index < this.points.AutomaticColors.Count)
             {
-                ColorFill color = this.points.gs_[this.index];
+                ColorFill color = this.points.AutomaticColors[this.index];
                 pointColor = () => color;
             }
-            return new ewm(this.y.Chart, this.y.c as ewm, pointColor, null, null);
+            return new ewm(this.Series.Chart, this.Series.c as ewm, pointColor, null, null);
         }
 
         /// <summary>Deleting a point drops its own settings: it is drawn as the series' points are.</summary>
@@ -386,13 +386,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         public ChartSeries Series => this.series;
 
         /// <summary>The number of points of the series.</summary>
-        public int a => this.series.PointCount;
+        public int PointCount => this.series.PointCount;
 
         /// <summary>The automatic colours of the points, one per point, or null.</summary>
-        public List<ColorFill> gs_ { get; set; }
+        public List<ColorFill> AutomaticColors { get; set; }
 
         /// <summary>Whether a point has a data label of its own.</summary>
-        public bool gt_
+        public bool AnyPointHasOwnLabel
         {
             get
             {
@@ -416,7 +416,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     return point;
                 }
-                if (index < 0 || index >= this.a)
+                if (index < 0 || index >= this.PointCount)
                 {
                     return null;
                 }
@@ -432,7 +432,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Makes the point at pointIndex for the stored point model at modelIndex, even past the series' points (a level of a hierarchical series).</summary>
-        public void c(int modelIndex, int pointIndex, int level)
+        public void AddPlacement(int modelIndex, int pointIndex, int level)
         {
             if (!this.points.ContainsKey(pointIndex))
             {
@@ -441,7 +441,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Places the stored point model at modelIndex on a point.</summary>
-        public void d(int modelIndex, int pointIndex, LabelContext point, int level)
+        public void Place(int modelIndex, int pointIndex, LabelContext point, int level)
         {
             this.placements[modelIndex] = point;
         }
@@ -450,14 +450,14 @@ namespace GrapeCity.Documents.Excel.Drawing
         public LabelContext GetPoint(int index) => this[index];
 
         /// <summary>The point at an index if it was made, else null.</summary>
-        public LabelContext e(int index)
+        public LabelContext GetExistingPoint(int index)
         {
             this.points.TryGetValue(index, out LabelContext point);
             return point;
         }
 
         /// <summary>Loads the stored point models into the points their index names.</summary>
-        public void f(List<OOModels.DataPoint> models, DrawingContext2 context)
+        public void LoadModels(List<OOModels.DataPoint> models, DrawingContext2 context)
         {
             if (models == null)
             {
@@ -470,13 +470,13 @@ namespace GrapeCity.Documents.Excel.Drawing
                     continue;
                 }
                 int index = (int)model.i.b;
-                LabelContext point = this.e(index) ?? this.Add(index);
+                LabelContext point = this.GetExistingPoint(index) ?? this.Add(index);
                 point.LoadModel(model, context);
             }
         }
 
-        /// <summary>Loads the stored point models into the points d placed them on (the others by their index).</summary>
-        public void g(List<OOModels.DataPoint> models, DrawingContext2 context)
+        /// <summary>Loads the stored point models into the points Place placed them on (the others by their index).</summary>
+        public void LoadPlacedModels(List<OOModels.DataPoint> models, DrawingContext2 context)
         {
             if (models == null)
             {
@@ -492,7 +492,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 if (!this.placements.TryGetValue(i, out LabelContext point))
                 {
                     int index = model.i != null ? (int)model.i.b : i;
-                    point = this.e(index) ?? this.Add(index);
+                    point = this.GetExistingPoint(index) ?? this.Add(index);
                 }
                 point.LoadModel(model, context);
             }

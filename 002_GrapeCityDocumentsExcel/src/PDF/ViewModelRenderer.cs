@@ -1361,9 +1361,9 @@ namespace GrapeCity.Documents.Excel.PDF
             var points = plot.points;
 
             var dataPoints = chart.fz.SeriesCollection[0].DataPoints;
-            for (var j = 0; j < dataPoints.a; j++)
+            for (var j = 0; j < dataPoints.PointCount; j++)
             {
-                if (dataPoints[j].o)
+                if (dataPoints[j].IsTotal)
                 {
                     var ip = points[j] as GrapeCity.DataVisualization.Chart.IWaterfallPointModel;
                     if (ip != null)

@@ -583,7 +583,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       // if dw is empty.
       if (ChartConverter.ah(series.ct))
       {
-        return ChartOptionsBuilder.CreateStrokeOption(series.dw[0].r, useTheme, ignoreTransparency, false);
+        return ChartOptionsBuilder.CreateStrokeOption(series.dw[0].ChartFormat, useTheme, ignoreTransparency, false);
       }
 
       return ChartOptionsBuilder.CreateStrokeOption(series.cw, useTheme, ignoreTransparency, false);
@@ -1128,7 +1128,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       string numberFormat = label.NumberFormat;
 
       string format = "";
-      Axis2 valueAxis = label.ak.m.a(GrapeCity.Documents.Excel.Drawing.AxisType.Value, AxisGroup.Primary);
+      Axis2 valueAxis = label.Chart.m.a(GrapeCity.Documents.Excel.Drawing.AxisType.Value, AxisGroup.Primary);
       // When the primary value axis has a display unit, the value is formatted with the formatter
       // and display unit. The display unit is formatted with the current culture. Otherwise the
       // label's own number format is used, if it has one.
@@ -1155,17 +1155,17 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
     public static string BuildTooltip(SeriesDataLabels label, string categoryField, string seriesField, string valueField, SeriesOptions options, int levels)
     {
-      bool showValue = label.ah;
-      bool showCategory = label.ac;
-      bool showSeriesName = label.ag;
-      bool showPercentage = label.af;
-      bool showBubbleSize = label.ab;
+      bool showValue = label.ShowValue;
+      bool showCategory = label.ShowCategoryName;
+      bool showSeriesName = label.ShowSeriesName;
+      bool showPercentage = label.ShowPercentage;
+      bool showBubbleSize = label.ShowBubbleSize;
       List<string> parts = new List<string>();
       // When o() reports the chart type, null is returned so no tooltip is made. An empty string
       // means the tooltip is allowed but has no parts. The parts are joined with the label
       // separator z.
-      bool hidden = ChartConverter.o(label.ak.j);
-      ChartConverter.ah(label.ak.j);
+      bool hidden = ChartConverter.o(label.Chart.j);
+      ChartConverter.ah(label.Chart.j);
       if (!hidden)
       {
         if (showSeriesName)
@@ -1202,7 +1202,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         if (parts.Count > 0)
         {
-          return string.Join(label.z, parts);
+          return string.Join(label.Separator, parts);
         }
 
         return "";
@@ -1213,11 +1213,11 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
     public static _RuleOption CreateDetailRule(string type, ewh series, LabelContext point, bool asText)
     {
-      object category = point.g();
-      object value = point.e();
+      object category = point.GetCategory();
+      object value = point.GetValue();
       object seriesKey = ChartOptionsBuilder.FormatDetailKey(series.dg, series.cp, false, false);
-      bool isStacked = ChartConverter.ah(point.y.ct);
-      bool isPie = ChartConverter.ar(point.y.ct);
+      bool isStacked = ChartConverter.ah(point.Series.ct);
+      bool isPie = ChartConverter.ar(point.Series.ct);
       _RuleOption rule = new _RuleOption();
       if (isStacked)
       {
@@ -1233,7 +1233,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         {
           rule.condition = string.Format(CultureInfo.InvariantCulture,
             "AND(current.dimension = \"{0}\", current.detail = \"{1}\")", seriesKey,
-            ChartOptionsBuilder.FormatDetailKey(category, point.ad, false, asText));
+            ChartOptionsBuilder.FormatDetailKey(category, point.Index, false, asText));
         }
       }
       else
@@ -1247,7 +1247,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         else
         {
           conditions.Add(string.Format(CultureInfo.InvariantCulture, "current.dimension = \"{0}\"",
-            ChartOptionsBuilder.FormatDetailKey(category, point.ad, false, asText)));
+            ChartOptionsBuilder.FormatDetailKey(category, point.Index, false, asText)));
         }
 
         // Pie points are also matched by value so they are told apart. A null value is matched as

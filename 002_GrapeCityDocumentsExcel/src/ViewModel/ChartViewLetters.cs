@@ -57,7 +57,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         extension(PointMetaCollection points)
         {
             /// <summary>The number of the series' points (a).</summary>
-            public int Count => points.a;
+            public int Count => points.PointCount;
         }
 
         extension(GrapeCity.Documents.Excel.Drawing.OOModels.DoubleValue number)
