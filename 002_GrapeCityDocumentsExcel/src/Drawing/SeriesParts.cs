@@ -20,10 +20,10 @@ namespace GrapeCity.Documents.Excel.Drawing
     }
 
     /// <summary>
-    /// The data labels of a series (c:dLbls): what they show (value ah, category name ac, series
-    /// name ag, percentage af, bubble size ab, the label range's text ad, the legend key ae), the
-    /// separator (z), the number format, where they stand (y), whether they are deleted, their
-    /// format and font; the labels of single points the part gives are kept with them.
+    /// The data labels of a series (c:dLbls): what they show (value, category name, series name,
+    /// percentage, bubble size, the label range's text, the legend key), the separator, the number
+    /// format, where they stand, whether they are deleted, their format and font; the labels of
+    /// single points the part gives are kept with them.
     /// </summary>
     internal class SeriesDataLabels : ChartElement
     {
@@ -208,10 +208,10 @@ namespace GrapeCity.Documents.Excel.Drawing
     }
 
     /// <summary>
-    /// A data point of a series (c:dPt): its index (ad), its format (inheriting the series'),
-    /// whether it goes to the second plot of a pie of pie (ab), whether it is a total of a waterfall
-    /// (o), whether it has a label of its own, its explosion, bubble and inversion settings; it
-    /// answers its category (g) and value (e).
+    /// A data point of a series (c:dPt): its index, its format (inheriting the series'), whether it
+    /// goes to the second plot of a pie of pie, whether it is a total of a waterfall, whether it
+    /// has a label of its own, its explosion, bubble and inversion settings; it answers its
+    /// category and value.
     /// </summary>
     internal class LabelContext : FormatContainer<FormatState>
     {
@@ -366,7 +366,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <summary>
     /// The data points of a series, made when first asked for (a point index within the series'
     /// points, or one a part gives). The series can give its points their own automatic colours
-    /// (gs_: the colours of a chart whose points vary their colours).
+    /// (AutomaticColors: the colours of a chart whose points vary their colours).
     /// </summary>
     internal class PointMetaCollection : IEnumerable<LabelContext>
     {
@@ -475,7 +475,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        /// <summary>Loads the stored point models into the points Place placed them on (the others by their index).</summary>
+        /// <summary>Loads the stored point models into the points Place put them on (the others by their index).</summary>
         public void LoadPlacedModels(List<OOModels.DataPoint> models, DrawingContext2 context)
         {
             if (models == null)
