@@ -40,7 +40,7 @@ namespace GrapeCity.Documents.Excel
                 specificReader.d = dgk.aa(reader, context);
             }
 
-            worksheet.Extents.cb = BuildControls(specificReader).f;
+            worksheet.Extents.cb = BuildControls(specificReader).Choice;
 
         }
 
@@ -81,8 +81,8 @@ namespace GrapeCity.Documents.Excel
                                                 {
                                                     list.Add(new AlternateContent<ControlElement>
                                                     {
-                                                        f = ReadControl(control),
-                                                        e = "x14"
+                                                        Choice = ReadControl(control),
+                                                        Requires = "x14"
                                                     });
                                                 }
                                             }
@@ -97,13 +97,13 @@ namespace GrapeCity.Documents.Excel
 
             var eta = new SheetControlList
             {
-                c = new AlternateContent<SheetControlsElement>("x14", new SheetControlsElement(list, null), null)
+                Content = new AlternateContent<SheetControlsElement>("x14", new SheetControlsElement(list, null), null)
             };
 
             return new AlternateContent<SheetControlList>
             {
-                e = "x14",
-                f = eta
+                Requires = "x14",
+                Choice = eta
             };
 
         }
@@ -120,9 +120,9 @@ namespace GrapeCity.Documents.Excel
             {
                 f = _this.e.e() ?? -1,
                 h = _this.f,
-                j = false,           // element not appear in worksheet controls
-                i = ReadControlProperties(_this.h),
-                g = _this.g
+                ShapeFound = false,           // element not appear in worksheet controls
+                Properties = ReadControlProperties(_this.h),
+                RelationshipId = _this.g
             };
         }
 
@@ -143,12 +143,12 @@ namespace GrapeCity.Documents.Excel
 
             return new ControlPropertiesElement
             {
-                l = BoolAttribute.j(properties.f, null),
-                p = BoolAttribute.j(properties.g, null),
-                u = ReadAnchor(properties.k),
-                q = BoolAttribute.j(properties.i, null),
-                r = BoolAttribute.j(properties.j, null),
-                m = BoolAttribute.j(properties.h, null)
+                Locked = BoolAttribute.j(properties.f, null),
+                DefaultSize = BoolAttribute.j(properties.g, null),
+                Anchor = ReadAnchor(properties.k),
+                Disabled = BoolAttribute.j(properties.i, null),
+                RecalcAlways = BoolAttribute.j(properties.j, null),
+                Print = BoolAttribute.j(properties.h, null)
             };
         }
 

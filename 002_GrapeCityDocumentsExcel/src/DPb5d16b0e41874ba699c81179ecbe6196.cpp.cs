@@ -3031,9 +3031,9 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (ControlProperties control in sheet.Extents.FormControlsHistory)
                 {
-                    if (control.i?.i != null)
+                    if (control.i?.Properties != null)
                     {
-                        AddControlReference(references, control.i.i.s);
+                        AddControlReference(references, control.i.Properties.LinkedCell);
                     }
                     Drawing.AnchorData anchor = control.f?.c();
                     if (anchor != null)
@@ -3067,9 +3067,9 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (ControlProperties control in sheet.Extents.FormControlsHistory)
                 {
-                    if (control.i?.i != null)
+                    if (control.i?.Properties != null)
                     {
-                        control.i.i.s = RemapReference(control.i.i.s, map);
+                        control.i.Properties.LinkedCell = RemapReference(control.i.Properties.LinkedCell, map);
                     }
                     Drawing.AnchorData anchor = control.f?.c();
                     if (anchor != null)

@@ -68,7 +68,7 @@ namespace GrapeCity.Documents.Excel
         static Workbook()
         {
             AppContext.c = new af();
-            GrapeCity.Documents.Excel.Drawing.ShapeFactoryRegistry.b = new GrapeCity.Documents.Excel.Forms.ControlShapeConverter();
+            GrapeCity.Documents.Excel.Drawing.ShapeFactoryRegistry.ControlShapeFactory = new GrapeCity.Documents.Excel.Forms.ControlShapeConverter();
             ManifestResourceProvider.EnsureInitialized();
         }
 

@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Excel
                 using (JsonTextReader jsonTextReader = new JsonTextReader(reader))
                 {
                     // Returns null when the document could not be read.
-                    AutoIo.JsonRichTextValue doc = AutoIo.JsonRichTextValue.c(jsonTextReader, new AutoIo.ReaderContext());
+                    AutoIo.JsonRichTextValue doc = AutoIo.JsonRichTextValue.Read(jsonTextReader, new AutoIo.ReaderContext());
                     return doc?.a();
                 }
             }

@@ -754,20 +754,20 @@ namespace GrapeCity.Documents.Excel
             var drawingLayer = sheet.Drawing;
             if (drawingLayer != null)
             {
-                foreach (GrapeCity.Documents.Excel.Drawing.AlternateContent<GrapeCity.Documents.Excel.Drawing.OleObjectElement> danmaku in drawingLayer.d)
+                foreach (GrapeCity.Documents.Excel.Drawing.AlternateContent<GrapeCity.Documents.Excel.Drawing.OleObjectElement> danmaku in drawingLayer.AlternateObjects)
                 {
-                    GrapeCity.Documents.Excel.Drawing.OleObjectElement f = danmaku.f;
+                    GrapeCity.Documents.Excel.Drawing.OleObjectElement f = danmaku.Choice;
                     if (f != null)
                     {
                         WorkbookLoader.ResolveDrawingLinks(resIdToPath, package, f);
                     }
-                    GrapeCity.Documents.Excel.Drawing.OleObjectElement g = danmaku.g;
+                    GrapeCity.Documents.Excel.Drawing.OleObjectElement g = danmaku.Fallback;
                     if (g != null)
                     {
                         WorkbookLoader.ResolveDrawingLinks(resIdToPath, package, g);
                     }
                 }
-                foreach (GrapeCity.Documents.Excel.Drawing.OleObjectElement drawing2 in drawingLayer.c)
+                foreach (GrapeCity.Documents.Excel.Drawing.OleObjectElement drawing2 in drawingLayer.PlainObjects)
                 {
                     WorkbookLoader.ResolveDrawingLinks(resIdToPath, package, drawing2);
                 }
@@ -776,14 +776,14 @@ namespace GrapeCity.Documents.Excel
 
         private static void ResolveDrawingLinks(Dictionary<string, string> resIdToPath, IPackage package, GrapeCity.Documents.Excel.Drawing.OleObjectElement drawing)
         {
-            if (drawing.k != null)
+            if (drawing.RelationshipId != null)
             {
                 // The relationship id must exist in the sheet map, otherwise KeyNotFoundException
                 // is thrown.
-                string target = resIdToPath[drawing.k];
-                drawing.l = target;
+                string target = resIdToPath[drawing.RelationshipId];
+                drawing.PartPath = target;
             }
-            GrapeCity.Documents.Excel.Drawing.DrawingInfo image = drawing.p;
+            GrapeCity.Documents.Excel.Drawing.DrawingInfo image = drawing.Picture;
             if (image != null)
             {
                 if (image.Name != null)
@@ -807,18 +807,18 @@ namespace GrapeCity.Documents.Excel
                 {
                     // Only layouts whose key g is not registered in cc are marked through j and
                     // get their image payload loaded.
-                    if (!sheet.Extents.cc.ContainsKey(current.g))
+                    if (!sheet.Extents.cc.ContainsKey(current.RelationshipId))
                     {
-                        current.j = true;
-                        var image = current.i;
+                        current.ShapeFound = true;
+                        var image = current.Properties;
                         if (image != null)
                         {
-                            string r = map[image.t];
+                            string r = map[image.PictureRelationshipId];
                             if (r != null)
                             {
                                 string path = "xl" + r.Substring(2);
                                 var part = package.GetEntry(path);
-                                image.v = DrawingWriter.j(part);
+                                image.PictureData = DrawingWriter.j(part);
                             }
                         }
                     }

@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
         }
 
         /// <summary>Reads the value the reader stands before; null when it is not a JSON object.</summary>
-        public static JsonRichTextValue c(JsonReader reader, ReaderContext context)
+        public static JsonRichTextValue Read(JsonReader reader, ReaderContext context)
         {
             JObject root = JToken.ReadFrom(reader) as JObject;
             if (root == null)

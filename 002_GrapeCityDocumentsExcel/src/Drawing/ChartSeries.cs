@@ -1186,7 +1186,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         internal List<ColorFill> BuildPointColors()
         {
             var palette = this.colorPalette;
-            var labelCount = (this.multiLevelData != null) ? this.multiLevelData.ic_.Count : 0;
+            var labelCount = (this.multiLevelData != null) ? this.multiLevelData.Labels.Count : 0;
             // Colours are built only for AnchorHelper.o chart types that have multi-level labels.
             // Everything else gets null, which leaves the points without palette colours.
             if ((labelCount > 0) && AnchorHelper.o(this.ChartType) && (palette != null))
@@ -1658,9 +1658,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         public void RebuildColorPoints()
         {
             this.CreateMultiLevelData();
-            if ((this.MultiLevelData != null) && (this.MultiLevelData.ic_ != null) && (this.MultiLevelData.ic_.Count > 0))
+            if ((this.MultiLevelData != null) && (this.MultiLevelData.Labels != null) && (this.MultiLevelData.Labels.Count > 0))
             {
-                this.MultiLevelData.a();
+                this.MultiLevelData.Rebuild();
             }
             // Colours are rebuilt after the multi-level data so they match its label count. A null
             // result clears point colours.

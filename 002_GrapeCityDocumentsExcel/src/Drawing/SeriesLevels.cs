@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 {
     /// <summary>
     /// The categories of a hierarchical series (treemap, sunburst): one label a point, the texts
-    /// of the point's category levels joined by a space, taken from the series' x values (a
+    /// of the point's category levels joined by a space, taken from the series' x values (Rebuild
     /// rebuilds them); the series colours its points by them.
     /// </summary>
     internal class SeriesCategoryLabels
@@ -15,17 +15,17 @@ namespace GrapeCity.Documents.Excel.Drawing
         private readonly ChartSeries series;
 
         /// <summary>The points' labels, in point order.</summary>
-        public List<string> ic_ = new List<string>();
+        public List<string> Labels = new List<string>();
 
         public SeriesCategoryLabels(ChartSeries series)
         {
             this.series = series;
-            this.a();
+            this.Rebuild();
         }
 
-        public void a()
+        public void Rebuild()
         {
-            this.ic_.Clear();
+            this.Labels.Clear();
             object[] values = this.series.XValueObjects;
             if (values == null)
             {
@@ -36,7 +36,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 object[] levels = value as object[];
                 if (levels == null)
                 {
-                    this.ic_.Add(Convert.ToString(value, CultureInfo.InvariantCulture) ?? string.Empty);
+                    this.Labels.Add(Convert.ToString(value, CultureInfo.InvariantCulture) ?? string.Empty);
                     continue;
                 }
                 var text = new StringBuilder();
@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     }
                     text.Append(Convert.ToString(level, CultureInfo.InvariantCulture));
                 }
-                this.ic_.Add(text.ToString());
+                this.Labels.Add(text.ToString());
             }
         }
     }

@@ -664,7 +664,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     // When the registry returns null, the placeholder stays in the group
                     // unchanged.
-                    var shape = ShapeFactoryRegistry.b?.PasteShape((IWorksheet)wb.bp, groupShape, this);
+                    var shape = ShapeFactoryRegistry.ControlShapeFactory?.PasteShape((IWorksheet)wb.bp, groupShape, this);
                     if (shape != null)
                     {
                         shape.SetParentGroup(this);

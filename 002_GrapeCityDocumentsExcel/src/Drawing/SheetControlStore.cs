@@ -158,7 +158,7 @@ namespace GrapeCity.Documents.Excel
             foreach (ControlElement entry in this.DrawingOptions)
             {
                 FormControlState state;
-                if (entry == null || entry.g == null || !this.controlsById.TryGetValue(entry.g, out state))
+                if (entry == null || entry.RelationshipId == null || !this.controlsById.TryGetValue(entry.RelationshipId, out state))
                 {
                     continue;
                 }
@@ -167,7 +167,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     continue;
                 }
-                entry.j = true;
+                entry.ShapeFound = true;
                 CommentShape clientShape = FindControlShape(this.DrawingContext, "_x0000_s" + entry.f.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 ControlProperties record = new ControlProperties(anchor, state, clientShape, entry);
                 if (!this.history.Contains(record))

@@ -5,7 +5,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 {
     /// <summary>
     /// An mc:AlternateContent of a sheet part: the content for readers that know the namespace
-    /// its Choice requires (e, "x14"; f) and the fallback for the others (g).
+    /// its Choice requires (Requires, "x14"; Choice) and the fallback for the others (Fallback).
     /// </summary>
     internal class AlternateContent<T>
     {
@@ -15,16 +15,16 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         public AlternateContent(string requires, T choice, T fallback)
         {
-            e = requires;
-            f = choice;
-            g = fallback;
+            Requires = requires;
+            Choice = choice;
+            Fallback = fallback;
         }
 
-        public string e;
+        public string Requires;
 
-        public T f;
+        public T Choice;
 
-        public T g;
+        public T Fallback;
     }
 
     /// <summary>
@@ -46,23 +46,23 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     /// <summary>
     /// The form controls of a sheet (Worksheet2.Extents.cb): the x14:controls element in its
-    /// AlternateContent (c). Enumerating gives each control: its Choice content, or its fallback
+    /// AlternateContent (Content). Enumerating gives each control: its Choice content, or its fallback
     /// when it has no Choice.
     /// </summary>
     internal class SheetControlList : IEnumerable<ControlElement>
     {
-        public AlternateContent<SheetControlsElement> c;
+        public AlternateContent<SheetControlsElement> Content;
 
         public IEnumerator<ControlElement> GetEnumerator()
         {
-            SheetControlsElement controls = c?.f ?? c?.g;
+            SheetControlsElement controls = Content?.Choice ?? Content?.Fallback;
             if (controls == null)
             {
                 yield break;
             }
             foreach (AlternateContent<ControlElement> control in controls.Controls)
             {
-                ControlElement item = control?.f ?? control?.g;
+                ControlElement item = control?.Choice ?? control?.Fallback;
                 if (item != null)
                 {
                     yield return item;
@@ -78,20 +78,20 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     /// <summary>
     /// A form control of a sheet (x14:control): the id of its shape (f, -1 for none), the
-    /// relationship id of its control properties part (g), its name (h), its properties (i),
-    /// and whether its shape was found among the sheet's drawings (j).
+    /// relationship id of its control properties part, its name (h), its properties, and whether
+    /// its shape was found among the sheet's drawings.
     /// </summary>
     internal class ControlElement
     {
         public int f = -1;
 
-        public string g;
+        public string RelationshipId;
 
         public string h;
 
-        public ControlPropertiesElement i;
+        public ControlPropertiesElement Properties;
 
-        public bool j;
+        public bool ShapeFound;
 
         public int ShapeId
         {
@@ -111,42 +111,42 @@ namespace GrapeCity.Documents.Excel.Drawing
         public ControlElement Clone()
         {
             ControlElement copy = (ControlElement)MemberwiseClone();
-            copy.i = i?.Clone();
+            copy.Properties = Properties?.Clone();
             return copy;
         }
     }
 
     /// <summary>
-    /// A form control's properties (x14:controlPr): the flags its element gives (l locked, p
-    /// default size, m print, q disabled, r recalculate always; 1 or 0, unset when left out, as
+    /// A form control's properties (x14:controlPr): the flags its element gives (locked, default
+    /// size, print, disabled, recalculate always; 1 or 0, unset when left out, as
     /// BoolAttribute.j reads them), the cell
-    /// it is linked to (s), the relationship id of its picture (t) and the picture's bytes once
-    /// read (v), and where it is anchored (u).
+    /// it is linked to, the relationship id of its picture and the picture's bytes once
+    /// read, and where it is anchored.
     /// </summary>
     internal class ControlPropertiesElement
     {
-        public int? l;
+        public int? Locked;
 
-        public int? m;
+        public int? Print;
 
-        public int? p;
+        public int? DefaultSize;
 
-        public int? q;
+        public int? Disabled;
 
-        public int? r;
+        public int? RecalcAlways;
 
-        public string s;
+        public string LinkedCell;
 
-        public string t;
+        public string PictureRelationshipId;
 
-        public esv u;
+        public esv Anchor;
 
-        public byte[] v;
+        public byte[] PictureData;
 
         public ControlPropertiesElement Clone()
         {
             ControlPropertiesElement copy = (ControlPropertiesElement)MemberwiseClone();
-            copy.u = u?.Clone();
+            copy.Anchor = Anchor?.Clone();
             return copy;
         }
     }
