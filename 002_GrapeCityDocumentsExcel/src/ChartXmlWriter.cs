@@ -720,7 +720,7 @@ internal partial class ChartXmlWriter
     a.WriteStartObject();
     if (b != null)
     {
-      bool flag = b.af != null && ChartConverter.d(b.af.v);
+      bool flag = b.af != null && ChartConverter.IsChartExPlotArea(b.af.v);
       int colorSpecCount = b.ao?.ColorSpecs?.Count ?? 0;
       int colorGroupCount = b.ao?.ColorGroups?.Count ?? 0;
       if (Math.Max(colorSpecCount, colorGroupCount) > 0)

@@ -131,7 +131,7 @@ namespace GrapeCity.Documents.Excel
             {
                 byte[] value = Convert.FromBase64String(source.Substring(comma + 1));
 
-                var type = ChartConverter.de(StyleConverter3.GetImageFormat(source));
+                var type = ChartConverter.ToImageType(StyleConverter3.GetImageFormat(source));
 
                 result = new Tuple<object, ImageType>(value, type);
             }

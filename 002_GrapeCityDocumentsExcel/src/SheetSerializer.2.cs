@@ -864,7 +864,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (image.Item1 is byte[])
             {
-                return ImageDataUris.ToDataUri((byte[])image.Item1, ChartConverter.dd(image.Item2));
+                return ImageDataUris.ToDataUri((byte[])image.Item1, ChartConverter.ToImageFormat(image.Item2));
             }
             return text;
         }

@@ -279,7 +279,7 @@ namespace GrapeCity.Documents.Excel
         {
           Shape2 picture = sheet.BackgroundPictures[0];
           IPictureFormatCore pictureFormat = picture.PictureFormat;
-          writer.WriteProperty("backgroundImage", ImageDataUris.ToDataUri(pictureFormat.Fill, ChartConverter.dd(pictureFormat.Type)));
+          writer.WriteProperty("backgroundImage", ImageDataUris.ToDataUri(pictureFormat.Fill, ChartConverter.ToImageFormat(pictureFormat.Type)));
           int layout = 0;
           // The JSON layout codes are Stretch 0, Center 1, Zoom and ZoomToFill 2, None 3. Tile
           // keeps the initial 0, so it reads back as Stretch.
@@ -2186,7 +2186,7 @@ namespace GrapeCity.Documents.Excel
               if (commaIndex == -1 || !base64String.Contains("base64"))
                 continue;
               image = new MemoryStream(Convert.FromBase64String(base64String.Substring(commaIndex + 1)));
-              type = ChartConverter.de(StyleConverter3.GetImageFormat(base64String));
+              type = ChartConverter.ToImageType(StyleConverter3.GetImageFormat(base64String));
               // The bitmap is decoded only to learn its pixel size. The raw stream is what gets
               // attached.
               bitmap = new GcBitmap((Stream) image, 0, new Rectangle?(), false);

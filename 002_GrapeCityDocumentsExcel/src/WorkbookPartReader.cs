@@ -430,7 +430,7 @@ namespace GrapeCity.Documents.Excel
                                 // FromBase64String throws on malformed payload text; nothing here
                                 // catches it.
                                 base.a.BackgroundPicture.Data = new MemoryStream(Convert.FromBase64String(image.Substring(commaIndex + 1)));
-                                base.a.BackgroundPicture.ImageType = ChartConverter.de(StyleConverter3.GetImageFormat(image));
+                                base.a.BackgroundPicture.ImageType = ChartConverter.ToImageType(StyleConverter3.GetImageFormat(image));
                                 // The bitmap is built from the same stream that is stored
                                 // alongside it, so that stream must stay open.
                                 base.a.BackgroundPicture.Image = new GcBitmap(base.a.BackgroundPicture.Data);

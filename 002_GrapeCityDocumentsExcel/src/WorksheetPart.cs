@@ -1331,7 +1331,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 else if (tuple.Item1 is byte[])
                 {
-                    imageString = ImageDataUris.ToDataUri((byte[])tuple.Item1, ChartConverter.dd(tuple.Item2));
+                    imageString = ImageDataUris.ToDataUri((byte[])tuple.Item1, ChartConverter.ToImageFormat(tuple.Item2));
                 }
             }
             return imageString;

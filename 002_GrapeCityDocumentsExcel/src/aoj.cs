@@ -155,7 +155,7 @@ namespace GrapeCity.Documents.Excel
         // Convert.FromBase64String throws FormatException on malformed payload text; nothing here
         // catches it.
         byte[] bytes = Convert.FromBase64String(value.Substring(startIndex + 1));
-        ImageType type = ChartConverter.de(StyleConverter3.GetImageFormat(value));
+        ImageType type = ChartConverter.ToImageType(StyleConverter3.GetImageFormat(value));
         image = new Tuple<object, ImageType>((object) bytes, type);
       }
       else

@@ -479,7 +479,7 @@ namespace GrapeCity.Documents.Excel
                         var pictureFormat = backgroundPicture.PictureFormat;
                         if (pictureFormat.Fill != null && pictureFormat.Fill.Length > 0)
                         {
-                            nsXmlWriter.WriteStringProperty("backgroundImage", ImageDataUris.ToDataUri(pictureFormat.Fill, GrapeCity.Documents.Excel.Drawing.ChartConverter.dd(pictureFormat.Type)));
+                            nsXmlWriter.WriteStringProperty("backgroundImage", ImageDataUris.ToDataUri(pictureFormat.Fill, GrapeCity.Documents.Excel.Drawing.ChartConverter.ToImageFormat(pictureFormat.Type)));
                             // Layout codes: Stretch and Tile become 0, Center becomes 1, Zoom and
                             // ZoomToFill both become 2, and None becomes 3. Any value not listed
                             // also stays 0.

@@ -77,7 +77,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         public static bool v(object[] values, bool ignoreEmpty) => ChartConverter.IsNumericArray(values, ignoreEmpty);
 
         /// <summary>A colour as the chart options write it (a CSS colour).</summary>
-        public static string y(IColorFormat color, bool useTheme, bool ignoreTransparency, bool allowEmpty = false) => ChartConverter.x(color, useTheme, ignoreTransparency, allowEmpty);
+        public static string y(IColorFormat color, bool useTheme, bool ignoreTransparency, bool allowEmpty = false) => ChartConverter.ToCssColor(color, useTheme, ignoreTransparency, allowEmpty);
 
         /// <summary>A marker style as the part's symbol.</summary>
         public static ChartSymbol by(MarkerStyle style)
@@ -289,9 +289,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The picture type of a blip's image format (PictureFormat reads a fill's picture by it).</summary>
-        public static ImageType df(ImageFormat2 format) => ChartConverter.de(format);
+        public static ImageType df(ImageFormat2 format) => ChartConverter.ToImageType(format);
 
         /// <summary>The image format a picture of the type is written as (a blip's format).</summary>
-        public static ImageFormat2 de(ImageType type) => ChartConverter.dd(type);
+        public static ImageFormat2 de(ImageType type) => ChartConverter.ToImageFormat(type);
     }
 }

@@ -149,7 +149,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       // A built-in unit kind takes precedence; a custom value is read only when no built-in kind
       // is stored.
       if (storedData.f != null)
-        axis.bw = ChartConverter.dl(storedData.f.c);
+        axis.bw = ChartConverter.ToDisplayUnit(storedData.f.c);
       else if (storedData.e != null)
         axis.bx = storedData.e.b;
       LoadLabel(storedData.g, ctx);
@@ -172,7 +172,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       if (this.axis.bw == DisplayUnit.Custom)
         r.e = (DoubleValue)this.axis.bx;
       else
-        r.f = (BuiltInUnitElement)ChartConverter.dk(this.axis.bw);
+        r.f = (BuiltInUnitElement)ChartConverter.ToBuiltInUnit(this.axis.bw);
       r.g = SaveLabel(ctx, clone);
       return r;
     }
@@ -199,7 +199,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       if (this.axis.bw == DisplayUnit.Custom)
         r.e = (DoubleValue)this.axis.bx;
       else
-        r.f = (BuiltInUnitElement)ChartConverter.dk(this.axis.bw);
+        r.f = (BuiltInUnitElement)ChartConverter.ToBuiltInUnit(this.axis.bw);
       // The label body is written only while the label is shown; otherwise any label already on
       // the reused stored model is kept.
       if (this.Axis.bz)
@@ -925,8 +925,8 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     internal void LoadAxisGroup(PlotArea storedData, AxisGroup group, DrawingContext2 ctx)
     {
-      var categoryIndexes = ChartConverter.dw(storedData, group);
-      var seriesIndexes = ChartConverter.dx(storedData);
+      var categoryIndexes = ChartConverter.GetAxisIds(storedData, group);
+      var seriesIndexes = ChartConverter.GetAllAxisIds(storedData);
       // Each of the three searches takes only the first plot-area axis of its kind whose id is
       // listed both in the group's indexes and in the series indexes.
       var categoryLine = storedData.aa.Find((axis) => axis is CategoryAxis && categoryIndexes.Contains(axis.v.b) && seriesIndexes.Contains(axis.v.b)) as CategoryAxis;
@@ -969,7 +969,7 @@ namespace GrapeCity.Documents.Excel.Drawing
           if (valAx.ak != null)
             catAx.bu = valAx.ak.b;
           else if (valAx.aj != null)
-            catAx.bt = ChartConverter.bq(valAx.aj.b);
+            catAx.bt = ChartConverter.ToAxisCrosses(valAx.aj.b);
           if (valAx.a != null)
           {
             // crossBetween "between" (the value axis crosses between categories) sets the
@@ -1009,7 +1009,7 @@ namespace GrapeCity.Documents.Excel.Drawing
           if (axvcv != null)
             valA.bu = axvcv.b;
           else if (axvcp != null)
-            valA.bt = ChartConverter.bq(axvcp.b);
+            valA.bt = ChartConverter.ToAxisCrosses(axvcp.b);
         }
       }
     }

@@ -107,6 +107,6 @@ namespace GrapeCity.Documents.Excel.Drawing
     internal static partial class ChartConverter
     {
         /// <summary>Whether the sheet renderer draws the chart: one of a type the chart view model has plots for.</summary>
-        public static bool CanRender(Chart2 chart) => chart != null && ex(chart.ChartType);
+        public static bool CanRender(Chart2 chart) => chart != null && HasViewModelPlot(chart.ChartType);
     }
 }

@@ -700,7 +700,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else if (model.aj != null)
             {
-                this.Crosses = ChartConverter.bq(model.aj.b);
+                this.Crosses = ChartConverter.ToAxisCrosses(model.aj.b);
             }
             this.LoadScaling(model.x);
             switch (model)

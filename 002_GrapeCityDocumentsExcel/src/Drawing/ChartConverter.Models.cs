@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     internal static partial class ChartConverter
     {
         /// <summary>Where the other axis crosses, from the axis model's crosses value.</summary>
-        public static AxisCrosses bq(CrossesValue crosses)
+        public static AxisCrosses ToAxisCrosses(CrossesValue crosses)
         {
             switch (crosses)
             {
@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The display unit of a value axis, from the built-in unit of its model.</summary>
-        public static DisplayUnit dl(BuiltInUnit unit)
+        public static DisplayUnit ToDisplayUnit(BuiltInUnit unit)
         {
             switch (unit)
             {
@@ -54,7 +54,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// The built-in unit a display unit is written as; thousands for a unit that has none
         /// (the callers write a custom unit or nothing then).
         /// </summary>
-        public static BuiltInUnit dk(DisplayUnit unit)
+        public static BuiltInUnit ToBuiltInUnit(DisplayUnit unit)
         {
             switch (unit)
             {
@@ -80,7 +80,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The image format a picture of the type is written as (a data uri's format).</summary>
-        public static ImageFormat2 dd(ImageType type)
+        public static ImageFormat2 ToImageFormat(ImageType type)
         {
             switch (type)
             {
@@ -104,7 +104,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The picture type of an image format read from a data uri; Unknown for bitmaps and TIFF.</summary>
-        public static ImageType de(ImageFormat2 format)
+        public static ImageType ToImageType(ImageFormat2 format)
         {
             switch (format)
             {
@@ -130,7 +130,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Whether a plot area is an extended chart's (it has a plot area region).</summary>
-        public static bool d(Drawing.OOModels.PlotArea plotArea) => plotArea != null && plotArea.ai != null;
+        public static bool IsChartExPlotArea(Drawing.OOModels.PlotArea plotArea) => plotArea != null && plotArea.ai != null;
 
         /// <summary>
         /// The chart type a plot area stands for: the layout of an extended chart's series, the
@@ -367,7 +367,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// The ids of the axes the chart groups of an axis group are plotted on: the groups on the
         /// axes of the first group are the primary ones, the others the secondary ones.
         /// </summary>
-        public static List<uint> dw(Drawing.OOModels.PlotArea plotArea, AxisGroup axisGroup)
+        public static List<uint> GetAxisIds(Drawing.OOModels.PlotArea plotArea, AxisGroup axisGroup)
         {
             List<uint> ids = new List<uint>();
             if (plotArea?.i == null || plotArea.i.Count == 0)
@@ -436,7 +436,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         public static string ToFormula(IList<CellReference> references, bool r1c1) => FormatReferences(references, r1c1);
 
         /// <summary>The ids of every axis a chart group of the plot area is plotted on.</summary>
-        public static List<uint> dx(Drawing.OOModels.PlotArea plotArea)
+        public static List<uint> GetAllAxisIds(Drawing.OOModels.PlotArea plotArea)
         {
             List<uint> ids = new List<uint>();
             if (plotArea?.i == null)

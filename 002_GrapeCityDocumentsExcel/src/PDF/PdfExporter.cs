@@ -813,9 +813,9 @@ namespace GrapeCity.Documents.Excel.PDF
             }
             else if (shape is Drawing.ChartShape)
             {
-                // Charts that ChartConverter.ex rejects draw nothing, though the watermark is
+                // Charts that ChartConverter.HasViewModelPlot rejects draw nothing, though the watermark is
                 // still added.
-                if (ChartConverter.ex(((Drawing.ChartShape)shape).Core.ChartType))
+                if (ChartConverter.HasViewModelPlot(((Drawing.ChartShape)shape).Core.ChartType))
                 {
                     DrawChart(shape, baseOffset, svgCanvas);
                 }

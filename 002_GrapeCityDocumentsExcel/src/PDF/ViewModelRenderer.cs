@@ -1770,7 +1770,7 @@ namespace GrapeCity.Documents.Excel.PDF
             var line = l;
 
 
-            var lineColor = ChartConverter.w(line.Color.TintAndShade, line.Color.Brightness, line.Color, false);
+            var lineColor = ChartConverter.ApplyTintAndBrightness(line.Color.TintAndShade, line.Color.Brightness, line.Color, false);
 
             var pen = new Pen(Color.FromArgb((int)(255 * (1 - line.Transparency)),
                 (Color)lineColor));
@@ -1965,7 +1965,7 @@ namespace GrapeCity.Documents.Excel.PDF
                         brush = new SolidBrush(Color.FromArgb(
                             (int)(255 * (1 - f.Transparency)),
                             ausStandardFeatures
-                                ? ChartConverter.v(bg)
+                                ? ChartConverter.ToGray(bg)
                                 : bg));
                     break;
                 case FillType.Patterned:
@@ -1974,10 +1974,10 @@ namespace GrapeCity.Documents.Excel.PDF
                         brush = new HatchBrush
                         {
                             ForeColor = ausStandardFeatures
-                                ? ChartConverter.v(patternColor)
+                                ? ChartConverter.ToGray(patternColor)
                                 : patternColor,
                             BackColor = ausStandardFeatures
-                                ? ChartConverter.v(bg)
+                                ? ChartConverter.ToGray(bg)
                                 : bg,
                             Style = MapPatternToHatchStyle(f.Pattern)
                         };
@@ -1985,10 +1985,10 @@ namespace GrapeCity.Documents.Excel.PDF
                 case FillType.Gradient:
                 {
                     var start = ausStandardFeatures
-                        ? ChartConverter.v(f.GradientStops[0].Color.RGB)
+                        ? ChartConverter.ToGray(f.GradientStops[0].Color.RGB)
                         : f.GradientStops[0].Color.RGB;
                     var end = ausStandardFeatures
-                        ? ChartConverter.v(f.GradientStops[f.GradientStops.Count - 1].Color.RGB)
+                        ? ChartConverter.ToGray(f.GradientStops[f.GradientStops.Count - 1].Color.RGB)
                         : f.GradientStops[f.GradientStops.Count - 1].Color.RGB;
 
                     var c1 = Color.FromArgb(
@@ -2005,20 +2005,20 @@ namespace GrapeCity.Documents.Excel.PDF
                         // Stops at exact positions 0 and 1 replace the brush end colours.
                         if (fv2.Position == 0)
                         {
-                            start = ausStandardFeatures ? ChartConverter.v(fv2.Color.RGB) : fv2.Color.RGB;
+                            start = ausStandardFeatures ? ChartConverter.ToGray(fv2.Color.RGB) : fv2.Color.RGB;
                             c1 = Color.FromArgb((int)(255 * (1 - fv2.Transparency)), start.R,
                                 start.G, start.B);
                         }
 
                         if (fv2.Position == 1)
                         {
-                            end = ausStandardFeatures ? ChartConverter.v(fv2.Color.RGB) : fv2.Color.RGB;
+                            end = ausStandardFeatures ? ChartConverter.ToGray(fv2.Color.RGB) : fv2.Color.RGB;
                             c2 = Color.FromArgb((int)((1 - fv2.Transparency) * 255), end.R, end.G,
                                 end.B);
                         }
 
                         var stop =
-                            (Color)ChartConverter.w(fv2.Color.TintAndShade,
+                            (Color)ChartConverter.ApplyTintAndBrightness(fv2.Color.TintAndShade,
                                 fv2.Color.Brightness, fv2.Color, ausStandardFeatures);
                         var stop1 = new GradientStop(Color.FromArgb(
                             (int)((1 - fv2.Transparency) * 255), stop.R, stop.G, stop.B), (float)fv2.Position);
@@ -2068,7 +2068,7 @@ namespace GrapeCity.Documents.Excel.PDF
                         foreach (var fv2 in f.GradientStops)
                         {
                             var stop =
-                                (Color)ChartConverter.w(fv2.Color.TintAndShade,
+                                (Color)ChartConverter.ApplyTintAndBrightness(fv2.Color.TintAndShade,
                                     fv2.Color.Brightness, fv2.Color, ausStandardFeatures);
                             var stop1 = new GradientStop(Color.FromArgb(
                                 (int)((1 - fv2.Transparency) * 255), stop.R, stop.G, stop.B), (float)fv2.Position);

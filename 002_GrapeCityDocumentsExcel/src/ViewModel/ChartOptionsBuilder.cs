@@ -456,7 +456,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       {
         return "transparent";
       }
-      return ChartConverter.x(color, useTheme, ignoreTransparency, allowEmpty);
+      return ChartConverter.ToCssColor(color, useTheme, ignoreTransparency, allowEmpty);
     }
 
     public static List<IErrorValueOption> BuildErrorValues(ErrorBarModel errorBar)
@@ -598,8 +598,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
         // The TextStyle fields are used as a carrier for marker data: FontFamily holds the fill
         // colour, Alignment holds the line colour, FontSize holds the size, ForeColor holds the
         // shape name and LineHeight holds the line weight.
-        marker.FontFamily = ChartConverter.x(format.Fill.Color, useTheme, true, false);
-        marker.Alignment = ChartConverter.x(format.Line.Color, useTheme, true, false);
+        marker.FontFamily = ChartConverter.ToCssColor(format.Fill.Color, useTheme, true, false);
+        marker.Alignment = ChartConverter.ToCssColor(format.Line.Color, useTheme, true, false);
         marker.FontSize = series.de;
         marker.ForeColor = ChartOptionsBuilder.GetMarkerName(series.EffectiveMarkerStyle());
         if (format.Line.Weight > 0.0)
@@ -632,10 +632,10 @@ namespace GrapeCity.Documents.Excel.ViewModel
           stroke.Minimum = line.Weight;
         }
 
-        string color = ChartConverter.x(line.Color, useTheme, ignoreTransparency, allowEmpty);
+        string color = ChartConverter.ToCssColor(line.Color, useTheme, ignoreTransparency, allowEmpty);
         if (!ignoreTransparency)
         {
-          stroke.Maximum = ChartConverter.y(line.Color);
+          stroke.Maximum = ChartConverter.GetTransparency(line.Color);
         }
 
         // An invisible line is always forced to transparent, whatever its colour is. A visible
@@ -734,7 +734,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     public static ILabelStyleOption CreateLabelStyle(GrapeCity.Documents.Excel.Drawing.IFontFormat font, int scale)
     {
       ILabelStyleOption style = new _LabelStyleOption();
-      string color = ChartConverter.x(font.Color, false, true, false);
+      string color = ChartConverter.ToCssColor(font.Color, false, true, false);
       if (!string.IsNullOrEmpty(color))
       {
         style.color = color;
@@ -1164,7 +1164,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       // When o() reports the chart type, null is returned so no tooltip is made. An empty string
       // means the tooltip is allowed but has no parts. The parts are joined with the label
       // separator z.
-      bool hidden = ChartConverter.o(label.Chart.j);
+      bool hidden = ChartConverter.HasNoXYAxes(label.Chart.j);
       ChartConverter.ah(label.Chart.j);
       if (!hidden)
       {
@@ -1477,7 +1477,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         string color = null;
         if (keepColor)
         {
-          color = ChartConverter.x(fill.Color, useTheme, ignoreTransparency, allowEmpty);
+          color = ChartConverter.ToCssColor(fill.Color, useTheme, ignoreTransparency, allowEmpty);
         }
         else
         {
@@ -1516,7 +1516,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     {
       var patternColor = new _CssColorOption
       {
-        color = ChartConverter.x(fill.PatternColor, useTheme, ignoreTransparency, allowEmpty)
+        color = ChartConverter.ToCssColor(fill.PatternColor, useTheme, ignoreTransparency, allowEmpty)
       };
       var style = new _StyleOption
       {
@@ -1535,7 +1535,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         },
         color = new _CssColorOption
         {
-          color = ChartConverter.x(fill.Color, useTheme, ignoreTransparency, allowEmpty)
+          color = ChartConverter.ToCssColor(fill.Color, useTheme, ignoreTransparency, allowEmpty)
         }
       };
       return pattern;
@@ -1785,7 +1785,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       {
         color = new _CssColorOption
         {
-          color = ChartConverter.x(fill.Color, useTheme, ignoreTransparency, false)
+          color = ChartConverter.ToCssColor(fill.Color, useTheme, ignoreTransparency, false)
         };
       }
 
@@ -1809,13 +1809,13 @@ namespace GrapeCity.Documents.Excel.ViewModel
           // earlier one. This gives a hard edge with no zero-width stop.
           if (previousPosition.GetValueOrDefault() == position & previousPosition.HasValue)
           {
-            previous.color = ChartConverter.x(stop.Color, false, true, false);
+            previous.color = ChartConverter.ToCssColor(stop.Color, false, true, false);
             continue;
           }
         }
         _ColorStopOption colorStop = new _ColorStopOption()
         {
-          color = ChartConverter.x(stop.Color, false, true, false),
+          color = ChartConverter.ToCssColor(stop.Color, false, true, false),
           stop = stop.Position
         };
         // The stop goes before the first stop with a greater position, or at the end if there is
@@ -1846,7 +1846,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       {
         _ColorStopOption colorStop = new _ColorStopOption()
         {
-          color = ChartConverter.x(stop.Color, false, true, false),
+          color = ChartConverter.ToCssColor(stop.Color, false, true, false),
           stop = stop.Position
         };
         int index = ChartOptionsBuilder.FindInsertIndex(gradient.colorStops, stop.Position);

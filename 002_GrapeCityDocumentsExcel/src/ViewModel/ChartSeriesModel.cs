@@ -203,7 +203,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     {
       foreach (ewh item in this.Series)
       {
-        if (item.AxisGroup == axisGroup && ChartConverter.ak(item.ChartType))
+        if (item.AxisGroup == axisGroup && ChartConverter.HasAxes(item.ChartType))
           return true;
       }
       return false;
@@ -284,7 +284,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       List<ewh> ewhList = new List<ewh>((IEnumerable<ewh>) this.chart.SeriesCollection.ho_);
       // For these types only one series is drawn: the first one whose flag is not set, or the
       // first series if all are set.
-      if (ChartConverter.ag(this.chart.ChartType) || ChartConverter.j(this.chart.ChartType) || ChartConverter.k(this.chart.ChartType))
+      if (ChartConverter.ag(this.chart.ChartType) || ChartConverter.IsFunnelOrWaterfall(this.chart.ChartType) || ChartConverter.IsHistogramOrRegionMap(this.chart.ChartType))
       {
         if (ewhList.Count > 0)
         {

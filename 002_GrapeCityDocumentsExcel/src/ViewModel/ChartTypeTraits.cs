@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
     public bool IsStackedColumn => this.IsColumnBased && this.IsStacked;
 
-    public bool IsNonCartesian => ChartConverter.o(this.chartType);
+    public bool IsNonCartesian => ChartConverter.HasNoXYAxes(this.chartType);
 
     public bool IsTreemap => this.chartType == ChartType.Treemap;
 
@@ -83,7 +83,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
     public bool IsHierarchyChart => ChartConverter.ag(this.chartType);
 
-    public bool IsFlowChart => ChartConverter.bc(this.chartType);
+    public bool IsFlowChart => ChartConverter.IsFlowChart(this.chartType);
 
     public bool IsFunnel => this.chartType == ChartType.Funnel;
 

@@ -106,7 +106,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 					}
 					else if (ci.Shape is Drawing.ChartShape chart)
 					{
-						if (ChartConverter.ex(chart.Core.ChartType))
+						if (ChartConverter.HasViewModelPlot(chart.Core.ChartType))
 						{
 							ChartOptionBuilder builder = new ChartOptionBuilder(chart, ci.Shape.Worksheet as Drawing.IDrawingAnchor, dpShift.Height);
 							// A chart with zero or negative width or height is skipped along with

@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public string ContentType { get { return this.contentType; } set { this.contentType = value; } }
 
         /// <summary>The format as a picture type (the package writer names the media part by it).</summary>
-        public ImageType ImageType { get { return ChartConverter.de(this.d); } set { this.d = ChartConverter.dd(value); } }
+        public ImageType ImageType { get { return ChartConverter.ToImageType(this.d); } set { this.d = ChartConverter.ToImageFormat(value); } }
 
         /// <summary>A copy with its own bytes (the format, content type and picture type copied).</summary>
         public ImageSource2 a()

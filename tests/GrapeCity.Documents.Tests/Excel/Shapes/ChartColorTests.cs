@@ -37,7 +37,7 @@ namespace GrapeCity.Documents.Tests.Excel.Shapes
         private static Color Drawn(Color rgb, double tint, double brightness, bool grayscale)
         {
             var color = new FormatColor { RGB = rgb, TintAndShade = tint, Brightness = brightness };
-            return (Color)ChartConverter.w(color.TintAndShade, color.Brightness, color, grayscale);
+            return (Color)ChartConverter.ApplyTintAndBrightness(color.TintAndShade, color.Brightness, color, grayscale);
         }
 
         [Fact]
@@ -66,7 +66,7 @@ namespace GrapeCity.Documents.Tests.Excel.Shapes
         [Fact]
         public void BlackAndWhitePrintingDrawsTheLuma()
         {
-            Assert.Equal(Color.FromArgb(128, 76, 76, 76).ToArgb(), ChartConverter.v(Color.FromArgb(128, 255, 0, 0)).ToArgb());
+            Assert.Equal(Color.FromArgb(128, 76, 76, 76).ToArgb(), ChartConverter.ToGray(Color.FromArgb(128, 255, 0, 0)).ToArgb());
             Assert.Equal(Color.FromArgb(255, 149, 149, 149).ToArgb(), Drawn(Color.FromArgb(0, 255, 0), 0, 0, true).ToArgb());
         }
     }
