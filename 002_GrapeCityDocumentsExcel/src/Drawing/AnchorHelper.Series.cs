@@ -16,19 +16,19 @@ namespace GrapeCity.Documents.Excel.Drawing
         public static bool e(ChartType t) => ChartConverter.IsChartEx(t);
 
         /// <summary>Funnel charts start with data labels shown.</summary>
-        public static bool j(ChartType t) => t == ChartType.Funnel;
+        public static bool IsFunnel(ChartType t) => t == ChartType.Funnel;
 
         /// <summary>Waterfall charts start with data labels shown.</summary>
-        public static bool k(ChartType t) => t == ChartType.Waterfall;
+        public static bool IsWaterfall(ChartType t) => t == ChartType.Waterfall;
 
         /// <summary>A combination chart is no type a series can take.</summary>
-        public static bool at(ChartType t) => t == ChartType.Combo;
+        public static bool IsCombo(ChartType t) => t == ChartType.Combo;
 
         /// <summary>Stock types: a series cannot take one alone, and their series draw no line.</summary>
         public static bool bg(ChartType t) => ChartConverter.IsStock(t);
 
         /// <summary>Types that can show error bars: 2-D area, bar, column, line, scatter and bubble charts.</summary>
-        public static bool r(ChartType t)
+        public static bool SupportsErrorBars(ChartType t)
         {
             if (ChartConverter.Is3D(t) || ChartConverter.IsStock(t))
             {
@@ -38,16 +38,16 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Types whose series are drawn as lines (lines, scatter, radar): their line takes the series colour.</summary>
-        public static bool an(ChartType t) => !ChartConverter.IsStock(t) && (ChartConverter.IsLine(t) || ChartConverter.IsScatter(t) || ChartConverter.IsRadarLike(t));
+        public static bool DrawsSeriesAsLines(ChartType t) => !ChartConverter.IsStock(t) && (ChartConverter.IsLine(t) || ChartConverter.IsScatter(t) || ChartConverter.IsRadarLike(t));
 
         /// <summary>Line and radar types: their lines are 2.25 points wide.</summary>
-        public static bool aq(ChartType t) => !ChartConverter.IsStock(t) && (ChartConverter.IsLine(t) || ChartConverter.IsRadarLike(t));
+        public static bool IsLineOrRadar(ChartType t) => !ChartConverter.IsStock(t) && (ChartConverter.IsLine(t) || ChartConverter.IsRadarLike(t));
 
         /// <summary>Types whose points are filled shapes: their fill takes the series colour.</summary>
-        public static bool ap(ChartType t) => !ChartConverter.IsStock(t) && (!an(t) || t == ChartType.RadarFilled);
+        public static bool HasFilledPoints(ChartType t) => !ChartConverter.IsStock(t) && (!DrawsSeriesAsLines(t) || t == ChartType.RadarFilled);
 
         /// <summary>Types whose points have markers: the marker's fill and line take the series colour.</summary>
-        public static bool ao(ChartType t)
+        public static bool HasMarkers(ChartType t)
         {
             switch (t)
             {
@@ -65,7 +65,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Types whose points can vary their colours: each point then takes a colour of its own.</summary>
-        public static bool ag(ChartType t) => ChartConverter.IsPie(t) || ChartConverter.IsDoughnut(t) || ChartConverter.IsColumn(t) || ChartConverter.IsBar(t) || ChartConverter.IsBubble(t);
+        public static bool CanVaryColors(ChartType t) => ChartConverter.IsPie(t) || ChartConverter.IsDoughnut(t) || ChartConverter.IsColumn(t) || ChartConverter.IsBar(t) || ChartConverter.IsBubble(t);
 
         /// <summary>Extended types: their categories are texts.</summary>
         public static bool ae(ChartType t) => ChartConverter.IsChartEx(t);
@@ -80,7 +80,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         public static string y(IColorFormat color, bool useTheme, bool ignoreTransparency, bool allowEmpty = false) => ChartConverter.ToCssColor(color, useTheme, ignoreTransparency, allowEmpty);
 
         /// <summary>A marker style as the part's symbol.</summary>
-        public static ChartSymbol by(MarkerStyle style)
+        public static ChartSymbol ToChartSymbol(MarkerStyle style)
         {
             switch (style)
             {
@@ -112,7 +112,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The part's marker symbol as a marker style.</summary>
-        public static MarkerStyle bz(ChartSymbol symbol)
+        public static MarkerStyle ToMarkerStyle(ChartSymbol symbol)
         {
             switch (symbol)
             {
@@ -148,7 +148,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// union (A1:A3,C1:C3) or of parentheses around them; with nested, also those inside the
         /// arguments of other operators and functions.
         /// </summary>
-        public static List<CellReference> dq(FormulaReference node, bool nested)
+        public static List<CellReference> GetReferences(FormulaReference node, bool nested)
         {
             List<CellReference> cells = new List<CellReference>();
             CollectReferences(node, nested, cells);
@@ -180,7 +180,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The values of each range (on the sheet the range names), hidden rows and columns left out when visibleOnly.</summary>
-        public static List<object[,]> ds(IDrawingHost sheet, List<CellReference> ranges, bool visibleOnly)
+        public static List<object[,]> ReadValues(IDrawingHost sheet, List<CellReference> ranges, bool visibleOnly)
         {
             List<object[,]> blocks = new List<object[,]>();
             foreach (CellReference range in ranges)
@@ -191,13 +191,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The values of a range (the categories' grid), hidden rows and columns left out when visibleOnly.</summary>
-        public static object[,] dt(IDrawingHost sheet, CellReference range, bool visibleOnly)
+        public static object[,] ReadValueBlock(IDrawingHost sheet, CellReference range, bool visibleOnly)
         {
             return ReadBlock(sheet, range, visibleOnly, (host, row, column) => host.iv(row, column, false, true));
         }
 
         /// <summary>The cell formats of each range, hidden rows and columns left out when visibleOnly.</summary>
-        public static List<CellFormat4[,]> du(IDrawingHost sheet, List<CellReference> ranges, bool visibleOnly)
+        public static List<CellFormat4[,]> ReadFormats(IDrawingHost sheet, List<CellReference> ranges, bool visibleOnly)
         {
             List<CellFormat4[,]> blocks = new List<CellFormat4[,]>();
             foreach (CellReference range in ranges)
@@ -208,13 +208,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The cell formats of a range, hidden rows and columns left out when visibleOnly.</summary>
-        public static CellFormat4[,] dv(IDrawingHost sheet, CellReference range, bool visibleOnly)
+        public static CellFormat4[,] ReadFormatBlock(IDrawingHost sheet, CellReference range, bool visibleOnly)
         {
             return ReadBlock(sheet, range, visibleOnly, (host, row, column) => host.ahm(row, column));
         }
 
         /// <summary>Whether the categories are dates: every category cell that holds a number has a date format (and one does).</summary>
-        public static bool t(IDrawingHost sheet, List<CellReference> ranges, bool visibleOnly)
+        public static bool AreDates(IDrawingHost sheet, List<CellReference> ranges, bool visibleOnly)
         {
             bool any = false;
             foreach (CellReference range in ranges)

@@ -28,19 +28,19 @@ namespace GrapeCity.Documents.Excel.Drawing
         public static bool o(ChartType t) => ChartConverter.IsHierarchical(t);
 
         /// <summary>The charts with bins (histogram and pareto).</summary>
-        public static bool p(ChartType t) => t == ChartType.Histogram || t == ChartType.Pareto;
+        public static bool HasBins(ChartType t) => t == ChartType.Histogram || t == ChartType.Pareto;
 
         /// <summary>
         /// The pie of pie and bar of pie charts: their first plot ends with one more point, the
         /// total of the points split off to the second plot.
         /// </summary>
-        public static bool aj(ChartType t) => t == ChartType.PieOfPie || t == ChartType.BarOfPie;
+        public static bool IsOfPie(ChartType t) => t == ChartType.PieOfPie || t == ChartType.BarOfPie;
 
         /// <summary>The types whose series are smoothed by default.</summary>
-        public static bool ay(ChartType t) => t == ChartType.XYScatterSmooth || t == ChartType.XYScatterSmoothNoMarkers;
+        public static bool IsSmoothByDefault(ChartType t) => t == ChartType.XYScatterSmooth || t == ChartType.XYScatterSmoothNoMarkers;
 
         /// <summary>The type that a type with markers becomes without them; other types stay.</summary>
-        public static ChartType ea(ChartType t)
+        public static ChartType WithoutMarkers(ChartType t)
         {
             switch (t)
             {
@@ -62,7 +62,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The theme colour a colour style's scheme colour names.</summary>
-        public static ThemeColor bn(PresetColorName color)
+        public static ThemeColor ToThemeColor(PresetColorName color)
         {
             switch (color)
             {
@@ -103,7 +103,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// A cell value as a number: numbers and booleans as they are, text that parses as a number
         /// in the invariant form, dates as their serial number; nothing else.
         /// </summary>
-        public static bool ad(object value, out double? number)
+        public static bool TryGetNumber(object value, out double? number)
         {
             number = null;
             switch (value)
@@ -135,15 +135,15 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        /// <summary>The values as numbers (ad), null where one is not a number; whether all are.</summary>
-        public static bool ac(object[] values, out double?[] numbers)
+        /// <summary>The values as numbers (TryGetNumber), null where one is not a number; whether all are.</summary>
+        public static bool TryGetNumbers(object[] values, out double?[] numbers)
         {
             bool all = true;
             numbers = new double?[values == null ? 0 : values.Length];
             for (int i = 0; i < numbers.Length; i++)
             {
                 double? number;
-                if (!ad(values[i], out number))
+                if (!TryGetNumber(values[i], out number))
                 {
                     all = false;
                 }
@@ -153,7 +153,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The layout id an extended series is written with for its chart type.</summary>
-        public static ChartExType eb(ChartType t)
+        public static ChartExType ToChartExType(ChartType t)
         {
             switch (t)
             {
@@ -177,7 +177,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The chart type of an extended series' layout id (a histogram's is clusteredColumn).</summary>
-        public static ChartType dz(ChartExType layout)
+        public static ChartType FromChartExType(ChartExType layout)
         {
             switch (layout)
             {
@@ -201,7 +201,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The model's shape of a bar (c:shape).</summary>
-        public static BarShapeKind ck(BarShape shape)
+        public static BarShapeKind ToBarShapeKind(BarShape shape)
         {
             switch (shape)
             {
@@ -221,7 +221,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The bar shape of the model's c:shape.</summary>
-        public static BarShape cl(BarShapeKind shape)
+        public static BarShape ToBarShape(BarShapeKind shape)
         {
             switch (shape)
             {
@@ -241,14 +241,14 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The model's picture format of a series' picture fill layout.</summary>
-        public static PictureLayoutKind cm(DrawingPictureType type) =>
+        public static PictureLayoutKind ToPictureLayoutKind(DrawingPictureType type) =>
             type == DrawingPictureType.StackScale ? PictureLayoutKind.stackScale : PictureLayoutKind.stretch;
 
         /// <summary>
         /// A series' picture fill layout from the model's picture format: stacked pictures are
         /// stacked and scaled, as the series keeps only those two.
         /// </summary>
-        public static DrawingPictureType cn(PictureLayoutKind kind) =>
+        public static DrawingPictureType ToPictureType(PictureLayoutKind kind) =>
             kind == PictureLayoutKind.stretch ? DrawingPictureType.Stretch : DrawingPictureType.StackScale;
     }
 }

@@ -67,7 +67,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 return null;
             }
-            AnchorHelper.ac(items.ToArray(), out double?[] numbers);
+            AnchorHelper.TryGetNumbers(items.ToArray(), out double?[] numbers);
             return numbers != null ? new List<double?>(numbers) : null;
         }
     }

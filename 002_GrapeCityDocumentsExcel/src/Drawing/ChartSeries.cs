@@ -212,7 +212,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
 
             // AnchorHelper.o, j and k types start with data labels shown.
-            if (AnchorHelper.o(this.chartType) || AnchorHelper.j(this.chartType) || AnchorHelper.k(this.chartType))
+            if (AnchorHelper.o(this.chartType) || AnchorHelper.IsFunnel(this.chartType) || AnchorHelper.IsWaterfall(this.chartType))
             {
                 this.hasDataLabels = true;
                 this.dataLabels = new SeriesDataLabels(this);
@@ -299,7 +299,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     // Checks run in this order: unsupported types first, then a change in
                     // AnchorHelper.ba, then the restriction when the chart is linked to a pivot table.
-                    if (value == default(ChartType) || AnchorHelper.at(value) || AnchorHelper.bg(value))
+                    if (value == default(ChartType) || AnchorHelper.IsCombo(value) || AnchorHelper.bg(value))
                     {
                         throw new NotSupportedException(ResourceStrings.ExceptionDrawingInvalidChartType2);
                     }
@@ -526,10 +526,10 @@ namespace GrapeCity.Documents.Excel.Drawing
                 this.markerStyle = value;
                 this.Dirty(FormatState.MarkerStyle);
 
-                // Turning markers off converts ChartTypeOverride through AnchorHelper.ea.
+                // Turning markers off converts ChartTypeOverride through AnchorHelper.WithoutMarkers.
                 if (this.markerStyle == MarkerStyle.None)
                 {
-                    this.ChartTypeOverride = AnchorHelper.ea(this.ChartTypeOverride);
+                    this.ChartTypeOverride = AnchorHelper.WithoutMarkers(this.ChartTypeOverride);
                 }
             }
         }
@@ -603,7 +603,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             get
             {
                 this.LoadValues();
-                if (AnchorHelper.aj(this.chartType))
+                if (AnchorHelper.IsOfPie(this.chartType))
                 {
                     return this.GetValuesWithTotal();
                 }
@@ -693,9 +693,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         private void EnsureXErrorBars()
         {
-            // X error bars need an AnchorHelper.r type that is also AnchorHelper.as or
+            // X error bars need an AnchorHelper.SupportsErrorBars type that is also AnchorHelper.as or
             // AnchorHelper.au.
-            if (!AnchorHelper.r(this.ChartType) || !AnchorHelper.@as(this.ChartType) && !AnchorHelper.au(this.ChartType))
+            if (!AnchorHelper.SupportsErrorBars(this.ChartType) || !AnchorHelper.@as(this.ChartType) && !AnchorHelper.au(this.ChartType))
             {
                 throw new InvalidOperationException(ResourceStrings.ExceptionDrawingNotSupportXErrorBar2);
             }
@@ -717,7 +717,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         private void EnsureYErrorBars()
         {
-            if (!AnchorHelper.r(this.ChartType))
+            if (!AnchorHelper.SupportsErrorBars(this.ChartType))
             {
                 throw new InvalidOperationException(ResourceStrings.ExceptionDrawingNotSupportErrorBar2);
             }
@@ -743,7 +743,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
                     // Enabling creates the bars the chart type supports. Disabling only clears the
                     // flag and keeps existing bars.
-                    if (value && AnchorHelper.r(this.ChartType))
+                    if (value && AnchorHelper.SupportsErrorBars(this.ChartType))
                     {
                         this.EnsureYErrorBars();
                         if (AnchorHelper.@as(this.ChartType) || AnchorHelper.au(this.ChartType))
@@ -850,8 +850,8 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             get
             {
-                // AnchorHelper.aj types have one extra point for the appended total.
-                if (AnchorHelper.aj(this.SeriesChartType))
+                // AnchorHelper.IsOfPie types have one extra point for the appended total.
+                if (AnchorHelper.IsOfPie(this.SeriesChartType))
                 {
                     return this.ValueCount + 1;
                 }
@@ -1236,7 +1236,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             for (int i = 0; i < count; i++)
             {
                 ColorFill fill = new ColorFill(this.Chart, null);
-                fill.ObjectThemeColor = AnchorHelper.bn(colors[i % colorCount].bf);
+                fill.ObjectThemeColor = AnchorHelper.ToThemeColor(colors[i % colorCount].bf);
 
                 if (brights != null && brights.Count > 0)
                 {
@@ -1282,7 +1282,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             for (int i = 0; i < count; i++)
             {
                 ColorFill fill = new ColorFill(this.Chart, null);
-                fill.ObjectThemeColor = AnchorHelper.bn(colors[i % colorCount].bf);
+                fill.ObjectThemeColor = AnchorHelper.ToThemeColor(colors[i % colorCount].bf);
 
                 // The step pattern applies only when the palette has no brightness rows. Otherwise
                 // the rows are used exactly as in the cycle method.
@@ -1513,7 +1513,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                             for (var j = 0; j < this.values.Length; j++)
                             {
                                 double? value;
-                                AnchorHelper.ad((object)this.values[j], out value);
+                                AnchorHelper.TryGetNumber((object)this.values[j], out value);
 
                                 // The comparison is strict, so a value equal to x stays in the
                                 // first part.
@@ -1532,7 +1532,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                             foreach (var item in this.values)
                             {
                                 double? value;
-                                AnchorHelper.ad((object)item, out value);
+                                AnchorHelper.TryGetNumber((object)item, out value);
                                 if (value.HasValue)
                                 {
                                     doubleList.Add(value.Value);
@@ -1563,13 +1563,13 @@ namespace GrapeCity.Documents.Excel.Drawing
             if (this.suu != null)
             {
                 // When the chart's own type satisfies bg the series line is hidden. On
-                // AnchorHelper.an types XYScatter gets no line and the others get an automatic
+                // AnchorHelper.DrawsSeriesAsLines types XYScatter gets no line and the others get an automatic
                 // line back if theirs was none.
                 if (AnchorHelper.bg(this.DefaultChartType))
                 {
                     this.suu.Line.Color.ColorType = SolidColorType.None;
                 }
-                else if (AnchorHelper.an(this.chartType))
+                else if (AnchorHelper.DrawsSeriesAsLines(this.chartType))
                 {
                     var lineColor = this.suu.Line.Color as ColorFill;
                     if (this.chartType == ChartType.XYScatter)
@@ -1585,7 +1585,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             // Every type change resets the smoothing flag, marker size, marker style and 3D flag
             // before the per-type values below are applied.
-            this.isSmooth = AnchorHelper.ay(this.chartType);
+            this.isSmooth = AnchorHelper.IsSmoothByDefault(this.chartType);
 
             this.markerSize = 5;
             this.bbh(FormatState.MarkerSize);
@@ -1965,7 +1965,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else
             {
-                var cells = AnchorHelper.dq(node, false);
+                var cells = AnchorHelper.GetReferences(node, false);
                 // Any other reference must resolve to exactly one cell. The ArgumentException is
                 // caught by the title loaders when formulas may be discarded.
                 if (cells.Count != 1)
@@ -2022,7 +2022,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     this.EvaluateXValues(reference);
                     break;
                 default:
-                    var cells = AnchorHelper.dq(node, true);
+                    var cells = AnchorHelper.GetReferences(node, true);
                     this.SetXValueRanges(cells);
                     break;
             }
@@ -2122,7 +2122,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     break;
                 default:
                     {
-                        var cells = AnchorHelper.dq(node, false);
+                        var cells = AnchorHelper.GetReferences(node, false);
                         this.SetValueRanges(cells);
                     }
                     break;
@@ -2276,7 +2276,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     }
                 default:
                     {
-                        var cells = AnchorHelper.dq(node, false);
+                        var cells = AnchorHelper.GetReferences(node, false);
                         this.SetBubbleSizeRanges(cells);
                         break;
                     }
@@ -2430,12 +2430,12 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 if (!this.HasEmptyValueRanges)
                 {
-                    dataList = AnchorHelper.ds(this.SheetData, ranges, true);
+                    dataList = AnchorHelper.ReadValues(this.SheetData, ranges, true);
                 }
             }
             else
             {
-                dataList = AnchorHelper.ds(this.SheetData, ranges, false);
+                dataList = AnchorHelper.ReadValues(this.SheetData, ranges, false);
             }
 
             foreach (var data in dataList)
@@ -2703,7 +2703,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
 
             // A null grid gives an empty list rather than null.
-            var grid = AnchorHelper.dt(this.SheetData, ranges[0], this.SkipBlanks);
+            var grid = AnchorHelper.ReadValueBlock(this.SheetData, ranges[0], this.SkipBlanks);
             if (grid == null)
             {
                 return ret;
@@ -2856,7 +2856,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             var ret = new List<CellFormat4>();
 
-            var dataList = AnchorHelper.du(this.SheetData, ranges, this.SkipBlanks);
+            var dataList = AnchorHelper.ReadFormats(this.SheetData, ranges, this.SkipBlanks);
 
             foreach (var block in dataList)
             {
@@ -3049,8 +3049,8 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     this.valuesDirty = value;
 
-                    // AnchorHelper.aj types also mark every data point with the new state.
-                    if (AnchorHelper.aj(this.SeriesChartType))
+                    // AnchorHelper.IsOfPie types also mark every data point with the new state.
+                    if (AnchorHelper.IsOfPie(this.SeriesChartType))
                     {
                         for (var i = 0; i < this.DataPoints.PointCount; i++)
                         {
@@ -3201,7 +3201,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private void SetValueObjects(object[] array)
         {
-            AnchorHelper.ac(array, out var numbers);
+            AnchorHelper.TryGetNumbers(array, out var numbers);
             this.UpdateValueNumbers(numbers);
         }
 
@@ -3236,8 +3236,8 @@ namespace GrapeCity.Documents.Excel.Drawing
                 d = max == double.MinValue ? 1 : max,
             };
 
-            // AnchorHelper.aj series re-evaluate their split whenever the numbers change.
-            if (AnchorHelper.aj(this.SeriesChartType))
+            // AnchorHelper.IsOfPie series re-evaluate their split whenever the numbers change.
+            if (AnchorHelper.IsOfPie(this.SeriesChartType))
             {
                 this.ApplySplit();
             }
@@ -3253,8 +3253,8 @@ namespace GrapeCity.Documents.Excel.Drawing
             var sizes = new List<double?>();
             foreach (var item in array)
             {
-                // A size that AnchorHelper.ad cannot convert becomes 1 rather than a gap.
-                if (AnchorHelper.ad(item, out var size)) sizes.Add(size);
+                // A size that AnchorHelper.TryGetNumber cannot convert becomes 1 rather than a gap.
+                if (AnchorHelper.TryGetNumber(item, out var size)) sizes.Add(size);
                 else sizes.Add(1);
             }
             this.bubbleSizes = sizes.ToArray();
@@ -3290,7 +3290,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                         break;
                     }
 
-                    if (AnchorHelper.ad(v, out double? number))
+                    if (AnchorHelper.TryGetNumber(v, out double? number))
                     {
                         if (number != null)
                         {
@@ -3333,7 +3333,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             // Reads XValueRanges, which calls EnsureXValues; Apply*Node methods therefore clear
             // their dirty flag before applying so this read does not apply the formula again.
-            this.XValuesAreDates = AnchorHelper.t(this.SheetData, this.XValueRanges, this.SkipBlanks);
+            this.XValuesAreDates = AnchorHelper.AreDates(this.SheetData, this.XValueRanges, this.SkipBlanks);
         }
         private void ResetXValueRange(int count)
         {
@@ -3489,7 +3489,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 object value = null;
                 double? number;
-                if (this.pivotValues.TryGetValue(i, out value) && AnchorHelper.ad(value, out number))
+                if (this.pivotValues.TryGetValue(i, out value) && AnchorHelper.TryGetNumber(value, out number))
                 {
                     numbers[i] = number;
                 }
@@ -3546,10 +3546,10 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private List<object> GetCategoryValues(int count)
         {
-            // Only Waterfall, and AnchorHelper.p types with categorical bins, spread several
+            // Only Waterfall, and AnchorHelper.HasBins types with categorical bins, spread several
             // categories per point. Everything else is a plain one-to-one list.
             if ((this.ChartType != ChartType.Waterfall) &&
-                (!AnchorHelper.p(this.ChartType) || (this.BinsType != BinsType.BinsTypeCategorical)))
+                (!AnchorHelper.HasBins(this.ChartType) || (this.BinsType != BinsType.BinsTypeCategorical)))
             {
                 return this.GetXValuesFor(count);
             }
@@ -3735,7 +3735,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 double? val;
                 if (this.DataPoints[i].InSecondPlot &&
-                    AnchorHelper.ad((object)this.values[i], out val) &&
+                    AnchorHelper.TryGetNumber((object)this.values[i], out val) &&
                     val.HasValue)
                 {
                     sum += Math.Abs(val.Value);
@@ -3763,11 +3763,11 @@ namespace GrapeCity.Documents.Excel.Drawing
         protected override ewm CreateDefaultFormat()
         {
             var retval = base.CreateDefaultFormat();
-            if (AnchorHelper.aq(this.chartType) && this.chartType != ChartType.RadarFilled)
+            if (AnchorHelper.IsLineOrRadar(this.chartType) && this.chartType != ChartType.RadarFilled)
             {
                 retval.Line.Weight = FontMetrics.EmuToPoints(28575L);
                 retval.Line.Color.ColorType = SolidColorType.Automatic;
-            } else if (AnchorHelper.an(this.chartType))
+            } else if (AnchorHelper.DrawsSeriesAsLines(this.chartType))
             {
                 retval.Line.Weight = FontMetrics.EmuToPoints(19050L);
                 retval.Line.Color.ColorType = SolidColorType.Automatic;
@@ -3775,7 +3775,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 retval.Line.Weight = FontMetrics.EmuToPoints(19050L);
                 retval.Line.Color.ColorType = SolidColorType.None;
-            } else if (AnchorHelper.aj(this.chartType) || AnchorHelper.o(this.chartType))
+            } else if (AnchorHelper.IsOfPie(this.chartType) || AnchorHelper.o(this.chartType))
             {
                 retval.Line.Weight = FontMetrics.EmuToPoints(19050L);
                 retval.Line.Color.ObjectThemeColor = ThemeColor.Light1;
@@ -3785,7 +3785,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         internal ColorFill CreateAccentFill()
         {
-            if (AnchorHelper.ap(this.chartType))
+            if (AnchorHelper.HasFilledPoints(this.chartType))
             {
                 return this.CreateThemeFill(this.IndexOverride);
             }
@@ -3794,7 +3794,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         internal ColorFill CreateMarkerColor()
         {
-            if (AnchorHelper.an(this.chartType))
+            if (AnchorHelper.DrawsSeriesAsLines(this.chartType))
             {
                 return this.CreateThemeFill(this.IndexOverride);
             }
@@ -3802,7 +3802,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         private ColorFill CreateMarkerFill()
         {
-            if (AnchorHelper.ao(this.chartType))
+            if (AnchorHelper.HasMarkers(this.chartType))
             {
                 return this.CreateThemeFill(this.IndexOverride);
             }
@@ -3814,9 +3814,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         private ColorFill CreateThemeFill(int index)
         {
-            // Returning null leaves the colour unset for AnchorHelper.ag types when the split
+            // Returning null leaves the colour unset for AnchorHelper.CanVaryColors types when the split
             // setting aa is on.
-            if (AnchorHelper.ag(this.SeriesChartType) && this.SplitSettings.aa)
+            if (AnchorHelper.CanVaryColors(this.SeriesChartType) && this.SplitSettings.aa)
             {
                 return null;
             }
@@ -3966,9 +3966,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         public string GetXValueText(int index)
         {
             var categoryCount = this.PointCount;
-            // The last position of an AnchorHelper.aj series is the appended total, so it has no
+            // The last position of an AnchorHelper.IsOfPie series is the appended total, so it has no
             // category text.
-            if (AnchorHelper.aj(this.chartType) && index == categoryCount - 1)
+            if (AnchorHelper.IsOfPie(this.chartType) && index == categoryCount - 1)
             {
                 return "";
             }
@@ -3978,7 +3978,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             var categoryCount = this.PointCount;
             // The appended total has no category object either.
-            if (AnchorHelper.aj(this.chartType) && index == categoryCount - 1)
+            if (AnchorHelper.IsOfPie(this.chartType) && index == categoryCount - 1)
             {
                 return null;
             }
@@ -4085,12 +4085,12 @@ namespace GrapeCity.Documents.Excel.Drawing
                     if (perSeries > 1)
                     {
                         // Waterfall reads the format of the last level of each point, and
-                        // categorical AnchorHelper.p series read the first level, matching
+                        // categorical AnchorHelper.HasBins series read the first level, matching
                         // GetCategoryValues.
                         formatIndex = this.GetValueIndex(j, perSeries - 1);
                     }
                 }
-                else if (AnchorHelper.p(this.ChartType) && (this.BinsType == BinsType.BinsTypeCategorical) && this.GetPointsPerSeries() > 1)
+                else if (AnchorHelper.HasBins(this.ChartType) && (this.BinsType == BinsType.BinsTypeCategorical) && this.GetPointsPerSeries() > 1)
                 {
                     formatIndex = this.GetValueIndex(j, 0);
                 }
@@ -4158,7 +4158,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                         formatIndex = this.GetValueIndex(i, perSeries - 1);
                     }
                 }
-                else if (AnchorHelper.p(this.ChartType) && (this.BinsType == BinsType.BinsTypeCategorical) && this.GetPointsPerSeries() > 1)
+                else if (AnchorHelper.HasBins(this.ChartType) && (this.BinsType == BinsType.BinsTypeCategorical) && this.GetPointsPerSeries() > 1)
                 {
                     formatIndex = this.GetValueIndex(i, 0);
                 }
@@ -4186,7 +4186,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             var ret = new List<string>();
 
             this.EnsureXValues();
-            var styles = AnchorHelper.dv(this.SheetData, this.XValueRanges[0], this.SkipBlanks);
+            var styles = AnchorHelper.ReadFormatBlock(this.SheetData, this.XValueRanges[0], this.SkipBlanks);
             var objs = this.GetXValuesFor(count);
             for (int i = 0; i < objs.Count; i++)
             {
@@ -4384,13 +4384,13 @@ namespace GrapeCity.Documents.Excel.Drawing
             format = null;
 
             var count = this.PointCount;
-            // AnchorHelper.o series and the appended total of AnchorHelper.aj series are read from
+            // AnchorHelper.o series and the appended total of AnchorHelper.IsOfPie series are read from
             // Values. Range-bound series read the live cell so its number format comes with it.
             if (AnchorHelper.o(this.SeriesChartType))
             {
                 return this.Values[index];
             }
-            else if (AnchorHelper.aj(this.SeriesChartType) && (index == count - 1))
+            else if (AnchorHelper.IsOfPie(this.SeriesChartType) && (index == count - 1))
             {
                 return this.Values[index];
             }
@@ -4573,7 +4573,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 chartSeries.s = this.extendedFormatIndex.Value;
             }
 
-            chartSeries.m = AnchorHelper.eb(this.ChartType);
+            chartSeries.m = AnchorHelper.ToChartExType(this.ChartType);
 
             chartSeries.n = this.isHidden;
             chartSeries.o = this.seriesId;
@@ -4617,7 +4617,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // before the rest is loaded; the loaded values then overwrite those defaults instead
             // of being reset by them. A change in AnchorHelper.ba between the two types throws
             // here.
-            this.ChartType = AnchorHelper.dz(model.m);
+            this.ChartType = AnchorHelper.FromChartExType(model.m);
             this.extendedLayoutId = model.r;
             this.extendedFormatIndex = model.s;
             this.isHidden = model.n;
@@ -4703,7 +4703,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
 
             this.FillCategoryData(bar, context, reuse);
-            bar.f = (GrapeCity.Documents.Excel.Drawing.OOModels.FlowEnumElement)AnchorHelper.ck(this.BarShape);
+            bar.f = (GrapeCity.Documents.Excel.Drawing.OOModels.FlowEnumElement)AnchorHelper.ToBarShapeKind(this.BarShape);
             bar.a = (GrapeCity.Documents.Excel.BooleanValue)this.InvertIfNegative;
             ((GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase)bar).f = this.BuildDataPoints(context, reuse, false);
 
@@ -4723,7 +4723,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.LoadCategoryData(model);
             if (model.f != null)
             {
-                this.BarShape = AnchorHelper.cl(model.f.b);
+                this.BarShape = AnchorHelper.ToBarShape(model.f.b);
             }
 
             if (model.a != null)
@@ -5564,7 +5564,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             List<GrapeCity.Documents.Excel.Drawing.OOModels.ErrorBarsElement> retval = new List<GrapeCity.Documents.Excel.Drawing.OOModels.ErrorBarsElement>();
             // X bars are written only for AnchorHelper.as and AnchorHelper.au types and only when
             // q is non-zero, and Y bars only when their q is non-zero.
-            if (this.hasErrorBars && AnchorHelper.r(this.ChartType))
+            if (this.hasErrorBars && AnchorHelper.SupportsErrorBars(this.ChartType))
             {
                 if (this.hasXErrorBars && this.xErrorBars.q != 0)
                 {
@@ -5639,7 +5639,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     // When any referenced cell has the ab flag, the cached numbers replace what
                     // was read while the formula stays bound. BuildValuesModel writes reference.f
                     // for the same condition.
-                    if (AnchorHelper.dq(target.t.m, false).Any(cell => cell.ab))
+                    if (AnchorHelper.GetReferences(target.t.m, false).Any(cell => cell.ab))
                     {
                         this.UpdateValueNumbers(list.ToArray());
                     }
@@ -5713,7 +5713,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         GrapeCity.Documents.Excel.Drawing.OOModels.PictureOptions BuildPictureOptions()
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.PictureOptions options = new GrapeCity.Documents.Excel.Drawing.OOModels.PictureOptions();
-            options.i = (GrapeCity.Documents.Excel.Drawing.OOModels.PictureFormat)AnchorHelper.cm(this.PictureType);
+            options.i = (GrapeCity.Documents.Excel.Drawing.OOModels.PictureFormat)AnchorHelper.ToPictureLayoutKind(this.PictureType);
             // The stack unit is written only for StackScale.
             if (this.PictureType == DrawingPictureType.StackScale)
             {
@@ -5735,7 +5735,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             if (options.i != null)
             {
-                this.PictureType = AnchorHelper.cn(options.i.b);
+                this.PictureType = AnchorHelper.ToPictureType(options.i.b);
             }
             if (options.j != null)
             {
@@ -5942,7 +5942,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // With nothing to write the element is omitted (null).
             if (this.Marker != MarkerStyle.Automatic)
             {
-                marker.e = (GrapeCity.Documents.Excel.Drawing.OOModels.MarkerSymbolElement)AnchorHelper.by(this.Marker);
+                marker.e = (GrapeCity.Documents.Excel.Drawing.OOModels.MarkerSymbolElement)AnchorHelper.ToChartSymbol(this.Marker);
                 hasContent = true;
             }
             if (this.Marker != MarkerStyle.Automatic && this.Marker != MarkerStyle.None)
@@ -5994,7 +5994,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 }
                 if (model.e != null)
                 {
-                    this.Marker = AnchorHelper.bz(model.e.b);
+                    this.Marker = AnchorHelper.ToMarkerStyle(model.e.b);
                 }
                 else
                 {
@@ -6056,7 +6056,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             double?[] numbers;
             // The cache is numeric only when every category converts; a single non-number switches
             // to a string cache.
-            if (AnchorHelper.ac(items, out numbers))
+            if (AnchorHelper.TryGetNumbers(items, out numbers))
             {
                 GrapeCity.Documents.Excel.Drawing.OOModels.NumberCache cache = this.BuildNumRef(formula, this.XValueRanges, numbers);
                 if (string.IsNullOrEmpty(formula))
@@ -6141,7 +6141,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                         foreach (var point in cache.g)
                         {
                             double? number;
-                            AnchorHelper.ad(point.d, out number);
+                            AnchorHelper.TryGetNumber(point.d, out number);
                             if (point.e < count)
                             {
                                 array[(int)point.e] = number;
@@ -6219,7 +6219,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 reference.g = cache;
                 if (TryGetFormulaResult(this.valuesFormula, out var target))
                 {
-                    if (AnchorHelper.dq(target.t.m, false).Any(cell => cell.ab))
+                    if (AnchorHelper.GetReferences(target.t.m, false).Any(cell => cell.ab))
                     {
                         reference.f = true;
                     }
@@ -6257,7 +6257,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     foreach (var point in cache.g)
                     {
                         double? number;
-                        if (AnchorHelper.ad(point.d, out number))
+                        if (AnchorHelper.TryGetNumber(point.d, out number))
                         {
                             items.Add(number);
                         }

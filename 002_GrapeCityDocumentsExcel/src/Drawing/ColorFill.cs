@@ -457,7 +457,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             ColorTransformLists changes = null;
             if (scheme != null)
             {
-                this.ObjectThemeColor = AnchorHelper.bn(scheme.bf);
+                this.ObjectThemeColor = AnchorHelper.ToThemeColor(scheme.bf);
                 changes = scheme;
             }
             else if (sRgb != null)
