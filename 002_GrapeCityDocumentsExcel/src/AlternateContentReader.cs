@@ -40,7 +40,7 @@ namespace GrapeCity.Documents.Excel
                 specificReader.d = dgk.aa(reader, context);
             }
 
-            worksheet.Extents.cb = BuildControls(specificReader).f;
+            worksheet.Extents.cb = BuildControls(specificReader).Choice;
 
         }
 
@@ -51,14 +51,14 @@ namespace GrapeCity.Documents.Excel
         /// match at each level. This returns an empty list when nothing matches, and null only when
         /// the root is not AlternateContent.
         /// </summary>
-        private esu<eta> BuildControls(dhf _this)
+        private AlternateContent<SheetControlList> BuildControls(dhf _this)
         {
             if (_this?.c != "AlternateContent")
             {
                 return null;
             }
 
-            var list = new List<esu<esx>>();
+            var list = new List<AlternateContent<ControlElement>>();
             foreach (var choice in _this.d)
             {
                 if (!(choice?.c != "Choice"))
@@ -79,10 +79,10 @@ namespace GrapeCity.Documents.Excel
                                             {
                                                 if (!(control?.i != "control"))
                                                 {
-                                                    list.Add(new esu<esx>
+                                                    list.Add(new AlternateContent<ControlElement>
                                                     {
-                                                        f = ReadControl(control),
-                                                        e = "x14"
+                                                        Choice = ReadControl(control),
+                                                        Requires = "x14"
                                                     });
                                                 }
                                             }
@@ -95,20 +95,20 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            var eta = new eta
+            var eta = new SheetControlList
             {
-                c = new esu<esz>("x14", new esz(list, null), null)
+                Content = new AlternateContent<SheetControlsElement>("x14", new SheetControlsElement(list, null), null)
             };
 
-            return new esu<eta>
+            return new AlternateContent<SheetControlList>
             {
-                e = "x14",
-                f = eta
+                Requires = "x14",
+                Choice = eta
             };
 
         }
 
-        private esx ReadControl(dhq _this)
+        private ControlElement ReadControl(dhq _this)
         {
             if (_this == null)
             {
@@ -120,13 +120,13 @@ namespace GrapeCity.Documents.Excel
             {
                 f = _this.e.e() ?? -1,
                 h = _this.f,
-                j = false,           // element not appear in worksheet controls
-                i = ReadControlProperties(_this.h),
-                g = _this.g
+                ShapeFound = false,           // element not appear in worksheet controls
+                Properties = ReadControlProperties(_this.h),
+                RelationshipId = _this.g
             };
         }
 
-        private esy ReadControlProperties(IReadOnlyList<dhr> _this)
+        private ControlPropertiesElement ReadControlProperties(IReadOnlyList<dhr> _this)
         {
             if (_this == null || _this.Count == 0)
             {
@@ -141,14 +141,14 @@ namespace GrapeCity.Documents.Excel
                 return default;
             }
 
-            return new esy
+            return new ControlPropertiesElement
             {
-                l = BoolAttribute.j(properties.f, null),
-                p = BoolAttribute.j(properties.g, null),
-                u = ReadAnchor(properties.k),
-                q = BoolAttribute.j(properties.i, null),
-                r = BoolAttribute.j(properties.j, null),
-                m = BoolAttribute.j(properties.h, null)
+                Locked = BoolAttribute.j(properties.f, null),
+                DefaultSize = BoolAttribute.j(properties.g, null),
+                Anchor = ReadAnchor(properties.k),
+                Disabled = BoolAttribute.j(properties.i, null),
+                RecalcAlways = BoolAttribute.j(properties.j, null),
+                Print = BoolAttribute.j(properties.h, null)
             };
         }
 

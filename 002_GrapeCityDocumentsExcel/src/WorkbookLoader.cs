@@ -754,36 +754,36 @@ namespace GrapeCity.Documents.Excel
             var drawingLayer = sheet.Drawing;
             if (drawingLayer != null)
             {
-                foreach (GrapeCity.Documents.Excel.Drawing.esu<GrapeCity.Documents.Excel.Drawing.ess> danmaku in drawingLayer.d)
+                foreach (GrapeCity.Documents.Excel.Drawing.AlternateContent<GrapeCity.Documents.Excel.Drawing.OleObjectElement> danmaku in drawingLayer.AlternateObjects)
                 {
-                    GrapeCity.Documents.Excel.Drawing.ess f = danmaku.f;
+                    GrapeCity.Documents.Excel.Drawing.OleObjectElement f = danmaku.Choice;
                     if (f != null)
                     {
                         WorkbookLoader.ResolveDrawingLinks(resIdToPath, package, f);
                     }
-                    GrapeCity.Documents.Excel.Drawing.ess g = danmaku.g;
+                    GrapeCity.Documents.Excel.Drawing.OleObjectElement g = danmaku.Fallback;
                     if (g != null)
                     {
                         WorkbookLoader.ResolveDrawingLinks(resIdToPath, package, g);
                     }
                 }
-                foreach (GrapeCity.Documents.Excel.Drawing.ess drawing2 in drawingLayer.c)
+                foreach (GrapeCity.Documents.Excel.Drawing.OleObjectElement drawing2 in drawingLayer.PlainObjects)
                 {
                     WorkbookLoader.ResolveDrawingLinks(resIdToPath, package, drawing2);
                 }
             }
         }
 
-        private static void ResolveDrawingLinks(Dictionary<string, string> resIdToPath, IPackage package, GrapeCity.Documents.Excel.Drawing.ess drawing)
+        private static void ResolveDrawingLinks(Dictionary<string, string> resIdToPath, IPackage package, GrapeCity.Documents.Excel.Drawing.OleObjectElement drawing)
         {
-            if (drawing.k != null)
+            if (drawing.RelationshipId != null)
             {
                 // The relationship id must exist in the sheet map, otherwise KeyNotFoundException
                 // is thrown.
-                string target = resIdToPath[drawing.k];
-                drawing.l = target;
+                string target = resIdToPath[drawing.RelationshipId];
+                drawing.PartPath = target;
             }
-            GrapeCity.Documents.Excel.Drawing.DrawingInfo image = drawing.p;
+            GrapeCity.Documents.Excel.Drawing.DrawingInfo image = drawing.Picture;
             if (image != null)
             {
                 if (image.Name != null)
@@ -800,25 +800,25 @@ namespace GrapeCity.Documents.Excel
 
         private static void ResolveDiagramImages(Dictionary<string, string> map, Worksheet2 sheet, IPackage package)
         {
-            GrapeCity.Documents.Excel.Drawing.eta diagramLayouts = sheet.Extents.cb;
+            GrapeCity.Documents.Excel.Drawing.SheetControlList diagramLayouts = sheet.Extents.cb;
             if (diagramLayouts != null)
             {
-                foreach (GrapeCity.Documents.Excel.Drawing.esx current in diagramLayouts)
+                foreach (GrapeCity.Documents.Excel.Drawing.ControlElement current in diagramLayouts)
                 {
                     // Only layouts whose key g is not registered in cc are marked through j and
                     // get their image payload loaded.
-                    if (!sheet.Extents.cc.ContainsKey(current.g))
+                    if (!sheet.Extents.cc.ContainsKey(current.RelationshipId))
                     {
-                        current.j = true;
-                        var image = current.i;
+                        current.ShapeFound = true;
+                        var image = current.Properties;
                         if (image != null)
                         {
-                            string r = map[image.t];
+                            string r = map[image.PictureRelationshipId];
                             if (r != null)
                             {
                                 string path = "xl" + r.Substring(2);
                                 var part = package.GetEntry(path);
-                                image.v = DrawingWriter.j(part);
+                                image.PictureData = DrawingWriter.j(part);
                             }
                         }
                     }

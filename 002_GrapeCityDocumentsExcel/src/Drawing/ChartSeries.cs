@@ -84,7 +84,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         private List<GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionItem> extensions = new List<GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionItem>();
         private readonly List<uint> axisIds = new List<uint>();
 
-        private GrapeCity.Documents.Excel.Drawing.OOModels.ftn colorPalette;
+        private GrapeCity.Documents.Excel.Drawing.OOModels.ColorPalette colorPalette;
 
         private bool isNameLoaded;
         private bool autoPlotOrder = true;
@@ -105,7 +105,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         private readonly double? autoBinEnd;
         private readonly double? autoBinStart;
 
-        private eyk multiLevelData;
+        private SeriesCategoryLabels multiLevelData;
         private int pivotLastIndex;
         private List<Dictionary<int, string>> pivotCategoryLevels;
         private Dictionary<int, object> pivotValues;
@@ -117,12 +117,12 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase cachedModel;
         private GrapeCity.Documents.Excel.Drawing.OOModels.ftf extendedModel;
-        private List<GrapeCity.Documents.Excel.Drawing.OOModels.fqb> axisIdModels;
-        private GrapeCity.Documents.Excel.Drawing.OOModels.ftg dataRefsModel;
-        private GrapeCity.Documents.Excel.Drawing.OOModels.fpx layoutPropertiesModel;
-        private GrapeCity.Documents.Excel.Drawing.OOModels.fsx formatOverridesModel;
-        private GrapeCity.Documents.Excel.Drawing.OOModels.fsq layoutSettingsModel;
-        private GrapeCity.Documents.Excel.Drawing.OOModels.fsm extraOptionsModel;
+        private List<GrapeCity.Documents.Excel.Drawing.OOModels.ChartExAxisId> axisIdModels;
+        private GrapeCity.Documents.Excel.Drawing.OOModels.ChartExSeriesData dataRefsModel;
+        private GrapeCity.Documents.Excel.Drawing.OOModels.ValueColors layoutPropertiesModel;
+        private GrapeCity.Documents.Excel.Drawing.OOModels.ValueColorPositions formatOverridesModel;
+        private GrapeCity.Documents.Excel.Drawing.OOModels.ChartExLayoutProperties layoutSettingsModel;
+        private GrapeCity.Documents.Excel.Drawing.OOModels.Geography extraOptionsModel;
         private GrapeCity.Documents.Excel.Drawing.OOModels.SeriesText seriesTextModel;
 
         /// <summary>
@@ -152,9 +152,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// LoadExtendedModel). It has six accent colours and nine brightness rows, consumed by
         /// BuildCycleColors.
         /// </summary>
-        private GrapeCity.Documents.Excel.Drawing.OOModels.ftn CreateDefaultColorPalette()
+        private GrapeCity.Documents.Excel.Drawing.OOModels.ColorPalette CreateDefaultColorPalette()
         {
-            return new GrapeCity.Documents.Excel.Drawing.OOModels.ftn()
+            return new GrapeCity.Documents.Excel.Drawing.OOModels.ColorPalette()
             {
                 k = "cycle",
                 j = "10",
@@ -164,18 +164,18 @@ namespace GrapeCity.Documents.Excel.Drawing
                     new GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor() { bf = PresetColorName.accent4},
                     new GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor() { bf = PresetColorName.accent5},
                     new GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor() { bf = PresetColorName.accent6},},
-                h = {new GrapeCity.Documents.Excel.Drawing.OOModels.ftl(),
-                    new GrapeCity.Documents.Excel.Drawing.OOModels.ftl() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 60000} },
-                    new GrapeCity.Documents.Excel.Drawing.OOModels.ftl() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 80000},
+                h = {new GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation(),
+                    new GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 60000} },
+                    new GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 80000},
                         d = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 20000} },
-                    new GrapeCity.Documents.Excel.Drawing.OOModels.ftl() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 80000} },
-                    new GrapeCity.Documents.Excel.Drawing.OOModels.ftl() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 60000},
+                    new GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 80000} },
+                    new GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 60000},
                         d = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 40000} },
-                    new GrapeCity.Documents.Excel.Drawing.OOModels.ftl() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 50000} },
-                    new GrapeCity.Documents.Excel.Drawing.OOModels.ftl() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 70000},
+                    new GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 50000} },
+                    new GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 70000},
                         d = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 30000} },
-                    new GrapeCity.Documents.Excel.Drawing.OOModels.ftl() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 70000} },
-                    new GrapeCity.Documents.Excel.Drawing.OOModels.ftl() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 50000},
+                    new GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 70000} },
+                    new GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 50000},
                         d = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 50000} } }
             };
         }
@@ -212,7 +212,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
 
             // AnchorHelper.o, j and k types start with data labels shown.
-            if (AnchorHelper.o(this.chartType) || AnchorHelper.j(this.chartType) || AnchorHelper.k(this.chartType))
+            if (AnchorHelper.o(this.chartType) || AnchorHelper.IsFunnel(this.chartType) || AnchorHelper.IsWaterfall(this.chartType))
             {
                 this.hasDataLabels = true;
                 this.dataLabels = new SeriesDataLabels(this);
@@ -299,7 +299,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     // Checks run in this order: unsupported types first, then a change in
                     // AnchorHelper.ba, then the restriction when the chart is linked to a pivot table.
-                    if (value == default(ChartType) || AnchorHelper.at(value) || AnchorHelper.bg(value))
+                    if (value == default(ChartType) || AnchorHelper.IsCombo(value) || AnchorHelper.bg(value))
                     {
                         throw new NotSupportedException(ResourceStrings.ExceptionDrawingInvalidChartType2);
                     }
@@ -443,12 +443,12 @@ namespace GrapeCity.Documents.Excel.Drawing
                 // inverse of the new value.
                 if (value)
                 {
-                    this.DataLabels.ah = true;
-                    this.DataLabels.ai = true;
+                    this.DataLabels.ShowValue = true;
+                    this.DataLabels.ShowLeaderLines = true;
                 }
                 if (this.dataLabels != null)
                 {
-                    this.dataLabels.c(!value);
+                    this.dataLabels.SetDeleted(!value);
                 }
             }
         }
@@ -526,10 +526,10 @@ namespace GrapeCity.Documents.Excel.Drawing
                 this.markerStyle = value;
                 this.Dirty(FormatState.MarkerStyle);
 
-                // Turning markers off converts ChartTypeOverride through AnchorHelper.ea.
+                // Turning markers off converts ChartTypeOverride through AnchorHelper.WithoutMarkers.
                 if (this.markerStyle == MarkerStyle.None)
                 {
-                    this.ChartTypeOverride = AnchorHelper.ea(this.ChartTypeOverride);
+                    this.ChartTypeOverride = AnchorHelper.WithoutMarkers(this.ChartTypeOverride);
                 }
             }
         }
@@ -603,7 +603,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             get
             {
                 this.LoadValues();
-                if (AnchorHelper.aj(this.chartType))
+                if (AnchorHelper.IsOfPie(this.chartType))
                 {
                     return this.GetValuesWithTotal();
                 }
@@ -693,9 +693,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         private void EnsureXErrorBars()
         {
-            // X error bars need an AnchorHelper.r type that is also AnchorHelper.as or
+            // X error bars need an AnchorHelper.SupportsErrorBars type that is also AnchorHelper.as or
             // AnchorHelper.au.
-            if (!AnchorHelper.r(this.ChartType) || !AnchorHelper.@as(this.ChartType) && !AnchorHelper.au(this.ChartType))
+            if (!AnchorHelper.SupportsErrorBars(this.ChartType) || !AnchorHelper.@as(this.ChartType) && !AnchorHelper.au(this.ChartType))
             {
                 throw new InvalidOperationException(ResourceStrings.ExceptionDrawingNotSupportXErrorBar2);
             }
@@ -717,7 +717,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         private void EnsureYErrorBars()
         {
-            if (!AnchorHelper.r(this.ChartType))
+            if (!AnchorHelper.SupportsErrorBars(this.ChartType))
             {
                 throw new InvalidOperationException(ResourceStrings.ExceptionDrawingNotSupportErrorBar2);
             }
@@ -743,7 +743,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
                     // Enabling creates the bars the chart type supports. Disabling only clears the
                     // flag and keeps existing bars.
-                    if (value && AnchorHelper.r(this.ChartType))
+                    if (value && AnchorHelper.SupportsErrorBars(this.ChartType))
                     {
                         this.EnsureYErrorBars();
                         if (AnchorHelper.@as(this.ChartType) || AnchorHelper.au(this.ChartType))
@@ -850,8 +850,8 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             get
             {
-                // AnchorHelper.aj types have one extra point for the appended total.
-                if (AnchorHelper.aj(this.SeriesChartType))
+                // AnchorHelper.IsOfPie types have one extra point for the appended total.
+                if (AnchorHelper.IsOfPie(this.SeriesChartType))
                 {
                     return this.ValueCount + 1;
                 }
@@ -887,7 +887,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
         internal bool HasEmptyValueRanges => ((this.valueRanges != null) && (this.valueRanges.Count > 0)) && (this.IsRangeHidden(this.valueRanges));
-        internal eyk MultiLevelData => this.multiLevelData;
+        internal SeriesCategoryLabels MultiLevelData => this.multiLevelData;
 
         internal int DefaultIndex => this.chart.f(this);
 
@@ -1186,7 +1186,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         internal List<ColorFill> BuildPointColors()
         {
             var palette = this.colorPalette;
-            var labelCount = (this.multiLevelData != null) ? this.multiLevelData.ic_.Count : 0;
+            var labelCount = (this.multiLevelData != null) ? this.multiLevelData.Labels.Count : 0;
             // Colours are built only for AnchorHelper.o chart types that have multi-level labels.
             // Everything else gets null, which leaves the points without palette colours.
             if ((labelCount > 0) && AnchorHelper.o(this.ChartType) && (palette != null))
@@ -1195,7 +1195,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             return null;
         }
-        private List<ColorFill> BuildColorList(GrapeCity.Documents.Excel.Drawing.OOModels.ftn fills, int count)
+        private List<ColorFill> BuildColorList(GrapeCity.Documents.Excel.Drawing.OOModels.ColorPalette fills, int count)
         {
             var colors = fills.g;
             var bright = fills.h;
@@ -1215,7 +1215,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        private List<ColorFill> BuildReversedLinearColors(List<GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor> colors, List<GrapeCity.Documents.Excel.Drawing.OOModels.ftl> brights, int count)
+        private List<ColorFill> BuildReversedLinearColors(List<GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor> colors, List<GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation> brights, int count)
         {
             // Same colours as the linear method, assigned from the last point backwards.
             var fillList = this.BuildLinearColors(colors, brights, count);
@@ -1223,7 +1223,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return fillList;
         }
 
-        private List<ColorFill> BuildCycleColors(List<GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor> colors, List<GrapeCity.Documents.Excel.Drawing.OOModels.ftl> brights, int count)
+        private List<ColorFill> BuildCycleColors(List<GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor> colors, List<GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation> brights, int count)
         {
             int colorCount = colors.Count;
             List<ColorFill> fillList = new List<ColorFill>();
@@ -1236,7 +1236,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             for (int i = 0; i < count; i++)
             {
                 ColorFill fill = new ColorFill(this.Chart, null);
-                fill.ObjectThemeColor = AnchorHelper.bn(colors[i % colorCount].bf);
+                fill.ObjectThemeColor = AnchorHelper.ToThemeColor(colors[i % colorCount].bf);
 
                 if (brights != null && brights.Count > 0)
                 {
@@ -1245,7 +1245,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     // full pass over the colours. With 6 colours and 9 brightness rows, points
                     // 0..5 use row 0, points 6..11 use row 1, and point 13 uses colour 1 with row
                     // 2.
-                    GrapeCity.Documents.Excel.Drawing.OOModels.ftl bright = brights[i / colorCount % brightCount];
+                    GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation bright = brights[i / colorCount % brightCount];
                     if (bright != null)
                     {
                         List<GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform> list = new List<GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform>();
@@ -1266,7 +1266,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return fillList;
         }
 
-        private List<ColorFill> BuildLinearColors(List<GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor> colors, List<GrapeCity.Documents.Excel.Drawing.OOModels.ftl> brights, int count)
+        private List<ColorFill> BuildLinearColors(List<GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor> colors, List<GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation> brights, int count)
         {
             int colorCount = colors.Count;
             List<ColorFill> fillList = new List<ColorFill>();
@@ -1282,14 +1282,14 @@ namespace GrapeCity.Documents.Excel.Drawing
             for (int i = 0; i < count; i++)
             {
                 ColorFill fill = new ColorFill(this.Chart, null);
-                fill.ObjectThemeColor = AnchorHelper.bn(colors[i % colorCount].bf);
+                fill.ObjectThemeColor = AnchorHelper.ToThemeColor(colors[i % colorCount].bf);
 
                 // The step pattern applies only when the palette has no brightness rows. Otherwise
                 // the rows are used exactly as in the cycle method.
                 if (brights != null && brights.Count > 0)
                 {
                     int brightCount = brights.Count;
-                    GrapeCity.Documents.Excel.Drawing.OOModels.ftl bright = brights[i / colorCount % brightCount];
+                    GrapeCity.Documents.Excel.Drawing.OOModels.ColorPaletteVariation bright = brights[i / colorCount % brightCount];
                     if (bright != null)
                     {
                         List<GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform> list = new List<GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform>();
@@ -1354,7 +1354,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>
         /// Determines whether the data of the given kind should be serialized.
         /// </summary>
-        public bool HasDataFor(exz kind)
+        public bool HasDataFor(SeriesDataKind kind)
         {
             // Dirty formulas are re-applied first so the answer reflects current cells.
             this.EnsureAllLoaded();
@@ -1362,16 +1362,16 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             switch (kind)
             {
-                case exz.Name:
+                case SeriesDataKind.Name:
                     result = this.nameCell.HasValue;
                     break;
-                case exz.Values:
+                case SeriesDataKind.Values:
                     result = (this.valueRanges != null) && (this.valueRanges.Count > 0);
                     break;
-                case exz.XValues:
+                case SeriesDataKind.XValues:
                     result = (this.xValueRanges != null) && (this.xValueRanges.Count > 0);
                     break;
-                case exz.BubbleSzies:
+                case SeriesDataKind.BubbleSzies:
                     result = (this.bubbleSizeRanges != null) && (this.bubbleSizeRanges.Count > 0);
                     break;
             }
@@ -1483,7 +1483,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // stay marked.
             foreach (var point in this.DataPoints)
             {
-                point.c(false);
+                point.SetInSecondPlot(false);
             }
 
             if (split != null && this.values != null)
@@ -1504,7 +1504,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
                             for (var i = start; i < this.values.Length; i++)
                             {
-                                this.DataPoints[i].c(true);
+                                this.DataPoints[i].SetInSecondPlot(true);
                             }
                             break;
                         }
@@ -1513,13 +1513,13 @@ namespace GrapeCity.Documents.Excel.Drawing
                             for (var j = 0; j < this.values.Length; j++)
                             {
                                 double? value;
-                                AnchorHelper.ad((object)this.values[j], out value);
+                                AnchorHelper.TryGetNumber((object)this.values[j], out value);
 
                                 // The comparison is strict, so a value equal to x stays in the
                                 // first part.
                                 if (value.HasValue && value.Value < split.x)
                                 {
-                                    this.DataPoints[j].c(true);
+                                    this.DataPoints[j].SetInSecondPlot(true);
                                 }
                             }
                             break;
@@ -1532,7 +1532,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                             foreach (var item in this.values)
                             {
                                 double? value;
-                                AnchorHelper.ad((object)item, out value);
+                                AnchorHelper.TryGetNumber((object)item, out value);
                                 if (value.HasValue)
                                 {
                                     doubleList.Add(value.Value);
@@ -1548,7 +1548,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                                 // (20 %) is marked.
                                 if (doubleList[m] / total * 100.0 < split.x)
                                 {
-                                    this.DataPoints[m].c(true);
+                                    this.DataPoints[m].SetInSecondPlot(true);
                                 }
                             }
 
@@ -1563,13 +1563,13 @@ namespace GrapeCity.Documents.Excel.Drawing
             if (this.suu != null)
             {
                 // When the chart's own type satisfies bg the series line is hidden. On
-                // AnchorHelper.an types XYScatter gets no line and the others get an automatic
+                // AnchorHelper.DrawsSeriesAsLines types XYScatter gets no line and the others get an automatic
                 // line back if theirs was none.
                 if (AnchorHelper.bg(this.DefaultChartType))
                 {
                     this.suu.Line.Color.ColorType = SolidColorType.None;
                 }
-                else if (AnchorHelper.an(this.chartType))
+                else if (AnchorHelper.DrawsSeriesAsLines(this.chartType))
                 {
                     var lineColor = this.suu.Line.Color as ColorFill;
                     if (this.chartType == ChartType.XYScatter)
@@ -1585,7 +1585,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             // Every type change resets the smoothing flag, marker size, marker style and 3D flag
             // before the per-type values below are applied.
-            this.isSmooth = AnchorHelper.ay(this.chartType);
+            this.isSmooth = AnchorHelper.IsSmoothByDefault(this.chartType);
 
             this.markerSize = 5;
             this.bbh(FormatState.MarkerSize);
@@ -1651,20 +1651,20 @@ namespace GrapeCity.Documents.Excel.Drawing
             if (this.HasDataLabels)
             {
                 // Labels already shown pick up the new type through bbd.
-                this.DataLabels.bbd();
+                this.DataLabels.ResetToChartTypeDefaults();
             }
         }
 
         public void RebuildColorPoints()
         {
             this.CreateMultiLevelData();
-            if ((this.MultiLevelData != null) && (this.MultiLevelData.ic_ != null) && (this.MultiLevelData.ic_.Count > 0))
+            if ((this.MultiLevelData != null) && (this.MultiLevelData.Labels != null) && (this.MultiLevelData.Labels.Count > 0))
             {
-                this.MultiLevelData.a();
+                this.MultiLevelData.Rebuild();
             }
             // Colours are rebuilt after the multi-level data so they match its label count. A null
             // result clears point colours.
-            this.DataPoints.gs_ = this.BuildPointColors();
+            this.DataPoints.AutomaticColors = this.BuildPointColors();
         }
 
         private void CreateMultiLevelData()
@@ -1672,7 +1672,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // Only AnchorHelper.o types get multi-level data; others keep what they had.
             if (AnchorHelper.o(this.ChartType))
             {
-                this.multiLevelData = new eyk(this);
+                this.multiLevelData = new SeriesCategoryLabels(this);
             }
         }
         #endregion
@@ -1965,7 +1965,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else
             {
-                var cells = AnchorHelper.dq(node, false);
+                var cells = AnchorHelper.GetReferences(node, false);
                 // Any other reference must resolve to exactly one cell. The ArgumentException is
                 // caught by the title loaders when formulas may be discarded.
                 if (cells.Count != 1)
@@ -2022,7 +2022,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     this.EvaluateXValues(reference);
                     break;
                 default:
-                    var cells = AnchorHelper.dq(node, true);
+                    var cells = AnchorHelper.GetReferences(node, true);
                     this.SetXValueRanges(cells);
                     break;
             }
@@ -2122,7 +2122,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     break;
                 default:
                     {
-                        var cells = AnchorHelper.dq(node, false);
+                        var cells = AnchorHelper.GetReferences(node, false);
                         this.SetValueRanges(cells);
                     }
                     break;
@@ -2276,7 +2276,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     }
                 default:
                     {
-                        var cells = AnchorHelper.dq(node, false);
+                        var cells = AnchorHelper.GetReferences(node, false);
                         this.SetBubbleSizeRanges(cells);
                         break;
                     }
@@ -2430,12 +2430,12 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 if (!this.HasEmptyValueRanges)
                 {
-                    dataList = AnchorHelper.ds(this.SheetData, ranges, true);
+                    dataList = AnchorHelper.ReadValues(this.SheetData, ranges, true);
                 }
             }
             else
             {
-                dataList = AnchorHelper.ds(this.SheetData, ranges, false);
+                dataList = AnchorHelper.ReadValues(this.SheetData, ranges, false);
             }
 
             foreach (var data in dataList)
@@ -2703,7 +2703,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
 
             // A null grid gives an empty list rather than null.
-            var grid = AnchorHelper.dt(this.SheetData, ranges[0], this.SkipBlanks);
+            var grid = AnchorHelper.ReadValueBlock(this.SheetData, ranges[0], this.SkipBlanks);
             if (grid == null)
             {
                 return ret;
@@ -2856,7 +2856,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             var ret = new List<CellFormat4>();
 
-            var dataList = AnchorHelper.du(this.SheetData, ranges, this.SkipBlanks);
+            var dataList = AnchorHelper.ReadFormats(this.SheetData, ranges, this.SkipBlanks);
 
             foreach (var block in dataList)
             {
@@ -3049,12 +3049,12 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     this.valuesDirty = value;
 
-                    // AnchorHelper.aj types also mark every data point with the new state.
-                    if (AnchorHelper.aj(this.SeriesChartType))
+                    // AnchorHelper.IsOfPie types also mark every data point with the new state.
+                    if (AnchorHelper.IsOfPie(this.SeriesChartType))
                     {
-                        for (var i = 0; i < this.DataPoints.a; i++)
+                        for (var i = 0; i < this.DataPoints.PointCount; i++)
                         {
-                            this.DataPoints[i].a(value);
+                            this.DataPoints[i].SetValuesDirty(value);
                         }
                     }
 
@@ -3201,7 +3201,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private void SetValueObjects(object[] array)
         {
-            AnchorHelper.ac(array, out var numbers);
+            AnchorHelper.TryGetNumbers(array, out var numbers);
             this.UpdateValueNumbers(numbers);
         }
 
@@ -3236,8 +3236,8 @@ namespace GrapeCity.Documents.Excel.Drawing
                 d = max == double.MinValue ? 1 : max,
             };
 
-            // AnchorHelper.aj series re-evaluate their split whenever the numbers change.
-            if (AnchorHelper.aj(this.SeriesChartType))
+            // AnchorHelper.IsOfPie series re-evaluate their split whenever the numbers change.
+            if (AnchorHelper.IsOfPie(this.SeriesChartType))
             {
                 this.ApplySplit();
             }
@@ -3253,8 +3253,8 @@ namespace GrapeCity.Documents.Excel.Drawing
             var sizes = new List<double?>();
             foreach (var item in array)
             {
-                // A size that AnchorHelper.ad cannot convert becomes 1 rather than a gap.
-                if (AnchorHelper.ad(item, out var size)) sizes.Add(size);
+                // A size that AnchorHelper.TryGetNumber cannot convert becomes 1 rather than a gap.
+                if (AnchorHelper.TryGetNumber(item, out var size)) sizes.Add(size);
                 else sizes.Add(1);
             }
             this.bubbleSizes = sizes.ToArray();
@@ -3290,7 +3290,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                         break;
                     }
 
-                    if (AnchorHelper.ad(v, out double? number))
+                    if (AnchorHelper.TryGetNumber(v, out double? number))
                     {
                         if (number != null)
                         {
@@ -3333,7 +3333,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             // Reads XValueRanges, which calls EnsureXValues; Apply*Node methods therefore clear
             // their dirty flag before applying so this read does not apply the formula again.
-            this.XValuesAreDates = AnchorHelper.t(this.SheetData, this.XValueRanges, this.SkipBlanks);
+            this.XValuesAreDates = AnchorHelper.AreDates(this.SheetData, this.XValueRanges, this.SkipBlanks);
         }
         private void ResetXValueRange(int count)
         {
@@ -3489,7 +3489,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 object value = null;
                 double? number;
-                if (this.pivotValues.TryGetValue(i, out value) && AnchorHelper.ad(value, out number))
+                if (this.pivotValues.TryGetValue(i, out value) && AnchorHelper.TryGetNumber(value, out number))
                 {
                     numbers[i] = number;
                 }
@@ -3546,10 +3546,10 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private List<object> GetCategoryValues(int count)
         {
-            // Only Waterfall, and AnchorHelper.p types with categorical bins, spread several
+            // Only Waterfall, and AnchorHelper.HasBins types with categorical bins, spread several
             // categories per point. Everything else is a plain one-to-one list.
             if ((this.ChartType != ChartType.Waterfall) &&
-                (!AnchorHelper.p(this.ChartType) || (this.BinsType != BinsType.BinsTypeCategorical)))
+                (!AnchorHelper.HasBins(this.ChartType) || (this.BinsType != BinsType.BinsTypeCategorical)))
             {
                 return this.GetXValuesFor(count);
             }
@@ -3734,8 +3734,8 @@ namespace GrapeCity.Documents.Excel.Drawing
             for (int i = 0; i < this.values.Length; i++)
             {
                 double? val;
-                if (this.DataPoints[i].ab &&
-                    AnchorHelper.ad((object)this.values[i], out val) &&
+                if (this.DataPoints[i].InSecondPlot &&
+                    AnchorHelper.TryGetNumber((object)this.values[i], out val) &&
                     val.HasValue)
                 {
                     sum += Math.Abs(val.Value);
@@ -3763,11 +3763,11 @@ namespace GrapeCity.Documents.Excel.Drawing
         protected override ewm CreateDefaultFormat()
         {
             var retval = base.CreateDefaultFormat();
-            if (AnchorHelper.aq(this.chartType) && this.chartType != ChartType.RadarFilled)
+            if (AnchorHelper.IsLineOrRadar(this.chartType) && this.chartType != ChartType.RadarFilled)
             {
                 retval.Line.Weight = FontMetrics.EmuToPoints(28575L);
                 retval.Line.Color.ColorType = SolidColorType.Automatic;
-            } else if (AnchorHelper.an(this.chartType))
+            } else if (AnchorHelper.DrawsSeriesAsLines(this.chartType))
             {
                 retval.Line.Weight = FontMetrics.EmuToPoints(19050L);
                 retval.Line.Color.ColorType = SolidColorType.Automatic;
@@ -3775,7 +3775,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 retval.Line.Weight = FontMetrics.EmuToPoints(19050L);
                 retval.Line.Color.ColorType = SolidColorType.None;
-            } else if (AnchorHelper.aj(this.chartType) || AnchorHelper.o(this.chartType))
+            } else if (AnchorHelper.IsOfPie(this.chartType) || AnchorHelper.o(this.chartType))
             {
                 retval.Line.Weight = FontMetrics.EmuToPoints(19050L);
                 retval.Line.Color.ObjectThemeColor = ThemeColor.Light1;
@@ -3785,7 +3785,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         internal ColorFill CreateAccentFill()
         {
-            if (AnchorHelper.ap(this.chartType))
+            if (AnchorHelper.HasFilledPoints(this.chartType))
             {
                 return this.CreateThemeFill(this.IndexOverride);
             }
@@ -3794,7 +3794,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         internal ColorFill CreateMarkerColor()
         {
-            if (AnchorHelper.an(this.chartType))
+            if (AnchorHelper.DrawsSeriesAsLines(this.chartType))
             {
                 return this.CreateThemeFill(this.IndexOverride);
             }
@@ -3802,7 +3802,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         private ColorFill CreateMarkerFill()
         {
-            if (AnchorHelper.ao(this.chartType))
+            if (AnchorHelper.HasMarkers(this.chartType))
             {
                 return this.CreateThemeFill(this.IndexOverride);
             }
@@ -3814,9 +3814,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         private ColorFill CreateThemeFill(int index)
         {
-            // Returning null leaves the colour unset for AnchorHelper.ag types when the split
+            // Returning null leaves the colour unset for AnchorHelper.CanVaryColors types when the split
             // setting aa is on.
-            if (AnchorHelper.ag(this.SeriesChartType) && this.SplitSettings.aa)
+            if (AnchorHelper.CanVaryColors(this.SeriesChartType) && this.SplitSettings.aa)
             {
                 return null;
             }
@@ -3966,9 +3966,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         public string GetXValueText(int index)
         {
             var categoryCount = this.PointCount;
-            // The last position of an AnchorHelper.aj series is the appended total, so it has no
+            // The last position of an AnchorHelper.IsOfPie series is the appended total, so it has no
             // category text.
-            if (AnchorHelper.aj(this.chartType) && index == categoryCount - 1)
+            if (AnchorHelper.IsOfPie(this.chartType) && index == categoryCount - 1)
             {
                 return "";
             }
@@ -3978,7 +3978,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             var categoryCount = this.PointCount;
             // The appended total has no category object either.
-            if (AnchorHelper.aj(this.chartType) && index == categoryCount - 1)
+            if (AnchorHelper.IsOfPie(this.chartType) && index == categoryCount - 1)
             {
                 return null;
             }
@@ -3995,17 +3995,17 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             // Label text comes from the label range when gp_ is set, otherwise from the first row
             // of the cached label array. Positions past either give an empty string.
-            if (this.dataLabels.al.gp_ != null)
+            if (this.dataLabels.Range.gp_ != null)
             {
-                var labels = this.dataLabels.al.e(this.dataLabels.al.gp_.Value);
+                var labels = this.dataLabels.Range.e(this.dataLabels.Range.gp_.Value);
                 if (labels.Count > 0 && index < labels.Count)
                 {
                     return labels[index];
                 }
             }
-            else if (this.dataLabels.al.q != null && this.dataLabels.al.q.Values != null && this.dataLabels.al.q.Values.ig > index)
+            else if (this.dataLabels.Range.q != null && this.dataLabels.Range.q.Values != null && this.dataLabels.Range.q.Values.ig > index)
             {
-                return this.dataLabels.al.q.Values[0, index].n;
+                return this.dataLabels.Range.q.Values[0, index].n;
             }
             return "";
         }
@@ -4085,12 +4085,12 @@ namespace GrapeCity.Documents.Excel.Drawing
                     if (perSeries > 1)
                     {
                         // Waterfall reads the format of the last level of each point, and
-                        // categorical AnchorHelper.p series read the first level, matching
+                        // categorical AnchorHelper.HasBins series read the first level, matching
                         // GetCategoryValues.
                         formatIndex = this.GetValueIndex(j, perSeries - 1);
                     }
                 }
-                else if (AnchorHelper.p(this.ChartType) && (this.BinsType == BinsType.BinsTypeCategorical) && this.GetPointsPerSeries() > 1)
+                else if (AnchorHelper.HasBins(this.ChartType) && (this.BinsType == BinsType.BinsTypeCategorical) && this.GetPointsPerSeries() > 1)
                 {
                     formatIndex = this.GetValueIndex(j, 0);
                 }
@@ -4158,7 +4158,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                         formatIndex = this.GetValueIndex(i, perSeries - 1);
                     }
                 }
-                else if (AnchorHelper.p(this.ChartType) && (this.BinsType == BinsType.BinsTypeCategorical) && this.GetPointsPerSeries() > 1)
+                else if (AnchorHelper.HasBins(this.ChartType) && (this.BinsType == BinsType.BinsTypeCategorical) && this.GetPointsPerSeries() > 1)
                 {
                     formatIndex = this.GetValueIndex(i, 0);
                 }
@@ -4186,7 +4186,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             var ret = new List<string>();
 
             this.EnsureXValues();
-            var styles = AnchorHelper.dv(this.SheetData, this.XValueRanges[0], this.SkipBlanks);
+            var styles = AnchorHelper.ReadFormatBlock(this.SheetData, this.XValueRanges[0], this.SkipBlanks);
             var objs = this.GetXValuesFor(count);
             for (int i = 0; i < objs.Count; i++)
             {
@@ -4320,8 +4320,8 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             if ((this.SheetData == null) || this.SheetData.Workbook == null)
             {
-                // Without a sheet or workbook, the shared ne.d context supplies the culture.
-                return ne.d;
+                // Without a sheet or workbook, the shared FallbackCulture.d context supplies the culture.
+                return FallbackCulture.Invariant;
             }
             DrawingContext2 workbook = this.SheetData.Workbook;
             return workbook;
@@ -4384,17 +4384,17 @@ namespace GrapeCity.Documents.Excel.Drawing
             format = null;
 
             var count = this.PointCount;
-            // AnchorHelper.o series and the appended total of AnchorHelper.aj series are read from
+            // AnchorHelper.o series and the appended total of AnchorHelper.IsOfPie series are read from
             // Values. Range-bound series read the live cell so its number format comes with it.
             if (AnchorHelper.o(this.SeriesChartType))
             {
                 return this.Values[index];
             }
-            else if (AnchorHelper.aj(this.SeriesChartType) && (index == count - 1))
+            else if (AnchorHelper.IsOfPie(this.SeriesChartType) && (index == count - 1))
             {
                 return this.Values[index];
             }
-            else if (this.HasDataFor(exz.Values))
+            else if (this.HasDataFor(SeriesDataKind.Values))
             {
                 this.FindPointCell(this.ValueRanges, index, out var sheet, out var row, out var column);
                 if ((sheet != null) && (row != -1) && (column != -1))
@@ -4562,7 +4562,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // as it was.
             if (this.indexOverride != -1)
             {
-                chartSeries.g = new GrapeCity.Documents.Excel.Drawing.OOModels.fqa()
+                chartSeries.g = new GrapeCity.Documents.Excel.Drawing.OOModels.ChartExIndexValue()
                 {
                     b = (uint)this.indexOverride
                 };
@@ -4573,7 +4573,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 chartSeries.s = this.extendedFormatIndex.Value;
             }
 
-            chartSeries.m = AnchorHelper.eb(this.ChartType);
+            chartSeries.m = AnchorHelper.ToChartExType(this.ChartType);
 
             chartSeries.n = this.isHidden;
             chartSeries.o = this.seriesId;
@@ -4617,7 +4617,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // before the rest is loaded; the loaded values then overwrite those defaults instead
             // of being reset by them. A change in AnchorHelper.ba between the two types throws
             // here.
-            this.ChartType = AnchorHelper.dz(model.m);
+            this.ChartType = AnchorHelper.FromChartExType(model.m);
             this.extendedLayoutId = model.r;
             this.extendedFormatIndex = model.s;
             this.isHidden = model.n;
@@ -4641,7 +4641,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 // Colours are assigned before the stored point formats so that those formats
                 // override them.
-                this.dataPoints.gs_ = this.BuildPointColors();
+                this.dataPoints.AutomaticColors = this.BuildPointColors();
                 if (this.multiLevelData != null)
                 {
                     bool useSequentialIndex = false;
@@ -4664,15 +4664,15 @@ namespace GrapeCity.Documents.Excel.Drawing
                         LabelContext label = this.dataPoints[pointIndex];
                         if (label == null)
                         {
-                            this.dataPoints.c(i, pointIndex, 0);
+                            this.dataPoints.AddPlacement(i, pointIndex, 0);
                             label = this.dataPoints[pointIndex];
                         }
-                        this.dataPoints.d(i, pointIndex, label, 0);
+                        this.dataPoints.Place(i, pointIndex, label, 0);
                     }
                 }
                 // g is called after the point-index handling above, using the stored point models
                 // and the workbook.
-                this.dataPoints.g(model.e, this.GetWorkbook());
+                this.dataPoints.LoadPlacedModels(model.e, this.GetWorkbook());
             }
             if (model.h != null)
             {
@@ -4703,7 +4703,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
 
             this.FillCategoryData(bar, context, reuse);
-            bar.f = (GrapeCity.Documents.Excel.Drawing.OOModels.FlowEnumElement)AnchorHelper.ck(this.BarShape);
+            bar.f = (GrapeCity.Documents.Excel.Drawing.OOModels.FlowEnumElement)AnchorHelper.ToBarShapeKind(this.BarShape);
             bar.a = (GrapeCity.Documents.Excel.BooleanValue)this.InvertIfNegative;
             ((GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase)bar).f = this.BuildDataPoints(context, reuse, false);
 
@@ -4723,7 +4723,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.LoadCategoryData(model);
             if (model.f != null)
             {
-                this.BarShape = AnchorHelper.cl(model.f.b);
+                this.BarShape = AnchorHelper.ToBarShape(model.f.b);
             }
 
             if (model.a != null)
@@ -4731,7 +4731,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 this.InvertIfNegative = model.a.c;
             }
 
-            this.dataPoints.f(((GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase)model).f, this.GetWorkbook());
+            this.dataPoints.LoadModels(((GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase)model).f, this.GetWorkbook());
             this.LoadPictureOptions(model.e);
             // A non-automatic line without a loaded weight (-1) gets 0.75, and the method returns
             // before the a(model.d, ...) step.
@@ -4775,7 +4775,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             this.LoadMarker(model.e);
 
-            this.dataPoints.f(model.f, this.GetWorkbook());
+            this.dataPoints.LoadModels(model.f, this.GetWorkbook());
             // AnchorHelper.ba line types keep the weight as loaded; the others default a missing
             // weight to 1.5.
             if (!AnchorHelper.ba(this.ChartType))
@@ -4817,7 +4817,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 this.Explosion = (int)model.a.b;
             }
-            this.dataPoints.f(model.f, this.GetWorkbook());
+            this.dataPoints.LoadModels(model.f, this.GetWorkbook());
         }
 
         GrapeCity.Documents.Excel.Drawing.OOModels.PictureSeriesElement BuildAreaModel(DrawingContext2 context, bool reuse = true)
@@ -4873,7 +4873,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             this.LoadCategoryData(model);
             this.LoadMarker(model.e);
-            this.dataPoints.f(model.f, this.GetWorkbook());
+            this.dataPoints.LoadModels(model.f, this.GetWorkbook());
         }
 
         GrapeCity.Documents.Excel.Drawing.OOModels.ScatterSeriesElement BuildScatterModel(DrawingContext2 context, bool reuse = true)
@@ -4904,7 +4904,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
 
             this.LoadMarker(model.e);
-            this.dataPoints.f(model.f, this.GetWorkbook());
+            this.dataPoints.LoadModels(model.f, this.GetWorkbook());
             if (this.Format.Line.Weight == -1)
             {
                 this.Format.Line.Weight = 1.5;
@@ -4944,7 +4944,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 this.Has3DEffect = true;
             }
-            this.dataPoints.f(model.f, this.GetWorkbook());
+            this.dataPoints.LoadModels(model.f, this.GetWorkbook());
         }
 
         void FillCategoryData(GrapeCity.Documents.Excel.Drawing.OOModels.CategoryData data, DrawingContext2 context, bool reuse = true)
@@ -5003,9 +5003,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.LoadExtensionList(data.t);
         }
 
-        List<GrapeCity.Documents.Excel.Drawing.OOModels.fqb> BuildAxisIds(DrawingContext2 context, bool reuse = true)
+        List<GrapeCity.Documents.Excel.Drawing.OOModels.ChartExAxisId> BuildAxisIds(DrawingContext2 context, bool reuse = true)
         {
-            List<GrapeCity.Documents.Excel.Drawing.OOModels.fqb> ids;
+            List<GrapeCity.Documents.Excel.Drawing.OOModels.ChartExAxisId> ids;
             if (this.axisIdModels != null)
             {
                 if (reuse)
@@ -5014,7 +5014,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 }
                 else
                 {
-                    ids = new List<GrapeCity.Documents.Excel.Drawing.OOModels.fqb>();
+                    ids = new List<GrapeCity.Documents.Excel.Drawing.OOModels.ChartExAxisId>();
                     foreach (var item in this.axisIdModels)
                     {
                         ids.Add(item.a());
@@ -5023,14 +5023,14 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else
             {
-                ids = new List<GrapeCity.Documents.Excel.Drawing.OOModels.fqb>();
+                ids = new List<GrapeCity.Documents.Excel.Drawing.OOModels.ChartExAxisId>();
             }
             foreach (Axis2 axis in this.Chart.Axes)
             {
                 if (axis.AxisGroup == this.axisGroup &&
                     axis.Type == AxisType.Value)
                 {
-                    ids.Add(new GrapeCity.Documents.Excel.Drawing.OOModels.fqb()
+                    ids.Add(new GrapeCity.Documents.Excel.Drawing.OOModels.ChartExAxisId()
                     {
                         b = axis.a
                     });
@@ -5040,7 +5040,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return ids;
         }
 
-        void LoadAxisIds(List<GrapeCity.Documents.Excel.Drawing.OOModels.fqb> ids, DrawingContext2 context)
+        void LoadAxisIds(List<GrapeCity.Documents.Excel.Drawing.OOModels.ChartExAxisId> ids, DrawingContext2 context)
         {
             this.axisIdModels = ids;
             if ((ids != null) && (ids.Count > 0))
@@ -5053,16 +5053,16 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.ftg BuildDataRefs(DrawingContext2 context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.ChartExSeriesData BuildDataRefs(DrawingContext2 context, bool reuse = true)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.ftg ret = null;
+            GrapeCity.Documents.Excel.Drawing.OOModels.ChartExSeriesData ret = null;
             if (this.dataRefsModel != null)
             {
                 ret = reuse ? this.dataRefsModel : this.dataRefsModel.a();
             }
             else
             {
-                ret = new GrapeCity.Documents.Excel.Drawing.OOModels.ftg();
+                ret = new GrapeCity.Documents.Excel.Drawing.OOModels.ChartExSeriesData();
             }
             string categories = this.GetXValuesFormula(false, false);
             if (!string.IsNullOrEmpty(categories))
@@ -5078,7 +5078,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return ret;
         }
 
-        void LoadDataRefs(GrapeCity.Documents.Excel.Drawing.OOModels.ftg model, DrawingContext2 context)
+        void LoadDataRefs(GrapeCity.Documents.Excel.Drawing.OOModels.ChartExSeriesData model, DrawingContext2 context)
         {
             this.dataRefsModel = model;
             INameCollection names = this.SheetData.aaj.CellMap.Names;
@@ -5125,60 +5125,60 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.fpx BuildLayoutProperties(DrawingContext2 context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.ValueColors BuildLayoutProperties(DrawingContext2 context, bool reuse = true)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.fpx retval;
+            GrapeCity.Documents.Excel.Drawing.OOModels.ValueColors retval;
             if (this.layoutPropertiesModel != null)
             {
                 retval = reuse ? this.layoutPropertiesModel : this.layoutPropertiesModel.a();
             }
             else
             {
-                retval = new GrapeCity.Documents.Excel.Drawing.OOModels.fpx();
+                retval = new GrapeCity.Documents.Excel.Drawing.OOModels.ValueColors();
             }
             return retval;
         }
 
-        void LoadLayoutProperties(GrapeCity.Documents.Excel.Drawing.OOModels.fpx model)
+        void LoadLayoutProperties(GrapeCity.Documents.Excel.Drawing.OOModels.ValueColors model)
         {
             this.layoutPropertiesModel = model;
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.fsx BuildFormatOverrides(DrawingContext2 context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.ValueColorPositions BuildFormatOverrides(DrawingContext2 context, bool reuse = true)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.fsx retval;
+            GrapeCity.Documents.Excel.Drawing.OOModels.ValueColorPositions retval;
             if (this.formatOverridesModel != null)
             {
                 retval = reuse ? this.formatOverridesModel : this.formatOverridesModel.a();
             }
             else
             {
-                retval = new GrapeCity.Documents.Excel.Drawing.OOModels.fsx();
+                retval = new GrapeCity.Documents.Excel.Drawing.OOModels.ValueColorPositions();
             }
             return retval;
         }
 
-        void LoadFormatOverrides(GrapeCity.Documents.Excel.Drawing.OOModels.fsx model)
+        void LoadFormatOverrides(GrapeCity.Documents.Excel.Drawing.OOModels.ValueColorPositions model)
         {
             this.formatOverridesModel = model;
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.fsq BuildLayoutSettings(DrawingContext2 context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.ChartExLayoutProperties BuildLayoutSettings(DrawingContext2 context, bool reuse = true)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.fsq retval;
+            GrapeCity.Documents.Excel.Drawing.OOModels.ChartExLayoutProperties retval;
             if (this.layoutSettingsModel != null)
             {
                 retval = reuse ? this.layoutSettingsModel : this.layoutSettingsModel.a();
             }
             else
             {
-                retval = new GrapeCity.Documents.Excel.Drawing.OOModels.fsq();
+                retval = new GrapeCity.Documents.Excel.Drawing.OOModels.ChartExLayoutProperties();
             }
 
             retval.q = this.BuildSubtotals(context, reuse);
             retval.l = this.BuildVisibilitySettings(context, reuse);
             retval.p = this.BuildStatistics(context, reuse);
-            // Only Histogram writes bin settings. A categorical histogram writes an empty fre
+            // Only Histogram writes bin settings. A categorical histogram writes an empty HistogramAggregation
             // marker when hasCategoricalBins is set, and the other bin kinds write binning and
             // drop that marker.
             if (this.ChartType == ChartType.Histogram)
@@ -5187,7 +5187,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     if (this.hasCategoricalBins)
                     {
-                        retval.m = new GrapeCity.Documents.Excel.Drawing.OOModels.fre();
+                        retval.m = new GrapeCity.Documents.Excel.Drawing.OOModels.HistogramAggregation();
                     }
                 }
                 else
@@ -5204,7 +5204,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 if (this.layoutSettingsModel.k != null)
                 {
-                    retval.k = new GrapeCity.Documents.Excel.Drawing.OOModels.frb() { b = this.layoutSettingsModel.k.b };
+                    retval.k = new GrapeCity.Documents.Excel.Drawing.OOModels.RegionLabelLayoutElement() { b = this.layoutSettingsModel.k.b };
                 }
                 if (this.layoutSettingsModel.o != null)
                 {
@@ -5218,7 +5218,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return retval;
         }
 
-        void LoadLayoutSettings(GrapeCity.Documents.Excel.Drawing.OOModels.fsq model, DrawingContext2 context)
+        void LoadLayoutSettings(GrapeCity.Documents.Excel.Drawing.OOModels.ChartExLayoutProperties model, DrawingContext2 context)
         {
             this.layoutSettingsModel = model;
             if (model != null)
@@ -5248,7 +5248,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 }
                 if (model.p != null)
                 {
-                    this.binsAreInclusive = model.p.c == GrapeCity.Documents.Excel.Drawing.OOModels.fsn.inclusive;
+                    this.binsAreInclusive = model.p.c == GrapeCity.Documents.Excel.Drawing.OOModels.QuartileMethod.inclusive;
                 }
             }
         }
@@ -5272,13 +5272,13 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.autoPlotOrder = model.s;
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.fso BuildStatistics(DrawingContext2 context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.BoxWhiskerStatistics BuildStatistics(DrawingContext2 context, bool reuse = true)
         {
             if (this.ChartType != ChartType.BoxWhisker)
             {
                 return null;
             }
-            return new GrapeCity.Documents.Excel.Drawing.OOModels.fso { c = this.binsAreInclusive ? GrapeCity.Documents.Excel.Drawing.OOModels.fsn.inclusive : GrapeCity.Documents.Excel.Drawing.OOModels.fsn.exclusive };
+            return new GrapeCity.Documents.Excel.Drawing.OOModels.BoxWhiskerStatistics { c = this.binsAreInclusive ? GrapeCity.Documents.Excel.Drawing.OOModels.QuartileMethod.inclusive : GrapeCity.Documents.Excel.Drawing.OOModels.QuartileMethod.exclusive };
         }
 
         GrapeCity.Documents.Excel.Drawing.OOModels.IndexList BuildSubtotals(DrawingContext2 context, bool reuse = true)
@@ -5289,12 +5289,12 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
 
             GrapeCity.Documents.Excel.Drawing.OOModels.IndexList retval = new GrapeCity.Documents.Excel.Drawing.OOModels.IndexList();
-            for (int i = 0; i < this.dataPoints.a; i++)
+            for (int i = 0; i < this.dataPoints.PointCount; i++)
             {
                 // Records the ad index of every point flagged with o.
-                if (this.dataPoints[i].o)
+                if (this.dataPoints[i].IsTotal)
                 {
-                    retval.Indices.Add((uint)this.dataPoints[i].ad);
+                    retval.Indices.Add((uint)this.dataPoints[i].Index);
                 }
             }
             return retval;
@@ -5305,18 +5305,18 @@ namespace GrapeCity.Documents.Excel.Drawing
             foreach (uint index in model.Indices)
             {
                 // Indexes without a point are skipped.
-                LabelContext point = this.dataPoints.e((int)index);
+                LabelContext point = this.dataPoints.GetExistingPoint((int)index);
                 if (point != null)
                 {
-                    point.o = true;
+                    point.IsTotal = true;
                 }
             }
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.frf BuildBinning(DrawingContext2 context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.HistogramBinning BuildBinning(DrawingContext2 context, bool reuse = true)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.frf retval = new GrapeCity.Documents.Excel.Drawing.OOModels.frf();
-            retval.h = GrapeCity.Documents.Excel.Drawing.OOModels.frd.r;
+            GrapeCity.Documents.Excel.Drawing.OOModels.HistogramBinning retval = new GrapeCity.Documents.Excel.Drawing.OOModels.HistogramBinning();
+            retval.h = GrapeCity.Documents.Excel.Drawing.OOModels.IntervalClosedSide.r;
             if (this.binsType == BinsType.BinsTypeBinSize)
             {
                 retval.f = this.binWidth;
@@ -5354,7 +5354,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return retval;
         }
 
-        void LoadBinning(GrapeCity.Documents.Excel.Drawing.OOModels.frf model, DrawingContext2 context)
+        void LoadBinning(GrapeCity.Documents.Excel.Drawing.OOModels.HistogramBinning model, DrawingContext2 context)
         {
             // -1 marks an absent field, so a bin width wins over a bin count, and a count wins
             // over the automatic setting.
@@ -5408,21 +5408,21 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.fsm BuildExtraOptions(DrawingContext2 context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.Geography BuildExtraOptions(DrawingContext2 context, bool reuse = true)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.fsm retval;
+            GrapeCity.Documents.Excel.Drawing.OOModels.Geography retval;
             if (this.extraOptionsModel != null)
             {
                 retval = reuse ? this.extraOptionsModel : this.extraOptionsModel.a();
             }
             else
             {
-                retval = new GrapeCity.Documents.Excel.Drawing.OOModels.fsm();
+                retval = new GrapeCity.Documents.Excel.Drawing.OOModels.Geography();
             }
             return retval;
         }
 
-        void LoadExtraOptions(GrapeCity.Documents.Excel.Drawing.OOModels.fsm model)
+        void LoadExtraOptions(GrapeCity.Documents.Excel.Drawing.OOModels.Geography model)
         {
             this.extraOptionsModel = model;
         }
@@ -5484,7 +5484,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             // Labels are written when the series shows them or when any point asks for them, and
             // only if DataLabels exists.
-            if (this.HasDataLabels || this.dataPoints.gt_)
+            if (this.HasDataLabels || this.dataPoints.AnyPointHasOwnLabel)
             {
                 if (this.dataLabels != null)
                 {
@@ -5513,7 +5513,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             if (model != null)
             {
                 this.hasDataLabels = true;
-                this.DataLabels.baf(model, this.GetWorkbook());
+                this.DataLabels.LoadFromModel(model, this.GetWorkbook());
             }
             else
             {
@@ -5564,7 +5564,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             List<GrapeCity.Documents.Excel.Drawing.OOModels.ErrorBarsElement> retval = new List<GrapeCity.Documents.Excel.Drawing.OOModels.ErrorBarsElement>();
             // X bars are written only for AnchorHelper.as and AnchorHelper.au types and only when
             // q is non-zero, and Y bars only when their q is non-zero.
-            if (this.hasErrorBars && AnchorHelper.r(this.ChartType))
+            if (this.hasErrorBars && AnchorHelper.SupportsErrorBars(this.ChartType))
             {
                 if (this.hasXErrorBars && this.xErrorBars.q != 0)
                 {
@@ -5639,7 +5639,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     // When any referenced cell has the ab flag, the cached numbers replace what
                     // was read while the formula stays bound. BuildValuesModel writes reference.f
                     // for the same condition.
-                    if (AnchorHelper.dq(target.t.m, false).Any(cell => cell.ab))
+                    if (AnchorHelper.GetReferences(target.t.m, false).Any(cell => cell.ab))
                     {
                         this.UpdateValueNumbers(list.ToArray());
                     }
@@ -5713,7 +5713,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         GrapeCity.Documents.Excel.Drawing.OOModels.PictureOptions BuildPictureOptions()
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.PictureOptions options = new GrapeCity.Documents.Excel.Drawing.OOModels.PictureOptions();
-            options.i = (GrapeCity.Documents.Excel.Drawing.OOModels.PictureFormat)AnchorHelper.cm(this.PictureType);
+            options.i = (GrapeCity.Documents.Excel.Drawing.OOModels.PictureFormat)AnchorHelper.ToPictureLayoutKind(this.PictureType);
             // The stack unit is written only for StackScale.
             if (this.PictureType == DrawingPictureType.StackScale)
             {
@@ -5735,7 +5735,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             if (options.i != null)
             {
-                this.PictureType = AnchorHelper.cn(options.i.b);
+                this.PictureType = AnchorHelper.ToPictureType(options.i.b);
             }
             if (options.j != null)
             {
@@ -5765,10 +5765,10 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             if (this.hasTextTitle)
             {
-                GrapeCity.Documents.Excel.Drawing.OOModels.fqm text = new GrapeCity.Documents.Excel.Drawing.OOModels.fqm();
+                GrapeCity.Documents.Excel.Drawing.OOModels.ChartExTextData text = new GrapeCity.Documents.Excel.Drawing.OOModels.ChartExTextData();
                 if (this.nameCell != null)
                 {
-                    text.c = new GrapeCity.Documents.Excel.Drawing.OOModels.fpz()
+                    text.c = new GrapeCity.Documents.Excel.Drawing.OOModels.ChartExFormula()
                     {
                         d = this.GetNameFormula(false, true)
                     };
@@ -5798,7 +5798,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             string title = null;
             if (model.f != null)
             {
-                GrapeCity.Documents.Excel.Drawing.OOModels.fqm text = model.f;
+                GrapeCity.Documents.Excel.Drawing.OOModels.ChartExTextData text = model.f;
                 if (text.c != null && text.c.d != null)
                 {
                     formula = text.c.d;
@@ -5942,7 +5942,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // With nothing to write the element is omitted (null).
             if (this.Marker != MarkerStyle.Automatic)
             {
-                marker.e = (GrapeCity.Documents.Excel.Drawing.OOModels.MarkerSymbolElement)AnchorHelper.by(this.Marker);
+                marker.e = (GrapeCity.Documents.Excel.Drawing.OOModels.MarkerSymbolElement)AnchorHelper.ToChartSymbol(this.Marker);
                 hasContent = true;
             }
             if (this.Marker != MarkerStyle.Automatic && this.Marker != MarkerStyle.None)
@@ -5994,7 +5994,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 }
                 if (model.e != null)
                 {
-                    this.Marker = AnchorHelper.bz(model.e.b);
+                    this.Marker = AnchorHelper.ToMarkerStyle(model.e.b);
                 }
                 else
                 {
@@ -6056,7 +6056,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             double?[] numbers;
             // The cache is numeric only when every category converts; a single non-number switches
             // to a string cache.
-            if (AnchorHelper.ac(items, out numbers))
+            if (AnchorHelper.TryGetNumbers(items, out numbers))
             {
                 GrapeCity.Documents.Excel.Drawing.OOModels.NumberCache cache = this.BuildNumRef(formula, this.XValueRanges, numbers);
                 if (string.IsNullOrEmpty(formula))
@@ -6141,7 +6141,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                         foreach (var point in cache.g)
                         {
                             double? number;
-                            AnchorHelper.ad(point.d, out number);
+                            AnchorHelper.TryGetNumber(point.d, out number);
                             if (point.e < count)
                             {
                                 array[(int)point.e] = number;
@@ -6219,7 +6219,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 reference.g = cache;
                 if (TryGetFormulaResult(this.valuesFormula, out var target))
                 {
-                    if (AnchorHelper.dq(target.t.m, false).Any(cell => cell.ab))
+                    if (AnchorHelper.GetReferences(target.t.m, false).Any(cell => cell.ab))
                     {
                         reference.f = true;
                     }
@@ -6257,7 +6257,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     foreach (var point in cache.g)
                     {
                         double? number;
-                        if (AnchorHelper.ad(point.d, out number))
+                        if (AnchorHelper.TryGetNumber(point.d, out number))
                         {
                             items.Add(number);
                         }
@@ -6483,10 +6483,10 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 // A label-range cache is written only when the labels come from a range or a
                 // cached array.
-                if (this.dataLabels.al.gp_ != null || this.dataLabels.al.q != null)
+                if (this.dataLabels.Range.gp_ != null || this.dataLabels.Range.q != null)
                 {
                     GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionItem extension = new GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionItem();
-                    extension.g = new GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache() { c = ((ewy)this.dataLabels.al).j };
+                    extension.g = new GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache() { c = ((DataLabelsRange)this.dataLabels.Range).j };
                     ret.c.Add(extension);
                 }
             }
@@ -6539,9 +6539,9 @@ namespace GrapeCity.Documents.Excel.Drawing
                     else if (extension.g is GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache)
                     {
                         GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache rangeCache = (GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache)extension.g;
-                        ((ewy)this.dataLabels.al).j = rangeCache.c;
+                        ((DataLabelsRange)this.dataLabels.Range).j = rangeCache.c;
 
-                        this.dataLabels.ad = true;
+                        this.dataLabels.ShowRange = true;
                     }
                 }
             }

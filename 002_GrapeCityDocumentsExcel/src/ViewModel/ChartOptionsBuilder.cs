@@ -456,7 +456,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       {
         return "transparent";
       }
-      return ChartConverter.x(color, useTheme, ignoreTransparency, allowEmpty);
+      return ChartConverter.ToCssColor(color, useTheme, ignoreTransparency, allowEmpty);
     }
 
     public static List<IErrorValueOption> BuildErrorValues(ErrorBarModel errorBar)
@@ -583,7 +583,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       // if dw is empty.
       if (ChartConverter.ah(series.ct))
       {
-        return ChartOptionsBuilder.CreateStrokeOption(series.dw[0].r, useTheme, ignoreTransparency, false);
+        return ChartOptionsBuilder.CreateStrokeOption(series.dw[0].ChartFormat, useTheme, ignoreTransparency, false);
       }
 
       return ChartOptionsBuilder.CreateStrokeOption(series.cw, useTheme, ignoreTransparency, false);
@@ -598,8 +598,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
         // The TextStyle fields are used as a carrier for marker data: FontFamily holds the fill
         // colour, Alignment holds the line colour, FontSize holds the size, ForeColor holds the
         // shape name and LineHeight holds the line weight.
-        marker.FontFamily = ChartConverter.x(format.Fill.Color, useTheme, true, false);
-        marker.Alignment = ChartConverter.x(format.Line.Color, useTheme, true, false);
+        marker.FontFamily = ChartConverter.ToCssColor(format.Fill.Color, useTheme, true, false);
+        marker.Alignment = ChartConverter.ToCssColor(format.Line.Color, useTheme, true, false);
         marker.FontSize = series.de;
         marker.ForeColor = ChartOptionsBuilder.GetMarkerName(series.EffectiveMarkerStyle());
         if (format.Line.Weight > 0.0)
@@ -632,10 +632,10 @@ namespace GrapeCity.Documents.Excel.ViewModel
           stroke.Minimum = line.Weight;
         }
 
-        string color = ChartConverter.x(line.Color, useTheme, ignoreTransparency, allowEmpty);
+        string color = ChartConverter.ToCssColor(line.Color, useTheme, ignoreTransparency, allowEmpty);
         if (!ignoreTransparency)
         {
-          stroke.Maximum = ChartConverter.y(line.Color);
+          stroke.Maximum = ChartConverter.GetTransparency(line.Color);
         }
 
         // An invisible line is always forced to transparent, whatever its colour is. A visible
@@ -734,7 +734,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     public static ILabelStyleOption CreateLabelStyle(GrapeCity.Documents.Excel.Drawing.IFontFormat font, int scale)
     {
       ILabelStyleOption style = new _LabelStyleOption();
-      string color = ChartConverter.x(font.Color, false, true, false);
+      string color = ChartConverter.ToCssColor(font.Color, false, true, false);
       if (!string.IsNullOrEmpty(color))
       {
         style.color = color;
@@ -1128,7 +1128,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       string numberFormat = label.NumberFormat;
 
       string format = "";
-      Axis2 valueAxis = label.ak.m.a(GrapeCity.Documents.Excel.Drawing.AxisType.Value, AxisGroup.Primary);
+      Axis2 valueAxis = label.Chart.m.a(GrapeCity.Documents.Excel.Drawing.AxisType.Value, AxisGroup.Primary);
       // When the primary value axis has a display unit, the value is formatted with the formatter
       // and display unit. The display unit is formatted with the current culture. Otherwise the
       // label's own number format is used, if it has one.
@@ -1155,17 +1155,17 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
     public static string BuildTooltip(SeriesDataLabels label, string categoryField, string seriesField, string valueField, SeriesOptions options, int levels)
     {
-      bool showValue = label.ah;
-      bool showCategory = label.ac;
-      bool showSeriesName = label.ag;
-      bool showPercentage = label.af;
-      bool showBubbleSize = label.ab;
+      bool showValue = label.ShowValue;
+      bool showCategory = label.ShowCategoryName;
+      bool showSeriesName = label.ShowSeriesName;
+      bool showPercentage = label.ShowPercentage;
+      bool showBubbleSize = label.ShowBubbleSize;
       List<string> parts = new List<string>();
       // When o() reports the chart type, null is returned so no tooltip is made. An empty string
       // means the tooltip is allowed but has no parts. The parts are joined with the label
       // separator z.
-      bool hidden = ChartConverter.o(label.ak.j);
-      ChartConverter.ah(label.ak.j);
+      bool hidden = ChartConverter.HasNoXYAxes(label.Chart.j);
+      ChartConverter.ah(label.Chart.j);
       if (!hidden)
       {
         if (showSeriesName)
@@ -1202,7 +1202,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         if (parts.Count > 0)
         {
-          return string.Join(label.z, parts);
+          return string.Join(label.Separator, parts);
         }
 
         return "";
@@ -1213,11 +1213,11 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
     public static _RuleOption CreateDetailRule(string type, ewh series, LabelContext point, bool asText)
     {
-      object category = point.g();
-      object value = point.e();
+      object category = point.GetCategory();
+      object value = point.GetValue();
       object seriesKey = ChartOptionsBuilder.FormatDetailKey(series.dg, series.cp, false, false);
-      bool isStacked = ChartConverter.ah(point.y.ct);
-      bool isPie = ChartConverter.ar(point.y.ct);
+      bool isStacked = ChartConverter.ah(point.Series.ct);
+      bool isPie = ChartConverter.ar(point.Series.ct);
       _RuleOption rule = new _RuleOption();
       if (isStacked)
       {
@@ -1233,7 +1233,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         {
           rule.condition = string.Format(CultureInfo.InvariantCulture,
             "AND(current.dimension = \"{0}\", current.detail = \"{1}\")", seriesKey,
-            ChartOptionsBuilder.FormatDetailKey(category, point.ad, false, asText));
+            ChartOptionsBuilder.FormatDetailKey(category, point.Index, false, asText));
         }
       }
       else
@@ -1247,7 +1247,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         else
         {
           conditions.Add(string.Format(CultureInfo.InvariantCulture, "current.dimension = \"{0}\"",
-            ChartOptionsBuilder.FormatDetailKey(category, point.ad, false, asText)));
+            ChartOptionsBuilder.FormatDetailKey(category, point.Index, false, asText)));
         }
 
         // Pie points are also matched by value so they are told apart. A null value is matched as
@@ -1477,7 +1477,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         string color = null;
         if (keepColor)
         {
-          color = ChartConverter.x(fill.Color, useTheme, ignoreTransparency, allowEmpty);
+          color = ChartConverter.ToCssColor(fill.Color, useTheme, ignoreTransparency, allowEmpty);
         }
         else
         {
@@ -1516,7 +1516,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     {
       var patternColor = new _CssColorOption
       {
-        color = ChartConverter.x(fill.PatternColor, useTheme, ignoreTransparency, allowEmpty)
+        color = ChartConverter.ToCssColor(fill.PatternColor, useTheme, ignoreTransparency, allowEmpty)
       };
       var style = new _StyleOption
       {
@@ -1535,7 +1535,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         },
         color = new _CssColorOption
         {
-          color = ChartConverter.x(fill.Color, useTheme, ignoreTransparency, allowEmpty)
+          color = ChartConverter.ToCssColor(fill.Color, useTheme, ignoreTransparency, allowEmpty)
         }
       };
       return pattern;
@@ -1785,7 +1785,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       {
         color = new _CssColorOption
         {
-          color = ChartConverter.x(fill.Color, useTheme, ignoreTransparency, false)
+          color = ChartConverter.ToCssColor(fill.Color, useTheme, ignoreTransparency, false)
         };
       }
 
@@ -1809,13 +1809,13 @@ namespace GrapeCity.Documents.Excel.ViewModel
           // earlier one. This gives a hard edge with no zero-width stop.
           if (previousPosition.GetValueOrDefault() == position & previousPosition.HasValue)
           {
-            previous.color = ChartConverter.x(stop.Color, false, true, false);
+            previous.color = ChartConverter.ToCssColor(stop.Color, false, true, false);
             continue;
           }
         }
         _ColorStopOption colorStop = new _ColorStopOption()
         {
-          color = ChartConverter.x(stop.Color, false, true, false),
+          color = ChartConverter.ToCssColor(stop.Color, false, true, false),
           stop = stop.Position
         };
         // The stop goes before the first stop with a greater position, or at the end if there is
@@ -1846,7 +1846,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       {
         _ColorStopOption colorStop = new _ColorStopOption()
         {
-          color = ChartConverter.x(stop.Color, false, true, false),
+          color = ChartConverter.ToCssColor(stop.Color, false, true, false),
           stop = stop.Position
         };
         int index = ChartOptionsBuilder.FindInsertIndex(gradient.colorStops, stop.Position);

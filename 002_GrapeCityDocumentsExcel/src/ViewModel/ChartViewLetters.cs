@@ -57,10 +57,10 @@ namespace GrapeCity.Documents.Excel.ViewModel
         extension(PointMetaCollection points)
         {
             /// <summary>The number of the series' points (a).</summary>
-            public int Count => points.a;
+            public int Count => points.PointCount;
         }
 
-        extension(GrapeCity.Documents.Excel.Drawing.OOModels.ffz number)
+        extension(GrapeCity.Documents.Excel.Drawing.OOModels.DoubleValue number)
         {
             /// <summary>The number a layout element gives (b).</summary>
             public double Value => number.b;
