@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Excel
                 return null;
             }
 
-            var list = new List<AlternateContent<ControlElement>>();
+            var list = new List<AlternateContent<SheetControl>>();
             foreach (var choice in _this.d)
             {
                 if (!(choice?.c != "Choice"))
@@ -79,7 +79,7 @@ namespace GrapeCity.Documents.Excel
                                             {
                                                 if (!(control?.i != "control"))
                                                 {
-                                                    list.Add(new AlternateContent<ControlElement>
+                                                    list.Add(new AlternateContent<SheetControl>
                                                     {
                                                         Choice = ReadControl(control),
                                                         Requires = "x14"
@@ -108,7 +108,7 @@ namespace GrapeCity.Documents.Excel
 
         }
 
-        private ControlElement ReadControl(dhq _this)
+        private SheetControl ReadControl(dhq _this)
         {
             if (_this == null)
             {
@@ -126,7 +126,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private ControlPropertiesElement ReadControlProperties(IReadOnlyList<dhr> _this)
+        private SheetControlProperties ReadControlProperties(IReadOnlyList<dhr> _this)
         {
             if (_this == null || _this.Count == 0)
             {
@@ -141,7 +141,7 @@ namespace GrapeCity.Documents.Excel
                 return default;
             }
 
-            return new ControlPropertiesElement
+            return new SheetControlProperties
             {
                 Locked = BoolAttribute.j(properties.f, null),
                 DefaultSize = BoolAttribute.j(properties.g, null),

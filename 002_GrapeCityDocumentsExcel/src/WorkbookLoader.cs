@@ -803,7 +803,7 @@ namespace GrapeCity.Documents.Excel
             GrapeCity.Documents.Excel.Drawing.SheetControlList diagramLayouts = sheet.Extents.cb;
             if (diagramLayouts != null)
             {
-                foreach (GrapeCity.Documents.Excel.Drawing.ControlElement current in diagramLayouts)
+                foreach (GrapeCity.Documents.Excel.Drawing.SheetControl current in diagramLayouts)
                 {
                     // Only layouts whose key g is not registered in cc are marked through j and
                     // get their image payload loaded.

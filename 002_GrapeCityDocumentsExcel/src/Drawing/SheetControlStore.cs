@@ -155,7 +155,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return;
             }
-            foreach (ControlElement entry in this.DrawingOptions)
+            foreach (SheetControl entry in this.DrawingOptions)
             {
                 FormControlState state;
                 if (entry == null || entry.RelationshipId == null || !this.controlsById.TryGetValue(entry.RelationshipId, out state))

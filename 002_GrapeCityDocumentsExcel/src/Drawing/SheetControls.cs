@@ -33,13 +33,13 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// </summary>
     internal class SheetControlsElement
     {
-        public SheetControlsElement(List<AlternateContent<ControlElement>> controls, object others)
+        public SheetControlsElement(List<AlternateContent<SheetControl>> controls, object others)
         {
-            Controls = controls ?? new List<AlternateContent<ControlElement>>();
+            Controls = controls ?? new List<AlternateContent<SheetControl>>();
             Others = others;
         }
 
-        public List<AlternateContent<ControlElement>> Controls { get; }
+        public List<AlternateContent<SheetControl>> Controls { get; }
 
         public object Others { get; }
     }
@@ -49,20 +49,20 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// AlternateContent (Content). Enumerating gives each control: its Choice content, or its fallback
     /// when it has no Choice.
     /// </summary>
-    internal class SheetControlList : IEnumerable<ControlElement>
+    internal class SheetControlList : IEnumerable<SheetControl>
     {
         public AlternateContent<SheetControlsElement> Content;
 
-        public IEnumerator<ControlElement> GetEnumerator()
+        public IEnumerator<SheetControl> GetEnumerator()
         {
             SheetControlsElement controls = Content?.Choice ?? Content?.Fallback;
             if (controls == null)
             {
                 yield break;
             }
-            foreach (AlternateContent<ControlElement> control in controls.Controls)
+            foreach (AlternateContent<SheetControl> control in controls.Controls)
             {
-                ControlElement item = control?.Choice ?? control?.Fallback;
+                SheetControl item = control?.Choice ?? control?.Fallback;
                 if (item != null)
                 {
                     yield return item;
@@ -81,7 +81,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// relationship id of its control properties part, its name (h), its properties, and whether
     /// its shape was found among the sheet's drawings.
     /// </summary>
-    internal class ControlElement
+    internal class SheetControl
     {
         public int f = -1;
 
@@ -89,7 +89,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         public string h;
 
-        public ControlPropertiesElement Properties;
+        public SheetControlProperties Properties;
 
         public bool ShapeFound;
 
@@ -108,9 +108,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>
         /// A copy with its own properties, so renaming or moving the copy leaves this one.
         /// </summary>
-        public ControlElement Clone()
+        public SheetControl Clone()
         {
-            ControlElement copy = (ControlElement)MemberwiseClone();
+            SheetControl copy = (SheetControl)MemberwiseClone();
             copy.Properties = Properties?.Clone();
             return copy;
         }
@@ -123,7 +123,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// it is linked to, the relationship id of its picture and the picture's bytes once
     /// read, and where it is anchored.
     /// </summary>
-    internal class ControlPropertiesElement
+    internal class SheetControlProperties
     {
         public int? Locked;
 
@@ -143,9 +143,9 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         public byte[] PictureData;
 
-        public ControlPropertiesElement Clone()
+        public SheetControlProperties Clone()
         {
-            ControlPropertiesElement copy = (ControlPropertiesElement)MemberwiseClone();
+            SheetControlProperties copy = (SheetControlProperties)MemberwiseClone();
             copy.Anchor = Anchor?.Clone();
             return copy;
         }

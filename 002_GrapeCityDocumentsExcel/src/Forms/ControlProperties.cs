@@ -17,9 +17,9 @@ namespace GrapeCity.Documents.Excel.Forms
         /// <summary>the control properties (ctrlProp)</summary>
         public FormControlState h;
         /// <summary>the x14 control entry</summary>
-        public ControlElement i;
+        public SheetControl i;
 
-        public ControlProperties(Drawing.OOModels.DrawingAnchor anchor, FormControlState controlPr, CommentShape clientShape, ControlElement shapeInfo)
+        public ControlProperties(Drawing.OOModels.DrawingAnchor anchor, FormControlState controlPr, CommentShape clientShape, SheetControl shapeInfo)
         {
             this.g = anchor;
             this.h = controlPr;
@@ -42,7 +42,7 @@ namespace GrapeCity.Documents.Excel.Forms
             get { return this.f; }
         }
 
-        public ControlElement ShapeInfo
+        public SheetControl ShapeInfo
         {
             get { return this.i; }
         }
