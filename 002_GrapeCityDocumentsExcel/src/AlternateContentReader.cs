@@ -26,7 +26,7 @@ namespace GrapeCity.Documents.Excel
             // This part is read without the flag that ReadPackage sets.
             reader.nj = false;
 
-            var specificReader = new dhf();
+            var specificReader = new AlternateContentElement();
             specificReader.c = base.b;
             var context = new ChartReadContext();
             if (!reader.aab())
@@ -37,7 +37,7 @@ namespace GrapeCity.Documents.Excel
             // A JSON null body leaves the content unset; the result is then built from nothing.
             if (reader.aaj() != JsonToken2.Null)
             {
-                specificReader.d = dgk.aa(reader, context);
+                specificReader.d = ControlMarkupReader.aa(reader, context);
             }
 
             worksheet.Extents.cb = BuildControls(specificReader).f;
@@ -51,7 +51,7 @@ namespace GrapeCity.Documents.Excel
         /// match at each level. This returns an empty list when nothing matches, and null only when
         /// the root is not AlternateContent.
         /// </summary>
-        private esu<eta> BuildControls(dhf _this)
+        private esu<eta> BuildControls(AlternateContentElement _this)
         {
             if (_this?.c != "AlternateContent")
             {
@@ -108,7 +108,7 @@ namespace GrapeCity.Documents.Excel
 
         }
 
-        private esx ReadControl(dhq _this)
+        private esx ReadControl(ControlElement _this)
         {
             if (_this == null)
             {
@@ -126,7 +126,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private esy ReadControlProperties(IReadOnlyList<dhr> _this)
+        private esy ReadControlProperties(IReadOnlyList<ControlPropertiesElement> _this)
         {
             if (_this == null || _this.Count == 0)
             {
@@ -152,7 +152,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private esv ReadAnchor(IReadOnlyList<dhs> _this)
+        private esv ReadAnchor(IReadOnlyList<MarkupChild> _this)
         {
             if (_this == null || _this.Count == 0)
             {
@@ -187,7 +187,7 @@ namespace GrapeCity.Documents.Excel
             return anchor;
         }
 
-        private Drawing.OOModels.AnchorMarker ReadMarker(IReadOnlyList<dhr> _this)
+        private Drawing.OOModels.AnchorMarker ReadMarker(IReadOnlyList<ControlPropertiesElement> _this)
         {
             if (_this == null)
             {
@@ -222,7 +222,7 @@ namespace GrapeCity.Documents.Excel
             return marker;
         }
 
-        private int? ReadInt(IReadOnlyList<dhs> _this)
+        private int? ReadInt(IReadOnlyList<MarkupChild> _this)
         {
             if (_this == null || _this.Count == 0)
             {

@@ -5,21 +5,21 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// Where the workbook finds the services it reads, writes and prints with. Workbook's static
-    /// constructor registers them (c = new af()); d and Current are the registered services.
+    /// constructor registers them (c = new AppServices()); d and Current are the registered services.
     /// </summary>
     internal static class AppContext
     {
-        private static af services;
+        private static AppServices services;
 
-        public static af c
+        public static AppServices c
         {
-            get => services ?? (services = new af());
+            get => services ?? (services = new AppServices());
             set => services = value;
         }
 
-        public static af d => c;
+        public static AppServices d => c;
 
-        public static af Current => c;
+        public static AppServices Current => c;
     }
 
     /// <summary>
@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel
     /// t (decrypting an encrypted package) and u (the number cache) have no implementation here,
     /// so opening an encrypted package reports that it cannot be opened.
     /// </summary>
-    internal class af
+    internal class AppServices
     {
         public object q = new WorkbookPackage();
 

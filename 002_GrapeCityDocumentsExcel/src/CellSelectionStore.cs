@@ -9,11 +9,11 @@ namespace GrapeCity.Documents.Excel
     /// members in the order IWorksheetOperations declares the same edits), and read back as the
     /// part of the used range they cover.
     /// </summary>
-    internal class bwq : ICellSelection
+    internal class CellSelectionStore : ICellSelection
     {
         private RangeMap<int> cells = new RangeMap<int>(0, true);
 
-        public bwq(Worksheet2 sheet)
+        public CellSelectionStore(Worksheet2 sheet)
         {
         }
 
@@ -92,7 +92,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The source block repeated over the destination, across and down, as often as it fits (at least once).</summary>
         public bool TryCopy(CellRange5 source, CellRange5 destination, ICellSelection target)
         {
-            if (!(target is bwq) || source.IsEmpty)
+            if (!(target is CellSelectionStore) || source.IsEmpty)
             {
                 return false;
             }
@@ -111,7 +111,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The marks of the source block copied to the block at row and column of the target.</summary>
         public bool TryCopy2(CellRange5 source, int row, int column, ICellSelection target)
         {
-            bwq other = target as bwq;
+            CellSelectionStore other = target as CellSelectionStore;
             if (other == null || source.IsEmpty)
             {
                 return false;

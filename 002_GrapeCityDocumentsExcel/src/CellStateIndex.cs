@@ -10,12 +10,12 @@ namespace GrapeCity.Documents.Excel
     /// ExtendRight/ExtendDown for rows, ExtendLeft/ExtendUp for columns); a style whose range is
     /// deleted whole is dropped.
     /// </summary>
-    internal class btp : IMergeIndex
+    internal class CellStateIndex : IMergeIndex
     {
         private readonly Dictionary<int, Dictionary<int, List<ResolvedStyle>>> cellIndex = new Dictionary<int, Dictionary<int, List<ResolvedStyle>>>();
 
         /// <summary>The store of a sheet (made empty; the sheet's JSON reader fills it).</summary>
-        public btp(Worksheet2 sheet)
+        public CellStateIndex(Worksheet2 sheet)
         {
         }
 

@@ -103,7 +103,7 @@ namespace GrapeCity.Documents.Excel
 namespace GrapeCity.Documents.Excel.Drawing.OOModels
 {
     /// <summary>The content of an extension that holds one flag (its value and whether it was written).</summary>
-    internal class fgg
+    internal class FlagExtensionContent
     {
         public BooleanValue b;
     }
@@ -112,13 +112,13 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// The chart's reference to its user shapes part (c:userShapes): the id of the relationship
     /// to the drawing part that holds them.
     /// </summary>
-    internal class fgc
+    internal class UserShapesReference
     {
         public string b;
     }
 
     /// <summary>The content of an extension that holds one text (an id).</summary>
-    internal class fnu
+    internal class TextExtensionContent
     {
         public string c;
     }

@@ -122,7 +122,7 @@ namespace GrapeCity.Documents.Excel
                 v = DrawingXmlPart.j(p.ah, null),
                 w = this.CreateExternalData(p.ai),
                 x = this.CreatePrintSettings(p.aj),
-                y = this.CreateUserShapes(new fgc { b = p.ak?.d }),
+                y = this.CreateUserShapes(new UserShapesReference { b = p.ak?.d }),
                 z = this.CreateExtensionList(p.al)
             };
         }
@@ -297,8 +297,8 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Only one of the two payloads is produced. If p.g is an fgg, the text branch is never
-        /// tried, even when the fgg yields no flag.
+        /// Only one of the two payloads is produced. If p.g is a FlagExtensionContent, the text branch is never
+        /// tried, even when the FlagExtensionContent yields no flag.
         /// </summary>
         private ein CreateExtension(ExtensionEntry p)
         {
@@ -308,7 +308,7 @@ namespace GrapeCity.Documents.Excel
             }
             eiq flagElement = null;
             eio textElement = null;
-            fgg flagModel = p.g as fgg;
+            FlagExtensionContent flagModel = p.g as FlagExtensionContent;
             ehz valueElement;
             if (flagModel != null)
             {
@@ -321,7 +321,7 @@ namespace GrapeCity.Documents.Excel
             }
             else
             {
-                fnu textModel = p.g as fnu;
+                TextExtensionContent textModel = p.g as TextExtensionContent;
                 if (textModel != null && textModel.c != null)
                 {
                     textElement = new eio { b = new eip { b = textModel.c } };
@@ -2148,7 +2148,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private eqv CreateUserShapes(fgc p)
+        private eqv CreateUserShapes(UserShapesReference p)
         {
             // When called from CreateChartSpace, this branch is never taken.
             if (p == null)

@@ -5,7 +5,7 @@ namespace GrapeCity.Documents.Excel
     /// three-colour scale (iyj), yellow at the middle of a three-colour scale and the minimum of a
     /// two-colour one (iym), green at the maximum (iyp).
     /// </summary>
-    internal static class ane
+    internal static class ColorScaleDefaults
     {
         public const string iyj = "FFF8696B";
 

@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Excel
     /// run with text as an r with its run properties (rPr: the font's set parts, the font name as
     /// rFont) and its t, whose spaces are kept when they need to be.
     /// </summary>
-    internal static class aea
+    internal static class CommentRunsWriter
     {
         public static void c(XmlWriter writer, IList<RichTextRun> runs)
         {

@@ -117,7 +117,7 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>The AlternateContent element read (c its name, d its Choice elements).</summary>
-    internal class dhf
+    internal class AlternateContentElement
     {
         public string c;
 
@@ -186,16 +186,16 @@ namespace GrapeCity.Documents.Excel
 
         public string h => element.Name;
 
-        public List<dhq> g => element.Elements(child => new dhq(child));
+        public List<ControlElement> g => element.Elements(child => new ControlElement(child));
     }
 
     /// <summary>
     /// An x14:control (i its name): its shapeId (e), name (f), r:id (g) and children (h, the
     /// controlPr).
     /// </summary>
-    internal class dhq : MarkupView
+    internal class ControlElement : MarkupView
     {
-        public dhq(MarkupElement element)
+        public ControlElement(MarkupElement element)
             : base(element)
         {
         }
@@ -208,16 +208,16 @@ namespace GrapeCity.Documents.Excel
 
         public string g => element.Attribute("r:id");
 
-        public List<dhr> h => element.Elements(child => new dhr(child));
+        public List<ControlPropertiesElement> h => element.Elements(child => new ControlPropertiesElement(child));
     }
 
     /// <summary>
     /// An element with flags and children: a controlPr (l its name; f locked, g defaultSize, h
     /// print, i disabled, j recalcAlways) or a marker's col, colOff, row, rowOff; k its children.
     /// </summary>
-    internal class dhr : MarkupView
+    internal class ControlPropertiesElement : MarkupView
     {
-        public dhr(MarkupElement element)
+        public ControlPropertiesElement(MarkupElement element)
             : base(element)
         {
         }
@@ -234,14 +234,14 @@ namespace GrapeCity.Documents.Excel
 
         public string j => element.Attribute("recalcAlways");
 
-        public List<dhs> k
+        public List<MarkupChild> k
         {
             get
             {
-                List<dhs> list = new List<dhs>();
+                List<MarkupChild> list = new List<MarkupChild>();
                 foreach (object child in element.Children)
                 {
-                    list.Add(new dhs(child));
+                    list.Add(new MarkupChild(child));
                 }
                 return list;
             }
@@ -251,11 +251,11 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// A child of such an element: an element (a, the anchor) or a text (e(), as a number).
     /// </summary>
-    internal class dhs
+    internal class MarkupChild
     {
         private readonly object content;
 
-        public dhs(object content)
+        public MarkupChild(object content)
         {
             this.content = content;
         }
@@ -297,7 +297,7 @@ namespace GrapeCity.Documents.Excel
 
         public string i => element.Name;
 
-        public List<dhr> h => element.Elements(child => new dhr(child));
+        public List<ControlPropertiesElement> h => element.Elements(child => new ControlPropertiesElement(child));
     }
 
     /// <summary>

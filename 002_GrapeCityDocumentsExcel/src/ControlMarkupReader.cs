@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel
     /// Reads the markup of an element kept in a JSON sheet part (aa: the "c_" value the reader
     /// stands on, the children of the AlternateContent element).
     /// </summary>
-    internal static class dgk
+    internal static class ControlMarkupReader
     {
         public static List<AlternateContentChoice> aa(JsonReader2 reader, ReaderContext context)
         {

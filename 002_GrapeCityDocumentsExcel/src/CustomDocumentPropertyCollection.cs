@@ -10,11 +10,11 @@ namespace GrapeCity.Documents.Excel
     /// through the property's own Value setter. A linked property keeps the defined name it links
     /// to; its value and type are read from the linked cell.
     /// </summary>
-    internal sealed class bgl : DocumentPropertyCollection, ICustomDocumentPropertyCollection
+    internal sealed class CustomDocumentPropertyCollection : DocumentPropertyCollection, ICustomDocumentPropertyCollection
     {
         private readonly IWorkbookDocument document;
 
-        internal bgl(Workbook workbook)
+        internal CustomDocumentPropertyCollection(Workbook workbook)
             : base(workbook, false)
         {
             document = workbook.Model;

@@ -263,11 +263,11 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        internal static no CurrentApplication
+        internal static IApplicationService CurrentApplication
         {
             get
             {
-                return AppContext.d.u as no;
+                return AppContext.d.u as IApplicationService;
             }
         }
 

@@ -39,7 +39,7 @@ namespace GrapeCity.Documents.Excel
         /// Compared with the first 4 of the 8 header bytes read in OpenXlsx.
         /// </summary>
         private const uint zipSignature = 0x04034B50;
-        private azt themeAccess;
+        private IThemeAccess themeAccess;
         private bgh workbookBook;
         private IWorkbookView bookView;
         private ISlicerCaches slicerCaches;
@@ -56,7 +56,7 @@ namespace GrapeCity.Documents.Excel
 
         private ExcelOptions options;
         private BuiltInDocumentPropertyCollection builtInDocumentProperties;
-        private bgl customDocumentProperties;
+        private CustomDocumentPropertyCollection customDocumentProperties;
         private ICustomViews customViews;
         private WriteProtection writeProtection;
         private static string fontsFolderPath;
@@ -67,7 +67,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         static Workbook()
         {
-            AppContext.c = new af();
+            AppContext.c = new AppServices();
             GrapeCity.Documents.Excel.Drawing.fdm.b = new GrapeCity.Documents.Excel.Forms.ControlShapeConverter();
             ManifestResourceProvider.EnsureInitialized();
         }
@@ -615,9 +615,9 @@ namespace GrapeCity.Documents.Excel
             get { return AppContext.d.t as IPackageExtractor; }
         }
 
-        internal static no NumberCache
+        internal static IApplicationService NumberCache
         {
-            get { return AppContext.d.u as no; }
+            get { return AppContext.d.u as IApplicationService; }
         }
 
         internal static PdfExporterBase PdfExporter
@@ -775,7 +775,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (customDocumentProperties == null)
                 {
-                    customDocumentProperties = new bgl(this);
+                    customDocumentProperties = new CustomDocumentPropertyCollection(this);
                 }
                 return customDocumentProperties;
             }
@@ -3420,7 +3420,7 @@ namespace GrapeCity.Documents.Excel
             set { this.document.ViewIndex = value; }
         }
 
-        internal azt ThemeAccess
+        internal IThemeAccess ThemeAccess
         {
             get
             {

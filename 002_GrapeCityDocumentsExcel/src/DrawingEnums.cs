@@ -163,7 +163,7 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>The display units of a chart axis as the model names them.</summary>
-    internal enum fpb
+    internal enum DisplayUnitModel
     {
         hundreds,
         thousands,

@@ -6,11 +6,11 @@ namespace GrapeCity.Documents.Excel
     /// The base of the three shadow effects of an effect list (innerShdw fvu, outerShdw fvw,
     /// prstShdw fvz): the shape's shadow format keeps one of them.
     /// </summary>
-    internal abstract class fvy
+    internal abstract class ShadowEffectBase
     {
-        public fvy Clone()
+        public ShadowEffectBase Clone()
         {
-            return (fvy)this.MemberwiseClone();
+            return (ShadowEffectBase)this.MemberwiseClone();
         }
     }
 }
@@ -21,39 +21,39 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// The shadow of a shape: it keeps the shadow effect the shape was loaded with (inner, outer
     /// or preset) and writes it back into the shape's effect list.
     /// </summary>
-    internal class fcc
+    internal class ShapeShadow
     {
         private readonly Shape2 owner;
         private readonly object parent;
-        private fvy model;
+        private ShadowEffectBase model;
 
-        public fcc(Shape2 owner, object parent)
+        public ShapeShadow(Shape2 owner, object parent)
         {
             this.owner = owner;
             this.parent = parent;
         }
 
         /// <summary>Loads the shadow effect (null: no shadow).</summary>
-        public void baf(fvy a, RenderContext b)
+        public void baf(ShadowEffectBase a, RenderContext b)
         {
             this.model = a;
         }
 
         /// <summary>The shadow effect to write: the kept one, or a copy of it when b is false.</summary>
-        public fvy bai(RenderContext a, bool b = true)
+        public ShadowEffectBase bai(RenderContext a, bool b = true)
         {
             return b || this.model == null ? this.model : this.model.Clone();
         }
     }
 
     /// <summary>The glow of a shape: the glow effect it was loaded with, written back on save.</summary>
-    internal class fcg
+    internal class ShapeGlow
     {
         private readonly Shape2 owner;
         private readonly object parent;
         private ColorTransform model;
 
-        public fcg(Shape2 owner, object parent)
+        public ShapeGlow(Shape2 owner, object parent)
         {
             this.owner = owner;
             this.parent = parent;
@@ -71,7 +71,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     }
 
     /// <summary>The soft edge of a shape: the radius it was loaded with, written back on save.</summary>
-    internal class fch
+    internal class ShapeSoftEdge
     {
         private RadiusValue model;
 
@@ -87,13 +87,13 @@ namespace GrapeCity.Documents.Excel.Drawing
     }
 
     /// <summary>The reflection of a shape: the reflection effect it was loaded with, written back on save.</summary>
-    internal class fce
+    internal class ShapeReflection
     {
         private readonly Shape2 owner;
         private readonly object parent;
         private GradientFillEffect model;
 
-        public fce(Shape2 owner, object parent)
+        public ShapeReflection(Shape2 owner, object parent)
         {
             this.owner = owner;
             this.parent = parent;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace GrapeCity.Documents.Excel
 {
 	/// <summary>
-	/// Reads the external workbook part: defined names through the aew child and cached cell values
+	/// Reads the external workbook part: defined names through the ExternalDefinedNamesReader child and cached cell values
 	/// through SheetDataSetReader, which fills sheetRanges keyed by sheet name.
 	/// </summary>
 	internal class ExternalBookPart : JsonConverterBase
@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			this.sheetRanges = new Dictionary<string, RangeMap<string>>();
 			this.builder = builder;
-			this.f.Add(new aew(builder));
+			this.f.Add(new ExternalDefinedNamesReader(builder));
 			this.f.Add(new SheetDataSetReader(builder, this.sheetRanges));
 			this.b = "externalBook"; this.c = 2;
 		}

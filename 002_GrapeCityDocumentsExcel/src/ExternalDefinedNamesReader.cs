@@ -8,13 +8,13 @@ namespace GrapeCity.Documents.Excel
     /// workbook name) and gives them to the external workbook as the XML loader does
     /// (ExternalLinkLoader.ApplyDefinedNames).
     /// </summary>
-    internal class aew : JsonConverterBase
+    internal class ExternalDefinedNamesReader : JsonConverterBase
     {
         private readonly WorkbookBuilder builder;
 
         private readonly List<DefinedNameKey> names = new List<DefinedNameKey>();
 
-        public aew(WorkbookBuilder builder)
+        public ExternalDefinedNamesReader(WorkbookBuilder builder)
         {
             this.builder = builder;
             b = "definedNames";

@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Excel
     /// JSON value of a part writer; b reads one model value with its reader, under a fresh reader
     /// context that collects the unknown properties and reports the errors of that value.
     /// </summary>
-    internal static class dcp
+    internal static class GeneratedJsonBridge
     {
         public static void a<T>(JsonWriterBase writer, T value, Action<JsonWriter, T> write)
         {

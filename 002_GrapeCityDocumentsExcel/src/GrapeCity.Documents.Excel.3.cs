@@ -1576,7 +1576,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (this.cellSelection == null)
 				{
-					this.cellSelection = new bwq(this);
+					this.cellSelection = new CellSelectionStore(this);
 				}
 				return this.cellSelection;
 			}
@@ -1651,7 +1651,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (this.mergeIndex == null)
 				{
-					this.mergeIndex = new btp(this);
+					this.mergeIndex = new CellStateIndex(this);
 				}
 				return this.mergeIndex;
 			}

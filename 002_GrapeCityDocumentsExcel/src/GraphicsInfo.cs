@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Excel
     /// The theme of a workbook as the workbook reaches it: the current theme (agh), a new theme
     /// taken (agg), and the theme read again from the document after it was replaced (agi).
     /// </summary>
-    internal interface azt
+    internal interface IThemeAccess
     {
         ITheme agh();
 

@@ -3,7 +3,7 @@ using GrapeCity.Documents.Excel.Drawing;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>The holder of a sheet's slicers as the slicer code sees it (ShapeHolder): its slicers as items (qa).</summary>
-    internal interface etw : IShapeOwner
+    internal interface ISlicerShapeOwner : IShapeOwner
     {
         new ISlicerItemSource qa { get; }
     }
@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>The holder of a sheet's table slicers (TableSlicerHolder): their shape list (TableSlicers), also as a shape container (qj).</summary>
-    internal interface etx
+    internal interface ITableSlicerHolder
     {
         ShapeList TableSlicers { get; }
 
@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>A note of a sheet kept as a legacy comment shape (ShapeComment): its cell, its text and the text's runs.</summary>
-    internal interface azq
+    internal interface ICommentNote
     {
         CellRange5 CellPosition { get; }
 
@@ -42,7 +42,7 @@ namespace GrapeCity.Documents.Excel
 namespace GrapeCity.Documents.Excel.Drawing
 {
     /// <summary>Finds the shapes and controls a drawing anchor of a sheet stands for (ShapeLocator).</summary>
-    internal interface ezb
+    internal interface IShapeLocator
     {
     }
 }
@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 namespace GrapeCity.Documents.Excel.PDF
 {
     /// <summary>A renderer of view-model items onto a graphics (ViewModelRenderer).</summary>
-    internal interface ckv
+    internal interface IViewModelRenderer
     {
     }
 }

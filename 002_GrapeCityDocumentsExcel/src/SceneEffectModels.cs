@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// An inner shadow effect (innerShdw): blur radius, distance, direction and colour.
     /// </summary>
-    internal class fvu : fvy
+    internal class fvu : ShadowEffectBase
     {
         /// <summary>scrgbClr colour</summary>
         public RgbColor j;
@@ -57,7 +57,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// An outer shadow effect (outerShdw): blur, distance, direction, scale, skew, alignment and colour.
     /// </summary>
-    internal class fvw : fvy
+    internal class fvw : ShadowEffectBase
     {
         /// <summary>scrgbClr colour</summary>
         public RgbColor p;
@@ -94,7 +94,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// A preset shadow effect (prstShdw): preset, distance, direction and colour.
     /// </summary>
-    internal class fvz : fvy
+    internal class fvz : ShadowEffectBase
     {
         /// <summary>scrgbClr colour</summary>
         public RgbColor j;

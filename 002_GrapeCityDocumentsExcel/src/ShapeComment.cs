@@ -7,7 +7,7 @@ using GrapeCity.Documents.Excel.Drawing;
 namespace GrapeCity.Documents.Excel
 {
     //Comment
-    internal class ShapeComment : IComment, azq
+    internal class ShapeComment : IComment, ICommentNote
     {
         private readonly LegacyCommentsSheet _nativeComments;
         private readonly WorksheetImpl _workSheetImp;
@@ -67,15 +67,15 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public IShape Shape => ((ShapeCollection2)_workSheetImp.Shapes).c(_commentShape.h.Row, _commentShape.h.Column);
 
-        CellRange5 azq.CellPosition => _commentShape.h;
+        CellRange5 ICommentNote.CellPosition => _commentShape.h;
 
-        string azq.Text
+        string ICommentNote.Text
         {
             get => Text;
             set => Text = value;
         }
 
-        IList<FontRun> azq.Runs
+        IList<FontRun> ICommentNote.Runs
         {
             get => _commentShape.l;
             set => _commentShape.l = value;

@@ -6,7 +6,7 @@ namespace GrapeCity.Documents.Excel
   /// Holds a worksheet's slicers and removes or copies them together with the slicer shapes on that
   /// sheet.
   /// </summary>
-  internal class ShapeHolder : ShapeOwnerBase, etw
+  internal class ShapeHolder : ShapeOwnerBase, ISlicerShapeOwner
   {
     private readonly Worksheet3 worksheet;
 
@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Excel
 
     public SlicerList Slicers => this.slicers;
 
-    ISlicerItemSource etw.qa => (ISlicerItemSource) this.slicers;
+    ISlicerItemSource ISlicerShapeOwner.qa => (ISlicerItemSource) this.slicers;
 
     public Worksheet3 Worksheet => this.worksheet;
 

@@ -3,7 +3,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// The holder of a sheet's slicer and timeline shapes (the sheet's Merges; TableSlicerHolder
     /// is the one kind). qj (and Items, as the timeline reader names it) is the list of those
-    /// shapes: the holder's own TableSlicers list when it has one (etx), else a list of its own.
+    /// shapes: the holder's own TableSlicers list when it has one (ITableSlicerHolder), else a list of its own.
     /// </summary>
     internal abstract class SlicerOwnerBase : ISlicerOwner
     {
@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                ShapeList own = (this as etx)?.TableSlicers;
+                ShapeList own = (this as ITableSlicerHolder)?.TableSlicers;
                 if (own != null)
                 {
                     return own;

@@ -5,7 +5,7 @@ namespace GrapeCity.Documents.Excel
   /// <summary>
   /// 表示切片器缓存对象管理器。
   /// </summary>
-  internal class TableSlicerHolder : SlicerOwnerBase, etx
+  internal class TableSlicerHolder : SlicerOwnerBase, ITableSlicerHolder
   {
     private readonly Worksheet3 worksheet;
     private readonly ShapeList tableSlicers;
@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     public ShapeList TableSlicers => this.tableSlicers;
 
-    IShapeContainer etx.qj => (IShapeContainer) this.TableSlicers;
+    IShapeContainer ITableSlicerHolder.qj => (IShapeContainer) this.TableSlicers;
 
     public TableSlicerHolder(Worksheet3 worksheet)
     {

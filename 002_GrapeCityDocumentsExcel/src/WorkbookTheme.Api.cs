@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Excel
     /// model becomes the document's theme), agi the theme read again from the document (after the
     /// document was replaced by an open).
     /// </summary>
-    internal sealed class bfy : azt
+    internal sealed class bfy : IThemeAccess
     {
         private readonly Workbook workbook;
         private Theme current;

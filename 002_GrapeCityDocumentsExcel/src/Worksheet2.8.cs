@@ -1156,7 +1156,7 @@ namespace GrapeCity.Documents.Excel{
         string IDrawingHost.agz(ThemeFont font){
             return this.Book.Events.ss.vh.n[font, this.Book.Workbook as Workbook];
         }
-        no IDrawingHost.aha() {
+        IApplicationService IDrawingHost.aha() {
             return SpreadsheetDocument.CurrentApplication;
         }
     }

@@ -2017,7 +2017,7 @@ namespace GrapeCity.Documents.Excel
             return ((Drawing.IDrawingHost)this).GetThemeFont(font);
         }
 
-        no Drawing.IDrawingHost.aha()
+        IApplicationService Drawing.IDrawingHost.aha()
         {
             return SpreadsheetDocument.CurrentApplication;
         }

@@ -68,7 +68,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         string IDrawingHost.agz(ThemeFont font) => this.SheetHost is IDrawingHost h ? h.agz(font) : "";
 
-        no IDrawingHost.aha() => this.SheetHost is IDrawingHost h ? h.aha() : default;
+        IApplicationService IDrawingHost.aha() => this.SheetHost is IDrawingHost h ? h.aha() : default;
 
         NumberFormatProvider IDrawingHost.GetNumberCache() => this.SheetHost is IDrawingHost h ? h.GetNumberCache() : default;
 

@@ -57,7 +57,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         ThemeSchemeInfo GetThemeScheme();
 
-        no aha();
+        IApplicationService aha();
 
         NumberFormatProvider GetNumberCache();
 
@@ -243,7 +243,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         void AddThreadedComment(GrapeCity.Documents.Excel.CommentThread thread);
 
         /// <summary>The holder of the sheet's slicers (Outlines, a ShapeHolder) as the slicer shapes name it: qa its slicers as items.</summary>
-        etw le => (etw)this.Outlines;
+        ISlicerShapeOwner le => (ISlicerShapeOwner)this.Outlines;
 
         /// <summary>The workbook (Book) as the slicer shapes copy caches into it: its sheets, calc engine and names.</summary>
         IWorkbook2 aac => this.Book;

@@ -1049,10 +1049,10 @@ namespace GrapeCity.Documents.Excel.Drawing
             parentGroup = a;
         }
 
-        fcc shadowFormat;
-        fcg glowFormat;
-        fch softEdgeFormat;
-        fce reflectionFormat;
+        ShapeShadow shadowFormat;
+        ShapeGlow glowFormat;
+        ShapeSoftEdge softEdgeFormat;
+        ShapeReflection reflectionFormat;
         fcu adjustments;
         protected ThreeDFormat ThreeDFormat;
 
@@ -1424,10 +1424,10 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.LineFormat = new LineFormat(this, this.styleReference.LineFormat, null);
             TextFrameBody = new TextFrameAdapter(this, null, null);
             this.ThreeDFormat = new ThreeDFormat(this, this.ParentGroup != null ? this.ParentGroup.ThreeD as ThreeDFormat : null);
-            this.shadowFormat = new fcc(this, null);
-            this.glowFormat = new fcg(this, null);
-            this.softEdgeFormat = new fch();
-            this.reflectionFormat = new fce(this, null);
+            this.shadowFormat = new ShapeShadow(this, null);
+            this.glowFormat = new ShapeGlow(this, null);
+            this.softEdgeFormat = new ShapeSoftEdge();
+            this.reflectionFormat = new ShapeReflection(this, null);
         }
 
         /// <summary>
@@ -3021,7 +3021,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             EffectList cq = new EffectList();
             if (this.shadowFormat != null)
             {
-                fvy cs = this.shadowFormat.bai(a, b);
+                ShadowEffectBase cs = this.shadowFormat.bai(a, b);
                 if (cs is fvw)
                 {
                     cq.m = cs as fvw;

@@ -183,7 +183,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       if (dispUnitsLbl == null)
         return;
       // A custom unit (custUnit) has no built-in unit (builtInUnit, f).
-      axis.bw = dispUnitsLbl.f == null ? DisplayUnit.Custom : ToDisplayUnit((fpb)dispUnitsLbl.f.c);
+      axis.bw = dispUnitsLbl.f == null ? DisplayUnit.Custom : ToDisplayUnit((DisplayUnitModel)dispUnitsLbl.f.c);
       LoadLabel(dispUnitsLbl.g, ctx);
     }
 
@@ -207,29 +207,29 @@ namespace GrapeCity.Documents.Excel.Drawing
       return r;
     }
 
-    private DisplayUnit ToDisplayUnit(fpb unit)
+    private DisplayUnit ToDisplayUnit(DisplayUnitModel unit)
     {
       switch (unit)
       {
-        case fpb.hundreds:
+        case DisplayUnitModel.hundreds:
           return DisplayUnit.Hundreds;
-        case fpb.thousands:
+        case DisplayUnitModel.thousands:
           return DisplayUnit.Thousands;
-        case fpb.tenThousands:
+        case DisplayUnitModel.tenThousands:
           return DisplayUnit.TenThousands;
-        case fpb.hundredThousands:
+        case DisplayUnitModel.hundredThousands:
           return DisplayUnit.HundredThousands;
-        case fpb.millions:
+        case DisplayUnitModel.millions:
           return DisplayUnit.Millions;
-        case fpb.tenMillions:
+        case DisplayUnitModel.tenMillions:
           return DisplayUnit.TenMillions;
-        case fpb.hundredMillions:
+        case DisplayUnitModel.hundredMillions:
           return DisplayUnit.HundredMillions;
         // Billions, trillions and percentage units have no built-in unit and map to Custom;
         // unknown values map to None.
-        case fpb.billions:
-        case fpb.trillions:
-        case fpb.percentage:
+        case DisplayUnitModel.billions:
+        case DisplayUnitModel.trillions:
+        case DisplayUnitModel.percentage:
           return DisplayUnit.Custom;
         default:
           return DisplayUnit.None;

@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Excel.PDF
     /// it changes and pops every clip it pushes, so nodes can be drawn in sequence on the same
     /// surface.
     /// </summary>
-    internal abstract partial class ViewModelRenderer : ckv, TextMeasurerBase
+    internal abstract partial class ViewModelRenderer : IViewModelRenderer, TextMeasurerBase
     {
         private static readonly ILogger logger = AppLogger.CreateLogger<ViewModelRenderer>();
         private readonly GrapeCity.Documents.Drawing.GcGraphics graphics;
