@@ -2,7 +2,7 @@
 // model's classes by other names; these are the ones the model declares (by the element each reads
 // and the model field each fills):
 global using ColorChoice2 = GrapeCity.Documents.Excel.Drawing.OOModels.ColorReference;
-// The chart part's style number (c:style val), as the other chartSpace reader (ChartXmlReader.6.cs)
+// The chart part's style number (c:style val), as the other chartSpace reader (ChartXmlReader.ChartSpace.cs)
 // keeps it: the style number of the chart's style (ChartStyle.Style).
 global using ChartElement2 = GrapeCity.Documents.Excel.Drawing.OOModels.ChartStyle;
 global using DataPointElement = GrapeCity.Documents.Excel.Drawing.OOModels.DataPoint;
@@ -100,7 +100,7 @@ global using EnumValue2 = GrapeCity.Documents.Excel.Drawing.OOModels.ChartGroupi
 global using UpDownBarsElement = GrapeCity.Documents.Excel.Drawing.OOModels.fiw;
 global using ColorMap = GrapeCity.Documents.Excel.Drawing.OOModels.fnf;
 global using ColorSchemeValue = GrapeCity.Documents.Excel.Drawing.OOModels.OoThemeColorKind;
-// The blip and container effects ays.vj.cs reads under the letters, by the effect models' fields
+// The blip and container effects ChartXmlReader.SceneAndEffects.cs reads under the letters, by the effect models' fields
 // they fill (BlipProperties, EffectContainer, EffectList) and the attributes each reads.
 global using fve = GrapeCity.Documents.Excel.Drawing.OOModels.DepthValue;
 global using fvf = GrapeCity.Documents.Excel.Drawing.OOModels.ThresholdEffect;

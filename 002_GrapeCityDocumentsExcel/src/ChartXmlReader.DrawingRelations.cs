@@ -5,7 +5,7 @@ using GrapeCity.Documents.Excel.Drawing.OOModels;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// The lookups ResolveRelationships (ChartXmlReader.15.cs) makes over a drawing part's anchors
+    /// The lookups ResolveRelationships (ChartXmlReader.TextBody.cs) makes over a drawing part's anchors
     /// when it lays a relationship's target on the shapes that name its id: the hyperlinks, the
     /// chart frames and the pictures, searched through groups as well; and the reading of a chart
     /// part the frames show.

@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// The drawing part writer's chart style part (cs:chartStyle) under the letter the chart part
     /// writer calls it by: the style's id, then one style entry for each chart element the style
-    /// has, in the order the chart style reader knows them (ChartXmlReader.8.cs), with the marker
+    /// has, in the order the chart style reader knows them (ChartXmlReader.NonVisual.cs), with the marker
     /// layout of data points among them.
     /// </summary>
     internal partial class DrawingPartWriter

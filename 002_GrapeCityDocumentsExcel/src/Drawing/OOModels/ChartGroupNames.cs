@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace GrapeCity.Documents.Excel.Drawing.OOModels
 {
-    // The chart groups' parts under the names the chart part reader (ChartXmlReader.4.cs) sets
+    // The chart groups' parts under the names the chart part reader (ChartXmlReader.ChartTypes.cs) sets
     // them by, each the group's field of that element (CT_BarChart's barDir, grouping, ...).
     internal abstract partial class ChartGroup
     {

@@ -20,7 +20,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public long Denominator;
     }
 
-    /// <summary>How blank cells are plotted (dispBlanksAs val), as the other chartSpace reader (ChartXmlReader.6.cs) keeps it.</summary>
+    /// <summary>How blank cells are plotted (dispBlanksAs val), as the other chartSpace reader (ChartXmlReader.ChartSpace.cs) keeps it.</summary>
     internal class DisplayBlanksAsHolder
     {
         public BlanksAs Value;
@@ -183,7 +183,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
     /// <summary>
     /// An equation inline in a paragraph of shape text (the "m" element): its equation paragraphs (c,
-    /// m:oMathPara) and equations (d, m:oMath), as ReadOfficeMathInline (ChartXmlReader.12.cs)
+    /// m:oMathPara) and equations (d, m:oMath), as ReadOfficeMathInline (ChartXmlReader.Anchors.cs)
     /// fills them; it stands in the paragraph's run list with the text runs and fields.
     /// </summary>
     internal class OfficeMathInline : ParagraphRunBase

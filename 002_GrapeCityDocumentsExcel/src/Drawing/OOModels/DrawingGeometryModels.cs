@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-// The parts of a custom geometry and a custom dash as the chart part reader (ChartXmlReader.10.cs)
+// The parts of a custom geometry and a custom dash as the chart part reader (ChartXmlReader.Geometry.cs)
 // reads them (a:pt, a:rect, a:ahXY, a:ahPolar, a:cxn, a:ahLst, a:cxnLst, a:path and its segments,
 // a:ds): plain state, one field per attribute or child the reader sets, under the reader's letters.
 // They stand in the build so that the drawing model (CustomGeometry, CustomDash) can hold them.
