@@ -922,7 +922,7 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
-    /// A sheet's conditional formats under the letter the readers and the sheet read its rules by (aoj.cs,
+    /// A sheet's conditional formats under the letter the readers and the sheet read its rules by (SheetJsonReaders.cs,
     /// Worksheet2.7.cs, ConditionalFormattingReader: bv.Add(rule), bv[i].bu): bv the rules in priority order.
     /// </summary>
     internal partial interface IConditionalFormats

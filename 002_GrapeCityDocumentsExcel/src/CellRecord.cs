@@ -5,7 +5,7 @@ namespace GrapeCity.Documents.Excel
 {
 	/// <summary>
 	/// Plain holder for one metadata type record; every field is public and set directly, with no
-	/// checks. (Another class than the rich value record CellRecord of im.cs.)
+	/// checks. (Another class than the rich value record CellRecord of RichValueReader.cs.)
 	/// </summary>
 	internal class MetadataRecord
 	{

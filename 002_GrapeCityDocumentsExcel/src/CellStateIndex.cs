@@ -5,7 +5,7 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// A sheet's cell state styles (Worksheet2.Comments4, IMergeIndex): by state, then by pane, the
-    /// list of styles with the range each covers (as CellStateJson writes and aoj.cs reads them).
+    /// list of styles with the range each covers (as CellStateJson writes and SheetJsonReaders.cs reads them).
     /// The ranges follow the sheet's row and column inserts and deletes (Worksheet2 runs them under
     /// ExtendRight/ExtendDown for rows, ExtendLeft/ExtendUp for columns); a style whose range is
     /// deleted whole is dropped.

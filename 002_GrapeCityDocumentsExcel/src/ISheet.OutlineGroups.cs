@@ -4,7 +4,7 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// The outline groups of a sheet axis (OutlineGroups, ISheet.Letters.cs: the top-level groups, each
-    /// with its nested ones), as the public outline (bzd.cs RowGroupInfo/ColumnGroupInfo) lists
+    /// with its nested ones), as the public outline (ApiImplementations.cs RowGroupInfo/ColumnGroupInfo) lists
     /// them under the letter ak.
     /// </summary>
     internal partial interface ISheet

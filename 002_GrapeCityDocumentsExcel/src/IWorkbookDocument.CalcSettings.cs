@@ -1,7 +1,7 @@
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// The workbook's calculation settings as the public options (bzd.cs FormulaOptions and
+    /// The workbook's calculation settings as the public options (ApiImplementations.cs FormulaOptions and
     /// DataOptions) read them through the document: the iteration settings of the calculation
     /// engine (Formulas: IsTraced iterate, MaxDepth iterateCount, Tolerance iterateDelta, the
     /// calcPr values the workbook writer writes from CellMap), the calculation mode (xz: the

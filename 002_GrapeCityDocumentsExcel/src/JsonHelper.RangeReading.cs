@@ -5,7 +5,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// A cell range in the JSON form the sheet parts keep ({row, col, rowCount, colCount}, as
     /// JsonHelper.WriteRange writes it), read from the object the reader stands on: the JSON sheet
-    /// reader's (aoj.cs) range reader, over the range a property dictionary gives.
+    /// reader's (SheetJsonReaders.cs) range reader, over the range a property dictionary gives.
     /// </summary>
     internal static class JsonRangeReading
     {

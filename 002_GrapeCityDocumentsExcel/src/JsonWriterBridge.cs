@@ -136,7 +136,7 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
-    /// The style parts of a cell style as the JSON sheet writer (aoj.cs WriteStyle) writes them to
+    /// The style parts of a cell style as the JSON sheet writer (SheetJsonReaders.cs WriteStyle) writes them to
     /// a part writer: an the font, aq a gradient fill, ar the borders and av the alignment, through
     /// StyleConverter3's writers of the same parts.
     /// </summary>
@@ -161,7 +161,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// The part writers' value writers (ValueWriter, the alias of FormulaWriter) the other
     /// version's files call: e a font with all of StyleConverter3.WriteFont's options (the pivot
-    /// part's styles, ami.cs), c a value kept as read (the workbook options' extra entries, bdw.cs:
+    /// part's styles, PivotCacheElements.cs), c a value kept as read (the workbook options' extra entries, WorkbookPartWriters.cs:
     /// a JSON object or array, a text, a number, a flag or null).
     /// </summary>
     internal static class JsonValueWriting

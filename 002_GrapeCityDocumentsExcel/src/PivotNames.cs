@@ -1,7 +1,7 @@
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// The names the JSON pivot parts (ami.cs: the cache definition, its records, the shared items)
+    /// The names the JSON pivot parts (PivotCacheElements.cs: the cache definition, its records, the shared items)
     /// write beside their own literals, the same names PivotXmlWriter writes in the xlsx pivot parts:
     /// d the namespace declaration (XmlNames' xmlns) with a the namespaces of the cache definition's
     /// root (the main and the relationships namespace), e an item's value (v), f a volatile item's

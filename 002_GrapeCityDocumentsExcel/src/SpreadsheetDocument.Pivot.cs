@@ -1,5 +1,5 @@
-// Join to SpreadsheetDocument (DPb5d16b0e41874ba699c81179ecbe6196.cpp.cs):
-// WorkbookModel (the pivot code's document: 'worksheet.Workbook as WorkbookModel' in aylt.cs,
+// Join to SpreadsheetDocument (SpreadsheetDocument.cs):
+// WorkbookModel (the pivot code's document: 'worksheet.Workbook as WorkbookModel' in PivotCalculationsAndKeys.cs,
 // PivotTableModel.cs, PivotField.cs, PivotTable2.cs) is SpreadsheetDocument, the IWorkbookDocument
 // the sheets' Workbook gives; its pivot settings by the names those files use are below.
 global using WorkbookModel = GrapeCity.Documents.Excel.SpreadsheetDocument;
@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Excel
             set { this.IsLoaded = value; }
         }
 
-        /// <summary>The same setting as the workbook's DataOptions writes it (bzd.cs).</summary>
+        /// <summary>The same setting as the workbook's DataOptions writes it (ApiImplementations.cs).</summary>
         public bool xx
         {
             get { return this.IsLoaded; }

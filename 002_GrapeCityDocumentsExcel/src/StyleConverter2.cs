@@ -161,7 +161,7 @@ namespace GrapeCity.Documents.Excel
         /// 构建样式表模型。
         /// </summary>
         // The style store's results and its number formats under the letters the workbook style
-        // writer calls them by (ami.cs), in the order the store declares its methods: a the style
+        // writer calls them by (PivotCacheElements.cs), in the order the store declares its methods: a the style
         // sheet model, b the named style models, c the texts, n a number format stored.
         public AutoIo.Styles.StyleSheet a() => BuildModel();
 

@@ -1,6 +1,6 @@
 // Names of other versions for classes that stand, joined here for the drawing model's area.
 
-// The pivot date grouping (aylt.cs, PivotTable2.cs, PivotDateGroupHelper.cs, DateRangeState.cs,
+// The pivot date grouping (PivotCalculationsAndKeys.cs, PivotTable2.cs, PivotDateGroupHelper.cs, DateRangeState.cs,
 // CalcRangeInfo.cs, StateBinding.cs) names the group-by unit CalcAnchor (None, Range, Seconds,
 // Minutes, Hours, Days, Months, Quarters, Years): it is GroupByType, the same members in the same
 // order, which the pivot cache reader fills from fieldGroup/rangePr groupBy.

@@ -3,7 +3,7 @@
 // namespace.
 global using PropertyKey = GrapeCity.Documents.Excel.TemplateSpread.PropertyKey;
 // So do they the property bag of those keys (TemplateSpread/PropertyBag.cs) they derive from;
-// atp.cs's bag of typed items (a rich value's supporting property bag) is SupportingPropertyBag.
+// SupportingPropertyBag.cs's bag of typed items (a rich value's supporting property bag) is SupportingPropertyBag.
 global using PropertyBag = GrapeCity.Documents.Excel.TemplateSpread.PropertyBag;
 
 using System;

@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Excel.Core.Style
     }
 
     /// <summary>
-    /// A cell style as a style bundle of the binary package lists it (im.cs StyleBundle.Styles).
+    /// A cell style as a style bundle of the binary package lists it (RichValueReader.cs StyleBundle.Styles).
     /// No member of it is read or written by the code.
     /// </summary>
     internal sealed class CellStyle
