@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Excel
             reader.nj = false;
 
             var specificReader = new AlternateContentElement();
-            specificReader.c = base.b;
+            specificReader.Name = base.b;
             var context = new ChartReadContext();
             if (!reader.aab())
             {
@@ -37,7 +37,7 @@ namespace GrapeCity.Documents.Excel
             // A JSON null body leaves the content unset; the result is then built from nothing.
             if (reader.aaj() != JsonToken2.Null)
             {
-                specificReader.d = ControlMarkupReader.aa(reader, context);
+                specificReader.Choices = ControlMarkupReader.ReadChoices(reader, context);
             }
 
             worksheet.Extents.cb = BuildControls(specificReader).f;
@@ -53,31 +53,31 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private esu<eta> BuildControls(AlternateContentElement _this)
         {
-            if (_this?.c != "AlternateContent")
+            if (_this?.Name != "AlternateContent")
             {
                 return null;
             }
 
             var list = new List<esu<esx>>();
-            foreach (var choice in _this.d)
+            foreach (var choice in _this.Choices)
             {
-                if (!(choice?.c != "Choice"))
+                if (!(choice?.Name != "Choice"))
                 {
-                    foreach (var controls in choice.d)
+                    foreach (var controls in choice.Controls)
                     {
-                        if (!(controls?.h != "controls"))
+                        if (!(controls?.Name != "controls"))
                         {
-                            foreach (var alternateContent in controls.g)
+                            foreach (var alternateContent in controls.AlternateContents)
                             {
-                                if (!(alternateContent?.k != "AlternateContent"))
+                                if (!(alternateContent?.Name != "AlternateContent"))
                                 {
-                                    foreach (var innerChoice in alternateContent.j)
+                                    foreach (var innerChoice in alternateContent.Choices)
                                     {
-                                        if (!(innerChoice?.h != "Choice"))
+                                        if (!(innerChoice?.Name != "Choice"))
                                         {
-                                            foreach (var control in innerChoice.g)
+                                            foreach (var control in innerChoice.Controls)
                                             {
-                                                if (!(control?.i != "control"))
+                                                if (!(control?.Name != "control"))
                                                 {
                                                     list.Add(new esu<esx>
                                                     {
@@ -118,11 +118,11 @@ namespace GrapeCity.Documents.Excel
             // A missing shape id becomes -1.
             return new()
             {
-                f = _this.e.e() ?? -1,
-                h = _this.f,
+                f = _this.ShapeId.Value() ?? -1,
+                h = _this.ControlName,
                 j = false,           // element not appear in worksheet controls
-                i = ReadControlProperties(_this.h),
-                g = _this.g
+                i = ReadControlProperties(_this.Properties),
+                g = _this.RelationshipId
             };
         }
 
@@ -136,19 +136,19 @@ namespace GrapeCity.Documents.Excel
             // Only the first property element is used, and only when it is named "controlPr";
             // otherwise no properties are set.
             var properties = _this[0];
-            if (properties?.l != "controlPr")
+            if (properties?.Name != "controlPr")
             {
                 return default;
             }
 
             return new esy
             {
-                l = BoolAttribute.j(properties.f, null),
-                p = BoolAttribute.j(properties.g, null),
-                u = ReadAnchor(properties.k),
-                q = BoolAttribute.j(properties.i, null),
-                r = BoolAttribute.j(properties.j, null),
-                m = BoolAttribute.j(properties.h, null)
+                l = BoolAttribute.j(properties.Locked, null),
+                p = BoolAttribute.j(properties.DefaultSize, null),
+                u = ReadAnchor(properties.Children),
+                q = BoolAttribute.j(properties.Disabled, null),
+                r = BoolAttribute.j(properties.RecalcAlways, null),
+                m = BoolAttribute.j(properties.Print, null)
             };
         }
 
@@ -159,28 +159,28 @@ namespace GrapeCity.Documents.Excel
                 return default;
             }
 
-            var element = _this[0].a;
-            if (element?.h != "anchor")
+            var element = _this[0].Element;
+            if (element?.Name != "anchor")
             {
                 return default;
             }
 
             var anchor = new esv
             {
-                e = BoolAttribute.j(element.e, null),
-                f = BoolAttribute.j(element.f, null)
+                e = BoolAttribute.j(element.MoveWithCells, null),
+                f = BoolAttribute.j(element.SizeWithCells, null)
             };
 
             // Only the "from" and "to" markers are read; any other child is ignored.
-            foreach (var child in element.g)
+            foreach (var child in element.Markers)
             {
-                if (child.i == "from")
+                if (child.Name == "from")
                 {
-                    anchor.g = ReadMarker(child.h);
+                    anchor.g = ReadMarker(child.Children);
                 }
-                else if (child.i == "to")
+                else if (child.Name == "to")
                 {
-                    anchor.h = ReadMarker(child.h);
+                    anchor.h = ReadMarker(child.Children);
                 }
             }
 
@@ -198,23 +198,23 @@ namespace GrapeCity.Documents.Excel
             var marker = new Drawing.OOModels.AnchorMarker();
             foreach (var item in _this)
             {
-                var name = item.l;
+                var name = item.Name;
                 switch (name)
                 {
                     case "col":
-                        marker.ColumnIndex = ReadInt(item.k) ?? 0;
+                        marker.ColumnIndex = ReadInt(item.Children) ?? 0;
                         break;
 
                     case "colOff":
-                        marker.ColumnOffsetEmu = ReadInt(item.k) ?? 0;
+                        marker.ColumnOffsetEmu = ReadInt(item.Children) ?? 0;
                         break;
 
                     case "row":
-                        marker.RowIndex = ReadInt(item.k) ?? 0;
+                        marker.RowIndex = ReadInt(item.Children) ?? 0;
                         break;
 
                     case "rowOff":
-                        marker.RowOffsetEmu = ReadInt(item.k) ?? 0;
+                        marker.RowOffsetEmu = ReadInt(item.Children) ?? 0;
                         break;
                 }
             }
@@ -231,7 +231,7 @@ namespace GrapeCity.Documents.Excel
 
             // The value comes from the first child only; an empty list gives null, which leaves
             // that marker field unset.
-            return _this[0]?.e();
+            return _this[0]?.Number();
         }
     }
 }

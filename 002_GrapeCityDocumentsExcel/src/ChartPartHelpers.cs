@@ -105,7 +105,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>The content of an extension that holds one flag (its value and whether it was written).</summary>
     internal class FlagExtensionContent
     {
-        public BooleanValue b;
+        public BooleanValue Flag;
     }
 
     /// <summary>
@@ -114,12 +114,12 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// </summary>
     internal class UserShapesReference
     {
-        public string b;
+        public string RelationshipId;
     }
 
     /// <summary>The content of an extension that holds one text (an id).</summary>
     internal class TextExtensionContent
     {
-        public string c;
+        public string Text;
     }
 }

@@ -122,7 +122,7 @@ namespace GrapeCity.Documents.Excel
                 v = DrawingXmlPart.j(p.ah, null),
                 w = this.CreateExternalData(p.ai),
                 x = this.CreatePrintSettings(p.aj),
-                y = this.CreateUserShapes(new UserShapesReference { b = p.ak?.d }),
+                y = this.CreateUserShapes(new UserShapesReference { RelationshipId = p.ak?.d }),
                 z = this.CreateExtensionList(p.al)
             };
         }
@@ -314,17 +314,17 @@ namespace GrapeCity.Documents.Excel
             {
                 // The flag is emitted only when its holder is present and its d is set. The
                 // boolean c is then written as the literal "1" or "0".
-                if (flagModel.b != null && flagModel.b.d)
+                if (flagModel.Flag != null && flagModel.Flag.d)
                 {
-                    flagElement = new eiq { b = new dww { b = flagModel.b.c ? "1" : "0" } };
+                    flagElement = new eiq { b = new dww { b = flagModel.Flag.c ? "1" : "0" } };
                 }
             }
             else
             {
                 TextExtensionContent textModel = p.g as TextExtensionContent;
-                if (textModel != null && textModel.c != null)
+                if (textModel != null && textModel.Text != null)
                 {
-                    textElement = new eio { b = new eip { b = textModel.c } };
+                    textElement = new eio { b = new eip { b = textModel.Text } };
                 }
             }
             valueElement = null;
@@ -2155,8 +2155,8 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            // b is copied across as is, and may be null.
-            return new eqv { b = p.b };
+            // The relationship id is copied across as is, and may be null.
+            return new eqv { b = p.RelationshipId };
         }
     }
 }

@@ -5,13 +5,13 @@ using System.Xml;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// Writes a note's text runs into its comments part (the text element's r children, c): each
+    /// Writes a note's text runs into its comments part (the text element's r children): each
     /// run with text as an r with its run properties (rPr: the font's set parts, the font name as
     /// rFont) and its t, whose spaces are kept when they need to be.
     /// </summary>
     internal static class CommentRunsWriter
     {
-        public static void c(XmlWriter writer, IList<RichTextRun> runs)
+        public static void WriteRuns(XmlWriter writer, IList<RichTextRun> runs)
         {
             if (runs == null)
             {

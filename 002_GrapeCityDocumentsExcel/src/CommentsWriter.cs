@@ -89,7 +89,7 @@ internal static class CommentsWriter
                 writer.WriteAttributeString("shapeId", comment.k.Value.ToString(FormatContext.e));
             }
             writer.WriteStartElement("text");
-            CommentRunsWriter.c(writer, comment.l);
+            CommentRunsWriter.WriteRuns(writer, comment.l);
             writer.WriteEndElement();
             writer.WriteEndElement();
         }

@@ -116,12 +116,12 @@ namespace GrapeCity.Documents.Excel
         }
     }
 
-    /// <summary>The AlternateContent element read (c its name, d its Choice elements).</summary>
+    /// <summary>The AlternateContent element read (its name and its Choice elements).</summary>
     internal class AlternateContentElement
     {
-        public string c;
+        public string Name;
 
-        public List<AlternateContentChoice> d = new List<AlternateContentChoice>();
+        public List<AlternateContentChoice> Choices = new List<AlternateContentChoice>();
     }
 
     /// <summary>
@@ -137,7 +137,7 @@ namespace GrapeCity.Documents.Excel
         }
     }
 
-    /// <summary>A Choice of the outer AlternateContent (c its name, d the controls elements).</summary>
+    /// <summary>A Choice of the outer AlternateContent (its name and the controls elements).</summary>
     internal class AlternateContentChoice : MarkupView
     {
         public AlternateContentChoice(MarkupElement element)
@@ -145,12 +145,12 @@ namespace GrapeCity.Documents.Excel
         {
         }
 
-        public string c => element.Name;
+        public string Name => element.Name;
 
-        public List<ControlsElement> d => element.Elements(child => new ControlsElement(child));
+        public List<ControlsElement> Controls => element.Elements(child => new ControlsElement(child));
     }
 
-    /// <summary>The x14:controls element (h its name, g the AlternateContent of each control).</summary>
+    /// <summary>The x14:controls element (its name and the AlternateContent of each control).</summary>
     internal class ControlsElement : MarkupView
     {
         public ControlsElement(MarkupElement element)
@@ -158,12 +158,12 @@ namespace GrapeCity.Documents.Excel
         {
         }
 
-        public string h => element.Name;
+        public string Name => element.Name;
 
-        public List<ControlAlternateContent> g => element.Elements(child => new ControlAlternateContent(child));
+        public List<ControlAlternateContent> AlternateContents => element.Elements(child => new ControlAlternateContent(child));
     }
 
-    /// <summary>A control's AlternateContent (k its name, j its Choice elements).</summary>
+    /// <summary>A control's AlternateContent (its name and its Choice elements).</summary>
     internal class ControlAlternateContent : MarkupView
     {
         public ControlAlternateContent(MarkupElement element)
@@ -171,12 +171,12 @@ namespace GrapeCity.Documents.Excel
         {
         }
 
-        public string k => element.Name;
+        public string Name => element.Name;
 
-        public List<ControlChoice> j => element.Elements(child => new ControlChoice(child));
+        public List<ControlChoice> Choices => element.Elements(child => new ControlChoice(child));
     }
 
-    /// <summary>A control's Choice (h its name, g its control elements).</summary>
+    /// <summary>A control's Choice (its name and its control elements).</summary>
     internal class ControlChoice : MarkupView
     {
         public ControlChoice(MarkupElement element)
@@ -184,13 +184,13 @@ namespace GrapeCity.Documents.Excel
         {
         }
 
-        public string h => element.Name;
+        public string Name => element.Name;
 
-        public List<ControlElement> g => element.Elements(child => new ControlElement(child));
+        public List<ControlElement> Controls => element.Elements(child => new ControlElement(child));
     }
 
     /// <summary>
-    /// An x14:control (i its name): its shapeId (e), name (f), r:id (g) and children (h, the
+    /// An x14:control (its name): its shapeId, name, r:id and children (Properties, the
     /// controlPr).
     /// </summary>
     internal class ControlElement : MarkupView
@@ -200,20 +200,20 @@ namespace GrapeCity.Documents.Excel
         {
         }
 
-        public string i => element.Name;
+        public string Name => element.Name;
 
-        public MarkupNumber e => new MarkupNumber(element.Attribute("shapeId"));
+        public MarkupNumber ShapeId => new MarkupNumber(element.Attribute("shapeId"));
 
-        public string f => element.Attribute("name");
+        public string ControlName => element.Attribute("name");
 
-        public string g => element.Attribute("r:id");
+        public string RelationshipId => element.Attribute("r:id");
 
-        public List<ControlPropertiesElement> h => element.Elements(child => new ControlPropertiesElement(child));
+        public List<ControlPropertiesElement> Properties => element.Elements(child => new ControlPropertiesElement(child));
     }
 
     /// <summary>
-    /// An element with flags and children: a controlPr (l its name; f locked, g defaultSize, h
-    /// print, i disabled, j recalcAlways) or a marker's col, colOff, row, rowOff; k its children.
+    /// An element with flags and children: a controlPr (its name; locked, defaultSize,
+    /// print, disabled, recalcAlways) or a marker's col, colOff, row, rowOff; and its children.
     /// </summary>
     internal class ControlPropertiesElement : MarkupView
     {
@@ -222,19 +222,19 @@ namespace GrapeCity.Documents.Excel
         {
         }
 
-        public string l => element.Name;
+        public string Name => element.Name;
 
-        public string f => element.Attribute("locked");
+        public string Locked => element.Attribute("locked");
 
-        public string g => element.Attribute("defaultSize");
+        public string DefaultSize => element.Attribute("defaultSize");
 
-        public string h => element.Attribute("print");
+        public string Print => element.Attribute("print");
 
-        public string i => element.Attribute("disabled");
+        public string Disabled => element.Attribute("disabled");
 
-        public string j => element.Attribute("recalcAlways");
+        public string RecalcAlways => element.Attribute("recalcAlways");
 
-        public List<MarkupChild> k
+        public List<MarkupChild> Children
         {
             get
             {
@@ -249,7 +249,7 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
-    /// A child of such an element: an element (a, the anchor) or a text (e(), as a number).
+    /// A child of such an element: an element (Element, the anchor) or a text (Number(), as a number).
     /// </summary>
     internal class MarkupChild
     {
@@ -260,16 +260,16 @@ namespace GrapeCity.Documents.Excel
             this.content = content;
         }
 
-        public ControlAnchorElement a => content is MarkupElement element ? new ControlAnchorElement(element) : null;
+        public ControlAnchorElement Element => content is MarkupElement element ? new ControlAnchorElement(element) : null;
 
-        public int? e()
+        public int? Number()
         {
-            return new MarkupNumber(content as string).e();
+            return new MarkupNumber(content as string).Value();
         }
     }
 
     /// <summary>
-    /// An x14:anchor (h its name; e moveWithCells, f sizeWithCells; g its from and to markers).
+    /// An x14:anchor (its name; moveWithCells, sizeWithCells; its from and to markers).
     /// </summary>
     internal class ControlAnchorElement : MarkupView
     {
@@ -278,16 +278,16 @@ namespace GrapeCity.Documents.Excel
         {
         }
 
-        public string h => element.Name;
+        public string Name => element.Name;
 
-        public string e => element.Attribute("moveWithCells");
+        public string MoveWithCells => element.Attribute("moveWithCells");
 
-        public string f => element.Attribute("sizeWithCells");
+        public string SizeWithCells => element.Attribute("sizeWithCells");
 
-        public List<AnchorMarkerElement> g => element.Elements(child => new AnchorMarkerElement(child));
+        public List<AnchorMarkerElement> Markers => element.Elements(child => new AnchorMarkerElement(child));
     }
 
-    /// <summary>A from or to marker (i its name; h its col, colOff, row and rowOff).</summary>
+    /// <summary>A from or to marker (its name; its col, colOff, row and rowOff).</summary>
     internal class AnchorMarkerElement : MarkupView
     {
         public AnchorMarkerElement(MarkupElement element)
@@ -295,13 +295,13 @@ namespace GrapeCity.Documents.Excel
         {
         }
 
-        public string i => element.Name;
+        public string Name => element.Name;
 
-        public List<ControlPropertiesElement> h => element.Elements(child => new ControlPropertiesElement(child));
+        public List<ControlPropertiesElement> Children => element.Elements(child => new ControlPropertiesElement(child));
     }
 
     /// <summary>
-    /// A number kept as text in the markup (e(): the whole number, null when there is none).
+    /// A number kept as text in the markup (Value(): the whole number, null when there is none).
     /// </summary>
     internal readonly struct MarkupNumber
     {
@@ -312,7 +312,7 @@ namespace GrapeCity.Documents.Excel
             this.text = text;
         }
 
-        public int? e()
+        public int? Value()
         {
             int value;
             if (text != null && int.TryParse(text.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out value))

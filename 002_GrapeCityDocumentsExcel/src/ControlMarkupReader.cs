@@ -5,12 +5,12 @@ using Newtonsoft.Json.Linq;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// Reads the markup of an element kept in a JSON sheet part (aa: the "c_" value the reader
+    /// Reads the markup of an element kept in a JSON sheet part (ReadChoices: the "c_" value the reader
     /// stands on, the children of the AlternateContent element).
     /// </summary>
     internal static class ControlMarkupReader
     {
-        public static List<AlternateContentChoice> aa(JsonReader2 reader, ReaderContext context)
+        public static List<AlternateContentChoice> ReadChoices(JsonReader2 reader, ReaderContext context)
         {
             MarkupElement holder = new MarkupElement(null);
             MarkupElement.AddChildren(holder, JToken.ReadFrom(reader));

@@ -1012,7 +1012,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public ITheme Theme
         {
-            get { return ThemeAccess.agh(); }
+            get { return ThemeAccess.GetTheme(); }
             set
             {
                 if (value != null)
@@ -1021,7 +1021,7 @@ namespace GrapeCity.Documents.Excel
                     // theme is attached as it is.
                     var theme = value.IsBuiltIn ? ((Theme)value).d() : value;
                     ((Theme)theme).i = this;
-                    ThemeAccess.agg(theme);
+                    ThemeAccess.SetTheme(theme);
                     RefreshTheme();
                 }
                 else
@@ -1676,7 +1676,7 @@ namespace GrapeCity.Documents.Excel
                 // without building one.
                 sheet.Tag2 = new WorksheetImpl(sheet);
             }
-            ThemeAccess.agi();
+            ThemeAccess.Reload();
             // The workbook switches to the new document only after it has been fully read. An
             // exception earlier leaves the previous document in place.
             Model = newDocument;
@@ -2355,7 +2355,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     sheet.Tag2 = new WorksheetImpl(sheet);
                 }
-                ThemeAccess.agi();
+                ThemeAccess.Reload();
                 Model = newDocument;
                 AfterLoad();
                 RenameComments(newDocument as SpreadsheetDocument);

@@ -7,13 +7,13 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// The bridge between the part writers and readers and the AutoIo JSON serializers (the
-    /// style, cell type and sheet style models): a writes a model through its serializer as one
-    /// JSON value of a part writer; b reads one model value with its reader, under a fresh reader
+    /// style, cell type and sheet style models): WriteModel writes a model through its serializer as one
+    /// JSON value of a part writer; ReadModel reads one model value with its reader, under a fresh reader
     /// context that collects the unknown properties and reports the errors of that value.
     /// </summary>
     internal static class GeneratedJsonBridge
     {
-        public static void a<T>(JsonWriterBase writer, T value, Action<JsonWriter, T> write)
+        public static void WriteModel<T>(JsonWriterBase writer, T value, Action<JsonWriter, T> write)
         {
             using (StringWriter text = new StringWriter(CultureInfo.InvariantCulture))
             {
@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        public static T b<T>(JsonReader reader, Func<JsonReader, ChartReadContext, T> read)
+        public static T ReadModel<T>(JsonReader reader, Func<JsonReader, ChartReadContext, T> read)
         {
             return read(reader, new ChartReadContext());
         }

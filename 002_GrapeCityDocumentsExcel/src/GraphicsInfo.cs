@@ -31,15 +31,15 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
-    /// The theme of a workbook as the workbook reaches it: the current theme (agh), a new theme
-    /// taken (agg), and the theme read again from the document after it was replaced (agi).
+    /// The theme of a workbook as the workbook reaches it: the current theme (GetTheme), a new theme
+    /// taken (SetTheme), and the theme read again from the document after it was replaced (Reload).
     /// </summary>
     internal interface IThemeAccess
     {
-        ITheme agh();
+        ITheme GetTheme();
 
-        void agg(ITheme theme);
+        void SetTheme(ITheme theme);
 
-        void agi();
+        void Reload();
     }
 }

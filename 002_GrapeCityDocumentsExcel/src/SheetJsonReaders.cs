@@ -349,7 +349,7 @@ namespace GrapeCity.Documents.Excel
                   range = JsonHelper.z(reader);
                   continue;
                 case "style":
-                  styleData = GeneratedJsonBridge.b<GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData>(reader, new Func<Newtonsoft.Json.JsonReader, ChartReadContext, GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData>(CellTypeReader.e));
+                  styleData = GeneratedJsonBridge.ReadModel<GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData>(reader, new Func<Newtonsoft.Json.JsonReader, ChartReadContext, GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData>(CellTypeReader.e));
                   continue;
                 default:
                   continue;
@@ -1337,7 +1337,7 @@ namespace GrapeCity.Documents.Excel
               hasInfo = true;
               continue;
             case "cellType":
-              GrapeCity.Documents.Excel.AutoIo.Styles.CellStyle cellType = GeneratedJsonBridge.b<GrapeCity.Documents.Excel.AutoIo.Styles.CellStyle>(reader, CellTypeReader.bg);
+              GrapeCity.Documents.Excel.AutoIo.Styles.CellStyle cellType = GeneratedJsonBridge.ReadModel<GrapeCity.Documents.Excel.AutoIo.Styles.CellStyle>(reader, CellTypeReader.bg);
               // A cell type alone does not set hasInfo, so a column with only a cellType is not
               // stored.
               info.k = cellType;

@@ -30,9 +30,9 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
-    /// The theme access of a public workbook (Workbook.ThemeAccess): agh the current theme (the
-    /// document's theme model, one Theme for it until the model changes), agg a theme taken (its
-    /// model becomes the document's theme), agi the theme read again from the document (after the
+    /// The theme access of a public workbook (Workbook.ThemeAccess): GetTheme the current theme (the
+    /// document's theme model, one Theme for it until the model changes), SetTheme a theme taken (its
+    /// model becomes the document's theme), Reload the theme read again from the document (after the
     /// document was replaced by an open).
     /// </summary>
     internal sealed class bfy : IThemeAccess
@@ -45,7 +45,7 @@ namespace GrapeCity.Documents.Excel
             this.workbook = workbook;
         }
 
-        public ITheme agh()
+        public ITheme GetTheme()
         {
             Theme2 model = this.workbook.Model.Events.ss.vh;
             if (this.current == null || this.current.Model != model)
@@ -55,14 +55,14 @@ namespace GrapeCity.Documents.Excel
             return this.current;
         }
 
-        public void agg(ITheme theme)
+        public void SetTheme(ITheme theme)
         {
             Theme taken = (Theme)theme;
             this.workbook.Model.Events.ss.vh = taken.Model;
             this.current = taken;
         }
 
-        public void agi()
+        public void Reload()
         {
             this.current = null;
         }

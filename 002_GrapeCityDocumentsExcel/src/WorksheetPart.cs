@@ -1171,7 +1171,7 @@ namespace GrapeCity.Documents.Excel
                         if (type != null)
                         {
                             a.WritePropertyName2("cellType");
-                            GeneratedJsonBridge.a<CellStyle>(a, type, StyleJsonSerializer.WriteCellTypeOptions);
+                            GeneratedJsonBridge.WriteModel<CellStyle>(a, type, StyleJsonSerializer.WriteCellTypeOptions);
                         }
                     }
 
@@ -1247,7 +1247,7 @@ namespace GrapeCity.Documents.Excel
             CellStyleData styleData = WorksheetStyleConverter.BuildWorksheetStyle(ws.CellStyles.d, ws.CellType, defaultStyle, bookInfo, null);
             WorksheetStyleConverter.NormalizeWorksheetStyle(styleData);
 
-            GeneratedJsonBridge.a<CellStyleData>(a, styleData, StyleJsonSerializer.WriteCellStyle);
+            GeneratedJsonBridge.WriteModel<CellStyleData>(a, styleData, StyleJsonSerializer.WriteCellStyle);
         }
 
         void SerializeColumnOption(ImageCache2 a, JsonWriterBase b)
@@ -1389,7 +1389,7 @@ namespace GrapeCity.Documents.Excel
                             CellStyleData dataModel = WorksheetStyleConverter.BuildWorksheetStyle(stl.Data, stl.NumberFormat, stl.Style, bookInfo, null);
                             dataModel.at = stl.IsDefault;
                             output.WritePropertyName2("style");
-                            GeneratedJsonBridge.a<CellStyleData>(output, dataModel, StyleJsonSerializer.WriteCellStyle);
+                            GeneratedJsonBridge.WriteModel<CellStyleData>(output, dataModel, StyleJsonSerializer.WriteCellStyle);
                         }
 
                         output.EndObject();

@@ -19,31 +19,31 @@ namespace GrapeCity.Documents.Tests.Excel.Json
             MarkupElement holder = new MarkupElement(null);
             MarkupElement.AddChildren(holder, JToken.Parse(json));
             var choice = Assert.Single(holder.Elements(e => new AlternateContentChoice(e)));
-            Assert.Equal("Choice", choice.c);
-            var controls = Assert.Single(choice.d);
-            Assert.Equal("controls", controls.h);
-            var inner = Assert.Single(Assert.Single(controls.g).j);
-            var control = Assert.Single(inner.g);
-            Assert.Equal("control", control.i);
-            Assert.Equal(1025, control.e.e());
-            Assert.Equal("Check Box 1", control.f);
-            Assert.Equal("rId3", control.g);
-            var properties = Assert.Single(control.h);
-            Assert.Equal("controlPr", properties.l);
-            Assert.Equal("0", properties.f);
-            Assert.Equal("1", properties.h);
-            Assert.Null(properties.g);
-            var anchor = Assert.Single(properties.k).a;
-            Assert.Equal("anchor", anchor.h);
-            Assert.Equal("1", anchor.e);
-            Assert.Collection(anchor.g,
+            Assert.Equal("Choice", choice.Name);
+            var controls = Assert.Single(choice.Controls);
+            Assert.Equal("controls", controls.Name);
+            var inner = Assert.Single(Assert.Single(controls.AlternateContents).Choices);
+            var control = Assert.Single(inner.Controls);
+            Assert.Equal("control", control.Name);
+            Assert.Equal(1025, control.ShapeId.Value());
+            Assert.Equal("Check Box 1", control.ControlName);
+            Assert.Equal("rId3", control.RelationshipId);
+            var properties = Assert.Single(control.Properties);
+            Assert.Equal("controlPr", properties.Name);
+            Assert.Equal("0", properties.Locked);
+            Assert.Equal("1", properties.Print);
+            Assert.Null(properties.DefaultSize);
+            var anchor = Assert.Single(properties.Children).Element;
+            Assert.Equal("anchor", anchor.Name);
+            Assert.Equal("1", anchor.MoveWithCells);
+            Assert.Collection(anchor.Markers,
                 from =>
                 {
-                    Assert.Equal("from", from.i);
-                    Assert.Equal(new[] { "col", "colOff", "row" }, from.h.ConvertAll(m => m.l));
-                    Assert.Equal(new int?[] { 2, 9525, 4 }, from.h.ConvertAll(m => Assert.Single(m.k).e()));
+                    Assert.Equal("from", from.Name);
+                    Assert.Equal(new[] { "col", "colOff", "row" }, from.Children.ConvertAll(m => m.Name));
+                    Assert.Equal(new int?[] { 2, 9525, 4 }, from.Children.ConvertAll(m => Assert.Single(m.Children).Number()));
                 },
-                to => Assert.Equal("to", to.i));
+                to => Assert.Equal("to", to.Name));
         }
     }
 }
