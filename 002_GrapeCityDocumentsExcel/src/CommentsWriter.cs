@@ -84,9 +84,9 @@ internal static class CommentsWriter
             string cellRef = CellReferenceHelper.e(comment.h.h) + (comment.h.g + 1);
             writer.WriteAttributeString("ref", cellRef);
             writer.WriteAttributeString("authorId", comment.i.ToString(FormatContext.e));
-            if (comment.k.HasValue)
+            if (comment.ShapeId.HasValue)
             {
-                writer.WriteAttributeString("shapeId", comment.k.Value.ToString(FormatContext.e));
+                writer.WriteAttributeString("shapeId", comment.ShapeId.Value.ToString(FormatContext.e));
             }
             writer.WriteStartElement("text");
             CommentRunsWriter.WriteRuns(writer, comment.l);

@@ -2,31 +2,31 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// The widths of a digit of the workbook's default font that the style sheet has measured:
-    /// the font they belong to (a name, b size, c bold, d italic; another font discards them) and
-    /// the widths by target (e pixel digit width, f pixel font width, g and h the same for the
+    /// the font they belong to (name, size, bold, italic; another font discards them) and
+    /// the widths by target (pixel digit width, pixel font width, and the same two for the
     /// other targets), zero while not measured.
     /// </summary>
     internal sealed class DigitWidthCache
     {
-        public string a;
+        public string FontName;
 
-        public double b;
+        public double FontSize;
 
-        public bool c;
+        public bool Bold;
 
-        public bool d;
+        public bool Italic;
 
-        public double e;
+        public double PixelDigitWidth;
 
-        public double f;
+        public double PixelFontWidth;
 
-        public double g;
+        public double DigitWidth;
 
-        public double h;
+        public double FontWidth;
 
         public override string ToString()
         {
-            return $"{a} {b}{(c ? " bold" : string.Empty)}{(d ? " italic" : string.Empty)}";
+            return $"{FontName} {FontSize}{(Bold ? " bold" : string.Empty)}{(Italic ? " italic" : string.Empty)}";
         }
     }
 }

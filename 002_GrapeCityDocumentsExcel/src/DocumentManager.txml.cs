@@ -208,7 +208,7 @@ namespace GrapeCity.Documents.Excel
                         }
                     case "shapeId":
                         {
-                            comment.k = reader.ReadContentAsInt();
+                            comment.ShapeId = reader.ReadContentAsInt();
                             break;
                         }
                     case "uid":

@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>_rvRel:LocalImageIdentifier</summary>
         public int d;
         /// <summary>CalcOrigin</summary>
-        public int e;
+        public int CalcOrigin;
         /// <summary>Text</summary>
         public string f;
         private int sizing;
@@ -42,9 +42,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>WebImageIdentifier</summary>
         public int i;
         /// <summary>CalcOrigin</summary>
-        public int j;
+        public int CalcOrigin;
         /// <summary>ComputedImage</summary>
-        public bool k;
+        public bool IsComputed;
         /// <summary>ImageSizing</summary>
         public int l;
         /// <summary>ImageHeight (sizing 3)</summary>

@@ -97,7 +97,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// A classic comment (a note) of a cell as the comments part holds it: its cell (h), the index
     /// of its author in the sheet's author list (i), the id of the threaded comment it stands for
-    /// (j, uid), the id of its VML shape (k, shapeId), its text runs (l) and the options of its
+    /// (j, uid), the id of its VML shape (ShapeId), its text runs (l) and the options of its
     /// shape as the JSON form keeps them.
     /// </summary>
     internal class LegacyComment : Drawing.IComment2
@@ -109,7 +109,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>uid</summary>
         public string j;
         /// <summary>shapeId</summary>
-        public int? k;
+        public int? ShapeId;
         /// <summary>the text runs</summary>
         public IList<RichTextRun> l = new List<RichTextRun>();
 

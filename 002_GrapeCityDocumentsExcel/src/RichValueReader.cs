@@ -331,9 +331,9 @@ internal class PermissionFlags
         {
             CellRecord richValue = new CellRecord(a);
             richValue.Values.Add(b.i.ToString());
-            richValue.Values.Add(b.j.ToString());
+            richValue.Values.Add(b.CalcOrigin.ToString());
             // Written as "1" or "0" to match the "b" code of ComputedImage.
-            richValue.Values.Add(b.k ? "1" : "0");
+            richValue.Values.Add(b.IsComputed ? "1" : "0");
             if (b.l == 3)
             {
                 if (b.m.HasValue)
@@ -366,7 +366,7 @@ internal class PermissionFlags
         {
             CellRecord richValue = new CellRecord(a);
             richValue.Values.Add(b.d.ToString());
-            richValue.Values.Add(b.e.ToString());
+            richValue.Values.Add(b.CalcOrigin.ToString());
             if (b.f != null)
             {
                 richValue.Values.Add(b.f);

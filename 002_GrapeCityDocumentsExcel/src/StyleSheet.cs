@@ -108,13 +108,13 @@ namespace GrapeCity.Documents.Excel
             FontInfo2 font = this.GetFormatAt(0).Font;
             // The cache is tied to the default font's name, size, bold and italic. Any change to
             // them discards every cached width.
-            if (this.digitWidthCache == null || this.digitWidthCache.a != font.ncu || this.digitWidthCache.b != font.r || this.digitWidthCache.c != font.h || this.digitWidthCache.d != font.i)
+            if (this.digitWidthCache == null || this.digitWidthCache.FontName != font.ncu || this.digitWidthCache.FontSize != font.r || this.digitWidthCache.Bold != font.h || this.digitWidthCache.Italic != font.i)
             {
                 this.digitWidthCache = new DigitWidthCache();
-                this.digitWidthCache.a = font.ncu;
-                this.digitWidthCache.b = font.r;
-                this.digitWidthCache.c = font.h;
-                this.digitWidthCache.d = font.i;
+                this.digitWidthCache.FontName = font.ncu;
+                this.digitWidthCache.FontSize = font.r;
+                this.digitWidthCache.Bold = font.h;
+                this.digitWidthCache.Italic = font.i;
             }
             double result;
             if (target == RenderTarget.Pixel)
@@ -123,71 +123,71 @@ namespace GrapeCity.Documents.Excel
                 {
                     // Zero means not yet measured. Pixel widths are truncated to whole pixels, and
                     // other targets keep the fractional value.
-                    if (this.digitWidthCache.f > 0.0)
+                    if (this.digitWidthCache.PixelFontWidth > 0.0)
                     {
-                        return this.digitWidthCache.f;
+                        return this.digitWidthCache.PixelFontWidth;
                     }
                     // Pixel font widths are truncated to an int before caching.
-                    this.digitWidthCache.f = (int)FontMetrics.GetFontWidth(font.ncu, font.r, target);
-                    result = this.digitWidthCache.f;
+                    this.digitWidthCache.PixelFontWidth = (int)FontMetrics.GetFontWidth(font.ncu, font.r, target);
+                    result = this.digitWidthCache.PixelFontWidth;
                 }
                 else
                 {
-                    if (this.digitWidthCache.e > 0.0)
+                    if (this.digitWidthCache.PixelDigitWidth > 0.0)
                     {
-                        return this.digitWidthCache.e;
+                        return this.digitWidthCache.PixelDigitWidth;
                     }
                     // The measurer is tried first, then the graphics context, then static font
                     // metrics.
                     if (this.Calculator != null)
                     {
-                        this.digitWidthCache.e = (int)this.Calculator.MeasureText(font.ncu, font.r, font.h, font.i).Width;
+                        this.digitWidthCache.PixelDigitWidth = (int)this.Calculator.MeasureText(font.ncu, font.r, font.h, font.i).Width;
                     }
                     else if (graphics != null)
                     {
                         TextFormatInfo textFormat = new TextFormatInfo
                         {
-                            FontFamily = this.digitWidthCache.a,
-                            FontSize = this.digitWidthCache.b,
-                            Bold = this.digitWidthCache.c,
-                            Italic = this.digitWidthCache.d
+                            FontFamily = this.digitWidthCache.FontName,
+                            FontSize = this.digitWidthCache.FontSize,
+                            Bold = this.digitWidthCache.Bold,
+                            Italic = this.digitWidthCache.Italic
                         };
                         double digitWidth = graphics.GetDigitWidth(textFormat);
-                        this.digitWidthCache.e = (int)digitWidth;
+                        this.digitWidthCache.PixelDigitWidth = (int)digitWidth;
                     }
                     else
                     {
-                        this.digitWidthCache.e = (int)FontMetrics.ComputeFontWidth(font.ncu, font.r, target);
+                        this.digitWidthCache.PixelDigitWidth = (int)FontMetrics.ComputeFontWidth(font.ncu, font.r, target);
                     }
-                    result = this.digitWidthCache.e;
+                    result = this.digitWidthCache.PixelDigitWidth;
                 }
             }
             else if (useFontWidth)
             {
-                if (this.digitWidthCache.h > 0.0)
+                if (this.digitWidthCache.FontWidth > 0.0)
                 {
-                    return this.digitWidthCache.h;
+                    return this.digitWidthCache.FontWidth;
                 }
-                this.digitWidthCache.h = FontMetrics.GetFontWidth(font.ncu, font.r, target);
-                result = this.digitWidthCache.h;
+                this.digitWidthCache.FontWidth = FontMetrics.GetFontWidth(font.ncu, font.r, target);
+                result = this.digitWidthCache.FontWidth;
             }
             else
             {
-                if (this.digitWidthCache.g > 0.0)
+                if (this.digitWidthCache.DigitWidth > 0.0)
                 {
-                    return this.digitWidthCache.g;
+                    return this.digitWidthCache.DigitWidth;
                 }
                 // Non-pixel targets use Evaluator instead of Calculator and never consult the
                 // graphics context.
                 if (this.Evaluator != null)
                 {
-                    this.digitWidthCache.g = this.Evaluator.MeasureText(font.ncu, font.r, font.h, font.i).Width;
+                    this.digitWidthCache.DigitWidth = this.Evaluator.MeasureText(font.ncu, font.r, font.h, font.i).Width;
                 }
                 else
                 {
-                    this.digitWidthCache.g = FontMetrics.ComputeFontWidth(font.ncu, font.r, target);
+                    this.digitWidthCache.DigitWidth = FontMetrics.ComputeFontWidth(font.ncu, font.r, target);
                 }
-                result = this.digitWidthCache.g;
+                result = this.digitWidthCache.DigitWidth;
             }
             Logger.LogDebug("GetDigitWidthOfDefaultStyle GraphicsType: " + target.ToString(), new object[0]);
             Logger.LogDebug("GetDigitWidthOfDefaultStyle DefaultFont: {Font}", new object[]
