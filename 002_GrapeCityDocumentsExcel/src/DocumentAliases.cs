@@ -1,4 +1,4 @@
-// Joins to the workbook document and sheet interfaces (GrapeCity.Documents.Excel.5.cs: IWorkbookDocument):
+// Joins to the workbook document and sheet interfaces (IWorksheetOperations.cs: IWorkbookDocument):
 // ICoreHost (a sheet's workbook as TableManager, PivotTable2, PivotLayoutEngine, FilterContext,
 // the drawing hosts and the template nodes name it) is IWorkbookDocument: IWorksheet2.Workbook
 // gives an IWorkbookDocument, and PivotTable2.cs:2350 takes Sheet.Workbook as an ICoreHost; the
