@@ -68,7 +68,7 @@ namespace GrapeCity.Documents.Excel
 					{
 						// A whole-row range is treated as 16384 columns, so every sheet column
 						// gets an entry.
-						columnCount = 16384;
+						columnCount = CalcOperand.MaxColumns;
 					}
 					for (int i = 0; i < columnCount; i++)
 					{

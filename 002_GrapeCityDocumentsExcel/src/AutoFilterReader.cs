@@ -75,7 +75,7 @@ namespace GrapeCity.Documents.Excel
                         this.autoFilter.IsDirty = true;
                     }
                     // Passes the full sheet extent of 1048576 rows by 16384 columns.
-                    osRow.Intersect(new CellRange5(0, 0, 1048576, 16384));
+                    osRow.Intersect(new CellRange5(0, 0, CalcOperand.MaxRows, CalcOperand.MaxColumns));
                     this.autoFilter.Range = osRow;
                 }
             }

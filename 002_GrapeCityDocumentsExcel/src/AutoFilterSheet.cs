@@ -305,7 +305,7 @@ namespace GrapeCity.Documents.Excel
             sheet.um(new IndexSpan[] { rows }, false);
             // The column count of 16384 spans every sheet column. Formula processing is then
             // called over the data that falls in the re-shown rows.
-            CellRange5 dataRange = sheet.GetUsedRange(UsedRangeType.Data, new CellRange5(rows.iux, 0, rows.c, 16384), ExportMode.Default, false);
+            CellRange5 dataRange = sheet.GetUsedRange(UsedRangeType.Data, new CellRange5(rows.iux, 0, rows.c, CalcOperand.MaxColumns), ExportMode.Default, false);
             if (!dataRange.IsEmpty)
             {
                 sheet.Formulas.jr(dataRange);

@@ -930,7 +930,7 @@ namespace GrapeCity.Documents.Excel
         System.Collections.Generic.IList<ConditionalFormat2> bv => this.Rules;
 
         /// <summary>The cells the rules cover within the whole sheet (the sheet's used range counts them).</summary>
-        CellRange5 UsedRange => this.GetUsedRange(new CellRange5(0, 0, 1048576, 16384));
+        CellRange5 UsedRange => this.GetUsedRange(new CellRange5(0, 0, CalcOperand.MaxRows, CalcOperand.MaxColumns));
     }
 
     /// <summary>
@@ -956,7 +956,7 @@ namespace GrapeCity.Documents.Excel
 
         RangeMap<int> CellIndexMap => this.RangeIndexes;
 
-        CellRange5 UsedRange => this.GetUsedRange(new CellRange5(0, 0, 1048576, 16384));
+        CellRange5 UsedRange => this.GetUsedRange(new CellRange5(0, 0, CalcOperand.MaxRows, CalcOperand.MaxColumns));
     }
 
     internal partial interface IDataValidation
@@ -971,7 +971,7 @@ namespace GrapeCity.Documents.Excel
 
         System.Collections.Generic.IList<DataValidationRule> Validations => this.Rules;
 
-        CellRange5 UsedRange => this.GetUsedRange(new CellRange5(0, 0, 1048576, 16384));
+        CellRange5 UsedRange => this.GetUsedRange(new CellRange5(0, 0, CalcOperand.MaxRows, CalcOperand.MaxColumns));
 
         void AddValidation(GrapeCity.Documents.Excel.ValidationType type, ValidationAlertStyle2 alertStyle, ValidationOperator2 validationOperator, object formula1, object formula2, System.Collections.Generic.IEnumerable<CellRange5> areas)
             => this.Add(type, alertStyle, validationOperator, formula1, formula2, areas);

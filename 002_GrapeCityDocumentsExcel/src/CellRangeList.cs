@@ -116,7 +116,7 @@ namespace GrapeCity.Documents.Excel
         int columnCount = run.d;
         // A full-width 16384-column run is mapped to -1, which Normalize then turns into a
         // whole-column span. Full-height 1048576-row bands are treated the same way.
-        if (column == 0 && columnCount == 16384)
+        if (column == 0 && columnCount == CalcOperand.MaxColumns)
         {
           column = -1;
           columnCount = -1;
@@ -125,7 +125,7 @@ namespace GrapeCity.Documents.Excel
         {
           int row = run.e[bandIndex].iux;
           int rowCount = run.e[bandIndex].c;
-          if (row == 0 && rowCount == 1048576)
+          if (row == 0 && rowCount == CalcOperand.MaxRows)
           {
             row = -1;
             rowCount = -1;

@@ -156,7 +156,7 @@ namespace GrapeCity.Documents.Excel
             {
                 var spillInfo = Sheet.SpillStore.GetOccupiedRegion();
                 // The range tested is the whole column: one column wide and 1048576 rows tall.
-                if (spillInfo != null && !spillInfo.j && spillInfo.r(new CellRange5(0, StoreIndex, 1048576, 1)))
+                if (spillInfo != null && !spillInfo.j && spillInfo.r(new CellRange5(0, StoreIndex, CalcOperand.MaxRows, 1)))
                     useSpill = true;
             }
 

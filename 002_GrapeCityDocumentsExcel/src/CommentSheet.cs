@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// Searches the whole grid of 1048576 rows by 16384 columns.
     /// </summary>
-    public CellRange5 UsedRange => this.GetUsedRange(new CellRange5(0, 0, 1048576, 16384));
+    public CellRange5 UsedRange => this.GetUsedRange(new CellRange5(0, 0, CalcOperand.MaxRows, CalcOperand.MaxColumns));
 
     /// <summary>
     /// The counts are End minus Start, not End minus Start plus 1. For example, rows 3..5 give
@@ -211,7 +211,7 @@ namespace GrapeCity.Documents.Excel
       int rowOffset = row - source.Row;
       int columnOffset = column - source.Column;
       // Clamps the width so that source.Column + index never passes the last column, 16383.
-      int columnCount = Math.Min(16384 - source.Column, source.ColumnCount);
+      int columnCount = Math.Min(CalcOperand.MaxColumns - source.Column, source.ColumnCount);
       RangeMap<int> columnBands = this.Comments.f.Transpose();
       // Moving left or in place walks columns forward, and moving right walks them backward.
       // Together with the row order in CopySpan, this means an overlapping copy on the same sheet
