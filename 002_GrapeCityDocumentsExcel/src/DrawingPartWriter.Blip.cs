@@ -5,14 +5,14 @@ using DrawingContext = GrapeCity.Documents.Excel.Drawing.DrawingContext;
 
 namespace GrapeCity.Documents.Excel
 {
-    /// <summary>The drawing part writer's picture fill (a:blipFill) under the letter the part writer calls it by.</summary>
+    /// <summary>The drawing part writer's picture fill (a:blipFill).</summary>
     internal partial class DrawingPartWriter
     {
         /// <summary>
         /// blipFill: dpi and rotWithShape, the blip (its relationship id, its effects and
         /// extensions), the source rectangle, then the tiling or the stretch.
         /// </summary>
-        internal static void ju(XmlWriter writer, string prefix, string localName, string ns, BlipFill fill, DrawingContext context)
+        internal static void WriteBlipFill(XmlWriter writer, string prefix, string localName, string ns, BlipFill fill, DrawingContext context)
         {
             WriteStartElement(writer, prefix, localName, ns);
             if (fill.e.HasValue)
@@ -109,8 +109,8 @@ namespace GrapeCity.Documents.Excel
                 {
                     writer.WriteAttributeString("useA", "0");
                 }
-                ag(writer, "a", "clrFrom", ANamespaceUri, blip.af.d);
-                ag(writer, "a", "clrTo", ANamespaceUri, blip.af.e);
+                WriteColorElement(writer, "a", "clrFrom", ANamespaceUri, blip.af.d);
+                WriteColorElement(writer, "a", "clrTo", ANamespaceUri, blip.af.e);
                 writer.WriteEndElement();
             }
             if (blip.aj != null)
@@ -127,7 +127,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (blip.ao != null)
             {
-                w(writer, "a", "extLst", ANamespaceUri, blip.ao, context);
+                WriteExtensionList(writer, "a", "extLst", ANamespaceUri, blip.ao, context);
             }
             writer.WriteEndElement();
         }

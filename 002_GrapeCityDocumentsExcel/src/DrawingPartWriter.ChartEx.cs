@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Excel
             /// chartSpace. With no prefix and namespace given the part's elements go in the chartex
             /// namespace under cx, the DrawingML and relationship namespaces declared on it.
             /// </summary>
-            internal static void cs(XmlWriter writer, string prefix, string localName, string ns, M.ChartDocument chart)
+            internal static void WriteChartSpace(XmlWriter writer, string prefix, string localName, string ns, M.ChartDocument chart)
             {
                 if (string.IsNullOrEmpty(prefix) && string.IsNullOrEmpty(ns))
                 {

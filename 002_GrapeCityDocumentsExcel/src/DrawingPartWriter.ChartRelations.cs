@@ -6,7 +6,7 @@ using GrapeCity.Documents.Excel.Drawing.OOModels;
 
 namespace GrapeCity.Documents.Excel
 {
-    /// <summary>The relations of a chart part, under the letter the part writer calls them by.</summary>
+    /// <summary>The relations of a chart part.</summary>
     internal partial class DrawingPartWriter
     {
         /// <summary>
@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Excel
         /// walls, series, points, labels) is found. isEx: the part is an extended chart; its
         /// model is walked the same way.
         /// </summary>
-        internal static List<CacheKey> pa(ChartDocument chart, bool isEx)
+        internal static List<CacheKey> GetChartRelations(ChartDocument chart, bool isEx)
         {
             List<CacheKey> list = new List<CacheKey>();
             if (chart == null)

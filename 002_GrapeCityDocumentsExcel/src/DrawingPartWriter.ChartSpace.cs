@@ -9,9 +9,9 @@ namespace GrapeCity.Documents.Excel
     /// The chart part (xl/charts/chartN.xml): a chart document's chartSpace written over the model
     /// the document holds, in the element and attribute names the chart part reader reads each
     /// member by (ChartXmlReader*.cs), in the schema's order. Shape and text properties (c:spPr,
-    /// c:txPr, c:rich) are written by the part writer's own writers (lk, WriteBodyProperties).
+    /// c:txPr, c:rich) are written by the part writer's own writers (WriteShapeProperties, WriteBodyProperties).
     /// Extension lists and members no reader names are left out, and so is the external data
-    /// (c:externalData r:id): the chart's relationships (pa) hold none to the embedded workbook,
+    /// (c:externalData r:id): the chart's relationships (GetChartRelations) hold none to the embedded workbook,
     /// so its id would point at nothing.
     /// </summary>
     internal partial class DrawingPartWriter
@@ -20,7 +20,7 @@ namespace GrapeCity.Documents.Excel
         /// chartSpace. With no prefix and namespace given the part's elements go in the chart
         /// namespace under c, the DrawingML and relationship namespaces declared on it.
         /// </summary>
-        internal static void fu(XmlWriter writer, string prefix, string localName, string ns, M.ChartDocument chart)
+        internal static void WriteChartSpace(XmlWriter writer, string prefix, string localName, string ns, M.ChartDocument chart)
         {
             if (string.IsNullOrEmpty(prefix) && string.IsNullOrEmpty(ns))
             {
@@ -82,7 +82,7 @@ namespace GrapeCity.Documents.Excel
             c.TextProperties("txPr", chart.ah);
             if (chart.ak != null && chart.ak.c != null && !string.IsNullOrEmpty(chart.ak.d))
             {
-                // The chart drawing's relationship (pa, WritePackageRelationships) has this id.
+                // The chart drawing's relationship (GetChartRelations, WritePackageRelationships) has this id.
                 c.Start("userShapes");
                 writer.WriteAttributeString("r", "id", RelationshipNamespace, chart.ak.d);
                 writer.WriteEndElement();
@@ -152,7 +152,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (properties != null)
                 {
-                    lk(this.w, this.p, "spPr", this.ns, properties, null, false);
+                    WriteShapeProperties(this.w, this.p, "spPr", this.ns, properties, null, false);
                 }
             }
 

@@ -5,15 +5,14 @@ using GrapeCity.Documents.Excel.Drawing.OOModels;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// The drawing part writer's chart style part (cs:chartStyle) under the letter the chart part
-    /// writer calls it by: the style's id, then one style entry for each chart element the style
+    /// The drawing part writer's chart style part (cs:chartStyle): the style's id, then one style entry for each chart element the style
     /// has, in the order the chart style reader knows them (ChartXmlReader.NonVisual.cs), with the marker
     /// layout of data points among them.
     /// </summary>
     internal partial class DrawingPartWriter
     {
         /// <summary>chartStyle: the id and the entries of the elements.</summary>
-        internal static void hh(XmlWriter writer, string prefix, string localName, string ns, ChartStyle style)
+        internal static void WriteChartStyleElement(XmlWriter writer, string prefix, string localName, string ns, ChartStyle style)
         {
             WriteStartElement(writer, prefix, localName, ns);
             writer.WriteAttributeString("id", style.bq.ToString(CultureInfo.InvariantCulture));

@@ -6,14 +6,13 @@ using DrawingContext = GrapeCity.Documents.Excel.Drawing.DrawingContext;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// The drawing part writer's effect container (a:effectDag, and the a:cont it nests) under the
-    /// letter the part writer calls it by: each effect the container holds, written back with the
+    /// The drawing part writer's effect container (a:effectDag, and the a:cont it nests): each effect the container holds, written back with the
     /// attributes and children the chart part reader's effect parsers take from it.
     /// </summary>
     internal partial class DrawingPartWriter
     {
         /// <summary>effectDag (or cont): the container's type and name, then its effects in the order the container keeps them.</summary>
-        internal static void kb(XmlWriter writer, string prefix, string localName, string ns, EffectContainer container, DrawingContext context)
+        internal static void WriteEffectDag(XmlWriter writer, string prefix, string localName, string ns, EffectContainer container, DrawingContext context)
         {
             WriteStartElement(writer, prefix, localName, ns);
             if (container.bk != EffectContainerType.sib)
@@ -26,7 +25,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (container.ag != null)
             {
-                kb(writer, "a", "cont", ANamespaceUri, container.ag, context);
+                WriteEffectDag(writer, "a", "cont", ANamespaceUri, container.ag, context);
             }
             if (container.ah != null)
             {
@@ -42,14 +41,14 @@ namespace GrapeCity.Documents.Excel
             WriteEmptyEffect(writer, "alphaFloor", container.ak);
             if (container.al != null)
             {
-                ag(writer, "a", "alphaInv", ANamespaceUri, container.al);
+                WriteColorElement(writer, "a", "alphaInv", ANamespaceUri, container.al);
             }
             if (container.am != null)
             {
                 WriteStartElement(writer, "a", "alphaMod", ANamespaceUri);
                 if (container.am.b != null)
                 {
-                    kb(writer, "a", "cont", ANamespaceUri, container.am.b, context);
+                    WriteEffectDag(writer, "a", "cont", ANamespaceUri, container.am.b, context);
                 }
                 writer.WriteEndElement();
             }
@@ -81,7 +80,7 @@ namespace GrapeCity.Documents.Excel
                 writer.WriteAttributeString("blend", container.ar.b);
                 if (container.ar.c != null)
                 {
-                    kb(writer, "a", "cont", ANamespaceUri, container.ar.c, context);
+                    WriteEffectDag(writer, "a", "cont", ANamespaceUri, container.ar.c, context);
                 }
                 writer.WriteEndElement();
             }
@@ -102,13 +101,13 @@ namespace GrapeCity.Documents.Excel
                 {
                     writer.WriteAttributeString("useA", "0");
                 }
-                ag(writer, "a", "clrFrom", ANamespaceUri, container.at.d);
-                ag(writer, "a", "clrTo", ANamespaceUri, container.at.e);
+                WriteColorElement(writer, "a", "clrFrom", ANamespaceUri, container.at.d);
+                WriteColorElement(writer, "a", "clrTo", ANamespaceUri, container.at.e);
                 writer.WriteEndElement();
             }
             if (container.au != null)
             {
-                ag(writer, "a", "clrRepl", ANamespaceUri, container.au);
+                WriteColorElement(writer, "a", "clrRepl", ANamespaceUri, container.au);
             }
             if (container.av != null)
             {
@@ -264,27 +263,27 @@ namespace GrapeCity.Documents.Excel
         {
             if (noFill != null)
             {
-                jj(writer, "a", "noFill", ANamespaceUri, noFill);
+                WriteNoFill(writer, "a", "noFill", ANamespaceUri, noFill);
             }
             else if (solid != null)
             {
-                jk(writer, "a", "solidFill", ANamespaceUri, solid);
+                WriteSolidFill(writer, "a", "solidFill", ANamespaceUri, solid);
             }
             else if (gradient != null)
             {
-                jp(writer, "a", "gradFill", ANamespaceUri, gradient);
+                WriteGradientFill(writer, "a", "gradFill", ANamespaceUri, gradient);
             }
             else if (picture != null)
             {
-                ju(writer, "a", "blipFill", ANamespaceUri, picture, context);
+                WriteBlipFill(writer, "a", "blipFill", ANamespaceUri, picture, context);
             }
             else if (pattern != null)
             {
-                jv(writer, "a", "pattFill", ANamespaceUri, pattern);
+                WritePatternFill(writer, "a", "pattFill", ANamespaceUri, pattern);
             }
             else if (group != null)
             {
-                jw(writer, "a", "grpFill", ANamespaceUri, group);
+                WriteGroupFill(writer, "a", "grpFill", ANamespaceUri, group);
             }
         }
     }

@@ -5,11 +5,11 @@ using DrawingContext = GrapeCity.Documents.Excel.Drawing.DrawingContext;
 
 namespace GrapeCity.Documents.Excel
 {
-    /// <summary>The drawing part writer's effect list (a:effectLst) under the letter the part writer calls it by.</summary>
+    /// <summary>The drawing part writer's effect list (a:effectLst).</summary>
     internal partial class DrawingPartWriter
     {
         /// <summary>effectLst: blur, fill overlay, glow, inner shadow, outer shadow, preset shadow, reflection and soft edge, in the schema's order.</summary>
-        internal static void ke(XmlWriter writer, string prefix, string localName, string ns, EffectList effects, DrawingContext context)
+        internal static void WriteEffectList(XmlWriter writer, string prefix, string localName, string ns, EffectList effects, DrawingContext context)
         {
             WriteStartElement(writer, prefix, localName, ns);
             if (effects.i != null)

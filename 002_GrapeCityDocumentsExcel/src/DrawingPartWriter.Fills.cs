@@ -5,13 +5,12 @@ using GrapeCity.Documents.Excel.Drawing.OOModels;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// The drawing part writer's fills (noFill, solidFill, gradFill, pattFill, grpFill) under the
-    /// letters the part writer calls them by.
+    /// The drawing part writer's fills (noFill, solidFill, gradFill, pattFill, grpFill).
     /// </summary>
     internal partial class DrawingPartWriter
     {
         /// <summary>An element holding a colour (a:highlight, a:buClr, a:fgClr ...).</summary>
-        internal static void ag(XmlWriter writer, string prefix, string localName, string ns, ColorChoice color)
+        internal static void WriteColorElement(XmlWriter writer, string prefix, string localName, string ns, ColorChoice color)
         {
             WriteStartElement(writer, prefix, localName, ns);
             WriteColor(writer, color);
@@ -19,21 +18,21 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>noFill</summary>
-        internal static void jj(XmlWriter writer, string prefix, string localName, string ns, AxisLineFormat fill)
+        internal static void WriteNoFill(XmlWriter writer, string prefix, string localName, string ns, AxisLineFormat fill)
         {
             WriteStartElement(writer, prefix, localName, ns);
             writer.WriteEndElement();
         }
 
         /// <summary>grpFill: the shape takes its group's fill.</summary>
-        internal static void jw(XmlWriter writer, string prefix, string localName, string ns, GroupFill fill)
+        internal static void WriteGroupFill(XmlWriter writer, string prefix, string localName, string ns, GroupFill fill)
         {
             WriteStartElement(writer, prefix, localName, ns);
             writer.WriteEndElement();
         }
 
         /// <summary>solidFill: its colour.</summary>
-        internal static void jk(XmlWriter writer, string prefix, string localName, string ns, ColorReference fill)
+        internal static void WriteSolidFill(XmlWriter writer, string prefix, string localName, string ns, ColorReference fill)
         {
             WriteStartElement(writer, prefix, localName, ns);
             WriteColor(writer, fill.afp, fill.afq, fill.afr ?? fill.l, fill.afs, fill.aft);
@@ -41,7 +40,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>pattFill: the preset pattern and its foreground and background colours.</summary>
-        internal static void jv(XmlWriter writer, string prefix, string localName, string ns, GradientFillModel fill)
+        internal static void WritePatternFill(XmlWriter writer, string prefix, string localName, string ns, GradientFillModel fill)
         {
             WriteStartElement(writer, prefix, localName, ns);
             writer.WriteAttributeString("prst", fill.c.ToString());
@@ -61,7 +60,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>gradFill: flip, rotWithShape, the stops, then the linear direction or the path, then the tile rectangle.</summary>
-        internal static void jp(XmlWriter writer, string prefix, string localName, string ns, GradientFillProperties fill)
+        internal static void WriteGradientFill(XmlWriter writer, string prefix, string localName, string ns, GradientFillProperties fill)
         {
             WriteStartElement(writer, prefix, localName, ns);
             if (fill.e != FlipMode.none)

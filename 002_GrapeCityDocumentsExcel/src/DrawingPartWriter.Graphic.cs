@@ -4,7 +4,7 @@ using DrawingContext = GrapeCity.Documents.Excel.Drawing.DrawingContext;
 
 namespace GrapeCity.Documents.Excel
 {
-    /// <summary>The drawing part writer's graphic of a graphic frame (a:graphic) and a click hyperlink (a:hlinkClick), under the letters the part writer calls them by.</summary>
+    /// <summary>The drawing part writer's graphic of a graphic frame (a:graphic) and a click hyperlink (a:hlinkClick).</summary>
     internal partial class DrawingPartWriter
     {
         private const string ChartGraphicUri = "http://schemas.openxmlformats.org/drawingml/2006/chart";
@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Excel
         /// (omitNamespace: the writer need not declare them again; XmlWriter declares a prefix only
         /// where it is not in scope either way).
         /// </summary>
-        internal static void hv(XmlWriter writer, string prefix, string localName, string ns, ShapeTextBody graphic, bool omitNamespace)
+        internal static void WriteGraphic(XmlWriter writer, string prefix, string localName, string ns, ShapeTextBody graphic, bool omitNamespace)
         {
             WriteStartElement(writer, prefix, localName, ns);
             GraphicData data = graphic.b;
@@ -63,7 +63,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>hlinkClick (or hlinkMouseOver): the hyperlink's relationship id and its tip.</summary>
-        internal static void aj(XmlWriter writer, string prefix, string localName, string ns, Hyperlink2 link, DrawingContext context)
+        internal static void WriteHyperlink(XmlWriter writer, string prefix, string localName, string ns, Hyperlink2 link, DrawingContext context)
         {
             WriteStartElement(writer, prefix, localName, ns);
             writer.WriteAttributeString("r", "id", RelationshipNamespace, link.Id ?? string.Empty);

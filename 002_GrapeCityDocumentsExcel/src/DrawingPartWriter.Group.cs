@@ -5,7 +5,7 @@ using DrawingContext = GrapeCity.Documents.Excel.Drawing.DrawingContext;
 
 namespace GrapeCity.Documents.Excel
 {
-    /// <summary>The drawing part writer's group shape parts (grpSpPr, a shape of a group) under the letters the part writer calls them by.</summary>
+    /// <summary>The drawing part writer's group shape parts (grpSpPr, a shape of a group).</summary>
     internal partial class DrawingPartWriter
     {
         /// <summary>
@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Excel
         /// 3-D scene and extensions. (Its gradient and pattern fills, q and s, are typed each as the
         /// other's model in GroupShapeProperties2 and wait on that model.)
         /// </summary>
-        internal static void ll(XmlWriter writer, string prefix, string localName, string ns, GroupShapeProperties2 properties, DrawingContext context)
+        internal static void WriteGroupShapeProperties(XmlWriter writer, string prefix, string localName, string ns, GroupShapeProperties2 properties, DrawingContext context)
         {
             WriteStartElement(writer, prefix, localName, ns);
             if (properties.n != null)
@@ -28,41 +28,41 @@ namespace GrapeCity.Documents.Excel
                 WriteFlag(writer, "flipV", transform.n);
                 if (transform.h != null)
                 {
-                    j(writer, "a", "off", ANamespaceUri, transform.h);
+                    WriteOffset(writer, "a", "off", ANamespaceUri, transform.h);
                 }
                 if (transform.i != null)
                 {
-                    k(writer, "a", "ext", ANamespaceUri, transform.i);
+                    WriteExtent(writer, "a", "ext", ANamespaceUri, transform.i);
                 }
                 if (transform.j != null)
                 {
-                    j(writer, "a", "chOff", ANamespaceUri, transform.j);
+                    WriteOffset(writer, "a", "chOff", ANamespaceUri, transform.j);
                 }
                 if (transform.k != null)
                 {
-                    k(writer, "a", "chExt", ANamespaceUri, transform.k);
+                    WriteExtent(writer, "a", "chExt", ANamespaceUri, transform.k);
                 }
                 writer.WriteEndElement();
             }
             if (properties.o != null)
             {
-                jj(writer, "a", "noFill", ANamespaceUri, properties.o);
+                WriteNoFill(writer, "a", "noFill", ANamespaceUri, properties.o);
             }
             else if (properties.p != null)
             {
-                jk(writer, "a", "solidFill", ANamespaceUri, properties.p);
+                WriteSolidFill(writer, "a", "solidFill", ANamespaceUri, properties.p);
             }
             else if (properties.r != null)
             {
-                ju(writer, "a", "blipFill", ANamespaceUri, properties.r, context);
+                WriteBlipFill(writer, "a", "blipFill", ANamespaceUri, properties.r, context);
             }
             else if (properties.t != null)
             {
-                jw(writer, "a", "grpFill", ANamespaceUri, properties.t);
+                WriteGroupFill(writer, "a", "grpFill", ANamespaceUri, properties.t);
             }
             if (properties.u != null)
             {
-                ke(writer, "a", "effectLst", ANamespaceUri, properties.u, context);
+                WriteEffectList(writer, "a", "effectLst", ANamespaceUri, properties.u, context);
             }
             if (properties.w != null)
             {
@@ -70,7 +70,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (properties.x != null)
             {
-                w(writer, "a", "extLst", ANamespaceUri, properties.x, context);
+                WriteExtensionList(writer, "a", "extLst", ANamespaceUri, properties.x, context);
             }
             writer.WriteEndElement();
         }
@@ -80,7 +80,7 @@ namespace GrapeCity.Documents.Excel
         /// group's prefix. The group passes false for flag; a grouped shape is written as a shape
         /// on its own is.
         /// </summary>
-        internal static void lt(XmlWriter writer, string prefix, string localName, string ns, ShapeBody shape, DrawingContext context, bool flag)
+        internal static void WriteGroupedShape(XmlWriter writer, string prefix, string localName, string ns, ShapeBody shape, DrawingContext context, bool flag)
         {
             if (prefix == "cdr")
             {

@@ -5,14 +5,14 @@ using DrawingContext = GrapeCity.Documents.Excel.Drawing.DrawingContext;
 
 namespace GrapeCity.Documents.Excel
 {
-    /// <summary>The drawing part writer's line (a:ln, a:uLn) under the letter the part writer calls it by.</summary>
+    /// <summary>The drawing part writer's line (a:ln, a:uLn).</summary>
     internal partial class DrawingPartWriter
     {
         /// <summary>
         /// ln: the width, cap, compound kind and alignment (left out at their defaults), then its
         /// fill, dash, join, arrow heads and extensions in the schema's order.
         /// </summary>
-        internal static void lj(XmlWriter writer, string prefix, string localName, string ns, AxisStyleSettings line, DrawingContext context)
+        internal static void WriteLine(XmlWriter writer, string prefix, string localName, string ns, AxisStyleSettings line, DrawingContext context)
         {
             WriteStartElement(writer, prefix, localName, ns);
             if (line.ad != 0)
@@ -33,19 +33,19 @@ namespace GrapeCity.Documents.Excel
             }
             if (line.q != null)
             {
-                jj(writer, "a", "noFill", ANamespaceUri, line.q);
+                WriteNoFill(writer, "a", "noFill", ANamespaceUri, line.q);
             }
             else if (line.r != null)
             {
-                jk(writer, "a", "solidFill", ANamespaceUri, line.r);
+                WriteSolidFill(writer, "a", "solidFill", ANamespaceUri, line.r);
             }
             else if (line.s != null)
             {
-                jp(writer, "a", "gradFill", ANamespaceUri, line.s);
+                WriteGradientFill(writer, "a", "gradFill", ANamespaceUri, line.s);
             }
             else if (line.t != null)
             {
-                jv(writer, "a", "pattFill", ANamespaceUri, line.t);
+                WritePatternFill(writer, "a", "pattFill", ANamespaceUri, line.t);
             }
             if (line.u != null)
             {
@@ -83,7 +83,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (line.ac != null)
             {
-                w(writer, "a", "extLst", ANamespaceUri, line.ac, context);
+                WriteExtensionList(writer, "a", "extLst", ANamespaceUri, line.ac, context);
             }
             writer.WriteEndElement();
         }

@@ -7,8 +7,7 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// The drawing part writer's element writers for the non-visual parts of a shape (cNvPr and the
-    /// cNv*Pr of each kind, nvSpPr), a transform (xfrm, off, ext) and an extension list, under the
-    /// letters the part writer calls them by. Each writes the element under the prefix, name and
+    /// cNv*Pr of each kind, nvSpPr), a transform (xfrm, off, ext) and an extension list. Each writes the element under the prefix, name and
     /// namespace the caller gives, attributes left out where they hold their schema default.
     /// </summary>
     internal partial class DrawingPartWriter
@@ -34,7 +33,7 @@ namespace GrapeCity.Documents.Excel
         /// cNvPr: id, name, descr, hidden, title, the click hyperlink and the extensions. owner is the
         /// whole non-visual part of a linked picture (it adds nothing to cNvPr itself).
         /// </summary>
-        internal static void hn(XmlWriter writer, string prefix, string localName, string ns, BodyModel properties, DrawingContext context, object owner)
+        internal static void WriteNonVisualDrawingProperties(XmlWriter writer, string prefix, string localName, string ns, BodyModel properties, DrawingContext context, object owner)
         {
             WriteStartElement(writer, prefix, localName, ns);
             writer.WriteAttributeString("id", properties.m.ToString(CultureInfo.InvariantCulture));
@@ -53,17 +52,17 @@ namespace GrapeCity.Documents.Excel
             }
             if (properties.j != null && !string.IsNullOrEmpty(properties.j.Id))
             {
-                aj(writer, "a", "hlinkClick", ANamespaceUri, properties.j, context);
+                WriteHyperlink(writer, "a", "hlinkClick", ANamespaceUri, properties.j, context);
             }
             if (properties.l != null)
             {
-                w(writer, "a", "extLst", ANamespaceUri, properties.l, context);
+                WriteExtensionList(writer, "a", "extLst", ANamespaceUri, properties.l, context);
             }
             writer.WriteEndElement();
         }
 
         /// <summary>cNvPicPr: preferRelativeResize (written when off) and the picture locks.</summary>
-        internal static void hq(XmlWriter writer, string prefix, string localName, string ns, PictureProperties properties, DrawingContext context)
+        internal static void WriteNonVisualPictureProperties(XmlWriter writer, string prefix, string localName, string ns, PictureProperties properties, DrawingContext context)
         {
             WriteStartElement(writer, prefix, localName, ns);
             if (!properties.c)
@@ -81,13 +80,13 @@ namespace GrapeCity.Documents.Excel
             }
             if (properties.e != null)
             {
-                w(writer, "a", "extLst", ANamespaceUri, properties.e, context);
+                WriteExtensionList(writer, "a", "extLst", ANamespaceUri, properties.e, context);
             }
             writer.WriteEndElement();
         }
 
         /// <summary>cNvGraphicFramePr: the graphic frame locks.</summary>
-        internal static void hs(XmlWriter writer, string prefix, string localName, string ns, GraphicFrameProperties properties, DrawingContext context)
+        internal static void WriteNonVisualGraphicFrameProperties(XmlWriter writer, string prefix, string localName, string ns, GraphicFrameProperties properties, DrawingContext context)
         {
             WriteStartElement(writer, prefix, localName, ns);
             GraphicFrameLocks locks = properties.c;
@@ -106,7 +105,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>cNvGrpSpPr: the group locks.</summary>
-        internal static void hr(XmlWriter writer, string prefix, string localName, string ns, GroupShapeProperties properties, DrawingContext context)
+        internal static void WriteNonVisualGroupProperties(XmlWriter writer, string prefix, string localName, string ns, GroupShapeProperties properties, DrawingContext context)
         {
             WriteStartElement(writer, prefix, localName, ns);
             if (properties.c != null)
@@ -119,7 +118,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>cNvCxnSpPr: the shapes and sites the connector is glued to.</summary>
-        internal static void hp(XmlWriter writer, string prefix, string localName, string ns, ConnectorProperties properties, DrawingContext context)
+        internal static void WriteNonVisualConnectorProperties(XmlWriter writer, string prefix, string localName, string ns, ConnectorProperties properties, DrawingContext context)
         {
             WriteStartElement(writer, prefix, localName, ns);
             WriteConnection(writer, "stCxn", properties.StartConnection);
@@ -140,13 +139,13 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>nvSpPr of a chart's user shape (cdr): cNvPr and cNvSpPr in the chart drawing namespace.</summary>
-        internal static void lr(XmlWriter writer, string prefix, string localName, string ns, fxw nonVisual, DrawingContext context)
+        internal static void WriteCdrShapeNonVisual(XmlWriter writer, string prefix, string localName, string ns, fxw nonVisual, DrawingContext context)
         {
             WriteShapeNonVisual(writer, prefix, localName, ns, nonVisual, context);
         }
 
         /// <summary>nvSpPr of a sheet's shape (xdr): cNvPr and cNvSpPr in the spreadsheet drawing namespace.</summary>
-        internal static void ls(XmlWriter writer, string prefix, string localName, string ns, fxw nonVisual, DrawingContext context)
+        internal static void WriteXdrShapeNonVisual(XmlWriter writer, string prefix, string localName, string ns, fxw nonVisual, DrawingContext context)
         {
             WriteShapeNonVisual(writer, prefix, localName, ns, nonVisual, context);
         }
@@ -156,7 +155,7 @@ namespace GrapeCity.Documents.Excel
             WriteStartElement(writer, prefix, localName, ns);
             if (nonVisual.c != null)
             {
-                hn(writer, prefix, "cNvPr", ns, nonVisual.c, context, null);
+                WriteNonVisualDrawingProperties(writer, prefix, "cNvPr", ns, nonVisual.c, context, null);
             }
             WriteStartElement(writer, prefix, "cNvSpPr", ns);
             if (nonVisual.d != null && nonVisual.d.f)
@@ -168,7 +167,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>off: x and y in EMUs.</summary>
-        internal static void j(XmlWriter writer, string prefix, string localName, string ns, PointOffset offset)
+        internal static void WriteOffset(XmlWriter writer, string prefix, string localName, string ns, PointOffset offset)
         {
             WriteStartElement(writer, prefix, localName, ns);
             writer.WriteAttributeString("x", offset.c.ToString(CultureInfo.InvariantCulture));
@@ -177,7 +176,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>ext: cx and cy in EMUs.</summary>
-        internal static void k(XmlWriter writer, string prefix, string localName, string ns, SizeExtent size)
+        internal static void WriteExtent(XmlWriter writer, string prefix, string localName, string ns, SizeExtent size)
         {
             WriteStartElement(writer, prefix, localName, ns);
             writer.WriteAttributeString("cx", size.c.ToString(CultureInfo.InvariantCulture));
@@ -186,7 +185,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>xfrm: rot, flipH, flipV, then off and ext.</summary>
-        internal static void aa(XmlWriter writer, string prefix, string localName, string ns, Transform2D transform)
+        internal static void WriteTransform(XmlWriter writer, string prefix, string localName, string ns, Transform2D transform)
         {
             WriteStartElement(writer, prefix, localName, ns);
             if (transform.h != 0)
@@ -197,11 +196,11 @@ namespace GrapeCity.Documents.Excel
             WriteFlag(writer, "flipV", transform.j);
             if (transform.f != null)
             {
-                j(writer, "a", "off", ANamespaceUri, transform.f);
+                WriteOffset(writer, "a", "off", ANamespaceUri, transform.f);
             }
             if (transform.g != null)
             {
-                k(writer, "a", "ext", ANamespaceUri, transform.g);
+                WriteExtent(writer, "a", "ext", ANamespaceUri, transform.g);
             }
             writer.WriteEndElement();
         }
@@ -210,7 +209,7 @@ namespace GrapeCity.Documents.Excel
         /// extLst: each extension as an a:ext with its uri and content (creation id, decorative flag,
         /// camera tool, SVG blip, the hidden 3-D scene, 3-D shape and line).
         /// </summary>
-        internal static void w(XmlWriter writer, string prefix, string localName, string ns, ExtensionList extensions, DrawingContext context)
+        internal static void WriteExtensionList(XmlWriter writer, string prefix, string localName, string ns, ExtensionList extensions, DrawingContext context)
         {
             WriteStartElement(writer, prefix, localName, ns);
             foreach (BlipFillItem item in extensions.b)
@@ -257,7 +256,7 @@ namespace GrapeCity.Documents.Excel
                         break;
                     case HiddenLineExtension hiddenLine when hiddenLine.a != null:
                         StartExtension(writer, item, HiddenLineUri);
-                        lj(writer, "a14", "hiddenLine", A14Namespace, hiddenLine.a, context);
+                        WriteLine(writer, "a14", "hiddenLine", A14Namespace, hiddenLine.a, context);
                         writer.WriteEndElement();
                         break;
                     case SvgBlipExtension svg when !string.IsNullOrEmpty(svg.b):

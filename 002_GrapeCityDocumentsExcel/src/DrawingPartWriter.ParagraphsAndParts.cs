@@ -102,52 +102,52 @@ namespace GrapeCity.Documents.Excel
             // a:ln
             if (runProperties.ay != null)
             {
-                lj(writer, "a", "ln", ANamespaceUri, runProperties.ay, ctx);
+                WriteLine(writer, "a", "ln", ANamespaceUri, runProperties.ay, ctx);
             }
             // a:noFill
             if (runProperties.az != null)
             {
-                jj(writer, "a", "noFill", ANamespaceUri, runProperties.az);
+                WriteNoFill(writer, "a", "noFill", ANamespaceUri, runProperties.az);
             }
             // a:solidFill
             if (runProperties.ba != null)
             {
-                jk(writer, "a", "solidFill", ANamespaceUri, runProperties.ba);
+                WriteSolidFill(writer, "a", "solidFill", ANamespaceUri, runProperties.ba);
             }
             // a:gradFill
             if (runProperties.bb != null)
             {
-                jp(writer, "a", "gradFill", ANamespaceUri, runProperties.bb);
+                WriteGradientFill(writer, "a", "gradFill", ANamespaceUri, runProperties.bb);
             }
             // a:blipFill
             if (runProperties.afr != null)
             {
-                ju(writer, "a", "blipFill", ANamespaceUri, runProperties.afr, ctx);
+                WriteBlipFill(writer, "a", "blipFill", ANamespaceUri, runProperties.afr, ctx);
             }
             // a:pattFill
             if (runProperties.bc != null)
             {
-                jv(writer, "a", "pattFill", ANamespaceUri, runProperties.bc);
+                WritePatternFill(writer, "a", "pattFill", ANamespaceUri, runProperties.bc);
             }
             // a:grpFill
             if (runProperties.bd != null)
             {
-                jw(writer, "a", "grpFill", ANamespaceUri, runProperties.bd);
+                WriteGroupFill(writer, "a", "grpFill", ANamespaceUri, runProperties.bd);
             }
             // a:effectLst
             if (runProperties.be != null)
             {
-                ke(writer, "a", "effectLst", ANamespaceUri, runProperties.be, ctx);
+                WriteEffectList(writer, "a", "effectLst", ANamespaceUri, runProperties.be, ctx);
             }
             // a:effectDag
             if (runProperties.bf != null)
             {
-                kb(writer, "a", "effectDag", ANamespaceUri, runProperties.bf, ctx);
+                WriteEffectDag(writer, "a", "effectDag", ANamespaceUri, runProperties.bf, ctx);
             }
             // a:highlight
             if (runProperties.bg != null)
             {
-                ag(writer, "a", "highlight", ANamespaceUri, runProperties.bg);
+                WriteColorElement(writer, "a", "highlight", ANamespaceUri, runProperties.bg);
             }
             // a:uLnTx
             if (runProperties.bh != null)
@@ -157,7 +157,7 @@ namespace GrapeCity.Documents.Excel
             // a:uLn
             if (runProperties.bi != null)
             {
-                lj(writer, "a", "uLn", ANamespaceUri, runProperties.bi, ctx);
+                WriteLine(writer, "a", "uLn", ANamespaceUri, runProperties.bi, ctx);
             }
             // a:uFillTx
             if (runProperties.bj != null)
@@ -192,17 +192,17 @@ namespace GrapeCity.Documents.Excel
             // a:hlinkClick
             if (runProperties.bp != null)
             {
-                aj(writer, "a", "hlinkClick", ANamespaceUri, runProperties.bp, ctx);
+                WriteHyperlink(writer, "a", "hlinkClick", ANamespaceUri, runProperties.bp, ctx);
             }
             // a:hlinkMouseOver
             if (runProperties.bq != null)
             {
-                aj(writer, "a", "hlinkMouseOver", ANamespaceUri, runProperties.bq, ctx);
+                WriteHyperlink(writer, "a", "hlinkMouseOver", ANamespaceUri, runProperties.bq, ctx);
             }
             // a:extLst
             if (runProperties.br != null)
             {
-                w(writer, "a", "extLst", ANamespaceUri, runProperties.br, ctx);
+                WriteExtensionList(writer, "a", "extLst", ANamespaceUri, runProperties.br, ctx);
             }
 
             writer.WriteEndElement();
@@ -369,7 +369,7 @@ namespace GrapeCity.Documents.Excel
             // a:buClr
             if (pPr.ag != null)
             {
-                ag(writer, "a", "buClr", ANamespaceUri, pPr.ag);
+                WriteColorElement(writer, "a", "buClr", ANamespaceUri, pPr.ag);
             }
 
             // a:buSzTx
@@ -443,7 +443,7 @@ namespace GrapeCity.Documents.Excel
             // a:extLst
             if (pPr.@as != null)
             {
-                w(writer, "a", "extLst", ANamespaceUri, pPr.@as, ctx);
+                WriteExtensionList(writer, "a", "extLst", ANamespaceUri, pPr.@as, ctx);
             }
 
             writer.WriteEndElement();
@@ -561,12 +561,12 @@ namespace GrapeCity.Documents.Excel
 
         public static void AssignDrawingRelationIds(WorksheetDrawing wsDr)
         {
-            AssignRelationIds(ox(wsDr));
+            AssignRelationIds(GetDrawingRelations(wsDr));
         }
 
         private static void AssignUserShapeRelationIds(UserShapeList drShape)
         {
-            AssignRelationIds(oy(drShape));
+            AssignRelationIds(GetUserShapeRelations(drShape));
         }
         /// <summary>
         /// Numbers relationship ids from rId1 in list order. Charts, chart-ex parts and hyperlinks
@@ -651,7 +651,7 @@ namespace GrapeCity.Documents.Excel
         private static void WriteDrawingRelationships(IPackage part, WorksheetDrawing wsDr, string fileName, string curFolder, ExportContext state)
         {
             // When the drawing has no related items, no .rels file is written.
-            List<CacheKey> list = ox(wsDr);
+            List<CacheKey> list = GetDrawingRelations(wsDr);
             if (list.Count == 0)
             {
                 return;
@@ -664,7 +664,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private static void WriteUserShapeRelationships(IPackage part, UserShapeList drShape, string fileName, string curFolder, ExportContext state)
         {
-            List<CacheKey> list = oy(drShape);
+            List<CacheKey> list = GetUserShapeRelations(drShape);
             if (list.Count == 0)
             {
                 return;
@@ -867,7 +867,7 @@ namespace GrapeCity.Documents.Excel
         public static void AssignChartImageIds(ChartDocument chart)
         {
             int id = 3;
-            List<CacheKey> list = pa(chart, false);
+            List<CacheKey> list = GetChartRelations(chart, false);
             Dictionary<ImageSource2, string> imgDic = new Dictionary<ImageSource2, string>();
             foreach (CacheKey item in list)
             {
@@ -951,11 +951,11 @@ namespace GrapeCity.Documents.Excel
                 writer.WriteStartDocument(true);
                 if (isEx)
                 {
-                    ChartExWriter.cs(writer, "", "chartSpace", "", obj);
+                    ChartExWriter.WriteChartSpace(writer, "", "chartSpace", "", obj);
                 }
                 else
                 {
-                    fu(writer, "", "chartSpace", "", obj);
+                    WriteChartSpace(writer, "", "chartSpace", "", obj);
                 }
 
                 writer.WriteEndDocument();
@@ -994,7 +994,7 @@ namespace GrapeCity.Documents.Excel
             using (var stream = styleXml.Open())
             using (var writer = XmlWriter.Create(stream, xws))
             {
-                hh(writer, "cs", "chartStyle", ChartStyleNamespace, style);
+                WriteChartStyleElement(writer, "cs", "chartStyle", ChartStyleNamespace, style);
             }
             state.h.Add(uri);
             return fn;
@@ -1003,7 +1003,7 @@ namespace GrapeCity.Documents.Excel
         private static void WriteChartRelationships(IPackage part, ChartDocument chart, string fileName, bool isEx, ExportContext state)
         {
             // A chart with no related items gets no .rels file at all.
-            List<CacheKey> list = pa(chart, isEx);
+            List<CacheKey> list = GetChartRelations(chart, isEx);
             if (list.Count == 0)
             {
                 return;
@@ -1027,7 +1027,7 @@ namespace GrapeCity.Documents.Excel
             using (var writer = XmlWriter.Create(stream, xws))
             {
                 writer.WriteStartDocument();
-                gz(writer, "", "userShapes", "", drShape);
+                WriteUserShapes(writer, "", "userShapes", "", drShape);
                 writer.WriteEndDocument();
             }
             state.j.Add(uri);

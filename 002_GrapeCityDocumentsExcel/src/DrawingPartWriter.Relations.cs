@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel
     internal partial class DrawingPartWriter
     {
         /// <summary>The references of a sheet's drawing, anchor by anchor.</summary>
-        internal static List<CacheKey> ox(WorksheetDrawing drawing)
+        internal static List<CacheKey> GetDrawingRelations(WorksheetDrawing drawing)
         {
             List<CacheKey> list = new List<CacheKey>();
             foreach (Drawing.OOModels.DrawingAnchor anchor in drawing.c)
@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>The references of a chart's user shapes: the relative anchors, then the absolute ones.</summary>
-        internal static List<CacheKey> oy(UserShapeList shapes)
+        internal static List<CacheKey> GetUserShapeRelations(UserShapeList shapes)
         {
             List<CacheKey> list = new List<CacheKey>();
             foreach (RelativeAnchor anchor in shapes.c)

@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// The drawing part writer's shape properties (a spPr: transform, preset geometry, fill, line,
-    /// effects, 3-D scene and shape, extensions) under the letter the part writer calls it by.
+    /// effects, 3-D scene and shape, extensions).
     /// </summary>
     internal partial class DrawingPartWriter
     {
@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel
         /// extension (WriteXdrPictureWithEffects scans for it before the blip is written); the
         /// shape properties themselves are written the same way either way.
         /// </summary>
-        internal static void lk(XmlWriter writer, string prefix, string localName, string ns, AxisStyle properties, DrawingContext context, bool blipExtension)
+        internal static void WriteShapeProperties(XmlWriter writer, string prefix, string localName, string ns, AxisStyle properties, DrawingContext context, bool blipExtension)
         {
             WriteStartElement(writer, prefix, localName, ns);
             if (properties.ae != default(BlackWhiteMode))
@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (properties.q != null)
             {
-                aa(writer, "a", "xfrm", ANamespaceUri, properties.q);
+                WriteTransform(writer, "a", "xfrm", ANamespaceUri, properties.q);
             }
             if (properties.s != null)
             {
@@ -48,11 +48,11 @@ namespace GrapeCity.Documents.Excel
             WriteFillChoice(writer, properties.t, properties.u, properties.v, properties.afw, properties.w, properties.x, context);
             if (properties.y != null)
             {
-                lj(writer, "a", "ln", ANamespaceUri, properties.y, context);
+                WriteLine(writer, "a", "ln", ANamespaceUri, properties.y, context);
             }
             if (properties.z != null)
             {
-                ke(writer, "a", "effectLst", ANamespaceUri, properties.z, context);
+                WriteEffectList(writer, "a", "effectLst", ANamespaceUri, properties.z, context);
             }
             if (properties.ab != null)
             {
@@ -64,7 +64,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (properties.ad != null)
             {
-                w(writer, "a", "extLst", ANamespaceUri, properties.ad, context);
+                WriteExtensionList(writer, "a", "extLst", ANamespaceUri, properties.ad, context);
             }
             writer.WriteEndElement();
         }
@@ -98,13 +98,13 @@ namespace GrapeCity.Documents.Excel
                 WriteTriple(writer, "up", scene.g.g?.d ?? 0, scene.g.g?.e ?? 0, scene.g.g?.f ?? 0, "dx", "dy", "dz");
                 if (scene.g.h != null)
                 {
-                    w(writer, "a", "extLst", ANamespaceUri, scene.g.h, context);
+                    WriteExtensionList(writer, "a", "extLst", ANamespaceUri, scene.g.h, context);
                 }
                 writer.WriteEndElement();
             }
             if (scene.h != null)
             {
-                w(writer, "a", "extLst", ANamespaceUri, scene.h, context);
+                WriteExtensionList(writer, "a", "extLst", ANamespaceUri, scene.h, context);
             }
             writer.WriteEndElement();
         }
@@ -146,15 +146,15 @@ namespace GrapeCity.Documents.Excel
             WriteBevel(writer, "bevelB", shape.k);
             if (shape.l != null)
             {
-                ag(writer, "a", "extrusionClr", ANamespaceUri, shape.l);
+                WriteColorElement(writer, "a", "extrusionClr", ANamespaceUri, shape.l);
             }
             if (shape.m != null)
             {
-                ag(writer, "a", "contourClr", ANamespaceUri, shape.m);
+                WriteColorElement(writer, "a", "contourClr", ANamespaceUri, shape.m);
             }
             if (shape.n != null)
             {
-                w(writer, "a", "extLst", ANamespaceUri, shape.n, context);
+                WriteExtensionList(writer, "a", "extLst", ANamespaceUri, shape.n, context);
             }
             writer.WriteEndElement();
         }

@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Excel
     internal partial class DrawingPartWriter
     {
         /// <summary>style: the line, fill and effect references of the theme's style matrix and the font reference, each with the colour that stands in for phClr.</summary>
-        internal static void lo(XmlWriter writer, string prefix, string localName, string ns, ShapeStyle2 style)
+        internal static void WriteShapeStyle(XmlWriter writer, string prefix, string localName, string ns, ShapeStyle2 style)
         {
             WriteStartElement(writer, prefix, localName, ns);
             WriteStyleReference(writer, "lnRef", style.e);

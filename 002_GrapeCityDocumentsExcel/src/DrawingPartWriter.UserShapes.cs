@@ -6,7 +6,7 @@ using DrawingContext = GrapeCity.Documents.Excel.Drawing.DrawingContext;
 
 namespace GrapeCity.Documents.Excel
 {
-    /// <summary>The drawing part writer's chart drawing (c:userShapes, a chart's user shapes part) under the letter the part writer calls it by.</summary>
+    /// <summary>The drawing part writer's chart drawing (c:userShapes, a chart's user shapes part).</summary>
     internal partial class DrawingPartWriter
     {
         private const string ChartNamespace = "http://schemas.openxmlformats.org/drawingml/2006/chart";
@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Excel
         /// form. The root is the chart namespace's (c) when the caller gives none; the part has a
         /// drawing context of its own, its shape ids being its own.
         /// </summary>
-        internal static void gz(XmlWriter writer, string prefix, string localName, string ns, UserShapeList shapes)
+        internal static void WriteUserShapes(XmlWriter writer, string prefix, string localName, string ns, UserShapeList shapes)
         {
             if (string.IsNullOrEmpty(prefix) && string.IsNullOrEmpty(ns))
             {

@@ -35,15 +35,15 @@ internal partial class DrawingPartWriter
 		{
 			// Child order follows the schema sequence nvSpPr, spPr, style, txBody, and each child
 			// is skipped when null.
-			lr(writer, "cdr", "nvSpPr", CdrNamespaceUri, shape.k, context);
+			WriteCdrShapeNonVisual(writer, "cdr", "nvSpPr", CdrNamespaceUri, shape.k, context);
 		}
 		if (shape.l != null)
 		{
-			lk(writer, "cdr", "spPr", CdrNamespaceUri, shape.l, context, false);
+			WriteShapeProperties(writer, "cdr", "spPr", CdrNamespaceUri, shape.l, context, false);
 		}
 		if (shape.m != null)
 		{
-			lo(writer, "cdr", "style", CdrNamespaceUri, shape.m);
+			WriteShapeStyle(writer, "cdr", "style", CdrNamespaceUri, shape.m);
 		}
 		if (shape.n != null)
 		{
@@ -77,15 +77,15 @@ internal partial class DrawingPartWriter
 		}
 		if (shape.k != null)
 		{
-			ls(writer, "xdr", "nvSpPr", SpreadsheetDrawingNamespace, shape.k, context);
+			WriteXdrShapeNonVisual(writer, "xdr", "nvSpPr", SpreadsheetDrawingNamespace, shape.k, context);
 		}
 		if (shape.l != null)
 		{
-			lk(writer, "xdr", "spPr", SpreadsheetDrawingNamespace, shape.l, context, false);
+			WriteShapeProperties(writer, "xdr", "spPr", SpreadsheetDrawingNamespace, shape.l, context, false);
 		}
 		if (shape.m != null)
 		{
-			lo(writer, "xdr", "style", SpreadsheetDrawingNamespace, shape.m);
+			WriteShapeStyle(writer, "xdr", "style", SpreadsheetDrawingNamespace, shape.m);
 		}
 		if (shape.n != null)
 		{
@@ -99,11 +99,11 @@ internal partial class DrawingPartWriter
 		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (nonVisual.c != null)
 		{
-			hn(writer, "xdr", "cNvPr", SpreadsheetDrawingNamespace, nonVisual.c, context, null);
+			WriteNonVisualDrawingProperties(writer, "xdr", "cNvPr", SpreadsheetDrawingNamespace, nonVisual.c, context, null);
 		}
 		if (nonVisual.d != null)
 		{
-			hp(writer, "xdr", "cNvCxnSpPr", SpreadsheetDrawingNamespace, nonVisual.d, context);
+			WriteNonVisualConnectorProperties(writer, "xdr", "cNvCxnSpPr", SpreadsheetDrawingNamespace, nonVisual.d, context);
 		}
 		writer.WriteEndElement();
 	}
@@ -113,11 +113,11 @@ internal partial class DrawingPartWriter
 		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (nonVisual.c != null)
 		{
-			hn(writer, "cdr", "cNvPr", CdrNamespaceUri, nonVisual.c, context, null);
+			WriteNonVisualDrawingProperties(writer, "cdr", "cNvPr", CdrNamespaceUri, nonVisual.c, context, null);
 		}
 		if (nonVisual.d != null)
 		{
-			hp(writer, "cdr", "cNvCxnSpPr", CdrNamespaceUri, nonVisual.d, context);
+			WriteNonVisualConnectorProperties(writer, "cdr", "cNvCxnSpPr", CdrNamespaceUri, nonVisual.d, context);
 		}
 		writer.WriteEndElement();
 	}
@@ -142,11 +142,11 @@ internal partial class DrawingPartWriter
 		}
 		if (connector.d != null)
 		{
-			lk(writer, "xdr", "spPr", SpreadsheetDrawingNamespace, connector.d, context, false);
+			WriteShapeProperties(writer, "xdr", "spPr", SpreadsheetDrawingNamespace, connector.d, context, false);
 		}
 		if (connector.f != null)
 		{
-			lo(writer, "xdr", "style", SpreadsheetDrawingNamespace, connector.f);
+			WriteShapeStyle(writer, "xdr", "style", SpreadsheetDrawingNamespace, connector.f);
 		}
 		writer.WriteEndElement();
 	}
@@ -168,11 +168,11 @@ internal partial class DrawingPartWriter
 		}
 		if (connector.d != null)
 		{
-			lk(writer, "cdr", "spPr", CdrNamespaceUri, connector.d, context, false);
+			WriteShapeProperties(writer, "cdr", "spPr", CdrNamespaceUri, connector.d, context, false);
 		}
 		if (connector.f != null)
 		{
-			lo(writer, "cdr", "style", CdrNamespaceUri, connector.f);
+			WriteShapeStyle(writer, "cdr", "style", CdrNamespaceUri, connector.f);
 		}
 		writer.WriteEndElement();
 	}
@@ -186,11 +186,11 @@ internal partial class DrawingPartWriter
 		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (nonVisual.c != null)
 		{
-			hn(writer, prefix, "cNvPr", namespaceUri, nonVisual.c, context, null);
+			WriteNonVisualDrawingProperties(writer, prefix, "cNvPr", namespaceUri, nonVisual.c, context, null);
 		}
 		if (nonVisual.d != null)
 		{
-			hq(writer, prefix, "cNvPicPr", namespaceUri, nonVisual.d, context);
+			WriteNonVisualPictureProperties(writer, prefix, "cNvPicPr", namespaceUri, nonVisual.d, context);
 		}
 		writer.WriteEndElement();
 	}
@@ -200,11 +200,11 @@ internal partial class DrawingPartWriter
 		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (nonVisual.c != null)
 		{
-			hn(writer, "a", "cNvPr", ANamespaceUri, nonVisual.c, context, null);
+			WriteNonVisualDrawingProperties(writer, "a", "cNvPr", ANamespaceUri, nonVisual.c, context, null);
 		}
 		if (nonVisual.d != null)
 		{
-			hq(writer, "a", "cNvPicPr", ANamespaceUri, nonVisual.d, context);
+			WriteNonVisualPictureProperties(writer, "a", "cNvPicPr", ANamespaceUri, nonVisual.d, context);
 		}
 		writer.WriteEndElement();
 	}
@@ -214,11 +214,11 @@ internal partial class DrawingPartWriter
 		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (nonVisual.c != null)
 		{
-			hn(writer, "cdr", "cNvPr", CdrNamespaceUri, nonVisual.c, context, null);
+			WriteNonVisualDrawingProperties(writer, "cdr", "cNvPr", CdrNamespaceUri, nonVisual.c, context, null);
 		}
 		if (nonVisual.d != null)
 		{
-			hq(writer, "cdr", "cNvPicPr", CdrNamespaceUri, nonVisual.d, context);
+			WriteNonVisualPictureProperties(writer, "cdr", "cNvPicPr", CdrNamespaceUri, nonVisual.d, context);
 		}
 		writer.WriteEndElement();
 	}
@@ -228,11 +228,11 @@ internal partial class DrawingPartWriter
 		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (nonVisual.c != null)
 		{
-			hn(writer, "xdr", "cNvPr", SpreadsheetDrawingNamespace, nonVisual.c, context, null);
+			WriteNonVisualDrawingProperties(writer, "xdr", "cNvPr", SpreadsheetDrawingNamespace, nonVisual.c, context, null);
 		}
 		if (nonVisual.d != null)
 		{
-			hq(writer, "xdr", "cNvPicPr", SpreadsheetDrawingNamespace, nonVisual.d, context);
+			WriteNonVisualPictureProperties(writer, "xdr", "cNvPicPr", SpreadsheetDrawingNamespace, nonVisual.d, context);
 		}
 		writer.WriteEndElement();
 	}
@@ -246,11 +246,11 @@ internal partial class DrawingPartWriter
 		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (nonVisual.c != null)
 		{
-			hn(writer, "xdr", "cNvPr", SpreadsheetDrawingNamespace, nonVisual.c, context, nonVisual);
+			WriteNonVisualDrawingProperties(writer, "xdr", "cNvPr", SpreadsheetDrawingNamespace, nonVisual.c, context, nonVisual);
 		}
 		if (nonVisual.d != null)
 		{
-			hq(writer, "xdr", "cNvPicPr", SpreadsheetDrawingNamespace, nonVisual.d, context);
+			WriteNonVisualPictureProperties(writer, "xdr", "cNvPicPr", SpreadsheetDrawingNamespace, nonVisual.d, context);
 		}
 		writer.WriteEndElement();
 	}
@@ -274,16 +274,16 @@ internal partial class DrawingPartWriter
 		}
 		if (picture.d != null)
 		{
-			ju(writer, prefix, "blipFill", namespaceUri, picture.d, context);
+			WriteBlipFill(writer, prefix, "blipFill", namespaceUri, picture.d, context);
 		}
 		if (picture.f != null)
 		{
-			lk(writer, prefix, "spPr", namespaceUri, picture.f, context, false);
+			WriteShapeProperties(writer, prefix, "spPr", namespaceUri, picture.f, context, false);
 		}
 		if (picture.g != null)
 		{
 			// The style is always written in the a namespace, whatever prefix the picture uses.
-			lo(writer, "a", "style", ANamespaceUri, picture.g);
+			WriteShapeStyle(writer, "a", "style", ANamespaceUri, picture.g);
 		}
 		writer.WriteEndElement();
 	}
@@ -305,15 +305,15 @@ internal partial class DrawingPartWriter
 		}
 		if (picture.d != null)
 		{
-			ju(writer, "cdr", "blipFill", CdrNamespaceUri, picture.d, context);
+			WriteBlipFill(writer, "cdr", "blipFill", CdrNamespaceUri, picture.d, context);
 		}
 		if (picture.f != null)
 		{
-			lk(writer, "cdr", "spPr", CdrNamespaceUri, picture.f, context, false);
+			WriteShapeProperties(writer, "cdr", "spPr", CdrNamespaceUri, picture.f, context, false);
 		}
 		if (picture.g != null)
 		{
-			lo(writer, "cdr", "style", CdrNamespaceUri, picture.g);
+			WriteShapeStyle(writer, "cdr", "style", CdrNamespaceUri, picture.g);
 		}
 		writer.WriteEndElement();
 	}
@@ -338,15 +338,15 @@ internal partial class DrawingPartWriter
 		}
 		if (picture.d != null)
 		{
-			ju(writer, "a", "blipFill", ANamespaceUri, picture.d, context);
+			WriteBlipFill(writer, "a", "blipFill", ANamespaceUri, picture.d, context);
 		}
 		if (picture.f != null)
 		{
-			lk(writer, "a", "spPr", ANamespaceUri, picture.f, context, false);
+			WriteShapeProperties(writer, "a", "spPr", ANamespaceUri, picture.f, context, false);
 		}
 		if (picture.g != null)
 		{
-			lo(writer, "a", "style", ANamespaceUri, picture.g);
+			WriteShapeStyle(writer, "a", "style", ANamespaceUri, picture.g);
 		}
 		writer.WriteEndElement();
 	}
@@ -368,15 +368,15 @@ internal partial class DrawingPartWriter
 		}
 		if (picture.d != null)
 		{
-			ju(writer, "xdr", "blipFill", SpreadsheetDrawingNamespace, picture.d, context);
+			WriteBlipFill(writer, "xdr", "blipFill", SpreadsheetDrawingNamespace, picture.d, context);
 		}
 		if (picture.f != null)
 		{
-			lk(writer, "xdr", "spPr", SpreadsheetDrawingNamespace, picture.f, context, false);
+			WriteShapeProperties(writer, "xdr", "spPr", SpreadsheetDrawingNamespace, picture.f, context, false);
 		}
 		if (picture.g != null)
 		{
-			lo(writer, "a", "style", ANamespaceUri, picture.g);
+			WriteShapeStyle(writer, "a", "style", ANamespaceUri, picture.g);
 		}
 		writer.WriteEndElement();
 	}
@@ -416,17 +416,17 @@ internal partial class DrawingPartWriter
 		}
 		if (picture.d != null)
 		{
-			ju(writer, "xdr", "blipFill", SpreadsheetDrawingNamespace, picture.d, context);
+			WriteBlipFill(writer, "xdr", "blipFill", SpreadsheetDrawingNamespace, picture.d, context);
 		}
 		if (picture.f != null)
 		{
 			// This is the only writer here that passes a true flag into spPr. Every other caller
 			// passes false.
-			lk(writer, "xdr", "spPr", SpreadsheetDrawingNamespace, picture.f, context, hasBlipExtension);
+			WriteShapeProperties(writer, "xdr", "spPr", SpreadsheetDrawingNamespace, picture.f, context, hasBlipExtension);
 		}
 		if (picture.g != null)
 		{
-			lo(writer, "xdr", "style", SpreadsheetDrawingNamespace, picture.g);
+			WriteShapeStyle(writer, "xdr", "style", SpreadsheetDrawingNamespace, picture.g);
 		}
 		writer.WriteEndElement();
 	}
@@ -436,11 +436,11 @@ internal partial class DrawingPartWriter
 		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (nonVisual.c != null)
 		{
-			hn(writer, "xdr", "cNvPr", SpreadsheetDrawingNamespace, nonVisual.c, context, null);
+			WriteNonVisualDrawingProperties(writer, "xdr", "cNvPr", SpreadsheetDrawingNamespace, nonVisual.c, context, null);
 		}
 		if (nonVisual.d != null)
 		{
-			hs(writer, "xdr", "cNvGraphicFramePr", SpreadsheetDrawingNamespace, nonVisual.d, context);
+			WriteNonVisualGraphicFrameProperties(writer, "xdr", "cNvGraphicFramePr", SpreadsheetDrawingNamespace, nonVisual.d, context);
 		}
 		writer.WriteEndElement();
 	}
@@ -450,11 +450,11 @@ internal partial class DrawingPartWriter
 		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (nonVisual.c != null)
 		{
-			hn(writer, "cdr", "cNvPr", CdrNamespaceUri, nonVisual.c, context, null);
+			WriteNonVisualDrawingProperties(writer, "cdr", "cNvPr", CdrNamespaceUri, nonVisual.c, context, null);
 		}
 		if (nonVisual.d != null)
 		{
-			hs(writer, "cdr", "cNvGraphicFramePr", CdrNamespaceUri, nonVisual.d, context);
+			WriteNonVisualGraphicFrameProperties(writer, "cdr", "cNvGraphicFramePr", CdrNamespaceUri, nonVisual.d, context);
 		}
 		writer.WriteEndElement();
 	}
@@ -488,11 +488,11 @@ internal partial class DrawingPartWriter
 		if (frame.b != null)
 		{
 			// The transform is written through the shared xfrm writer. The frame carries no spPr.
-			aa(writer, "xdr", "xfrm", SpreadsheetDrawingNamespace, frame.b);
+			WriteTransform(writer, "xdr", "xfrm", SpreadsheetDrawingNamespace, frame.b);
 		}
 		if (frame.c != null)
 		{
-			hv(writer, "a", "graphic", ANamespaceUri, frame.c, omitNamespace);
+			WriteGraphic(writer, "a", "graphic", ANamespaceUri, frame.c, omitNamespace);
 		}
 		writer.WriteEndElement();
 	}
@@ -514,11 +514,11 @@ internal partial class DrawingPartWriter
 		}
 		if (frame.b != null)
 		{
-			aa(writer, "cdr", "xfrm", CdrNamespaceUri, frame.b);
+			WriteTransform(writer, "cdr", "xfrm", CdrNamespaceUri, frame.b);
 		}
 		if (frame.c != null)
 		{
-			hv(writer, "a", "graphic", ANamespaceUri, frame.c, false);
+			WriteGraphic(writer, "a", "graphic", ANamespaceUri, frame.c, false);
 		}
 		writer.WriteEndElement();
 	}
@@ -528,11 +528,11 @@ internal partial class DrawingPartWriter
 		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (nonVisual.c != null)
 		{
-			hn(writer, prefix, "cNvPr", namespaceUri, nonVisual.c, context, null);
+			WriteNonVisualDrawingProperties(writer, prefix, "cNvPr", namespaceUri, nonVisual.c, context, null);
 		}
 		if (nonVisual.d != null)
 		{
-			hr(writer, prefix, "cNvGrpSpPr", namespaceUri, nonVisual.d, context);
+			WriteNonVisualGroupProperties(writer, prefix, "cNvGrpSpPr", namespaceUri, nonVisual.d, context);
 		}
 		writer.WriteEndElement();
 	}
@@ -550,7 +550,7 @@ internal partial class DrawingPartWriter
 		}
 		if (group.b != null)
 		{
-			ll(writer, prefix, "grpSpPr", namespaceUri, group.b, context);
+			WriteGroupShapeProperties(writer, prefix, "grpSpPr", namespaceUri, group.b, context);
 		}
 		// An empty child list produces a group with no children; it is not an error.
 		if (group.c.Count > 0)
@@ -559,7 +559,7 @@ internal partial class DrawingPartWriter
 			{
 				if (item is ShapeBody)
 				{
-					lt(writer, prefix, "sp", namespaceUri, item as ShapeBody, context, false);
+					WriteGroupedShape(writer, prefix, "sp", namespaceUri, item as ShapeBody, context, false);
 					continue;
 				}
 				if (item is GroupContainer)
@@ -659,7 +659,7 @@ internal partial class DrawingPartWriter
 		}
 		if (hasNonVisualProps && ((AlternateContentShape)slicer).a.f.a.c.l != null)
 		{
-			w(writer, "a", "extLst", ANamespaceUri, ((AlternateContentShape)slicer).a.f.a.c.l, context);
+			WriteExtensionList(writer, "a", "extLst", ANamespaceUri, ((AlternateContentShape)slicer).a.f.a.c.l, context);
 		}
 		writer.WriteEndElement();
 		writer.WriteStartElement("xdr", "cNvGraphicFramePr", null);
@@ -686,11 +686,11 @@ internal partial class DrawingPartWriter
 		// up empty.
 		if (slicer.e != null)
 		{
-			j(writer, "a", "off", ANamespaceUri, slicer.e);
+			WriteOffset(writer, "a", "off", ANamespaceUri, slicer.e);
 		}
 		if (slicer.f != null)
 		{
-			k(writer, "a", "ext", ANamespaceUri, slicer.f);
+			WriteExtent(writer, "a", "ext", ANamespaceUri, slicer.f);
 		}
 		writer.WriteEndElement();
 		writer.WriteStartElement("a", "graphic", null);

@@ -39,7 +39,7 @@ namespace GrapeCity.Documents.Excel
             this.drawing = drawing;
             this.drawingContext = factory.a(sheetId);
             HashSet<string> ids = new HashSet<string>();
-            foreach (CacheKey item in DrawingPartWriter.ox(drawing))
+            foreach (CacheKey item in DrawingPartWriter.GetDrawingRelations(drawing))
             {
                 switch (item.Owner)
                 {
@@ -135,7 +135,7 @@ namespace GrapeCity.Documents.Excel
             List<ImageSource2> blipImages = new List<ImageSource2>();
             List<SvgBlipExtension> svgs = new List<SvgBlipExtension>();
             List<ImageSource2> svgImages = new List<ImageSource2>();
-            foreach (CacheKey item in DrawingPartWriter.ox(this.drawing))
+            foreach (CacheKey item in DrawingPartWriter.GetDrawingRelations(this.drawing))
             {
                 if (item.Payload is BlipProperties blip && blip.ap != null && ids.Contains(blip.ap))
                 {

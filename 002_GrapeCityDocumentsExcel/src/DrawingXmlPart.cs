@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// The drawing part's elements as the chart part's elements take them (ChartStylePart): a
     /// chart element's shape properties (ag: c:spPr) and text properties (j: c:txPr) written by
-    /// the drawing part writer (lk, WriteBodyProperties) and kept in the element form the parts
+    /// the drawing part writer (WriteShapeProperties, WriteBodyProperties) and kept in the element form the parts
     /// keep (XmlElementForm).
     /// </summary>
     internal partial class DrawingXmlPart
@@ -46,7 +46,7 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>
         /// The c:spPr element of a chart element made from its shape properties (null when it has
-        /// none); blipExtension as the part writer takes it (lk).
+        /// none); blipExtension as the part writer takes it (WriteShapeProperties).
         /// </summary>
         internal static object ag(AxisStyle properties, DrawingContext context, bool blipExtension)
         {
@@ -54,7 +54,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return Build(writer => DrawingPartWriter.lk(writer, "c", "spPr", ChartNamespaceUri, properties, context, blipExtension));
+            return Build(writer => DrawingPartWriter.WriteShapeProperties(writer, "c", "spPr", ChartNamespaceUri, properties, context, blipExtension));
         }
 
         /// <summary>

@@ -65,7 +65,7 @@ namespace GrapeCity.Documents.Excel
         }
         if (properties.ExtensionList != null)
         {
-          w(writer, "a", "extLst", ANamespaceUri, properties.ExtensionList, context);
+          WriteExtensionList(writer, "a", "extLst", ANamespaceUri, properties.ExtensionList, context);
         }
       }
       // Closes cNvPr, which also holds the optional extLst written above.
@@ -601,7 +601,7 @@ namespace GrapeCity.Documents.Excel
         }
         if (listStyle.ExtensionList != null)
         {
-          w(writer, "a", "extLst", ANamespaceUri, listStyle.ExtensionList, context);
+          WriteExtensionList(writer, "a", "extLst", ANamespaceUri, listStyle.ExtensionList, context);
         }
       }
       writer.WriteEndElement();
@@ -764,7 +764,7 @@ namespace GrapeCity.Documents.Excel
       }
       if (bodyPr.ExtensionList != null)
       {
-        w(writer, "a", "extLst", ANamespaceUri, bodyPr.ExtensionList, context);
+        WriteExtensionList(writer, "a", "extLst", ANamespaceUri, bodyPr.ExtensionList, context);
       }
       writer.WriteEndElement();
     }
@@ -907,7 +907,7 @@ namespace GrapeCity.Documents.Excel
       }
       if (textRunProperties.BlipFill != null)
       {
-        ju(writer, "a", "blipFill", ANamespaceUri, textRunProperties.BlipFill, context);
+        WriteBlipFill(writer, "a", "blipFill", ANamespaceUri, textRunProperties.BlipFill, context);
       }
       if (textRunProperties.PattFill != null)
       {
