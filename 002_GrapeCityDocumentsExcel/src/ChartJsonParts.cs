@@ -19,86 +19,86 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The DrawingML namespace (a), written in a chart style's header.</summary>
         public const string DrawingMlNamespace = "http://schemas.openxmlformats.org/drawingml/2006/main";
 
-        public static void aa(JsonWriter2 a, SchemeColor b) => ChartModelJson.Write(a, b, typeof(SchemeColor));
+        public static void WriteSchemeColor(JsonWriter2 a, SchemeColor b) => ChartModelJson.Write(a, b, typeof(SchemeColor));
 
-        public static void bd(JsonWriter2 a, NumberSource b) => ChartModelJson.Write(a, b, typeof(NumberSource));
+        public static void WriteNumberSource(JsonWriter2 a, NumberSource b) => ChartModelJson.Write(a, b, typeof(NumberSource));
 
-        public static void bn(JsonWriter2 a, SeriesDataSource b) => ChartModelJson.Write(a, b, typeof(SeriesDataSource));
+        public static void WriteSeriesDataSource(JsonWriter2 a, SeriesDataSource b) => ChartModelJson.Write(a, b, typeof(SeriesDataSource));
 
-        public static void bo(JsonWriter2 a, SeriesText2 b) => ChartModelJson.Write(a, b, typeof(SeriesText2));
+        public static void WriteSeriesText(JsonWriter2 a, SeriesText2 b) => ChartModelJson.Write(a, b, typeof(SeriesText2));
 
-        /// <summary>A layout (read by ChartModelReader.bw).</summary>
-        public static void bu(JsonWriter2 a, fha b) => ChartModelJson.Write(a, b, typeof(fha));
+        /// <summary>A layout (read by ChartModelReader.ReadLayout).</summary>
+        public static void WriteLayout(JsonWriter2 a, fha b) => ChartModelJson.Write(a, b, typeof(fha));
 
-        /// <summary>A title (read by ChartModelReader.bx).</summary>
-        public static void bv(JsonWriter2 a, fhb b) => ChartModelJson.Write(a, b, typeof(fhb));
+        /// <summary>A title (read by ChartModelReader.ReadTitle).</summary>
+        public static void WriteTitle(JsonWriter2 a, fhb b) => ChartModelJson.Write(a, b, typeof(fhb));
 
-        /// <summary>The 3-D view (read by ChartModelReader.ce).</summary>
-        public static void cc(JsonWriter2 a, fhh b) => ChartModelJson.Write(a, b, typeof(fhh));
+        /// <summary>The 3-D view (read by ChartModelReader.ReadView3D).</summary>
+        public static void WriteView3D(JsonWriter2 a, fhh b) => ChartModelJson.Write(a, b, typeof(fhh));
 
-        /// <summary>A floor or wall (read by ChartModelReader.cf).</summary>
-        public static void cd(JsonWriter2 a, WallModel b) => ChartModelJson.Write(a, b, typeof(WallModel));
+        /// <summary>A floor or wall (read by ChartModelReader.ReadWall).</summary>
+        public static void WriteWall(JsonWriter2 a, WallModel b) => ChartModelJson.Write(a, b, typeof(WallModel));
 
-        public static void cy(JsonWriter2 a, DataLabels b) => ChartModelJson.Write(a, b, typeof(DataLabels));
+        public static void WriteDataLabels(JsonWriter2 a, DataLabels b) => ChartModelJson.Write(a, b, typeof(DataLabels));
 
-        /// <summary>A marker (read by ChartModelReader.de).</summary>
-        public static void dc(JsonWriter2 a, MarkerElement b) => ChartModelJson.Write(a, b, typeof(MarkerElement));
+        /// <summary>A marker (read by ChartModelReader.ReadMarker).</summary>
+        public static void WriteMarker(JsonWriter2 a, MarkerElement b) => ChartModelJson.Write(a, b, typeof(MarkerElement));
 
-        public static void dd(JsonWriter2 a, Drawing.OOModels.DataPoint b) => ChartModelJson.Write(a, b, typeof(Drawing.OOModels.DataPoint));
+        public static void WriteDataPoint(JsonWriter2 a, Drawing.OOModels.DataPoint b) => ChartModelJson.Write(a, b, typeof(Drawing.OOModels.DataPoint));
 
-        public static void dj(JsonWriter2 a, TrendlineElement b) => ChartModelJson.Write(a, b, typeof(TrendlineElement));
+        public static void WriteTrendline(JsonWriter2 a, TrendlineElement b) => ChartModelJson.Write(a, b, typeof(TrendlineElement));
 
-        public static void dr(JsonWriter2 a, ErrorBarsElement b) => ChartModelJson.Write(a, b, typeof(ErrorBarsElement));
+        public static void WriteErrorBars(JsonWriter2 a, ErrorBarsElement b) => ChartModelJson.Write(a, b, typeof(ErrorBarsElement));
 
-        /// <summary>Chart lines (read by ChartModelReader.eo).</summary>
-        public static void ee(JsonWriter2 a, fji b) => ChartModelJson.Write(a, b, typeof(fji));
+        /// <summary>Chart lines (read by ChartModelReader.ReadChartLines).</summary>
+        public static void WriteChartLines(JsonWriter2 a, fji b) => ChartModelJson.Write(a, b, typeof(fji));
 
-        /// <summary>A colour modifier (read by ChartModelReader.h).</summary>
-        public static void i(JsonWriter2 a, ColorModifierModel b) => ChartModelJson.Write(a, b, typeof(ColorModifierModel));
+        /// <summary>A colour modifier (read by ChartModelReader.ReadColorModifier).</summary>
+        public static void WriteColorModifierModel(JsonWriter2 a, ColorModifierModel b) => ChartModelJson.Write(a, b, typeof(ColorModifierModel));
 
-        /// <summary>A data label field table (read by ChartModelReader.kn).</summary>
-        public static void kd(JsonWriter2 a, DataLabelFieldTable b) => ChartModelJson.Write(a, b, typeof(DataLabelFieldTable));
+        /// <summary>A data label field table (read by ChartModelReader.ReadDataLabelFieldTable).</summary>
+        public static void WriteDataLabelFieldTable(JsonWriter2 a, DataLabelFieldTable b) => ChartModelJson.Write(a, b, typeof(DataLabelFieldTable));
 
-        public static void o(JsonWriter2 a, SizeExtent b) => ChartModelJson.Write(a, b, typeof(SizeExtent));
+        public static void WriteExtent(JsonWriter2 a, SizeExtent b) => ChartModelJson.Write(a, b, typeof(SizeExtent));
 
-        /// <summary>Shape properties (read by ChartModelReader.pw).</summary>
-        public static void pm(JsonWriter2 a, AxisStyle b) => ChartModelJson.Write(a, b, typeof(AxisStyle));
+        /// <summary>Shape properties (read by ChartModelReader.ReadShapeProperties).</summary>
+        public static void WriteShapeProperties(JsonWriter2 a, AxisStyle b) => ChartModelJson.Write(a, b, typeof(AxisStyle));
 
         /// <summary>A chart style entry's shape properties.</summary>
-        public static void pm(JsonWriter2 a, ShapePropertiesModel b) => ChartModelJson.Write(a, b, typeof(ShapePropertiesModel));
+        public static void WriteShapeProperties(JsonWriter2 a, ShapePropertiesModel b) => ChartModelJson.Write(a, b, typeof(ShapePropertiesModel));
 
-        /// <summary>A font reference (read by ChartModelReader.pz).</summary>
-        public static void pp(JsonWriter2 a, FontReference b) => ChartModelJson.Write(a, b, typeof(FontReference));
+        /// <summary>A font reference (read by ChartModelReader.ReadFontReference).</summary>
+        public static void WriteFontReference(JsonWriter2 a, FontReference b) => ChartModelJson.Write(a, b, typeof(FontReference));
 
-        public static void pv(JsonWriter2 a, ClientData b) => ChartModelJson.Write(a, b, typeof(ClientData));
+        public static void WriteClientData(JsonWriter2 a, ClientData b) => ChartModelJson.Write(a, b, typeof(ClientData));
 
-        /// <summary>A shape of an anchor (read by ChartModelReader.qh).</summary>
-        public static void px(JsonWriter2 a, GroupNode b) => ChartModelJson.Write(a, b, typeof(GroupNode));
+        /// <summary>A shape of an anchor (read by ChartModelReader.ReadAnchorShape).</summary>
+        public static void WriteAnchorShape(JsonWriter2 a, GroupNode b) => ChartModelJson.Write(a, b, typeof(GroupNode));
 
-        public static void pz(JsonWriter2 a, ConnectorData b) => ChartModelJson.Write(a, b, typeof(ConnectorData));
+        public static void WriteConnector(JsonWriter2 a, ConnectorData b) => ChartModelJson.Write(a, b, typeof(ConnectorData));
 
-        /// <summary>A picture of an anchor (read by ChartModelReader.qo).</summary>
-        public static void qe(JsonWriter2 a, Picture2 b) => ChartModelJson.Write(a, b, typeof(Picture2));
+        /// <summary>A picture of an anchor (read by ChartModelReader.ReadPicture).</summary>
+        public static void WritePicture(JsonWriter2 a, Picture2 b) => ChartModelJson.Write(a, b, typeof(Picture2));
 
-        public static void qi(JsonWriter2 a, GraphicFrame b) => ChartModelJson.Write(a, b, typeof(GraphicFrame));
+        public static void WriteGraphicFrame(JsonWriter2 a, GraphicFrame b) => ChartModelJson.Write(a, b, typeof(GraphicFrame));
 
         /// <summary>A group shape of an anchor.</summary>
-        public static void qm(JsonWriter2 a, GroupNode b) => ChartModelJson.Write(a, b, typeof(GroupNode));
+        public static void WriteAnchorGroupShape(JsonWriter2 a, GroupNode b) => ChartModelJson.Write(a, b, typeof(GroupNode));
 
-        /// <summary>Body properties (read by ChartModelReader.rl).</summary>
-        public static void re(JsonWriter2 a, BodyProperties b) => ChartModelJson.Write(a, b, typeof(BodyProperties));
+        /// <summary>Body properties (read by ChartModelReader.ReadBodyProperties).</summary>
+        public static void WriteBodyProperties(JsonWriter2 a, BodyProperties b) => ChartModelJson.Write(a, b, typeof(BodyProperties));
 
-        /// <summary>Text properties (read by ChartModelReader.rm).</summary>
-        public static void rf(JsonWriter2 a, TextPropertiesModel b) => ChartModelJson.Write(a, b, typeof(TextPropertiesModel));
+        /// <summary>Text properties (read by ChartModelReader.ReadTextProperties).</summary>
+        public static void WriteTextProperties(JsonWriter2 a, TextPropertiesModel b) => ChartModelJson.Write(a, b, typeof(TextPropertiesModel));
 
-        /// <summary>Run properties (read by ChartModelReader.se).</summary>
-        public static void rx(JsonWriter2 a, RunPropertiesModel b) => ChartModelJson.Write(a, b, typeof(RunPropertiesModel));
+        /// <summary>Run properties (read by ChartModelReader.ReadRunProperties).</summary>
+        public static void WriteRunProperties(JsonWriter2 a, RunPropertiesModel b) => ChartModelJson.Write(a, b, typeof(RunPropertiesModel));
 
-        /// <summary>An HSL colour (read by ChartModelReader.w).</summary>
-        public static void w(JsonWriter2 a, HslColor b) => ChartModelJson.Write(a, b, typeof(HslColor));
+        /// <summary>An HSL colour (read by ChartModelReader.ReadHslColor).</summary>
+        public static void WriteHslColor(JsonWriter2 a, HslColor b) => ChartModelJson.Write(a, b, typeof(HslColor));
 
         /// <summary>How blanks are plotted, as ChartModelReader.ReadDisplayBlanksAs reads it: the number.</summary>
-        public static void hp(JsonWriter2 a, DisplayBlanksAs2 b)
+        public static void WriteDisplayBlanksAs(JsonWriter2 a, DisplayBlanksAs2 b)
         {
             a.WriteValue((int)b.b);
         }
@@ -107,13 +107,13 @@ namespace GrapeCity.Documents.Excel
         /// A pivot format, as ChartModelReader.ReadPivotFormat reads it: idx, spPr, txPr, marker,
         /// dLbl, extLst.
         /// </summary>
-        public static void hi(JsonWriter2 a, PivotFormat b)
+        public static void WritePivotFormat(JsonWriter2 a, PivotFormat b)
         {
             a.WriteStartObject();
             if (b.g != null)
             {
                 a.WritePropertyName("idx");
-                au(a, b.g);
+                WriteUnsignedIntValue(a, b.g);
             }
             WritePart(a, "spPr", b.h, typeof(AxisStyle));
             WritePart(a, "txPr", b.i, typeof(TextPropertiesModel));
@@ -122,7 +122,7 @@ namespace GrapeCity.Documents.Excel
             if (b.l != null)
             {
                 a.WritePropertyName("extLst");
-                ay(a, b.l);
+                WriteExtensionListWithFlag(a, b.l);
                 a.WriteEmptyProperty();
             }
             a.WriteEndObject();
@@ -132,7 +132,7 @@ namespace GrapeCity.Documents.Excel
         /// A legend, as ChartModelReader.ReadLegend reads it: legendPos (the position's number),
         /// legendEntry (idx, delete, txPr, extLst of each), layout, overlay, spPr, txPr, extLst.
         /// </summary>
-        public static void hn(JsonWriter2 a, Legend b)
+        public static void WriteLegend(JsonWriter2 a, Legend b)
         {
             a.WriteStartObject();
             if (b.j != null)
@@ -150,18 +150,18 @@ namespace GrapeCity.Documents.Excel
                     if (entry.e != null)
                     {
                         a.WritePropertyName("idx");
-                        au(a, entry.e);
+                        WriteUnsignedIntValue(a, entry.e);
                     }
                     if (entry.f != null)
                     {
                         a.WritePropertyName("delete");
-                        ar(a, entry.f);
+                        WriteBooleanValue(a, entry.f);
                     }
                     WritePart(a, "txPr", entry.g, typeof(TextPropertiesModel));
                     if (entry.h != null)
                     {
                         a.WritePropertyName("extLst");
-                        ay(a, entry.h);
+                        WriteExtensionListWithFlag(a, entry.h);
                         a.WriteEmptyProperty();
                     }
                     a.WriteEndObject();
@@ -173,14 +173,14 @@ namespace GrapeCity.Documents.Excel
             if (b.m != null)
             {
                 a.WritePropertyName("overlay");
-                ar(a, b.m);
+                WriteBooleanValue(a, b.m);
             }
             WritePart(a, "spPr", b.n, typeof(AxisStyle));
             WritePart(a, "txPr", b.o, typeof(TextPropertiesModel));
             if (b.p != null)
             {
                 a.WritePropertyName("extLst");
-                ay(a, b.p);
+                WriteExtensionListWithFlag(a, b.p);
                 a.WriteEmptyProperty();
             }
             a.WriteEndObject();
@@ -191,7 +191,7 @@ namespace GrapeCity.Documents.Excel
         /// with its kind), axes (each with its kind), dTable, spPr, extLst. An extended chart's
         /// region keeps its own writer.
         /// </summary>
-        public static void hh(JsonWriter2 a, PlotArea b)
+        public static void WritePlotArea(JsonWriter2 a, PlotArea b)
         {
             a.WriteStartObject();
             WritePart(a, "layout", b.h, typeof(fha));
@@ -222,7 +222,7 @@ namespace GrapeCity.Documents.Excel
             if (b.ah != null)
             {
                 a.WritePropertyName("extLst");
-                ay(a, b.ah);
+                WriteExtensionListWithFlag(a, b.ah);
                 a.WriteEmptyProperty();
             }
             a.WriteEndObject();
@@ -264,82 +264,82 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal partial class ChartModelReader
     {
-        static SchemeColor ab(JsonTokenReader a) => ChartModelJson.Read<SchemeColor>(a);
+        static SchemeColor ReadSchemeColor(JsonTokenReader a) => ChartModelJson.Read<SchemeColor>(a);
 
-        static MarkerElement de(JsonTokenReader a) => ChartModelJson.Read<MarkerElement>(a);
+        static MarkerElement ReadMarker(JsonTokenReader a) => ChartModelJson.Read<MarkerElement>(a);
 
         static fic cz(JsonTokenReader a) => ChartModelJson.Read<fic>(a);
 
         /// <summary>An extended series' text (tx), the chart text model.</summary>
-        static SeriesText bj(JsonTokenReader a) => ChartModelJson.Read<SeriesText>(a);
+        static SeriesText ReadSeriesText(JsonTokenReader a) => ChartModelJson.Read<SeriesText>(a);
 
-        static fha bw(JsonTokenReader a) => ChartModelJson.Read<fha>(a);
+        static fha ReadLayout(JsonTokenReader a) => ChartModelJson.Read<fha>(a);
 
-        static fhb bx(JsonTokenReader a) => ChartModelJson.Read<fhb>(a);
+        static fhb ReadTitle(JsonTokenReader a) => ChartModelJson.Read<fhb>(a);
 
-        static fhh ce(JsonTokenReader a) => ChartModelJson.Read<fhh>(a);
+        static fhh ReadView3D(JsonTokenReader a) => ChartModelJson.Read<fhh>(a);
 
-        static WallModel cf(JsonTokenReader a) => ChartModelJson.Read<WallModel>(a);
+        static WallModel ReadWall(JsonTokenReader a) => ChartModelJson.Read<WallModel>(a);
 
-        static DataTableModel cg(JsonTokenReader a) => ChartModelJson.Read<DataTableModel>(a);
+        static DataTableModel ReadDataTable(JsonTokenReader a) => ChartModelJson.Read<DataTableModel>(a);
 
-        static fji eo(JsonTokenReader a) => ChartModelJson.Read<fji>(a);
+        static fji ReadChartLines(JsonTokenReader a) => ChartModelJson.Read<fji>(a);
 
-        static ChartGroup fh(JsonTokenReader a) => ChartModelJson.Read<ChartGroup>(a);
+        static ChartGroup ReadChartGroup(JsonTokenReader a) => ChartModelJson.Read<ChartGroup>(a);
 
         /// <summary>A colour modifier; with inPercent it was written as a percentage's thousandths (both are read alike).</summary>
-        static ColorModifierModel h(JsonTokenReader a, bool inPercent) => ChartModelJson.Read<ColorModifierModel>(a);
+        static ColorModifierModel ReadColorModifier(JsonTokenReader a, bool inPercent) => ChartModelJson.Read<ColorModifierModel>(a);
 
-        static Axis2 hb(JsonTokenReader a) => ChartModelJson.Read<Axis2>(a);
+        static Axis2 ReadAxis(JsonTokenReader a) => ChartModelJson.Read<Axis2>(a);
 
-        static CategoryAxis hc(JsonTokenReader a) => ChartModelJson.Read<CategoryAxis>(a);
+        static CategoryAxis ReadCategoryAxis(JsonTokenReader a) => ChartModelJson.Read<CategoryAxis>(a);
 
-        static DateAxis he(JsonTokenReader a) => ChartModelJson.Read<DateAxis>(a);
+        static DateAxis ReadDateAxis(JsonTokenReader a) => ChartModelJson.Read<DateAxis>(a);
 
-        static SeriesAxis hg(JsonTokenReader a) => ChartModelJson.Read<SeriesAxis>(a);
+        static SeriesAxis ReadSeriesAxis(JsonTokenReader a) => ChartModelJson.Read<SeriesAxis>(a);
 
-        static ValueAxis hi(JsonTokenReader a) => ChartModelJson.Read<ValueAxis>(a);
+        static ValueAxis ReadValueAxis(JsonTokenReader a) => ChartModelJson.Read<ValueAxis>(a);
 
-        static DataLabelFieldTable kn(JsonTokenReader a) => ChartModelJson.Read<DataLabelFieldTable>(a);
+        static DataLabelFieldTable ReadDataLabelFieldTable(JsonTokenReader a) => ChartModelJson.Read<DataLabelFieldTable>(a);
 
-        static UserShape kr(JsonTokenReader a) => ChartModelJson.Read<UserShape>(a);
+        static UserShape ReadUserShape(JsonTokenReader a) => ChartModelJson.Read<UserShape>(a);
 
-        static AxisStyle pw(JsonTokenReader a) => ChartModelJson.Read<AxisStyle>(a);
+        static AxisStyle ReadShapeProperties(JsonTokenReader a) => ChartModelJson.Read<AxisStyle>(a);
 
-        static FontReference pz(JsonTokenReader a) => ChartModelJson.Read<FontReference>(a);
+        static FontReference ReadFontReference(JsonTokenReader a) => ChartModelJson.Read<FontReference>(a);
 
         /// <summary>A shape of an anchor (ShapeSerializer's "sp").</summary>
-        public static ShapeBody qh(JsonTokenReader a) => ChartModelJson.Read<ShapeBody>(a);
+        public static ShapeBody ReadAnchorShape(JsonTokenReader a) => ChartModelJson.Read<ShapeBody>(a);
 
         /// <summary>A connector of an anchor (ShapeSerializer's "cxnSp").</summary>
-        public static ConnectorData qj(JsonTokenReader a) => ChartModelJson.Read<ConnectorData>(a);
+        public static ConnectorData ReadConnector(JsonTokenReader a) => ChartModelJson.Read<ConnectorData>(a);
 
         /// <summary>A group shape of an anchor (ShapeSerializer's "grpSp").</summary>
-        public static GroupContainer qt(JsonTokenReader a) => ChartModelJson.Read<GroupContainer>(a);
+        public static GroupContainer ReadGroupShape(JsonTokenReader a) => ChartModelJson.Read<GroupContainer>(a);
 
         /// <summary>The client data of an anchor (ShapeSerializer's "clientData").</summary>
-        public static ClientData qf(JsonTokenReader a) => ChartModelJson.Read<ClientData>(a);
+        public static ClientData ReadClientData(JsonTokenReader a) => ChartModelJson.Read<ClientData>(a);
 
         /// <summary>The extent of an anchor (ShapeSerializer's "ext").</summary>
-        public static SizeExtent o(JsonTokenReader a) => ChartModelJson.Read<SizeExtent>(a);
+        public static SizeExtent ReadExtent(JsonTokenReader a) => ChartModelJson.Read<SizeExtent>(a);
 
         /// <summary>A graphic frame of an anchor (ShapeSerializer's "graphicFrame").</summary>
-        public static GraphicFrame qq(JsonTokenReader a) => ChartModelJson.Read<GraphicFrame>(a);
+        public static GraphicFrame ReadGraphicFrame(JsonTokenReader a) => ChartModelJson.Read<GraphicFrame>(a);
 
         /// <summary>A picture of an anchor (ShapeSerializer's "pic").</summary>
-        public static Picture2 qo(JsonTokenReader a) => ChartModelJson.Read<Picture2>(a);
+        public static Picture2 ReadPicture(JsonTokenReader a) => ChartModelJson.Read<Picture2>(a);
 
         /// <summary>Body properties; with rich, those of a chart text's rich text (read alike).</summary>
-        static BodyProperties rl(JsonTokenReader a, bool rich) => ChartModelJson.Read<BodyProperties>(a);
+        static BodyProperties ReadBodyProperties(JsonTokenReader a, bool rich) => ChartModelJson.Read<BodyProperties>(a);
 
         /// <summary>Text properties; with rich, a chart text's rich text rather than its txPr (read alike).</summary>
-        static TextPropertiesModel rm(JsonTokenReader a, bool rich) => ChartModelJson.Read<TextPropertiesModel>(a);
+        static TextPropertiesModel ReadTextProperties(JsonTokenReader a, bool rich) => ChartModelJson.Read<TextPropertiesModel>(a);
 
-        static RunPropertiesModel se(JsonTokenReader a) => ChartModelJson.Read<RunPropertiesModel>(a);
+        static RunPropertiesModel ReadRunProperties(JsonTokenReader a) => ChartModelJson.Read<RunPropertiesModel>(a);
 
-        static HslColor w(JsonTokenReader a) => ChartModelJson.Read<HslColor>(a);
+        static HslColor ReadHslColor(JsonTokenReader a) => ChartModelJson.Read<HslColor>(a);
 
-        static Drawing.ColorValueModel x(JsonTokenReader a) => ChartModelJson.Read<Drawing.ColorValueModel>(a);
+        static Drawing.ColorValueModel ReadColorValue(JsonTokenReader a) => ChartModelJson.Read<Drawing.ColorValueModel>(a);
 
         /// <summary>A chart style entry's shape properties (cs:spPr, kept in the style's own model).</summary>
         static ShapePropertiesModel ReadStyleShapeProperties(JsonTokenReader a) => ChartModelJson.Read<ShapePropertiesModel>(a);

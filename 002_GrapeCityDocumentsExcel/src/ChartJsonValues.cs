@@ -12,25 +12,25 @@ namespace GrapeCity.Documents.Excel
     internal partial class ChartXmlWriter
     {
         /// <summary>A boolean element (CT_Boolean): its value.</summary>
-        public static void ar(JsonWriter2 a, BooleanValue b)
+        public static void WriteBooleanValue(JsonWriter2 a, BooleanValue b)
         {
             a.WriteValue(b.c);
         }
 
         /// <summary>An unsigned number element (CT_UnsignedInt: an index, a count): its value.</summary>
-        public static void au(JsonWriter2 a, UnsignedIntValue b)
+        public static void WriteUnsignedIntValue(JsonWriter2 a, UnsignedIntValue b)
         {
             a.WriteValue((double)b.b);
         }
 
         /// <summary>The language of a chart (c:lang): its tag.</summary>
-        public static void bj(JsonWriter2 a, LanguageValue b)
+        public static void WriteLanguage(JsonWriter2 a, LanguageValue b)
         {
             a.WriteValue(b.b);
         }
 
         /// <summary>The legacy header and footer drawing of a chart's print settings: its relationship id.</summary>
-        public static void aw(JsonWriter2 a, string b)
+        public static void WriteLegacyDrawingHF(JsonWriter2 a, string b)
         {
             a.WriteValue(b);
         }
@@ -40,7 +40,7 @@ namespace GrapeCity.Documents.Excel
         /// ("ext", each with its uri) and whether it was read ("dumy"). The entries' contents (a
         /// pivot chart's options) are not kept in this form.
         /// </summary>
-        public static void ay(JsonWriter2 a, ExtensionListWithFlag b)
+        public static void WriteExtensionListWithFlag(JsonWriter2 a, ExtensionListWithFlag b)
         {
             WriteExtensionList(a, b?.c, b?.d, (w, item) =>
             {
@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Excel
         /// scheme colours stands for, by the attribute names, as numbers (the enum values, as the
         /// page setup's orientation is written).
         /// </summary>
-        public static void jj(JsonWriter2 a, fnf b)
+        public static void WriteColorMapOverride(JsonWriter2 a, fnf b)
         {
             a.WriteStartObject();
             a.WriteProperty("bg1", (int)b.o);
@@ -77,7 +77,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>A chartex data formula: its direction (when given) and its text.</summary>
-        public static void hq(JsonWriter2 a, Drawing.OOModels.FormulaReference b)
+        public static void WriteFormula(JsonWriter2 a, Drawing.OOModels.FormulaReference b)
         {
             a.WriteStartObject();
             if (b.c.HasValue)
@@ -95,14 +95,14 @@ namespace GrapeCity.Documents.Excel
         /// A chartex numeric dimension: its kind, the formula of its cells, its levels and the
         /// formula of its name.
         /// </summary>
-        public static void hs(JsonWriter2 a, NumericDimension b)
+        public static void WriteNumericDimension(JsonWriter2 a, NumericDimension b)
         {
             a.WriteStartObject();
             a.WriteProperty("type", (int)b.h);
             if (b.e != null)
             {
                 a.WritePropertyName("f");
-                ChartXmlWriter.hq(a, b.e);
+                ChartXmlWriter.WriteFormula(a, b.e);
                 a.WriteEmptyProperty();
             }
             if (b.g != null && b.g.Count > 0)
@@ -122,7 +122,7 @@ namespace GrapeCity.Documents.Excel
             if (b.f != null)
             {
                 a.WritePropertyName("nf");
-                ChartXmlWriter.hq(a, b.f);
+                ChartXmlWriter.WriteFormula(a, b.f);
                 a.WriteEmptyProperty();
             }
             a.WriteEndObject();
@@ -132,7 +132,7 @@ namespace GrapeCity.Documents.Excel
         /// A level of a string dimension: its cached points are not kept, so it is an empty object,
         /// as ChartModelReader.ReadLevelItem reads it.
         /// </summary>
-        public static void ht(JsonWriter2 a, DimensionLevelModel b)
+        public static void WriteLevelItem(JsonWriter2 a, DimensionLevelModel b)
         {
             a.WriteStartObject();
             a.WriteEndObject();
@@ -156,7 +156,7 @@ namespace GrapeCity.Documents.Excel
             return new UnsignedIntValue { b = Convert.ToUInt32(a.Value, CultureInfo.InvariantCulture) };
         }
 
-        /// <summary>An extension list as ChartXmlWriter.ay writes it: its entries' uris and its read flag.</summary>
+        /// <summary>An extension list as ChartXmlWriter.WriteExtensionListWithFlag writes it: its entries' uris and its read flag.</summary>
         private static ExtensionListWithFlag ay(JsonTokenReader a)
         {
             var list = new ExtensionListWithFlag();
@@ -230,7 +230,7 @@ namespace GrapeCity.Documents.Excel
             return new LanguageValue { b = Convert.ToString(a.Value, CultureInfo.InvariantCulture) };
         }
 
-        /// <summary>A chart's colour map override as ChartXmlWriter.jj writes it; a colour not given keeps its default.</summary>
+        /// <summary>A chart's colour map override as ChartXmlWriter.WriteColorMapOverride writes it; a colour not given keeps its default.</summary>
         private static fnf ju(JsonTokenReader a)
         {
             var map = new fnf();

@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Excel
                     switch ((string)a.Value)
                     {
                         case "title":
-                            ch.o = bx(a);
+                            ch.o = ReadTitle(a);
                             break;
 
                         case "autoTitleDeleted":
@@ -49,19 +49,19 @@ namespace GrapeCity.Documents.Excel
                             break;
 
                         case "view3D":
-                            ch.r = ce(a);
+                            ch.r = ReadView3D(a);
                             break;
 
                         case "floor":
-                            ch.s = cf(a);
+                            ch.s = ReadWall(a);
                             break;
 
                         case "sideWall":
-                            ch.t = cf(a);
+                            ch.t = ReadWall(a);
                             break;
 
                         case "backWall":
-                            ch.u = cf(a);
+                            ch.u = ReadWall(a);
                             break;
 
                         case "plotArea":
@@ -371,7 +371,7 @@ namespace GrapeCity.Documents.Excel
                             break;
 
                         case "fontRef":
-                            ch.o = pz(a);
+                            ch.o = ReadFontReference(a);
                             break;
 
                         case "spPr":
@@ -379,11 +379,11 @@ namespace GrapeCity.Documents.Excel
                             break;
 
                         case "defRPr":
-                            ch.q = se(a);
+                            ch.q = ReadRunProperties(a);
                             break;
 
                         case "bodyPr":
-                            ch.r = rl(a, false);
+                            ch.r = ReadBodyProperties(a, false);
                             break;
                     }
                 }
@@ -420,11 +420,11 @@ namespace GrapeCity.Documents.Excel
                             break;
 
                         case "hslClr":
-                            ch.l = w(a);
+                            ch.l = ReadHslColor(a);
                             break;
 
                         case "styleClr":
-                            ch.p = x(a);
+                            ch.p = ReadColorValue(a);
                             break;
                     }
                 }
@@ -876,11 +876,11 @@ namespace GrapeCity.Documents.Excel
                             break;
 
                         case "spPr":
-                            ch.ag = pw(a);
+                            ch.ag = ReadShapeProperties(a);
                             break;
 
                         case "txPr":
-                            ch.ah = rm(a, false);
+                            ch.ah = ReadTextProperties(a, false);
                             break;
 
                         case "externalData":
@@ -1112,7 +1112,7 @@ namespace GrapeCity.Documents.Excel
                                     break;
 
                                 if (a.TokenType == JsonTokenType2.StartObject)
-                                    schemeClr.Add(ab(a));
+                                    schemeClr.Add(ReadSchemeColor(a));
                             }
 
                             ch.ColorSpecs = schemeClr;
@@ -1184,11 +1184,11 @@ namespace GrapeCity.Documents.Excel
                     switch ((string)a.Value)
                     {
                         case "lumMod":
-                            ch.LumMod = h(a, true);
+                            ch.LumMod = ReadColorModifier(a, true);
                             break;
 
                         case "lumOff":
-                            ch.LumOff = h(a, true);
+                            ch.LumOff = ReadColorModifier(a, true);
                             break;
                     }
                 }
@@ -1259,11 +1259,11 @@ namespace GrapeCity.Documents.Excel
                     switch ((string)a.Value)
                     {
                         case "layout":
-                            ch.e = bw(a);
+                            ch.e = ReadLayout(a);
                             break;
 
                         case "dlblFieldTable":
-                            ch.f = kn(a);
+                            ch.f = ReadDataLabelFieldTable(a);
                             break;
 
                         case "showDataLabelsRange":
@@ -1342,7 +1342,7 @@ namespace GrapeCity.Documents.Excel
                     switch ((string)a.Value)
                     {
                         case "layout":
-                            ch.g = bw(a);
+                            ch.g = ReadLayout(a);
                             break;
 
                         case "showDataLabelsRange":
@@ -1354,11 +1354,11 @@ namespace GrapeCity.Documents.Excel
                             break;
 
                         case "leaderLines":
-                            ch.j = eo(a);
+                            ch.j = ReadChartLines(a);
                             break;
 
                         case "spPr":
-                            ch.k = pw(a);
+                            ch.k = ReadShapeProperties(a);
                             break;
 
                         case "uri":
@@ -1390,7 +1390,7 @@ namespace GrapeCity.Documents.Excel
                     break;
 
                 if (a.TokenType == JsonTokenType2.StartObject)
-                    userShapes.Add(kr(a));
+                    userShapes.Add(ReadUserShape(a));
             }
 
             if (userShapes.Count > 0)

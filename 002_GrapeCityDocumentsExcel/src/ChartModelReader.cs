@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Excel
                     switch (reader.nx as string)
                     {
                         case "layout":
-                            plotArea.h = bw(reader);
+                            plotArea.h = ReadLayout(reader);
                             break;
                         case "chartGroups":
                         {
@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Excel
                                 // the array are skipped rather than read.
                                 if (reader.nw == JsonTokenType2.StartObject)
                                 {
-                                    groups.Add(fh(reader));
+                                    groups.Add(ReadChartGroup(reader));
                                 }
                             }
                             plotArea.i = groups;
@@ -67,7 +67,7 @@ namespace GrapeCity.Documents.Excel
                             {
                                 if (reader.nw == JsonTokenType2.StartObject)
                                 {
-                                    Axis2 axis = hb(reader);
+                                    Axis2 axis = ReadAxis(reader);
                                     // A null axis from the reader is dropped here. The list
                                     // therefore never holds null entries.
                                     if (axis != null)
@@ -88,7 +88,7 @@ namespace GrapeCity.Documents.Excel
                             {
                                 if (reader.nw == JsonTokenType2.StartObject)
                                 {
-                                    categoryAxes.Add(hc(reader));
+                                    categoryAxes.Add(ReadCategoryAxis(reader));
                                 }
                             }
                             // Category axes are appended to the same axis list that "axes" fills.
@@ -107,7 +107,7 @@ namespace GrapeCity.Documents.Excel
                             {
                                 if (reader.nw == JsonTokenType2.StartObject)
                                 {
-                                    valueAxes.Add(hi(reader));
+                                    valueAxes.Add(ReadValueAxis(reader));
                                 }
                             }
                             // Value axes go into the shared axis list. See the note on category
@@ -124,7 +124,7 @@ namespace GrapeCity.Documents.Excel
                             {
                                 if (reader.nw == JsonTokenType2.StartObject)
                                 {
-                                    dateAxes.Add(he(reader));
+                                    dateAxes.Add(ReadDateAxis(reader));
                                 }
                             }
                             // Date axes go into the shared axis list in document order.
@@ -140,7 +140,7 @@ namespace GrapeCity.Documents.Excel
                             {
                                 if (reader.nw == JsonTokenType2.StartObject)
                                 {
-                                    seriesAxes.Add(hg(reader));
+                                    seriesAxes.Add(ReadSeriesAxis(reader));
                                 }
                             }
                             // Series axes go into the shared axis list in document order.
@@ -148,13 +148,13 @@ namespace GrapeCity.Documents.Excel
                             break;
                         }
                         case "dTable":
-                            plotArea.af = cg(reader);
+                            plotArea.af = ReadDataTable(reader);
                             break;
                         case "plotAreaRegion":
                             plotArea.ai = ReadPlotAreaRegion(reader);
                             break;
                         case "spPr":
-                            plotArea.ag = pw(reader);
+                            plotArea.ag = ReadShapeProperties(reader);
                             break;
                         case "extLst":
                             plotArea.ah = ay(reader);
@@ -183,13 +183,13 @@ namespace GrapeCity.Documents.Excel
                             pivotFormat.g = au(reader);
                             break;
                         case "spPr":
-                            pivotFormat.h = pw(reader);
+                            pivotFormat.h = ReadShapeProperties(reader);
                             break;
                         case "txPr":
-                            pivotFormat.i = rm(reader, false);
+                            pivotFormat.i = ReadTextProperties(reader, false);
                             break;
                         case "marker":
-                            pivotFormat.j = de(reader);
+                            pivotFormat.j = ReadMarker(reader);
                             break;
                         case "dLbl":
                             pivotFormat.k = cz(reader);
@@ -294,7 +294,7 @@ namespace GrapeCity.Documents.Excel
                             series.IsHidden = Convert.ToBoolean(reader.nx);
                             break;
                         case "tx":
-                            series.Style = bj(reader);
+                            series.Style = ReadSeriesText(reader);
                             break;
                         case "formulaObj":
                             series.Hyperlink = ReadFormulaObject(reader);
@@ -315,7 +315,7 @@ namespace GrapeCity.Documents.Excel
                             break;
                         }
                         case "spPr":
-                            series.Location = pw(reader);
+                            series.Location = ReadShapeProperties(reader);
                             break;
                         case "dataLabels":
                             ((DataLabelsBase)series).g = ReadDataLabels(reader);
@@ -515,10 +515,10 @@ namespace GrapeCity.Documents.Excel
                             dataLabels.z = ReadDataLabelVisibility(reader);
                             break;
                         case "spPr":
-                            dataLabels.p = pw(reader);
+                            dataLabels.p = ReadShapeProperties(reader);
                             break;
                         case "txPr":
-                            dataLabels.q = rm(reader, false);
+                            dataLabels.q = ReadTextProperties(reader, false);
                             break;
                     }
                 }
@@ -584,7 +584,7 @@ namespace GrapeCity.Documents.Excel
                             };
                             break;
                         case "spPr":
-                            dataPoint.n = pw(reader);
+                            dataPoint.n = ReadShapeProperties(reader);
                             break;
                     }
                 }
@@ -731,7 +731,7 @@ namespace GrapeCity.Documents.Excel
                             legendEntry.f = @as(reader);
                             break;
                         case "txPr":
-                            legendEntry.g = rm(reader, false);
+                            legendEntry.g = ReadTextProperties(reader, false);
                             break;
                         case "extLst":
                             legendEntry.h = ay(reader);
@@ -775,16 +775,16 @@ namespace GrapeCity.Documents.Excel
                             break;
                         }
                         case "layout":
-                            legend.l = bw(reader);
+                            legend.l = ReadLayout(reader);
                             break;
                         case "overlay":
                             legend.m = @as(reader);
                             break;
                         case "spPr":
-                            legend.n = pw(reader);
+                            legend.n = ReadShapeProperties(reader);
                             break;
                         case "txPr":
-                            legend.o = rm(reader, false);
+                            legend.o = ReadTextProperties(reader, false);
                             break;
                         case "extLst":
                             legend.p = ay(reader);

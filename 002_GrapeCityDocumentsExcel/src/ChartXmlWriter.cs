@@ -19,7 +19,7 @@ internal partial class ChartXmlWriter
     if (b.e != null)
     {
       a.WritePropertyName("f");
-      ChartXmlWriter.hq(a, b.e);
+      ChartXmlWriter.WriteFormula(a, b.e);
       a.WriteEmptyProperty();
     }
     if (b.g != null && b.g.Count > 0)
@@ -27,14 +27,14 @@ internal partial class ChartXmlWriter
       a.WritePropertyName("lvl");
       a.WriteStartArray();
       foreach (DimensionLevelModel b1 in b.g)
-        ChartXmlWriter.ht(a, b1);
+        ChartXmlWriter.WriteLevelItem(a, b1);
       a.WriteEndArray();
       a.WriteEmptyProperty();
     }
     if (b.f != null)
     {
       a.WritePropertyName("nf");
-      ChartXmlWriter.hq(a, b.f);
+      ChartXmlWriter.WriteFormula(a, b.f);
       a.WriteEmptyProperty();
     }
     a.WriteEndObject();
@@ -55,7 +55,7 @@ internal partial class ChartXmlWriter
           a.WritePropertyName("numDim");
           a.WriteStartArray();
           foreach (NumericDimension fos in b1.e)
-            ChartXmlWriter.hs(a, fos);
+            ChartXmlWriter.WriteNumericDimension(a, fos);
           a.WriteEndArray();
           a.WriteEmptyProperty();
         }
@@ -85,13 +85,13 @@ internal partial class ChartXmlWriter
       if (b.o != null)
       {
         a.WritePropertyName("title");
-        ChartXmlWriter.bv(a, b.o);
+        ChartXmlWriter.WriteTitle(a, b.o);
         a.WriteEmptyProperty();
       }
       if (b.p != null)
       {
         a.WritePropertyName("autoTitleDeleted");
-        ChartXmlWriter.ar(a, b.p);
+        ChartXmlWriter.WriteBooleanValue(a, b.p);
         a.WriteEmptyProperty();
       }
       if (b.q != null && b.q.Count > 0)
@@ -99,74 +99,74 @@ internal partial class ChartXmlWriter
         a.WritePropertyName("pivotFmts");
         a.WriteStartArray();
         foreach (PivotFormat b1 in b.q)
-          ChartXmlWriter.hi(a, b1);
+          ChartXmlWriter.WritePivotFormat(a, b1);
         a.WriteEndArray();
         a.WriteEmptyProperty();
       }
       if (b.r != null)
       {
         a.WritePropertyName("view3D");
-        ChartXmlWriter.cc(a, b.r);
+        ChartXmlWriter.WriteView3D(a, b.r);
         a.WriteEmptyProperty();
       }
       if (b.s != null)
       {
         a.WritePropertyName("floor");
-        ChartXmlWriter.cd(a, b.s);
+        ChartXmlWriter.WriteWall(a, b.s);
         a.WriteEmptyProperty();
       }
       if (b.t != null)
       {
         a.WritePropertyName("sideWall");
-        ChartXmlWriter.cd(a, b.t);
+        ChartXmlWriter.WriteWall(a, b.t);
         a.WriteEmptyProperty();
       }
       if (b.u != null)
       {
         a.WritePropertyName("backWall");
-        ChartXmlWriter.cd(a, b.u);
+        ChartXmlWriter.WriteWall(a, b.u);
         a.WriteEmptyProperty();
       }
       if (b.v != null)
       {
         a.WritePropertyName("plotArea");
-        ChartXmlWriter.hh(a, b.v);
+        ChartXmlWriter.WritePlotArea(a, b.v);
         a.WriteEmptyProperty();
       }
       if (b.w != null)
       {
         a.WritePropertyName("legend");
-        ChartXmlWriter.hn(a, b.w);
+        ChartXmlWriter.WriteLegend(a, b.w);
         a.WriteEmptyProperty();
       }
       if (b.x != null)
       {
         a.WritePropertyName("plotVisOnly");
-        ChartXmlWriter.ar(a, b.x);
+        ChartXmlWriter.WriteBooleanValue(a, b.x);
         a.WriteEmptyProperty();
       }
       if (b.y != null)
       {
         a.WritePropertyName("dispBlanksAs");
-        ChartXmlWriter.hp(a, b.y);
+        ChartXmlWriter.WriteDisplayBlanksAs(a, b.y);
         a.WriteEmptyProperty();
       }
       if (b.aa != null)
       {
         a.WritePropertyName("dispNaAsBlank");
-        ChartXmlWriter.ar(a, b.aa);
+        ChartXmlWriter.WriteBooleanValue(a, b.aa);
         a.WriteEmptyProperty();
       }
       if (b.z != null)
       {
         a.WritePropertyName("");
-        ChartXmlWriter.ar(a, b.z);
+        ChartXmlWriter.WriteBooleanValue(a, b.z);
         a.WriteEmptyProperty();
       }
       if (b.ab != null)
       {
         a.WritePropertyName("extLst");
-        ChartXmlWriter.ay(a, b.ab);
+        ChartXmlWriter.WriteExtensionListWithFlag(a, b.ab);
         a.WriteEmptyProperty();
       }
     }
@@ -185,7 +185,7 @@ internal partial class ChartXmlWriter
       if (b.e != null)
       {
         a.WritePropertyName("");
-        ChartXmlWriter.au(a, b.e);
+        ChartXmlWriter.WriteUnsignedIntValue(a, b.e);
         a.WriteEmptyProperty();
       }
       if (b.f != null && b.f.Count > 0)
@@ -193,7 +193,7 @@ internal partial class ChartXmlWriter
         a.WritePropertyName("extLst");
         a.WriteStartArray();
         foreach (ExtensionModel b1 in b.f)
-          ChartXmlWriter.ay(a, b1);
+          ChartXmlWriter.WriteExtensionListWithFlag(a, b1);
         a.WriteEndArray();
         a.WriteEmptyProperty();
       }
@@ -209,31 +209,31 @@ internal partial class ChartXmlWriter
       if (b.f != null)
       {
         a.WritePropertyName("chartObject");
-        ChartXmlWriter.ar(a, b.f);
+        ChartXmlWriter.WriteBooleanValue(a, b.f);
         a.WriteEmptyProperty();
       }
       if (b.g != null)
       {
         a.WritePropertyName("data");
-        ChartXmlWriter.ar(a, b.g);
+        ChartXmlWriter.WriteBooleanValue(a, b.g);
         a.WriteEmptyProperty();
       }
       if (b.h != null)
       {
         a.WritePropertyName("formatting");
-        ChartXmlWriter.ar(a, b.h);
+        ChartXmlWriter.WriteBooleanValue(a, b.h);
         a.WriteEmptyProperty();
       }
       if (b.i != null)
       {
         a.WritePropertyName("selection");
-        ChartXmlWriter.ar(a, b.i);
+        ChartXmlWriter.WriteBooleanValue(a, b.i);
         a.WriteEmptyProperty();
       }
       if (b.j != null)
       {
         a.WritePropertyName("userInterface");
-        ChartXmlWriter.ar(a, b.j);
+        ChartXmlWriter.WriteBooleanValue(a, b.j);
         a.WriteEmptyProperty();
       }
     }
@@ -295,7 +295,7 @@ internal partial class ChartXmlWriter
       if (b.c != null)
       {
         a.WritePropertyName("autoUpdate");
-        ChartXmlWriter.ar(a, b.c);
+        ChartXmlWriter.WriteBooleanValue(a, b.c);
         a.WriteEmptyProperty();
       }
       if (b.d != null)
@@ -348,7 +348,7 @@ internal partial class ChartXmlWriter
       if (b.h != null)
       {
         a.WritePropertyName("legacyDrawingHF");
-        ChartXmlWriter.aw(a, b.h);
+        ChartXmlWriter.WriteLegacyDrawingHF(a, b.h);
         a.WriteEmptyProperty();
       }
     }
@@ -361,13 +361,13 @@ internal partial class ChartXmlWriter
     if (b.LumMod != null)
     {
       a.WritePropertyName("lumMod");
-      ChartXmlWriter.i(a, b.LumMod);
+      ChartXmlWriter.WriteColorModifierModel(a, b.LumMod);
       a.WriteEmptyProperty();
     }
     if (b.LumOff != null)
     {
       a.WritePropertyName("lumOff");
-      ChartXmlWriter.i(a, b.LumOff);
+      ChartXmlWriter.WriteColorModifierModel(a, b.LumOff);
       a.WriteEmptyProperty();
     }
     a.WriteEndObject();
@@ -381,7 +381,7 @@ internal partial class ChartXmlWriter
       a.WritePropertyName("schemeClr");
       a.WriteStartArray();
       foreach (SchemeColor b1 in b.ColorSpecs)
-        ChartXmlWriter.aa(a, b1);
+        ChartXmlWriter.WriteSchemeColor(a, b1);
       a.WriteEndArray();
       a.WriteEmptyProperty();
     }
@@ -430,7 +430,7 @@ internal partial class ChartXmlWriter
     if (b.l != null)
     {
       a.WritePropertyName("");
-      ChartXmlWriter.w(a, b.l);
+      ChartXmlWriter.WriteHslColor(a, b.l);
       a.WriteEmptyProperty();
     }
     if (b.p != null)
@@ -479,25 +479,25 @@ internal partial class ChartXmlWriter
     if (b.o != null)
     {
       a.WritePropertyName("fontRef");
-      ChartXmlWriter.pp(a, b.o);
+      ChartXmlWriter.WriteFontReference(a, b.o);
       a.WriteEmptyProperty();
     }
     if (b.p != null)
     {
       a.WritePropertyName("spPr");
-      ChartXmlWriter.pm(a, b.p);
+      ChartXmlWriter.WriteShapeProperties(a, b.p);
       a.WriteEmptyProperty();
     }
     if (b.q != null)
     {
       a.WritePropertyName("defRPr");
-      ChartXmlWriter.rx(a, b.q);
+      ChartXmlWriter.WriteRunProperties(a, b.q);
       a.WriteEmptyProperty();
     }
     if (b.r != null)
     {
       a.WritePropertyName("bodyPr");
-      ChartXmlWriter.re(a, b.r);
+      ChartXmlWriter.WriteBodyProperties(a, b.r);
       a.WriteEmptyProperty();
     }
     a.WriteEndObject();
@@ -732,19 +732,19 @@ internal partial class ChartXmlWriter
       if (!flag && b.v != null)
       {
         a.WritePropertyName("date1904");
-        ChartXmlWriter.ar(a, b.v);
+        ChartXmlWriter.WriteBooleanValue(a, b.v);
         a.WriteEmptyProperty();
       }
       if (!flag && b.w != null)
       {
         a.WritePropertyName("lang");
-        ChartXmlWriter.bj(a, b.w);
+        ChartXmlWriter.WriteLanguage(a, b.w);
         a.WriteEmptyProperty();
       }
       if (b.x != null)
       {
         a.WritePropertyName("roundedCorners");
-        ChartXmlWriter.ar(a, b.x);
+        ChartXmlWriter.WriteBooleanValue(a, b.x);
         a.WriteEmptyProperty();
       }
       if (b.y != null)
@@ -763,7 +763,7 @@ internal partial class ChartXmlWriter
       if (b.ac != null)
       {
         a.WritePropertyName("clrMapOvr");
-        ChartXmlWriter.jj(a, b.ac);
+        ChartXmlWriter.WriteColorMapOverride(a, b.ac);
         a.WriteEmptyProperty();
       }
       if (b.ad != null)
@@ -799,13 +799,13 @@ internal partial class ChartXmlWriter
       if (b.ag != null)
       {
         a.WritePropertyName("spPr");
-        ChartXmlWriter.pm(a, b.ag);
+        ChartXmlWriter.WriteShapeProperties(a, b.ag);
         a.WriteEmptyProperty();
       }
       if (b.ah != null)
       {
         a.WritePropertyName("txPr");
-        ChartXmlWriter.rf(a, b.ah);
+        ChartXmlWriter.WriteTextProperties(a, b.ah);
         a.WriteEmptyProperty();
       }
       if (b.ai != null)
@@ -831,7 +831,7 @@ internal partial class ChartXmlWriter
       if (b.al != null)
       {
         a.WritePropertyName("extLst");
-        ChartXmlWriter.ay(a, b.al);
+        ChartXmlWriter.WriteExtensionListWithFlag(a, b.al);
         a.WriteEmptyProperty();
       }
     }
@@ -993,19 +993,19 @@ internal partial class ChartXmlWriter
       if (b.e != null)
       {
         a.WritePropertyName("layout");
-        ChartXmlWriter.bu(a, b.e);
+        ChartXmlWriter.WriteLayout(a, b.e);
         a.WriteEmptyProperty();
       }
       if (b.f != null)
       {
         a.WritePropertyName("dlblFieldTable");
-        ChartXmlWriter.kd(a, b.f);
+        ChartXmlWriter.WriteDataLabelFieldTable(a, b.f);
         a.WriteEmptyProperty();
       }
       if (b.g != null)
       {
         a.WritePropertyName("showDataLabelsRange");
-        ChartXmlWriter.ar(a, b.g);
+        ChartXmlWriter.WriteBooleanValue(a, b.g);
         a.WriteEmptyProperty();
       }
       if (b.h != null)
@@ -1027,31 +1027,31 @@ internal partial class ChartXmlWriter
       if (b.g != null)
       {
         a.WritePropertyName("layout");
-        ChartXmlWriter.bu(a, b.g);
+        ChartXmlWriter.WriteLayout(a, b.g);
         a.WriteEmptyProperty();
       }
       if (b.h != null)
       {
         a.WritePropertyName("showDataLabelsRange");
-        ChartXmlWriter.ar(a, b.h);
+        ChartXmlWriter.WriteBooleanValue(a, b.h);
         a.WriteEmptyProperty();
       }
       if (b.i != null)
       {
         a.WritePropertyName("showLeaderLines");
-        ChartXmlWriter.ar(a, b.i);
+        ChartXmlWriter.WriteBooleanValue(a, b.i);
         a.WriteEmptyProperty();
       }
       if (b.j != null)
       {
         a.WritePropertyName("leaderLines");
-        ChartXmlWriter.ee(a, b.j);
+        ChartXmlWriter.WriteChartLines(a, b.j);
         a.WriteEmptyProperty();
       }
       if (b.k != null)
       {
         a.WritePropertyName("spPr");
-        ChartXmlWriter.pm(a, b.k);
+        ChartXmlWriter.WriteShapeProperties(a, b.k);
         a.WriteEmptyProperty();
       }
       if (b.l != null)
@@ -1103,31 +1103,31 @@ internal partial class ChartXmlWriter
       if (b.a != null)
       {
         a.WritePropertyName("idx");
-        ChartXmlWriter.au(a, b.a);
+        ChartXmlWriter.WriteUnsignedIntValue(a, b.a);
         a.WriteEmptyProperty();
       }
       if (b.b != null)
       {
         a.WritePropertyName("order");
-        ChartXmlWriter.au(a, b.b);
+        ChartXmlWriter.WriteUnsignedIntValue(a, b.b);
         a.WriteEmptyProperty();
       }
       if (b.c != null)
       {
         a.WritePropertyName("tx");
-        ChartXmlWriter.bo(a, b.c);
+        ChartXmlWriter.WriteSeriesText(a, b.c);
         a.WriteEmptyProperty();
       }
       if (b.d != null)
       {
         a.WritePropertyName("spPr");
-        ChartXmlWriter.pm(a, b.d);
+        ChartXmlWriter.WriteShapeProperties(a, b.d);
         a.WriteEmptyProperty();
       }
       if (b.e != null)
       {
         a.WritePropertyName("marker");
-        ChartXmlWriter.dc(a, b.e);
+        ChartXmlWriter.WriteMarker(a, b.e);
         a.WriteEmptyProperty();
       }
       if (b.f != null && b.f.Count > 0)
@@ -1135,14 +1135,14 @@ internal partial class ChartXmlWriter
         a.WritePropertyName("dPt");
         a.WriteStartArray();
         foreach (Drawing.OOModels.DataPoint b1 in b.f)
-          ChartXmlWriter.dd(a, b1);
+          ChartXmlWriter.WriteDataPoint(a, b1);
         a.WriteEndArray();
         a.WriteEmptyProperty();
       }
       if (b.g != null)
       {
         a.WritePropertyName("");
-        ChartXmlWriter.cy(a, b.g);
+        ChartXmlWriter.WriteDataLabels(a, b.g);
         a.WriteEmptyProperty();
       }
       if (b.r != null && b.r.Count > 0)
@@ -1150,7 +1150,7 @@ internal partial class ChartXmlWriter
         a.WritePropertyName("trendline");
         a.WriteStartArray();
         foreach (TrendlineModel b2 in b.r)
-          ChartXmlWriter.dj(a, b2);
+          ChartXmlWriter.WriteTrendline(a, b2);
         a.WriteEndArray();
         a.WriteEmptyProperty();
       }
@@ -1159,14 +1159,14 @@ internal partial class ChartXmlWriter
         a.WritePropertyName("errBars");
         a.WriteStartArray();
         foreach (ErrorBarsModel b3 in b.s)
-          ChartXmlWriter.dr(a, b3);
+          ChartXmlWriter.WriteErrorBars(a, b3);
         a.WriteEndArray();
         a.WriteEmptyProperty();
       }
       if (b.t != null)
       {
         a.WritePropertyName("extLst");
-        ChartXmlWriter.ay(a, b.t);
+        ChartXmlWriter.WriteExtensionListWithFlag(a, b.t);
         a.WriteEmptyProperty();
       }
     }
@@ -1181,43 +1181,43 @@ internal partial class ChartXmlWriter
       if (b.a != null)
       {
         a.WritePropertyName("cat");
-        ChartXmlWriter.bn(a, b.a);
+        ChartXmlWriter.WriteSeriesDataSource(a, b.a);
         a.WriteEmptyProperty();
       }
       if (b.b != null)
       {
         a.WritePropertyName("val");
-        ChartXmlWriter.bd(a, b.b);
+        ChartXmlWriter.WriteNumberSource(a, b.b);
         a.WriteEmptyProperty();
       }
       if (((DataLabelsBase) b).a != null)
       {
         a.WritePropertyName("idx");
-        ChartXmlWriter.au(a, ((DataLabelsBase) b).a);
+        ChartXmlWriter.WriteUnsignedIntValue(a, ((DataLabelsBase) b).a);
         a.WriteEmptyProperty();
       }
       if (((DataLabelsBase) b).b != null)
       {
         a.WritePropertyName("order");
-        ChartXmlWriter.au(a, ((DataLabelsBase) b).b);
+        ChartXmlWriter.WriteUnsignedIntValue(a, ((DataLabelsBase) b).b);
         a.WriteEmptyProperty();
       }
       if (b.c != null)
       {
         a.WritePropertyName("tx");
-        ChartXmlWriter.bo(a, b.c);
+        ChartXmlWriter.WriteSeriesText(a, b.c);
         a.WriteEmptyProperty();
       }
       if (b.d != null)
       {
         a.WritePropertyName("spPr");
-        ChartXmlWriter.pm(a, b.d);
+        ChartXmlWriter.WriteShapeProperties(a, b.d);
         a.WriteEmptyProperty();
       }
       if (b.e != null)
       {
         a.WritePropertyName("marker");
-        ChartXmlWriter.dc(a, b.e);
+        ChartXmlWriter.WriteMarker(a, b.e);
         a.WriteEmptyProperty();
       }
       if (b.f != null && b.f.Count > 0)
@@ -1225,14 +1225,14 @@ internal partial class ChartXmlWriter
         a.WritePropertyName("dPt");
         a.WriteStartArray();
         foreach (Drawing.OOModels.DataPoint b1 in b.f)
-          ChartXmlWriter.dd(a, b1);
+          ChartXmlWriter.WriteDataPoint(a, b1);
         a.WriteEndArray();
         a.WriteEmptyProperty();
       }
       if (b.g != null)
       {
         a.WritePropertyName("");
-        ChartXmlWriter.cy(a, b.g);
+        ChartXmlWriter.WriteDataLabels(a, b.g);
         a.WriteEmptyProperty();
       }
       if (b.r != null && b.r.Count > 0)
@@ -1240,7 +1240,7 @@ internal partial class ChartXmlWriter
         a.WritePropertyName("trendline");
         a.WriteStartArray();
         foreach (TrendlineModel b2 in b.r)
-          ChartXmlWriter.dj(a, b2);
+          ChartXmlWriter.WriteTrendline(a, b2);
         a.WriteEndArray();
         a.WriteEmptyProperty();
       }
@@ -1249,14 +1249,14 @@ internal partial class ChartXmlWriter
         a.WritePropertyName("errBars");
         a.WriteStartArray();
         foreach (ErrorBarsModel b3 in b.s)
-          ChartXmlWriter.dr(a, b3);
+          ChartXmlWriter.WriteErrorBars(a, b3);
         a.WriteEndArray();
         a.WriteEmptyProperty();
       }
       if (b.t != null)
       {
         a.WritePropertyName("extLst");
-        ChartXmlWriter.ay(a, b.t);
+        ChartXmlWriter.WriteExtensionListWithFlag(a, b.t);
         a.WriteEmptyProperty();
       }
     }
@@ -1271,43 +1271,43 @@ internal partial class ChartXmlWriter
       if (b.a != null)
       {
         a.WritePropertyName("xVal");
-        ChartXmlWriter.bn(a, b.a);
+        ChartXmlWriter.WriteSeriesDataSource(a, b.a);
         a.WriteEmptyProperty();
       }
       if (b.b != null)
       {
         a.WritePropertyName("yVal");
-        ChartXmlWriter.bd(a, b.b);
+        ChartXmlWriter.WriteNumberSource(a, b.b);
         a.WriteEmptyProperty();
       }
       if (((DataLabelsBase) b).a != null)
       {
         a.WritePropertyName("idx");
-        ChartXmlWriter.au(a, ((DataLabelsBase) b).a);
+        ChartXmlWriter.WriteUnsignedIntValue(a, ((DataLabelsBase) b).a);
         a.WriteEmptyProperty();
       }
       if (((DataLabelsBase) b).b != null)
       {
         a.WritePropertyName("order");
-        ChartXmlWriter.au(a, ((DataLabelsBase) b).b);
+        ChartXmlWriter.WriteUnsignedIntValue(a, ((DataLabelsBase) b).b);
         a.WriteEmptyProperty();
       }
       if (b.c != null)
       {
         a.WritePropertyName("tx");
-        ChartXmlWriter.bo(a, b.c);
+        ChartXmlWriter.WriteSeriesText(a, b.c);
         a.WriteEmptyProperty();
       }
       if (b.d != null)
       {
         a.WritePropertyName("spPr");
-        ChartXmlWriter.pm(a, b.d);
+        ChartXmlWriter.WriteShapeProperties(a, b.d);
         a.WriteEmptyProperty();
       }
       if (b.e != null)
       {
         a.WritePropertyName("marker");
-        ChartXmlWriter.dc(a, b.e);
+        ChartXmlWriter.WriteMarker(a, b.e);
         a.WriteEmptyProperty();
       }
       if (b.f != null && b.f.Count > 0)
@@ -1315,14 +1315,14 @@ internal partial class ChartXmlWriter
         a.WritePropertyName("dPt");
         a.WriteStartArray();
         foreach (Drawing.OOModels.DataPoint b1 in b.f)
-          ChartXmlWriter.dd(a, b1);
+          ChartXmlWriter.WriteDataPoint(a, b1);
         a.WriteEndArray();
         a.WriteEmptyProperty();
       }
       if (b.g != null)
       {
         a.WritePropertyName("");
-        ChartXmlWriter.cy(a, b.g);
+        ChartXmlWriter.WriteDataLabels(a, b.g);
         a.WriteEmptyProperty();
       }
       if (b.r != null && b.r.Count > 0)
@@ -1330,7 +1330,7 @@ internal partial class ChartXmlWriter
         a.WritePropertyName("trendline");
         a.WriteStartArray();
         foreach (TrendlineModel b2 in b.r)
-          ChartXmlWriter.dj(a, b2);
+          ChartXmlWriter.WriteTrendline(a, b2);
         a.WriteEndArray();
         a.WriteEmptyProperty();
       }
@@ -1339,14 +1339,14 @@ internal partial class ChartXmlWriter
         a.WritePropertyName("errBars");
         a.WriteStartArray();
         foreach (ErrorBarsModel b3 in b.s)
-          ChartXmlWriter.dr(a, b3);
+          ChartXmlWriter.WriteErrorBars(a, b3);
         a.WriteEndArray();
         a.WriteEmptyProperty();
       }
       if (b.t != null)
       {
         a.WritePropertyName("extLst");
-        ChartXmlWriter.ay(a, b.t);
+        ChartXmlWriter.WriteExtensionListWithFlag(a, b.t);
         a.WriteEmptyProperty();
       }
     }

@@ -391,7 +391,7 @@ namespace GrapeCity.Documents.Excel
                             value.h = v(a);
                             break;
                         case "hslClr":
-                            value.i = w(a);
+                            value.i = ReadHslColor(a);
                             break;
                         case "sysClr":
                             value.j = z(a);
@@ -595,7 +595,7 @@ namespace GrapeCity.Documents.Excel
                             value.h = v(a);
                             break;
                         case "hslClr":
-                            value.i = w(a);
+                            value.i = ReadHslColor(a);
                             break;
                         case "sysClr":
                             value.j = z(a);
@@ -684,7 +684,7 @@ namespace GrapeCity.Documents.Excel
                             value.i = v(a);
                             break;
                         case "hslClr":
-                            value.j = w(a);
+                            value.j = ReadHslColor(a);
                             break;
                         case "sysClr":
                             value.k = z(a);
@@ -781,7 +781,7 @@ namespace GrapeCity.Documents.Excel
                             value.k = v(a);
                             break;
                         case "hslClr":
-                            value.l = w(a);
+                            value.l = ReadHslColor(a);
                             break;
                         case "sysClr":
                             value.m = z(a);
@@ -863,7 +863,7 @@ namespace GrapeCity.Documents.Excel
                             value.q = v(a);
                             break;
                         case "hslClr":
-                            value.r = w(a);
+                            value.r = ReadHslColor(a);
                             break;
                         case "sysClr":
                             value.s = z(a);
@@ -958,7 +958,7 @@ namespace GrapeCity.Documents.Excel
                             value.k = v(a);
                             break;
                         case "hslClr":
-                            value.l = w(a);
+                            value.l = ReadHslColor(a);
                             break;
                         case "sysClr":
                             value.m = z(a);
@@ -1208,7 +1208,7 @@ namespace GrapeCity.Documents.Excel
                             value.afl = v(a);
                             break;
                         case "hslClr":
-                            value.afm = w(a);
+                            value.afm = ReadHslColor(a);
                             break;
                         case "sysClr":
                             value.afn = z(a);
@@ -1263,7 +1263,7 @@ namespace GrapeCity.Documents.Excel
                             value.afl = v(a);
                             break;
                         case "hslClr":
-                            value.afm = w(a);
+                            value.afm = ReadHslColor(a);
                             break;
                         case "sysClr":
                             value.afn = z(a);
@@ -1304,7 +1304,7 @@ namespace GrapeCity.Documents.Excel
                             value.afl = v(a);
                             break;
                         case "hslClr":
-                            value.afm = w(a);
+                            value.afm = ReadHslColor(a);
                             break;
                         case "sysClr":
                             value.afn = z(a);

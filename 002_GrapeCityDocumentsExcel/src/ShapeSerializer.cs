@@ -151,7 +151,7 @@ namespace GrapeCity.Documents.Excel
                 if (oneCellModel.d != null)
                 {
                     writer.WritePropertyName("ext");
-                    ChartXmlWriter.o(writer, oneCellModel.d);
+                    ChartXmlWriter.WriteExtent(writer, oneCellModel.d);
                     writer.WriteEmptyProperty();
                 }
             }
@@ -189,44 +189,44 @@ namespace GrapeCity.Documents.Excel
             if (model.e != null)
             {
                 writer.WritePropertyName("");
-                ChartXmlWriter.pz(writer, model.e);
+                ChartXmlWriter.WriteConnector(writer, model.e);
                 writer.WriteEmptyProperty();
             }
             if (model.b != null)
             {
                 writer.WritePropertyName("");
-                ChartXmlWriter.qm(writer, model.b);
+                ChartXmlWriter.WriteAnchorGroupShape(writer, model.b);
                 writer.WriteEmptyProperty();
             }
             if (model.a != null)
             {
                 writer.WritePropertyName("sp");
-                ChartXmlWriter.px(writer, model.a);
+                ChartXmlWriter.WriteAnchorShape(writer, model.a);
                 writer.WriteEmptyProperty();
             }
             if (model.v != null)
             {
                 writer.WritePropertyName("pic");
-                ChartXmlWriter.qe(writer, model.v);
+                ChartXmlWriter.WritePicture(writer, model.v);
                 writer.WriteEmptyProperty();
             }
             if (model.x != null)
             {
                 writer.WritePropertyName("clientData");
-                ChartXmlWriter.pv(writer, model.x);
+                ChartXmlWriter.WriteClientData(writer, model.x);
                 writer.WriteEmptyProperty();
             }
 
             if (model.c != null)
             {
                 writer.WritePropertyName("graphicFrame");
-                ChartXmlWriter.qi(writer, model.c);
+                ChartXmlWriter.WriteGraphicFrame(writer, model.c);
                 writer.WriteEmptyProperty();
             }
             else if (model.w != null && model.w.a != null)
             {
                 writer.WritePropertyName("graphicFrame"); // slicer
-                ChartXmlWriter.qi(writer, model.w.a.f);
+                ChartXmlWriter.WriteGraphicFrame(writer, model.w.a.f);
                 writer.WriteEmptyProperty();
             }
             writer.WriteEndObject();
@@ -602,28 +602,28 @@ namespace GrapeCity.Documents.Excel
                             hasToPoint = true;
                             break;
                         case "pic":
-                            picPoint = ChartModelReader.qo(reader);
+                            picPoint = ChartModelReader.ReadPicture(reader);
                             twoCellAnchor.v = picPoint;
                             startAnchor.v = picPoint;
                             oneCellAnchor.v = picPoint;
                             absoluteAnchor.v = picPoint;
                             break;
                         case "sp":
-                            chartPic = ChartModelReader.qh(reader);
+                            chartPic = ChartModelReader.ReadAnchorShape(reader);
                             twoCellAnchor.a = chartPic;
                             ((oo.DrawingAnchor)oneCellAnchor).a = chartPic;
                             startAnchor.a = chartPic;
                             ((oo.DrawingAnchor)absoluteAnchor).a = chartPic;
                             break;
                         case "cxnSp":
-                            shapePoint = ChartModelReader.qj(reader);
+                            shapePoint = ChartModelReader.ReadConnector(reader);
                             ((oo.DrawingAnchor)twoCellAnchor).e = shapePoint;
                             ((oo.DrawingAnchor)startAnchor).e = shapePoint;
                             oneCellAnchor.e = shapePoint;
                             absoluteAnchor.e = shapePoint;
                             break;
                         case "grpSp":
-                            grpPoint = ChartModelReader.qt(reader);
+                            grpPoint = ChartModelReader.ReadGroupShape(reader);
                             twoCellAnchor.b = grpPoint;
                             startAnchor.b = grpPoint;
                             ((oo.DrawingAnchor)oneCellAnchor).b = grpPoint;
@@ -650,19 +650,19 @@ namespace GrapeCity.Documents.Excel
                             extRect.d = FontMetrics.PointsToEmu(FontMetrics.PointsToPixels(extRectY.Value, -1));
                             break;
                         case "clientData":
-                            clientData = ChartModelReader.qf(reader);
+                            clientData = ChartModelReader.ReadClientData(reader);
                             twoCellAnchor.x = clientData;
                             startAnchor.x = clientData;
                             oneCellAnchor.x = clientData;
                             absoluteAnchor.x = clientData;
                             break;
                         case "ext":
-                            ext = ChartModelReader.o(reader);
+                            ext = ChartModelReader.ReadExtent(reader);
                             oneCellAnchor.d = ext;
                             absoluteAnchor.b = ext;
                             break;
                         case "graphicFrame":
-                            picShape = ChartModelReader.qq(reader);
+                            picShape = ChartModelReader.ReadGraphicFrame(reader);
                             ((oo.DrawingAnchor)twoCellAnchor).c = picShape;
                             ((oo.DrawingAnchor)startAnchor).c = picShape;
                             oneCellAnchor.c = picShape;
