@@ -151,7 +151,7 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     public void FromJson(string json)
     {
-      ConditionalFormat2 cond = new ConditionalFormatReader().z(workbook.SheetDataAccess as Worksheet2, json);
+      ConditionalFormat2 cond = new ConditionalFormatReader().ReadRule(workbook.SheetDataAccess as Worksheet2, json);
 
       if (cond.r != ConditionalRuleType.AboveAverage)
       {
@@ -175,7 +175,7 @@ namespace GrapeCity.Documents.Excel
     public string ToJson()
     {
       JsonWriter2 stringWriter = JsonWriterFactory.CreateStringWriter();
-      ConditionalFormatReader.b(workbook.SheetDataAccess as Worksheet2, rule, stringWriter);
+      ConditionalFormatReader.WriteRule(workbook.SheetDataAccess as Worksheet2, rule, stringWriter);
       return stringWriter.ToString();
     }
   }

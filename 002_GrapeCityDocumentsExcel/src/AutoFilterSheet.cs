@@ -219,9 +219,9 @@ namespace GrapeCity.Documents.Excel
                                 object value = sheet.GetCellValue(row, column, false, true);
                                 // When formatted text is not used, the cell address stands in as
                                 // the entry. Such cells then never fold together with others.
-                                if (CellTextFormatter.a(value))
+                                if (CellTextFormatter.IsSpecialValue(value))
                                 {
-                                    values.Add(CellTextFormatter.b(value, sheet.Workbook.Culture));
+                                    values.Add(CellTextFormatter.GetSpecialText(value, sheet.Workbook.Culture));
                                 }
                                 else
                                 {

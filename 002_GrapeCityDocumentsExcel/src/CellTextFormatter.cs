@@ -5,8 +5,8 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// A cell value's text as the filters, list validations and the CSV writer compare or write it:
-    /// logicals and errors are the special values (a) written as TRUE/FALSE and their error text
-    /// (b); text is itself (IsText); a number is written in General form (15 significant digits)
+    /// logicals and errors are the special values (IsSpecialValue) written as TRUE/FALSE and their error text
+    /// (GetSpecialText); text is itself (IsText); a number is written in General form (15 significant digits)
     /// in the workbook's culture (Format).
     /// </summary>
     internal static class CellTextFormatter
@@ -15,10 +15,10 @@ namespace GrapeCity.Documents.Excel
         public static bool IsText(object value) => value is string;
 
         /// <summary>The value is a special value: a logical or an error.</summary>
-        public static bool a(object value) => value is bool || value is CalcError;
+        public static bool IsSpecialValue(object value) => value is bool || value is CalcError;
 
         /// <summary>A special value's text (TRUE/FALSE, #DIV/0! ...); null for any other value.</summary>
-        public static string b(object value, FormatContext culture)
+        public static string GetSpecialText(object value, FormatContext culture)
         {
             if (value is bool logical)
             {
@@ -38,7 +38,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return string.Empty;
             }
-            string special = b(value, culture);
+            string special = GetSpecialText(value, culture);
             if (special != null)
             {
                 return special;

@@ -89,10 +89,10 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// The label options of a cell style (o: alignment, visibility, font, colour and margin, as
+        /// The label options of a cell style (alignment, visibility, font, colour and margin, as
         /// StyleJsonSerializer.WriteLabelOptions writes them); the font is its CSS text.
         /// </summary>
-        public static AutoIo.WorksheetStyles.LabelOptions o(JsonReader reader, ReaderContext context)
+        public static AutoIo.WorksheetStyles.LabelOptions ReadLabelOptions(JsonReader reader, ReaderContext context)
         {
             if (!StartObject(reader, "LabelOptions", context))
             {

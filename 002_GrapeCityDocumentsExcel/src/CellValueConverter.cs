@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Excel
         public static double ToNumber(object value, FormatContext culture) => b(value, culture) ?? double.NaN;
 
         /// <summary>The value as a logical, or null when it reads as none.</summary>
-        public static bool? d(object value)
+        public static bool? ToLogical(object value)
         {
             if (value is bool logical)
             {

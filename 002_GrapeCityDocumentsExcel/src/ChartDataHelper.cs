@@ -156,7 +156,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>cx:plotAreaRegion: the plot surface's shape properties and the series, in order.</summary>
-        public static OO.DrawingCollection cb(XmlReader reader)
+        public static OO.DrawingCollection ReadPlotAreaRegion(XmlReader reader)
         {
             OO.DrawingCollection region = new OO.DrawingCollection();
             foreach (string name in Children(reader))
@@ -379,7 +379,7 @@ namespace GrapeCity.Documents.Excel
         /// (bounds and units; "auto" left null), title, gridlines, tick marks, tick labels, number
         /// format and shape and text properties. An axis without tickLabels shows none.
         /// </summary>
-        public static OO.Axis2 y(XmlReader reader)
+        public static OO.Axis2 ReadAxis(XmlReader reader)
         {
             OO.fpf axis = new OO.fpf { h = ReadUInt(reader, "id") ?? 0, u = OO.flu.Value };
             string hidden = reader.GetAttribute("hidden");
@@ -455,7 +455,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>cx:txData: a text's formula (f) and its cached value (v).</summary>
-        public static OO.fqm n(XmlReader reader)
+        public static OO.fqm ReadTextData(XmlReader reader)
         {
             OO.fqm data = new OO.fqm();
             foreach (string name in Children(reader))

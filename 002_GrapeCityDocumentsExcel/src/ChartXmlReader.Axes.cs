@@ -984,12 +984,12 @@ namespace GrapeCity.Documents.Excel
 						// Names are matched on LocalName only and at any depth below this element.
 						// A matching descendant of an unrecognized child is read here as if it
 						// were a direct child, and the namespace prefix is never checked.
-						a.ai=ChartDataHelper.cb(r);
+						a.ai=ChartDataHelper.ReadPlotAreaRegion(r);
 						break;
 					case "axis":
 						// Elements named "axis" go into the same list as catAx, valAx, dateAx and
 						// serAx, so the axis list keeps document order across all five kinds.
-						a.aa.Add(ChartDataHelper.y(r));
+						a.aa.Add(ChartDataHelper.ReadAxis(r));
 						break;
 						
 					default:

@@ -1156,7 +1156,7 @@ namespace GrapeCity.Documents.Excel
                             text.e = ReadTextBody(reader);
                             break;
                         case "txData":
-                            text.f = ChartDataHelper.n(reader);
+                            text.f = ChartDataHelper.ReadTextData(reader);
                             break;
                     }
                 }

@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     public void FromJson(string json)
     {
-      var cond = new ConditionalFormatReader().z(workbook.SheetDataAccess as Worksheet2, json);
+      var cond = new ConditionalFormatReader().ReadRule(workbook.SheetDataAccess as Worksheet2, json);
 
       if (cond.r != ConditionalRuleType.ColorScale)
       {
@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Excel
     public string ToJson()
     {
       JsonWriter2 stringWriter = JsonWriterFactory.CreateStringWriter();
-      ConditionalFormatReader.b(workbook.SheetDataAccess as Worksheet2, rule, stringWriter);
+      ConditionalFormatReader.WriteRule(workbook.SheetDataAccess as Worksheet2, rule, stringWriter);
       return stringWriter.ToString();
     }
   }

@@ -15,17 +15,17 @@ namespace GrapeCity.Documents.Excel
     internal class ConditionalFormatReader
     {
         /// <summary>Writes all rules of the sheet as an array.</summary>
-        public void a(Worksheet2 sheet, JsonWriter2 writer)
+        public void WriteRules(Worksheet2 sheet, JsonWriter2 writer)
         {
             writer.WriteStartArray();
             foreach (ConditionalFormat2 rule in sheet.PivotTables.bv)
             {
-                b(sheet, rule, writer);
+                WriteRule(sheet, rule, writer);
             }
             writer.WriteEndArray();
         }
 
-        /// <summary>Reads the array that <see cref="a"/> writes and adds its rules to the sheet.</summary>
+        /// <summary>Reads the array that <see cref="WriteRules"/> writes and adds its rules to the sheet.</summary>
         public void Read(Worksheet2 sheet, JsonTokenReader reader, bool skip)
         {
             if (reader.nw != JsonTokenType2.StartArray)
@@ -39,14 +39,14 @@ namespace GrapeCity.Documents.Excel
                     continue;
                 Dictionary<string, object> properties = new Dictionary<string, object>();
                 StyleConverter3.ReadPropertiesInto(properties, reader);
-                ConditionalFormat2 rule = ac(sheet, properties, reader);
+                ConditionalFormat2 rule = BuildRule(sheet, properties, reader);
                 if (rule != null && !skip)
                     sheet.PivotTables.bv.Add(rule);
             }
         }
 
         /// <summary>Reads one rule from its JSON text.</summary>
-        public ConditionalFormat2 z(Worksheet2 sheet, string json)
+        public ConditionalFormat2 ReadRule(Worksheet2 sheet, string json)
         {
             JsonTokenReader reader = new JsonTokenReader(new StringReader(json));
             Dictionary<string, object> properties = new Dictionary<string, object>();
@@ -58,11 +58,11 @@ namespace GrapeCity.Documents.Excel
                     break;
                 }
             }
-            return ac(sheet, properties, reader);
+            return BuildRule(sheet, properties, reader);
         }
 
         /// <summary>Takes the property the reader stands on (name and value) into the dictionary.</summary>
-        public static void ab(Dictionary<string, object> properties, JsonTokenReader reader)
+        public static void ReadProperty(Dictionary<string, object> properties, JsonTokenReader reader)
         {
             if (reader.nw != JsonTokenType2.PropertyName)
                 return;
@@ -87,7 +87,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Writes one rule object.</summary>
-        public static void b(Worksheet2 sheet, ConditionalFormat2 rule, JsonWriter2 writer)
+        public static void WriteRule(Worksheet2 sheet, ConditionalFormat2 rule, JsonWriter2 writer)
         {
             writer.WriteStartObject();
             if (rule != null)
@@ -241,10 +241,10 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Builds a rule from the properties gathered from one rule object (by <see cref="ab"/> or
+        /// Builds a rule from the properties gathered from one rule object (by <see cref="ReadProperty"/> or
         /// the style converters' property reader). A rule with no "ruleType" gives null.
         /// </summary>
-        public static ConditionalFormat2 ac(Worksheet2 sheet, Dictionary<string, object> properties, JsonTokenReader reader)
+        public static ConditionalFormat2 BuildRule(Worksheet2 sheet, Dictionary<string, object> properties, JsonTokenReader reader)
         {
             if (!properties.ContainsKey("ruleType"))
                 return null;
@@ -292,7 +292,7 @@ namespace GrapeCity.Documents.Excel
                 case ConditionalRuleType.TimePeriod:
                     DateOccurringRule date = new DateOccurringRule();
                     date.Context = ranges;
-                    av(date, Int(properties, "period", 0));
+                    SetRuleType(date, Int(properties, "period", 0));
                     rule = date;
                     break;
                 case ConditionalRuleType.Top10:
@@ -363,7 +363,7 @@ namespace GrapeCity.Documents.Excel
             {
                 CellFormat4 format = new CellFormat4();
                 SheetSerializer.ApplyCellFormat(sheet, format, styleData, default(CellRange5));
-                ay(format);
+                PrepareRuleStyle(format);
                 rule.s = sheet.Book.Events.sr.aow(format);
             }
             return rule;
@@ -374,14 +374,14 @@ namespace GrapeCity.Documents.Excel
         /// format the style reader fills in for a style that names none is dropped, so the rule
         /// keeps the cells' own number format.
         /// </summary>
-        public static void ay(CellFormat4 format)
+        public static void PrepareRuleStyle(CellFormat4 format)
         {
             if ((format.appliedFlags & StyleParts.FormatCode) == StyleParts.FormatCode && format.FormatCode == "General")
                 format.appliedFlags &= ~StyleParts.FormatCode;
         }
 
         /// <summary>Sets the kind-specific "type" number of a rule: a date rule's time period.</summary>
-        public static void av(ConditionalFormat2 rule, int type)
+        public static void SetRuleType(ConditionalFormat2 rule, int type)
         {
             if (rule is DateOccurringRule date)
                 date.Period = (DateRange2)type;

@@ -164,7 +164,7 @@ namespace GrapeCity.Documents.Excel
                             // Only the first formula is used. An empty list leaves the rule's
                             // formula unset.
                             if (formulas != null && formulas.Count > 0)
-                                textRule.Formula.SetValue(ExtValueReader.m(formulas[0])!, FormatContext.e);
+                                textRule.Formula.SetValue(ExtValueReader.ToRuleFormula(formulas[0])!, FormatContext.e);
                             this.currentRule = (ConditionalFormatRule?) textRule;
                             break;
                         case ConditionalFormatType.ContainsBlanks:
@@ -178,7 +178,7 @@ namespace GrapeCity.Documents.Excel
                             ((ConditionalFormatRule) expression).a = priority;
                             expression.t = stopIfTrue;
                             if (formulas != null && formulas.Count > 0)
-                                expression.Formula.SetValue(ExtValueReader.m(formulas[0])!, FormatContext.e);
+                                expression.Formula.SetValue(ExtValueReader.ToRuleFormula(formulas[0])!, FormatContext.e);
                             this.currentRule = (ConditionalFormatRule?) expression;
                             break;
                         case ConditionalFormatType.TimePeriod:
@@ -189,7 +189,7 @@ namespace GrapeCity.Documents.Excel
                             timePeriodRule.t = stopIfTrue;
                             timePeriodRule.Period = timePeriod;
                             if (formulas != null && formulas.Count > 0)
-                                timePeriodRule.Formula.SetValue(ExtValueReader.m(formulas[0])!, FormatContext.e);
+                                timePeriodRule.Formula.SetValue(ExtValueReader.ToRuleFormula(formulas[0])!, FormatContext.e);
                             this.currentRule = (ConditionalFormatRule?) timePeriodRule;
                             break;
                         case ConditionalFormatType.Top10:
@@ -262,11 +262,11 @@ namespace GrapeCity.Documents.Excel
                                                         if ((value = itemElement.e["type"]) != null)
                                                             cfvo.iqo = (ValueObjectType) System.Enum.Parse(typeof (ValueObjectType), (value as string)!, true);
                                                         if ((value = itemElement.e["val"]) != null)
-                                                            cfvo.b = ExtValueReader.l(cfvo.iqo, value);
+                                                            cfvo.b = ExtValueReader.ToThresholdValue(cfvo.iqo, value);
                                                         colorScale.criteria.Add(cfvo);
                                                     }
                                                     else if (itemElement.c == "color")
-                                                        colorScale.colors.Add(ExtValueReader.t(itemElement));
+                                                        colorScale.colors.Add(ExtValueReader.ReadColor(itemElement));
                                                 }
                                             }
                                         }
@@ -326,14 +326,14 @@ namespace GrapeCity.Documents.Excel
                                                                 // read as 0. Color scales and icon sets pass the
                                                                 // value through unchanged.
                                                                 if (value is string valText && string.IsNullOrWhiteSpace(valText))
-                                                                    cfvo.b = ExtValueReader.l(cfvo.iqo, (object) 0);
+                                                                    cfvo.b = ExtValueReader.ToThresholdValue(cfvo.iqo, (object) 0);
                                                                 else
-                                                                    cfvo.b = ExtValueReader.l(cfvo.iqo, value);
+                                                                    cfvo.b = ExtValueReader.ToThresholdValue(cfvo.iqo, value);
                                                             }
                                                             dataBar.iqp.Add(cfvo);
                                                         }
                                                         else if (itemElement.c == "color")
-                                                            dataBar.ar = ExtValueReader.t(itemElement);
+                                                            dataBar.ar = ExtValueReader.ReadColor(itemElement);
                                                     }
                                                 }
                                             }
@@ -412,7 +412,7 @@ namespace GrapeCity.Documents.Excel
                                                     if ((value = itemElement.e["type"]) != null)
                                                         cfvo.iqo = (ValueObjectType) System.Enum.Parse(typeof (ValueObjectType), (value as string)!, true);
                                                     if ((value = itemElement.e["val"]) != null)
-                                                        cfvo.b = ExtValueReader.l(cfvo.iqo, value);
+                                                        cfvo.b = ExtValueReader.ToThresholdValue(cfvo.iqo, value);
                                                     // gte is read only for icon set thresholds. Color
                                                     // scale and data bar cfvo entries ignore it.
                                                     if ((value = itemElement.e["gte"]) != null)

@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Excel
         /// Moves to an element's content and reads its text: the string itself, or the text items
         /// of a list joined in order (null when there is none).
         /// </summary>
-        public static string b(JsonReader reader)
+        public static string ReadText(JsonReader reader)
         {
             object content = JsonValues.ReadScalar(reader, true);
             ReaderList items = content as ReaderList;
@@ -57,7 +57,7 @@ namespace GrapeCity.Documents.Excel
         /// for the number kinds when the text is one; otherwise a formula, kept with its leading
         /// "=" (as ThresholdValue.IsFormula tells it). A value read as a number stays a number.
         /// </summary>
-        public static object l(CfvoType kind, object value)
+        public static object ToThresholdValue(CfvoType kind, object value)
         {
             if (value == null)
             {
@@ -80,7 +80,7 @@ namespace GrapeCity.Documents.Excel
         /// The colour a colour element gives (a CT_Color: auto, rgb, theme or indexed, with its
         /// tint), as FontReader reads a font's colour.
         /// </summary>
-        public static ThemeColor2 t(ReaderElement element)
+        public static ThemeColor2 ReadColor(ReaderElement element)
         {
             ReaderList attributes = element.e;
             return FontReader.Color(name => JsonValues.ToText(attributes[name]));
@@ -90,7 +90,7 @@ namespace GrapeCity.Documents.Excel
         /// A rule's formula as the rule keeps it: with its leading "=" (the parts write it
         /// without).
         /// </summary>
-        public static string m(string formula)
+        public static string ToRuleFormula(string formula)
         {
             if (formula == null)
             {

@@ -9,10 +9,10 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// The cell reading of a workbook's XML sheets: a worksheet part (xl/worksheets/sheetN.xml)
-    /// read into a sheet (<see cref="c"/>, which WorkbookLoader.LoadSheets calls for each sheet
+    /// read into a sheet (<see cref="ReadWorksheetPart"/>, which WorkbookLoader.LoadSheets calls for each sheet
     /// Workbook.Open loads), the cached cells of an external workbook's sheet
     /// (<see cref="LoadSheetCells"/>), and the decoding of the _xHHHH_ escapes the parts write in
-    /// text (<see cref="b"/>, <see cref="DecodeName"/>).
+    /// text (<see cref="Unescape"/>, <see cref="DecodeName"/>).
     /// </summary>
     /// <remarks>
     /// A worksheet part is read in one pass: the cells of its sheetData go straight into the sheet
@@ -48,7 +48,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Text as the parts write it with the _xHHHH_ escapes turned back into characters.
         /// </summary>
-        public static string b(string text)
+        public static string Unescape(string text)
         {
             return AutoIo.ColorConverter.Decode(text);
         }
@@ -58,14 +58,14 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public static string DecodeName(string text)
         {
-            return b(text);
+            return Unescape(text);
         }
 
         /// <summary>
         /// Reads a worksheet part into the sheet: its cells, then its other elements through the
         /// sheet element readers. The relationships map the part's r:id values to their targets.
         /// </summary>
-        public static void c(IPackageEntry entry, Worksheet2 sheet, SpreadsheetDocument book, Dictionary<string, string> relationships, IPackage package, Dictionary<string, object> extraData, ImportOptions options, Dictionary<object, string> saveRelCache)
+        public static void ReadWorksheetPart(IPackageEntry entry, Worksheet2 sheet, SpreadsheetDocument book, Dictionary<string, string> relationships, IPackage package, Dictionary<string, object> extraData, ImportOptions options, Dictionary<object, string> saveRelCache)
         {
             if (entry == null)
             {
@@ -288,7 +288,7 @@ namespace GrapeCity.Documents.Excel
                     data.SetFormatError(row, column, error, data.RowCount);
                     break;
                 default:
-                    data.SetFormatNumber(row, column, book.CellMap.fc(b(text)), data.RowCount);
+                    data.SetFormatNumber(row, column, book.CellMap.fc(Unescape(text)), data.RowCount);
                     break;
             }
         }
@@ -487,7 +487,7 @@ namespace GrapeCity.Documents.Excel
                         valueType = hasValue ? CellValueType2.Number : CellValueType2.Empty;
                         break;
                     default:
-                        value = book.CellMap.fc(b(text));
+                        value = book.CellMap.fc(Unescape(text));
                         valueType = CellValueType2.Text;
                         break;
                 }

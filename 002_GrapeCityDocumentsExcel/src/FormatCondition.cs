@@ -488,7 +488,7 @@ namespace GrapeCity.Documents.Excel
 		/// <inheritdoc />
 		public void FromJson(string json)
 		{
-			ConditionalFormat2 deserializeRule = new ConditionalFormatReader().z(workbook.bv_ as Worksheet2, json);
+			ConditionalFormat2 deserializeRule = new ConditionalFormatReader().ReadRule(workbook.bv_ as Worksheet2, json);
 
 			// Rule types not handled by this class are refused so the wrapper never ends up over a
 			// rule it cannot cast.
@@ -524,7 +524,7 @@ namespace GrapeCity.Documents.Excel
 		public string ToJson()
 		{
 			JsonWriter2 textBuilder = JsonWriterFactory.CreateStringWriter();
-			ConditionalFormatReader.b(workbook.bv_ as Worksheet2, rule, textBuilder);
+			ConditionalFormatReader.WriteRule(workbook.bv_ as Worksheet2, rule, textBuilder);
 			return textBuilder.ToString();
 		}
 	}

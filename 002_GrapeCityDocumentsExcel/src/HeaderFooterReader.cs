@@ -87,7 +87,7 @@ namespace GrapeCity.Documents.Excel
                                 {
                                     continue;
                                 }
-                                mIsTheme1 = ExtValueReader.b(reader);
+                                mIsTheme1 = ExtValueReader.ReadText(reader);
                             }
                         }
                     }

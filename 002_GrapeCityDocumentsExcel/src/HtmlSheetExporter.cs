@@ -980,7 +980,7 @@ namespace GrapeCity.Documents.Excel
         AddPreviewImage(row, column, container, view, colSpan, rowSpan);
       }
 
-      if (shapeLayer.b(row, column))
+      if (shapeLayer.HasShapes(row, column))
       {
         cell.Styles["overflow"] = "visible";
         AddShapes(row, column, container, colSpan, rowSpan);
@@ -1386,14 +1386,14 @@ namespace GrapeCity.Documents.Excel
 
     private void AddShapes(int row, int column, HtmlElement container, int colSpan, int rowSpan)
     {
-      foreach (Drawing.Shape2 shape in this.shapeLayer.c(row, column))
+      foreach (Drawing.Shape2 shape in this.shapeLayer.GetShapes(row, column))
       {
         RectD bounds = shape.iw_;
         if (!(bounds.Height <= 0.0) && !(bounds.Width <= 0.0))
         {
           var holder = new HtmlElement();
           holder.Styles["position"] = "absolute";
-          PointD scale = this.shapeLayer.d(shape.ix_);
+          PointD scale = this.shapeLayer.GetOffset(shape.ix_);
           int top = (int)Math.Round(FontMetrics.PixelsToPoints(this.sheet.GetRowSum(row, rowSpan, false)) * scale.Y);
           int left = (int)Math.Round(FontMetrics.PixelsToPoints(this.sheet.GetColumnWidthInUnits(RenderTarget.Pdf, column, colSpan, false)) * scale.X);
           holder.Styles["margin-left"] = HtmlNode.ToPixels(left);

@@ -4,8 +4,8 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// The shapes an HTML export puts in the table's cells: each shape is placed in the cell its
-    /// top-left corner stands in (b: a cell holds shapes, c: the shapes of a cell), at the offset
-    /// into that cell as fractions of the cell's width and height (d, by the shape's id), so the
+    /// top-left corner stands in (HasShapes: a cell holds shapes, GetShapes: the shapes of a cell), at the offset
+    /// into that cell as fractions of the cell's width and height (GetOffset, by the shape's id), so the
     /// exporter can place it inside the cell whatever size the cell is written with. Shapes are
     /// told apart by their id in the drawing part (ShapeId, the exporter's z-index).
     /// </summary>
@@ -43,13 +43,13 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Whether shapes stand in the cell.</summary>
-        public bool b(int row, int column)
+        public bool HasShapes(int row, int column)
         {
             return this.shapesByCell.ContainsKey(Key(row, column));
         }
 
         /// <summary>The shapes that stand in the cell, in z-order (none when it holds none).</summary>
-        public IEnumerable<Drawing.Shape2> c(int row, int column)
+        public IEnumerable<Drawing.Shape2> GetShapes(int row, int column)
         {
             if (this.shapesByCell.TryGetValue(Key(row, column), out List<Drawing.Shape2> list))
             {
@@ -62,7 +62,7 @@ namespace GrapeCity.Documents.Excel
         /// The offset of the shape of that id into its cell, as fractions of the cell's width (X)
         /// and height (Y); 0, 0 for a shape the layer does not hold.
         /// </summary>
-        public PointD d(int shapeId)
+        public PointD GetOffset(int shapeId)
         {
             return this.offsets.TryGetValue(shapeId, out PointD offset) ? offset : new PointD(0d, 0d);
         }

@@ -529,17 +529,17 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// A defined name's formula: the text its element holds (its "c_").
         /// </summary>
-        public static string ReadFormula(JsonReader reader) => ExtValueReader.b(reader);
+        public static string ReadFormula(JsonReader reader) => ExtValueReader.ReadText(reader);
 
         /// <summary>
         /// A formula as a rule or validation keeps it: with its leading "=".
         /// </summary>
-        public static string NormalizeFormula(string formula) => ExtValueReader.m(formula);
+        public static string NormalizeFormula(string formula) => ExtValueReader.ToRuleFormula(formula);
 
         /// <summary>
         /// A conditional format threshold's value by its kind (ExtValueReader.l).
         /// </summary>
-        public static object ParseCfvoValue(CfvoType kind, object value) => ExtValueReader.l(kind, value);
+        public static object ParseCfvoValue(CfvoType kind, object value) => ExtValueReader.ToThresholdValue(kind, value);
 
         /// <summary>
         /// A scroll bar's or tab strip's visibility: a flag (shown or hidden), a number (the

@@ -53,7 +53,7 @@ true, e: true);
                 Convert(array, exceptParams);
                 f = true;
             }
-            else if (CellTextFormatter.a(val))
+            else if (CellTextFormatter.IsSpecialValue(val))
             {
                 this.specialValues.Add(val);
                 this.SetItems(
@@ -81,7 +81,7 @@ new string[] { }, exceptParams);
 
             // Special cell values match specialValues for array lists, otherwise their formatted
             // text is matched against the text items.
-            if (CellTextFormatter.a(d))
+            if (CellTextFormatter.IsSpecialValue(d))
             {
                 if (f)
                 {
@@ -96,7 +96,7 @@ new string[] { }, exceptParams);
                     return false;
                 }
 
-                var str = CellTextFormatter.b(d, exceptParams);
+                var str = CellTextFormatter.GetSpecialText(d, exceptParams);
                 if (str != null && 
 textItems.Contains(str))
                 {
@@ -149,7 +149,7 @@ textItems.Contains(d.ToString());
                 return;
             }
 
-            if (CellTextFormatter.a(a))
+            if (CellTextFormatter.IsSpecialValue(a))
             {
                 this.specialValues.Add(a);
             }

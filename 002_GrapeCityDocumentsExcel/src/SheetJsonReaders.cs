@@ -528,7 +528,7 @@ namespace GrapeCity.Documents.Excel
                 // The style is parsed into a standalone format with an empty range because it is
                 // not tied to any cell.
                 SheetSerializer.ApplyCellFormat(this.sheet, format, dictionary, default(CellRange5));
-                ConditionalFormatReader.ay(format);
+                ConditionalFormatReader.PrepareRuleStyle(format);
               }
             }
             else if (name == "type")
@@ -545,7 +545,7 @@ namespace GrapeCity.Documents.Excel
       reader.nj = true;
       if (!type.HasValue || rule.Context == null || !this.a.bs.IncludeStyles)
         return;
-      ConditionalFormatReader.av((ConditionalFormat2) rule, type.Value);
+      ConditionalFormatReader.SetRuleType((ConditionalFormat2) rule, type.Value);
       // The format is not registered yet. It is queued in the load options and resolved into a
       // style id by ApplyRuleStyles once the whole document is loaded.
       if (format != null)

@@ -20,7 +20,7 @@ namespace GrapeCity.Documents.Excel
                 writer.WritePropertyName("rule");
                 // The rule object is written by ConditionalFormatReader.b, which must leave the
                 // writer positioned for the following WriteEmptyProperty.
-                ConditionalFormatReader.b(sheet, item.d as ConditionalFormat2, writer);
+                ConditionalFormatReader.WriteRule(sheet, item.d as ConditionalFormat2, writer);
                 writer.WriteEmptyProperty();
                 writer.WritePropertyName("pivotAreas");
                 writer.WriteStartArray();

@@ -781,10 +781,10 @@ namespace GrapeCity.Documents.Excel
                             {
                                 if (reader.nw == JsonTokenType2.EndObject && ruleDepth == reader.nz)
                                     break;
-                                ConditionalFormatReader.ab(properties, reader);
+                                ConditionalFormatReader.ReadProperty(properties, reader);
                             }
 
-                            format.d = ConditionalFormatReader.ac(worksheet, properties, reader);
+                            format.d = ConditionalFormatReader.BuildRule(worksheet, properties, reader);
                             break;
 
                         case "pivotAreas":

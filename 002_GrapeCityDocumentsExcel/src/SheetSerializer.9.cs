@@ -376,7 +376,7 @@ namespace GrapeCity.Documents.Excel
                             if (reader.nw == JsonTokenType2.Null)
                                 continue;
                             EnsureCellInfo(result);
-                            result.data.LabelData = JsonHelper2.ReadJson<AutoIo.WorksheetStyles.LabelOptions>(reader, CellTypeReader.o);
+                            result.data.LabelData = JsonHelper2.ReadJson<AutoIo.WorksheetStyles.LabelOptions>(reader, CellTypeReader.ReadLabelOptions);
                             continue;
                         case "quotePrefix":
                             reader.abq();

@@ -457,7 +457,7 @@ if (sheet.PivotTables.bv.Count > 0)
 writer.WritePropertyName("conditionalFormats");
 try
 {
-new ConditionalFormatReader().a(sheet, writer);
+new ConditionalFormatReader().WriteRules(sheet, writer);
 }
 catch (InvalidFormulaException ex)
 {

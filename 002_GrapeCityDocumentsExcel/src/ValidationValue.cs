@@ -330,7 +330,7 @@ null, false, FormulaKind.DynamicArray);
 
         public bool? GetBooleanValue(ICalcHost a, int b, int c)
         {
-            return CellValueConverter.d(Evaluate(a, b, c));
+            return CellValueConverter.ToLogical(Evaluate(a, b, c));
         }
 
         /// <summary>

@@ -101,7 +101,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     object cellValue = null;
                     object rawValue = host.GetCellValue(row, column, false, true);
-                    string text = CellTextFormatter.b(rawValue, host.Workbook.Culture);
+                    string text = CellTextFormatter.GetSpecialText(rawValue, host.Workbook.Culture);
                     if (text != null)
                     {
                         cellValue = text;
@@ -158,7 +158,7 @@ namespace GrapeCity.Documents.Excel
                             }
                             else if (cellValue is bool)
                             {
-                                bool? boolean = CellValueConverter.d(criterion);
+                                bool? boolean = CellValueConverter.ToLogical(criterion);
                                 if (boolean.HasValue && boolean.Equals(Convert.ToBoolean(cellValue)))
                                 {
                                     matched = true;

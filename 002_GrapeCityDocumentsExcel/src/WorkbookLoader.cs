@@ -44,7 +44,7 @@ namespace GrapeCity.Documents.Excel
                                         // The url attribute is first passed through
                                         // ExternalLinkHelper.b and then URL-decoded, so escaped
                                         // characters such as %20 become spaces in the caption.
-                                        book.Caption = System.Web.HttpUtility.UrlDecode(ExternalLinkHelper.b(xmlReader.ReadContentAsString()));
+                                        book.Caption = System.Web.HttpUtility.UrlDecode(ExternalLinkHelper.Unescape(xmlReader.ReadContentAsString()));
                                     }
                                 }
                                 xmlReader.MoveToElement();
@@ -723,7 +723,7 @@ namespace GrapeCity.Documents.Excel
                     }
                     
                         var worksheet = package.GetEntry(path);
-                        ExternalLinkHelper.c(worksheet, sheet, book, map, package, extraData, options, saveRelCache);
+                        ExternalLinkHelper.ReadWorksheetPart(worksheet, sheet, book, map, package, extraData, options, saveRelCache);
                     if (map != null)
                     {
                         WorkbookLoader.ResolveDiagramImages(map, sheet, package);

@@ -361,7 +361,7 @@ namespace GrapeCity.Documents.Excel
 										// Formula string results are interned in the document's
 										// cell map and stored by index, the same way shared-string
 										// cells are.
-										int stringIndex = document.CellMap.fc(TextDecoder.b(ExternalLinkHelper.b(reader.t(IsSpacePreserved(reader)))));
+										int stringIndex = document.CellMap.fc(TextDecoder.b(ExternalLinkHelper.Unescape(reader.t(IsSpacePreserved(reader)))));
 										sheet.Data.SetFormatNumber(num, rowColumn, stringIndex, sheet.Data.RowCount);
 										continue;
 									}

@@ -703,8 +703,8 @@ namespace GrapeCity.Documents.Excel{
             }
 
             string text;
-            if (CellTextFormatter.a(value)) {
-                if ((text=CellTextFormatter.b(value, culture))!=null) {
+            if (CellTextFormatter.IsSpecialValue(value)) {
+                if ((text=CellTextFormatter.GetSpecialText(value, culture))!=null) {
                     WriteQuotedText(writer, effectiveQuoteType, columnSeparator, quoteChar, rowSeparator, text);
                     return;
                 }

@@ -948,7 +948,7 @@ namespace GrapeCity.Documents.Excel
                 using (var jreader = new JsonTextReader(sr))
                 {
                     // Throws if str is null, because StringReader rejects null.
-                    labelOptions = CellTypeReader.o(jreader, new ChartReadContext());
+                    labelOptions = CellTypeReader.ReadLabelOptions(jreader, new ChartReadContext());
                 }
             }
             return labelOptions;

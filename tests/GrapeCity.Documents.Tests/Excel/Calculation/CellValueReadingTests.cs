@@ -15,9 +15,9 @@ namespace GrapeCity.Documents.Tests.Excel.Calculation
             Assert.Equal(1d, CellValueConverter.b(true, invariant));
             Assert.Null(CellValueConverter.b("abc", invariant));
             Assert.True(double.IsNaN(CellValueConverter.ToNumber("abc", invariant)));
-            Assert.Equal(true, CellValueConverter.d("true"));
-            Assert.Equal(false, CellValueConverter.d(0d));
-            Assert.Null(CellValueConverter.d("yes"));
+            Assert.Equal(true, CellValueConverter.ToLogical("true"));
+            Assert.Equal(false, CellValueConverter.ToLogical(0d));
+            Assert.Null(CellValueConverter.ToLogical("yes"));
             Assert.Equal("#DIV/0!", CellTextFormatter.Format(CalcError.Div0, invariant));
             Assert.Equal("FALSE", CellTextFormatter.Format(false, invariant));
             Assert.Equal("0.3", CellTextFormatter.Format(0.1 + 0.2, invariant));
