@@ -5,17 +5,17 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// A sheet's cell state styles (Worksheet2.Comments4, IMergeIndex): by state, then by pane, the
-    /// list of styles with the range each covers (as CellStateJson writes and aoj.cs reads them).
+    /// list of styles with the range each covers (as CellStateJson writes and SheetJsonReaders.cs reads them).
     /// The ranges follow the sheet's row and column inserts and deletes (Worksheet2 runs them under
     /// ExtendRight/ExtendDown for rows, ExtendLeft/ExtendUp for columns); a style whose range is
     /// deleted whole is dropped.
     /// </summary>
-    internal class btp : IMergeIndex
+    internal class CellStateIndex : IMergeIndex
     {
         private readonly Dictionary<int, Dictionary<int, List<ResolvedStyle>>> cellIndex = new Dictionary<int, Dictionary<int, List<ResolvedStyle>>>();
 
         /// <summary>The store of a sheet (made empty; the sheet's JSON reader fills it).</summary>
-        public btp(Worksheet2 sheet)
+        public CellStateIndex(Worksheet2 sheet)
         {
         }
 

@@ -122,7 +122,7 @@ namespace GrapeCity.Documents.Excel
                 v = DrawingXmlPart.j(p.ah, null),
                 w = this.CreateExternalData(p.ai),
                 x = this.CreatePrintSettings(p.aj),
-                y = this.CreateUserShapes(new fgc { b = p.ak?.d }),
+                y = this.CreateUserShapes(new UserShapesReference { RelationshipId = p.ak?.d }),
                 z = this.CreateExtensionList(p.al)
             };
         }
@@ -297,8 +297,8 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Only one of the two payloads is produced. If p.g is an fgg, the text branch is never
-        /// tried, even when the fgg yields no flag.
+        /// Only one of the two payloads is produced. If p.g is a FlagExtensionContent, the text branch is never
+        /// tried, even when the FlagExtensionContent yields no flag.
         /// </summary>
         private ExtensionXml CreateExtension(ExtensionEntry p)
         {
@@ -308,23 +308,23 @@ namespace GrapeCity.Documents.Excel
             }
             ExtensionFlagXml flagElement = null;
             ExtensionTextXml textElement = null;
-            fgg flagModel = p.g as fgg;
+            FlagExtensionContent flagModel = p.g as FlagExtensionContent;
             ValueXml valueElement;
             if (flagModel != null)
             {
                 // The flag is emitted only when its holder is present and its d is set. The
                 // boolean c is then written as the literal "1" or "0".
-                if (flagModel.b != null && flagModel.b.d)
+                if (flagModel.Flag != null && flagModel.Flag.d)
                 {
-                    flagElement = new ExtensionFlagXml { b = new FlagXml { b = flagModel.b.c ? "1" : "0" } };
+                    flagElement = new ExtensionFlagXml { b = new FlagXml { b = flagModel.Flag.c ? "1" : "0" } };
                 }
             }
             else
             {
-                fnu textModel = p.g as fnu;
-                if (textModel != null && textModel.c != null)
+                TextExtensionContent textModel = p.g as TextExtensionContent;
+                if (textModel != null && textModel.Text != null)
                 {
-                    textElement = new ExtensionTextXml { b = new ExtensionTextValueXml { b = textModel.c } };
+                    textElement = new ExtensionTextXml { b = new ExtensionTextValueXml { b = textModel.Text } };
                 }
             }
             valueElement = null;
@@ -2148,15 +2148,15 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private UserShapesXml CreateUserShapes(fgc p)
+        private UserShapesXml CreateUserShapes(UserShapesReference p)
         {
             // When called from CreateChartSpace, this branch is never taken.
             if (p == null)
             {
                 return null;
             }
-            // b is copied across as is, and may be null.
-            return new UserShapesXml { b = p.b };
+            // The relationship id is copied across as is, and may be null.
+            return new UserShapesXml { b = p.RelationshipId };
         }
     }
 }

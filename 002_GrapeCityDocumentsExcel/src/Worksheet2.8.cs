@@ -703,8 +703,8 @@ namespace GrapeCity.Documents.Excel{
             }
 
             string text;
-            if (CellTextFormatter.a(value)) {
-                if ((text=CellTextFormatter.b(value, culture))!=null) {
+            if (CellTextFormatter.IsSpecialValue(value)) {
+                if ((text=CellTextFormatter.GetSpecialText(value, culture))!=null) {
                     WriteQuotedText(writer, effectiveQuoteType, columnSeparator, quoteChar, rowSeparator, text);
                     return;
                 }
@@ -1156,7 +1156,7 @@ namespace GrapeCity.Documents.Excel{
         string IDrawingHost.agz(ThemeFont font){
             return this.Book.Events.ss.vh.n[font, this.Book.Workbook as Workbook];
         }
-        no IDrawingHost.aha() {
+        IApplicationService IDrawingHost.aha() {
             return SpreadsheetDocument.CurrentApplication;
         }
     }

@@ -349,7 +349,7 @@ namespace GrapeCity.Documents.Excel
                   range = JsonHelper.z(reader);
                   continue;
                 case "style":
-                  styleData = dcp.b<GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData>(reader, new Func<Newtonsoft.Json.JsonReader, ChartReadContext, GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData>(CellTypeReader.e));
+                  styleData = GeneratedJsonBridge.ReadModel<GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData>(reader, new Func<Newtonsoft.Json.JsonReader, ChartReadContext, GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData>(CellTypeReader.e));
                   continue;
                 default:
                   continue;
@@ -528,7 +528,7 @@ namespace GrapeCity.Documents.Excel
                 // The style is parsed into a standalone format with an empty range because it is
                 // not tied to any cell.
                 SheetSerializer.ApplyCellFormat(this.sheet, format, dictionary, default(CellRange5));
-                ConditionalFormatReader.ay(format);
+                ConditionalFormatReader.PrepareRuleStyle(format);
               }
             }
             else if (name == "type")
@@ -545,7 +545,7 @@ namespace GrapeCity.Documents.Excel
       reader.nj = true;
       if (!type.HasValue || rule.Context == null || !this.a.bs.IncludeStyles)
         return;
-      ConditionalFormatReader.av((ConditionalFormat2) rule, type.Value);
+      ConditionalFormatReader.SetRuleType((ConditionalFormat2) rule, type.Value);
       // The format is not registered yet. It is queued in the load options and resolved into a
       // style id by ApplyRuleStyles once the whole document is loaded.
       if (format != null)
@@ -1337,7 +1337,7 @@ namespace GrapeCity.Documents.Excel
               hasInfo = true;
               continue;
             case "cellType":
-              GrapeCity.Documents.Excel.AutoIo.Styles.CellStyle cellType = dcp.b<GrapeCity.Documents.Excel.AutoIo.Styles.CellStyle>(reader, CellTypeReader.bg);
+              GrapeCity.Documents.Excel.AutoIo.Styles.CellStyle cellType = GeneratedJsonBridge.ReadModel<GrapeCity.Documents.Excel.AutoIo.Styles.CellStyle>(reader, CellTypeReader.bg);
               // A cell type alone does not set hasInfo, so a column with only a cellType is not
               // stored.
               info.k = cellType;
