@@ -3669,7 +3669,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public void ReplaceRange(int row, int count, int tabIndex, int[] indexMap)
         {
-            Worksheet4.hbh[] array = new Worksheet4.hbh[count];
+            Worksheet4.CellValueSlot[] array = new Worksheet4.CellValueSlot[count];
             int i = FindRunIndex(row);
             if (i < 0)
             {

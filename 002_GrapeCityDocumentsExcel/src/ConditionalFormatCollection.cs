@@ -124,9 +124,9 @@ namespace GrapeCity.Documents.Excel
         /// The rules over the cells of the row and column spans, one layer a rule: each layer maps
         /// the rule's cells within the spans to the rule's index (the other cells hold -1).
         /// </summary>
-        public pp<int> CombineSpans(IList<IndexSpan> columns, IList<IndexSpan> rows)
+        public RangeMapOverlay<int> CombineSpans(IList<IndexSpan> columns, IList<IndexSpan> rows)
         {
-            pp<int> overlay = new pp<int>();
+            RangeMapOverlay<int> overlay = new RangeMapOverlay<int>();
             if (columns == null || rows == null)
             {
                 return overlay;
@@ -219,9 +219,9 @@ namespace GrapeCity.Documents.Excel
         /// edges (a bottom edge on the next row's boundary); where two meet the heavier stays. A
         /// merged area draws the lines its top-left cell's format gives.
         /// </summary>
-        public bxy CreateRule(CellRange5 range, RangeMap<int> mergedIndexes, IList<CellRange5> mergedRanges)
+        public ConditionalBorderLines CreateRule(CellRange5 range, RangeMap<int> mergedIndexes, IList<CellRange5> mergedRanges)
         {
-            bxy result = new bxy();
+            ConditionalBorderLines result = new ConditionalBorderLines();
             if (this.rules.Count == 0 || this.sheet == null)
             {
                 return result;

@@ -14,7 +14,7 @@ internal static class ContentTypesWriter
     /// that the part writers produce, or the package lists parts that do not exist or leaves real
     /// parts untyped.
     /// </summary>
-    internal static void WriteContentTypes(IPackage package, SpreadsheetDocument document, SaveFileFormat format, bool hasSharedStrings, DrawingPartWriter.ExportContext exportContext, adz.hew richValueParts)
+    internal static void WriteContentTypes(IPackage package, SpreadsheetDocument document, SaveFileFormat format, bool hasSharedStrings, DrawingPartWriter.ExportContext exportContext, RichValueParts.hew richValueParts)
     {
         // The vml Default is needed if any sheet has comments, a footer, drawings, shapes or
         // pictures. The loop stops at the first such sheet.

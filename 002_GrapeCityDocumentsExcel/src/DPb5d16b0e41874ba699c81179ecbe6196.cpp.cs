@@ -3847,7 +3847,7 @@ namespace GrapeCity.Documents.Excel
         public void Load(Stream stream)
         {
             int length = (int)stream.Length;
-            this.packageData = py.b(stream, length);
+            this.packageData = StreamBytes.b(stream, length);
         }
 
         public bool IsOpen

@@ -13,9 +13,9 @@ namespace GrapeCity.Documents.Excel
 
         private readonly ICalcEngineProvider calcEngineProvider;
         private IWorkbookDocument document;
-        private bgt worksheets;
+        private WorksheetCollection worksheets;
         private SheetTabCollection sheetTabs;
-        private bgt selectedSheets;
+        private WorksheetCollection selectedSheets;
         private DefinedNames names;
         private IStyleCollection styles;
         private ITableStyleCollection tableStyles;
@@ -40,7 +40,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private const uint zipSignature = 0x04034B50;
         private azt themeAccess;
-        private bgh workbookBook;
+        private WorkbookBookHolder workbookBook;
         private IWorkbookView bookView;
         private ISlicerCaches slicerCaches;
         private TextMeasurerBase pivotCacheSettings;
@@ -721,7 +721,7 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            selectedSheets = new bgt(this, selectedSheetNames, activeSheetName);
+            selectedSheets = new WorksheetCollection(this, selectedSheetNames, activeSheetName);
         }
 
         /// <summary>
@@ -789,7 +789,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (customViews == null)
                 {
-                    customViews = new bgp(this);
+                    customViews = new WorkbookCustomViews(this);
                 }
                 return customViews;
             }
@@ -878,13 +878,13 @@ namespace GrapeCity.Documents.Excel
             get { return autoRoundValue; }
             set { autoRoundValue = value; }
         }
-        internal azo WorkbookBook
+        internal IWorkbookBook WorkbookBook
         {
             get
             {
                 if (workbookBook == null)
                 {
-                    workbookBook = new bgh(this);
+                    workbookBook = new WorkbookBookHolder(this);
                 }
 
                 return workbookBook;
@@ -939,7 +939,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (worksheets == null)
                 {
-                    worksheets = new bgt(this);
+                    worksheets = new WorksheetCollection(this);
                 }
                 return worksheets;
             }
@@ -1169,7 +1169,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (pivotCaches == null)
                 {
-                    pivotCaches = new bcv(this, document.Styles);
+                    pivotCaches = new PivotCacheCollection(this, document.Styles);
                 }
                 return pivotCaches;
             }
@@ -1368,7 +1368,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (styles == null)
                 {
-                    styles = new bfn(this);
+                    styles = new WorkbookStyles(this);
                 }
                 return styles;
             }
@@ -1383,7 +1383,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (tableStyles == null)
                 {
-                    tableStyles = new bfp(this, document.Events.sr.uh);
+                    tableStyles = new TableStyleCollection(this, document.Events.sr.uh);
                 }
                 return tableStyles;
             }
@@ -1640,7 +1640,7 @@ namespace GrapeCity.Documents.Excel
             // Reads 8 bytes and compares the first 4 with zipSignature. Anything else is treated
             // as a password-wrapped package. If it cannot be extracted with options.Password, an
             // ArgumentException is thrown.
-            if (System.BitConverter.ToUInt32(py.b(stream, 8), 0) != zipSignature)
+            if (System.BitConverter.ToUInt32(StreamBytes.b(stream, 8), 0) != zipSignature)
             {
                 System.IO.Stream decrypted;
                 if (ViewCache.TryExtractToStream(stream, out decrypted, options.Password))
@@ -1933,7 +1933,7 @@ namespace GrapeCity.Documents.Excel
                 IWorkbookDocument copy = CreateDocument();
                 copy.Clipboard = Model.Clipboard;
                 copy.SetAutoRefresh(true);
-                abv.a(copy as SpreadsheetDocument, stream, false, settings, format);
+                XlsxPackageWriter.a(copy as SpreadsheetDocument, stream, false, settings, format);
                 return;
             }
             ((SpreadsheetDocument)Model).SyncExternalReferences();
@@ -1951,7 +1951,7 @@ namespace GrapeCity.Documents.Excel
             {
                 stream = new System.IO.MemoryStream();
             }
-            abv.a(Model as SpreadsheetDocument, stream, Model.HasMacros, settings, format);
+            XlsxPackageWriter.a(Model as SpreadsheetDocument, stream, Model.HasMacros, settings, format);
             if (sign)
             {
                 stream.Position = 0L;
@@ -3089,7 +3089,7 @@ namespace GrapeCity.Documents.Excel
         /// round-trip the workbook through an in-memory xlsx, then import or export the filled copy
         /// back into this document. Afterwards the matching result sheet is activated.
         /// </summary>
-        internal void ProcessTemplateInternal(System.Threading.CancellationToken cancellationToken, cct progress = null)
+        internal void ProcessTemplateInternal(System.Threading.CancellationToken cancellationToken, ITemplateProgress progress = null)
         {
             string activeName = ActiveSheet != null ? ActiveSheet.Name : "";
             int activeIndex = ActiveSheet != null ? ActiveSheet.Index : 0;
@@ -3426,7 +3426,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (themeAccess == null)
                 {
-                    themeAccess = new bfy(this);
+                    themeAccess = new WorkbookThemeAccess(this);
                 }
                 return themeAccess;
             }

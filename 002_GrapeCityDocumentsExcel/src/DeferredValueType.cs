@@ -33,7 +33,7 @@ namespace GrapeCity.Documents.Excel
         /// for "not computed yet". With no formula text the kind is Double. Changing FormulaText
         /// later does not reset the cache.
         /// </summary>
-        public ValueKind3 ResolveValueType(bqy formatter, FormatContext context)
+        public ValueKind3 ResolveValueType(NumberFormatCache formatter, FormatContext context)
         {
             if (m_valueType == default)
             {

@@ -234,7 +234,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>A shadow of a container (innerShdw, outerShdw as the reader keeps them): blur radius, distance, direction and colour.</summary>
-        private static void WriteContainerShadow(XmlWriter writer, string localName, fvu shadow)
+        private static void WriteContainerShadow(XmlWriter writer, string localName, InnerShadowModel shadow)
         {
             if (shadow != null)
             {

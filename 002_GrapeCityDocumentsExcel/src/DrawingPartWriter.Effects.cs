@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (effects.l != null)
             {
-                fvu shadow = effects.l;
+                InnerShadowModel shadow = effects.l;
                 WriteStartElement(writer, "a", "innerShdw", ANamespaceUri);
                 WriteLong(writer, "blurRad", shadow.p, 0);
                 WriteLong(writer, "dist", shadow.q, 0);
@@ -92,7 +92,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>A preset shadow (a:prstShdw, of an effect list or a container): preset, distance, direction and colour.</summary>
-        private static void WritePresetShadow(XmlWriter writer, fvz shadow)
+        private static void WritePresetShadow(XmlWriter writer, PresetShadowModel shadow)
         {
             WriteStartElement(writer, "a", "prstShdw", ANamespaceUri);
             writer.WriteAttributeString("prst", shadow.p.ToString());
@@ -103,7 +103,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>An outer shadow (a:outerShdw, of an effect list or a container): blur, distance, direction, scale, skew, alignment and colour.</summary>
-        private static void WriteOuterShadow(XmlWriter writer, fvw shadow)
+        private static void WriteOuterShadow(XmlWriter writer, OuterShadowModel shadow)
         {
             WriteStartElement(writer, "a", "outerShdw", ANamespaceUri);
             WriteLong(writer, "blurRad", shadow.v, 0);

@@ -760,9 +760,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads an outer shadow. The colour keys fill one field each. blurRad and dist are integer
         /// lengths, and dir is an int angle.
         /// </summary>
-        public static OuterShadow ReadOuterShadow(JsonTokenReader a)
+        public static InnerShadowModel ReadOuterShadow(JsonTokenReader a)
         {
-            var value = new OuterShadow();
+            var value = new InnerShadowModel();
             var startDepth = a.nz;
             while (a.abq())
             {
@@ -842,9 +842,9 @@ namespace GrapeCity.Documents.Excel
         /// i. The skew values kx and ky and the angle dir are ints. Alignment arrives as an integer
         /// enum.
         /// </summary>
-        public static ReflectionEffect ReadReflectionEffect(JsonTokenReader a)
+        public static OuterShadowModel ReadReflectionEffect(JsonTokenReader a)
         {
-            var value = new ReflectionEffect();
+            var value = new OuterShadowModel();
             var startDepth = a.nz;
             while (a.abq())
             {
@@ -937,9 +937,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads a preset shadow. The preset is an integer enum, and dist and dir are read as in
         /// ReadOuterShadow.
         /// </summary>
-        public static PresetShadow ReadPresetShadow(JsonTokenReader a)
+        public static PresetShadowModel ReadPresetShadow(JsonTokenReader a)
         {
-            var value = new PresetShadow();
+            var value = new PresetShadowModel();
             var startDepth = a.nz;
             while (a.abq())
             {

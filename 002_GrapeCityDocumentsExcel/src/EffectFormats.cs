@@ -3,8 +3,8 @@ using GrapeCity.Documents.Excel.Drawing.OOModels;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// The base of the three shadow effects of an effect list (innerShdw fvu, outerShdw fvw,
-    /// prstShdw fvz): the shape's shadow format keeps one of them.
+    /// The base of the three shadow effects of an effect list (innerShdw InnerShadowModel, outerShdw OuterShadowModel,
+    /// prstShdw PresetShadowModel): the shape's shadow format keeps one of them.
     /// </summary>
     internal abstract class fvy
     {

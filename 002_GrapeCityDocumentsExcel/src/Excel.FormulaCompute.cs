@@ -259,7 +259,7 @@ namespace GrapeCity.Documents.Excel
 					// snapshot.values. The index must equal the list position before Add.
 					int index = references.Count;
 					references.Add(workbook.RemoveSheet(cellToken.n, false));
-					result = new eg(index, cellToken.ValueType);
+					result = new ReferenceSlotToken(index, cellToken.ValueType);
 				}
 			}
 			else if (token is SheetRangeToken)
@@ -267,7 +267,7 @@ namespace GrapeCity.Documents.Excel
 				SheetRangeToken rangeToken = (SheetRangeToken)token;
 				int index2 = references.Count;
 				references.Add(workbook.InsertSheet(rangeToken.a, rangeToken.w, rangeToken.x, rangeToken.y, rangeToken.z));
-				result = new eg(index2, ValueTypes.RangeReference);
+				result = new ReferenceSlotToken(index2, ValueTypes.RangeReference);
 			}
 			else if (token is NameToken)
 			{
@@ -402,7 +402,7 @@ namespace GrapeCity.Documents.Excel
 					IsNamed = token.IsDynamic
 				};
 			}
-			if (token is eg referenceToken)
+			if (token is ReferenceSlotToken referenceToken)
 			{
 				return new ReferenceOperand(snapshot.values[referenceToken.ai])
 				{
@@ -411,7 +411,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			if (token is IndexedToken indexedToken)
 			{
-				ww nameOperand = new ww(snapshot.entries[indexedToken.Index])
+				NameOperand nameOperand = new NameOperand(snapshot.entries[indexedToken.Index])
 				{
 					IsNamed = token.IsDynamic
 				};

@@ -37,19 +37,19 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public CalcOptions jlr;
 
-        private xl templateState;
+        private TemplateRunState templateState;
 
         /// <summary>
         /// The template data and evaluation state of this workbook (TemplateContext.DataSource),
         /// made on first use; the template export resets it (k, s) before a run.
         /// </summary>
-        public xl ap
+        public TemplateRunState ap
         {
             get
             {
                 if (this.templateState == null)
                 {
-                    this.templateState = new xl();
+                    this.templateState = new TemplateRunState();
                 }
                 return this.templateState;
             }

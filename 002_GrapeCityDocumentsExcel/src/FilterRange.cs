@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Value. CanBeNull. Null indicates that there was nothing set.
         /// </summary>
-        public pk<T> Nested;
+        public NestedRanges<T> Nested;
 
         /// <summary>
         /// Length of the item - calculated from Start and End.

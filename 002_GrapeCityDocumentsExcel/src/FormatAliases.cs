@@ -1,6 +1,6 @@
-// TextFormatService (the TEXT function's cache of number formats) is bqy, the workbook's cache of
+// TextFormatService (the TEXT function's cache of number formats) is NumberFormatCache, the workbook's cache of
 // number formats by code and culture, under another version's name.
-global using TextFormatService = GrapeCity.Documents.Excel.bqy;
+global using TextFormatService = GrapeCity.Documents.Excel.NumberFormatCache;
 
 // ArgbColor is ColorValue under another version's name (an ARGB colour with Black, White and
 // FromArgb(a, r, g, b)).

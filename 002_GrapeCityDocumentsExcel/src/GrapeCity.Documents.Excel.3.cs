@@ -1761,7 +1761,7 @@ namespace GrapeCity.Documents.Excel
 
 		private int readOffset;
 
-		private gy gridCache;
+		private SheetDrawingHolder gridCache;
 
 		private const double StandardHeight = 15.0;
 

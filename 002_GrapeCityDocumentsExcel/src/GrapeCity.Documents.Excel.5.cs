@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Excel
         void SetDepth(int depth);
         void SetRangeValues(int index, int count, int value);
         void SetRangeSize(int index, int count);
-        SheetOptions Options { get; }
+        NumberFormatCache Options { get; }
         void ClearRange(int index, int count, int value);
         RangeMap<int> GetIndices();
         RangeMap<int> GetRowIndices();

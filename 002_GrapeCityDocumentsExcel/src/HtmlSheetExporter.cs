@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Excel
     private PrintContext printContext;
     private PrintGrid printGrid;
     private HtmlExportOptions options;
-    private etf printRange;
+    private SheetRange printRange;
     private string outputFolder;
     private ImageStore imageStore;
     private SheetData sheetData;
@@ -313,7 +313,7 @@ namespace GrapeCity.Documents.Excel
         exportRange.RowCount = source.RowCount + source.Row;
         exportRange.ColumnCount = source.ColumnCount + source.Column;
       }
-      printRange = new etf(sheet, exportRange.Row, exportRange.Column, exportRange.RowCount, exportRange.ColumnCount);
+      printRange = new SheetRange(sheet, exportRange.Row, exportRange.Column, exportRange.RowCount, exportRange.ColumnCount);
       firstColumn = printGrid.n.m(printRange.zw);
       firstRow = printGrid.m.m(printRange.zv);
       endColumn = printGrid.n.m(printRange.zw + printRange.i);

@@ -1064,8 +1064,8 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Builds a rule from a range, a value map and the range list it applies to.
         /// </summary>
-        bxy CreateRule(CellRange5 a, RangeMap<int> b, System.Collections.Generic.IList<CellRange5> c);
-        pp<int> CombineSpans(System.Collections.Generic.IList<IndexSpan> a, System.Collections.Generic.IList<IndexSpan> b);
+        ConditionalBorderLines CreateRule(CellRange5 a, RangeMap<int> b, System.Collections.Generic.IList<CellRange5> c);
+        RangeMapOverlay<int> CombineSpans(System.Collections.Generic.IList<IndexSpan> a, System.Collections.Generic.IList<IndexSpan> b);
         ConditionalFormat AddRule(System.Collections.Generic.IList<int> a, int b, int c, object d);
         ConditionalFormat AddRuleAt(int a, int b);
 

@@ -164,7 +164,7 @@ body = (nodes.Last());
 body.Context = options;
 for (int i = 0; i < nodes.Count - 1; i++)
 {
-var reference = nodes[i] as ww;
+var reference = nodes[i] as NameOperand;
 AddParameter(reference.Name, reference.IsHidden);
 }
 

@@ -71,8 +71,8 @@ namespace GrapeCity.Documents.Excel
             context.rj(variables);
             for (int i = 0; i < opes.Count - 2; i += 2)
             {
-                // Each name operand must be a name (ww).
-                var s = ((opes[i] as ww).Name);
+                // Each name operand must be a name (NameOperand).
+                var s = ((opes[i] as NameOperand).Name);
                 var v = opes[i + 1];
                 CalcReferenceResult value;
                 if (v == null)

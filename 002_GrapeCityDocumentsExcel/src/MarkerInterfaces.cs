@@ -4,7 +4,7 @@ namespace GrapeCity.Documents.Excel
     /// What a threaded comment of the public API (ThreadedComment) is to the library besides
     /// ICommentThreaded; no member of it is called.
     /// </summary>
-    internal interface azs
+    internal interface IThreadedCommentMarker
     {
     }
 
@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel
     /// What a template run reports its progress to (Workbook.ProcessTemplateInternal's optional
     /// argument); no caller passes one and no member of it is called.
     /// </summary>
-    internal interface cct
+    internal interface ITemplateProgress
     {
     }
 }

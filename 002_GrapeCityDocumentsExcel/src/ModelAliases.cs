@@ -2,9 +2,9 @@
 // ConverterSettings is FormatContext: the same static e (the invariant format), Invariant,
 // Culture, i (its number format provider) and LanguageCodeId.
 global using ConverterSettings = GrapeCity.Documents.Excel.FormatContext;
-// SheetOptions (Worksheet2's Workbook2 field) is bqy, the workbook's number format cache:
+// SheetOptions (Worksheet2's Workbook2 field) is NumberFormatCache, the workbook's number format cache:
 // the same aky(formatCode, culture) -> TextFormatter.
-global using SheetOptions = GrapeCity.Documents.Excel.bqy;
+global using SheetOptions = GrapeCity.Documents.Excel.NumberFormatCache;
 // CultureComparer (the pivot fields' item comparer, Workbook.Culture.h) is FormatContext's
 // TextComparer: the culture's string comparison.
 global using CultureComparer = GrapeCity.Documents.Excel.FormatContext.TextComparer;

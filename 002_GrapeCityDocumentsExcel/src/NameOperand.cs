@@ -10,11 +10,11 @@ namespace GrapeCity.Documents.Excel
     /// there, and a node still waiting on an asynchronous result marks its ancestors waiting. An
     /// unresolved name gives #NAME?.
     /// </summary>
-    internal class ww : Operand
+    internal class NameOperand : Operand
     {
         private readonly CalcEntry entry;
 
-        public ww(CalcEntry entry)
+        public NameOperand(CalcEntry entry)
         {
             this.entry = entry;
         }
@@ -120,18 +120,18 @@ namespace GrapeCity.Documents.Excel
     /// evaluated, never written back as the formula's text (that comes from the parsed tree), so
     /// the token writes the slot it stands for.
     /// </summary>
-    internal class eg : FormulaOperandBase
+    internal class ReferenceSlotToken : FormulaOperandBase
     {
         /// <summary>The index of the reference in the snapshot's values.</summary>
         public int ai;
 
-        public eg(int index, ValueTypes valueType) : base(0, 0)
+        public ReferenceSlotToken(int index, ValueTypes valueType) : base(0, 0)
         {
             this.ai = index;
             this.ValueType = valueType;
         }
 
-        public override FormulaToken Clone() => new eg(this.ai, this.ValueType);
+        public override FormulaToken Clone() => new ReferenceSlotToken(this.ai, this.ValueType);
 
         public override void Write(FormulaWriter writer, ParsedFormula formula)
         {

@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel
     /// The spans nested in a FilterRange: an ordered list of ranges, each of which may nest its
     /// own (c: whether there are none; e: a deep copy).
     /// </summary>
-    internal class pk<T> : IEquatable<pk<T>> where T : IComparable<T>, IEquatable<T>
+    internal class NestedRanges<T> : IEquatable<NestedRanges<T>> where T : IComparable<T>, IEquatable<T>
     {
         public readonly List<FilterRange<T>> Items = new List<FilterRange<T>>();
 
@@ -15,15 +15,15 @@ namespace GrapeCity.Documents.Excel
         public bool c => Items.Count == 0;
 
         /// <summary>A copy whose spans (and theirs) are copies.</summary>
-        public pk<T> e()
+        public NestedRanges<T> e()
         {
-            var copy = new pk<T>();
+            var copy = new NestedRanges<T>();
             foreach (FilterRange<T> item in Items)
                 copy.Items.Add(item.Clone());
             return copy;
         }
 
-        public bool Equals(pk<T> other)
+        public bool Equals(NestedRanges<T> other)
         {
             if (other == null || other.Items.Count != Items.Count)
                 return false;
@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Excel
             return true;
         }
 
-        public override bool Equals(object obj) => Equals(obj as pk<T>);
+        public override bool Equals(object obj) => Equals(obj as NestedRanges<T>);
 
         public override int GetHashCode() => Items.Count;
     }

@@ -3,7 +3,7 @@ using System.Globalization;
 
 namespace GrapeCity.Documents.Excel
 {
-    internal sealed partial class bqy
+    internal sealed partial class NumberFormatCache
     {
         /// <summary>
         /// Reads a number from text as typed into a cell or a CSV field (buffer[start..end],

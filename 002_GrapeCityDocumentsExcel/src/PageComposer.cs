@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Excel
     /// Sizes are scaled by the page's
     /// zoom; the cell area is centred when the page settings say so.
     /// </summary>
-    internal class chr
+    internal class PageComposer
     {
         private const string DefaultFontName = CellLayoutPass.DefaultFontName;
 
@@ -46,7 +46,7 @@ namespace GrapeCity.Documents.Excel
         /// transparent are printed; borderOptions gives border styles other widths; formFields draws
         /// the sheet's form controls as they are (the drawing layer's forms).
         /// </summary>
-        public chr(PrintContext context, bool includeAutoMergedCells, PageInfo page, int pageIndex, int pageCount,
+        public PageComposer(PrintContext context, bool includeAutoMergedCells, PageInfo page, int pageIndex, int pageCount,
             bool printBackgroundPicture, bool printTransparentCell, Dictionary<BorderLineStyle, CustomBorderStyle> borderOptions, bool formFields)
         {
             this.context = context;

@@ -87,9 +87,9 @@ namespace GrapeCity.Documents.Excel
     /// workbook and its cache list (each cache, PivotTable2, is itself the IPivotCache a new pivot
     /// table is made on).
     /// </summary>
-    internal class bcv : IPivotCaches
+    internal class PivotCacheCollection : IPivotCaches
     {
-        public bcv(Workbook workbook, PivotCacheSet caches)
+        public PivotCacheCollection(Workbook workbook, PivotCacheSet caches)
         {
             this.Workbook = workbook;
             this.Caches = caches;

@@ -12,11 +12,11 @@ namespace GrapeCity.Documents.Excel
     /// function (subtotal). A number format id is taken through the load's number format map, as
     /// the pivot field reader takes it; the field joins the table's data fields when it ends.
     /// </summary>
-    internal class afo : PivotTableElementBase
+    internal class PivotDataFieldReader : PivotTableElementBase
     {
         private DataFieldModel field;
 
-        public afo(LoadOptions options)
+        public PivotDataFieldReader(LoadOptions options)
         {
             this.a = options;
             this.b = "dataField"; this.c = 4;
@@ -69,9 +69,9 @@ namespace GrapeCity.Documents.Excel
     /// The "pageFields" of a pivot table definition part: each "pageField" (a field on the report
     /// filter area) is read by <see cref="PivotPageFieldReader"/>.
     /// </summary>
-    internal class afp : PivotTableElementBase
+    internal class PivotPageFieldsReader : PivotTableElementBase
     {
-        public afp()
+        public PivotPageFieldsReader()
         {
             this.b = "pageFields"; this.c = 2;
             this.f.Add(new PivotPageFieldReader());
@@ -128,9 +128,9 @@ namespace GrapeCity.Documents.Excel
     /// The "formats" of a pivot table definition part: each "format" is read by
     /// <see cref="PivotFormatReader"/>, which takes the load's differential format map.
     /// </summary>
-    internal class afr : PivotTableElementBase
+    internal class PivotFormatsReader : PivotTableElementBase
     {
-        public afr(LoadOptions options)
+        public PivotFormatsReader(LoadOptions options)
         {
             this.a = options;
             this.b = "formats"; this.c = 2;
@@ -204,9 +204,9 @@ namespace GrapeCity.Documents.Excel
     /// which of its parts show (row and column headers, banded rows and columns, the last column),
     /// kept as the package's XML reader keeps them.
     /// </summary>
-    internal class aft : PivotTableElementBase
+    internal class PivotTableStyleInfoReader : PivotTableElementBase
     {
-        public aft()
+        public PivotTableStyleInfoReader()
         {
             this.b = "pivotTableStyleInfo"; this.c = 2;
         }

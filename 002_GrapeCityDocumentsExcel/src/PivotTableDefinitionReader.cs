@@ -28,9 +28,9 @@ namespace GrapeCity.Documents.Excel
 			this.f.Add(new PivotRowColItemsReader(true));
 			this.f.Add(new PivotRowColItemsReader(false));
 			this.f.Add(new PivotDataFieldsReader(options));
-			this.f.Add(new afp());
-			this.f.Add(new afr(options));
-			this.f.Add(new aft());
+			this.f.Add(new PivotPageFieldsReader());
+			this.f.Add(new PivotFormatsReader(options));
+			this.f.Add(new PivotTableStyleInfoReader());
 			this.f.Add(new PivotFiltersReader());
 			this.f.Add(new PivotTableExtLstReader());
 		}

@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Excel;
 /// word), normalized so the high word's top bit is set. Positive powers are truncated; negative
 /// ones are 2^k / 5^-q rounded up, so that a product with them never falls below the exact value.
 /// </summary>
-internal static class abc
+internal static class PowerTables
 {
     private const int MinExponent = -342;
     private const int MaxExponent = 308;

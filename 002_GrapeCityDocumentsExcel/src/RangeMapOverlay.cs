@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Excel
     /// SheetSerializer.3.cs's style keys name only the ids that cover a region). Only the cells
     /// some map covers are in a region.
     /// </summary>
-    internal class pp<T>
+    internal class RangeMapOverlay<T>
     {
         private readonly List<RangeMap<T>> layers = new List<RangeMap<T>>();
 
@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Each region with the values the maps give its cells.</summary>
-        public IEnumerable<KeyValuePair<pe<T>, CalcOperand>> d()
+        public IEnumerable<KeyValuePair<OverlayValues<T>, CalcOperand>> d()
         {
             CalcOperand covered = new CalcOperand();
             foreach (RangeMap<T> layer in this.layers)
@@ -64,15 +64,15 @@ namespace GrapeCity.Documents.Excel
             }
             foreach (KeyValuePair<List<T>, CalcOperand> part in parts)
             {
-                yield return new KeyValuePair<pe<T>, CalcOperand>(new pe<T>(part.Key.ToArray()), part.Value);
+                yield return new KeyValuePair<OverlayValues<T>, CalcOperand>(new OverlayValues<T>(part.Key.ToArray()), part.Value);
             }
         }
     }
 
-    /// <summary>The values the overlaid maps (pp) give a region's cells, one per map in the order they were added (b).</summary>
-    internal class pe<T>
+    /// <summary>The values the overlaid maps (RangeMapOverlay) give a region's cells, one per map in the order they were added (b).</summary>
+    internal class OverlayValues<T>
     {
-        public pe(T[] values)
+        public OverlayValues(T[] values)
         {
             this.b = values;
         }
@@ -84,7 +84,7 @@ namespace GrapeCity.Documents.Excel
     /// The border lines conditional formats draw over a range (IConditionalFormats.CreateRule): a
     /// the lines between rows, b the lines between columns; null where the rules draw none.
     /// </summary>
-    internal class bxy
+    internal class ConditionalBorderLines
     {
         public CellFormatList<BorderLine> a;
 

@@ -6,7 +6,7 @@ namespace GrapeCity.Documents.Excel
     /// than one cell (g), for the first cell of such an area its share of the template's width (h)
     /// and height (i), and the merged area within the template (j; empty for the area's other cells).
     /// </summary>
-    internal sealed class btq
+    internal sealed class RangeTemplateCell
     {
         public StyleReference f;
 

@@ -167,7 +167,7 @@ namespace GrapeCity.Documents.Excel
                 rowEntry.b = rowStyles;
                 for (int j = _templateRange.Column; j < _templateRange.Column + _templateRange.ColumnCount; j++)
                 {
-                    btq com = new btq();
+                    RangeTemplateCell com = new RangeTemplateCell();
                     StyleReference style = new StyleReference();
                     style.style = sheet.GetCellFormat(i, j);
                     style.numberFormat = sheet.CellTypes.a(i, j, false);

@@ -1,9 +1,9 @@
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// The rich data parts of a workbook being written (adz in the package writer's names).
+    /// The rich data parts of a workbook being written.
     /// </summary>
-    internal static class adz
+    internal static class RichValueParts
     {
         /// <summary>
         /// Which of the rich value parts that hang on the rich values are written with a

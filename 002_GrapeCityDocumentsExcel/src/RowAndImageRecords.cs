@@ -6,7 +6,7 @@ namespace GrapeCity.Documents.Excel
     /// (e), the level it is grouped at by the outline limit (f), its outline level (g), whether
     /// it has a thick bottom border (h) and whether it is marked as smart-tagged (i).
     /// </summary>
-    internal class byx
+    internal class SheetRowEntry
     {
         public int a;
         public int b;
@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Excel
     /// A web image of the rich data parts: its address (e), the address of more images (f) and
     /// the image's bytes when it is stored in the package (g).
     /// </summary>
-    internal class jd
+    internal class RichWebImage
     {
         public string e;
         public string f;

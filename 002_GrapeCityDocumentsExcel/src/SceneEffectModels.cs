@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// An alpha modulate fixed effect (alphaModFix): the amount alpha is multiplied by.
     /// </summary>
-    internal class fvj
+    internal class AlphaModFixModel
     {
         /// <summary>amt: the amount</summary>
         public PercentageValue b;
@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// A bi-level effect (biLevel): luminance at or above the threshold becomes white, below it black.
     /// </summary>
-    internal class fvm
+    internal class BiLevelModel
     {
         /// <summary>thresh: the threshold</summary>
         public PercentageValue b;
@@ -25,14 +25,14 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// A greyscale effect (grayscl). The element has no attributes; its presence is the setting.
     /// </summary>
-    internal class fvs
+    internal class GrayscaleModel
     {
     }
 
     /// <summary>
     /// An inner shadow effect (innerShdw): blur radius, distance, direction and colour.
     /// </summary>
-    internal class fvu : fvy
+    internal class InnerShadowModel : fvy
     {
         /// <summary>scrgbClr colour</summary>
         public RgbColor j;
@@ -57,7 +57,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// An outer shadow effect (outerShdw): blur, distance, direction, scale, skew, alignment and colour.
     /// </summary>
-    internal class fvw : fvy
+    internal class OuterShadowModel : fvy
     {
         /// <summary>scrgbClr colour</summary>
         public RgbColor p;
@@ -94,7 +94,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// A preset shadow effect (prstShdw): preset, distance, direction and colour.
     /// </summary>
-    internal class fvz : fvy
+    internal class PresetShadowModel : fvy
     {
         /// <summary>scrgbClr colour</summary>
         public RgbColor j;

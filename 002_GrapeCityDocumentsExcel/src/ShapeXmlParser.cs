@@ -917,9 +917,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads blurRad and dist as longs and dir as an int. The shadow color is read from
         /// whichever color child is present.
         /// </summary>
-        public static OuterShadow ParseOuterShadow(XmlReader reader)
+        public static InnerShadowModel ParseOuterShadow(XmlReader reader)
         {
-            OuterShadow shadow = new OuterShadow();
+            InnerShadowModel shadow = new InnerShadowModel();
             if (!reader.IsEmptyElement || reader.HasAttributes)
             {
                 while (reader.MoveToNextAttribute())
@@ -1013,9 +1013,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads the reflection attributes. Unlike the other shadow parsers, it reads blurRad and
         /// dist as ints, so values beyond the int range throw.
         /// </summary>
-        public static ReflectionEffect ParseReflectionEffect(XmlReader reader)
+        public static OuterShadowModel ParseReflectionEffect(XmlReader reader)
         {
-            ReflectionEffect effect = new ReflectionEffect();
+            OuterShadowModel effect = new OuterShadowModel();
             if (!reader.IsEmptyElement || reader.HasAttributes)
             {
                 while (reader.MoveToNextAttribute())
@@ -1101,9 +1101,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads a preset shadow. prst must name a ShadowPreset member, and the color comes from
         /// the children, as in the outer shadow.
         /// </summary>
-        public static PresetShadow ParseShadowEffect(XmlReader reader)
+        public static PresetShadowModel ParseShadowEffect(XmlReader reader)
         {
-            PresetShadow shadow = new PresetShadow();
+            PresetShadowModel shadow = new PresetShadowModel();
             if (!reader.IsEmptyElement || reader.HasAttributes)
             {
                 while (reader.MoveToNextAttribute())

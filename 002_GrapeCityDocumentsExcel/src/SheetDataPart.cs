@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Excel
     /// (WorksheetPart.BuildLayout); a formula's cached text, which has no shared string, is left
     /// out (the formula is worked out again on load).
     /// </summary>
-    internal class aoz : ExportPart
+    internal class SheetDataPart : ExportPart
     {
         private readonly Worksheet2 worksheet;
 
@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Excel
 
         private readonly WorksheetPart part;
 
-        public aoz(Worksheet2 worksheet, WorkbookExportContext context, IReadOnlyDictionary<IntPoint, string> attachmentIds, WorksheetPart part)
+        public SheetDataPart(Worksheet2 worksheet, WorkbookExportContext context, IReadOnlyDictionary<IntPoint, string> attachmentIds, WorksheetPart part)
             : base("sheetData", context)
         {
             this.worksheet = worksheet;

@@ -5,12 +5,12 @@ namespace GrapeCity.Documents.Excel
     /// null while the sheet has none (the content types writer adds the drawing part's type
     /// only when some holder has one).
     /// </summary>
-    internal sealed class gy : IHasDrawingContext
+    internal sealed class SheetDrawingHolder : IHasDrawingContext
     {
         private readonly Worksheet2 sheet;
         private GrapeCity.Documents.Excel.Drawing.DrawingData drawingContext;
 
-        public gy(Worksheet2 sheet)
+        public SheetDrawingHolder(Worksheet2 sheet)
         {
             this.sheet = sheet;
         }

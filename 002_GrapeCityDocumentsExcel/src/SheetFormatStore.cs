@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Excel
         public StyleSheet Layout => this.sheet?.Book?.Events?.sr;
 
         /// <summary>The workbook's cache of parsed number formats.</summary>
-        public SheetOptions Options => this.sheet?.Book?.Events?.st;
+        public NumberFormatCache Options => this.sheet?.Book?.Events?.st;
 
         /// <summary>The value kind (ValueKind3) of each cell that has one.</summary>
         public RangeMap<int> RowHeights => this.valueKinds;

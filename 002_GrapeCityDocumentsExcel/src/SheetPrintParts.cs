@@ -10,11 +10,11 @@ namespace GrapeCity.Documents.Excel
     /// other axis it covers, whether it is manual or a pivot table's), as PageBreaksReader reads
     /// them back.
     /// </summary>
-    internal class apr : ExportPart
+    internal class PageBreaksPart : ExportPart
     {
         private readonly IList<Annotation> breaks;
 
-        public apr(IList<Annotation> breaks, string name)
+        public PageBreaksPart(IList<Annotation> breaks, string name)
             : base(name)
         {
             this.breaks = breaks;
@@ -71,13 +71,13 @@ namespace GrapeCity.Documents.Excel
     /// border, the maximum scale, the page range and the quality), as PageMarginsReader reads
     /// them back.
     /// </summary>
-    internal class apm : ExportPart
+    internal class PageMarginsPart : ExportPart
     {
         private readonly PageMargins margins;
 
         private readonly SheetPageSetup pageSetup;
 
-        public apm(PageMargins margins, SheetPageSetup pageSetup)
+        public PageMarginsPart(PageMargins margins, SheetPageSetup pageSetup)
             : base("pageMargins")
         {
             this.margins = margins;
@@ -132,11 +132,11 @@ namespace GrapeCity.Documents.Excel
     /// (odd, even and first page header and footer) that are set, as HeaderFooterReader reads
     /// them back.
     /// </summary>
-    internal class apn : ExportPart
+    internal class SheetHeaderFooterPart : ExportPart
     {
         private readonly HeaderFooterOptions options;
 
-        public apn(HeaderFooterOptions options)
+        public SheetHeaderFooterPart(HeaderFooterOptions options)
             : base("headerFooter")
         {
             this.options = options;
@@ -191,8 +191,8 @@ namespace GrapeCity.Documents.Excel
         }
     }
 
-    /// <summary>The element names of the sheet part writer (aoq.Worksheet: the part's root element).</summary>
-    internal static class aoq
+    /// <summary>The element names of the sheet part writer (SheetPartElementNames.Worksheet: the part's root element).</summary>
+    internal static class SheetPartElementNames
     {
         public const string Worksheet = "worksheet";
     }
@@ -202,11 +202,11 @@ namespace GrapeCity.Documents.Excel
     /// A1 reference of each merged range, as MergeCellsReader reads them back; nothing is written
     /// for a sheet without merged cells.
     /// </summary>
-    internal class apc : ExportPart
+    internal class MergeCellsPart : ExportPart
     {
         private readonly List<CellRange5> ranges;
 
-        public apc(Worksheet2 worksheet, WorkbookExportContext context)
+        public MergeCellsPart(Worksheet2 worksheet, WorkbookExportContext context)
             : base("mergeCells", context)
         {
             this.ranges = new List<CellRange5>(worksheet.GetCells(true));
@@ -247,11 +247,11 @@ namespace GrapeCity.Documents.Excel
     /// user paper's size (customPaperSize, in hundredths as the reader divides them), as
     /// PageSetupReader reads them back.
     /// </summary>
-    internal class apk : ExportPart
+    internal class PageSetupPart : ExportPart
     {
         private readonly SheetPageSetup pageSetup;
 
-        public apk(SheetPageSetup pageSetup)
+        public PageSetupPart(SheetPageSetup pageSetup)
             : base("pageSetup")
         {
             this.pageSetup = pageSetup;
@@ -354,11 +354,11 @@ namespace GrapeCity.Documents.Excel
     /// A1 to the last row and column of the sheet part's layout; A1 for an empty sheet), from
     /// which DimensionReader takes the sheet's row and column counts back.
     /// </summary>
-    internal class aov : ExportPart
+    internal class DimensionPart : ExportPart
     {
         private readonly WorksheetPart part;
 
-        public aov(Worksheet2 worksheet, WorksheetPart part)
+        public DimensionPart(Worksheet2 worksheet, WorksheetPart part)
             : base("dimension")
         {
             this.part = part;
@@ -378,11 +378,11 @@ namespace GrapeCity.Documents.Excel
     /// height, whether rows keep a custom height, the base column width (when set) and the default column width, and whether
     /// rows are hidden unless shown, as SheetFormatReader reads them back.
     /// </summary>
-    internal class aoy : ExportPart
+    internal class SheetFormatPart : ExportPart
     {
         private readonly Worksheet2 worksheet;
 
-        public aoy(Worksheet2 worksheet)
+        public SheetFormatPart(Worksheet2 worksheet)
             : base("sheetFormatPr")
         {
             this.worksheet = worksheet;
@@ -416,11 +416,11 @@ namespace GrapeCity.Documents.Excel
     /// symbols) and whether the sheet prints fitted to pages, as SheetPropertiesReader reads them
     /// back into the sheet's settings.
     /// </summary>
-    internal class aou : ExportPart
+    internal class SheetPropertiesPart : ExportPart
     {
         private readonly Worksheet2 worksheet;
 
-        public aou(Worksheet2 worksheet)
+        public SheetPropertiesPart(Worksheet2 worksheet)
             : base("sheetPr")
         {
             this.worksheet = worksheet;
@@ -476,13 +476,13 @@ namespace GrapeCity.Documents.Excel
     /// when it has none of its own, since ColumnReader hides a column of width 0), as ColumnsReader
     /// reads them back; nothing is written when no column has a setting.
     /// </summary>
-    internal class ape : ExportPart
+    internal class ColumnsPart : ExportPart
     {
         private readonly Worksheet2 worksheet;
 
         private readonly List<KeyValuePair<int, int>> runs = new List<KeyValuePair<int, int>>();
 
-        public ape(Worksheet2 worksheet, WorkbookExportContext context)
+        public ColumnsPart(Worksheet2 worksheet, WorkbookExportContext context)
             : base("cols", context)
         {
             this.worksheet = worksheet;
@@ -596,11 +596,11 @@ namespace GrapeCity.Documents.Excel
     /// and its selections, each value under the attribute SheetViewReader, PaneReader and
     /// SelectionReader read it from (so a view written here reads back as it was).
     /// </summary>
-    internal class aow : ExportPart
+    internal class SheetViewsPart : ExportPart
     {
         private readonly Worksheet2 worksheet;
 
-        public aow(Worksheet2 worksheet)
+        public SheetViewsPart(Worksheet2 worksheet)
             : base("sheetViews")
         {
             this.worksheet = worksheet;
@@ -721,14 +721,14 @@ namespace GrapeCity.Documents.Excel
     /// custom conditions, top 10, dynamic, colour or icon), as AutoFilterReader and its column
     /// readers read them back. The sort state is not written here.
     /// </summary>
-    internal class aph : ExportPart
+    internal class AutoFilterPart : ExportPart
     {
         private readonly AutoFilterColumn filter;
 
         /// <summary>Whether the ref leaves out the filter range's first (header) row; null: as the sheet's filter says (IsDirty: none).</summary>
         private readonly bool? skipHeaderRow;
 
-        public aph(Worksheet2 worksheet, WorkbookExportContext context)
+        public AutoFilterPart(Worksheet2 worksheet, WorkbookExportContext context)
             : base("autoFilter", context)
         {
             this.filter = worksheet.Hyperlinks.AutoFilter;
@@ -739,7 +739,7 @@ namespace GrapeCity.Documents.Excel
         /// one-cell placeholder its readers give it): skipHeaderRow says whether the ref leaves
         /// out a header row.
         /// </summary>
-        public aph(AutoFilterColumn filter, bool skipHeaderRow)
+        public AutoFilterPart(AutoFilterColumn filter, bool skipHeaderRow)
             : base("autoFilter")
         {
             this.filter = filter;
@@ -872,11 +872,11 @@ namespace GrapeCity.Documents.Excel
     /// the sheet flag and each action as the file keeps it ("1" where the action is protected,
     /// the inverse of the allowance SheetProtectionReader reads it back into).
     /// </summary>
-    internal class api : ExportPart
+    internal class SheetProtectionPart : ExportPart
     {
         private readonly Worksheet2 worksheet;
 
-        public api(Worksheet2 worksheet)
+        public SheetProtectionPart(Worksheet2 worksheet)
             : base("sheetProtection")
         {
             this.worksheet = worksheet;
@@ -942,11 +942,11 @@ namespace GrapeCity.Documents.Excel
     /// without "=", a literal list quoted, dates and times as numbers), as DataValidationsReader
     /// reads them back; nothing is written for a sheet without rules.
     /// </summary>
-    internal class apt : ExportPart
+    internal class DataValidationsPart : ExportPart
     {
         private readonly Worksheet2 worksheet;
 
-        public apt(Worksheet2 worksheet)
+        public DataValidationsPart(Worksheet2 worksheet)
             : base("dataValidations")
         {
             this.worksheet = worksheet;

@@ -7,16 +7,16 @@ namespace GrapeCity.Documents.Excel
     /// HtmlSheetExporter.cs) read its bounds; the other version named it PrintRange, the name the
     /// pivot table's print row span (PrintRange.cs) has here.
     /// </summary>
-    internal class etf
+    internal class SheetRange
     {
-        public etf(Worksheet2 sheet, CellRange5 range, SelectionScope scope)
+        public SheetRange(Worksheet2 sheet, CellRange5 range, SelectionScope scope)
         {
             this.Sheet = sheet;
             this.Range = range;
             this.Scope = scope;
         }
 
-        public etf(Worksheet2 sheet, int row, int column, int rowCount, int columnCount)
+        public SheetRange(Worksheet2 sheet, int row, int column, int rowCount, int columnCount)
             : this(sheet, new CellRange5(row, column, rowCount, columnCount), SelectionScope.Cell)
         {
         }

@@ -11,11 +11,11 @@ namespace GrapeCity.Documents.Excel
     /// colorScale, dataBar or iconSet with their cfvo and colours), as ConditionalFormattingReader
     /// reads one rule back from each element; nothing is written when the sheet has none.
     /// </summary>
-    internal class apd : ExportPart
+    internal class ConditionalFormattingPart : ExportPart
     {
         private readonly Worksheet2 worksheet;
 
-        public apd(Worksheet2 worksheet)
+        public ConditionalFormattingPart(Worksheet2 worksheet)
             : base("conditionalFormatting")
         {
             this.worksheet = worksheet;
@@ -305,7 +305,7 @@ namespace GrapeCity.Documents.Excel
     /// the checks it ignores (evalError, numberStoredAsText ...), as IgnoredErrorsReader reads them
     /// back; nothing is written when the sheet ignores none.
     /// </summary>
-    internal class apo : ExportPart
+    internal class IgnoredErrorsPart : ExportPart
     {
         private static readonly KeyValuePair<IgnoredErrorType, string>[] Checks = new[]
         {
@@ -322,7 +322,7 @@ namespace GrapeCity.Documents.Excel
 
         private readonly Worksheet2 worksheet;
 
-        public apo(Worksheet2 worksheet)
+        public IgnoredErrorsPart(Worksheet2 worksheet)
             : base("ignoredErrors")
         {
             this.worksheet = worksheet;
@@ -366,11 +366,11 @@ namespace GrapeCity.Documents.Excel
     /// visited colour, underline, command and target kept beside it (lossless), as
     /// HyperlinksReader reads them back; nothing is written when the sheet has none.
     /// </summary>
-    internal class aop : ExportPart
+    internal class HyperlinksPart : ExportPart
     {
         private readonly Worksheet2 worksheet;
 
-        public aop(Worksheet2 worksheet, WorkbookExportContext context)
+        public HyperlinksPart(Worksheet2 worksheet, WorkbookExportContext context)
             : base("hyperlinks", context)
         {
             this.worksheet = worksheet;
@@ -445,11 +445,11 @@ namespace GrapeCity.Documents.Excel
     /// hyperlinks' ids), as TablePartsReader reads them back; nothing is written when the sheet
     /// has no table.
     /// </summary>
-    internal class apf : ExportPart
+    internal class TablePartsPart : ExportPart
     {
         private readonly Worksheet2 worksheet;
 
-        public apf(Worksheet2 worksheet, WorkbookExportContext context)
+        public TablePartsPart(Worksheet2 worksheet, WorkbookExportContext context)
             : base("tableParts", context)
         {
             this.worksheet = worksheet;
@@ -501,11 +501,11 @@ namespace GrapeCity.Documents.Excel
     /// in), as ExtensionFormattingReader reads them back (it lists the groups the other way
     /// round, so they are written from the last); nothing is written when the sheet has none.
     /// </summary>
-    internal class apg : ExportPart
+    internal class SheetExtensionListPart : ExportPart
     {
         private readonly Worksheet2 worksheet;
 
-        public apg(Worksheet2 worksheet)
+        public SheetExtensionListPart(Worksheet2 worksheet)
             : base("extLst")
         {
             this.worksheet = worksheet;

@@ -147,7 +147,7 @@ internal partial class SheetSerializer
         double defaultPixelWidth = FontMetrics.ToPixelWidth(sheet.Columns.af, defaultWidth, false);
         sizes = new AnchorCollection<double>(defaultPixelWidth, isSizeZeroMeansHidden: true);
         CellRefSet visibleColumns = sheet.Columns.at.at();
-        etf usedRange = SafeGetUsedRange(sheet, UsedRangeType.All);
+        SheetRange usedRange = SafeGetUsedRange(sheet, UsedRangeType.All);
         // The last boundary only closes a segment, so no column at or beyond it is written.
         for (int i = 0; i < sortedBoundaries.Count - 1; i++)
         {
@@ -236,7 +236,7 @@ internal partial class SheetSerializer
         }
         if (ShouldWriteSourceRanges(sheet))
         {
-            etf usedRange = SafeGetUsedRange(sheet, UsedRangeType.All);
+            SheetRange usedRange = SafeGetUsedRange(sheet, UsedRangeType.All);
             rowCount = Math.Min(rowCount, usedRange.zv + usedRange.h);
         }
         for (int row = 0; row < rowCount; row++)
@@ -448,13 +448,13 @@ internal partial class SheetSerializer
         // The four maps are overlaid, so each resulting region carries a list of ids, one from
         // each source that covers it. The offsets added below keep ids from different sources
         // apart.
-        pp<int> combined = new pp<int>();
+        RangeMapOverlay<int> combined = new RangeMapOverlay<int>();
         combined.g(styleIds);
         combined.g(hyperlinkIds);
         combined.g(layerIds);
         combined.g(overlayIds);
         RangeMap<string> result = new RangeMap<string>();
-        foreach (KeyValuePair<pe<int>, CalcOperand> item in combined.d())
+        foreach (KeyValuePair<OverlayValues<int>, CalcOperand> item in combined.d())
         {
             string key = BuildRangeKey(sheet.Index, item.Key.b);
             if (key != null)
@@ -466,7 +466,7 @@ internal partial class SheetSerializer
         // whichever is larger) is removed.
         if (ShouldWriteSourceRanges(sheet) && target != ReferenceTarget.Cell)
         {
-            etf usedRange = SafeGetUsedRange(sheet, UsedRangeType.All);
+            SheetRange usedRange = SafeGetUsedRange(sheet, UsedRangeType.All);
             rowCount = Math.Max(usedRange.zv + usedRange.h, rowCount);
             columnCount = Math.Max(usedRange.zw + usedRange.i, columnCount);
             result.ak(new CellRange5(0, columnCount, int.MaxValue, int.MaxValue - columnCount));
@@ -479,7 +479,7 @@ internal partial class SheetSerializer
     /// Any failure while reading the used range falls back to a single cell at row 0, column 0, so
     /// callers can always add row and column plus count.
     /// </summary>
-    private etf SafeGetUsedRange(Worksheet2 sheet, UsedRangeType usedRangeType)
+    private SheetRange SafeGetUsedRange(Worksheet2 sheet, UsedRangeType usedRangeType)
     {
         try
         {
@@ -487,7 +487,7 @@ internal partial class SheetSerializer
         }
         catch (Exception)
         {
-            return new etf(sheet, new CellRange5(0, 0, 1, 1), SelectionScope.Cell);
+            return new SheetRange(sheet, new CellRange5(0, 0, 1, 1), SelectionScope.Cell);
         }
     }
 

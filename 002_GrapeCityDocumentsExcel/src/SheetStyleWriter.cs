@@ -243,12 +243,12 @@ namespace GrapeCity.Documents.Excel
         #region 单个列单元格样式
         /// <summary>
         /// Builds one key per column from three layers: layout index, CellTypes index and
-        /// CellStyles index. Each layer is a one-row map where -1 means unset, and pp
+        /// CellStyles index. Each layer is a one-row map where -1 means unset, and RangeMapOverlay
         /// groups columns whose triple matches.
         /// </summary>
         private void WriteColXfs(WorkbookExportContext stylePara, SheetModel worksheet)
         {
-            var l_rangeStyle = new pp<int>();
+            var l_rangeStyle = new RangeMapOverlay<int>();
             #region 得到独立于Row及Col的单元格的样式id
             var l_convertMap = new RangeMap<int>(-1, false);
             l_convertMap.ac(new CellRange5(0, 0, 1, 16384), -1);
@@ -363,7 +363,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private void WriteRowXfs(WorkbookExportContext stylePara, SheetModel worksheet)
         {
-            var l_rangeStyle = new pp<int>();
+            var l_rangeStyle = new RangeMapOverlay<int>();
             #region 得到独立于Row及Col的单元格的样式id
             var l_convertMap = new RangeMap<int>(-1, false);
             l_convertMap.ac(new CellRange5(0, 0, 1048576, 1), -1);
@@ -464,7 +464,7 @@ namespace GrapeCity.Documents.Excel
         {
             var l_styleInfo = (worksheet.Owner.Tables as TableContainer).uz();
             l_styleInfo.n((worksheet.Owner.Conditions as PivotSheet).GetAllRanges());
-            var l_rangeStyle = new pp<int>();
+            var l_rangeStyle = new RangeMapOverlay<int>();
             var l_colWideArray = worksheet.GetRowIndices();
             RangeMap<int> l_convertMap;
             RangeMap<int> l_rowConvert;

@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Excel
     /// data are hidden (x15:slicerCacheHideItemsWithNoData). Each cache read joins the workbook's
     /// slicer caches; the name of the last one read is returned (empty when none was read).
     /// </summary>
-    internal static class acn
+    internal static class SlicerCacheXmlReader
     {
         public static string a(IPackage package, XmlReader reader, Dictionary<string, string> relationships, SpreadsheetDocument book)
         {

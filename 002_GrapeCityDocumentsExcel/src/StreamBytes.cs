@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel
     /// Reading a given number of bytes from a stream (the workbook's package header check and the
     /// package bytes a document keeps): the stream moves past what was read.
     /// </summary>
-    internal static class py
+    internal static class StreamBytes
     {
         /// <summary>
         /// The next count bytes of the stream; fewer (the array as long as what was read) when the

@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel
     /// A table's part of the JSON package ("tables/tableN.json"): the table element with what the
     /// table part reader (Reader/TableReader) reads back: its id, names, range, header and totals
     /// rows, differential formats (numbered as the save's style part numbers them, Maps.RowMap)
-    /// and cell style names, flags and the lossless block; its auto filter (aph, the header row
+    /// and cell style names, flags and the lossless block; its auto filter (AutoFilterPart, the header row
     /// taken out of the ref), sort state, columns (ids, names, totals function and label,
     /// formats, calculated and totals formulas, the data field) and style options.
     /// </summary>
@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Excel
             this.table = table;
             if (table.AutoFilter != null && table.AutoFilter.AutoFilterMode)
             {
-                Serializers.Add(new aph(table.AutoFilter.AutoFilter, true));
+                Serializers.Add(new AutoFilterPart(table.AutoFilter.AutoFilter, true));
             }
         }
 

@@ -7,12 +7,12 @@ namespace GrapeCity.Documents.Excel
     /// style by its name over the workbook's table style table (INamedStyles: the built-in styles
     /// and the workbook's own), or null when the workbook has no style of that name.
     /// </summary>
-    internal sealed class bfp : ITableStyleCollection
+    internal sealed class TableStyleCollection : ITableStyleCollection
     {
         private readonly Workbook workbook;
         private readonly INamedStyles styles;
 
-        public bfp(Workbook workbook, INamedStyles styles)
+        public TableStyleCollection(Workbook workbook, INamedStyles styles)
         {
             this.workbook = workbook;
             this.styles = styles;
@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Excel
         }
     }
 
-    /// <summary>A table style of the workbook by its name (what bfp hands out).</summary>
+    /// <summary>A table style of the workbook by its name (what TableStyleCollection hands out).</summary>
     internal sealed class NamedTableStyle : ITableStyle
     {
         private readonly INamedStyles styles;

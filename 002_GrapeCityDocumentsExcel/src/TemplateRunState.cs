@@ -10,13 +10,13 @@ namespace GrapeCity.Documents.Excel
     /// processes a template (paginated export or import), the workbook drops the values of the last
     /// run (k) and starts a new run (s), so no value of an earlier run is taken for the new data.
     /// </summary>
-    internal sealed class xl
+    internal sealed class TemplateRunState
     {
         private readonly Dictionary<string, object> values = new Dictionary<string, object>(StringComparer.Ordinal);
 
         private int run;
 
-        public xl()
+        public TemplateRunState()
         {
         }
 

@@ -78,7 +78,7 @@ namespace GrapeCity.Documents.Excel
     /// The workbook's cache of number formats by format code and culture (the format hub the
     /// sheets ask with aky): a format code is parsed once per culture.
     /// </summary>
-    internal sealed partial class bqy
+    internal sealed partial class NumberFormatCache
     {
         private readonly ConcurrentDictionary<(string, string), TextFormatter> formats = new ConcurrentDictionary<(string, string), TextFormatter>();
 

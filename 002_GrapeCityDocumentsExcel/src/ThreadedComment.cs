@@ -3,7 +3,7 @@ using GrapeCity.Documents.Excel.Resources;
 using System;
 namespace GrapeCity.Documents.Excel
 {
-    internal class ThreadedComment : ICommentThreaded, azs
+    internal class ThreadedComment : ICommentThreaded, IThreadedCommentMarker
     {
         private readonly WorksheetImpl _workSheetImp;
         private readonly CommentsSheet _summary;

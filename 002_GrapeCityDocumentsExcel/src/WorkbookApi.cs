@@ -119,18 +119,18 @@ namespace GrapeCity.Documents.Excel
     /// worksheet (made when first asked for); or only those whose names are in a selection, the
     /// active sheet first in line when it is one of them.
     /// </summary>
-    internal sealed class bgt : IWorksheets
+    internal sealed class WorksheetCollection : IWorksheets
     {
         private readonly Workbook workbook;
         private readonly HashSet<string> selectedNames;
         private readonly string activeName;
 
-        public bgt(Workbook workbook)
+        public WorksheetCollection(Workbook workbook)
         {
             this.workbook = workbook;
         }
 
-        public bgt(Workbook workbook, HashSet<string> selectedNames, string activeName)
+        public WorksheetCollection(Workbook workbook, HashSet<string> selectedNames, string activeName)
         {
             this.workbook = workbook;
             this.selectedNames = selectedNames;

@@ -1,7 +1,7 @@
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>The public workbook as its book holder reaches it (Workbook.WorkbookBook).</summary>
-    internal interface azo
+    internal interface IWorkbookBook
     {
         /// <summary>The workbook.</summary>
         Workbook Workbook { get; }
@@ -11,11 +11,11 @@ namespace GrapeCity.Documents.Excel
     /// A workbook's book holder (Workbook.WorkbookBook, made when first asked for): the link back
     /// to the public workbook.
     /// </summary>
-    internal sealed class bgh : azo
+    internal sealed class WorkbookBookHolder : IWorkbookBook
     {
         private readonly Workbook workbook;
 
-        public bgh(Workbook workbook)
+        public WorkbookBookHolder(Workbook workbook)
         {
             this.workbook = workbook;
         }

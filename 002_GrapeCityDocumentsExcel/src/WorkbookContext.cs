@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Excel
         public bool sq;
         public StyleSheet sr;
         public WorkbookTheme ss;
-        public bqy st = new bqy();
+        public NumberFormatCache st = new NumberFormatCache();
 
         public WorkbookContext(SpreadsheetDocument document)
         {

@@ -12,11 +12,11 @@ namespace GrapeCity.Documents.Excel
     /// and new ones saved from the workbook as it stands. The sheet model keeps no per-sheet view
     /// states, so a view stands for its active sheet and its flags.
     /// </summary>
-    internal sealed class bgp : ICustomViews
+    internal sealed class WorkbookCustomViews : ICustomViews
     {
         private readonly Workbook workbook;
 
-        public bgp(Workbook workbook)
+        public WorkbookCustomViews(Workbook workbook)
         {
             this.workbook = workbook;
         }
@@ -88,7 +88,7 @@ namespace GrapeCity.Documents.Excel
         }
     }
 
-    /// <summary>A custom view of the workbook (what bgp hands out) over the view the document keeps.</summary>
+    /// <summary>A custom view of the workbook (what WorkbookCustomViews hands out) over the view the document keeps.</summary>
     internal sealed class WorkbookCustomView : ICustomView
     {
         private readonly Workbook workbook;

@@ -197,10 +197,10 @@ namespace GrapeCity.Documents.Excel
                             {
                                 if (options.IncludesShapes)
                                 {
-                                    // Same scheme as pivot caches: the name returned by acn.a maps
+                                    // Same scheme as pivot caches: the name returned by SlicerCacheXmlReader.a maps
                                     // to its position among the loaded slicer caches, and a
                                     // repeated name throws.
-                                    slicerCaches.Add(acn.a(package, xmlReader, relationships, book), slicerCacheIndex);
+                                    slicerCaches.Add(SlicerCacheXmlReader.a(package, xmlReader, relationships, book), slicerCacheIndex);
                                     slicerCacheIndex++;
                                 }
                             }

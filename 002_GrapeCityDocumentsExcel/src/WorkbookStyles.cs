@@ -10,11 +10,11 @@ namespace GrapeCity.Documents.Excel
     /// visible named styles of the style sheet in its order, by index or by name, and new ones made
     /// from a range's first cell or from another style. Each is a NamedCellStyle over its name.
     /// </summary>
-    internal sealed class bfn : IStyleCollection
+    internal sealed class WorkbookStyles : IStyleCollection
     {
         private readonly Workbook workbook;
 
-        public bfn(Workbook workbook)
+        public WorkbookStyles(Workbook workbook)
         {
             this.workbook = workbook;
         }

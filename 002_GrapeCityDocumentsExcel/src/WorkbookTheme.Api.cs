@@ -35,12 +35,12 @@ namespace GrapeCity.Documents.Excel
     /// model becomes the document's theme), agi the theme read again from the document (after the
     /// document was replaced by an open).
     /// </summary>
-    internal sealed class bfy : azt
+    internal sealed class WorkbookThemeAccess : azt
     {
         private readonly Workbook workbook;
         private Theme current;
 
-        public bfy(Workbook workbook)
+        public WorkbookThemeAccess(Workbook workbook)
         {
             this.workbook = workbook;
         }

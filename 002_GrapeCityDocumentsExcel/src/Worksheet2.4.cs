@@ -71,7 +71,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return result;
             }
-            bqy options = Charts.Options;
+            NumberFormatCache options = Charts.Options;
             FormatContext culture = Book.Culture;
             return options.aky(a, culture).aki(b, c);
         }

@@ -878,9 +878,9 @@ namespace GrapeCity.Documents.Excel
         #region ----UsedRange
 
         /// <inheritdoc/>
-        public etf ds(UsedRangeType type)
+        public SheetRange ds(UsedRangeType type)
         {
-            return new etf(this, GetUsedRange(type, default, ExportMode.Default, false), SelectionScope.Cell);
+            return new SheetRange(this, GetUsedRange(type, default, ExportMode.Default, false), SelectionScope.Cell);
         }
 
 
@@ -957,9 +957,9 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <inheritdoc/>
-        public etf dt(UsedRangeType type, CellRange5? within)
+        public SheetRange dt(UsedRangeType type, CellRange5? within)
         {
-            return new etf(this, GetUsedRange(type, within, ExportMode.Json, false), SelectionScope.Cell);
+            return new SheetRange(this, GetUsedRange(type, within, ExportMode.Json, false), SelectionScope.Cell);
         }
 
         private void ExpandByAxes(CellBounds bounds, CellRange5? within, bool exact)

@@ -74,7 +74,7 @@ namespace GrapeCity.Documents.Excel{
         public IHasDrawingContext Pivots{
             get{
                 if(this.gridCache==null){
-                    this.gridCache=new gy(this);
+                    this.gridCache=new SheetDrawingHolder(this);
                 }
                 return this.gridCache;
             }
@@ -515,7 +515,7 @@ namespace GrapeCity.Documents.Excel{
                 return Shapes;
             }
         }
-        public etf UsedRange{
+        public SheetRange UsedRange{
             get{
                 return this.ds(UsedRangeType.Data|UsedRangeType.Style|UsedRangeType.Axis|UsedRangeType.Comment|UsedRangeType.Merge);
             }

@@ -825,7 +825,7 @@ namespace GrapeCity.Documents.Excel
         private bool autoGenerateRows = true;
         private bool isEnabled = true;
         private Visibility visibility = Visibility.Visible;
-        public SheetOptions Workbook2 = new SheetOptions();
+        public NumberFormatCache Workbook2 = new NumberFormatCache();
         public DateParser formulaParser = new DateParser();
         public Dictionary<string, int> NameIndexes = new Dictionary<string, int>();
         internal List<string> nameList = new List<string>();

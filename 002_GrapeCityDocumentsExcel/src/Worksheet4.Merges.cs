@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel
         /// logical 0 or 1, the error code, the user object id or the formula's reference id) and
         /// its number (c).
         /// </summary>
-        internal struct hbh
+        internal struct CellValueSlot
         {
             public ValueFlags a;
             public int b;

@@ -28,7 +28,7 @@ namespace GrapeCity.Documents.Excel
         private WorksheetLayout result;
 
         public WorksheetPart(SpreadsheetDocument bookInfo, Worksheet2 worksheet, RelationshipCounters relationshipsSerializer, WorkbookExportContext parent, string sheetStyleInsert, int sheetNo)
-            : base(aoq.Worksheet)
+            : base(SheetPartElementNames.Worksheet)
         {
             this.Parent = parent;
             this.ws = worksheet;
@@ -38,11 +38,11 @@ namespace GrapeCity.Documents.Excel
             this.Index = worksheet.Conditions.Tables.Count + 1;
             this.sheetStyleInsert = sheetStyleInsert;
 
-            Serializers.Add(new aou(worksheet));
-            Serializers.Add(new aov(worksheet, this));
-            Serializers.Add(new aow(worksheet));
-            Serializers.Add(new aoy(worksheet));
-            Serializers.Add(new ape(worksheet, Parent));
+            Serializers.Add(new SheetPropertiesPart(worksheet));
+            Serializers.Add(new DimensionPart(worksheet, this));
+            Serializers.Add(new SheetViewsPart(worksheet));
+            Serializers.Add(new SheetFormatPart(worksheet));
+            Serializers.Add(new ColumnsPart(worksheet, Parent));
 
             if (this.ws.Alignments.e.Model.k > 0)
             {
@@ -51,32 +51,32 @@ namespace GrapeCity.Documents.Excel
                 Parent.Notes.Add(new NoteItem(this.sheetStyleInsert, attachmentList, this.attachments.d));
             }
 
-            Serializers.Add(new aoz(worksheet, Parent, this.attachments.f, this));
+            Serializers.Add(new SheetDataPart(worksheet, Parent, this.attachments.f, this));
 
-            Serializers.Add(new api(worksheet));
+            Serializers.Add(new SheetProtectionPart(worksheet));
 
             if (this.ws.AutoFilterMode)
             {
-                Serializers.Add(new aph(worksheet, Parent));
+                Serializers.Add(new AutoFilterPart(worksheet, Parent));
             }
 
-            Serializers.Add(new apc(worksheet, Parent));
+            Serializers.Add(new MergeCellsPart(worksheet, Parent));
 
-            Serializers.Add(new apd(worksheet) { Parent = Parent });
+            Serializers.Add(new ConditionalFormattingPart(worksheet) { Parent = Parent });
 
-            Serializers.Add(new apt(worksheet));
+            Serializers.Add(new DataValidationsPart(worksheet));
 
             Serializers.Add(new PrintOptionsPart(worksheet.PrintSetup.zh));
-            Serializers.Add(new apm(worksheet.PrintSetup.zi, worksheet.PrintSetup.zj));
+            Serializers.Add(new PageMarginsPart(worksheet.PrintSetup.zi, worksheet.PrintSetup.zj));
 
-            Serializers.Add(new apk(worksheet.PrintSetup.zj));
+            Serializers.Add(new PageSetupPart(worksheet.PrintSetup.zj));
 
             if (worksheet.PrintSetup.zk != null)
             {
-                Serializers.Add(new apn(worksheet.PrintSetup.zk));
+                Serializers.Add(new SheetHeaderFooterPart(worksheet.PrintSetup.zk));
             }
 
-            var autofilterChangeSerializer = new apo(worksheet);
+            var autofilterChangeSerializer = new IgnoredErrorsPart(worksheet);
             Serializers.Add(autofilterChangeSerializer);
 
             useVmlDrawing = worksheet.Pictures.aev;
@@ -97,18 +97,18 @@ namespace GrapeCity.Documents.Excel
                 Serializers.Add(new LegacyDrawingHFPart() { Index = FirstDrawingRelationship() + (useVmlDrawing ? 1 : 0) + (hasDrawings ? 1 : 0) });
             }
 
-            Serializers.Add(new aop(worksheet, Parent));
+            Serializers.Add(new HyperlinksPart(worksheet, Parent));
 
             var rowBreaks = worksheet.PrintSetup.zm;
             if (rowBreaks != null && rowBreaks.Count > 0)
-                Serializers.Add(new apr(rowBreaks, "rowBreaks"));
+                Serializers.Add(new PageBreaksPart(rowBreaks, "rowBreaks"));
 
             var colBreaks = worksheet.PrintSetup.zn;
             if (colBreaks != null && colBreaks.Count > 0)
-                Serializers.Add(new apr(worksheet.PrintSetup.zn, "colBreaks"));
+                Serializers.Add(new PageBreaksPart(worksheet.PrintSetup.zn, "colBreaks"));
 
-            Serializers.Add(new apf(worksheet, Parent));
-            var lastSerializer = new apg(worksheet);
+            Serializers.Add(new TablePartsPart(worksheet, Parent));
+            var lastSerializer = new SheetExtensionListPart(worksheet);
             ((ExportPart)lastSerializer).Parent = Parent;
             Serializers.Add(lastSerializer);
         }

@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// The xlsx (xlsm, xltx) save of a workbook (Workbook.Save's package writer).
     /// </summary>
-    internal static class abv
+    internal static class XlsxPackageWriter
     {
         public static void a(SpreadsheetDocument document, Stream stream, bool hasMacros, FormatOptions2 settings, SaveFileFormat format)
         {
@@ -469,7 +469,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// The sheet's cells, whose JSON form (aoz) is a map of rows by index, each a map of cells
+        /// The sheet's cells, whose JSON form (SheetDataPart) is a map of rows by index, each a map of cells
         /// by column index: a row r with its height (h, the model's points: ht, customHeight), hidden (v), collapsed (f) and
         /// outline level (l); a cell c with its formula (f; r and a an array formula's range), its
         /// value (n a number, v a shared string id, b a logical). The rows' and cells' style

@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Excel
 			this.filter = filter;
 			// The filter's auto-filter child is always added. The extension list is added only
 			// when filter.y is set.
-			nq.Add(new aph(filter.z, false));
+			nq.Add(new AutoFilterPart(filter.z, false));
 			if (filter.y)
 			{
 				nq.Add(new PivotFilterExtensionList());

@@ -530,9 +530,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// The amt attribute is read through ReadPercentageValue. Children are not consumed.
         /// </summary>
-        public static fvj ReadAmount(XmlReader reader)
+        public static AlphaModFixModel ReadAmount(XmlReader reader)
         {
-            fvj item = new fvj();
+            AlphaModFixModel item = new AlphaModFixModel();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;
@@ -603,11 +603,11 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// This has the same shape as ReadBiLevelEffect but fills an fvm.
+        /// This has the same shape as ReadBiLevelEffect but fills a BiLevelModel.
         /// </summary>
-        public static fvm ReadThresholdEffect(XmlReader reader)
+        public static BiLevelModel ReadThresholdEffect(XmlReader reader)
         {
-            fvm item = new fvm();
+            BiLevelModel item = new BiLevelModel();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;
@@ -953,11 +953,11 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Returns a fresh fvs without reading anything or moving the reader.
+        /// Returns a fresh GrayscaleModel without reading anything or moving the reader.
         /// </summary>
-        public static fvs ReadPlaceholderColor(XmlReader reader)
+        public static GrayscaleModel ReadPlaceholderColor(XmlReader reader)
         {
-            fvs item = new fvs();
+            GrayscaleModel item = new GrayscaleModel();
             return item;
         }
 
@@ -997,9 +997,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads blurRad and dist as Int64 and dir as Int32, then the colour children into fields j
         /// through o.
         /// </summary>
-        public static fvu ReadInnerShadow(XmlReader reader)
+        public static InnerShadowModel ReadInnerShadow(XmlReader reader)
         {
-            fvu item = new fvu();
+            InnerShadowModel item = new InnerShadowModel();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;
@@ -1102,9 +1102,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Reads the shadow attributes, then the colour children into fields p through u.
         /// </summary>
-        public static fvw ReadOuterShadow(XmlReader reader)
+        public static OuterShadowModel ReadOuterShadow(XmlReader reader)
         {
-            fvw item = new fvw();
+            OuterShadowModel item = new OuterShadowModel();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;
@@ -1202,9 +1202,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads the prst, dist and dir attributes, then the colour children into fields j through
         /// o.
         /// </summary>
-        public static fvz ReadPresetShadow(XmlReader reader)
+        public static PresetShadowModel ReadPresetShadow(XmlReader reader)
         {
-            fvz item = new fvz();
+            PresetShadowModel item = new PresetShadowModel();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;

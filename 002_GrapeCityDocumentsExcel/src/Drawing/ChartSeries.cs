@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         private List<CellReference> bubbleSizeRanges = new List<CellReference>();
         private FormulaLink bubbleSizesFormula;
         private bool bubbleSizesDirty;
-        private readonly bqy formatCache = new bqy();
+        private readonly NumberFormatCache formatCache = new NumberFormatCache();
 
         private string name;
         private object[] xValues;

@@ -3022,17 +3022,17 @@ namespace GrapeCity.Documents.Excel.Drawing
             if (this.shadowFormat != null)
             {
                 fvy cs = this.shadowFormat.bai(a, b);
-                if (cs is fvw)
+                if (cs is OuterShadowModel)
                 {
-                    cq.m = cs as fvw;
+                    cq.m = cs as OuterShadowModel;
                 }
-                else if (cs is fvu)
+                else if (cs is InnerShadowModel)
                 {
-                    cq.l = cs as fvu;
+                    cq.l = cs as InnerShadowModel;
                 }
-                else if (cs is fvz)
+                else if (cs is PresetShadowModel)
                 {
-                    cq.n = cs as fvz;
+                    cq.n = cs as PresetShadowModel;
                 }
             }
 

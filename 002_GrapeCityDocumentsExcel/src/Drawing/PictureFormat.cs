@@ -960,7 +960,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       {
         if (fill.ab == null)
         {
-          fill.ab = new fvj();
+          fill.ab = new AlphaModFixModel();
         }
         // A transparency of 0.75 is written as (int)(0.25 * 100000) = 25000. A transparency of 0
         // writes nothing.
@@ -978,13 +978,13 @@ namespace GrapeCity.Documents.Excel.Drawing
       }
       if (this.ColorType == PictureColorType.Grayscale)
       {
-        fill.aj = new fvs();
+        fill.aj = new GrayscaleModel();
       }
       else if (this.ColorType == PictureColorType.BlackAndWhite)
       {
         // The black-and-white threshold is 50000, which is 50%. Automatic and Watermark write
         // neither this effect nor the grayscale one.
-        fill.ad = new fvm() { b = new PercentageValue() { b = 50000 } };
+        fill.ad = new BiLevelModel() { b = new PercentageValue() { b = 50000 } };
       }
       if (this.PictureType == ImageType.SVG)
       {

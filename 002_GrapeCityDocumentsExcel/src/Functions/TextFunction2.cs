@@ -3,11 +3,11 @@ namespace GrapeCity.Documents.Excel.Functions
     internal class TextFunction2 : TextFunction
     {
         [System.ThreadStatic]
-        private static TextFormatService
+        private static NumberFormatCache
         _numberFormatter;
 
-        internal static TextFormatService
-        Formatter=>_numberFormatter??=new TextFormatService();
+        internal static NumberFormatCache
+        Formatter=>_numberFormatter??=new NumberFormatCache();
 
         public TextFunction2() : base(
             "TEXT")

@@ -1660,7 +1660,7 @@ namespace GrapeCity.Documents.Excel.PDF
                     var activeSheetObject = printManager.b(sheetPage.PageContent.Range.Worksheet);
                     activeSheetObject.f = includeAutoMergedCells;
 
-                    chr document = new chr(activeSheetObject, includeAutoMergedCells,
+                    PageComposer document = new PageComposer(activeSheetObject, includeAutoMergedCells,
                         sheetPage, pageIndex, sheetPage.PageCount,
                         backPicCheck, cellCheck, options?.BorderOptions, options?.FormFields ?? false);
 
@@ -1837,7 +1837,7 @@ namespace GrapeCity.Documents.Excel.PDF
             bool includeAutoMergedCells = d != null ? d.IncludeAutoMergedCells : false;
 
             var activeSheetObject = b.b(firstPage.PageContent.Range.Worksheet);
-            chr document = new chr(activeSheetObject, includeAutoMergedCells,
+            PageComposer document = new PageComposer(activeSheetObject, includeAutoMergedCells,
                 firstPage, pageIndex, firstPage.PageCount,
                 backPicCheck, cellCheck, null, false);
 
@@ -2121,7 +2121,7 @@ namespace GrapeCity.Documents.Excel.PDF
             bool cellCheck = d != null ? d.PrintTransparentCell : false;
             bool includeAutoMergedCells = d != null ? d.IncludeAutoMergedCells : false;
 
-            chr a2 = new chr(a, includeAutoMergedCells, c, c.PageNumber, c.PageCount, backPicCheck, cellCheck, null, false);
+            PageComposer a2 = new PageComposer(a, includeAutoMergedCells, c, c.PageNumber, c.PageCount, backPicCheck, cellCheck, null, false);
             var vm = a2.a();
             ApplyDocumentInfo(b.Doc, a.g.h);
             if (d != null)

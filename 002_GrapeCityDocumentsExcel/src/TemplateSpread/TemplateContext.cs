@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
     /// <summary>
     /// Throws InvalidCastException if the workbook's CellMap is not a FeatureBuilder.
     /// </summary>
-    public xl DataSource => (this.Workbook.CellMap as FeatureBuilder).ap;
+    public TemplateRunState DataSource => (this.Workbook.CellMap as FeatureBuilder).ap;
 
     public StyleSheet StyleSet
     {

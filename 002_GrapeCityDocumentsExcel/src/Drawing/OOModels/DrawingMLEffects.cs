@@ -1,10 +1,10 @@
 // The shadows of an effect list stand under the effect models' letter names (src/
 // SceneEffectModels.cs); the JSON drawing reader (DrawingSave.ve.cs) and the XML shape parser
-// (ShapeXmlParser.cs) name them by the element they read: innerShdw (fvu), outerShdw (fvw) and
-// prstShdw (fvz).
-global using OuterShadow = GrapeCity.Documents.Excel.fvu;
-global using ReflectionEffect = GrapeCity.Documents.Excel.fvw;
-global using PresetShadow = GrapeCity.Documents.Excel.fvz;
+// (ShapeXmlParser.cs) name them by the element they read: innerShdw (InnerShadowModel), outerShdw (OuterShadowModel) and
+// prstShdw (PresetShadowModel).
+global using OuterShadow = GrapeCity.Documents.Excel.InnerShadowModel;
+global using ReflectionEffect = GrapeCity.Documents.Excel.OuterShadowModel;
+global using PresetShadow = GrapeCity.Documents.Excel.PresetShadowModel;
 
 using System.Collections.Generic;
 
@@ -423,11 +423,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>glow</summary>
         public ColorTransform k;
         /// <summary>innerShdw</summary>
-        public fvu l;
+        public InnerShadowModel l;
         /// <summary>outerShdw</summary>
-        public fvw m;
+        public OuterShadowModel m;
         /// <summary>prstShdw</summary>
-        public fvz n;
+        public PresetShadowModel n;
         /// <summary>reflection</summary>
         public GradientFillEffect o;
         /// <summary>softEdge</summary>

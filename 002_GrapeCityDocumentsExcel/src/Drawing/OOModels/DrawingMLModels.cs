@@ -180,13 +180,13 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal partial class BlipProperties
     {
         /// <summary>alphaModFix</summary>
-        public fvj ab;
+        public AlphaModFixModel ab;
         /// <summary>biLevel</summary>
-        public fvm ad;
+        public BiLevelModel ad;
         /// <summary>clrChange</summary>
         public fvo af;
         /// <summary>grayscl</summary>
-        public fvs aj;
+        public GrayscaleModel aj;
         /// <summary>lum</summary>
         public fvv al;
         /// <summary>the picture data</summary>

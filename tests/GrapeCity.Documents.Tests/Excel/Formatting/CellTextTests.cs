@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Tests.Excel.Formatting
     {
         private static string Show(string code, object value)
         {
-            return new bqy().aky(code, FormatContext.Invariant).aki(value);
+            return new NumberFormatCache().aky(code, FormatContext.Invariant).aki(value);
         }
 
         [Theory]

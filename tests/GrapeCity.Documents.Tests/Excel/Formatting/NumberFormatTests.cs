@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Tests.Excel.Formatting
     {
         private static string Show(string code, object value)
         {
-            return new bqy().aky(code, FormatContext.Invariant).aki(value);
+            return new NumberFormatCache().aky(code, FormatContext.Invariant).aki(value);
         }
 
         [Theory]
@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Tests.Excel.Formatting
             Assert.Equal("Ann", Show("0.00", "Ann"));
             Assert.Equal("TRUE", Show("0.00", true));
             Assert.Equal("2024-01-01", Show("yyyy-mm-dd", new DateTime(2024, 1, 1)));
-            var f = new bqy().aky("0;[Red]-0", FormatContext.Invariant);
+            var f = new NumberFormatCache().aky("0;[Red]-0", FormatContext.Invariant);
             Assert.True(f.rt);
             Assert.Equal("-5", f.aki(-5.0));
             Assert.Equal(ColorName.Red, f.akj(-5.0));
@@ -78,7 +78,7 @@ namespace GrapeCity.Documents.Tests.Excel.Formatting
         public void TypedNumbers(string text, double number, string format)
         {
             var chars = ("[" + text + "]").ToCharArray();
-            Assert.True(new bqy().b(chars, 1, chars.Length - 2, out double value, out string code, FormatContext.Invariant));
+            Assert.True(new NumberFormatCache().b(chars, 1, chars.Length - 2, out double value, out string code, FormatContext.Invariant));
             Assert.Equal(number, value, 9);
             Assert.Equal(format, code);
         }
@@ -87,9 +87,9 @@ namespace GrapeCity.Documents.Tests.Excel.Formatting
         public void TextThatIsNoNumber()
         {
             var chars = "12 apples".ToCharArray();
-            Assert.False(new bqy().b(chars, 0, chars.Length - 1, out _, out _, FormatContext.Invariant));
+            Assert.False(new NumberFormatCache().b(chars, 0, chars.Length - 1, out _, out _, FormatContext.Invariant));
             chars = "1,23".ToCharArray();
-            Assert.False(new bqy().b(chars, 0, chars.Length - 1, out _, out _, FormatContext.Invariant));
+            Assert.False(new NumberFormatCache().b(chars, 0, chars.Length - 1, out _, out _, FormatContext.Invariant));
         }
 
         [Fact]
