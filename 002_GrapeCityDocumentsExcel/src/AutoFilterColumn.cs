@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Excel
             public bool Enabled = true;
 
             // The letters the sheet serializer and the auto filter reader use for the filter
-            // dialog's options (as SheetSerializer.6.cs reads them by name): b filterByValue,
+            // dialog's options (as SheetSerializer.PivotFieldsAndFilterReading.cs reads them by name): b filterByValue,
             // c sortByValue, d sortByColor, e listFilterArea, mpd/ncl filterByColor.
             public bool b { get => Sortable; set => Sortable = value; }
 

@@ -59,7 +59,7 @@ namespace GrapeCity.Documents.Excel
     internal partial interface INameCollection
     {
         void ClearCache() => Refresh();
-        /// <summary>A sheet's names take the sheet's final name once its JSON is read (SheetSerializer.4.cs): the references without a sheet name get it (Show).</summary>
+        /// <summary>A sheet's names take the sheet's final name once its JSON is read (SheetSerializer.ValuesAndObjects.cs): the references without a sheet name get it (Show).</summary>
         void UpdateSheetName(string sheetName) => Show(sheetName);
     }
 
@@ -90,7 +90,7 @@ namespace GrapeCity.Documents.Excel
     /// Restore call BeginCalc and EndCalc): the letters go by position, not by name. The named forms some
     /// files use stand here too: DefinedNames the names, FormulaSettings/References/Sheets the workbook,
     /// ParseReference EvaluateName (SparklineSerializer calls fg the same way), BeginBatch and
-    /// SuspendCalculation the BeginScope using-scope, RenameSheetReference (Worksheet2.9.cs) eu.
+    /// SuspendCalculation the BeginScope using-scope, RenameSheetReference (Worksheet2.Cloning.cs) eu.
     /// </summary>
     internal partial interface ICalcEngine
     {
@@ -161,7 +161,7 @@ namespace GrapeCity.Documents.Excel
         object ParseReference(string reference, int row, int column) => EvaluateName(reference, row, column);
         System.IDisposable BeginBatch(bool option1, bool option2) => BeginScope(option1, option2);
         System.IDisposable SuspendCalculation(bool option1, bool option2) => BeginScope(option1, option2);
-        /// <summary>The same using-scope under the letter Worksheet2.5.cs's range writes open it by (the engine's one IDisposable (bool, bool) member).</summary>
+        /// <summary>The same using-scope under the letter Worksheet2.CellValues.cs's range writes open it by (the engine's one IDisposable (bool, bool) member).</summary>
         System.IDisposable jf(bool option1, bool option2) => BeginScope(option1, option2);
         void RenameSheetReference(CellFormat5 name, string oldSheetName, string newSheetName) => DefineName(name, oldSheetName, newSheetName);
     }
@@ -172,7 +172,7 @@ namespace GrapeCity.Documents.Excel
     /// in their own run: cu Styles, cw ActiveSheet, cx Calculation, cy Sheets, cz Names (the engine:
     /// FormulaFeature calls GetKindId on it), da Fonts, db Borders, de SheetIndexes (a Dictionary&lt;int,
     /// int&gt; where FormulaFeature reads it), di WebRequestHandler (IMAGE's web requests), GetAll the sheets (EnumerateSheets; the engine's Sheets is the workbook); dv FindSheet,
-    /// dy AddSheet (the reference resolver: Worksheet2.8.cs's ResolveReference passes (name, area, table,
+    /// dy AddSheet (the reference resolver: Worksheet2.RowsFormulasAndCsv.cs's ResolveReference passes (name, area, table,
     /// column, out row, out column)), ea RemoveSheet (a range for a reference, as Formula2.ResolveName
     /// uses it; GetRangeReference the same), ed GetSheetIndex, ee GetSheetName, ef GetSheetByIndex,
     /// ek CopySheet (an external book's resolver), em SetActiveSheet, en MoveSheet, ep ApplyOptions.
@@ -747,7 +747,7 @@ namespace GrapeCity.Documents.Excel
 
     /// <summary>
     /// A sheet's formula context under the two letters whose signatures name one declared member each:
-    /// ko Fetch (SheetSerializer.10.cs: formula, index, origin, flag, kind), le CreateIterator (a SearchContext).
+    /// ko Fetch (SheetSerializer.CommentsAndImages.cs: formula, index, origin, flag, kind), le CreateIterator (a SearchContext).
     /// </summary>
     internal partial interface IFormulaContext
     {
@@ -923,7 +923,7 @@ namespace GrapeCity.Documents.Excel
 
     /// <summary>
     /// A sheet's conditional formats under the letter the readers and the sheet read its rules by (aoj.cs,
-    /// Worksheet2.7.cs, ConditionalFormattingReader: bv.Add(rule), bv[i].bu): bv the rules in priority order.
+    /// Worksheet2.PanesAndUsedRange.cs, ConditionalFormattingReader: bv.Add(rule), bv[i].bu): bv the rules in priority order.
     /// </summary>
     internal partial interface IConditionalFormats
     {
@@ -1017,7 +1017,7 @@ namespace GrapeCity.Documents.Excel
         public void SetSingleValue(double number) => OnSetNumber(number);
     }
 
-    /// <summary>A style's number format code under the letter the sheet's value formatting reads (Worksheet2.4.cs: g = FormulaText).</summary>
+    /// <summary>A style's number format code under the letter the sheet's value formatting reads (Worksheet2.DisplayTextAndOverflow.cs: g = FormulaText).</summary>
     internal partial struct DeferredValueType
     {
         public string g => FormulaText;

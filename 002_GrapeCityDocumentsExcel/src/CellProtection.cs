@@ -214,7 +214,7 @@ namespace GrapeCity.Documents.Excel
             Flags = ProtectionFlags.None;
         }
 
-        /// <summary>Clear under the letter the style path calls it by (Worksheet2.6.cs), as the other parts name it.</summary>
+        /// <summary>Clear under the letter the style path calls it by (Worksheet2.BordersAndFormats.cs), as the other parts name it.</summary>
         public void aqe() => Clear();
 
         /// <summary>

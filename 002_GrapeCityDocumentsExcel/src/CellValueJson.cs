@@ -1,4 +1,4 @@
-// The sheet JSON writer's name of the sparkline formulas' picture value (SheetSerializer.4.cs reads
+// The sheet JSON writer's name of the sparkline formulas' picture value (SheetSerializer.ValuesAndObjects.cs reads
 // its Kind through ShapeInfo): the same class.
 global using ShapeValue = GrapeCity.Documents.Excel.ShapeInfo;
 
@@ -7,7 +7,7 @@ using Newtonsoft.Json.Linq;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// A cell's picture value as the sheet JSON writes it (SheetSerializer.4.cs): a rich data value
+    /// A cell's picture value as the sheet JSON writes it (SheetSerializer.ValuesAndObjects.cs): a rich data value
     /// of type Image holding the picture's JSON, the form RichImageSerializer reads back
     /// ("richDataType" and the picture under "value").
     /// </summary>

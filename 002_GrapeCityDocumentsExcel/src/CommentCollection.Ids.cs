@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
-    /// A sheet's notes as a sheet copy reaches their id counter (Worksheet2.9.cs: the copy's counter
+    /// A sheet's notes as a sheet copy reaches their id counter (Worksheet2.Cloning.cs: the copy's counter
     /// continues from the source's): IdSource is the notes' list, which keeps the counter.
     /// </summary>
     internal static class CommentIdCounter

@@ -244,7 +244,7 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>
         /// Renames a sheet inside a defined name's formula (DefinedNameCollection2.SetRefersTo; the
-        /// engine's RenameSheetReference, which Worksheet2.9.cs calls when a sheet's names are copied
+        /// engine's RenameSheetReference, which Worksheet2.Cloning.cs calls when a sheet's names are copied
         /// to a sheet of another name): every reference into this workbook whose sheet, or whose last
         /// sheet of a 3-D range, is oldSheetName, and every name qualified by that sheet, is given
         /// newSheetName; the formula text is written again when something changed, as

@@ -1,7 +1,7 @@
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// A formula cell that names a sheet the workbook does not have (Worksheet2.9.cs collects them
+    /// A formula cell that names a sheet the workbook does not have (Worksheet2.Cloning.cs collects them
     /// after a load and logs one warning listing each): the cell's row and column and the sheet
     /// name. Its text is the cell's A1 address and the missing sheet, one item of that list.
     /// </summary>

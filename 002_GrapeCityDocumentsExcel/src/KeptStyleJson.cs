@@ -3,8 +3,8 @@ using System.Runtime.CompilerServices;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// The sheet's cell format store as the JSON sheet reader and writer use it (SheetSerializer.7.cs
-    /// keeps, SheetSerializer.3.cs writes back): the cells' style JSON kept as the sheet JSON gave it
+    /// The sheet's cell format store as the JSON sheet reader and writer use it (SheetSerializer.FilterConditionsAndCellData.cs
+    /// keeps, SheetSerializer.SheetDataWriting.cs writes back): the cells' style JSON kept as the sheet JSON gave it
     /// (read raw, not parsed, while the reader keeps styles aside), written back as it came for
     /// those cells; null when none was kept.
     /// </summary>

@@ -4,7 +4,7 @@ using Newtonsoft.Json.Linq;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// The pivot table's "views" of the sheet JSON (SheetSerializer.5.cs): kept as their JSON text in
+    /// The pivot table's "views" of the sheet JSON (SheetSerializer.PivotReading.cs): kept as their JSON text in
     /// the table's caption, which the sheet writer writes back raw (SheetSerializer.cs) as the
     /// workbook part's pivot reader keeps it (PivotTableDefinitionReader).
     /// </summary>

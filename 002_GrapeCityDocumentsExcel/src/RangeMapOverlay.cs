@@ -3,11 +3,11 @@ using System.Collections.Generic;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// Several maps of values over a sheet's cells laid over one another (SheetSerializer.3.cs lays
+    /// Several maps of values over a sheet's cells laid over one another (SheetSerializer.SheetDataWriting.cs lays
     /// the style, hyperlink, layer and overlay ids of the cells over each other): g adds a map,
     /// d gives each region of cells whose values are the same in every map, with those values in
     /// the order the maps were added (a map that does not cover a cell gives no value there, as
-    /// SheetSerializer.3.cs's style keys name only the ids that cover a region). Only the cells
+    /// SheetSerializer.SheetDataWriting.cs's style keys name only the ids that cover a region). Only the cells
     /// some map covers are in a region.
     /// </summary>
     internal class RangeMapOverlay<T>

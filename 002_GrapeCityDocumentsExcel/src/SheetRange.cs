@@ -3,7 +3,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// A block of a sheet model's cells as the model hands it out (Worksheet2.UsedRange, ds, dt):
     /// the sheet, the block (zv first row, zw first column, h rows, i columns) and whether it stands
-    /// for cells, whole rows or whole columns. The exporters (SheetSerializer.3.cs,
+    /// for cells, whole rows or whole columns. The exporters (SheetSerializer.SheetDataWriting.cs,
     /// HtmlSheetExporter.cs) read its bounds; the other version named it PrintRange, the name the
     /// pivot table's print row span (PrintRange.cs) has here.
     /// </summary>

@@ -2,7 +2,7 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// A sparkline group's settings under the letters the sheet's sparkline pictures read them by
-    /// (Worksheet2.5.cs), in the order the group declares them: ae..ag the date range's link, the
+    /// (Worksheet2.CellValues.cs), in the order the group declares them: ae..ag the date range's link, the
     /// sparklines and the date range, ah..ao the series, negative, axis,
     /// first, last, high, low and marker colours, ap..au which points are marked, av/aw the manual
     /// bounds, ax the line weight, ay how blanks show, az the kind, ba right to left, bb the axis,

@@ -5,7 +5,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// The picture a sparkline formula gives a cell (CascadeSparkline is one): an image value of the
     /// kind given at its making. The sheet JSON writes it as a SparklineExValue named by its kind
-    /// (SheetSerializer.4.cs) and tags its own JSON with the kind (base.c).
+    /// (SheetSerializer.ValuesAndObjects.cs) and tags its own JSON with the kind (base.c).
     /// </summary>
     internal abstract class ShapeInfo : ImageBase
     {
@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
-    /// A cell's sparkline as the cell's view draws it (CellData.Picture, filled by Worksheet2.5.cs
+    /// A cell's sparkline as the cell's view draws it (CellData.Picture, filled by Worksheet2.CellValues.cs
     /// from the sparkline group whose sparkline sits in exactly that cell): the group's settings
     /// copied, the date axis values (z), the sparkline's values (av) and the value axis bounds its
     /// scaling gives (aw the maximum, ax the minimum; double.MinValue / MaxValue when no value counts).
@@ -91,7 +91,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Whether the values of hidden cells count.</summary>
         public bool at;
 
-        /// <summary>The group's last setting as Worksheet2.5.cs copies it (SparklineGroup.bf).</summary>
+        /// <summary>The group's last setting as Worksheet2.CellValues.cs copies it (SparklineGroup.bf).</summary>
         public bool au;
 
         /// <summary>The sparkline's values.</summary>

@@ -1473,7 +1473,7 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        /// <summary>The sheet's names are parsed again on next use (a sheet cloned: Worksheet2.9.cs), and the formulas compile again.</summary>
+        /// <summary>The sheet's names are parsed again on next use (a sheet cloned: Worksheet2.Cloning.cs), and the formulas compile again.</summary>
         public void ResetNames()
         {
             foreach (CellFormat5 entry in this.Names)

@@ -222,7 +222,7 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>
         /// The number format code of a cell as the sheet view gives it (the format of the cell's
-        /// style); the callers parse it into a formatter (Worksheet2.3.cs). Null without a view.
+        /// style); the callers parse it into a formatter (Worksheet2.CellsAndMerges.cs). Null without a view.
         /// </summary>
         public string GetFormula(int row, int column)
         {

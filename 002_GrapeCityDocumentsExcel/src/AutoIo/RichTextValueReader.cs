@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 {
     /// <summary>
     /// A rich text cell value of the sheet JSON as RichTextSerializer reads it: the runs under
-    /// "richText", each with the names the sheet writer gives them (SheetSerializer.4.cs,
+    /// "richText", each with the names the sheet writer gives them (SheetSerializer.ValuesAndObjects.cs,
     /// WriteRichTextRun): "text", "level", "type", its child runs under "richText" and its font
     /// under "style" (read as a cell style is, with "vertAlign", "isOutlineStyle" and
     /// "isShadowStyle" beside it).

@@ -4,7 +4,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
 {
     /// <summary>
     /// The formats the tables' styles give their cells, as the sheet's style resolution and its
-    /// border and number format passes read them (Worksheet2.6.cs), under the letters it calls.
+    /// border and number format passes read them (Worksheet2.BordersAndFormats.cs), under the letters it calls.
     /// </summary>
     internal partial interface TableCollection2
     {
