@@ -3703,8 +3703,8 @@ namespace GrapeCity.Documents.Excel
                                 // Cells are gathered into a buffer at their new positions before
                                 // anything is overwritten, so no source slot is read after it was
                                 // replaced.
-                                array[indexMap[position - row]].a = ValueFlags.Number;
-                                array[indexMap[position - row]].c = NumberValues[valueIndex];
+                                array[indexMap[position - row]].Kind = ValueFlags.Number;
+                                array[indexMap[position - row]].Number = NumberValues[valueIndex];
                                 position++;
                                 valueIndex++;
                             }
@@ -3714,8 +3714,8 @@ namespace GrapeCity.Documents.Excel
                         {
                             while (position < end)
                             {
-                                array[indexMap[position - row]].a = ValueFlags.Text;
-                                array[indexMap[position - row]].b = TextIds[valueIndex];
+                                array[indexMap[position - row]].Kind = ValueFlags.Text;
+                                array[indexMap[position - row]].IntValue = TextIds[valueIndex];
                                 position++;
                                 valueIndex++;
                             }
@@ -3725,8 +3725,8 @@ namespace GrapeCity.Documents.Excel
                         {
                             while (position < end)
                             {
-                                array[indexMap[position - row]].a = ValueFlags.Logical;
-                                array[indexMap[position - row]].b = (LogicalValues[valueIndex] ? 1 : 0);
+                                array[indexMap[position - row]].Kind = ValueFlags.Logical;
+                                array[indexMap[position - row]].IntValue = (LogicalValues[valueIndex] ? 1 : 0);
                                 position++;
                                 valueIndex++;
                             }
@@ -3736,8 +3736,8 @@ namespace GrapeCity.Documents.Excel
                         {
                             while (position < end)
                             {
-                                array[indexMap[position - row]].a = ValueFlags.Error;
-                                array[indexMap[position - row]].b = (int)ErrorValues[valueIndex];
+                                array[indexMap[position - row]].Kind = ValueFlags.Error;
+                                array[indexMap[position - row]].IntValue = (int)ErrorValues[valueIndex];
                                 position++;
                                 valueIndex++;
                             }
@@ -3747,8 +3747,8 @@ namespace GrapeCity.Documents.Excel
                         {
                             while (position < end)
                             {
-                                array[indexMap[position - row]].a = ValueFlags.UserDefined;
-                                array[indexMap[position - row]].b = UserDefinedIds[valueIndex];
+                                array[indexMap[position - row]].Kind = ValueFlags.UserDefined;
+                                array[indexMap[position - row]].IntValue = UserDefinedIds[valueIndex];
                                 position++;
                                 valueIndex++;
                             }
@@ -3758,8 +3758,8 @@ namespace GrapeCity.Documents.Excel
                         {
                             while (position < end)
                             {
-                                array[indexMap[position - row]].a = ValueFlags.Formula;
-                                array[indexMap[position - row]].b = FormulaValues[valueIndex].ReferenceId;
+                                array[indexMap[position - row]].Kind = ValueFlags.Formula;
+                                array[indexMap[position - row]].IntValue = FormulaValues[valueIndex].ReferenceId;
                                 position++;
                                 valueIndex++;
                             }
@@ -3775,16 +3775,16 @@ namespace GrapeCity.Documents.Excel
             {
                 // A new run starts whenever the kind changes between consecutive rows of the
                 // buffer.
-                if (array[k].a != current.iml)
+                if (array[k].Kind != current.iml)
                 {
                     if (current.iml != ValueFlags.None)
                     {
                         current.d = k + row - current.c;
                         replaced.Add(current);
                     }
-                    current.iml = array[k].a;
+                    current.iml = array[k].Kind;
                     current.c = k + row;
-                    switch (array[k].a)
+                    switch (array[k].Kind)
                     {
                         case ValueFlags.Number:
                             current.b = numberIndex;
@@ -3808,28 +3808,28 @@ namespace GrapeCity.Documents.Excel
                             break;
                     }
                 }
-                switch (array[k].a)
+                switch (array[k].Kind)
                 {
                     case ValueFlags.Number:
-                        NumberValues[numberIndex++] = array[k].c;
+                        NumberValues[numberIndex++] = array[k].Number;
                         break;
                     case ValueFlags.Text:
-                        TextIds[textIndex++] = array[k].b;
+                        TextIds[textIndex++] = array[k].IntValue;
                         break;
                     case ValueFlags.Logical:
-                        LogicalValues[logicalIndex++] = (array[k].b > 0);
+                        LogicalValues[logicalIndex++] = (array[k].IntValue > 0);
                         break;
                     case ValueFlags.Error:
-                        ErrorValues[errorIndex++] = (CalcError)array[k].b;
+                        ErrorValues[errorIndex++] = (CalcError)array[k].IntValue;
                         break;
                     case ValueFlags.UserDefined:
-                        UserDefinedIds[userIndex++] = array[k].b;
+                        UserDefinedIds[userIndex++] = array[k].IntValue;
                         break;
                     case ValueFlags.Formula:
                         {
                             // Moved formulas keep only their id and are marked for recalculation.
                             FormulaValues[formulaIndex].State = CalcState.Dirty;
-                            FormulaValues[formulaIndex].ReferenceId = array[k].b;
+                            FormulaValues[formulaIndex].ReferenceId = array[k].IntValue;
                             formulaIndex++;
                             break;
                         }

@@ -153,7 +153,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (!layer.IsEmpty)
                 {
-                    overlay.g(layer);
+                    overlay.Add(layer);
                 }
             }
             return overlay;
@@ -285,8 +285,8 @@ namespace GrapeCity.Documents.Excel
             }
             lefts.e(rights, MaxBorder);
             tops.e(bottoms, MaxBorder);
-            result.a = lefts;
-            result.b = tops;
+            result.RowLines = lefts;
+            result.ColumnLines = tops;
             return result;
         }
 

@@ -14,7 +14,7 @@ internal static class ContentTypesWriter
     /// that the part writers produce, or the package lists parts that do not exist or leaves real
     /// parts untyped.
     /// </summary>
-    internal static void WriteContentTypes(IPackage package, SpreadsheetDocument document, SaveFileFormat format, bool hasSharedStrings, DrawingPartWriter.ExportContext exportContext, RichValueParts.hew richValueParts)
+    internal static void WriteContentTypes(IPackage package, SpreadsheetDocument document, SaveFileFormat format, bool hasSharedStrings, DrawingPartWriter.ExportContext exportContext, RichValueParts.PartSelection richValueParts)
     {
         // The vml Default is needed if any sheet has comments, a footer, drawings, shapes or
         // pictures. The loop stops at the first such sheet.
@@ -202,11 +202,11 @@ internal static class ContentTypesWriter
             ContentTypesWriter.WriteOverrideElement(xmlWriter, "/xl/richData/rdrichvaluestructure.xml", "application/vnd.ms-excel.rdrichvaluestructure+xml");
             ContentTypesWriter.WriteOverrideElement(xmlWriter, "/xl/richData/rdRichValueTypes.xml", "application/vnd.ms-excel.rdrichvaluetypes+xml");
         }
-        if (richValueParts != null && richValueParts.a())
+        if (richValueParts != null && richValueParts.WritesWebImages())
         {
             ContentTypesWriter.WriteOverrideElement(xmlWriter, "/xl/richData/rdRichValueWebImage.xml", "application/vnd.ms-excel.rdrichvaluewebimage+xml");
         }
-        if (richValueParts != null && richValueParts.b())
+        if (richValueParts != null && richValueParts.WritesRelationships())
         {
             ContentTypesWriter.WriteOverrideElement(xmlWriter, "/xl/richData/richValueRel.xml", "application/vnd.ms-excel.richvaluerel+xml");
         }

@@ -3847,7 +3847,7 @@ namespace GrapeCity.Documents.Excel
         public void Load(Stream stream)
         {
             int length = (int)stream.Length;
-            this.packageData = StreamBytes.b(stream, length);
+            this.packageData = StreamBytes.Read(stream, length);
         }
 
         public bool IsOpen

@@ -1640,7 +1640,7 @@ namespace GrapeCity.Documents.Excel
             // Reads 8 bytes and compares the first 4 with zipSignature. Anything else is treated
             // as a password-wrapped package. If it cannot be extracted with options.Password, an
             // ArgumentException is thrown.
-            if (System.BitConverter.ToUInt32(StreamBytes.b(stream, 8), 0) != zipSignature)
+            if (System.BitConverter.ToUInt32(StreamBytes.Read(stream, 8), 0) != zipSignature)
             {
                 System.IO.Stream decrypted;
                 if (ViewCache.TryExtractToStream(stream, out decrypted, options.Password))
@@ -1933,7 +1933,7 @@ namespace GrapeCity.Documents.Excel
                 IWorkbookDocument copy = CreateDocument();
                 copy.Clipboard = Model.Clipboard;
                 copy.SetAutoRefresh(true);
-                XlsxPackageWriter.a(copy as SpreadsheetDocument, stream, false, settings, format);
+                XlsxPackageWriter.Save(copy as SpreadsheetDocument, stream, false, settings, format);
                 return;
             }
             ((SpreadsheetDocument)Model).SyncExternalReferences();
@@ -1951,7 +1951,7 @@ namespace GrapeCity.Documents.Excel
             {
                 stream = new System.IO.MemoryStream();
             }
-            XlsxPackageWriter.a(Model as SpreadsheetDocument, stream, Model.HasMacros, settings, format);
+            XlsxPackageWriter.Save(Model as SpreadsheetDocument, stream, Model.HasMacros, settings, format);
             if (sign)
             {
                 stream.Position = 0L;
@@ -3249,15 +3249,15 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (paginationMode)
                 {
-                    ((FeatureBuilder)Model.CellMap).ap.k();
-                    ((FeatureBuilder)Model.CellMap).ap.s();
+                    ((FeatureBuilder)Model.CellMap).ap.ClearValues();
+                    ((FeatureBuilder)Model.CellMap).ap.BeginRun();
                     Model.Styles.ox.Clear();
                     Model.ExportAsync(templateWorkbook.Model as IWorkbook2, cancellationToken, progress);
                 }
                 else
                 {
-                    ((FeatureBuilder)Model.CellMap).ap.k();
-                    ((FeatureBuilder)Model.CellMap).ap.s();
+                    ((FeatureBuilder)Model.CellMap).ap.ClearValues();
+                    ((FeatureBuilder)Model.CellMap).ap.BeginRun();
                     Model.Styles.ox.Clear();
                     Model.ImportAsync(templateWorkbook.Model as IWorkbook2, cancellationToken, progress);
                 }

@@ -775,34 +775,34 @@ namespace GrapeCity.Documents.Excel
                     switch (a.nx as string)
                     {
                         case "scrgbClr":
-                            value.j = u(a);
+                            value.ScRgbClr = u(a);
                             break;
                         case "srgbClr":
-                            value.k = v(a);
+                            value.SRgbClr = v(a);
                             break;
                         case "hslClr":
-                            value.l = w(a);
+                            value.HslClr = w(a);
                             break;
                         case "sysClr":
-                            value.m = z(a);
+                            value.SysClr = z(a);
                             break;
                         case "schemeClr":
-                            value.n = ReadSchemeSlot(a);
+                            value.SchemeClr = ReadSchemeSlot(a);
                             break;
                         case "prstClr":
-                            value.o = ad(a);
+                            value.PrstClr = ad(a);
                             break;
                         case "blurRad":
                             a.abq();
-                            value.p = Convert.ToInt64(a.nx);
+                            value.BlurRadius = Convert.ToInt64(a.nx);
                             break;
                         case "dist":
                             a.abq();
-                            value.q = Convert.ToInt64(a.nx);
+                            value.Distance = Convert.ToInt64(a.nx);
                             break;
                         case "dir":
                             a.abq();
-                            value.r = Convert.ToInt32(a.nx);
+                            value.Direction = Convert.ToInt32(a.nx);
                             break;
                     }
                 }
@@ -857,56 +857,56 @@ namespace GrapeCity.Documents.Excel
                     switch (a.nx as string)
                     {
                         case "scrgbClr":
-                            value.p = u(a);
+                            value.ScRgbClr = u(a);
                             break;
                         case "srgbClr":
-                            value.q = v(a);
+                            value.SRgbClr = v(a);
                             break;
                         case "hslClr":
-                            value.r = w(a);
+                            value.HslClr = w(a);
                             break;
                         case "sysClr":
-                            value.s = z(a);
+                            value.SysClr = z(a);
                             break;
                         case "schemeClr":
-                            value.t = ReadSchemeSlot(a);
+                            value.SchemeClr = ReadSchemeSlot(a);
                             break;
                         case "prstClr":
-                            value.u = ad(a);
+                            value.PrstClr = ad(a);
                             break;
                         case "blurRad":
                             a.abq();
-                            value.v = Convert.ToInt64(a.nx);
+                            value.BlurRadius = Convert.ToInt64(a.nx);
                             break;
                         case "dist":
                             a.abq();
-                            value.w = Convert.ToInt64(a.nx);
+                            value.Distance = Convert.ToInt64(a.nx);
                             break;
                         case "dir":
                             a.abq();
-                            value.x = Convert.ToInt32(a.nx);
+                            value.Direction = Convert.ToInt32(a.nx);
                             break;
                         case "sx":
-                            value.y = new PercentageValue { b = i(a, true) };
+                            value.ScaleX = new PercentageValue { b = i(a, true) };
                             break;
                         case "sy":
-                            value.z = new PercentageValue { b = i(a, true) };
+                            value.ScaleY = new PercentageValue { b = i(a, true) };
                             break;
                         case "kx":
                             a.abq();
-                            value.aa = Convert.ToInt32(a.nx);
+                            value.SkewX = Convert.ToInt32(a.nx);
                             break;
                         case "ky":
                             a.abq();
-                            value.ab = Convert.ToInt32(a.nx);
+                            value.SkewY = Convert.ToInt32(a.nx);
                             break;
                         case "algn":
                             a.abq();
-                            value.ac = (RectAlignment)Convert.ToInt32(a.nx);
+                            value.Alignment = (RectAlignment)Convert.ToInt32(a.nx);
                             break;
                         case "rotWithShape":
                             a.abq();
-                            value.ad = Convert.ToBoolean(a.nx);
+                            value.RotateWithShape = Convert.ToBoolean(a.nx);
                             break;
                     }
                 }
@@ -952,34 +952,34 @@ namespace GrapeCity.Documents.Excel
                     switch (a.nx as string)
                     {
                         case "scrgbClr":
-                            value.j = u(a);
+                            value.ScRgbClr = u(a);
                             break;
                         case "srgbClr":
-                            value.k = v(a);
+                            value.SRgbClr = v(a);
                             break;
                         case "hslClr":
-                            value.l = w(a);
+                            value.HslClr = w(a);
                             break;
                         case "sysClr":
-                            value.m = z(a);
+                            value.SysClr = z(a);
                             break;
                         case "schemeClr":
-                            value.n = ReadSchemeSlot(a);
+                            value.SchemeClr = ReadSchemeSlot(a);
                             break;
                         case "prstClr":
-                            value.o = ad(a);
+                            value.PrstClr = ad(a);
                             break;
                         case "prst":
                             a.abq();
-                            value.p = (ShadowPreset)Convert.ToInt32(a.nx);
+                            value.Preset = (ShadowPreset)Convert.ToInt32(a.nx);
                             break;
                         case "dist":
                             a.abq();
-                            value.q = Convert.ToInt64(a.nx);
+                            value.Distance = Convert.ToInt64(a.nx);
                             break;
                         case "dir":
                             a.abq();
-                            value.r = Convert.ToInt32(a.nx);
+                            value.Direction = Convert.ToInt32(a.nx);
                             break;
                     }
                 }

@@ -404,7 +404,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			if (token is ReferenceSlotToken referenceToken)
 			{
-				return new ReferenceOperand(snapshot.values[referenceToken.ai])
+				return new ReferenceOperand(snapshot.values[referenceToken.SlotIndex])
 				{
 					IsNamed = token.IsDynamic
 				};

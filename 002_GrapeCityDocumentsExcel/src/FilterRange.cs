@@ -63,7 +63,7 @@ namespace GrapeCity.Documents.Excel
             // A null Nested stays null in the clone.
             if (Nested != null)
             {
-                span.Nested = Nested.e();
+                span.Nested = Nested.DeepCopy();
             }
             return span;
         }
@@ -85,9 +85,9 @@ namespace GrapeCity.Documents.Excel
 
                 // Otherwise a null Nested and one with c set count as equal to each other, so
                 // either side may be either form.
-                if (Nested == null || Nested.c)
+                if (Nested == null || Nested.IsEmpty)
                 {
-                    if (other.Nested == null || other.Nested.c)
+                    if (other.Nested == null || other.Nested.IsEmpty)
                     {
                         return true;
                     }

@@ -314,19 +314,19 @@ namespace GrapeCity.Documents.Excel
         exportRange.ColumnCount = source.ColumnCount + source.Column;
       }
       printRange = new SheetRange(sheet, exportRange.Row, exportRange.Column, exportRange.RowCount, exportRange.ColumnCount);
-      firstColumn = printGrid.n.m(printRange.zw);
-      firstRow = printGrid.m.m(printRange.zv);
-      endColumn = printGrid.n.m(printRange.zw + printRange.i);
-      endRow = printGrid.m.m(printRange.zv + printRange.h);
+      firstColumn = printGrid.n.m(printRange.Column);
+      firstRow = printGrid.m.m(printRange.Row);
+      endColumn = printGrid.n.m(printRange.Column + printRange.ColumnCount);
+      endRow = printGrid.m.m(printRange.Row + printRange.RowCount);
 
       var header = sheet.PrintSetup.zj;
-      sheetData = sheet.BuildRangeView(new CellRange5(printRange.zv, printRange.zw, printRange.h, printRange.i), showSummary, options.IncludeImages, header != null && header.k, header != null && header.l, false);
+      sheetData = sheet.BuildRangeView(new CellRange5(printRange.Row, printRange.Column, printRange.RowCount, printRange.ColumnCount), showSummary, options.IncludeImages, header != null && header.k, header != null && header.l, false);
 
       charWidth = sheet.Book.MeasureWidth(RenderTarget.Pdf);
       CellLayoutPass layout = new CellLayoutPass(showSummary);
       PageSettings pageSettings = printManager.aa(sheet.bp as WorksheetImpl, PageType.OddPage);
       pageSettings.PrintGridlines = showGridlines;
-      layout.a(printContext, printRange.zv, printRange.zw, printRange.zv + printRange.h - 1, printRange.zw + printRange.i - 1, pageSettings, false, true, null, false);
+      layout.a(printContext, printRange.Row, printRange.Column, printRange.Row + printRange.RowCount - 1, printRange.Column + printRange.ColumnCount - 1, pageSettings, false, true, null, false);
       cells = layout.dw_;
       overflowStart = layout.dx_.b.av().aa();
       overflowStart.w(0 - firstRow, 0 - firstColumn);
@@ -354,7 +354,7 @@ namespace GrapeCity.Documents.Excel
       }
       
       borderCell = new BorderCell(sheetData);
-      RectD area = printContext.i.l(new CellRange5(printRange.zv, printRange.zw, printRange.h, printRange.i));
+      RectD area = printContext.i.l(new CellRange5(printRange.Row, printRange.Column, printRange.RowCount, printRange.ColumnCount));
       List<Drawing.Shape2> shapes = new List<Drawing.Shape2>();
       foreach (Drawing.Shape2 shape in worksheet.Shapes)
       {
@@ -567,7 +567,7 @@ namespace GrapeCity.Documents.Excel
     {
       rowHeights = new AnchorCollection<int>();
       int lastAvailableRow = -1;
-      for (int i = printRange.zv; i < printRange.zv + printRange.h; i++)
+      for (int i = printRange.Row; i < printRange.Row + printRange.RowCount; i++)
       {
         int height = (int)sheet.GetAverage(RenderTarget.Screen, i, false);
         if (height > 0)
@@ -576,7 +576,7 @@ namespace GrapeCity.Documents.Excel
           lastAvailableRow = i;
         }
       }
-      for (int j = printRange.zv; j < printRange.zv + printRange.h; j++)
+      for (int j = printRange.Row; j < printRange.Row + printRange.RowCount; j++)
       {
         int height = rowHeights.b(j);
         if (height > 0)
@@ -587,7 +587,7 @@ namespace GrapeCity.Documents.Excel
           {
             AddCells(row, ReferenceTarget.Row, j, 0, 0, lastAvailableRow, css);
           }
-          AddCells(row, ReferenceTarget.Cell, j, printRange.zw, printRange.i, lastAvailableRow, css);
+          AddCells(row, ReferenceTarget.Cell, j, printRange.Column, printRange.ColumnCount, lastAvailableRow, css);
           section.Rows.Add(row);
         }
       }
@@ -620,7 +620,7 @@ namespace GrapeCity.Documents.Excel
         (cornerSize - 2).ToString(),
         "\" fill=\"#DFDFDF\"/>\r\n</svg>\r\n"
       });
-      AddCells(row, ReferenceTarget.Column, 0, printRange.zw, printRange.i, -1, css);
+      AddCells(row, ReferenceTarget.Column, 0, printRange.Column, printRange.ColumnCount, -1, css);
       section.Rows.Add(row);
     }
 
@@ -2300,14 +2300,14 @@ namespace GrapeCity.Documents.Excel
       double totalWidth = 0.0;
       if (this.showHeadings)
       {
-        int digits = Math.Max((this.printRange.zv + this.printRange.h + 1).ToString().Length, 3);
+        int digits = Math.Max((this.printRange.Row + this.printRange.RowCount + 1).ToString().Length, 3);
         double value = FontMetrics.PixelsToPoints(this.sheet.Book.MeasureWidth(RenderTarget.Screen) * digits
           + 0.36363636363636365 * this.sheet.Book.GetSheetFormat(0).Font.r);
         table.Text.Columns.Add(new HtmlColumn((int) value));
         totalWidth += value;
       }
       this.columnWidths = new AnchorCollection<int>();
-      for (int i = this.printRange.zw; i < this.printRange.zw + this.printRange.i; i++)
+      for (int i = this.printRange.Column; i < this.printRange.Column + this.printRange.ColumnCount; i++)
       {
         double screenWidth = this.sheet.GetColumnWidthInUnits(RenderTarget.Pdf, i, 1, false);
         if (!(screenWidth <= 0.0))

@@ -115,7 +115,7 @@ namespace GrapeCity.Documents.Excel
 
     /// <summary>
     /// A cell or range reference in a compiled formula's tree (Formula2.ConvertToken): only the
-    /// index (ai) of the reference in the formula's snapshot (snapshot.values), where the workbook
+    /// index (SlotIndex) of the reference in the formula's snapshot (snapshot.values), where the workbook
     /// resolved it; CreateNode makes a ReferenceOperand over that slot. The compiled tree is
     /// evaluated, never written back as the formula's text (that comes from the parsed tree), so
     /// the token writes the slot it stands for.
@@ -123,19 +123,19 @@ namespace GrapeCity.Documents.Excel
     internal class ReferenceSlotToken : FormulaOperandBase
     {
         /// <summary>The index of the reference in the snapshot's values.</summary>
-        public int ai;
+        public int SlotIndex;
 
         public ReferenceSlotToken(int index, ValueTypes valueType) : base(0, 0)
         {
-            this.ai = index;
+            this.SlotIndex = index;
             this.ValueType = valueType;
         }
 
-        public override FormulaToken Clone() => new ReferenceSlotToken(this.ai, this.ValueType);
+        public override FormulaToken Clone() => new ReferenceSlotToken(this.SlotIndex, this.ValueType);
 
         public override void Write(FormulaWriter writer, ParsedFormula formula)
         {
-            writer.e("$" + this.ai.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            writer.e("$" + this.SlotIndex.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
     }
 }

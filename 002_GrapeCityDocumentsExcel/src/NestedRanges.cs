@@ -5,17 +5,17 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// The spans nested in a FilterRange: an ordered list of ranges, each of which may nest its
-    /// own (c: whether there are none; e: a deep copy).
+    /// own (IsEmpty: whether there are none; DeepCopy: a deep copy).
     /// </summary>
     internal class NestedRanges<T> : IEquatable<NestedRanges<T>> where T : IComparable<T>, IEquatable<T>
     {
         public readonly List<FilterRange<T>> Items = new List<FilterRange<T>>();
 
         /// <summary>Whether no span is nested.</summary>
-        public bool c => Items.Count == 0;
+        public bool IsEmpty => Items.Count == 0;
 
         /// <summary>A copy whose spans (and theirs) are copies.</summary>
-        public NestedRanges<T> e()
+        public NestedRanges<T> DeepCopy()
         {
             var copy = new NestedRanges<T>();
             foreach (FilterRange<T> item in Items)

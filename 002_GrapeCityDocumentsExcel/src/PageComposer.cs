@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// The page composer of the PDF export: builds the drawing list of one printed page of a sheet
-    /// (a) and draws it on a page renderer (b). The page is the paper (l wide, m high, in points):
+    /// (Compose) and draws it on a page renderer (Draw). The page is the paper (PageWidth wide, PageHeight high, in points):
     /// the header and footer bands of its page settings (texts with their codes replaced, and the
     /// section's picture where a text has &amp;G, at the picture's own width and height), and inside
     /// the margins the cells it prints: the title rows and columns repeated before the page's own
@@ -34,10 +34,10 @@ namespace GrapeCity.Documents.Excel
         private RichTextNode content;
 
         /// <summary>The width of the page (points).</summary>
-        public double l;
+        public double PageWidth;
 
         /// <summary>The height of the page (points).</summary>
-        public double m;
+        public double PageHeight;
 
         /// <summary>
         /// A page of the sheet's print model. pageIndex is where the page stands in the document (its
@@ -59,12 +59,12 @@ namespace GrapeCity.Documents.Excel
             this.printTransparentCell = printTransparentCell;
             this.formFields = formFields;
             this.borderOptions = borderOptions;
-            this.l = page.PageSettings.PaperWidth;
-            this.m = page.PageSettings.PaperHeight;
+            this.PageWidth = page.PageSettings.PaperWidth;
+            this.PageHeight = page.PageSettings.PaperHeight;
         }
 
         /// <summary>The drawing list of the page, in page coordinates (built once).</summary>
-        public RichTextNode a()
+        public RichTextNode Compose()
         {
             if (this.content == null)
             {
@@ -77,9 +77,9 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Draws the page with the renderer.</summary>
-        public void b(ViewModelRenderer renderer)
+        public void Draw(ViewModelRenderer renderer)
         {
-            RichTextNode node = this.a();
+            RichTextNode node = this.Compose();
             node.c();
             renderer.LastFontSize = -1;
             renderer.DrawItem(node);

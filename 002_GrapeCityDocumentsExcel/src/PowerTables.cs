@@ -3,8 +3,8 @@ using System.Numerics;
 namespace GrapeCity.Documents.Excel;
 
 /// <summary>
-/// The power tables of the fast decimal-to-double parser (SpanDoubleParser): f the powers of ten
-/// a double holds exactly (10^0 .. 10^22), b(index) the 128-bit powers of five for the decimal
+/// The power tables of the fast decimal-to-double parser (SpanDoubleParser): ExactPowersOfTen the powers of ten
+/// a double holds exactly (10^0 .. 10^22), PowerOfFiveWord(index) the 128-bit powers of five for the decimal
 /// exponents -342 .. 308, two words each (index 2 * (q + 342) the high word, the next the low
 /// word), normalized so the high word's top bit is set. Positive powers are truncated; negative
 /// ones are 2^k / 5^-q rounded up, so that a product with them never falls below the exact value.
@@ -14,11 +14,11 @@ internal static class PowerTables
     private const int MinExponent = -342;
     private const int MaxExponent = 308;
 
-    public static readonly double[] f = BuildExactPowers();
+    public static readonly double[] ExactPowersOfTen = BuildExactPowers();
 
     private static readonly ulong[] powersOfFive = BuildPowersOfFive();
 
-    public static ulong b(int index)
+    public static ulong PowerOfFiveWord(int index)
     {
         return powersOfFive[index];
     }

@@ -4,8 +4,8 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// Several maps of values over a sheet's cells laid over one another (SheetSerializer.SheetDataWriting.cs lays
-    /// the style, hyperlink, layer and overlay ids of the cells over each other): g adds a map,
-    /// d gives each region of cells whose values are the same in every map, with those values in
+    /// the style, hyperlink, layer and overlay ids of the cells over each other): Add adds a map,
+    /// GetRegions gives each region of cells whose values are the same in every map, with those values in
     /// the order the maps were added (a map that does not cover a cell gives no value there, as
     /// SheetSerializer.SheetDataWriting.cs's style keys name only the ids that cover a region). Only the cells
     /// some map covers are in a region.
@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Excel
         private readonly List<RangeMap<T>> layers = new List<RangeMap<T>>();
 
         /// <summary>Adds a map on top of the ones added before.</summary>
-        public void g(RangeMap<T> map)
+        public void Add(RangeMap<T> map)
         {
             if (map != null)
             {
@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Each region with the values the maps give its cells.</summary>
-        public IEnumerable<KeyValuePair<OverlayValues<T>, CalcOperand>> d()
+        public IEnumerable<KeyValuePair<OverlayValues<T>, CalcOperand>> GetRegions()
         {
             CalcOperand covered = new CalcOperand();
             foreach (RangeMap<T> layer in this.layers)
@@ -69,25 +69,25 @@ namespace GrapeCity.Documents.Excel
         }
     }
 
-    /// <summary>The values the overlaid maps (RangeMapOverlay) give a region's cells, one per map in the order they were added (b).</summary>
+    /// <summary>The values the overlaid maps (RangeMapOverlay) give a region's cells, one per map in the order they were added (Values).</summary>
     internal class OverlayValues<T>
     {
         public OverlayValues(T[] values)
         {
-            this.b = values;
+            this.Values = values;
         }
 
-        public readonly T[] b;
+        public readonly T[] Values;
     }
 
     /// <summary>
-    /// The border lines conditional formats draw over a range (IConditionalFormats.CreateRule): a
-    /// the lines between rows, b the lines between columns; null where the rules draw none.
+    /// The border lines conditional formats draw over a range (IConditionalFormats.CreateRule): RowLines
+    /// the lines between rows, ColumnLines the lines between columns; null where the rules draw none.
     /// </summary>
     internal class ConditionalBorderLines
     {
-        public CellFormatList<BorderLine> a;
+        public CellFormatList<BorderLine> RowLines;
 
-        public CellFormatList<BorderLine> b;
+        public CellFormatList<BorderLine> ColumnLines;
     }
 }

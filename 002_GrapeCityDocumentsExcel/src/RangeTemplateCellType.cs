@@ -172,7 +172,7 @@ namespace GrapeCity.Documents.Excel
                     style.style = sheet.GetCellFormat(i, j);
                     style.numberFormat = sheet.CellTypes.a(i, j, false);
                     style.data = sheet.CellStyles.a(i, j, false);
-                    com.f = style;
+                    com.Style = style;
                     var range = sheet.FindCell(i, j);
                     if (range.HasValue)
                     {
@@ -184,7 +184,7 @@ namespace GrapeCity.Documents.Excel
                         // Only areas larger than one cell count as spans.
                         if (operand.k.ColumnCount > 1 || operand.k.RowCount > 1)
                         {
-                            com.g = true;
+                            com.InMergedArea = true;
                             // Size and position go only to the first cell of each merged area;
                             // later cells are marked merged but carry no span range.
                             if (!mergedCellRanges.Contains(operand.k))
@@ -192,33 +192,33 @@ namespace GrapeCity.Documents.Excel
                                 // The span's share of the template height and width, in pixels,
                                 // not points. Example: a merge 30 high in a 90 high template gives
                                 // 0.333.
-                                com.i = sheet.GetRowHeightRange(operand.k.Row, operand.k.RowCount) / sheet.GetRowHeightRange(_templateRange.Row, _templateRange.RowCount);
-                                com.h = sheet.GetColumnWidthInUnits(RenderTarget.Screen, operand.k.Column, operand.k.ColumnCount, true) / sheet.GetColumnWidthInUnits(RenderTarget.Screen, _templateRange.Column, _templateRange.ColumnCount, true);
-                                com.j = operand.k;
+                                com.HeightShare = sheet.GetRowHeightRange(operand.k.Row, operand.k.RowCount) / sheet.GetRowHeightRange(_templateRange.Row, _templateRange.RowCount);
+                                com.WidthShare = sheet.GetColumnWidthInUnits(RenderTarget.Screen, operand.k.Column, operand.k.ColumnCount, true) / sheet.GetColumnWidthInUnits(RenderTarget.Screen, _templateRange.Column, _templateRange.ColumnCount, true);
+                                com.MergedArea = operand.k;
                                 mergedCellRanges.Add(operand.k);
                             }
                         }
                     }
                     AutoIo.Styles.CellItem cssStyle = new AutoIo.Styles.CellItem()
                     {
-                        f = WorksheetStyleConverter.BuildWorksheetStyle(com.f.data, com.f.numberFormat, com.f.style, sheet.Book, null),
+                        f = WorksheetStyleConverter.BuildWorksheetStyle(com.Style.data, com.Style.numberFormat, com.Style.style, sheet.Book, null),
                     };
 
-                    if (com.g)
+                    if (com.InMergedArea)
                     {
                         cssStyle.i = true;
-                        cssStyle.g = com.h;
-                        cssStyle.h = com.i;
+                        cssStyle.g = com.WidthShare;
+                        cssStyle.h = com.HeightShare;
                         // Cells other than the first in a merge keep an empty range and so get no
                         // SpanRange.
-                        if (!CellRange5.Empty.Equals(com.j))
+                        if (!CellRange5.Empty.Equals(com.MergedArea))
                         {
                             cssStyle.j = new SpanRange()
                             {
-                                g = com.j.RowCount,
-                                h = com.j.ColumnCount,
-                                f = com.j.Column,
-                                e = com.j.Row
+                                g = com.MergedArea.RowCount,
+                                h = com.MergedArea.ColumnCount,
+                                f = com.MergedArea.Column,
+                                e = com.MergedArea.Row
                             };
                         }
                     }

@@ -7,28 +7,28 @@ namespace GrapeCity.Documents.Excel
     {
         /// <summary>
         /// Which of the rich value parts that hang on the rich values are written with a
-        /// workbook: the web image part (xl/richData/rdRichValueWebImage.xml, a) for web images
-        /// and the relationship part (xl/richData/richValueRel.xml, b) for local images; the
+        /// workbook: the web image part (xl/richData/rdRichValueWebImage.xml, WritesWebImages) for web images
+        /// and the relationship part (xl/richData/richValueRel.xml, WritesRelationships) for local images; the
         /// content types list an override for each one written.
         /// </summary>
-        internal sealed class hew
+        internal sealed class PartSelection
         {
             private readonly bool webImages;
 
             private readonly bool relationships;
 
-            public hew(bool webImages, bool relationships)
+            public PartSelection(bool webImages, bool relationships)
             {
                 this.webImages = webImages;
                 this.relationships = relationships;
             }
 
-            public bool a()
+            public bool WritesWebImages()
             {
                 return this.webImages;
             }
 
-            public bool b()
+            public bool WritesRelationships()
             {
                 return this.relationships;
             }

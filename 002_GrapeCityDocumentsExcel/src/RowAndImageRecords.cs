@@ -1,32 +1,32 @@
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// A row as the sheet writer lists it: its 1-based number (a), the last column of its span
-    /// (b), its height (c), whether its height or visibility is its own (d), whether it is hidden
-    /// (e), the level it is grouped at by the outline limit (f), its outline level (g), whether
-    /// it has a thick bottom border (h) and whether it is marked as smart-tagged (i).
+    /// A row as the sheet writer lists it: its 1-based number (Row), the last column of its span
+    /// (SpanEnd), its height (Height), whether its height or visibility is its own (IsCustom), whether it is hidden
+    /// (Hidden), the level it is grouped at by the outline limit (GroupLevel), its outline level (OutlineLevel), whether
+    /// it has a thick bottom border (ThickBottom) and whether it is marked as smart-tagged (SmartTagged).
     /// </summary>
     internal class SheetRowEntry
     {
-        public int a;
-        public int b;
-        public double c;
-        public bool d;
-        public bool e;
-        public int f;
-        public int g;
-        public bool h;
-        public bool i;
+        public int Row;
+        public int SpanEnd;
+        public double Height;
+        public bool IsCustom;
+        public bool Hidden;
+        public int GroupLevel;
+        public int OutlineLevel;
+        public bool ThickBottom;
+        public bool SmartTagged;
     }
 
     /// <summary>
-    /// A web image of the rich data parts: its address (e), the address of more images (f) and
-    /// the image's bytes when it is stored in the package (g).
+    /// A web image of the rich data parts: its address (Address), the address of more images (MoreImagesAddress) and
+    /// the image's bytes when it is stored in the package (Bytes).
     /// </summary>
     internal class RichWebImage
     {
-        public string e;
-        public string f;
-        public byte[] g;
+        public string Address;
+        public string MoreImagesAddress;
+        public byte[] Bytes;
     }
 }

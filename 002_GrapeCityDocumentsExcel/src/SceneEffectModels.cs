@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Excel
     internal class AlphaModFixModel
     {
         /// <summary>amt: the amount</summary>
-        public PercentageValue b;
+        public PercentageValue Amount;
     }
 
     /// <summary>
@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Excel
     internal class BiLevelModel
     {
         /// <summary>thresh: the threshold</summary>
-        public PercentageValue b;
+        public PercentageValue Threshold;
     }
 
     /// <summary>
@@ -35,23 +35,23 @@ namespace GrapeCity.Documents.Excel
     internal class InnerShadowModel : fvy
     {
         /// <summary>scrgbClr colour</summary>
-        public RgbColor j;
+        public RgbColor ScRgbClr;
         /// <summary>srgbClr colour</summary>
-        public ExtendedColor k;
+        public ExtendedColor SRgbClr;
         /// <summary>hslClr colour</summary>
-        public HslColor l;
+        public HslColor HslClr;
         /// <summary>sysClr colour</summary>
-        public SystemColor m;
+        public SystemColor SysClr;
         /// <summary>schemeClr colour</summary>
-        public PresetColor n;
+        public PresetColor SchemeClr;
         /// <summary>prstClr colour</summary>
-        public ColorTransforms o;
+        public ColorTransforms PrstClr;
         /// <summary>blurRad (EMU)</summary>
-        public long p;
+        public long BlurRadius;
         /// <summary>dist (EMU)</summary>
-        public long q;
+        public long Distance;
         /// <summary>dir, in 60000ths of a degree</summary>
-        public int r;
+        public int Direction;
     }
 
     /// <summary>
@@ -60,35 +60,35 @@ namespace GrapeCity.Documents.Excel
     internal class OuterShadowModel : fvy
     {
         /// <summary>scrgbClr colour</summary>
-        public RgbColor p;
+        public RgbColor ScRgbClr;
         /// <summary>srgbClr colour</summary>
-        public ExtendedColor q;
+        public ExtendedColor SRgbClr;
         /// <summary>hslClr colour</summary>
-        public HslColor r;
+        public HslColor HslClr;
         /// <summary>sysClr colour</summary>
-        public SystemColor s;
+        public SystemColor SysClr;
         /// <summary>schemeClr colour</summary>
-        public PresetColor t;
+        public PresetColor SchemeClr;
         /// <summary>prstClr colour</summary>
-        public ColorTransforms u;
+        public ColorTransforms PrstClr;
         /// <summary>blurRad (EMU)</summary>
-        public long v;
+        public long BlurRadius;
         /// <summary>dist (EMU)</summary>
-        public long w;
+        public long Distance;
         /// <summary>dir, in 60000ths of a degree</summary>
-        public int x;
+        public int Direction;
         /// <summary>sx: the horizontal scale</summary>
-        public PercentageValue y;
+        public PercentageValue ScaleX;
         /// <summary>sy: the vertical scale</summary>
-        public PercentageValue z;
+        public PercentageValue ScaleY;
         /// <summary>kx: the horizontal skew angle</summary>
-        public int aa;
+        public int SkewX;
         /// <summary>ky: the vertical skew angle</summary>
-        public int ab;
+        public int SkewY;
         /// <summary>algn: the alignment of the shadow</summary>
-        public RectAlignment ac;
+        public RectAlignment Alignment;
         /// <summary>rotWithShape: whether the shadow turns with the shape</summary>
-        public bool ad;
+        public bool RotateWithShape;
     }
 
     /// <summary>
@@ -97,22 +97,22 @@ namespace GrapeCity.Documents.Excel
     internal class PresetShadowModel : fvy
     {
         /// <summary>scrgbClr colour</summary>
-        public RgbColor j;
+        public RgbColor ScRgbClr;
         /// <summary>srgbClr colour</summary>
-        public ExtendedColor k;
+        public ExtendedColor SRgbClr;
         /// <summary>hslClr colour</summary>
-        public HslColor l;
+        public HslColor HslClr;
         /// <summary>sysClr colour</summary>
-        public SystemColor m;
+        public SystemColor SysClr;
         /// <summary>schemeClr colour</summary>
-        public PresetColor n;
+        public PresetColor SchemeClr;
         /// <summary>prstClr colour</summary>
-        public ColorTransforms o;
+        public ColorTransforms PrstClr;
         /// <summary>prst: the preset shadow</summary>
-        public ShadowPreset p;
+        public ShadowPreset Preset;
         /// <summary>dist (EMU)</summary>
-        public long q;
+        public long Distance;
         /// <summary>dir, in 60000ths of a degree</summary>
-        public int r;
+        public int Direction;
     }
 }

@@ -927,13 +927,13 @@ namespace GrapeCity.Documents.Excel
                     switch (reader.LocalName)
                     {
                         case "blurRad":
-                            shadow.p = reader.ReadContentAsLong();
+                            shadow.BlurRadius = reader.ReadContentAsLong();
                             break;
                         case "dist":
-                            shadow.q = reader.ReadContentAsLong();
+                            shadow.Distance = reader.ReadContentAsLong();
                             break;
                         case "dir":
-                            shadow.r = reader.ReadContentAsInt();
+                            shadow.Direction = reader.ReadContentAsInt();
                             break;
                     }
                 }
@@ -951,22 +951,22 @@ namespace GrapeCity.Documents.Excel
                             switch (reader.LocalName)
                             {
                                 case "scrgbClr":
-                                    shadow.j = ChartXmlReader.ReadRgbColor(reader);
+                                    shadow.ScRgbClr = ChartXmlReader.ReadRgbColor(reader);
                                     break;
                                 case "srgbClr":
-                                    shadow.k = ChartXmlReader.ReadExtendedColor(reader);
+                                    shadow.SRgbClr = ChartXmlReader.ReadExtendedColor(reader);
                                     break;
                                 case "hslClr":
-                                    shadow.l = ChartXmlReader.ReadHslColor(reader);
+                                    shadow.HslClr = ChartXmlReader.ReadHslColor(reader);
                                     break;
                                 case "sysClr":
-                                    shadow.m = ChartXmlReader.ReadSystemColor(reader);
+                                    shadow.SysClr = ChartXmlReader.ReadSystemColor(reader);
                                     break;
                                 case "schemeClr":
-                                    shadow.n = ChartXmlReader.ReadPresetColor(reader);
+                                    shadow.SchemeClr = ChartXmlReader.ReadPresetColor(reader);
                                     break;
                                 case "prstClr":
-                                    shadow.o = ChartXmlReader.ReadColorTransform2(reader);
+                                    shadow.PrstClr = ChartXmlReader.ReadColorTransform2(reader);
                                     break;
                             }
                         }
@@ -1023,33 +1023,33 @@ namespace GrapeCity.Documents.Excel
                     switch (reader.LocalName)
                     {
                         case "blurRad":
-                            effect.v = reader.ReadContentAsInt();
+                            effect.BlurRadius = reader.ReadContentAsInt();
                             break;
                         case "dist":
-                            effect.w = reader.ReadContentAsInt();
+                            effect.Distance = reader.ReadContentAsInt();
                             break;
                         case "dir":
-                            effect.x = reader.ReadContentAsInt();
+                            effect.Direction = reader.ReadContentAsInt();
                             break;
                         case "sx":
-                            effect.y = new PercentageValue { b = ChartXmlReader.ParsePercentage(reader.Value) };
+                            effect.ScaleX = new PercentageValue { b = ChartXmlReader.ParsePercentage(reader.Value) };
                             break;
                         case "sy":
-                            effect.z = new PercentageValue { b = ChartXmlReader.ParsePercentage(reader.Value) };
+                            effect.ScaleY = new PercentageValue { b = ChartXmlReader.ParsePercentage(reader.Value) };
                             break;
                         case "kx":
-                            effect.aa = reader.ReadContentAsInt();
+                            effect.SkewX = reader.ReadContentAsInt();
                             break;
                         case "ky":
-                            effect.ab = reader.ReadContentAsInt();
+                            effect.SkewY = reader.ReadContentAsInt();
                             break;
                         case "algn":
                             // algn must exactly match a RectAlignment member name, or Enum.Parse
                             // throws.
-                            effect.ac = (RectAlignment)Enum.Parse(typeof(RectAlignment), reader.ReadContentAsString());
+                            effect.Alignment = (RectAlignment)Enum.Parse(typeof(RectAlignment), reader.ReadContentAsString());
                             break;
                         case "rotWithShape":
-                            effect.ad = reader.ReadContentAsBoolean();
+                            effect.RotateWithShape = reader.ReadContentAsBoolean();
                             break;
                     }
                 }
@@ -1066,22 +1066,22 @@ namespace GrapeCity.Documents.Excel
                             switch (reader.LocalName)
                             {
                                 case "scrgbClr":
-                                    effect.p = ChartXmlReader.ReadRgbColor(reader);
+                                    effect.ScRgbClr = ChartXmlReader.ReadRgbColor(reader);
                                     break;
                                 case "srgbClr":
-                                    effect.q = ChartXmlReader.ReadExtendedColor(reader);
+                                    effect.SRgbClr = ChartXmlReader.ReadExtendedColor(reader);
                                     break;
                                 case "hslClr":
-                                    effect.r = ChartXmlReader.ReadHslColor(reader);
+                                    effect.HslClr = ChartXmlReader.ReadHslColor(reader);
                                     break;
                                 case "sysClr":
-                                    effect.s = ChartXmlReader.ReadSystemColor(reader);
+                                    effect.SysClr = ChartXmlReader.ReadSystemColor(reader);
                                     break;
                                 case "schemeClr":
-                                    effect.t = ChartXmlReader.ReadPresetColor(reader);
+                                    effect.SchemeClr = ChartXmlReader.ReadPresetColor(reader);
                                     break;
                                 case "prstClr":
-                                    effect.u = ChartXmlReader.ReadColorTransform2(reader);
+                                    effect.PrstClr = ChartXmlReader.ReadColorTransform2(reader);
                                     break;
                             }
                         }
@@ -1111,13 +1111,13 @@ namespace GrapeCity.Documents.Excel
                     switch (reader.LocalName)
                     {
                         case "prst":
-                            shadow.p = (ShadowPreset)Enum.Parse(typeof(ShadowPreset), reader.ReadContentAsString());
+                            shadow.Preset = (ShadowPreset)Enum.Parse(typeof(ShadowPreset), reader.ReadContentAsString());
                             break;
                         case "dist":
-                            shadow.q = reader.ReadContentAsLong();
+                            shadow.Distance = reader.ReadContentAsLong();
                             break;
                         case "dir":
-                            shadow.r = reader.ReadContentAsInt();
+                            shadow.Direction = reader.ReadContentAsInt();
                             break;
                     }
                 }
@@ -1133,22 +1133,22 @@ namespace GrapeCity.Documents.Excel
                             switch (reader.LocalName)
                             {
                                 case "scrgbClr":
-                                    shadow.j = ChartXmlReader.ReadRgbColor(reader);
+                                    shadow.ScRgbClr = ChartXmlReader.ReadRgbColor(reader);
                                     break;
                                 case "srgbClr":
-                                    shadow.k = ChartXmlReader.ReadExtendedColor(reader);
+                                    shadow.SRgbClr = ChartXmlReader.ReadExtendedColor(reader);
                                     break;
                                 case "hslClr":
-                                    shadow.l = ChartXmlReader.ReadHslColor(reader);
+                                    shadow.HslClr = ChartXmlReader.ReadHslColor(reader);
                                     break;
                                 case "sysClr":
-                                    shadow.m = ChartXmlReader.ReadSystemColor(reader);
+                                    shadow.SysClr = ChartXmlReader.ReadSystemColor(reader);
                                     break;
                                 case "schemeClr":
-                                    shadow.n = ChartXmlReader.ReadPresetColor(reader);
+                                    shadow.SchemeClr = ChartXmlReader.ReadPresetColor(reader);
                                     break;
                                 case "prstClr":
-                                    shadow.o = ChartXmlReader.ReadColorTransform2(reader);
+                                    shadow.PrstClr = ChartXmlReader.ReadColorTransform2(reader);
                                     break;
                             }
                         }

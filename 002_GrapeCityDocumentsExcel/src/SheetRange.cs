@@ -2,7 +2,7 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// A block of a sheet model's cells as the model hands it out (Worksheet2.UsedRange, ds, dt):
-    /// the sheet, the block (zv first row, zw first column, h rows, i columns) and whether it stands
+    /// the sheet, the block (Row first row, Column first column, RowCount rows, ColumnCount columns) and whether it stands
     /// for cells, whole rows or whole columns. The exporters (SheetSerializer.SheetDataWriting.cs,
     /// HtmlSheetExporter.cs) read its bounds; the other version named it PrintRange, the name the
     /// pivot table's print row span (PrintRange.cs) has here.
@@ -28,21 +28,21 @@ namespace GrapeCity.Documents.Excel
         public SelectionScope Scope { get; }
 
         /// <summary>The first row.</summary>
-        public int zv => this.Range.Row;
+        public int Row => this.Range.Row;
 
         /// <summary>The first column.</summary>
-        public int zw => this.Range.Column;
+        public int Column => this.Range.Column;
 
         /// <summary>The number of rows.</summary>
-        public int h => this.Range.RowCount;
+        public int RowCount => this.Range.RowCount;
 
         /// <summary>The number of columns.</summary>
-        public int i => this.Range.ColumnCount;
+        public int ColumnCount => this.Range.ColumnCount;
 
-        /// <summary>The row after the last (zv + h).</summary>
+        /// <summary>The row after the last (Row + RowCount).</summary>
         public int EndRow => this.Range.EndRow;
 
-        /// <summary>The column after the last (zw + i).</summary>
+        /// <summary>The column after the last (Column + ColumnCount).</summary>
         public int EndColumn => this.Range.EndColumn;
     }
 }

@@ -161,7 +161,7 @@ internal partial class SheetSerializer
             // column count), but sizes still covers the whole segment.
             if (ShouldWriteSourceRanges(sheet))
             {
-                end = Math.Min(end, usedRange.zw + usedRange.i);
+                end = Math.Min(end, usedRange.Column + usedRange.ColumnCount);
             }
             for (int column = start; column < end; column++)
             {
@@ -237,7 +237,7 @@ internal partial class SheetSerializer
         if (ShouldWriteSourceRanges(sheet))
         {
             SheetRange usedRange = SafeGetUsedRange(sheet, UsedRangeType.All);
-            rowCount = Math.Min(rowCount, usedRange.zv + usedRange.h);
+            rowCount = Math.Min(rowCount, usedRange.Row + usedRange.RowCount);
         }
         for (int row = 0; row < rowCount; row++)
         {
@@ -449,14 +449,14 @@ internal partial class SheetSerializer
         // each source that covers it. The offsets added below keep ids from different sources
         // apart.
         RangeMapOverlay<int> combined = new RangeMapOverlay<int>();
-        combined.g(styleIds);
-        combined.g(hyperlinkIds);
-        combined.g(layerIds);
-        combined.g(overlayIds);
+        combined.Add(styleIds);
+        combined.Add(hyperlinkIds);
+        combined.Add(layerIds);
+        combined.Add(overlayIds);
         RangeMap<string> result = new RangeMap<string>();
-        foreach (KeyValuePair<OverlayValues<int>, CalcOperand> item in combined.d())
+        foreach (KeyValuePair<OverlayValues<int>, CalcOperand> item in combined.GetRegions())
         {
-            string key = BuildRangeKey(sheet.Index, item.Key.b);
+            string key = BuildRangeKey(sheet.Index, item.Key.Values);
             if (key != null)
             {
                 result.ad(item.Value, key);
@@ -467,8 +467,8 @@ internal partial class SheetSerializer
         if (ShouldWriteSourceRanges(sheet) && target != ReferenceTarget.Cell)
         {
             SheetRange usedRange = SafeGetUsedRange(sheet, UsedRangeType.All);
-            rowCount = Math.Max(usedRange.zv + usedRange.h, rowCount);
-            columnCount = Math.Max(usedRange.zw + usedRange.i, columnCount);
+            rowCount = Math.Max(usedRange.Row + usedRange.RowCount, rowCount);
+            columnCount = Math.Max(usedRange.Column + usedRange.ColumnCount, columnCount);
             result.ak(new CellRange5(0, columnCount, int.MaxValue, int.MaxValue - columnCount));
             result.ak(new CellRange5(rowCount, 0, int.MaxValue - rowCount, int.MaxValue));
         }

@@ -260,7 +260,7 @@ namespace GrapeCity.Documents.Excel
                     l_convertMap.ac(new CellRange5(0, block.iuz, 1, block.d), block.ivb);
                 }
             }
-            l_rangeStyle.g(l_convertMap);
+            l_rangeStyle.Add(l_convertMap);
             l_convertMap = new RangeMap<int>(-1, false);
             l_convertMap.ac(new CellRange5(0, 0, 1, 16384), -1);
             if (Context.Workbook.CellTypes.g.Model != null)
@@ -270,7 +270,7 @@ namespace GrapeCity.Documents.Excel
                 l_contextXfsConvertMap.ah(new CellRange5(0, 0, 1, 16384));//Col上仅一个可签出值
                 l_convertMap.z(l_contextXfsConvertMap);
             }
-            l_rangeStyle.g(l_convertMap);
+            l_rangeStyle.Add(l_convertMap);
             l_convertMap = new RangeMap<int>(-1, false);
             l_convertMap.ac(new CellRange5(0, 0, 1, 16384), -1);
             if (Context.Workbook.CellStyles.g.Model != null)
@@ -279,28 +279,28 @@ namespace GrapeCity.Documents.Excel
                 l_contextDxfsConvertMap.ah(new CellRange5(0, 0, 1, 16384));//Col上仅一个可签出值
                 l_convertMap.z(l_contextDxfsConvertMap);
             }
-            l_rangeStyle.g(l_convertMap);
+            l_rangeStyle.Add(l_convertMap);
             #endregion
             AnchorCollection<int> l_colStyle = new AnchorCollection<int>(-1, false);
-            foreach (var item in l_rangeStyle.d())
+            foreach (var item in l_rangeStyle.GetRegions())
             {
                 CellFormat4 l_contextStyle = null;
-                if (item.Key.b[0] >= 0)
+                if (item.Key.Values[0] >= 0)
                 {
-                    l_contextStyle = worksheet.Layout.apf(item.Key.b[0]);
+                    l_contextStyle = worksheet.Layout.apf(item.Key.Values[0]);
                     lInitStyle(l_contextStyle);
                 }
 
                 CellStyle l_xfs = null;
-                if (item.Key.b[1] >= 0)
+                if (item.Key.Values[1] >= 0)
                 {
-                    l_xfs = Context.Workbook.CellTypes.g.GetValue(item.Key.b[1]);
+                    l_xfs = Context.Workbook.CellTypes.g.GetValue(item.Key.Values[1]);
                 }
 
                 CellStyleOptions l_dxf = null;
-                if (item.Key.b[2] >= 0)
+                if (item.Key.Values[2] >= 0)
                 {
-                    l_dxf = Context.Workbook.CellStyles.g.GetValue(item.Key.b[2]);
+                    l_dxf = Context.Workbook.CellStyles.g.GetValue(item.Key.Values[2]);
                 }
 
                 var l_cellStyle = Context.Host.ToFormatSpec(stylePara, l_contextStyle, l_xfs, l_dxf, false);
@@ -375,7 +375,7 @@ namespace GrapeCity.Documents.Excel
                     l_convertMap.ac(new CellRange5(block.iuz, 0, block.d, 1), block.ivb);
                 }
             }
-            l_rangeStyle.g(l_convertMap);
+            l_rangeStyle.Add(l_convertMap);
             l_convertMap = new RangeMap<int>(-1, false);
             l_convertMap.ac(new CellRange5(0, 0, 1048576, 1), -1);
             if (Context.Workbook.CellTypes.f.Model != null)
@@ -384,7 +384,7 @@ namespace GrapeCity.Documents.Excel
                 l_contextXfsConvertMap.ah(new CellRange5(0, 0, 1048576, 1));//仅一个可签出的值
                 l_convertMap.z(l_contextXfsConvertMap);
             }
-            l_rangeStyle.g(l_convertMap);
+            l_rangeStyle.Add(l_convertMap);
             l_convertMap = new RangeMap<int>(-1, false);
             l_convertMap.ac(new CellRange5(0, 0, 1048576, 1), -1);
             if (Context.Workbook.CellStyles.f.Model != null)
@@ -393,29 +393,29 @@ namespace GrapeCity.Documents.Excel
                 l_contextDxfsConvertMap.ah(new CellRange5(0, 0, 1048576, 1));//仅一个可签出的值
                 l_convertMap.z(l_contextDxfsConvertMap);
             }
-            l_rangeStyle.g(l_convertMap);
+            l_rangeStyle.Add(l_convertMap);
             #endregion
 
             AnchorCollection<int> l_rowStyle = new AnchorCollection<int>(-1, false);
-            foreach (var item in l_rangeStyle.d())
+            foreach (var item in l_rangeStyle.GetRegions())
             {
                 CellFormat4 l_contextStyle = null;
-                if (item.Key.b[0] >= 0)
+                if (item.Key.Values[0] >= 0)
                 {
-                    l_contextStyle = worksheet.Layout.apf(item.Key.b[0]);
+                    l_contextStyle = worksheet.Layout.apf(item.Key.Values[0]);
                     lInitStyle(l_contextStyle);
                 }
 
                 CellStyle l_xfs = null;
-                if (item.Key.b[1] >= 0)
+                if (item.Key.Values[1] >= 0)
                 {
-                    l_xfs = Context.Workbook.CellTypes.f.GetValue(item.Key.b[1]);
+                    l_xfs = Context.Workbook.CellTypes.f.GetValue(item.Key.Values[1]);
                 }
 
                 CellStyleOptions l_dxf = null;
-                if (item.Key.b[2] >= 0)
+                if (item.Key.Values[2] >= 0)
                 {
-                    l_dxf = Context.Workbook.CellStyles.f.GetValue(item.Key.b[2]);
+                    l_dxf = Context.Workbook.CellStyles.f.GetValue(item.Key.Values[2]);
                 }
 
                 var l_cellStyle = Context.Host.ToFormatSpec(stylePara, l_contextStyle, l_xfs, l_dxf, false);
@@ -491,35 +491,35 @@ namespace GrapeCity.Documents.Excel
             {
                 l_convertMap.z(l_colWideArray);
             }
-            l_rangeStyle.g(l_convertMap);
+            l_rangeStyle.Add(l_convertMap);
             l_convertMap = new RangeMap<int>(-1, false);
             l_convertMap.ac(new CellRange5(0, 0, 1048576, 16384), -1);
             l_convertMap.z(Context.Workbook.CellTypes.e.Model.au());
-            l_rangeStyle.g(l_convertMap);
+            l_rangeStyle.Add(l_convertMap);
             l_convertMap = new RangeMap<int>(-1, false);
             l_convertMap.ac(new CellRange5(0, 0, 1048576, 16384), -1);
             l_convertMap.z(Context.Workbook.CellStyles.e.Model.au());
-            l_rangeStyle.g(l_convertMap);
+            l_rangeStyle.Add(l_convertMap);
             l_rowConvert = new RangeMap<int>(-1, true);
-            foreach (var item in l_rangeStyle.d())
+            foreach (var item in l_rangeStyle.GetRegions())
             {
                 CellFormat4 l_contextStyle = null;
-                if (item.Key.b[0] >= 0)
+                if (item.Key.Values[0] >= 0)
                 {
-                    l_contextStyle = worksheet.Layout.apf(item.Key.b[0]);
+                    l_contextStyle = worksheet.Layout.apf(item.Key.Values[0]);
                     lInitStyle(l_contextStyle);
                 }
 
                 CellStyle l_xfs = null;
-                if (item.Key.b[1] >= 0)
+                if (item.Key.Values[1] >= 0)
                 {
-                    l_xfs = Context.Workbook.CellTypes.e.GetValue(item.Key.b[1]);
+                    l_xfs = Context.Workbook.CellTypes.e.GetValue(item.Key.Values[1]);
                 }
 
                 CellStyleOptions l_dxf = null;
-                if (item.Key.b[2] >= 0)
+                if (item.Key.Values[2] >= 0)
                 {
-                    l_dxf = Context.Workbook.CellStyles.e.GetValue(item.Key.b[2]);
+                    l_dxf = Context.Workbook.CellStyles.e.GetValue(item.Key.Values[2]);
                 }
 
                 var l_cellStyle = Context.Host.ToFormatSpec(stylePara, l_contextStyle, l_xfs, l_dxf, true);

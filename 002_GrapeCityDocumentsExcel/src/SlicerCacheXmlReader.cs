@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal static class SlicerCacheXmlReader
     {
-        public static string a(IPackage package, XmlReader reader, Dictionary<string, string> relationships, SpreadsheetDocument book)
+        public static string Read(IPackage package, XmlReader reader, Dictionary<string, string> relationships, SpreadsheetDocument book)
         {
             string name = string.Empty;
             while (reader.MoveToNextAttribute())

@@ -197,11 +197,11 @@ internal static class SpanDoubleParser
 		double value = mantissa;
 		if (exponent < 0)
 		{
-			value /= PowerTables.f[-exponent];
+			value /= PowerTables.ExactPowersOfTen[-exponent];
 		}
 		else
 		{
-			value *= PowerTables.f[exponent];
+			value *= PowerTables.ExactPowersOfTen[exponent];
 		}
 		if (!negative)
 		{
@@ -322,13 +322,13 @@ internal static class SpanDoubleParser
 	{
 		// Two words per power of ten, so exponent -342..308 maps to index 0..1300.
 		int index = 2 * (int)(exponent - -342);
-		WideProduct result = Multiply(mantissa, PowerTables.b(index));
+		WideProduct result = Multiply(mantissa, PowerTables.PowerOfFiveWord(index));
 		ulong mask = (precision < 64) ? (ulong.MaxValue >> precision) : ulong.MaxValue;
 		// The lower word can only change the result when the bits below the kept precision are all
 		// ones.
 		if ((result.High & mask) == mask)
 		{
-			WideProduct second = Multiply(mantissa, PowerTables.b(index + 1));
+			WideProduct second = Multiply(mantissa, PowerTables.PowerOfFiveWord(index + 1));
 			result.Low += second.High;
 			if (second.High > result.Low)
 			{

@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Excel
         /// The next count bytes of the stream; fewer (the array as long as what was read) when the
         /// stream ends first.
         /// </summary>
-        public static byte[] b(Stream stream, int count)
+        public static byte[] Read(Stream stream, int count)
         {
             if (stream == null)
             {

@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel
     /// TemplateContext.DataSource hands to the template regions): the values the template's
     /// expressions were resolved to, by expression text, within one run of the template. Before it
     /// processes a template (paginated export or import), the workbook drops the values of the last
-    /// run (k) and starts a new run (s), so no value of an earlier run is taken for the new data.
+    /// run (ClearValues) and starts a new run (BeginRun), so no value of an earlier run is taken for the new data.
     /// </summary>
     internal sealed class TemplateRunState
     {
@@ -41,13 +41,13 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Drops the values resolved in the last run.</summary>
-        public void k()
+        public void ClearValues()
         {
             this.values.Clear();
         }
 
         /// <summary>Starts a new run.</summary>
-        public void s()
+        public void BeginRun()
         {
             this.run++;
         }

@@ -197,10 +197,10 @@ namespace GrapeCity.Documents.Excel
                             {
                                 if (options.IncludesShapes)
                                 {
-                                    // Same scheme as pivot caches: the name returned by SlicerCacheXmlReader.a maps
+                                    // Same scheme as pivot caches: the name returned by SlicerCacheXmlReader.Read maps
                                     // to its position among the loaded slicer caches, and a
                                     // repeated name throws.
-                                    slicerCaches.Add(SlicerCacheXmlReader.a(package, xmlReader, relationships, book), slicerCacheIndex);
+                                    slicerCaches.Add(SlicerCacheXmlReader.Read(package, xmlReader, relationships, book), slicerCacheIndex);
                                     slicerCacheIndex++;
                                 }
                             }

@@ -899,9 +899,9 @@ namespace GrapeCity.Documents.Excel
         rangeClone, mergedIndexes, this.ChartObjects.GetMergedRanges(isRow));
 
       // Only the a part of the conditional result holds lines in this direction.
-      if (conditionalBorders.a != null)
+      if (conditionalBorders.RowLines != null)
       {
-        allData.d(conditionalBorders.a);
+        allData.d(conditionalBorders.RowLines);
       }
 
       allData.l(query);
@@ -1050,9 +1050,9 @@ namespace GrapeCity.Documents.Excel
       var conditionalBorders = this.PivotTables.CreateRule(
         rangeClone, mergedIndexes, this.ChartObjects.GetMergedRanges(isRow));
       // Only the b part of the conditional result holds lines in this direction.
-      if (conditionalBorders.b != null)
+      if (conditionalBorders.ColumnLines != null)
       {
-        allData.d(conditionalBorders.b);
+        allData.d(conditionalBorders.ColumnLines);
       }
 
       allData.l(query);

@@ -25,15 +25,15 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>
         /// One cell's value slot as a column store's row reorder (CellValueStore.ReplaceRange)
-        /// carries it to its new place: its kind (a), its integer value (b: the text id, the
+        /// carries it to its new place: its kind (Kind), its integer value (IntValue: the text id, the
         /// logical 0 or 1, the error code, the user object id or the formula's reference id) and
-        /// its number (c).
+        /// its number (Number).
         /// </summary>
         internal struct CellValueSlot
         {
-            public ValueFlags a;
-            public int b;
-            public double c;
+            public ValueFlags Kind;
+            public int IntValue;
+            public double Number;
         }
     }
 }

@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal static class XlsxPackageWriter
     {
-        public static void a(SpreadsheetDocument document, Stream stream, bool hasMacros, FormatOptions2 settings, SaveFileFormat format)
+        public static void Save(SpreadsheetDocument document, Stream stream, bool hasMacros, FormatOptions2 settings, SaveFileFormat format)
         {
             WorkbookPackageWriter.SaveXlsx(document, stream, hasMacros, settings, format);
         }

@@ -543,7 +543,7 @@ namespace GrapeCity.Documents.Excel
                 switch(reader.LocalName)
                 {
                     case "amt":
-                        item.b = ReadPercentageValue(reader);
+                        item.Amount = ReadPercentageValue(reader);
                         break;
                 }
             }
@@ -618,7 +618,7 @@ namespace GrapeCity.Documents.Excel
                 switch(reader.LocalName)
                 {
                     case "thresh":
-                        item.b = ReadPercentageValue(reader);
+                        item.Threshold = ReadPercentageValue(reader);
                         break;
                 }
             }
@@ -1010,13 +1010,13 @@ namespace GrapeCity.Documents.Excel
                 switch(reader.LocalName)
                 {
                     case "blurRad":
-                        item.p = reader.ReadContentAsLong();
+                        item.BlurRadius = reader.ReadContentAsLong();
                         break;
                     case "dist":
-                        item.q = reader.ReadContentAsLong();
+                        item.Distance = reader.ReadContentAsLong();
                         break;
                     case "dir":
-                        item.r = reader.ReadContentAsInt();
+                        item.Direction = reader.ReadContentAsInt();
                         break;
                 }
             }
@@ -1041,22 +1041,22 @@ namespace GrapeCity.Documents.Excel
                     switch(reader.LocalName)
                     {
                         case "scrgbClr":
-                            item.j = ReadRgbColor(reader);
+                            item.ScRgbClr = ReadRgbColor(reader);
                             break;
                         case "srgbClr":
-                            item.k = ReadExtendedColor(reader);
+                            item.SRgbClr = ReadExtendedColor(reader);
                             break;
                         case "hslClr":
-                            item.l = ReadHslColor(reader);
+                            item.HslClr = ReadHslColor(reader);
                             break;
                         case "sysClr":
-                            item.m = ReadSystemColor(reader);
+                            item.SysClr = ReadSystemColor(reader);
                             break;
                         case "schemeClr":
-                            item.n = ReadPresetColor(reader);
+                            item.SchemeClr = ReadPresetColor(reader);
                             break;
                         case "prstClr":
-                            item.o = ReadColorTransform2(reader);
+                            item.PrstClr = ReadColorTransform2(reader);
                             break;
                     }
                 }
@@ -1117,34 +1117,34 @@ namespace GrapeCity.Documents.Excel
                     case "blurRad":
                         // The blurRad, dist, dir, kx and ky values are all read as Int32, so text
                         // outside that range throws.
-                        item.v = reader.ReadContentAsInt();
+                        item.BlurRadius = reader.ReadContentAsInt();
                         break;
                     case "dist":
-                        item.w = reader.ReadContentAsInt();
+                        item.Distance = reader.ReadContentAsInt();
                         break;
                     case "dir":
-                        item.x = reader.ReadContentAsInt();
+                        item.Direction = reader.ReadContentAsInt();
                         break;
                     case "sx":
-                        item.y = ReadPercentageValue(reader);
+                        item.ScaleX = ReadPercentageValue(reader);
                         break;
                     case "sy":
-                        item.z = ReadPercentageValue(reader);
+                        item.ScaleY = ReadPercentageValue(reader);
                         break;
                     case "kx":
-                        item.aa = reader.ReadContentAsInt();
+                        item.SkewX = reader.ReadContentAsInt();
                         break;
                     case "ky":
-                        item.ab = reader.ReadContentAsInt();
+                        item.SkewY = reader.ReadContentAsInt();
                         break;
                     case "algn":
                         // RectAlignment is parsed by member name. The match is case-sensitive, and
                         // an unknown name throws ArgumentException.
-                        item.ac = (RectAlignment)Enum.Parse(typeof(RectAlignment), reader.ReadContentAsString());
+                        item.Alignment = (RectAlignment)Enum.Parse(typeof(RectAlignment), reader.ReadContentAsString());
                         break;
                     case "rotWithShape":
                         // The same boolean rules apply as for grow.
-                        item.ad = reader.ReadContentAsBoolean();
+                        item.RotateWithShape = reader.ReadContentAsBoolean();
                         break;
                 }
             }
@@ -1169,22 +1169,22 @@ namespace GrapeCity.Documents.Excel
                     switch(reader.LocalName)
                     {
                         case "scrgbClr":
-                            item.p = ReadRgbColor(reader);
+                            item.ScRgbClr = ReadRgbColor(reader);
                             break;
                         case "srgbClr":
-                            item.q = ReadExtendedColor(reader);
+                            item.SRgbClr = ReadExtendedColor(reader);
                             break;
                         case "hslClr":
-                            item.r = ReadHslColor(reader);
+                            item.HslClr = ReadHslColor(reader);
                             break;
                         case "sysClr":
-                            item.s = ReadSystemColor(reader);
+                            item.SysClr = ReadSystemColor(reader);
                             break;
                         case "schemeClr":
-                            item.t = ReadPresetColor(reader);
+                            item.SchemeClr = ReadPresetColor(reader);
                             break;
                         case "prstClr":
-                            item.u = ReadColorTransform2(reader);
+                            item.PrstClr = ReadColorTransform2(reader);
                             break;
                     }
                 }
@@ -1217,13 +1217,13 @@ namespace GrapeCity.Documents.Excel
                     case "prst":
                         // The fvx name must match a member exactly, or ArgumentException ends the
                         // read.
-                        item.p = (ShadowPreset)Enum.Parse(typeof(ShadowPreset), reader.ReadContentAsString());
+                        item.Preset = (ShadowPreset)Enum.Parse(typeof(ShadowPreset), reader.ReadContentAsString());
                         break;
                     case "dist":
-                        item.q = reader.ReadContentAsLong();
+                        item.Distance = reader.ReadContentAsLong();
                         break;
                     case "dir":
-                        item.r = reader.ReadContentAsInt();
+                        item.Direction = reader.ReadContentAsInt();
                         break;
                 }
             }
@@ -1248,22 +1248,22 @@ namespace GrapeCity.Documents.Excel
                     switch(reader.LocalName)
                     {
                         case "scrgbClr":
-                            item.j = ReadRgbColor(reader);
+                            item.ScRgbClr = ReadRgbColor(reader);
                             break;
                         case "srgbClr":
-                            item.k = ReadExtendedColor(reader);
+                            item.SRgbClr = ReadExtendedColor(reader);
                             break;
                         case "hslClr":
-                            item.l = ReadHslColor(reader);
+                            item.HslClr = ReadHslColor(reader);
                             break;
                         case "sysClr":
-                            item.m = ReadSystemColor(reader);
+                            item.SysClr = ReadSystemColor(reader);
                             break;
                         case "schemeClr":
-                            item.n = ReadPresetColor(reader);
+                            item.SchemeClr = ReadPresetColor(reader);
                             break;
                         case "prstClr":
-                            item.o = ReadColorTransform2(reader);
+                            item.PrstClr = ReadColorTransform2(reader);
                             break;
                     }
                 }

@@ -1665,7 +1665,7 @@ namespace GrapeCity.Documents.Excel.PDF
                         backPicCheck, cellCheck, options?.BorderOptions, options?.FormFields ?? false);
 
                     // One PdfDocumentState is shared by every page of the document.
-                    document.b(new PdfPageRenderer(pdfPage, fontC, options, plusEx, wb.ModelCulture.cn));
+                    document.Draw(new PdfPageRenderer(pdfPage, fontC, options, plusEx, wb.ModelCulture.cn));
 
                     // The watermark is laid out at 72 dpi, in points, on one line. It starts 20 pt
                     // from the left and is limited to the paper width minus 40.
@@ -1841,7 +1841,7 @@ namespace GrapeCity.Documents.Excel.PDF
                 firstPage, pageIndex, firstPage.PageCount,
                 backPicCheck, cellCheck, null, false);
 
-            document.b(new PdfPageRenderer(pdfPage, fontC, d, plusEx, activeSheetObject.g.h.ModelCulture.cn));
+            document.Draw(new PdfPageRenderer(pdfPage, fontC, d, plusEx, activeSheetObject.g.h.ModelCulture.cn));
 
             if (!string.IsNullOrEmpty(gx))
             {
@@ -2122,7 +2122,7 @@ namespace GrapeCity.Documents.Excel.PDF
             bool includeAutoMergedCells = d != null ? d.IncludeAutoMergedCells : false;
 
             PageComposer a2 = new PageComposer(a, includeAutoMergedCells, c, c.PageNumber, c.PageCount, backPicCheck, cellCheck, null, false);
-            var vm = a2.a();
+            var vm = a2.Compose();
             ApplyDocumentInfo(b.Doc, a.g.h);
             if (d != null)
             {
@@ -2149,19 +2149,19 @@ namespace GrapeCity.Documents.Excel.PDF
             if (vm != null)
             {
                 double scale = 1;
-                if (a2.l > constraint.Width)
+                if (a2.PageWidth > constraint.Width)
                 {
-                    scale = constraint.Width / a2.l;
+                    scale = constraint.Width / a2.PageWidth;
                 }
 
                 double scale2 = 1;
-                if (a2.m > constraint.Height)
+                if (a2.PageHeight > constraint.Height)
                 {
-                    scale2 = constraint.Height / a2.m;
+                    scale2 = constraint.Height / a2.PageHeight;
                 }
 
-                double w = a2.l;
-                double h = a2.m;
+                double w = a2.PageWidth;
+                double h = a2.PageHeight;
 
                 if (scale < 1 || scale2 < 1)
                 {

@@ -81,7 +81,7 @@ namespace GrapeCity.Documents.Tests.Excel.Printing
             PrintContext context = this.Sheet();
             var pages = PdfExporter.GetSheetPages(context);
             PageInfo first = pages[0];
-            var items = new PageComposer(context, false, first, 0, first.PageCount, false, false, null, false).a().f;
+            var items = new PageComposer(context, false, first, 0, first.PageCount, false, false, null, false).Compose().f;
 
             PageSettings settings = first.PageSettings;
             RichTextNode picture = Assert.Single(items.OfType<PictureFillData>());
