@@ -13,9 +13,9 @@ namespace GrapeCity.Documents.Excel
 
 		public string LegacyHash;
 
-		public bool Option1;
+		public bool LockStructure;
 
-		public bool Option2;
+		public bool LockWindows;
 
 		public int SpinCount = DefaultSpinCount;
 
@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Excel
 
 		public string SaltValue;  // salt code
 
-		public bool Option3;
+		public bool HasPassword;
 
 		/// <summary>
 		/// True only when every field still has its Reset value, meaning nothing was set.
@@ -34,8 +34,8 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return LegacyHash == null && !Option1 && !Option2 && SpinCount == DefaultSpinCount && HashValue == null
-					&& SaltValue == null && !Option3 && AlgorithmName.Equals(DefaultAlgorithm);
+				return LegacyHash == null && !LockStructure && !LockWindows && SpinCount == DefaultSpinCount && HashValue == null
+					&& SaltValue == null && !HasPassword && AlgorithmName.Equals(DefaultAlgorithm);
 			}
 		}
 
@@ -57,12 +57,12 @@ namespace GrapeCity.Documents.Excel
 		public void Reset()
 		{
 			LegacyHash = null;
-			Option1 = false;
-			Option2 = false;
+			LockStructure = false;
+			LockWindows = false;
 			SpinCount = DefaultSpinCount;
 			HashValue = null;
 			SaltValue = null;
-			Option3 = false;
+			HasPassword = false;
 			AlgorithmName = DefaultAlgorithm;
 		}
 	}

@@ -12,39 +12,39 @@ namespace GrapeCity.Documents.Excel
 	/// </summary>
 	internal partial class ViewOptions3
 	{
-		public bool Option1 = false;
+		public bool Date1904 = false;
 
 		public ShapeSelection Selection;
 
-		public bool Option2 = true;
+		public bool ShowBorderUnselectedTables = true;
 
-		public bool Option3 = false;
+		public bool FilterPrivacy = false;
 
-		public bool Option4 = false;
+		public bool PromptedSolutions = false;
 
-		public bool Option5 = true;
+		public bool ShowInkAnnotation = true;
 
-		public bool Option6 = false;
+		public bool BackupFile = false;
 
-		public bool Option7 = true;
+		public bool SaveExternalLinkValues = true;
 
 		public ResizeMode Resize;
 
 		public string Setting = null;
 
-		public bool Option8 = false;
+		public bool HidePivotFieldList = false;
 
-		public bool Option9 = false;
+		public bool ShowPivotChartFilter = false;
 
-		public bool Option10 = false;
+		public bool AllowRefreshQuery = false;
 
-		public bool Option11 = false;
+		public bool PublishItems = false;
 
-		public bool Option12 = false;
+		public bool CheckCompatibility = false;
 
-		public bool Option13 = true;
+		public bool AutoCompressPictures = true;
 
-		public bool Option14 = false;
+		public bool RefreshAllConnections = false;
 
 		public int Index = -1;
 

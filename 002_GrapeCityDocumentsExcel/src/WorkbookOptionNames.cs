@@ -12,55 +12,55 @@ namespace GrapeCity.Documents.Excel
         extension(WorkbookOptions2 options)
         {
             /// <summary>enableAccessibility</summary>
-            public bool b { get => options.Option1; set => options.Option1 = value; }
+            public bool b { get => options.EnableAccessibility; set => options.EnableAccessibility = value; }
 
             /// <summary>pivotAreaReference</summary>
             public int c { get => options.Count; set => options.Count = value; }
 
             /// <summary>formulaFormatHint</summary>
-            public bool d { get => options.Option2; set => options.Option2 = value; }
+            public bool d { get => options.FormulaFormatHint; set => options.FormulaFormatHint = value; }
 
             /// <summary>allowDynamicArray</summary>
-            public bool e { get => options.Option3; set => options.Option3 = value; }
+            public bool e { get => options.AllowDynamicArray; set => options.AllowDynamicArray = value; }
 
             /// <summary>allowInvalidFormula</summary>
-            public bool f { get => options.Option4; set => options.Option4 = value; }
+            public bool f { get => options.AllowInvalidFormula; set => options.AllowInvalidFormula = value; }
 
             /// <summary>allowUserDragDrop</summary>
-            public bool g { get => options.Option5; set => options.Option5 = value; }
+            public bool g { get => options.AllowUserDragDrop; set => options.AllowUserDragDrop = value; }
 
             /// <summary>allowUserDragFill</summary>
-            public bool h { get => options.Option6; set => options.Option6 = value; }
+            public bool h { get => options.AllowUserDragFill; set => options.AllowUserDragFill = value; }
 
             /// <summary>allowUserZoom</summary>
-            public bool i { get => options.Option7; set => options.Option7 = value; }
+            public bool i { get => options.AllowUserZoom; set => options.AllowUserZoom = value; }
 
             /// <summary>allowUserResize</summary>
-            public bool j { get => options.Option8; set => options.Option8 = value; }
+            public bool j { get => options.AllowUserResize; set => options.AllowUserResize = value; }
 
             /// <summary>allowUndo</summary>
-            public bool k { get => options.Option9; set => options.Option9 = value; }
+            public bool k { get => options.AllowUndo; set => options.AllowUndo = value; }
 
             /// <summary>allowContextMenu</summary>
-            public bool l { get => options.Option10; set => options.Option10 = value; }
+            public bool l { get => options.AllowContextMenu; set => options.AllowContextMenu = value; }
 
             /// <summary>allowUserDeselect</summary>
-            public bool m { get => options.Option11; set => options.Option11 = value; }
+            public bool m { get => options.AllowUserDeselect; set => options.AllowUserDeselect = value; }
 
             /// <summary>defaultDragFillType</summary>
             public FillMode n { get => options.Fill; set => options.Fill = value; }
 
             /// <summary>showDragFillSmartTag</summary>
-            public bool o { get => options.Option12; set => options.Option12 = value; }
+            public bool o { get => options.ShowDragFillSmartTag; set => options.ShowDragFillSmartTag = value; }
 
             /// <summary>scrollbarShowMax</summary>
-            public bool p { get => options.Option13; set => options.Option13 = value; }
+            public bool p { get => options.ScrollbarShowMax; set => options.ScrollbarShowMax = value; }
 
             /// <summary>scrollbarMaxAlign</summary>
-            public bool q { get => options.Option14; set => options.Option14 = value; }
+            public bool q { get => options.ScrollbarMaxAlign; set => options.ScrollbarMaxAlign = value; }
 
             /// <summary>cutCopyIndicatorVisible</summary>
-            public bool r { get => options.Option15; set => options.Option15 = value; }
+            public bool r { get => options.CutCopyIndicatorVisible; set => options.CutCopyIndicatorVisible = value; }
 
             /// <summary>cutCopyIndicatorBorderColor</summary>
             public string s { get => options.Color; set => options.Color = value; }
@@ -69,13 +69,13 @@ namespace GrapeCity.Documents.Excel
             public ResizeAxis t { get => options.Resize; set => options.Resize = value; }
 
             /// <summary>showDragDropTip</summary>
-            public bool u { get => options.Option16; set => options.Option16 = value; }
+            public bool u { get => options.ShowDragDropTip; set => options.ShowDragDropTip = value; }
 
             /// <summary>showDragFillTip</summary>
-            public bool v { get => options.Option17; set => options.Option17 = value; }
+            public bool v { get => options.ShowDragFillTip; set => options.ShowDragFillTip = value; }
 
             /// <summary>scrollIgnoreHidden</summary>
-            public bool w { get => options.Option18; set => options.Option18 = value; }
+            public bool w { get => options.ScrollIgnoreHidden; set => options.ScrollIgnoreHidden = value; }
 
             /// <summary>showScrollTip</summary>
             public GridlineAxis x { get => options.Gridlines; set => options.Gridlines = value; }
@@ -87,16 +87,16 @@ namespace GrapeCity.Documents.Excel
             public ViewType2 z { get => options.SecondViewType; set => options.SecondViewType = value; }
 
             /// <summary>useTouchLayout</summary>
-            public bool aa { get => options.Option19; set => options.Option19 = value; }
+            public bool aa { get => options.UseTouchLayout; set => options.UseTouchLayout = value; }
 
             /// <summary>hideSelection</summary>
-            public bool ab { get => options.Option20; set => options.Option20 = value; }
+            public bool ab { get => options.HideSelection; set => options.HideSelection = value; }
 
             /// <summary>allowUserEditFormula</summary>
-            public bool ac { get => options.Option21; set => options.Option21 = value; }
+            public bool ac { get => options.AllowUserEditFormula; set => options.AllowUserEditFormula = value; }
 
             /// <summary>enableFormulaTextbox</summary>
-            public bool ad { get => options.Option22; set => options.Option22 = value; }
+            public bool ad { get => options.EnableFormulaTextbox; set => options.EnableFormulaTextbox = value; }
 
             /// <summary>resizeZeroIndicator</summary>
             public CalculationMode2 ae { get => options.Calculation; set => options.Calculation = value; }
@@ -105,49 +105,49 @@ namespace GrapeCity.Documents.Excel
             public CopyScope af { get => options.Scope; set => options.Scope = value; }
 
             /// <summary>calcOnDemand</summary>
-            public bool ag { get => options.Option23; set => options.Option23 = value; }
+            public bool ag { get => options.CalcOnDemand; set => options.CalcOnDemand = value; }
 
             /// <summary>dynamicReferences</summary>
-            public bool ah { get => options.Option24; set => options.Option24 = value; }
+            public bool ah { get => options.DynamicReferences; set => options.DynamicReferences = value; }
 
             /// <summary>allowCopyPasteExcelStyle</summary>
-            public bool ai { get => options.Option25; set => options.Option25 = value; }
+            public bool ai { get => options.AllowCopyPasteExcelStyle; set => options.AllowCopyPasteExcelStyle = value; }
 
             /// <summary>allowExtendPasteRange</summary>
-            public bool aj { get => options.Option26; set => options.Option26 = value; }
+            public bool aj { get => options.AllowExtendPasteRange; set => options.AllowExtendPasteRange = value; }
 
             /// <summary>copyPasteHeaderOptions</summary>
             public HeaderMode ak { get => options.Headers; set => options.Headers = value; }
 
             /// <summary>allowUserDragMerge</summary>
-            public bool al { get => options.Option27; set => options.Option27 = value; }
+            public bool al { get => options.AllowUserDragMerge; set => options.AllowUserDragMerge = value; }
 
             /// <summary>scrollByPixel</summary>
-            public bool am { get => options.Option28; set => options.Option28 = value; }
+            public bool am { get => options.ScrollByPixel; set => options.ScrollByPixel = value; }
 
             /// <summary>scrollPixel</summary>
             public double an { get => options.Step; set => options.Step = value; }
 
             /// <summary>allowAutoCreateHyperlink</summary>
-            public bool ao { get => options.Option29; set => options.Option29 = value; }
+            public bool ao { get => options.AllowAutoCreateHyperlink; set => options.AllowAutoCreateHyperlink = value; }
 
             /// <summary>pasteSkipInvisibleRange</summary>
-            public bool ap { get => options.Option30; set => options.Option30 = value; }
+            public bool ap { get => options.PasteSkipInvisibleRange; set => options.PasteSkipInvisibleRange = value; }
 
             /// <summary>allowAutoExtendFilterRange</summary>
-            public bool aq { get => options.Option31; set => options.Option31 = value; }
+            public bool aq { get => options.AllowAutoExtendFilterRange; set => options.AllowAutoExtendFilterRange = value; }
 
             /// <summary>customList: the workbook's custom sort/fill lists</summary>
             public System.Collections.Generic.List<System.Collections.Generic.List<string>> ar { get => options.Lists; set => options.Lists = value; }
 
             /// <summary>saveChangesForSheet</summary>
-            public bool @as { get => options.Option32; set => options.Option32 = value; }
+            public bool @as { get => options.SaveChangesForSheet; set => options.SaveChangesForSheet = value; }
 
             /// <summary>sparklineExs: the extended sparkline type names</summary>
             public System.Collections.Generic.List<TextToken> at { get => options.Tokens; set => options.Tokens = value; }
 
             /// <summary>highlightInvalidData</summary>
-            public bool au { get => options.Option33; set => options.Option33 = value; }
+            public bool au { get => options.HighlightInvalidData; set => options.HighlightInvalidData = value; }
 
             /// <summary>backColor</summary>
             public ThemeColor2 av { get => options.FirstColor; set => options.FirstColor = value; }

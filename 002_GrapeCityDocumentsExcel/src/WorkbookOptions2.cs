@@ -15,49 +15,49 @@ namespace GrapeCity.Documents.Excel
 	{
 		public const string DefaultColor = "#217346";
 
-		public bool Option1;
+		public bool EnableAccessibility;
 
 		public int Count = 1;
 
-		public bool Option2 = true;
+		public bool FormulaFormatHint = true;
 
-		public bool Option3 = false;
+		public bool AllowDynamicArray = false;
 
-		public bool Option4 = false;
+		public bool AllowInvalidFormula = false;
 
-		public bool Option5 = true;
+		public bool AllowUserDragDrop = true;
 
-		public bool Option6 = true;
+		public bool AllowUserDragFill = true;
 
-		public bool Option7 = true;
+		public bool AllowUserZoom = true;
 
-		public bool Option8 = true;
+		public bool AllowUserResize = true;
 
-		public bool Option9 = true;
+		public bool AllowUndo = true;
 
-		public bool Option10 = true;
+		public bool AllowContextMenu = true;
 
-		public bool Option11 = true;
+		public bool AllowUserDeselect = true;
 
 		public FillMode Fill = FillMode.Auto;
 
-		public bool Option12 = true;
+		public bool ShowDragFillSmartTag = true;
 
-		public bool Option13 = true;
+		public bool ScrollbarShowMax = true;
 
-		public bool Option14 = false;
+		public bool ScrollbarMaxAlign = false;
 
-		public bool Option15 = true;
+		public bool CutCopyIndicatorVisible = true;
 
 		public string Color = "#217346";
 
 		public ResizeAxis Resize;
 
-		public bool Option16 = true;
+		public bool ShowDragDropTip = true;
 
-		public bool Option17 = true;
+		public bool ShowDragFillTip = true;
 
-		public bool Option18 = false;
+		public bool ScrollIgnoreHidden = false;
 
 		public GridlineAxis Gridlines;
 
@@ -65,45 +65,45 @@ namespace GrapeCity.Documents.Excel
 
 		public ViewType2 SecondViewType;
 
-		public bool Option19 = false;
+		public bool UseTouchLayout = false;
 
-		public bool Option20 = false;
+		public bool HideSelection = false;
 
-		public bool Option21 = true;
+		public bool AllowUserEditFormula = true;
 
-		public bool Option22 = true;
+		public bool EnableFormulaTextbox = true;
 
 		public CalculationMode2 Calculation = CalculationMode2.Enhanced;
 
 		public CopyScope Scope;
 
-		public bool Option23 = false;
+		public bool CalcOnDemand = false;
 
-		public bool Option24 = true;
+		public bool DynamicReferences = true;
 
-		public bool Option25 = true;
+		public bool AllowCopyPasteExcelStyle = true;
 
-		public bool Option26 = false;
+		public bool AllowExtendPasteRange = false;
 
 		public HeaderMode Headers = HeaderMode.AllHeaders;
 
-		public bool Option27;
+		public bool AllowUserDragMerge;
 
-		public bool Option28;
+		public bool ScrollByPixel;
 
 		public double Step = 5d;
 
-		public bool Option29 = true;
+		public bool AllowAutoCreateHyperlink = true;
 
-		public bool Option30 = false;
+		public bool PasteSkipInvisibleRange = false;
 
-		public bool Option31 = false;
+		public bool AllowAutoExtendFilterRange = false;
 
-		public bool Option32 = false;
+		public bool SaveChangesForSheet = false;
 
 		public List<TextToken>? Tokens = null;
 
-		public bool Option33 = false;
+		public bool HighlightInvalidData = false;
 
 		public List<List<string>>? Lists = new List<List<string>>();
 

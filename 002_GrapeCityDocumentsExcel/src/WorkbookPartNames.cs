@@ -11,28 +11,28 @@ namespace GrapeCity.Documents.Excel
         extension(ViewOptions3 properties)
         {
             /// <summary>date1904</summary>
-            public bool b { get => properties.Option1; set => properties.Option1 = value; }
+            public bool b { get => properties.Date1904; set => properties.Date1904 = value; }
 
             /// <summary>showObjects</summary>
             public ShapeSelection c { get => properties.Selection; set => properties.Selection = value; }
 
             /// <summary>showBorderUnselectedTables</summary>
-            public bool d { get => properties.Option2; set => properties.Option2 = value; }
+            public bool d { get => properties.ShowBorderUnselectedTables; set => properties.ShowBorderUnselectedTables = value; }
 
             /// <summary>filterPrivacy</summary>
-            public bool e { get => properties.Option3; set => properties.Option3 = value; }
+            public bool e { get => properties.FilterPrivacy; set => properties.FilterPrivacy = value; }
 
             /// <summary>promptedSolutions</summary>
-            public bool f { get => properties.Option4; set => properties.Option4 = value; }
+            public bool f { get => properties.PromptedSolutions; set => properties.PromptedSolutions = value; }
 
             /// <summary>showInkAnnotation</summary>
-            public bool g { get => properties.Option5; set => properties.Option5 = value; }
+            public bool g { get => properties.ShowInkAnnotation; set => properties.ShowInkAnnotation = value; }
 
             /// <summary>backupFile</summary>
-            public bool h { get => properties.Option6; set => properties.Option6 = value; }
+            public bool h { get => properties.BackupFile; set => properties.BackupFile = value; }
 
             /// <summary>saveExternalLinkValues</summary>
-            public bool i { get => properties.Option7; set => properties.Option7 = value; }
+            public bool i { get => properties.SaveExternalLinkValues; set => properties.SaveExternalLinkValues = value; }
 
             /// <summary>updateLinks</summary>
             public ResizeMode j { get => properties.Resize; set => properties.Resize = value; }
@@ -41,25 +41,25 @@ namespace GrapeCity.Documents.Excel
             public string k { get => properties.Setting; set => properties.Setting = value; }
 
             /// <summary>hidePivotFieldList</summary>
-            public bool l { get => properties.Option8; set => properties.Option8 = value; }
+            public bool l { get => properties.HidePivotFieldList; set => properties.HidePivotFieldList = value; }
 
             /// <summary>showPivotChartFilter</summary>
-            public bool m { get => properties.Option9; set => properties.Option9 = value; }
+            public bool m { get => properties.ShowPivotChartFilter; set => properties.ShowPivotChartFilter = value; }
 
             /// <summary>allowRefreshQuery</summary>
-            public bool n { get => properties.Option10; set => properties.Option10 = value; }
+            public bool n { get => properties.AllowRefreshQuery; set => properties.AllowRefreshQuery = value; }
 
             /// <summary>publishItems</summary>
-            public bool o { get => properties.Option11; set => properties.Option11 = value; }
+            public bool o { get => properties.PublishItems; set => properties.PublishItems = value; }
 
             /// <summary>checkCompatibility</summary>
-            public bool p { get => properties.Option12; set => properties.Option12 = value; }
+            public bool p { get => properties.CheckCompatibility; set => properties.CheckCompatibility = value; }
 
             /// <summary>autoCompressPictures</summary>
-            public bool q { get => properties.Option13; set => properties.Option13 = value; }
+            public bool q { get => properties.AutoCompressPictures; set => properties.AutoCompressPictures = value; }
 
             /// <summary>refreshAllConnections</summary>
-            public bool r { get => properties.Option14; set => properties.Option14 = value; }
+            public bool r { get => properties.RefreshAllConnections; set => properties.RefreshAllConnections = value; }
 
             /// <summary>defaultThemeVersion (-1 when not given)</summary>
             public int s { get => properties.Index; set => properties.Index = value; }
@@ -72,10 +72,10 @@ namespace GrapeCity.Documents.Excel
             public string noz { get => protection.LegacyHash; set => protection.LegacyHash = value; }
 
             /// <summary>lockStructure</summary>
-            public bool d { get => protection.Option1; set => protection.Option1 = value; }
+            public bool d { get => protection.LockStructure; set => protection.LockStructure = value; }
 
             /// <summary>lockWindows</summary>
-            public bool e { get => protection.Option2; set => protection.Option2 = value; }
+            public bool e { get => protection.LockWindows; set => protection.LockWindows = value; }
 
             /// <summary>workbookSpinCount</summary>
             public int f { get => protection.SpinCount; set => protection.SpinCount = value; }
@@ -87,7 +87,7 @@ namespace GrapeCity.Documents.Excel
             public string h { get => protection.SaltValue; set => protection.SaltValue = value; }
 
             /// <summary>whether a password (legacy or hashed) protects the workbook</summary>
-            public bool i { get => protection.Option3; set => protection.Option3 = value; }
+            public bool i { get => protection.HasPassword; set => protection.HasPassword = value; }
 
             /// <summary>workbookAlgorithmName</summary>
             public string j { get => protection.AlgorithmName; set => protection.AlgorithmName = value; }
