@@ -3451,7 +3451,7 @@ namespace GrapeCity.Documents.Excel
                             // registered once in the book.
                             if (!Sheet.Book.s.TryGetValue(refstr, out var refindex))
                             {
-                                refindex = Sheet.Styles.p + Sheet.Book.s.Count;
+                                refindex = Sheet.Styles.Count + Sheet.Book.s.Count;
                                 Sheet.Book.s.Add(refstr, refindex);
                             }
                             return System.Text.Encoding.UTF8.GetBytes(refindex.ToString());
@@ -3494,7 +3494,7 @@ namespace GrapeCity.Documents.Excel
                         if (val is string)
                         {
                             type = ValueFlags.Text;
-                            int textIndex = Sheet.Styles.k(val as string);
+                            int textIndex = Sheet.Styles.IndexOf(val as string);
                             if (textIndex >= 0)
                                 return textIndex;
                             asStr = true;

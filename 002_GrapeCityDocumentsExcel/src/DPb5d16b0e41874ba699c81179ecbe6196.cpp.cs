@@ -446,11 +446,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.Protection.Calculation.n;
+                return this.Protection.Calculation.ViewIndex;
             }
             set
             {
-                this.Protection.Calculation.n = value;
+                this.Protection.Calculation.ViewIndex = value;
             }
         }
 
@@ -4080,7 +4080,7 @@ namespace GrapeCity.Documents.Excel
         {
             StringTable strings = this.FormulaContext;
             HashSet<int> indexes = new HashSet<int>();
-            for (int i = 0; i < strings.p; i++)
+            for (int i = 0; i < strings.Count; i++)
             {
                 if (strings.e(i).Contains("{{"))
                 {

@@ -31,16 +31,16 @@ namespace GrapeCity.Documents.Excel
         internal PaddingParser b => _values;
 
         /// <summary>Gets the left margin.</summary>
-        public int Left => _values.e;
+        public int Left => _values.Left;
 
         /// <summary>Gets the right margin.</summary>
-        public int Right => _values.f;
+        public int Right => _values.Right;
 
         /// <summary>Gets the top margin.</summary>
-        public int Top => _values.g;
+        public int Top => _values.Top;
 
         /// <summary>Gets the bottom margin.</summary>
-        public int Bottom => _values.h;
+        public int Bottom => _values.Bottom;
 
         /// <summary>
         /// Reads a margin from its style text (one to four numbers, as <see cref="PaddingParser.Parse"/> reads them).

@@ -4,7 +4,7 @@ using System.Globalization;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// Four side lengths in pixels (e = left, f = right, g = top, h = bottom), read from and written
+    /// Four side lengths in pixels (Left, Right, Top, Bottom), read from and written
     /// to the style text of a cell padding or label margin: one to four numbers separated by spaces
     /// or commas, in the order top, right, bottom, left, where missing sides repeat the given ones
     /// (one number for all sides; two for top/bottom and left/right; three for top,
@@ -12,10 +12,10 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal class PaddingParser
     {
-        internal int e;
-        internal int f;
-        internal int g;
-        internal int h;
+        internal int Left;
+        internal int Right;
+        internal int Top;
+        internal int Bottom;
 
         public PaddingParser(int all)
             : this(all, all, all, all)
@@ -24,10 +24,10 @@ namespace GrapeCity.Documents.Excel
 
         public PaddingParser(int top, int right, int bottom, int left)
         {
-            g = top;
-            f = right;
-            h = bottom;
-            e = left;
+            Top = top;
+            Right = right;
+            Bottom = bottom;
+            Left = left;
         }
 
         /// <summary>
@@ -75,15 +75,15 @@ namespace GrapeCity.Documents.Excel
         public override string ToString()
         {
             CultureInfo c = CultureInfo.InvariantCulture;
-            if (g == h && e == f)
+            if (Top == Bottom && Left == Right)
             {
-                if (g == e)
-                    return g.ToString(c);
-                return g.ToString(c) + " " + e.ToString(c);
+                if (Top == Left)
+                    return Top.ToString(c);
+                return Top.ToString(c) + " " + Left.ToString(c);
             }
-            if (e == f)
-                return g.ToString(c) + " " + e.ToString(c) + " " + h.ToString(c);
-            return g.ToString(c) + " " + f.ToString(c) + " " + h.ToString(c) + " " + e.ToString(c);
+            if (Left == Right)
+                return Top.ToString(c) + " " + Left.ToString(c) + " " + Bottom.ToString(c);
+            return Top.ToString(c) + " " + Right.ToString(c) + " " + Bottom.ToString(c) + " " + Left.ToString(c);
         }
     }
 }

@@ -3768,37 +3768,37 @@ namespace GrapeCity.Documents.Excel
                 switch (reader.LocalName)
                 {
                     case "fld":
-                        pf.n = reader.ReadContentAsInt();
+                        pf.Field = reader.ReadContentAsInt();
                         break;
                     case "mpFld":
-                        pf.o = reader.ReadContentAsInt();
+                        pf.MemberPropertyField = reader.ReadContentAsInt();
                         break;
                     case "type":
-                        pf.p = (PivotFilterKind)Enum.Parse(typeof(PivotFilterKind), reader.ReadContentAsString(), true);
+                        pf.Kind = (PivotFilterKind)Enum.Parse(typeof(PivotFilterKind), reader.ReadContentAsString(), true);
                         break;
                     case "evalOrder":
-                        pf.q = reader.ReadContentAsInt();
+                        pf.EvalOrder = reader.ReadContentAsInt();
                         break;
                     case "id":
-                        pf.r = reader.ReadContentAsInt();
+                        pf.Id = reader.ReadContentAsInt();
                         break;
                     case "iMeasureHier":
-                        pf.s = reader.ReadContentAsInt();
+                        pf.MeasureHierarchy = reader.ReadContentAsInt();
                         break;
                     case "iMeasureFld":
-                        pf.t = reader.ReadContentAsInt();
+                        pf.MeasureField = reader.ReadContentAsInt();
                         break;
                     case "name":
-                        pf.u = reader.ReadContentAsString();
+                        pf.Name = reader.ReadContentAsString();
                         break;
                     case "description":
-                        pf.v = reader.ReadContentAsString();
+                        pf.Description = reader.ReadContentAsString();
                         break;
                     case "stringValue1":
-                        pf.w = reader.ReadContentAsString();
+                        pf.StringValue1 = reader.ReadContentAsString();
                         break;
                     case "stringValue2":
-                        pf.x = reader.ReadContentAsString();
+                        pf.StringValue2 = reader.ReadContentAsString();
                         break;
                 }
             }
@@ -3817,8 +3817,8 @@ namespace GrapeCity.Documents.Excel
                     switch (reader.LocalName)
                     {
                         case "autoFilter":
-                            pf.z = new AutoFilterColumn();
-                            AutoFilterReader.g(reader, pf.z);
+                            pf.AutoFilter = new AutoFilterColumn();
+                            AutoFilterReader.g(reader, pf.AutoFilter);
                             break;
                         case "extLst":
                             ReadFilterExtensions(reader, pf);
@@ -3836,7 +3836,7 @@ namespace GrapeCity.Documents.Excel
 
             // Also drops filters with no type attribute, assuming Unknown is the enum's default
             // value.
-            if (pf.p == PivotFilterKind.Unknown)
+            if (pf.Kind == PivotFilterKind.Unknown)
             {
                 return;
             }
@@ -3905,7 +3905,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (reader.LocalName == "useWholeDay")
                 {
-                    pf.y = reader.ReadContentAsBoolean();
+                    pf.WholeDays = reader.ReadContentAsBoolean();
                 }
             }
 

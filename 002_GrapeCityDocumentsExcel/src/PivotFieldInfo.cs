@@ -1,26 +1,26 @@
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// A filter of a pivot table (filter): the field it filters (n, fld), the member property field
-    /// (o, mpFld), its type (p), evaluation order (q), id (r), the measure hierarchy and field (s,
-    /// t), name (u), description (v), its two values (w, x), whether dates compare by whole days
-    /// (y) and the auto filter that holds its criteria (z). A negative index is absent (not
+    /// A filter of a pivot table (filter): the field it filters (Field, fld), the member property field
+    /// (MemberPropertyField, mpFld), its type (Kind), evaluation order (EvalOrder), id (Id), the measure hierarchy and field (MeasureHierarchy,
+    /// MeasureField), name (Name), description (Description), its two values (StringValue1, StringValue2), whether dates compare by whole days
+    /// (WholeDays) and the auto filter that holds its criteria (AutoFilter). A negative index is absent (not
     /// written, except iMeasureFld).
     /// </summary>
     internal class PivotFieldInfo
     {
-        public int n = -1;
-        public int o = -1;
-        public PivotFilterKind p = PivotFilterKind.Unknown;
-        public int q;
-        public int r = -1;
-        public int s = -1;
-        public int t = -1;
-        public string u;
-        public string v;
-        public string w;
-        public string x;
-        public bool y;
-        public AutoFilterColumn z;
+        public int Field = -1;
+        public int MemberPropertyField = -1;
+        public PivotFilterKind Kind = PivotFilterKind.Unknown;
+        public int EvalOrder;
+        public int Id = -1;
+        public int MeasureHierarchy = -1;
+        public int MeasureField = -1;
+        public string Name;
+        public string Description;
+        public string StringValue1;
+        public string StringValue2;
+        public bool WholeDays;
+        public AutoFilterColumn AutoFilter;
     }
 }

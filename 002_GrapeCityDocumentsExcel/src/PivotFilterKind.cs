@@ -127,7 +127,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The package name of a filter's kind (the type attribute).</summary>
         public static string GetTypeName(PivotFieldInfo filter)
         {
-            return GetTypeName(filter.p);
+            return GetTypeName(filter.Kind);
         }
 
         public static string GetTypeName(PivotFilterKind kind)
@@ -143,7 +143,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The type name the JSON document writes for the filter (the same as the package's).</summary>
         public static string k(PivotFieldInfo filter)
         {
-            return GetTypeName(filter.p);
+            return GetTypeName(filter.Kind);
         }
 
         /// <summary>
@@ -152,7 +152,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public static bool l(PivotFieldInfo filter)
         {
-            return IsValueFilter(filter.p);
+            return IsValueFilter(filter.Kind);
         }
 
         public static bool IsValueFilter(PivotFilterKind kind)

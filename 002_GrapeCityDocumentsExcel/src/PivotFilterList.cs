@@ -1,5 +1,5 @@
 // A value filter of a pivot field, as the layout engine sorts and cuts an axis by it (its data
-// field t and the auto filter z that holds its criteria), is the filter record itself: the other
+// field MeasureField and the auto filter AutoFilter that holds its criteria), is the filter record itself: the other
 // version's name for PivotFieldInfo.
 global using PivotGroup = GrapeCity.Documents.Excel.PivotFieldInfo;
 
@@ -86,11 +86,11 @@ namespace GrapeCity.Documents.Excel
         {
             if (replace)
             {
-                this.RemoveWhere(filter.n, FilterTypeNames.IsValueFilter(filter.p));
+                this.RemoveWhere(filter.Field, FilterTypeNames.IsValueFilter(filter.Kind));
             }
-            this.v(filter.n).lrl.Add(filter);
+            this.v(filter.Field).lrl.Add(filter);
             this.filters.Add(filter);
-            this.passing.Remove(filter.n);
+            this.passing.Remove(filter.Field);
         }
 
         /// <summary>
@@ -100,7 +100,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public void b(PivotFieldInfo filter, bool isTop, double amount)
         {
-            filter.z = PivotFilterCriteria.CreateColumn(filter.p, filter.w, filter.x, isTop, amount);
+            filter.AutoFilter = PivotFilterCriteria.CreateColumn(filter.Kind, filter.StringValue1, filter.StringValue2, isTop, amount);
             this.Add(filter, false);
         }
 
@@ -114,21 +114,21 @@ namespace GrapeCity.Documents.Excel
         {
             PivotFilterKind kind = (PivotFilterKind)type;
             PivotFieldInfo filter = new PivotFieldInfo();
-            filter.n = fieldIndex;
-            filter.p = kind;
-            filter.t = FilterTypeNames.IsValueFilter(kind) ? dataField : -1;
-            filter.u = name;
-            filter.v = description;
-            filter.w = value1 == null ? null : Convert.ToString(value1, System.Globalization.CultureInfo.InvariantCulture);
-            filter.x = value2 == null ? null : Convert.ToString(value2, System.Globalization.CultureInfo.InvariantCulture);
-            filter.y = wholeDay;
-            filter.r = this.NextId();
+            filter.Field = fieldIndex;
+            filter.Kind = kind;
+            filter.MeasureField = FilterTypeNames.IsValueFilter(kind) ? dataField : -1;
+            filter.Name = name;
+            filter.Description = description;
+            filter.StringValue1 = value1 == null ? null : Convert.ToString(value1, System.Globalization.CultureInfo.InvariantCulture);
+            filter.StringValue2 = value2 == null ? null : Convert.ToString(value2, System.Globalization.CultureInfo.InvariantCulture);
+            filter.WholeDays = wholeDay;
+            filter.Id = this.NextId();
             double amount = 0;
             if (value1 != null && (kind == PivotFilterKind.Count || kind == PivotFilterKind.Percent || kind == PivotFilterKind.Sum))
             {
                 amount = Convert.ToDouble(value1, System.Globalization.CultureInfo.InvariantCulture);
             }
-            filter.z = PivotFilterCriteria.CreateColumn(kind, filter.w, filter.x, isTop, amount);
+            filter.AutoFilter = PivotFilterCriteria.CreateColumn(kind, filter.StringValue1, filter.StringValue2, isTop, amount);
             this.Add(filter, true);
             return filter;
         }
@@ -217,7 +217,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 foreach (PivotFieldInfo filter in set.lrl)
                 {
-                    if (FilterTypeNames.IsValueFilter(filter.p) && filter.z != null)
+                    if (FilterTypeNames.IsValueFilter(filter.Kind) && filter.AutoFilter != null)
                     {
                         result.Add(fieldIndex, filter);
                         break;
@@ -271,7 +271,7 @@ namespace GrapeCity.Documents.Excel
             for (int index = set.lrl.Count - 1; index >= 0; index--)
             {
                 PivotFieldInfo filter = set.lrl[index];
-                if (FilterTypeNames.IsValueFilter(filter.p) == valueFilters)
+                if (FilterTypeNames.IsValueFilter(filter.Kind) == valueFilters)
                 {
                     set.lrl.RemoveAt(index);
                     this.filters.Remove(filter);
@@ -285,7 +285,7 @@ namespace GrapeCity.Documents.Excel
             int id = 0;
             foreach (PivotFieldInfo filter in this.filters)
             {
-                id = Math.Max(id, filter.r + 1);
+                id = Math.Max(id, filter.Id + 1);
             }
             return id;
         }
@@ -317,11 +317,11 @@ namespace GrapeCity.Documents.Excel
             bool any = false;
             foreach (PivotFieldInfo filter in set.lrl)
             {
-                if (FilterTypeNames.IsValueFilter(filter.p) || filter.z == null)
+                if (FilterTypeNames.IsValueFilter(filter.Kind) || filter.AutoFilter == null)
                 {
                     continue;
                 }
-                foreach (FilterColumn column in filter.z.Items)
+                foreach (FilterColumn column in filter.AutoFilter.Items)
                 {
                     if (column.Filter != null)
                     {

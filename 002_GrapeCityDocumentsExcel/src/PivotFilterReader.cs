@@ -53,58 +53,58 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (propertyName == "fld")
 				{
-					this.PivotTable.n = reader.aad();
+					this.PivotTable.Field = reader.aad();
 					return;
 				}
 				if (propertyName == "mpFld")
 				{
-					this.PivotTable.o = reader.aad();
+					this.PivotTable.MemberPropertyField = reader.aad();
 					return;
 				}
 				if (propertyName == "type")
 				{
 					// Parsing is case-insensitive, and an unknown name throws ArgumentException.
-					this.PivotTable.p = (PivotFilterKind)Enum.Parse(typeof(PivotFilterKind), reader.aaf(), true);
+					this.PivotTable.Kind = (PivotFilterKind)Enum.Parse(typeof(PivotFilterKind), reader.aaf(), true);
 					return;
 				}
 				if (propertyName == "evalOrder")
 				{
-					this.PivotTable.q = reader.aad();
+					this.PivotTable.EvalOrder = reader.aad();
 					return;
 				}
 				if (propertyName == "id")
 				{
-					this.PivotTable.r = reader.aad();
+					this.PivotTable.Id = reader.aad();
 					return;
 				}
 				if (propertyName == "iMeasureHier")
 				{
-					this.PivotTable.s = reader.aad();
+					this.PivotTable.MeasureHierarchy = reader.aad();
 					return;
 				}
 				if (propertyName == "iMeasureFld")
 				{
-					this.PivotTable.t = reader.aad();
+					this.PivotTable.MeasureField = reader.aad();
 					return;
 				}
 				if (propertyName == "name")
 				{
-					this.PivotTable.u = reader.aaf();
+					this.PivotTable.Name = reader.aaf();
 					return;
 				}
 				if (propertyName == "description")
 				{
-					this.PivotTable.v = reader.aaf();
+					this.PivotTable.Description = reader.aaf();
 					return;
 				}
 				if (propertyName == "stringValue1")
 				{
-					this.PivotTable.w = reader.aaf();
+					this.PivotTable.StringValue1 = reader.aaf();
 					return;
 				}
 				if (propertyName == "stringValue2")
 				{
-					this.PivotTable.x = reader.aaf();
+					this.PivotTable.StringValue2 = reader.aaf();
 				}
 			}
 		}
@@ -113,13 +113,13 @@ namespace GrapeCity.Documents.Excel
 		{
 			// Filters of kind Unknown are not added, and the state is not reset, so the next
 			// filter reuses this object.
-			if (this.PivotTable.p == PivotFilterKind.Unknown)
+			if (this.PivotTable.Kind == PivotFilterKind.Unknown)
 			{
 				return;
 			}
 			// The useWholeDay flag is copied from the extension reader. That reader is shared, so
 			// a value can carry over into the next filter.
-			this.PivotTable.y = this.extLstReader.PivotTable;
+			this.PivotTable.WholeDays = this.extLstReader.PivotTable;
 			base.PivotTable.Renderer.Add(this.PivotTable, false);
 			this.ResetFilter();
 			base.Apply();
@@ -130,10 +130,10 @@ namespace GrapeCity.Documents.Excel
 			// A fresh filter and auto-filter column are made, and the child list is rebuilt so
 			// later filters do not write into one already added.
 			this.PivotTable = new PivotFieldInfo();
-			this.PivotTable.z = new AutoFilterColumn();
+			this.PivotTable.AutoFilter = new AutoFilterColumn();
 			// A one-cell placeholder range, so the auto-filter reader has something to apply to.
-			this.PivotTable.z.Range = new CellRange5(0, 0, 1, 1);
-			AutoFilterReader autoFilterReader = new AutoFilterReader(this.PivotTable.z);
+			this.PivotTable.AutoFilter.Range = new CellRange5(0, 0, 1, 1);
+			AutoFilterReader autoFilterReader = new AutoFilterReader(this.PivotTable.AutoFilter);
 			autoFilterReader.c = 6;
 			this.SetChildDepths(autoFilterReader);
 			this.f.Clear();

@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				if (this.filter.t < 0)
+				if (this.filter.MeasureField < 0)
 				{
 					return null;
 				}
@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					list.Add(new PivotFieldSlot(this.FindField(current), current));
 				}
-				return new PivotFieldCollection(list, true)[this.filter.t];
+				return new PivotFieldCollection(list, true)[this.filter.MeasureField];
 			}
 		}
 
@@ -55,7 +55,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return this.filter.v;
+				return this.filter.Description;
 			}
 		}
 
@@ -63,7 +63,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return (PivotFilterType)this.filter.p;
+				return (PivotFilterType)this.filter.Kind;
 			}
 		}
 
@@ -71,7 +71,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return this.filter.u;
+				return this.filter.Name;
 			}
 		}
 
@@ -91,7 +91,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					list.Add(new PivotFieldSlot(this.pivotTable, this.pivotTable.colAxis.Contains(-2) ? PivotFieldOrientation.ColumnField : PivotFieldOrientation.RowField));
 				}
-				return new PivotFieldCollection(list, false)[this.filter.n];
+				return new PivotFieldCollection(list, false)[this.filter.Field];
 			}
 		}
 
@@ -99,7 +99,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return this.filter.w;
+				return this.filter.StringValue1;
 			}
 		}
 
@@ -107,7 +107,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return this.filter.x;
+				return this.filter.StringValue2;
 			}
 		}
 
@@ -115,11 +115,11 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return this.filter.y;
+				return this.filter.WholeDays;
 			}
 			set
 			{
-				this.filter.y = value;
+				this.filter.WholeDays = value;
 			}
 		}
 

@@ -3262,7 +3262,7 @@ namespace GrapeCity.Documents.Excel
 			foreach (PivotCellNode node in nodes)
 			{
 				object value;
-				int dataIndex = group.t;
+				int dataIndex = group.MeasureField;
 				ConsolidationFunction function = DataFields[dataIndex].r;
 				if (PivotCache.Fields[DataFields[dataIndex].h].HasName)
 				{
@@ -3282,7 +3282,7 @@ namespace GrapeCity.Documents.Excel
 			ValueGrouper grouper = new ValueGrouper(model, values);
 			IndexRange range = default(IndexRange);
 			range.Set(0, nodes.Count);
-			System.Collections.Generic.IEnumerable<IndexSpan> ranges = group.z.ApplyToRange(grouper, new IndexSpan(range.Start, range.End));
+			System.Collections.Generic.IEnumerable<IndexSpan> ranges = group.AutoFilter.ApplyToRange(grouper, new IndexSpan(range.Start, range.End));
 			System.Collections.Generic.List<PivotCellNode> original = new System.Collections.Generic.List<PivotCellNode>(nodes);
 			nodes.Clear();
 			foreach (IndexSpan part in ranges)

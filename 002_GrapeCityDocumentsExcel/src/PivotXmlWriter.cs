@@ -3789,64 +3789,64 @@ namespace GrapeCity.Documents.Excel
                 {
                     xmlWriter.WriteStartElement("filter");
 
-                    if (pivotFilter.n >= 0)
+                    if (pivotFilter.Field >= 0)
                     {
-                        xmlWriter.WriteAttributeString("fld", pivotFilter.n.ToString(FormatContext.Invariant));
+                        xmlWriter.WriteAttributeString("fld", pivotFilter.Field.ToString(FormatContext.Invariant));
                     }
 
-                    if (pivotFilter.o >= 0)
+                    if (pivotFilter.MemberPropertyField >= 0)
                     {
-                        xmlWriter.WriteAttributeString("mpFld", pivotFilter.o.ToString(FormatContext.Invariant));
+                        xmlWriter.WriteAttributeString("mpFld", pivotFilter.MemberPropertyField.ToString(FormatContext.Invariant));
                     }
 
                     xmlWriter.WriteAttributeString("type", FilterTypeNames.GetTypeName(pivotFilter));
 
-                    if (pivotFilter.q > 0)
+                    if (pivotFilter.EvalOrder > 0)
                     {
-                        xmlWriter.WriteAttributeString("evalOrder", pivotFilter.q.ToString(FormatContext.Invariant));
+                        xmlWriter.WriteAttributeString("evalOrder", pivotFilter.EvalOrder.ToString(FormatContext.Invariant));
                     }
 
-                    if (pivotFilter.r >= 0)
+                    if (pivotFilter.Id >= 0)
                     {
-                        xmlWriter.WriteAttributeString("id", pivotFilter.r.ToString(FormatContext.Invariant));
+                        xmlWriter.WriteAttributeString("id", pivotFilter.Id.ToString(FormatContext.Invariant));
                     }
 
-                    if (pivotFilter.s >= 0)
+                    if (pivotFilter.MeasureHierarchy >= 0)
                     {
-                        xmlWriter.WriteAttributeString("iMeasureHier", pivotFilter.s.ToString(FormatContext.Invariant));
+                        xmlWriter.WriteAttributeString("iMeasureHier", pivotFilter.MeasureHierarchy.ToString(FormatContext.Invariant));
                     }
 
-                    if (pivotFilter.t >= 0)
+                    if (pivotFilter.MeasureField >= 0)
                     {
-                        xmlWriter.WriteAttributeString("iMeasureFld", pivotFilter.t.ToString(FormatContext.Invariant));
+                        xmlWriter.WriteAttributeString("iMeasureFld", pivotFilter.MeasureField.ToString(FormatContext.Invariant));
                     }
 
-                    if (pivotFilter.u != null)
+                    if (pivotFilter.Name != null)
                     {
-                        xmlWriter.WriteAttributeString("name", pivotFilter.u);
+                        xmlWriter.WriteAttributeString("name", pivotFilter.Name);
                     }
 
-                    if (pivotFilter.v != null)
+                    if (pivotFilter.Description != null)
                     {
-                        xmlWriter.WriteAttributeString("description", pivotFilter.v);
+                        xmlWriter.WriteAttributeString("description", pivotFilter.Description);
                     }
 
-                    if (pivotFilter.w != null)
+                    if (pivotFilter.StringValue1 != null)
                     {
-                        xmlWriter.WriteAttributeString("stringValue1", pivotFilter.w);
+                        xmlWriter.WriteAttributeString("stringValue1", pivotFilter.StringValue1);
                     }
 
-                    if (pivotFilter.x != null)
+                    if (pivotFilter.StringValue2 != null)
                     {
-                        xmlWriter.WriteAttributeString("stringValue2", pivotFilter.x);
+                        xmlWriter.WriteAttributeString("stringValue2", pivotFilter.StringValue2);
                     }
 
-                    if (pivotFilter.z != null)
+                    if (pivotFilter.AutoFilter != null)
                     {
-                        TableStylesWriter.WriteAutoFilter(xmlWriter, pivotFilter.z, null);
+                        TableStylesWriter.WriteAutoFilter(xmlWriter, pivotFilter.AutoFilter, null);
                     }
 
-                    if (pivotFilter.y)
+                    if (pivotFilter.WholeDays)
                     {
                         WriteUseWholeDayExtLst(xmlWriter);
                     }

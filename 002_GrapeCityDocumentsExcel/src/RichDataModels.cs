@@ -43,18 +43,18 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
-    /// One array of the rich data arrays part (the a element): a = its rows (r), b = its columns
-    /// (c), c = its values in row order. An array read without r or c has one row or column.
+    /// One array of the rich data arrays part (the a element): Rows = its rows (r), Columns = its columns
+    /// (c), Values = its values in row order. An array read without r or c has one row or column.
     /// </summary>
     internal class RichArrayDescriptor
     {
-        public int a = 1;
-        public int b = 1;
-        public List<RichArrayItem> c;
+        public int Rows = 1;
+        public int Columns = 1;
+        public List<RichArrayItem> Values;
 
         public RichArrayDescriptor()
         {
-            c = new List<RichArrayItem>();
+            Values = new List<RichArrayItem>();
         }
 
         /// <summary>
@@ -62,9 +62,9 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public RichArrayDescriptor(int count)
         {
-            a = 1;
-            b = count;
-            c = new List<RichArrayItem>(count);
+            Rows = 1;
+            Columns = count;
+            Values = new List<RichArrayItem>(count);
         }
     }
 
@@ -113,52 +113,52 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
-    /// A rich value type (structure) of the rich value types part: e = its name, d = whether it is
-    /// a property bag type, f = its properties in value order.
+    /// A rich value type (structure) of the rich value types part: Name = its name, IsPropertyBag = whether it is
+    /// a property bag type, Properties = its properties in value order.
     /// </summary>
     internal class DescriptorDefinition
     {
-        public string e;
-        public bool d;
-        public List<CustomProperty2> f = new List<CustomProperty2>();
+        public string Name;
+        public bool IsPropertyBag;
+        public List<CustomProperty2> Properties = new List<CustomProperty2>();
 
         public DescriptorDefinition(string name)
         {
-            e = name;
+            Name = name;
         }
     }
 
     /// <summary>
-    /// A rich value record of the rich data part (a linked entity, a property bag, ...): d = its
-    /// type (the DescriptorDefinition it was made from, whose e names it, e.g.
-    /// "_linkedentity2core"), e = its label, f = its property values keyed by the type's properties.
+    /// A rich value record of the rich data part (a linked entity, a property bag, ...): Descriptor = its
+    /// type (the DescriptorDefinition it was made from, whose Name names it, e.g.
+    /// "_linkedentity2core"), Label = its label, Values = its property values keyed by the type's properties.
     /// </summary>
     internal class RichValueRecord
     {
-        public DescriptorDefinition d;
-        public string e;
-        public Dictionary<CustomProperty2, object> f = new Dictionary<CustomProperty2, object>();
+        public DescriptorDefinition Descriptor;
+        public string Label;
+        public Dictionary<CustomProperty2, object> Values = new Dictionary<CustomProperty2, object>();
 
         public RichValueRecord(DescriptorDefinition descriptor)
         {
-            d = descriptor;
+            Descriptor = descriptor;
         }
 
         /// <summary>The property of the type named name and its value; false when the type has no such property.</summary>
-        public bool b(string name, out CustomProperty2 property, out object value)
+        public bool TryGetProperty(string name, out CustomProperty2 property, out object value)
         {
             property = null;
             value = null;
-            if (d == null)
+            if (Descriptor == null)
             {
                 return false;
             }
-            foreach (CustomProperty2 candidate in d.f)
+            foreach (CustomProperty2 candidate in Descriptor.Properties)
             {
                 if (string.Equals(candidate.d, name, System.StringComparison.Ordinal))
                 {
                     property = candidate;
-                    f.TryGetValue(candidate, out value);
+                    Values.TryGetValue(candidate, out value);
                     return true;
                 }
             }
@@ -183,7 +183,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// A deep copy: the same name, with each key cloned.
         /// </summary>
-        public MetadataExtension a()
+        public MetadataExtension Clone()
         {
             List<MetadataEntry> copy = new List<MetadataEntry>(entries.Count);
             foreach (MetadataEntry entry in entries)

@@ -34,10 +34,10 @@ namespace GrapeCity.Documents.Excel
         internal int GetEntityIndex(RichValueRecord value)
         {
             // A value without a descriptor writes nothing and yields -1.
-            if (value == null || value.d == null) return -1;
+            if (value == null || value.Descriptor == null) return -1;
 
             int index;
-            if (string.Equals("_linkedentity2core", value.d.e))
+            if (string.Equals("_linkedentity2core", value.Descriptor.Name))
             {
                 // The core block is appended first, so the returned index is the core block's.
                 // Regular blocks for queued values are appended after it. The queue is drained
@@ -45,7 +45,7 @@ namespace GrapeCity.Documents.Excel
                 index = GetLinkedEntity2CoreValueIndex(value);
                 ProcessQueue();
             }
-            else if (string.Equals("_linkedentitycore", value.d.e))
+            else if (string.Equals("_linkedentitycore", value.Descriptor.Name))
             {
                 // The full block is written first, then a wrapper whose one "%cvi" property holds
                 // that block's index. The wrapper index is returned, and a new wrapper is appended
@@ -75,16 +75,16 @@ namespace GrapeCity.Documents.Excel
             // their own entries to Cells. The index is taken afterwards, so nested blocks end up
             // before their parent.
             var props = new List<string>();
-            foreach (CustomProperty2 prop in value.d.f)
+            foreach (CustomProperty2 prop in value.Descriptor.Properties)
             {
                 // A property missing from value.f leaves v null. Core kinds then write an empty
                 // string, and nested kinds write -1.
-                value.f.TryGetValue(prop, out var v);
+                value.Values.TryGetValue(prop, out var v);
                 props.Add(GetProperty(prop.e, v));
             }
 
-            var metadataValueBlock = new CellRecord(EnsureType(GetType(value.d), visualValuePart.job));
-            metadataValueBlock.Label = value.e;
+            var metadataValueBlock = new CellRecord(EnsureType(GetType(value.Descriptor), visualValuePart.job));
+            metadataValueBlock.Label = value.Label;
             foreach (var prop in props)
             {
                 metadataValueBlock.Values.Add(prop);
@@ -112,15 +112,15 @@ namespace GrapeCity.Documents.Excel
             if (visualValuePart.PropertyBagRefs == null) visualValuePart.PropertyBagRefs = new List<StringListRecord>();
 
             var props = new List<string>();
-            foreach (CustomProperty2 prop in value.d.f)
+            foreach (CustomProperty2 prop in value.Descriptor.Properties)
             {
-                value.f.TryGetValue(prop, out var v);
+                value.Values.TryGetValue(prop, out var v);
                 props.Add(GetProperty(prop.e, v));
             }
 
             // Property bag types are registered in ReferenceTypes, not in the job list used for
             // cell blocks.
-            var propertyBag = new StringListRecord(EnsureType(GetType(value.d), visualValuePart.ReferenceTypes));
+            var propertyBag = new StringListRecord(EnsureType(GetType(value.Descriptor), visualValuePart.ReferenceTypes));
             foreach (var prop in props)
             {
                 propertyBag.Strings.Add(prop);
@@ -155,7 +155,7 @@ namespace GrapeCity.Documents.Excel
             var rvData = new RichArrayDescriptor(rvArray.Count);
             foreach (var value in values)
             {
-                rvData.c.Add(value);
+                rvData.Values.Add(value);
             }
 
             index = visualValuePart.RichValues.Count;
@@ -329,7 +329,7 @@ namespace GrapeCity.Documents.Excel
         private int GetMetadataValueIndex(RichValueRecord value)
         {
             if (value == null) return -1;
-            if (value.d != null && string.Equals("_linkedentity2core", value.d.e))
+            if (value.Descriptor != null && string.Equals("_linkedentity2core", value.Descriptor.Name))
             {
                 return GetLinkedEntity2CoreValueIndex(value);
             }
@@ -349,7 +349,7 @@ namespace GrapeCity.Documents.Excel
             var richValue = value as RichValueRecord;
             if (richValue != null)
             {
-                if (richValue.d != null && richValue.d.d)
+                if (richValue.Descriptor != null && richValue.Descriptor.IsPropertyBag)
                 {
                     return "spb";
                 }
@@ -361,7 +361,7 @@ namespace GrapeCity.Documents.Excel
         
         private static object GetPropertyValue(RichValueRecord value, string propertyName)
         {
-            if (value != null && value.b(propertyName, out _, out var v))
+            if (value != null && value.TryGetProperty(propertyName, out _, out var v))
             {
                 return v;
             }
@@ -400,10 +400,10 @@ namespace GrapeCity.Documents.Excel
         private static ValueDescriptor GetType(DescriptorDefinition type)
         {
             // Type name
-            var t = new ValueDescriptor(type.e);
+            var t = new ValueDescriptor(type.Name);
 
             // Property names and types
-            foreach (CustomProperty2 prop in type.f)
+            foreach (CustomProperty2 prop in type.Properties)
             {
                 t.Properties.Add(new PropertyDescriptor(prop.d, GetType(prop.e)));
             }

@@ -88,8 +88,8 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public int Add(List<RichTextRun> runs)
         {
-            int index = Table.p;
-            Table.h(index, null);
+            int index = Table.Count;
+            Table.SetAt(index, null);
             Set(index, runs);
             return index;
         }

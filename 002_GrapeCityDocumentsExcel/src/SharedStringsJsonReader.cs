@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Excel
 
         public override void Read(Stream stream)
         {
-            this.strings.a();
+            this.strings.BeginLoad();
             JArray items;
             using (JsonTextReader reader = new JsonTextReader(new StreamReader(stream)))
             {
@@ -39,16 +39,16 @@ namespace GrapeCity.Documents.Excel
             {
                 if (item is JObject rich)
                 {
-                    this.strings.h(index, null);
+                    this.strings.SetAt(index, null);
                     this.richRuns.Add(index, ReadRuns(rich["richText"] as JArray));
                 }
                 else
                 {
-                    this.strings.h(index, item.Type == JTokenType.Null ? null : (string)item);
+                    this.strings.SetAt(index, item.Type == JTokenType.Null ? null : (string)item);
                 }
                 index++;
             }
-            this.strings.m();
+            this.strings.EndLoad();
         }
 
         private static List<RichTextRun> ReadRuns(JArray items)

@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		internal static void LoadSharedStrings(IPackage package, StringTable strings, RichRunMap richRuns, PhoneticMap phonetics)
 		{
-			strings.a();
+			strings.BeginLoad();
 			int num = 0;
 			IPackageEntry entry = package.GetEntry("xl/sharedStrings.xml");
 			// The lower-case name is a fallback for packages that name the part that way; with
@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			if (entry == null)
 			{
-				strings.m();
+				strings.EndLoad();
 				return;
 			}
 			using (XmlReader xmlReader = XmlReader.Create(entry.Open()))
@@ -92,7 +92,7 @@ namespace GrapeCity.Documents.Excel
 					// go only into the maps, keyed by the same index.
 					if (list.Count <= 0 && list2 == null && properties == null)
 					{
-						strings.h(num, text);
+						strings.SetAt(num, text);
 					}
 					else
 					{
@@ -113,7 +113,7 @@ namespace GrapeCity.Documents.Excel
 					num++;
 				}
 			}
-			strings.m();
+			strings.EndLoad();
 		}
 
 		public static FontRun ReadRichTextRun(XmlReader reader)

@@ -589,35 +589,35 @@ namespace GrapeCity.Documents.Excel
                     case "fld":
                         // abr().Value throws InvalidOperationException when abr returns a nullable
                         // with no value. This applies to every integer property in this object.
-                        filter.n = reader.abr().Value;
+                        filter.Field = reader.abr().Value;
                         break;
 
                     case "mpFld":
-                        filter.o = reader.abr().Value;
+                        filter.MemberPropertyField = reader.abr().Value;
                         break;
 
                     case "evalOrder":
-                        filter.q = reader.abr().Value;
+                        filter.EvalOrder = reader.abr().Value;
                         break;
 
                     case "id":
-                        filter.r = reader.abr().Value;
+                        filter.Id = reader.abr().Value;
                         break;
 
                     case "iMeasureHier":
-                        filter.s = reader.abr().Value;
+                        filter.MeasureHierarchy = reader.abr().Value;
                         break;
 
                     case "iMeasureFld":
-                        filter.t = reader.abr().Value;
+                        filter.MeasureField = reader.abr().Value;
                         break;
 
                     case "name":
-                        filter.u = reader.abs();
+                        filter.Name = reader.abs();
                         break;
 
                     case "description":
-                        filter.v = reader.abs();
+                        filter.Description = reader.abs();
                         break;
 
                     case "operator":
@@ -640,7 +640,7 @@ namespace GrapeCity.Documents.Excel
             // A condition type below 2, including an absent one (-1), forces filter.t to -1
             // whatever "iMeasureFld" held.
             if (conditionType < 2)
-                filter.t = -1;
+                filter.MeasureField = -1;
 
             // Called even when "autoFilter" was missing. batches is then empty, so only the filter
             // kind is set.
@@ -657,7 +657,7 @@ namespace GrapeCity.Documents.Excel
             // For Unknown, filter.p keeps its default and Renderer.b is not called.
             if (filterType == PivotFilterKind.Unknown)
                 return;
-            filter.p = filterType;
+            filter.Kind = filterType;
             // With zero batches, or more than one, processing stops after filter.p is set, and
             // Renderer.b is not called. The same holds for a row count other than one.
             if (batches == null || batches.Count != 1)
@@ -690,8 +690,8 @@ namespace GrapeCity.Documents.Excel
 
             // An absent operand stays null. A present one is stored as its ToString text, so
             // numbers are formatted with the current culture.
-            filter.w = firstValue?.ToString();
-            filter.x = secondValue?.ToString();
+            filter.StringValue1 = firstValue?.ToString();
+            filter.StringValue2 = secondValue?.ToString();
 
             table.Renderer.b(filter, typeFlag, expected);
         }

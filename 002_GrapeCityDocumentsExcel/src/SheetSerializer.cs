@@ -1259,46 +1259,46 @@ writer.WriteEndArray();
 private void WritePivotFilter(PivotFieldInfo filter, JsonWriter2 writer)
 {
 writer.WriteStartObject();
-if (filter.n >= 0)
+if (filter.Field >= 0)
 {
-writer.WriteProperty("fld", filter.n);
+writer.WriteProperty("fld", filter.Field);
 }
-if (filter.o >= 0)
+if (filter.MemberPropertyField >= 0)
 {
-writer.WriteProperty("mpFld", filter.o);
+writer.WriteProperty("mpFld", filter.MemberPropertyField);
 }
-writer.WriteProperty("evalOrder", filter.q);
-if (filter.r >= 0)
+writer.WriteProperty("evalOrder", filter.EvalOrder);
+if (filter.Id >= 0)
 {
-writer.WriteProperty("id", filter.r);
+writer.WriteProperty("id", filter.Id);
 }
-if (filter.s >= 0)
+if (filter.MeasureHierarchy >= 0)
 {
-writer.WriteProperty("iMeasureHier", filter.s);
+writer.WriteProperty("iMeasureHier", filter.MeasureHierarchy);
 }
-writer.WriteProperty("iMeasureFld", filter.t);
-if (filter.u != null)
+writer.WriteProperty("iMeasureFld", filter.MeasureField);
+if (filter.Name != null)
 {
-writer.WriteProperty("name", filter.u);
+writer.WriteProperty("name", filter.Name);
 }
-if (filter.v != null)
+if (filter.Description != null)
 {
-writer.WriteProperty("description", filter.v);
+writer.WriteProperty("description", filter.Description);
 }
-if (filter.w != null)
+if (filter.StringValue1 != null)
 {
-writer.WriteProperty("stringValue1", filter.w);
+writer.WriteProperty("stringValue1", filter.StringValue1);
 }
-if (filter.x != null)
+if (filter.StringValue2 != null)
 {
-writer.WriteProperty("stringValue2", filter.x);
+writer.WriteProperty("stringValue2", filter.StringValue2);
 }
 // The filter kind maps to a condition type and an operator; the same pair is repeated inside
 // autoFilter.
-Tuple<int, int> typeCodes = FilterTypeNames.f(filter.p);
+Tuple<int, int> typeCodes = FilterTypeNames.f(filter.Kind);
 writer.WriteProperty("conType", typeCodes.Item1);
 writer.WriteProperty("operator", typeCodes.Item2);
-if (filter.z != null)
+if (filter.AutoFilter != null)
 {
 SheetSerializer.WriteAutoFilter(filter, writer, typeCodes);
 }
@@ -1332,12 +1332,12 @@ writer.WriteProperty("conType", typeCodes.Item1);
 writer.WriteProperty("compareType", typeCodes.Item2);
 // For Count, Sum and Percent, a single Top10 filter is written as direction (1 for top, -1 for
 // bottom) and amount. With zero or several filters, the condition has no type or expected value.
-if (filter.p == PivotFilterKind.Count || filter.p == PivotFilterKind.Sum || filter.p == PivotFilterKind.Percent)
+if (filter.Kind == PivotFilterKind.Count || filter.Kind == PivotFilterKind.Sum || filter.Kind == PivotFilterKind.Percent)
 {
-if (filter.z.Items != null && filter.z.Items.Count == 1)
+if (filter.AutoFilter.Items != null && filter.AutoFilter.Items.Count == 1)
 {
 // This cast assumes the sole item is a Top10Filter; any other type yields null here.
-Top10Filter top10 = filter.z.Items[0].Filter as Top10Filter;
+Top10Filter top10 = filter.AutoFilter.Items[0].Filter as Top10Filter;
 int value = (top10.IsTop ? 1 : -1);
 writer.WriteProperty("type", value);
 writer.WriteProperty("expected", top10.Amount);
@@ -1346,23 +1346,23 @@ writer.WriteProperty("expected", top10.Amount);
 else
 {
 // For other kinds, the string values become item1 and item2, each written only when present.
-if (filter.w != null)
+if (filter.StringValue1 != null)
 {
 writer.WritePropertyName("item1");
 writer.WriteStartObject();
-if (filter.w != null)
+if (filter.StringValue1 != null)
 {
-writer.WriteProperty("expected", filter.w);
+writer.WriteProperty("expected", filter.StringValue1);
 }
 writer.WriteEndObject();
 }
-if (filter.x != null)
+if (filter.StringValue2 != null)
 {
 writer.WritePropertyName("item2");
 writer.WriteStartObject();
-if (filter.x != null)
+if (filter.StringValue2 != null)
 {
-writer.WriteProperty("expected", filter.x);
+writer.WriteProperty("expected", filter.StringValue2);
 }
 writer.WriteEndObject();
 }

@@ -210,14 +210,14 @@ namespace GrapeCity.Documents.Excel
         {
           if (this.Settings != null)
           {
-            this.Settings.ShowNoData = fieldInfo.y;
-            this.Settings.SortOrder = fieldInfo.r;
-            this.Settings.Caption = fieldInfo.u;
-            this.Settings.Header = fieldInfo.v;
+            this.Settings.ShowNoData = fieldInfo.WholeDays;
+            this.Settings.SortOrder = fieldInfo.Id;
+            this.Settings.Caption = fieldInfo.Name;
+            this.Settings.Header = fieldInfo.Description;
           }
           // Only the first criteria item is used; this throws if the criteria list is empty.
-          criteria = fieldInfo.z?.Items[0].Filter;
-          this.Filter.FilterType = fieldInfo.p != PivotFilterKind.Unknown ? new PivotFilterType?((PivotFilterType) fieldInfo.p) : new PivotFilterType?();
+          criteria = fieldInfo.AutoFilter?.Items[0].Filter;
+          this.Filter.FilterType = fieldInfo.Kind != PivotFilterKind.Unknown ? new PivotFilterType?((PivotFilterType) fieldInfo.Kind) : new PivotFilterType?();
         }
         else
           this.Filter.FilterType = new PivotFilterType?();

@@ -38,7 +38,7 @@ namespace GrapeCity.Documents.Excel
             }
           }
         }
-        return pivotTable.Renderer.v(this.ItemIndex)?.f?.z;
+        return pivotTable.Renderer.v(this.ItemIndex)?.f?.AutoFilter;
       }
     }
 

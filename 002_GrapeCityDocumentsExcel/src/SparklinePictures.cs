@@ -23,84 +23,84 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// A cell's sparkline as the cell's view draws it (CellData.Picture, filled by Worksheet2.CellValues.cs
     /// from the sparkline group whose sparkline sits in exactly that cell): the group's settings
-    /// copied, the date axis values (z), the sparkline's values (av) and the value axis bounds its
-    /// scaling gives (aw the maximum, ax the minimum; double.MinValue / MaxValue when no value counts).
+    /// copied, the date axis values (DateValues), the sparkline's values (Values) and the value axis bounds its
+    /// scaling gives (Maximum, Minimum; double.MinValue / MaxValue when no value counts).
     /// </summary>
     internal sealed class CellPicture2
     {
         /// <summary>The date axis values (the group's date range), or null when the group has none.</summary>
-        public List<object> z;
+        public List<object> DateValues;
 
         /// <summary>The series colour.</summary>
-        public ColorValue aa;
+        public ColorValue SeriesColor;
 
         /// <summary>The colour of negative points.</summary>
-        public ColorValue ab;
+        public ColorValue NegativeColor;
 
         /// <summary>The axis colour.</summary>
-        public ColorValue ac;
+        public ColorValue AxisColor;
 
         /// <summary>The first point's marker colour.</summary>
-        public ColorValue ad;
+        public ColorValue FirstMarkerColor;
 
         /// <summary>The last point's marker colour.</summary>
-        public ColorValue ae;
+        public ColorValue LastMarkerColor;
 
         /// <summary>The high point's marker colour.</summary>
-        public ColorValue af;
+        public ColorValue HighMarkerColor;
 
         /// <summary>The low point's marker colour.</summary>
-        public ColorValue ag;
+        public ColorValue LowMarkerColor;
 
         /// <summary>Line, column or win/loss.</summary>
-        public SparkType ah;
+        public SparkType Type;
 
         /// <summary>The colour of the other markers.</summary>
-        public ColorValue ai;
+        public ColorValue MarkersColor;
 
         /// <summary>The line weight in points.</summary>
-        public double aj;
+        public double LineWeight;
 
         /// <summary>Whether the first point is marked.</summary>
-        public bool ak;
+        public bool ShowFirst;
 
         /// <summary>Whether the last point is marked.</summary>
-        public bool al;
+        public bool ShowLast;
 
         /// <summary>Whether negative points are marked.</summary>
-        public bool am;
+        public bool ShowNegative;
 
         /// <summary>Whether the high point is marked.</summary>
-        public bool an;
+        public bool ShowHigh;
 
         /// <summary>Whether the low point is marked.</summary>
-        public bool ao;
+        public bool ShowLow;
 
         /// <summary>Whether every point is marked.</summary>
-        public bool ap;
+        public bool ShowMarkers;
 
         /// <summary>How empty cells are drawn.</summary>
-        public DisplayBlanksAs aq;
+        public DisplayBlanksAs DisplayBlanksAs;
 
         /// <summary>Whether the points run right to left.</summary>
-        public bool ar;
+        public bool RightToLeft;
 
         /// <summary>Whether the horizontal axis is drawn.</summary>
-        public bool @as;
+        public bool DisplayXAxis;
 
         /// <summary>Whether the values of hidden cells count.</summary>
-        public bool at;
+        public bool DisplayHidden;
 
         /// <summary>The group's last setting as Worksheet2.CellValues.cs copies it (SparklineGroup.bf).</summary>
-        public bool au;
+        public bool IsCustomized;
 
         /// <summary>The sparkline's values.</summary>
-        public List<object> av;
+        public List<object> Values;
 
         /// <summary>The value axis maximum.</summary>
-        public double aw;
+        public double Maximum;
 
         /// <summary>The value axis minimum.</summary>
-        public double ax;
+        public double Minimum;
     }
 }

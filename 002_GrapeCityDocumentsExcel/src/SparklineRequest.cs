@@ -2,32 +2,32 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// The picture a sparkline formula (COLUMNSPARKLINE, LINESPARKLINE, WINLOSSSPARKLINE) gives its
-    /// cell: what SparklineFunctionBase read from its arguments. a the data values by row (numbers,
-    /// null for any other value), t their orientation, u the sheet and v the cells they came from;
-    /// b, q, r and s the same for the date axis, o whether a date axis was given; n the style the
+    /// cell: what SparklineFunctionBase read from its arguments. Values the data values by row (numbers,
+    /// null for any other value), Orientation their orientation, Sheet the sheet and Range the cells they came from;
+    /// DateValues, DateOrientation, DateSheet and DateRange the same for the date axis, HasDateAxis whether a date axis was given; Style the style the
     /// setting text gives.
     /// </summary>
     internal sealed class SparklineRequest : ShapeInfo
     {
-        public object[][] a;
+        public object[][] Values;
 
-        public object[][] b;
+        public object[][] DateValues;
 
-        public SparklineStyle n;
+        public SparklineStyle Style;
 
-        public bool o;
+        public bool HasDateAxis;
 
-        public SparklineOrientation q;
+        public SparklineOrientation DateOrientation;
 
-        public string r;
+        public string DateSheet;
 
-        public CellRange5 s;
+        public CellRange5 DateRange;
 
-        public SparklineOrientation t;
+        public SparklineOrientation Orientation;
 
-        public string u;
+        public string Sheet;
 
-        public CellRange5 v;
+        public CellRange5 Range;
 
         public SparklineRequest(SparklineKind kind) : base(kind)
         {

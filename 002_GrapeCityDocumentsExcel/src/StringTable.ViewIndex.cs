@@ -6,6 +6,6 @@ namespace GrapeCity.Documents.Excel
         /// The workbook's view index (SpreadsheetDocument.ViewIndex, the facade's ModelVersion),
         /// kept with the shared strings of the calculation: set and read as it is.
         /// </summary>
-        public int n { get; set; }
+        public int ViewIndex { get; set; }
     }
 }

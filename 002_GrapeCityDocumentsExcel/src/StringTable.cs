@@ -5,7 +5,7 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// The workbook's shared strings: every text a cell holds is kept here once and the cells keep
-    /// its index. While a file is read (between <see cref="a"/> and <see cref="m"/>) the entries
+    /// its index. While a file is read (between <see cref="BeginLoad"/> and <see cref="EndLoad"/>) the entries
     /// are set by index; texts with rich runs or phonetics stand in their own maps under the same
     /// index and leave their entry here empty.
     /// </summary>
@@ -18,16 +18,16 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// The number of entries, used or not.
         /// </summary>
-        public int p
+        public int Count
         {
             get { return items.Count; }
         }
 
         /// <summary>
         /// Starts reading a file's strings: the table is emptied and filled by index through
-        /// <see cref="h"/>.
+        /// <see cref="SetAt"/>.
         /// </summary>
-        public void a()
+        public void BeginLoad()
         {
             items.Clear();
             lookup.Clear();
@@ -38,7 +38,7 @@ namespace GrapeCity.Documents.Excel
         /// Ends reading: the texts read become the ones later lookups find, the first entry of a
         /// text winning.
         /// </summary>
-        public void m()
+        public void EndLoad()
         {
             loading = false;
             lookup.Clear();
@@ -55,7 +55,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Sets the entry at an index, adding empty entries up to it when the file skipped some.
         /// </summary>
-        public void h(int index, string text)
+        public void SetAt(int index, string text)
         {
             while (items.Count <= index)
             {
@@ -89,7 +89,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// The length of the text at an index, 0 when it has none.
         /// </summary>
-        public int d(int index)
+        public int GetLength(int index)
         {
             string text = e(index);
             return text == null ? 0 : text.Length;
@@ -98,7 +98,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Whether the text at an index is empty.
         /// </summary>
-        public bool c(int index)
+        public bool IsEmptyAt(int index)
         {
             return string.IsNullOrEmpty(e(index));
         }
@@ -139,7 +139,7 @@ namespace GrapeCity.Documents.Excel
         /// new index of every old one (-1 for a dropped entry), or null when nothing was dropped
         /// and <paramref name="force"/> is not set.
         /// </summary>
-        public int[] b(bool[] used, bool force)
+        public int[] Compact(bool[] used, bool force)
         {
             int count = items.Count;
             bool dropsAny = false;
@@ -171,7 +171,7 @@ namespace GrapeCity.Documents.Excel
             }
             items.Clear();
             items.AddRange(kept);
-            m();
+            EndLoad();
             return map;
         }
     }

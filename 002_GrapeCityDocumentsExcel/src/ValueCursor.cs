@@ -810,7 +810,7 @@ namespace GrapeCity.Documents.Excel
                         {
                             int index = forward ? i : stop - 1 - (i - begin);
                             int id = Data.TextIds[index];
-                            int length = stringTable.d(id);
+                            int length = stringTable.GetLength(id);
                             string text = stringTable.e(id);
                             // Only texts of the same length are compared for exact and ordered
                             // matches. Texts of a different length are ranked by length against
@@ -1666,7 +1666,7 @@ namespace GrapeCity.Documents.Excel
                         int index = Offset + firstRow - Context.RawStart;
                         for (int i = 0; i < count; i++)
                         {
-                            if (stringTable.c(ids[index + i]) == emptyText)
+                            if (stringTable.IsEmptyAt(ids[index + i]) == emptyText)
                             {
                                 result++;
                             }
@@ -1845,7 +1845,7 @@ namespace GrapeCity.Documents.Excel
                     for (int j = 0; j < cnt && r + j < rowIndex + count; j++)
                     {
                         int id = Data.TextIds[p.b + j];
-                        if (r + j >= rowIndex && sharedStrings.c(id))
+                        if (r + j >= rowIndex && sharedStrings.IsEmptyAt(id))
                         {
                             pd.f(r + j, 1, true);
                         }
@@ -1875,7 +1875,7 @@ namespace GrapeCity.Documents.Excel
                                 if (constData.Kind == CellValueType2.Text)
                                 {
                                     if ((constData.Text != null && string.IsNullOrEmpty(constData.Text))
-                                        || (constData.TextIndex != -1 && sharedStrings.c(constData.TextIndex)))
+                                        || (constData.TextIndex != -1 && sharedStrings.IsEmptyAt(constData.TextIndex)))
                                     {
                                         pd.f(it.Item1 + j, 1, true);
                                     }
@@ -1889,7 +1889,7 @@ namespace GrapeCity.Documents.Excel
                     for (int j = Math.Max(0, rowIndex - r); j < cnt && r + j < rowIndex + count; j++)
                     {
                         CellValue3 constData = Data.GetFormulaCell(r + j, p.b + j, true, false, false);
-                        if (constData.ValueKind == CellValueType2.Text && sharedStrings.c(constData.GetText()))
+                        if (constData.ValueKind == CellValueType2.Text && sharedStrings.IsEmptyAt(constData.GetText()))
                         {
                             pd.f(r + j, 1, true);
                         }
@@ -2591,7 +2591,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         bool emptyText = (kinds & CriteriaTypes.EmptyText) == CriteriaTypes.EmptyText;
                         int id = consts.GetText();
-                        if (stringTable.c(id) == emptyText)
+                        if (stringTable.IsEmptyAt(id) == emptyText)
                         {
                             result++;
                         }
@@ -3027,7 +3027,7 @@ namespace GrapeCity.Documents.Excel
                         for (int i = 0; i < length; i++)
                         {
                             int id = ids[firstRow + i - dataRange.c + dataRange.b];
-                            if (stringTable.c(id) == emptyText)
+                            if (stringTable.IsEmptyAt(id) == emptyText)
                             {
                                 result++;
                             }

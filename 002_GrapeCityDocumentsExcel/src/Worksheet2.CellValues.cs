@@ -261,39 +261,39 @@ namespace GrapeCity.Documents.Excel
                             {
                                 SparklineGroup group = item.Item1;
                                 picture = new CellPicture2();
-                                picture.aa = group.ah;
-                                picture.ab = group.ai;
-                                picture.ac = group.aj;
-                                picture.ad = group.ak;
-                                picture.ae = group.al;
-                                picture.af = group.am;
-                                picture.ag = group.an;
-                                picture.ah = group.az;
-                                picture.ai = group.ao;
-                                picture.aj = group.ax;
-                                picture.ak = group.ap;
-                                picture.al = group.aq;
-                                picture.am = group.ar;
-                                picture.an = group.@as;
-                                picture.ao = group.at;
-                                picture.ap = group.au;
-                                picture.aq = group.ay;
-                                picture.ar = group.ba;
-                                picture.@as = group.bb;
-                                picture.at = group.bc;
-                                picture.au = group.bf;
+                                picture.SeriesColor = group.ah;
+                                picture.NegativeColor = group.ai;
+                                picture.AxisColor = group.aj;
+                                picture.FirstMarkerColor = group.ak;
+                                picture.LastMarkerColor = group.al;
+                                picture.HighMarkerColor = group.am;
+                                picture.LowMarkerColor = group.an;
+                                picture.Type = group.az;
+                                picture.MarkersColor = group.ao;
+                                picture.LineWeight = group.ax;
+                                picture.ShowFirst = group.ap;
+                                picture.ShowLast = group.aq;
+                                picture.ShowNegative = group.ar;
+                                picture.ShowHigh = group.@as;
+                                picture.ShowLow = group.at;
+                                picture.ShowMarkers = group.au;
+                                picture.DisplayBlanksAs = group.ay;
+                                picture.RightToLeft = group.ba;
+                                picture.DisplayXAxis = group.bb;
+                                picture.DisplayHidden = group.bc;
+                                picture.IsCustomized = group.bf;
                                 if (group.ae != null)
                                 {
                                     // Uses the group's shared date range (ae) when one is set.
                                     // Otherwise the group reference is resolved relative to this
                                     // sparkline's own cell.
-                                    picture.z = GetValues(group.ag, group.ae.gi, group.ae.gj, group.bc);
+                                    picture.DateValues = GetValues(group.ag, group.ae.gi, group.ae.gj, group.bc);
                                 }
                                 else
                                 {
-                                    picture.z = GetValues(group.ag, item.Item2.g.Row, item.Item2.g.Column, group.bc);
+                                    picture.DateValues = GetValues(group.ag, item.Item2.g.Row, item.Item2.g.Column, group.bc);
                                 }
-                                picture.av = GetValues(item.Item2.f, item.Item2.g.Row, item.Item2.g.Column, group.bc);
+                                picture.Values = GetValues(item.Item2.f, item.Item2.g.Row, item.Item2.g.Column, group.bc);
 
                                 // If the axis type matches no case, the maximum stays at
                                 // double.MinValue and the minimum at double.MaxValue. These also
@@ -302,7 +302,7 @@ namespace GrapeCity.Documents.Excel
                                 switch (group.be)
                                 {
                                     case "individual":
-                                        maximum = GetMinMax(picture.av).Item1;
+                                        maximum = GetMinMax(picture.Values).Item1;
                                         break;
                                     case "group":
                                         // Group scaling gathers the data of every sparkline in the
@@ -319,13 +319,13 @@ namespace GrapeCity.Documents.Excel
                                         maximum = group.av;
                                         break;
                                 }
-                                picture.aw = maximum;
+                                picture.Maximum = maximum;
 
                                 double minimum = double.MaxValue;
                                 switch (group.bd)
                                 {
                                     case "individual":
-                                        minimum = GetMinMax(picture.av).Item2;
+                                        minimum = GetMinMax(picture.Values).Item2;
                                         break;
                                     case "group":
                                         List<object> groupValues = new List<object>();
@@ -340,7 +340,7 @@ namespace GrapeCity.Documents.Excel
                                         minimum = group.aw;
                                         break;
                                 }
-                                picture.ax = minimum;
+                                picture.Minimum = minimum;
                                 break;
                             }
                         }

@@ -565,7 +565,7 @@ namespace GrapeCity.Documents.Excel
             Flush();
             // Sized to the table's current count, so every index found in a store must be below it
             // or the array write throws.
-            bool[] used = new bool[Calculation.p];
+            bool[] used = new bool[Calculation.Count];
             foreach (Worksheet4 sheet in EnumerateSheets2(true))
             {
                 for (int column = 0; column < sheet.ColumnCount; column++)
@@ -619,7 +619,7 @@ namespace GrapeCity.Documents.Excel
 
             // The rich-run and phonetic maps see the usage marks even when no map comes back. A
             // null map means nothing is rewritten.
-            int[] map = stringTable.b(used, flag);
+            int[] map = stringTable.Compact(used, flag);
             if (richRunMap != null)
             {
                 richRunMap.h(used);

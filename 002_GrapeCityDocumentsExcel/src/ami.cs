@@ -15,8 +15,8 @@ namespace GrapeCity.Documents.Excel
 			this.filter = filter;
 			// The filter's auto-filter child is always added. The extension list is added only
 			// when filter.y is set.
-			nq.Add(new AutoFilterPart(filter.z, false));
-			if (filter.y)
+			nq.Add(new AutoFilterPart(filter.AutoFilter, false));
+			if (filter.WholeDays)
 			{
 				nq.Add(new PivotFilterExtensionList());
 			}
@@ -25,45 +25,45 @@ namespace GrapeCity.Documents.Excel
 		{
 			// For these attributes a negative index means "absent", so the attribute is left out.
 			// A value of zero is still written.
-			if (filter.n >= 0)
+			if (filter.Field >= 0)
 			{
-				writer.WriteStringProperty("fld", filter.n.ToString(FormatContext.e));
+				writer.WriteStringProperty("fld", filter.Field.ToString(FormatContext.e));
 			}
-			if (filter.o >= 0)
+			if (filter.MemberPropertyField >= 0)
 			{
-				writer.WriteStringProperty("mpFld", filter.o.ToString(FormatContext.e));
+				writer.WriteStringProperty("mpFld", filter.MemberPropertyField.ToString(FormatContext.e));
 			}
 			writer.WriteStringProperty("type", FilterTypeNames.k(filter));
 			// evalOrder is written only when it is positive, so an order of 0 is left out.
-			if (filter.q > 0)
+			if (filter.EvalOrder > 0)
 			{
-				writer.WriteStringProperty("evalOrder", filter.q.ToString(FormatContext.e));
+				writer.WriteStringProperty("evalOrder", filter.EvalOrder.ToString(FormatContext.e));
 			}
-			if (filter.r >= 0)
+			if (filter.Id >= 0)
 			{
-				writer.WriteStringProperty("id", filter.r.ToString(FormatContext.e));
+				writer.WriteStringProperty("id", filter.Id.ToString(FormatContext.e));
 			}
-			if (filter.s >= 0)
+			if (filter.MeasureHierarchy >= 0)
 			{
-				writer.WriteStringProperty("iMeasureHier", filter.s.ToString(FormatContext.e));
+				writer.WriteStringProperty("iMeasureHier", filter.MeasureHierarchy.ToString(FormatContext.e));
 			}
 			// iMeasureFld is always written, even when negative.
-			writer.WriteStringProperty("iMeasureFld", filter.t.ToString(FormatContext.e));
-			if (filter.u != null)
+			writer.WriteStringProperty("iMeasureFld", filter.MeasureField.ToString(FormatContext.e));
+			if (filter.Name != null)
 			{
-				writer.WriteStringProperty("name", filter.u);
+				writer.WriteStringProperty("name", filter.Name);
 			}
-			if (filter.v != null)
+			if (filter.Description != null)
 			{
-				writer.WriteStringProperty("description", filter.v);
+				writer.WriteStringProperty("description", filter.Description);
 			}
-			if (filter.w != null)
+			if (filter.StringValue1 != null)
 			{
-				writer.WriteStringProperty("stringValue1", filter.w);
+				writer.WriteStringProperty("stringValue1", filter.StringValue1);
 			}
-			if (filter.x != null)
+			if (filter.StringValue2 != null)
 			{
-				writer.WriteStringProperty("stringValue2", filter.x);
+				writer.WriteStringProperty("stringValue2", filter.StringValue2);
 			}
 		}
 	}
@@ -915,7 +915,7 @@ namespace GrapeCity.Documents.Excel
 			// without it.
 			writer.ApplyTransform = false;
 			writer.BeginArray();
-			int count = document.FormulaContext.p;
+			int count = document.FormulaContext.Count;
 			for (int i = 0; i < count; i++)
 			{
 				bool flag = true;

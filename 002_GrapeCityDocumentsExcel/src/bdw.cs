@@ -107,7 +107,7 @@ namespace GrapeCity.Documents.Excel
             RelationshipWriter.WriteRelationship(c, "rId" + num++, "http://schemas.openxmlformats.org/officeDocument/2006/relationships/styles", "styles.xml", null);
             // The shared strings relationship is only written when the count is positive, so a
             // workbook with no shared strings has no dangling link.
-            if (book.FormulaContext.p > 0)
+            if (book.FormulaContext.Count > 0)
             {
                 RelationshipWriter.WriteRelationship(c, "rId" + num++, "http://schemas.openxmlformats.org/officeDocument/2006/relationships/sharedStrings", "sharedStrings.xml", null);
             }

@@ -810,21 +810,21 @@ namespace GrapeCity.Documents.Excel
         /// constructor takes its values in the order top, right, bottom, left.
         /// </summary>
         public int Left { 
-            get => _padding.e; 
+            get => _padding.Left; 
         }
 
         public int Right { 
-            get => _padding.f; 
+            get => _padding.Right; 
         }
 
         public int Top
         {
-            get => _padding.g;
+            get => _padding.Top;
         }
 
         public int Bottom
         {
-            get => _padding.h;
+            get => _padding.Bottom;
         }
 
         public CellPadding(int all)

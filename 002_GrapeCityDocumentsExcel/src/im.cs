@@ -787,7 +787,7 @@ internal class PermissionFlags
             }
 
             // Descriptor names are compared ordinally and are case sensitive.
-            if ("_linkedentity2".Equals(item.e))
+            if ("_linkedentity2".Equals(item.Name))
             {
                 int num = FindLinkedCoreIndex(richValueData, item);
                 if (num >= 0)
@@ -798,7 +798,7 @@ internal class PermissionFlags
                 return GetCellValue(a);
             }
 
-            if ("_linkedentity".Equals(item.e))
+            if ("_linkedentity".Equals(item.Name))
             {
                 int num2 = GetPropertyInt(richValueData, item, "%cvi");
                 if (num2 >= 0 && HasDescriptorName(num2, "_linkedentitycore"))
@@ -836,7 +836,7 @@ internal class PermissionFlags
             }
 
             RichValueRecord val = new RichValueRecord(item);
-            val.e = richValueData.Label;
+            val.Label = richValueData.Label;
             // The instance is cached before its properties are filled, so a property that refers
             // back to this same record gets this instance instead of recursing without end. Such a
             // reader can see it only partly filled.
@@ -899,7 +899,7 @@ internal class PermissionFlags
             // The empty list is cached before its items are converted, so an item that refers back
             // to this array gets the same list instead of recursing.
             arrayValues.Add(a, list);
-            foreach (RichArrayItem item in table.RichValues[a].c)
+            foreach (RichArrayItem item in table.RichValues[a].Values)
             {
                 RichDataKind propertyDataType = ParseDataKind(item.a);
                 list.Add(ConvertValue(propertyDataType, item.b));
@@ -938,16 +938,16 @@ internal class PermissionFlags
         /// </summary>
         private void FillProperties(RichValueRecord a, IList<string> b)
         {
-            int count = a.d.f.Count;
+            int count = a.Descriptor.Properties.Count;
             for (int i = 0; i < count; i++)
             {
-                CustomProperty2 item = a.d.f[i];
+                CustomProperty2 item = a.Descriptor.Properties[i];
                 string kstring = string.Empty;
                 if (i < b.Count)
                 {
                     kstring = b[i];
                 }
-                a.f[item] = ConvertValue(item.e, kstring);
+                a.Values[item] = ConvertValue(item.e, kstring);
             }
         }
 
@@ -1073,7 +1073,7 @@ internal class PermissionFlags
                     item = descriptors[richValueData.DescriptorIndex];
                 }
 
-                if (item != null && "_linkedentity2core".Equals(item.e))
+                if (item != null && "_linkedentity2core".Equals(item.Name))
                 {
                     string text = BuildEntityKey(richValueData, item);
                     if (text != null && !coreIndex.ContainsKey(text))
@@ -1117,9 +1117,9 @@ internal class PermissionFlags
         /// </summary>
         private static string GetPropertyText(CellRecord a, DescriptorDefinition b, string c)
         {
-            for (int i = 0; i < b.f.Count && i < a.Values.Count; i++)
+            for (int i = 0; i < b.Properties.Count && i < a.Values.Count; i++)
             {
-                if (c.Equals(b.f[i].d))
+                if (c.Equals(b.Properties[i].d))
                 {
                     return a.Values[i];
                 }
@@ -1158,7 +1158,7 @@ internal class PermissionFlags
 
             if (item != null)
             {
-                return b.Equals(item.e);
+                return b.Equals(item.Name);
             }
 
             return false;
@@ -1179,7 +1179,7 @@ internal class PermissionFlags
             foreach (ValueDescriptor item in a)
             {
                 DescriptorDefinition val = new DescriptorDefinition(item.Name);
-                val.d = b;
+                val.IsPropertyBag = b;
                 foreach (PropertyDescriptor item2 in item.Properties)
                 {
                     CustomProperty2 val2 = new CustomProperty2();
@@ -1189,7 +1189,7 @@ internal class PermissionFlags
                     {
                         val2.f = false;
                     }
-                    val.f.Add(val2);
+                    val.Properties.Add(val2);
                 }
                 list.Add(val);
             }
@@ -1254,7 +1254,7 @@ internal class PermissionFlags
             }
             foreach (MetadataExtension item in Extensions)
             {
-                schemaKeyFlags.Extensions.Add(item.a());
+                schemaKeyFlags.Extensions.Add(item.Clone());
             }
             return schemaKeyFlags;
         }

@@ -37,49 +37,49 @@ namespace GrapeCity.Documents.Excel.Functions
             CalcError error=CalcError.None;
             try
             {
-                request.t=ToOrientation(dataOrientation);
+                request.Orientation=ToOrientation(dataOrientation);
                 if(data.IsSingleCell||data.Kind==OperandKind.Reference)
                 {
-                    request.a=ToValueRows(data);
-                    request.u=data.Workbook?.Name??"";
+                    request.Values=ToValueRows(data);
+                    request.Sheet=data.Workbook?.Name??"";
                     int row=0;
                     int column=0;
-                    int rowCount=request.a.Length;
-                    int columnCount=request.a[0].Length;
+                    int rowCount=request.Values.Length;
+                    int columnCount=request.Values[0].Length;
                     if(data.Kind==OperandKind.Reference)
                     {
                         CellReference cell=data.Cells.First();
                         row=cell.StartRow+(cell.IsRowRelative?a.Row:0);
                         column=cell.StartColumn+(cell.IsColumnRelative?a.Depth:0);
                     }
-                    request.v=new CellRange5(row,column,rowCount,columnCount);
+                    request.Range=new CellRange5(row,column,rowCount,columnCount);
                 }
 
                 if(dateAxisData!=null)
                 {
-                    request.q=ToOrientation(dateAxisOrientation);
+                    request.DateOrientation=ToOrientation(dateAxisOrientation);
                     if(dateAxisData.IsSingleCell||dateAxisData.Kind==OperandKind.Reference)
                     {
-                        request.b=ToValueRows(dateAxisData);
-                        request.r=dateAxisData.Workbook?.Name??"";
+                        request.DateValues=ToValueRows(dateAxisData);
+                        request.DateSheet=dateAxisData.Workbook?.Name??"";
                         int row=0;
                         int column=0;
-                        int rowCount=request.b.Length;
-                        int columnCount=request.b[0].Length;
+                        int rowCount=request.DateValues.Length;
+                        int columnCount=request.DateValues[0].Length;
                         if(dateAxisData.Kind==OperandKind.Reference)
                         {
                             CellReference cell=dateAxisData.Cells.First();
                             row=cell.StartRow+(cell.IsRowRelative?a.Row:0);
                             column=cell.StartColumn+(cell.IsColumnRelative?a.Depth:0);
                         }
-                        request.s=new CellRange5(row,column,rowCount,columnCount);
-                        request.o=true;
+                        request.DateRange=new CellRange5(row,column,rowCount,columnCount);
+                        request.HasDateAxis=true;
                     }
                 }
 
                 if(setting!=null)
                 {
-                    request.n=ParseStyle(setting);
+                    request.Style=ParseStyle(setting);
                 }
             }
             catch
