@@ -12,13 +12,13 @@ namespace GrapeCity.Documents.Excel
 			// The WriteEndElement at the end of this method closes the element that this call
 			// opens.
 			TableStylesWriter.b(writer, prefix, localName, ns);
-			for (int i = 0; i < views.c.Count; i++)
+			for (int i = 0; i < views.Items.Count; i++)
 			{
 				// Null entries in the collection are skipped, so there may be fewer views written
 				// than slots in the collection.
-				if (views.c[i] != null)
+				if (views.Items[i] != null)
 				{
-					BookViewWriter.WriteWorkbookView(writer, "", "workbookView", "", views.c[i]);
+					BookViewWriter.WriteWorkbookView(writer, "", "workbookView", "", views.Items[i]);
 				}
 			}
 			writer.WriteEndElement();
@@ -27,44 +27,44 @@ namespace GrapeCity.Documents.Excel
 		public static void WriteWorkbookView(XmlWriter writer, string prefix, string localName, string ns, WorkbookViewModel view)
 		{
 			TableStylesWriter.b(writer, prefix, localName, ns);
-			if (view.u != Visibility.Visible)
+			if (view.Visibility != Visibility.Visible)
 			{
-				string val = view.u.ToString();
+				string val = view.Visibility.ToString();
 				val = VisibilityConverter.d(val);
 				writer.WriteAttributeString("visibility", val);
 			}
 
 			// This is written only when true, so the value is always "1".
-			if (view.v)
+			if (view.Minimized)
 			{
-				writer.WriteAttributeString("minimized", view.v ? "1" : "0");
+				writer.WriteAttributeString("minimized", view.Minimized ? "1" : "0");
 			}
 
-			if (view.w == VisibilityMode.Hide)
+			if (view.ShowHorizontalScroll == VisibilityMode.Hide)
 			{
 				writer.WriteAttributeString("showHorizontalScroll", "0");
 			}
 
-			if (view.x == VisibilityMode.Hide)
+			if (view.ShowVerticalScroll == VisibilityMode.Hide)
 			{
 				writer.WriteAttributeString("showVerticalScroll", "0");
 			}
 
 			// This is written only when tabs are hidden, so the value is always "0".
-			if (!view.y)
+			if (!view.ShowSheetTabs)
 			{
-				writer.WriteAttributeString("showSheetTabs", view.y ? "1" : "0");
+				writer.WriteAttributeString("showSheetTabs", view.ShowSheetTabs ? "1" : "0");
 			}
 
-			writer.WriteAttributeString("xWindow", view.z.ToString(FormatContext.e));
-			writer.WriteAttributeString("yWindow", view.ab.ToString(FormatContext.e));
-			writer.WriteAttributeString("windowWidth", view.ad.ToString(FormatContext.e));
-			writer.WriteAttributeString("windowHeight", view.af.ToString(FormatContext.e));
+			writer.WriteAttributeString("xWindow", view.XWindow.ToString(FormatContext.e));
+			writer.WriteAttributeString("yWindow", view.YWindow.ToString(FormatContext.e));
+			writer.WriteAttributeString("windowWidth", view.WindowWidth.ToString(FormatContext.e));
+			writer.WriteAttributeString("windowHeight", view.WindowHeight.ToString(FormatContext.e));
 
 			// 600 is treated as the default tab ratio and omitted.
-			if (view.ah != 600)
+			if (view.TabRatio != 600)
 			{
-				writer.WriteAttributeString("tabRatio", view.ah.ToString(FormatContext.e));
+				writer.WriteAttributeString("tabRatio", view.TabRatio.ToString(FormatContext.e));
 			}
 
 			if (view.ai != 0)
@@ -78,14 +78,14 @@ namespace GrapeCity.Documents.Excel
 			}
 
 			// This is written only when off, so the value is always "0".
-			if (!view.ak)
+			if (!view.AutoFilterDateGrouping)
 			{
-				writer.WriteAttributeString("autoFilterDateGrouping", view.ak ? "1" : "0");
+				writer.WriteAttributeString("autoFilterDateGrouping", view.AutoFilterDateGrouping ? "1" : "0");
 			}
 
-			if (view.t != null)
+			if (view.ExtLst != null)
 			{
-				TableStylesWriter.p(writer, "", "extLst", "", view.t);
+				TableStylesWriter.p(writer, "", "extLst", "", view.ExtLst);
 			}
 
 			writer.WriteEndElement();

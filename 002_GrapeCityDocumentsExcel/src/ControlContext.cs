@@ -107,10 +107,10 @@ namespace GrapeCity.Documents.Excel
         public SizeD GetPaperSize(PaperSize size, bool landscape)
         {
             (double width, double height) = PageSetupImpl.GetPaperInches(size);
-            if (size == Excel.PaperSize.User && this.PaperSize != null && this.PaperSize.b > 0d && this.PaperSize.c > 0d)
+            if (size == Excel.PaperSize.User && this.PaperSize != null && this.PaperSize.PaperWidth > 0d && this.PaperSize.PaperHeight > 0d)
             {
-                width = this.PaperSize.b;
-                height = this.PaperSize.c;
+                width = this.PaperSize.PaperWidth;
+                height = this.PaperSize.PaperHeight;
             }
             return landscape ? new SizeD(height, width) : new SizeD(width, height);
         }
@@ -119,7 +119,7 @@ namespace GrapeCity.Documents.Excel
         public SizeD GetPageMargins()
         {
             SheetPageSetup setup = this.PaperSize ?? new SheetPageSetup();
-            SizeD paper = this.GetPaperSize(setup.nnw, setup.i == PageOrientation2.Landscape);
+            SizeD paper = this.GetPaperSize(setup.nnw, setup.Orientation == PageOrientation2.Landscape);
             PageMargins margins = this.Scaling ?? new PageMargins();
             return new SizeD(Math.Max(0d, paper.Width - margins.Left - margins.Right), Math.Max(0d, paper.Height - margins.Top - margins.Bottom));
         }
@@ -201,7 +201,7 @@ namespace GrapeCity.Documents.Excel
             ControlContext result = new ControlContext(copy);
             result.Orientation = this.Orientation;
             result.Scaling = this.Scaling;
-            result.PaperSize = this.PaperSize?.a();
+            result.PaperSize = this.PaperSize?.Clone();
             result.Margins = this.Margins;
             result.Footer = this.Footer;
             result.CenterOnPage = this.CenterOnPage;

@@ -1700,7 +1700,7 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.Views3.c.Last<WorkbookViewModel>();
+                return this.Views3.Items.Last<WorkbookViewModel>();
             }
         }
 
@@ -1712,15 +1712,15 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                if (this.views == null || this.views.c.Count == 0)
+                if (this.views == null || this.views.Items.Count == 0)
                 {
                     this.views = new BookViewCollection();
-                    this.views.c.Add(new WorkbookViewModel
+                    this.views.Items.Add(new WorkbookViewModel
                     {
-                        z = 0,
-                        ab = 0,
-                        ad = 14370U,
-                        af = 9585U
+                        XWindow = 0,
+                        YWindow = 0,
+                        WindowWidth = 14370U,
+                        WindowHeight = 9585U
                     });
                 }
                 return this.views;

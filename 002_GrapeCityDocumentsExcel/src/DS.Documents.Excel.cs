@@ -3244,7 +3244,7 @@ namespace GrapeCity.Documents.Excel
                     }
                     if (source.PrintSetup.zj != null)
                     {
-                        target.PrintSetup.zj = source.PrintSetup.zj.a();
+                        target.PrintSetup.zj = source.PrintSetup.zj.Clone();
                     }
                 }
                 if (paginationMode)

@@ -29,19 +29,19 @@ namespace GrapeCity.Documents.Excel
             string str = mIsTheme;
             if (str == "differentOddEven")
             {
-                this.headerFooter.nnx = reader.aaj();
+                this.headerFooter.DifferentOddEven = reader.aaj();
             }
             else if (str == "differentFirst")
             {
-                this.headerFooter.b = reader.aaj();
+                this.headerFooter.DifferentFirst = reader.aaj();
             }
             else if (str == "scaleWithDoc")
             {
-                this.headerFooter.c = reader.aaj();
+                this.headerFooter.ScaleWithDoc = reader.aaj();
             }
             else if (str == "alignWithMargins")
             {
-                this.headerFooter.d = reader.aaj();
+                this.headerFooter.AlignWithMargins = reader.aaj();
             }
         }
 
@@ -98,37 +98,37 @@ namespace GrapeCity.Documents.Excel
                 string str2 = mIsTheme6;
                 if (str2 == "oddHeader")
                 {
-                    this.headerFooter.e = mIsTheme1;
+                    this.headerFooter.OddHeader = mIsTheme1;
                 }
                 else
                 {
                     if (str2 == "oddFooter")
                     {
-                        this.headerFooter.f = mIsTheme1;
+                        this.headerFooter.OddFooter = mIsTheme1;
                     }
                     else
                     {
                         if (str2 == "evenHeader")
                         {
-                            this.headerFooter.g = mIsTheme1;
+                            this.headerFooter.EvenHeader = mIsTheme1;
                         }
                         else
                         {
                             if (str2 == "evenFooter")
                             {
-                                this.headerFooter.h = mIsTheme1;
+                                this.headerFooter.EvenFooter = mIsTheme1;
                             }
                             else
                             {
                                 if (str2 == "firstHeader")
                                 {
-                                    this.headerFooter.i = mIsTheme1;
+                                    this.headerFooter.FirstHeader = mIsTheme1;
                                 }
                                 else
                                 {
                                     if (str2 == "firstFooter")
                                     {
-                                        this.headerFooter.j = mIsTheme1;
+                                        this.headerFooter.FirstFooter = mIsTheme1;
                                     }
                                 }
                             }

@@ -320,7 +320,7 @@ namespace GrapeCity.Documents.Excel
       endRow = printGrid.m.m(printRange.Row + printRange.RowCount);
 
       var header = sheet.PrintSetup.zj;
-      sheetData = sheet.BuildRangeView(new CellRange5(printRange.Row, printRange.Column, printRange.RowCount, printRange.ColumnCount), showSummary, options.IncludeImages, header != null && header.k, header != null && header.l, false);
+      sheetData = sheet.BuildRangeView(new CellRange5(printRange.Row, printRange.Column, printRange.RowCount, printRange.ColumnCount), showSummary, options.IncludeImages, header != null && header.BlackAndWhite, header != null && header.Draft, false);
 
       charWidth = sheet.Book.MeasureWidth(RenderTarget.Pdf);
       CellLayoutPass layout = new CellLayoutPass(showSummary);

@@ -98,21 +98,21 @@ namespace GrapeCity.Documents.Excel
                     bool mIsTheme3 = mIsTheme.Contains("showBorder");
                     if (mIsTheme3)
                     {
-                        this.pageSetup.x = reader.aaj();
+                        this.pageSetup.ShowBorder = reader.aaj();
                     }
                     else
                     {
                         bool mIsTheme4 = mIsTheme.Contains("useMax");
                         if (mIsTheme4)
                         {
-                            this.pageSetup.w = reader.aaj();
+                            this.pageSetup.UseMax = reader.aaj();
                         }
                         else
                         {
                             bool mIsTheme5 = mIsTheme.Contains("pageRange");
                             if (mIsTheme5)
                             {
-                                this.pageSetup.s = reader.aam();
+                                this.pageSetup.PageRange = reader.aam();
                             }
                             else
                             {
@@ -123,7 +123,7 @@ namespace GrapeCity.Documents.Excel
                                     // warning and the earlier value stays. The import goes on.
                                     try
                                     {
-                                        this.pageSetup.y = reader.aak();
+                                        this.pageSetup.QualityFactor = reader.aak();
                                     }
                                     catch (Exception exception)
                                     {

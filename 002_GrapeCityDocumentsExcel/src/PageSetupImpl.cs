@@ -50,12 +50,12 @@ namespace GrapeCity.Documents.Excel
         private void StoreHeaderFooter()
         {
             HeaderFooterOptions record = this.HeaderFooter;
-            record.e = Join(this.oddPage.LeftHeader, this.oddPage.CenterHeader, this.oddPage.RightHeader);
-            record.f = Join(this.oddPage.LeftFooter, this.oddPage.CenterFooter, this.oddPage.RightFooter);
-            record.g = Join(this.evenPage.LeftHeader, this.evenPage.CenterHeader, this.evenPage.RightHeader);
-            record.h = Join(this.evenPage.LeftFooter, this.evenPage.CenterFooter, this.evenPage.RightFooter);
-            record.i = Join(this.firstPage.LeftHeader, this.firstPage.CenterHeader, this.firstPage.RightHeader);
-            record.j = Join(this.firstPage.LeftFooter, this.firstPage.CenterFooter, this.firstPage.RightFooter);
+            record.OddHeader = Join(this.oddPage.LeftHeader, this.oddPage.CenterHeader, this.oddPage.RightHeader);
+            record.OddFooter = Join(this.oddPage.LeftFooter, this.oddPage.CenterFooter, this.oddPage.RightFooter);
+            record.EvenHeader = Join(this.evenPage.LeftHeader, this.evenPage.CenterHeader, this.evenPage.RightHeader);
+            record.EvenFooter = Join(this.evenPage.LeftFooter, this.evenPage.CenterFooter, this.evenPage.RightFooter);
+            record.FirstHeader = Join(this.firstPage.LeftHeader, this.firstPage.CenterHeader, this.firstPage.RightHeader);
+            record.FirstFooter = Join(this.firstPage.LeftFooter, this.firstPage.CenterFooter, this.firstPage.RightFooter);
         }
 
         private static string Join(IHeaderFooter left, IHeaderFooter center, IHeaderFooter right)
@@ -75,23 +75,23 @@ namespace GrapeCity.Documents.Excel
             SheetPageSetup setup = loaded.PaperSize;
             if (setup != null)
             {
-                if (setup.d >= 10 && setup.d <= 400)
+                if (setup.Scale >= 10 && setup.Scale <= 400)
                 {
-                    this.zoom = setup.d;
+                    this.zoom = setup.Scale;
                 }
-                this.fitToPagesWide = Math.Max(0, setup.f);
-                this.fitToPagesTall = Math.Max(0, setup.g);
-                if (setup.n)
+                this.fitToPagesWide = Math.Max(0, setup.FitToPagesWide);
+                this.fitToPagesTall = Math.Max(0, setup.FitToPagesTall);
+                if (setup.UseFirstPageNumber)
                 {
-                    this.FirstPageNumber = setup.e;
+                    this.FirstPageNumber = setup.FirstPageNumber;
                 }
             }
             HeaderFooterOptions headerFooter = loaded.Margins;
             if (headerFooter != null)
             {
-                SetSections(this.oddPage, headerFooter.e, headerFooter.f);
-                SetSections(this.evenPage, headerFooter.g, headerFooter.h);
-                SetSections(this.firstPage, headerFooter.i, headerFooter.j);
+                SetSections(this.oddPage, headerFooter.OddHeader, headerFooter.OddFooter);
+                SetSections(this.evenPage, headerFooter.EvenHeader, headerFooter.EvenFooter);
+                SetSections(this.firstPage, headerFooter.FirstHeader, headerFooter.FirstFooter);
             }
             Drawing.DrawingData drawings = loaded.Footer?.b;
             if (drawings?.e != null)
@@ -194,8 +194,8 @@ namespace GrapeCity.Documents.Excel
 
         public PageOrientation Orientation
         {
-            get { return this.model.PaperSize?.i == PageOrientation2.Landscape ? PageOrientation.Landscape : PageOrientation.Portrait; }
-            set { this.Setup.i = value == PageOrientation.Landscape ? PageOrientation2.Landscape : PageOrientation2.Portrait; }
+            get { return this.model.PaperSize?.Orientation == PageOrientation2.Landscape ? PageOrientation.Landscape : PageOrientation.Portrait; }
+            set { this.Setup.Orientation = value == PageOrientation.Landscape ? PageOrientation2.Landscape : PageOrientation2.Portrait; }
         }
 
         public PaperSize PaperSize { get { return this.model.PaperSize?.nnw ?? PaperSize.Letter; } set { this.Setup.nnw = value; } }
@@ -208,8 +208,8 @@ namespace GrapeCity.Documents.Excel
 
         public Order Order
         {
-            get { return this.model.PaperSize?.h == PageOrder.OverThenDown ? Order.OverThenDown : Order.DownThenOver; }
-            set { this.Setup.h = value == Order.OverThenDown ? PageOrder.OverThenDown : PageOrder.DownThenOver; }
+            get { return this.model.PaperSize?.PageOrder == PageOrder.OverThenDown ? Order.OverThenDown : Order.DownThenOver; }
+            set { this.Setup.PageOrder = value == Order.OverThenDown ? PageOrder.OverThenDown : PageOrder.DownThenOver; }
         }
 
         public string LeftHeader
@@ -260,9 +260,9 @@ namespace GrapeCity.Documents.Excel
 
         public IGraphic RightFooterPicture => this.oddPage.RightFooter.Picture;
 
-        public bool DifferentFirstPageHeaderFooter { get { return this.model.Margins?.b ?? false; } set { this.HeaderFooter.b = value; } }
+        public bool DifferentFirstPageHeaderFooter { get { return this.model.Margins?.DifferentFirst ?? false; } set { this.HeaderFooter.DifferentFirst = value; } }
 
-        public bool OddAndEvenPagesHeaderFooter { get { return this.model.Margins?.nnx ?? false; } set { this.HeaderFooter.nnx = value; } }
+        public bool OddAndEvenPagesHeaderFooter { get { return this.model.Margins?.DifferentOddEven ?? false; } set { this.HeaderFooter.DifferentOddEven = value; } }
 
         /// <summary>The header and footer of the first page (used when DifferentFirstPageHeaderFooter is set).</summary>
         public IPage FirstPage => this.firstPage;
@@ -270,9 +270,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The header and footer of even pages (used when OddAndEvenPagesHeaderFooter is set).</summary>
         public IPage EvenPage => this.evenPage;
 
-        public bool ScaleWithDocHeaderFooter { get { return this.model.Margins?.c ?? true; } set { this.HeaderFooter.c = value; } }
+        public bool ScaleWithDocHeaderFooter { get { return this.model.Margins?.ScaleWithDoc ?? true; } set { this.HeaderFooter.ScaleWithDoc = value; } }
 
-        public bool AlignMarginsHeaderFooter { get { return this.model.Margins?.d ?? true; } set { this.HeaderFooter.d = value; } }
+        public bool AlignMarginsHeaderFooter { get { return this.model.Margins?.AlignWithMargins ?? true; } set { this.HeaderFooter.AlignWithMargins = value; } }
 
         private string printArea;
         private string printTitleRows;
@@ -333,11 +333,11 @@ namespace GrapeCity.Documents.Excel
 
         public bool PrintHeadings { get { return this.model.Orientation?.PrintHeading ?? false; } set { this.Options.PrintHeading = value; } }
 
-        public bool BlackAndWhite { get { return this.model.PaperSize?.k ?? false; } set { this.Setup.k = value; } }
+        public bool BlackAndWhite { get { return this.model.PaperSize?.BlackAndWhite ?? false; } set { this.Setup.BlackAndWhite = value; } }
 
-        public bool Draft { get { return this.model.PaperSize?.l ?? false; } set { this.Setup.l = value; } }
+        public bool Draft { get { return this.model.PaperSize?.Draft ?? false; } set { this.Setup.Draft = value; } }
 
-        public PrintErrors PrintErrors { get { return this.model.PaperSize == null ? PrintErrors.Displayed : (PrintErrors)(int)this.model.PaperSize.o; } set { this.Setup.o = (ErrorDisplayMode)(int)value; } }
+        public PrintErrors PrintErrors { get { return this.model.PaperSize == null ? PrintErrors.Displayed : (PrintErrors)(int)this.model.PaperSize.PrintErrors; } set { this.Setup.PrintErrors = (ErrorDisplayMode)(int)value; } }
 
         /// <summary>The number of the first page; set, the sheet's page setup record takes it as its own (useFirstPageNumber), which the page numbering reads.</summary>
         public int FirstPageNumber
@@ -346,8 +346,8 @@ namespace GrapeCity.Documents.Excel
             set
             {
                 this.firstPageNumber = value;
-                this.Setup.e = value;
-                this.Setup.n = true;
+                this.Setup.FirstPageNumber = value;
+                this.Setup.UseFirstPageNumber = true;
             }
         }
 
@@ -365,7 +365,7 @@ namespace GrapeCity.Documents.Excel
                     throw new ArgumentOutOfRangeException(nameof(value), "The zoom is a percentage from 10 to 400.");
                 }
                 this.zoom = value;
-                this.Setup.d = value;
+                this.Setup.Scale = value;
                 this.IsPercentScale = true;
             }
         }
@@ -377,7 +377,7 @@ namespace GrapeCity.Documents.Excel
             set
             {
                 this.fitToPagesWide = Math.Max(0, value);
-                this.Setup.f = this.fitToPagesWide;
+                this.Setup.FitToPagesWide = this.fitToPagesWide;
                 this.IsPercentScale = false;
             }
         }
@@ -389,7 +389,7 @@ namespace GrapeCity.Documents.Excel
             set
             {
                 this.fitToPagesTall = Math.Max(0, value);
-                this.Setup.g = this.fitToPagesTall;
+                this.Setup.FitToPagesTall = this.fitToPagesTall;
                 this.IsPercentScale = false;
             }
         }

@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Excel
                     }
                 case "scale":
                     {
-                        this.pageSetup.d = reader.aak();
+                        this.pageSetup.Scale = reader.aak();
                         return;
                     }
                 case "firstPageNumber":
@@ -63,29 +63,29 @@ namespace GrapeCity.Documents.Excel
                         bool mIsTheme1 = mNum1 <= (long)2147483647;
                         if (mIsTheme1)
                         {
-                            this.pageSetup.e = (int)mNum1;
+                            this.pageSetup.FirstPageNumber = (int)mNum1;
                         }
                         else
                         {
-                            this.pageSetup.e = (int)(mNum1 - (long)4294967296);
+                            this.pageSetup.FirstPageNumber = (int)(mNum1 - (long)4294967296);
                         }
                         return;
                     }
                 case "fitToWidth":
                     {
                         // Negative values are raised to 0.
-                        this.pageSetup.f = Math.Max(0, reader.aak());
+                        this.pageSetup.FitToPagesWide = Math.Max(0, reader.aak());
                         return;
                     }
                 case "fitToHeight":
                     {
-                        this.pageSetup.g = Math.Max(0, reader.aak());
+                        this.pageSetup.FitToPagesTall = Math.Max(0, reader.aak());
                         return;
                     }
                 case "pageOrder":
                     {
                         // The parse is case-insensitive and throws on an unknown name.
-                        this.pageSetup.h = (PageOrder)Enum.Parse(typeof(PageOrder), reader.aam(), true);
+                        this.pageSetup.PageOrder = (PageOrder)Enum.Parse(typeof(PageOrder), reader.aam(), true);
                         return;
                     }
                 case "orientation":
@@ -96,61 +96,61 @@ namespace GrapeCity.Documents.Excel
                         bool mIsTheme2 = string.Compare("default", _String, StringComparison.OrdinalIgnoreCase) == 0;
                         if (mIsTheme2)
                         {
-                            this.pageSetup.i = PageOrientation2.Portrait;
+                            this.pageSetup.Orientation = PageOrientation2.Portrait;
                         }
                         else
                         {
-                            this.pageSetup.i = (PageOrientation2)Enum.Parse(typeof(PageOrientation2), _String, true);
+                            this.pageSetup.Orientation = (PageOrientation2)Enum.Parse(typeof(PageOrientation2), _String, true);
                         }
                         return;
                     }
                 case "usePrinterDefaults":
                     {
-                        this.pageSetup.j = reader.aaj();
+                        this.pageSetup.UsePrinterDefaults = reader.aaj();
                         return;
                     }
                 case "blackAndWhite":
                     {
-                        this.pageSetup.k = reader.aaj();
+                        this.pageSetup.BlackAndWhite = reader.aaj();
                         return;
                     }
                 case "draft":
                     {
-                        this.pageSetup.l = reader.aaj();
+                        this.pageSetup.Draft = reader.aaj();
                         return;
                     }
                 case "cellComments":
                     {
                         // cellComments and errors are also parsed case-insensitively and throw on
                         // unknown names.
-                        this.pageSetup.m = (CommentPlacement)Enum.Parse(typeof(CommentPlacement), reader.aam(), true);
+                        this.pageSetup.PrintComments = (CommentPlacement)Enum.Parse(typeof(CommentPlacement), reader.aam(), true);
                         return;
                     }
                 case "useFirstPageNumber":
                     {
-                        this.pageSetup.n = reader.aaj();
+                        this.pageSetup.UseFirstPageNumber = reader.aaj();
                         return;
                     }
                 case "errors":
                     {
-                        this.pageSetup.o = (ErrorDisplayMode)Enum.Parse(typeof(ErrorDisplayMode), reader.aam(), true);
+                        this.pageSetup.PrintErrors = (ErrorDisplayMode)Enum.Parse(typeof(ErrorDisplayMode), reader.aam(), true);
                         return;
                     }
                 case "horizontalDpi":
                     {
                         // DPI values not listed in GetPrintDpi become Dpi600, so 150 is read as
                         // 600.
-                        this.pageSetup.p = PageSetupReader.GetPrintDpi(reader.aak());
+                        this.pageSetup.HorizontalDpi = PageSetupReader.GetPrintDpi(reader.aak());
                         return;
                     }
                 case "verticalDpi":
                     {
-                        this.pageSetup.q = PageSetupReader.GetPrintDpi(reader.aak());
+                        this.pageSetup.VerticalDpi = PageSetupReader.GetPrintDpi(reader.aak());
                         return;
                     }
                 case "copies":
                     {
-                        this.pageSetup.r = reader.aak();
+                        this.pageSetup.Copies = reader.aak();
                         return;
                     }
             }
@@ -187,7 +187,7 @@ namespace GrapeCity.Documents.Excel
                             if (str1 == "width")
                             {
                                 // The input is divided by 100, so 21000 is stored as 210.
-                                this.pageSetup.b = reader.aal() / 100;
+                                this.pageSetup.PaperWidth = reader.aal() / 100;
                             }
                             else
                             {
@@ -195,7 +195,7 @@ namespace GrapeCity.Documents.Excel
                                 {
                                     continue;
                                 }
-                                this.pageSetup.c = reader.aal() / 100;
+                                this.pageSetup.PaperHeight = reader.aal() / 100;
                             }
                         }
                     }

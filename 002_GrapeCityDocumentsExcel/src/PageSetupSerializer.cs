@@ -100,19 +100,19 @@ namespace GrapeCity.Documents.Excel
                 }
                 // Only the non-default false is written. A reader that finds no useMax key keeps
                 // the default of the new object.
-                if (!pageSetup.PaperSize.w)
+                if (!pageSetup.PaperSize.UseMax)
                 {
                     writer.WriteProperty(UseMaxKey, false);
                 }
                 
-                if (pageSetup.PaperSize.n)
+                if (pageSetup.PaperSize.UseFirstPageNumber)
                 {
-                    writer.WriteProperty(FirstPageNumberKey, pageSetup.PaperSize.e);
+                    writer.WriteProperty(FirstPageNumberKey, pageSetup.PaperSize.FirstPageNumber);
                 }
 
-                writer.WriteProperty(ShowBorderKey, pageSetup.PaperSize.x);
+                writer.WriteProperty(ShowBorderKey, pageSetup.PaperSize.ShowBorder);
                 
-                writer.WriteProperty("qualityFactor", pageSetup.PaperSize.y);
+                writer.WriteProperty("qualityFactor", pageSetup.PaperSize.QualityFactor);
             }
 
             // The header/footer block needs a non-null object, because WriteHeaderFooter reads its
@@ -125,16 +125,16 @@ namespace GrapeCity.Documents.Excel
             //differ odd and even pages
             if (pageSetup.Margins != null)
             {
-                if (pageSetup.Margins.nnx)
+                if (pageSetup.Margins.DifferentOddEven)
                 {
-                    writer.WriteProperty(DifferentOddAndEvenPagesKey, pageSetup.Margins.nnx);
+                    writer.WriteProperty(DifferentOddAndEvenPagesKey, pageSetup.Margins.DifferentOddEven);
                 }
             }
 
             //differ first page
-            if (pageSetup.Margins != null && pageSetup.Margins.b)
+            if (pageSetup.Margins != null && pageSetup.Margins.DifferentFirst)
             {
-                writer.WriteProperty(DifferentFirstPageKey, pageSetup.Margins.b);
+                writer.WriteProperty(DifferentFirstPageKey, pageSetup.Margins.DifferentFirst);
             }
             
             //margins
@@ -152,37 +152,37 @@ namespace GrapeCity.Documents.Excel
             {
                 // A stored orientation of 0 is not written. Other values are shifted up by one.
                 // Example: 1 is written as 2.
-                if ((int)pageSetup.PaperSize.i != 0)
+                if ((int)pageSetup.PaperSize.Orientation != 0)
                 {
-                    writer.WriteProperty(OrientationKey, (int)pageSetup.PaperSize.i + 1);
+                    writer.WriteProperty(OrientationKey, (int)pageSetup.PaperSize.Orientation + 1);
                 }
-                if (pageSetup.PaperSize.s != null)
+                if (pageSetup.PaperSize.PageRange != null)
                 {
-                    writer.WriteProperty(PageRangeKey, pageSetup.PaperSize.s);
+                    writer.WriteProperty(PageRangeKey, pageSetup.PaperSize.PageRange);
                 }
-                writer.WriteProperty(PageOrderKey, (int)pageSetup.PaperSize.h);
-                if (pageSetup.PaperSize.k)
+                writer.WriteProperty(PageOrderKey, (int)pageSetup.PaperSize.PageOrder);
+                if (pageSetup.PaperSize.BlackAndWhite)
                 {
-                    writer.WriteProperty(BlackAndWhiteKey, pageSetup.PaperSize.k);
+                    writer.WriteProperty(BlackAndWhiteKey, pageSetup.PaperSize.BlackAndWhite);
                 }
                 // A zoom of 100 percent is omitted. Other values are written as fractions.
                 // Example: 75 becomes 0.75.
-                if (pageSetup.PaperSize.d != 100)
+                if (pageSetup.PaperSize.Scale != 100)
                 {
-                    writer.WriteProperty(ZoomFactorKey, pageSetup.PaperSize.d / HundredthsPerInch);
+                    writer.WriteProperty(ZoomFactorKey, pageSetup.PaperSize.Scale / HundredthsPerInch);
                 }
                 // Page counts are written only while scaling to fit is on, and zero counts are
                 // left out. This matches the reader, which enables the flag only for positive
                 // counts.
                 if (sheet.Protection.m.b) //if scaling to fit is in effect
                 {
-                    if (pageSetup.PaperSize.g != 0)
+                    if (pageSetup.PaperSize.FitToPagesTall != 0)
                     {
-                        writer.WriteProperty(FitPagesTallKey, pageSetup.PaperSize.g);
+                        writer.WriteProperty(FitPagesTallKey, pageSetup.PaperSize.FitToPagesTall);
                     }
-                    if (pageSetup.PaperSize.f != 0)
+                    if (pageSetup.PaperSize.FitToPagesWide != 0)
                     {
-                        writer.WriteProperty(FitPagesWideKey, pageSetup.PaperSize.f);
+                        writer.WriteProperty(FitPagesWideKey, pageSetup.PaperSize.FitToPagesWide);
                     }
                 }
                 
@@ -219,8 +219,8 @@ namespace GrapeCity.Documents.Excel
 
             GridPrintOptions sheetAreaSettings = new GridPrintOptions();
             SheetPageSetup sheetOptionSettings = new SheetPageSetup();
-            sheetOptionSettings.g = 0;
-            sheetOptionSettings.f = 0;
+            sheetOptionSettings.FitToPagesTall = 0;
+            sheetOptionSettings.FitToPagesWide = 0;
             HeaderFooterOptions varForPageFootSettings = new HeaderFooterOptions();
             ControlModel drawingSettings = new ControlModel();
 
@@ -327,14 +327,14 @@ namespace GrapeCity.Documents.Excel
                             toShowRowHeader = Convert.ToInt32(reader.nx);
                             break;
                         case ShowBorderKey:
-                            sheetOptionSettings.x = reader.abv().Value;
+                            sheetOptionSettings.ShowBorder = reader.abv().Value;
                             break;
                         case "qualityFactor":
-                            sheetOptionSettings.y = reader.abr().Value;
+                            sheetOptionSettings.QualityFactor = reader.abr().Value;
                             break;
                         case UseMaxKey:
                             reader.abq();
-                            sheetOptionSettings.w = Convert.ToBoolean(reader.nx);
+                            sheetOptionSettings.UseMax = Convert.ToBoolean(reader.nx);
                             break;
                         // Centering is a two-bit code, the reverse of the mapping used when
                         // writing. 1 sets only the first flag, 2 sets only the second, and 3 sets
@@ -368,10 +368,10 @@ namespace GrapeCity.Documents.Excel
                             // page number flag, whatever value it holds.
                             var pageNumber = Convert.ToInt64(reader.nx);
                             if (pageNumber <= Int32.MaxValue)
-                                sheetOptionSettings.e = (int)pageNumber;
+                                sheetOptionSettings.FirstPageNumber = (int)pageNumber;
                             else
-                                sheetOptionSettings.e = (int)(pageNumber - uint.MaxValue - 1);
-                            sheetOptionSettings.n = true;
+                                sheetOptionSettings.FirstPageNumber = (int)(pageNumber - uint.MaxValue - 1);
+                            sheetOptionSettings.UseFirstPageNumber = true;
                             break;
                         // Each flat section string gets its section code prepended here, so that
                         // the three parts can simply be joined after the loop. Example: "Page"
@@ -557,11 +557,11 @@ namespace GrapeCity.Documents.Excel
                             break;
                         case DifferentFirstPageKey:
                             var differentFirstPage = reader.abv().Value;
-                            varForPageFootSettings.b = differentFirstPage;
+                            varForPageFootSettings.DifferentFirst = differentFirstPage;
                             break;
                         case DifferentOddAndEvenPagesKey:
                             var oddAndEvenPages = reader.abv().Value;
-                            varForPageFootSettings.nnx = oddAndEvenPages;
+                            varForPageFootSettings.DifferentOddEven = oddAndEvenPages;
                             break;
                         case MarginKey:
                             reader.abq();
@@ -572,19 +572,19 @@ namespace GrapeCity.Documents.Excel
                         case OrientationKey:
                             reader.abq();
                             var orientation = Convert.ToInt32(reader.nx) - 1;
-                            sheetOptionSettings.i = (PageOrientation2)orientation;
+                            sheetOptionSettings.Orientation = (PageOrientation2)orientation;
                             break;
                         case PageRangeKey:
-                            sheetOptionSettings.s = reader.abs();
+                            sheetOptionSettings.PageRange = reader.abs();
                             break;
                         case PageOrderKey:
                             reader.abq();
                             var order = Convert.ToInt32(reader.nx);
-                            sheetOptionSettings.h = (PageOrder)order;
+                            sheetOptionSettings.PageOrder = (PageOrder)order;
                             break;
                         case BlackAndWhiteKey:
                             reader.abq();
-                            sheetOptionSettings.k = Convert.ToBoolean(reader.nx);
+                            sheetOptionSettings.BlackAndWhite = Convert.ToBoolean(reader.nx);
                             break;
                         case ZoomFactorKey:
                             reader.abq();
@@ -593,7 +593,7 @@ namespace GrapeCity.Documents.Excel
                             // 0.29 becomes 28, because 0.29 * 100 is slightly below 29 in floating
                             // point.
                             double zoom = Convert.ToDouble(reader.nx, CultureInfo.InvariantCulture) * HundredthsPerInch;
-                            sheetOptionSettings.d = (int)zoom;
+                            sheetOptionSettings.Scale = (int)zoom;
                             break;
                         // Zero and negative values are ignored. They neither store a page count
                         // nor enable scaling to fit.
@@ -602,7 +602,7 @@ namespace GrapeCity.Documents.Excel
                             int fitTall = Convert.ToInt32(reader.nx);
                             if (fitTall > 0)
                             {
-                                sheetOptionSettings.g = fitTall;
+                                sheetOptionSettings.FitToPagesTall = fitTall;
                                 sheet.Protection.m.b = true;
                             }
 
@@ -612,7 +612,7 @@ namespace GrapeCity.Documents.Excel
                             int fitWide = Convert.ToInt32(reader.nx);
                             if (fitWide > 0)
                             {
-                                sheetOptionSettings.f = fitWide;
+                                sheetOptionSettings.FitToPagesWide = fitWide;
                                 sheet.Protection.m.b = true;
                             }
 
@@ -670,17 +670,17 @@ namespace GrapeCity.Documents.Excel
             // Flat header and footer keys are used only when the nested reader left both the
             // header and the footer empty. Nested data therefore takes precedence over the flat
             // keys.
-            if (string.IsNullOrEmpty(varForPageFootSettings.e) && string.IsNullOrEmpty(varForPageFootSettings.f))
+            if (string.IsNullOrEmpty(varForPageFootSettings.OddHeader) && string.IsNullOrEmpty(varForPageFootSettings.OddFooter))
             {
-                varForPageFootSettings.e = leftForHeader + centerForHeader + rightForHeader;
-                varForPageFootSettings.f = leftForFooter + centerForFooter + rightForFooter;
+                varForPageFootSettings.OddHeader = leftForHeader + centerForHeader + rightForHeader;
+                varForPageFootSettings.OddFooter = leftForFooter + centerForFooter + rightForFooter;
                 // With no header or footer text of any kind and no page flags, the whole
                 // header/footer object is dropped. The write side checks for null and then emits no
                 // pageHeaderFooter block. Images collected from flat keys are still attached below.
-                if (varForPageFootSettings.e == string.Empty && varForPageFootSettings.f == string.Empty &&
-                    string.IsNullOrEmpty(varForPageFootSettings.g) && string.IsNullOrEmpty(varForPageFootSettings.h) &&
-                    string.IsNullOrEmpty(varForPageFootSettings.i) && string.IsNullOrEmpty(varForPageFootSettings.j) &&
-                    !varForPageFootSettings.b && !varForPageFootSettings.nnx)
+                if (varForPageFootSettings.OddHeader == string.Empty && varForPageFootSettings.OddFooter == string.Empty &&
+                    string.IsNullOrEmpty(varForPageFootSettings.EvenHeader) && string.IsNullOrEmpty(varForPageFootSettings.EvenFooter) &&
+                    string.IsNullOrEmpty(varForPageFootSettings.FirstHeader) && string.IsNullOrEmpty(varForPageFootSettings.FirstFooter) &&
+                    !varForPageFootSettings.DifferentFirst && !varForPageFootSettings.DifferentOddEven)
                     sheet.PrintSetup.Margins = null;
 
                 foreach (var item in images)
@@ -797,8 +797,8 @@ namespace GrapeCity.Documents.Excel
             //user
             if (pageSetup.PaperSize.nnw == PaperSize.User)
             {
-                writer.WriteProperty(WidthKey, pageSetup.PaperSize.b * HundredthsPerInch);
-                writer.WriteProperty(HeightKey, pageSetup.PaperSize.c * HundredthsPerInch);
+                writer.WriteProperty(WidthKey, pageSetup.PaperSize.PaperWidth * HundredthsPerInch);
+                writer.WriteProperty(HeightKey, pageSetup.PaperSize.PaperHeight * HundredthsPerInch);
                 writer.WriteProperty(KindKey, 0);
             }
             else
@@ -892,11 +892,11 @@ namespace GrapeCity.Documents.Excel
                             reader.abq();
                             // These conversions use the current culture, unlike the margin and
                             // zoom conversions. Example: width 850 becomes 8.5 inches.
-                            props.b = Convert.ToDouble(reader.nx) / HundredthsPerInch;
+                            props.PaperWidth = Convert.ToDouble(reader.nx) / HundredthsPerInch;
                             break;
                         case HeightKey:
                             reader.abq();
-                            props.c = Convert.ToDouble(reader.nx) / HundredthsPerInch;
+                            props.PaperHeight = Convert.ToDouble(reader.nx) / HundredthsPerInch;
                             break;
                         case KindKey:
                             reader.abq();
@@ -936,7 +936,7 @@ namespace GrapeCity.Documents.Excel
             // With different odd and even pages enabled, the same all-pages text is written a
             // second time under the odd key. The reader then ignores that copy, because normal
             // text is already set.
-            if (pageSetup.Margins.nnx)
+            if (pageSetup.Margins.DifferentOddEven)
             {
                 WriteNormalHeaderFooter(pageSetup, writer, OddKey);
             }
@@ -953,29 +953,29 @@ namespace GrapeCity.Documents.Excel
         private static void WriteNormalHeaderFooter(IPageSetup2 pageSetup, JsonWriter2 writer, string name)
         {
             if (pageSetup.Margins != null)
-                if (!string.IsNullOrEmpty(pageSetup.Margins.e) || !string.IsNullOrEmpty(pageSetup.Margins.f))
+                if (!string.IsNullOrEmpty(pageSetup.Margins.OddHeader) || !string.IsNullOrEmpty(pageSetup.Margins.OddFooter))
                 {
                     writer.WritePropertyName(name);
                     writer.WriteStartObject();
 
-                    if (!string.IsNullOrEmpty(pageSetup.Margins.e))
+                    if (!string.IsNullOrEmpty(pageSetup.Margins.OddHeader))
                     {
                         writer.WritePropertyName(HeaderKey);
                         writer.WriteStartObject();
 
-                        string left = GetSection("&L", pageSetup.Margins.e);
+                        string left = GetSection("&L", pageSetup.Margins.OddHeader);
                         if (left != string.Empty)
                         {
                             writer.WriteProperty(LeftKey, left);
                         }
 
-                        string center = GetSection("&C", pageSetup.Margins.e);
+                        string center = GetSection("&C", pageSetup.Margins.OddHeader);
                         if (center != string.Empty)
                         {
                             writer.WriteProperty(CenterKey, center);
                         }
 
-                        string right = GetSection("&R", pageSetup.Margins.e);
+                        string right = GetSection("&R", pageSetup.Margins.OddHeader);
                         if (right != string.Empty)
                         {
                             writer.WriteProperty(RightKey, right);
@@ -987,24 +987,24 @@ namespace GrapeCity.Documents.Excel
                         writer.WriteEmptyProperty();
                     }
 
-                    if (!string.IsNullOrEmpty(pageSetup.Margins.f))
+                    if (!string.IsNullOrEmpty(pageSetup.Margins.OddFooter))
                     {
                         writer.WritePropertyName(FooterKey);
                         writer.WriteStartObject();
 
-                        string left = GetSection("&L", pageSetup.Margins.f);
+                        string left = GetSection("&L", pageSetup.Margins.OddFooter);
                         if (left != string.Empty)
                         {
                             writer.WriteProperty(LeftKey, left);
                         }
 
-                        string center = GetSection("&C", pageSetup.Margins.f);
+                        string center = GetSection("&C", pageSetup.Margins.OddFooter);
                         if (center != string.Empty)
                         {
                             writer.WriteProperty(CenterKey, center);
                         }
 
-                        string right = GetSection("&R", pageSetup.Margins.f);
+                        string right = GetSection("&R", pageSetup.Margins.OddFooter);
                         if (right != string.Empty)
                         {
                             writer.WriteProperty(RightKey, right);
@@ -1025,29 +1025,29 @@ namespace GrapeCity.Documents.Excel
         private static void WriteEvenHeaderFooter(IPageSetup2 pageSetup, JsonWriter2 writer)
         {
             if (pageSetup.Margins != null)
-                if (!string.IsNullOrEmpty(pageSetup.Margins.g) || !string.IsNullOrEmpty(pageSetup.Margins.h))
+                if (!string.IsNullOrEmpty(pageSetup.Margins.EvenHeader) || !string.IsNullOrEmpty(pageSetup.Margins.EvenFooter))
                 {
                     writer.WritePropertyName(EvenKey);
                     writer.WriteStartObject();
 
-                    if (!string.IsNullOrEmpty(pageSetup.Margins.g))
+                    if (!string.IsNullOrEmpty(pageSetup.Margins.EvenHeader))
                     {
                         writer.WritePropertyName(HeaderKey);
                         writer.WriteStartObject();
 
-                        string left = GetSection("&L", pageSetup.Margins.g);
+                        string left = GetSection("&L", pageSetup.Margins.EvenHeader);
                         if (left != string.Empty)
                         {
                             writer.WriteProperty(LeftKey, left);
                         }
 
-                        string center = GetSection("&C", pageSetup.Margins.g);
+                        string center = GetSection("&C", pageSetup.Margins.EvenHeader);
                         if (center != string.Empty)
                         {
                             writer.WriteProperty(CenterKey, center);
                         }
 
-                        string right = GetSection("&R", pageSetup.Margins.g);
+                        string right = GetSection("&R", pageSetup.Margins.EvenHeader);
                         if (right != string.Empty)
                         {
                             writer.WriteProperty(RightKey, right);
@@ -1059,24 +1059,24 @@ namespace GrapeCity.Documents.Excel
                         writer.WriteEmptyProperty();
                     }
 
-                    if (!string.IsNullOrEmpty(pageSetup.Margins.h))
+                    if (!string.IsNullOrEmpty(pageSetup.Margins.EvenFooter))
                     {
                         writer.WritePropertyName(FooterKey);
                         writer.WriteStartObject();
 
-                        string left = GetSection("&L", pageSetup.Margins.h);
+                        string left = GetSection("&L", pageSetup.Margins.EvenFooter);
                         if (left != string.Empty)
                         {
                             writer.WriteProperty(LeftKey, left);
                         }
 
-                        string center = GetSection("&C", pageSetup.Margins.h);
+                        string center = GetSection("&C", pageSetup.Margins.EvenFooter);
                         if (center != string.Empty)
                         {
                             writer.WriteProperty(CenterKey, center);
                         }
 
-                        string right = GetSection("&R", pageSetup.Margins.h);
+                        string right = GetSection("&R", pageSetup.Margins.EvenFooter);
                         if (right != string.Empty)
                         {
                             writer.WriteProperty(RightKey, right);
@@ -1099,29 +1099,29 @@ namespace GrapeCity.Documents.Excel
         {
             if (pageSetup.Margins != null)
             {
-                if (!string.IsNullOrEmpty(pageSetup.Margins.i) || !string.IsNullOrEmpty(pageSetup.Margins.j))
+                if (!string.IsNullOrEmpty(pageSetup.Margins.FirstHeader) || !string.IsNullOrEmpty(pageSetup.Margins.FirstFooter))
                 {
                     writer.WritePropertyName(FirstKey);
                     writer.WriteStartObject();
 
-                    if (!string.IsNullOrEmpty(pageSetup.Margins.i))
+                    if (!string.IsNullOrEmpty(pageSetup.Margins.FirstHeader))
                     {
                         writer.WritePropertyName(HeaderKey);
                         writer.WriteStartObject();
 
-                        string left = GetSection("&L", pageSetup.Margins.i);
+                        string left = GetSection("&L", pageSetup.Margins.FirstHeader);
                         if (left != string.Empty)
                         {
                             writer.WriteProperty(LeftKey, left);
                         }
 
-                        string center = GetSection("&C", pageSetup.Margins.i);
+                        string center = GetSection("&C", pageSetup.Margins.FirstHeader);
                         if (center != string.Empty)
                         {
                             writer.WriteProperty(CenterKey, center);
                         }
 
-                        string right = GetSection("&R", pageSetup.Margins.i);
+                        string right = GetSection("&R", pageSetup.Margins.FirstHeader);
                         if (right != string.Empty)
                         {
                             writer.WriteProperty(RightKey, right);
@@ -1133,24 +1133,24 @@ namespace GrapeCity.Documents.Excel
                         writer.WriteEmptyProperty();
                     }
 
-                    if (!string.IsNullOrEmpty(pageSetup.Margins.j))
+                    if (!string.IsNullOrEmpty(pageSetup.Margins.FirstFooter))
                     {
                         writer.WritePropertyName(FooterKey);
                         writer.WriteStartObject();
 
-                        string left = GetSection("&L", pageSetup.Margins.j);
+                        string left = GetSection("&L", pageSetup.Margins.FirstFooter);
                         if (left != string.Empty)
                         {
                             writer.WriteProperty(LeftKey, left);
                         }
 
-                        string center = GetSection("&C", pageSetup.Margins.j);
+                        string center = GetSection("&C", pageSetup.Margins.FirstFooter);
                         if (center != string.Empty)
                         {
                             writer.WriteProperty(CenterKey, center);
                         }
 
-                        string right = GetSection("&R", pageSetup.Margins.j);
+                        string right = GetSection("&R", pageSetup.Margins.FirstFooter);
                         if (right != string.Empty)
                         {
                             writer.WriteProperty(RightKey, right);
@@ -1277,7 +1277,7 @@ namespace GrapeCity.Documents.Excel
             }
 
             //remove all drawings from a page
-            if (type.Equals(OddKey) && (!string.IsNullOrEmpty(props.f) || ! string.IsNullOrEmpty(props.e)))
+            if (type.Equals(OddKey) && (!string.IsNullOrEmpty(props.OddFooter) || ! string.IsNullOrEmpty(props.OddHeader)))
             {
                 return;
             }
@@ -1299,8 +1299,8 @@ namespace GrapeCity.Documents.Excel
                 return;
             }
 
-            props.e = header;
-            props.f = footer;
+            props.OddHeader = header;
+            props.OddFooter = footer;
             //find back the image to this format string 
             foreach (var image in images)
             {
@@ -1352,8 +1352,8 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            props.g = header;
-            props.h = footer;
+            props.EvenHeader = header;
+            props.EvenFooter = footer;
             //find back the image to this format string 
             foreach (var image in images)
             {
@@ -1404,8 +1404,8 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            props.i = header;
-            props.j = footer;
+            props.FirstHeader = header;
+            props.FirstFooter = footer;
             //find back the image to this format string 
             foreach (var image in images)
             {

@@ -72,34 +72,34 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// The page headers and footers of a sheet, as its print setup keeps them (its Margins slot):
     /// each a text with its &amp;L, &amp;C and &amp;R sections and codes such as &amp;P, &amp;N
-    /// and &amp;G: e and f the header and footer of odd pages (of all pages when the others are
-    /// not used), g and h those of even pages, i and j those of the first page; b tells that the
-    /// first page has its own, nnx that odd and even pages differ, c that they scale with the sheet and
-    /// d that they line up with the margins.
+    /// and &amp;G: OddHeader and OddFooter the header and footer of odd pages (of all pages when the others are
+    /// not used), EvenHeader and EvenFooter those of even pages, FirstHeader and FirstFooter those of the first page; DifferentFirst tells that the
+    /// first page has its own, DifferentOddEven that odd and even pages differ, ScaleWithDoc that they scale with the sheet and
+    /// AlignWithMargins that they line up with the margins.
     /// </summary>
     internal sealed class HeaderFooterOptions
     {
-        public string e;
+        public string OddHeader;
 
-        public string f;
+        public string OddFooter;
 
-        public string g;
+        public string EvenHeader;
 
-        public string h;
+        public string EvenFooter;
 
-        public string i;
+        public string FirstHeader;
 
-        public string j;
+        public string FirstFooter;
 
-        public bool b;
+        public bool DifferentFirst;
 
-        public bool nnx;
+        public bool DifferentOddEven;
 
         /// <summary>Whether the headers and footers scale with the sheet (scaleWithDoc; true unless a file says not).</summary>
-        public bool c = true;
+        public bool ScaleWithDoc = true;
 
         /// <summary>Whether the headers and footers line up with the page margins (alignWithMargins; true unless a file says not).</summary>
-        public bool d = true;
+        public bool AlignWithMargins = true;
     }
 
     /// <summary>

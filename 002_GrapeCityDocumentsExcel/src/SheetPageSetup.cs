@@ -4,54 +4,54 @@ namespace GrapeCity.Documents.Excel
     /// A sheet's page setup as its print setup keeps it (IPageSetup2.PaperSize): what a sheet
     /// part's pageSetup element and the JSON page setup give, under the letters both versions of
     /// the readers write (the paper is obq in one and nnw in the other): the paper (nnw) and a
-    /// user paper's width and height in inches (b, c), the scale in percent (d), the first page
-    /// number (e) and whether it is used (n), the pages to fit to across (f) and down (g), the
-    /// page order (h) and orientation (i), printer defaults (j), black and white (k), draft (l),
-    /// how comments (m) and errors (o) print, the print resolution across and down (p, q), the
-    /// copies (r), the pages to print (s), the index of the sheet's printing image in the
+    /// user paper's width and height in inches (PaperWidth, PaperHeight), the scale in percent (Scale), the first page
+    /// number (FirstPageNumber) and whether it is used (UseFirstPageNumber), the pages to fit to across (FitToPagesWide) and down (FitToPagesTall), the
+    /// page order (PageOrder) and orientation (Orientation), printer defaults (UsePrinterDefaults), black and white (BlackAndWhite), draft (Draft),
+    /// how comments (PrintComments) and errors (PrintErrors) print, the print resolution across and down (HorizontalDpi, VerticalDpi), the
+    /// copies (Copies), the pages to print (PageRange), the index of the sheet's printing image in the
     /// workbook's image list (t, ImageIndex; -1 for none), the page breaks taken from the sheet's
-    /// column and row breaks (u, v), and the remaining flags and quality the JSON form keeps (w,
-    /// x, y). A new one prints on letter paper at 100 percent, portrait, from page 1.
+    /// column and row breaks (u, v), and the remaining flags and quality the JSON form keeps (UseMax,
+    /// ShowBorder, QualityFactor). A new one prints on letter paper at 100 percent, portrait, from page 1.
     /// </summary>
     internal class SheetPageSetup
     {
         public PaperSize nnw = PaperSize.Letter;
 
-        public double b;
+        public double PaperWidth;
 
-        public double c;
+        public double PaperHeight;
 
-        public int d = 100;
+        public int Scale = 100;
 
-        public int e = 1;
+        public int FirstPageNumber = 1;
 
-        public int f = 1;
+        public int FitToPagesWide = 1;
 
-        public int g = 1;
+        public int FitToPagesTall = 1;
 
-        public PageOrder h = PageOrder.DownThenOver;
+        public PageOrder PageOrder = PageOrder.DownThenOver;
 
-        public PageOrientation2 i = PageOrientation2.Portrait;
+        public PageOrientation2 Orientation = PageOrientation2.Portrait;
 
-        public bool j;
+        public bool UsePrinterDefaults;
 
-        public bool k;
+        public bool BlackAndWhite;
 
-        public bool l;
+        public bool Draft;
 
-        public CommentPlacement m = CommentPlacement.None;
+        public CommentPlacement PrintComments = CommentPlacement.None;
 
-        public bool n;
+        public bool UseFirstPageNumber;
 
-        public ErrorDisplayMode o = ErrorDisplayMode.Displayed;
+        public ErrorDisplayMode PrintErrors = ErrorDisplayMode.Displayed;
 
-        public PrintDpi p = PrintDpi.Dpi600;
+        public PrintDpi HorizontalDpi = PrintDpi.Dpi600;
 
-        public PrintDpi q = PrintDpi.Dpi600;
+        public PrintDpi VerticalDpi = PrintDpi.Dpi600;
 
-        public int r = 1;
+        public int Copies = 1;
 
-        public string s;
+        public string PageRange;
 
         public int t = -1;
 
@@ -59,11 +59,11 @@ namespace GrapeCity.Documents.Excel
 
         public bool v;
 
-        public bool w;
+        public bool UseMax;
 
-        public bool x;
+        public bool ShowBorder;
 
-        public int y;
+        public int QualityFactor;
 
         /// <summary>
         /// The paper under the other version's letter.
@@ -95,7 +95,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// A copy (a sheet copied takes its own page setup).
         /// </summary>
-        public SheetPageSetup a()
+        public SheetPageSetup Clone()
         {
             return (SheetPageSetup)this.MemberwiseClone();
         }

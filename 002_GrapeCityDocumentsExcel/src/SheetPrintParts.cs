@@ -107,21 +107,21 @@ namespace GrapeCity.Documents.Excel
             {
                 writer.WriteBoolProperty("bestFitColumns", true);
             }
-            if (pageSetup.x)
+            if (pageSetup.ShowBorder)
             {
                 writer.WriteBoolProperty("showBorder", true);
             }
-            if (pageSetup.w)
+            if (pageSetup.UseMax)
             {
                 writer.WriteBoolProperty("useMax", true);
             }
-            if (!string.IsNullOrEmpty(pageSetup.s))
+            if (!string.IsNullOrEmpty(pageSetup.PageRange))
             {
-                writer.WriteStringProperty("pageRange", pageSetup.s);
+                writer.WriteStringProperty("pageRange", pageSetup.PageRange);
             }
-            if (pageSetup.y != 0)
+            if (pageSetup.QualityFactor != 0)
             {
-                writer.WriteIntProperty("qualityFactor", pageSetup.y);
+                writer.WriteIntProperty("qualityFactor", pageSetup.QualityFactor);
             }
         }
     }
@@ -144,19 +144,19 @@ namespace GrapeCity.Documents.Excel
 
         public override void WriteAttributes(JsonWriterBase writer)
         {
-            if (options.nnx)
+            if (options.DifferentOddEven)
             {
                 writer.WriteStringProperty("differentOddEven", "1");
             }
-            if (options.b)
+            if (options.DifferentFirst)
             {
                 writer.WriteStringProperty("differentFirst", "1");
             }
-            if (!options.c)
+            if (!options.ScaleWithDoc)
             {
                 writer.WriteStringProperty("scaleWithDoc", "0");
             }
-            if (!options.d)
+            if (!options.AlignWithMargins)
             {
                 writer.WriteStringProperty("alignWithMargins", "0");
             }
@@ -165,7 +165,7 @@ namespace GrapeCity.Documents.Excel
         public override void WriteContent(JsonWriterBase writer)
         {
             string[] names = { "oddHeader", "oddFooter", "evenHeader", "evenFooter", "firstHeader", "firstFooter" };
-            string[] texts = { options.e, options.f, options.g, options.h, options.i, options.j };
+            string[] texts = { options.OddHeader, options.OddFooter, options.EvenHeader, options.EvenFooter, options.FirstHeader, options.FirstFooter };
             bool any = false;
             for (int index = 0; index < texts.Length; index++)
             {
@@ -272,53 +272,53 @@ namespace GrapeCity.Documents.Excel
             {
                 writer.WriteIntProperty("paperSize", (int)pageSetup.obq);
             }
-            if (pageSetup.d != defaults.d)
+            if (pageSetup.Scale != defaults.Scale)
             {
-                writer.WriteIntProperty("scale", pageSetup.d);
+                writer.WriteIntProperty("scale", pageSetup.Scale);
             }
-            if (pageSetup.e != defaults.e)
+            if (pageSetup.FirstPageNumber != defaults.FirstPageNumber)
             {
-                writer.WriteIntProperty("firstPageNumber", pageSetup.e);
+                writer.WriteIntProperty("firstPageNumber", pageSetup.FirstPageNumber);
             }
-            if (pageSetup.f != defaults.f)
+            if (pageSetup.FitToPagesWide != defaults.FitToPagesWide)
             {
-                writer.WriteIntProperty("fitToWidth", pageSetup.f);
+                writer.WriteIntProperty("fitToWidth", pageSetup.FitToPagesWide);
             }
-            if (pageSetup.g != defaults.g)
+            if (pageSetup.FitToPagesTall != defaults.FitToPagesTall)
             {
-                writer.WriteIntProperty("fitToHeight", pageSetup.g);
+                writer.WriteIntProperty("fitToHeight", pageSetup.FitToPagesTall);
             }
-            if (pageSetup.h != defaults.h)
+            if (pageSetup.PageOrder != defaults.PageOrder)
             {
-                writer.WriteStringProperty("pageOrder", CamelCase(pageSetup.h.ToString()));
+                writer.WriteStringProperty("pageOrder", CamelCase(pageSetup.PageOrder.ToString()));
             }
-            if (pageSetup.i != defaults.i)
+            if (pageSetup.Orientation != defaults.Orientation)
             {
-                writer.WriteStringProperty("orientation", CamelCase(pageSetup.i.ToString()));
+                writer.WriteStringProperty("orientation", CamelCase(pageSetup.Orientation.ToString()));
             }
-            WriteFlag(writer, "usePrinterDefaults", pageSetup.j, defaults.j);
-            WriteFlag(writer, "blackAndWhite", pageSetup.k, defaults.k);
-            WriteFlag(writer, "draft", pageSetup.l, defaults.l);
-            if (pageSetup.m != defaults.m)
+            WriteFlag(writer, "usePrinterDefaults", pageSetup.UsePrinterDefaults, defaults.UsePrinterDefaults);
+            WriteFlag(writer, "blackAndWhite", pageSetup.BlackAndWhite, defaults.BlackAndWhite);
+            WriteFlag(writer, "draft", pageSetup.Draft, defaults.Draft);
+            if (pageSetup.PrintComments != defaults.PrintComments)
             {
-                writer.WriteStringProperty("cellComments", CamelCase(pageSetup.m.ToString()));
+                writer.WriteStringProperty("cellComments", CamelCase(pageSetup.PrintComments.ToString()));
             }
-            WriteFlag(writer, "useFirstPageNumber", pageSetup.n, defaults.n);
-            if (pageSetup.o != defaults.o)
+            WriteFlag(writer, "useFirstPageNumber", pageSetup.UseFirstPageNumber, defaults.UseFirstPageNumber);
+            if (pageSetup.PrintErrors != defaults.PrintErrors)
             {
-                writer.WriteStringProperty("errors", pageSetup.o == ErrorDisplayMode.NA ? "NA" : CamelCase(pageSetup.o.ToString()));
+                writer.WriteStringProperty("errors", pageSetup.PrintErrors == ErrorDisplayMode.NA ? "NA" : CamelCase(pageSetup.PrintErrors.ToString()));
             }
-            if (pageSetup.p != defaults.p)
+            if (pageSetup.HorizontalDpi != defaults.HorizontalDpi)
             {
-                writer.WriteIntProperty("horizontalDpi", Dpi(pageSetup.p));
+                writer.WriteIntProperty("horizontalDpi", Dpi(pageSetup.HorizontalDpi));
             }
-            if (pageSetup.q != defaults.q)
+            if (pageSetup.VerticalDpi != defaults.VerticalDpi)
             {
-                writer.WriteIntProperty("verticalDpi", Dpi(pageSetup.q));
+                writer.WriteIntProperty("verticalDpi", Dpi(pageSetup.VerticalDpi));
             }
-            if (pageSetup.r != defaults.r)
+            if (pageSetup.Copies != defaults.Copies)
             {
-                writer.WriteIntProperty("copies", pageSetup.r);
+                writer.WriteIntProperty("copies", pageSetup.Copies);
             }
         }
 
@@ -330,8 +330,8 @@ namespace GrapeCity.Documents.Excel
             }
             writer.WritePropertyName2("customPaperSize");
             writer.BeginObject();
-            writer.WriteDoubleProperty("width", pageSetup.b * 100);
-            writer.WriteDoubleProperty("height", pageSetup.c * 100);
+            writer.WriteDoubleProperty("width", pageSetup.PaperWidth * 100);
+            writer.WriteDoubleProperty("height", pageSetup.PaperHeight * 100);
             writer.EndObject();
         }
 

@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (CustomWorkbookView view in this.Views)
                 {
-                    if (string.Equals(view.k, viewName, StringComparison.CurrentCultureIgnoreCase))
+                    if (string.Equals(view.Name, viewName, StringComparison.CurrentCultureIgnoreCase))
                     {
                         return new WorkbookCustomView(this.workbook, view);
                     }
@@ -54,21 +54,21 @@ namespace GrapeCity.Documents.Excel
             List<CustomWorkbookView> views = this.Views;
             for (int i = 0; i < views.Count; i++)
             {
-                if (string.Equals(views[i].k, viewName, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(views[i].Name, viewName, StringComparison.OrdinalIgnoreCase))
                 {
                     views.RemoveAt(i);
                     break;
                 }
             }
             CustomWorkbookView added = new CustomWorkbookView();
-            added.k = viewName;
-            added.l = "{" + Guid.NewGuid().ToString().ToUpperInvariant() + "}";
-            added.m = rowColSettings;
-            added.n = printSettings;
+            added.Name = viewName;
+            added.Guid = "{" + Guid.NewGuid().ToString().ToUpperInvariant() + "}";
+            added.IncludeHiddenRowCol = rowColSettings;
+            added.IncludePrintSettings = printSettings;
             Worksheet2 active = (this.workbook.ActiveSheet as WorksheetImpl)?.SheetDataAccess as Worksheet2;
             if (active != null)
             {
-                added.o = active.UsedRangeCount;
+                added.ActiveSheetId = active.UsedRangeCount;
             }
             views.Add(added);
             return new WorkbookCustomView(this.workbook, added);
@@ -100,18 +100,18 @@ namespace GrapeCity.Documents.Excel
             this.view = view;
         }
 
-        public string Name => this.view.k;
+        public string Name => this.view.Name;
 
-        public bool RowColSettings => this.view.m;
+        public bool RowColSettings => this.view.IncludeHiddenRowCol;
 
-        public bool PrintSettings => this.view.n;
+        public bool PrintSettings => this.view.IncludePrintSettings;
 
         /// <summary>Shows the view: the sheet that was active when it was saved becomes active again.</summary>
         public void Show()
         {
             foreach (IWorksheet sheet in this.workbook.Worksheets)
             {
-                if ((sheet as WorksheetImpl)?.SheetDataAccess is Worksheet2 model && model.UsedRangeCount == this.view.o)
+                if ((sheet as WorksheetImpl)?.SheetDataAccess is Worksheet2 model && model.UsedRangeCount == this.view.ActiveSheetId)
                 {
                     sheet.Activate();
                     return;

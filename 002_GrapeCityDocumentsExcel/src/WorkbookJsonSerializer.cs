@@ -1796,36 +1796,36 @@ namespace GrapeCity.Documents.Excel
         writer.WriteProperty("startSheetIndex", (double) document.Views.ai);
       // A scrollbar is written as false when hidden and as "auto" when automatic. When it is
       // shown, nothing is written.
-      if (document.Views.w == VisibilityMode.Hide)
+      if (document.Views.ShowHorizontalScroll == VisibilityMode.Hide)
         writer.WriteProperty("showHorizontalScrollbar", false);
-      else if (document.Views.w == VisibilityMode.Auto)
+      else if (document.Views.ShowHorizontalScroll == VisibilityMode.Auto)
         writer.WriteProperty("showHorizontalScrollbar", "auto");
-      if (document.Views.x == VisibilityMode.Hide)
+      if (document.Views.ShowVerticalScroll == VisibilityMode.Hide)
         writer.WriteProperty("showVerticalScrollbar", false);
-      else if (document.Views.x == VisibilityMode.Auto)
+      else if (document.Views.ShowVerticalScroll == VisibilityMode.Auto)
         writer.WriteProperty("showVerticalScrollbar", "auto");
       // The ratio is stored in thousandths, with 500 as the default. For example, 600 is written
       // as 0.6, and reading 0.6 stores 600.
-      if (document.Views.ah != 500)
-        writer.WriteProperty("tabStripRatio", (double) document.Views.ah / 1000.0);
-      if (!document.Views.y)
+      if (document.Views.TabRatio != 500)
+        writer.WriteProperty("tabStripRatio", (double) document.Views.TabRatio / 1000.0);
+      if (!document.Views.ShowSheetTabs)
         writer.WriteProperty("tabStripVisible", false);
-      if (!document.Views.al.j)
+      if (!document.Views.TabStrip.j)
         writer.WriteProperty("allowSheetReorder", false);
-      if (!document.Views.al.k)
+      if (!document.Views.TabStrip.k)
         writer.WriteProperty("newTabVisible", false);
-      if (document.Views.al.l != HeaderVisibility.Auto)
-        writer.WriteProperty("allSheetsListVisible", (int) document.Views.al.l);
-      if (!document.Views.al.i)
+      if (document.Views.TabStrip.l != HeaderVisibility.Auto)
+        writer.WriteProperty("allSheetsListVisible", (int) document.Views.TabStrip.l);
+      if (!document.Views.TabStrip.i)
         writer.WriteProperty("tabEditable", false);
-      if (!document.Views.al.h)
+      if (!document.Views.TabStrip.h)
         writer.WriteProperty("tabNavigationVisible", false);
-      if (document.Views.al.m != SpreadJSTabStripPosition.Bottom)
-        writer.WriteProperty("tabStripPosition", (object) document.Views.al.m);
+      if (document.Views.TabStrip.m != SpreadJSTabStripPosition.Bottom)
+        writer.WriteProperty("tabStripPosition", (object) document.Views.TabStrip.m);
       // The default tab strip width of 80 is left out.
-      if (document.Views.al.n == 80)
+      if (document.Views.TabStrip.n == 80)
         return;
-      writer.WriteProperty("tabStripWidth", document.Views.al.n);
+      writer.WriteProperty("tabStripWidth", document.Views.TabStrip.n);
     }
 
     /// <summary>
@@ -2088,25 +2088,25 @@ namespace GrapeCity.Documents.Excel
               document.Validations.ax = reader.abr().Value;
               continue;
             case "tabNavigationVisible":
-              document.Views.al.h = reader.abv().Value;
+              document.Views.TabStrip.h = reader.abv().Value;
               continue;
             case "tabStripPosition":
-              document.Views.al.m = (SpreadJSTabStripPosition) Enum.Parse(typeof (SpreadJSTabStripPosition), reader.abs());
+              document.Views.TabStrip.m = (SpreadJSTabStripPosition) Enum.Parse(typeof (SpreadJSTabStripPosition), reader.abs());
               continue;
             case "tabStripWidth":
-              document.Views.al.n = reader.abr().Value;
+              document.Views.TabStrip.n = reader.abr().Value;
               continue;
             case "tabEditable":
-              document.Views.al.i = reader.abv().Value;
+              document.Views.TabStrip.i = reader.abv().Value;
               continue;
             case "newTabVisible":
-              document.Views.al.k = reader.abv().Value;
+              document.Views.TabStrip.k = reader.abv().Value;
               continue;
             case "allSheetsListVisible":
-              document.Views.al.l = (HeaderVisibility) reader.abr().Value;
+              document.Views.TabStrip.l = (HeaderVisibility) reader.abr().Value;
               continue;
             case "allowSheetReorder":
-              document.Views.al.j = reader.abv().Value;
+              document.Views.TabStrip.j = reader.abv().Value;
               continue;
             case "namedStyles":
               reader.abq();
@@ -2145,18 +2145,18 @@ namespace GrapeCity.Documents.Excel
               continue;
             case "showHorizontalScrollbar":
               reader.abq();
-              document.Views.w = JsonHelper.n(reader.nx);
+              document.Views.ShowHorizontalScroll = JsonHelper.n(reader.nx);
               continue;
             case "showVerticalScrollbar":
               reader.abq();
-              document.Views.x = JsonHelper.n(reader.nx);
+              document.Views.ShowVerticalScroll = JsonHelper.n(reader.nx);
               continue;
             case "tabStripRatio":
               // Ratios are truncated to thousandths. For example, 0.6667 becomes 666.
-              document.Views.ah = (int) (reader.abu().Value * 1000.0);
+              document.Views.TabRatio = (int) (reader.abu().Value * 1000.0);
               continue;
             case "tabStripVisible":
-              document.Views.y = reader.abv().Value;
+              document.Views.ShowSheetTabs = reader.abv().Value;
               continue;
             case "highlightInvalidData":
               document.Validations.au = reader.abv().Value;

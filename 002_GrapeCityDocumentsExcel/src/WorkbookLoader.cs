@@ -633,43 +633,43 @@ namespace GrapeCity.Documents.Excel
                             // of which match it.
                             if (reader.LocalName == "name")
                             {
-                                item.k = reader.ReadContentAsString();
+                                item.Name = reader.ReadContentAsString();
                             }
                             if (reader.LocalName == "guid")
                             {
-                                item.l = reader.ReadContentAsString();
+                                item.Guid = reader.ReadContentAsString();
                             }
                             else if (reader.LocalName == "maximized")
                             {
-                                item.p = reader.ReadContentAsBoolean();
+                                item.Maximized = reader.ReadContentAsBoolean();
                             }
                             else if (reader.LocalName == "includePrintSettings")
                             {
-                                item.n = reader.ReadContentAsBoolean();
+                                item.IncludePrintSettings = reader.ReadContentAsBoolean();
                             }
                             else if (reader.LocalName == "includeHiddenRowCol")
                             {
-                                item.m = reader.ReadContentAsBoolean();
+                                item.IncludeHiddenRowCol = reader.ReadContentAsBoolean();
                             }
                             else if(reader.LocalName == "activeSheetId")
                             {
-                                item.o = reader.ReadContentAsInt();
+                                item.ActiveSheetId = reader.ReadContentAsInt();
                             }
                             else if (reader.LocalName == "xWindow")
                             {
-                                item.q = reader.ReadContentAsInt();
+                                item.XWindow = reader.ReadContentAsInt();
                             }
                             else if (reader.LocalName == "yWindow")
                             {
-                                item.r = reader.ReadContentAsInt();
+                                item.YWindow = reader.ReadContentAsInt();
                             }
                             else if (reader.LocalName == "windowWidth")
                             {
-                                item.s = UInt32.Parse(reader.ReadContentAsString());
+                                item.WindowWidth = UInt32.Parse(reader.ReadContentAsString());
                             }
                             else if (reader.LocalName == "windowHeight")
                             {
-                                item.t = UInt32.Parse(reader.ReadContentAsString());
+                                item.WindowHeight = UInt32.Parse(reader.ReadContentAsString());
                             }
                         }
                         while (reader.MoveToNextAttribute());

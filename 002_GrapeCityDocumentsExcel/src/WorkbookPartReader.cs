@@ -132,48 +132,48 @@ namespace GrapeCity.Documents.Excel
                     }
                     else if (entry.Name == "allowSheetReorder")
                     {
-                        document.Views.al.j = JsonHelper.k(entry.Value);
+                        document.Views.TabStrip.j = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "showHorizontalScrollbar")
                     {
                         // The scrollbar flags go through JsonHelper.n, not JsonHelper.k like the
                         // other booleans, so they may accept a different value shape.
-                        document.Views.w = JsonHelper.n(entry.Value);
+                        document.Views.ShowHorizontalScroll = JsonHelper.n(entry.Value);
                     }
                     else if (entry.Name == "showVerticalScrollbar")
                     {
-                        document.Views.x = JsonHelper.n(entry.Value);
+                        document.Views.ShowVerticalScroll = JsonHelper.n(entry.Value);
                     }
                     else if (entry.Name == "tabStripVisible")
                     {
-                        document.Views.y = JsonHelper.k(entry.Value);
+                        document.Views.ShowSheetTabs = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "tabStripRatio")
                     {
                         // The stored ratio is a fraction from 0 to 1, and the view keeps
                         // thousandths. For example, 0.6 becomes 600, and 0.1234 becomes 123
                         // because the cast truncates.
-                        document.Views.ah = (int)(entry.AsDouble * 1000);                           // swap back SetTabStripRatio ,scale range (0 to 1)
+                        document.Views.TabRatio = (int)(entry.AsDouble * 1000);                           // swap back SetTabStripRatio ,scale range (0 to 1)
                     }
                     else if (entry.Name == "tabStripWidth")
                     {
-                        document.Views.al.n = entry.AsInt;
+                        document.Views.TabStrip.n = entry.AsInt;
                     }
                     else if (entry.Name == "tabEditable")
                     {
-                        document.Views.al.i = JsonHelper.k(entry.Value);
+                        document.Views.TabStrip.i = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "newTabVisible")
                     {
-                        document.Views.al.k = JsonHelper.k(entry.Value);
+                        document.Views.TabStrip.k = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "allSheetsListVisible")
                     {
-                        document.Views.al.l = (HeaderVisibility)entry.AsInt;
+                        document.Views.TabStrip.l = (HeaderVisibility)entry.AsInt;
                     }
                     else if (entry.Name == "tabNavigationVisible")
                     {
-                        document.Views.al.h = JsonHelper.k(entry.Value);
+                        document.Views.TabStrip.h = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "backColor")
                     {
@@ -513,7 +513,7 @@ namespace GrapeCity.Documents.Excel
                     }
                     else if (entry.Name == "tabStripPosition")
                     {
-                        document.Views.al.m = (SpreadJSTabStripPosition)Convert.ToInt32(entry.Value);
+                        document.Views.TabStrip.m = (SpreadJSTabStripPosition)Convert.ToInt32(entry.Value);
                     }
                     else if (entry.Name == "dataManager")
                     {
@@ -678,41 +678,41 @@ namespace GrapeCity.Documents.Excel
                             // stays, for example 600.4 becomes 600.
                             if (property.Name == WorkbookPartReader.TabRatioKey)
                             {
-                                view.ah = Convert.ToInt32(property.Value);
+                                view.TabRatio = Convert.ToInt32(property.Value);
                             }
 
                             switch (property.Name)
                             {
                                 case "visibility":
                                     // Parsing ignores case, and an unknown visibility name throws.
-                                    view.u = (Visibility)Enum.Parse(typeof(Visibility), property.AsString, true);
+                                    view.Visibility = (Visibility)Enum.Parse(typeof(Visibility), property.AsString, true);
                                     break;
                                 case "minimized":
-                                    view.v = property.AsBool;
+                                    view.Minimized = property.AsBool;
                                     break;
                                 case "showHorizontalScroll":
-                                    view.w = JsonHelper.n(property.Value);
+                                    view.ShowHorizontalScroll = JsonHelper.n(property.Value);
                                     break;
                                 case "showVerticalScroll":
-                                    view.x = JsonHelper.n(property.Value);
+                                    view.ShowVerticalScroll = JsonHelper.n(property.Value);
                                     break;
                                 case "showSheetTabs":
-                                    view.y = property.AsBool;
+                                    view.ShowSheetTabs = property.AsBool;
                                     break;
                                 case "xWindow":
-                                    view.z = property.AsInt;
+                                    view.XWindow = property.AsInt;
                                     break;
                                 case "yWindow":
-                                    view.ab = property.AsInt;
+                                    view.YWindow = property.AsInt;
                                     break;
                                 case "windowWidth":
-                                    view.ad = (uint)property.AsInt;
+                                    view.WindowWidth = (uint)property.AsInt;
                                     break;
                                 case "windowHeight":
-                                    view.af = (uint)property.AsInt;
+                                    view.WindowHeight = (uint)property.AsInt;
                                     break;
                                 case WorkbookPartReader.TabRatioKey:
-                                    view.ah = (int)Math.Round(property.AsDouble);
+                                    view.TabRatio = (int)Math.Round(property.AsDouble);
                                     break;
                                 case "firstSheet":
                                     view.ai = (uint)property.AsInt;
@@ -721,7 +721,7 @@ namespace GrapeCity.Documents.Excel
                                     view.aj = property.AsInt;
                                     break;
                                 case "autoFilterDateGrouping":
-                                    view.ak = property.AsBool;
+                                    view.AutoFilterDateGrouping = property.AsBool;
                                     break;
                             }
                         }
@@ -733,7 +733,7 @@ namespace GrapeCity.Documents.Excel
                             view.aj = 0;
                         }
 
-                        views.c.Add(view);
+                        views.Items.Add(view);
                     }
                 }
             }

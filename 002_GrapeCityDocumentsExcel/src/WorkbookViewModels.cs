@@ -3,32 +3,32 @@ using System.Collections.Generic;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// A workbook window (workbookView): visibility (u), minimized (v), the horizontal and
-    /// vertical scroll bars (w, x), the sheet tabs (y), the window position and size (z, ab, ad,
-    /// af), the tab ratio in thousandths (ah), the first visible tab (ai), the active tab (aj),
-    /// date grouping in auto filters (ak) and the extension list (t). A new view has the
+    /// A workbook window (workbookView): visibility (Visibility), minimized (Minimized), the horizontal and
+    /// vertical scroll bars (ShowHorizontalScroll, ShowVerticalScroll), the sheet tabs (ShowSheetTabs), the window position and size (XWindow, YWindow, WindowWidth,
+    /// WindowHeight), the tab ratio in thousandths (TabRatio), the first visible tab (ai), the active tab (aj),
+    /// date grouping in auto filters (AutoFilterDateGrouping) and the extension list (ExtLst). A new view has the
     /// defaults of the file format: visible, scroll bars and tabs shown, tab ratio 600,
     /// date grouping on.
     /// </summary>
     internal class WorkbookViewModel
     {
-        public ExtensionList t;
-        public Visibility u = Visibility.Visible;
-        public bool v;
-        public VisibilityMode w = VisibilityMode.Show;
-        public VisibilityMode x = VisibilityMode.Show;
-        public bool y = true;
-        public int z;
-        public int ab;
-        public uint ad;
-        public uint af;
-        public int ah = 600;
+        public ExtensionList ExtLst;
+        public Visibility Visibility = Visibility.Visible;
+        public bool Minimized;
+        public VisibilityMode ShowHorizontalScroll = VisibilityMode.Show;
+        public VisibilityMode ShowVerticalScroll = VisibilityMode.Show;
+        public bool ShowSheetTabs = true;
+        public int XWindow;
+        public int YWindow;
+        public uint WindowWidth;
+        public uint WindowHeight;
+        public int TabRatio = 600;
         public uint ai;
         public int aj;
-        public bool ak = true;
+        public bool AutoFilterDateGrouping = true;
 
         /// <summary>The window's tab strip options (the JSON workbook's tab navigation, editing, reorder, new tab, sheet list, position and width).</summary>
-        public TabStripOptions al = new TabStripOptions();
+        public TabStripOptions TabStrip = new TabStripOptions();
 
         /// <summary>The active tab (aj), as the sheet model reads it.</summary>
         public uint ActiveTab
@@ -53,32 +53,32 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
-    /// The workbook windows of a workbook (bookViews), in file order (c); d is the flag the
+    /// The workbook windows of a workbook (bookViews), in file order (Items); d is the flag the
     /// reader takes from a dumy element.
     /// </summary>
     internal class BookViewCollection
     {
-        public List<WorkbookViewModel> c = new List<WorkbookViewModel>();
+        public List<WorkbookViewModel> Items = new List<WorkbookViewModel>();
         public bool d;
     }
 
     /// <summary>
-    /// A custom workbook view (customWorkbookView): name (k), guid (l), whether hidden rows and
-    /// columns (m) and print settings (n) are part of it, the active sheet id (o), maximized (p),
-    /// and the window position and size (q, r, s, t). Hidden rows/columns and print settings
+    /// A custom workbook view (customWorkbookView): name (Name), guid (Guid), whether hidden rows and
+    /// columns (IncludeHiddenRowCol) and print settings (IncludePrintSettings) are part of it, the active sheet id (ActiveSheetId), maximized (Maximized),
+    /// and the window position and size (XWindow, YWindow, WindowWidth, WindowHeight). Hidden rows/columns and print settings
     /// are included unless the file says otherwise.
     /// </summary>
     internal class CustomWorkbookView
     {
-        public string k;
-        public string l;
-        public bool m = true;
-        public bool n = true;
-        public int o;
-        public bool p;
-        public int q;
-        public int r;
-        public uint s;
-        public uint t;
+        public string Name;
+        public string Guid;
+        public bool IncludeHiddenRowCol = true;
+        public bool IncludePrintSettings = true;
+        public int ActiveSheetId;
+        public bool Maximized;
+        public int XWindow;
+        public int YWindow;
+        public uint WindowWidth;
+        public uint WindowHeight;
     }
 }

@@ -36,7 +36,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         if (localName == "workbookView")
                         {
-                            result.c.Add(WorkbookViewsReader.ReadWorkbookView(reader));
+                            result.Items.Add(WorkbookViewsReader.ReadWorkbookView(reader));
                         }
                         else if (localName == "dumy")
                         {
@@ -71,34 +71,34 @@ namespace GrapeCity.Documents.Excel
                 switch (reader.LocalName)
                 {
                     case "visibility":
-                        result.u = (Visibility)System.Enum.Parse(typeof(Visibility), reader.ReadContentAsString(), true);
+                        result.Visibility = (Visibility)System.Enum.Parse(typeof(Visibility), reader.ReadContentAsString(), true);
                         break;
                     case "minimized":
-                        result.v = reader.ReadContentAsBoolean();
+                        result.Minimized = reader.ReadContentAsBoolean();
                         break;
                     case "showHorizontalScroll":
-                        result.w = reader.ReadContentAsBoolean() ? VisibilityMode.Show : VisibilityMode.Hide;
+                        result.ShowHorizontalScroll = reader.ReadContentAsBoolean() ? VisibilityMode.Show : VisibilityMode.Hide;
                         break;
                     case "showVerticalScroll":
-                        result.x = reader.ReadContentAsBoolean() ? VisibilityMode.Show : VisibilityMode.Hide;
+                        result.ShowVerticalScroll = reader.ReadContentAsBoolean() ? VisibilityMode.Show : VisibilityMode.Hide;
                         break;
                     case "showSheetTabs":
-                        result.y = reader.ReadContentAsBoolean();
+                        result.ShowSheetTabs = reader.ReadContentAsBoolean();
                         break;
                     case "xWindow":
-                        result.z = reader.ReadContentAsInt();
+                        result.XWindow = reader.ReadContentAsInt();
                         break;
                     case "yWindow":
-                        result.ab = reader.ReadContentAsInt();
+                        result.YWindow = reader.ReadContentAsInt();
                         break;
                     case "windowWidth":
-                        result.ad = UInt32.Parse(reader.ReadContentAsString());
+                        result.WindowWidth = UInt32.Parse(reader.ReadContentAsString());
                         break;
                     case "windowHeight":
-                        result.af = UInt32.Parse(reader.ReadContentAsString());
+                        result.WindowHeight = UInt32.Parse(reader.ReadContentAsString());
                         break;
                     case "tabRatio":
-                        result.ah = (int)System.Math.Round(reader.ReadContentAsDouble());
+                        result.TabRatio = (int)System.Math.Round(reader.ReadContentAsDouble());
                         break;
                     case "firstSheet":
                         result.ai = UInt32.Parse(reader.ReadContentAsString());
@@ -107,7 +107,7 @@ namespace GrapeCity.Documents.Excel
                         result.aj = reader.ReadContentAsInt();
                         break;
                     case "autoFilterDateGrouping":
-                        result.ak = reader.ReadContentAsBoolean();
+                        result.AutoFilterDateGrouping = reader.ReadContentAsBoolean();
                         break;
                 }
             }
@@ -126,7 +126,7 @@ namespace GrapeCity.Documents.Excel
                 // Only extLst children are processed; other child elements are read past.
                 if (reader.NodeType == XmlNodeType.Element && reader.LocalName == "extLst")
                 {
-                    result.t = ReadExtensionList(reader);
+                    result.ExtLst = ReadExtensionList(reader);
                 }
                 if (reader.Depth <= depth)
                 {

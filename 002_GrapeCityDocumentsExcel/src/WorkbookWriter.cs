@@ -152,23 +152,23 @@ namespace GrapeCity.Documents.Excel
 				foreach (CustomWorkbookView view in customWorkbookViews)
 				{
 					output.WriteStartElement("customWorkbookView");
-					output.WriteAttributeString("name", view.k);
-					output.WriteAttributeString("guid", view.l);
+					output.WriteAttributeString("name", view.Name);
+					output.WriteAttributeString("guid", view.Guid);
 
-					if (view.n == false)
+					if (view.IncludePrintSettings == false)
 						output.WriteAttributeString("includePrintSettings", "0");
 
-					if (view.m == false)
+					if (view.IncludeHiddenRowCol == false)
 						output.WriteAttributeString("includeHiddenRowCol", "0");
 
-					if (view.p == true)
+					if (view.Maximized == true)
 						output.WriteAttributeString("maximized", "1");
 
-					output.WriteAttributeString("xWindow", view.q.ToString());
-					output.WriteAttributeString("yWindow", view.r.ToString());
-					output.WriteAttributeString("windowWidth", view.s.ToString());
-					output.WriteAttributeString("windowHeight", view.t.ToString());
-					output.WriteAttributeString("activeSheetId", view.o.ToString());
+					output.WriteAttributeString("xWindow", view.XWindow.ToString());
+					output.WriteAttributeString("yWindow", view.YWindow.ToString());
+					output.WriteAttributeString("windowWidth", view.WindowWidth.ToString());
+					output.WriteAttributeString("windowHeight", view.WindowHeight.ToString());
+					output.WriteAttributeString("activeSheetId", view.ActiveSheetId.ToString());
 
 					output.WriteEndElement();
 				}

@@ -178,67 +178,67 @@ namespace GrapeCity.Documents.Excel
                 nsXmlWriter.WriteBoolProperty("allowInvalidFormula", true);
             }
 
-            if (!book.Views.al.j)
+            if (!book.Views.TabStrip.j)
             {
                 nsXmlWriter.WriteBoolProperty("allowSheetReorder", false);
             }
 
-            if (book.Views.w == VisibilityMode.Hide)
+            if (book.Views.ShowHorizontalScroll == VisibilityMode.Hide)
             {
                 nsXmlWriter.WriteBoolProperty("showHorizontalScrollbar", false);
             }
-            else if (book.Views.w == VisibilityMode.Auto)
+            else if (book.Views.ShowHorizontalScroll == VisibilityMode.Auto)
             {
                 nsXmlWriter.WriteStringProperty("showHorizontalScrollbar", "auto");
             }
 
-            if (book.Views.x == VisibilityMode.Hide)
+            if (book.Views.ShowVerticalScroll == VisibilityMode.Hide)
             {
                 nsXmlWriter.WriteBoolProperty("showVerticalScrollbar", false);
             }
-            else if (book.Views.x == VisibilityMode.Auto)
+            else if (book.Views.ShowVerticalScroll == VisibilityMode.Auto)
             {
                 nsXmlWriter.WriteStringProperty("showVerticalScrollbar", "auto");
             }
 
-            if (!book.Views.y)
+            if (!book.Views.ShowSheetTabs)
             {
                 nsXmlWriter.WriteBoolProperty("tabStripVisible", false);
             }
 
-            if (book.Views.ah != 500)
+            if (book.Views.TabRatio != 500)
             {
                 // The stored ratio is in thousandths, so 500 is written as nothing and 650 is
                 // written as 0.65.
-                nsXmlWriter.WriteDoubleProperty("tabStripRatio", book.Views.ah / 1000D);
+                nsXmlWriter.WriteDoubleProperty("tabStripRatio", book.Views.TabRatio / 1000D);
             }
 
-            if (book.Views.al.m != 0)
+            if (book.Views.TabStrip.m != 0)
             {
-                nsXmlWriter.WriteIntProperty("tabStripPosition", (int)book.Views.al.m);
+                nsXmlWriter.WriteIntProperty("tabStripPosition", (int)book.Views.TabStrip.m);
             }
 
-            if (book.Views.al.n != 80)
+            if (book.Views.TabStrip.n != 80)
             {
-                nsXmlWriter.WriteIntProperty("tabStripWidth", book.Views.al.n);
+                nsXmlWriter.WriteIntProperty("tabStripWidth", book.Views.TabStrip.n);
             }
 
-            if (!book.Views.al.i)
+            if (!book.Views.TabStrip.i)
             {
                 nsXmlWriter.WriteBoolProperty("tabEditable", false);
             }
 
-            if (!book.Views.al.k)
+            if (!book.Views.TabStrip.k)
             {
                 nsXmlWriter.WriteBoolProperty("newTabVisible", false);
             }
 
-            if (book.Views.al.l != HeaderVisibility.Auto)
+            if (book.Views.TabStrip.l != HeaderVisibility.Auto)
             {
-                nsXmlWriter.WriteIntProperty("allSheetsListVisible", (int)book.Views.al.l);
+                nsXmlWriter.WriteIntProperty("allSheetsListVisible", (int)book.Views.TabStrip.l);
             }
 
-            if (!book.Views.al.h)
+            if (!book.Views.TabStrip.h)
             {
                 nsXmlWriter.WriteBoolProperty("tabNavigationVisible", false);
             }
@@ -682,7 +682,7 @@ namespace GrapeCity.Documents.Excel
         {
             // One view writer is added for each entry in Views3.c, but every one of them gets the
             // same root.Views model, so all of the written views are the same.
-            for (int i = 0; i < root.Views3.c.Count; i++)
+            for (int i = 0; i < root.Views3.Items.Count; i++)
             {
                 nq.Add(new WorkbookViewWriter(root.Views));
             }
@@ -700,42 +700,42 @@ namespace GrapeCity.Documents.Excel
 
         public override void WriteAttributes(JsonWriterBase nsXmlWriter)
         {
-            if (view.u != Visibility.Visible)
+            if (view.Visibility != Visibility.Visible)
             {
-                nsXmlWriter.WriteStringProperty("visibility", VisibilityConverter.d(view.u.ToString()));
+                nsXmlWriter.WriteStringProperty("visibility", VisibilityConverter.d(view.Visibility.ToString()));
             }
 
-            if (view.v)
+            if (view.Minimized)
             {
                 // The value is only written when it is true, so it is always "1".
-                nsXmlWriter.WriteStringProperty("minimized", view.v ? "1" : "0");
+                nsXmlWriter.WriteStringProperty("minimized", view.Minimized ? "1" : "0");
             }
 
-            if (view.w == VisibilityMode.Hide)
+            if (view.ShowHorizontalScroll == VisibilityMode.Hide)
             {
                 nsXmlWriter.WriteStringProperty("showHorizontalScroll", "0");
             }
 
-            if (view.x == VisibilityMode.Hide)
+            if (view.ShowVerticalScroll == VisibilityMode.Hide)
             {
                 nsXmlWriter.WriteStringProperty("showVerticalScroll", "0");
             }
 
-            if (!view.y)
+            if (!view.ShowSheetTabs)
             {
-                nsXmlWriter.WriteStringProperty("showSheetTabs", view.y ? "1" : "0");
+                nsXmlWriter.WriteStringProperty("showSheetTabs", view.ShowSheetTabs ? "1" : "0");
             }
 
             // Window position and size are always written, formatted with FormatContext.e.
-            nsXmlWriter.WriteStringProperty("xWindow", view.z.ToString(FormatContext.e));
-            nsXmlWriter.WriteStringProperty("yWindow", view.ab.ToString(FormatContext.e));
-            nsXmlWriter.WriteStringProperty("windowWidth", view.ad.ToString(FormatContext.e));
-            nsXmlWriter.WriteStringProperty("windowHeight", view.af.ToString(FormatContext.e));
+            nsXmlWriter.WriteStringProperty("xWindow", view.XWindow.ToString(FormatContext.e));
+            nsXmlWriter.WriteStringProperty("yWindow", view.YWindow.ToString(FormatContext.e));
+            nsXmlWriter.WriteStringProperty("windowWidth", view.WindowWidth.ToString(FormatContext.e));
+            nsXmlWriter.WriteStringProperty("windowHeight", view.WindowHeight.ToString(FormatContext.e));
             // The tab ratio default here is 600. This is separate from the 500 default used for
             // tabStripRatio in the JSON settings.
-            if (view.ah != 600)
+            if (view.TabRatio != 600)
             {
-                nsXmlWriter.WriteStringProperty("tabRatio", view.ah.ToString(FormatContext.e));
+                nsXmlWriter.WriteStringProperty("tabRatio", view.TabRatio.ToString(FormatContext.e));
             }
 
             if (view.ai != 0)
@@ -748,9 +748,9 @@ namespace GrapeCity.Documents.Excel
                 nsXmlWriter.WriteStringProperty("activeTab", view.aj.ToString(FormatContext.e));
             }
 
-            if (!view.ak)
+            if (!view.AutoFilterDateGrouping)
             {
-                nsXmlWriter.WriteStringProperty("autoFilterDateGrouping", view.ak ? "1" : "0");
+                nsXmlWriter.WriteStringProperty("autoFilterDateGrouping", view.AutoFilterDateGrouping ? "1" : "0");
             }
         }
     }

@@ -180,7 +180,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
                 IPageSetup pageSetup = worksheet.PageSetup;
                 if (!firstPageNumber.HasValue)
                 {
-                    if ((worksheet.SheetDataAccess.PrintSetup.PaperSize != null && worksheet.SheetDataAccess.PrintSetup.PaperSize.n) && !numberedSheets.Contains(worksheet))
+                    if ((worksheet.SheetDataAccess.PrintSetup.PaperSize != null && worksheet.SheetDataAccess.PrintSetup.PaperSize.UseFirstPageNumber) && !numberedSheets.Contains(worksheet))
                     {
                         numberedSheets.Add(worksheet);
                         pageNumber = pageSetup.FirstPageNumber;

@@ -20,9 +20,9 @@ namespace GrapeCity.Documents.Tests.Excel.Printing
             IPageSetup2 model = ((WorksheetImpl)sheet).SheetDataAccess.PrintSetup;
             Assert.Equal(0.5, model.zi.Left, 6);
             Assert.Equal(2.0, model.zi.Top, 6);
-            Assert.Equal(PageOrientation2.Landscape, model.zj.i);
-            Assert.Equal("&CPage &P", model.zk.f);
-            Assert.Equal("&RFirst", model.zk.i);
+            Assert.Equal(PageOrientation2.Landscape, model.zj.Orientation);
+            Assert.Equal("&CPage &P", model.zk.OddFooter);
+            Assert.Equal("&RFirst", model.zk.FirstHeader);
         }
     }
 }
