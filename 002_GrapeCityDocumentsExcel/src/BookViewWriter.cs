@@ -30,7 +30,7 @@ namespace GrapeCity.Documents.Excel
 			if (view.Visibility != Visibility.Visible)
 			{
 				string val = view.Visibility.ToString();
-				val = VisibilityConverter.d(val);
+				val = VisibilityConverter.LowerFirst(val);
 				writer.WriteAttributeString("visibility", val);
 			}
 

@@ -26,7 +26,7 @@ namespace GrapeCity.Documents.Excel
                 writer.WriteStartElement("r");
                 WriteRunProperties(writer, run.Font);
                 writer.WriteStartElement("t");
-                if (VisibilityConverter.i(run.Text))
+                if (VisibilityConverter.NeedsSpacePreserve(run.Text))
                 {
                     writer.WriteAttributeString("xml", "space", null, "preserve");
                 }

@@ -63,7 +63,7 @@ internal static class CommentsWriter
             writer.WriteStartElement("author");
             // Author names that need it get xml:space="preserve", so leading or trailing
             // whitespace survives the round trip.
-            if (VisibilityConverter.i(author))
+            if (VisibilityConverter.NeedsSpacePreserve(author))
             {
                 writer.WriteAttributeString("xml", "space", null, "preserve");
             }

@@ -288,7 +288,7 @@ namespace GrapeCity.Documents.Excel
             // The name without its last extension: "report.v2.html" gives "report.v2". A name with
             // no dot makes LastIndexOf return -1, and Substring throws.
             string exportName = fileInfo.Name.Substring(0, fileInfo.Name.LastIndexOf(".", System.StringComparison.Ordinal));
-            string folder = VisibilityConverter.k(fileName);
+            string folder = VisibilityConverter.GetFolder(fileName);
             using (System.IO.FileStream stream = new System.IO.FileStream(fileName, System.IO.FileMode.Create))
             {
                 if (options == null)
@@ -1541,7 +1541,7 @@ namespace GrapeCity.Documents.Excel
         [System.Obsolete("Use Save(string, SaveOptionsBase) instead.")]
         public void Save(string fileName, string password = null, SaveOptions saveOptions = null)
         {
-            if (!VisibilityConverter.j(fileName))
+            if (!VisibilityConverter.CanWritePath(fileName))
             {
                 throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ck + fileName);
             }
@@ -1558,7 +1558,7 @@ namespace GrapeCity.Documents.Excel
         /// <param name="fileName">The file name.</param>
         public void Save(string fileName)
         {
-            if (!VisibilityConverter.j(fileName))
+            if (!VisibilityConverter.CanWritePath(fileName))
             {
                 throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ck + fileName);
             }
@@ -1705,7 +1705,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public void Open(string fileName, OpenFileFormat fileFormat)
         {
-            if (!VisibilityConverter.j(fileName))
+            if (!VisibilityConverter.CanWritePath(fileName))
             {
                 throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ck + fileName);
             }
@@ -1802,7 +1802,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public void Open(string fileName, OpenOptionsBase options)
         {
-            if (!VisibilityConverter.j(fileName))
+            if (!VisibilityConverter.CanWritePath(fileName))
             {
                 throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ck + fileName);
             }
@@ -2025,7 +2025,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public void Save(string fileName, SaveFileFormat fileFormat)
         {
-            if (!VisibilityConverter.j(fileName))
+            if (!VisibilityConverter.CanWritePath(fileName))
             {
                 throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ck + fileName);
             }
@@ -2084,7 +2084,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public void Save(string fileName, SaveOptionsBase options)
         {
-            if (!VisibilityConverter.j(fileName))
+            if (!VisibilityConverter.CanWritePath(fileName))
             {
                 throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ck + fileName);
             }

@@ -203,10 +203,10 @@ namespace GrapeCity.Documents.Excel
 					{
 						// Builds the shared ref as start:end in A1 style with 1-based rows. For
 						// example, Row 0, Column 0, 2 rows by 3 columns gives "A1:C2".
-						string str = VisibilityConverter.c(range.Column)
+						string str = VisibilityConverter.ColumnLetters(range.Column)
 							+ (range.Row + 1).ToString(FormatContext.e)
 							+ ":"
-							+ VisibilityConverter.c(range.Column + range.ColumnCount - 1)
+							+ VisibilityConverter.ColumnLetters(range.Column + range.ColumnCount - 1)
 							+ (range.Row + range.RowCount).ToString(FormatContext.e);
 						writer.WriteBytes(FormulaStart);
 						writer.WriteBytes(SharedType);
@@ -280,7 +280,7 @@ namespace GrapeCity.Documents.Excel
 					str2 = TextDecoder.a(str2);
 					// Text that needs it gets xml:space="preserve" so its whitespace survives a
 					// round trip.
-					if (VisibilityConverter.i(str2))
+					if (VisibilityConverter.NeedsSpacePreserve(str2))
 					{
 						writer.WriteBytes(PreserveSpace);
 					}
@@ -322,12 +322,12 @@ namespace GrapeCity.Documents.Excel
 			// A single cell is written without a colon, for example "B3" instead of "B3:B3".
 			if (m.RowCount == 1 && m.ColumnCount == 1)
 			{
-				return VisibilityConverter.c(m.Column) + (m.Row + 1).ToString(FormatContext.e);
+				return VisibilityConverter.ColumnLetters(m.Column) + (m.Row + 1).ToString(FormatContext.e);
 			}
-			return VisibilityConverter.c(m.Column)
+			return VisibilityConverter.ColumnLetters(m.Column)
 				+ (m.Row + 1).ToString(FormatContext.e)
 				+ ":"
-				+ VisibilityConverter.c(m.Column + m.ColumnCount - 1)
+				+ VisibilityConverter.ColumnLetters(m.Column + m.ColumnCount - 1)
 				+ (m.Row + m.RowCount).ToString(FormatContext.e);
 		}
 		private string EscapeXml(string text)
@@ -350,10 +350,10 @@ namespace GrapeCity.Documents.Excel
 				formula = EscapeXml(formula.Replace("\n", "\r\n"));
 				if (rangeIndex >= 0)
 				{
-					string str = VisibilityConverter.c(range.Column)
+					string str = VisibilityConverter.ColumnLetters(range.Column)
 						+ (range.Row + 1).ToString(FormatContext.e)
 						+ ":"
-						+ VisibilityConverter.c(range.Column + range.ColumnCount - 1)
+						+ VisibilityConverter.ColumnLetters(range.Column + range.ColumnCount - 1)
 						+ (range.Row + range.RowCount).ToString(FormatContext.e);
 					writer.WriteBytes(FormulaStart);
 					writer.WriteBytes(SharedType);
@@ -370,10 +370,10 @@ namespace GrapeCity.Documents.Excel
 				else if (rangeIndex == -2)
 				{
 					// The array ref always uses the start:end form here, even for a single cell.
-					string arText = VisibilityConverter.c(range.Column)
+					string arText = VisibilityConverter.ColumnLetters(range.Column)
 					                + (range.Row + 1).ToString(FormatContext.e)
 					                + ":"
-					                + VisibilityConverter.c(range.Column + range.ColumnCount - 1)
+					                + VisibilityConverter.ColumnLetters(range.Column + range.ColumnCount - 1)
 					                + (range.Row + range.RowCount).ToString(FormatContext.e);
 					writer.WriteBytes(FormulaStart);
 					writer.WriteBytes(ArrayType);
@@ -426,7 +426,7 @@ namespace GrapeCity.Documents.Excel
 				writer.WriteBytes(ValueOpen);
 				string str2 = document.CellMap.fd(value.GetText());
 				str2 = TextDecoder.a(str2);
-				if (VisibilityConverter.i(str2))
+				if (VisibilityConverter.NeedsSpacePreserve(str2))
 				{
 					writer.WriteBytes(PreserveSpace);
 				}

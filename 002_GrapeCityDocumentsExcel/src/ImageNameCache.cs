@@ -154,7 +154,7 @@ class ImageNameCache
         byte[] bytes;
         if (!string.IsNullOrEmpty(img.Key))
         {
-            var ext = VisibilityConverter.p(img.Key);
+            var ext = VisibilityConverter.GetExtension(img.Key);
             if (!string.IsNullOrEmpty(ext))
                 return ext.Substring(1).ToLowerInvariant();
         }

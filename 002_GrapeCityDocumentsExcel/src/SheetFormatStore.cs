@@ -852,10 +852,10 @@ namespace GrapeCity.Documents.Excel
                 {
                     text.Append(',');
                 }
-                text.Append(VisibilityConverter.c(range.Column)).Append(range.Row + 1);
+                text.Append(VisibilityConverter.ColumnLetters(range.Column)).Append(range.Row + 1);
                 if (range.RowCount > 1 || range.ColumnCount > 1)
                 {
-                    text.Append(':').Append(VisibilityConverter.c(range.EndColumn - 1)).Append(range.EndRow);
+                    text.Append(':').Append(VisibilityConverter.ColumnLetters(range.EndColumn - 1)).Append(range.EndRow);
                 }
             }
             return text.ToString();

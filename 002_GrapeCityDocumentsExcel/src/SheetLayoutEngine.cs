@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using GrapeCity.Documents.Excel;
 
 /// <summary>
-/// A cell's default data (Worksheet2.ToCellData, the sheet's "defaultData" layer): a number (h), a
-/// logical (i), a text (j), an error (k), a formula (l) or any other object (m); setting one makes
+/// A cell's default data (Worksheet2.ToCellData, the sheet's "defaultData" layer): a number (Number), a
+/// logical (Logical), a text (Text), an error (Error), a formula (Formula) or any other object (Other); setting one makes
 /// it the kind (n) the cell holds.
 /// </summary>
 internal class CellData
@@ -18,37 +18,37 @@ internal class CellData
 
     public ValueKind2 n;
 
-    public double h
+    public double Number
     {
         get { return number; }
         set { number = value; n = ValueKind2.Number; }
     }
 
-    public bool i
+    public bool Logical
     {
         get { return logical; }
         set { logical = value; n = ValueKind2.Bool; }
     }
 
-    public string j
+    public string Text
     {
         get { return text; }
         set { text = value; n = ValueKind2.String; }
     }
 
-    public CalcError k
+    public CalcError Error
     {
         get { return error; }
         set { error = value; n = ValueKind2.Error; }
     }
 
-    public DefaultFormula l
+    public DefaultFormula Formula
     {
         get { return formula; }
         set { formula = value; n = ValueKind2.Formula; }
     }
 
-    public object m
+    public object Other
     {
         get { return other; }
         set { other = value; n = ValueKind2.Object; }
@@ -70,7 +70,7 @@ internal class CellData
             case ValueKind2.Error:
                 return error;
             case ValueKind2.Formula:
-                return formula == null ? null : formula.gg;
+                return formula == null ? null : formula.Text;
             default:
                 return other;
         }
@@ -82,15 +82,15 @@ internal class CellData
     }
 }
 
-/// <summary>A default formula: its text (gg, as the sheet was given it, without '=').</summary>
+/// <summary>A default formula: its text (Text, as the sheet was given it, without '=').</summary>
 internal class DefaultFormula
 {
     public DefaultFormula(string text)
     {
-        gg = text != null && text.StartsWith("=", StringComparison.Ordinal) ? text.Substring(1) : text;
+        Text = text != null && text.StartsWith("=", StringComparison.Ordinal) ? text.Substring(1) : text;
     }
 
-    public string gg { get; }
+    public string Text { get; }
 }
 
 namespace GrapeCity.Documents.Excel
@@ -123,13 +123,13 @@ namespace GrapeCity.Documents.Excel
         public DefaultDataCells CellStore => this.Cells;
 
         /// <summary>Records the data (null: none) as the cell's default.</summary>
-        public void a(int row, int column, global::CellData data)
+        public void SetCell(int row, int column, global::CellData data)
         {
             this.Set(new CellRange5(row, column, 1, 1), data);
         }
 
         /// <summary>Records the data (null: none) as the default of the ranges' cells.</summary>
-        public void b(IEnumerable<CellRange5> ranges, global::CellData data)
+        public void SetRanges(IEnumerable<CellRange5> ranges, global::CellData data)
         {
             foreach (CellRange5 range in ranges)
             {
@@ -138,11 +138,11 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Records the formula as the default of the ranges' cells.</summary>
-        public void c(IEnumerable<CellRange5> ranges, string formula)
+        public void SetRangesFormula(IEnumerable<CellRange5> ranges, string formula)
         {
             global::CellData data = new global::CellData();
-            data.l = new global::DefaultFormula(formula);
-            this.b(ranges, data);
+            data.Formula = new global::DefaultFormula(formula);
+            this.SetRanges(ranges, data);
         }
 
         private void Set(CellRange5 range, global::CellData data)
@@ -161,11 +161,11 @@ namespace GrapeCity.Documents.Excel
         public object GetFormulaValue(int row, int column)
         {
             global::CellData data = this.layer.e.c(row, column);
-            if (data == null || data.Kind != ValueKind2.Formula || data.l == null || this.Owner == null)
+            if (data == null || data.Kind != ValueKind2.Formula || data.Formula == null || this.Owner == null)
             {
                 return null;
             }
-            return this.Owner.Formulas.Evaluate(data.l.gg, row, column);
+            return this.Owner.Formulas.Evaluate(data.Formula.Text, row, column);
         }
 
         public void InsertRows(int row, int count)
@@ -174,31 +174,31 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Deletes rows.</summary>
-        public void g(int row, int count)
+        public void DeleteRows(int row, int count)
         {
             this.layer.DeleteRows(row, count);
         }
 
         /// <summary>Inserts columns.</summary>
-        public void h(int column, int count)
+        public void InsertColumns(int column, int count)
         {
             this.layer.InsertColumns(column, count);
         }
 
         /// <summary>Deletes columns.</summary>
-        public void i(int column, int count)
+        public void DeleteColumns(int column, int count)
         {
             this.layer.DeleteColumns(column, count);
         }
 
         /// <summary>Inserts the cells of the block, shifting right or down.</summary>
-        public void j(int row, int column, int rowCount, int columnCount, bool shiftRight)
+        public void InsertCells(int row, int column, int rowCount, int columnCount, bool shiftRight)
         {
             this.layer.InsertCells(new CellRange5(row, column, rowCount, columnCount), shiftRight);
         }
 
         /// <summary>Deletes the cells of the block, shifting left or up.</summary>
-        public void k(int row, int column, int rowCount, int columnCount, bool shiftLeft)
+        public void DeleteCells(int row, int column, int rowCount, int columnCount, bool shiftLeft)
         {
             this.layer.DeleteCells(new CellRange5(row, column, rowCount, columnCount), shiftLeft);
         }

@@ -318,7 +318,7 @@ namespace GrapeCity.Documents.Excel
                                 // If a cached result exists it is used. Otherwise the formula is
                                 // parsed and evaluated again from its own text.
                                 bool hasCachedResult = sheet.BoolCells.Get(row, column, false);
-                                string formula = ((IFormulaService)sheet.Formulas).ToFormulaString(cell.l.gg, row, column, null, OutputFormat.General, true);
+                                string formula = ((IFormulaService)sheet.Formulas).ToFormulaString(cell.Formula.Text, row, column, null, OutputFormat.General, true);
                                 if (!string.IsNullOrEmpty(formula))
                                 {
                                     writer.WriteProperty("f", formula);

@@ -78,7 +78,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (area.Mode != FieldButtonMode.Normal)
             {
-                writer.WriteProperty("type", VisibilityConverter.d(area.Mode.ToString()));
+                writer.WriteProperty("type", VisibilityConverter.LowerFirst(area.Mode.ToString()));
             }
             if (!area.IsEnabled)
             {
@@ -107,7 +107,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (writeAxis || area.Operator != 0)
             {
-                writer.WriteProperty("axis", VisibilityConverter.d(area.Operator.ToString()));
+                writer.WriteProperty("axis", VisibilityConverter.LowerFirst(area.Operator.ToString()));
             }
             if (area.Weight >= 0)
             {
@@ -241,7 +241,7 @@ namespace GrapeCity.Documents.Excel
                 // The Index kind is the default and omits "type".
                 if (item.SortMode != PivotSummaryFunction.Index)
                 {
-                    writer.WriteProperty("type", VisibilityConverter.d(item.SortMode.ToString()));
+                    writer.WriteProperty("type", VisibilityConverter.LowerFirst(item.SortMode.ToString()));
                 }
                 writer.WriteEndObject();
             }
@@ -271,7 +271,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     writer.WriteProperty("numberFormat", GetNumberFormatName(pivotTable, item.i));
                 }
-                writer.WriteProperty("subtotal", VisibilityConverter.d(item.r.ToString()));
+                writer.WriteProperty("subtotal", VisibilityConverter.LowerFirst(item.r.ToString()));
                 if (item.o != PivotFieldCalculation.NoAdditionalCalculation)
                 {
                     writer.WriteProperty("showDataAs", GetShowDataAsName(item.o));
@@ -307,7 +307,7 @@ namespace GrapeCity.Documents.Excel
                 case PivotFieldCalculation.RunningTotal:
                     return "runTotal";
                 default:
-                    return VisibilityConverter.d(calculation.ToString());
+                    return VisibilityConverter.LowerFirst(calculation.ToString());
             }
         }
 
@@ -378,7 +378,7 @@ namespace GrapeCity.Documents.Excel
             // The axis is omitted for AxisValues and for placement 0.
             if (field.Axis != PivotFieldPlacement.AxisValues && field.Axis != 0)
             {
-                writer.WriteProperty("axis", VisibilityConverter.d(field.Axis.ToString()));
+                writer.WriteProperty("axis", VisibilityConverter.LowerFirst(field.Axis.ToString()));
             }
             if (field.IsLayoutLocked)
             {
@@ -546,7 +546,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (field.LayoutMode != PivotSortMode.Manual)
             {
-                writer.WriteProperty("sortType", VisibilityConverter.d(field.LayoutMode.ToString()));
+                writer.WriteProperty("sortType", VisibilityConverter.LowerFirst(field.LayoutMode.ToString()));
             }
             if (field.ValueSortIndex >= 0)
             {
@@ -613,7 +613,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 else
                 {
-                    writer.WriteProperty("type", VisibilityConverter.d(pivotItem.n.ToString()));
+                    writer.WriteProperty("type", VisibilityConverter.LowerFirst(pivotItem.n.ToString()));
                 }
                 writer.WriteEndObject();
             }

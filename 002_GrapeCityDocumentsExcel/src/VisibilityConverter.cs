@@ -7,10 +7,10 @@ using System.Text.RegularExpressions;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// Text helpers the readers, writers and the workbook share: the letters of a column (c), an
-    /// enum name as the file formats write it (d, ToCamelCase, ToXmlName: first letter lower case)
-    /// and back (o: first letter upper case), whether a text needs xml:space="preserve" (i), the
-    /// checks and parts of a file path (j, IsValidPath, k, p), and the "[n]" external workbook
+    /// Text helpers the readers, writers and the workbook share: the letters of a column (ColumnLetters), an
+    /// enum name as the file formats write it (LowerFirst, ToCamelCase, ToXmlName: first letter lower case)
+    /// and back (UpperFirst: first letter upper case), whether a text needs xml:space="preserve" (NeedsSpacePreserve), the
+    /// checks and parts of a file path (CanWritePath, IsValidPath, GetFolder, GetExtension), and the "[n]" external workbook
     /// indexes of a formula (HasIndexedReference, ReplaceGroups).
     /// </summary>
     internal static class VisibilityConverter
@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Excel
         private static readonly Regex IndexedReference = new Regex(@"\[(\d+)]", RegexOptions.CultureInvariant);
 
         /// <summary>The letters of a zero-based column: 0 "A", 25 "Z", 26 "AA", 16383 "XFD".</summary>
-        public static string c(int column)
+        public static string ColumnLetters(int column)
         {
             if (column < 0)
             {
@@ -36,7 +36,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>A name with its first letter lower case ("PercentOfRow" gives "percentOfRow"), as JSON and XML write enum values.</summary>
-        public static string d(string name)
+        public static string LowerFirst(string name)
         {
             if (string.IsNullOrEmpty(name) || char.IsLower(name[0]))
             {
@@ -45,20 +45,20 @@ namespace GrapeCity.Documents.Excel
             return char.ToLowerInvariant(name[0]) + name.Substring(1);
         }
 
-        /// <summary>The same as d: an enum value as the pivot part writes it ("Range" gives "range").</summary>
+        /// <summary>The same as LowerFirst: an enum value as the pivot part writes it ("Range" gives "range").</summary>
         public static string ToCamelCase(string name)
         {
-            return d(name);
+            return LowerFirst(name);
         }
 
-        /// <summary>The same as d: an enum value as the styles part writes it ("CenterContinuous" gives "centerContinuous").</summary>
+        /// <summary>The same as LowerFirst: an enum value as the styles part writes it ("CenterContinuous" gives "centerContinuous").</summary>
         public static string ToXmlName(string name)
         {
-            return d(name);
+            return LowerFirst(name);
         }
 
-        /// <summary>A name with its first letter upper case ("medium2" gives "Medium2"): what d undid.</summary>
-        public static string o(string name)
+        /// <summary>A name with its first letter upper case ("medium2" gives "Medium2"): what LowerFirst undid.</summary>
+        public static string UpperFirst(string name)
         {
             if (string.IsNullOrEmpty(name) || char.IsUpper(name[0]))
             {
@@ -71,7 +71,7 @@ namespace GrapeCity.Documents.Excel
         /// Whether a text written as XML element content loses whitespace unless marked
         /// xml:space="preserve": it starts or ends with white space.
         /// </summary>
-        public static bool i(string text)
+        public static bool NeedsSpacePreserve(string text)
         {
             if (string.IsNullOrEmpty(text))
             {
@@ -84,7 +84,7 @@ namespace GrapeCity.Documents.Excel
         /// Whether a file path can be written to: not empty, no characters a path cannot hold, and
         /// a full path the system can form from it.
         /// </summary>
-        public static bool j(string fileName)
+        public static bool CanWritePath(string fileName)
         {
             if (string.IsNullOrWhiteSpace(fileName) || fileName.IndexOfAny(Path.GetInvalidPathChars()) >= 0)
             {
@@ -101,20 +101,20 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        /// <summary>The same check as j, under the name the sheet's exports call it by.</summary>
+        /// <summary>The same check as CanWritePath, under the name the sheet's exports call it by.</summary>
         public static bool IsValidPath(string path)
         {
-            return j(path);
+            return CanWritePath(path);
         }
 
         /// <summary>The folder a file is in (its full path's directory).</summary>
-        public static string k(string fileName)
+        public static string GetFolder(string fileName)
         {
             return Path.GetDirectoryName(Path.GetFullPath(fileName));
         }
 
         /// <summary>The extension of a file name or key with its dot (".png"); empty when it has none.</summary>
-        public static string p(string fileName)
+        public static string GetExtension(string fileName)
         {
             if (string.IsNullOrEmpty(fileName))
             {

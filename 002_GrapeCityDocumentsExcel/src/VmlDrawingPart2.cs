@@ -547,7 +547,7 @@ namespace GrapeCity.Documents.Excel.Writer
             return length.c.ToString(CultureInfo.InvariantCulture) + (length.d ?? "pt");
         }
 
-        /// <summary>The shape's style, the entries <see cref="VmlValueConverter.n"/> reads.</summary>
+        /// <summary>The shape's style, the entries <see cref="VmlValueConverter.ParseStyle"/> reads.</summary>
         private static string Style(PlacementData style)
         {
             if (style == null)

@@ -413,7 +413,7 @@ namespace GrapeCity.Documents.Excel
           if (style.IsTotal)
           {
             tableStyleName = tableStyleName.Replace("TableStyle", "");
-            tableStyleName = VisibilityConverter.d(tableStyleName);
+            tableStyleName = VisibilityConverter.LowerFirst(tableStyleName);
           }
           writer.WriteProperty("defaultTableStyle", tableStyleName);
         }
@@ -440,7 +440,7 @@ namespace GrapeCity.Documents.Excel
           if (style.IsTotal)
           {
             slicerStyleName = slicerStyleName.Replace("SlicerStyle", "");
-            slicerStyleName = VisibilityConverter.d(slicerStyleName);
+            slicerStyleName = VisibilityConverter.LowerFirst(slicerStyleName);
           }
           writer.WriteProperty("defaultSlicerStyle", slicerStyleName);
         }
@@ -461,7 +461,7 @@ namespace GrapeCity.Documents.Excel
           if (style.IsTotal)
           {
             pivotStyleName = pivotStyleName.Replace("PivotStyle", "");
-            pivotStyleName = VisibilityConverter.d(pivotStyleName);
+            pivotStyleName = VisibilityConverter.LowerFirst(pivotStyleName);
           }
           writer.WriteProperty("defaultPivotTableStyle", pivotStyleName);
         }
@@ -1019,7 +1019,7 @@ namespace GrapeCity.Documents.Excel
               string builtInName = reader.nx as string;
               if (!string.IsNullOrEmpty(builtInName))
               {
-                string fullName = "TableStyle" + VisibilityConverter.o(builtInName);
+                string fullName = "TableStyle" + VisibilityConverter.UpperFirst(builtInName);
                 style.IsTotal = true;
                 style.Name = fullName;
                 continue;
@@ -1351,7 +1351,7 @@ namespace GrapeCity.Documents.Excel
         writer.WriteProperty("upgradeOnRefresh", true);
       // For worksheet sources, a named source wins and the sheet and ref are then skipped.
       // Otherwise the sheet and, when it is non-empty, the range are written.
-      writer.WriteProperty("sourceType", VisibilityConverter.d(cache.loh.ToString()));
+      writer.WriteProperty("sourceType", VisibilityConverter.LowerFirst(cache.loh.ToString()));
       switch (cache.loh)
       {
         case PivotCacheSourceType.Worksheet:
@@ -1571,7 +1571,7 @@ namespace GrapeCity.Documents.Excel
         if (!group.IgnoreCase)
           writer.WriteProperty("autoEnd", false);
         if (group.Format != GroupByType.None)
-          writer.WriteProperty("groupBy", VisibilityConverter.d(group.Format.ToString()));
+          writer.WriteProperty("groupBy", VisibilityConverter.LowerFirst(group.Format.ToString()));
         if (group.LowerBound > 0.0)
           writer.WriteProperty("startNum", group.LowerBound);
         if (group.UpperBound > 0.0)
@@ -2385,7 +2385,7 @@ namespace GrapeCity.Documents.Excel
               string defaultTableStyle = reader.abs();
               // The built-in prefix is added back when the result names a built-in style. This
               // undoes the stripping done by the writer.
-              string builtInTableStyle = "TableStyle" + VisibilityConverter.o(defaultTableStyle);
+              string builtInTableStyle = "TableStyle" + VisibilityConverter.UpperFirst(defaultTableStyle);
               if ((document.Metadata as INamedStyles).IsBuiltIn(builtInTableStyle))
                 defaultTableStyle = builtInTableStyle;
               document.Events.sr.NameTable.vk.TableStyleName = defaultTableStyle;
@@ -2398,7 +2398,7 @@ namespace GrapeCity.Documents.Excel
               continue;
             case "defaultSlicerStyle":
               string defaultSlicerStyle = reader.abs();
-              string builtInSlicerStyle = "SlicerStyle" + VisibilityConverter.o(defaultSlicerStyle);
+              string builtInSlicerStyle = "SlicerStyle" + VisibilityConverter.UpperFirst(defaultSlicerStyle);
               if ((document.Metadata as INamedStyles).IsBuiltIn(builtInSlicerStyle))
                 defaultSlicerStyle = builtInSlicerStyle;
               document.Events.sr.NameTable.vk.SlicerStyleName = defaultSlicerStyle;
@@ -2408,7 +2408,7 @@ namespace GrapeCity.Documents.Excel
               continue;
             case "defaultPivotTableStyle":
               string defaultPivotStyle = reader.abs();
-              string builtInPivotStyle = "PivotStyle" + VisibilityConverter.o(defaultPivotStyle);
+              string builtInPivotStyle = "PivotStyle" + VisibilityConverter.UpperFirst(defaultPivotStyle);
               if ((document.Metadata as INamedStyles).IsBuiltIn(builtInPivotStyle))
                 defaultPivotStyle = builtInPivotStyle;
               document.Events.sr.NameTable.vk.PivotStyleName = defaultPivotStyle;

@@ -192,7 +192,7 @@ namespace GrapeCity.Documents.Excel
 				if (ws.Visible != Visibility.Visible)
 				{
 					string stateStr = ws.Visible.ToString();
-					stateStr = VisibilityConverter.d(stateStr);
+					stateStr = VisibilityConverter.LowerFirst(stateStr);
 					output.WriteAttributeString("state", stateStr);
 				}
 
@@ -297,7 +297,7 @@ namespace GrapeCity.Documents.Excel
 				output.WriteAttributeString("date1904", "1");
 
 			if (workbook.Hyperlinks.c != default)
-				output.WriteAttributeString("showObjects", VisibilityConverter.d(workbook.Hyperlinks.c.ToString()));
+				output.WriteAttributeString("showObjects", VisibilityConverter.LowerFirst(workbook.Hyperlinks.c.ToString()));
 
 			if (workbook.Hyperlinks.d != true)
 				output.WriteAttributeString("showBorderUnselectedTables", "0");
@@ -318,7 +318,7 @@ namespace GrapeCity.Documents.Excel
 				output.WriteAttributeString("saveExternalLinkValues", "0");
 
 			if (workbook.Hyperlinks.j != ResizeMode.UserSet)
-				output.WriteAttributeString("updateLinks", VisibilityConverter.d(workbook.Hyperlinks.j.ToString()));
+				output.WriteAttributeString("updateLinks", VisibilityConverter.LowerFirst(workbook.Hyperlinks.j.ToString()));
 
 			if (workbook.Hyperlinks.k != null)
 				output.WriteAttributeString("codeName", workbook.Hyperlinks.k);

@@ -637,7 +637,7 @@ namespace GrapeCity.Documents.Excel
                 // Unlike SetRangesText, this records the formula first and then writes to the
                 // ranges widened by ExpandRanges. The first original range goes along as the
                 // anchor, so ranges must not be empty or First() throws.
-                PageSetup.c(ranges, formula);
+                PageSetup.SetRangesFormula(ranges, formula);
                 string formatCode, functionName;
                 IEnumerable<CellRange5> expanded = ExpandRanges(ranges);
                 RangeMap<int> changed = ChartObjects.SetArrayFormulaText(expanded, formula, flag1, flag2, flag3, out formatCode, out functionName, ranges.First());
@@ -737,7 +737,7 @@ namespace GrapeCity.Documents.Excel
                         // BoolCells.
                         if (data.n == ValueKind2.Formula)
                         {
-                            string formula = ((IFormulaService)Formulas).jm(data.l.gg, currentRow, currentColumn, default(bool?), OutputFormat.General, true);
+                            string formula = ((IFormulaService)Formulas).jm(data.Formula.Text, currentRow, currentColumn, default(bool?), OutputFormat.General, true);
                             SetCellText(currentRow, currentColumn, formula, Book.IsCalculating, true, default(bool?));
                         }
                         else
@@ -762,7 +762,7 @@ namespace GrapeCity.Documents.Excel
                 // Records the value in PageSetup before writing, then writes to the spill- and
                 // tracked-widened ranges. Null unmarks the original ranges, and any other value
                 // marks the widened ones.
-                PageSetup.b(ranges, ToCellData(value));
+                PageSetup.SetRanges(ranges, ToCellData(value));
                 IEnumerable<CellRange5> expanded = ExpandRanges(ranges);
                 foreach (CellRange5 range in expanded)
                 {
@@ -932,7 +932,7 @@ namespace GrapeCity.Documents.Excel
 
         public void SetCellOrigin(int row, int column, object value)
         {
-            PageSetup.a(row, column, ToCellData(value));
+            PageSetup.SetCell(row, column, ToCellData(value));
             // The value is written to the cell only when there is no shape at it (GetShapeAt
             // returns 0). PageSetup is always updated.
             if (ChartObjects.GetShapeAt(row, column) == 0)
@@ -952,31 +952,31 @@ namespace GrapeCity.Documents.Excel
             global::CellData data = new global::CellData();
             if (value is int)
             {
-                data.h = (int)value;
+                data.Number = (int)value;
             }
             else if (value is double)
             {
-                data.h = (double)value;
+                data.Number = (double)value;
             }
             else if (value is string)
             {
-                data.j = (string)value;
+                data.Text = (string)value;
             }
             else if (value is short || value is sbyte || value is long || value is uint || value is ushort || value is byte || value is ulong || value is float || value is decimal)
             {
-                data.h = Convert.ToDouble(value);
+                data.Number = Convert.ToDouble(value);
             }
             else if (value is bool)
             {
-                data.i = (bool)value;
+                data.Logical = (bool)value;
             }
             else if (value is CalcError)
             {
-                data.k = (CalcError)value;
+                data.Error = (CalcError)value;
             }
             else if (value is char)
             {
-                data.h = (char)value;
+                data.Number = (char)value;
             }
             else
             {
@@ -984,7 +984,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     return null;
                 }
-                data.m = value;
+                data.Other = value;
             }
             return data;
         }

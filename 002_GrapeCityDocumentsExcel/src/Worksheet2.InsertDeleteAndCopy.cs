@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Excel
                 throw new InvalidOperationException(LocalizedMessages.cv);
 
             this.ChartObjects.my(row, count);
-            this.PageSetup.g(row, count);
+            this.PageSetup.DeleteRows(row, count);
             this.BoolCells.arm(row, count);
             this.Charts.InsertCells(row, count);
             this.Styles.SelectColumn(row, count);
@@ -108,7 +108,7 @@ namespace GrapeCity.Documents.Excel
                 throw new InvalidOperationException(LocalizedMessages.PrimaryText);
 
             this.ChartObjects.mz(column, count);
-            this.PageSetup.h(column, count);
+            this.PageSetup.InsertColumns(column, count);
             this.BoolCells.ale(column, count);
             this.Charts.ShiftColumns(column, count);
             this.Styles.SelectRow(column, count);
@@ -172,7 +172,7 @@ namespace GrapeCity.Documents.Excel
                 throw new InvalidOperationException(LocalizedMessages.cv);
 
             this.ChartObjects.na(column, count);
-            this.PageSetup.i(column, count);
+            this.PageSetup.DeleteColumns(column, count);
             this.BoolCells.arl(column, count);
             this.Charts.DeleteCells(column, count);
             this.Styles.ClearSelection(column, count);
@@ -343,7 +343,7 @@ namespace GrapeCity.Documents.Excel
             this.DataValidations.IsInRange(row, column, rowCount, columnCount, shiftRight);
             // Only this step's result decides whether the workbook state is cleared at the end.
             bool cellsChanged = this.ChartObjects.nf(row, column, rowCount, columnCount, shiftRight);
-            this.PageSetup.j(row, column, rowCount, columnCount, shiftRight);
+            this.PageSetup.InsertCells(row, column, rowCount, columnCount, shiftRight);
             this.BoolCells.arn(row, column, rowCount, columnCount, shiftRight);
             this.Charts.TryMergeRange(row, column, rowCount, columnCount, shiftRight);
             this.Styles.TrySelect(row, column, rowCount, columnCount, shiftRight);
@@ -424,7 +424,7 @@ namespace GrapeCity.Documents.Excel
             this.PivotTables.SetRuleRangeStyle(row, column, rowCount, columnCount, shiftLeft);
             this.DataValidations.IsOverlapping(row, column, rowCount, columnCount, shiftLeft);
             bool cellsChanged = this.ChartObjects.ng(row, column, rowCount, columnCount, shiftLeft);
-            this.PageSetup.k(row, column, rowCount, columnCount, shiftLeft);
+            this.PageSetup.DeleteCells(row, column, rowCount, columnCount, shiftLeft);
             this.BoolCells.ark(row, column, rowCount, columnCount, shiftLeft);
             this.Charts.TrySplitRange(row, column, rowCount, columnCount, shiftLeft);
             this.Styles.TrySelect2(row, column, rowCount, columnCount, shiftLeft);

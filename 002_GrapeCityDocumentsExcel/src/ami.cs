@@ -256,7 +256,7 @@ namespace GrapeCity.Documents.Excel
 		}
 		public override void WriteAttributes(JsonWriterBase writer)
 		{
-			writer.WriteStringProperty("type", VisibilityConverter.d(cache.loh.ToString()));
+			writer.WriteStringProperty("type", VisibilityConverter.LowerFirst(cache.loh.ToString()));
 		}
 	}
 	internal class PivotWorksheetSourceElement : ExportPart
@@ -503,7 +503,7 @@ namespace GrapeCity.Documents.Excel
 			// Because of that, a start or end number of zero or below is never written.
 			if (field.Shared.Format != default)
 			{
-				writer.WriteStringProperty("groupBy", VisibilityConverter.d(field.Shared.Format.ToString()));
+				writer.WriteStringProperty("groupBy", VisibilityConverter.LowerFirst(field.Shared.Format.ToString()));
 			}
 			if (field.Shared.LowerBound > 0d)
 			{
@@ -751,7 +751,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			if (pa.Mode != FieldButtonMode.Normal)
 			{
-				xmlWriter.WriteStringProperty("type", VisibilityConverter.d(pa.Mode.ToString()));
+				xmlWriter.WriteStringProperty("type", VisibilityConverter.LowerFirst(pa.Mode.ToString()));
 			}
 			// dataOnly is always written, as 1 or 0.
 			xmlWriter.WriteStringProperty("dataOnly", Convert.ToInt32(pa.IsEnabled).ToString());
@@ -783,7 +783,7 @@ namespace GrapeCity.Documents.Excel
 			// it. Every caller shown passes false.
 			if (alwaysWriteType || pa.Operator != default)
 			{
-				xmlWriter.WriteStringProperty("axis", VisibilityConverter.d(pa.Operator.ToString()));
+				xmlWriter.WriteStringProperty("axis", VisibilityConverter.LowerFirst(pa.Operator.ToString()));
 			}
 			if (pa.Weight >= 0)
 			{

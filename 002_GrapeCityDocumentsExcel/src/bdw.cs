@@ -702,7 +702,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (view.Visibility != Visibility.Visible)
             {
-                nsXmlWriter.WriteStringProperty("visibility", VisibilityConverter.d(view.Visibility.ToString()));
+                nsXmlWriter.WriteStringProperty("visibility", VisibilityConverter.LowerFirst(view.Visibility.ToString()));
             }
 
             if (view.Minimized)
@@ -789,7 +789,7 @@ namespace GrapeCity.Documents.Excel
                 nsXmlWriter.WriteStringProperty("sheetId", worksheet.UsedRangeCount.ToString(FormatContext.e));
                 if (worksheet.Visible != Visibility.Visible)
                 {
-                    nsXmlWriter.WriteStringProperty("state", VisibilityConverter.d(worksheet.Visible.ToString()));
+                    nsXmlWriter.WriteStringProperty("state", VisibilityConverter.LowerFirst(worksheet.Visible.ToString()));
                 }
 
                 // Protected sheets get an empty r:id and do not take up a counter value. This

@@ -275,7 +275,7 @@ namespace GrapeCity.Documents.Excel.Reader
             fill.at = BoolAttribute.k<Drawing.ShadowType>(element.aa, Drawing.ShadowType.none);
             fill.av = element.@as;
             fill.aw = element.v;
-            fill.ay = VmlValueConverter.l(element.x);
+            fill.ay = VmlValueConverter.ParseFlag(element.x);
             fill.az = element.ar;
             return fill;
         }
@@ -329,8 +329,8 @@ namespace GrapeCity.Documents.Excel.Reader
             if (element == null) return null;
 
             lockModel.ssd = element.au;
-            lockModel.c = VmlValueConverter.l(element.aj);
-            lockModel.l = VmlValueConverter.g(element.ak);
+            lockModel.c = VmlValueConverter.ParseFlag(element.aj);
+            lockModel.l = VmlValueConverter.ParseFlagDefaultOn(element.ak);
 
             return lockModel;
         }
@@ -434,7 +434,7 @@ namespace GrapeCity.Documents.Excel.Reader
                         case "Locked":
                             if (HasValues(option.aq))
                             {
-                                anchor.bc = VmlValueConverter.l(option.aq[0]?.d);
+                                anchor.bc = VmlValueConverter.ParseFlag(option.aq[0]?.d);
                             }
                             break;
                         case "LockText":
@@ -732,14 +732,14 @@ namespace GrapeCity.Documents.Excel.Reader
 
             shape.aa = element.u;
             shape.ab = element.s;
-            shape.ac = VmlValueConverter.h(element.k);
-            shape.ao = VmlValueConverter.n(element.l);
+            shape.ac = VmlValueConverter.GetDrawingKind(element.k);
+            shape.ao = VmlValueConverter.ParseStyle(element.l);
             shape.ae = element.m;
             shape.af = element.o;
             shape.an = Drawing.ShapeFlagParser.b(element.p);
             shape.ag = element.r;
-            shape.ai = VmlValueConverter.g(element.n);
-            shape.aj = VmlValueConverter.g(element.q);
+            shape.ai = VmlValueConverter.ParseFlagDefaultOn(element.n);
+            shape.aj = VmlValueConverter.ParseFlagDefaultOn(element.q);
 
             ApplyChildElements(shape, element.t);
             return shape;

@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Tests.Excel.Xlsx
         [Fact]
         public void StyleOfAShape()
         {
-            PlacementData style = VmlValueConverter.n(
+            PlacementData style = VmlValueConverter.ParseStyle(
                 "position:absolute;margin-left:59.25pt;margin-top:1.5pt;width:108pt;height:59.25pt;z-index:1;visibility:hidden;mso-wrap-style:tight");
             Assert.Equal("absolute", style.m);
             Assert.Equal(59.25, style.n.c);
@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Tests.Excel.Xlsx
             Assert.False(style.l);
             Assert.Equal("tight", style.s);
             // What the style leaves out keeps its default: shown, no size.
-            PlacementData bare = VmlValueConverter.n("width:2in");
+            PlacementData bare = VmlValueConverter.ParseStyle("width:2in");
             Assert.True(bare.l);
             Assert.Equal(2, bare.p.c);
             Assert.Equal("in", bare.p.d);
@@ -33,11 +33,11 @@ namespace GrapeCity.Documents.Tests.Excel.Xlsx
         [Fact]
         public void ShapeTypeLengthsFlagsAndSelection()
         {
-            Assert.Equal(DrawingKind.CommentsVmlDrawing, VmlValueConverter.h("#_x0000_t202"));
-            Assert.Equal(DrawingKind.ControlVmlDrawing, VmlValueConverter.h("#_x0000_t201"));
-            Assert.Equal(DrawingKind.GraphicVmlDrawing, VmlValueConverter.h("#_x0000_t75"));
-            Assert.Equal(DrawingKind.AutoShapeVmlDrawing, VmlValueConverter.h("#_x0000_t32"));
-            Assert.Equal(DrawingKind.Empty, VmlValueConverter.h(null));
+            Assert.Equal(DrawingKind.CommentsVmlDrawing, VmlValueConverter.GetDrawingKind("#_x0000_t202"));
+            Assert.Equal(DrawingKind.ControlVmlDrawing, VmlValueConverter.GetDrawingKind("#_x0000_t201"));
+            Assert.Equal(DrawingKind.GraphicVmlDrawing, VmlValueConverter.GetDrawingKind("#_x0000_t75"));
+            Assert.Equal(DrawingKind.AutoShapeVmlDrawing, VmlValueConverter.GetDrawingKind("#_x0000_t32"));
+            Assert.Equal(DrawingKind.Empty, VmlValueConverter.GetDrawingKind(null));
 
             // A stroke weight left out is VML's 0.75 pt; one without a unit is in points.
             Assert.Equal(0.75, ShapeFlagParser.b(null).c);
@@ -45,13 +45,13 @@ namespace GrapeCity.Documents.Tests.Excel.Xlsx
             Assert.Equal(3, ShapeFlagParser.b("3").c);
             Assert.Equal("pt", ShapeFlagParser.b("3").d);
 
-            Assert.True(VmlValueConverter.l("t"));
-            Assert.True(VmlValueConverter.l("True"));
-            Assert.False(VmlValueConverter.l("f"));
-            Assert.False(VmlValueConverter.l(null));
+            Assert.True(VmlValueConverter.ParseFlag("t"));
+            Assert.True(VmlValueConverter.ParseFlag("True"));
+            Assert.False(VmlValueConverter.ParseFlag("f"));
+            Assert.False(VmlValueConverter.ParseFlag(null));
             // filled and stroked are on unless the shape turns them off.
-            Assert.True(VmlValueConverter.g(null));
-            Assert.False(VmlValueConverter.g("f"));
+            Assert.True(VmlValueConverter.ParseFlagDefaultOn(null));
+            Assert.False(VmlValueConverter.ParseFlagDefaultOn("f"));
 
             Assert.Equal(new[] { 1, 3, 5 }, new ParserSettings().azp("1, 3,x,5"));
         }
