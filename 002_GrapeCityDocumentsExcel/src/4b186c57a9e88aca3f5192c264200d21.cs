@@ -150,23 +150,23 @@ namespace GrapeCity.Documents.Excel
 			for (int num = entries.Count - 1; num >= 0; num--)
 			{
 				PartEntry entry = entries[num];
-				if (entry.e.Contains("/"))
+				if (entry.Name.Contains("/"))
 				{
 					list.Add(num);
-					string[] array = entry.e.Split('/');
+					string[] array = entry.Name.Split('/');
 					PartEntry parent = new PartEntry(array[0], new List<PartEntry>());
 					// The new chain keeps the child list of the entry. A leaf part on a
 					// slash-named entry (g set, h null) becomes the innermost node.
 					entries.Add(parent);
 					for (int i = 1; i < array.Length; i++)
 					{
-						PartEntry child = (entry.g != null && i == array.Length - 1) ? new PartEntry(array[i], entry.g, entry.f) : new PartEntry(array[i], new List<PartEntry>());
-						parent.h.Add(child);
+						PartEntry child = (entry.Part != null && i == array.Length - 1) ? new PartEntry(array[i], entry.Part, entry.Extension) : new PartEntry(array[i], new List<PartEntry>());
+						parent.Entries.Add(child);
 						parent = child;
 					}
-					if (entry.h != null)
+					if (entry.Entries != null)
 					{
-						parent.h.AddRange(entry.h);
+						parent.Entries.AddRange(entry.Entries);
 					}
 				}
 			}
@@ -180,7 +180,7 @@ namespace GrapeCity.Documents.Excel
 			// child list and return at once.
 			foreach (PartEntry h in entries)
 			{
-				ExpandNestedPaths(h.h);
+				ExpandNestedPaths(h.Entries);
 			}
 		}
 
@@ -200,12 +200,12 @@ namespace GrapeCity.Documents.Excel
 			for (int i = 0; i < entries.Count; i++)
 			{
 				PartEntry entry = entries[i];
-				if (!dictionary.TryGetValue(entry.e, out var value))
+				if (!dictionary.TryGetValue(entry.Name, out var value))
 				{
-					dictionary.Add(entry.e, entry);
+					dictionary.Add(entry.Name, entry);
 					continue;
 				}
-				value.h.AddRange(entry.h);
+				value.Entries.AddRange(entry.Entries);
 				list.Add(i);
 			}
 			// Removes from the highest index down so earlier indexes stay valid.
@@ -215,7 +215,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			foreach (PartEntry h in entries)
 			{
-				MergeDuplicateEntries(h.h);
+				MergeDuplicateEntries(h.Entries);
 			}
 		}
 
@@ -430,23 +430,23 @@ namespace GrapeCity.Documents.Excel
 			writer.BeginObject();
 			foreach (PartEntry item in entries)
 			{
-				writer.WritePropertyName2(item.e);
-				if (item.g != null)
+				writer.WritePropertyName2(item.Name);
+				if (item.Part != null)
 				{
 					// Parts flagged nm supply a raw text value that is embedded as is. All others
 					// serialize themselves through the writer.
-					if (item.g.IsStreamBased)
+					if (item.Part.IsStreamBased)
 					{
-						writer.WriteRawValue2(item.g.ToStringValue());
+						writer.WriteRawValue2(item.Part.ToStringValue());
 					}
 					else
 					{
-						item.g.Write(writer);
+						item.Part.Write(writer);
 					}
 				}
-				else if (item.h != null)
+				else if (item.Entries != null)
 				{
-					WriteJson(item.h, writer);
+					WriteJson(item.Entries, writer);
 				}
 			}
 			writer.EndObject();
@@ -460,13 +460,13 @@ namespace GrapeCity.Documents.Excel
 		{
 			foreach (PartEntry item in entries)
 			{
-				if (item.g != null)
+				if (item.Part != null)
 				{
-					WritePart(package, item.g, prefix + item.e + item.f);
+					WritePart(package, item.Part, prefix + item.Name + item.Extension);
 				}
-				else if (item.h != null)
+				else if (item.Entries != null)
 				{
-					WritePackage(item.h, package, prefix + item.e + "/");
+					WritePackage(item.Entries, package, prefix + item.Name + "/");
 				}
 			}
 		}
@@ -620,14 +620,14 @@ namespace GrapeCity.Documents.Excel
 			// Merges into an existing "drawings" node when present. This runs before AddDrawings,
 			// so normally a new node is added and AddDrawings later appends a second "drawings"
 			// entry.
-			PartEntry drawings = parts.Find((PartEntry x) => string.Equals(x.e, "drawings"));
+			PartEntry drawings = parts.Find((PartEntry x) => string.Equals(x.Name, "drawings"));
 			if (drawings == null)
 			{
 				parts.Add(new PartEntry("drawings", list2));
 			}
 			else
 			{
-				drawings.h.AddRange(list2);
+				drawings.Entries.AddRange(list2);
 			}
 		}
 

@@ -392,7 +392,7 @@ internal static class ContentTypesWriter
         chg attachedToolbars = document.n;
         if (attachedToolbars != null)
         {
-            ContentTypesWriter.WriteOverrideElement(xmlWriter, attachedToolbars.c, "application/vnd.ms-excel.attachedToolbars");
+            ContentTypesWriter.WriteOverrideElement(xmlWriter, attachedToolbars.PartName, "application/vnd.ms-excel.attachedToolbars");
         }
         if (!string.IsNullOrEmpty(document.z))
         {
@@ -432,7 +432,7 @@ internal static class ContentTypesWriter
             {
                 continue;
             }
-            string text = cge.a(keyValuePair.Key);
+            string text = cge.GetExtension(keyValuePair.Key);
             if (styleMap.TryGetValue(text, out var value))
             {
                 dictionary[text] = value;
@@ -440,7 +440,7 @@ internal static class ContentTypesWriter
         }
         foreach (cge value2 in dictionary.Values)
         {
-            ContentTypesWriter.WriteDefaultElement(writer, value2.d, value2.e);
+            ContentTypesWriter.WriteDefaultElement(writer, value2.Extension, value2.ContentType);
         }
     }
 

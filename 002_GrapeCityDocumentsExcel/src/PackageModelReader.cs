@@ -76,10 +76,10 @@ internal partial class PackageModelReader : PackageHelpers
 				if (!contentTypes.TryGetValue(item.Extension, out var value))
 				{
 					value = new PartContentInfo();
-					value.d = item.Extension;
+					value.Extension = item.Extension;
 					contentTypes.Add(item.Extension, value);
 				}
-				value.e = item.ContentType;
+				value.ContentType = item.ContentType;
 			}
 		}
 	}
@@ -201,7 +201,7 @@ internal class PackageModelWriter : PackageHelpers
 		NamedBinaryPart toolbar = document.n;
 		if (toolbar != null)
 		{
-			WritePart(package, PackageHelpers.a(toolbar.c), toolbar.d);
+			WritePart(package, PackageHelpers.a(toolbar.PartName), toolbar.Bytes);
 		}
 		WriteModelParts(package, document);
 	}

@@ -1991,7 +1991,7 @@ namespace GrapeCity.Documents.Excel
 			int baseItemIndex = dataField.q;
 			int baseField = dataField.p;
 			object[] result = new object[4];
-			CellAddress3 position = new CellAddress3 { a = row, b = column };
+			CellAddress3 position = new CellAddress3 { Row = row, Column = column };
 			if (PivotFields[baseField].Axis == AxisType2.AxisRow)
 			{
 				items = RowItems;
@@ -2158,7 +2158,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private PivotFieldSettings GetBaseItem(System.Collections.Generic.List<PivotFieldSettings> items, int baseField, int baseItemIndex, CellAddress3 position, DataFieldModel dataField, AxisDirection direction)
 		{
-			PivotFieldSettings baseItem = valueCache.a(position.a, position.b) as PivotFieldSettings;
+			PivotFieldSettings baseItem = valueCache.a(position.Row, position.Column) as PivotFieldSettings;
 			if (baseItem != null)
 			{
 				return baseItem;
@@ -2166,11 +2166,11 @@ namespace GrapeCity.Documents.Excel
 			int index;
 			if (direction == AxisDirection.Row)
 			{
-				index = position.a;
+				index = position.Row;
 			}
 			else
 			{
-				index = position.b;
+				index = position.Column;
 			}
 			if (baseItemIndex == this.previousItemIndex)
 			{
@@ -2184,7 +2184,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				baseItem = this.FindBaseItem(items, baseField, baseItemIndex, index);
 			}
-			CellRange5 range = CalcHelper.e(dataField.o, position.a, position.b, RowItems.Count, ColumnItems.Count, direction);
+			CellRange5 range = CalcHelper.e(dataField.o, position.Row, position.Column, RowItems.Count, ColumnItems.Count, direction);
 			valueCache.b(range, baseItem);
 			return baseItem;
 		}

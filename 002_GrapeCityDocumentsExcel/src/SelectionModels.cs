@@ -15,59 +15,59 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
-    /// A cell address: row (a) and column (b), both from 0.
+    /// A cell address: row (Row) and column (Column), both from 0.
     /// </summary>
     internal class CellAddress3
     {
-        public int a;
-        public int b;
+        public int Row;
+        public int Column;
 
         public CellAddress3()
         {
         }
 
-        /// <summary>The cell at row (a) and column (b).</summary>
+        /// <summary>The cell at row (Row) and column (Column).</summary>
         public CellAddress3(int row, int column)
         {
-            a = row;
-            b = column;
+            Row = row;
+            Column = column;
         }
 
         public override bool Equals(object obj)
         {
             CellAddress3 other = obj as CellAddress3;
-            return other != null && other.a == a && other.b == b;
+            return other != null && other.Row == Row && other.Column == Column;
         }
 
         public override int GetHashCode()
         {
-            return a * 16384 + b;
+            return Row * 16384 + Column;
         }
     }
 
     /// <summary>
-    /// The selection of one pane of a sheet view (selection): the pane (oac), the active cell
-    /// (b), the index of the selected range that holds it (c) and the selected ranges (d). A
+    /// The selection of one pane of a sheet view (selection): the pane (Pane), the active cell
+    /// (ActiveCell), the index of the selected range that holds it (ActiveCellId) and the selected ranges (Ranges). A
     /// selection read without a pane attribute belongs to the top left pane.
     /// </summary>
     internal class SelectionItem
     {
-        public PaneCorner oac = PaneCorner.TopLeft;
-        public CellAddress3 b;
-        public int c;
-        public List<CellRange> d;
+        public PaneCorner Pane = PaneCorner.TopLeft;
+        public CellAddress3 ActiveCell;
+        public int ActiveCellId;
+        public List<CellRange> Ranges;
 
         /// <summary>
         /// A copy that shares nothing with this one: its own active cell and range list.
         /// </summary>
-        public SelectionItem a()
+        public SelectionItem Clone()
         {
             return new SelectionItem
             {
-                oac = oac,
-                b = b == null ? null : new CellAddress3 { a = b.a, b = b.b },
-                c = c,
-                d = d == null ? null : new List<CellRange>(d),
+                Pane = Pane,
+                ActiveCell = ActiveCell == null ? null : new CellAddress3 { Row = ActiveCell.Row, Column = ActiveCell.Column },
+                ActiveCellId = ActiveCellId,
+                Ranges = Ranges == null ? null : new List<CellRange>(Ranges),
             };
         }
     }

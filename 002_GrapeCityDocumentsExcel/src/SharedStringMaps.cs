@@ -117,13 +117,13 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Follows the strings that moved when the table was compacted.</summary>
-        public void g(Dictionary<int, int> changes)
+        public void ApplyMoves(Dictionary<int, int> changes)
         {
             Move(changes);
         }
 
         /// <summary>Drops the runs of the strings no cell uses.</summary>
-        public void h(bool[] used)
+        public void DropUnused(bool[] used)
         {
             KeepUsed(used);
         }
@@ -146,19 +146,19 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>The phonetic entry of the string at an index, or null.</summary>
-        public RichTextEntry a(int index)
+        public RichTextEntry GetEntry(int index)
         {
             return Get(index);
         }
 
         /// <summary>Follows the strings that moved when the table was compacted.</summary>
-        public void d(Dictionary<int, int> changes)
+        public void ApplyMoves(Dictionary<int, int> changes)
         {
             Move(changes);
         }
 
         /// <summary>Drops the entries of the strings no cell uses.</summary>
-        public void e(bool[] used)
+        public void DropUnused(bool[] used)
         {
             KeepUsed(used);
         }

@@ -63,11 +63,11 @@ namespace GrapeCity.Documents.Excel
 
 namespace GrapeCity.Documents.Excel
 {
-    /// <summary>One icon of a custom icon set (a cfIcon): its icon set (a) and the icon's index in it (b).</summary>
+    /// <summary>One icon of a custom icon set (a cfIcon): its icon set (IconSet) and the icon's index in it (IconIndex).</summary>
     internal struct IconSetEntry
     {
-        public IconSetType a;
+        public IconSetType IconSet;
 
-        public int b;
+        public int IconIndex;
     }
 }

@@ -622,11 +622,11 @@ namespace GrapeCity.Documents.Excel
             int[] map = stringTable.Compact(used, flag);
             if (richRunMap != null)
             {
-                richRunMap.h(used);
+                richRunMap.DropUnused(used);
             }
             if (phoneticMap != null)
             {
-                phoneticMap.e(used);
+                phoneticMap.DropUnused(used);
             }
             if (map == null)
             {
@@ -713,11 +713,11 @@ namespace GrapeCity.Documents.Excel
             {
                 if (richRunMap != null)
                 {
-                    richRunMap.g(changes);
+                    richRunMap.ApplyMoves(changes);
                 }
                 if (phoneticMap != null)
                 {
-                    phoneticMap.d(changes);
+                    phoneticMap.ApplyMoves(changes);
                 }
             }
         }

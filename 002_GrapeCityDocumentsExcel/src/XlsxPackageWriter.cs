@@ -174,13 +174,13 @@ namespace GrapeCity.Documents.Excel
         {
             foreach (PartEntry entry in entries)
             {
-                if (entry.g != null)
+                if (entry.Part != null)
                 {
-                    WritePart(entry.g, prefix + entry.e, entry.f);
+                    WritePart(entry.Part, prefix + entry.Name, entry.Extension);
                 }
-                else if (entry.h != null)
+                else if (entry.Entries != null)
                 {
-                    WriteParts(entry.h, prefix + entry.e + "/");
+                    WriteParts(entry.Entries, prefix + entry.Name + "/");
                 }
             }
         }

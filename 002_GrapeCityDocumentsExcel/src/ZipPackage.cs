@@ -96,7 +96,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public IPackageEntry GetEntry(string uri)
         {
-            return f(uri);
+            return FindPart(uri);
         }
 
         /// <summary>
@@ -112,7 +112,7 @@ namespace GrapeCity.Documents.Excel
             return order;
         }
 
-        public PackagePart f(string name)
+        public PackagePart FindPart(string name)
         {
             PackagePart part;
             return name != null && parts.TryGetValue(Normalize(name), out part) ? part : null;
@@ -121,7 +121,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Makes a new part of that name (replacing none: the name must be new to the package).
         /// </summary>
-        public PackagePart g(string name)
+        public PackagePart CreatePart(string name)
         {
             if (mode == PackageFileMode.Read)
             {
@@ -134,10 +134,10 @@ namespace GrapeCity.Documents.Excel
 
         public PackagePart GetPart(string name)
         {
-            PackagePart part = f(name);
+            PackagePart part = FindPart(name);
             if (part == null && mode != PackageFileMode.Read)
             {
-                part = g(name);
+                part = CreatePart(name);
             }
             return part;
         }

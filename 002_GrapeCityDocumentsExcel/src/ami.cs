@@ -931,7 +931,7 @@ namespace GrapeCity.Documents.Excel
 					writer.WriteStringProperty("text", text);
 					writer.EndObject();
 				}
-				RichTextEntry entry = document.Layout.a(i);
+				RichTextEntry entry = document.Layout.GetEntry(i);
 				if (entry != null)
 				{
 					flag = false;
