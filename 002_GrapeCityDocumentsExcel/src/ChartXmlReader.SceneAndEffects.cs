@@ -530,9 +530,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// The amt attribute is read through ReadPercentageValue. Children are not consumed.
         /// </summary>
-        public static fvj ReadAmount(XmlReader reader)
+        public static AlphaModFixModel ReadAmount(XmlReader reader)
         {
-            fvj item = new fvj();
+            AlphaModFixModel item = new AlphaModFixModel();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;
@@ -543,7 +543,7 @@ namespace GrapeCity.Documents.Excel
                 switch(reader.LocalName)
                 {
                     case "amt":
-                        item.b = ReadPercentageValue(reader);
+                        item.Amount = ReadPercentageValue(reader);
                         break;
                 }
             }
@@ -603,11 +603,11 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// This has the same shape as ReadBiLevelEffect but fills an fvm.
+        /// This has the same shape as ReadBiLevelEffect but fills a BiLevelModel.
         /// </summary>
-        public static fvm ReadThresholdEffect(XmlReader reader)
+        public static BiLevelModel ReadThresholdEffect(XmlReader reader)
         {
-            fvm item = new fvm();
+            BiLevelModel item = new BiLevelModel();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;
@@ -618,7 +618,7 @@ namespace GrapeCity.Documents.Excel
                 switch(reader.LocalName)
                 {
                     case "thresh":
-                        item.b = ReadPercentageValue(reader);
+                        item.Threshold = ReadPercentageValue(reader);
                         break;
                 }
             }
@@ -953,11 +953,11 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Returns a fresh fvs without reading anything or moving the reader.
+        /// Returns a fresh GrayscaleModel without reading anything or moving the reader.
         /// </summary>
-        public static fvs ReadPlaceholderColor(XmlReader reader)
+        public static GrayscaleModel ReadPlaceholderColor(XmlReader reader)
         {
-            fvs item = new fvs();
+            GrayscaleModel item = new GrayscaleModel();
             return item;
         }
 
@@ -997,9 +997,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads blurRad and dist as Int64 and dir as Int32, then the colour children into fields j
         /// through o.
         /// </summary>
-        public static fvu ReadInnerShadow(XmlReader reader)
+        public static InnerShadowModel ReadInnerShadow(XmlReader reader)
         {
-            fvu item = new fvu();
+            InnerShadowModel item = new InnerShadowModel();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;
@@ -1010,13 +1010,13 @@ namespace GrapeCity.Documents.Excel
                 switch(reader.LocalName)
                 {
                     case "blurRad":
-                        item.p = reader.ReadContentAsLong();
+                        item.BlurRadius = reader.ReadContentAsLong();
                         break;
                     case "dist":
-                        item.q = reader.ReadContentAsLong();
+                        item.Distance = reader.ReadContentAsLong();
                         break;
                     case "dir":
-                        item.r = reader.ReadContentAsInt();
+                        item.Direction = reader.ReadContentAsInt();
                         break;
                 }
             }
@@ -1041,22 +1041,22 @@ namespace GrapeCity.Documents.Excel
                     switch(reader.LocalName)
                     {
                         case "scrgbClr":
-                            item.j = ReadRgbColor(reader);
+                            item.ScRgbClr = ReadRgbColor(reader);
                             break;
                         case "srgbClr":
-                            item.k = ReadExtendedColor(reader);
+                            item.SRgbClr = ReadExtendedColor(reader);
                             break;
                         case "hslClr":
-                            item.l = ReadHslColor(reader);
+                            item.HslClr = ReadHslColor(reader);
                             break;
                         case "sysClr":
-                            item.m = ReadSystemColor(reader);
+                            item.SysClr = ReadSystemColor(reader);
                             break;
                         case "schemeClr":
-                            item.n = ReadPresetColor(reader);
+                            item.SchemeClr = ReadPresetColor(reader);
                             break;
                         case "prstClr":
-                            item.o = ReadColorTransform2(reader);
+                            item.PrstClr = ReadColorTransform2(reader);
                             break;
                     }
                 }
@@ -1102,9 +1102,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Reads the shadow attributes, then the colour children into fields p through u.
         /// </summary>
-        public static fvw ReadOuterShadow(XmlReader reader)
+        public static OuterShadowModel ReadOuterShadow(XmlReader reader)
         {
-            fvw item = new fvw();
+            OuterShadowModel item = new OuterShadowModel();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;
@@ -1117,34 +1117,34 @@ namespace GrapeCity.Documents.Excel
                     case "blurRad":
                         // The blurRad, dist, dir, kx and ky values are all read as Int32, so text
                         // outside that range throws.
-                        item.v = reader.ReadContentAsInt();
+                        item.BlurRadius = reader.ReadContentAsInt();
                         break;
                     case "dist":
-                        item.w = reader.ReadContentAsInt();
+                        item.Distance = reader.ReadContentAsInt();
                         break;
                     case "dir":
-                        item.x = reader.ReadContentAsInt();
+                        item.Direction = reader.ReadContentAsInt();
                         break;
                     case "sx":
-                        item.y = ReadPercentageValue(reader);
+                        item.ScaleX = ReadPercentageValue(reader);
                         break;
                     case "sy":
-                        item.z = ReadPercentageValue(reader);
+                        item.ScaleY = ReadPercentageValue(reader);
                         break;
                     case "kx":
-                        item.aa = reader.ReadContentAsInt();
+                        item.SkewX = reader.ReadContentAsInt();
                         break;
                     case "ky":
-                        item.ab = reader.ReadContentAsInt();
+                        item.SkewY = reader.ReadContentAsInt();
                         break;
                     case "algn":
                         // RectAlignment is parsed by member name. The match is case-sensitive, and
                         // an unknown name throws ArgumentException.
-                        item.ac = (RectAlignment)Enum.Parse(typeof(RectAlignment), reader.ReadContentAsString());
+                        item.Alignment = (RectAlignment)Enum.Parse(typeof(RectAlignment), reader.ReadContentAsString());
                         break;
                     case "rotWithShape":
                         // The same boolean rules apply as for grow.
-                        item.ad = reader.ReadContentAsBoolean();
+                        item.RotateWithShape = reader.ReadContentAsBoolean();
                         break;
                 }
             }
@@ -1169,22 +1169,22 @@ namespace GrapeCity.Documents.Excel
                     switch(reader.LocalName)
                     {
                         case "scrgbClr":
-                            item.p = ReadRgbColor(reader);
+                            item.ScRgbClr = ReadRgbColor(reader);
                             break;
                         case "srgbClr":
-                            item.q = ReadExtendedColor(reader);
+                            item.SRgbClr = ReadExtendedColor(reader);
                             break;
                         case "hslClr":
-                            item.r = ReadHslColor(reader);
+                            item.HslClr = ReadHslColor(reader);
                             break;
                         case "sysClr":
-                            item.s = ReadSystemColor(reader);
+                            item.SysClr = ReadSystemColor(reader);
                             break;
                         case "schemeClr":
-                            item.t = ReadPresetColor(reader);
+                            item.SchemeClr = ReadPresetColor(reader);
                             break;
                         case "prstClr":
-                            item.u = ReadColorTransform2(reader);
+                            item.PrstClr = ReadColorTransform2(reader);
                             break;
                     }
                 }
@@ -1202,9 +1202,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads the prst, dist and dir attributes, then the colour children into fields j through
         /// o.
         /// </summary>
-        public static fvz ReadPresetShadow(XmlReader reader)
+        public static PresetShadowModel ReadPresetShadow(XmlReader reader)
         {
-            fvz item = new fvz();
+            PresetShadowModel item = new PresetShadowModel();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;
@@ -1217,13 +1217,13 @@ namespace GrapeCity.Documents.Excel
                     case "prst":
                         // The fvx name must match a member exactly, or ArgumentException ends the
                         // read.
-                        item.p = (ShadowPreset)Enum.Parse(typeof(ShadowPreset), reader.ReadContentAsString());
+                        item.Preset = (ShadowPreset)Enum.Parse(typeof(ShadowPreset), reader.ReadContentAsString());
                         break;
                     case "dist":
-                        item.q = reader.ReadContentAsLong();
+                        item.Distance = reader.ReadContentAsLong();
                         break;
                     case "dir":
-                        item.r = reader.ReadContentAsInt();
+                        item.Direction = reader.ReadContentAsInt();
                         break;
                 }
             }
@@ -1248,22 +1248,22 @@ namespace GrapeCity.Documents.Excel
                     switch(reader.LocalName)
                     {
                         case "scrgbClr":
-                            item.j = ReadRgbColor(reader);
+                            item.ScRgbClr = ReadRgbColor(reader);
                             break;
                         case "srgbClr":
-                            item.k = ReadExtendedColor(reader);
+                            item.SRgbClr = ReadExtendedColor(reader);
                             break;
                         case "hslClr":
-                            item.l = ReadHslColor(reader);
+                            item.HslClr = ReadHslColor(reader);
                             break;
                         case "sysClr":
-                            item.m = ReadSystemColor(reader);
+                            item.SysClr = ReadSystemColor(reader);
                             break;
                         case "schemeClr":
-                            item.n = ReadPresetColor(reader);
+                            item.SchemeClr = ReadPresetColor(reader);
                             break;
                         case "prstClr":
-                            item.o = ReadColorTransform2(reader);
+                            item.PrstClr = ReadColorTransform2(reader);
                             break;
                     }
                 }

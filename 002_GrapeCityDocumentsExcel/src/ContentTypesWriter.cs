@@ -14,7 +14,7 @@ internal static class ContentTypesWriter
     /// that the part writers produce, or the package lists parts that do not exist or leaves real
     /// parts untyped.
     /// </summary>
-    internal static void WriteContentTypes(IPackage package, SpreadsheetDocument document, SaveFileFormat format, bool hasSharedStrings, DrawingPartWriter.ExportContext exportContext, adz.hew richValueParts)
+    internal static void WriteContentTypes(IPackage package, SpreadsheetDocument document, SaveFileFormat format, bool hasSharedStrings, DrawingPartWriter.ExportContext exportContext, RichValueParts.PartSelection richValueParts)
     {
         // The vml Default is needed if any sheet has comments, a footer, drawings, shapes or
         // pictures. The loop stops at the first such sheet.
@@ -202,11 +202,11 @@ internal static class ContentTypesWriter
             ContentTypesWriter.WriteOverrideElement(xmlWriter, "/xl/richData/rdrichvaluestructure.xml", "application/vnd.ms-excel.rdrichvaluestructure+xml");
             ContentTypesWriter.WriteOverrideElement(xmlWriter, "/xl/richData/rdRichValueTypes.xml", "application/vnd.ms-excel.rdrichvaluetypes+xml");
         }
-        if (richValueParts != null && richValueParts.a())
+        if (richValueParts != null && richValueParts.WritesWebImages())
         {
             ContentTypesWriter.WriteOverrideElement(xmlWriter, "/xl/richData/rdRichValueWebImage.xml", "application/vnd.ms-excel.rdrichvaluewebimage+xml");
         }
-        if (richValueParts != null && richValueParts.b())
+        if (richValueParts != null && richValueParts.WritesRelationships())
         {
             ContentTypesWriter.WriteOverrideElement(xmlWriter, "/xl/richData/richValueRel.xml", "application/vnd.ms-excel.richvaluerel+xml");
         }
@@ -392,7 +392,7 @@ internal static class ContentTypesWriter
         chg attachedToolbars = document.n;
         if (attachedToolbars != null)
         {
-            ContentTypesWriter.WriteOverrideElement(xmlWriter, attachedToolbars.c, "application/vnd.ms-excel.attachedToolbars");
+            ContentTypesWriter.WriteOverrideElement(xmlWriter, attachedToolbars.PartName, "application/vnd.ms-excel.attachedToolbars");
         }
         if (!string.IsNullOrEmpty(document.z))
         {
@@ -432,7 +432,7 @@ internal static class ContentTypesWriter
             {
                 continue;
             }
-            string text = cge.a(keyValuePair.Key);
+            string text = cge.GetExtension(keyValuePair.Key);
             if (styleMap.TryGetValue(text, out var value))
             {
                 dictionary[text] = value;
@@ -440,7 +440,7 @@ internal static class ContentTypesWriter
         }
         foreach (cge value2 in dictionary.Values)
         {
-            ContentTypesWriter.WriteDefaultElement(writer, value2.d, value2.e);
+            ContentTypesWriter.WriteDefaultElement(writer, value2.Extension, value2.ContentType);
         }
     }
 

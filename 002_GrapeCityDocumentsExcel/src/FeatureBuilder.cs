@@ -37,19 +37,19 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public CalcOptions jlr;
 
-        private xl templateState;
+        private TemplateRunState templateState;
 
         /// <summary>
         /// The template data and evaluation state of this workbook (TemplateContext.DataSource),
         /// made on first use; the template export resets it (k, s) before a run.
         /// </summary>
-        public xl ap
+        public TemplateRunState ap
         {
             get
             {
                 if (this.templateState == null)
                 {
-                    this.templateState = new xl();
+                    this.templateState = new TemplateRunState();
                 }
                 return this.templateState;
             }
@@ -244,7 +244,7 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>
         /// Renames a sheet inside a defined name's formula (DefinedNameCollection2.SetRefersTo; the
-        /// engine's RenameSheetReference, which Worksheet2.9.cs calls when a sheet's names are copied
+        /// engine's RenameSheetReference, which Worksheet2.Cloning.cs calls when a sheet's names are copied
         /// to a sheet of another name): every reference into this workbook whose sheet, or whose last
         /// sheet of a 3-D range, is oldSheetName, and every name qualified by that sheet, is given
         /// newSheetName; the formula text is written again when something changed, as

@@ -10,11 +10,11 @@ namespace GrapeCity.Documents.Excel
     /// there, and a node still waiting on an asynchronous result marks its ancestors waiting. An
     /// unresolved name gives #NAME?.
     /// </summary>
-    internal class ww : Operand
+    internal class NameOperand : Operand
     {
         private readonly CalcEntry entry;
 
-        public ww(CalcEntry entry)
+        public NameOperand(CalcEntry entry)
         {
             this.entry = entry;
         }
@@ -115,27 +115,27 @@ namespace GrapeCity.Documents.Excel
 
     /// <summary>
     /// A cell or range reference in a compiled formula's tree (Formula2.ConvertToken): only the
-    /// index (ai) of the reference in the formula's snapshot (snapshot.values), where the workbook
+    /// index (SlotIndex) of the reference in the formula's snapshot (snapshot.values), where the workbook
     /// resolved it; CreateNode makes a ReferenceOperand over that slot. The compiled tree is
     /// evaluated, never written back as the formula's text (that comes from the parsed tree), so
     /// the token writes the slot it stands for.
     /// </summary>
-    internal class eg : FormulaOperandBase
+    internal class ReferenceSlotToken : FormulaOperandBase
     {
         /// <summary>The index of the reference in the snapshot's values.</summary>
-        public int ai;
+        public int SlotIndex;
 
-        public eg(int index, ValueTypes valueType) : base(0, 0)
+        public ReferenceSlotToken(int index, ValueTypes valueType) : base(0, 0)
         {
-            this.ai = index;
+            this.SlotIndex = index;
             this.ValueType = valueType;
         }
 
-        public override FormulaToken Clone() => new eg(this.ai, this.ValueType);
+        public override FormulaToken Clone() => new ReferenceSlotToken(this.SlotIndex, this.ValueType);
 
         public override void Write(FormulaWriter writer, ParsedFormula formula)
         {
-            writer.Append("$" + this.ai.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            writer.Append("$" + this.SlotIndex.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
     }
 }

@@ -7,112 +7,112 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// An alpha modulate fixed effect (alphaModFix): the amount alpha is multiplied by.
     /// </summary>
-    internal class fvj
+    internal class AlphaModFixModel
     {
         /// <summary>amt: the amount</summary>
-        public PercentageValue b;
+        public PercentageValue Amount;
     }
 
     /// <summary>
     /// A bi-level effect (biLevel): luminance at or above the threshold becomes white, below it black.
     /// </summary>
-    internal class fvm
+    internal class BiLevelModel
     {
         /// <summary>thresh: the threshold</summary>
-        public PercentageValue b;
+        public PercentageValue Threshold;
     }
 
     /// <summary>
     /// A greyscale effect (grayscl). The element has no attributes; its presence is the setting.
     /// </summary>
-    internal class fvs
+    internal class GrayscaleModel
     {
     }
 
     /// <summary>
     /// An inner shadow effect (innerShdw): blur radius, distance, direction and colour.
     /// </summary>
-    internal class fvu : ShadowEffectBase
+    internal class InnerShadowModel : ShadowEffectBase
     {
         /// <summary>scrgbClr colour</summary>
-        public RgbColor j;
+        public RgbColor ScRgbClr;
         /// <summary>srgbClr colour</summary>
-        public ExtendedColor k;
+        public ExtendedColor SRgbClr;
         /// <summary>hslClr colour</summary>
-        public HslColor l;
+        public HslColor HslClr;
         /// <summary>sysClr colour</summary>
-        public SystemColor m;
+        public SystemColor SysClr;
         /// <summary>schemeClr colour</summary>
-        public PresetColor n;
+        public PresetColor SchemeClr;
         /// <summary>prstClr colour</summary>
-        public ColorTransforms o;
+        public ColorTransforms PrstClr;
         /// <summary>blurRad (EMU)</summary>
-        public long p;
+        public long BlurRadius;
         /// <summary>dist (EMU)</summary>
-        public long q;
+        public long Distance;
         /// <summary>dir, in 60000ths of a degree</summary>
-        public int r;
+        public int Direction;
     }
 
     /// <summary>
     /// An outer shadow effect (outerShdw): blur, distance, direction, scale, skew, alignment and colour.
     /// </summary>
-    internal class fvw : ShadowEffectBase
+    internal class OuterShadowModel : ShadowEffectBase
     {
         /// <summary>scrgbClr colour</summary>
-        public RgbColor p;
+        public RgbColor ScRgbClr;
         /// <summary>srgbClr colour</summary>
-        public ExtendedColor q;
+        public ExtendedColor SRgbClr;
         /// <summary>hslClr colour</summary>
-        public HslColor r;
+        public HslColor HslClr;
         /// <summary>sysClr colour</summary>
-        public SystemColor s;
+        public SystemColor SysClr;
         /// <summary>schemeClr colour</summary>
-        public PresetColor t;
+        public PresetColor SchemeClr;
         /// <summary>prstClr colour</summary>
-        public ColorTransforms u;
+        public ColorTransforms PrstClr;
         /// <summary>blurRad (EMU)</summary>
-        public long v;
+        public long BlurRadius;
         /// <summary>dist (EMU)</summary>
-        public long w;
+        public long Distance;
         /// <summary>dir, in 60000ths of a degree</summary>
-        public int x;
+        public int Direction;
         /// <summary>sx: the horizontal scale</summary>
-        public PercentageValue y;
+        public PercentageValue ScaleX;
         /// <summary>sy: the vertical scale</summary>
-        public PercentageValue z;
+        public PercentageValue ScaleY;
         /// <summary>kx: the horizontal skew angle</summary>
-        public int aa;
+        public int SkewX;
         /// <summary>ky: the vertical skew angle</summary>
-        public int ab;
+        public int SkewY;
         /// <summary>algn: the alignment of the shadow</summary>
-        public RectAlignment ac;
+        public RectAlignment Alignment;
         /// <summary>rotWithShape: whether the shadow turns with the shape</summary>
-        public bool ad;
+        public bool RotateWithShape;
     }
 
     /// <summary>
     /// A preset shadow effect (prstShdw): preset, distance, direction and colour.
     /// </summary>
-    internal class fvz : ShadowEffectBase
+    internal class PresetShadowModel : ShadowEffectBase
     {
         /// <summary>scrgbClr colour</summary>
-        public RgbColor j;
+        public RgbColor ScRgbClr;
         /// <summary>srgbClr colour</summary>
-        public ExtendedColor k;
+        public ExtendedColor SRgbClr;
         /// <summary>hslClr colour</summary>
-        public HslColor l;
+        public HslColor HslClr;
         /// <summary>sysClr colour</summary>
-        public SystemColor m;
+        public SystemColor SysClr;
         /// <summary>schemeClr colour</summary>
-        public PresetColor n;
+        public PresetColor SchemeClr;
         /// <summary>prstClr colour</summary>
-        public ColorTransforms o;
+        public ColorTransforms PrstClr;
         /// <summary>prst: the preset shadow</summary>
-        public ShadowPreset p;
+        public ShadowPreset Preset;
         /// <summary>dist (EMU)</summary>
-        public long q;
+        public long Distance;
         /// <summary>dir, in 60000ths of a degree</summary>
-        public int r;
+        public int Direction;
     }
 }

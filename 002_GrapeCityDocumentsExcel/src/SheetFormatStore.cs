@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Excel
         public StyleSheet Layout => this.sheet?.Book?.Events?.sr;
 
         /// <summary>The workbook's cache of parsed number formats.</summary>
-        public SheetOptions Options => this.sheet?.Book?.Events?.st;
+        public NumberFormatCache Options => this.sheet?.Book?.Events?.st;
 
         /// <summary>The value kind (ValueKind3) of each cell that has one.</summary>
         public RangeMap<int> RowHeights => this.valueKinds;
@@ -852,10 +852,10 @@ namespace GrapeCity.Documents.Excel
                 {
                     text.Append(',');
                 }
-                text.Append(VisibilityConverter.c(range.Column)).Append(range.Row + 1);
+                text.Append(VisibilityConverter.ColumnLetters(range.Column)).Append(range.Row + 1);
                 if (range.RowCount > 1 || range.ColumnCount > 1)
                 {
-                    text.Append(':').Append(VisibilityConverter.c(range.EndColumn - 1)).Append(range.EndRow);
+                    text.Append(':').Append(VisibilityConverter.ColumnLetters(range.EndColumn - 1)).Append(range.EndRow);
                 }
             }
             return text.ToString();

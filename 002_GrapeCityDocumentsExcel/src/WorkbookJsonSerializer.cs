@@ -413,7 +413,7 @@ namespace GrapeCity.Documents.Excel
           if (style.IsTotal)
           {
             tableStyleName = tableStyleName.Replace("TableStyle", "");
-            tableStyleName = VisibilityConverter.d(tableStyleName);
+            tableStyleName = VisibilityConverter.LowerFirst(tableStyleName);
           }
           writer.WriteProperty("defaultTableStyle", tableStyleName);
         }
@@ -440,7 +440,7 @@ namespace GrapeCity.Documents.Excel
           if (style.IsTotal)
           {
             slicerStyleName = slicerStyleName.Replace("SlicerStyle", "");
-            slicerStyleName = VisibilityConverter.d(slicerStyleName);
+            slicerStyleName = VisibilityConverter.LowerFirst(slicerStyleName);
           }
           writer.WriteProperty("defaultSlicerStyle", slicerStyleName);
         }
@@ -461,7 +461,7 @@ namespace GrapeCity.Documents.Excel
           if (style.IsTotal)
           {
             pivotStyleName = pivotStyleName.Replace("PivotStyle", "");
-            pivotStyleName = VisibilityConverter.d(pivotStyleName);
+            pivotStyleName = VisibilityConverter.LowerFirst(pivotStyleName);
           }
           writer.WriteProperty("defaultPivotTableStyle", pivotStyleName);
         }
@@ -1019,7 +1019,7 @@ namespace GrapeCity.Documents.Excel
               string builtInName = reader.nx as string;
               if (!string.IsNullOrEmpty(builtInName))
               {
-                string fullName = "TableStyle" + VisibilityConverter.o(builtInName);
+                string fullName = "TableStyle" + VisibilityConverter.UpperFirst(builtInName);
                 style.IsTotal = true;
                 style.Name = fullName;
                 continue;
@@ -1351,7 +1351,7 @@ namespace GrapeCity.Documents.Excel
         writer.WriteProperty("upgradeOnRefresh", true);
       // For worksheet sources, a named source wins and the sheet and ref are then skipped.
       // Otherwise the sheet and, when it is non-empty, the range are written.
-      writer.WriteProperty("sourceType", VisibilityConverter.d(cache.loh.ToString()));
+      writer.WriteProperty("sourceType", VisibilityConverter.LowerFirst(cache.loh.ToString()));
       switch (cache.loh)
       {
         case PivotCacheSourceType.Worksheet:
@@ -1571,7 +1571,7 @@ namespace GrapeCity.Documents.Excel
         if (!group.IgnoreCase)
           writer.WriteProperty("autoEnd", false);
         if (group.Format != GroupByType.None)
-          writer.WriteProperty("groupBy", VisibilityConverter.d(group.Format.ToString()));
+          writer.WriteProperty("groupBy", VisibilityConverter.LowerFirst(group.Format.ToString()));
         if (group.LowerBound > 0.0)
           writer.WriteProperty("startNum", group.LowerBound);
         if (group.UpperBound > 0.0)
@@ -1796,36 +1796,36 @@ namespace GrapeCity.Documents.Excel
         writer.WriteProperty("startSheetIndex", (double) document.Views.ai);
       // A scrollbar is written as false when hidden and as "auto" when automatic. When it is
       // shown, nothing is written.
-      if (document.Views.w == VisibilityMode.Hide)
+      if (document.Views.ShowHorizontalScroll == VisibilityMode.Hide)
         writer.WriteProperty("showHorizontalScrollbar", false);
-      else if (document.Views.w == VisibilityMode.Auto)
+      else if (document.Views.ShowHorizontalScroll == VisibilityMode.Auto)
         writer.WriteProperty("showHorizontalScrollbar", "auto");
-      if (document.Views.x == VisibilityMode.Hide)
+      if (document.Views.ShowVerticalScroll == VisibilityMode.Hide)
         writer.WriteProperty("showVerticalScrollbar", false);
-      else if (document.Views.x == VisibilityMode.Auto)
+      else if (document.Views.ShowVerticalScroll == VisibilityMode.Auto)
         writer.WriteProperty("showVerticalScrollbar", "auto");
       // The ratio is stored in thousandths, with 500 as the default. For example, 600 is written
       // as 0.6, and reading 0.6 stores 600.
-      if (document.Views.ah != 500)
-        writer.WriteProperty("tabStripRatio", (double) document.Views.ah / 1000.0);
-      if (!document.Views.y)
+      if (document.Views.TabRatio != 500)
+        writer.WriteProperty("tabStripRatio", (double) document.Views.TabRatio / 1000.0);
+      if (!document.Views.ShowSheetTabs)
         writer.WriteProperty("tabStripVisible", false);
-      if (!document.Views.al.j)
+      if (!document.Views.TabStrip.j)
         writer.WriteProperty("allowSheetReorder", false);
-      if (!document.Views.al.k)
+      if (!document.Views.TabStrip.k)
         writer.WriteProperty("newTabVisible", false);
-      if (document.Views.al.l != HeaderVisibility.Auto)
-        writer.WriteProperty("allSheetsListVisible", (int) document.Views.al.l);
-      if (!document.Views.al.i)
+      if (document.Views.TabStrip.l != HeaderVisibility.Auto)
+        writer.WriteProperty("allSheetsListVisible", (int) document.Views.TabStrip.l);
+      if (!document.Views.TabStrip.i)
         writer.WriteProperty("tabEditable", false);
-      if (!document.Views.al.h)
+      if (!document.Views.TabStrip.h)
         writer.WriteProperty("tabNavigationVisible", false);
-      if (document.Views.al.m != SpreadJSTabStripPosition.Bottom)
-        writer.WriteProperty("tabStripPosition", (object) document.Views.al.m);
+      if (document.Views.TabStrip.m != SpreadJSTabStripPosition.Bottom)
+        writer.WriteProperty("tabStripPosition", (object) document.Views.TabStrip.m);
       // The default tab strip width of 80 is left out.
-      if (document.Views.al.n == 80)
+      if (document.Views.TabStrip.n == 80)
         return;
-      writer.WriteProperty("tabStripWidth", document.Views.al.n);
+      writer.WriteProperty("tabStripWidth", document.Views.TabStrip.n);
     }
 
     /// <summary>
@@ -2088,25 +2088,25 @@ namespace GrapeCity.Documents.Excel
               document.Validations.ax = reader.abr().Value;
               continue;
             case "tabNavigationVisible":
-              document.Views.al.h = reader.abv().Value;
+              document.Views.TabStrip.h = reader.abv().Value;
               continue;
             case "tabStripPosition":
-              document.Views.al.m = (SpreadJSTabStripPosition) Enum.Parse(typeof (SpreadJSTabStripPosition), reader.abs());
+              document.Views.TabStrip.m = (SpreadJSTabStripPosition) Enum.Parse(typeof (SpreadJSTabStripPosition), reader.abs());
               continue;
             case "tabStripWidth":
-              document.Views.al.n = reader.abr().Value;
+              document.Views.TabStrip.n = reader.abr().Value;
               continue;
             case "tabEditable":
-              document.Views.al.i = reader.abv().Value;
+              document.Views.TabStrip.i = reader.abv().Value;
               continue;
             case "newTabVisible":
-              document.Views.al.k = reader.abv().Value;
+              document.Views.TabStrip.k = reader.abv().Value;
               continue;
             case "allSheetsListVisible":
-              document.Views.al.l = (HeaderVisibility) reader.abr().Value;
+              document.Views.TabStrip.l = (HeaderVisibility) reader.abr().Value;
               continue;
             case "allowSheetReorder":
-              document.Views.al.j = reader.abv().Value;
+              document.Views.TabStrip.j = reader.abv().Value;
               continue;
             case "namedStyles":
               reader.abq();
@@ -2145,18 +2145,18 @@ namespace GrapeCity.Documents.Excel
               continue;
             case "showHorizontalScrollbar":
               reader.abq();
-              document.Views.w = JsonHelper.n(reader.nx);
+              document.Views.ShowHorizontalScroll = JsonHelper.n(reader.nx);
               continue;
             case "showVerticalScrollbar":
               reader.abq();
-              document.Views.x = JsonHelper.n(reader.nx);
+              document.Views.ShowVerticalScroll = JsonHelper.n(reader.nx);
               continue;
             case "tabStripRatio":
               // Ratios are truncated to thousandths. For example, 0.6667 becomes 666.
-              document.Views.ah = (int) (reader.abu().Value * 1000.0);
+              document.Views.TabRatio = (int) (reader.abu().Value * 1000.0);
               continue;
             case "tabStripVisible":
-              document.Views.y = reader.abv().Value;
+              document.Views.ShowSheetTabs = reader.abv().Value;
               continue;
             case "highlightInvalidData":
               document.Validations.au = reader.abv().Value;
@@ -2385,7 +2385,7 @@ namespace GrapeCity.Documents.Excel
               string defaultTableStyle = reader.abs();
               // The built-in prefix is added back when the result names a built-in style. This
               // undoes the stripping done by the writer.
-              string builtInTableStyle = "TableStyle" + VisibilityConverter.o(defaultTableStyle);
+              string builtInTableStyle = "TableStyle" + VisibilityConverter.UpperFirst(defaultTableStyle);
               if ((document.Metadata as INamedStyles).IsBuiltIn(builtInTableStyle))
                 defaultTableStyle = builtInTableStyle;
               document.Events.sr.NameTable.vk.TableStyleName = defaultTableStyle;
@@ -2398,7 +2398,7 @@ namespace GrapeCity.Documents.Excel
               continue;
             case "defaultSlicerStyle":
               string defaultSlicerStyle = reader.abs();
-              string builtInSlicerStyle = "SlicerStyle" + VisibilityConverter.o(defaultSlicerStyle);
+              string builtInSlicerStyle = "SlicerStyle" + VisibilityConverter.UpperFirst(defaultSlicerStyle);
               if ((document.Metadata as INamedStyles).IsBuiltIn(builtInSlicerStyle))
                 defaultSlicerStyle = builtInSlicerStyle;
               document.Events.sr.NameTable.vk.SlicerStyleName = defaultSlicerStyle;
@@ -2408,7 +2408,7 @@ namespace GrapeCity.Documents.Excel
               continue;
             case "defaultPivotTableStyle":
               string defaultPivotStyle = reader.abs();
-              string builtInPivotStyle = "PivotStyle" + VisibilityConverter.o(defaultPivotStyle);
+              string builtInPivotStyle = "PivotStyle" + VisibilityConverter.UpperFirst(defaultPivotStyle);
               if ((document.Metadata as INamedStyles).IsBuiltIn(builtInPivotStyle))
                 defaultPivotStyle = builtInPivotStyle;
               document.Events.sr.NameTable.vk.PivotStyleName = defaultPivotStyle;

@@ -152,23 +152,23 @@ namespace GrapeCity.Documents.Excel
 				foreach (CustomWorkbookView view in customWorkbookViews)
 				{
 					output.WriteStartElement("customWorkbookView");
-					output.WriteAttributeString("name", view.k);
-					output.WriteAttributeString("guid", view.l);
+					output.WriteAttributeString("name", view.Name);
+					output.WriteAttributeString("guid", view.Guid);
 
-					if (view.n == false)
+					if (view.IncludePrintSettings == false)
 						output.WriteAttributeString("includePrintSettings", "0");
 
-					if (view.m == false)
+					if (view.IncludeHiddenRowCol == false)
 						output.WriteAttributeString("includeHiddenRowCol", "0");
 
-					if (view.p == true)
+					if (view.Maximized == true)
 						output.WriteAttributeString("maximized", "1");
 
-					output.WriteAttributeString("xWindow", view.q.ToString());
-					output.WriteAttributeString("yWindow", view.r.ToString());
-					output.WriteAttributeString("windowWidth", view.s.ToString());
-					output.WriteAttributeString("windowHeight", view.t.ToString());
-					output.WriteAttributeString("activeSheetId", view.o.ToString());
+					output.WriteAttributeString("xWindow", view.XWindow.ToString());
+					output.WriteAttributeString("yWindow", view.YWindow.ToString());
+					output.WriteAttributeString("windowWidth", view.WindowWidth.ToString());
+					output.WriteAttributeString("windowHeight", view.WindowHeight.ToString());
+					output.WriteAttributeString("activeSheetId", view.ActiveSheetId.ToString());
 
 					output.WriteEndElement();
 				}
@@ -192,7 +192,7 @@ namespace GrapeCity.Documents.Excel
 				if (ws.Visible != Visibility.Visible)
 				{
 					string stateStr = ws.Visible.ToString();
-					stateStr = VisibilityConverter.d(stateStr);
+					stateStr = VisibilityConverter.LowerFirst(stateStr);
 					output.WriteAttributeString("state", stateStr);
 				}
 
@@ -297,7 +297,7 @@ namespace GrapeCity.Documents.Excel
 				output.WriteAttributeString("date1904", "1");
 
 			if (workbook.Hyperlinks.c != default)
-				output.WriteAttributeString("showObjects", VisibilityConverter.d(workbook.Hyperlinks.c.ToString()));
+				output.WriteAttributeString("showObjects", VisibilityConverter.LowerFirst(workbook.Hyperlinks.c.ToString()));
 
 			if (workbook.Hyperlinks.d != true)
 				output.WriteAttributeString("showBorderUnselectedTables", "0");
@@ -318,7 +318,7 @@ namespace GrapeCity.Documents.Excel
 				output.WriteAttributeString("saveExternalLinkValues", "0");
 
 			if (workbook.Hyperlinks.j != ResizeMode.UserSet)
-				output.WriteAttributeString("updateLinks", VisibilityConverter.d(workbook.Hyperlinks.j.ToString()));
+				output.WriteAttributeString("updateLinks", VisibilityConverter.LowerFirst(workbook.Hyperlinks.j.ToString()));
 
 			if (workbook.Hyperlinks.k != null)
 				output.WriteAttributeString("codeName", workbook.Hyperlinks.k);

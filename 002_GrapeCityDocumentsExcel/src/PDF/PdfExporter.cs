@@ -1660,12 +1660,12 @@ namespace GrapeCity.Documents.Excel.PDF
                     var activeSheetObject = printManager.b(sheetPage.PageContent.Range.Worksheet);
                     activeSheetObject.f = includeAutoMergedCells;
 
-                    chr document = new chr(activeSheetObject, includeAutoMergedCells,
+                    PageComposer document = new PageComposer(activeSheetObject, includeAutoMergedCells,
                         sheetPage, pageIndex, sheetPage.PageCount,
                         backPicCheck, cellCheck, options?.BorderOptions, options?.FormFields ?? false);
 
                     // One PdfDocumentState is shared by every page of the document.
-                    document.b(new PdfPageRenderer(pdfPage, fontC, options, plusEx, wb.ModelCulture.cn));
+                    document.Draw(new PdfPageRenderer(pdfPage, fontC, options, plusEx, wb.ModelCulture.cn));
 
                     // The watermark is laid out at 72 dpi, in points, on one line. It starts 20 pt
                     // from the left and is limited to the paper width minus 40.
@@ -1837,11 +1837,11 @@ namespace GrapeCity.Documents.Excel.PDF
             bool includeAutoMergedCells = d != null ? d.IncludeAutoMergedCells : false;
 
             var activeSheetObject = b.b(firstPage.PageContent.Range.Worksheet);
-            chr document = new chr(activeSheetObject, includeAutoMergedCells,
+            PageComposer document = new PageComposer(activeSheetObject, includeAutoMergedCells,
                 firstPage, pageIndex, firstPage.PageCount,
                 backPicCheck, cellCheck, null, false);
 
-            document.b(new PdfPageRenderer(pdfPage, fontC, d, plusEx, activeSheetObject.g.h.ModelCulture.cn));
+            document.Draw(new PdfPageRenderer(pdfPage, fontC, d, plusEx, activeSheetObject.g.h.ModelCulture.cn));
 
             if (!string.IsNullOrEmpty(gx))
             {
@@ -2121,8 +2121,8 @@ namespace GrapeCity.Documents.Excel.PDF
             bool cellCheck = d != null ? d.PrintTransparentCell : false;
             bool includeAutoMergedCells = d != null ? d.IncludeAutoMergedCells : false;
 
-            chr a2 = new chr(a, includeAutoMergedCells, c, c.PageNumber, c.PageCount, backPicCheck, cellCheck, null, false);
-            var vm = a2.a();
+            PageComposer a2 = new PageComposer(a, includeAutoMergedCells, c, c.PageNumber, c.PageCount, backPicCheck, cellCheck, null, false);
+            var vm = a2.Compose();
             ApplyDocumentInfo(b.Doc, a.g.h);
             if (d != null)
             {
@@ -2149,19 +2149,19 @@ namespace GrapeCity.Documents.Excel.PDF
             if (vm != null)
             {
                 double scale = 1;
-                if (a2.l > constraint.Width)
+                if (a2.PageWidth > constraint.Width)
                 {
-                    scale = constraint.Width / a2.l;
+                    scale = constraint.Width / a2.PageWidth;
                 }
 
                 double scale2 = 1;
-                if (a2.m > constraint.Height)
+                if (a2.PageHeight > constraint.Height)
                 {
-                    scale2 = constraint.Height / a2.m;
+                    scale2 = constraint.Height / a2.PageHeight;
                 }
 
-                double w = a2.l;
-                double h = a2.m;
+                double w = a2.PageWidth;
+                double h = a2.PageHeight;
 
                 if (scale < 1 || scale2 < 1)
                 {

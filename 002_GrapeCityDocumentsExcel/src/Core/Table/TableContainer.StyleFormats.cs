@@ -4,7 +4,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
 {
     /// <summary>
     /// The formats the tables' styles give their cells, as the sheet's style resolution and its
-    /// border and number format passes read them (Worksheet2.6.cs).
+    /// border and number format passes read them (Worksheet2.BordersAndFormats.cs).
     /// </summary>
     internal partial interface TableCollection2
     {
