@@ -9,32 +9,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using GrapeCity.Documents.Buffers;
 using GrapeCity.Documents.Common;
-using he = GrapeCity.Documents.Text.BaselineTable;
-using hn = GrapeCity.Documents.Text.GdefTable;
-using hq = GrapeCity.Documents.Text.GposTable;
-using hr = GrapeCity.Documents.Text.GsubTable;
-using hw = GrapeCity.Documents.Text.JstfTable;
-using hz = GrapeCity.Documents.Text.LtshTable;
-using ib = GrapeCity.Documents.Text.MergTable;
-using id = GrapeCity.Documents.Text.Os2Table;
-using ih = GrapeCity.Documents.Text.SvgTable;
-using ii = GrapeCity.Documents.Text.VdmxTable;
-using hj = GrapeCity.Documents.Text.CvtTable;
-using hm = GrapeCity.Documents.Text.GaspTable;
-using hs = GrapeCity.Documents.Text.HdmxTable;
-using ht = GrapeCity.Documents.Text.HeadTable;
-using hu = GrapeCity.Documents.Text.HheaTable;
-using hx = GrapeCity.Documents.Text.KernTable;
-using ia = GrapeCity.Documents.Text.MaxpTable;
-using ic = GrapeCity.Documents.Text.FontNameTable;
-using ie = GrapeCity.Documents.Text.PostTable;
-using ig = GrapeCity.Documents.Text.SbixTable;
-using ij = GrapeCity.Documents.Text.VheaTable;
-using hi = GrapeCity.Documents.Text.CpalDrawTable;
-using hl = GrapeCity.Documents.Text.EblcPpemTable;
-using hy = GrapeCity.Documents.Text.LocaTable;
-using ho = GrapeCity.Documents.Text.GlyphOutlineTable;
-using hk = GrapeCity.Documents.Text.EbdtTable;
 
 namespace GrapeCity.Documents.Text
 {
@@ -152,8 +126,8 @@ namespace GrapeCity.Documents.Text
     static readonly FontLink[] s_emptyLinkedFonts = new FontLink[0];
     static readonly LocalFamilyName[] s_emptyLocalNames = new LocalFamilyName[0];
     static readonly char[] s_lineBreakChars = new char[] { '\n', '\r' }; // cr and lf
-    static readonly id s_defaultPostScriptOs2;
-    static readonly id s_defaultTrueTypeOs2;
+    static readonly Os2Table s_defaultPostScriptOs2;
+    static readonly Os2Table s_defaultTrueTypeOs2;
     static readonly int s_defaultPostScriptUnitsPerEm = 1000;
     static readonly int s_defaultTrueTypeUnitsPerEm = 2048;
     static int s_fontCount;
@@ -165,13 +139,13 @@ namespace GrapeCity.Documents.Text
       byte[] os2Data = Convert.FromBase64String("AAIB9wGQAAUABAK8AooAAACMArwCigAAAd0AMgD6AAACAAUGAAAAAgAEgAAAL0AAAEoAAAAAAAAAAFBJWloAQAAg+wIC7v8GAAADqQDnAAAAAQAAAAAC3gLOAAAAIAAC");
       fixed (byte* p = os2Data)
       {
-        s_defaultPostScriptOs2 = new id(p, os2Data.Length);
+        s_defaultPostScriptOs2 = new Os2Table(p, os2Data.Length);
       }
 
       os2Data = Convert.FromBase64String("AAMDiAGQAAUACAWaBTMAAAEbBZoFMwAAA9EAZgISCAUCCwYEAgICAgIE4AAu/8AAeFsAAAAJAAAAAFRNQyAAQAAg//wF0/5RATMHPgGyQAAB////AAAEJgW7AAAAIAAV");
       fixed (byte* p = os2Data)
       {
-        s_defaultTrueTypeOs2 = new id(p, os2Data.Length);
+        s_defaultTrueTypeOs2 = new Os2Table(p, os2Data.Length);
       }
     }
     #endregion
@@ -1852,21 +1826,21 @@ namespace GrapeCity.Documents.Text
       {
         if (tableTag == TableTag.glyf)
         {
-          var loca = new hy(data + locationEntry.Offset, locationEntry.Length, this.m_numGlyphs, (this.m_flags & FontFlags.LongOffsets) != 0);
-          target = tables.GlyphOutlines = new ho(data + tableEntry.Offset, loca, this.m_numGlyphs);
+          var loca = new LocaTable(data + locationEntry.Offset, locationEntry.Length, this.m_numGlyphs, (this.m_flags & FontFlags.LongOffsets) != 0);
+          target = tables.GlyphOutlines = new GlyphOutlineTable(data + tableEntry.Offset, loca, this.m_numGlyphs);
         }
         else if (tableTag == TableTag.GlyfDraw)
         {
-          var loca = new hy(data + locationEntry.Offset, locationEntry.Length, this.m_numGlyphs, (this.m_flags & FontFlags.LongOffsets) != 0);
+          var loca = new LocaTable(data + locationEntry.Offset, locationEntry.Length, this.m_numGlyphs, (this.m_flags & FontFlags.LongOffsets) != 0);
           target = tables.GlyfDrawData = new GlyfTable(data + tableEntry.Offset, loca, this.m_numGlyphs);
         }
         else if (tableTag == TableTag.EBDT)
         {
-          target = tables.EmbeddedBitmapData = new hk(data + tableEntry.Offset, data + locationEntry.Offset, false);
+          target = tables.EmbeddedBitmapData = new EbdtTable(data + tableEntry.Offset, data + locationEntry.Offset, false);
         }
         else
         {
-          target = tables.ColorBitmapData = new hk(data + tableEntry.Offset, data + locationEntry.Offset, true);
+          target = tables.ColorBitmapData = new EbdtTable(data + tableEntry.Offset, data + locationEntry.Offset, true);
         }
       }
       else
@@ -1929,21 +1903,21 @@ namespace GrapeCity.Documents.Text
         {
           if (tableTag == TableTag.glyf)
           {
-            var loca = new hy(locationPtr, locationData.Length, this.m_numGlyphs, (this.m_flags & FontFlags.LongOffsets) != 0);
-            target = tables.GlyphOutlines = new ho(tablePtr, loca, this.m_numGlyphs);
+            var loca = new LocaTable(locationPtr, locationData.Length, this.m_numGlyphs, (this.m_flags & FontFlags.LongOffsets) != 0);
+            target = tables.GlyphOutlines = new GlyphOutlineTable(tablePtr, loca, this.m_numGlyphs);
           }
           else if (tableTag == TableTag.GlyfDraw)
           {
-            var loca = new hy(locationPtr, locationData.Length, this.m_numGlyphs, (this.m_flags & FontFlags.LongOffsets) != 0);
+            var loca = new LocaTable(locationPtr, locationData.Length, this.m_numGlyphs, (this.m_flags & FontFlags.LongOffsets) != 0);
             target = tables.GlyfDrawData = new GlyfTable(tablePtr, loca, this.m_numGlyphs);
           }
           else if (tableTag == TableTag.EBDT)
           {
-            target = tables.EmbeddedBitmapData = new hk(tablePtr, locationPtr, false);
+            target = tables.EmbeddedBitmapData = new EbdtTable(tablePtr, locationPtr, false);
           }
           else
           {
-            target = tables.ColorBitmapData = new hk(tablePtr, locationPtr, true);
+            target = tables.ColorBitmapData = new EbdtTable(tablePtr, locationPtr, true);
           }
         }
       }
@@ -1994,10 +1968,10 @@ namespace GrapeCity.Documents.Text
           target = tables.EmbeddedBitmapScales = new TableTagBlock(decodedTable, tag);
           break;
         case TableTag.MERG:
-          target = tables.MergeTable = new ib(decodedTable);
+          target = tables.MergeTable = new MergTable(decodedTable);
           break;
         case TableTag.cvt:
-          target = tables.ControlValues = new hj(decodedTable);
+          target = tables.ControlValues = new CvtTable(decodedTable);
           break;
         case TableTag.fpgm:
           target = tables.FontProgram = new TableTagBlock(decodedTable, tag);
@@ -2015,7 +1989,7 @@ namespace GrapeCity.Documents.Text
           target = tables.VerticalVariations = new TableTagBlock(decodedTable, tag);
           break;
         case TableTag.name:
-          target = tables.NameTable = new ic(decodedTable);
+          target = tables.NameTable = new FontNameTable(decodedTable);
           break;
         case TableTag.prep:
           target = tables.PreProgram = new TableTagBlock(decodedTable, tag);
@@ -2057,7 +2031,7 @@ namespace GrapeCity.Documents.Text
       switch (tag)
       {
         case TableTag.BASE:
-          target = tables.BaseTable = new he(p);
+          target = tables.BaseTable = new BaselineTable(p);
           break;
 
         case TableTag.CFF:
@@ -2081,42 +2055,42 @@ namespace GrapeCity.Documents.Text
           break;
 
         case TableTag.GDEF:
-          target = tables.GlyphDefinitions = new hn(p, m_numGlyphs);
+          target = tables.GlyphDefinitions = new GdefTable(p, m_numGlyphs);
           break;
 
         case TableTag.GPOS:
-          target = tables.GlyphPositioning = new hq(p);
+          target = tables.GlyphPositioning = new GposTable(p);
           break;
 
         case TableTag.GSUB:
-          target = tables.GlyphSubstitution = new hr(p);
+          target = tables.GlyphSubstitution = new GsubTable(p);
           break;
 
         case TableTag.JSTF:
-          target = tables.JustificationTable = new hw(p);
+          target = tables.JustificationTable = new JstfTable(p);
           break;
 
         case TableTag.LTSH:
-          target = tables.LinearThresholdTable = new hz(p);
+          target = tables.LinearThresholdTable = new LtshTable(p);
           break;
 
         case TableTag.MERG:
-          target = tables.MergeTable = new ib(p, length);
+          target = tables.MergeTable = new MergTable(p, length);
           break;
 
         // OS/2 and Windows Metrics
         case TableTag.OS2:
-          target = tables.Os2Metrics = new id(p, length);
+          target = tables.Os2Metrics = new Os2Table(p, length);
           this.m_firstCharIndex = tables.Os2Metrics.FirstCharIndex;
           this.m_lastCharIndex = tables.Os2Metrics.LastCharIndex;
           break;
 
         case TableTag.SVG:
-          target = tables.SvgDocuments = new ih(p);
+          target = tables.SvgDocuments = new SvgTable(p);
           break;
 
         case TableTag.VDMX:
-          target = tables.VideoDeviceMetrics = new ii(p);
+          target = tables.VideoDeviceMetrics = new VdmxTable(p);
           break;
 
         case TableTag.VORG:
@@ -2132,7 +2106,7 @@ namespace GrapeCity.Documents.Text
           break;
 
         case TableTag.cvt:
-          target = tables.ControlValues = new hj(p, length);
+          target = tables.ControlValues = new CvtTable(p, length);
           break;
 
         case TableTag.fpgm:
@@ -2156,19 +2130,19 @@ namespace GrapeCity.Documents.Text
           break;
 
         case TableTag.gasp:
-          target = tables.GridFitting = new hm(p);
+          target = tables.GridFitting = new GaspTable(p);
           break;
 
         case TableTag.hdmx:
-          target = tables.HorizontalDeviceMetrics = new hs(p, m_numGlyphs);
+          target = tables.HorizontalDeviceMetrics = new HdmxTable(p, m_numGlyphs);
           break;
 
         case TableTag.head:
-          target = tables.FontHeader = new ht(p);
+          target = tables.FontHeader = new HeadTable(p);
           break;
 
         case TableTag.hhea:
-          target = tables.HorizontalHeader = new hu(p);
+          target = tables.HorizontalHeader = new HheaTable(p);
           break;
 
         case TableTag.hmtx:
@@ -2176,19 +2150,19 @@ namespace GrapeCity.Documents.Text
           break;
 
         case TableTag.kern:
-          target = tables.KerningTable = new hx(p);
+          target = tables.KerningTable = new KernTable(p);
           break;
 
         case TableTag.maxp:
-          target = tables.MaximumProfile = new ia(p);
+          target = tables.MaximumProfile = new MaxpTable(p);
           break;
 
         case TableTag.name:
-          target = tables.NameTable = new ic(p, length);
+          target = tables.NameTable = new FontNameTable(p, length);
           break;
 
         case TableTag.post:
-          target = tables.PostScriptTable = new ie(p, length);
+          target = tables.PostScriptTable = new PostTable(p, length);
           break;
 
         case TableTag.prep:
@@ -2196,11 +2170,11 @@ namespace GrapeCity.Documents.Text
           break;
 
         case TableTag.sbix:
-          target = tables.StandardBitmapGraphics = new ig(p, m_numGlyphs);
+          target = tables.StandardBitmapGraphics = new SbixTable(p, m_numGlyphs);
           break;
 
         case TableTag.vhea:
-          target = tables.VerticalHeader = new ij(p);
+          target = tables.VerticalHeader = new VheaTable(p);
           break;
 
         case TableTag.vmtx:
@@ -2208,11 +2182,11 @@ namespace GrapeCity.Documents.Text
           break;
 
         case TableTag.CpalDraw:
-          target = tables.CpalDrawData = new hi(p);
+          target = tables.CpalDrawData = new CpalDrawTable(p);
           break;
 
         case TableTag.EblcPpem:
-          target = tables.EblcPpemData = new hl(p);
+          target = tables.EblcPpemData = new EblcPpemTable(p);
           break;
 
         case TableTag.KernSubs:
@@ -2382,7 +2356,7 @@ namespace GrapeCity.Documents.Text
     /// <summary>
     /// Keeps only the code points whose glyph names are in the given list.
     /// </summary>
-    private static void FilterByGlyphNames(HashSet<int> codePoints, CmapTable cmap, ie post, string[] glyphNames)
+    private static void FilterByGlyphNames(HashSet<int> codePoints, CmapTable cmap, PostTable post, string[] glyphNames)
     {
       var removed = new List<int>(128);
       var names = new HashSet<string>(glyphNames);
@@ -2534,16 +2508,16 @@ namespace GrapeCity.Documents.Text
       }
 
       ref TableEntry infoPdata = ref this.m_tableEntries[name];
-      ic nameClass;
+      FontNameTable nameClass;
       if (infoPdata.Cache != null && infoPdata.Cache.TryGetTarget(out var target))
       {
-        nameClass = (ic)target;
+        nameClass = (FontNameTable)target;
       }
       else
       {
         if (this.m_compressedEntries == null)
         {
-          nameClass = new ic(pdata + infoPdata.Offset, infoPdata.Length);
+          nameClass = new FontNameTable(pdata + infoPdata.Offset, infoPdata.Length);
         }
         else
         {
@@ -2555,7 +2529,7 @@ namespace GrapeCity.Documents.Text
             realPdata.ByteCache = new WeakReference<byte[]>(dataBuff);
           }
 
-          nameClass = new ic(dataBuff);
+          nameClass = new FontNameTable(dataBuff);
         }
 
         infoPdata.Cache = new WeakReference<TagWriterBase>(nameClass);
@@ -2564,7 +2538,7 @@ namespace GrapeCity.Documents.Text
       return SelectNameRecord(nameClass.Records, 4);
     }
 
-    internal static string SelectNameRecord(ic.NameRecord[] nameData, int nameId)
+    internal static string SelectNameRecord(FontNameTable.NameRecord[] nameData, int nameId)
     {
       string macName = null;
       string otherName = null;
@@ -2669,11 +2643,11 @@ namespace GrapeCity.Documents.Text
       {
         if (this.PostScript)
         {
-          os2 = id.ScaledCopy(s_defaultPostScriptOs2, s_defaultPostScriptUnitsPerEm, em);
+          os2 = Os2Table.ScaledCopy(s_defaultPostScriptOs2, s_defaultPostScriptUnitsPerEm, em);
         }
         else
         {
-          os2 = id.ScaledCopy(s_defaultTrueTypeOs2, s_defaultTrueTypeUnitsPerEm, em);
+          os2 = Os2Table.ScaledCopy(s_defaultTrueTypeOs2, s_defaultTrueTypeUnitsPerEm, em);
         }
         hasRequiredTables = false;
       }
@@ -2882,7 +2856,7 @@ namespace GrapeCity.Documents.Text
       m_widthClass = os2.WidthClass;
     }
 
-    private void LoadBaselines(he baseTable, id os2)
+    private void LoadBaselines(BaselineTable baseTable, Os2Table os2)
     {
       int hanging = 0;
       int ideographicTop = 0;
@@ -2996,7 +2970,7 @@ namespace GrapeCity.Documents.Text
       m_mathBaseline = (short)math;
     }
 
-    private void SetNames(ic.NameRecord[] strings)
+    private void SetNames(FontNameTable.NameRecord[] strings)
     {
       string fullName = null, macFullName = null, otherFullName = null;
       string familyName = null, macFamilyName = null, otherFamilyName = null;
@@ -3208,7 +3182,7 @@ namespace GrapeCity.Documents.Text
     /// <summary>
     /// Stores a name as Windows English, Macintosh Roman or the first other record.
     /// </summary>
-    private static void AssignName(ic.NameRecord t, string dstr, ref string windows, ref string mac, ref string other)
+    private static void AssignName(FontNameTable.NameRecord t, string dstr, ref string windows, ref string mac, ref string other)
     {
       if (t.PlatformId == 1 && t.EncodingId == 0 && t.LanguageId == 0)
       {
