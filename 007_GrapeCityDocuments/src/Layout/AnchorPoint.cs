@@ -13,23 +13,23 @@ namespace GrapeCity.Documents.Layout
     {
         readonly LayoutRect rect;
         /// <summary>
-        /// wf and hf scale the rect's width and height; lo and to are added as fixed offsets, as
+        /// widthFactor and heightFactor scale the rect's width and height; leftOffset and topOffset are added as fixed offsets, as
         /// UpdateLocation shows.
         /// </summary>
-        float wf;
-        float lo;
-        float hf;
-        float to;
-        PointF f;   //relative to rect.P0
+        float widthFactor;
+        float leftOffset;
+        float heightFactor;
+        float topOffset;
+        PointF location;   //relative to rect.P0
 
         internal AnchorPoint(LayoutRect rect, 
             float widthFactor, float heightFactor, float leftOffset, float topOffset)
         {
             this.rect = rect;
-            this.wf = widthFactor;
-            this.lo = leftOffset;
-            this.hf = heightFactor;
-            this.to = topOffset;
+            this.widthFactor = widthFactor;
+            this.leftOffset = leftOffset;
+            this.heightFactor = heightFactor;
+            this.topOffset = topOffset;
         }
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace GrapeCity.Documents.Layout
         /// <summary>
         /// Gets the location of the AnchorPoint relative to the Rect's top-left corner.
         /// </summary>
-        public PointF Location { get { return f; } }
+        public PointF Location { get { return location; } }
 
         /// <summary>
         /// Gets the transformed location of the AnchorPoint.
@@ -55,7 +55,7 @@ namespace GrapeCity.Documents.Layout
             get
             {
                 // A detached rect yields the untransformed location.
-                return rect.View?.Transform.Transform(f) ?? f;
+                return rect.View?.Transform.Transform(location) ?? location;
             }
         }
 
@@ -68,7 +68,7 @@ namespace GrapeCity.Documents.Layout
             get
             {
                 // Without a view the matrix is a plain translation to the location.
-                return rect.View?.Transform.Translate(f) ?? Matrix.CreateTranslation(f);
+                return rect.View?.Transform.Translate(location) ?? Matrix.CreateTranslation(location);
             }
         }
 
@@ -78,13 +78,13 @@ namespace GrapeCity.Documents.Layout
         /// </summary>
         public float WidthFactor
         {
-            get { return wf; }
+            get { return widthFactor; }
             set
             {
                 // Assigning an equal value raises no change notification.
-                if (wf != value)
+                if (widthFactor != value)
                 {
-                    wf = value;
+                    widthFactor = value;
                     OnChanged();
                 }
             }
@@ -96,12 +96,12 @@ namespace GrapeCity.Documents.Layout
         /// </summary>
         public float HeightFactor
         {
-            get { return hf; }
+            get { return heightFactor; }
             set
             {
-                if (hf != value)
+                if (heightFactor != value)
                 {
-                    hf = value;
+                    heightFactor = value;
                     OnChanged();
                 }
             }
@@ -113,12 +113,12 @@ namespace GrapeCity.Documents.Layout
         /// </summary>
         public float LeftOffset
         {
-            get { return lo; }
+            get { return leftOffset; }
             set
             {
-                if (lo != value)
+                if (leftOffset != value)
                 {
-                    lo = value;
+                    leftOffset = value;
                     OnChanged();
                 }
             }
@@ -130,12 +130,12 @@ namespace GrapeCity.Documents.Layout
         /// </summary>
         public float TopOffset
         {
-            get { return to; }
+            get { return topOffset; }
             set
             {
-                if (to != value)
+                if (topOffset != value)
                 {
-                    to = value;
+                    topOffset = value;
                     OnChanged();
                 }
             }
@@ -155,16 +155,16 @@ namespace GrapeCity.Documents.Layout
             // A null target maps into the source view's transformed space.
             if (targetView == null)
             {
-                return srcView.Transform.Transform(f);
+                return srcView.Transform.Transform(location);
             }
             // Across views the point goes out through the source transform and back through the
             // target's inverse; within the same view it is returned unchanged.
             if (targetView != srcView)
             {
                 return targetView.InverseTransform.Transform
-                    (srcView.Transform.Transform(f));
+                    (srcView.Transform.Transform(location));
             }
-            return f;
+            return location;
         }
 
 
@@ -213,7 +213,7 @@ namespace GrapeCity.Documents.Layout
             }
             // p ends up in the target view's coordinates before the target rect's P0 is
             // subtracted.
-            var p = f;
+            var p = location;
             if (tV != srcView)
             {
                 p = tV.InverseTransform.Transform(srcView.Transform.Transform(p));
@@ -241,14 +241,14 @@ namespace GrapeCity.Documents.Layout
         /// </summary>
         internal void UpdateLocation(float width, float height, float offsetX, float offsetY)
         {
-            f = new PointF(wf * width + lo + offsetX, hf * height + to + offsetY);
+            location = new PointF(widthFactor * width + leftOffset + offsetX, heightFactor * height + topOffset + offsetY);
         }
         /// <summary>
         /// A 180 rotation negates both coordinates.
         /// </summary>
         internal void UpdateLocationRotated180(float width, float height, float offsetX, float offsetY)
         {
-            f = new PointF(-(wf * width + lo + offsetX), -(hf * height + to + offsetY));
+            location = new PointF(-(widthFactor * width + leftOffset + offsetX), -(heightFactor * height + topOffset + offsetY));
         }
         /// <summary>
         /// Maps (x, y) to (-y, x). With wf 0.5, width 100, hf 0, to 10 and all other terms 0, the
@@ -257,14 +257,14 @@ namespace GrapeCity.Documents.Layout
         /// </summary>
         internal void UpdateLocationRotated90(float width, float height, float offsetX, float offsetY)
         {
-            f = new PointF(-(hf * height + to + offsetY), wf * width + lo + offsetX);
+            location = new PointF(-(heightFactor * height + topOffset + offsetY), widthFactor * width + leftOffset + offsetX);
         }
         /// <summary>
         /// Maps (x, y) to (y, -x), the inverse of the 90 case.
         /// </summary>
         internal void UpdateLocationRotated270(float width, float height, float offsetX, float offsetY)
         {
-            f = new PointF(hf * height + to + offsetY, -(wf * width + lo + offsetX));
+            location = new PointF(heightFactor * height + topOffset + offsetY, -(widthFactor * width + leftOffset + offsetX));
         }
 
         /// <summary>
