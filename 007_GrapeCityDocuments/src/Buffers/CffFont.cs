@@ -115,19 +115,19 @@ internal unsafe class CffFont : TagWriterBase
 				globalSubrs = font.globalSubrs;
 			}
 
-			public void AddClosePath()
+			public void AddMoveTo()
 			{
 				commands.Add(new MoveCommand(currentX, currentY));
 			}
 
-			public void AddHorizontalCurve()
+			public void AddLineTo()
 			{
 				commands.Add(new LineCommand(currentX, currentY));
 			}
 
-			public void AddCurve(float a, float b, float c, float d)
+			public void AddCurve(float x1, float y1, float x2, float y2)
 			{
-				commands.Add(new CubicCurveCommand(a, b, c, d, currentX, currentY));
+				commands.Add(new CubicCurveCommand(x1, y1, x2, y2, currentX, currentY));
 			}
 		}
 
@@ -243,10 +243,10 @@ internal unsafe class CffFont : TagWriterBase
 			}
 		}
 
-		internal CffCharString(byte[] a, int b)
+		internal CffCharString(byte[] program, int glyphIndex)
 		{
-			data = a;
-			glyphId = b;
+			data = program;
+			glyphId = glyphIndex;
 		}
 
 		internal CharStringCommand[] GetOutlines(CffFont font)
@@ -286,16 +286,16 @@ internal unsafe class CffFont : TagWriterBase
 			}
 		}
 
-		private void ComputeBounds(CharStringCommand[] a)
+		private void ComputeBounds(CharStringCommand[] commands)
 		{
-			CharStringCommand command = a[0];
+			CharStringCommand command = commands[0];
 			float num = command.EndX;
 			float num2 = command.EndY;
 			float num3 = num;
 			float num4 = num2;
-			for (int i = 1; i < a.Length; i++)
+			for (int i = 1; i < commands.Length; i++)
 			{
-				command = a[i];
+				command = commands[i];
 				num = Math.Min(num, command.EndX);
 				num3 = Math.Max(num3, command.EndX);
 				num2 = Math.Min(num2, command.EndY);
@@ -420,17 +420,17 @@ internal unsafe class CffFont : TagWriterBase
 					case CharStringOperator.RMoveToX:
 						context.currentY += stack.PopFloat();
 						context.currentX += stack.PopFloat();
-						context.AddClosePath();
+						context.AddMoveTo();
 						stack.Clear();
 						break;
 					case CharStringOperator.RMoveTo:
 						context.currentY += stack.PopFloat();
-						context.AddClosePath();
+						context.AddMoveTo();
 						stack.Clear();
 						break;
 					case CharStringOperator.VMoveTo:
 						context.currentX += stack.PopFloat();
-						context.AddClosePath();
+						context.AddMoveTo();
 						stack.Clear();
 						break;
 					case CharStringOperator.RLineTo:
@@ -438,7 +438,7 @@ internal unsafe class CffFont : TagWriterBase
 						{
 							context.currentX += stack.TakeBottom();
 							context.currentY += stack.TakeBottom();
-							context.AddHorizontalCurve();
+							context.AddLineTo();
 						}
 
 						break;
@@ -446,13 +446,13 @@ internal unsafe class CffFont : TagWriterBase
 						if ((stack.Count & 1) != 0)
 						{
 							context.currentX += stack.TakeBottom();
-							context.AddHorizontalCurve();
+							context.AddLineTo();
 							while (stack.Count > 0)
 							{
 								context.currentY += stack.TakeBottom();
-								context.AddHorizontalCurve();
+								context.AddLineTo();
 								context.currentX += stack.TakeBottom();
-								context.AddHorizontalCurve();
+								context.AddLineTo();
 							}
 						}
 						else
@@ -460,9 +460,9 @@ internal unsafe class CffFont : TagWriterBase
 							while (stack.Count > 0)
 							{
 								context.currentX += stack.TakeBottom();
-								context.AddHorizontalCurve();
+								context.AddLineTo();
 								context.currentY += stack.TakeBottom();
-								context.AddHorizontalCurve();
+								context.AddLineTo();
 							}
 						}
 
@@ -471,13 +471,13 @@ internal unsafe class CffFont : TagWriterBase
 						if ((stack.Count & 1) != 0)
 						{
 							context.currentY += stack.TakeBottom();
-							context.AddHorizontalCurve();
+							context.AddLineTo();
 							while (stack.Count > 0)
 							{
 								context.currentX += stack.TakeBottom();
-								context.AddHorizontalCurve();
+								context.AddLineTo();
 								context.currentY += stack.TakeBottom();
-								context.AddHorizontalCurve();
+								context.AddLineTo();
 							}
 						}
 						else
@@ -485,9 +485,9 @@ internal unsafe class CffFont : TagWriterBase
 							while (stack.Count > 0)
 							{
 								context.currentY += stack.TakeBottom();
-								context.AddHorizontalCurve();
+								context.AddLineTo();
 								context.currentX += stack.TakeBottom();
-								context.AddHorizontalCurve();
+								context.AddLineTo();
 							}
 						}
 
@@ -545,14 +545,14 @@ internal unsafe class CffFont : TagWriterBase
 
 						context.currentX += stack.TakeBottom();
 						context.currentY += stack.TakeBottom();
-						context.AddHorizontalCurve();
+						context.AddLineTo();
 						break;
 					case CharStringOperator.HHCurveTo:
 						while (stack.Count > 6)
 						{
 							context.currentX += stack.TakeBottom();
 							context.currentY += stack.TakeBottom();
-							context.AddHorizontalCurve();
+							context.AddLineTo();
 						}
 
 						x = context.currentX;
@@ -903,11 +903,11 @@ internal unsafe class CffFont : TagWriterBase
 
 		public CffCharString[] LocalSubrs => localSubrs;
 
-		internal CffFontDict(Dictionary<DictOperator, CffOperand[]> a, Dictionary<DictOperator, CffOperand[]> b, CffCharString[] c)
+		internal CffFontDict(Dictionary<DictOperator, CffOperand[]> topDict, Dictionary<DictOperator, CffOperand[]> privateDict, CffCharString[] subrs)
 		{
-			topDictionary = a;
-			privateDictionary = b;
-			localSubrs = c;
+			topDictionary = topDict;
+			privateDictionary = privateDict;
+			localSubrs = subrs;
 		}
 	}
 
@@ -939,10 +939,10 @@ internal unsafe class CffFont : TagWriterBase
 
 		public int ArgumentCount;
 
-		public DictOperatorInfo(DictOperator a, int b)
+		public DictOperatorInfo(DictOperator dictOperator, int argumentCount)
 		{
-			this.Operator = a;
-			this.ArgumentCount = b;
+			this.Operator = dictOperator;
+			this.ArgumentCount = argumentCount;
 		}
 	}
 
@@ -1127,21 +1127,21 @@ internal unsafe class CffFont : TagWriterBase
 		operatorCodes = dictionary2;
 	}
 
-	internal CffFont(byte* a)
+	internal CffFont(byte* tableData)
 	{
-		byte* ptr = a + a[2];
-		int num = BigEndian.ReadBe16AsInt32(a + 3);
+		byte* ptr = tableData + tableData[2];
+		int num = BigEndian.ReadBe16AsInt32(tableData + 3);
 		topDict = ParseDict(ptr, ptr + num);
 		ptr += num;
 		globalSubrs = ReadIndex(ptr);
 		if (topDict.TryGetValue(DictOperator.VariationStoreOffset, out var value))
 		{
-			varStore = ReadVariationStore(a + value[0].IntValue);
+			varStore = ReadVariationStore(tableData + value[0].IntValue);
 		}
 
 		if (topDict.TryGetValue(DictOperator.CharStringINDEXOffset, out value))
 		{
-			charStrings = ReadIndex(a + value[0].IntValue);
+			charStrings = ReadIndex(tableData + value[0].IntValue);
 		}
 
 		if (charStrings == null)
@@ -1149,7 +1149,7 @@ internal unsafe class CffFont : TagWriterBase
 			FontValidator.ThrowNoCharStrings();
 		}
 
-		ReadFontDicts(a);
+		ReadFontDicts(tableData);
 		if (fontDicts == null)
 		{
 			FontValidator.ThrowNoFontDicts();
@@ -1157,13 +1157,13 @@ internal unsafe class CffFont : TagWriterBase
 
 		if (fontDicts.Length > 1)
 		{
-			ReadFdSelect(a);
+			ReadFdSelect(tableData);
 		}
 	}
 
-	internal void WriteTable(FontWriter a, List<TableTagRecord> b, HashSet<ushort> c)
+	internal void WriteTable(FontWriter writer, List<TableTagRecord> entries, HashSet<ushort> subsetGlyphs)
 	{
-		int start = a.Position;
+		int start = writer.Position;
 		TableTagRecord item = new TableTagRecord
 		{
 			Tag = TableTag.CFF2,
@@ -1173,7 +1173,7 @@ internal unsafe class CffFont : TagWriterBase
 		int num = fontDicts.Length;
 		CffWriteContext context = new CffWriteContext();
 		CffWriteSlot[] array2 = (context.slots = new CffWriteSlot[num]);
-		if (c == null)
+		if (subsetGlyphs == null)
 		{
 			for (int i = 0; i < num; i++)
 			{
@@ -1197,7 +1197,7 @@ internal unsafe class CffFont : TagWriterBase
 				array2[0].HasPrivateDict = true;
 				for (int k = 0; k < num2; k++)
 				{
-					if (c.Contains((ushort)k))
+					if (subsetGlyphs.Contains((ushort)k))
 					{
 						array[k] = charStrings[k];
 					}
@@ -1207,7 +1207,7 @@ internal unsafe class CffFont : TagWriterBase
 			{
 				for (int l = 0; l < num2; l++)
 				{
-					if (c.Contains((ushort)l))
+					if (subsetGlyphs.Contains((ushort)l))
 					{
 						array[l] = charStrings[l];
 						array2[fdSelect[l]].HasPrivateDict = true;
@@ -1216,79 +1216,79 @@ internal unsafe class CffFont : TagWriterBase
 			}
 		}
 
-		a.WriteUInt24(131077);
-		int end = a.Position;
-		a.Position += 2;
-		WriteTopDict(a, context);
-		int exp = a.Position;
-		a.Position = end;
-		a.WriteUInt16FromInt(exp - end - 2);
-		a.Position = exp;
-		WriteIndex(a, globalSubrs);
+		writer.WriteUInt24(131077);
+		int end = writer.Position;
+		writer.Position += 2;
+		WriteTopDict(writer, context);
+		int exp = writer.Position;
+		writer.Position = end;
+		writer.WriteUInt16FromInt(exp - end - 2);
+		writer.Position = exp;
+		WriteIndex(writer, globalSubrs);
 		if (context.fdSelectOffset > 0)
 		{
-			WriteFdSelect(a, context, start);
+			WriteFdSelect(writer, context, start);
 		}
 
 		if (context.varStoreOffset > 0)
 		{
-			int position = a.Position;
-			a.Position = context.varStoreOffset;
-			a.WriteInt32(position - start);
-			a.Position = position;
-			a.WriteByteArray(varStore);
+			int position = writer.Position;
+			writer.Position = context.varStoreOffset;
+			writer.WriteInt32(position - start);
+			writer.Position = position;
+			writer.WriteByteArray(varStore);
 		}
 
 		if (context.charStringOffset > 0)
 		{
-			int position2 = a.Position;
-			a.Position = context.charStringOffset;
-			a.WriteInt32(position2 - start);
-			a.Position = position2;
-			WriteIndex(a, array);
+			int position2 = writer.Position;
+			writer.Position = context.charStringOffset;
+			writer.WriteInt32(position2 - start);
+			writer.Position = position2;
+			WriteIndex(writer, array);
 		}
 
 		if (context.fontDictOffset > 0)
 		{
-			WriteFontDicts(a, context, start);
+			WriteFontDicts(writer, context, start);
 		}
 
-		item.Size = a.Position - start;
-		b.Add(item);
-		a.PadToWordBoundary();
+		item.Size = writer.Position - start;
+		entries.Add(item);
+		writer.PadToWordBoundary();
 	}
 
-	private byte[] ReadVariationStore(byte* a)
+	private byte[] ReadVariationStore(byte* store)
 	{
-		int num = BigEndian.ReadBe16AsInt32(a);
-		byte* ptr = a + 2;
-		byte[] result = ByteArrayCopier.CopyFromPointer(a, num + 2);
-		int num2 = BigEndian.ReadBe16AsInt32(a + 8);
-		a += 10;
+		int num = BigEndian.ReadBe16AsInt32(store);
+		byte* ptr = store + 2;
+		byte[] result = ByteArrayCopier.CopyFromPointer(store, num + 2);
+		int num2 = BigEndian.ReadBe16AsInt32(store + 8);
+		store += 10;
 		regionCounts = new ushort[num2];
 		for (int i = 0; i < num2; i++)
 		{
-			int num3 = BigEndian.ReadBe32(a);
+			int num3 = BigEndian.ReadBe32(store);
 			if (num3 != 0)
 			{
 				byte* num4 = ptr + num3;
 				regionCounts[i] = BigEndian.ReadUShortBe(num4 + 4);
 			}
 
-			a += 4;
+			store += 4;
 		}
 
 		return result;
 	}
 
-	private void ReadFontDicts(byte* a)
+	private void ReadFontDicts(byte* tableData)
 	{
 		if (!topDict.TryGetValue(DictOperator.FontDICTINDEXOffset, out var value))
 		{
 			return;
 		}
 
-		byte* num = a + value[0].IntValue;
+		byte* num = tableData + value[0].IntValue;
 		int num2 = BigEndian.ReadBe32(num);
 		if (num2 <= 0)
 		{
@@ -1300,116 +1300,116 @@ internal unsafe class CffFont : TagWriterBase
 		for (int i = 0; i < num2; i++)
 		{
 			Dictionary<DictOperator, CffOperand[]> dictionary = ParseDict(num + array2[i], num + array2[i + 1]);
-			Tuple<Dictionary<DictOperator, CffOperand[]>, CffCharString[]> tuple = ReadPrivateDict(a, dictionary);
+			Tuple<Dictionary<DictOperator, CffOperand[]>, CffCharString[]> tuple = ReadPrivateDict(tableData, dictionary);
 			CffFontDict fontDict = ((tuple == null) ? new CffFontDict(dictionary, null, null) : new CffFontDict(dictionary, tuple.Item1, tuple.Item2));
 			array[i] = fontDict;
 		}
 	}
 
-	private void WriteFontDicts(FontWriter a, CffWriteContext b, int c)
+	private void WriteFontDicts(FontWriter writer, CffWriteContext context, int tableStart)
 	{
-		CffWriteSlot[] array = b.slots;
-		int position = a.Position;
-		a.Position = b.fontDictOffset;
-		a.WriteInt32(position - c);
+		CffWriteSlot[] array = context.slots;
+		int position = writer.Position;
+		writer.Position = context.fontDictOffset;
+		writer.WriteInt32(position - tableStart);
 		int num = fontDicts.Length;
 		if (num == 0)
 		{
-			a.Position = position;
-			a.WriteInt32(0);
+			writer.Position = position;
+			writer.WriteInt32(0);
 			return;
 		}
 
 		int[] array2 = new int[num];
 		int num2 = num * 4 + position + 9;
-		a.Position = num2;
+		writer.Position = num2;
 		for (int i = 0; i < num; i++)
 		{
-			WriteFontDict(a, array[i], fontDicts[i]);
-			array2[i] = a.Position;
+			WriteFontDict(writer, array[i], fontDicts[i]);
+			array2[i] = writer.Position;
 		}
 
-		a.Position = position;
-		a.WriteInt32(num);
+		writer.Position = position;
+		writer.WriteInt32(num);
 		int num3 = num2;
 		int num4 = array2[num - 1] - num2;
 		if (num4 < 255)
 		{
 			num3 = num + position + 6;
-			a.WriteByte(1);
-			a.WriteByte(1);
+			writer.WriteByte(1);
+			writer.WriteByte(1);
 			for (int j = 0; j < num; j++)
 			{
-				a.WriteByteFromInt(array2[j] - num2 + 1);
+				writer.WriteByteFromInt(array2[j] - num2 + 1);
 			}
 		}
 		else if (num4 < 65535)
 		{
 			num3 = num * 2 + position + 7;
-			a.WriteByte(2);
-			a.WriteUInt16(1);
+			writer.WriteByte(2);
+			writer.WriteUInt16(1);
 			for (int k = 0; k < num; k++)
 			{
-				a.WriteUInt16FromInt(array2[k] - num2 + 1);
+				writer.WriteUInt16FromInt(array2[k] - num2 + 1);
 			}
 		}
 		else if (num4 < 16777215)
 		{
 			num3 = num * 3 + position + 8;
-			a.WriteByte(3);
-			a.WriteUInt24(1);
+			writer.WriteByte(3);
+			writer.WriteUInt24(1);
 			for (int l = 0; l < num; l++)
 			{
-				a.WriteUInt24(array2[l] - num2 + 1);
+				writer.WriteUInt24(array2[l] - num2 + 1);
 			}
 		}
 		else
 		{
-			a.WriteByte(4);
-			a.WriteInt32(1);
+			writer.WriteByte(4);
+			writer.WriteInt32(1);
 			for (int m = 0; m < num; m++)
 			{
-				a.WriteInt32(array2[m] - num2 + 1);
+				writer.WriteInt32(array2[m] - num2 + 1);
 			}
 		}
 
 		int num5 = num2 - num3;
 		if (num5 > 0)
 		{
-			a.MoveBytes(num3, num2);
+			writer.MoveBytes(num3, num2);
 		}
 
-		a.Position = a.Length;
+		writer.Position = writer.Length;
 		for (int n = 0; n < num; n++)
 		{
 			CffFontDict fontDict = fontDicts[n];
 			CffWriteSlot slot = array[n];
 			if (slot.SubrOffset > 0)
 			{
-				int position2 = a.Position;
+				int position2 = writer.Position;
 				int c2 = 0;
 				if (slot.HasPrivateDict && fontDict.PrivateDictionary != null)
 				{
-					c2 = WritePrivateDict(a, fontDict.PrivateDictionary, fontDict.LocalSubrs);
+					c2 = WritePrivateDict(writer, fontDict.PrivateDictionary, fontDict.LocalSubrs);
 				}
 
-				a.Position = slot.DataOffset - num5;
-				a.WriteUInt16Truncated(c2);
-				a.Position = slot.SubrOffset - num5;
-				a.WriteInt32(position2 - c);
-				a.Position = a.Length;
+				writer.Position = slot.DataOffset - num5;
+				writer.WriteUInt16Truncated(c2);
+				writer.Position = slot.SubrOffset - num5;
+				writer.WriteInt32(position2 - tableStart);
+				writer.Position = writer.Length;
 			}
 		}
 	}
 
-	private void ReadFdSelect(byte* a)
+	private void ReadFdSelect(byte* tableData)
 	{
 		if (!topDict.TryGetValue(DictOperator.FontDICTSelectOffset, out var value))
 		{
 			return;
 		}
 
-		byte* ptr = a + value[0].IntValue;
+		byte* ptr = tableData + value[0].IntValue;
 		int num = *ptr;
 		int num2 = charStrings.Length;
 		ushort[] array = new ushort[num2];
@@ -1459,87 +1459,87 @@ internal unsafe class CffFont : TagWriterBase
 		fdSelect = array;
 	}
 
-	private void WriteFdSelect(FontWriter a, CffWriteContext b, int c)
+	private void WriteFdSelect(FontWriter writer, CffWriteContext context, int tableStart)
 	{
-		int position = a.Position;
-		a.Position = b.fdSelectOffset;
-		a.WriteInt32(position - c);
-		a.Position = position;
+		int position = writer.Position;
+		writer.Position = context.fdSelectOffset;
+		writer.WriteInt32(position - tableStart);
+		writer.Position = position;
 		int num = fdSelect.Length;
 		if (num == 0)
 		{
-			a.WriteByte(0);
+			writer.WriteByte(0);
 			return;
 		}
 
 		if (fontDicts.Length > 256)
 		{
-			a.WriteByte(4);
-			a.Position += 4;
+			writer.WriteByte(4);
+			writer.Position += 4;
 			int num2 = 1;
 			ushort num3 = fdSelect[0];
-			a.WriteInt32(0);
+			writer.WriteInt32(0);
 			for (int i = 1; i < num; i++)
 			{
 				ushort num4 = fdSelect[i];
 				if (num4 != num3)
 				{
-					a.WriteUInt16(num3);
-					a.WriteInt32(i);
+					writer.WriteUInt16(num3);
+					writer.WriteInt32(i);
 					num3 = num4;
 					num2++;
 				}
 			}
 
-			a.WriteUInt16(num3);
-			a.WriteInt32(num);
-			int position2 = a.Position;
-			a.Position = position + 1;
-			a.WriteInt32(num2);
-			a.Position = position2;
+			writer.WriteUInt16(num3);
+			writer.WriteInt32(num);
+			int position2 = writer.Position;
+			writer.Position = position + 1;
+			writer.WriteInt32(num2);
+			writer.Position = position2;
 			return;
 		}
 
-		a.WriteByte(3);
-		a.Position += 2;
+		writer.WriteByte(3);
+		writer.Position += 2;
 		ushort num5 = 1;
 		byte b2 = (byte)fdSelect[0];
-		a.WriteUInt16(0);
+		writer.WriteUInt16(0);
 		for (int j = 1; j < num; j++)
 		{
 			byte num6 = (byte)fdSelect[j];
 			if (num6 != b2)
 			{
-				a.WriteByte(b2);
-				a.WriteUInt16FromInt(j);
+				writer.WriteByte(b2);
+				writer.WriteUInt16FromInt(j);
 				b2 = num6;
 				num5++;
 			}
 		}
 
-		a.WriteByte(b2);
-		a.WriteUInt16FromInt(num);
-		int position3 = a.Position;
+		writer.WriteByte(b2);
+		writer.WriteUInt16FromInt(num);
+		int position3 = writer.Position;
 		if (position3 - position <= num + 1)
 		{
-			a.Position = position + 1;
-			a.WriteUInt16(num5);
-			a.Position = position3;
+			writer.Position = position + 1;
+			writer.WriteUInt16(num5);
+			writer.Position = position3;
 			return;
 		}
 
-		a.Position = position;
-		a.Length = position;
-		a.WriteByte(0);
+		writer.Position = position;
+		writer.Length = position;
+		writer.WriteByte(0);
 		for (int k = 0; k < num; k++)
 		{
-			a.WriteByteFromInt(fdSelect[k]);
+			writer.WriteByteFromInt(fdSelect[k]);
 		}
 	}
 
-	private Tuple<Dictionary<DictOperator, CffOperand[]>, CffCharString[]> ReadPrivateDict(byte* a, Dictionary<DictOperator, CffOperand[]> b)
+	private Tuple<Dictionary<DictOperator, CffOperand[]>, CffCharString[]> ReadPrivateDict(byte* tableData, Dictionary<DictOperator, CffOperand[]> fontDict)
 	{
-		if (!b.TryGetValue(DictOperator.PrivateDICTOffset, out var value))
+		if (!fontDict.TryGetValue(DictOperator.PrivateDICTOffset, out var value))
 		{
 			return null;
 		}
@@ -1550,27 +1550,27 @@ internal unsafe class CffFont : TagWriterBase
 			return null;
 		}
 
-		a += value[1].IntValue;
-		Dictionary<DictOperator, CffOperand[]> item = ParseDict(a, a + m);
+		tableData += value[1].IntValue;
+		Dictionary<DictOperator, CffOperand[]> item = ParseDict(tableData, tableData + m);
 		CffCharString[] item2 = null;
 		if (item.TryGetValue(DictOperator.LocalSubrINDEXOffset, out value))
 		{
-			item2 = ReadIndex(a + value[0].IntValue);
+			item2 = ReadIndex(tableData + value[0].IntValue);
 		}
 
 		return new Tuple<Dictionary<DictOperator, CffOperand[]>, CffCharString[]>(item, item2);
 	}
 
-	private CffCharString[] ReadIndex(byte* a)
+	private CffCharString[] ReadIndex(byte* indexData)
 	{
-		int num = BigEndian.ReadBe32(a);
+		int num = BigEndian.ReadBe32(indexData);
 		if (num == 0)
 		{
 			return null;
 		}
 
 		CffCharString[] array = new CffCharString[num];
-		int[] array2 = ReadIndexOffsets(ref a, num);
+		int[] array2 = ReadIndexOffsets(ref indexData, num);
 		int num2 = array2[0];
 		for (int i = 0; i < num; i++)
 		{
@@ -1579,7 +1579,7 @@ internal unsafe class CffFont : TagWriterBase
 			int num4 = num2 - num3;
 			if (num4 > 0)
 			{
-				byte[] array3 = ByteArrayCopier.CopyFromPointer(a + num3, num4);
+				byte[] array3 = ByteArrayCopier.CopyFromPointer(indexData + num3, num4);
 				array[i] = new CffCharString(array3, i);
 			}
 		}
@@ -1587,10 +1587,10 @@ internal unsafe class CffFont : TagWriterBase
 		return array;
 	}
 
-	private static void WriteIndex(FontWriter a, CffCharString[] b)
+	private static void WriteIndex(FontWriter writer, CffCharString[] items)
 	{
-		int num = ((b != null) ? b.Length : 0);
-		a.WriteInt32(num);
+		int num = ((items != null) ? items.Length : 0);
+		writer.WriteInt32(num);
 		if (num == 0)
 		{
 			return;
@@ -1599,7 +1599,7 @@ internal unsafe class CffFont : TagWriterBase
 		int num2 = 0;
 		for (int i = 0; i < num; i++)
 		{
-			CffCharString charString = b[i];
+			CffCharString charString = items[i];
 			if (charString != null)
 			{
 				num2 += charString.Data.Length;
@@ -1608,101 +1608,101 @@ internal unsafe class CffFont : TagWriterBase
 
 		if (num2 < 255)
 		{
-			a.WriteByte(1);
+			writer.WriteByte(1);
 			num2 = 1;
 			for (int j = 0; j < num; j++)
 			{
-				a.WriteByteFromInt(num2);
-				CffCharString charString2 = b[j];
+				writer.WriteByteFromInt(num2);
+				CffCharString charString2 = items[j];
 				if (charString2 != null)
 				{
 					num2 += charString2.Data.Length;
 				}
 			}
 
-			a.WriteByteFromInt(num2);
+			writer.WriteByteFromInt(num2);
 		}
 		else if (num2 < 65535)
 		{
-			a.WriteByte(2);
+			writer.WriteByte(2);
 			num2 = 1;
 			for (int k = 0; k < num; k++)
 			{
-				a.WriteUInt16FromInt(num2);
-				CffCharString charString3 = b[k];
+				writer.WriteUInt16FromInt(num2);
+				CffCharString charString3 = items[k];
 				if (charString3 != null)
 				{
 					num2 += charString3.Data.Length;
 				}
 			}
 
-			a.WriteUInt16FromInt(num2);
+			writer.WriteUInt16FromInt(num2);
 		}
 		else if (num2 < 16777215)
 		{
-			a.WriteByte(3);
+			writer.WriteByte(3);
 			num2 = 1;
 			for (int l = 0; l < num; l++)
 			{
-				a.WriteUInt24(num2);
-				CffCharString charString4 = b[l];
+				writer.WriteUInt24(num2);
+				CffCharString charString4 = items[l];
 				if (charString4 != null)
 				{
 					num2 += charString4.Data.Length;
 				}
 			}
 
-			a.WriteUInt24(num2);
+			writer.WriteUInt24(num2);
 		}
 		else
 		{
-			a.WriteByte(4);
+			writer.WriteByte(4);
 			num2 = 1;
 			for (int m = 0; m < num; m++)
 			{
-				a.WriteInt32(num2);
-				CffCharString charString5 = b[m];
+				writer.WriteInt32(num2);
+				CffCharString charString5 = items[m];
 				if (charString5 != null)
 				{
 					num2 += charString5.Data.Length;
 				}
 			}
 
-			a.WriteInt32(num2);
+			writer.WriteInt32(num2);
 		}
 
 		for (int n = 0; n < num; n++)
 		{
-			CffCharString charString6 = b[n];
+			CffCharString charString6 = items[n];
 			if (charString6 != null)
 			{
-				a.WriteByteArray(charString6.Data);
+				writer.WriteByteArray(charString6.Data);
 			}
 		}
 	}
 
-	private static int[] ReadIndexOffsets(ref byte* a, int b)
+	private static int[] ReadIndexOffsets(ref byte* cursor, int count)
 	{
-		byte* ptr = a;
+		byte* ptr = cursor;
 		int num = ptr[4];
-		b++;
-		int[] array = new int[b];
+		count++;
+		int[] array = new int[count];
 		ptr += 5;
 		switch (num)
 		{
 			case 1:
 			{
-				for (int k = 0; k < b; k++)
+				for (int k = 0; k < count; k++)
 				{
 					array[k] = ptr[k];
 				}
 
-				ptr += b;
+				ptr += count;
 				break;
 			}
 			case 2:
 			{
-				for (int j = 0; j < b; j++)
+				for (int j = 0; j < count; j++)
 				{
 					array[j] = BigEndian.ReadBe16AsInt32(ptr);
 					ptr += 2;
@@ -1712,7 +1712,7 @@ internal unsafe class CffFont : TagWriterBase
 			}
 			case 3:
 			{
-				for (int i = 0; i < b; i++)
+				for (int i = 0; i < count; i++)
 				{
 					array[i] = BigEndian.ReadBe24(ptr);
 					ptr += 3;
@@ -1722,7 +1722,7 @@ internal unsafe class CffFont : TagWriterBase
 			}
 			case 4:
 			{
-				for (int num2 = 0; num2 < b; num2++)
+				for (int num2 = 0; num2 < count; num2++)
 				{
 					array[num2] = BigEndian.ReadBe32(ptr);
 					ptr += 4;
@@ -1732,13 +1732,13 @@ internal unsafe class CffFont : TagWriterBase
 			}
 		}
 
-		a = ptr - 1;
+		cursor = ptr - 1;
 		return array;
 	}
 
-	private static int GetVsIndex(Dictionary<DictOperator, CffOperand[]> a)
+	private static int GetVsIndex(Dictionary<DictOperator, CffOperand[]> dict)
 	{
-		if (a != null && a.TryGetValue(DictOperator.vsindex, out var value))
+		if (dict != null && dict.TryGetValue(DictOperator.vsindex, out var value))
 		{
 			return value[0].IntValue;
 		}
@@ -1746,17 +1746,17 @@ internal unsafe class CffFont : TagWriterBase
 		return 0;
 	}
 
-	private Dictionary<DictOperator, CffOperand[]> ParseDict(byte* a, byte* b)
+	private Dictionary<DictOperator, CffOperand[]> ParseDict(byte* start, byte* end)
 	{
 		Dictionary<DictOperator, CffOperand[]> dictionary = new Dictionary<DictOperator, CffOperand[]>();
 		List<CffOperand> list = new List<CffOperand>();
-		while (a < b)
+		while (start < end)
 		{
-			int num = *a;
+			int num = *start;
 			if (num >= 32 && num <= 246)
 			{
 				list.Add(new CffIntegerOperand(num - 139));
-				a++;
+				start++;
 				continue;
 			}
 
@@ -1765,18 +1765,18 @@ internal unsafe class CffFont : TagWriterBase
 				DictOperatorInfo info = null;
 				if (num == 12)
 				{
-					num = a[1];
+					num = start[1];
 					if (num < 38)
 					{
 						info = escapedOperatorInfos[num];
 					}
 
-					a += 2;
+					start += 2;
 				}
 				else
 				{
 					info = operatorInfos[num];
-					a++;
+					start++;
 				}
 
 				if (info != null)
@@ -1840,51 +1840,51 @@ internal unsafe class CffFont : TagWriterBase
 
 			if (num >= 247 && num <= 250)
 			{
-				list.Add(new CffIntegerOperand((num - 247) * 256 + a[1] + 108));
-				a += 2;
+				list.Add(new CffIntegerOperand((num - 247) * 256 + start[1] + 108));
+				start += 2;
 				continue;
 			}
 
 			if (num >= 251 && num <= 254)
 			{
-				list.Add(new CffIntegerOperand(-(num - 251) * 256 - a[1] - 108));
-				a += 2;
+				list.Add(new CffIntegerOperand(-(num - 251) * 256 - start[1] - 108));
+				start += 2;
 				continue;
 			}
 
 			if (num == 30)
 			{
-				list.Add(ReadReal(ref a));
+				list.Add(ReadReal(ref start));
 				continue;
 			}
 
 			if (num == 28)
 			{
-				list.Add(new CffIntegerOperand(BigEndian.ReadBe16SignedAsInt32(a + 1)));
-				a += 3;
+				list.Add(new CffIntegerOperand(BigEndian.ReadBe16SignedAsInt32(start + 1)));
+				start += 3;
 				continue;
 			}
 
 			if (num != 29)
 			{
-				a++;
+				start++;
 				continue;
 			}
 
-			list.Add(new CffIntegerOperand(BigEndian.ReadBe32(a + 1)));
-			a += 5;
+			list.Add(new CffIntegerOperand(BigEndian.ReadBe32(start + 1)));
+			start += 5;
 		}
 
 		return dictionary;
 	}
 
-	private static CffRealOperand ReadReal(ref byte* a)
+	private static CffRealOperand ReadReal(ref byte* cursor)
 	{
 		double num = 0.0;
 		double num2 = 0.1;
 		int num3 = 0;
 		int num4 = 0;
-		byte* ptr = a + 1;
+		byte* ptr = cursor + 1;
 		int num5 = 0;
 		int num6 = 0;
 		int num7 = 0;
@@ -1956,19 +1956,19 @@ internal unsafe class CffFont : TagWriterBase
 			num *= Math.Pow(10.0, num4 * num3);
 		}
 
-		int num8 = (int)(ptr - a);
-		byte[] array = ByteArrayCopier.CopyFromPointer(a, num8);
-		a = ptr;
+		int num8 = (int)(ptr - cursor);
+		byte[] array = ByteArrayCopier.CopyFromPointer(cursor, num8);
+		cursor = ptr;
 		return new CffEncodedRealOperand((float)num, array);
 	}
 
-	private void WriteTopDict(FontWriter a, CffWriteContext b)
+	private void WriteTopDict(FontWriter writer, CffWriteContext context)
 	{
 		CffOperand[][] operands = ToOperandArray(topDict);
-		b.charStringOffset = -1;
-		b.varStoreOffset = -1;
-		b.fontDictOffset = -1;
-		b.fdSelectOffset = -1;
+		context.charStringOffset = -1;
+		context.varStoreOffset = -1;
+		context.fontDictOffset = -1;
+		context.fdSelectOffset = -1;
 		for (int i = 0; i < operands.Length; i++)
 		{
 			CffOperand[] array = operands[i];
@@ -1981,16 +1981,16 @@ internal unsafe class CffFont : TagWriterBase
 			switch (dictOperator)
 			{
 				case DictOperator.VariationStoreOffset:
-					b.varStoreOffset = WriteInt32Placeholder(a);
-					WriteOperator(a, dictOperator);
+					context.varStoreOffset = WriteInt32Placeholder(writer);
+					WriteOperator(writer, dictOperator);
 					continue;
 				case DictOperator.CharStringINDEXOffset:
-					b.charStringOffset = WriteInt32Placeholder(a);
-					WriteOperator(a, dictOperator);
+					context.charStringOffset = WriteInt32Placeholder(writer);
+					WriteOperator(writer, dictOperator);
 					continue;
 				case DictOperator.FontDICTINDEXOffset:
-					b.fontDictOffset = WriteInt32Placeholder(a);
-					WriteOperator(a, dictOperator);
+					context.fontDictOffset = WriteInt32Placeholder(writer);
+					WriteOperator(writer, dictOperator);
 					continue;
 				case DictOperator.FontDICTSelectOffset:
 					if (fontDicts.Length <= 1)
@@ -1998,37 +1998,37 @@ internal unsafe class CffFont : TagWriterBase
 						continue;
 					}
 
-					b.fdSelectOffset = WriteInt32Placeholder(a);
-					WriteOperator(a, dictOperator);
+					context.fdSelectOffset = WriteInt32Placeholder(writer);
+					WriteOperator(writer, dictOperator);
 					continue;
 			}
 
-			WriteOperands(a, array);
-			WriteOperator(a, dictOperator);
+			WriteOperands(writer, array);
+			WriteOperator(writer, dictOperator);
 		}
 	}
 
-	private void WriteFontDict(FontWriter a, CffWriteSlot b, CffFontDict c)
+	private void WriteFontDict(FontWriter writer, CffWriteSlot slot, CffFontDict fontDict)
 	{
-		b.SubrOffset = -1;
-		if (c.TopDictionary.TryGetValue(DictOperator.PrivateDICTOffset, out var value))
+		slot.SubrOffset = -1;
+		if (fontDict.TopDictionary.TryGetValue(DictOperator.PrivateDICTOffset, out var value))
 		{
-			b.DataOffset = WriteInt16Placeholder(a);
-			b.SubrOffset = WriteInt32Placeholder(a);
-			WriteOperator(a, DictOperator.PrivateDICTOffset);
+			slot.DataOffset = WriteInt16Placeholder(writer);
+			slot.SubrOffset = WriteInt32Placeholder(writer);
+			WriteOperator(writer, DictOperator.PrivateDICTOffset);
 		}
 
-		if (c.TopDictionary.TryGetValue(DictOperator.FontMatrix, out value))
+		if (fontDict.TopDictionary.TryGetValue(DictOperator.FontMatrix, out value))
 		{
-			WriteOperands(a, value);
-			WriteOperator(a, DictOperator.FontMatrix);
+			WriteOperands(writer, value);
+			WriteOperator(writer, DictOperator.FontMatrix);
 		}
 	}
 
-	private int WritePrivateDict(FontWriter a, Dictionary<DictOperator, CffOperand[]> b, CffCharString[] c)
+	private int WritePrivateDict(FontWriter writer, Dictionary<DictOperator, CffOperand[]> privateDict, CffCharString[] subrs)
 	{
-		int position = a.Position;
-		CffOperand[][] array = ToOperandArray(b);
+		int position = writer.Position;
+		CffOperand[][] array = ToOperandArray(privateDict);
 		int num = -1;
 		for (int i = 0; i < array.Length; i++)
 		{
@@ -2038,35 +2038,35 @@ internal unsafe class CffFont : TagWriterBase
 				DictOperator dictOperator = (DictOperator)i;
 				if (dictOperator == DictOperator.LocalSubrINDEXOffset)
 				{
-					num = WriteInt16Placeholder(a);
-					WriteOperator(a, dictOperator);
+					num = WriteInt16Placeholder(writer);
+					WriteOperator(writer, dictOperator);
 				}
 				else
 				{
-					WriteOperands(a, array2);
-					WriteOperator(a, dictOperator);
+					WriteOperands(writer, array2);
+					WriteOperator(writer, dictOperator);
 				}
 			}
 		}
 
-		int position2 = a.Position;
+		int position2 = writer.Position;
 		if (num > 0)
 		{
-			a.Position = num;
-			a.WriteUInt16Truncated(position2 - position);
-			a.Position = position2;
-			WriteIndex(a, c);
+			writer.Position = num;
+			writer.WriteUInt16Truncated(position2 - position);
+			writer.Position = position2;
+			WriteIndex(writer, subrs);
 		}
 
 		return position2 - position;
 	}
 
-	private static CffOperand[][] ToOperandArray(Dictionary<DictOperator, CffOperand[]> a)
+	private static CffOperand[][] ToOperandArray(Dictionary<DictOperator, CffOperand[]> dict)
 	{
 		CffOperand[][] array = new CffOperand[operatorCount][];
 		for (int i = 0; i < operatorCount; i++)
 		{
-			if (a.TryGetValue((DictOperator)i, out var value))
+			if (dict.TryGetValue((DictOperator)i, out var value))
 			{
 				array[i] = value;
 			}
@@ -2075,25 +2075,25 @@ internal unsafe class CffFont : TagWriterBase
 		return array;
 	}
 
-	private static int WriteInt16Placeholder(FontWriter a)
+	private static int WriteInt16Placeholder(FontWriter writer)
 	{
-		a.WriteByte(28);
-		a.WriteInt16(-1);
-		return a.Position - 2;
+		writer.WriteByte(28);
+		writer.WriteInt16(-1);
+		return writer.Position - 2;
 	}
 
-	private static int WriteInt32Placeholder(FontWriter a)
+	private static int WriteInt32Placeholder(FontWriter writer)
 	{
-		a.WriteByte(29);
-		a.WriteInt32(-1);
-		return a.Position - 4;
+		writer.WriteByte(29);
+		writer.WriteInt32(-1);
+		return writer.Position - 4;
 	}
 
-	private static void WriteOperands(FontWriter a, CffOperand[] b)
+	private static void WriteOperands(FontWriter writer, CffOperand[] operands)
 	{
-		for (int i = 0; i < b.Length; i++)
+		for (int i = 0; i < operands.Length; i++)
 		{
-			CffOperand iq = b[i];
+			CffOperand iq = operands[i];
 			CffRealOperand @is = iq as CffRealOperand;
 			if (@is != null)
 			{
@@ -2103,52 +2103,52 @@ internal unsafe class CffFont : TagWriterBase
 					FontValidator.ThrowDictOperandType();
 				}
 
-				a.WriteByteArray(it.Encoded);
+				writer.WriteByteArray(it.Encoded);
 				continue;
 			}
 
 			int m = iq.IntValue;
 			if (m < 108 && m >= -107)
 			{
-				a.WriteByteFromInt(m + 139);
+				writer.WriteByteFromInt(m + 139);
 				continue;
 			}
 
 			if (m < 1132 && m >= 108)
 			{
 				m -= 108;
-				a.WriteByteFromInt((m >> 8) + 247);
-				a.WriteByteFromInt(m);
+				writer.WriteByteFromInt((m >> 8) + 247);
+				writer.WriteByteFromInt(m);
 				continue;
 			}
 
 			if (m < -107 && m >= -1131)
 			{
 				m = -(m + 108);
-				a.WriteByteFromInt((m >> 8) + 251);
-				a.WriteByteFromInt(m);
+				writer.WriteByteFromInt((m >> 8) + 251);
+				writer.WriteByteFromInt(m);
 				continue;
 			}
 
 			if (m < 32768 && m >= -32768)
 			{
-				a.WriteByte(28);
-				a.WriteUInt16Truncated(m);
+				writer.WriteByte(28);
+				writer.WriteUInt16Truncated(m);
 				continue;
 			}
 
-			a.WriteByte(29);
-			a.WriteInt32(m);
+			writer.WriteByte(29);
+			writer.WriteInt32(m);
 		}
 	}
 
-	private static void WriteOperator(FontWriter a, DictOperator b)
+	private static void WriteOperator(FontWriter writer, DictOperator dictOperator)
 	{
-		byte[] array = operatorCodes[b];
-		a.WriteByte(array[0]);
+		byte[] array = operatorCodes[dictOperator];
+		writer.WriteByte(array[0]);
 		if (array.Length != 1)
 		{
-			a.WriteByte(array[1]);
+			writer.WriteByte(array[1]);
 		}
 	}
 }
