@@ -86,7 +86,7 @@ namespace GrapeCity.Documents.Svg
 
         private SvgElement Container => _containers.Peek();
 
-        private Matrix3x2 ToUser(Matrix3x2 transform) => transform * Matrix3x2.CreateScale(96f / _resolution);
+        private Matrix3x2 ToUser(Matrix3x2 transform) => transform * Matrix3x2.CreateScale(SvgLength.PixelsPerInch / _resolution);
 
         private static string Num(float v) => v.ToString("0.###", CultureInfo.InvariantCulture);
 
