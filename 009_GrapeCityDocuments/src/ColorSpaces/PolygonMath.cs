@@ -9,10 +9,10 @@ namespace GrapeCity.Documents.ColorSpaces
     internal static class PolygonMath
     {
         /// <summary>Returns true when all the bits of mask are set in flags.</summary>
-        internal static bool f(int flags, int mask) => (flags & mask) == mask;
+        internal static bool HasAll(int flags, int mask) => (flags & mask) == mask;
 
         /// <summary>Sets (value true) or clears the bits of mask in flags.</summary>
-        internal static void g(ref int flags, int mask, bool value)
+        internal static void SetBits(ref int flags, int mask, bool value)
         {
             if (value)
                 flags |= mask;

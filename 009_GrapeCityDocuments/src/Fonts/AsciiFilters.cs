@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Fonts
   /// </summary>
   internal class Ascii85Filter : StreamFilter
   {
-    public static readonly Ascii85Filter a = new Ascii85Filter();
+    public static readonly Ascii85Filter Instance = new Ascii85Filter();
 
     protected override bool Decode(Stream input, Stream output, int length, IPdfDict parms)
     {
@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Fonts
   /// </summary>
   internal class AsciiHexFilter : StreamFilter
   {
-    public static readonly AsciiHexFilter a = new AsciiHexFilter();
+    public static readonly AsciiHexFilter Instance = new AsciiHexFilter();
 
     protected override bool Decode(Stream input, Stream output, int length, IPdfDict parms)
     {

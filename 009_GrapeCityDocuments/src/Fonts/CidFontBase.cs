@@ -224,7 +224,7 @@ namespace GrapeCity.Documents.Fonts
           writer.WriteCodeMappings(ranges, ranges[1].Count);
         if (codes.Count > 0)
         {
-          writer.WriteCountAndKeyword(MaskConstants.ak, codes.Count);
+          writer.WriteCountAndKeyword(MaskConstants.BeginBfChar, codes.Count);
           StringBuilder stringBuilder = new StringBuilder();
           List<KeyValuePair<uint, string>> list = this.glyphNames.ToList<KeyValuePair<uint, string>>();
           list.Sort((Comparison<KeyValuePair<uint, string>>) ((x, y) => (int) x.Key - (int) y.Key));
@@ -235,7 +235,7 @@ namespace GrapeCity.Documents.Fonts
             if (!string.IsNullOrEmpty(keyValuePair.Value))
               writer.WriteUnicodeMapping(keyValuePair.Key, "X4", keyValuePair.Value, stringBuilder);
           }
-          writer.WriteKeyword(MaskConstants.al);
+          writer.WriteKeyword(MaskConstants.EndBfChar);
         }
         writer.WriteEndCMap();
       }

@@ -85,7 +85,7 @@ namespace GrapeCity.Documents.Fonts
             internal void PrepareForWrite()
             {
                 foreach (PdfName key in System.Linq.Enumerable.ToArray(m_PdfObject.Dict.Keys))
-                    PdfObjectHelper.Get<IDestination, IPdfObject>(m_PdfObject, key, Document, (d, o) => (IDestination)DocAction.b(d, o));
+                    PdfObjectHelper.Get<IDestination, IPdfObject>(m_PdfObject, key, Document, (d, o) => (IDestination)DocAction.CreateDestination(d, o));
             }
 
             private protected partial class DestinationMap

@@ -511,7 +511,7 @@ namespace GrapeCity.Documents.Fonts
 			get
 			{
 				//not a parent wrapper
-				return ArticleThreads.b(OwnerDocument, m_PdfObject, PdfName.Std.Threads, this, false);
+				return ArticleThreads.GetOrCreate(OwnerDocument, m_PdfObject, PdfName.Std.Threads, this, false);
 			}
 		}
 
@@ -645,7 +645,7 @@ namespace GrapeCity.Documents.Fonts
 			{
 				return PdfObjectHelper.Get<DocAction, IPdfObject>(m_PdfObject, PdfName.Std.OpenAction, OwnerDocument,
 
-					(doc, value) => DocAction.a(doc, value));
+					(doc, value) => DocAction.Create(doc, value));
 			}
 			set
 			{
@@ -748,7 +748,7 @@ namespace GrapeCity.Documents.Fonts
 			{
 				//we don't know which of these keys are destinations, so just resolve all and destinations we have here will already be resolved and wrapped 
 				foreach (PdfName key in dict.Dict.Keys.ToArray())
-					PdfObjectHelper.Get<IDestination, IPdfObject>(dict, key, doc, (d, o) => (IDestination)DocAction.b(d, o));
+					PdfObjectHelper.Get<IDestination, IPdfObject>(dict, key, doc, (d, o) => (IDestination)DocAction.CreateDestination(d, o));
 				return new NamedDestinations(doc.Catalog, dict);
 			}
 
@@ -1133,7 +1133,7 @@ namespace GrapeCity.Documents.Fonts
 				{
 					if (m_Destinations == null)
 					{
-						m_Destinations = DestinationTree.b(this.Document, m_PdfObject, PdfName.Std.Dests);
+						m_Destinations = DestinationTree.GetOrCreate(this.Document, m_PdfObject, PdfName.Std.Dests);
 						// Building the name tree first lets EnsureDests run the
 						// DestinationNameDictionary constructor, which reads this Destinations
 						// property and gets back the cached tree instead of recursing.
@@ -1148,7 +1148,7 @@ namespace GrapeCity.Documents.Fonts
 				get
 				{
 					if (m_EmbeddedFiles == null)
-						m_EmbeddedFiles = EmbeddedFileTree.b(this.Document, m_PdfObject, PdfName.Std.EmbeddedFiles);
+						m_EmbeddedFiles = EmbeddedFileTree.GetOrCreate(this.Document, m_PdfObject, PdfName.Std.EmbeddedFiles);
 					return m_EmbeddedFiles;
 				}
 			}
@@ -1158,7 +1158,7 @@ namespace GrapeCity.Documents.Fonts
 				get
 				{
 					if (m_JavaScript == null)
-						m_JavaScript = JavaScriptTree.b(this.Document, m_PdfObject, PdfName.Std.JavaScript);
+						m_JavaScript = JavaScriptTree.GetOrCreate(this.Document, m_PdfObject, PdfName.Std.JavaScript);
 					return m_JavaScript;
 				}
 			}

@@ -27,10 +27,10 @@ namespace GrapeCity.Documents.Fonts
         private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData data) => new ExtGStateResource(null);
 
         /// <summary>Gets the resources of a tiling pattern's content; null for other patterns or none.</summary>
-        internal PageResources i => m_PdfObject?.Get<IPdfDict>(PdfName.GetOrCreate("Resources")) is IPdfDict res ? PageResources.Wrap(null, res) : null;
+        internal PageResources ContentResources => m_PdfObject?.Get<IPdfDict>(PdfName.GetOrCreate("Resources")) is IPdfDict res ? PageResources.Wrap(null, res) : null;
 
         /// <summary>Gives the content of a tiling pattern (its decoded stream) to the callback; a pattern with no content gives nothing.</summary>
-        internal void c(Func<Stream, bool> use)
+        internal void ReadContent(Func<Stream, bool> use)
         {
             if (m_PdfObject is PdfStreamObjectBase stream)
                 using (var data = stream.GetStream())

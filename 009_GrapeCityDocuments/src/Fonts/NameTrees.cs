@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Fonts
     }
 
     /// <summary>The tree stored under key in the Names dictionary, put there when missing.</summary>
-    internal static JavaScriptTree b(EldeRaDocument doc, IPdfDict names, PdfName key)
+    internal static JavaScriptTree GetOrCreate(EldeRaDocument doc, IPdfDict names, PdfName key)
     {
       return GetOrCreate(doc, names, key, (d, dict) => new JavaScriptTree(d, dict));
     }
@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Fonts
     }
 
     /// <summary>The tree stored under key in the Names dictionary, put there when missing.</summary>
-    internal static EmbeddedFileTree b(GrapeCity.Documents.Pdf.EldeRaDocument doc, GrapeCity.Documents.Pdf.Spec.IPdfDict names, GrapeCity.Documents.Pdf.Spec.PdfName key)
+    internal static EmbeddedFileTree GetOrCreate(GrapeCity.Documents.Pdf.EldeRaDocument doc, GrapeCity.Documents.Pdf.Spec.IPdfDict names, GrapeCity.Documents.Pdf.Spec.PdfName key)
     {
       return GetOrCreate(doc, names, key, (d, dict) => new EmbeddedFileTree(d, dict));
     }

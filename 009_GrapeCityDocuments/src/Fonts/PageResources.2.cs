@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Fonts
             }
 
             /// <summary>Gets the resources of the map (the wrappers, each once).</summary>
-            public IEnumerable<T0> b => NameLookup.Keys;
+            public IEnumerable<T0> Values => NameLookup.Keys;
 
             /// <summary>Gets the dictionary of the map (names to resources).</summary>
             public IPdfDict PdfDict => m_PdfObject;

@@ -21,10 +21,10 @@ namespace GrapeCity.Documents.Fonts
       StreamFilter.filters.Add(PdfName.Std.Fl, (StreamFilter) FlateFilter.Instance);
       StreamFilter.filters.Add(PdfName.Std.RunLengthDecode, (StreamFilter) RunLengthFilter.Instance);
       StreamFilter.filters.Add(PdfName.Std.RL, (StreamFilter) RunLengthFilter.Instance);
-      StreamFilter.filters.Add(PdfName.Std.ASCII85Decode, (StreamFilter) Ascii85Filter.a);
-      StreamFilter.filters.Add(PdfName.Std.A85, (StreamFilter) Ascii85Filter.a);
-      StreamFilter.filters.Add(PdfName.Std.ASCIIHexDecode, (StreamFilter) AsciiHexFilter.a);
-      StreamFilter.filters.Add(PdfName.Std.AHx, (StreamFilter) AsciiHexFilter.a);
+      StreamFilter.filters.Add(PdfName.Std.ASCII85Decode, (StreamFilter) Ascii85Filter.Instance);
+      StreamFilter.filters.Add(PdfName.Std.A85, (StreamFilter) Ascii85Filter.Instance);
+      StreamFilter.filters.Add(PdfName.Std.ASCIIHexDecode, (StreamFilter) AsciiHexFilter.Instance);
+      StreamFilter.filters.Add(PdfName.Std.AHx, (StreamFilter) AsciiHexFilter.Instance);
       StreamFilter.filters.Add(PdfName.Std.LZWDecode, (StreamFilter) LzwFilter.Instance);
       StreamFilter.filters.Add(PdfName.Std.LZW, (StreamFilter) LzwFilter.Instance);
       StreamFilter.filters.Add(PdfName.Std.DCT, (StreamFilter) RawCopyFilter.Instance);
@@ -41,10 +41,10 @@ namespace GrapeCity.Documents.Fonts
       StreamFilter.ImageFilterAliases.Add(PdfName.Std.CCF, PdfName.Std.CCITTFaxDecode);
       StreamFilter.losslessFilters.Add(PdfName.Std.RunLengthDecode, (StreamFilter) RunLengthFilter.Instance);
       StreamFilter.losslessFilters.Add(PdfName.Std.RL, (StreamFilter) RunLengthFilter.Instance);
-      StreamFilter.losslessFilters.Add(PdfName.Std.ASCII85Decode, (StreamFilter) Ascii85Filter.a);
-      StreamFilter.losslessFilters.Add(PdfName.Std.A85, (StreamFilter) Ascii85Filter.a);
-      StreamFilter.losslessFilters.Add(PdfName.Std.ASCIIHexDecode, (StreamFilter) AsciiHexFilter.a);
-      StreamFilter.losslessFilters.Add(PdfName.Std.AHx, (StreamFilter) AsciiHexFilter.a);
+      StreamFilter.losslessFilters.Add(PdfName.Std.ASCII85Decode, (StreamFilter) Ascii85Filter.Instance);
+      StreamFilter.losslessFilters.Add(PdfName.Std.A85, (StreamFilter) Ascii85Filter.Instance);
+      StreamFilter.losslessFilters.Add(PdfName.Std.ASCIIHexDecode, (StreamFilter) AsciiHexFilter.Instance);
+      StreamFilter.losslessFilters.Add(PdfName.Std.AHx, (StreamFilter) AsciiHexFilter.Instance);
     }
 
     protected abstract bool Decode(

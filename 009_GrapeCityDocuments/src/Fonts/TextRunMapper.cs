@@ -1055,7 +1055,7 @@ namespace GrapeCity.Documents.Fonts {
 					OperatorList list;
 					int insertAt;
 					PageResources resources;
-					if (value != null && xc.a(value.Position, fontManager, out list, out insertAt, out resources))
+					if (value != null && xc.FindOperatorWithResources(value.Position, fontManager, out list, out insertAt, out resources))
 					{
 						Matrix3x2 textMatrix;
 						if (FloatComparer.AreEqual(value.Offset, 0f))
@@ -1626,7 +1626,7 @@ namespace GrapeCity.Documents.Fonts {
 								OperatorList operatorList;
 								int insertAt;
 								PageResources resources;
-								if (content.a(entry.Position, pageResources, out operatorList, out insertAt, out resources))
+								if (content.FindOperatorWithResources(entry.Position, pageResources, out operatorList, out insertAt, out resources))
 								{
 									ContentProcessor.GraphicsContext state = entry.Operator.TextState;
 									int opCount = 0;

@@ -131,7 +131,7 @@ namespace GrapeCity.Documents.Fonts
 						PdfFont.ParseFontName(text, ref text2, ref weight, ref style, ref expanded);
 						foreach (PageResources pageResources2 in resources)
 						{
-							foreach (PdfFont candidate in pageResources2.Fonts.b)
+							foreach (PdfFont candidate in pageResources2.Fonts.Values)
 							{
 								string baseFont = candidate.BaseFont;
 								string familyName = null;

@@ -11,17 +11,17 @@ namespace GrapeCity.Documents.Pdf
         /// Makes the action or destination an entry (OpenAction, A, Dest) holds: a dictionary is an
         /// action, anything else a destination.
         /// </summary>
-        internal static DocAction? a(EldeRaDocument? doc, IPdfObject? value)
+        internal static DocAction? Create(EldeRaDocument? doc, IPdfObject? value)
         {
             if (value is IPdfRef r)
                 value = r.Ref;
             if (value is IPdfDict dict && !(value is IPdfArray))
                 return ActionBase.FromPdfDict(doc, dict);
-            return value == null ? null : b(doc, value);
+            return value == null ? null : CreateDestination(doc, value);
         }
 
         /// <summary>Makes the destination of an entry: an explicit array, or a name or string naming one.</summary>
-        internal static DocAction? b(EldeRaDocument? doc, IPdfObject? value)
+        internal static DocAction? CreateDestination(EldeRaDocument? doc, IPdfObject? value)
         {
             if (value is IPdfRef r)
                 value = r.Ref;

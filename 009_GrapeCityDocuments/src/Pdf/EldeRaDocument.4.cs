@@ -152,7 +152,7 @@ namespace GrapeCity.Documents.Pdf
         if (resources != null)
         {
           data.mergeTarget = resources;
-          if (!this.ProcessPageContent(data, resources, new Action<Func<Stream, bool>>(page.g)))
+          if (!this.ProcessPageContent(data, resources, new Action<Func<Stream, bool>>(page.VisitContentStreams)))
             return false;
         }
       }
@@ -664,7 +664,7 @@ namespace GrapeCity.Documents.Pdf
         return;
       foreach (Page page in (Collection<Page>) this.Pages)
       {
-        if (!page.f(new Func<ActionBase, Action<ActionBase>, bool>(rewriter.Visit)))
+        if (!page.VisitActions(new Func<ActionBase, Action<ActionBase>, bool>(rewriter.Visit)))
           return;
       }
       foreach (Field field in (Collection<Field>) this.AcroForm.Fields)

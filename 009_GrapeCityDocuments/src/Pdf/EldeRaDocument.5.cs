@@ -710,7 +710,7 @@ namespace GrapeCity.Documents.Pdf
                                 {
                                     gcBitmapGraphics.BlendMode = BlendMode.Normal;
                                 }
-                                Page.i(gcBitmapGraphics, useGlyphBitmapCache, useFontSbits, options.InterpolationMode);
+                                Page.PrepareGraphics(gcBitmapGraphics, useGlyphBitmapCache, useFontSbits, options.InterpolationMode);
                                 page.Draw(gcBitmapGraphics, new System.Drawing.RectangleF(0f, 0f, renderSize.Width, renderSize.Height), viewState, options.DrawAnnotations, options.DrawFormFields, renderingCache, options.IgnoreErrors, options.DrawAnnotationFilter);
                             }
                             // saveMethod receives the bitmap that is reused for the next page, so

@@ -120,7 +120,7 @@ namespace GrapeCity.Documents.Pdf
                 {
                     if (gr.IsBlendModeSupported(BlendMode.Normal))
                         gr.BlendMode = BlendMode.Normal;
-                    Page.i(gr, useBitmapGlyphCache, allowFontSbits, options.InterpolationMode);
+                    Page.PrepareGraphics(gr, useBitmapGlyphCache, allowFontSbits, options.InterpolationMode);
 
                     // The destination rectangle is in zoomed 96-dpi units, not in pixels.
                     page.Draw(gr, new RectangleF(0, 0, size.Width, size.Height),
@@ -270,7 +270,7 @@ namespace GrapeCity.Documents.Pdf
                     viewState, options.DrawAnnotations, options.DrawFormFields, renderingCache,
                     options.IgnoreErrors, options.DrawAnnotationFilter);
                 using var svgDoc = svgGr.ToSvgDocument();
-                Page.aa(svgDoc, options.BackColor, w, h);
+                Page.FillSvgBackground(svgDoc, options.BackColor, w, h);
                 // filePath is a composite format string filled with the 1-based page number, so
                 // "page{0}.svg" gives "page3.svg" for the third page. Without a placeholder every
                 // page is saved under the same name and each overwrites the one before. A literal
@@ -621,7 +621,7 @@ namespace GrapeCity.Documents.Pdf
         /// </summary>
         private void CollectResources(PageResources resources, ref DocumentStateSnapshot snapshot)
         {
-            foreach (var ff in resources.Fonts.b)
+            foreach (var ff in resources.Fonts.Values)
             {
                 var fd = ff.GetFontDescriptor();
                 if (fd != null)
@@ -635,7 +635,7 @@ namespace GrapeCity.Documents.Pdf
                 }
             }
 
-            foreach (var g in resources.XObjects.b)
+            foreach (var g in resources.XObjects.Values)
             {
                 if (g is PdfImage i && !snapshot.xObjects.Contains(i))
                 {

@@ -525,7 +525,7 @@ namespace GrapeCity.Documents.Pdf
 
 				foreach (ExtGStateResource gstate in scan.Patterns.Values)
 				{
-					if (!Owner.ProcessPageContent(MergeData, gstate.i, new Action<Func<Stream, bool>>(gstate.c)))
+					if (!Owner.ProcessPageContent(MergeData, gstate.ContentResources, new Action<Func<Stream, bool>>(gstate.ReadContent)))
 					{
 						Succeeded = false;
 						return false;
@@ -537,7 +537,7 @@ namespace GrapeCity.Documents.Pdf
 					var type3 = font as FontType3;
 					if (type3 != null)
 					{
-						if (!Owner.ProcessPageContent(MergeData, type3.d, new Action<Func<Stream, bool>>(type3.a)))
+						if (!Owner.ProcessPageContent(MergeData, type3.d, new Action<Func<Stream, bool>>(type3.VisitGlyphStreams)))
 						{
 							Succeeded = false;
 							return false;

@@ -341,7 +341,7 @@ namespace GrapeCity.Documents.Pdf
                 // nothing.
                 if (!resources.HasXObjects())
                     return true;
-                foreach (PdfWrapperBase xObject in resources.XObjects.b)
+                foreach (PdfWrapperBase xObject in resources.XObjects.Values)
                 {
                     AssociatedFiles associatedFiles = null;
                     // Form XObjects are read only when they report associated files. Image objects

@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Pdf
             get
             {
                 if (m_Dest == null && m_PdfObject.Get<IPdfObject>(PdfName.Std.Dest) is IPdfObject value)
-                    m_Dest = DocAction.b(m_Doc, value) as IDestination;
+                    m_Dest = DocAction.CreateDestination(m_Doc, value) as IDestination;
                 return m_Dest;
             }
             set
@@ -53,11 +53,11 @@ namespace GrapeCity.Documents.Fonts
         {
             if (value is IPdfDict dict && !(value is IPdfArray))
                 value = dict.Get<IPdfObject>(PdfName.Std.D);
-            return value == null ? null : DocAction.b(doc, value) as IDestination;
+            return value == null ? null : DocAction.CreateDestination(doc, value) as IDestination;
         }
 
         /// <summary>The tree stored under key in the Names dictionary, put there when missing.</summary>
-        internal static DestinationTree b(EldeRaDocument doc, IPdfDict names, PdfName key)
+        internal static DestinationTree GetOrCreate(EldeRaDocument doc, IPdfDict names, PdfName key)
         {
             return GetOrCreate(doc, names, key, (d, dict) => new DestinationTree(d, dict));
         }

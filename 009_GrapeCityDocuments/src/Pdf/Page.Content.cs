@@ -37,7 +37,7 @@ namespace GrapeCity.Documents.Pdf
         }
 
         /// <summary>Hands the decoded data of each content stream to visit, until visit returns false.</summary>
-        internal void g(Func<Stream, bool> visit)
+        internal void VisitContentStreams(Func<Stream, bool> visit)
         {
             FlushGraphics();
             foreach (ContentStream stream in ContentStreams)
@@ -54,14 +54,14 @@ namespace GrapeCity.Documents.Pdf
         /// Visits the actions of the page (the O and C entries of AA) with a setter that puts a
         /// replacement in place; false when a visit stops the scan.
         /// </summary>
-        internal bool f(Func<ActionBase, Action<ActionBase>, bool> visit)
+        internal bool VisitActions(Func<ActionBase, Action<ActionBase>, bool> visit)
         {
             var aa = m_PdfObject.Get<IPdfDict>(PdfName.Std.AA, true);
             if (aa == null)
                 return true;
             foreach (var key in new List<PdfName>(aa.Dict.Keys))
             {
-                if (!(DocAction.a(m_Doc, aa.Get<IPdfObject>(key, false)) is ActionBase action))
+                if (!(DocAction.Create(m_Doc, aa.Get<IPdfObject>(key, false)) is ActionBase action))
                     continue;
                 var entry = key;
                 if (!visit(action, a => aa.Set(entry, a)))

@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Pdf
         /// renderer's too), when the graphics supports it. (The renderers keep no glyph bitmap
         /// cache or embedded bitmap glyphs to switch.)
         /// </summary>
-        internal static void i(GcGraphics graphics, bool useGlyphBitmapCache, bool useFontSbits, InterpolationMode interpolationMode)
+        internal static void PrepareGraphics(GcGraphics graphics, bool useGlyphBitmapCache, bool useFontSbits, InterpolationMode interpolationMode)
         {
             if (!graphics.IsInterpolationModeSupported(interpolationMode))
                 return;
@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Pdf
         }
 
         /// <summary>Puts a rectangle of the background color under the drawing of an SVG page (none for a transparent color).</summary>
-        internal static void aa(GcSvgDocument svgDoc, Color backColor, float width, float height)
+        internal static void FillSvgBackground(GcSvgDocument svgDoc, Color backColor, float width, float height)
         {
             if (backColor.A == 0)
                 return;

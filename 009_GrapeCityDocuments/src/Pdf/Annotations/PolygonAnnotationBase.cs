@@ -40,11 +40,11 @@ namespace GrapeCity.Documents.Pdf.Annotations
     {
       get
       {
-        return PolygonMath.f(m_PdfFlags, c_flgTopLeftPoints);
+        return PolygonMath.HasAll(m_PdfFlags, c_flgTopLeftPoints);
       }
       set
       {
-        PolygonMath.g(ref m_PdfFlags, c_flgTopLeftPoints, value);
+        PolygonMath.SetBits(ref m_PdfFlags, c_flgTopLeftPoints, value);
       }
     }
 

@@ -28,7 +28,7 @@ namespace GrapeCity.Documents.Pdf.Articles
                 m_Beads.Add(new ArticleBead(bead));
         }
 
-        internal static ArticleThread a(EldeRaDocument doc, IPdfDict dict) => new ArticleThread(dict);
+        internal static ArticleThread Create(EldeRaDocument doc, IPdfDict dict) => new ArticleThread(dict);
 
         /// <summary>The beads of the thread in reading order.</summary>
         public IList<ArticleBead> Beads => m_Beads;
@@ -132,11 +132,11 @@ namespace GrapeCity.Documents.Pdf
         }
 
         /// <summary>The threads stored under key in the catalog; a new empty list put there when missing.</summary>
-        internal static ArticleThreads b(EldeRaDocument doc, IPdfDict catalog, PdfName key, PdfWrapperBase owner, bool forceDirect)
+        internal static ArticleThreads GetOrCreate(EldeRaDocument doc, IPdfDict catalog, PdfName key, PdfWrapperBase owner, bool forceDirect)
         {
             if (catalog.Dict.TryGetValue(key, out var entry) && entry is ArticleThreads existing)
                 return existing;
-            var threads = Create<ArticleThreads, ArticleThread, IPdfDict>(doc, entry, true, forceDirect, false, ArticleThread.a);
+            var threads = Create<ArticleThreads, ArticleThread, IPdfDict>(doc, entry, true, forceDirect, false, ArticleThread.Create);
             catalog.Dict[key] = threads;
             return threads;
         }

@@ -20,7 +20,7 @@ namespace GrapeCity.Documents.Pdf.Operators
     /// </summary>
     public bool GetOperator(PdfOperatorPosition position, out OperatorList list, out int index)
     {
-      return a(position, null, out list, out index, out _);
+      return FindOperatorWithResources(position, null, out list, out index, out _);
     }
 
     /// <summary>
@@ -28,7 +28,7 @@ namespace GrapeCity.Documents.Pdf.Operators
     /// force there: pageResources on the page's level, inside a form its own resources (else
     /// those around it).
     /// </summary>
-    internal bool a(PdfOperatorPosition position, GrapeCity.Documents.Fonts.PageResources pageResources, out OperatorList list, out int index, out GrapeCity.Documents.Fonts.PageResources resources)
+    internal bool FindOperatorWithResources(PdfOperatorPosition position, GrapeCity.Documents.Fonts.PageResources pageResources, out OperatorList list, out int index, out GrapeCity.Documents.Fonts.PageResources resources)
     {
       list = this;
       index = -1;

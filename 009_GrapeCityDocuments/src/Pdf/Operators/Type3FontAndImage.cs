@@ -63,7 +63,7 @@ namespace GrapeCity.Documents.Pdf.Operators
 
     internal override void WriteInlineImage(ContentWriter wr)
     {
-      PdfImage.b(wr);
+      PdfImage.WriteTo(wr);
     }
 
     /// <inheritdoc />
@@ -73,7 +73,7 @@ namespace GrapeCity.Documents.Pdf.Operators
       {
         if (other is InlineImage u)
         {
-          return PdfInlineImage.d(PdfImage, u.PdfImage);
+          return PdfInlineImage.SameImage(PdfImage, u.PdfImage);
         }
       }
       return false;

@@ -73,7 +73,7 @@ namespace GrapeCity.Documents.Pdf.Text
         }
 
         /// <summary>Gives each glyph's content stream to a check, until one fails.</summary>
-        internal void a(Func<Stream, bool> check)
+        internal void VisitGlyphStreams(Func<Stream, bool> check)
         {
             if (!m_PdfObject.TryGet(s_CharProcs, out IPdfDict procs, true))
                 return;

@@ -20,8 +20,8 @@ namespace GrapeCity.Documents.Pdf
         public static readonly byte[] Eof = Encoding.ASCII.GetBytes("%%EOF");
         public static readonly byte[] EOF = Eof;
         /// <summary>The keywords around the bfchar entries of a ToUnicode CMap.</summary>
-        public static readonly byte[] ak = Encoding.ASCII.GetBytes("beginbfchar");
-        public static readonly byte[] al = Encoding.ASCII.GetBytes("endbfchar");
+        public static readonly byte[] BeginBfChar = Encoding.ASCII.GetBytes("beginbfchar");
+        public static readonly byte[] EndBfChar = Encoding.ASCII.GetBytes("endbfchar");
         /// <summary>The samples of a transfer function that inverts its input (255 - i for each i).</summary>
         public static readonly byte[] InvertedSamples = CreateInverted();
 

@@ -350,7 +350,7 @@ namespace GrapeCity.Documents.Tests.Pdf.Parser
             var thread = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Thread, PdfName.Std.F, b1));
             var catalog = new PdfDict(PdfName.Std.Threads, new PdfArray(thread));
 
-            var threads = ArticleThreads.b(null, catalog, PdfName.Std.Threads, null, false);
+            var threads = ArticleThreads.GetOrCreate(null, catalog, PdfName.Std.Threads, null, false);
             var read = Assert.Single(threads);
             Assert.Equal(2, read.Beads.Count);
             Assert.Equal(new System.Drawing.RectangleF(0, 200, 100, 200), read.Beads[1].Bounds);
@@ -370,7 +370,7 @@ namespace GrapeCity.Documents.Tests.Pdf.Parser
         public void AttachmentRoundTrip()
         {
             var names = new PdfDictObject();
-            var tree = EmbeddedFileTree.b(null, names, PdfName.Std.EmbeddedFiles);
+            var tree = EmbeddedFileTree.GetOrCreate(null, names, PdfName.Std.EmbeddedFiles);
             var data = Encoding.UTF8.GetBytes("<fields><name>Jane</name></fields>");
             tree.Entries["form.xml"] = new FileSpecification("form.xml", new EmbeddedFileStream(data) { MimeType = "text/xml" });
             tree.PrepareTree();
@@ -384,7 +384,7 @@ namespace GrapeCity.Documents.Tests.Pdf.Parser
             w.WriteXRefAndTrailer(catalog, null, null, null);
 
             var readCatalog = Load(ms, PdfCrossRefParser.XrefSource.Table, out _, out _);
-            var readTree = EmbeddedFileTree.b(null, readCatalog.Get<IPdfDict>(PdfName.Std.Names), PdfName.Std.EmbeddedFiles);
+            var readTree = EmbeddedFileTree.GetOrCreate(null, readCatalog.Get<IPdfDict>(PdfName.Std.Names), PdfName.Std.EmbeddedFiles);
             var spec = readTree.Entries["form.xml"];
             Assert.Equal("form.xml", spec.FileName);
             Assert.Equal("text/xml", spec.EmbeddedFile.MimeType);

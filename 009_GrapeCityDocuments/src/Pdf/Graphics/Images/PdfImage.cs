@@ -191,7 +191,7 @@ namespace GrapeCity.Documents.Pdf.Graphics.Images
         }
 
         /// <summary>Writes the image back as it stands in content: BI, the entries, ID, the data and EI.</summary>
-        internal void b(ContentWriter wr)
+        internal void WriteTo(ContentWriter wr)
         {
             wr.WriteOperator("BI");
             if (m_Entries != null)
@@ -210,7 +210,7 @@ namespace GrapeCity.Documents.Pdf.Graphics.Images
         }
 
         /// <summary>Returns true when both images are the same or hold the same entries and data.</summary>
-        internal static bool d(PdfInlineImage a, PdfInlineImage b)
+        internal static bool SameImage(PdfInlineImage a, PdfInlineImage b)
         {
             if (ReferenceEquals(a, b))
                 return true;
