@@ -698,7 +698,7 @@ namespace GrapeCity.Documents.Fonts
 			if (aa == null)
 				return null;
 			return PdfObjectHelper.Get<ActionJavaScript, IPdfDict>(aa, ev, OwnerDocument,
-				(doc, dict) => ActionJavaScript.a(doc, dict));
+				(doc, dict) => ActionJavaScript.Create(doc, dict));
 		}
 
 		public void SetAdditionalAction(PdfName ev, ActionJavaScript value)

@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Fonts
     {
       if (length <= 0)
         return true;
-      using (LengthLimitedStream limited = LengthLimitedStream.a(input, length))
+      using (LengthLimitedStream limited = LengthLimitedStream.Create(input, length))
       {
         if (limited == null)
           return false;

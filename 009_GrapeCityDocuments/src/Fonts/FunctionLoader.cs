@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Fonts
         /// Reads the entry; an array is taken only when allowArray is true. Null when the entry is
         /// missing or any of its functions is invalid.
         /// </summary>
-        internal static FunctionLoader b(EldeRaDocument doc, IPdfDict dict, PdfName key, bool allowArray)
+        internal static FunctionLoader Read(EldeRaDocument doc, IPdfDict dict, PdfName key, bool allowArray)
         {
             if (dict == null || !dict.Dict.TryGetValue(key, out var entry) || entry == null)
                 return null;

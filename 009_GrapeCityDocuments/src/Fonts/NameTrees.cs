@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Fonts
   internal sealed class JavaScriptTree : NameTreeView<ActionJavaScript>
   {
     private JavaScriptTree(EldeRaDocument doc, IPdfDict dict)
-      : base(doc, dict, (d, obj) => obj is IPdfDict action ? ActionJavaScript.a(d, action) : null)
+      : base(doc, dict, (d, obj) => obj is IPdfDict action ? ActionJavaScript.Create(d, action) : null)
     {
     }
 

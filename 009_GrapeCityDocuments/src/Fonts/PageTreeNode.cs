@@ -518,7 +518,7 @@ namespace GrapeCity.Documents.Fonts
                         page.Set(PdfName.Std.Rotate, PdfNumber.Std.V0);
                     }
                 }
-                var res = page.t(out pn);
+                var res = page.GetInheritedResources(out pn);
                 // Resources are copied only when inherited from a node other than this root; pages
                 // with no resources are left as they are.
                 if (res != thisRes && res != null && pn != null)

@@ -922,7 +922,7 @@ namespace GrapeCity.Documents.Fonts
 
         private void ResolveCatalog(DecryptionOptions decryptionOptions, TrailerInfo trailer, bool flag, out IPdfDict pdfDict, out IPdfDict pdfDict2)
         {
-            this.Document.FileID = PdfObjectResolver.i<FileID, IPdfArray>(this.Document, trailer.FileID, FileID.a);
+            this.Document.FileID = PdfObjectResolver.i<FileID, IPdfArray>(this.Document, trailer.FileID, FileID.Create);
             document.Security.DecryptionState = DecryptionStatus.NotEncrypted;
             if (trailer.Encrypt != null && trailer.Encrypt != PdfNull.Instance)
             {

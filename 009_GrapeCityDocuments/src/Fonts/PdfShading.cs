@@ -47,7 +47,7 @@ namespace GrapeCity.Documents.Fonts
 		}
 
 		private ShadingBase shading;
-		private bool v_;
+		private bool m_ShadingRead;
 
 		private ShadingBase ReadShading(EldeRaDocument doc)
 		{
@@ -82,9 +82,9 @@ namespace GrapeCity.Documents.Fonts
 		/// </summary>
 		public ShadingBase GetShading(EldeRaDocument doc)
 		{
-			if (!v_)
+			if (!m_ShadingRead)
 			{
-				v_ = true;
+				m_ShadingRead = true;
 				shading = ReadShading(doc);
 			}
 			return shading;
@@ -183,8 +183,8 @@ namespace GrapeCity.Documents.Fonts
 			{
 				r.Set(PdfName.Std.Extend, new PdfArray(new IPdfObject[]
 				{
-					PdfBool.b(extendStart),
-					PdfBool.b(extendEnd),
+					PdfBool.FromValue(extendStart),
+					PdfBool.FromValue(extendEnd),
 				}));
 			}
 			return r;
@@ -220,8 +220,8 @@ namespace GrapeCity.Documents.Fonts
 			{
 				r.Set(PdfName.Std.Extend, new PdfArray(new IPdfObject[]
 				{
-					PdfBool.b(extendStart),
-					PdfBool.b(extendEnd),
+					PdfBool.FromValue(extendStart),
+					PdfBool.FromValue(extendEnd),
 				}));
 			}
 			return r;
@@ -697,7 +697,7 @@ namespace GrapeCity.Documents.Fonts
 			}
 
 			FunctionLoader loaded;
-			if ((loaded = FunctionLoader.b(doc, m_PdfObject, PdfName.Std.Function, true)) == null
+			if ((loaded = FunctionLoader.Read(doc, m_PdfObject, PdfName.Std.Function, true)) == null
 				|| loaded.FirstOrDefault(t => t.InputCount() != 1) != null)
 			{
 				EldeRaDocument.ParserLog?.AddItem(new LogEntryInvalidObjectContent(this, "Invalid Functions."));

@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Fonts
     /// (0 none, 1 Sub, 2 Up, 3 Average, 4 Paeth), which is taken per row whatever Predictor says.
     /// A short last row is decoded as far as it goes; an unknown filter type leaves the row as it is.
     /// </summary>
-    internal static unsafe byte[] d(byte[] data, int columns, int colors, int bitsPerComponent)
+    internal static unsafe byte[] DecodePng(byte[] data, int columns, int colors, int bitsPerComponent)
     {
       int rowLength = (columns * colors * bitsPerComponent + 7) / 8;
       if (rowLength <= 0)

@@ -64,7 +64,7 @@ namespace GrapeCity.Documents.Fonts
         case 13:
         case 14:
         case 15:
-          return PredictorCodec.d(data, columns, colors, bitsPerComponent);
+          return PredictorCodec.DecodePng(data, columns, colors, bitsPerComponent);
         default:
           return data;
       }

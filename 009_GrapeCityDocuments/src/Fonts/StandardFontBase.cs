@@ -44,7 +44,7 @@ namespace GrapeCity.Documents.Fonts
       this.type1Font.BaseFont = fontInfo.BaseFont;
       this.type1Font.Descriptor = descriptor;
       this.type1Font.ToUnicodeMap = new CMapEncoding.DictCMap((CMapTable) this.cmapTable);
-      this.type1Font.c = this.encoding;
+      this.type1Font.FontEncoding = this.encoding;
     }
 
     public override GlyphEntry AddGlyph(ushort glyphId, string text, bool vertical)

@@ -161,7 +161,7 @@ namespace GrapeCity.Documents.Pdf
         }
 
         /// <summary>The information read from a file.</summary>
-        internal static DocumentInfo a(EldeRaDocument doc, IPdfDict dict) => new DocumentInfo(dict);
+        internal static DocumentInfo Create(EldeRaDocument doc, IPdfDict dict) => new DocumentInfo(dict);
 
         public string Title
         {

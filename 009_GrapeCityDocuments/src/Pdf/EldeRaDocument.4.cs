@@ -36,7 +36,7 @@ namespace GrapeCity.Documents.Pdf
         this.incrementalState.ReadDocumentStructure(decryptionOptions, out catDict, out infoDict, out pageTree, out this.IsLinearizedSave, out string headerVersion);
         this.Catalog.HeaderVersion = headerVersion == null ? null : PdfName.GetOrCreate(headerVersion);
         if (infoDict != null)
-          this.documentInfo = PdfObjectHelper.GetDirectObject<DocumentInfo, IPdfDict>(this, infoDict, (Action<DocumentInfo>) null, new Func<EldeRaDocument, IPdfDict, DocumentInfo>(DocumentInfo.a));
+          this.documentInfo = PdfObjectHelper.GetDirectObject<DocumentInfo, IPdfDict>(this, infoDict, (Action<DocumentInfo>) null, new Func<EldeRaDocument, IPdfDict, DocumentInfo>(DocumentInfo.Create));
         else
           this.documentInfo = (DocumentInfo) null;
         // The page tree read by the parser is put back into the catalog before the catalog is
@@ -476,7 +476,7 @@ namespace GrapeCity.Documents.Pdf
           {
             // New structure items are registered in the target ID tree before they join the item
             // list.
-            idTree.e(newItem);
+            idTree.AddIds(newItem);
             destinationStructTreeItems.Add(newItem);
           }
         }
@@ -622,7 +622,7 @@ namespace GrapeCity.Documents.Pdf
       {
         // Grouping compares only against a group's first entry, so each group is keyed by the
         // image that created it.
-        if (im.hx(group.entries[0].Image))
+        if (im.SameSamples(group.entries[0].Image))
           return group;
       }
       return (EldeRaDocument.ImageDuplicateGroup) null;
@@ -669,7 +669,7 @@ namespace GrapeCity.Documents.Pdf
       }
       foreach (Field field in (Collection<Field>) this.AcroForm.Fields)
       {
-        if (!field.ip(new Func<ActionBase, Action<ActionBase>, bool>(rewriter.Visit)))
+        if (!field.VisitActions(new Func<ActionBase, Action<ActionBase>, bool>(rewriter.Visit)))
           break;
       }
     }

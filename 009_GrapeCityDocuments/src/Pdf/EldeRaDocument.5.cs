@@ -487,9 +487,9 @@ namespace GrapeCity.Documents.Pdf
                 return;
             }
             if (redactOptions == null) {
-                redactOptions = RedactOptions.a;
+                redactOptions = RedactOptions.Default;
             }
-            RedactionEngine.u(redactAnnotations.ToArray(), redactOptions);
+            RedactionEngine.Redact(redactAnnotations.ToArray(), redactOptions);
         }
 
         /// <summary>
@@ -523,9 +523,9 @@ namespace GrapeCity.Documents.Pdf
                 }
             }
             if (redactOptions == null) {
-                redactOptions = RedactOptions.a;
+                redactOptions = RedactOptions.Default;
             }
-            RedactionEngine.u(redactAnnotations, redactOptions);
+            RedactionEngine.Redact(redactAnnotations, redactOptions);
         }
 
         /// <summary>

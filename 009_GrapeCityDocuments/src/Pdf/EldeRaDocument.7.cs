@@ -422,7 +422,7 @@ namespace GrapeCity.Documents.Pdf
 					{
 						// Computes the appearance transform and resources for this annotation
 						// before the stream is parsed with them.
-						PageContext.Page.ae(Annotation, f, PageContext.Transform, out var transform, out var resources);
+						PageContext.Page.GetAppearanceTransform(Annotation, f, PageContext.Transform, out var transform, out var resources);
 						var entry = new FormEntry(f);
 						entry.operators = OperatorList.b(new ContentStream2(PageContext.Pruner.Document, s2, true, resources), transform, resources, RenderOptions.b, null, false);
 						// Registers images used by this appearance so they are not pruned; the

@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Pdf
         }
 
         /// <summary>The identifiers of an ID array read from a file.</summary>
-        internal static FileID a(EldeRaDocument doc, IPdfArray array) => array == null ? null : new FileID(array);
+        internal static FileID Create(EldeRaDocument doc, IPdfArray array) => array == null ? null : new FileID(array);
 
         public byte[] PermanentID
         {

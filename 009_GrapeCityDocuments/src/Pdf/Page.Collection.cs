@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Pdf
         /// Gets the resources of the page or, when it has none, of the nearest node above it; from
         /// is the node they are inherited from, null when they are on the page itself.
         /// </summary>
-        internal PageResources t(out IPdfDict from)
+        internal PageResources GetInheritedResources(out IPdfDict from)
         {
             from = null;
             IPdfDict dict = m_PdfObject;
@@ -49,7 +49,7 @@ namespace GrapeCity.Documents.Pdf
         }
 
         /// <summary>Gets the resources the content of the page runs with (its own or inherited ones); null when it has none.</summary>
-        internal PageResources InternalResources => t(out _);
+        internal PageResources InternalResources => GetInheritedResources(out _);
 
         /// <summary>Called when the page leaves its collection: it no longer belongs to the document.</summary>
         internal void OnRemove()

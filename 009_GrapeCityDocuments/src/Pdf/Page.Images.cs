@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Pdf
                 var form = annotation.GetAppearanceXObject();
                 if (form == null)
                     continue;
-                ae(annotation, form, deviceMatrix, out var transform, out var resources);
+                GetAppearanceTransform(annotation, form, deviceMatrix, out var transform, out var resources);
                 using (var stream = form.GetStream())
                     AnnotationImageLocator.ProcessAnnotation(stream, this, annotation, form, resources, transform, infos, errors);
             }

@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Pdf
                 }
                 if (viewState != null && appearance.Layer != null && !viewState.IsLayerActive(appearance.Layer))
                     continue;
-                ae(annotation, appearance, pageMatrix, out var transform, out var resources);
+                GetAppearanceTransform(annotation, appearance, pageMatrix, out var transform, out var resources);
                 using (var stream = appearance.GetStream())
                 {
                     var options = ignoreErrors ? RenderOptions.Render : RenderOptions.Render | RenderOptions.Throw;
@@ -85,7 +85,7 @@ namespace GrapeCity.Documents.Pdf
         /// mapped by pageTransform; and the resources its content runs with (the form's own, else
         /// the page's).
         /// </summary>
-        internal void ae(AnnotationBase annotation, FormXObject form, Matrix3x2 pageTransform, out Matrix3x2 transform, out PageResources resources)
+        internal void GetAppearanceTransform(AnnotationBase annotation, FormXObject form, Matrix3x2 pageTransform, out Matrix3x2 transform, out PageResources resources)
         {
             var formMatrix = form.Matrix;
             var box = form.Bounds;

@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Pdf
     internal static class RedactionEngine
     {
         /// <summary>Redacts the content marked by the annotations, page by page.</summary>
-        internal static void u(IList<RedactAnnotation> annotations, RedactOptions options)
+        internal static void Redact(IList<RedactAnnotation> annotations, RedactOptions options)
         {
             var byPage = new Dictionary<Page, List<RedactAnnotation>>();
             var pages = new List<Page>();

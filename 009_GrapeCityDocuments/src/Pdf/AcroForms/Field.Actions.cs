@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Pdf.AcroForms
 		/// widgets and of its child fields, with a setter that replaces the action; stops and
 		/// returns false as soon as the visitor does.
 		/// </summary>
-		internal bool ip(Func<ActionBase, Action<ActionBase>, bool> visit)
+		internal bool VisitActions(Func<ActionBase, Action<ActionBase>, bool> visit)
 		{
 			if (!TriggerEvents.VisitActions(this, visit))
 				return false;
@@ -30,7 +30,7 @@ namespace GrapeCity.Documents.Pdf.AcroForms
 			if (m_Children != null)
 			{
 				foreach (var child in m_Children)
-					if (!child.ip(visit))
+					if (!child.VisitActions(visit))
 						return false;
 			}
 			return true;

@@ -88,7 +88,7 @@ namespace GrapeCity.Documents.Pdf.Actions
 		}
 
 		/// <summary>Makes the action of a script action dictionary read from a file.</summary>
-		internal static ActionJavaScript a(EldeRaDocument doc, IPdfDict dict) => new ActionJavaScript(dict);
+		internal static ActionJavaScript Create(EldeRaDocument doc, IPdfDict dict) => new ActionJavaScript(dict);
 
 		private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData mergeData) => new ActionJavaScript((IPdfDict?)null);
 

@@ -80,7 +80,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
         /// How far the drawn border reaches past the path it follows: half the line width, and for
         /// a cloudy border the arcs' bulge besides.
         /// </summary>
-        internal static float e(float lineWidth, BorderEffect effect)
+        internal static float GetReach(float lineWidth, BorderEffect effect)
         {
             float margin = Math.Max(lineWidth, 0f) / 2f;
             if (effect != null && effect.Style == BorderEffectStyle.Cloudy)

@@ -55,7 +55,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
         maxx = Math.Max(maxx, pt.X);
         maxy = Math.Max(maxy, pt.Y);
       }
-      var be = BorderEffect.e(wid, BorderEffect);
+      var be = BorderEffect.GetReach(wid, BorderEffect);
       // Example: points (10,20) and (50,80) with be = 2 give the box L8 T18 R52 B82, so the
       // appearance is 44 by 64.
       minx -= be;

@@ -85,6 +85,6 @@ namespace GrapeCity.Documents.Pdf.Annotations
     public class RedactOptions
     {
         /// <summary>The options used when none are given.</summary>
-        internal static readonly RedactOptions a = new RedactOptions();
+        internal static readonly RedactOptions Default = new RedactOptions();
     }
 }

@@ -247,7 +247,7 @@ namespace GrapeCity.Documents.Pdf.Spec
         /// <summary>Sets a flag; the default value is not written.</summary>
         public static void SetBool(this IPdfDict dict, PdfName key, bool value, bool defValue)
         {
-            Set(dict, key, value == defValue ? null : PdfBool.b(value));
+            Set(dict, key, value == defValue ? null : PdfBool.FromValue(value));
         }
 
         public static void SetInt(this IPdfDict dict, PdfName key, int value, int defValue)

@@ -110,7 +110,7 @@ namespace GrapeCity.Documents.Pdf.Spec
         }
 
         /// <summary>The shared instance for the value.</summary>
-        public static PdfBool b(bool value) => value ? True : False;
+        public static PdfBool FromValue(bool value) => value ? True : False;
 
         public bool Bool => m_Value;
 

@@ -91,7 +91,7 @@ namespace GrapeCity.Documents.Pdf.Structure
         }
 
         /// <summary>Adds the identifiers of the item and of the elements below it (an item that joins the tree).</summary>
-        internal void e(StructTreeItem item)
+        internal void AddIds(StructTreeItem item)
         {
             if (item is StructElement se)
             {
@@ -99,7 +99,7 @@ namespace GrapeCity.Documents.Pdf.Structure
                 if (!string.IsNullOrEmpty(id))
                     m_Entries[id] = se;
                 foreach (var child in se.Items)
-                    e(child);
+                    AddIds(child);
             }
         }
 

@@ -49,7 +49,7 @@ namespace GrapeCity.Documents.Pdf.Text
         }
 
         /// <summary>Gets or sets the encoding (a name or an encoding dictionary); null when there is none.</summary>
-        internal EncodingBase c
+        internal EncodingBase FontEncoding
         {
             get
             {
@@ -71,7 +71,7 @@ namespace GrapeCity.Documents.Pdf.Text
         /// <summary>The table of the encoding; for a font without one, the standard encoding (or none for a symbolic font).</summary>
         internal GlyphEncodingTable GetEncodingTable()
         {
-            var encoding = c;
+            var encoding = FontEncoding;
             if (encoding != null)
                 return encoding.GetEncodingTable();
             var fd = Descriptor;
@@ -335,7 +335,7 @@ namespace GrapeCity.Documents.Pdf.Text
                 if (SourceFont == null)
                     return 0;
                 var table = owner.GetEncodingTable();
-                if (table == null || Embedded && owner.c == null)
+                if (table == null || Embedded && owner.FontEncoding == null)
                 {
                     ushort byCode = tables.MapChar(0xF000 + (int)code);
                     if (byCode == 0)

@@ -82,11 +82,11 @@ namespace GrapeCity.Documents.Tests.Pdf.Rendering
             stitch.Set(N("Functions"), new PdfArray(Function2(new[] { 0f }, new[] { 1f }), Function2(new[] { 1f }, new[] { 0f })));
             stitch.Set(N("Bounds"), new PdfArray(0.5f));
             stitch.Set(N("Encode"), new PdfArray(0f, 1f, 0f, 1f));
-            var loaded = FunctionLoader.b(null, new PdfDictObject { }, N("Function"), true);
+            var loaded = FunctionLoader.Read(null, new PdfDictObject { }, N("Function"), true);
             Assert.Null(loaded);
             var holder = new PdfDictObject();
             holder.Set(N("Function"), stitch);
-            loaded = FunctionLoader.b(null, holder, N("Function"), true);
+            loaded = FunctionLoader.Read(null, holder, N("Function"), true);
             var f = loaded[0].GetEvaluator(1);
             var output = new float[1];
             f.ij(new[] { 0.25f }, 0, output, 0, 1);

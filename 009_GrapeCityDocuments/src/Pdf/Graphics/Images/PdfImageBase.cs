@@ -45,7 +45,7 @@ namespace GrapeCity.Documents.Pdf.Graphics.Images
         /// Returns true when the other image is this one or holds the same samples: the same
         /// dictionary entries and the same data.
         /// </summary>
-        internal bool hx(PdfImageBase other)
+        internal bool SameSamples(PdfImageBase other)
         {
             if (other == null)
                 return false;
