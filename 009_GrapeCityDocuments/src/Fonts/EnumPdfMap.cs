@@ -4,8 +4,7 @@ using GrapeCity.Documents.Pdf.Spec;
 
 namespace GrapeCity.Documents.Fonts
 {
-	// Moved out of xi.cs (the rest of that file waits on content types): the enum <-> PDF object
-	// map of enum entries, used by TransitionEffect and others.
+	// The enum <-> PDF object map of enum entries, used by TransitionEffect and others.
 	internal class EnumPdfMap<TEnum> where TEnum : struct
 	{
 		public readonly TEnum? DefaultValue;
