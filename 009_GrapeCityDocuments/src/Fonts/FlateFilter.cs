@@ -46,7 +46,7 @@ namespace GrapeCity.Documents.Fonts
       }
       catch (Exception ex)
       {
-        EldeRaDocument.ParserLog?.AddItem((ILogEntry) new LogEntryException(LogEntrySeverity.Warning, Strings.bo, ex));
+        EldeRaDocument.ParserLog?.AddItem(new LogEntryException(LogEntrySeverity.Warning, Strings.bo, ex));
       }
       return false;
     }

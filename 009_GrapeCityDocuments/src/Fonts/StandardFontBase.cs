@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Fonts
       // A glyph with no code in this font's encoding table cannot be shown with one-byte codes, so
       // the call throws.
       if (!this.GetEncodingTable().CodeByName.TryGetValue(glyphName, out code))
-        throw new Exception(string.Format(GrapeCity.Documents.Pdf.Localization.Strings.i, (object) base.MachineFont.FontFamilyName));
+        throw new Exception(string.Format(GrapeCity.Documents.Pdf.Localization.Strings.i, base.MachineFont.FontFamilyName));
       // Only codes still undefined get a Differences entry, so a code used again adds no
       // duplicate.
       if (this.encoding.GetEncodingTable().GlyphNames[(int) code] == ".notdef")

@@ -66,7 +66,7 @@ namespace GrapeCity.Documents.Fonts
       StreamFilter filter;
       if (!StreamFilter.filters.TryGetValue(key, out filter))
       {
-        EldeRaDocument.ParserLog?.AddItem((ILogEntry) new LogEntryParser(LogEntrySeverity.Error, string.Format(Strings.bh, (object) key)));
+        EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, string.Format(Strings.bh, key)));
         return false;
       }
       return filter.Decode(input, output, length, filterParms);
@@ -116,7 +116,7 @@ namespace GrapeCity.Documents.Fonts
       {
         if (StreamFilter.IsImageFilter(names[i]))
         {
-          EldeRaDocument.ParserLog?.AddItem((ILogEntry) new LogEntryParser(LogEntrySeverity.Error, string.Format(Strings.bk, (object) names[i])));
+          EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, string.Format(Strings.bk, names[i])));
           return (Stream) null;
         }
       }

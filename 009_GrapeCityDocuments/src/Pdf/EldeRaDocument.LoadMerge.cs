@@ -64,7 +64,7 @@ namespace GrapeCity.Documents.Pdf
       {
         // Non-PDF exceptions are wrapped so callers only ever see PdfException from Load. The
         // original exception is kept as InnerException.
-        PdfException pdfException = new PdfException(string.Format(GrapeCity.Documents.Pdf.Localization.Strings.cu, (object) innerException.Message), innerException);
+        PdfException pdfException = new PdfException(string.Format(GrapeCity.Documents.Pdf.Localization.Strings.cu, innerException.Message), innerException);
         if (EldeRaDocument.ParserLog != null)
         {
           EldeRaDocument.ParserLog.AddItem(new LogEntryException((Exception) pdfException));
@@ -705,7 +705,7 @@ namespace GrapeCity.Documents.Pdf
           if (!contentStreamSet.Contains(contentStream))
           {
             contentStreamSet.Add(contentStream);
-            snapshot.stats.PagesSize += this.GetStreamLength((object) contentStream.PdfObject);
+            snapshot.stats.PagesSize += this.GetStreamLength(contentStream.PdfObject);
           }
         }
         PageResources resources = page.InternalResources;

@@ -84,7 +84,7 @@ namespace GrapeCity.Documents.Pdf.Text
         unicode = (string) null;
         return false;
       }
-      CMapTable cmapTable = CMapTable.CreateNamed(new PdfName(string.Format("{0}-{1}-UCS2", (object) cmapTable1.Registry, (object) cmapTable1.Ordering)));
+      CMapTable cmapTable = CMapTable.CreateNamed(new PdfName(string.Format("{0}-{1}-UCS2", cmapTable1.Registry, cmapTable1.Ordering)));
       if (cmapTable != null && cmapTable.TryDecode(cid, out unicode))
         return true;
       unicode = (string) null;
@@ -311,7 +311,7 @@ namespace GrapeCity.Documents.Pdf.Text
         pdfCodeLength = 0;
         return false;
       }
-      CMapTable cmapTable = CMapTable.CreateNamed(new PdfName(string.Format("{0}-{1}-UCS2", (object) cmapTable1.Registry, (object) cmapTable1.Ordering)));
+      CMapTable cmapTable = CMapTable.CreateNamed(new PdfName(string.Format("{0}-{1}-UCS2", cmapTable1.Registry, cmapTable1.Ordering)));
       if (cmapTable != null && cmapTable.TryEncode(unicode, out pdfCode, out pdfCodeLength))
         return true;
       pdfCode = 0U;
