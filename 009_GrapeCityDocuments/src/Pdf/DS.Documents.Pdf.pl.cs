@@ -73,7 +73,7 @@ namespace GrapeCity.Documents.Pdf
         PaperKind paperSize;
         bool isLandscape;
         int minimumVersionCode = 10;
-        bool savingFlagA;
+        bool useSingleWriteOperationWithStreams;
         bool namedDestsAsNames;
         internal XRefTable CrossReferences;
         internal Writer.PdfDocStreamWriter streamWriter;

@@ -1080,7 +1080,7 @@ namespace GrapeCity.Documents.Pdf
         /// DEBUG VALUE - do not change.
         /// </summary>
         [EditorBrowsable(EditorBrowsableState.Never)]
-        public bool UseSingleWriteOperationWithStreams { get { return savingFlagA; } set { savingFlagA = value; } }
+        public bool UseSingleWriteOperationWithStreams { get { return useSingleWriteOperationWithStreams; } set { useSingleWriteOperationWithStreams = value; } }
 
         /// <summary>
         /// DEBUG VALUE - do not change.

@@ -42,7 +42,7 @@ namespace GrapeCity.Documents.Pdf.Text
 
         internal abstract bool IsStandardFontCandidate();
 
-        private bool this_ToUnicodeParsed
+        private bool ToUnicodeParsed
         {
             get { return BitFlags.HasAny(this.m_PdfFlags, c_flgToUnicodeParsed); }
             set { BitFlags.SetBits(ref this.m_PdfFlags, c_flgToUnicodeParsed, value); }
@@ -212,9 +212,9 @@ namespace GrapeCity.Documents.Pdf.Text
 			{
 				// The flag is set before parsing, so a null result is cached as well and the
 				// lookup runs at most once until the setter is called.
-				if (!this_ToUnicodeParsed)
+				if (!ToUnicodeParsed)
 				{
-					this_ToUnicodeParsed = true;
+					ToUnicodeParsed = true;
 					this._toUnicode = PdfObjectHelper.Get<CMapEncoding, IPdfObject>(m_PdfObject, PdfName.Std.ToUnicode, null, CMapEncoding.Create);
 				}
 				return this._toUnicode;
@@ -223,7 +223,7 @@ namespace GrapeCity.Documents.Pdf.Text
 			{
 				// The setter updates the cached value and the underlying dictionary together, so
 				// the getter never parses over an assigned value.
-				this_ToUnicodeParsed = true;
+				ToUnicodeParsed = true;
 				this._toUnicode = value;
 				this.m_PdfObject.Set(PdfName.Std.ToUnicode, (IPdfObject)value);
 			}
