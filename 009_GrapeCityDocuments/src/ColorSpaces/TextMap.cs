@@ -361,7 +361,7 @@ namespace GrapeCity.Documents.ColorSpaces
                 // Within one line, visual positions can run opposite to text order, so they are
                 // swapped to keep BuildFragment's start before its end.
                 if (line1 == line2 && pos1 > pos2)
-                    BitFlags.br(ref pos1, ref pos2);
+                    BitFlags.Swap(ref pos1, ref pos2);
                 this.BuildFragment(line1, pos1, line2, pos2, out var fragmentMap, out var fragmentText);
                 // nearText and nearPos are passed by reference and carry over from one match to
                 // the next.
@@ -392,7 +392,7 @@ namespace GrapeCity.Documents.ColorSpaces
             // Orders the two positions so BuildFragment always gets the earlier one first.
             if (first.LineIndex > second.LineIndex || first.LineIndex == second.LineIndex && first.PosInLine > second.PosInLine)
             {
-                BitFlags.br(ref first, ref second);
+                BitFlags.Swap(ref first, ref second);
             }
             BuildFragment(first.LineIndex, first.PosInLine, second.LineIndex, second.PosInLine, out fragment, out fragmentText);
         }

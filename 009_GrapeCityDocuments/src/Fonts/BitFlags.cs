@@ -38,7 +38,7 @@ namespace GrapeCity.Documents.Fonts
     }
 
     /// <summary>Swaps two values.</summary>
-    internal static void br<T>(ref T a, ref T b)
+    internal static void Swap<T>(ref T a, ref T b)
     {
       T t = a;
       a = b;

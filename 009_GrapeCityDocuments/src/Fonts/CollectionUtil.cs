@@ -10,14 +10,14 @@ namespace GrapeCity.Documents.Fonts
   internal static class CollectionUtil
   {
     /// <summary>Copies every entry of source into target (an entry of the same key is replaced).</summary>
-    internal static void f<TKey, TValue>(IDictionary<TKey, TValue> target, IDictionary<TKey, TValue> source)
+    internal static void CopyEntries<TKey, TValue>(IDictionary<TKey, TValue> target, IDictionary<TKey, TValue> source)
     {
       foreach (var kv in source)
         target[kv.Key] = kv.Value;
     }
 
     /// <summary>The index of the first item that matches; -1 when none does.</summary>
-    internal static int a<T>(IEnumerable<T> items, Func<T, bool> match)
+    internal static int IndexOfFirst<T>(IEnumerable<T> items, Func<T, bool> match)
     {
       int index = 0;
       foreach (var item in items)

@@ -76,7 +76,7 @@ namespace GrapeCity.Documents.Fonts
           this.table.TextByCode[index] = baseTable.TextByCode[index];
           this.table.GlyphNames[index] = baseTable.GlyphNames[index];
         }
-        CollectionUtil.f<string, byte>(this.table.CodeByName, baseTable.CodeByName);
+        CollectionUtil.CopyEntries<string, byte>(this.table.CodeByName, baseTable.CodeByName);
         IPdfArray differences;
         if (this.dict.TryGet<IPdfArray>(PdfName.Std.Differences, out differences, true))
         {

@@ -922,7 +922,7 @@ namespace GrapeCity.Documents.Fonts
 
         private void ResolveCatalog(DecryptionOptions decryptionOptions, TrailerInfo trailer, bool flag, out IPdfDict pdfDict, out IPdfDict pdfDict2)
         {
-            this.Document.FileID = PdfObjectResolver.i<FileID, IPdfArray>(this.Document, trailer.FileID, FileID.Create);
+            this.Document.FileID = PdfObjectResolver.GetWrapper<FileID, IPdfArray>(this.Document, trailer.FileID, FileID.Create);
             document.Security.DecryptionState = DecryptionStatus.NotEncrypted;
             if (trailer.Encrypt != null && trailer.Encrypt != PdfNull.Instance)
             {
@@ -960,7 +960,7 @@ namespace GrapeCity.Documents.Fonts
             pdfDict2 = null;
             using (FlagScope.Enter(this, 2))
             {
-                pdfDict = trailer.Root?.o<IPdfDict>();
+                pdfDict = trailer.Root?.ResolveAs<IPdfDict>();
             }
 
             if (pdfDict != null && trailer.Root is IPdfRef pdfRef2 && pdfRef2.Ref.ObjID != pdfDict.ObjID)
@@ -1091,7 +1091,7 @@ namespace GrapeCity.Documents.Fonts
             }
 
             catalog.Set(PdfName.Std.Pages, pages);
-            info = trailer.Info?.o<IPdfDict>();
+            info = trailer.Info?.ResolveAs<IPdfDict>();
         }
 
         public Stream OpenRawStream(PdfIndirectObject streamObject, EncryptionStreamType encryptionStreamType, bool flag)

@@ -10,11 +10,11 @@ namespace GrapeCity.Documents.Fonts
   internal static partial class PdfObjectResolver
   {
     /// <summary>The wrapper of an object followed through references; null when the object is missing or of another type.</summary>
-    internal static TWrapper i<TWrapper, TObj>(EldeRaDocument doc, IPdfObject obj, Func<EldeRaDocument, TObj, TWrapper> create)
+    internal static TWrapper GetWrapper<TWrapper, TObj>(EldeRaDocument doc, IPdfObject obj, Func<EldeRaDocument, TObj, TWrapper> create)
       where TWrapper : class
       where TObj : class, IPdfObject
     {
-      return obj.o<TObj>() is TObj value ? create(doc, value) : null;
+      return obj.ResolveAs<TObj>() is TObj value ? create(doc, value) : null;
     }
   }
 }

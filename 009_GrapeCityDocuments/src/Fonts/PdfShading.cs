@@ -174,7 +174,7 @@ namespace GrapeCity.Documents.Fonts
 			// Reversing the direction also swaps which end is extended.
 			if (reverse)
 			{
-				BitFlags.br(ref extendStart, ref extendEnd);
+				BitFlags.Swap(ref extendStart, ref extendEnd);
 			}
 
 			// Extend is written only when an end is extended, since a missing entry is read as
@@ -213,7 +213,7 @@ namespace GrapeCity.Documents.Fonts
 
 			if (reverse)
 			{
-				BitFlags.br(ref extendStart, ref extendEnd);
+				BitFlags.Swap(ref extendStart, ref extendEnd);
 			}
 
 			if (extendStart || extendEnd)
@@ -307,7 +307,7 @@ namespace GrapeCity.Documents.Fonts
 
 			if (reverse)
 			{
-				BitFlags.br(ref startColor, ref endColor);
+				BitFlags.Swap(ref startColor, ref endColor);
 			}
 
 			// With no stops, or when only two colours are wanted, each RGB channel gets a plain
@@ -485,7 +485,7 @@ namespace GrapeCity.Documents.Fonts
 		{
 			if (reverse)
 			{
-				BitFlags.br(ref startColor, ref endColor);
+				BitFlags.Swap(ref startColor, ref endColor);
 			}
 
 			SoftMaskLoader r;

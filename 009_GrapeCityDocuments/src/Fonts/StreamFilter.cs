@@ -159,7 +159,7 @@ namespace GrapeCity.Documents.Fonts
             return (Stream) null;
           }
           target.Seek(0L, SeekOrigin.Begin);
-          BitFlags.br<Stream>(ref source, ref target);
+          BitFlags.Swap<Stream>(ref source, ref target);
         }
         if (StreamFilter.ApplyFilter(end - 1, names, parms, source, target, (int) source.Length))
         {

@@ -495,7 +495,7 @@ namespace GrapeCity.Documents.Pdf
       // Page labels are copied only when all source pages are appended at the end of another
       // document. The existing label keys are also checked against mergeState.Minimum, which is
       // the target's page count before insertion.
-      if (!sameDoc && sourceDoc.PageLabelingRanges.Count > 0 && (pagesRange.Type == GrapeCity.Documents.Common.OutputRangeType.All && appendAtEnd && CollectionUtil.a<int>((IEnumerable<int>) this.PageLabelingRanges.Keys, new Func<int, bool>(mergeState.IsAtLeast)) < 0))
+      if (!sameDoc && sourceDoc.PageLabelingRanges.Count > 0 && (pagesRange.Type == GrapeCity.Documents.Common.OutputRangeType.All && appendAtEnd && CollectionUtil.IndexOfFirst<int>((IEnumerable<int>) this.PageLabelingRanges.Keys, new Func<int, bool>(mergeState.IsAtLeast)) < 0))
       {
         foreach (KeyValuePair<int, PageLabelingRange> pageLabelingRange in sourceDoc.PageLabelingRanges)
         {

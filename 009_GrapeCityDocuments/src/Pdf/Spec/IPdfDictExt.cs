@@ -36,7 +36,7 @@ namespace GrapeCity.Documents.Pdf.Spec
         }
 
         /// <summary>The object, followed through references, as T; null when it is of another type.</summary>
-        public static T o<T>(this IPdfObject obj) where T : class => Resolve(obj) as T;
+        public static T ResolveAs<T>(this IPdfObject obj) where T : class => Resolve(obj) as T;
 
         /// <summary>
         /// The object a reference points to: the wrapper the document keeps for it when one was

@@ -47,7 +47,7 @@ namespace GrapeCity.Documents.Pdf.Wrappers
             var items = value is IPdfArray array ? array.Array : (IList<IPdfObject>)new[] { value };
             foreach (var item in items)
             {
-                var typed = item.o<TObj>();
+                var typed = item.ResolveAs<TObj>();
                 var wrapper = typed == null ? null : create(doc, typed);
                 if (wrapper == null && !keepNulls)
                     continue;
