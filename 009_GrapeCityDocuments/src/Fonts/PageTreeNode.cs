@@ -565,9 +565,9 @@ namespace GrapeCity.Documents.Fonts
             RebuildLoadedTree();
         }
 
-        internal override void ResetContentChanged(EldeRaDocument g)
+        internal override void ResetContentChanged(EldeRaDocument doc)
         {
-            base.ResetContentChanged(g);
+            base.ResetContentChanged(doc);
             m_Pages.IsDirty = false;
         }
     }

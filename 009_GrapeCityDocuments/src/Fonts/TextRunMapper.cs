@@ -603,11 +603,11 @@ namespace GrapeCity.Documents.Fonts {
 			dfrag.Position.Inc();
 		}
 
-		private void SplitMarkedRuns(OperatorList c)
+		private void SplitMarkedRuns(OperatorList operators)
 		{
 			TextRunMapper.ShowTextProcessor processor = new TextRunMapper.ShowTextProcessor();
 			processor.Owner = this;
-			processor.Operators = c;
+			processor.Operators = operators;
 			this.ForEachEntry(new Action<TextFragment, FragmentEntry>(processor.ProcessEntry), null);
 		}
 
@@ -1445,18 +1445,18 @@ namespace GrapeCity.Documents.Fonts {
 			return state;
 		}
 
-		private void InsertSetColor(OperatorList c, int pos, ref int opCount, ColorSpace2.PatternPaint color, bool stroking, PageResources fontManager)
+		private void InsertSetColor(OperatorList operators, int pos, ref int opCount, ColorSpace2.PatternPaint color, bool stroking, PageResources fontManager)
 		{
 			CmykColorSpace2.CmykPaint cmyk = color as CmykColorSpace2.CmykPaint;
 			if (cmyk != null)
 			{
 				if (stroking)
 				{
-					c.Insert(pos, new SetColorCMYKStroking(cmyk));
+					operators.Insert(pos, new SetColorCMYKStroking(cmyk));
 				}
 				else
 				{
-					c.Insert(pos, new SetColorCMYKNonStroking(cmyk));
+					operators.Insert(pos, new SetColorCMYKNonStroking(cmyk));
 				}
 				opCount++;
 				return;
@@ -1466,11 +1466,11 @@ namespace GrapeCity.Documents.Fonts {
 			{
 				if (stroking)
 				{
-					c.Insert(pos, new SetColorGrayStroking(gray));
+					operators.Insert(pos, new SetColorGrayStroking(gray));
 				}
 				else
 				{
-					c.Insert(pos, new SetColorGrayNonStroking(gray));
+					operators.Insert(pos, new SetColorGrayNonStroking(gray));
 				}
 				opCount++;
 				return;
@@ -1480,11 +1480,11 @@ namespace GrapeCity.Documents.Fonts {
 			{
 				if (stroking)
 				{
-					c.Insert(pos, new SetColorRGBStroking(rgb));
+					operators.Insert(pos, new SetColorRGBStroking(rgb));
 				}
 				else
 				{
-					c.Insert(pos, new SetColorRGBNonStroking(rgb));
+					operators.Insert(pos, new SetColorRGBNonStroking(rgb));
 				}
 				opCount++;
 				return;
@@ -1494,15 +1494,15 @@ namespace GrapeCity.Documents.Fonts {
 			{
 				if (stroking)
 				{
-					c.Insert(pos, new SetColor2Stroking(shading));
+					operators.Insert(pos, new SetColor2Stroking(shading));
 					// Both operators are inserted at the same index, so the colour-space operator
 					// ends up before the colour operator that depends on it.
-					c.Insert(pos, new SetColorSpaceStroking(PdfName.Std.Pattern, ColorSpace2.PatternSpace));
+					operators.Insert(pos, new SetColorSpaceStroking(PdfName.Std.Pattern, ColorSpace2.PatternSpace));
 				}
 				else
 				{
-					c.Insert(pos, new SetColor2NonStroking(shading));
-					c.Insert(pos, new SetColorSpaceNonStroking(PdfName.Std.Pattern, ColorSpace2.PatternSpace));
+					operators.Insert(pos, new SetColor2NonStroking(shading));
+					operators.Insert(pos, new SetColorSpaceNonStroking(PdfName.Std.Pattern, ColorSpace2.PatternSpace));
 				}
 				opCount += 2;
 				return;
@@ -1511,13 +1511,13 @@ namespace GrapeCity.Documents.Fonts {
 			PdfName pdfName = fontManager.GetColorSpaceName(color.Space);
 			if (stroking)
 			{
-				c.Insert(pos, new SetColor2Stroking(color));
-				c.Insert(pos, new SetColorSpaceStroking(pdfName, color.Space));
+				operators.Insert(pos, new SetColor2Stroking(color));
+				operators.Insert(pos, new SetColorSpaceStroking(pdfName, color.Space));
 			}
 			else
 			{
-				c.Insert(pos, new SetColor2NonStroking(color));
-				c.Insert(pos, new SetColorSpaceNonStroking(pdfName, color.Space));
+				operators.Insert(pos, new SetColor2NonStroking(color));
+				operators.Insert(pos, new SetColorSpaceNonStroking(pdfName, color.Space));
 			}
 			opCount += 2;
 		}

@@ -37,9 +37,9 @@ namespace GrapeCity.Documents.Pdf.Security
     {
         readonly DocumentCatalog _Doc;
 
-        internal DocumentSecurityStore(DocumentCatalog a) : base(new PdfDict())
+        internal DocumentSecurityStore(DocumentCatalog catalog) : base(new PdfDict())
         {
-            _Doc = a;
+            _Doc = catalog;
         }
 
         internal void Load(PdfCrossRefParser parser, IPdfDict dict)

@@ -166,11 +166,11 @@ namespace GrapeCity.Documents.Pdf.Text
             public float Vx;
             public float Vy;
 
-            public GlyphWidthInfo(float a, float b, float c)
+            public GlyphWidthInfo(float w1y, float vx, float vy)
             {
-                this.W1y = a;
-                this.Vx = b;
-                this.Vy = c;
+                this.W1y = w1y;
+                this.Vx = vx;
+                this.Vy = vy;
             }
         }
 
