@@ -31,18 +31,18 @@ namespace GrapeCity.Documents.Fonts
       if (!(this.dict.Get<IPdfArray>(PdfName.Std.Differences, true) is IPdfArray differences))
       {
         differences = (IPdfArray) new PdfArray();
-        this.dict.Set(PdfName.Std.Differences, (IPdfObject) differences);
+        this.dict.Set(PdfName.Std.Differences, differences);
       }
       // Each call appends its own code and name pair, so runs are not merged.
-      differences.Add((IPdfObject) new PdfNumber((int) code));
-      differences.Add((IPdfObject) PdfName.GetOrCreate(glyphName));
+      differences.Add(new PdfNumber((int) code));
+      differences.Add(PdfName.GetOrCreate(glyphName));
     }
 
     internal void SetTable(GlyphEncodingTable table) => this.table = table;
 
     public override IPdfObject PdfObject
     {
-      get => (IPdfObject) this.dict;
+      get => this.dict;
       internal set => this.dict = (IPdfDict) value;
     }
 

@@ -41,7 +41,7 @@ namespace GrapeCity.Documents.Pdf
           this.documentInfo = (DocumentInfo) null;
         // The page tree read by the parser is put back into the catalog before the catalog is
         // loaded.
-        IPdfDictExt.Set(catDict, PdfName.Std.Pages, (IPdfObject) pageTree);
+        IPdfDictExt.Set(catDict, PdfName.Std.Pages, pageTree);
         this.Catalog.Load(catDict);
         this.SaveCount = this.objectPool.MaxNumber;
         // The loaded file's startxref offset is kept for later writes that chain to it.
@@ -238,7 +238,7 @@ namespace GrapeCity.Documents.Pdf
       foreach (Field srcField in (Collection<Field>) srcFields)
       {
         if (!allCopiedFields.Contains(srcField))
-          EldeRaDocument.MapMergedObject((IPdfObject) srcField, data);
+          EldeRaDocument.MapMergedObject(srcField, data);
         EldeRaDocument.MapUnmatchedFields(srcField.Children, allCopiedFields, data);
       }
     }
@@ -288,7 +288,7 @@ namespace GrapeCity.Documents.Pdf
           foreach (Page page in (Collection<Page>) sourceDoc.Pages)
           {
             if (!srcPages.Contains(page))
-              EldeRaDocument.MapMergedObject((IPdfObject) page, data);
+              EldeRaDocument.MapMergedObject(page, data);
           }
         }
       }
@@ -307,7 +307,7 @@ namespace GrapeCity.Documents.Pdf
         foreach (AnnotationBase annotation in page.Annotations)
         {
           if (!annotationBaseSet.Contains(annotation))
-            EldeRaDocument.MapMergedObject((IPdfObject) annotation, data);
+            EldeRaDocument.MapMergedObject(annotation, data);
         }
       }
       HashSet<Field> destFields = new HashSet<Field>();
@@ -324,14 +324,14 @@ namespace GrapeCity.Documents.Pdf
         if (optionalContent.HasGroups)
         {
           foreach (OptionalContentGroup group in optionalContent.Groups)
-            EldeRaDocument.MapMergedObject((IPdfObject) group, data);
+            EldeRaDocument.MapMergedObject(group, data);
         }
         if (optionalContent.HasDefaultConfig)
-          EldeRaDocument.MapMergedObject((IPdfObject) optionalContent.DefaultConfig, data);
+          EldeRaDocument.MapMergedObject(optionalContent.DefaultConfig, data);
         if (optionalContent.HasConfigs)
         {
           foreach (OptionalContentConfiguration config in optionalContent.Configs)
-            EldeRaDocument.MapMergedObject((IPdfObject) config, data);
+            EldeRaDocument.MapMergedObject(config, data);
         }
       }
       // Extra page cloning is only needed when a strict subset of another document's pages is
