@@ -237,12 +237,12 @@ namespace GrapeCity.Documents.Pdf
 			{
 			}
 
-			protected override void ApplyDashPattern(PdfArray Rect)
+			protected override void ApplyDashPattern(PdfArray textArray)
 			{
 				// Nothing is done for a text array when there is no font to lay it out.
 				if (u.bl == null)
 					return;
-				u.bl.Layout(this, Rect, true);
+				u.bl.Layout(this, textArray, true);
 			}
 
 			public static void Process(ContentSource Source, PageResources Resources)
