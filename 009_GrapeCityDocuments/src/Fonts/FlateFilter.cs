@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Fonts
     {
       if (length <= 0)
         return true;
-      using (LengthLimitedStream limited = LengthLimitedStream.a(input, length))
+      using (LengthLimitedStream limited = LengthLimitedStream.Create(input, length))
       {
         if (limited == null)
           return false;
@@ -46,7 +46,7 @@ namespace GrapeCity.Documents.Fonts
       }
       catch (Exception ex)
       {
-        EldeRaDocument.ParserLog?.AddItem((ILogEntry) new LogEntryException(LogEntrySeverity.Warning, Strings.bo, ex));
+        EldeRaDocument.ParserLog?.AddItem(new LogEntryException(LogEntrySeverity.Warning, Strings.bo, ex));
       }
       return false;
     }

@@ -47,7 +47,7 @@ namespace GrapeCity.Documents.Fonts
 		}
 
 		private ShadingBase shading;
-		private bool v_;
+		private bool m_ShadingRead;
 
 		private ShadingBase ReadShading(EldeRaDocument doc)
 		{
@@ -82,9 +82,9 @@ namespace GrapeCity.Documents.Fonts
 		/// </summary>
 		public ShadingBase GetShading(EldeRaDocument doc)
 		{
-			if (!v_)
+			if (!m_ShadingRead)
 			{
-				v_ = true;
+				m_ShadingRead = true;
 				shading = ReadShading(doc);
 			}
 			return shading;
@@ -174,7 +174,7 @@ namespace GrapeCity.Documents.Fonts
 			// Reversing the direction also swaps which end is extended.
 			if (reverse)
 			{
-				BitFlags.br(ref extendStart, ref extendEnd);
+				BitFlags.Swap(ref extendStart, ref extendEnd);
 			}
 
 			// Extend is written only when an end is extended, since a missing entry is read as
@@ -183,8 +183,8 @@ namespace GrapeCity.Documents.Fonts
 			{
 				r.Set(PdfName.Std.Extend, new PdfArray(new IPdfObject[]
 				{
-					PdfBool.b(extendStart),
-					PdfBool.b(extendEnd),
+					PdfBool.FromValue(extendStart),
+					PdfBool.FromValue(extendEnd),
 				}));
 			}
 			return r;
@@ -213,15 +213,15 @@ namespace GrapeCity.Documents.Fonts
 
 			if (reverse)
 			{
-				BitFlags.br(ref extendStart, ref extendEnd);
+				BitFlags.Swap(ref extendStart, ref extendEnd);
 			}
 
 			if (extendStart || extendEnd)
 			{
 				r.Set(PdfName.Std.Extend, new PdfArray(new IPdfObject[]
 				{
-					PdfBool.b(extendStart),
-					PdfBool.b(extendEnd),
+					PdfBool.FromValue(extendStart),
+					PdfBool.FromValue(extendEnd),
 				}));
 			}
 			return r;
@@ -307,7 +307,7 @@ namespace GrapeCity.Documents.Fonts
 
 			if (reverse)
 			{
-				BitFlags.br(ref startColor, ref endColor);
+				BitFlags.Swap(ref startColor, ref endColor);
 			}
 
 			// With no stops, or when only two colours are wanted, each RGB channel gets a plain
@@ -485,7 +485,7 @@ namespace GrapeCity.Documents.Fonts
 		{
 			if (reverse)
 			{
-				BitFlags.br(ref startColor, ref endColor);
+				BitFlags.Swap(ref startColor, ref endColor);
 			}
 
 			SoftMaskLoader r;
@@ -697,7 +697,7 @@ namespace GrapeCity.Documents.Fonts
 			}
 
 			FunctionLoader loaded;
-			if ((loaded = FunctionLoader.b(doc, m_PdfObject, PdfName.Std.Function, true)) == null
+			if ((loaded = FunctionLoader.Read(doc, m_PdfObject, PdfName.Std.Function, true)) == null
 				|| loaded.FirstOrDefault(t => t.InputCount() != 1) != null)
 			{
 				EldeRaDocument.ParserLog?.AddItem(new LogEntryInvalidObjectContent(this, "Invalid Functions."));

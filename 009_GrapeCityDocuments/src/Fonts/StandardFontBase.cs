@@ -44,7 +44,7 @@ namespace GrapeCity.Documents.Fonts
       this.type1Font.BaseFont = fontInfo.BaseFont;
       this.type1Font.Descriptor = descriptor;
       this.type1Font.ToUnicodeMap = new CMapEncoding.DictCMap((CMapTable) this.cmapTable);
-      this.type1Font.c = this.encoding;
+      this.type1Font.FontEncoding = this.encoding;
     }
 
     public override GlyphEntry AddGlyph(ushort glyphId, string text, bool vertical)
@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Fonts
       // A glyph with no code in this font's encoding table cannot be shown with one-byte codes, so
       // the call throws.
       if (!this.GetEncodingTable().CodeByName.TryGetValue(glyphName, out code))
-        throw new Exception(string.Format(GrapeCity.Documents.Pdf.Localization.Strings.i, (object) base.MachineFont.FontFamilyName));
+        throw new Exception(string.Format(GrapeCity.Documents.Pdf.Localization.Strings.i, base.MachineFont.FontFamilyName));
       // Only codes still undefined get a Differences entry, so a code used again adds no
       // duplicate.
       if (this.encoding.GetEncodingTable().GlyphNames[(int) code] == ".notdef")

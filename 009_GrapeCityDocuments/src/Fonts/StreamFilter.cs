@@ -21,10 +21,10 @@ namespace GrapeCity.Documents.Fonts
       StreamFilter.filters.Add(PdfName.Std.Fl, (StreamFilter) FlateFilter.Instance);
       StreamFilter.filters.Add(PdfName.Std.RunLengthDecode, (StreamFilter) RunLengthFilter.Instance);
       StreamFilter.filters.Add(PdfName.Std.RL, (StreamFilter) RunLengthFilter.Instance);
-      StreamFilter.filters.Add(PdfName.Std.ASCII85Decode, (StreamFilter) Ascii85Filter.a);
-      StreamFilter.filters.Add(PdfName.Std.A85, (StreamFilter) Ascii85Filter.a);
-      StreamFilter.filters.Add(PdfName.Std.ASCIIHexDecode, (StreamFilter) AsciiHexFilter.a);
-      StreamFilter.filters.Add(PdfName.Std.AHx, (StreamFilter) AsciiHexFilter.a);
+      StreamFilter.filters.Add(PdfName.Std.ASCII85Decode, (StreamFilter) Ascii85Filter.Instance);
+      StreamFilter.filters.Add(PdfName.Std.A85, (StreamFilter) Ascii85Filter.Instance);
+      StreamFilter.filters.Add(PdfName.Std.ASCIIHexDecode, (StreamFilter) AsciiHexFilter.Instance);
+      StreamFilter.filters.Add(PdfName.Std.AHx, (StreamFilter) AsciiHexFilter.Instance);
       StreamFilter.filters.Add(PdfName.Std.LZWDecode, (StreamFilter) LzwFilter.Instance);
       StreamFilter.filters.Add(PdfName.Std.LZW, (StreamFilter) LzwFilter.Instance);
       StreamFilter.filters.Add(PdfName.Std.DCT, (StreamFilter) RawCopyFilter.Instance);
@@ -41,10 +41,10 @@ namespace GrapeCity.Documents.Fonts
       StreamFilter.ImageFilterAliases.Add(PdfName.Std.CCF, PdfName.Std.CCITTFaxDecode);
       StreamFilter.losslessFilters.Add(PdfName.Std.RunLengthDecode, (StreamFilter) RunLengthFilter.Instance);
       StreamFilter.losslessFilters.Add(PdfName.Std.RL, (StreamFilter) RunLengthFilter.Instance);
-      StreamFilter.losslessFilters.Add(PdfName.Std.ASCII85Decode, (StreamFilter) Ascii85Filter.a);
-      StreamFilter.losslessFilters.Add(PdfName.Std.A85, (StreamFilter) Ascii85Filter.a);
-      StreamFilter.losslessFilters.Add(PdfName.Std.ASCIIHexDecode, (StreamFilter) AsciiHexFilter.a);
-      StreamFilter.losslessFilters.Add(PdfName.Std.AHx, (StreamFilter) AsciiHexFilter.a);
+      StreamFilter.losslessFilters.Add(PdfName.Std.ASCII85Decode, (StreamFilter) Ascii85Filter.Instance);
+      StreamFilter.losslessFilters.Add(PdfName.Std.A85, (StreamFilter) Ascii85Filter.Instance);
+      StreamFilter.losslessFilters.Add(PdfName.Std.ASCIIHexDecode, (StreamFilter) AsciiHexFilter.Instance);
+      StreamFilter.losslessFilters.Add(PdfName.Std.AHx, (StreamFilter) AsciiHexFilter.Instance);
     }
 
     protected abstract bool Decode(
@@ -66,7 +66,7 @@ namespace GrapeCity.Documents.Fonts
       StreamFilter filter;
       if (!StreamFilter.filters.TryGetValue(key, out filter))
       {
-        EldeRaDocument.ParserLog?.AddItem((ILogEntry) new LogEntryParser(LogEntrySeverity.Error, string.Format(Strings.bh, (object) key)));
+        EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, string.Format(Strings.bh, key)));
         return false;
       }
       return filter.Decode(input, output, length, filterParms);
@@ -116,7 +116,7 @@ namespace GrapeCity.Documents.Fonts
       {
         if (StreamFilter.IsImageFilter(names[i]))
         {
-          EldeRaDocument.ParserLog?.AddItem((ILogEntry) new LogEntryParser(LogEntrySeverity.Error, string.Format(Strings.bk, (object) names[i])));
+          EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, string.Format(Strings.bk, names[i])));
           return (Stream) null;
         }
       }
@@ -159,7 +159,7 @@ namespace GrapeCity.Documents.Fonts
             return (Stream) null;
           }
           target.Seek(0L, SeekOrigin.Begin);
-          BitFlags.br<Stream>(ref source, ref target);
+          BitFlags.Swap<Stream>(ref source, ref target);
         }
         if (StreamFilter.ApplyFilter(end - 1, names, parms, source, target, (int) source.Length))
         {

@@ -36,7 +36,7 @@ namespace GrapeCity.Documents.Pdf.Spec
         }
 
         /// <summary>The object, followed through references, as T; null when it is of another type.</summary>
-        public static T o<T>(this IPdfObject obj) where T : class => Resolve(obj) as T;
+        public static T ResolveAs<T>(this IPdfObject obj) where T : class => Resolve(obj) as T;
 
         /// <summary>
         /// The object a reference points to: the wrapper the document keeps for it when one was
@@ -247,7 +247,7 @@ namespace GrapeCity.Documents.Pdf.Spec
         /// <summary>Sets a flag; the default value is not written.</summary>
         public static void SetBool(this IPdfDict dict, PdfName key, bool value, bool defValue)
         {
-            Set(dict, key, value == defValue ? null : PdfBool.b(value));
+            Set(dict, key, value == defValue ? null : PdfBool.FromValue(value));
         }
 
         public static void SetInt(this IPdfDict dict, PdfName key, int value, int defValue)

@@ -237,12 +237,12 @@ namespace GrapeCity.Documents.Pdf
 			{
 			}
 
-			protected override void ApplyDashPattern(PdfArray Rect)
+			protected override void ApplyDashPattern(PdfArray textArray)
 			{
 				// Nothing is done for a text array when there is no font to lay it out.
 				if (u.bl == null)
 					return;
-				u.bl.Layout(this, Rect, true);
+				u.bl.Layout(this, textArray, true);
 			}
 
 			public static void Process(ContentSource Source, PageResources Resources)
@@ -422,7 +422,7 @@ namespace GrapeCity.Documents.Pdf
 					{
 						// Computes the appearance transform and resources for this annotation
 						// before the stream is parsed with them.
-						PageContext.Page.ae(Annotation, f, PageContext.Transform, out var transform, out var resources);
+						PageContext.Page.GetAppearanceTransform(Annotation, f, PageContext.Transform, out var transform, out var resources);
 						var entry = new FormEntry(f);
 						entry.operators = OperatorList.b(new ContentStream2(PageContext.Pruner.Document, s2, true, resources), transform, resources, RenderOptions.b, null, false);
 						// Registers images used by this appearance so they are not pruned; the
@@ -525,7 +525,7 @@ namespace GrapeCity.Documents.Pdf
 
 				foreach (ExtGStateResource gstate in scan.Patterns.Values)
 				{
-					if (!Owner.ProcessPageContent(MergeData, gstate.i, new Action<Func<Stream, bool>>(gstate.c)))
+					if (!Owner.ProcessPageContent(MergeData, gstate.ContentResources, new Action<Func<Stream, bool>>(gstate.ReadContent)))
 					{
 						Succeeded = false;
 						return false;
@@ -537,7 +537,7 @@ namespace GrapeCity.Documents.Pdf
 					var type3 = font as FontType3;
 					if (type3 != null)
 					{
-						if (!Owner.ProcessPageContent(MergeData, type3.d, new Action<Func<Stream, bool>>(type3.a)))
+						if (!Owner.ProcessPageContent(MergeData, type3.d, new Action<Func<Stream, bool>>(type3.VisitGlyphStreams)))
 						{
 							Succeeded = false;
 							return false;

@@ -36,12 +36,12 @@ namespace GrapeCity.Documents.Pdf
         this.incrementalState.ReadDocumentStructure(decryptionOptions, out catDict, out infoDict, out pageTree, out this.IsLinearizedSave, out string headerVersion);
         this.Catalog.HeaderVersion = headerVersion == null ? null : PdfName.GetOrCreate(headerVersion);
         if (infoDict != null)
-          this.documentInfo = PdfObjectHelper.GetDirectObject<DocumentInfo, IPdfDict>(this, infoDict, (Action<DocumentInfo>) null, new Func<EldeRaDocument, IPdfDict, DocumentInfo>(DocumentInfo.a));
+          this.documentInfo = PdfObjectHelper.GetDirectObject<DocumentInfo, IPdfDict>(this, infoDict, (Action<DocumentInfo>) null, new Func<EldeRaDocument, IPdfDict, DocumentInfo>(DocumentInfo.Create));
         else
           this.documentInfo = (DocumentInfo) null;
         // The page tree read by the parser is put back into the catalog before the catalog is
         // loaded.
-        IPdfDictExt.Set(catDict, PdfName.Std.Pages, (IPdfObject) pageTree);
+        IPdfDictExt.Set(catDict, PdfName.Std.Pages, pageTree);
         this.Catalog.Load(catDict);
         this.SaveCount = this.objectPool.MaxNumber;
         // The loaded file's startxref offset is kept for later writes that chain to it.
@@ -64,7 +64,7 @@ namespace GrapeCity.Documents.Pdf
       {
         // Non-PDF exceptions are wrapped so callers only ever see PdfException from Load. The
         // original exception is kept as InnerException.
-        PdfException pdfException = new PdfException(string.Format(GrapeCity.Documents.Pdf.Localization.Strings.cu, (object) innerException.Message), innerException);
+        PdfException pdfException = new PdfException(string.Format(GrapeCity.Documents.Pdf.Localization.Strings.cu, innerException.Message), innerException);
         if (EldeRaDocument.ParserLog != null)
         {
           EldeRaDocument.ParserLog.AddItem(new LogEntryException((Exception) pdfException));
@@ -152,7 +152,7 @@ namespace GrapeCity.Documents.Pdf
         if (resources != null)
         {
           data.mergeTarget = resources;
-          if (!this.ProcessPageContent(data, resources, new Action<Func<Stream, bool>>(page.g)))
+          if (!this.ProcessPageContent(data, resources, new Action<Func<Stream, bool>>(page.VisitContentStreams)))
             return false;
         }
       }
@@ -238,7 +238,7 @@ namespace GrapeCity.Documents.Pdf
       foreach (Field srcField in (Collection<Field>) srcFields)
       {
         if (!allCopiedFields.Contains(srcField))
-          EldeRaDocument.MapMergedObject((IPdfObject) srcField, data);
+          EldeRaDocument.MapMergedObject(srcField, data);
         EldeRaDocument.MapUnmatchedFields(srcField.Children, allCopiedFields, data);
       }
     }
@@ -288,7 +288,7 @@ namespace GrapeCity.Documents.Pdf
           foreach (Page page in (Collection<Page>) sourceDoc.Pages)
           {
             if (!srcPages.Contains(page))
-              EldeRaDocument.MapMergedObject((IPdfObject) page, data);
+              EldeRaDocument.MapMergedObject(page, data);
           }
         }
       }
@@ -307,7 +307,7 @@ namespace GrapeCity.Documents.Pdf
         foreach (AnnotationBase annotation in page.Annotations)
         {
           if (!annotationBaseSet.Contains(annotation))
-            EldeRaDocument.MapMergedObject((IPdfObject) annotation, data);
+            EldeRaDocument.MapMergedObject(annotation, data);
         }
       }
       HashSet<Field> destFields = new HashSet<Field>();
@@ -324,14 +324,14 @@ namespace GrapeCity.Documents.Pdf
         if (optionalContent.HasGroups)
         {
           foreach (OptionalContentGroup group in optionalContent.Groups)
-            EldeRaDocument.MapMergedObject((IPdfObject) group, data);
+            EldeRaDocument.MapMergedObject(group, data);
         }
         if (optionalContent.HasDefaultConfig)
-          EldeRaDocument.MapMergedObject((IPdfObject) optionalContent.DefaultConfig, data);
+          EldeRaDocument.MapMergedObject(optionalContent.DefaultConfig, data);
         if (optionalContent.HasConfigs)
         {
           foreach (OptionalContentConfiguration config in optionalContent.Configs)
-            EldeRaDocument.MapMergedObject((IPdfObject) config, data);
+            EldeRaDocument.MapMergedObject(config, data);
         }
       }
       // Extra page cloning is only needed when a strict subset of another document's pages is
@@ -476,7 +476,7 @@ namespace GrapeCity.Documents.Pdf
           {
             // New structure items are registered in the target ID tree before they join the item
             // list.
-            idTree.e(newItem);
+            idTree.AddIds(newItem);
             destinationStructTreeItems.Add(newItem);
           }
         }
@@ -495,7 +495,7 @@ namespace GrapeCity.Documents.Pdf
       // Page labels are copied only when all source pages are appended at the end of another
       // document. The existing label keys are also checked against mergeState.Minimum, which is
       // the target's page count before insertion.
-      if (!sameDoc && sourceDoc.PageLabelingRanges.Count > 0 && (pagesRange.Type == GrapeCity.Documents.Common.OutputRangeType.All && appendAtEnd && CollectionUtil.a<int>((IEnumerable<int>) this.PageLabelingRanges.Keys, new Func<int, bool>(mergeState.IsAtLeast)) < 0))
+      if (!sameDoc && sourceDoc.PageLabelingRanges.Count > 0 && (pagesRange.Type == GrapeCity.Documents.Common.OutputRangeType.All && appendAtEnd && CollectionUtil.IndexOfFirst<int>((IEnumerable<int>) this.PageLabelingRanges.Keys, new Func<int, bool>(mergeState.IsAtLeast)) < 0))
       {
         foreach (KeyValuePair<int, PageLabelingRange> pageLabelingRange in sourceDoc.PageLabelingRanges)
         {
@@ -622,7 +622,7 @@ namespace GrapeCity.Documents.Pdf
       {
         // Grouping compares only against a group's first entry, so each group is keyed by the
         // image that created it.
-        if (im.hx(group.entries[0].Image))
+        if (im.SameSamples(group.entries[0].Image))
           return group;
       }
       return (EldeRaDocument.ImageDuplicateGroup) null;
@@ -664,12 +664,12 @@ namespace GrapeCity.Documents.Pdf
         return;
       foreach (Page page in (Collection<Page>) this.Pages)
       {
-        if (!page.f(new Func<ActionBase, Action<ActionBase>, bool>(rewriter.Visit)))
+        if (!page.VisitActions(new Func<ActionBase, Action<ActionBase>, bool>(rewriter.Visit)))
           return;
       }
       foreach (Field field in (Collection<Field>) this.AcroForm.Fields)
       {
-        if (!field.ip(new Func<ActionBase, Action<ActionBase>, bool>(rewriter.Visit)))
+        if (!field.VisitActions(new Func<ActionBase, Action<ActionBase>, bool>(rewriter.Visit)))
           break;
       }
     }
@@ -705,7 +705,7 @@ namespace GrapeCity.Documents.Pdf
           if (!contentStreamSet.Contains(contentStream))
           {
             contentStreamSet.Add(contentStream);
-            snapshot.stats.PagesSize += this.GetStreamLength((object) contentStream.PdfObject);
+            snapshot.stats.PagesSize += this.GetStreamLength(contentStream.PdfObject);
           }
         }
         PageResources resources = page.InternalResources;
