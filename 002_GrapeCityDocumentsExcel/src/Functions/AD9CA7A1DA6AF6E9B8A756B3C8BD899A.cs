@@ -776,7 +776,7 @@ namespace GrapeCity.Documents.Excel.Functions
 							result2 = VarianceFunction.ComputeSampleVariance(ref calcError, array);
 							break;
 						case 11:
-							result2 = MathHelper.b(ref calcError, array, true, true);
+							result2 = MathHelper.ComputeVarP(ref calcError, array, true, true);
 							break;
 						case 12:
 							result2 = MedianFunction.ComputeMedian(ref calcError, array);
@@ -1895,9 +1895,9 @@ namespace GrapeCity.Documents.Excel.Functions
 				{
 					// x is scaled to [0,1]. Example: x=2, A=1, B=3 gives 0.5.
 					double num4 = (x - a2) / (num3 - a2);
-					double num5 = MathHelper.at(num + num2);
-					double num6 = MathHelper.at(num);
-					double num7 = MathHelper.at(num2);
+					double num5 = MathHelper.GammaLn(num + num2);
+					double num6 = MathHelper.GammaLn(num);
+					double num7 = MathHelper.GammaLn(num2);
 					double num8 = Math.Log(num4);
 					double num9 = Math.Log(1.0 - num4);
 					// This is the front factor x^a (1-x)^b / B(a,b), computed in log space so
@@ -1910,11 +1910,11 @@ namespace GrapeCity.Documents.Excel.Functions
 					bool flag6 = num4 < (num + 1.0) / (num + num2 + 2.0);
 					if (flag6)
 					{
-						num11 = num10 * MathHelper.au(num, num2, num4) / num;
+						num11 = num10 * MathHelper.BetaContinuedFraction(num, num2, num4) / num;
 					}
 					else
 					{
-						num11 = 1.0 - num10 * MathHelper.au(num2, num, 1.0 - num4) / num2;
+						num11 = 1.0 - num10 * MathHelper.BetaContinuedFraction(num2, num, 1.0 - num4) / num2;
 					}
 					result2 = num11;
 				}

@@ -34,12 +34,12 @@ namespace GrapeCity.Documents.Excel.Functions
             var e = a.Error;
             // The error is passed by reference through a local and copied back, because a property
             // cannot be passed as ref.
-            var yf = BondMath.aq(ref e, OleDateConverter.ToDateTimeRounded(issue), OleDateConverter.ToDateTimeRounded(maturity), NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
+            var yf = BondMath.YearFrac(ref e, OleDateConverter.ToDateTimeRounded(issue), OleDateConverter.ToDateTimeRounded(maturity), NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
             a.Error = e;
             if (a.Error != 0)
                 return 0;
 
-            var d = FinanceMath.i(OleDateConverter.ToDateTimeRounded(issue), NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
+            var d = FinanceMath.DaysInYear(OleDateConverter.ToDateTimeRounded(issue), NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
             if (yf < 0 || d <= 0)
             {
                 a.Error = CalcError.Num;

@@ -27,12 +27,12 @@ namespace GrapeCity.Documents.Excel.Functions
             }
 
             var e = a.Error;
-            var yf = BondMath.aq(ref e, OleDateConverter.ToDateTimeRounded(issue), OleDateConverter.ToDateTimeRounded(settlement), NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
+            var yf = BondMath.YearFrac(ref e, OleDateConverter.ToDateTimeRounded(issue), OleDateConverter.ToDateTimeRounded(settlement), NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
             a.Error = e;
             if (a.Error != 0)
                 return 0;
 
-            var d = FinanceMath.i(OleDateConverter.ToDateTimeRounded(issue), NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
+            var d = FinanceMath.DaysInYear(OleDateConverter.ToDateTimeRounded(issue), NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
             // A negative year fraction or a non-positive day-count denominator gives #NUM! rather
             // than a negative or infinite amount.
             if (yf < 0 || d <= 0)

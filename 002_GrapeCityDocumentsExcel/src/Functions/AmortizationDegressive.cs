@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Excel.Functions
             var e = a.Error;
             // Period and basis are truncated to integers here; a non-integer value may set #NUM!
             // on the state through the converter.
-            var r = BondMath.ap(ref e, cost, dateP, firstPer, salv, NumberConverter.ToIntOrSetError(per, a, CalcError.Num), rate, NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
+            var r = BondMath.AmortizeDegressive(ref e, cost, dateP, firstPer, salv, NumberConverter.ToIntOrSetError(per, a, CalcError.Num), rate, NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
             a.Error = e;
             return r;
         }

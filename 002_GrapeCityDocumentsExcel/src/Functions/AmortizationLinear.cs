@@ -39,7 +39,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 return 0;
             }
             var e = a.Error;
-            var r = BondMath.ao(ref e, cost, dateP, firstPer, salv, NumberConverter.ToIntOrSetError(per, a, CalcError.Num), rate, NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
+            var r = BondMath.AmortizeLinear(ref e, cost, dateP, firstPer, salv, NumberConverter.ToIntOrSetError(per, a, CalcError.Num), rate, NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
             a.Error = e;
             return r;
         }

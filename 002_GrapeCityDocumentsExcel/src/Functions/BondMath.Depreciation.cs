@@ -3,8 +3,8 @@ using System;
 namespace GrapeCity.Documents.Excel.Functions
 {
     /// <summary>
-    /// The variable declining balance (VDB) of the financial functions under the letter its file
-    /// calls (s).
+    /// The variable declining balance (VDB) of the financial functions
+    /// (VariableDecliningBalance).
     /// </summary>
     internal static partial class BondMath
     {
@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// where straight-line depreciation of what is left over the remaining life is more, that is
         /// taken instead. A result that is no number is #NUM!.
         /// </summary>
-        public static double s(double cost, double salvage, double life, double start, double end, double factor, bool noSwitch, ICalcState state)
+        public static double VariableDecliningBalance(double cost, double salvage, double life, double start, double end, double factor, bool noSwitch, ICalcState state)
         {
             double wholeStart = Math.Floor(start);
             double wholeEnd = Math.Ceiling(end);

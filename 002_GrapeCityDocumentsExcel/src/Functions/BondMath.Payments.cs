@@ -3,12 +3,13 @@ using System;
 namespace GrapeCity.Documents.Excel.Functions
 {
     /// <summary>
-    /// The loan, depreciation and held-to-maturity rules of the financial functions, under the short
-    /// names their files call: am the principal and an the interest paid between two periods of a
-    /// loan (CUMPRINC, CUMIPMT), ao the linear and ap the degressive French depreciation of a period
-    /// (AMORLINC, AMORDEGRC), a the annual yield of a security paying interest at maturity (YIELDMAT),
-    /// y the modified duration (MDURATION), w and v the price and yield of a bond with an odd last
-    /// coupon period (ODDLPRICE, ODDLYIELD), and the euro currencies' fixed rates and precisions
+    /// The loan, depreciation and held-to-maturity rules of the financial functions: the principal
+    /// and the interest paid between two periods of a loan (CumulativePrincipalPaid,
+    /// CumulativeInterestPaid: CUMPRINC, CUMIPMT), the linear and the degressive French depreciation
+    /// of a period (AmortizeLinear, AmortizeDegressive: AMORLINC, AMORDEGRC), the annual yield of a
+    /// security paying interest at maturity (YieldAtMaturity: YIELDMAT), the modified duration
+    /// (MDuration), the price and yield of a bond with an odd last coupon period (OddLastPrice,
+    /// OddLastYield: ODDLPRICE, ODDLYIELD), and the euro currencies' fixed rates and precisions
     /// (EUROCONVERT: TryGetEuroRate, GetCurrencyPrecision).
     /// </summary>
     internal static partial class BondMath
@@ -16,11 +17,11 @@ namespace GrapeCity.Documents.Excel.Functions
         /// <summary>
         /// The principal paid from period start to period end (both counted) of a loan of pv over
         /// nper periods at rate, paid at the end (type 0) or the start (type 1) of each period; the
-        /// payments' sign, e.g. am(0.09/12, 360, 125000, 13, 24, 0) = -934.11.
+        /// payments' sign, e.g. CumulativePrincipalPaid(0.09/12, 360, 125000, 13, 24, 0) = -934.11.
         /// </summary>
-        public static double am(double rate, int nper, double pv, int start, int end, int type)
+        public static double CumulativePrincipalPaid(double rate, int nper, double pv, int start, int end, int type)
         {
-            double payment = FinanceMath.x(rate, nper, pv, 0d, type);
+            double payment = FinanceMath.Payment(rate, nper, pv, 0d, type);
             double principal = 0d;
             if (start == 1)
             {
@@ -35,12 +36,12 @@ namespace GrapeCity.Documents.Excel.Functions
         }
 
         /// <summary>
-        /// The interest paid from period start to period end (both counted), on the same terms as am,
-        /// e.g. an(0.09/12, 360, 125000, 13, 24, 0) = -11135.23.
+        /// The interest paid from period start to period end (both counted), on the same terms as
+        /// CumulativePrincipalPaid, e.g. CumulativeInterestPaid(0.09/12, 360, 125000, 13, 24, 0) = -11135.23.
         /// </summary>
-        public static double an(double rate, int nper, double pv, int start, int end, int type)
+        public static double CumulativeInterestPaid(double rate, int nper, double pv, int start, int end, int type)
         {
-            double payment = FinanceMath.x(rate, nper, pv, 0d, type);
+            double payment = FinanceMath.Payment(rate, nper, pv, 0d, type);
             double interest = 0d;
             if (start == 1)
             {
@@ -89,14 +90,14 @@ namespace GrapeCity.Documents.Excel.Functions
         /// salvage value what is left above it, and every period after it nothing. Dates are serial
         /// numbers; a negative period is #NUM!.
         /// </summary>
-        public static double ao(ref CalcError error, double cost, double purchaseDate, double firstPeriod, double salvage, int per, double rate, int basis)
+        public static double AmortizeLinear(ref CalcError error, double cost, double purchaseDate, double firstPeriod, double salvage, int per, double rate, int basis)
         {
             if (per < 0)
             {
                 error = CalcError.Num;
                 return 0d;
             }
-            double yearShare = aq(ref error, OleDateConverter.ToDateTimeRounded(purchaseDate), OleDateConverter.ToDateTimeRounded(firstPeriod), basis);
+            double yearShare = YearFrac(ref error, OleDateConverter.ToDateTimeRounded(purchaseDate), OleDateConverter.ToDateTimeRounded(firstPeriod), basis);
             double fullRate = cost * rate;
             double firstRate = yearShare * rate * cost;
             double fullPeriods = Math.Floor((cost - salvage - firstRate) / fullRate);
@@ -123,7 +124,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// the salvage value takes half of what is left, and the periods after it nothing. Dates are
         /// serial numbers; a negative period is #NUM!.
         /// </summary>
-        public static double ap(ref CalcError error, double cost, double purchaseDate, double firstPeriod, double salvage, int per, double rate, int basis)
+        public static double AmortizeDegressive(ref CalcError error, double cost, double purchaseDate, double firstPeriod, double salvage, int per, double rate, int basis)
         {
             if (per < 0)
             {
@@ -149,7 +150,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 coefficient = 2.5d;
             }
             rate *= coefficient;
-            double yearShare = aq(ref error, OleDateConverter.ToDateTimeRounded(purchaseDate), OleDateConverter.ToDateTimeRounded(firstPeriod), basis);
+            double yearShare = YearFrac(ref error, OleDateConverter.ToDateTimeRounded(purchaseDate), OleDateConverter.ToDateTimeRounded(firstPeriod), basis);
             double amount = Math.Round(yearShare * rate * cost, MidpointRounding.AwayFromZero);
             cost -= amount;
             double rest = cost - salvage;
@@ -173,7 +174,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// year from settlement to maturity. Dates are serial numbers; settlement on or after
         /// maturity, or a price that is not positive, is #NUM!.
         /// </summary>
-        public static double a(ref CalcError error, double settlement, double maturity, double issue, double rate, double price, int basis)
+        public static double YieldAtMaturity(ref CalcError error, double settlement, double maturity, double issue, double rate, double price, int basis)
         {
             if (Math.Floor(settlement) >= Math.Floor(maturity) || price <= 0d)
             {
@@ -183,20 +184,20 @@ namespace GrapeCity.Documents.Excel.Functions
             DateTime settlementDate = OleDateConverter.ToDateTimeRounded(settlement);
             DateTime maturityDate = OleDateConverter.ToDateTimeRounded(maturity);
             DateTime issueDate = OleDateConverter.ToDateTimeRounded(issue);
-            double issueToMaturity = aq(ref error, issueDate, maturityDate, basis);
-            double issueToSettlement = aq(ref error, issueDate, settlementDate, basis);
-            double settlementToMaturity = aq(ref error, settlementDate, maturityDate, basis);
+            double issueToMaturity = YearFrac(ref error, issueDate, maturityDate, basis);
+            double issueToSettlement = YearFrac(ref error, issueDate, settlementDate, basis);
+            double settlementToMaturity = YearFrac(ref error, settlementDate, maturityDate, basis);
             double yield = (1d + issueToMaturity * rate) / (price / 100d + issueToSettlement * rate) - 1d;
             return yield / settlementToMaturity;
         }
 
         /// <summary>
-        /// The modified duration (MDURATION) of a bond: its Macaulay duration (FinanceMath.v) over
+        /// The modified duration (MDURATION) of a bond: its Macaulay duration (FinanceMath.MacaulayDuration) over
         /// one plus the yield of a coupon period.
         /// </summary>
-        public static double y(double settlement, double maturity, double couponRate, double ytm, int frequency, int basis)
+        public static double MDuration(double settlement, double maturity, double couponRate, double ytm, int frequency, int basis)
         {
-            return FinanceMath.v(settlement, maturity, couponRate, ytm, frequency, basis) / (1d + ytm / frequency);
+            return FinanceMath.MacaulayDuration(settlement, maturity, couponRate, ytm, frequency, basis) / (1d + ytm / frequency);
         }
 
         /// <summary>
@@ -244,7 +245,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// quasi-coupon periods the odd period spans) discounted by simple interest over the days
         /// from settlement to maturity, less the interest accrued since lastInterest.
         /// </summary>
-        public static double w(DateTime settlement, DateTime maturity, DateTime lastInterest, double rate, double yld, double redemption, int frequency, int basis)
+        public static double OddLastPrice(DateTime settlement, DateTime maturity, DateTime lastInterest, double rate, double yld, double redemption, int frequency, int basis)
         {
             double counted, accrued, remaining;
             OddLastPeriod(settlement, maturity, lastInterest, frequency, basis, out counted, out accrued, out remaining);
@@ -257,7 +258,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// value): what it pays at maturity over what it cost with the accrued interest, per year of
         /// the time from settlement to maturity.
         /// </summary>
-        public static double v(DateTime settlement, DateTime maturity, DateTime lastInterest, double rate, double price, double redemption, int frequency, int basis)
+        public static double OddLastYield(DateTime settlement, DateTime maturity, DateTime lastInterest, double rate, double price, double redemption, int frequency, int basis)
         {
             double counted, accrued, remaining;
             OddLastPeriod(settlement, maturity, lastInterest, frequency, basis, out counted, out accrued, out remaining);
@@ -323,9 +324,9 @@ namespace GrapeCity.Documents.Excel.Functions
     }
 
     /// <summary>
-    /// The price and duration of a bond paying periodic coupons, over the coupon dates: af the price
-    /// per 100 of face value (PRICE), v the Macaulay duration in years (DURATION), ad the price of a
-    /// bond with an odd first coupon period (ODDFPRICE).
+    /// The price and duration of a bond paying periodic coupons, over the coupon dates: the price
+    /// per 100 of face value (BondPrice: PRICE), the Macaulay duration in years (MacaulayDuration:
+    /// DURATION), the price of a bond with an odd first coupon period (OddFirstPrice: ODDFPRICE).
     /// </summary>
     internal static partial class FinanceMath
     {
@@ -335,12 +336,12 @@ namespace GrapeCity.Documents.Excel.Functions
         /// the last coupon. With one coupon left the discount is simple interest over the days to
         /// maturity.
         /// </summary>
-        public static double af(DateTime settlement, DateTime maturity, double rate, double yld, double redemption, int frequency, int basis)
+        public static double BondPrice(DateTime settlement, DateTime maturity, double rate, double yld, double redemption, int frequency, int basis)
         {
-            double periodDays = p(settlement, maturity, frequency, basis);
-            double daysToCoupon = q(settlement, maturity, frequency, basis);
-            double accruedDays = o(settlement, maturity, frequency, basis);
-            double coupons = s(settlement, maturity, frequency);
+            double periodDays = CouponPeriodDays(settlement, maturity, frequency, basis);
+            double daysToCoupon = DaysAfterSettlement(settlement, maturity, frequency, basis);
+            double accruedDays = DaysBeforeSettlement(settlement, maturity, frequency, basis);
+            double coupons = CouponsPayable(settlement, maturity, frequency);
             double coupon = 100d * rate / frequency;
             double accrued = coupon * accruedDays / periodDays;
             if (coupons <= 1d)
@@ -361,18 +362,18 @@ namespace GrapeCity.Documents.Excel.Functions
         /// The Macaulay duration in years of a bond of face value 100 bought on settlement (a serial
         /// number): the times of its coupons and of the redemption, weighted by their values
         /// discounted at the yield ytm, over the price those values sum to; times are counted in coupon
-        /// periods from settlement, as af discounts them.
+        /// periods from settlement, as BondPrice discounts them.
         /// </summary>
-        public static double v(double settlement, double maturity, double couponRate, double ytm, int frequency, int basis)
+        public static double MacaulayDuration(double settlement, double maturity, double couponRate, double ytm, int frequency, int basis)
         {
             DateTime settlementDate = OleDateConverter.ToDateTimeRounded(settlement);
             DateTime maturityDate = OleDateConverter.ToDateTimeRounded(maturity);
-            double coupons = s(settlementDate, maturityDate, frequency);
+            double coupons = CouponsPayable(settlementDate, maturityDate, frequency);
             double coupon = couponRate * 100d / frequency;
             double discount = ytm / frequency + 1d;
             // The first coupon comes the share of a period left to it after settlement, the others a
             // whole period apart: coupon t is paid t - 1 + DSC/E periods on.
-            double offset = q(settlementDate, maturityDate, frequency, basis) / p(settlementDate, maturityDate, frequency, basis) - 1d;
+            double offset = DaysAfterSettlement(settlementDate, maturityDate, frequency, basis) / CouponPeriodDays(settlementDate, maturityDate, frequency, basis) - 1d;
             double weighted = 0d;
             double price = 0d;
             for (int t = 1; t < coupons; t++)
@@ -395,7 +396,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// discounted at yld over the periods from settlement to the day it is paid, less the
         /// interest accrued from issue to settlement.
         /// </summary>
-        public static double ad(DateTime settlement, DateTime maturity, DateTime issue, DateTime firstCoupon, double rate, double yld, double redemption, int frequency, int basis)
+        public static double OddFirstPrice(DateTime settlement, DateTime maturity, DateTime issue, DateTime firstCoupon, double rate, double yld, double redemption, int frequency, int basis)
         {
             int months = 12 / frequency;
             bool monthEnd = firstCoupon.Day == DateTime.DaysInMonth(firstCoupon.Year, firstCoupon.Month);
@@ -458,11 +459,5 @@ namespace GrapeCity.Documents.Excel.Functions
             }
             return (end.Date - start.Date).TotalDays;
         }
-    }
-
-    /// <summary>The year fraction between two serial dates under a day-count basis under the letter YIELDDISC calls (a = YearFrac).</summary>
-    internal static partial class DiscountMath
-    {
-        public static double a(ref CalcError error, double start, double end, double basis) => YearFrac(ref error, start, end, basis);
     }
 }

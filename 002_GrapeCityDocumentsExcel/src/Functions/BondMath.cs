@@ -3,7 +3,7 @@ using System;
 namespace GrapeCity.Documents.Excel.Functions
 {
     /// <summary>
-    /// The bond functions' date arithmetic under the names their files call: aq is the fraction
+    /// The bond functions' date arithmetic: YearFrac is the fraction
     /// of a year between two dates under a day-count basis (as YEARFRAC counts it). The members
     /// that read argument ranges are written with those functions.
     /// </summary>
@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// (actual/actual), 2 (actual/360), 3 (actual/365) or 4 (European 30/360); any other basis
         /// is #NUM!.
         /// </summary>
-        public static double aq(ref CalcError error, DateTime start, DateTime end, int basis)
+        public static double YearFrac(ref CalcError error, DateTime start, DateTime end, int basis)
         {
             if (basis < 0 || basis > 4)
             {

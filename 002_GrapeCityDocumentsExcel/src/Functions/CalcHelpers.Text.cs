@@ -237,8 +237,5 @@ namespace GrapeCity.Documents.Excel.Functions
                     return false;
             }
         }
-
-        /// <summary>GetBoolean under the letter TEXTSPLIT calls it by (ignore_empty per result cell).</summary>
-        public static bool u(ICalcState context, RangeReference argument, ref CalcError error, int row, int column) => GetBoolean(context, argument, ref error, row, column);
     }
 }

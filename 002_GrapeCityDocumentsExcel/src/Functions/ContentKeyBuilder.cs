@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// The file extension of an address's path, lower case with its dot (".png"); the query and
         /// fragment do not count. Empty when the path has none.
         /// </summary>
-        public static string p(string source)
+        public static string GetExtension(string source)
         {
             if (string.IsNullOrEmpty(source))
             {

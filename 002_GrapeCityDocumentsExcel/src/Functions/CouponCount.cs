@@ -28,7 +28,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
             // The count is based only on the dates and the frequency, so basis has no effect on
             // the result.
-            var r = FinanceMath.s(OleDateConverter.ToDateTimeRounded(serSettlement), OleDateConverter.ToDateTimeRounded(serMaturity), NumberConverter.ToIntOrSetError(freq, a, CalcError.Num));
+            var r = FinanceMath.CouponsPayable(OleDateConverter.ToDateTimeRounded(serSettlement), OleDateConverter.ToDateTimeRounded(serMaturity), NumberConverter.ToIntOrSetError(freq, a, CalcError.Num));
             return r;
         }
     }

@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
             // Basis is passed because the length of the period depends on the day-count
             // convention.
-            var r = FinanceMath.p(OleDateConverter.ToDateTimeRounded(serSettlement), OleDateConverter.ToDateTimeRounded(serMaturity), NumberConverter.ToIntOrSetError(freq, a, CalcError.Num), NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
+            var r = FinanceMath.CouponPeriodDays(OleDateConverter.ToDateTimeRounded(serSettlement), OleDateConverter.ToDateTimeRounded(serMaturity), NumberConverter.ToIntOrSetError(freq, a, CalcError.Num), NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
             return r;
         }
     }

@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
             // Both the dates and the basis go to FinanceMath.q, which does the day counting
             // itself.
-            var r = FinanceMath.q(OleDateConverter.ToDateTimeRounded(serSettlement), OleDateConverter.ToDateTimeRounded(serMaturity), NumberConverter.ToIntOrSetError(freq, a, CalcError.Num), NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
+            var r = FinanceMath.DaysAfterSettlement(OleDateConverter.ToDateTimeRounded(serSettlement), OleDateConverter.ToDateTimeRounded(serMaturity), NumberConverter.ToIntOrSetError(freq, a, CalcError.Num), NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
             return r;
         }
     }

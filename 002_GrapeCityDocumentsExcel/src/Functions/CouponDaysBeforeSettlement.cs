@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
             // Serial numbers become dates before the call; freq and basis are passed as integers
             // and may set #NUM! on the state.
-            var r = FinanceMath.o(OleDateConverter.ToDateTimeRounded(serSettlement), OleDateConverter.ToDateTimeRounded(serMaturity), NumberConverter.ToIntOrSetError(freq, a, CalcError.Num), NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
+            var r = FinanceMath.DaysBeforeSettlement(OleDateConverter.ToDateTimeRounded(serSettlement), OleDateConverter.ToDateTimeRounded(serMaturity), NumberConverter.ToIntOrSetError(freq, a, CalcError.Num), NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
             return r;
         }
     }

@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
             // Only the dates and frequency are used; coupon dates do not depend on the day-count
             // basis.
-            var r = FinanceMath.r(OleDateConverter.ToDateTimeRounded(serSettlement), OleDateConverter.ToDateTimeRounded(serMaturity), NumberConverter.ToIntOrSetError(freq, a, CalcError.Num));
+            var r = FinanceMath.NextCouponDate(OleDateConverter.ToDateTimeRounded(serSettlement), OleDateConverter.ToDateTimeRounded(serMaturity), NumberConverter.ToIntOrSetError(freq, a, CalcError.Num));
             return r;
         }
     }

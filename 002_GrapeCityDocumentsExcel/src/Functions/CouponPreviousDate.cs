@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
             // Only the dates and frequency are needed to step back from maturity to the previous
             // coupon date.
-            var r = FinanceMath.t(OleDateConverter.ToDateTimeRounded(serSettlement), OleDateConverter.ToDateTimeRounded(serMaturity), NumberConverter.ToIntOrSetError(freq, a, CalcError.Num));
+            var r = FinanceMath.PreviousCouponDate(OleDateConverter.ToDateTimeRounded(serSettlement), OleDateConverter.ToDateTimeRounded(serMaturity), NumberConverter.ToIntOrSetError(freq, a, CalcError.Num));
             return r;
         }
     }

@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Excel.Functions
             }
             // nper, start, end and type are truncated to integers here, after the range checks
             // have been made on the raw values.
-            return BondMath.an(rate, NumberConverter.ToIntOrSetError(nper, a, CalcError.Num), pv, NumberConverter.ToIntOrSetError(start, a, CalcError.Num), NumberConverter.ToIntOrSetError(end, a, CalcError.Num), NumberConverter.ToIntOrSetError(type, a, CalcError.Num));
+            return BondMath.CumulativeInterestPaid(rate, NumberConverter.ToIntOrSetError(nper, a, CalcError.Num), pv, NumberConverter.ToIntOrSetError(start, a, CalcError.Num), NumberConverter.ToIntOrSetError(end, a, CalcError.Num), NumberConverter.ToIntOrSetError(type, a, CalcError.Num));
         }
     }
 }

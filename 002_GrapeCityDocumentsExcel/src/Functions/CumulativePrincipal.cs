@@ -26,7 +26,7 @@ namespace GrapeCity.Documents.Excel.Functions
             }
             // Integer conversions happen after validation, so a fractional start that passed the
             // check is truncated here.
-            return BondMath.am(rate, NumberConverter.ToIntOrSetError(nper, a, CalcError.Num), pv, NumberConverter.ToIntOrSetError(start, a, CalcError.Num), NumberConverter.ToIntOrSetError(end, a, CalcError.Num), NumberConverter.ToIntOrSetError(type, a, CalcError.Num));
+            return BondMath.CumulativePrincipalPaid(rate, NumberConverter.ToIntOrSetError(nper, a, CalcError.Num), pv, NumberConverter.ToIntOrSetError(start, a, CalcError.Num), NumberConverter.ToIntOrSetError(end, a, CalcError.Num), NumberConverter.ToIntOrSetError(type, a, CalcError.Num));
         }
     }
 }

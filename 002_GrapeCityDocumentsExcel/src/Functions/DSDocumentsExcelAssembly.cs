@@ -33,7 +33,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 // The helper reports through a ref error, so the current error is copied out and
                 // written back afterward.
                 var g = a.Error;
-                var i = MathHelper.t(ref g, h, n, m);
+                var i = MathHelper.StandardBetaCdf(ref g, h, n, m);
                 a.Error = g;
                 return i;
             }
@@ -42,7 +42,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 var f = a.Error;
                 // Dividing by the interval width turns the standard density on [0, 1] into the
                 // density on [k, j].
-                var e = MathHelper.v(ref f, h, n, m) / (j - k);
+                var e = MathHelper.BetaDensity(ref f, h, n, m) / (j - k);
                 a.Error = f;
                 return e;
             }
@@ -134,7 +134,7 @@ namespace GrapeCity.Documents.Excel.Functions
             int di;
             // z is computed once from the shape parameters and reused in each Newton step and in
             // the tail starting guesses.
-            double z = MathHelper.aq(alpha, beta);
+            double z = MathHelper.LogBeta(alpha, beta);
             // Solves in whichever tail holds the smaller probability, swapping the shape
             // parameters to match; di records the swap so it can be undone at the end.
             if (aX <= 0.5)
@@ -944,7 +944,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 return 0.0;
             }
             var f = a.Error;
-            double num2 = InverseNormal.a(ref f, c / 2.0, 0.0, 1.0);
+            double num2 = InverseNormal.NormInv(ref f, c / 2.0, 0.0, 1.0);
             a.Error = f;
             // The quantile at alpha/2 is negative, so it is negated to give a positive half-width
             // of z * d / sqrt(e).
@@ -1633,7 +1633,7 @@ namespace GrapeCity.Documents.Excel.Functions
             double val = degreesFreedom1 * x / (degreesFreedom1 * x + degreesFreedom2);
             double a = 0.5 * degreesFreedom1;
             double b = 0.5 * degreesFreedom2;
-            double num = MathHelper.al(ref err, val, a, b, 0.0, 1.0);
+            double num = MathHelper.BetaCdf(ref err, val, a, b, 0.0, 1.0);
             return 1.0 - num;
         }
     }

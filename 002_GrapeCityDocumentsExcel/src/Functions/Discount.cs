@@ -103,9 +103,9 @@ namespace GrapeCity.Documents.Excel.Functions
             }
 
             // The day-count denominator comes from the settlement date's year and the basis.
-            d = FinanceMath.i(dateResult1, NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
+            d = FinanceMath.DaysInYear(dateResult1, NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
             var e = a.Error;
-            yf = BondMath.aq(ref e, dateResult1, dateResult2, NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
+            yf = BondMath.YearFrac(ref e, dateResult1, dateResult2, NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
             a.Error = e;
             if (a.Error != 0)
                 return 0;

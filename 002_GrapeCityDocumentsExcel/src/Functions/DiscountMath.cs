@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 error = CalcError.Num;
                 return 0d;
             }
-            return BondMath.aq(ref error, OleDateConverter.ToDateTimeRounded(start), OleDateConverter.ToDateTimeRounded(end), (int)basis);
+            return BondMath.YearFrac(ref error, OleDateConverter.ToDateTimeRounded(start), OleDateConverter.ToDateTimeRounded(end), (int)basis);
         }
     }
 }

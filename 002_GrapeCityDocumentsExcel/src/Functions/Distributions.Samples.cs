@@ -1,4 +1,4 @@
-// Moments: the running count, mean, sum of squared deviations and sum of a sample (FTEST's a..e): RangeMetrics,
+// Moments: the running count, mean, sum of squared deviations and sum of a sample: RangeMetrics,
 // whose fields run in the same order (Count, Minimum, Maximum, IsEnabled, Step as FTEST and TTEST set them up).
 global using Moments = GrapeCity.Documents.Excel.Functions.RangeMetrics;
 // ArrayBounds: the populated part of a result's grid (FindMatch's CellRange3) that the statistical functions walk.
@@ -8,18 +8,16 @@ using System.Collections.Generic;
 namespace GrapeCity.Documents.Excel.Functions
 {
     /// <summary>
-    /// A sample's running figures under the letters FTEST reads them by: a the count, b the mean,
-    /// c the sum of squared deviations from it, d the sum, e whether a number was taken in. (The
-    /// readable names the first commit gave them, Minimum, Maximum and Step, are the mean, the sum of
-    /// squared deviations and the sum: TTEST divides Maximum by n - 1 and Step by n.)
+    /// A sample's running figures as FTEST reads them: Count, Mean, the sum of SquaredDeviations from
+    /// it, Sum, and IsEnabled whether a number was taken in. (The readable names the first commit gave
+    /// them, Minimum, Maximum and Step, are the mean, the sum of squared deviations and the sum: TTEST
+    /// divides Maximum by n - 1 and Step by n.)
     /// </summary>
     internal partial struct RangeMetrics
     {
-        public int a { get => Count; set => Count = value; }
-        public double b { get => Minimum; set => Minimum = value; }
-        public double c { get => Maximum; set => Maximum = value; }
-        public double d { get => Step; set => Step = value; }
-        public bool e { get => IsEnabled; set => IsEnabled = value; }
+        public double Mean { get => Minimum; set => Minimum = value; }
+        public double SquaredDeviations { get => Maximum; set => Maximum = value; }
+        public double Sum { get => Step; set => Step = value; }
     }
 
     internal static partial class Distributions
@@ -30,7 +28,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// cell reads as 0 unless strict, and any other value (text, a logical, or an empty cell when
         /// strict) is #VALUE!.
         /// </summary>
-        public static void ae(ref CalcError error, RangeReference values, ref double[,] grid, bool strict)
+        public static void ReadNumbers(ref CalcError error, RangeReference values, ref double[,] grid, bool strict)
         {
             int rows = grid.GetLength(0);
             int columns = grid.GetLength(1);
@@ -68,7 +66,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// and the sum of squared deviations updated one number at a time (Welford's way), and the sum.
         /// Other values are passed over.
         /// </summary>
-        public static void ag(ref RangeMetrics metrics, RangeReference values)
+        public static void Accumulate(ref RangeMetrics metrics, RangeReference values)
         {
             values.Prepare();
             while (values.IsEmpty())
@@ -92,7 +90,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// The differences first - second of the pairs in which both values are numbers (TTEST's paired
         /// test), in row order; results of different sizes are #N/A and an error value is the error.
         /// </summary>
-        public static double[] ac(ref CalcError error, RangeReference first, RangeReference second)
+        public static double[] PairedDifferences(ref CalcError error, RangeReference first, RangeReference second)
         {
             List<double> differences = new List<double>();
             if (first.RowCount * first.ColumnCount != second.RowCount * second.ColumnCount)
@@ -125,11 +123,11 @@ namespace GrapeCity.Documents.Excel.Functions
         }
     }
 
-    /// <summary>GROWTH's and FTEST's names of the same sample readers (MathHelper.ae, ag).</summary>
+    /// <summary>GROWTH's and FTEST's names of the same sample readers (MathHelper.ReadNumbers, Accumulate).</summary>
     internal static partial class MathHelper
     {
-        public static void ae(ref CalcError error, RangeReference values, ref double[,] grid, bool strict) => Distributions.ae(ref error, values, ref grid, strict);
+        public static void ReadNumbers(ref CalcError error, RangeReference values, ref double[,] grid, bool strict) => Distributions.ReadNumbers(ref error, values, ref grid, strict);
 
-        public static void ag(ref RangeMetrics metrics, RangeReference values) => Distributions.ag(ref metrics, values);
+        public static void Accumulate(ref RangeMetrics metrics, RangeReference values) => Distributions.Accumulate(ref metrics, values);
     }
 }

@@ -147,7 +147,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// the symmetry I_x(a, b) = 1 - I_(1-x)(b, a) where that converges faster); x outside
         /// [0, 1] or a, b of 0 or less is #NUM!.
         /// </summary>
-        public static double ad(ref CalcError error, double a, double b, double x)
+        public static double RegularizedBeta(ref CalcError error, double a, double b, double x)
         {
             if (x < 0d || x > 1d || a <= 0d || b <= 0d)
             {
@@ -166,10 +166,10 @@ namespace GrapeCity.Documents.Excel.Functions
             return 1d - front * BetaContinuedFraction(b, a, 1d - x) / b;
         }
 
-        /// <summary>The regularized incomplete beta function I_x(a, b), as ad.</summary>
+        /// <summary>The regularized incomplete beta function I_x(a, b), as RegularizedBeta.</summary>
         public static double NonCaseBetaIncompleteFunction(double x, double a, double b, ref CalcError error)
         {
-            return ad(ref error, a, b, x);
+            return RegularizedBeta(ref error, a, b, x);
         }
 
         /// <summary>
@@ -177,7 +177,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// </summary>
         public static double NegBinomDistCdf(ref CalcError error, double x, double a, double b)
         {
-            return ad(ref error, a, b, x);
+            return RegularizedBeta(ref error, a, b, x);
         }
 
         /// <summary>
@@ -375,7 +375,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 return Result(CalcError.None, Math.Exp(logDensity));
             }
             CalcError error = CalcError.None;
-            double bothTails = ad(ref error, df / 2d, 0.5, df / (df + x * x));
+            double bothTails = RegularizedBeta(ref error, df / 2d, 0.5, df / (df + x * x));
             if (error != CalcError.None)
             {
                 return Result(error, 0d);
@@ -437,7 +437,7 @@ namespace GrapeCity.Documents.Excel.Functions
             {
                 double middle = (low + high) / 2d;
                 CalcError inner = CalcError.None;
-                if (ad(ref inner, df / 2d, 0.5, middle) < bothTails)
+                if (RegularizedBeta(ref inner, df / 2d, 0.5, middle) < bothTails)
                 {
                     low = middle;
                 }
@@ -469,7 +469,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 error = CalcError.Num;
                 return 0d;
             }
-            return ad(ref error, d1 / 2d, d2 / 2d, d1 * x / (d1 * x + d2));
+            return RegularizedBeta(ref error, d1 / 2d, d2 / 2d, d1 * x / (d1 * x + d2));
         }
 
         /// <summary>

@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
             // The raw serial values are passed straight to the helper, not converted to DateTime
             // first.
-            var r = FinanceMath.v(serSettlement, serMaturity, coupon, ytm, NumberConverter.ToIntOrSetError(losFreq, a, CalcError.Num), NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
+            var r = FinanceMath.MacaulayDuration(serSettlement, serMaturity, coupon, ytm, NumberConverter.ToIntOrSetError(losFreq, a, CalcError.Num), NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
             return r;
         }
     }

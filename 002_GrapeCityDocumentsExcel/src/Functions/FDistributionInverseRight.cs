@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Excel.Functions
             degrees2 = NumberConverter.ToIntOrSetError(degrees2, context, CalcError.Num);
             CalcError calcError = context.Error;
             // 1.0 - complement turns the value back into the original probability.
-            object beta = MathHelper.ah(ref calcError, 1.0 - complement, degrees2 / 2.0, degrees1 / 2.0, 0.0, 1.0);
+            object beta = MathHelper.InverseBetaCdf(ref calcError, 1.0 - complement, degrees2 / 2.0, degrees1 / 2.0, 0.0, 1.0);
             context.Error = calcError;
             if (context.Error != CalcError.None)
             {

@@ -65,21 +65,21 @@ namespace GrapeCity.Documents.Excel.Functions
                 }
             }
             Moments moments = default;
-            moments.a = 0;
-            moments.b = 0.0;
-            moments.c = 0.0;
-            moments.e = false;
-            moments.d = 0.0;
-            MathHelper.ag(ref moments, sample1);
+            moments.Count = 0;
+            moments.Mean = 0.0;
+            moments.SquaredDeviations = 0.0;
+            moments.IsEnabled = false;
+            moments.Sum = 0.0;
+            MathHelper.Accumulate(ref moments, sample1);
             // The degrees of freedom are moments.a - 1. When moments.a is 1 this would mean
             // division by zero, so that case gives #DIV/0!.
-            int degrees1 = moments.a - 1;
-            if (moments.a == 1)
+            int degrees1 = moments.Count - 1;
+            if (moments.Count == 1)
             {
                 context.Error = CalcError.Div0;
                 return 0.0;
             }
-            double variance1 = moments.c / (moments.a - 1.0);
+            double variance1 = moments.SquaredDeviations / (moments.Count - 1.0);
             // A zero variance in either sample makes the ratio undefined, so it gives #DIV/0!.
             if (variance1 == 0.0)
             {
@@ -87,14 +87,14 @@ namespace GrapeCity.Documents.Excel.Functions
                 return 0.0;
             }
             // The moments are reset before the second sample is accumulated.
-            moments.a = 0;
-            moments.b = 0.0;
-            moments.c = 0.0;
-            moments.e = false;
-            moments.d = 0.0;
-            MathHelper.ag(ref moments, sample2);
-            int degrees2 = moments.a - 1;
-            double variance2 = moments.c / (moments.a - 1.0);
+            moments.Count = 0;
+            moments.Mean = 0.0;
+            moments.SquaredDeviations = 0.0;
+            moments.IsEnabled = false;
+            moments.Sum = 0.0;
+            MathHelper.Accumulate(ref moments, sample2);
+            int degrees2 = moments.Count - 1;
+            double variance2 = moments.SquaredDeviations / (moments.Count - 1.0);
             if (variance2 == 0.0)
             {
                 context.Error = CalcError.Div0;

@@ -4,29 +4,30 @@ namespace GrapeCity.Documents.Excel.Functions
 {
     /// <summary>
     /// The coupon dates of a bond: they fall every 12 / frequency months counted back from
-    /// maturity, on month ends when maturity is a month end. t is the last coupon date on or before
-    /// settlement (COUPPCD), r the next one (COUPNCD), s the number of coupons payable after
-    /// settlement (COUPNUM), p the days of the coupon period holding settlement under a day-count
-    /// basis (COUPDAYS), o the days from its start to settlement (COUPDAYBS) and q those from
-    /// settlement to its end (COUPDAYSNC); dates come back as serial numbers.
+    /// maturity, on month ends when maturity is a month end. PreviousCouponDate is the last coupon
+    /// date on or before settlement (COUPPCD), NextCouponDate the next one (COUPNCD), CouponsPayable
+    /// the number of coupons payable after settlement (COUPNUM), CouponPeriodDays the days of the
+    /// coupon period holding settlement under a day-count basis (COUPDAYS), DaysBeforeSettlement the
+    /// days from its start to settlement (COUPDAYBS) and DaysAfterSettlement those from settlement to
+    /// its end (COUPDAYSNC); dates come back as serial numbers.
     /// </summary>
     internal static partial class FinanceMath
     {
-        public static double t(DateTime settlement, DateTime maturity, int frequency)
+        public static double PreviousCouponDate(DateTime settlement, DateTime maturity, int frequency)
         {
             DateTime previous, next;
             FindCouponPeriod(settlement, maturity, frequency, out previous, out next);
             return OleDateConverter.ToOaDateAdjusted(previous);
         }
 
-        public static double r(DateTime settlement, DateTime maturity, int frequency)
+        public static double NextCouponDate(DateTime settlement, DateTime maturity, int frequency)
         {
             DateTime previous, next;
             FindCouponPeriod(settlement, maturity, frequency, out previous, out next);
             return OleDateConverter.ToOaDateAdjusted(next);
         }
 
-        public static double s(DateTime settlement, DateTime maturity, int frequency)
+        public static double CouponsPayable(DateTime settlement, DateTime maturity, int frequency)
         {
             DateTime previous, next;
             return FindCouponPeriod(settlement, maturity, frequency, out previous, out next);
@@ -36,7 +37,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// The days of the coupon period: the actual days for basis 1, 365 / frequency for basis 3
         /// and 360 / frequency for the 360-day bases (0, 2, 4).
         /// </summary>
-        public static double p(DateTime settlement, DateTime maturity, int frequency, int basis)
+        public static double CouponPeriodDays(DateTime settlement, DateTime maturity, int frequency, int basis)
         {
             switch (basis)
             {
@@ -55,7 +56,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// Days from the coupon period's start to settlement: 30/360 for basis 0 (US) and 4
         /// (European), actual days otherwise.
         /// </summary>
-        public static double o(DateTime settlement, DateTime maturity, int frequency, int basis)
+        public static double DaysBeforeSettlement(DateTime settlement, DateTime maturity, int frequency, int basis)
         {
             DateTime previous, next;
             FindCouponPeriod(settlement, maturity, frequency, out previous, out next);
@@ -70,11 +71,11 @@ namespace GrapeCity.Documents.Excel.Functions
         /// Days from settlement to the next coupon date: for the 30/360 bases the period's days
         /// less those before settlement, actual days otherwise.
         /// </summary>
-        public static double q(DateTime settlement, DateTime maturity, int frequency, int basis)
+        public static double DaysAfterSettlement(DateTime settlement, DateTime maturity, int frequency, int basis)
         {
             if (basis == 0 || basis == 4)
             {
-                return p(settlement, maturity, frequency, basis) - o(settlement, maturity, frequency, basis);
+                return CouponPeriodDays(settlement, maturity, frequency, basis) - DaysBeforeSettlement(settlement, maturity, frequency, basis);
             }
             DateTime previous, next;
             FindCouponPeriod(settlement, maturity, frequency, out previous, out next);

@@ -4,11 +4,11 @@ namespace GrapeCity.Documents.Excel.Functions
 {
     /// <summary>
     /// The root finder of the financial functions that are solved for a rate (YIELD, IRR, XIRR,
-    /// RATE), under the letters their files call. Its state is the struct the files pass by ref
+    /// RATE). Its state is the struct the files pass by ref
     /// (the first commit's ChartAreaLayout, which has the same fields): X..Y the interval the root
     /// is looked for in, LayoutWidth the relative precision, WidthAuto/LayoutHeight/LayoutTop a
     /// point where the function is positive (whether one is known, x, f(x)), HeightAuto/InnerX/
-    /// InnerY one where it is negative, InnerWidth the root once found. ab sets it up; a Newton
+    /// InnerY one where it is negative, InnerWidth the root once found. InitSolver sets it up; a Newton
     /// run from a guess, points probed one by one and a bisection between a positive and a
     /// negative point each try to fill in the root, as the functions call them in turn.
     /// </summary>
@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Excel.Functions
         private const int MaxIterations = 200;
 
         /// <summary>Sets the solver up: any value from -1E10 to 1E10, relative precision 1E-10, no point known yet.</summary>
-        public static void ab(ref ChartAreaLayout state)
+        public static void InitSolver(ref ChartAreaLayout state)
         {
             state.X = -1e10;
             state.Y = 1e10;
@@ -32,21 +32,21 @@ namespace GrapeCity.Documents.Excel.Functions
         }
 
         /// <summary>RATE solved by Newton's method from guess; the loan's terms are in terms (Left nper, Top pmt, Width pv, Height fv, ZOrder type).</summary>
-        public static bool ag(ref ChartAreaLayout state, ref ShapeBounds terms, double guess)
+        public static bool RateNewton(ref ChartAreaLayout state, ref ShapeBounds terms, double guess)
         {
             ShapeBounds loan = terms;
             return Newton(ref state, rate => RateBalance(loan, rate), guess);
         }
 
         /// <summary>RATE's balance at one rate, kept as a point on the positive or negative side.</summary>
-        public static bool ah(ref ChartAreaLayout state, ref ShapeBounds terms, double rate)
+        public static bool RateProbe(ref ChartAreaLayout state, ref ShapeBounds terms, double rate)
         {
             ShapeBounds loan = terms;
             return Probe(ref state, r => RateBalance(loan, r), rate);
         }
 
         /// <summary>RATE solved by bisection between the points probed.</summary>
-        public static bool ai(ref ChartAreaLayout state, ref ShapeBounds terms)
+        public static bool RateBisection(ref ChartAreaLayout state, ref ShapeBounds terms)
         {
             ShapeBounds loan = terms;
             return Bisection(ref state, rate => RateBalance(loan, rate));
@@ -206,59 +206,60 @@ namespace GrapeCity.Documents.Excel.Functions
     }
 
     /// <summary>
-    /// The rate solvers of YIELD (c Newton, f a probe, n bisection over the price at a yield less
-    /// the price paid), ODDFYIELD (e, h, q the same over ODDFPRICE), IRR (ac: Newton over the net present value of evenly spaced cash flows) and
-    /// XIRR (d Newton, g a probe, o bisection over the net present value of dated cash flows).
+    /// The rate solvers of YIELD (Newton, a probe, bisection over the price at a yield less the price
+    /// paid), ODDFYIELD (the same over ODDFPRICE), IRR (Newton over the net present value of evenly
+    /// spaced cash flows) and XIRR (Newton, a probe, bisection over the net present value of dated
+    /// cash flows).
     /// </summary>
     internal static partial class BondMath
     {
-        public static bool c(ref ChartAreaLayout state, DateTime settlement, DateTime maturity, double rate, double price, double redemption, int frequency, int basis, double guess)
+        public static bool YieldNewton(ref ChartAreaLayout state, DateTime settlement, DateTime maturity, double rate, double price, double redemption, int frequency, int basis, double guess)
         {
-            return FinanceMath.Newton(ref state, y => FinanceMath.af(settlement, maturity, rate, y, redemption, frequency, basis) - price, guess);
+            return FinanceMath.Newton(ref state, y => FinanceMath.BondPrice(settlement, maturity, rate, y, redemption, frequency, basis) - price, guess);
         }
 
-        public static void f(ref ChartAreaLayout state, DateTime settlement, DateTime maturity, double rate, double price, double redemption, int frequency, int basis, double yield)
+        public static void YieldProbe(ref ChartAreaLayout state, DateTime settlement, DateTime maturity, double rate, double price, double redemption, int frequency, int basis, double yield)
         {
-            FinanceMath.Probe(ref state, y => FinanceMath.af(settlement, maturity, rate, y, redemption, frequency, basis) - price, yield);
+            FinanceMath.Probe(ref state, y => FinanceMath.BondPrice(settlement, maturity, rate, y, redemption, frequency, basis) - price, yield);
         }
 
-        public static bool n(ref ChartAreaLayout state, DateTime settlement, DateTime maturity, double rate, double price, double redemption, int frequency, int basis)
+        public static bool YieldBisection(ref ChartAreaLayout state, DateTime settlement, DateTime maturity, double rate, double price, double redemption, int frequency, int basis)
         {
-            return FinanceMath.Bisection(ref state, y => FinanceMath.af(settlement, maturity, rate, y, redemption, frequency, basis) - price);
+            return FinanceMath.Bisection(ref state, y => FinanceMath.BondPrice(settlement, maturity, rate, y, redemption, frequency, basis) - price);
         }
 
-        public static bool e(ref ChartAreaLayout state, DateTime settlement, DateTime maturity, DateTime issue, DateTime firstCoupon, double rate, double price, double redemption, int frequency, int basis, double guess)
+        public static bool OddFirstYieldNewton(ref ChartAreaLayout state, DateTime settlement, DateTime maturity, DateTime issue, DateTime firstCoupon, double rate, double price, double redemption, int frequency, int basis, double guess)
         {
-            return FinanceMath.Newton(ref state, y => FinanceMath.ad(settlement, maturity, issue, firstCoupon, rate, y, redemption, frequency, basis) - price, guess);
+            return FinanceMath.Newton(ref state, y => FinanceMath.OddFirstPrice(settlement, maturity, issue, firstCoupon, rate, y, redemption, frequency, basis) - price, guess);
         }
 
-        public static void h(ref ChartAreaLayout state, DateTime settlement, DateTime maturity, DateTime issue, DateTime firstCoupon, double rate, double price, double redemption, int frequency, int basis, double yield)
+        public static void OddFirstYieldProbe(ref ChartAreaLayout state, DateTime settlement, DateTime maturity, DateTime issue, DateTime firstCoupon, double rate, double price, double redemption, int frequency, int basis, double yield)
         {
-            FinanceMath.Probe(ref state, y => FinanceMath.ad(settlement, maturity, issue, firstCoupon, rate, y, redemption, frequency, basis) - price, yield);
+            FinanceMath.Probe(ref state, y => FinanceMath.OddFirstPrice(settlement, maturity, issue, firstCoupon, rate, y, redemption, frequency, basis) - price, yield);
         }
 
-        public static bool q(ref ChartAreaLayout state, DateTime settlement, DateTime maturity, DateTime issue, DateTime firstCoupon, double rate, double price, double redemption, int frequency, int basis)
+        public static bool OddFirstYieldBisection(ref ChartAreaLayout state, DateTime settlement, DateTime maturity, DateTime issue, DateTime firstCoupon, double rate, double price, double redemption, int frequency, int basis)
         {
-            return FinanceMath.Bisection(ref state, y => FinanceMath.ad(settlement, maturity, issue, firstCoupon, rate, y, redemption, frequency, basis) - price);
+            return FinanceMath.Bisection(ref state, y => FinanceMath.OddFirstPrice(settlement, maturity, issue, firstCoupon, rate, y, redemption, frequency, basis) - price);
         }
 
-        public static bool ac(ref ChartAreaLayout state, double[] values, double guess)
+        public static bool IrrNewton(ref ChartAreaLayout state, double[] values, double guess)
         {
             return FinanceMath.Newton(ref state, r => PresentValue(values, r), guess);
         }
 
-        public static bool d(ref ChartAreaLayout state, double[] dates, double[] values, double guess)
+        public static bool XirrNewton(ref ChartAreaLayout state, double[] dates, double[] values, double guess)
         {
             return FinanceMath.Newton(ref state, r => DatedPresentValue(dates, values, r), guess);
         }
 
         /// <summary>XIRR's net present value at rate kept as a point (guess is the run's starting guess, not used by the probe).</summary>
-        public static void g(ref ChartAreaLayout state, double guess, ref double rate, double[] dates, double[] values)
+        public static void XirrProbe(ref ChartAreaLayout state, double guess, ref double rate, double[] dates, double[] values)
         {
             FinanceMath.Probe(ref state, r => DatedPresentValue(dates, values, r), rate);
         }
 
-        public static bool o(ref ChartAreaLayout state, double[] dates, double[] values)
+        public static bool XirrBisection(ref ChartAreaLayout state, double[] dates, double[] values)
         {
             return FinanceMath.Bisection(ref state, r => DatedPresentValue(dates, values, r));
         }

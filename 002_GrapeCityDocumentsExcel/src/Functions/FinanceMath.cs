@@ -3,9 +3,9 @@ using System;
 namespace GrapeCity.Documents.Excel.Functions
 {
     /// <summary>
-    /// The time-value-of-money and day-count rules of the financial worksheet functions, under the
-    /// short names their files call: x the level payment (PMT), aa the interest part of a period
-    /// (IPMT, PPMT) and i the days of a year under a day-count basis. The coupon-date members are
+    /// The time-value-of-money and day-count rules of the financial worksheet functions: Payment the
+    /// level payment (PMT), InterestOfPeriod the interest part of a period (IPMT, PPMT) and DaysInYear
+    /// the days of a year under a day-count basis. The coupon-date members are
     /// written with the bond functions.
     /// </summary>
     internal static partial class FinanceMath
@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// (type 0) or the start (type 1) of each period; money received is positive, e.g.
         /// x(0.1/12, 36, 8000, 0, 0) = -258.14.
         /// </summary>
-        public static double x(double rate, double nper, double pv, double fv, int type)
+        public static double Payment(double rate, double nper, double pv, double fv, int type)
         {
             if (rate == 0d)
             {
@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// The interest of the period after periodsPaid payments of payment on pv: the balance then
         /// times rate, with the payments' sign, e.g. aa(8000, -258.14, 0.1/12, 0) = -66.67.
         /// </summary>
-        public static double aa(double pv, double payment, double rate, double periodsPaid)
+        public static double InterestOfPeriod(double pv, double payment, double rate, double periodsPaid)
         {
             double growth = Math.Pow(1d + rate, periodsPaid);
             double balance = rate == 0d ? pv + payment * periodsPaid : pv * growth + payment * (growth - 1d) / rate;
@@ -41,7 +41,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// (European 30/360) count 360, 3 (actual/365) 365, and 1 (actual/actual) the days of the
         /// date's year; any other basis gives 0, which the callers report as #NUM!.
         /// </summary>
-        public static double i(DateTime date, int basis)
+        public static double DaysInYear(DateTime date, int basis)
         {
             switch (basis)
             {

@@ -46,7 +46,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     }
                     return 0.0;
                 }
-                double factor = 1.0 / (scale * MathHelper.ar(alpha));
+                double factor = 1.0 / (scale * MathHelper.GammaValue(alpha));
                 double power = System.Math.Pow(x, alpha - 1.0);
                 double expTerm = System.Math.Exp(-(x / beta));
                 double density = power * expTerm;
@@ -72,7 +72,7 @@ namespace GrapeCity.Documents.Excel.Functions
             if (alpha > largeAlpha)
             {
                 double z = System.Math.Sqrt(alpha) * 3.0 * (System.Math.Pow(x / alpha, oneThird) + 1.0 / (alpha * 9.0) - 1.0);
-                double normal = NormalDistribution.a(ref innerError, z, 0.0, 1.0, true);
+                double normal = NormalDistribution.NormDist(ref innerError, z, 0.0, 1.0, true);
                 if (innerError != CalcError.None)
                 {
                     error = innerError;

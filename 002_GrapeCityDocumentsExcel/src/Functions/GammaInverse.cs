@@ -104,7 +104,7 @@ namespace GrapeCity.Documents.Excel.Functions
             }
             else if (twoAlpha > 0.32)
             {
-                value = InverseNormal.a(ref innerError, probability, 0.0, 1.0);
+                value = InverseNormal.NormInv(ref innerError, probability, 0.0, 1.0);
                 if (innerError != CalcError.None)
                 {
                     error = innerError;

@@ -67,7 +67,7 @@ namespace GrapeCity.Documents.Excel.Functions
             double[,] xValues = null;
             double[,] newXValues = null;
             CalcError error = context.Error;
-            MathHelper.ae(ref error, knownY, ref yValues, true);
+            MathHelper.ReadNumbers(ref error, knownY, ref yValues, true);
             context.Error = error;
             if (context.Error != CalcError.None)
             {
@@ -91,7 +91,7 @@ namespace GrapeCity.Documents.Excel.Functions
             else
             {
                 xValues = new double[knownX.RowCount, knownX.ColumnCount];
-                MathHelper.ae(ref error, knownX, ref xValues, true);
+                MathHelper.ReadNumbers(ref error, knownX, ref xValues, true);
                 context.Error = error;
                 if (context.Error != CalcError.None)
                 {
@@ -106,7 +106,7 @@ namespace GrapeCity.Documents.Excel.Functions
             else
             {
                 newXValues = new double[newX.RowCount, newX.ColumnCount];
-                MathHelper.ae(ref error, newX, ref newXValues, true);
+                MathHelper.ReadNumbers(ref error, newX, ref newXValues, true);
                 context.Error = error;
                 if (context.Error != CalcError.None)
                 {

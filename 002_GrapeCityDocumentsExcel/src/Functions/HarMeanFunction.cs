@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Excel.Functions
 				else
 				{
 					var error = context.Error;
-					MathHelper.af(ref error, value, ref sum, ref count);
+					MathHelper.AddReciprocals(ref error, value, ref sum, ref count);
 					context.Error = error;
 					if (context.Error != CalcError.None)
 					{

@@ -102,7 +102,7 @@ namespace GrapeCity.Documents.Excel.Functions
             if(!isDataUrl)
             {
                 string
-                ext=ContentKeyBuilder.p(source);
+                ext=ContentKeyBuilder.GetExtension(source);
 
                 WebRequestResult
                 wrr=await a.Sheet.Workbook

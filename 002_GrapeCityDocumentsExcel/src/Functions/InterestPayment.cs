@@ -32,8 +32,8 @@ namespace GrapeCity.Documents.Excel.Functions
 
             // The level payment is found first; the interest is then taken from the balance after
             // period - 1 payments.
-            var x = FinanceMath.x(rate, nper, pv, fv, NumberConverter.ToIntOrSetError(type, a, CalcError.Num));
-            var r = FinanceMath.aa(pv, x, rate, period - 1);
+            var x = FinanceMath.Payment(rate, nper, pv, fv, NumberConverter.ToIntOrSetError(type, a, CalcError.Num));
+            var r = FinanceMath.InterestOfPeriod(pv, x, rate, period - 1);
             return r;
         }
 

@@ -26,12 +26,12 @@ namespace GrapeCity.Documents.Excel.Functions
             }
 
             var e = a.Error;
-            var yf = BondMath.aq(ref e, OleDateConverter.ToDateTimeRounded(serSettlement), OleDateConverter.ToDateTimeRounded(serMaturity), NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
+            var yf = BondMath.YearFrac(ref e, OleDateConverter.ToDateTimeRounded(serSettlement), OleDateConverter.ToDateTimeRounded(serMaturity), NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
             a.Error = e;
             if (a.Error != 0)
                 return 0;
 
-            var d = FinanceMath.i(OleDateConverter.ToDateTimeRounded(serSettlement), NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
+            var d = FinanceMath.DaysInYear(OleDateConverter.ToDateTimeRounded(serSettlement), NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
             // A zero year fraction would divide by zero, so it gives #NUM!.
             if (yf <= 0 || d <= 0)
             {

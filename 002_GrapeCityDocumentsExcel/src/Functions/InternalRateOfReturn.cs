@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Excel.Functions
             var scr = b.GetValue(a, 0);
             var irrGuess = b.GetNumber(a, 1);
             var result = new ChartAreaLayout();
-            FinanceMath.ab(ref result);
+            FinanceMath.InitSolver(ref result);
             // A guess outside -1 to 1 is replaced by 0.1 rather than rejected.
             if (Math.Abs(irrGuess) > 1d)
                 irrGuess = 0.1;
@@ -86,7 +86,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
             // The root is read from InnerWidth of the result structure; if the solver fails, the
             // result is #NUM!.
-            if (BondMath.ac(ref result, array, irrGuess))
+            if (BondMath.IrrNewton(ref result, array, irrGuess))
                 return result.InnerWidth;
             a.Error = CalcError.Num;
             return 0;

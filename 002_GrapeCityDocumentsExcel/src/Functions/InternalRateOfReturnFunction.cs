@@ -131,14 +131,14 @@ namespace GrapeCity.Documents.Excel.Functions
                 parme.InnerX = 0;
                 parme.InnerY = 0;
                 parme.InnerWidth = 0;
-                FinanceMath.ab(ref parme);
+                FinanceMath.InitSolver(ref parme);
                 // The lower bound is -1, where the discount base 1 + rate reaches zero.
                 parme.X = -1;
                 parme.Y = System.Math.Min(1000, parme.Y);
                 double[] valueArray = values.ToArray();
                 double[] dateArray = dates.ToArray();
 
-                if (BondMath.d(ref parme, dateArray, valueArray, guess))
+                if (BondMath.XirrNewton(ref parme, dateArray, valueArray, guess))
                 {
                     return parme.InnerWidth;
                 }
@@ -150,10 +150,10 @@ namespace GrapeCity.Documents.Excel.Functions
                     {
                         double step = System.Convert.ToDouble(i);
                         double bound = 9 / (step + 9);
-                        BondMath.g(ref parme, guess, ref bound, dateArray, valueArray);
+                        BondMath.XirrProbe(ref parme, guess, ref bound, dateArray, valueArray);
                         bound = step;
-                        BondMath.g(ref parme, guess, ref bound, dateArray, valueArray);
-                        if (BondMath.o(ref parme, dateArray, valueArray))
+                        BondMath.XirrProbe(ref parme, guess, ref bound, dateArray, valueArray);
+                        if (BondMath.XirrBisection(ref parme, dateArray, valueArray))
                         {
                             return parme.InnerWidth;
                         }

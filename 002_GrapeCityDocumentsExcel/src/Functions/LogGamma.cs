@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 }
                 return 0.0;
             }
-            return MathHelper.ap(value);
+            return MathHelper.GammaLn(value);
         }
     }
 }

@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel.Functions
             int columns = knownY.ColumnCount;
             CalcError error = CalcError.None;
             double[,] logY = new double[rows, columns];
-            Distributions.ae(ref error, knownY, ref logY, true);
+            Distributions.ReadNumbers(ref error, knownY, ref logY, true);
             if (error != CalcError.None)
             {
                 context.Error = error;

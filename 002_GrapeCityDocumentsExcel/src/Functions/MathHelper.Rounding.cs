@@ -74,7 +74,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// each number adds 1 / x to sum and 1 to count, a zero or negative one is #NUM!, an error
         /// value its error; text and logical values in the array are left out.
         /// </summary>
-        public static void af(ref CalcError error, RangeReference values, ref double sum, ref int count)
+        public static void AddReciprocals(ref CalcError error, RangeReference values, ref double sum, ref int count)
         {
             for (int row = 0; row < values.RowCount; row++)
             {
@@ -99,9 +99,6 @@ namespace GrapeCity.Documents.Excel.Functions
                 }
             }
         }
-
-        /// <summary>ComputeVarP under the letter AGGREGATE calls it by.</summary>
-        public static double b(ref CalcError error, RangeReference[] values, bool population, bool numbersOnly) => ComputeVarP(ref error, values, population, numbersOnly);
     }
 
     internal static partial class Distributions

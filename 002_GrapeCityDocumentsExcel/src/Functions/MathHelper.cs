@@ -4,62 +4,56 @@ namespace GrapeCity.Documents.Excel.Functions
 {
     /// <summary>
     /// The special functions the statistical worksheet functions of the NumberFunction engine call
-    /// under these short names (GAMMALN, GAUSS, GAMMADIST, BETADIST (t, v), BETAINV (as), FDIST, FINV); they
+    /// (GAMMALN, GAUSS, GAMMADIST, BETADIST (StandardBetaCdf, BetaDensity), BETAINV, FDIST, FINV); they
     /// compute through Distributions. The members that read argument ranges are written with
     /// the range types.
     /// </summary>
     internal static partial class MathHelper
     {
         /// <summary>ln Γ(x).</summary>
-        public static double at(double x)
-        {
-            return Distributions.GammaLog(x);
-        }
-
-        /// <summary>ln Γ(x), as GAMMALN reads it.</summary>
-        public static double ap(double x)
+        public static double GammaLn(double x)
         {
             return Distributions.GammaLog(x);
         }
 
         /// <summary>Γ(x).</summary>
-        public static double ar(double x)
+        public static double GammaValue(double x)
         {
             return Math.Exp(Distributions.GammaLog(x));
         }
 
         /// <summary>ln B(a, b).</summary>
-        public static double aq(double a, double b)
+        public static double LogBeta(double a, double b)
         {
             return Distributions.LogBeta(a, b);
         }
 
         /// <summary>The standard normal cumulative probability Φ(z).</summary>
-        public static double av(double z)
+        public static double StandardNormalCdf(double z)
         {
             return Distributions.pnorm(z);
         }
 
         /// <summary>
         /// The continued fraction of the incomplete beta function, without its front factor
-        /// x^a (1-x)^b / B(a, b): I_x(a, b) = front * au(a, b, x) / a.
+        /// x^a (1-x)^b / B(a, b): I_x(a, b) = front * BetaContinuedFraction(a, b, x) / a.
         /// </summary>
-        public static double au(double a, double b, double x)
+        public static double BetaContinuedFraction(double a, double b, double x)
         {
             return Distributions.BetaContinuedFraction(a, b, x);
         }
 
         /// <summary>The standard beta distribution's cumulative probability at x in [0, 1] (BETADIST): I_x(a, b).</summary>
-        public static double t(ref CalcError error, double x, double a, double b)
+        public static double StandardBetaCdf(ref CalcError error, double x, double a, double b)
         {
-            return Distributions.ad(ref error, a, b, x);
+            return Distributions.RegularizedBeta(ref error, a, b, x);
         }
 
         /// <summary>
         /// The standard beta distribution's density at x in [0, 1] (BETA.DIST not cumulative):
         /// x^(a-1) (1-x)^(b-1) / B(a, b); a or b of 0 or less is #NUM!.
         /// </summary>
-        public static double v(ref CalcError error, double x, double a, double b)
+        public static double BetaDensity(ref CalcError error, double x, double a, double b)
         {
             if (a <= 0d || b <= 0d)
             {
@@ -85,7 +79,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// <summary>I_x(a, b) in the argument order BETAINV's Newton steps call it.</summary>
         public static double @as(double x, double a, double b, ref CalcError error)
         {
-            return Distributions.ad(ref error, a, b, x);
+            return Distributions.RegularizedBeta(ref error, a, b, x);
         }
 
         /// <summary>
@@ -93,22 +87,22 @@ namespace GrapeCity.Documents.Excel.Functions
         /// (x - lower) / (upper - lower); x outside the interval, a or b of 0 or less, or an empty
         /// interval is #NUM!.
         /// </summary>
-        public static double al(ref CalcError error, double x, double a, double b, double lower, double upper)
+        public static double BetaCdf(ref CalcError error, double x, double a, double b, double lower, double upper)
         {
             if (a <= 0d || b <= 0d || lower >= upper || x < lower || x > upper)
             {
                 error = CalcError.Num;
                 return 0d;
             }
-            return Distributions.ad(ref error, a, b, (x - lower) / (upper - lower));
+            return Distributions.RegularizedBeta(ref error, a, b, (x - lower) / (upper - lower));
         }
 
         /// <summary>
-        /// The inverse of al: the x on [lower, upper] whose cumulative beta probability is p, found
+        /// The inverse of BetaCdf: the x on [lower, upper] whose cumulative beta probability is p, found
         /// by halving, as a boxed number; p outside (0, 1], a or b of 0 or less, or an empty
         /// interval is #NUM!.
         /// </summary>
-        public static object ah(ref CalcError error, double p, double a, double b, double lower, double upper)
+        public static object InverseBetaCdf(ref CalcError error, double p, double a, double b, double lower, double upper)
         {
             if (p <= 0d || p > 1d || a <= 0d || b <= 0d || lower >= upper)
             {
@@ -121,7 +115,7 @@ namespace GrapeCity.Documents.Excel.Functions
             {
                 double middle = (low + high) / 2d;
                 CalcError inner = CalcError.None;
-                if (Distributions.ad(ref inner, a, b, middle) < p)
+                if (Distributions.RegularizedBeta(ref inner, a, b, middle) < p)
                 {
                     low = middle;
                 }

@@ -28,7 +28,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
             // Serial values go straight to the helper; frequency and basis are truncated to
             // integers.
-            var r = BondMath.y(serSettlement, serMaturity, coupon, ytm, NumberConverter.ToIntOrSetError(losFreq, a, CalcError.Num), NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
+            var r = BondMath.MDuration(serSettlement, serMaturity, coupon, ytm, NumberConverter.ToIntOrSetError(losFreq, a, CalcError.Num), NumberConverter.ToIntOrSetError(basis, a, CalcError.Num));
             return r;
         }
     }

@@ -46,7 +46,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 state.Error = CalcError.Num;
                 return 0;
             }
-            return FinanceMath.ad(OleDateConverter.ToDateTimeRounded(settlement), OleDateConverter.ToDateTimeRounded(maturity), OleDateConverter.ToDateTimeRounded(issue), OleDateConverter.ToDateTimeRounded(firstCoupon), rate, yld, redemption, NumberConverter.ToIntOrSetError(frequency, state, CalcError.Num), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num));
+            return FinanceMath.OddFirstPrice(OleDateConverter.ToDateTimeRounded(settlement), OleDateConverter.ToDateTimeRounded(maturity), OleDateConverter.ToDateTimeRounded(issue), OleDateConverter.ToDateTimeRounded(firstCoupon), rate, yld, redemption, NumberConverter.ToIntOrSetError(frequency, state, CalcError.Num), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num));
         }
     }
 }

@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Excel.Functions
             parme.InnerX = 0;
             parme.InnerY = 0;
             parme.InnerWidth = 0;
-            FinanceMath.ab(ref parme);
+            FinanceMath.InitSolver(ref parme);
             // The search interval is clamped to [0, 1000], so a negative yield is never returned.
             parme.X = System.Math.Max(parme.X, 0);
             parme.Y = System.Math.Min(parme.Y, 1000);
@@ -66,7 +66,7 @@ namespace GrapeCity.Documents.Excel.Functions
             DateTime maturity = OleDateConverter.ToDateTimeRounded(maturitySerial);
             DateTime issue = OleDateConverter.ToDateTimeRounded(issueSerial);
             DateTime firstCoupon = OleDateConverter.ToDateTimeRounded(firstCouponSerial);
-            bool flag = BondMath.e(ref parme, settlement, maturity, issue, firstCoupon, rate, price, redemption, NumberConverter.ToIntOrSetError(frequency, state, CalcError.Num), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num), guess);
+            bool flag = BondMath.OddFirstYieldNewton(ref parme, settlement, maturity, issue, firstCoupon, rate, price, redemption, NumberConverter.ToIntOrSetError(frequency, state, CalcError.Num), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num), guess);
             if (!flag)
             {
                 // If the first attempt fails, the code probes guesses 1E-10, 2E-10, 4E-10 and
@@ -74,9 +74,9 @@ namespace GrapeCity.Documents.Excel.Functions
                 // settle on a root.
                 for (guess = 1E-10; guess < parme.Y; guess *= 2)
                 {
-                    BondMath.h(ref parme, settlement, maturity, issue, firstCoupon, rate, price, redemption, NumberConverter.ToIntOrSetError(frequency, state, CalcError.Num), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num), guess);
+                    BondMath.OddFirstYieldProbe(ref parme, settlement, maturity, issue, firstCoupon, rate, price, redemption, NumberConverter.ToIntOrSetError(frequency, state, CalcError.Num), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num), guess);
                 }
-                flag = BondMath.q(ref parme, settlement, maturity, issue, firstCoupon,
+                flag = BondMath.OddFirstYieldBisection(ref parme, settlement, maturity, issue, firstCoupon,
                     rate, price, redemption, NumberConverter.ToIntOrSetError(frequency, state, CalcError.Num),
                     NumberConverter.ToIntOrSetError(basis, state, CalcError.Num));
             }

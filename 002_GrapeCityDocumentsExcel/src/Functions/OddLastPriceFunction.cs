@@ -45,7 +45,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 state.Error = CalcError.Num;
                 return 0;
             }
-            return BondMath.w(OleDateConverter.ToDateTimeRounded(settlement),
+            return BondMath.OddLastPrice(OleDateConverter.ToDateTimeRounded(settlement),
                 OleDateConverter.ToDateTimeRounded(maturity), OleDateConverter.ToDateTimeRounded(lastInterest), 
                 rate, yld, redemption, NumberConverter.ToIntOrSetError(frequency, state, CalcError.Num), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num));
         }

@@ -38,7 +38,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 state.Error = GrapeCity.Documents.Excel.CalcError.Num;
                 return 0;
             }
-            return BondMath.v(OleDateConverter.ToDateTimeRounded(settlement), OleDateConverter.ToDateTimeRounded(maturity), OleDateConverter.ToDateTimeRounded(lastInterest), rate, price, redemption, NumberConverter.ToIntOrSetError(frequency, state, GrapeCity.Documents.Excel.CalcError.Num), NumberConverter.ToIntOrSetError(basis, state, GrapeCity.Documents.Excel.CalcError.Num));
+            return BondMath.OddLastYield(OleDateConverter.ToDateTimeRounded(settlement), OleDateConverter.ToDateTimeRounded(maturity), OleDateConverter.ToDateTimeRounded(lastInterest), rate, price, redemption, NumberConverter.ToIntOrSetError(frequency, state, GrapeCity.Documents.Excel.CalcError.Num), NumberConverter.ToIntOrSetError(basis, state, GrapeCity.Documents.Excel.CalcError.Num));
         }
     }
 }

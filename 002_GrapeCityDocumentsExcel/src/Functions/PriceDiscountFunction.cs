@@ -27,10 +27,10 @@ namespace GrapeCity.Documents.Excel.Functions
             }
             double days, yearDays;
             CalcError error = state.Error;
-            days = BondMath.aq(ref error, OleDateConverter.ToDateTimeRounded(settlement), 
+            days = BondMath.YearFrac(ref error, OleDateConverter.ToDateTimeRounded(settlement), 
                 OleDateConverter.ToDateTimeRounded(maturity), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num));
             state.Error = error;
-            yearDays = FinanceMath.i(OleDateConverter.ToDateTimeRounded(settlement), 
+            yearDays = FinanceMath.DaysInYear(OleDateConverter.ToDateTimeRounded(settlement), 
                 NumberConverter.ToIntOrSetError(basis, state, CalcError.Num));
             // The day count and the year length must both be positive before they are used to
             // divide.

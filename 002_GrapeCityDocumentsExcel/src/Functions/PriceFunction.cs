@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 state.Error = CalcError.Num;
                 return 0;
             }
-            return FinanceMath.af(OleDateConverter.ToDateTimeRounded(settlement), 
+            return FinanceMath.BondPrice(OleDateConverter.ToDateTimeRounded(settlement), 
                 OleDateConverter.ToDateTimeRounded(maturity), rate, yld, redemption, 
                 NumberConverter.ToIntOrSetError(frequency, state, CalcError.Num), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num));
         }

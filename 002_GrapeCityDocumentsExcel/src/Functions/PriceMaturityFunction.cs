@@ -31,14 +31,14 @@ namespace GrapeCity.Documents.Excel.Functions
             }
             double accruedDays, yearDays, daysToMaturity, daysFromIssue, divisor;
             CalcError error = state.Error;
-            daysToMaturity = BondMath.aq(ref error, OleDateConverter.ToDateTimeRounded(settlement),
+            daysToMaturity = BondMath.YearFrac(ref error, OleDateConverter.ToDateTimeRounded(settlement),
                 OleDateConverter.ToDateTimeRounded(maturity), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num));
-            daysFromIssue = BondMath.aq(ref error, OleDateConverter.ToDateTimeRounded(issue),
+            daysFromIssue = BondMath.YearFrac(ref error, OleDateConverter.ToDateTimeRounded(issue),
                 OleDateConverter.ToDateTimeRounded(maturity), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num));
-            accruedDays = BondMath.aq(ref error, OleDateConverter.ToDateTimeRounded(issue), 
+            accruedDays = BondMath.YearFrac(ref error, OleDateConverter.ToDateTimeRounded(issue), 
                 OleDateConverter.ToDateTimeRounded(settlement), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num));
             state.Error = error;
-            yearDays = FinanceMath.i(OleDateConverter.ToDateTimeRounded(settlement), 
+            yearDays = FinanceMath.DaysInYear(OleDateConverter.ToDateTimeRounded(settlement), 
                 NumberConverter.ToIntOrSetError(basis, state, CalcError.Num));
             // Every day count must be positive, so the dates must run issue < settlement <
             // maturity.

@@ -47,10 +47,10 @@ namespace GrapeCity.Documents.Excel.Functions
                 state.Error = CalcError.Num;
                 return 0;
             }
-            double payment = FinanceMath.x(rate, nper, pv, fv, type ? 1 : 0);
+            double payment = FinanceMath.Payment(rate, nper, pv, fv, type ? 1 : 0);
             // The interest part is based on the balance left after per - 1 payments; the principal
             // is the full payment minus that interest.
-            double interestPart = FinanceMath.aa(pv, payment, rate, per - 1);
+            double interestPart = FinanceMath.InterestOfPeriod(pv, payment, rate, per - 1);
             return payment - interestPart;
         }
     }

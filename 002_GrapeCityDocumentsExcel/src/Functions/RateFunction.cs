@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Excel.Functions
             rateParamRec.InnerX = 0;
             rateParamRec.InnerY = 0;
             rateParamRec.InnerWidth = 0;
-            FinanceMath.ab(ref rateParamRec);
+            FinanceMath.InitSolver(ref rateParamRec);
             // Bounds are limited so that (1 + rate)^nper stays below about 1.8E+298.
             rateParamRec.X = System.Math.Max(rateParamRec.X, -System.Math.Pow(1.7976931348623157E+298, 1 / nper) + 1);
             rateParamRec.Y = System.Math.Min(rateParamRec.Y, System.Math.Pow(1.7976931348623157E+298, 1 / nper) - 1);
@@ -70,17 +70,17 @@ namespace GrapeCity.Documents.Excel.Functions
             rateParmsRec.Width = pv;
             rateParmsRec.Height = fv;
             rateParmsRec.ZOrder = NumberConverter.ToIntOrSetError(type, state, CalcError.Num);
-            bool flag = FinanceMath.ag(ref rateParamRec, ref rateParmsRec, guess);
+            bool flag = FinanceMath.RateNewton(ref rateParamRec, ref rateParmsRec, guess);
             if (!flag)
             {
                 // If the first guess fails, the code probes guess times 2, 4, 8 up to 64 and guess
                 // divided by the same factors, until both flags are set or the factors run out.
                 for (int i = 2; (!rateParamRec.HeightAuto || !rateParamRec.WidthAuto) && i < 100; i *= 2)
                 {
-                    FinanceMath.ah(ref rateParamRec, ref rateParmsRec, guess * i);
-                    FinanceMath.ah(ref rateParamRec, ref rateParmsRec, guess / i);
+                    FinanceMath.RateProbe(ref rateParamRec, ref rateParmsRec, guess * i);
+                    FinanceMath.RateProbe(ref rateParamRec, ref rateParmsRec, guess / i);
                 }
-                flag = FinanceMath.ai(ref rateParamRec, ref rateParmsRec);
+                flag = FinanceMath.RateBisection(ref rateParamRec, ref rateParmsRec);
             }
 
             if (flag)

@@ -45,10 +45,10 @@ namespace GrapeCity.Documents.Excel.Functions
             }
             double days, yearDays, divisor;
             CalcError error = state.Error;
-            days = BondMath.aq(ref error, OleDateConverter.ToDateTimeRounded(settlement), OleDateConverter.ToDateTimeRounded(
+            days = BondMath.YearFrac(ref error, OleDateConverter.ToDateTimeRounded(settlement), OleDateConverter.ToDateTimeRounded(
                 maturity), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num));
             state.Error = error;
-            yearDays = FinanceMath.i(OleDateConverter.ToDateTimeRounded(settlement), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num));
+            yearDays = FinanceMath.DaysInYear(OleDateConverter.ToDateTimeRounded(settlement), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num));
             if (days <= 0 || yearDays <= 0)
             {
                 state.Error = CalcError.Num;

@@ -639,7 +639,7 @@ internal class TInvFunction : FunctionBase2
         if (degreesOfFreedom > 1E+20)
         {
             CalcError error = context.jz;
-            double normal = InverseNormal.a(ref error, halfProbability, 0.0, 1.0);
+            double normal = InverseNormal.NormInv(ref error, halfProbability, 0.0, 1.0);
             context.jz = error;
             return normal;
         }
@@ -683,7 +683,7 @@ internal class TInvFunction : FunctionBase2
             if (y > 0.05 + coefA)
             {
                 CalcError error = context.jz;
-                double normal = InverseNormal.a(ref error, 0.5 * tailProbability, 0.0, 1.0);
+                double normal = InverseNormal.NormInv(ref error, 0.5 * tailProbability, 0.0, 1.0);
                 context.jz = error;
                 if (context.jz != 0)
                 {
@@ -805,7 +805,7 @@ internal class TrendFunction : ArrayFunctionBase
         y = new double[knownYs.jh, knownYs.ji];
         x = (inputXHat = null);
         error = context.jz;
-        Distributions.ae(ref error, knownYs, ref y, false);
+        Distributions.ReadNumbers(ref error, knownYs, ref y, false);
         context.jz = error;
         if (context.jz != 0)
         {
@@ -831,7 +831,7 @@ internal class TrendFunction : ArrayFunctionBase
         {
             x = new double[knownXs.jh, knownXs.ji];
             CalcError error2 = context.jz;
-            Distributions.ae(ref error2, knownXs, ref x, false);
+            Distributions.ReadNumbers(ref error2, knownXs, ref x, false);
             context.jz = error2;
             if (context.jz != 0)
             {
@@ -848,7 +848,7 @@ internal class TrendFunction : ArrayFunctionBase
         {
             inputXHat = new double[newXs.jh, newXs.ji];
             CalcError error3 = context.jz;
-            Distributions.ae(ref error3, newXs, ref inputXHat, false);
+            Distributions.ReadNumbers(ref error3, newXs, ref inputXHat, false);
             context.jz = error3;
             if (context.jz != 0)
             {
@@ -1405,7 +1405,7 @@ internal class TTestFunction : FunctionBase2
         if (type == 1.0)
         {
             CalcError error = context.jz;
-            double[] differences = Distributions.ac(ref error, first, second);
+            double[] differences = Distributions.PairedDifferences(ref error, first, second);
             context.jz = error;
             if (context.jz != 0)
             {
@@ -1458,7 +1458,7 @@ internal class TTestFunction : FunctionBase2
                 IsEnabled = false,
                 Step = 0.0
             };
-            Distributions.ag(ref metrics, first);
+            Distributions.Accumulate(ref metrics, first);
             int count1 = metrics.Count;
             if (count1 <= 1)
             {
@@ -1478,7 +1478,7 @@ internal class TTestFunction : FunctionBase2
                 IsEnabled = false,
                 Step = 0.0
             };
-            Distributions.ag(ref metrics, second);
+            Distributions.Accumulate(ref metrics, second);
             int count2 = metrics.Count;
             if (count2 <= 1)
             {
@@ -1510,7 +1510,7 @@ internal class TTestFunction : FunctionBase2
         // Only the size of t matters; the sign of the difference does not change the probability.
         tStatistic = Math.Abs(tStatistic);
         CalcError betaError = context.jz;
-        double probability = Distributions.ad(ref betaError, 0.5 * degrees, 0.5, degrees / (degrees + tStatistic * tStatistic));
+        double probability = Distributions.RegularizedBeta(ref betaError, 0.5 * degrees, 0.5, degrees / (degrees + tStatistic * tStatistic));
         context.jz = betaError;
         if (context.jz != 0)
         {

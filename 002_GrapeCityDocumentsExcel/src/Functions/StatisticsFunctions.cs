@@ -602,7 +602,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 return 0d;
             }
             CalcError error = CalcError.None;
-            double result = a(ref error, x, mean, deviation, cumulative);
+            double result = NormDist(ref error, x, mean, deviation, cumulative);
             if (error != CalcError.None)
             {
                 context.Error = error;
@@ -615,7 +615,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// The normal density at x (or, cumulative, the probability up to x) for mean and deviation,
         /// as GAMMADIST's large-alpha approximation calls it; a deviation of 0 or less is #NUM!.
         /// </summary>
-        public static double a(ref CalcError error, double x, double mean, double deviation, bool cumulative)
+        public static double NormDist(ref CalcError error, double x, double mean, double deviation, bool cumulative)
         {
             if (deviation <= 0d)
             {
@@ -663,7 +663,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 return 0d;
             }
             CalcError error = CalcError.None;
-            double value = a(ref error, probability, mean, deviation);
+            double value = NormInv(ref error, probability, mean, deviation);
             if (error != CalcError.None)
             {
                 context.Error = error;
@@ -677,7 +677,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// GAMMAINV's starting value calls it; a probability outside (0, 1) or a deviation of 0 or
         /// less is #NUM!.
         /// </summary>
-        public static double a(ref CalcError error, double probability, double mean, double deviation)
+        public static double NormInv(ref CalcError error, double probability, double mean, double deviation)
         {
             if (probability <= 0d || probability >= 1d || deviation <= 0d)
             {

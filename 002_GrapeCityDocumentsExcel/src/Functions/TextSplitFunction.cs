@@ -144,7 +144,7 @@ namespace GrapeCity.Documents.Excel.Functions
                             // The error is reset before each helper call so a code left over from
                             // the previous cell is not reported again.
                             error = CalcError.None;
-                            var ignore = CalcHelpers.u(context, ignoreEmpty, ref error, row, column);
+                            var ignore = CalcHelpers.GetBoolean(context, ignoreEmpty, ref error, row, column);
                             if (error != 0)
                             {
                                 result[row, column] = new CalcValue

@@ -64,7 +64,7 @@ namespace GrapeCity.Documents.Excel.Functions
             {
                 return cost - salvage;
             }
-            return BondMath.s(cost, salvage, life, startPeriod, endPeriod, factor, noSwitch, state);
+            return BondMath.VariableDecliningBalance(cost, salvage, life, startPeriod, endPeriod, factor, noSwitch, state);
         }
     }
 }

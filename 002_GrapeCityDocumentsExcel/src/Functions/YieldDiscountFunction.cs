@@ -36,7 +36,7 @@ namespace GrapeCity.Documents.Excel.Functions
             CalcError error = state.Error;
             // The year fraction between the dates comes from the basis, and any error it raises is
             // carried into state.
-            double yearFraction = DiscountMath.a(ref error, settlement, maturity, basis);
+            double yearFraction = DiscountMath.YearFrac(ref error, settlement, maturity, basis);
             state.Error = error;
             return gain / yearFraction;
         }

@@ -38,14 +38,14 @@ namespace GrapeCity.Documents.Excel.Functions
             DateTime maturity = OleDateConverter.ToDateTimeRounded(maturitySerial);
             // With at most one coupon period to go, the yield has a closed form and no iteration
             // is needed.
-            if (FinanceMath.s(settlement, maturity, NumberConverter.ToIntOrSetError(frequency, state, 
+            if (FinanceMath.CouponsPayable(settlement, maturity, NumberConverter.ToIntOrSetError(frequency, state, 
                 CalcError.Num)) <= 1)
             {
-                double accruedDays = FinanceMath.o(settlement, maturity,
+                double accruedDays = FinanceMath.DaysBeforeSettlement(settlement, maturity,
                     NumberConverter.ToIntOrSetError(frequency, state, CalcError.Num), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num));
-                double daysToRedemption = FinanceMath.q(settlement, maturity, 
+                double daysToRedemption = FinanceMath.DaysAfterSettlement(settlement, maturity, 
                     NumberConverter.ToIntOrSetError(frequency, state, CalcError.Num), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num));
-                double periodDays = FinanceMath.p(settlement, maturity, 
+                double periodDays = FinanceMath.CouponPeriodDays(settlement, maturity, 
                     NumberConverter.ToIntOrSetError(frequency, state, CalcError.Num), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num));
                 // This scales the one-period return to a yearly rate by the ratio of a coupon
                 // period to the days left.
@@ -70,12 +70,12 @@ namespace GrapeCity.Documents.Excel.Functions
             parme.InnerX = 0;
             parme.InnerY = 0;
             parme.InnerWidth = 0;
-            FinanceMath.ab(ref parme);
+            FinanceMath.InitSolver(ref parme);
             // The solver's interval is clamped to [0, 1000].
             parme.X = System.Math.Max(parme.X, 0);
             parme.Y = System.Math.Min(parme.Y, 1000);
             bool flag;
-            flag = BondMath.c(ref parme, settlement, maturity, 
+            flag = BondMath.YieldNewton(ref parme, settlement, maturity, 
                 rate, price, redemption, NumberConverter.ToIntOrSetError(frequency, state, CalcError.Num), NumberConverter.ToIntOrSetError(basis, 
                 state, CalcError.Num), guess);
             if (!flag)
@@ -85,11 +85,11 @@ namespace GrapeCity.Documents.Excel.Functions
                 guess = 1E-10;
                 for (; guess < parme.Y; guess *= 2)
                 {
-                    BondMath.f(ref parme, settlement, 
+                    BondMath.YieldProbe(ref parme, settlement, 
                         maturity, rate, price, redemption, NumberConverter.ToIntOrSetError(frequency, 
                         state, CalcError.Num), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num), guess);
                 }
-                flag = BondMath.n(ref parme, 
+                flag = BondMath.YieldBisection(ref parme, 
                     settlement, maturity, rate, price, redemption, NumberConverter.ToIntOrSetError(frequency,
                     state, CalcError.Num), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num));
             }

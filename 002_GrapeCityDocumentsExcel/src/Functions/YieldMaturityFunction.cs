@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel.Functions
             }
             double result;
             CalcError error = state.Error;
-            result = BondMath.a(ref error, settlement, maturity, issue, 
+            result = BondMath.YieldAtMaturity(ref error, settlement, maturity, issue, 
                 rate, price, NumberConverter.ToIntOrSetError(basis, state, CalcError.Num));
             state.Error = error;
             return result;

@@ -28,12 +28,12 @@ namespace GrapeCity.Documents.Tests.Excel.Functions
         {
             var error = CalcError.None;
             // I_0.4(2, 3) = P(Bin(4, 0.4) >= 2) = 0.5248.
-            Assert.Equal(0.5248, Distributions.ad(ref error, 2, 3, 0.4), 12);
+            Assert.Equal(0.5248, Distributions.RegularizedBeta(ref error, 2, 3, 0.4), 12);
             Assert.Equal(0.9276767777118597, Distributions.FDistributionLowerTail(ref error, 3, 4, 10), 10);
             Assert.Equal(0.3632610939112487, Distributions.HypergeomPdf(ref error, 1, 4, 8, 20), 12);
             Assert.Equal(120, Distributions.Combin(ref error, 10, 3));
             Assert.Equal(CalcError.None, error);
-            Distributions.ad(ref error, 2, 3, 1.5);
+            Distributions.RegularizedBeta(ref error, 2, 3, 1.5);
             Assert.Equal(CalcError.Num, error);
         }
 
@@ -80,11 +80,11 @@ namespace GrapeCity.Documents.Tests.Excel.Functions
         {
             var error = CalcError.None;
             // BETADIST(4, 2, 3, 0, 10) = I_0.4(2, 3) = 0.5248.
-            Assert.Equal(0.5248, MathHelper.al(ref error, 4, 2, 3, 0, 10), 12);
-            Assert.Equal(4, (double)MathHelper.ah(ref error, 0.5248, 2, 3, 0, 10), 9);
-            Assert.Equal(24, MathHelper.ar(5), 9);
+            Assert.Equal(0.5248, MathHelper.BetaCdf(ref error, 4, 2, 3, 0, 10), 12);
+            Assert.Equal(4, (double)MathHelper.InverseBetaCdf(ref error, 0.5248, 2, 3, 0, 10), 9);
+            Assert.Equal(24, MathHelper.GammaValue(5), 9);
             Assert.Equal(CalcError.None, error);
-            MathHelper.al(ref error, 11, 2, 3, 0, 10);
+            MathHelper.BetaCdf(ref error, 11, 2, 3, 0, 10);
             Assert.Equal(CalcError.Num, error);
         }
     }
@@ -103,13 +103,13 @@ namespace GrapeCity.Documents.Tests.Excel.Functions
         public void LoanPaymentsAndInterest()
         {
             double rate = 0.1 / 12;
-            double payment = FinanceMath.x(rate, 36, 8000, 0, 0);
+            double payment = FinanceMath.Payment(rate, 36, 8000, 0, 0);
             Assert.Equal(-258.1375, payment, 4);
-            Assert.Equal(-66.6667, FinanceMath.aa(8000, payment, rate, 0), 4);
-            Assert.Equal(-206.3192, payment - FinanceMath.aa(8000, payment, rate, 9), 4);
-            Assert.Equal(-100, FinanceMath.x(0, 10, 1000, 0, 0));
-            Assert.Equal(366, FinanceMath.i(new System.DateTime(2024, 5, 1), 1));
-            Assert.Equal(0, FinanceMath.i(new System.DateTime(2024, 5, 1), 5));
+            Assert.Equal(-66.6667, FinanceMath.InterestOfPeriod(8000, payment, rate, 0), 4);
+            Assert.Equal(-206.3192, payment - FinanceMath.InterestOfPeriod(8000, payment, rate, 9), 4);
+            Assert.Equal(-100, FinanceMath.Payment(0, 10, 1000, 0, 0));
+            Assert.Equal(366, FinanceMath.DaysInYear(new System.DateTime(2024, 5, 1), 1));
+            Assert.Equal(0, FinanceMath.DaysInYear(new System.DateTime(2024, 5, 1), 5));
         }
     }
 }
@@ -134,7 +134,7 @@ namespace GrapeCity.Documents.Tests.Excel.Functions
         public void WithinOneYear(int basis, double expected)
         {
             var error = CalcError.None;
-            Assert.Equal(expected, BondMath.aq(ref error, new DateTime(2012, 1, 1), new DateTime(2012, 7, 30), basis), 8);
+            Assert.Equal(expected, BondMath.YearFrac(ref error, new DateTime(2012, 1, 1), new DateTime(2012, 7, 30), basis), 8);
         }
 
         [Fact]
@@ -142,10 +142,10 @@ namespace GrapeCity.Documents.Tests.Excel.Functions
         {
             var error = CalcError.None;
             // 911 days over the average of 2011-2013 (1096 / 3 days).
-            Assert.Equal(911 / (1096 / 3.0), BondMath.aq(ref error, new DateTime(2011, 1, 1), new DateTime(2013, 6, 30), 1), 12);
-            Assert.Equal(30 / 360.0, BondMath.aq(ref error, new DateTime(2011, 2, 28), new DateTime(2011, 3, 31), 0), 12);
+            Assert.Equal(911 / (1096 / 3.0), BondMath.YearFrac(ref error, new DateTime(2011, 1, 1), new DateTime(2013, 6, 30), 1), 12);
+            Assert.Equal(30 / 360.0, BondMath.YearFrac(ref error, new DateTime(2011, 2, 28), new DateTime(2011, 3, 31), 0), 12);
             Assert.Equal(CalcError.None, error);
-            BondMath.aq(ref error, new DateTime(2011, 2, 28), new DateTime(2011, 3, 31), 5);
+            BondMath.YearFrac(ref error, new DateTime(2011, 2, 28), new DateTime(2011, 3, 31), 5);
             Assert.Equal(CalcError.Num, error);
         }
     }
