@@ -236,7 +236,7 @@ namespace GrapeCity.Documents.Excel
                     // and thrown.
                     if (array.Length != 3 && array.Length != 4)
                     {
-                        var ext = LocalizedMessages.dh + a;
+                        var ext = LocalizedMessages.ExceptionJsonInvalidColorString + a;
                         Logger.LogError(ext);
                         throw new ArgumentException(ext);
                     }
@@ -365,7 +365,7 @@ namespace GrapeCity.Documents.Excel
                     return (int) num2 | -16777216;
                 }
             }
-            var ext = LocalizedMessages.ck + a;
+            var ext = LocalizedMessages.ExceptionInvalidArgument + a;
             Logger.LogError(ext);
             throw new ArgumentException(ext);
         }
@@ -584,7 +584,7 @@ namespace GrapeCity.Documents.Excel
                     return "NoIcons";
                 default:
                     // Any value without a name here, including new enum members, throws.
-                    throw new ArgumentOutOfRangeException("iconSet", LocalizedMessages.el + a.ToString());
+                    throw new ArgumentOutOfRangeException("iconSet", LocalizedMessages.ExceptionOutOfRange + a.ToString());
             }
         }
 

@@ -283,7 +283,7 @@ namespace GrapeCity.Documents.Excel
 			case AutoFilterOperator.CellColor:
 				if (!(criteria1 is SortFormat) && !(criteria1 is ThemeColor2))
 				{
-					throw new ArgumentException(Resources.LocalizedMessages.ck + criteria1);
+					throw new ArgumentException(Resources.LocalizedMessages.ExceptionInvalidArgument + criteria1);
 				}
 				result = new ColorFilter(criteria1, op);
 				break;
@@ -298,7 +298,7 @@ namespace GrapeCity.Documents.Excel
 				// items and top versus bottom.
 				if (!int.TryParse(criteria1.ToString(), out count))
 				{
-					throw new InvalidCastException(Resources.LocalizedMessages.co + criteria1);
+					throw new InvalidCastException(Resources.LocalizedMessages.ExceptionInvalidCastInt + criteria1);
 				}
 				result = new Top10Filter(count, false, false);
 				break;
@@ -312,7 +312,7 @@ namespace GrapeCity.Documents.Excel
 				int count2;
 				if (!int.TryParse(criteria1.ToString(), out count2))
 				{
-					throw new InvalidCastException(Resources.LocalizedMessages.co + criteria1);
+					throw new InvalidCastException(Resources.LocalizedMessages.ExceptionInvalidCastInt + criteria1);
 				}
 				result = new Top10Filter(count2, true, false);
 				break;
@@ -326,7 +326,7 @@ namespace GrapeCity.Documents.Excel
 				int count3;
 				if (!int.TryParse(criteria1.ToString(), out count3))
 				{
-					throw new InvalidCastException(Resources.LocalizedMessages.co + criteria1);
+					throw new InvalidCastException(Resources.LocalizedMessages.ExceptionInvalidCastInt + criteria1);
 				}
 				result = new Top10Filter(count3, false, true);
 				break;
@@ -340,7 +340,7 @@ namespace GrapeCity.Documents.Excel
 				int count4;
 				if (!int.TryParse(criteria1.ToString(), out count4))
 				{
-					throw new InvalidCastException(Resources.LocalizedMessages.co + criteria1);
+					throw new InvalidCastException(Resources.LocalizedMessages.ExceptionInvalidCastInt + criteria1);
 				}
 				result = new Top10Filter(count4, true, true);
 				break;
@@ -350,7 +350,7 @@ namespace GrapeCity.Documents.Excel
 				// Only a boxed DynamicFilterType is accepted; any other type, or null, throws.
 				DynamicFilterType? value2 = criteria1 as Nullable<DynamicFilterType>;
 				if (!value2.HasValue)
-					throw new ArgumentException(Resources.LocalizedMessages.ck + criteria1);
+					throw new ArgumentException(Resources.LocalizedMessages.ExceptionInvalidArgument + criteria1);
 				result = new DynamicFilter(value2.Value);
 
 				break;
@@ -359,7 +359,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				IconSetSpec? value3 = criteria1 as Nullable<IconSetSpec>;
 				if (!value3.HasValue)
-					throw new ArgumentException(Resources.LocalizedMessages.ck + criteria1);
+					throw new ArgumentException(Resources.LocalizedMessages.ExceptionInvalidArgument + criteria1);
 				result = new IconFilter(value3.Value.Icon, value3.Value.IconIndex, op);
 				
 				break;
@@ -374,7 +374,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (criteria1 == null)
 				{
-					throw new ArgumentException(Resources.LocalizedMessages.ck + criteria1);
+					throw new ArgumentException(Resources.LocalizedMessages.ExceptionInvalidArgument + criteria1);
 				}
 				System.Collections.IEnumerable enumerable = criteria1 as System.Collections.IEnumerable;
 				List<object> list = new List<object>();
@@ -407,7 +407,7 @@ namespace GrapeCity.Documents.Excel
 					{
 						if ("<>".Equals(current))
 						{
-							throw new ArgumentException(Resources.LocalizedMessages.ck + current);
+							throw new ArgumentException(Resources.LocalizedMessages.ExceptionInvalidArgument + current);
 						}
 						string text3 = current as string;
 						if (text3 != null)

@@ -109,7 +109,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (range.IsEmpty)
             {
-                throw new ArgumentException(LocalizedMessages.fr);
+                throw new ArgumentException(LocalizedMessages.ExceptionRangeEmpty);
             }
             if (this.AutoFilter.Range.IsEmpty)
             {
@@ -149,7 +149,7 @@ namespace GrapeCity.Documents.Excel
             // range that is now in effect.
             if (columnOffset < 0 || columnOffset >= this.AutoFilter.Range.ColumnCount)
             {
-                throw new ArgumentOutOfRangeException("columnOffset", LocalizedMessages.br);
+                throw new ArgumentOutOfRangeException("columnOffset", LocalizedMessages.ExceptionFilterColumnIsOutOfRange);
             }
             autoFilterMode = true;
             // Only the first column entry whose index matches gets the criteria. If no entry
@@ -175,7 +175,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (colId < 0 || colId >= this.AutoFilter.Range.ColumnCount)
             {
-                throw new ArgumentOutOfRangeException("colId", LocalizedMessages.br);
+                throw new ArgumentOutOfRangeException("colId", LocalizedMessages.ExceptionFilterColumnIsOutOfRange);
             }
             FilterCriteria savedFilter = null;
             FilterColumn savedColumn = null;
@@ -250,7 +250,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (colId < 0 || colId >= this.AutoFilter.Range.ColumnCount)
             {
-                throw new ArgumentOutOfRangeException("colId", LocalizedMessages.br);
+                throw new ArgumentOutOfRangeException("colId", LocalizedMessages.ExceptionFilterColumnIsOutOfRange);
             }
             foreach (FilterColumn column in this.AutoFilter.Items)
             {

@@ -43,14 +43,14 @@ namespace GrapeCity.Documents.Excel
             {
                 if (range.ContainsRange(((ThreadedComment)_worksheet.CommentsThreaded[i]).Anchor))
                 {
-                    throw new ArgumentException(LocalizedMessages.o);
+                    throw new ArgumentException(LocalizedMessages.ExceptionCommentAddFail);
                 }
             }
             var shape = _worksheet.SheetDataAccess.CellComments.Add(range, text, null);
             // A null result from the sheet is treated as a conflict too.
             if (shape == null)
             {
-                throw new ArgumentException(LocalizedMessages.o);
+                throw new ArgumentException(LocalizedMessages.ExceptionCommentAddFail);
             }
 
             return new ShapeComment(_worksheet, (shape as CommentShape2).Comment as LegacyComment);

@@ -66,7 +66,7 @@ namespace GrapeCity.Documents.Excel
             {
                 // The text can only be read. Every member that would edit the text throws this
                 // same exception.
-                throw new InvalidOperationException(Resources.LocalizedMessages.aa);
+                throw new InvalidOperationException(Resources.LocalizedMessages.ExceptionDataCanNotOperateOnMultipleRuns);
             }
         }
 
@@ -77,7 +77,7 @@ namespace GrapeCity.Documents.Excel
         /// <param name="length">The length of the range.</param>
         public ITextRun Substring(int start, int length)
         {
-            throw new InvalidOperationException(Resources.LocalizedMessages.aa);
+            throw new InvalidOperationException(Resources.LocalizedMessages.ExceptionDataCanNotOperateOnMultipleRuns);
         }
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public void Delete()
         {
-            throw new InvalidOperationException(Resources.LocalizedMessages.aa);
+            throw new InvalidOperationException(Resources.LocalizedMessages.ExceptionDataCanNotOperateOnMultipleRuns);
         }
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace GrapeCity.Documents.Excel
         /// <param name="text">The text to insert after this shape text.</param>
         public ITextRun InsertAfter(string text)
         {
-            throw new InvalidOperationException(Resources.LocalizedMessages.aa);
+            throw new InvalidOperationException(Resources.LocalizedMessages.ExceptionDataCanNotOperateOnMultipleRuns);
         }
 
         /// <summary>
@@ -103,7 +103,7 @@ namespace GrapeCity.Documents.Excel
         /// <param name="text">The text to insert before character text.</param>
         public ITextRun InsertBefore(string text)
         {
-            throw new InvalidOperationException(Resources.LocalizedMessages.aa);
+            throw new InvalidOperationException(Resources.LocalizedMessages.ExceptionDataCanNotOperateOnMultipleRuns);
         }
     }
 }

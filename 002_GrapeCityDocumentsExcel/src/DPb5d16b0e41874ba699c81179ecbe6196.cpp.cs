@@ -2250,7 +2250,7 @@ namespace GrapeCity.Documents.Excel
                     visibleSheets.Remove(index);
                     if (visibleSheets.Count == 0)
                     {
-                        throw new InvalidOperationException(LocalizedMessages.ee);
+                        throw new InvalidOperationException(LocalizedMessages.ExceptionNoVisibleSheet);
                     }
                     Worksheet2 sheet = this.Worksheets2[index];
                     string sheetName = sheet.Name;
@@ -3282,9 +3282,9 @@ namespace GrapeCity.Documents.Excel
                 Worksheet2 sheet = this.Worksheets2[i];
                 foreach (TableDefinition table in sheet.Tables.Tables)
                 {
-                    if (styleName.Equals(table.TableStyleInfo.j, StringComparison.OrdinalIgnoreCase))
+                    if (styleName.Equals(table.TableStyleInfo.StyleName, StringComparison.OrdinalIgnoreCase))
                     {
-                        table.TableStyleInfo.j = styleContext.vl;
+                        table.TableStyleInfo.StyleName = styleContext.vl;
                     }
                 }
                 foreach (PivotTableModel pivot in sheet.Conditions.Tables)

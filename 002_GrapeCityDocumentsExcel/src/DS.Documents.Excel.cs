@@ -103,10 +103,10 @@ namespace GrapeCity.Documents.Excel
             if (Model.IsSigned)
             {
                 if (Model.RecordCount == 0)
-                    throw new System.InvalidOperationException(avj.a(GrapeCity.Documents.Excel.Resources.LocalizedMessages.dn));
+                    throw new System.InvalidOperationException(avj.a(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionLicenseCreateWorkbookNoLicense));
                 if (Model.RecordCount < 0)
-                    throw new System.InvalidOperationException(avj.a(GrapeCity.Documents.Excel.Resources.LocalizedMessages.dm));
-                throw new System.InvalidOperationException(avj.a(GrapeCity.Documents.Excel.Resources.LocalizedMessages.dp));
+                    throw new System.InvalidOperationException(avj.a(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionLicenseCreateWorkbookEvaluationLicense));
+                throw new System.InvalidOperationException(avj.a(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionLicenseCreateWorkbookProductLicense));
             }
             // This goes through the private setter, so the value also reaches the document as its
             // Tag.
@@ -143,7 +143,7 @@ namespace GrapeCity.Documents.Excel
             // rejected before any license state is created.
             if (string.IsNullOrEmpty(licenseKey) || !IsLicenseValid(licenseKey, assembly))
             {
-                throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.dq);
+                throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionLicenseInvalidKey);
             }
             licenseManager = new LicenseManager();
             bool LicenseError = false;
@@ -157,17 +157,17 @@ namespace GrapeCity.Documents.Excel
             }
             if (LicenseError || licenseManager.State == 0)
             {
-                throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.dq);
+                throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionLicenseInvalidKey);
             }
             // For a timed-out license, the sign of State picks the message: zero, negative or
             // positive each give a different text.
             if (licenseManager.IsTimedOut)
             {
                 if (licenseManager.State == 0)
-                    throw new System.ArgumentException(avj.a(GrapeCity.Documents.Excel.Resources.LocalizedMessages.dn));
+                    throw new System.ArgumentException(avj.a(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionLicenseCreateWorkbookNoLicense));
                 if (licenseManager.State < 0)
-                    throw new System.ArgumentException(avj.a(GrapeCity.Documents.Excel.Resources.LocalizedMessages.dm));
-                throw new System.ArgumentException(avj.a(GrapeCity.Documents.Excel.Resources.LocalizedMessages.dp));
+                    throw new System.ArgumentException(avj.a(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionLicenseCreateWorkbookEvaluationLicense));
+                throw new System.ArgumentException(avj.a(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionLicenseCreateWorkbookProductLicense));
             }
 
             // The license manager is handed to the document. ApplySettings hands it again on every
@@ -1145,7 +1145,7 @@ namespace GrapeCity.Documents.Excel
             }
             else
             {
-                if (Functions.FunctionRegistry.FunctionsByName.ContainsKey(lowerFuncName)) throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.cd);
+                if (Functions.FunctionRegistry.FunctionsByName.ContainsKey(lowerFuncName)) throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionFormulaNameExists);
             }
             if(!Functions.FunctionRegistry.FunctionsByName.TryGetValue(lowerFuncName, out customProcedures))
             {
@@ -1506,7 +1506,7 @@ namespace GrapeCity.Documents.Excel
                         OpenSjsFile(fileName, new SjsOpenOptions());
                         return;
                     }
-                    throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.eh + fileName);
+                    throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionOpenNotSupportedFormat + fileName);
                 }
             }
             Open(fileName, format);
@@ -1543,7 +1543,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (!VisibilityConverter.j(fileName))
             {
-                throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ck + fileName);
+                throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionInvalidArgument + fileName);
             }
             using (System.IO.FileStream stream = System.IO.File.Create(fileName))
             {
@@ -1560,7 +1560,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (!VisibilityConverter.j(fileName))
             {
-                throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ck + fileName);
+                throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionInvalidArgument + fileName);
             }
             // Only a dot after the first character and before the last one counts. "a.PDF" gives
             // Pdf, "report." gives Xlsx, and any unlisted extension, such as ".json", falls back
@@ -1626,10 +1626,10 @@ namespace GrapeCity.Documents.Excel
             if (Model.IsEncrypted)
             {
                 if (Model.RecordCount == 0)
-                    throw new System.InvalidOperationException(avj.a(GrapeCity.Documents.Excel.Resources.LocalizedMessages.dt));
+                    throw new System.InvalidOperationException(avj.a(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionLicenseOpenNoLicense));
                 if (Model.RecordCount < 0)
-                    throw new System.InvalidOperationException(avj.a(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ds));
-                throw new System.InvalidOperationException(avj.a(GrapeCity.Documents.Excel.Resources.LocalizedMessages.du));
+                    throw new System.InvalidOperationException(avj.a(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionLicenseOpenEvaluationLicense));
+                throw new System.InvalidOperationException(avj.a(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionLicenseOpenProductLicense));
             }
             // The header check and the signature-only branch both move the position, so a
             // non-seekable input is first buffered into memory.
@@ -1649,7 +1649,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 else
                 {
-                    throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.bn);
+                    throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionEncryptInvalidPassword);
                 }
             }
             IWorkbookDocument newDocument = CreateDocument();
@@ -1707,7 +1707,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (!VisibilityConverter.j(fileName))
             {
-                throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ck + fileName);
+                throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionInvalidArgument + fileName);
             }
             using (System.IO.FileStream stream = System.IO.File.Open(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite))
             {
@@ -1804,7 +1804,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (!VisibilityConverter.j(fileName))
             {
-                throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ck + fileName);
+                throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionInvalidArgument + fileName);
             }
             using (System.IO.FileStream stream = System.IO.File.Open(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite))
             {
@@ -2015,7 +2015,7 @@ namespace GrapeCity.Documents.Excel
                     encrypted.WriteTo(target);
                     return true;
                 }
-                throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.bm);
+                throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionEncryptFail);
             }
             return false;
         }
@@ -2027,7 +2027,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (!VisibilityConverter.j(fileName))
             {
-                throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ck + fileName);
+                throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionInvalidArgument + fileName);
             }
             // With iterative calculation on, the check on CellMap runs before any format branch,
             // HTML included.
@@ -2086,7 +2086,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (!VisibilityConverter.j(fileName))
             {
-                throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ck + fileName);
+                throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionInvalidArgument + fileName);
             }
             // The check ignores case. Only ".html" selects the HTML folder writer; ".htm" goes
             // through the stream path.
@@ -2332,10 +2332,10 @@ namespace GrapeCity.Documents.Excel
             if (Model.IsEncrypted)
             {
                 if (Model.RecordCount == 0)
-                    throw new System.InvalidOperationException(avj.a(GrapeCity.Documents.Excel.Resources.LocalizedMessages.dt));
+                    throw new System.InvalidOperationException(avj.a(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionLicenseOpenNoLicense));
                 if (Model.RecordCount < 0)
-                    throw new System.InvalidOperationException(avj.a(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ds));
-                throw new System.InvalidOperationException(avj.a(GrapeCity.Documents.Excel.Resources.LocalizedMessages.du));
+                    throw new System.InvalidOperationException(avj.a(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionLicenseOpenEvaluationLicense));
+                throw new System.InvalidOperationException(avj.a(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionLicenseOpenProductLicense));
             }
             IWorkbookDocument newDocument = CreateDocument();
             newDocument.Tag = ValueJsonSettings;
@@ -2512,7 +2512,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (string.IsNullOrEmpty(password) || !document.Drawings.VerifyPassword(password))
                 {
-                    throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.bn);
+                    throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionEncryptInvalidPassword);
                 }
             }
             if (document.Drawings.e)
@@ -3462,7 +3462,7 @@ namespace GrapeCity.Documents.Excel
             System.Reflection.Assembly callingAssembly = System.Reflection.Assembly.GetCallingAssembly();
             if (string.IsNullOrEmpty(key) || !IsLicenseValid(key, callingAssembly))
             {
-                throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.dq);
+                throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionLicenseInvalidKey);
             }
             bool LicenseError = false;
             try
@@ -3477,13 +3477,13 @@ namespace GrapeCity.Documents.Excel
             // That check runs before the generic error check.
             if (SpreadsheetDocument.DefaultIterationEnabled)
             {
-                throw new System.ArgumentException(avj.a(GrapeCity.Documents.Excel.Resources.LocalizedMessages.dr));
+                throw new System.ArgumentException(avj.a(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionLicenseInvalidVersion));
             }
             // A registration exception or a zero DefaultMaxIterations gives the generic
             // invalid-key error.
             if (LicenseError || SpreadsheetDocument.DefaultMaxIterations == 0)
             {
-                throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.dq);
+                throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionLicenseInvalidKey);
             }
         }
 

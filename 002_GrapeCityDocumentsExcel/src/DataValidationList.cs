@@ -143,13 +143,13 @@ namespace GrapeCity.Documents.Excel
 		{
 			if (ranges == null || !ranges.Any())
 			{
-				throw new ArgumentException(LocalizedMessages.fr);
+				throw new ArgumentException(LocalizedMessages.ExceptionRangeEmpty);
 			}
 			foreach(var item in ranges)
 			{
 				if (CoveredCells.r(item))
 				{
-					throw new ArgumentException(LocalizedMessages.ae);
+					throw new ArgumentException(LocalizedMessages.ExceptionDataValidationAlreadHasValidation);
 				}
 			}
 			CellRangeList refers = new CellRangeList(ranges);			
@@ -194,7 +194,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			if (ranges == null || !ranges.Any())
 			{
-				throw new ArgumentException(LocalizedMessages.fr);
+				throw new ArgumentException(LocalizedMessages.ExceptionRangeEmpty);
 			}
 			var range = ranges.ToList();
 			int rangeCount = range.Count;
@@ -222,7 +222,7 @@ namespace GrapeCity.Documents.Excel
 							{
 								if (findr)
 								{
-									throw new ArgumentException(LocalizedMessages.ag);
+									throw new ArgumentException(LocalizedMessages.ExceptionDataValidationMultipleValidation);
 								}
 								else
 								{
@@ -231,14 +231,14 @@ namespace GrapeCity.Documents.Excel
 							}
 							else if (sRange.Intersects(tRange))
 							{
-								throw new ArgumentException(LocalizedMessages.af);
+								throw new ArgumentException(LocalizedMessages.ExceptionDataValidationHasNoValidationCell);
 							}
 						}
 						else
 						{
 							if (sRange.Intersects(tRange))
 							{
-								throw new ArgumentException(LocalizedMessages.af);
+								throw new ArgumentException(LocalizedMessages.ExceptionDataValidationHasNoValidationCell);
 							}
 						}
 					}
@@ -253,7 +253,7 @@ namespace GrapeCity.Documents.Excel
 						// inside and outside throws.
 						if (first != findr)
 						{
-							throw new ArgumentException(LocalizedMessages.af);
+							throw new ArgumentException(LocalizedMessages.ExceptionDataValidationHasNoValidationCell);
 						}
 					}
 				}
@@ -262,7 +262,7 @@ namespace GrapeCity.Documents.Excel
 					return this.rules[i];
 				}
 			}
-			throw new ArgumentException(LocalizedMessages.ah);
+			throw new ArgumentException(LocalizedMessages.ExceptionDataValidationNoValidation);
 		}
 
 		/// <summary>
@@ -659,7 +659,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			if (ranges == null || !ranges.Any())
 			{
-				throw new ArgumentException(LocalizedMessages.fr);
+				throw new ArgumentException(LocalizedMessages.ExceptionRangeEmpty);
 			}
 			var range = ranges.ToList();
 			int rangeCount = range.Count;
@@ -693,7 +693,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			if (ranges == null || !ranges.Any())
 			{
-				throw new ArgumentException(LocalizedMessages.fr);
+				throw new ArgumentException(LocalizedMessages.ExceptionRangeEmpty);
 			}
 			if (ranges.Count() == 1 && ranges.First().RowCount == 1 && ranges.First().ColumnCount == 1)
 			{
@@ -811,7 +811,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			if (!IsValidFormulas(type, compType, formula1, formula2))
 			{
-				throw new ArgumentException(LocalizedMessages.ck);
+				throw new ArgumentException(LocalizedMessages.ExceptionInvalidArgument);
 			}
 			var item = new DataValidationRule();
 			item.Type = type;

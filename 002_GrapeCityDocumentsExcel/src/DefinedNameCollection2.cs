@@ -439,7 +439,7 @@ namespace GrapeCity.Documents.Excel
     public void Add(CellFormat5 data)
     {
       if (this.itemsByName.ContainsKey(data.FontName))
-        throw new ArgumentException(LocalizedMessages.bz);
+        throw new ArgumentException(LocalizedMessages.ExceptionFormulaDuplicateName);
       this.items.Add(data);
       this.itemsByName.Add(data.FontName, data);
     }

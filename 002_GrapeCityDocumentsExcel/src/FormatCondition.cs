@@ -92,7 +92,7 @@ namespace GrapeCity.Documents.Excel
 				if (type == FormatConditionType.CellValue || type == FormatConditionType.Expression)
 				{
 					if (TryGetFormulaRange(formula, this) || IsRangeFormat(formula, AppliesTo.Row, AppliesTo.Column))
-						throw new ArgumentException(Resources.LocalizedMessages.ck + formula?.ToString());
+						throw new ArgumentException(Resources.LocalizedMessages.ExceptionInvalidArgument + formula?.ToString());
 				}
 				// Any type not matched in the switch below still reaches Refresh without storing
 				// the value.
@@ -150,7 +150,7 @@ namespace GrapeCity.Documents.Excel
 					{
 						object formulaValue = value;
 						if (TryGetFormulaRange(formulaValue, this) || IsRangeFormat(formulaValue, AppliesTo.Row, AppliesTo.Column))
-							throw new NotSupportedException(Resources.LocalizedMessages.ed);
+							throw new NotSupportedException(Resources.LocalizedMessages.ExceptionNotSupportedValue);
 						formulaValue = ValueNormalizer.NormalizeValue(formulaValue);
 						CellValueRule cfType = (CellValueRule)rule;
 						// When the second formula does not exist yet it is created and anchored at

@@ -111,7 +111,7 @@ namespace GrapeCity.Documents.Excel
 				}
 				if (value.Value < 0)
 				{
-					throw new System.InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.dw);
+					throw new System.InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionNegativeArgument);
 				}
 				System.Nullable<int> previous = this.ChartObjects.PendingRowIndex;
 				this.ChartObjects.PendingRowIndex = value;
@@ -151,7 +151,7 @@ namespace GrapeCity.Documents.Excel
 				}
 				if (value.Value < 0)
 				{
-					throw new System.InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.dw);
+					throw new System.InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionNegativeArgument);
 				}
 				System.Nullable<int> previous = this.ChartObjects.PendingColumnIndex;
 				this.ChartObjects.PendingColumnIndex = value;
@@ -1097,7 +1097,7 @@ namespace GrapeCity.Documents.Excel
 			// also pass IsInTable.
 			if (b < 0 || b >= a.ColumnCount || !this.IsInTable(a))
 			{
-				throw new System.InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.cv);
+				throw new System.InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionInvalidOperation);
 			}
 			System.Collections.Generic.IList<GrapeCity.Documents.Excel.Core.Table.TableDefinition> tables = this.Tables.GetIntersectedTables(new System.Collections.Generic.List<CellRange5> { a });
 			// A range inside a table uses that table's filter; otherwise the sheet's own filter
@@ -1239,7 +1239,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			if (!this.IsInTable(a))
 			{
-				throw new System.InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.cv);
+				throw new System.InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionInvalidOperation);
 			}
 			System.Collections.Generic.IEnumerable<IndexSpan> firstRanges;
 			System.Collections.Generic.IEnumerable<IndexSpan> secondRanges;
@@ -1309,16 +1309,16 @@ namespace GrapeCity.Documents.Excel
 				// check.
 				if (string.IsNullOrEmpty(value))
 				{
-					throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ef);
+					throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionNullArgument);
 				}
 				Worksheet2 existing = this.Book.Worksheets2[value];
 				if (existing != null && existing != this)
 				{
-					throw new System.ArgumentException(string.Format(GrapeCity.Documents.Excel.Resources.LocalizedMessages.cl, "worksheet", value));
+					throw new System.ArgumentException(string.Format(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionInvalidArgumentDuplicate, "worksheet", value));
 				}
 				if (this.Book.SheetTabs2[value] != null)
 				{
-					throw new System.ArgumentException(string.Format(GrapeCity.Documents.Excel.Resources.LocalizedMessages.cl, "sheet tab", value));
+					throw new System.ArgumentException(string.Format(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionInvalidArgumentDuplicate, "sheet tab", value));
 				}
 				value = this.TrimAtNull(value);
 				this.ValidateSheetName(value);

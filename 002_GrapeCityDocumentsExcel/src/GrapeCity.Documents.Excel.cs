@@ -221,7 +221,7 @@ namespace GrapeCity.Documents.Excel {
         {
             if (CurrentState == JsonWriteToken.EndWriteProperty || CurrentState == JsonWriteToken.EndWriteArray || CurrentState == JsonWriteToken.StartWriteObject)
             {
-                string errorMessage = string.Concat(GrapeCity.Documents.Excel.Resources.LocalizedMessages.dj, CurrentState.ToString());
+                string errorMessage = string.Concat(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionJsonInvalidState, CurrentState.ToString());
                 Logger.LogError(errorMessage);
                 throw new InvalidOperationException(errorMessage);
             }
@@ -235,7 +235,7 @@ namespace GrapeCity.Documents.Excel {
         {
             if (CurrentState == JsonWriteToken.StartWriteProperty || CurrentState == JsonWriteToken.StartWriteArray)
             {
-                string errorMessage = string.Concat(GrapeCity.Documents.Excel.Resources.LocalizedMessages.dj, CurrentState.ToString());
+                string errorMessage = string.Concat(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionJsonInvalidState, CurrentState.ToString());
                 Logger.LogError(errorMessage);
                 throw new InvalidOperationException(errorMessage);
             }
@@ -249,7 +249,7 @@ namespace GrapeCity.Documents.Excel {
         {
             if (CurrentState == JsonWriteToken.EndWriteProperty || CurrentState == JsonWriteToken.StartWriteObject)
             {
-                string errorMessage = string.Concat(GrapeCity.Documents.Excel.Resources.LocalizedMessages.dj, CurrentState.ToString());
+                string errorMessage = string.Concat(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionJsonInvalidState, CurrentState.ToString());
                 Logger.LogError(errorMessage);
                 throw new InvalidOperationException(errorMessage);
             }

@@ -255,9 +255,9 @@ namespace GrapeCity.Documents.Excel
 		public static void WriteSharedStringRecord(XmlWriter writer, string prefix, string localName, string ns, GrapeCity.Documents.Excel.Core.Style.SharedStringItem item)
 		{
 			writer.WriteStartElement(localName);
-			if (item.b != null)
+			if (item.Value != null)
 			{
-				writer.WriteAttributeString("v", item.b);
+				writer.WriteAttributeString("v", item.Value);
 			}
 			writer.WriteEndElement();
 		}

@@ -51,7 +51,7 @@ namespace GrapeCity.Documents.Excel
       {
         // An algorithm name not in the table yields null and ends here, so unknown names fail
         // instead of silently using a default.
-        throw new NotSupportedException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.dz);
+        throw new NotSupportedException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionNotSupportDecrypt);
       }
     }
 
@@ -97,7 +97,7 @@ namespace GrapeCity.Documents.Excel
       case "RIPEMD128":
       case "RIPEMD160":
       case "WHIRLPOOL":
-        throw new NotSupportedException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.dz);
+        throw new NotSupportedException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionNotSupportDecrypt);
 
       default:
         return null;

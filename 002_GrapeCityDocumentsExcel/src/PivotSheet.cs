@@ -193,7 +193,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					if (item.Intersects(table.DataRange) && !item.ContainsRange(table.DataRange))
 					{
-						throw new InvalidOperationException(LocalizedMessages.fe);
+						throw new InvalidOperationException(LocalizedMessages.ExceptionPivotCannotClear);
 					}
 				}
 			}

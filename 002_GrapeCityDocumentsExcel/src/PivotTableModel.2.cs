@@ -2483,7 +2483,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (seen.Contains(dataField.h))
                 {
-                    throw new NotSupportedException(LocalizedMessages.ea);
+                    throw new NotSupportedException(LocalizedMessages.ExceptionNotSupportCalculatedItem);
                 }
                 seen.Add(dataField.h);
             }

@@ -899,7 +899,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (size < 0.0 || size > 255.0)
             {
-                throw new ArgumentOutOfRangeException("size", Resources.LocalizedMessages.em);
+                throw new ArgumentOutOfRangeException("size", Resources.LocalizedMessages.ExceptionOutOfRangeColumnWidth);
             }
             if (size > 0.0)
             {
@@ -927,7 +927,7 @@ namespace GrapeCity.Documents.Excel
                 if (characters < 0.0 || characters > 255.0)
                 {
                     double maxPixels = RowModel.PixelsToPoints(255.0, digitWidth, false);
-                    throw new ArgumentOutOfRangeException("widthInCharacters", string.Format(System.Globalization.CultureInfo.InvariantCulture, Resources.LocalizedMessages.en, new object[]
+                    throw new ArgumentOutOfRangeException("widthInCharacters", string.Format(System.Globalization.CultureInfo.InvariantCulture, Resources.LocalizedMessages.ExceptionOutOfRangeColumnWidthPixels, new object[]
                     {
                         maxPixels
                     }));
@@ -2370,7 +2370,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (group.IsCollapsed != collapsed)
                 {
-                    throw new ArgumentException(Resources.LocalizedMessages.gn);
+                    throw new ArgumentException(Resources.LocalizedMessages.ExceptionShowDetail);
                 }
                 if (collapsed)
                 {

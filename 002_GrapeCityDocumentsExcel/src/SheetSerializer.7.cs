@@ -223,7 +223,7 @@ namespace GrapeCity.Documents.Excel
 				}
 				return true;
 			}
-			string errmsg = GrapeCity.Documents.Excel.Resources.LocalizedMessages.ef;
+			string errmsg = GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionNullArgument;
 			LoggerExtensions.LogError(logger, errmsg, Array.Empty<object>());
 			throw new ArgumentException(errmsg);
 		}

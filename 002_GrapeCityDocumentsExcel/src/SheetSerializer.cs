@@ -477,7 +477,7 @@ TableCollection2 tables = sheet.Tables;
 if (tables.Tables.Count > 0)
 {
 writer.WritePropertyName("tables");
-Reader.TableReader.a(sheet, tables, writer);
+Reader.TableReader.WriteTables(sheet, tables, writer);
 writer.WriteEmptyProperty();
 }
 LegacyCommentsSheet legacyComments = sheet.CellComments;

@@ -64,7 +64,7 @@ namespace GrapeCity.Documents.Excel
       foreach (Slicer3 existing in this.items)
       {
         if (existing.Name.Equals(item.Name))
-          throw new ArgumentException(LocalizedMessages.gt);
+          throw new ArgumentException(LocalizedMessages.ExceptionSlicerDulicateName);
       }
       this.items.Add(item);
     }
@@ -83,7 +83,7 @@ namespace GrapeCity.Documents.Excel
       foreach (Slicer3 existing in this.items)
       {
         if (existing.Name.Equals(name))
-          throw new ArgumentException(LocalizedMessages.gt);
+          throw new ArgumentException(LocalizedMessages.ExceptionSlicerDulicateName);
       }
       slicer.Name = name;
       slicer.Caption = caption;

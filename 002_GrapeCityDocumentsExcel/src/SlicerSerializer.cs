@@ -750,7 +750,7 @@ namespace GrapeCity.Documents.Excel
 				// cache; the writer emits the same value for both.
 				if (slicer.CacheName != data.SlicerCacheName && slicer.CacheName != data.NameInFormula)
 				{
-					throw new ArgumentException(LocalizedMessages.gv);
+					throw new ArgumentException(LocalizedMessages.ExceptionSlicerInvalidCache);
 				}
 
 				// A rename is refused if any slicer on the shape's sheet already uses the new
@@ -763,7 +763,7 @@ namespace GrapeCity.Documents.Excel
 					{
 						if (list.Name.Equals(data.Name))
 						{
-							throw new ArgumentException(LocalizedMessages.gt);
+							throw new ArgumentException(LocalizedMessages.ExceptionSlicerDulicateName);
 						}
 					}
 

@@ -73,7 +73,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 else
                 {
-                    string message = LocalizedMessages.fs;
+                    string message = LocalizedMessages.ExceptionRangeInvalid;
                     logger.LogError(message);
                     throw new InvalidOperationException(message);
                 }

@@ -1271,7 +1271,7 @@ namespace GrapeCity.Documents.Excel
             // changes.
             if (style.FormatCodeText != name && this.NamedValues.TryGetValue(style.FormatCodeText, out var existing))
             {
-                throw new ArgumentException(string.Format(Resources.LocalizedMessages.cl, "name style", style.FormatCodeText));
+                throw new ArgumentException(string.Format(Resources.LocalizedMessages.ExceptionInvalidArgumentDuplicate, "name style", style.FormatCodeText));
             }
             this.NormalizeFormatBorders(style.Format);
             this.NamedValues.Remove(name);

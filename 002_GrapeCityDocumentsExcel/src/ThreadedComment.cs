@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Excel
                 // of a reply in one, cannot change.
                 if (commentShape.Title == null && IsResolved || commentShape.Title != null && Parent.IsResolved)
                 {
-                    throw new InvalidOperationException(LocalizedMessages.q);
+                    throw new InvalidOperationException(LocalizedMessages.ExceptionCommentThreadedModifyWhenResolved);
                 }
                 commentShape.Text = value;
             }
@@ -83,7 +83,7 @@ namespace GrapeCity.Documents.Excel
             // A resolved thread accepts no replies.
             if (commentShape.Title == null && IsResolved || commentShape.Title != null && Parent.IsResolved)
             {
-                throw new InvalidOperationException(LocalizedMessages.q);
+                throw new InvalidOperationException(LocalizedMessages.ExceptionCommentThreadedModifyWhenResolved);
             }
             if (string.IsNullOrEmpty(text.Trim()))
             {
@@ -112,7 +112,7 @@ namespace GrapeCity.Documents.Excel
             // A reply in a resolved thread cannot be deleted; a resolved top-level comment can.
             if (commentShape.Title != null && Parent.IsResolved)
             {
-                throw new InvalidOperationException(LocalizedMessages.q);
+                throw new InvalidOperationException(LocalizedMessages.ExceptionCommentThreadedModifyWhenResolved);
             }
             else if (commentShape.Title != null)
             {

@@ -61,14 +61,14 @@ namespace GrapeCity.Documents.Excel
             {
                 if (range.ContainsRange(((ShapeComment)_worksheet.Comments[i]).Location))
                 {
-                    throw new InvalidOperationException(LocalizedMessages.p);
+                    throw new InvalidOperationException(LocalizedMessages.ExceptionCommentThreadedAlreadyExistWhenAdding);
                 }
             }
             // Always adds to the sheet's top-level list, even when the collection holds replies.
             var shape = _worksheet.SheetDataAccess.Sparklines.Add(range, text, author);
             if (shape == null)
             {
-                throw new InvalidOperationException(LocalizedMessages.p);
+                throw new InvalidOperationException(LocalizedMessages.ExceptionCommentThreadedAlreadyExistWhenAdding);
             }
             return new ThreadedComment(_worksheet, (shape as ThreadedCommentShape).CommentThread as CommentThread);
         }

@@ -380,10 +380,10 @@ null, false, FormulaKind.DynamicArray);
                     if (match.Success)
                         return Convert.ToDouble(match.Groups[1].Value, (IFormatProvider)FormatContext.e);
                     else
-                        throw new InvalidCastException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.cp + a);
+                        throw new InvalidCastException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionInvalidCastNumber + a);
                 }
                 else
-                    throw new InvalidCastException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.cp + a);
+                    throw new InvalidCastException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionInvalidCastNumber + a);
             }
 
             if (a is DateTime || a is TimeSpan)

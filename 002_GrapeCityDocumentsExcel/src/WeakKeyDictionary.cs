@@ -62,7 +62,7 @@ namespace GrapeCity.Documents.Excel
       this.RemoveDeadEntries();
       // Adding a key that is already present and still alive throws.
       if (this.ContainsKey(key))
-        throw new ArgumentException(LocalizedMessages.v);
+        throw new ArgumentException(LocalizedMessages.ExceptionCoreKeyExist);
       this.entries.Add(new WeakKeyDictionary<TKey, TValue>.WeakEntry(key, value));
     }
 

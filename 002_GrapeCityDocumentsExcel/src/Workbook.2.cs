@@ -81,7 +81,7 @@ namespace GrapeCity.Documents.Excel
 				return new SlicerCache2(this.workbook, (object)((SlicerCacheCollection2)slicerCaches.pv).Add(pivotTable.TableModel, sourceField, name) as SlicerCache3);
 			}
 
-			throw new System.ArgumentException(Resources.LocalizedMessages.gy);
+			throw new System.ArgumentException(Resources.LocalizedMessages.ExceptionSlicerInvalidSource);
 		}
 
 		public System.Collections.IEnumerator GetEnumerator()
@@ -152,7 +152,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					SlicerCache3 other = item as SlicerCache3;
 					if (other != null && other.Name == value)
-						throw new System.InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.gu + other.Name);
+						throw new System.InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionSlicerDuplicateNameCache + other.Name);
 				}
 
 				this.cache.Name = value;
@@ -423,12 +423,12 @@ namespace GrapeCity.Documents.Excel
 			double top, double left, double width, double height)
 		{
 			if (worksheet == null)
-				throw new System.ArgumentException(Resources.LocalizedMessages.gz);
+				throw new System.ArgumentException(Resources.LocalizedMessages.ExceptionSlicerNoWorksheet);
 			// Zero is allowed for position and size; only negative values are rejected.
 			if (top < 0 || left < 0 || width < 0 || height < 0)
-				throw new System.ArgumentException(Resources.LocalizedMessages.gx);
+				throw new System.ArgumentException(Resources.LocalizedMessages.ExceptionSlicerInvalidSize);
 			if (string.IsNullOrEmpty(name))
-				throw new System.ArgumentException(Resources.LocalizedMessages.gw);
+				throw new System.ArgumentException(Resources.LocalizedMessages.ExceptionSlicerInvalidName);
 			((Workbook)workbook).Model.asj();
 
 			// The slicer is registered in the sheet's slicer list first and placed as a shape
@@ -780,7 +780,7 @@ namespace GrapeCity.Documents.Excel
 		public void Apply()
 		{
 			if (Range == null)
-				throw new System.InvalidOperationException(Resources.LocalizedMessages.fr);
+				throw new System.InvalidOperationException(Resources.LocalizedMessages.ExceptionRangeEmpty);
 			System.Collections.Generic.List<SortFieldBase> fields = new System.Collections.Generic.List<SortFieldBase>();
 			for (int i = 0; i < SortFields.Count; i++)
 			{
@@ -864,7 +864,7 @@ namespace GrapeCity.Documents.Excel
 				// Tables sort only by columns; asking for Rows throws.
 				if (value == SortOrientation.Rows)
 				{
-					throw new System.NotSupportedException(Resources.LocalizedMessages.ed + value.ToString());
+					throw new System.NotSupportedException(Resources.LocalizedMessages.ExceptionNotSupportedValue + value.ToString());
 				}
 				this.orientation = value;
 			}
@@ -900,7 +900,7 @@ namespace GrapeCity.Documents.Excel
 
 		public void Apply()
 		{
-			if (SortRange == null) throw new System.InvalidOperationException(Resources.LocalizedMessages.fr);
+			if (SortRange == null) throw new System.InvalidOperationException(Resources.LocalizedMessages.ExceptionRangeEmpty);
 			System.Collections.Generic.List<SortFieldBase> fields = new System.Collections.Generic.List<SortFieldBase>();
 			for (int i = 0; i < SortFields.Count; i++)
 			{
@@ -1002,7 +1002,7 @@ namespace GrapeCity.Documents.Excel
 
 		public void Apply()
 		{
-			if (Range == null) throw new System.InvalidOperationException(Resources.LocalizedMessages.fr);
+			if (Range == null) throw new System.InvalidOperationException(Resources.LocalizedMessages.ExceptionRangeEmpty);
 			System.Collections.Generic.List<SortFieldBase> fields = new System.Collections.Generic.List<SortFieldBase>();
 			for (int i = 0; i < SortFields.Count; i++)
 			{
@@ -1061,7 +1061,7 @@ namespace GrapeCity.Documents.Excel
 				case SortOnType.CellColor: return new CellColorSortField(data, sheet);
 				case SortOnType.FontColor: return new FontColorSortField(data, sheet);
 				case SortOnType.CellIcon: return new IconSortField(data, sheet);
-				default: throw new System.ArgumentException(Resources.LocalizedMessages.ck + data.c.ToString());
+				default: throw new System.ArgumentException(Resources.LocalizedMessages.ExceptionInvalidArgument + data.c.ToString());
 			}
 		}
 

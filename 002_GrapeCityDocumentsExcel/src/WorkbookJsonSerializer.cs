@@ -1043,7 +1043,7 @@ namespace GrapeCity.Documents.Excel
               string elementName = reader.nx as string;
               reader.abq();
               StyleReference reference = SheetSerializer.ReadStyle(reader, new CellRange5?());
-              TableStyleElement element = Reader.TableReader.r(styles, elementName);
+              TableStyleElement element = Reader.TableReader.CreateStyleElement(styles, elementName);
               element.d(reference.style, false);
               style.Elements.Add(element);
               continue;
@@ -1070,7 +1070,7 @@ namespace GrapeCity.Documents.Excel
           }
         }
       }
-      Reader.TableReader.s(style, firstRowStripSize, secondRowStripSize, firstColumnStripSize, secondColumnStripSize);
+      Reader.TableReader.ApplyStripeSizes(style, firstRowStripSize, secondRowStripSize, firstColumnStripSize, secondColumnStripSize);
       return style;
     }
 
@@ -2519,7 +2519,7 @@ namespace GrapeCity.Documents.Excel
               string elementName = reader.nx as string;
               reader.abq();
               StyleReference reference = SheetSerializer.ReadStyle(reader, new CellRange5?());
-              TableStyleElement element = Reader.TableReader.r(styles, elementName);
+              TableStyleElement element = Reader.TableReader.CreateStyleElement(styles, elementName);
               element.d(reference.style, false);
               style.Elements.Add(element);
               continue;
@@ -2544,7 +2544,7 @@ namespace GrapeCity.Documents.Excel
           }
         }
       }
-      Reader.TableReader.s(style, firstRowStripSize, secondRowStripSize, firstColumnStripSize, secondColumnStripSize);
+      Reader.TableReader.ApplyStripeSizes(style, firstRowStripSize, secondRowStripSize, firstColumnStripSize, secondColumnStripSize);
       return style;
     }
 

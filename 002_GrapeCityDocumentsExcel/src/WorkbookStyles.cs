@@ -84,7 +84,7 @@ namespace GrapeCity.Documents.Excel
             state.FormatCodeText = name;
             if (!this.workbook.Model.Events.alu(state))
             {
-                throw new ArgumentException(string.Format(Resources.LocalizedMessages.cl, "name style", name));
+                throw new ArgumentException(string.Format(Resources.LocalizedMessages.ExceptionInvalidArgumentDuplicate, "name style", name));
             }
             return new NamedCellStyle(this.workbook, name);
         }
@@ -134,7 +134,7 @@ namespace GrapeCity.Documents.Excel
                 CellFormatState state = this.workbook.GetModelStyleByName(this.Name);
                 if (state == null)
                 {
-                    throw new InvalidOperationException(string.Format(Resources.LocalizedMessages.cm, "style", this.Name, string.Empty));
+                    throw new InvalidOperationException(string.Format(Resources.LocalizedMessages.ExceptionInvalidArgumentDuplicateName, "style", this.Name, string.Empty));
                 }
                 if (state.Format == null)
                 {

@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Excel
             // The check runs only on the outermost call. Calls cascading to other sheets reuse the
             // caller's skipCheck value.
             if (!skipCheck && !CanClearCell(row, count))
-                throw new InvalidOperationException(LocalizedMessages.cv);
+                throw new InvalidOperationException(LocalizedMessages.ExceptionInvalidOperation);
 
             this.ChartObjects.my(row, count);
             this.PageSetup.g(row, count);
@@ -169,7 +169,7 @@ namespace GrapeCity.Documents.Excel
         public void ShowColumns(int column, int count, bool skipCheck = false)
         {
             if (!skipCheck && !CanDeleteCell(column, count))
-                throw new InvalidOperationException(LocalizedMessages.cv);
+                throw new InvalidOperationException(LocalizedMessages.ExceptionInvalidOperation);
 
             this.ChartObjects.na(column, count);
             this.PageSetup.i(column, count);
@@ -483,13 +483,13 @@ namespace GrapeCity.Documents.Excel
                     case SelectionKinds.Column:
                         break;
                     default:
-                        throw new InvalidOperationException(LocalizedMessages.cw);
+                        throw new InvalidOperationException(LocalizedMessages.ExceptionInvalidOperationSelectionMixed);
                 }
 
                 // Overlapping ranges are rejected up front, because each range is shifted
                 // independently and overlaps would be moved twice.
                 if (RangeHelper.Overlaps(ranges))
-                    throw new InvalidOperationException(LocalizedMessages.cx);
+                    throw new InvalidOperationException(LocalizedMessages.ExceptionInvalidOperationSelectionOverlapping);
 
                 // After the checks above, only the three single-kind cases can reach here. The
                 // other labels never return true.
@@ -532,11 +532,11 @@ namespace GrapeCity.Documents.Excel
                     case SelectionKinds.Row:
                     case SelectionKinds.Column: break;
                     default:
-                        throw new NotSupportedException(LocalizedMessages.cw);
+                        throw new NotSupportedException(LocalizedMessages.ExceptionInvalidOperationSelectionMixed);
                 }
 
                 if (RangeHelper.Overlaps(ranges))
-                    throw new NotSupportedException(LocalizedMessages.cx);
+                    throw new NotSupportedException(LocalizedMessages.ExceptionInvalidOperationSelectionOverlapping);
 
                 switch (kinds)
                 {
@@ -698,7 +698,7 @@ namespace GrapeCity.Documents.Excel
                     if (!this.ChartObjects.aj(range, direction == DeleteShiftDirection.Left))
                         throw new InvalidOperationException(WorkbookMessages.DeleteInMergedOrFormulaRange);
 
-                    throw new InvalidOperationException(LocalizedMessages.cv);
+                    throw new InvalidOperationException(LocalizedMessages.ExceptionInvalidOperation);
                 }
             }
 
@@ -792,7 +792,7 @@ namespace GrapeCity.Documents.Excel
                 AdjustPasteTarget(source, ref destination);
 
             if (!CanCopy(source, destination, target))
-                throw new InvalidOperationException(LocalizedMessages.cv);
+                throw new InvalidOperationException(LocalizedMessages.ExceptionInvalidOperation);
 
             bool pasteValues = (pasteType & PasteType.Values) == PasteType.Values;
             // Calculation is switched off only when values are not pasted and it was on before,
@@ -929,7 +929,7 @@ namespace GrapeCity.Documents.Excel
         public bool Copy(CellRange5 source, int row, int column, Worksheet2 target, PasteType pasteType = PasteType.Default)
         {
             if (!CanPasteAt(source, row, column, target))
-                throw new InvalidOperationException(LocalizedMessages.cv);
+                throw new InvalidOperationException(LocalizedMessages.ExceptionInvalidOperation);
 
             bool pasteValues = (pasteType & PasteType.Values) == PasteType.Values;
             bool suspendCalculation = !pasteValues && target.Book.EnableCalculation;

@@ -579,7 +579,7 @@ namespace GrapeCity.Documents.Excel
                     it = ImageType.EMF;
                     break;
                 default:
-                    throw new NotSupportedException(Resources.LocalizedMessages.di + imageType.ToLowerInvariant());
+                    throw new NotSupportedException(Resources.LocalizedMessages.ExceptionJsonInvalidImageFormat + imageType.ToLowerInvariant());
             }
 
             Shapes.AddPictureFromStream(stream, it, left, top, width, height, false);

@@ -42,7 +42,7 @@ namespace GrapeCity.Documents.Excel
                 // Hidden entries are kept out of the public collection, and writing through a
                 // wrapper still held for one is rejected here.
                 if (_name.IsHidden)
-                    throw new InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ai);
+                    throw new InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionDefinedNameTableName);
                 // The false third argument selects A1 parsing; RefersToR1C1 passes true to parse
                 // the same kind of text as R1C1.
                 _names.AddHidden(Name, value, false, false, false);
@@ -57,7 +57,7 @@ namespace GrapeCity.Documents.Excel
             set
             {
                 if (_name.IsHidden)
-                    throw new InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ai);
+                    throw new InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionDefinedNameTableName);
                 _names.AddHidden(Name, value, true, false, false);
             }
         }
@@ -71,7 +71,7 @@ namespace GrapeCity.Documents.Excel
             set
             {
                 if (_name.IsHidden)
-                    throw new InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ai);
+                    throw new InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionDefinedNameTableName);
                 _name.Color = value;
             }
         }
@@ -79,7 +79,7 @@ namespace GrapeCity.Documents.Excel
         public void Delete()
         {
             if (_name.IsHidden)
-                throw new InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ai);
+                throw new InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionDefinedNameTableName);
             // The entry object is removed first and then its name is deleted by text, so both the
             // entry list and any lookup keyed by the name are cleared.
             _names.RemoveName(_name);
@@ -529,7 +529,7 @@ namespace GrapeCity.Documents.Excel
             get
             {
                 if (_filterBase == null || _filterBase.Filter == null)
-                    throw new System.InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.bu);
+                    throw new System.InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionFilterNoFilter);
                 return convert(_filterBase.Filter.qz);
             }
         }
@@ -539,7 +539,7 @@ namespace GrapeCity.Documents.Excel
             get
             {
                 if (_filterBase == null || _filterBase.Filter == null)
-                    throw new System.InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.bu);
+                    throw new System.InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionFilterNoFilter);
                 return convert(_filterBase.Filter.ra);
             }
         }
@@ -600,7 +600,7 @@ namespace GrapeCity.Documents.Excel
             get
             {
                 if (_filterBase == null || _filterBase.Filter == null)
-                    throw new System.InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.bu);
+                    throw new System.InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionFilterNoFilter);
                 return _filterBase.Filter.rb;
             }
         }
@@ -621,7 +621,7 @@ namespace GrapeCity.Documents.Excel
         public void ApplyStyle(CellFormat4 pv, bool b = true)
         {
             if (_filterBase == null || _filterBase.Filter == null)
-                throw new System.InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.bu);
+                throw new System.InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionFilterNoFilter);
             // Only a color filter whose first criterion is a SortFormat takes the fill. Any other
             // filter kind ignores the call.
             if (_filterBase.Filter is ColorFilter && _filterBase.Filter.qz is SortFormat)
@@ -635,7 +635,7 @@ namespace GrapeCity.Documents.Excel
         public CellFormat4 GetStyle()
         {
             if (_filterBase == null || _filterBase.Filter == null)
-                throw new System.InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.bu);
+                throw new System.InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionFilterNoFilter);
 
             // Returns null when the filter is not a color filter carrying a SortFormat. Otherwise
             // the result marks only the Fill part as applied.

@@ -77,7 +77,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       // Rejects negative values in hc or hd before any state is touched.
       if (this.hc < 0 || this.hd < 0)
       {
-        throw new InvalidOperationException(LocalizedMessages.gg);
+        throw new InvalidOperationException(LocalizedMessages.ExceptionShapeSize);
       }
 
       this.AutoShapeType = autoShapeType;
@@ -302,7 +302,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       if (!ay(relId))
       {
         throw new ArgumentException(
-          string.Format(CultureInfo.InvariantCulture, LocalizedMessages.cm, "shape", relId, this.sug.Name));
+          string.Format(CultureInfo.InvariantCulture, LocalizedMessages.ExceptionInvalidArgumentDuplicateName, "shape", relId, this.sug.Name));
       }
     }
 

@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             // Only this constructor rejects a negative width or height; zero is allowed.
             if (width < 0 || height < 0)
-                throw new InvalidOperationException(LocalizedMessages.gg);
+                throw new InvalidOperationException(LocalizedMessages.ExceptionShapeSize);
 
             this.chart = new Chart2(this, chartType);
         }
@@ -94,7 +94,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         protected override void ThrowIfNameTaken(string typeName)
         {
             if (!ay(typeName))
-                throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, LocalizedMessages.cm, "chart", typeName, this.sheet.Name));
+                throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, LocalizedMessages.ExceptionInvalidArgumentDuplicateName, "chart", typeName, this.sheet.Name));
         }
 
         public override OOModels.DrawingAnchor BuildModel(DrawingContext2 context, bool reuse = true)

@@ -143,7 +143,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 		{
 			if (!base.ay(a))
 			{
-				throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, LocalizedMessages.cm, new object[]
+				throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, LocalizedMessages.ExceptionInvalidArgumentDuplicateName, new object[]
 				{
 					"connector",
 					a,

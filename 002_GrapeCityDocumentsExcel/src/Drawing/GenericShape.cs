@@ -76,7 +76,7 @@ internal partial class GenericShape : Shape2
 	{
 		if (!ay(n))
 		{
-			throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, LocalizedMessages.cm, "shape", n, sug.Name));
+			throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, LocalizedMessages.ExceptionInvalidArgumentDuplicateName, "shape", n, sug.Name));
 		}
 	}
 

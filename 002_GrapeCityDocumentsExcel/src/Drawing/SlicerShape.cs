@@ -57,7 +57,7 @@ internal class SlicerShape : Shape2
 		// This check runs only after the base constructor has already used the sizes.
 		if (width < 0.0 || height < 0.0)
 		{
-			throw new InvalidOperationException(LocalizedMessages.gg);
+			throw new InvalidOperationException(LocalizedMessages.ExceptionShapeSize);
 		}
 		cache = slc;
 		ig = Placement.FreeFloating;
@@ -68,7 +68,7 @@ internal class SlicerShape : Shape2
 	{
 		if (width < 0.0 || height < 0.0)
 		{
-			throw new InvalidOperationException(LocalizedMessages.gg);
+			throw new InvalidOperationException(LocalizedMessages.ExceptionShapeSize);
 		}
 		cache = slc;
 	}

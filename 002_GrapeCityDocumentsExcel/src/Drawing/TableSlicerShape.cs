@@ -54,7 +54,7 @@ internal class TableSlicerShape : Shape2
 	{
 		if (width < 0.0 || height < 0.0)
 		{
-			throw new InvalidOperationException(LocalizedMessages.gg);
+			throw new InvalidOperationException(LocalizedMessages.ExceptionShapeSize);
 		}
 		cache = slc;
 		ig = Placement.FreeFloating;
@@ -65,7 +65,7 @@ internal class TableSlicerShape : Shape2
 	{
 		if (width < 0.0 || height < 0.0)
 		{
-			throw new InvalidOperationException(LocalizedMessages.gg);
+			throw new InvalidOperationException(LocalizedMessages.ExceptionShapeSize);
 		}
 		cache = slc;
 	}

@@ -799,7 +799,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         // At most one axis exists for each type and group pair; a duplicate add throws instead of
         // replacing.
         if (type == o.d && axisGroup == o.c)
-          throw new System.InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.bh);
+          throw new System.InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionDrawingSameAxis);
       }
       var tt = new Axis2(this, type, axisGroup);
       // The new axis gets its position in the list as its index; removing an axis later leaves the

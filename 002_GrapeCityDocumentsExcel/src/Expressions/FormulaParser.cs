@@ -1579,7 +1579,7 @@ namespace GrapeCity.Documents.Excel.Expressions
             {
                 // An invalid name throws an ArgumentException with a localized message, not an
                 // InvalidFormulaException.
-                throw new ArgumentException(LocalizedMessages.dv, "name");
+                throw new ArgumentException(LocalizedMessages.ExceptionNameSyntaxError, "name");
             }
         }
 

@@ -213,7 +213,7 @@ namespace GrapeCity.Documents.Excel.Functions
             // by the density.
             for (int dj = 0; dj < 1000; dj++)
             {
-                pp = MathHelper.@as(qq, P, Q, ref a);
+                pp = MathHelper.RegularizedBetaAt(qq, P, Q, ref a);
                 pp = (pp - xu) * Math.Exp(z + lnpu * Math.Log(qq) + lnqu * Math.Log(1.0 - qq));
                 // On the first pass dec is zero, and whenever the correction changes sign, the
                 // step bound A4 is reset from the previous step.

@@ -77,7 +77,7 @@ namespace GrapeCity.Documents.Excel.Functions
         }
 
         /// <summary>I_x(a, b) in the argument order BETAINV's Newton steps call it.</summary>
-        public static double @as(double x, double a, double b, ref CalcError error)
+        public static double RegularizedBetaAt(double x, double a, double b, ref CalcError error)
         {
             return Distributions.RegularizedBeta(ref error, a, b, x);
         }

@@ -1334,8 +1334,8 @@ namespace GrapeCity.Documents.Excel.Functions
             public IReadOnlyList<PivotNode> Children { get { return iChild; } }
             public PivotNode Parent { get; set; }
             public CalcValue Cell;
-            private bool f;
-            public bool IsMarked { get { return f; } set { f = value; } }
+            private bool isMarked;
+            public bool IsMarked { get { return isMarked; } set { isMarked = value; } }
 
             public PivotNode(int level)
             {
@@ -1385,24 +1385,24 @@ namespace GrapeCity.Documents.Excel.Functions
 
             public class NodeComparer : Comparer<PivotNode>
             {
-                private HashSet<int> f;
-                private IIndexedValues b;
-                private int c;
-                private int? d;
-                private ValueComparer e;
+                private HashSet<int> reversedLevels;
+                private IIndexedValues indexedValues;
+                private int fieldCount;
+                private int? valueSortIndex;
+                private ValueComparer valueComparer;
                 public NodeComparer(HashSet<int> asInt, IIndexedValues scope, int h0 = -1, int? fA = null)
                 {
-                    f = asInt;
-                    b = scope;
-                    c = h0;
-                    d = fA;
-                    e = new ValueComparer(scope);
+                    reversedLevels = asInt;
+                    indexedValues = scope;
+                    fieldCount = h0;
+                    valueSortIndex = fA;
+                    valueComparer = new ValueComparer(scope);
                 }
 
                 /// <summary>
                 /// Empty keys always sort after non-empty ones when values tie or no value sort is
-                /// set. With a value sort (d set), Results[|d| - c - 1] is compared, where c is the
-                /// field count; for 2 row fields and d = -3, index 0 is used, descending. Ties
+                /// set. With a value sort (valueSortIndex set), Results[|valueSortIndex| - fieldCount - 1]
+                /// is compared; for 2 row fields and valueSortIndex = -3, index 0 is used, descending. Ties
                 /// between keys fall back to key order, reversed when the negated node level is in
                 /// the sort set.
                 /// </summary>
@@ -1412,11 +1412,11 @@ namespace GrapeCity.Documents.Excel.Functions
                     {
                         if (greaterChild.Cell.Kind == CellValueType2.Empty)
                         {
-                            if (d != null)
+                            if (valueSortIndex != null)
                             {
-                                return e.Compare(smallChild.Results[Math.Abs(d.Value) - c - 1],
-                                    greaterChild.Results[Math.Abs(d.Value) - c - 1]) *
-                                    (d.Value < 0 ? -1 : 1);
+                                return valueComparer.Compare(smallChild.Results[Math.Abs(valueSortIndex.Value) - fieldCount - 1],
+                                    greaterChild.Results[Math.Abs(valueSortIndex.Value) - fieldCount - 1]) *
+                                    (valueSortIndex.Value < 0 ? -1 : 1);
                             }
                             else
                             {
@@ -1425,11 +1425,11 @@ namespace GrapeCity.Documents.Excel.Functions
                         }
                         else
                         {
-                            if (d != null)
+                            if (valueSortIndex != null)
                             {
-                                var order = e.Compare(smallChild.Results[Math.Abs(d.Value) - c - 1],
-                                    greaterChild.Results[Math.Abs(d.Value) - c - 1]) *
-                                    (d.Value < 0 ? -1 : 1);
+                                var order = valueComparer.Compare(smallChild.Results[Math.Abs(valueSortIndex.Value) - fieldCount - 1],
+                                    greaterChild.Results[Math.Abs(valueSortIndex.Value) - fieldCount - 1]) *
+                                    (valueSortIndex.Value < 0 ? -1 : 1);
                                 if (order == 0)
                                 {
                                     return 1;
@@ -1447,11 +1447,11 @@ namespace GrapeCity.Documents.Excel.Functions
                     }
                     else if (greaterChild.Cell.Kind == CellValueType2.Empty)
                     {
-                        if (d != null)
+                        if (valueSortIndex != null)
                         {
-                            var order = e.Compare(smallChild.Results[Math.Abs(d.Value) - c - 1],
-                                greaterChild.Results[Math.Abs(d.Value) - c - 1]) *
-                                (d.Value < 0 ? -1 : 1);
+                            var order = valueComparer.Compare(smallChild.Results[Math.Abs(valueSortIndex.Value) - fieldCount - 1],
+                                greaterChild.Results[Math.Abs(valueSortIndex.Value) - fieldCount - 1]) *
+                                (valueSortIndex.Value < 0 ? -1 : 1);
                             if (order == 0)
                             {
                                 return -1;
@@ -1469,15 +1469,15 @@ namespace GrapeCity.Documents.Excel.Functions
                     else
                     {
                         var _initStat = CalcError.None;
-                        if (d != null)
+                        if (valueSortIndex != null)
                         {
-                            var order = e.Compare(smallChild.Results[Math.Abs(d.Value) - c - 1],
-                                greaterChild.Results[Math.Abs(d.Value) - c - 1]) *
-                                (d.Value < 0 ? -1 : 1);
+                            var order = valueComparer.Compare(smallChild.Results[Math.Abs(valueSortIndex.Value) - fieldCount - 1],
+                                greaterChild.Results[Math.Abs(valueSortIndex.Value) - fieldCount - 1]) *
+                                (valueSortIndex.Value < 0 ? -1 : 1);
                             if (order == 0)
                             {
-                                return CellValueComparer.CompareValues(ref _initStat, b, smallChild.Cell, greaterChild.Cell, false) *
-                                    (f.Contains(-smallChild.Level) ? -1 : 1);
+                                return CellValueComparer.CompareValues(ref _initStat, indexedValues, smallChild.Cell, greaterChild.Cell, false) *
+                                    (reversedLevels.Contains(-smallChild.Level) ? -1 : 1);
                             }
                             else
                             {
@@ -1486,8 +1486,8 @@ namespace GrapeCity.Documents.Excel.Functions
                         }
                         else
                         {
-                            return CellValueComparer.CompareValues(ref _initStat, b, smallChild.Cell, greaterChild.Cell, false) *
-                                (f.Contains(-smallChild.Level) ? -1 : 1);
+                            return CellValueComparer.CompareValues(ref _initStat, indexedValues, smallChild.Cell, greaterChild.Cell, false) *
+                                (reversedLevels.Contains(-smallChild.Level) ? -1 : 1);
                         }
                     }
                 }
@@ -1495,10 +1495,10 @@ namespace GrapeCity.Documents.Excel.Functions
 
             public class ValueComparer : Comparer<RangeReference>
             {
-                private IIndexedValues f;
+                private IIndexedValues indexedValues;
                 public ValueComparer(IIndexedValues scope)
                 {
-                    f = scope;
+                    indexedValues = scope;
                 }
 
                 /// <summary>
@@ -1553,7 +1553,7 @@ namespace GrapeCity.Documents.Excel.Functions
                                 else
                                 {
                                     var _initStat = CalcError.None;
-                                    return CellValueComparer.CompareValues(ref _initStat, f, p.GetCell(0, 0), p0.GetCell(0, 0), false);
+                                    return CellValueComparer.CompareValues(ref _initStat, indexedValues, p.GetCell(0, 0), p0.GetCell(0, 0), false);
                                 }
                             }
                         }
@@ -1568,27 +1568,27 @@ namespace GrapeCity.Documents.Excel.Functions
             /// </summary>
             public class SortedValues
             {
-                private List<RangeReference> g = new List<RangeReference>();
-                private List<int> h = new List<int>();
+                private List<RangeReference> values = new List<RangeReference>();
+                private List<int> orders = new List<int>();
                 public SortedValues() { }
                 public void Add(RangeReference value, int sortOrder)
                 {
-                    g.Add(value);
-                    h.Add(sortOrder);
+                    values.Add(value);
+                    orders.Add(sortOrder);
                 }
 
                 public class SortedValuesComparer : Comparer<SortedValues>
                 {
-                    private IIndexedValues b;
-                    public SortedValuesComparer(IIndexedValues scope) { b = scope; }
+                    private IIndexedValues indexedValues;
+                    public SortedValuesComparer(IIndexedValues scope) { indexedValues = scope; }
                     public override int Compare(SortedValues x, SortedValues y)
                     {
-                        for (int i = 0; i < x.g.Count; i++)
+                        for (int i = 0; i < x.values.Count; i++)
                         {
-                            int order = RecursiveCompare(x.g[i], y.g[i]);
+                            int order = RecursiveCompare(x.values[i], y.values[i]);
                             if (order != 0)
                             {
-                                return order * (x.h[i] > 0 ? 1 : -1);
+                                return order * (x.orders[i] > 0 ? 1 : -1);
                             }
                         }
                         return 0;
@@ -1643,7 +1643,7 @@ namespace GrapeCity.Documents.Excel.Functions
                                     else
                                     {
                                         var _initStat = CalcError.None;
-                                        return CellValueComparer.CompareValues(ref _initStat, b, px.GetCell(0, 0), py.GetCell(0, 0), false);
+                                        return CellValueComparer.CompareValues(ref _initStat, indexedValues, px.GetCell(0, 0), py.GetCell(0, 0), false);
                                     }
                                 }
                             }

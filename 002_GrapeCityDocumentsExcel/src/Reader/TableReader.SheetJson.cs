@@ -15,8 +15,8 @@ namespace GrapeCity.Documents.Excel.Reader
     /// </summary>
     internal partial class TableReader
     {
-        /// <summary>Writes the sheet's tables as the "tables" array (a).</summary>
-        public static void a(Worksheet2 sheet, TableCollection2 tables, JsonWriter2 writer)
+        /// <summary>Writes the sheet's tables as the "tables" array.</summary>
+        public static void WriteTables(Worksheet2 sheet, TableCollection2 tables, JsonWriter2 writer)
         {
             writer.WriteStartArray();
             foreach (ct.TableDefinition table in tables.Tables)

@@ -7,8 +7,8 @@ namespace GrapeCity.Documents.Excel.Reader
     /// </summary>
     internal partial class TableReader
     {
-        /// <summary>A new element of a custom table style for the JSON element name (r); an unknown name makes a whole-table element.</summary>
-        public static TableStyleElement r(INamedStyles styles, string elementName)
+        /// <summary>A new element of a custom table style for the JSON element name; an unknown name makes a whole-table element.</summary>
+        public static TableStyleElement CreateStyleElement(INamedStyles styles, string elementName)
         {
             TableStyleElement element = new TableStyleElement(styles, false);
             element.g = ElementTypeOf(elementName);
@@ -16,10 +16,10 @@ namespace GrapeCity.Documents.Excel.Reader
         }
 
         /// <summary>
-        /// Gives the stripe elements of the style the sizes read for them (s); a size that was not
+        /// Gives the stripe elements of the style the sizes read for them; a size that was not
         /// read leaves its element at its own size (1 when new).
         /// </summary>
-        public static void s(TableStyleDefinition style, uint? firstRowStripSize, uint? secondRowStripSize, uint? firstColumnStripSize, uint? secondColumnStripSize)
+        public static void ApplyStripeSizes(TableStyleDefinition style, uint? firstRowStripSize, uint? secondRowStripSize, uint? firstColumnStripSize, uint? secondColumnStripSize)
         {
             foreach (TableStyleElement element in style.Elements)
             {

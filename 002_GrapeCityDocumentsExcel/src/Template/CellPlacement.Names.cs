@@ -2,19 +2,13 @@ namespace GrapeCity.Documents.Excel.Template
 {
     /// <summary>
     /// The names the writer and the layout read a region's repeats by: the step between repeats
-    /// (Step, j: the placement's Start), the direction they run in, the top-left cell of repeat i
+    /// (Step: the placement's Start), the direction they run in, the top-left cell of repeat i
     /// (GetRow, GetColumn) and its offset from the first (GetRowOffset, GetColumnOffset), and the
     /// repeats a formula cell is written into (FormulaCount: one per repeat).
     /// </summary>
     internal partial class CellPlacement
     {
         public int Step => this.Start;
-
-        public int j
-        {
-            get { return this.Start; }
-            set { this.Start = value; }
-        }
 
         public ExpansionDirection Direction => this.Orientation;
 

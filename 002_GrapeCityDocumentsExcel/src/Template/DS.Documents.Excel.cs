@@ -690,7 +690,7 @@ namespace GrapeCity.Documents.Excel.Template
 					// equal values.
 					indexed.Sort((ValueTuple<EvalNode, int> x, ValueTuple<EvalNode, int> y) =>
 					{
-						int result = ValueComparer.a(x.Item1.ResultValue, y.Item1.ResultValue);
+						int result = ValueComparer.Compare(x.Item1.ResultValue, y.Item1.ResultValue);
 						if (result == 0)
 						{
 							result = x.Item2.CompareTo(y.Item2);
@@ -867,7 +867,7 @@ namespace GrapeCity.Documents.Excel.Template
 			{
 				if (current.Values.Count > 0)
 				{
-					value = current.Values[0].abw;
+					value = current.Values[0].Value;
 				}
 				else
 				{
@@ -903,7 +903,7 @@ namespace GrapeCity.Documents.Excel.Template
 			}
 			else
 			{
-				result = ((!(y is ParamIndex)) ? ValueComparer.a(x, y) : 1);
+				result = ((!(y is ParamIndex)) ? ValueComparer.Compare(x, y) : 1);
 			}
 			if (order == SortOrder2.Desc)
 			{
@@ -1132,7 +1132,7 @@ namespace GrapeCity.Documents.Excel.Template
 		{
 			if (SourceValues != null)
 			{
-				return SourceValues[Index + offset].abw;
+				return SourceValues[Index + offset].Value;
 			}
 			return region.Content;
 		}

@@ -125,7 +125,7 @@ namespace GrapeCity.Documents.Excel.Template
             {
                 return null;
             }
-            return values[0].abw;
+            return values[0].Value;
         }
         /// <summary>
         /// Gives the value used to look up the index. A blank field result becomes blankKey so it
@@ -156,7 +156,7 @@ namespace GrapeCity.Documents.Excel.Template
                             return null;
                         }
                         // Falls back to blankKey when the field value is null.
-                        object value = DateTimeKey.FromObject(values[0].abw) ?? values[0].abw;
+                        object value = DateTimeKey.FromObject(values[0].Value) ?? values[0].Value;
                         if (value == null)
                         {
                             value = this.blankKey;
@@ -299,7 +299,7 @@ namespace GrapeCity.Documents.Excel.Template
                 return false;
             }
             CellValue3 cellValue = new CellValue3(node.Table.GetValue(row, column));
-            return predicate(scope, settings, cellValue.abw, node, row);
+            return predicate(scope, settings, cellValue.Value, node, row);
         }
         /// <summary>
         /// Evaluates the filter over the whole table. It uses the sorted index when possible and a
@@ -374,7 +374,7 @@ namespace GrapeCity.Documents.Excel.Template
             for (int i = 0; i < node.Table.GetRowCount(); i++)
             {
                 CellValue3 cellValue = new CellValue3(node.Table.GetValue(i, column));
-                if (predicate(scope, settings, cellValue.abw, node, i))
+                if (predicate(scope, settings, cellValue.Value, node, i))
                 {
                     rows.f(i, 1, true);
                 }
@@ -398,7 +398,7 @@ namespace GrapeCity.Documents.Excel.Template
             {
                 object value = node.Table.GetValue(i, column);
                 CellValue3 cellValue = new CellValue3(value);
-                object key = (DateTimeKey.FromObject(cellValue.abw) ?? cellValue.abw) ?? this.blankKey;
+                object key = (DateTimeKey.FromObject(cellValue.Value) ?? cellValue.Value) ?? this.blankKey;
                 CellRefSet rows;
                 if (sortedDictionary.TryGetValue(key, out rows))
                 {

@@ -6,32 +6,18 @@ namespace GrapeCity.Documents.Excel.Template
     internal partial class PageMapper
     {
         /// <summary>
-        /// An axis's mapping under the names the template grid reads it by: a / Map a template
-        /// index's output index (MapIndex), b the output span of a template span (MapSpan), l the
-        /// template indexes whose output spans more than one index (SplitOffsets), e a collection
-        /// of runs carried over to the output indexes (cut where the axis's segments cut them, as
-        /// MapLabels does for label runs).
+        /// An axis's mapping as the template grid reads it: Map a template index's output index
+        /// (MapIndex), MapRuns a collection of runs carried over to the output indexes (cut where the
+        /// axis's segments cut them, as MapLabels does for label runs).
         /// </summary>
         internal partial class AxisMap
         {
-            public int a(int index)
-            {
-                return this.MapIndex(index);
-            }
-
             public int Map(int index)
             {
                 return this.MapIndex(index);
             }
 
-            public (int, int) b(int start, int end)
-            {
-                return this.MapSpan(start, end);
-            }
-
-            public Dictionary<int, (int, int)> l => this.SplitOffsets;
-
-            public AnchorCollection<T> e<T>(AnchorCollection<T> runs) where T : IEquatable<T>
+            public AnchorCollection<T> MapRuns<T>(AnchorCollection<T> runs) where T : IEquatable<T>
             {
                 LabelList<T> labels = new LabelList<T>(runs.j, false);
                 foreach (RangeEntry<T> run in runs)

@@ -91,7 +91,7 @@ namespace GrapeCity.Documents.Excel.Template
                     break;
                 }
 
-                AnchorCollection<T> columns = this.columnMap.e<T>(entry.e);
+                AnchorCollection<T> columns = this.columnMap.MapRuns<T>(entry.e);
                 foreach (IndexSpan mapped in rows)
                 {
                     foreach (RangeEntry<T> column in columns)

@@ -56,7 +56,7 @@ namespace GrapeCity.Documents.Excel.Template
         public bool AllowCellEdit { get; set; }
 
         /// <summary>A template expression's text that is no literal, reference or call is kept as text instead of failing the parse.</summary>
-        public bool r { get; set; }
+        public bool KeepUnparsedAsText { get; set; }
 
         /// <summary>A copy the writer can change for one sheet without touching the workbook's options.</summary>
         public ParserOptions Clone()

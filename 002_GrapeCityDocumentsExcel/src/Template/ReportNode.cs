@@ -617,11 +617,11 @@ namespace GrapeCity.Documents.Excel.Template
             {
                 if (Direction == ExpansionDirection.None)
                 {
-                    region.NestedLayout.j = ContentBounds.RowCount;
+                    region.NestedLayout.Start = ContentBounds.RowCount;
                 }
                 else
                 {
-                    region.NestedLayout.j = ContentBounds.ColumnCount;
+                    region.NestedLayout.Start = ContentBounds.ColumnCount;
                 }
             }
 

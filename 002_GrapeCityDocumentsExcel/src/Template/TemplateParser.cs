@@ -262,7 +262,7 @@ namespace GrapeCity.Documents.Excel.Template
                 // PAGECOUNT) and a call with neither RefersToNull nor AcceptsNull set is rejected with its own message.
                 if (invalidNull && ret.RefersToNull)
                 {
-                    throw new InvalidTemplateException(string.Format(LocalizedMessages.da, new string(chars)));
+                    throw new InvalidTemplateException(string.Format(LocalizedMessages.ExceptionInvalidPageNumberOrPageCountFunction, new string(chars)));
                 }
 
                 return ret;
@@ -1831,7 +1831,7 @@ namespace GrapeCity.Documents.Excel.Template
             {
                 r.Content = (CalcError)current.Value;
             }
-            else if (options.r)
+            else if (options.KeepUnparsedAsText)
             {
                 string s = new string(chars, current.Start, current.Length);
                 r.Content = s;

@@ -4,7 +4,7 @@ namespace GrapeCity.Documents.Excel.Template
 {
     /// <summary>
     /// A value a template expression gives (a field of a data row, a constant, a function's result):
-    /// the value itself (abw, also read as Value and Content) and the settings that say which rows of
+    /// the Value itself (also read as Content) and the settings that say which rows of
     /// the data it came from (a row of a table, the rows of a group), so that the fields below it
     /// are looked up in the same rows.
     /// </summary>
@@ -12,26 +12,21 @@ namespace GrapeCity.Documents.Excel.Template
     {
         public CellValue2(object value)
         {
-            this.abw = value;
+            this.Value = value;
         }
 
-        public object abw;
-
-        public object Value
-        {
-            get { return this.abw; }
-        }
+        public object Value;
 
         public object Content
         {
-            get { return this.abw; }
+            get { return this.Value; }
         }
 
         public EvalSettings Settings { get; set; }
 
         public override string ToString()
         {
-            return this.abw == null ? string.Empty : this.abw.ToString();
+            return this.Value == null ? string.Empty : this.Value.ToString();
         }
     }
 

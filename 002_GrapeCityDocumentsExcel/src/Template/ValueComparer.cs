@@ -33,12 +33,6 @@ namespace GrapeCity.Documents.Excel.Template
             }
         }
 
-        /// <summary>The same order under the name the report's sort helpers call it by.</summary>
-        public static int a(object x, object y)
-        {
-            return Compare(x, y);
-        }
-
         private static int Rank(object value)
         {
             if (value == null || value is DBNull)

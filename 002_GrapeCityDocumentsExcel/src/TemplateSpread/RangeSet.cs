@@ -301,7 +301,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
 				{
 					// Maps the span's row interval through the page layout. If its start falls
 					// past the last row it is dropped, and its end is clamped to the last row.
-					var fr = layout.rowMap.b(item.Row, item.EndRow);
+					var fr = layout.rowMap.MapSpan(item.Row, item.EndRow);
 					var num = fr.Item1;
 					var num2 = fr.Item2;
 					if (num >= 1048576)
@@ -312,7 +312,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
 					{
 						num2 = 1048576;
 					}
-					var fr2 = layout.columnMap.b(item.Column, item.EndColumn);
+					var fr2 = layout.columnMap.MapSpan(item.Column, item.EndColumn);
 					var num3 = fr2.Item1;
 					var num4 = fr2.Item2;
 					if (num3 >= 16384)
@@ -339,8 +339,8 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
 			}
 			if (spanRanges != null && !spanRanges.j)
 			{
-				var colMap = layout.columnMap.l;
-				var rowMap = layout.rowMap.l;
+				var colMap = layout.columnMap.SplitOffsets;
+				var rowMap = layout.rowMap.SplitOffsets;
 				foreach (var item3 in spanRanges)
 				{
 					for (int i = item3.ivk; i < item3.ivl; i++)
@@ -357,7 +357,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
 						}
 						else
 						{
-							num = layout.columnMap.a(i);
+							num = layout.columnMap.MapIndex(i);
 							num2 = num + 1;
 						}
 						if (num >= 16384)
@@ -382,7 +382,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
 								}
 								else
 								{
-									num4 = layout.rowMap.a(j);
+									num4 = layout.rowMap.MapIndex(j);
 									num5 = num4 + 1;
 								}
 								if (num4 >= 1048576)

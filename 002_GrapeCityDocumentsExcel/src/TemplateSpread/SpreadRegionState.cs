@@ -389,8 +389,8 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
         public void ApplyTemplateRanges(PageMapper mapper)
         {
             RangeMap<int> mapped = new RangeMap<int>();
-            var columns = mapper.columnMap.l;
-            var rows = mapper.rowMap.l;
+            var columns = mapper.columnMap.SplitOffsets;
+            var rows = mapper.rowMap.SplitOffsets;
             if (columns.Count > 0 || rows.Count > 0)
             {
                 CalcOperand ranges = new CalcOperand();
@@ -417,7 +417,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                     {
                         if (!columns.TryGetValue(i, out var columnTarget))
                         {
-                            int num = mapper.columnMap.a(i);
+                            int num = mapper.columnMap.MapIndex(i);
                             columnTarget = new ValueTuple<int, int>(num, num + 1);
                         }
 
@@ -427,7 +427,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                             {
                                 if (rows == null || !rows.TryGetValue(j, out var rowTarget))
                                 {
-                                    int num2 = mapper.rowMap.a(j);
+                                    int num2 = mapper.rowMap.MapIndex(j);
                                     rowTarget = new ValueTuple<int, int>(num2, num2 + 1);
                                 }
 

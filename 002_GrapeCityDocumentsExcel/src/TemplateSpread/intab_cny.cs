@@ -608,7 +608,7 @@ public void Remap(GrapeCity.Documents.Excel.Template.PageMapper mapper)
             {
                 if (this.columns[i] != null)
                 {
-                    int mapped = mapper.columnMap.a(this.firstColumn + i);
+                    int mapped = mapper.columnMap.MapIndex(this.firstColumn + i);
                     if (mapped >= 16384)
                     {
                         break;
@@ -641,7 +641,7 @@ public void Remap(GrapeCity.Documents.Excel.Template.PageMapper mapper)
                         // run it came from.
                         spans.i(entry, true);
                     }
-                    spans = mapper.rowMap.e<int>(spans);
+                    spans = mapper.rowMap.MapRuns<int>(spans);
                     int lastRun = -1;
                     int offset = 0;
                     for (int k = 0; k < spans.h; k++)

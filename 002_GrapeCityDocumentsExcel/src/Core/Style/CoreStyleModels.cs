@@ -2,18 +2,12 @@ namespace GrapeCity.Documents.Excel.Core.Style
 {
     /// <summary>
     /// One string of the metadata part's string table (&lt;metadataStrings&gt;&lt;s v="..."/&gt;):
-    /// b, its value (null: the element carries no v attribute). The metadata writer writes the
+    /// its Value (null: the element carries no v attribute). The metadata writer writes the
     /// table's items in order; the metadata records point at them by position.
     /// </summary>
     internal sealed class SharedStringItem
     {
-        public string b;
-
-        public string Value
-        {
-            get => b;
-            set => b = value;
-        }
+        public string Value;
     }
 
     /// <summary>

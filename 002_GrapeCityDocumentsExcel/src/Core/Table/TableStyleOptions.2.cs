@@ -11,12 +11,6 @@ namespace GrapeCity.Documents.Excel.Core.Table
             get => this.styleName;
             set => this.styleName = value;
         }
-        /// <summary>The style name, under the letter the workbook's style renames read it by.</summary>
-        public string j
-        {
-            get => this.styleName;
-            set => this.styleName = value;
-        }
         public bool ShowHeaderRow
         {
             get => this.showHeaderRow;
