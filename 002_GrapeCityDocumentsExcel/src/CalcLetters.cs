@@ -446,7 +446,7 @@ namespace GrapeCity.Documents.Excel
         public int g(CalcValue value, bool byRow = true, int line = 0, int order = 1, bool strict = false) => BinarySearch(value, byRow, line, order, strict);
         public int h(CalcValue value, bool byRow, int line, int matchType, int searchMode, bool strict) => ApproxSearch(value, byRow, line, matchType, searchMode, strict);
 
-        // The walk over a result's values under the names GrpS.cs's functions use (Reset, MoveNext,
+        // The walk over a result's values under the names NewerStatisticalFunctions.cs's functions use (Reset, MoveNext,
         // Current: Prepare, IsEmpty (which moves to the next value and tells whether there is one),
         // GetValue), and its sum, check, cell and evaluation (ToDouble, Calculate, GetCell, Evaluate).
         public void Reset() => Prepare();
@@ -760,7 +760,7 @@ namespace GrapeCity.Documents.Excel
         void ClearParserCache(IEnumerable<CellRange5> ranges, bool recalculate) => Select(ranges, recalculate);
         /// <summary>The filtered rows of an auto filter's data changed, so the formulas that read them calculate again (AutoFilterSheet): Mark.</summary>
         void jr(CellRange5 range) => Mark(range);
-        /// <summary>A template region was written: the changed cells calculate now (intab_cny): Commit.</summary>
+        /// <summary>A template region was written: the changed cells calculate now (TemplateSpread/CellGrid.cs): Commit.</summary>
         void jq() => Commit();
 
         /// <summary>

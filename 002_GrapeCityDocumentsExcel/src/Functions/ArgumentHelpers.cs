@@ -1,7 +1,7 @@
 namespace GrapeCity.Documents.Excel.Functions
 {
     /// <summary>
-    /// The argument helpers the statistical function files of another version call (Var.cs, GrpS.cs,
+    /// The argument helpers the statistical function files of another version call (Var.cs, NewerStatisticalFunctions.cs,
     /// Statistical.cs, SumProductFunction.cs) over this engine's argument list: the operands from
     /// an index on as a list (Operands: Nest) or as evaluated results (OperandsWithCase,
     /// GetValues: GetValues), and the checks they make on those results.

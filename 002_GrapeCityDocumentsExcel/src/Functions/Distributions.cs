@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace GrapeCity.Documents.Excel.Functions
 {
     /// <summary>
-    /// The probability distributions the statistical functions of Var.cs, GrpS.cs and
+    /// The probability distributions the statistical functions of Var.cs, NewerStatisticalFunctions.cs and
     /// Statistical.cs compute with: normal, gamma and beta functions, the regularized incomplete
     /// beta and gamma functions, and the t, chi-square, F, hypergeometric and negative binomial
     /// distributions built on them. Some results come as a one-entry dictionary from the error to
