@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Excel.Template
 				}
 				case ScanState.Reference:
 				{
-					if (context.e)
+					if (context.IsR1C1)
 					{
 						state = this.ScanR1C1Reference();
 						continue;
@@ -121,13 +121,13 @@ namespace GrapeCity.Documents.Excel.Template
 					// Without context.e but with context.f, a leading digit may begin a row range
 					// such as "1:3", so it goes to the reference scanner. That scanner hands plain
 					// numbers back to ScanNumber.
-					if (context.f && !context.e)
+					if (context.ReadsCellReferences && !context.IsR1C1)
 					{
 						return ScanState.Reference;
 					}
 					return ScanState.Number;
 				}
-				if (c == context.a)
+				if (c == context.DecimalSeparator)
 				{
 					return ScanState.Number;
 				}
@@ -162,9 +162,9 @@ namespace GrapeCity.Documents.Excel.Template
 				// With context.e only R/C letters can begin a reference. Otherwise any letter or
 				// '$' may begin an A1 reference, and the A1 scanner falls back to Name when the
 				// text is not one.
-				if (context.f)
+				if (context.ReadsCellReferences)
 				{
-					if (context.e)
+					if (context.IsR1C1)
 					{
 						switch (c)
 						{
@@ -285,7 +285,7 @@ namespace GrapeCity.Documents.Excel.Template
 		private bool TryReadSeparator(char c)
 		{
 			bool result;
-			if (c == context.b)
+			if (c == context.ListSeparator)
 			{
 				this.Advance(1);
 				this.AddToken(TokenKind.Comma, 0);
@@ -483,7 +483,7 @@ namespace GrapeCity.Documents.Excel.Template
 					}
 					if (isRelative)
 					{
-						column -= this.context.d;
+						column -= this.context.BaseColumn;
 					}
 					if ((flags & (CellReferenceFlags.Row | CellReferenceFlags.Column)) == (CellReferenceFlags.Row | CellReferenceFlags.Column))
 					{
@@ -533,7 +533,7 @@ namespace GrapeCity.Documents.Excel.Template
 					}
 					if (isRelative)
 					{
-						row -= this.context.c;
+						row -= this.context.BaseRow;
 					}
 					if ((flags & (CellReferenceFlags.Row | CellReferenceFlags.Column)) == (CellReferenceFlags.Row | CellReferenceFlags.Column))
 					{
@@ -1020,7 +1020,7 @@ namespace GrapeCity.Documents.Excel.Template
 				}
 				return ScanState.Name;
 			}
-			if (!this.context.e)
+			if (!this.context.IsR1C1)
 			{
 				return ScanState.Error;
 			}
@@ -1047,7 +1047,7 @@ namespace GrapeCity.Documents.Excel.Template
 			bool readFraction;
 			bool readExponent = false;
 			char c = this.Current();
-			if (c == this.context.a)
+			if (c == this.context.DecimalSeparator)
 			{
 				// A context.a character not followed by a digit at the start of a token stands
 				// alone as a Dot token, not a number.
@@ -1067,7 +1067,7 @@ namespace GrapeCity.Documents.Excel.Template
 					c = this.Next();
 				}
 				while (IsDigit(c));
-				if (c == this.context.a)
+				if (c == this.context.DecimalSeparator)
 				{
 					readFraction = true;
 				}
@@ -1183,7 +1183,7 @@ namespace GrapeCity.Documents.Excel.Template
 			// A T or F word that is not TRUE/FALSE may still be a cell reference such as "TA1", so
 			// with context.f and without context.e it is retried as a reference. TRUE or FALSE
 			// followed by a name character or '(' becomes a Name, e.g. a function call.
-			if (this.context.f && !this.context.e)
+			if (this.context.ReadsCellReferences && !this.context.IsR1C1)
 			{
 				return ScanState.Reference;
 			}

@@ -208,7 +208,7 @@ namespace GrapeCity.Documents.Excel.Template
             // Every syntax error goes through here, with the whole formula text, the template
             // cell's column as text, and its row shown one-based.
             throw new InvalidTemplateException(string.Format(TemplateMessages.GetInvalidTemplateSyntax(CultureInfo.CurrentCulture),
-                new string(chars), CellReferenceHelper.e(parseContext.d), parseContext.c + 1));
+                new string(chars), CellReferenceHelper.e(parseContext.BaseColumn), parseContext.BaseRow + 1));
         }
 
         public Expression2 Parse(string formulaString, ParseState context)
@@ -896,13 +896,13 @@ namespace GrapeCity.Documents.Excel.Template
             {
                 if (refAddr.IsRowRelative)
                 {
-                    refAddr.StartRow += parseContext.c;
+                    refAddr.StartRow += parseContext.BaseRow;
                 }
 
                 // The end row and end column are shifted only in the single row/column case.
                 if (refAddr.IsWholeRowsOrColumns && refAddr.IsEndRowRelative)
                 {
-                    refAddr.EndRow += parseContext.c;
+                    refAddr.EndRow += parseContext.BaseRow;
                 }
             }
 
@@ -910,12 +910,12 @@ namespace GrapeCity.Documents.Excel.Template
             {
                 if (refAddr.IsColumnRelative)
                 {
-                    refAddr.StartColumn += parseContext.d;
+                    refAddr.StartColumn += parseContext.BaseColumn;
                 }
 
                 if (refAddr.IsWholeRowsOrColumns && refAddr.IsEndColumnRelative)
                 {
-                    refAddr.EndColumn += parseContext.d;
+                    refAddr.EndColumn += parseContext.BaseColumn;
                 }
             }
 
@@ -1135,8 +1135,8 @@ namespace GrapeCity.Documents.Excel.Template
                 // The key is the template cell itself, with an absolute row and column taken from
                 // the parse context.
                 addr.Flags = CellRangeFlags.Row | CellRangeFlags.Column;
-                addr.StartRow = parseContext.c;
-                addr.StartColumn = parseContext.d;
+                addr.StartRow = parseContext.BaseRow;
+                addr.StartColumn = parseContext.BaseColumn;
                 List<(CellReference, SortOrder2, object[])> sortInfoList = new List<(CellReference, SortOrder2, object[])>();
                 sortInfoList.Add((addr, SortOrder2.Asc, any));
                 return new ArrayToken() { Arguments = sortInfoList };
@@ -1196,7 +1196,7 @@ namespace GrapeCity.Documents.Excel.Template
                 {
                     string s = new string(chars, current.Start, current.Length);
                     // Numbers use the parse context's number format.
-                    dataList.Add(double.Parse(s, parseContext.i));
+                    dataList.Add(double.Parse(s, parseContext.Context));
                 }
                 else if (current.Kind == TokenKind.Text)
                 {
@@ -1643,7 +1643,7 @@ namespace GrapeCity.Documents.Excel.Template
                 return null;
             }
 
-            if (DateParser.Instance.TryParseText(text, out double serial, out string format, parseContext.j))
+            if (DateParser.Instance.TryParseText(text, out double serial, out string format, parseContext.Context))
             {
                 // The parser returns an OLE Automation date serial. A serial below 1 has no date
                 // part and is treated as time only. For example, "12:00" gives 0.5. A whole serial
@@ -1813,7 +1813,7 @@ namespace GrapeCity.Documents.Excel.Template
             if (current.Kind == TokenKind.Number)
             {
                 string s = new string(chars, current.Start, current.Length);
-                r.Content = double.Parse(s, parseContext.i);
+                r.Content = double.Parse(s, parseContext.Context);
             }
             else if (current.Kind == TokenKind.Text)
             {
@@ -1856,7 +1856,7 @@ namespace GrapeCity.Documents.Excel.Template
             if (current.Kind == TokenKind.Number)
             {
                 string s = new string(chars, current.Start, current.Length);
-                ret.Index = int.Parse(s, parseContext.i);
+                ret.Index = int.Parse(s, parseContext.Context);
                 tokenIndex++;
                 return ret;
             }
@@ -2641,7 +2641,7 @@ namespace GrapeCity.Documents.Excel.Template
             {
                 tokenIndex++;
                 string s = new string(chars, tok.Start, tok.Length);
-                return new NumberLiteral(double.Parse(s, parseContext.i));
+                return new NumberLiteral(double.Parse(s, parseContext.Context));
             }
 
             if (tok.Kind == TokenKind.Text)
@@ -2747,7 +2747,7 @@ namespace GrapeCity.Documents.Excel.Template
                 r = addrInfo.m;
                 if (addrInfo.s)
                 {
-                    r += parseContext.c;
+                    r += parseContext.BaseRow;
                 }
             }
 
@@ -2756,7 +2756,7 @@ namespace GrapeCity.Documents.Excel.Template
                 c = addrInfo.n;
                 if (addrInfo.t)
                 {
-                    c += parseContext.d;
+                    c += parseContext.BaseColumn;
                 }
             }
 

@@ -54,7 +54,7 @@ namespace GrapeCity.Documents.Excel.Template
             /// </summary>
             public void CopyRange(int sourceStart, int sourceCount, int targetStart, int targetCount, AnchorCollection<T> target)
             {
-                GrapeCity.Documents.Excel.TemplateSpread.TemplateGridExtensions.aq(runs, sourceStart, sourceCount, targetStart, targetCount, target);
+                GrapeCity.Documents.Excel.TemplateSpread.TemplateGridExtensions.CopyRunsTo(runs, sourceStart, sourceCount, targetStart, targetCount, target);
             }
         }
 

@@ -185,7 +185,7 @@ public virtual void MergeSpanChanges(Worksheet3 source, Worksheet3 target, Ancho
             // The map runs in bands of rows: the row settings (a column of cells) are read from a transposed
             // copy, the column settings (a row of cells) as they stand.
             RangeMap<int> rowMap = this.GetPart(source as Worksheet2).f.Model.au();
-            rowMap.a();
+            rowMap.Transpose();
             
 // Row settings are taken from the first entry of the row map only. An empty map skips the row step
 // entirely.
@@ -197,7 +197,7 @@ if (!rowMap.l)
                 {
                     foreach (var entry in rowChanges)
                     {
-                        spanList.aq(entry.iuz - entry.ivb, entry.d, entry.iuz, entry.d, moved);
+                        spanList.CopyRunsTo(entry.iuz - entry.ivb, entry.d, entry.iuz, entry.d, moved);
                     }
                 }
                 // Only the spans the change pass reports as moved are written to the target, each
@@ -223,7 +223,7 @@ if (!columnMap.l)
                 {
                     foreach (var entry in columnChanges)
                     {
-                        spanList.aq(entry.iuz - entry.ivb, entry.d, entry.iuz, entry.d, moved);
+                        spanList.CopyRunsTo(entry.iuz - entry.ivb, entry.d, entry.iuz, entry.d, moved);
                     }
                 }
                 if (moved.h > 0)

@@ -327,7 +327,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                 return;
             }
 
-            map.y(start, count, option);
+            map.Repeat(start, count, option);
             // A target with no map takes the result itself; nothing else holds a reference to that
             // copy.
             if (target.styleMap == null)

@@ -5,11 +5,11 @@ using System.Linq;
 namespace GrapeCity.Documents.Excel.TemplateSpread
 {
     /// <summary>
-    /// The template grid's edits of the sheet's run and region maps, under the letters its files
-    /// call them by: aq copies the values of a block of indexes of a run collection to another
-    /// place of a collection; a / Transpose swaps a region map's rows and columns (the grid keeps
-    /// row settings as a column of cells and reads them transposed); y repeats a region map's
-    /// cells count times, step rows (or columns) apart, as a repeated template region does.
+    /// The template grid's edits of the sheet's run and region maps: CopyRunsTo copies the values
+    /// of a block of indexes of a run collection to another place of a collection; Transpose swaps
+    /// a region map's rows and columns (the grid keeps row settings as a column of cells and reads
+    /// them transposed); Repeat repeats a region map's cells count times, step rows (or columns)
+    /// apart, as a repeated template region does.
     /// </summary>
     internal static class TemplateGridExtensions
     {
@@ -20,7 +20,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
             /// the values this collection holds from sourceStart on; the block's indexes without a
             /// run are cleared in target.
             /// </summary>
-            public void aq(int sourceStart, int sourceCount, int targetStart, int targetCount, AnchorCollection<T> target)
+            public void CopyRunsTo(int sourceStart, int sourceCount, int targetStart, int targetCount, AnchorCollection<T> target)
             {
                 int count = Math.Min(sourceCount, targetCount);
                 if (count <= 0 || target == null)
@@ -66,13 +66,8 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                 }
             }
 
-            public void a()
-            {
-                map.Transpose();
-            }
-
             /// <summary>The map's cells repeated count more times, each step rows further down (or, not byRows, step columns further right).</summary>
-            public void y(int step, int count, bool byRows)
+            public void Repeat(int step, int count, bool byRows)
             {
                 List<KeyValuePair<T, CalcOperand>> entries = map.GroupByValue().ToList();
                 for (int k = 1; k <= count; k++)
