@@ -309,12 +309,12 @@ namespace GrapeCity.Documents.Excel.Template
             return b;
         }
 
-        public void WriteToSheet(Worksheet3 a, ParserOptions b, bool c, CancellationToken d)
+        public void WriteToSheet(Worksheet3 targetSheet, ParserOptions options, bool copyFeatures, CancellationToken cancellationToken)
         {            
-            TemplateContext x = new TemplateContext(a.Workbook as SpreadsheetDocument, b.PreserveStyles);
-            this.targetRegion = x.Regions.Add(a.Name);
+            TemplateContext x = new TemplateContext(targetSheet.Workbook as SpreadsheetDocument, options.PreserveStyles);
+            this.targetRegion = x.Regions.Add(targetSheet.Name);
             this.targetRegion.SourceSheet = this.SourceSheet as Worksheet2;
-            this.targetRegion.TargetSheet = a as Worksheet2;
+            this.targetRegion.TargetSheet = targetSheet as Worksheet2;
 
             List<PictureInfo.PictureSource> shapes = new List<PictureInfo.PictureSource>();
             // Row/column index maps come from the source sheet. They are normalized before being
@@ -328,7 +328,7 @@ namespace GrapeCity.Documents.Excel.Template
             AnchorCollection<int> columnCellTypes = null;
             AnchorCollection<int> columnCellStyles = null;
 
-            if (b.PreserveStyles && !b.SkipRegionStyles)
+            if (options.PreserveStyles && !options.SkipRegionStyles)
             {
                 rowCellTypes = GetFirstEntries(((Worksheet2)this.SourceSheet).CellTypes.Rows.Model);
                 rowCellStyles = GetFirstEntries(((Worksheet2)this.SourceSheet).CellStyles.Rows.Model);
@@ -338,12 +338,12 @@ namespace GrapeCity.Documents.Excel.Template
 
             // Processors run before any row or column data is copied, and they see the final gap
             // maps.
-            ApplyProcessors(this.SourceSheet, a);
+            ApplyProcessors(this.SourceSheet, targetSheet);
 
             if (this.rowGaps != null && this.rowGaps.Count > 0)
             {
                 var srcData = this.SourceSheet.Rows as RowModel;
-                var dstData = a.Rows as RowModel;
+                var dstData = targetSheet.Rows as RowModel;
                 foreach (var i in this.rowGaps)
                 {
                     // Copies the Count source rows that start at Start - Value to target row
@@ -387,7 +387,7 @@ namespace GrapeCity.Documents.Excel.Template
                     // whole row span. The width argument is 1 because row regions are keyed by row
                     // only.
                     CellStyle newRowRegionStyle = ((Worksheet2)this.SourceSheet).CellTypes.Rows.GetItem(i.Value);
-                    ((Worksheet2)a).CellTypes.Rows.Add(new CellRange5(i.Start, 0, i.Count, 1), newRowRegionStyle);
+                    ((Worksheet2)targetSheet).CellTypes.Rows.Add(new CellRange5(i.Start, 0, i.Count, 1), newRowRegionStyle);
                 }
             }
             if (rowCellStyles != null && rowCellStyles.Count > 0)
@@ -395,14 +395,14 @@ namespace GrapeCity.Documents.Excel.Template
                 foreach (var i in rowCellStyles)
                 {
                     CellStyleOptions newRowRegionStyle = ((Worksheet2)this.SourceSheet).CellStyles.Rows.GetItem(i.Value);
-                    ((Worksheet2)a).CellStyles.Rows.Add(new CellRange5(i.Start, 0, i.Count, 1), newRowRegionStyle);
+                    ((Worksheet2)targetSheet).CellStyles.Rows.Add(new CellRange5(i.Start, 0, i.Count, 1), newRowRegionStyle);
                 }
             }
 
             if (this.columnGaps != null && this.columnGaps.Count > 0)
             {
                 var srcData = this.SourceSheet.Columns as RowModel;
-                var dstData = a.Columns as RowModel;
+                var dstData = targetSheet.Columns as RowModel;
                 foreach (var i in this.columnGaps)
                 {
                     srcData.Copy(i.Start - i.Value, i.Count, i.Start, dstData);
@@ -439,7 +439,7 @@ namespace GrapeCity.Documents.Excel.Template
                     // The column counterpart: the style is applied over i.Count columns, with
                     // height 1.
                     CellStyle newColRegionStyle = ((Worksheet2)this.SourceSheet).CellTypes.Columns.GetItem(i.Value);
-                    ((Worksheet2)a).CellTypes.Columns.Add(new CellRange5(0, i.Start, 1, i.Count), newColRegionStyle);
+                    ((Worksheet2)targetSheet).CellTypes.Columns.Add(new CellRange5(0, i.Start, 1, i.Count), newColRegionStyle);
                 }
             }
             if (columnCellStyles != null && columnCellStyles.Count > 0)
@@ -447,7 +447,7 @@ namespace GrapeCity.Documents.Excel.Template
                 foreach (var i in columnCellStyles)
                 {
                     CellStyleOptions newColRegionStyle = ((Worksheet2)this.SourceSheet).CellStyles.Columns.GetItem(i.Value);
-                    ((Worksheet2)a).CellStyles.Columns.Add(new CellRange5(0, i.Start, 1, i.Count), newColRegionStyle);
+                    ((Worksheet2)targetSheet).CellStyles.Columns.Add(new CellRange5(0, i.Start, 1, i.Count), newColRegionStyle);
                 }
             }
             RangeMap<int> mergeSpanBegins = (this.SourceSheet.Charts as SheetModel).GetIndices();
@@ -478,7 +478,7 @@ namespace GrapeCity.Documents.Excel.Template
                             newMergeSpanBegins.Remove(i.Range);
                     }
                 }
-                (a.Charts as SheetModel).SetMergeIndexMap(newMergeSpanBegins);
+                (targetSheet.Charts as SheetModel).SetMergeIndexMap(newMergeSpanBegins);
             }
 
             var shapeList1 = new List<LayoutGroup>();
@@ -493,15 +493,15 @@ namespace GrapeCity.Documents.Excel.Template
                 this.CollectTables(i);
             }
 
-            this.CopyTables(a);
+            this.CopyTables(targetSheet);
 
             foreach (LayoutGroup i in rootLayout.Links)
             {
-                this.FillGroup(i, a, shapeList1, deletedRows, deletedColumns, activeX, b.AllowCellEdit, d, c, shapes);
+                this.FillGroup(i, targetSheet, shapeList1, deletedRows, deletedColumns, activeX, options.AllowCellEdit, cancellationToken, copyFeatures, shapes);
             }
             // In document layout the worksheet-level scope is instead copied once per span entry,
             // shifted to each placed range.
-            if (b.Layout != ParserOptions.LayoutKind.Document && rootLayout.rangeMapper != null)
+            if (options.Layout != ParserOptions.LayoutKind.Document && rootLayout.rangeMapper != null)
             {
                 TemplateSpread.TemplateRegion s = rootLayout.Element.Worksheet.Duplicate();
                 s.ApplyTemplateScope(rootLayout.rangeMapper);
@@ -525,10 +525,10 @@ namespace GrapeCity.Documents.Excel.Template
             // already placed.
             foreach (var i in shapeList1)
             {
-                this.FillOverwriteGroup(i, a, shapes);
+                this.FillOverwriteGroup(i, targetSheet, shapes);
             }
 
-            foreach (TableDefinition table in ((Worksheet2)a).Tables.Tables)
+            foreach (TableDefinition table in ((Worksheet2)targetSheet).Tables.Tables)
             {
                 if (table.ShowHeaderRow)
                 {
@@ -540,23 +540,23 @@ namespace GrapeCity.Documents.Excel.Template
                         object temp = targetRegion.GetDataValue(bound.Row, row);
                         if (temp != null)
                         {
-                            a.SetCellValue(bound.Row, row, temp);
+                            targetSheet.SetCellValue(bound.Row, row, temp);
                         }
                     }
                 }
             }
             // The region must be detached before pivot tables and pictures are added, because
             // those write straight to the sheet.
-            targetRegion.Detach((Worksheet2)a);
+            targetRegion.Detach((Worksheet2)targetSheet);
             targetRegion = null;
-            if (c)
+            if (copyFeatures)
             {
-                CopyPivotTables(a);
+                CopyPivotTables(targetSheet);
             }
             // clear
             ((Worksheet2)sourceSheet).NameMap = new Dictionary<string, string>();
-            ((SlicerCacheList)((Worksheet2)a).Book.Pictures.qe).Clear();
-            ((Worksheet2)a).Merges.Items.Clear();
+            ((SlicerCacheList)((Worksheet2)targetSheet).Book.Pictures.qe).Clear();
+            ((Worksheet2)targetSheet).Merges.Items.Clear();
             List<PictureInfo> list = new List<PictureInfo>();
             int zOrder = 0;
             foreach (PictureInfo.PictureSource i in shapes)
@@ -587,7 +587,7 @@ namespace GrapeCity.Documents.Excel.Template
                 {
                     if (i.Source is PictureInfo.LinkedPicture linked)
                     {
-                        this.CopyDrawing(a, linked.Link, linked.IsExternal, i.Shape);
+                        this.CopyDrawing(targetSheet, linked.Link, linked.IsExternal, i.Shape);
                     }
                     else if (i.Source is PictureInfo.EmbeddedPicture embedded)
                     {
@@ -595,7 +595,7 @@ namespace GrapeCity.Documents.Excel.Template
                         // were precomputed in AddCellPicture.
                         using (MemoryStream m = new MemoryStream(embedded.Data))
                         {
-                            a.AddPicture(m, embedded.FileName, embedded.Left, embedded.Top, embedded.Width, embedded.Height);
+                            targetSheet.AddPicture(m, embedded.FileName, embedded.Left, embedded.Top, embedded.Width, embedded.Height);
                         }
                     }
                 }
@@ -609,37 +609,37 @@ namespace GrapeCity.Documents.Excel.Template
                     nos.Add(i);
                 }
                 // Cells that fall under removed FirstPage/LastPage regions are cleared as a whole.
-                a.SetRangesValue(nos, PartKinds.All, true);
+                targetSheet.SetRangesValue(nos, PartKinds.All, true);
             }
 
             // Shapes are removed before rows and columns change visibility, while their anchors
             // still name the positions that were recorded.
-            this.DeleteShapesInRanges(a, deletedRows, deletedColumns, activeX);
+            this.DeleteShapesInRanges(targetSheet, deletedRows, deletedColumns, activeX);
 
             // Spans are processed from last to first, so that each span's start index is acted on
             // from the end backward.
             for (int i = deletedRows.Count - 1; i >= 0; i--)
             {
                 var span = deletedRows.Items[i];
-                a.HideColumns(span.Start, span.Count, false);
+                targetSheet.HideColumns(span.Start, span.Count, false);
             }
             for (int i = deletedColumns.Count - 1; i >= 0; i--)
             {
                 var span = deletedColumns.Items[i];
-                a.ShowColumns(span.Start, span.Count, false);
+                targetSheet.ShowColumns(span.Start, span.Count, false);
             }
 
-            // These copies run only when c is set. They all map source ranges through rootLayout,
+            // These copies run only when copyFeatures is set. They all map source ranges through rootLayout,
             // so they depend on the fill being complete.
-            if (c)
+            if (copyFeatures)
             {
-                CopySparklines(a);
-                CopyConditionalFormats(a);
-                CopyDataValidations(a);
-                RefreshTrackedCells(a);
-                CopyAutoFilter(a);
+                CopySparklines(targetSheet);
+                CopyConditionalFormats(targetSheet);
+                CopyDataValidations(targetSheet);
+                RefreshTrackedCells(targetSheet);
+                CopyAutoFilter(targetSheet);
 
-                RefreshSlicerCaches(a);
+                RefreshSlicerCaches(targetSheet);
             }
         }
 
@@ -1249,224 +1249,224 @@ namespace GrapeCity.Documents.Excel.Template
             }
         }
 
-        private void FillGroup(LayoutGroup a, Worksheet3 b, List<LayoutGroup> c, CellRefSet d, CellRefSet e, CalcOperand f, bool g, CancellationToken h, bool i, List<PictureInfo.PictureSource> j)
+        private void FillGroup(LayoutGroup group, Worksheet3 targetSheet, List<LayoutGroup> shapeGroups, CellRefSet deletedRows, CellRefSet deletedColumns, CalcOperand activeXRanges, bool allowCellEdit, CancellationToken cancellationToken, bool copyFeatures, List<PictureInfo.PictureSource> pictures)
         {
-            foreach (TemplateRegion item in a.Children)
+            foreach (TemplateRegion item in group.Children)
             {
-                this.FillRegion(item, b, c, d, e, f, g, h, i, j);
+                this.FillRegion(item, targetSheet, shapeGroups, deletedRows, deletedColumns, activeXRanges, allowCellEdit, cancellationToken, copyFeatures, pictures);
             }
         }
 
-        private void FillRegion(TemplateRegion a, Worksheet3 b, List<LayoutGroup> c, CellRefSet d, CellRefSet e, CalcOperand f, bool g, CancellationToken h, bool i, List<PictureInfo.PictureSource> j)
+        private void FillRegion(TemplateRegion templateRegion, Worksheet3 targetSheet, List<LayoutGroup> shapeGroups, CellRefSet deletedRows, CellRefSet deletedColumns, CalcOperand activeXRanges, bool allowCellEdit, CancellationToken cancellationToken, bool copyFeatures, List<PictureInfo.PictureSource> pictures)
         {
             // A region reachable through more than one link is filled only once.
-            if (a.Bounds == ExpandState.Filled) return;
-            a.Bounds = ExpandState.Filled;
+            if (templateRegion.Bounds == ExpandState.Filled) return;
+            templateRegion.Bounds = ExpandState.Filled;
             // Cancellation is checked once per region, before any output is written.
-            h.ThrowIfCancellationRequested();
+            cancellationToken.ThrowIfCancellationRequested();
 
-            if (a.Element.IsDefined)
+            if (templateRegion.Element.IsDefined)
             {
-                if (a.rangeMapper != null)
+                if (templateRegion.rangeMapper != null)
                 {
-                    int left = a.rangeMapper.rowMap.Map(a.Element.RowIndex);
-                    int top = a.rangeMapper.columnMap.Map(a.Element.ColumnIndex);
-                    TemplateSpread.TemplateRegion i2 = a.Element.Worksheet.Duplicate();
-                    i2.ApplyTemplateScope(a.rangeMapper);
-                    i2.ShiftAll(a.Row - left, a.Column - top);
+                    int left = templateRegion.rangeMapper.rowMap.Map(templateRegion.Element.RowIndex);
+                    int top = templateRegion.rangeMapper.columnMap.Map(templateRegion.Element.ColumnIndex);
+                    TemplateSpread.TemplateRegion i2 = templateRegion.Element.Worksheet.Duplicate();
+                    i2.ApplyTemplateScope(templateRegion.rangeMapper);
+                    i2.ShiftAll(templateRegion.Row - left, templateRegion.Column - top);
                     this.targetRegion.CopyFrom(i2);
                 }
-                foreach (LayoutGroup m in a.Links)
+                foreach (LayoutGroup m in templateRegion.Links)
                 {
-                    this.FillGroup(m, b, c, d, e, f, g, h, i, j);
+                    this.FillGroup(m, targetSheet, shapeGroups, deletedRows, deletedColumns, activeXRanges, allowCellEdit, cancellationToken, copyFeatures, pictures);
                 }
                 return;
             }
 
-            if (a.Element.Placement != PlacementMode.None)
+            if (templateRegion.Element.Placement != PlacementMode.None)
             {
-                TemplateRegion top3 = this.FindSheetRegion(a);
+                TemplateRegion top3 = this.FindSheetRegion(templateRegion);
                 // FirstPage regions are dropped on every page except ordinal 0. LastPage regions
                 // are dropped on every page except Binding.Row - 1. What gets recorded for
                 // clearing or deleting depends on Sizing.
-                if (top3 != null && (a.Element.Placement == PlacementMode.FirstPage && top3.Ordinal != 0 || a.Element.Placement == PlacementMode.LastPage && top3.Ordinal != top3.Binding.Row - 1))
+                if (top3 != null && (templateRegion.Element.Placement == PlacementMode.FirstPage && top3.Ordinal != 0 || templateRegion.Element.Placement == PlacementMode.LastPage && top3.Ordinal != top3.Binding.Row - 1))
                 {
-                    CellRange5 item2 = new CellRange5(a.Origin.Row, a.Origin.Column, a.Origin.RowCount, a.Origin.ColumnCount);
-                    if (a.Element.Sizing == NoRepeatAction.DeleteColumns)
+                    CellRange5 item2 = new CellRange5(templateRegion.Origin.Row, templateRegion.Origin.Column, templateRegion.Origin.RowCount, templateRegion.Origin.ColumnCount);
+                    if (templateRegion.Element.Sizing == NoRepeatAction.DeleteColumns)
                     {
-                        f.Add(item2);
+                        activeXRanges.Add(item2);
                         return;
                     }
-                    if (a.Element.Sizing == NoRepeatAction.DeleteRows)
+                    if (templateRegion.Element.Sizing == NoRepeatAction.DeleteRows)
                     {
-                        d.Add(item2.Row, item2.RowCount);
+                        deletedRows.Add(item2.Row, item2.RowCount);
                         return;
                     }
-                    e.Add(item2.Column, item2.ColumnCount);
+                    deletedColumns.Add(item2.Column, item2.ColumnCount);
                     return;
                 }
             }
 
-            if (a.Element.FillMode == FillMode2.Container)
+            if (templateRegion.Element.FillMode == FillMode2.Container)
             {
-                foreach (KeyValuePair<ReportNode, IList<LayoutGroup>> keyValuePair in a.LinksByElement)
+                foreach (KeyValuePair<ReportNode, IList<LayoutGroup>> keyValuePair in templateRegion.LinksByElement)
                 {
                     if (keyValuePair.Key.FillMode == FillMode2.Overwrite)
                     {
                         foreach (LayoutGroup item3 in keyValuePair.Value)
                         {
-                            c.Add(item3);
+                            shapeGroups.Add(item3);
                         }
                     }
                     else
                     {
                         foreach (LayoutGroup item4 in keyValuePair.Value)
                         {
-                            this.FillGroup(item4, b, c, d, e, f, g, h, i, j);
+                            this.FillGroup(item4, targetSheet, shapeGroups, deletedRows, deletedColumns, activeXRanges, allowCellEdit, cancellationToken, copyFeatures, pictures);
                         }
                     }
                 }
                 return;
             }
-            int key = a.RowOffset;
-            int key2 = a.ColumnOffset;
-            int rowSpan = a.RowSpan;
-            int columnSpan = a.ColumnSpan;
+            int key = templateRegion.RowOffset;
+            int key2 = templateRegion.ColumnOffset;
+            int rowSpan = templateRegion.RowSpan;
+            int columnSpan = templateRegion.ColumnSpan;
             // The merge/style index for the region's top-left is taken from the element's ordinal.
-            this.targetRegion.ShiftMerges(key, key2, a.Element.Ordinal);
+            this.targetRegion.ShiftMerges(key, key2, templateRegion.Element.Ordinal);
             CellRange5 region = new CellRange5(key, key2, rowSpan, columnSpan);
-            if (a.Element.Region.IsEmpty)
+            if (templateRegion.Element.Region.IsEmpty)
             {
-                a.Element.Region = region;
+                templateRegion.Element.Region = region;
             }
             else
             {
-                a.Element.Region.ExpandTo(region);
+                templateRegion.Element.Region.ExpandTo(region);
             }
             if (region.RowCount > 1 || region.ColumnCount > 1)
             {
                 // Pictures are cleared when the region keeps its template size, or when the
                 // element merges.
-                if (region.RowCount == a.Element.RowSpan && region.ColumnCount == a.Element.ColumnSpan || a.Element.Border == GroupMode.Merge)
+                if (region.RowCount == templateRegion.Element.RowSpan && region.ColumnCount == templateRegion.Element.ColumnSpan || templateRegion.Element.Border == GroupMode.Merge)
                 {
                     this.targetRegion.ClearPictures(region);
                 }
                 // A region is split into repeats only when it grows by whole multiples of the
                 // template span. For example, RowSpan 2 with 6 region rows gives 3 repeats at key,
                 // key+2 and key+4. Only Repeat mode writes the value into each copy.
-                if ((a.Element.Border == GroupMode.Repeat || a.Element.Border == GroupMode.Normal) && a.Element.Direction == ExpansionDirection.V && region.RowCount > a.Element.RowSpan && region.RowCount % a.Element.RowSpan == 0)
+                if ((templateRegion.Element.Border == GroupMode.Repeat || templateRegion.Element.Border == GroupMode.Normal) && templateRegion.Element.Direction == ExpansionDirection.V && region.RowCount > templateRegion.Element.RowSpan && region.RowCount % templateRegion.Element.RowSpan == 0)
                 {
-                    this.FillRepeatedCell(a, key, key2);
-                    int repeatCount = region.RowCount / a.Element.RowSpan;
+                    this.FillRepeatedCell(templateRegion, key, key2);
+                    int repeatCount = region.RowCount / templateRegion.Element.RowSpan;
                     for (int n = 1; n < repeatCount; n++)
                     {
-                        int num = key + n * a.Element.RowSpan;
-                        if (a.Element.Border == GroupMode.Repeat)
+                        int num = key + n * templateRegion.Element.RowSpan;
+                        if (templateRegion.Element.Border == GroupMode.Repeat)
                         {
-                            if (a.Element.Items != null && !a.Element.HasSpan)
+                            if (templateRegion.Element.Items != null && !templateRegion.Element.HasSpan)
                             {
-                                this.targetRegion.SetDataCell(num, key2, this.sourceRegion.GetDataCell(a.Element.RowIndex, a.Element.ColumnIndex));
+                                this.targetRegion.SetDataCell(num, key2, this.sourceRegion.GetDataCell(templateRegion.Element.RowIndex, templateRegion.Element.ColumnIndex));
                             }
                             else
                             {
-                                this.targetRegion.SetDataValue(num, key2, a.Content);
+                                this.targetRegion.SetDataValue(num, key2, templateRegion.Content);
                             }
                         }
-                        this.FillRepeatedCell(a, num, key2);
+                        this.FillRepeatedCell(templateRegion, num, key2);
                     }
                 }
-                else if ((a.Element.Border == GroupMode.Repeat || a.Element.Border == GroupMode.Normal) && a.Element.Direction == ExpansionDirection.H && region.ColumnCount > a.Element.ColumnSpan && region.ColumnCount % a.Element.ColumnSpan == 0)
+                else if ((templateRegion.Element.Border == GroupMode.Repeat || templateRegion.Element.Border == GroupMode.Normal) && templateRegion.Element.Direction == ExpansionDirection.H && region.ColumnCount > templateRegion.Element.ColumnSpan && region.ColumnCount % templateRegion.Element.ColumnSpan == 0)
                 {
-                    this.FillRepeatedCell(a, key, key2);
-                    int repeatCount = region.ColumnCount / a.Element.ColumnSpan;
+                    this.FillRepeatedCell(templateRegion, key, key2);
+                    int repeatCount = region.ColumnCount / templateRegion.Element.ColumnSpan;
                     for (int n = 1; n < repeatCount; n++)
                     {
-                        int num = key2 + n * a.Element.ColumnSpan;
-                        if (a.Element.Border == GroupMode.Repeat)
+                        int num = key2 + n * templateRegion.Element.ColumnSpan;
+                        if (templateRegion.Element.Border == GroupMode.Repeat)
                         {
-                            if (a.Element.Items != null && !a.Element.HasSpan)
+                            if (templateRegion.Element.Items != null && !templateRegion.Element.HasSpan)
                             {
-                                this.targetRegion.SetDataCell(key, num, this.sourceRegion.GetDataCell(a.Element.RowIndex, a.Element.ColumnIndex));
+                                this.targetRegion.SetDataCell(key, num, this.sourceRegion.GetDataCell(templateRegion.Element.RowIndex, templateRegion.Element.ColumnIndex));
                             }
                             else
                             {
-                                this.targetRegion.SetDataValue(key, num, a.Content);
+                                this.targetRegion.SetDataValue(key, num, templateRegion.Content);
                             }
                         }
-                        this.FillRepeatedCell(a, key, num);
+                        this.FillRepeatedCell(templateRegion, key, num);
                     }
                 }
                 for (int n = region.StartRow; n < region.EndRow; n++)
                 {
-                    int num = a.Element.RowIndex + n - region.StartRow;
+                    int num = templateRegion.Element.RowIndex + n - region.StartRow;
                     // Region rows are mapped to template style rows. The first rows match one to
                     // one, every extra middle row reuses the second-to-last template row, and the
                     // region's last row always takes the template's last row. For example, with
                     // template rows 10..12 (EndRow 13) and 6 region rows, the offsets map 0→10,
                     // 1→11, 2..4→11, 5→12.
-                    if (num >= a.Element.EndRow - 1)
+                    if (num >= templateRegion.Element.EndRow - 1)
                     {
                         if (n == region.EndRow - 1)
                         {
-                            num = a.Element.EndRow - 1;
+                            num = templateRegion.Element.EndRow - 1;
                         }
                         else
                         {
                             // Math.Max keeps one-row templates on RowIndex instead of going above
                             // it.
-                            num = Math.Max(a.Element.RowIndex, a.Element.EndRow - 2);
+                            num = Math.Max(templateRegion.Element.RowIndex, templateRegion.Element.EndRow - 2);
                         }
                     }
                     for (int num2 = region.StartColumn; num2 < region.EndColumn; num2++)
                     {
-                        int num3 = a.Element.ColumnIndex + num2 - region.StartColumn;
-                        if (num3 >= a.Element.EndColumn - 1)
+                        int num3 = templateRegion.Element.ColumnIndex + num2 - region.StartColumn;
+                        if (num3 >= templateRegion.Element.EndColumn - 1)
                         {
                             if (num2 == region.EndColumn - 1)
                             {
-                                num3 = a.Element.EndColumn - 1;
+                                num3 = templateRegion.Element.EndColumn - 1;
                             }
                             else
                             {
                                 // The same clamp for columns.
-                                num3 = Math.Max(a.Element.ColumnIndex, a.Element.EndColumn - 2);
+                                num3 = Math.Max(templateRegion.Element.ColumnIndex, templateRegion.Element.EndColumn - 2);
                             }
                         }
                         this.targetRegion.ShiftMerges(n, num2, this.sourceSheet.GetStyleIndex(num, num3));
                     }
                 }
             }
-            if (a.Content != null && !(a.Content is DBNull))
+            if (templateRegion.Content != null && !(templateRegion.Content is DBNull))
             {
-                if (a.Element.Size != null)
+                if (templateRegion.Element.Size != null)
                 {
-                    this.AddCellPicture(b, j, a.Element, a.Content, key, key2, rowSpan, columnSpan);
+                    this.AddCellPicture(targetSheet, pictures, templateRegion.Element, templateRegion.Content, key, key2, rowSpan, columnSpan);
                 }
-                else if (a.Content is string text && a.Element.IsLast)
+                else if (templateRegion.Content is string text && templateRegion.Element.IsLast)
                 {
                     // For this content kind the first character is dropped and the rest is set as
                     // text.
-                    this.targetRegion.SetDataText(key, key2, text.Substring(1), true, true, new bool?(a.Element.IsFirst));
+                    this.targetRegion.SetDataText(key, key2, text.Substring(1), true, true, new bool?(templateRegion.Element.IsFirst));
                 }
-                else if (a.Element.Items != null && !a.Element.HasSpan)
+                else if (templateRegion.Element.Items != null && !templateRegion.Element.HasSpan)
                 {
-                    this.targetRegion.SetDataCell(key, key2, this.sourceRegion.GetDataCell(a.Element.RowIndex, a.Element.ColumnIndex));
+                    this.targetRegion.SetDataCell(key, key2, this.sourceRegion.GetDataCell(templateRegion.Element.RowIndex, templateRegion.Element.ColumnIndex));
                 }
                 else
                 {
-                    this.targetRegion.SetDataValue(key, key2, a.Content);
+                    this.targetRegion.SetDataValue(key, key2, templateRegion.Content);
                 }
             }
-            if (a.Element.Context != null)
+            if (templateRegion.Element.Context != null)
             {
-                FormulaArrayContext formula = a.Element.Context.Document;
+                FormulaArrayContext formula = templateRegion.Element.Context.Document;
                 // In Excel parser mode the formula is written as parsed. Other modes expand
                 // references against the layout first.
                 if (this.Options.ParserMode != ParserMode.Excel)
                 {
                     formula = formula.Clone();
-                    bool only = a.Element.Context.AllowDuplicates;
-                    formula.RootNode = a.Expand(formula.RootNode, a, true, true, only, this.Options.ExpandFormulas, true).First<FormulaToken>();
+                    bool only = templateRegion.Element.Context.AllowDuplicates;
+                    formula.RootNode = templateRegion.Expand(formula.RootNode, templateRegion, true, true, only, this.Options.ExpandFormulas, true).First<FormulaToken>();
                 }
                 ParsedFormula position = new ParsedFormula();
                 // The formula string is produced relative to the region's top-left cell.
@@ -1476,38 +1476,38 @@ namespace GrapeCity.Documents.Excel.Template
                 this.targetRegion.SetDataText(key, key2, value, false, true, null);
             }
 
-            if (a.Element.IsEnabled)
+            if (templateRegion.Element.IsEnabled)
             {
                 CalcOperand value2;
-                if (!this.trackedRanges.TryGetValue(a, out value2))
+                if (!this.trackedRanges.TryGetValue(templateRegion, out value2))
                 {
                     value2 = new CalcOperand();
-                    this.trackedRanges.Add(a, value2);
+                    this.trackedRanges.Add(templateRegion, value2);
                 }
                 // Every placement of the region is added, so the tracked bounds cover all of them.
                 value2.Add(new CellRange5(key, key2, rowSpan, columnSpan));
             }
-            if (a.Element.IsSelected)
+            if (templateRegion.Element.IsSelected)
             {
                 List<TemplateRegion> list2;
                 // The key is the region's offset position, and CopySparklines looks it up the same
                 // way.
-                if (!this.cellLayouts.TryGetValue((a.RowOffset, a.ColumnOffset), out list2))
+                if (!this.cellLayouts.TryGetValue((templateRegion.RowOffset, templateRegion.ColumnOffset), out list2))
                 {
                     list2 = new List<TemplateRegion>();
-                    this.cellLayouts.Add((a.RowOffset, a.ColumnOffset), list2);
+                    this.cellLayouts.Add((templateRegion.RowOffset, templateRegion.ColumnOffset), list2);
                 }
-                list2.Add(a);
+                list2.Add(templateRegion);
             }
-            this.CollectDrawings(a, i, j);
-            if (a.Element.Style != null)
+            this.CollectDrawings(templateRegion, copyFeatures, pictures);
+            if (templateRegion.Element.Style != null)
             {
-                a.Element.Style.AllowEditInCell = g;
-                string value3 = (a.Content == null) ? null : a.Content.ToString();
-                CellFormat2 cellType = a.Element.Style.CreateCellType();
+                templateRegion.Element.Style.AllowEditInCell = allowCellEdit;
+                string value3 = (templateRegion.Content == null) ? null : templateRegion.Content.ToString();
+                CellFormat2 cellType = templateRegion.Element.Style.CreateCellType();
                 // The kind is resolved against the target sheet before the value is defaulted from
                 // the content.
-                cellType.Kind = b.ResolveKind(cellType.Kind);
+                cellType.Kind = targetSheet.ResolveKind(cellType.Kind);
                 if (cellType.Value == null)
                 {
                     if (cellType is BoolCellFormat)
@@ -1529,98 +1529,98 @@ namespace GrapeCity.Documents.Excel.Template
                     listType.Text = value3;
                     if (listType.Inner != null && listType.Inner.Kind == null)
                     {
-                        listType.Inner.Kind = b.ResolveKind(null);
+                        listType.Inner.Kind = targetSheet.ResolveKind(null);
                     }
                 }
-                ((Worksheet2)b).RowStyles.Cells.Add(a.Row, a.Column, cellType);
+                ((Worksheet2)targetSheet).RowStyles.Cells.Add(templateRegion.Row, templateRegion.Column, cellType);
             }
-            if (a.rangeMapper != null)
+            if (templateRegion.rangeMapper != null)
             {
-                int left2 = a.rangeMapper.rowMap.Map(a.Element.RowIndex);
-                int top2 = a.rangeMapper.columnMap.Map(a.Element.ColumnIndex);
-                TemplateSpread.TemplateRegion i3 = a.Element.Worksheet.Duplicate();
-                i3.ApplyTemplateScope(a.rangeMapper);
-                i3.ShiftAll(a.Row - left2, a.Column - top2);
+                int left2 = templateRegion.rangeMapper.rowMap.Map(templateRegion.Element.RowIndex);
+                int top2 = templateRegion.rangeMapper.columnMap.Map(templateRegion.Element.ColumnIndex);
+                TemplateSpread.TemplateRegion i3 = templateRegion.Element.Worksheet.Duplicate();
+                i3.ApplyTemplateScope(templateRegion.rangeMapper);
+                i3.ShiftAll(templateRegion.Row - left2, templateRegion.Column - top2);
                 this.targetRegion.CopyFrom(i3);
             }
             // Each of these per-element payloads is written once. The matching flag is set right
             // after, so later regions of the same element skip it.
-            if (!a.Element.IsDirty && a.Element.Payload != null)
+            if (!templateRegion.Element.IsDirty && templateRegion.Element.Payload != null)
             {
-                ((Worksheet2)b).RowOptions.Cells.Add(key, key2, a.Element.Payload);
-                a.Element.IsDirty = true;
+                ((Worksheet2)targetSheet).RowOptions.Cells.Add(key, key2, templateRegion.Element.Payload);
+                templateRegion.Element.IsDirty = true;
             }
-            if (!a.Element.IsSubtotal && a.Element.Formula != null)
+            if (!templateRegion.Element.IsSubtotal && templateRegion.Element.Formula != null)
             {
-                ((Worksheet2)b).CellTexts.Cells.Add(key, key2, a.Element.Formula);
-                a.Element.IsSubtotal = true;
+                ((Worksheet2)targetSheet).CellTexts.Cells.Add(key, key2, templateRegion.Element.Formula);
+                templateRegion.Element.IsSubtotal = true;
             }
-            if (!a.Element.IsExcluded && a.Element.Filter != null)
+            if (!templateRegion.Element.IsExcluded && templateRegion.Element.Filter != null)
             {
-                ((Worksheet2)b).CellStyles.Cells.Add(key, key2, a.Element.Filter);
-                a.Element.IsExcluded = true;
+                ((Worksheet2)targetSheet).CellStyles.Cells.Add(key, key2, templateRegion.Element.Filter);
+                templateRegion.Element.IsExcluded = true;
             }
-            if (!a.Element.IsBlank && a.Element.CellStyle != null)
+            if (!templateRegion.Element.IsBlank && templateRegion.Element.CellStyle != null)
             {
-                ((Worksheet2)b).CellTypes.Cells.Add(key, key2, a.Element.CellStyle);
-                a.Element.IsBlank = true;
+                ((Worksheet2)targetSheet).CellTypes.Cells.Add(key, key2, templateRegion.Element.CellStyle);
+                templateRegion.Element.IsBlank = true;
             }
-            if (!a.Element.IsCollapsed && a.Element.Hyperlink != null)
+            if (!templateRegion.Element.IsCollapsed && templateRegion.Element.Hyperlink != null)
             {
-                Hyperlink2 link = a.Element.Hyperlink.Clone();
+                Hyperlink2 link = templateRegion.Element.Hyperlink.Clone();
                 // The hyperlink is reduced to a single cell at the region's top-left.
                 link.Range = new CellRange5(key, key2, 1, 1);
-                ((Worksheet2)b).Names.Add(link);
-                a.Element.IsCollapsed = true;
+                ((Worksheet2)targetSheet).Names.Add(link);
+                templateRegion.Element.IsCollapsed = true;
             }
-            foreach (LayoutGroup k in a.Links)
+            foreach (LayoutGroup k in templateRegion.Links)
             {
-                this.FillGroup(k, b, c, d, e, f, g, h, i, j);
+                this.FillGroup(k, targetSheet, shapeGroups, deletedRows, deletedColumns, activeXRanges, allowCellEdit, cancellationToken, copyFeatures, pictures);
             }
-            if (a.Element.Relation == NodeRelation.Parent)
+            if (templateRegion.Element.Relation == NodeRelation.Parent)
             {
                 CalcOperand ranges = new CalcOperand();
-                this.CollectRegionRanges(a, ranges);
-                foreach (TemplateRegion item in a.Children)
+                this.CollectRegionRanges(templateRegion, ranges);
+                foreach (TemplateRegion item in templateRegion.Children)
                 {
                     this.CollectRegionRanges(item, ranges);
                 }
                 // Parent regions repeat their collected ranges Count - 1 times at Step spacing,
                 // downward for W and across otherwise, before the values are filled.
-                if (a.NestedLayout.Count > 1)
+                if (templateRegion.NestedLayout.Count > 1)
                 {
-                    if (a.Element.Direction == ExpansionDirection.V)
+                    if (templateRegion.Element.Direction == ExpansionDirection.V)
                     {
-                        this.targetRegion.RepeatRegion(ranges, a.NestedLayout.Step, a.NestedLayout.Count - 1, true, this.targetRegion);
+                        this.targetRegion.RepeatRegion(ranges, templateRegion.NestedLayout.Step, templateRegion.NestedLayout.Count - 1, true, this.targetRegion);
                     }
                     else
                     {
-                        this.targetRegion.RepeatRegion(ranges, a.NestedLayout.Step, a.NestedLayout.Count - 1, false, this.targetRegion);
+                        this.targetRegion.RepeatRegion(ranges, templateRegion.NestedLayout.Step, templateRegion.NestedLayout.Count - 1, false, this.targetRegion);
                     }
                 }
-                this.FillRepeatedValues(a, ranges, b, j);
-                foreach (TemplateRegion item in a.Children)
+                this.FillRepeatedValues(templateRegion, ranges, targetSheet, pictures);
+                foreach (TemplateRegion item in templateRegion.Children)
                 {
-                    this.FillRepeatedValues(item, ranges, b, j);
+                    this.FillRepeatedValues(item, ranges, targetSheet, pictures);
                 }
             }
         }
 
-        private void AddCellPicture(Worksheet3 a, List<PictureInfo.PictureSource> b, ReportNode c, object d, int e, int f, int g, int h)
+        private void AddCellPicture(Worksheet3 targetSheet, List<PictureInfo.PictureSource> pictures, ReportNode node, object cellContent, int firstRow, int firstColumn, int rowSpan, int columnSpan)
         {
             // Pictures are not placed when every row or every column of the range is hidden.
-            if (!IsRangeHidden(a, e, f, g, h))
+            if (!IsRangeHidden(targetSheet, firstRow, firstColumn, rowSpan, columnSpan))
             {
                 byte[] array = null;
                 string text = "png";
-                ExtentInfo x = c.Size;
-                if (d is byte[])
+                ExtentInfo x = node.Size;
+                if (cellContent is byte[])
                 {
-                    array = (byte[])d;
+                    array = (byte[])cellContent;
                 }
                 else
                 {
-                    string text2 = d.ToString();
+                    string text2 = cellContent.ToString();
                     // Text content is read as a data URI. Everything after the last comma is
                     // decoded as base64, and the image type comes from the header. Text with no
                     // comma is decoded whole.
@@ -1629,30 +1629,30 @@ namespace GrapeCity.Documents.Excel.Template
                     text = DataUriHelper.GetImageType(text2);
                 }
 
-                double value = a.GetColumnWidthInUnits(RenderTarget.Screen, f, h, false);
+                double value = targetSheet.GetColumnWidthInUnits(RenderTarget.Screen, firstColumn, columnSpan, false);
                 value = FontMetrics.PointsToPixels(value, -1);
 
-                double value2 = a.GetRowSum(e, g, false);
+                double value2 = targetSheet.GetRowSum(firstRow, rowSpan, false);
 
                 // value3/value4 are the pixel distances from the sheet origin to the cell, and
                 // they become the picture's left/top.
-                double value3 = a.GetColumnWidthInUnits(RenderTarget.Screen, 0, f, false);
+                double value3 = targetSheet.GetColumnWidthInUnits(RenderTarget.Screen, 0, firstColumn, false);
                 value3 = FontMetrics.PointsToPixels(value3, -1);
 
-                double value4 = a.GetRowSum(0, e, false);
+                double value4 = targetSheet.GetRowSum(0, firstRow, false);
 
-                int num9 = c.Ordinal;
+                int num9 = node.Ordinal;
                 // Negative ordinals fall back to style index 0.
                 if (num9 < 0)
                 {
                     num9 = 0;
                 }
 
-                AlignmentInfo alignment = (a.Charts as SheetModel).GetWorkbookStyle(num9).Alignment;
+                AlignmentInfo alignment = (targetSheet.Charts as SheetModel).GetWorkbookStyle(num9).Alignment;
 
-                (a.Charts as SheetModel).SetMergeIndex(e, f, this.targetRegion.GetMergeIndex(e, f));
+                (targetSheet.Charts as SheetModel).SetMergeIndex(firstRow, firstColumn, this.targetRegion.GetMergeIndex(firstRow, firstColumn));
 
-                CellFormat4 format = (CellFormat4)a.GetValueOrBlank(e, f, true, true, true);
+                CellFormat4 format = (CellFormat4)targetSheet.GetValueOrBlank(firstRow, firstColumn, true, true, true);
                 double num10 = 0d;
                 if (format.Border != null)
                 {
@@ -1701,7 +1701,7 @@ namespace GrapeCity.Documents.Excel.Template
                 Tuple<double, double> tuple = Worksheet2.ComputeAlignedOffsets(x.Width, x.Height, value, value2, alignment, num10);
                 double item = tuple.Item1;
                 double item2 = tuple.Item2;
-                b.Add(new PictureInfo.EmbeddedPicture
+                pictures.Add(new PictureInfo.EmbeddedPicture
                 {
                     Data = array,
                     FileName = text,
@@ -1738,31 +1738,31 @@ namespace GrapeCity.Documents.Excel.Template
             }
         }
 
-        private void FillRepeatedValues(TemplateRegion a, CalcOperand b, Worksheet3 c, List<PictureInfo.PictureSource> d)
+        private void FillRepeatedValues(TemplateRegion region, CalcOperand ranges, Worksheet3 targetSheet, List<PictureInfo.PictureSource> pictures)
         {
-            int k = a.RowOffset;
-            int l = a.ColumnOffset;
-            int rowSpan = a.RowSpan;
-            int columnSpan = a.ColumnSpan;
+            int k = region.RowOffset;
+            int l = region.ColumnOffset;
+            int rowSpan = region.RowSpan;
+            int columnSpan = region.ColumnSpan;
             int num = 0;
-            for (int i = 0; i < a.NestedLayout.Count; i++)
+            for (int i = 0; i < region.NestedLayout.Count; i++)
             {
-                object obj = a.NestedLayout.GetValue(i);
+                object obj = region.NestedLayout.GetValue(i);
                 if (obj != null && !(obj is DBNull))
                 {
-                    int num2 = a.NestedLayout.GetRow(i);
-                    int num3 = a.NestedLayout.GetColumn(i);
-                    if (a.Element.Size != null)
+                    int num2 = region.NestedLayout.GetRow(i);
+                    int num3 = region.NestedLayout.GetColumn(i);
+                    if (region.Element.Size != null)
                     {
-                        this.AddCellPicture(c, d, a.Element, obj, num2, num3, rowSpan, columnSpan);
+                        this.AddCellPicture(targetSheet, pictures, region.Element, obj, num2, num3, rowSpan, columnSpan);
                     }
-                    else if (obj is string text && a.Element.IsLast)
+                    else if (obj is string text && region.Element.IsLast)
                     {
                         // The first repeat writes the text. Later repeats shift that data by the
                         // span recorded from the first repeat.
                         if (i == 0)
                         {
-                            this.targetRegion.SetDataText(num2, num3, text.Substring(1), true, true, new bool?(a.Element.IsFirst));
+                            this.targetRegion.SetDataText(num2, num3, text.Substring(1), true, true, new bool?(region.Element.IsFirst));
                             num = this.targetRegion.GetDataSpan(num2, num3);
                         }
                         else
@@ -1770,9 +1770,9 @@ namespace GrapeCity.Documents.Excel.Template
                             this.targetRegion.ShiftData(num2, num3, num);
                         }
                     }
-                    else if (a.Element.Items != null && !a.Element.HasSpan)
+                    else if (region.Element.Items != null && !region.Element.HasSpan)
                     {
-                        this.targetRegion.SetDataCell(num2, num3, this.sourceRegion.GetDataCell(a.Element.RowIndex, a.Element.ColumnIndex));
+                        this.targetRegion.SetDataCell(num2, num3, this.sourceRegion.GetDataCell(region.Element.RowIndex, region.Element.ColumnIndex));
                     }
                     else
                     {
@@ -1780,58 +1780,58 @@ namespace GrapeCity.Documents.Excel.Template
                     }
                 }
             }
-            if (a.Element.Context != null)
+            if (region.Element.Context != null)
             {
-                FormulaArrayContext formula = a.Element.Context.Document;
+                FormulaArrayContext formula = region.Element.Context.Document;
                 bool flag = true;
                 if (this.Options.ParserMode != ParserMode.Excel)
                 {
                     formula = formula.Clone();
-                    bool only = a.Element.Context.AllowDuplicates;
-                    formula.RootNode = a.Expand(formula.RootNode, a, true, true, only, this.Options.ExpandFormulas, true).First<FormulaToken>();
+                    bool only = region.Element.Context.AllowDuplicates;
+                    formula.RootNode = region.Expand(formula.RootNode, region, true, true, only, this.Options.ExpandFormulas, true).First<FormulaToken>();
                     // One formula is shared across all repeats when the shift pattern holds.
                     // Otherwise each repeat gets its own adjusted copy.
-                    flag = this.CanShareFormula(formula, a.NestedLayout.Direction, b, a.RowOffset, a.ColumnOffset);
+                    flag = this.CanShareFormula(formula, region.NestedLayout.Direction, ranges, region.RowOffset, region.ColumnOffset);
                 }
                 ParsedFormula position = new ParsedFormula();
                 position.StartIndex = k;
                 position.EndIndex = l;
                 string vp = FormulaParser.ToFormulaString(formula, position);
-                this.targetRegion.SetDataText(k, l, vp, false, true, new bool?(a.Element.IsFirst));
+                this.targetRegion.SetDataText(k, l, vp, false, true, new bool?(region.Element.IsFirst));
                 if (flag)
                 {
                     num = this.targetRegion.GetDataSpan(k, l);
-                    for (int j = 1; j < a.NestedLayout.FormulaCount; j++)
+                    for (int j = 1; j < region.NestedLayout.FormulaCount; j++)
                     {
-                        int num2 = a.NestedLayout.GetRow(j);
-                        int num3 = a.NestedLayout.GetColumn(j);
+                        int num2 = region.NestedLayout.GetRow(j);
+                        int num3 = region.NestedLayout.GetColumn(j);
                         this.targetRegion.ShiftData(num2, num3, num);
                     }
                 }
                 else
                 {
-                    for (int j = 1; j < a.NestedLayout.FormulaCount; j++)
+                    for (int j = 1; j < region.NestedLayout.FormulaCount; j++)
                     {
-                        int num4 = a.NestedLayout.GetRowOffset(j);
-                        int num5 = a.NestedLayout.GetColumnOffset(j);
-                        FormulaArrayContext formula2 = this.AdjustFormula(formula, a.NestedLayout.Direction, b, a.RowOffset, a.ColumnOffset, num4, num5);
+                        int num4 = region.NestedLayout.GetRowOffset(j);
+                        int num5 = region.NestedLayout.GetColumnOffset(j);
+                        FormulaArrayContext formula2 = this.AdjustFormula(formula, region.NestedLayout.Direction, ranges, region.RowOffset, region.ColumnOffset, num4, num5);
                         ParsedFormula position2 = new ParsedFormula();
                         position2.StartIndex = k + num4;
                         position2.EndIndex = l + num5;
                         string vp2 = FormulaParser.ToFormulaString(formula2, position2);
-                        this.targetRegion.SetDataText(position2.StartIndex, position2.EndIndex, vp2, false, true, new bool?(a.Element.IsFirst));
+                        this.targetRegion.SetDataText(position2.StartIndex, position2.EndIndex, vp2, false, true, new bool?(region.Element.IsFirst));
                     }
                 }
             }
-            if (a.Element.Style != null)
+            if (region.Element.Style != null)
             {
                 // Index 0 got its cell type in FillRegion, so the loop starts at 1.
-                for (int m = 1; m < a.NestedLayout.Count; m++)
+                for (int m = 1; m < region.NestedLayout.Count; m++)
                 {
-                    object obj2 = a.NestedLayout.GetValue(m);
+                    object obj2 = region.NestedLayout.GetValue(m);
                     string value = (obj2 == null) ? null : obj2.ToString();
-                    CellFormat2 cellType = a.Element.Style.CreateCellType();
-                    cellType.Kind = c.ResolveKind(cellType.Kind);
+                    CellFormat2 cellType = region.Element.Style.CreateCellType();
+                    cellType.Kind = targetSheet.ResolveKind(cellType.Kind);
                     if (cellType.Value == null)
                     {
                         if (cellType is BoolCellFormat)
@@ -1851,10 +1851,10 @@ namespace GrapeCity.Documents.Excel.Template
                         listType.Text = value;
                         if (listType.Inner != null && listType.Inner.Kind == null)
                         {
-                            listType.Inner.Kind = c.ResolveKind(null);
+                            listType.Inner.Kind = targetSheet.ResolveKind(null);
                         }
                     }
-                    ((Worksheet2)c).RowStyles.Cells.Add(a.NestedLayout.GetRow(m), a.NestedLayout.GetColumn(m), cellType);
+                    ((Worksheet2)targetSheet).RowStyles.Cells.Add(region.NestedLayout.GetRow(m), region.NestedLayout.GetColumn(m), cellType);
                 }
             }
         }
@@ -2042,22 +2042,22 @@ namespace GrapeCity.Documents.Excel.Template
             return a;
         }
 
-        private void CollectDrawings(TemplateRegion a, bool b, List<PictureInfo.PictureSource> c)
+        private void CollectDrawings(TemplateRegion templateRegion, bool isExternal, List<PictureInfo.PictureSource> pictures)
         {
-            if (a.Element.Drawings != null)
+            if (templateRegion.Element.Drawings != null)
             {
                 List<Shape2> list = new List<Shape2>();
-                foreach (var item in a.Element.Drawings)
+                foreach (var item in templateRegion.Element.Drawings)
                 {
                     // Charts are kept only on the first region of the chain, so they are not
                     // duplicated per repeat. Other drawings are always kept.
-                    if (!(item is ChartShape) || this.IsFirstInChain(a))
+                    if (!(item is ChartShape) || this.IsFirstInChain(templateRegion))
                     {
                         list.Add(item);
                     }
                 }
-                a.Drawings = list;
-                c.Add(new PictureInfo.LinkedPicture(a, b));
+                templateRegion.Drawings = list;
+                pictures.Add(new PictureInfo.LinkedPicture(templateRegion, isExternal));
             }
         }
 
@@ -2090,69 +2090,69 @@ namespace GrapeCity.Documents.Excel.Template
             return true;
         }
 
-        private void CopyDrawing(Worksheet3 a, TemplateRegion b, bool c, Shape2 d)
+        private void CopyDrawing(Worksheet3 targetSheet, TemplateRegion region, bool isExternal, Shape2 shape)
         {
-            Worksheet2 sheet = (Worksheet2)a;
-            if (d is CommentShape2)
+            Worksheet2 sheet = (Worksheet2)targetSheet;
+            if (shape is CommentShape2)
             {
-                // Comments and slicers are copied only when c is set, and only once per element:
+                // Comments and slicers are copied only when isExternal is set, and only once per element:
                 // the flag is cleared after the first copy.
-                if (!c || !b.Element.IsLocked)
+                if (!isExternal || !region.Element.IsLocked)
                 {
                     return;
                 }
-                b.Element.IsLocked = false;
+                region.Element.IsLocked = false;
             }
-            if (d is ThreadedCommentShape)
+            if (shape is ThreadedCommentShape)
             {
-                if (!c || !b.Element.IsPrinting)
+                if (!isExternal || !region.Element.IsPrinting)
                 {
                     return;
                 }
-                b.Element.IsPrinting = false;
+                region.Element.IsPrinting = false;
             }
-            if (d is SlicerShape)
+            if (shape is SlicerShape)
             {
-                if (!c || !b.Element.IsRepeatable)
+                if (!isExternal || !region.Element.IsRepeatable)
                 {
                     return;
                 }
-                b.Element.IsRepeatable = false;
+                region.Element.IsRepeatable = false;
             }
-            if (d is TableSlicerShape)
+            if (shape is TableSlicerShape)
             {
-                if (!c || !b.Element.IsFrozen)
+                if (!isExternal || !region.Element.IsFrozen)
                 {
                     return;
                 }
-                b.Element.IsFrozen = false;
+                region.Element.IsFrozen = false;
             }
-            a.Workbook.CellMap.IsCopyingShapes = true;
-            if (b.NestedLayout != null)
+            targetSheet.Workbook.CellMap.IsCopyingShapes = true;
+            if (region.NestedLayout != null)
             {
                 // One clone is made per repeat. Each clone's charts are keyed by its repeat slice,
                 // so they can be remapped later.
-                for (int i = 0; i < b.NestedLayout.Count; i++)
+                for (int i = 0; i < region.NestedLayout.Count; i++)
                 {
-                    int num = b.NestedLayout.GetRow(i);
-                    int num2 = b.NestedLayout.GetColumn(i);
+                    int num = region.NestedLayout.GetRow(i);
+                    int num2 = region.NestedLayout.GetColumn(i);
                     List<ChartShape> list = new List<ChartShape>();
-                    CloneShape(b, num, num2, d, sheet, list);
+                    CloneShape(region, num, num2, shape, sheet, list);
                     if (list.Count > 0)
                     {
-                        this.chartShapes.Add(new RangeSlice(b, i, 1), list);
+                        this.chartShapes.Add(new RangeSlice(region, i, 1), list);
                     }
                 }
             }
             else
             {
-                int row = b.Row;
-                int column = b.Column;
+                int row = region.Row;
+                int column = region.Column;
                 List<ChartShape> list2 = new List<ChartShape>();
-                CloneShape(b, row, column, d, sheet, list2);
-                this.chartShapes.Add(new RangeSlice(b), list2);
+                CloneShape(region, row, column, shape, sheet, list2);
+                this.chartShapes.Add(new RangeSlice(region), list2);
             }
-            a.Workbook.CellMap.IsCopyingShapes = false;
+            targetSheet.Workbook.CellMap.IsCopyingShapes = false;
         }
 
         private static bool CloneShape(TemplateRegion a, int b, int c, Shape2 d, Worksheet2 e, List<ChartShape> f)
@@ -2225,9 +2225,9 @@ namespace GrapeCity.Documents.Excel.Template
             return true;
         }
 
-        private void RemapChartSeries(Worksheet3 a, RangeSlice b, ChartShape c)
+        private void RemapChartSeries(Worksheet3 targetSheet, RangeSlice rangeSlice, ChartShape chartShape)
         {
-            SeriesCollection2 group = c.Core.SeriesCollection;
+            SeriesCollection2 group = chartShape.Core.SeriesCollection;
             int count = group.Count;
             for (int i = 0; i < count; i++)
             {
@@ -2238,8 +2238,8 @@ namespace GrapeCity.Documents.Excel.Template
                 {
                     CellReference value = series.NameReference.Value;
                     // References with no sheet or with the chart's own sheet resolve as local.
-                    bool flag = value.SheetName == null || value.SheetName == c.Worksheet?.Name;
-                    var list = b.ResolveReference(value, false, flag);
+                    bool flag = value.SheetName == null || value.SheetName == chartShape.Worksheet?.Name;
+                    var list = rangeSlice.ResolveReference(value, false, flag);
                     bool flag2 = true;
                     foreach (RangeSlice c2 in list)
                     {
@@ -2262,9 +2262,9 @@ namespace GrapeCity.Documents.Excel.Template
                                 else
                                 {
                                     ChartSeries series2 = new ChartSeries(group, null, null, -1);
-                                    DataLabelsBase model = series.BuildModel(a.Workbook, false);
+                                    DataLabelsBase model = series.BuildModel(targetSheet.Workbook, false);
                                     // A series model of this version keeps no link to the series it was built from, so nothing is detached before the new series takes it.
-                                    series2.baf(model, a.Workbook);
+                                    series2.baf(model, targetSheet.Workbook);
                                     series2.PlotOrder = -1;
                                     series2.IndexOverride = -1;
                                     group.Items.Add(series2);
@@ -2289,8 +2289,8 @@ namespace GrapeCity.Documents.Excel.Template
                             CellReference yca = series.CategoryReferences[ii];
                             if (dictionary.Count == 0)
                             {
-                                bool flag3 = yca.SheetName == null || yca.SheetName == c.Worksheet?.Name;
-                                var list2 = b.ExpandReferences(yca, false, false, flag3);
+                                bool flag3 = yca.SheetName == null || yca.SheetName == chartShape.Worksheet?.Name;
+                                var list2 = rangeSlice.ExpandReferences(yca, false, false, flag3);
                                 var flag4 = false;
                                 // When expansion yields fewer refs than the series had, all
                                 // remaining refs are expanded into one list, and the loop stops
@@ -2300,8 +2300,8 @@ namespace GrapeCity.Documents.Excel.Template
                                     for (var iii = 1; iii < iiCount; iii++)
                                     {
                                         var temp = series.CategoryReferences[iii];
-                                        flag3 = temp.SheetName == null || temp.SheetName == c.Worksheet?.Name;
-                                        list2.AddRange(b.ExpandReferences(temp, false, false, flag3));
+                                        flag3 = temp.SheetName == null || temp.SheetName == chartShape.Worksheet?.Name;
+                                        list2.AddRange(rangeSlice.ExpandReferences(temp, false, false, flag3));
                                     }
                                     flag4 = true;
                                 }
@@ -2322,7 +2322,7 @@ namespace GrapeCity.Documents.Excel.Template
                                 {
                                     RangeSlice key = keyValuePair.Key;
                                     ChartSeries value3 = keyValuePair.Value;
-                                    bool flag5 = yca.SheetName == null || yca.SheetName == c.Worksheet?.Name;
+                                    bool flag5 = yca.SheetName == null || yca.SheetName == chartShape.Worksheet?.Name;
                                     var list3 = key.ExpandReferences(yca, false, false, flag5);
                                     value3.CategoryReferences.Clear();
                                     value3.CategoryReferences.AddRange(list3);
@@ -2343,16 +2343,16 @@ namespace GrapeCity.Documents.Excel.Template
                             CellReference yca = series.ValueReferences[ii];
                             if (dictionary.Count == 0)
                             {
-                                bool flag3 = yca.SheetName == null || yca.SheetName == c.Worksheet?.Name;
-                                var list2 = b.ExpandReferences(yca, false, false, flag3);
+                                bool flag3 = yca.SheetName == null || yca.SheetName == chartShape.Worksheet?.Name;
+                                var list2 = rangeSlice.ExpandReferences(yca, false, false, flag3);
                                 var flag4 = false;
                                 if (list2.Count < iiCount)
                                 {
                                     for (var iii = 1; iii < iiCount; iii++)
                                     {
                                         var temp = series.ValueReferences[iii];
-                                        flag3 = temp.SheetName == null || temp.SheetName == c.Worksheet?.Name;
-                                        list2.AddRange(b.ExpandReferences(temp, false, false, flag3));
+                                        flag3 = temp.SheetName == null || temp.SheetName == chartShape.Worksheet?.Name;
+                                        list2.AddRange(rangeSlice.ExpandReferences(temp, false, false, flag3));
                                     }
                                     flag4 = true;
                                 }
@@ -2371,7 +2371,7 @@ namespace GrapeCity.Documents.Excel.Template
                                 {
                                     RangeSlice key = keyValuePair.Key;
                                     ChartSeries value3 = keyValuePair.Value;
-                                    bool flag5 = yca.SheetName == null || yca.SheetName == c.Worksheet?.Name;
+                                    bool flag5 = yca.SheetName == null || yca.SheetName == chartShape.Worksheet?.Name;
                                     var list3 = key.ExpandReferences(yca, false, false, flag5);
                                     value3.ValueReferences.Clear();
                                     value3.ValueReferences.AddRange(list3);
@@ -2392,16 +2392,16 @@ namespace GrapeCity.Documents.Excel.Template
                             CellReference yca = series.BubbleSizeReferences[ii];
                             if (dictionary.Count == 0)
                             {
-                                bool flag3 = yca.SheetName == null || yca.SheetName == c.Worksheet?.Name;
-                                var list2 = b.ExpandReferences(yca, false, false, flag3);
+                                bool flag3 = yca.SheetName == null || yca.SheetName == chartShape.Worksheet?.Name;
+                                var list2 = rangeSlice.ExpandReferences(yca, false, false, flag3);
                                 var flag4 = false;
                                 if (list2.Count < iiCount)
                                 {
                                     for (var iii = 1; iii < iiCount; iii++)
                                     {
                                         var temp = series.BubbleSizeReferences[iii];
-                                        flag3 = temp.SheetName == null || temp.SheetName == c.Worksheet?.Name;
-                                        list2.AddRange(b.ExpandReferences(temp, false, false, flag3));
+                                        flag3 = temp.SheetName == null || temp.SheetName == chartShape.Worksheet?.Name;
+                                        list2.AddRange(rangeSlice.ExpandReferences(temp, false, false, flag3));
                                     }
                                     flag4 = true;
                                 }
@@ -2420,7 +2420,7 @@ namespace GrapeCity.Documents.Excel.Template
                                 {
                                     RangeSlice key = keyValuePair.Key;
                                     ChartSeries value3 = keyValuePair.Value;
-                                    bool flag5 = yca.SheetName == null || yca.SheetName == c.Worksheet?.Name;
+                                    bool flag5 = yca.SheetName == null || yca.SheetName == chartShape.Worksheet?.Name;
                                     var list3 = key.ExpandReferences(yca, false, false, flag5);
                                     value3.BubbleSizeReferences.Clear();
                                     value3.BubbleSizeReferences.AddRange(list3);
@@ -2542,94 +2542,94 @@ namespace GrapeCity.Documents.Excel.Template
             }
         }
 
-        private void FillOverwriteRegion(TemplateRegion a, Worksheet3 b, bool c, List<PictureInfo.PictureSource> d)
+        private void FillOverwriteRegion(TemplateRegion templateRegion, Worksheet3 targetSheet, bool withFormat, List<PictureInfo.PictureSource> pictures)
         {
-            int num = a.Row;
-            int num2 = a.Column;
-            if (a.RowSpan > 1 || a.ColumnSpan > 1)
+            int num = templateRegion.Row;
+            int num2 = templateRegion.Column;
+            if (templateRegion.RowSpan > 1 || templateRegion.ColumnSpan > 1)
             {
-                if (c)
+                if (withFormat)
                 {
-                    this.targetRegion.ClearPictures(new CellRange5(num, num2, a.RowSpan, a.ColumnSpan));
+                    this.targetRegion.ClearPictures(new CellRange5(num, num2, templateRegion.RowSpan, templateRegion.ColumnSpan));
                 }
-                else if (a.Element.Border == GroupMode.Repeat)
+                else if (templateRegion.Element.Border == GroupMode.Repeat)
                 {
                     // A repeat is applied only when the element spans its whole content and the
                     // region is an exact multiple of it.
-                    if (a.Element.Direction == ExpansionDirection.V && a.Element.RowSpan == a.Element.ContentBounds.RowCount && a.RowSpan > a.Element.RowSpan && a.RowSpan % a.Element.RowSpan == 0)
+                    if (templateRegion.Element.Direction == ExpansionDirection.V && templateRegion.Element.RowSpan == templateRegion.Element.ContentBounds.RowCount && templateRegion.RowSpan > templateRegion.Element.RowSpan && templateRegion.RowSpan % templateRegion.Element.RowSpan == 0)
                     {
-                        this.FillRepeatedCell(a, num, num2);
-                        int num3 = a.RowSpan / a.Element.RowSpan;
+                        this.FillRepeatedCell(templateRegion, num, num2);
+                        int num3 = templateRegion.RowSpan / templateRegion.Element.RowSpan;
                         for (int i = 1; i < num3; i++)
                         {
-                            if (a.Content != null)
+                            if (templateRegion.Content != null)
                             {
-                                int num4 = num + i * a.Element.RowSpan;
-                                if (a.Element.Items != null && !a.Element.HasSpan)
+                                int num4 = num + i * templateRegion.Element.RowSpan;
+                                if (templateRegion.Element.Items != null && !templateRegion.Element.HasSpan)
                                 {
-                                    this.targetRegion.SetDataCell(num4, num2, this.sourceRegion.GetDataCell(a.Element.RowIndex, a.Element.ColumnIndex));
+                                    this.targetRegion.SetDataCell(num4, num2, this.sourceRegion.GetDataCell(templateRegion.Element.RowIndex, templateRegion.Element.ColumnIndex));
                                 }
                                 else
                                 {
-                                    this.targetRegion.SetDataValue(num4, num2, a.Content);
+                                    this.targetRegion.SetDataValue(num4, num2, templateRegion.Content);
                                 }
-                                this.FillRepeatedCell(a, num4, num2);
+                                this.FillRepeatedCell(templateRegion, num4, num2);
                             }
                         }
                     }
-                    else if (a.Element.Direction == ExpansionDirection.H && a.Element.ColumnSpan == a.Element.ContentBounds.ColumnCount && a.ColumnSpan > a.Element.ColumnSpan && a.ColumnSpan % a.Element.ColumnSpan == 0)
+                    else if (templateRegion.Element.Direction == ExpansionDirection.H && templateRegion.Element.ColumnSpan == templateRegion.Element.ContentBounds.ColumnCount && templateRegion.ColumnSpan > templateRegion.Element.ColumnSpan && templateRegion.ColumnSpan % templateRegion.Element.ColumnSpan == 0)
                     {
-                        this.FillRepeatedCell(a, num, num2);
-                        int num5 = a.ColumnSpan / a.Element.ColumnSpan;
+                        this.FillRepeatedCell(templateRegion, num, num2);
+                        int num5 = templateRegion.ColumnSpan / templateRegion.Element.ColumnSpan;
                         for (int j = 1; j < num5; j++)
                         {
-                            if (a.Content != null)
+                            if (templateRegion.Content != null)
                             {
-                                int num6 = num2 + j * a.Element.ColumnSpan;
-                                if (a.Element.Items != null && !a.Element.HasSpan)
+                                int num6 = num2 + j * templateRegion.Element.ColumnSpan;
+                                if (templateRegion.Element.Items != null && !templateRegion.Element.HasSpan)
                                 {
-                                    this.targetRegion.SetDataCell(num, num6, this.sourceRegion.GetDataCell(a.Element.RowIndex, a.Element.ColumnIndex));
+                                    this.targetRegion.SetDataCell(num, num6, this.sourceRegion.GetDataCell(templateRegion.Element.RowIndex, templateRegion.Element.ColumnIndex));
                                 }
                                 else
                                 {
-                                    this.targetRegion.SetDataValue(num, num6, a.Content);
+                                    this.targetRegion.SetDataValue(num, num6, templateRegion.Content);
                                 }
-                                this.FillRepeatedCell(a, num, num6);
+                                this.FillRepeatedCell(templateRegion, num, num6);
                             }
                         }
                     }
                 }
             }
-            if (a.Content != null)
+            if (templateRegion.Content != null)
             {
                 // Text starting with "=" is written as a formula without the sign.
-                if (a.Content is string text && text.StartsWith("="))
+                if (templateRegion.Content is string text && text.StartsWith("="))
                 {
                     this.targetRegion.SetDataText(num, num2, text.Substring(1), true, true, null);
                 }
-                else if (a.Element.Items != null && !a.Element.HasSpan)
+                else if (templateRegion.Element.Items != null && !templateRegion.Element.HasSpan)
                 {
-                    this.targetRegion.SetDataCell(num, num2, this.sourceRegion.GetDataCell(a.Element.RowIndex, a.Element.ColumnIndex));
+                    this.targetRegion.SetDataCell(num, num2, this.sourceRegion.GetDataCell(templateRegion.Element.RowIndex, templateRegion.Element.ColumnIndex));
                 }
                 else
                 {
-                    this.targetRegion.SetDataValue(num, num2, a.Content);
+                    this.targetRegion.SetDataValue(num, num2, templateRegion.Content);
                 }
             }
             else
             {
                 // Empty content clears the whole region span, so template text does not remain
                 // under the overwrite.
-                this.targetRegion.ClearData(new CellRange5(num, num2, a.RowSpan, a.ColumnSpan));
+                this.targetRegion.ClearData(new CellRange5(num, num2, templateRegion.RowSpan, templateRegion.ColumnSpan));
             }
-            if (a.Element.Context != null)
+            if (templateRegion.Element.Context != null)
             {
-                FormulaArrayContext formula = a.Element.Context.Document;
+                FormulaArrayContext formula = templateRegion.Element.Context.Document;
                 if (this.Options.ParserMode != ParserMode.Excel)
                 {
                     formula = formula.Clone();
-                    bool only = a.Element.Context.AllowDuplicates;
-                    formula.RootNode = a.Expand(formula.RootNode, a, true, true, only, this.Options.ExpandFormulas, true).First<FormulaToken>();
+                    bool only = templateRegion.Element.Context.AllowDuplicates;
+                    formula.RootNode = templateRegion.Expand(formula.RootNode, templateRegion, true, true, only, this.Options.ExpandFormulas, true).First<FormulaToken>();
                 }
                 ParsedFormula position = new ParsedFormula();
                 position.StartIndex = num;
@@ -2637,36 +2637,36 @@ namespace GrapeCity.Documents.Excel.Template
                 string value = FormulaParser.ToFormulaString(formula, position);
                 this.targetRegion.SetDataText(num, num2, value, false, true, null);
             }
-            this.CollectDrawings(a, false, d);
-            foreach (TemplateRegion item in a.Children)
+            this.CollectDrawings(templateRegion, false, pictures);
+            foreach (TemplateRegion item in templateRegion.Children)
             {
-                this.FillOverwriteRegion(item, b, c, d);
+                this.FillOverwriteRegion(item, targetSheet, withFormat, pictures);
             }
-            if (a.Element.Relation == NodeRelation.Parent)
+            if (templateRegion.Element.Relation == NodeRelation.Parent)
             {
                 CalcOperand ranges = new CalcOperand();
-                this.CollectRegionRanges(a, ranges);
-                foreach (TemplateRegion item in a.Children)
+                this.CollectRegionRanges(templateRegion, ranges);
+                foreach (TemplateRegion item in templateRegion.Children)
                 {
                     this.CollectRegionRanges(item, ranges);
                 }
                 // Overwrite regions repeat their layout only when formats are overwritten too.
                 // Values are filled in either case.
-                if (a.NestedLayout.Count > 1 && a.Element.Background == FillMode.OverwriteWithFormat)
+                if (templateRegion.NestedLayout.Count > 1 && templateRegion.Element.Background == FillMode.OverwriteWithFormat)
                 {
-                    if (a.Element.Direction == ExpansionDirection.V)
+                    if (templateRegion.Element.Direction == ExpansionDirection.V)
                     {
-                        this.targetRegion.RepeatRegion(ranges, a.NestedLayout.Step, a.NestedLayout.Count - 1, true, this.targetRegion);
+                        this.targetRegion.RepeatRegion(ranges, templateRegion.NestedLayout.Step, templateRegion.NestedLayout.Count - 1, true, this.targetRegion);
                     }
                     else
                     {
-                        this.targetRegion.RepeatRegion(ranges, a.NestedLayout.Step, a.NestedLayout.Count - 1, false, this.targetRegion);
+                        this.targetRegion.RepeatRegion(ranges, templateRegion.NestedLayout.Step, templateRegion.NestedLayout.Count - 1, false, this.targetRegion);
                     }
                 }
-                this.FillRepeatedValues(a, ranges, b, d);
-                foreach (TemplateRegion item in a.Children)
+                this.FillRepeatedValues(templateRegion, ranges, targetSheet, pictures);
+                foreach (TemplateRegion item in templateRegion.Children)
                 {
-                    this.FillRepeatedValues(item, ranges, b, d);
+                    this.FillRepeatedValues(item, ranges, targetSheet, pictures);
                 }
             }
         }
