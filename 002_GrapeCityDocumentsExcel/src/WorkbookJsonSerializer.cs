@@ -1971,7 +1971,7 @@ namespace GrapeCity.Documents.Excel
         sheet.Rows.SetHidden(hiddenRanges, true);
         foreach (TableDefinition table in (IEnumerable<TableDefinition>) sheet.Tables.Tables)
         {
-          if (string.IsNullOrEmpty(table.aq))
+          if (string.IsNullOrEmpty(table.DataManagerTableBinding))
           {
             table.AutoFilter.AutoFilter.CalculateVisibleRanges(sheet, out visibleRanges, out hiddenRanges);
             sheet.Rows.SetHidden(hiddenRanges, true);

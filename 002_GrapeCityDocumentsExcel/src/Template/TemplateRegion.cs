@@ -440,25 +440,26 @@ namespace GrapeCity.Documents.Excel.Template
         /// <summary>
         /// Rewrites a formula token so that its cell references point at the expanded ranges, and
         /// yields the replacement tokens. Non-reference tokens have their Arguments list replaced
-        /// in place, so the caller's token tree is mutated. c asks for the resolved references to
-        /// be merged into one union token. d wraps that union in an argument list. f also expands
-        /// references that are not fully relative. e and g are passed through to ResolveReferences.
+        /// in place, so the caller's token tree is mutated. asUnion asks for the resolved references
+        /// to be merged into one union token. wrapInArguments wraps that union in an argument list.
+        /// expandAbsolute also expands references that are not fully relative. firstCellOnly and
+        /// forceRange are passed through to ResolveReferences.
         /// </summary>
-        public IEnumerable<FormulaToken> Expand(FormulaToken a, TemplateRegion b, bool c, bool d, bool e, bool f, bool g)
+        public IEnumerable<FormulaToken> Expand(FormulaToken formulaToken, TemplateRegion scopeRegion, bool asUnion, bool wrapInArguments, bool firstCellOnly, bool expandAbsolute, bool forceRange)
         {
-            CellReferenceToken referenceToken = a as CellReferenceToken;
+            CellReferenceToken referenceToken = formulaToken as CellReferenceToken;
             if (referenceToken != null)
             {
-                // Without f, absolute or mixed references are left as they are.
-                if (!f && !referenceToken.Reference.IsFullyRelative)
+                // Without expandAbsolute, absolute or mixed references are left as they are.
+                if (!expandAbsolute && !referenceToken.Reference.IsFullyRelative)
                 {
                     yield return referenceToken;
                     yield break;
                 }
 
-                if (c)
+                if (asUnion)
                 {
-                    List<CellReference> references = ResolveReferences(b, referenceToken.Reference, e, g, false);
+                    List<CellReference> references = ResolveReferences(scopeRegion, referenceToken.Reference, firstCellOnly, forceRange, false);
                     if (references.Count == 0)
                     {
                         yield return referenceToken;
@@ -481,7 +482,7 @@ namespace GrapeCity.Documents.Excel.Template
                         combined = union;
                     }
 
-                    if (d)
+                    if (wrapInArguments)
                     {
                         ArgumentListNode list = new ArgumentListNode(0, 0);
                         list.Arguments.Add(combined);
@@ -493,74 +494,74 @@ namespace GrapeCity.Documents.Excel.Template
                     yield break;
                 }
 
-                foreach (CellReference reference in ResolveReferences(b, referenceToken.Reference, e, g, false))
+                foreach (CellReference reference in ResolveReferences(scopeRegion, referenceToken.Reference, firstCellOnly, forceRange, false))
                 {
                     yield return new CellReferenceToken(reference, 0, 0);
                 }
                 yield break;
             }
 
-            // Inside a function, arguments are unioned by default. For aggregate functions c is
+            // Inside a function, arguments are unioned by default. For aggregate functions asUnion is
             // cleared, so each resolved reference becomes a separate argument; SUM(A1) can become
-            // SUM(A1,A2,A3). When the parent is already an argument list, d is cleared so the
+            // SUM(A1,A2,A3). When the parent is already an argument list, wrapInArguments is cleared so the
             // union is not wrapped twice.
-            if (a != null && a.Arguments != null && a.Arguments.Count > 0)
+            if (formulaToken != null && formulaToken.Arguments != null && formulaToken.Arguments.Count > 0)
             {
                 List<FormulaToken> arguments = new List<FormulaToken>();
-                c = true;
-                d = true;
-                GrapeCity.Documents.Excel.FunctionToken function = a as GrapeCity.Documents.Excel.FunctionToken;
+                asUnion = true;
+                wrapInArguments = true;
+                GrapeCity.Documents.Excel.FunctionToken function = formulaToken as GrapeCity.Documents.Excel.FunctionToken;
                 if (function != null && !string.IsNullOrEmpty(function.FunctionName) && aggregateFunctions.Contains(function.FunctionName.ToLower()))
                 {
-                    c = false;
+                    asUnion = false;
                 }
-                if (a is ArgumentListNode)
+                if (formulaToken is ArgumentListNode)
                 {
-                    d = false;
+                    wrapInArguments = false;
                 }
-                foreach (FormulaToken argument in a.Arguments)
+                foreach (FormulaToken argument in formulaToken.Arguments)
                 {
-                    foreach (FormulaToken token in Expand(argument, b, c, d, e, f, g))
+                    foreach (FormulaToken token in Expand(argument, scopeRegion, asUnion, wrapInArguments, firstCellOnly, expandAbsolute, forceRange))
                     {
                         arguments.Add(token);
                     }
                 }
-                a.Arguments.Clear();
-                a.Arguments.AddRange(arguments);
+                formulaToken.Arguments.Clear();
+                formulaToken.Arguments.AddRange(arguments);
             }
 
-            yield return a;
+            yield return formulaToken;
         }
 
         /// <summary>
-        /// Maps a template reference b to the references it covers after expansion. Row and column
+        /// Maps a template reference cellReference to the references it covers after expansion. Row and column
         /// offsets are made relative to this region's Row and Column wherever the reference is
-        /// relative. With c set, only the first expanded cell is returned. Invalid references are
+        /// relative. With firstCellOnly set, only the first expanded cell is returned. Invalid references are
         /// returned unchanged.
         /// </summary>
-        public List<CellReference> ResolveReferences(TemplateRegion a, CellReference b, bool c, bool d = false, bool e = false)
+        public List<CellReference> ResolveReferences(TemplateRegion scopeRegion, CellReference cellReference, bool firstCellOnly, bool forceRange = false, bool useOwnSheet = false)
         {
             var singleRanges = new HashSet<CellRange5>();
             var result = new List<CellReference>();
-            if (b.IsInvalid)
+            if (cellReference.IsInvalid)
             {
-                result.Add(b);
+                result.Add(cellReference);
                 return result;
             }
 
-            //参数c是否以字典方式获取对应数据
-            if (c && Element.Context.Relations.TryGetValue(b, out var cached))
+            // With firstCellOnly, the references resolved before are taken from the relations when they are there.
+            if (firstCellOnly && Element.Context.Relations.TryGetValue(cellReference, out var cached))
             {
                 return cached;
             }
 
-            List<ReportBinding> bindings = Element.Layout.FindByRange(b.SheetName, ToCellRange(b), b.IsRange, d, e);
+            List<ReportBinding> bindings = Element.Layout.FindByRange(cellReference.SheetName, ToCellRange(cellReference), cellReference.IsRange, forceRange, useOwnSheet);
             
             int row = Row;
             int column = Column;
 
             RegionCollection regions = new RegionCollection();
-            if (c)
+            if (firstCellOnly)
             {
                 int firstRow = -1;
                 int firstColumn = -1;
@@ -582,13 +583,13 @@ namespace GrapeCity.Documents.Excel.Template
                 // If no expanded cell was found, the original reference is returned unchanged.
                 if (firstRow == -1 || firstColumn == -1)
                 {
-                    result.Add(b);
+                    result.Add(cellReference);
                 }
                 else
                 {
                     CellReference reference = default(CellReference);
-                    reference.SheetName = b.SheetName;
-                    reference.Flags = b.Flags;
+                    reference.SheetName = cellReference.SheetName;
+                    reference.Flags = cellReference.Flags;
 
                     if (reference.IsRowRelative) reference.StartRow = firstRow - row;
                     else reference.StartRow = firstRow;
@@ -599,7 +600,7 @@ namespace GrapeCity.Documents.Excel.Template
                     result.Add(reference);
                     // The result is cached only when the node expanded into more than one cell.
                     if (cells.Count > 1)
-                        Element.Context.Relations[b] = result;
+                        Element.Context.Relations[cellReference] = result;
                 }
             }
             else
@@ -611,10 +612,10 @@ namespace GrapeCity.Documents.Excel.Template
                     {
                         foreach (var cell in cells)
                         {
-                            RegionCollection cellRanges = cell.GetRanges(binding, a, out var isRepeated);
-                            // With d set, ranges from non-repeated expansion that IsRepeatTarget
+                            RegionCollection cellRanges = cell.GetRanges(binding, scopeRegion, out var isRepeated);
+                            // With forceRange set, ranges from non-repeated expansion that IsRepeatTarget
                             // accepts are remembered. They are later reduced to one cell.
-                            if (d && !isRepeated && cellRanges != null)
+                            if (forceRange && !isRepeated && cellRanges != null)
                             {
                                 var repeatRanges = cellRanges.GetAll().Where(range => IsRepeatTarget(cell, range));
                                 repeatRanges.ToList().ForEach(range => singleRanges.Add(range));
@@ -628,13 +629,13 @@ namespace GrapeCity.Documents.Excel.Template
                 // span along its remaining axis, taken from the bounds of all the regions. Bounds
                 // ends are exclusive, hence the -1. For example, bounds columns 2..5 with region
                 // column 1 give relative columns 1..3.
-                if (((b.Flags & CellReferenceFlags.Row) != CellReferenceFlags.Row) || ((b.Flags & CellReferenceFlags.Column) != CellReferenceFlags.Column))
+                if (((cellReference.Flags & CellReferenceFlags.Row) != CellReferenceFlags.Row) || ((cellReference.Flags & CellReferenceFlags.Column) != CellReferenceFlags.Column))
                 {
                     CellReference reference = default(CellReference);
-                    reference.Flags = b.Flags;
-                    reference.SheetName = b.SheetName;
+                    reference.Flags = cellReference.Flags;
+                    reference.SheetName = cellReference.SheetName;
                     var bounds = regions.Bounds;
-                    if ((b.Flags & CellReferenceFlags.Row) != CellReferenceFlags.Row)
+                    if ((cellReference.Flags & CellReferenceFlags.Row) != CellReferenceFlags.Row)
                     {
                         if (reference.IsColumnRelative)
                             reference.StartColumn = bounds.StartColumn - column;
@@ -664,7 +665,7 @@ namespace GrapeCity.Documents.Excel.Template
                     foreach (CellRange5 range in regions.GetAll())
                     {
                         CellRange5 item = range;
-                        if (d && singleRanges.Contains(item))
+                        if (forceRange && singleRanges.Contains(item))
                         {
                             //Repeat模板只影响一行或一列，其他未扩展的单元格不增加
                             item.RowCount = 1;
@@ -672,8 +673,8 @@ namespace GrapeCity.Documents.Excel.Template
                         }
 
                         CellReference reference = default(CellReference);
-                        reference.SheetName = b.SheetName;
-                        CellReference source = b;
+                        reference.SheetName = cellReference.SheetName;
+                        CellReference source = cellReference;
                         reference.Flags = source.Flags;
 
                         // The Range flag is cleared and then set again only for ranges larger than
@@ -718,21 +719,21 @@ namespace GrapeCity.Documents.Excel.Template
         /// <summary>
         /// 判断 Section或者Region模板是否需要扩展
         /// </summary>
-        public static bool IsRepeatTarget(TemplateRegion a, CellRange5 b)
+        public static bool IsRepeatTarget(TemplateRegion templateRegion, CellRange5 targetRange)
         {
             // Sheet scopes never count as repeat targets.
-            if (a.Element is SheetScope) return false;
+            if (templateRegion.Element is SheetScope) return false;
 
-            if (a.Element.Border == GroupMode.Repeat)
+            if (templateRegion.Element.Border == GroupMode.Repeat)
             {
                 // A Repeat template counts only when it spans its whole content along its
                 // direction, and the range is a whole multiple greater than one of that span. For
                 // example, RowSpan 2 matches a range of 4 or 6 rows but not 2 or 5.
-                if (a.Element.Direction == ExpansionDirection.V && a.Element.RowSpan == a.Element.ContentBounds.RowCount && b.RowCount > a.Element.RowSpan && b.RowCount % a.Element.RowSpan == 0)
+                if (templateRegion.Element.Direction == ExpansionDirection.V && templateRegion.Element.RowSpan == templateRegion.Element.ContentBounds.RowCount && targetRange.RowCount > templateRegion.Element.RowSpan && targetRange.RowCount % templateRegion.Element.RowSpan == 0)
                 {
                     return true;
                 }
-                else if (a.Element.Direction == ExpansionDirection.H && a.Element.ColumnSpan == a.Element.ContentBounds.ColumnCount && b.ColumnCount > a.Element.ColumnSpan && b.ColumnCount % a.Element.ColumnSpan == 0)
+                else if (templateRegion.Element.Direction == ExpansionDirection.H && templateRegion.Element.ColumnSpan == templateRegion.Element.ContentBounds.ColumnCount && targetRange.ColumnCount > templateRegion.Element.ColumnSpan && targetRange.ColumnCount % templateRegion.Element.ColumnSpan == 0)
                 {
                     return true;
                 }
@@ -741,10 +742,10 @@ namespace GrapeCity.Documents.Excel.Template
             {
                 // A template that is not a Repeat template counts when its range is larger than
                 // one cell, unless it has its own nested layout.
-                if (a.nestedLayout != null)
+                if (templateRegion.nestedLayout != null)
                     return false;
 
-                if (b.RowCount > 1 || b.ColumnCount > 1)
+                if (targetRange.RowCount > 1 || targetRange.ColumnCount > 1)
                 {
                     return true;
                 }                
@@ -769,24 +770,24 @@ namespace GrapeCity.Documents.Excel.Template
         /// rows or 16384 columns. For example, relative rows 1..3 with RowIndex 10 give start 11
         /// and count 3.
         /// </summary>
-        public CellRange5 ToCellRange(CellReference a)
+        public CellRange5 ToCellRange(CellReference cellReference)
         {
             int startRow = 0;
             int rowCount = 1048576;
             int startColumn = 0;
             int columnCount = 16384;
-            if (a.HasRow)
+            if (cellReference.HasRow)
             {
-                startRow = a.StartRow;
-                if (a.IsRowRelative)
+                startRow = cellReference.StartRow;
+                if (cellReference.IsRowRelative)
                 {
                     startRow += Element.RowIndex;
                 }
 
-                if (a.IsRange)
+                if (cellReference.IsRange)
                 {
-                    int endRow = a.EndRow;
-                    if (a.IsLastRowRelative)
+                    int endRow = cellReference.EndRow;
+                    if (cellReference.IsLastRowRelative)
                     {
                         endRow += Element.RowIndex;
                     }
@@ -799,18 +800,18 @@ namespace GrapeCity.Documents.Excel.Template
                 }
             }
 
-            if (a.HasColumn)
+            if (cellReference.HasColumn)
             {
-                startColumn = a.StartColumn;
-                if (a.IsColumnRelative)
+                startColumn = cellReference.StartColumn;
+                if (cellReference.IsColumnRelative)
                 {
                     startColumn += Element.ColumnIndex;
                 }
 
-                if (a.IsRange)
+                if (cellReference.IsRange)
                 {
-                    int endColumn = a.EndColumn;
-                    if (a.IsLastColumnRelative)
+                    int endColumn = cellReference.EndColumn;
+                    if (cellReference.IsLastColumnRelative)
                     {
                         endColumn += Element.ColumnIndex;
                     }
@@ -843,20 +844,20 @@ namespace GrapeCity.Documents.Excel.Template
         }
 
         /// <summary>
-        /// Returns the ranges this region occupies for binding a. c reports whether those ranges
+        /// Returns the ranges this region occupies for binding. isRepeated reports whether those ranges
         /// were merged into one repeated block. A null result means a locked sheet scope whose
         /// keyed ranges do not intersect the binding.
         /// </summary>
-        public RegionCollection GetRanges(ReportBinding a, TemplateRegion b, out bool c)
+        public RegionCollection GetRanges(ReportBinding binding, TemplateRegion scopeRegion, out bool isRepeated)
         {
-            c = false;
+            isRepeated = false;
 
             if (Element is SheetScope scope && scope.IsLocked3)
             {
                 if (keyedRanges != null)
                 {
                     var map = keyedRanges.Clone();
-                    map.IntersectWith(a.Regions);
+                    map.IntersectWith(binding.Regions);
                     if (map.IsEmpty) return null;
 
                     var regions = new RegionCollection();
@@ -872,18 +873,18 @@ namespace GrapeCity.Documents.Excel.Template
                     return regions;
                 }
                 else
-                    return a.Regions.Clone();
+                    return binding.Regions.Clone();
             }
 
             if (rangeMapper == null)
             {
                 if (Element is SheetScope)
-                    return a.Regions.Clone();
+                    return binding.Regions.Clone();
 
                 var regions = new RegionCollection();
                 // Nested expansion is applied unless b shares the same nested layout source. In
                 // that case only this single copy is used.
-                if (NestedLayout != null && (b == null || b.NestedLayout == null || b.NestedLayout.Source != NestedLayout.Source))
+                if (NestedLayout != null && (scopeRegion == null || scopeRegion.NestedLayout == null || scopeRegion.NestedLayout.Source != NestedLayout.Source))
                 {
                     TemplateRegion owner = this;
                     // A child template borrows the repeat count and direction of the region that
@@ -891,7 +892,7 @@ namespace GrapeCity.Documents.Excel.Template
                     if (Element.Relation == NodeRelation.Child)
                         owner = Upper ?? Lower;
                     CellRange5 item = new CellRange5(Row, Column, 1, 1);
-                    if (a.Target == ReferenceKind.Rect)
+                    if (binding.Target == ReferenceKind.Rect)
                         item = new CellRange5(Row, Column, RowSpan, ColumnSpan);
                     int repeatCount = owner.NestedLayout.End;
                     if (owner.Element.Direction == ExpansionDirection.V)
@@ -902,7 +903,7 @@ namespace GrapeCity.Documents.Excel.Template
                         // one 12-row range, and c is set to true.
                         if (item.RowCount == rowCount && repeatCount > 1)
                         {
-                            c = true;
+                            isRepeated = true;
                             item.RowCount *= repeatCount;
                             regions.Add(item);
                         }
@@ -921,7 +922,7 @@ namespace GrapeCity.Documents.Excel.Template
                         int columnCount = owner.Element.ContentBounds.ColumnCount;
                         if (item.ColumnCount == columnCount && repeatCount > 1)
                         {
-                            c = true;
+                            isRepeated = true;
                             item.ColumnCount *= repeatCount;
                             regions.Add(item);
                         }
@@ -936,11 +937,11 @@ namespace GrapeCity.Documents.Excel.Template
                         }
                     }
                 }
-                else if (a.Target == ReferenceKind.Point)
+                else if (binding.Target == ReferenceKind.Point)
                 {
                     regions.Add(new CellRange5(Row, Column, 1, 1));
                 }
-                else if (a.Target == ReferenceKind.Rect)
+                else if (binding.Target == ReferenceKind.Rect)
                 {
                     CellRange5 rect = new CellRange5(Row, Column, RowSpan, ColumnSpan);
                     regions.Add(rect);
@@ -951,7 +952,7 @@ namespace GrapeCity.Documents.Excel.Template
 
             // Maps the template ranges through the cloned mapper, then offsets them so that the
             // mapped position of Element lands on this region's Row and Column.
-            RegionCollection mapped = rangeMapper.MapRegions(a.Regions.Clone());
+            RegionCollection mapped = rangeMapper.MapRegions(binding.Regions.Clone());
             int rowStart = rangeMapper.rowMap.Map(Element.RowIndex);
             int columnStart = rangeMapper.columnMap.Map(Element.ColumnIndex);
             mapped.Offset(Row - rowStart, Column - columnStart);

@@ -287,6 +287,10 @@ namespace GrapeCity.Documents.Excel.Core.Table
 
         public bool IsShowResizeHandle { get; set; }
 
+        /// <summary>
+        /// The data manager table the table is bound to: a table without one holds its own data, so its
+        /// auto filter's hidden rows are computed after a load (WorkbookJsonSerializer.ApplyAutoFilters).
+        /// </summary>
         public string DataManagerTableBinding { get; set; }
 
         public string DataManagerViewBinding { get; set; }
