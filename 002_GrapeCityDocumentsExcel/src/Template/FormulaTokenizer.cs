@@ -118,7 +118,7 @@ namespace GrapeCity.Documents.Excel.Template
 				tokenStart = Position;
 				if (IsDigit(c))
 				{
-					// Without context.e but with context.f, a leading digit may begin a row range
+					// Without context.IsR1C1 but with context.ReadsCellReferences, a leading digit may begin a row range
 					// such as "1:3", so it goes to the reference scanner. That scanner hands plain
 					// numbers back to ScanNumber.
 					if (context.ReadsCellReferences && !context.IsR1C1)
@@ -159,7 +159,7 @@ namespace GrapeCity.Documents.Excel.Template
 				{
 					return ScanState.TableItem;
 				}
-				// With context.e only R/C letters can begin a reference. Otherwise any letter or
+				// With context.IsR1C1 only R/C letters can begin a reference. Otherwise any letter or
 				// '$' may begin an A1 reference, and the A1 scanner falls back to Name when the
 				// text is not one.
 				if (context.ReadsCellReferences)
@@ -424,8 +424,8 @@ namespace GrapeCity.Documents.Excel.Template
 		/// <summary>
 		/// Converts the A1 text between start and end into zero-based numbers. For a single cell,
 		/// the row goes to first and the column to second. For a range, the first and second parts
-		/// go to first and second. Relative parts are stored offset by context.c (rows) or
-		/// context.d (columns).
+		/// go to first and second. Relative parts are stored offset by context.BaseRow (rows) or
+		/// context.BaseColumn (columns).
 		/// </summary>
 		private bool TryResolveA1Reference(CellReferenceFlags flags, int start, int end, out int first, out int second)
 		{
@@ -1049,7 +1049,7 @@ namespace GrapeCity.Documents.Excel.Template
 			char c = this.Current();
 			if (c == this.context.DecimalSeparator)
 			{
-				// A context.a character not followed by a digit at the start of a token stands
+				// A context.DecimalSeparator character not followed by a digit at the start of a token stands
 				// alone as a Dot token, not a number.
 				if (!IsDigit(this.Peek(1)) && Position == tokenStart)
 				{
@@ -1181,7 +1181,7 @@ namespace GrapeCity.Documents.Excel.Template
 				}
 			}
 			// A T or F word that is not TRUE/FALSE may still be a cell reference such as "TA1", so
-			// with context.f and without context.e it is retried as a reference. TRUE or FALSE
+			// with context.ReadsCellReferences and without context.IsR1C1 it is retried as a reference. TRUE or FALSE
 			// followed by a name character or '(' becomes a Name, e.g. a function call.
 			if (this.context.ReadsCellReferences && !this.context.IsR1C1)
 			{
