@@ -34,22 +34,22 @@ namespace GrapeCity.Documents.Excel.Template
         public Worksheet3 SourceSheet { get { return this.sourceSheet; } }
         public TemplateRegion RootNode { get { return this.rootLayout; } }
 
-        public SheetTemplateWriter(EvalNode a, ParserOptions b)
+        public SheetTemplateWriter(EvalNode evalNode, ParserOptions options)
         {
-            this.Options = b;
-            sourceSheet = ((SheetScope)a.Template).Sheet;
-            TemplateContext c = new TemplateContext(sourceSheet.Workbook as SpreadsheetDocument, b.PreserveStyles);
+            this.Options = options;
+            sourceSheet = ((SheetScope)evalNode.Template).Sheet;
+            TemplateContext c = new TemplateContext(sourceSheet.Workbook as SpreadsheetDocument, options.PreserveStyles);
             sourceRegion = c.Regions.Add(sourceSheet.Name);
             sourceRegion.BindSheet(sourceSheet as Worksheet2);
 
-            rootLayout = a.Template.BuildPageTree(false);
-            rootLayout.Binding = a;
+            rootLayout = evalNode.Template.BuildPageTree(false);
+            rootLayout.Binding = evalNode;
             rootLayout.ColumnSizes = new SizeTable(sourceSheet, true);
             rootLayout.RowSizes = new SizeTable(sourceSheet, false);
 
             CellRange5 used = sourceSheet.GetUsedRange(UsedRangeType.Data | UsedRangeType.Chart | UsedRangeType.Merge | UsedRangeType.Picture | UsedRangeType.Shape, default(CellRange5?), ExportMode.Default, false);
             used.ExpandTo((sourceSheet.Charts as SheetModel).GetCurrentRange().Bounds);
-            used.ExpandTo(a.Template.ContentBounds);
+            used.ExpandTo(evalNode.Template.ContentBounds);
             templateRange = new CellRange5(0, 0, used.EndRow, used.EndColumn);
 
             ExpansionQueue rowsLayout;
@@ -250,14 +250,14 @@ namespace GrapeCity.Documents.Excel.Template
                 rootLayout.keyedRanges = bounds;
             }
 
-            if (a.ResultValue != null && !String.IsNullOrEmpty(a.ResultValue.ToString()))
+            if (evalNode.ResultValue != null && !String.IsNullOrEmpty(evalNode.ResultValue.ToString()))
             {
-                this.SourceName = a.ResultValue.ToString();
+                this.SourceName = evalNode.ResultValue.ToString();
                 this.TargetName = this.SourceName;
             }
             else
             {
-                string defaultSheetName = Convert.ToString(a.Template.Value);
+                string defaultSheetName = Convert.ToString(evalNode.Template.Value);
                 this.SourceName = defaultSheetName;
                 this.TargetName = defaultSheetName;
             }
@@ -283,11 +283,11 @@ namespace GrapeCity.Documents.Excel.Template
         }
 
         public double GetColumnsTotalSize() { return rootLayout.ColumnSizes.GetTotal(); }
-        public double GetColumnsSizeRange(int a, int b) { return this.rootLayout.ColumnSizes.GetRange(a, b); }
+        public double GetColumnsSizeRange(int start, int count) { return this.rootLayout.ColumnSizes.GetRange(start, count); }
         public int GetColumnCount() { return this.rootLayout.ColumnSizes.Count; }
 
         public double GetRowsTotalSize() { return rootLayout.RowSizes.GetTotal(); }
-        public double GetRowsSizeRange(int a, int b) { return this.rootLayout.RowSizes.GetRange(a, b); }
+        public double GetRowsSizeRange(int start, int count) { return this.rootLayout.RowSizes.GetRange(start, count); }
         public int GetRowCount() { return this.rootLayout.RowSizes.Count; }
 
         private static AnchorCollection<int> GetFirstEntries(RangeMap<int> a)
@@ -643,9 +643,9 @@ namespace GrapeCity.Documents.Excel.Template
             }
         }
 
-        private void RefreshSlicerCaches(Worksheet3 a)
+        private void RefreshSlicerCaches(Worksheet3 targetSheet)
         {   
-            Worksheet2 sheet = (Worksheet2)a;
+            Worksheet2 sheet = (Worksheet2)targetSheet;
             var items = sheet.Book.Charts.pv;
             for (var cnt = 0; cnt < items.Count; cnt++)
             {
@@ -680,12 +680,12 @@ namespace GrapeCity.Documents.Excel.Template
             }
         }
 
-        public void DeleteShapesInRanges(Worksheet3 a, CellRefSet rp, CellRefSet cp, CalcOperand n)
+        public void DeleteShapesInRanges(Worksheet3 targetSheet, CellRefSet rp, CellRefSet cp, CalcOperand n)
         {
             // Returns early when nothing was recorded for deletion, which skips the walk over
             // every shape.
             if (cp.Count == 0 && rp.Count == 0 && n.IsEmpty) return;
-            ShapeCollection shapes = a.Shapes as ShapeCollection;
+            ShapeCollection shapes = targetSheet.Shapes as ShapeCollection;
             List<Shape2> toDeletes = new List<Shape2>();
             foreach (Shape2 item in shapes)
             {
@@ -704,20 +704,20 @@ namespace GrapeCity.Documents.Excel.Template
             }
         }
 
-        public void RestoreChartShapes(Worksheet3 a, SheetTemplateWriter b)
+        public void RestoreChartShapes(Worksheet3 targetSheet, SheetTemplateWriter rootWriter)
         {
             foreach (var i in this.chartShapes)
             {
                 foreach (ChartShape j in i.Value)
                 {
-                    // Every stored chart is remapped against the root of writer b, not against the
+                    // Every stored chart is remapped against the root of rootWriter, not against the
                     // slice it was cloned for.
-                    this.RemapChartSeries(a, new RangeSlice(b.RootNode), j);
+                    this.RemapChartSeries(targetSheet, new RangeSlice(rootWriter.RootNode), j);
                 }
             }
         }
 
-        void CopyTables(Worksheet3 a)
+        void CopyTables(Worksheet3 targetSheet)
         {
             if (this.tableLayouts.Count == 0)
             {
@@ -746,17 +746,17 @@ namespace GrapeCity.Documents.Excel.Template
                                 {
                                     parentSet.Add(parentLayout);
                                     List<TemplateRegion> lay = WorkbookTemplateProcessor.GetCellsForGroups(parentLayout, i.Value.Item2.ToList());
-                                    boundSet.Add(GetTableBounds(lay, a));
+                                    boundSet.Add(GetTableBounds(lay, targetSheet));
                                 }
                             }
                         }
                         foreach (CellRange5 j in boundSet)
                         {
-                            TableDefinition output = (a.Tables as TableContainer).AddTable(j);
+                            TableDefinition output = (targetSheet.Tables as TableContainer).AddTable(j);
                             TableDefinition source = (this.sourceSheet.Tables as TableContainer).Tables[i.Key];
                             // The source name is reused only while it is free in the workbook.
                             // Otherwise the name assigned by AddTable stays.
-                            if (!a.Workbook.CellMap.TableNames.Exists(source.Name))
+                            if (!targetSheet.Workbook.CellMap.TableNames.Exists(source.Name))
                             {
                                 output.Name = source.Name;
                             }
@@ -809,9 +809,9 @@ namespace GrapeCity.Documents.Excel.Template
                 }
             }
         }
-        void CopyPivotTables(Worksheet3 a)
+        void CopyPivotTables(Worksheet3 targetSheet)
         {
-            PivotSheet workbookData = (PivotSheet)a.Conditions;
+            PivotSheet workbookData = (PivotSheet)targetSheet.Conditions;
             // Pivot tables on the target are all dropped and rebuilt from the source.
             workbookData.Tables.Clear();
             foreach (PivotTableModel item in ((Worksheet2)this.sourceSheet).Conditions.Tables)
@@ -825,14 +825,14 @@ namespace GrapeCity.Documents.Excel.Template
                 table2.TopRow = target.Row;
                 table2.LeftCol = target.Column;
                 ((DocumentBase)table2).Parent = null;
-                table2.Host = a;
+                table2.Host = targetSheet;
                 workbookData.Tables.Add(table2);
-                ((Worksheet2)a).Unmerge(new List<CellRange5>() { table2.DataRange });
-                ((Worksheet2)this.sourceSheet).Copy(item.DataRange, table2.DataRange, (Worksheet2)a, PasteType.Values | PasteType.NumberFormats);
+                ((Worksheet2)targetSheet).Unmerge(new List<CellRange5>() { table2.DataRange });
+                ((Worksheet2)this.sourceSheet).Copy(item.DataRange, table2.DataRange, (Worksheet2)targetSheet, PasteType.Values | PasteType.NumberFormats);
             }
         }
 
-        private void CopyConditionalFormats(Worksheet3 a)
+        private void CopyConditionalFormats(Worksheet3 targetSheet)
         {
             foreach (IValueRow item in ((Worksheet2)this.sourceSheet).PivotTables.Rules)
             {
@@ -853,31 +853,31 @@ namespace GrapeCity.Documents.Excel.Template
                             if (arrow.Formulas != null)
                             {
                                 if (arrow.Formulas.Count >= 1)
-                                    this.ShiftConditionalFormats(arrow.Formulas[0], oldPos, newPos, a);
+                                    this.ShiftConditionalFormats(arrow.Formulas[0], oldPos, newPos, targetSheet);
                                 if (arrow.Formulas.Count >= 2)
-                                    this.ShiftConditionalFormats(arrow.Formulas[1], oldPos, newPos, a);
+                                    this.ShiftConditionalFormats(arrow.Formulas[1], oldPos, newPos, targetSheet);
                             }
                         }
                         if (c is BlankOrErrorRule arrow2)
                         {
                             if (arrow2.Formula != null)
                             {
-                                this.ShiftConditionalFormats(arrow2.Formula, oldPos, newPos, a);
+                                this.ShiftConditionalFormats(arrow2.Formula, oldPos, newPos, targetSheet);
                             }
                         }
-                        ((Worksheet2)a).PivotTables.Rules.Add(c);
+                        ((Worksheet2)targetSheet).PivotTables.Rules.Add(c);
                     }
                 }
 
             }
         }
 
-        private void CopyAutoFilter(Worksheet3 a)
+        private void CopyAutoFilter(Worksheet3 targetSheet)
         {
             var sheetBase = ((Worksheet2)this.sourceSheet).Hyperlinks;
             if (sheetBase.AutoFilterMode)
             {
-                var af1 = ((Worksheet2)a).Hyperlinks;
+                var af1 = ((Worksheet2)targetSheet).Hyperlinks;
                 af1.AutoFilterMode = true;
 
                 var af0 = sheetBase.AutoFilter;
@@ -960,7 +960,7 @@ namespace GrapeCity.Documents.Excel.Template
             }
         }
 
-        private void CopySparklines(Worksheet3 a)
+        private void CopySparklines(Worksheet3 targetSheet)
         {
             if (this.cellLayouts.Count == 0)
             {
@@ -968,7 +968,7 @@ namespace GrapeCity.Documents.Excel.Template
             }
             foreach (SparklineGroup c in ((SparklineGroupCollection)this.sourceSheet.SparklineGroups).Groups)
             {
-                SparklineGroup sheetToChange = c.CloneTo(a.SparklineGroups as SparklineGroupCollection);
+                SparklineGroup sheetToChange = c.CloneTo(targetSheet.SparklineGroups as SparklineGroupCollection);
                 sheetToChange.Sparklines.Clear();
                 foreach (Sparkline2 item in c.Sparklines)
                 {
@@ -984,7 +984,7 @@ namespace GrapeCity.Documents.Excel.Template
                         sameContainerRef = true;
                         if (orgV.SheetName != null)
                         {
-                            orgV.SheetName = a.Name;
+                            orgV.SheetName = targetSheet.Name;
                         }
                         
                     }
@@ -1048,7 +1048,7 @@ namespace GrapeCity.Documents.Excel.Template
                         }
                     }
                 }
-                (a.SparklineGroups as SparklineGroupCollection).Groups.Add(sheetToChange);
+                (targetSheet.SparklineGroups as SparklineGroupCollection).Groups.Add(sheetToChange);
             }
         }
 
@@ -1122,7 +1122,7 @@ namespace GrapeCity.Documents.Excel.Template
              return result;
         }
 
-        private void RefreshTrackedCells(Worksheet3 a)
+        private void RefreshTrackedCells(Worksheet3 targetSheet)
         {
             if (this.trackedRanges.Count == 0)
             {
@@ -1133,7 +1133,7 @@ namespace GrapeCity.Documents.Excel.Template
                 CellRange5 changedPn = i.Value.Bounds;
                 if (changedPn.Row != 0)
                 {
-                    a.GetCellValue(changedPn.EndRow, changedPn.EndColumn);
+                    targetSheet.GetCellValue(changedPn.EndRow, changedPn.EndColumn);
                     if (i.Key.NestedLayout != null)
                     {
                         // Repeat j sits Step * j cells away, down the rows for W and across the
@@ -1150,13 +1150,13 @@ namespace GrapeCity.Documents.Excel.Template
                             {
                                 c = changedPn.EndColumn + i.Key.NestedLayout.Step * j;
                             }
-                            a.GetCellValue(r, c);
+                            targetSheet.GetCellValue(r, c);
                         }
                     }
                 }
                 if (changedPn.Column != 0)
                 {
-                    a.GetCellFormula(changedPn.EndColumn, changedPn.EndRow);
+                    targetSheet.GetCellFormula(changedPn.EndColumn, changedPn.EndRow);
                     if (i.Key.NestedLayout != null)
                     {
                         for (int j = 1; j < i.Key.NestedLayout.Count; j++)
@@ -1171,14 +1171,14 @@ namespace GrapeCity.Documents.Excel.Template
                             {
                                 c = changedPn.EndColumn + i.Key.NestedLayout.Step * j;
                             }
-                            a.GetCellFormula(c, r);
+                            targetSheet.GetCellFormula(c, r);
                         }
                     }
                 }
             }
         }
 
-        private void CopyDataValidations(Worksheet3 a)
+        private void CopyDataValidations(Worksheet3 targetSheet)
         {
             foreach (DataValidationRule item in ((DataValidationList)this.sourceSheet.DataValidations).Rules)
             {
@@ -1189,32 +1189,32 @@ namespace GrapeCity.Documents.Excel.Template
                 {
                     DataValidationRule clone = item.Clone();
                     if (clone.Formula1 != null)
-                        ShiftConditionalFormats(clone.Formula1, item.Range.ToGrid().Bounds, p.Bounds, a);
+                        ShiftConditionalFormats(clone.Formula1, item.Range.ToGrid().Bounds, p.Bounds, targetSheet);
                     if (clone.Formula2 != null)
-                        ShiftConditionalFormats(clone.Formula2, item.Range.ToGrid().Bounds, p.Bounds, a);
+                        ShiftConditionalFormats(clone.Formula2, item.Range.ToGrid().Bounds, p.Bounds, targetSheet);
 
                     // Formulas are rebased before Ranges is replaced, because
                     // ShiftConditionalFormats uses the original bounds.
                     clone.Ranges = CellRangeList.FromGrid(p);
-                    ((DataValidationList)a.DataValidations).Rules.Add(clone);
+                    ((DataValidationList)targetSheet.DataValidations).Rules.Add(clone);
                 }
             }
         }
 
-        private void CollectTables(TemplateRegion a)
+        private void CollectTables(TemplateRegion templateRegion)
         {
             // Defined nodes are passed through. Only their children can carry table tags.
-            if (a.Element.IsDefined)
+            if (templateRegion.Element.IsDefined)
             {
-                foreach (TemplateRegion item in a.Children)
+                foreach (TemplateRegion item in templateRegion.Children)
                 {
                     this.CollectTables(item);
                 }
                 return;
             }
-            if (a.Element.FillMode == FillMode2.Container)
+            if (templateRegion.Element.FillMode == FillMode2.Container)
             {
-                foreach (KeyValuePair<ReportNode, IList<LayoutGroup>> kvp in a.LinksByElement)
+                foreach (KeyValuePair<ReportNode, IList<LayoutGroup>> kvp in templateRegion.LinksByElement)
                 {
                     // Overwrite children are skipped here. They are filled later and never add to
                     // tables.
@@ -1231,7 +1231,7 @@ namespace GrapeCity.Documents.Excel.Template
                 }
                 return;
             }
-            string key = a.Element.Tag;
+            string key = templateRegion.Element.Tag;
             if (key != null)
             {
                 if (!this.tableLayouts.TryGetValue(key, out Tuple<List<TemplateRegion>, UniqueList<ReportNode>> output))
@@ -1239,11 +1239,11 @@ namespace GrapeCity.Documents.Excel.Template
                     output = new Tuple<List<TemplateRegion>, UniqueList<ReportNode>>(new List<TemplateRegion>(), new UniqueList<ReportNode>());
                     this.tableLayouts[key] = output;
                 }
-                output.Item1.Add(a);
+                output.Item1.Add(templateRegion);
                 // TryAdd keeps each element once, even when many of its regions are recorded.
-                output.Item2.TryAdd(a.Element);
+                output.Item2.TryAdd(templateRegion.Element);
             }
-            foreach (TemplateRegion i in a.Children)
+            foreach (TemplateRegion i in templateRegion.Children)
             {
                 this.CollectTables(i);
             }
@@ -1722,19 +1722,19 @@ namespace GrapeCity.Documents.Excel.Template
             }
         }
 
-        private void CollectRegionRanges(TemplateRegion a, CalcOperand b)
+        private void CollectRegionRanges(TemplateRegion templateRegion, CalcOperand regionRanges)
         {
-            b.Add(new CellRange5(a.RowOffset, a.ColumnOffset, a.RowSpan, a.ColumnSpan));
-            if (a.rangeMapper != null)
+            regionRanges.Add(new CellRange5(templateRegion.RowOffset, templateRegion.ColumnOffset, templateRegion.RowSpan, templateRegion.ColumnSpan));
+            if (templateRegion.rangeMapper != null)
             {
                 // Scope ranges are mapped, then shifted from the template anchor to the region's
                 // position, matching the ShiftAll done in FillRegion.
-                CalcOperand v = a.Element.Worksheet.RangeSet.ToCollection();
-                v = a.rangeMapper.MapRegions(v);
-                int left = a.rangeMapper.rowMap.Map(a.Element.RowIndex);
-                int top = a.rangeMapper.columnMap.Map(a.Element.ColumnIndex);
-                v.Offset(a.Row - left, a.Column - top);
-                b.AddRange(v);
+                CalcOperand v = templateRegion.Element.Worksheet.RangeSet.ToCollection();
+                v = templateRegion.rangeMapper.MapRegions(v);
+                int left = templateRegion.rangeMapper.rowMap.Map(templateRegion.Element.RowIndex);
+                int top = templateRegion.rangeMapper.columnMap.Map(templateRegion.Element.ColumnIndex);
+                v.Offset(templateRegion.Row - left, templateRegion.Column - top);
+                regionRanges.AddRange(v);
             }
         }
 
@@ -2065,26 +2065,26 @@ namespace GrapeCity.Documents.Excel.Template
         /// True only if the region is the first child of its parent link at every level up to the
         /// sheet, including through both its Upper and Lower neighbours.
         /// </summary>
-        private bool IsFirstInChain(TemplateRegion a)
+        private bool IsFirstInChain(TemplateRegion templateRegion)
         {
-            while (a != null)
+            while (templateRegion != null)
             {
-                if (a.Element is SheetScope || a.Element.NodeType == ScopeLevel.Worksheet)
+                if (templateRegion.Element is SheetScope || templateRegion.Element.NodeType == ScopeLevel.Worksheet)
                 {
                     break;
                 }
-                LayoutGroup parent = a.ParentLink;
+                LayoutGroup parent = templateRegion.ParentLink;
                 if (parent == null)
                 {
                     return false;
                 }
                 // A region that is not the first child of its parent link ends the check as false.
-                if (parent.Children.Count == 0 || !object.ReferenceEquals(parent.Children[0], a))
+                if (parent.Children.Count == 0 || !object.ReferenceEquals(parent.Children[0], templateRegion))
                 {
                     return false;
                 }
-                bool result = this.IsFirstInChain(a.Upper);
-                bool result2 = this.IsFirstInChain(a.Lower);
+                bool result = this.IsFirstInChain(templateRegion.Upper);
+                bool result2 = this.IsFirstInChain(templateRegion.Lower);
                 return result & result2;
             }
             return true;
@@ -2450,16 +2450,16 @@ namespace GrapeCity.Documents.Excel.Template
             return true;
         }
 
-        private CellRange5 GetTableBounds(List<TemplateRegion> a, Worksheet3 b)
+        private CellRange5 GetTableBounds(List<TemplateRegion> tableRegions, Worksheet3 targetSheet)
         {
-            if (a == null || a.Count == 0)
+            if (tableRegions == null || tableRegions.Count == 0)
             {
                 return CellRange5.Empty;
             }
             // Starts at the first region's cell. Repeats stretch the bounds by Step * Count along
             // their direction.
-            CellRange5 result = new CellRange5(a[0].Row, a[0].Column, 1, 1);
-            foreach (TemplateRegion i in a)
+            CellRange5 result = new CellRange5(tableRegions[0].Row, tableRegions[0].Column, 1, 1);
+            foreach (TemplateRegion i in tableRegions)
             {
                 result.ExpandTo(new CellRange5(i.Row, i.Column, 1, 1));
                 if (i.NestedLayout != null)
@@ -2477,50 +2477,50 @@ namespace GrapeCity.Documents.Excel.Template
             return result;
         }
 
-        private TemplateRegion FindSheetRegion(TemplateRegion a)
+        private TemplateRegion FindSheetRegion(TemplateRegion templateRegion)
         {
             // The owner group's first cell is preferred. Otherwise the search is breadth-first
             // through Upper/Lower to the nearest worksheet node, and null is returned if none
             // exists.
-            if (a.Element.Owner != null)
+            if (templateRegion.Element.Owner != null)
             {
-                List<TemplateRegion> list = WorkbookTemplateProcessor.GetCellsForGroup(a, a.Element.Owner);
+                List<TemplateRegion> list = WorkbookTemplateProcessor.GetCellsForGroup(templateRegion, templateRegion.Element.Owner);
                 if (list.Count > 0)
                 {
                     return list[0];
                 }
             }
             Queue<TemplateRegion> queue = new Queue<TemplateRegion>();
-            queue.Enqueue(a);
+            queue.Enqueue(templateRegion);
             while (queue.Count > 0)
             {
-                a = queue.Dequeue();
-                if (a.Element.NodeType == ScopeLevel.Worksheet)
+                templateRegion = queue.Dequeue();
+                if (templateRegion.Element.NodeType == ScopeLevel.Worksheet)
                 {
-                    return a;
+                    return templateRegion;
                 }
-                if (a.Upper != null)
+                if (templateRegion.Upper != null)
                 {
-                    queue.Enqueue(a.Upper);
+                    queue.Enqueue(templateRegion.Upper);
                 }
-                if (a.Lower != null)
+                if (templateRegion.Lower != null)
                 {
-                    queue.Enqueue(a.Lower);
+                    queue.Enqueue(templateRegion.Lower);
                 }
             }
             return null;
         }
 
-        private void FillOverwriteGroup(LayoutGroup a, Worksheet3 b, List<PictureInfo.PictureSource> c)
+        private void FillOverwriteGroup(LayoutGroup layoutGroup, Worksheet3 targetSheet, List<PictureInfo.PictureSource> pictures)
         {
-            TemplateRegion u = a.HorizontalAnchor;
+            TemplateRegion u = layoutGroup.HorizontalAnchor;
             if (u.Element.Background == FillMode.OverwriteWithFormat)
             {
                 // The anchor position is offset by the distance from the element's index to its
                 // content bounds.
                 int num = u.Row + (u.Element.ContentBounds.Row - u.Element.RowIndex);
                 int num2 = u.Column + (u.Element.ContentBounds.Column - u.Element.ColumnIndex);
-                CellRange5 range = new CellRange5(num, num2, a.GroupBounds.RowCount, a.GroupBounds.ColumnCount);
+                CellRange5 range = new CellRange5(num, num2, layoutGroup.GroupBounds.RowCount, layoutGroup.GroupBounds.ColumnCount);
                 this.targetRegion.ClearPicturesIn(range);
                 for (int i = 0; i < range.RowCount; i++)
                 {
@@ -2530,15 +2530,15 @@ namespace GrapeCity.Documents.Excel.Template
                         int num4 = j + num2;
                         // Styles come from the source merge index mapped through the group's
                         // margin/padding index tables.
-                        this.targetRegion.ShiftMerges(num3, num4, this.sourceRegion.GetMergeIndex(a.Margin.OffsetMapper.ToContentOffset(i), a.Padding.OffsetMapper.ToContentOffset(j)));
+                        this.targetRegion.ShiftMerges(num3, num4, this.sourceRegion.GetMergeIndex(layoutGroup.Margin.OffsetMapper.ToContentOffset(i), layoutGroup.Padding.OffsetMapper.ToContentOffset(j)));
                     }
                 }
             }
-            foreach (TemplateRegion i2 in a.Children)
+            foreach (TemplateRegion i2 in layoutGroup.Children)
             {
                 // Formats are carried into child regions only when the anchor element uses
                 // OverwriteWithFormat.
-                this.FillOverwriteRegion(i2, b, u.Element.Background == FillMode.OverwriteWithFormat, c);
+                this.FillOverwriteRegion(i2, targetSheet, u.Element.Background == FillMode.OverwriteWithFormat, pictures);
             }
         }
 
@@ -2715,22 +2715,22 @@ namespace GrapeCity.Documents.Excel.Template
             return num;
         }
 
-        public static bool IsRangeHidden(Worksheet3 a, int b, int c, int d, int e)
+        public static bool IsRangeHidden(Worksheet3 targetSheet, int firstRow, int firstColumn, int rowCount, int columnCount)
         {
             // The range counts as hidden when every row is hidden or every column is hidden. A
             // zero count counts as hidden.
-            if (IsRangeHiddenInAxis(a, b, d, true) || IsRangeHiddenInAxis(a, c, e, false))
+            if (IsRangeHiddenInAxis(targetSheet, firstRow, rowCount, true) || IsRangeHiddenInAxis(targetSheet, firstColumn, columnCount, false))
             {
                 return true;
             }
             return false;
         }
 
-        public static bool IsRangeHiddenInAxis(Worksheet3 a, int b, int c, bool d = false)
+        public static bool IsRangeHiddenInAxis(Worksheet3 targetSheet, int start, int count, bool isRow = false)
         {
-            for (int i = 0; i < c; i++)
+            for (int i = 0; i < count; i++)
             {
-                if (!a.IsHiddenAt(b + i, d))
+                if (!targetSheet.IsHiddenAt(start + i, isRow))
                 {
                     return false;
                 }
