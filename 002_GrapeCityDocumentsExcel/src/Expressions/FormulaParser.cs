@@ -718,17 +718,17 @@ namespace GrapeCity.Documents.Excel.Expressions
         }
         
         // 引用（坐标字符串）、表的字符串
-        private string TerminalValue_str(FormulaToken x, bool trimLast)
+        private string TerminalValue_str(FormulaToken formulaToken, bool trimLast)
         {
             string res = null;
 
             int lenToRemove = trimLast ? 1 : 0;
 
             // 带有'的话去除前后的'
-            if (formulaChars[x.Start] == '\'')
+            if (formulaChars[formulaToken.Start] == '\'')
             {
                 List<char> builder = new List<char>();
-                for (int i = x.Start + 1; i < x.Start + x.Length - 1 - lenToRemove; i++)
+                for (int i = formulaToken.Start + 1; i < formulaToken.Start + formulaToken.Length - 1 - lenToRemove; i++)
                 {
                     builder.Add(formulaChars[i]);
                     // '' -> '
@@ -741,7 +741,7 @@ namespace GrapeCity.Documents.Excel.Expressions
             }
             else
             {
-                res = new string(formulaChars, x.Start, x.Length - lenToRemove);
+                res = new string(formulaChars, formulaToken.Start, formulaToken.Length - lenToRemove);
             }
             return res;
         }
@@ -927,13 +927,13 @@ namespace GrapeCity.Documents.Excel.Expressions
             return res;
         }
         
-        private TableItemNode CreateTableItemNode(FormulaToken x)
+        private TableItemNode CreateTableItemNode(FormulaToken formulaToken)
         {
             TableItemNode tmp = new TableItemNode(null, TableItemType.None, null);
-            tmp.StartIndex = x.Start;
+            tmp.StartIndex = formulaToken.Start;
 
             // 无Table名称
-            if (x.Kind == TokenKind.LeftBracket)
+            if (formulaToken.Kind == TokenKind.LeftBracket)
             {
                 FormulaToken y3 = Next();
                 if(y3.Kind==TokenKind.RightBracket)
@@ -1010,13 +1010,13 @@ namespace GrapeCity.Documents.Excel.Expressions
             
             // A lone table token. A column token becomes the column name with no item flags; an
             // empty name is stored as null.
-            if(x.Kind==TokenKind.TableItem || x.Kind== TokenKind.WorkbookIndexOrTableColumn)
+            if(formulaToken.Kind==TokenKind.TableItem || formulaToken.Kind== TokenKind.WorkbookIndexOrTableColumn)
             {
-                TableItemKind Y3 = (TableItemKind)x.Subtype;
+                TableItemKind Y3 = (TableItemKind)formulaToken.Subtype;
                 string z3 = null;
                 if (Y3 == TableItemKind.Column)
                 {
-                    z3 = TableItem_str(x);
+                    z3 = TableItem_str(formulaToken);
                     if (string.IsNullOrEmpty(z3))
                     {
                         z3 = null;
@@ -1025,7 +1025,7 @@ namespace GrapeCity.Documents.Excel.Expressions
                 }
 
                 tmp = new TableItemNode(null, (TableItemType)Y3, z3);
-                SetRange(tmp, x);
+                SetRange(tmp, formulaToken);
                 Skip(1);
 
                 return tmp;
@@ -1033,26 +1033,26 @@ namespace GrapeCity.Documents.Excel.Expressions
             throw new InvalidFormulaException(new string(formulaChars));
         }
 
-        private void AddTableItem(TableItemNode y, FormulaToken z)
+        private void AddTableItem(TableItemNode node, FormulaToken formulaToken)
         {
-            TableItemKind Y3 = (TableItemKind)z.Subtype;
+            TableItemKind Y3 = (TableItemKind)formulaToken.Subtype;
             if (Y3 == TableItemKind.At)
             {
                 throw new InvalidFormulaException(new string(formulaChars));
             }
 
             // Repeating a specifier that is already set makes the reference invalid.
-            if(((int)y.ItemType & (int)Y3) != 0)
+            if(((int)node.ItemType & (int)Y3) != 0)
             {
                 throw new InvalidFormulaException(new string(formulaChars));
             }
-            y.EndIndex = z.End;
+            node.EndIndex = formulaToken.End;
             if (Y3 != TableItemKind.Column)
             {
-                y.ItemType = (TableItemType)((int)y.ItemType | (int)Y3);
+                node.ItemType = (TableItemType)((int)node.ItemType | (int)Y3);
                 // The full "all" value is only accepted when the "all" specifier itself is given.
                 // Reaching it by combining other specifiers is invalid.
-                if (y.ItemType == TableItemType.All && Y3 != TableItemKind.All)
+                if (node.ItemType == TableItemType.All && Y3 != TableItemKind.All)
                 {
                     throw new InvalidFormulaException(new string(formulaChars));
                 }
@@ -1062,14 +1062,14 @@ namespace GrapeCity.Documents.Excel.Expressions
             }
 
             // Only one column or column range is allowed per table reference.
-            if (y.ColumnFrom != null)
+            if (node.ColumnFrom != null)
             {
                 throw new InvalidFormulaException(new string(formulaChars));
             }
 
-            string text = TableItem_str(z);
+            string text = TableItem_str(formulaToken);
             string item = null;
-            int ai = z.End;
+            int ai = formulaToken.End;
             FormulaToken jm = Next();
             // "Col1:Col2" gives a column range; both sides must be column tokens.
             if(jm.Kind==TokenKind.Range)
@@ -1084,57 +1084,57 @@ namespace GrapeCity.Documents.Excel.Expressions
                 Skip(1);
             }
 
-            y.ColumnFrom = text;
-            y.ColumnTo = item;
-            y.EndIndex = ai;
+            node.ColumnFrom = text;
+            node.ColumnTo = item;
+            node.EndIndex = ai;
         }
         
         // 终结常数值
-        private TerminalNode CreateConstNode(FormulaToken x)
+        private TerminalNode CreateConstNode(FormulaToken formulaToken)
         {
             //数值
-            if (x.Kind == TokenKind.Number)
+            if (formulaToken.Kind == TokenKind.Number)
             {
                 Skip(1);
-                NumberNode myRes = new NumberNode(double.Parse(new string(formulaChars, x.Start, x.Length), parseContext.Syntax));
-                SetRange(myRes, x);
+                NumberNode myRes = new NumberNode(double.Parse(new string(formulaChars, formulaToken.Start, formulaToken.Length), parseContext.Syntax));
+                SetRange(myRes, formulaToken);
                 return myRes;
             }
-            else if(x.Kind==TokenKind.Text)
+            else if(formulaToken.Kind==TokenKind.Text)
             {
                 Skip(1);
 
                 // The quotes are stripped and each doubled quote becomes one: the text ""a""""b""
                 // stores a"b.
-                string text = new string(formulaChars, x.Start + 1, x.Length - 2);
+                string text = new string(formulaChars, formulaToken.Start + 1, formulaToken.Length - 2);
                 text = text.Replace("\"\"", "\"");
                 TextNode myRes = new TextNode(text);
-                SetRange(myRes, x);
+                SetRange(myRes, formulaToken);
                 return myRes;
             }
-            else if(x.Kind==TokenKind.Logical)
+            else if(formulaToken.Kind==TokenKind.Logical)
             {
                 Skip(1);
-                LogicalNode myRes = new LogicalNode(x.Subtype != 0);
-                SetRange(myRes, x);
+                LogicalNode myRes = new LogicalNode(formulaToken.Subtype != 0);
+                SetRange(myRes, formulaToken);
                 return myRes;
             }
-            else if(x.Kind==TokenKind.Error)
+            else if(formulaToken.Kind==TokenKind.Error)
             {
                 Skip(1);
                 TerminalNode myRes;
                 // #REF! is built as a reference with the error flag instead of as an error
                 // constant, so it takes part in reference operators.
-                if(x.Subtype==(int)CalcError.Ref)
+                if(formulaToken.Subtype==(int)CalcError.Ref)
                 {
                     myRes = new ReferenceNode(new Reference() { Flags = ReferenceFlags.Error });
                 }
                 else
                 {
-                    myRes = new ErrorNode((CalcError)x.Subtype);
+                    myRes = new ErrorNode((CalcError)formulaToken.Subtype);
                 }
 
-                SetRange(myRes, x);
+                SetRange(myRes, formulaToken);
                 return myRes;
             }
             throw new InvalidFormulaException(new string(formulaChars));
@@ -1148,13 +1148,13 @@ namespace GrapeCity.Documents.Excel.Expressions
 
         // Name类型的值
         // [Workbook]sheetNameStart:sheetNameEnd!XXX | 'Workbook'!XXX | definedName
-        private TerminalNode TerminalValueNodeOfName(FormulaToken x)
+        private TerminalNode TerminalValueNodeOfName(FormulaToken formulaToken)
         {
             // A sheet-qualified token whose text, minus its last character, is "[book]sheet" or
             // "sheet". It must be followed by a reference, a name or #REF!.
-            if(x.IsNameSubtypeTwo)
+            if(formulaToken.IsNameSubtypeTwo)
             {
-                var sheetName = TerminalValue_str(x, true);
+                var sheetName = TerminalValue_str(formulaToken, true);
                 if (!TryParseSheetName(sheetName, out int intNum, out sheetName, out string lastSheetName, out string path, out string workbookName, out bool isUri))
                 {
                     throw new InvalidFormulaException(new string(formulaChars));
@@ -1166,7 +1166,7 @@ namespace GrapeCity.Documents.Excel.Expressions
                     ReferenceNode myRes = CreateReferenceNode(next);
                     myRes.Reference.WorksheetName = sheetName;
                     myRes.Reference.LastWorksheetName = lastSheetName;
-                    myRes.StartIndex = x.Start;
+                    myRes.StartIndex = formulaToken.Start;
                     if (intNum >= 0)
                     {
                         myRes.Reference.Workbook = CreateWorkbookReference(intNum, path, workbookName, isUri);
@@ -1179,7 +1179,7 @@ namespace GrapeCity.Documents.Excel.Expressions
                     string text2 = new string(formulaChars, next.Start, next.Length);
                     ValidateName(text2, parseContext.DotAsOperator);
                     NameNode myRes = new NameNode(text2, sheetName, lastSheetName);
-                    myRes.StartIndex = x.Start;
+                    myRes.StartIndex = formulaToken.Start;
                     myRes.EndIndex = next.End;
                     if (intNum >= 0)
                     {
@@ -1194,7 +1194,7 @@ namespace GrapeCity.Documents.Excel.Expressions
                     if (next.Subtype == (int)CalcError.Ref)
                     {
                         ReferenceNode myRes = new ReferenceNode(new Reference() { Flags = ReferenceFlags.Error });
-                        myRes.StartIndex = x.Start;
+                        myRes.StartIndex = formulaToken.Start;
                         myRes.EndIndex = next.End;
                         myRes.Reference.WorksheetName = sheetName;
                         myRes.Reference.LastWorksheetName = lastSheetName;
@@ -1218,18 +1218,18 @@ namespace GrapeCity.Documents.Excel.Expressions
                 }
             }
 
-            string relSheetName = TerminalValue_str(x, false);
+            string relSheetName = TerminalValue_str(formulaToken, false);
             FormulaToken dalName = Next();
 
             // A name with a gap after it is a plain defined name, whatever token comes next.
-            if (dalName.Start != x.End)
+            if (dalName.Start != formulaToken.End)
             {
-                string nameStr = new string(formulaChars, x.Start, x.Length);
+                string nameStr = new string(formulaChars, formulaToken.Start, formulaToken.Length);
                 ValidateName(nameStr,parseContext.DotAsOperator);
                 return new NameNode(nameStr)
                 {
-                    StartIndex = x.Start,
-                    EndIndex = x.End
+                    StartIndex = formulaToken.Start,
+                    EndIndex = formulaToken.End
                 };
             }
 
@@ -1241,7 +1241,7 @@ namespace GrapeCity.Documents.Excel.Expressions
                 return myRes;
             }
             //Name! ~sheet引用
-            string relSheetName2 = TerminalValue_str(x, false);
+            string relSheetName2 = TerminalValue_str(formulaToken, false);
             // "Sheet1:Sheet2!" spans sheets. Here dalName is the range token, so offsets 1 and 2
             // are the second sheet token and the token after it.
             if (dalName.Kind == TokenKind.Range && NextLx(1).IsNameSubtypeTwo)
@@ -1255,7 +1255,7 @@ namespace GrapeCity.Documents.Excel.Expressions
                     ReferenceNode myRes = CreateReferenceNode(dalName);
                     myRes.Reference.WorksheetName = relSheetName2;
                     myRes.Reference.LastWorksheetName = text3;
-                    myRes.StartIndex = x.Start;
+                    myRes.StartIndex = formulaToken.Start;
                     return myRes;
                 }
                 //Sheet1:Sheet2!REF_NAME【全局、局部】!
@@ -1267,7 +1267,7 @@ namespace GrapeCity.Documents.Excel.Expressions
                     string text2 = new string(formulaChars, dalName.Start, dalName.Length);
                     ValidateName(text2, parseContext.DotAsOperator);
                     NameNode myRes = new NameNode(text2, relSheetName2, text3);
-                    myRes.StartIndex = x.Start;
+                    myRes.StartIndex = formulaToken.Start;
                     myRes.EndIndex = dalName.End;
                     Skip(1);
                     return myRes;
@@ -1278,17 +1278,17 @@ namespace GrapeCity.Documents.Excel.Expressions
             else
             {
                 // This token kind cannot stand alone as a name.
-                if (x.IsNameSubtypeThree)
+                if (formulaToken.IsNameSubtypeThree)
                 {
                     //无效的名称
                     throw new InvalidFormulaException(new string(formulaChars));
                 }
 
                 //名称
-                string nameStr = TerminalValue_str(x, false);
+                string nameStr = TerminalValue_str(formulaToken, false);
                 ValidateName(nameStr, parseContext.DotAsOperator);
                 NameNode myRes = new NameNode(nameStr);
-                SetRange(myRes, x);
+                SetRange(myRes, formulaToken);
                 return myRes;
             }
         }
