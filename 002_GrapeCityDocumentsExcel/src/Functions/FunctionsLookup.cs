@@ -1124,7 +1124,7 @@ namespace GrapeCity.Documents.Excel.Functions
             // 左上セル列: 算出
             int columnNo = r.n + (int)ArgConverter.a(cols, context, CalcError.Num);
             // 行・列　等、範囲エラー判定呼出（左上セルのみ）
-            if (lineNo < 0 || columnNo < 0 || lineNo >= 1048576 || columnNo >= 16384)
+            if (lineNo < 0 || columnNo < 0 || lineNo >= CalcOperand.MaxRows || columnNo >= CalcOperand.MaxColumns)
             {
                 context.jz = CalcError.Ref;
                 return new CalcResultCell(rs.iw, true);
@@ -1164,7 +1164,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
             // 大きさエラー兼存在チェック
             if (valueH <= 0 || valueW <= 0
-                || lineNo + valueH > 1048576 || columnNo + valueW > 16384)
+                || lineNo + valueH > CalcOperand.MaxRows || columnNo + valueW > CalcOperand.MaxColumns)
             {
                 context.jz = CalcError.Ref;
                 return new CalcResultCell(rs.iw, true);

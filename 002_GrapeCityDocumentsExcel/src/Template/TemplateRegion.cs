@@ -773,9 +773,9 @@ namespace GrapeCity.Documents.Excel.Template
         public CellRange5 ToCellRange(CellReference cellReference)
         {
             int startRow = 0;
-            int rowCount = 1048576;
+            int rowCount = CalcOperand.MaxRows;
             int startColumn = 0;
-            int columnCount = 16384;
+            int columnCount = CalcOperand.MaxColumns;
             if (cellReference.HasRow)
             {
                 startRow = cellReference.StartRow;

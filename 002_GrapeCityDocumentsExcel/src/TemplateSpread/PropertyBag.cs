@@ -53,7 +53,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
     /// </summary>
     public void InvalidateCache()
     {
-      this.json = (string) null;
+      this.json = null;
       for (IParentNode node = this.Parent; node != null; node = node.Parent)
       {
         if (node is PropertyBag bag)
@@ -253,7 +253,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
       PropertyBag instance = Activator.CreateInstance(this.GetType()) as PropertyBag;
       foreach (KeyValuePair<PropertyKey, object> keyValuePair in this.properties)
       {
-        object obj = (object) null;
+        object obj = null;
         if (keyValuePair.Value is ICloneable)
           obj = (keyValuePair.Value as ICloneable).Clone();
         else

@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Excel.Writer
         private GrapeCity.Documents.Excel.Drawing.OOModels.VmlDrawingModel drawing;
 
         public VmlDrawingPart(VmlDrawingModel drawing)
-            : base((string)null)
+            : base(null)
         {
             this.drawing = drawing;
         }
