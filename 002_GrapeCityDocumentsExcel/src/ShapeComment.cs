@@ -44,7 +44,7 @@ namespace GrapeCity.Documents.Excel
                 // lost.
                 _commentShape.l.Clear();
                 _commentShape.l.Add(new FontRun { Text = value });
-                ((TextFrame)Shape.TextFrame).e.e = value;
+                ((TextFrame)Shape.TextFrame).e.Text = value;
             }
         }
         

@@ -185,7 +185,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       if (!string.IsNullOrEmpty(formula) && this.sug.Workbook.EnableCalculation)
       {
         CellReference r = Shape2.EvaluateFormula(this.sug, formula);
-        ((TextFrame)this.v).d(r);
+        ((TextFrame)this.v).LinkToCell(r);
       }
     }
 

@@ -30,7 +30,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// </summary>
     public TextFrame CreateTextFrame()
     {
-      var tt = axis.cg.Chart;
+      var tt = axis.Axes.Chart;
       return new TextFrame(tt.Container, tt.PlotArea.b as FontImpl, null)
       {
         e = { a = { Font = { Size = 10d } } }
@@ -74,18 +74,18 @@ namespace GrapeCity.Documents.Excel.Drawing
     {
       get
       {
-        if (string.IsNullOrEmpty(Block.e))
+        if (string.IsNullOrEmpty(Block.Text))
         {
           return GetDefaultText();
         }
         else
         {
-          return Block.e;
+          return Block.Text;
         }
       }
       set
       {
-        Block.e = value;
+        Block.Text = value;
       }
     }
 
@@ -151,7 +151,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       if (storedData.f != null)
         axis.bw = ChartConverter.ToDisplayUnit(storedData.f.c);
       else if (storedData.e != null)
-        axis.bx = storedData.e.b;
+        axis.CustomDisplayUnit = storedData.e.b;
       LoadLabel(storedData.g, ctx);
     }
 
@@ -170,7 +170,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       // Only one of the custom value or the built-in unit is written; the other part keeps
       // whatever the reused stored model already had.
       if (this.axis.bw == DisplayUnit.Custom)
-        r.e = (DoubleValue)this.axis.bx;
+        r.e = (DoubleValue)this.axis.CustomDisplayUnit;
       else
         r.f = (BuiltInUnitElement)ChartConverter.ToBuiltInUnit(this.axis.bw);
       r.g = SaveLabel(ctx, clone);
@@ -197,7 +197,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       else
         r = new DisplayUnits();
       if (this.axis.bw == DisplayUnit.Custom)
-        r.e = (DoubleValue)this.axis.bx;
+        r.e = (DoubleValue)this.axis.CustomDisplayUnit;
       else
         r.f = (BuiltInUnitElement)ChartConverter.ToBuiltInUnit(this.axis.bw);
       // The label body is written only while the label is shown; otherwise any label already on
@@ -246,10 +246,10 @@ namespace GrapeCity.Documents.Excel.Drawing
         else
           storedData = new DisplayUnitsLabel();
         storedData.g = b(ctx, clone);
-        fgo cdt = Block.azu(ctx, clone);
+        fgo cdt = Block.ToModel(ctx, clone);
         // With no user text only the text body is saved; with user text the rich text is saved and
         // the body is cleared, since the two are exclusive.
-        if (string.IsNullOrEmpty(Block.e))
+        if (string.IsNullOrEmpty(Block.Text))
         {
           storedData.h = cdt.e;
           storedData.f = null;
@@ -258,7 +258,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
           // When the block carries this setting only one part of the text is kept, in a new
           // object.
-          if (Block.gh_.HasValue)
+          if (Block.ShownPointIndex.HasValue)
           {
             storedData.f = new fgo();
             storedData.f.d = cdt.d;
@@ -296,12 +296,12 @@ namespace GrapeCity.Documents.Excel.Drawing
       {
         cdt = storedData.f;
       }
-      Block.azt(cdt, ctx);
+      Block.LoadFromModel(cdt, ctx);
     }
 
     protected override eut CreateLayout()
     {
-      return new eut(this.axis.cg.Chart, null, null, null, null);
+      return new eut(this.axis.Axes.Chart, null, null, null, null);
     }
   }
 
@@ -361,7 +361,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     protected override eut CreateLayout()
     {
-      return new eut(this.axis.cg.Chart, null, null, null, null);
+      return new eut(this.axis.Axes.Chart, null, null, null, null);
     }
   }
 
@@ -387,7 +387,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     {
       linkedToSource = true;
       this.axis = axis;
-      var tt = this.axis.cg.Chart;
+      var tt = this.axis.Axes.Chart;
       textFrame = new TextFrame(tt.Container, tt.PlotArea.b as FontImpl, null);
       // Tick labels default to 9 point text, display unit labels to 10.
       this.textFrame.TextRange.Font.Size = 9d;
@@ -479,11 +479,11 @@ namespace GrapeCity.Documents.Excel.Drawing
     {
       get
       {
-        return this.Block.b;
+        return this.Block.Rotation;
       }
       set
       {
-        this.Block.b = value;
+        this.Block.Rotation = value;
       }
     }
 
@@ -494,15 +494,15 @@ namespace GrapeCity.Documents.Excel.Drawing
     {
       get
       {
-        return this.Block.c;
+        return this.Block.Direction;
       }
       set
       {
-        this.Block.c = value;
+        this.Block.Direction = value;
       }
     }
 
-    public bool IsPercentage => this.Block.d;
+    public bool IsPercentage => this.Block.IsPercentFormat;
 
     /// <summary>
     /// Get the axis object of this tick label.
@@ -527,10 +527,10 @@ namespace GrapeCity.Documents.Excel.Drawing
         else
         {
           SeriesFormulas firstSeries = null;
-          if (axis.cg.Chart.SeriesCollection.b > 0)
+          if (axis.Axes.Chart.SeriesCollection.b > 0)
           {
             AxisGroup? group = axis.c;
-            var seriesList = axis.cg.Chart.SeriesCollection.g(false, group);
+            var seriesList = axis.Axes.Chart.SeriesCollection.g(false, group);
             if (seriesList.Count > 0)
               firstSeries = seriesList[0];
             else
@@ -599,7 +599,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       // applied.
       ResetTextFrame();
 
-      Block.azt(new fgo()
+      Block.LoadFromModel(new fgo()
       {
         e = storedData.Format
       }, ctx);
@@ -620,7 +620,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     public AxisNumberFormatModel SaveModel(DrawingContext2 ctx, bool clone = true)
     {
-      var chartData = Block.azu(ctx, clone).e;
+      var chartData = Block.ToModel(ctx, clone).e;
       var axsData = new ChartNumberFormat();
       axsData.d = this.ResolveFormatCode();
       axsData.e = this.LinkedToSource;
@@ -639,7 +639,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// </summary>
     public AxisNumberFormatModel SaveLinkedModel(DrawingContext2 ctx, bool clone = true)
     {
-      var chartData = Block.azu(ctx, clone).e;
+      var chartData = Block.ToModel(ctx, clone).e;
       var axsData = new ChartNumberFormat();
       axsData.d = this.customFormat;
       axsData.e = this.linkedToSource;
@@ -652,7 +652,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     void ResetTextFrame()
     {
-      var tt = axis.cg.Chart;
+      var tt = axis.Axes.Chart;
       var newFp = new TextFrame(tt.Container, tt.PlotArea.b as FontImpl, null);
 
       // Detaching the old font stops it from keeping a link to the frame being replaced.
@@ -890,7 +890,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       {
         var the = GetAxis(AxisType.Category);
         if (the != null)
-          the.au(catAxes[0] as fpf, ctx);
+          the.LoadFromChartExModel(catAxes[0] as fpf, ctx);
       }
       if (valAxes.Count > 0)
       {
@@ -898,13 +898,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
           var the = GetAxis(AxisType.Value);
           if (the != null)
-            the.au(valAx, ctx);
+            the.LoadFromChartExModel(valAx, ctx);
         }
         if (valAxSec != null)
         {
           var secTh = GetAxis(AxisType.Value, AxisGroup.Secondary);
           if (secTh != null)
-            secTh.au(valAxSec, ctx);
+            secTh.LoadFromChartExModel(valAxSec, ctx);
         }
       }
     }
@@ -919,7 +919,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       {
         var axis = GetAxis(AxisType.SeriesAxis);
         // Only the first series axis in the plot area is loaded.
-        axis?.azt(storedData.ae[0], ctx);
+        axis?.LoadFromModel(storedData.ae[0], ctx);
       }
     }
 
@@ -939,7 +939,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       if (categoryLine != null)
       {
         if (catAx != null)
-          catAx.azt(categoryLine, ctx);
+          catAx.LoadFromModel(categoryLine, ctx);
         // The crossing value axis is the value axis whose own id equals the id this category line
         // crosses; later lines overwrite it, so a date line wins over a value line, which wins
         // over a category line.
@@ -950,13 +950,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         // A value-kind line loads into the category axis only when that axis is a value-scale
         // category axis, as in a scatter chart; otherwise only its crossing axis is used.
         if (catAx != null && catAx.bd == CategoryType.ValueScale)
-          catAx.azt(valueLine, ctx);
+          catAx.LoadFromModel(valueLine, ctx);
         valAx = storedData.aa.Find((axis) => axis is ValueAxis && axis.v.b == valueLine.w.b) as ValueAxis;
       }
       if (secondaryLine != null)
       {
         if (catAx != null)
-          catAx.azt(secondaryLine, ctx);
+          catAx.LoadFromModel(secondaryLine, ctx);
         valAx = storedData.aa.Find((axis) => axis is ValueAxis && axis.v.b == secondaryLine.w.b) as ValueAxis;
       }
 
@@ -985,7 +985,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         var valA = this.GetAxis(AxisType.Value, group);
         if (valA != null)
         {
-          valA.azt(valAx, ctx);
+          valA.LoadFromModel(valAx, ctx);
 
           //根据VerticalCrossingValue或VerticalCrossingPoint的设置，在刷新图表显示的基础类型下设置axis.VerticalCrossing
           CrossesElement axvcp = null;
@@ -1018,7 +1018,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     {
       foreach (Axis2 axis in this.Items)
       {
-        axis.am();
+        axis.LayoutAfterLoad();
       }
     }
   }

@@ -9,10 +9,9 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// (automatic or fixed minimum, maximum and units, logarithmic, reversed), where it crosses
     /// the other axis, its category kind, tick marks and labels, gridlines, title, display unit
     /// and format. It is read from and written to an axis of the chart part (c:catAx, c:valAx,
-    /// c:dateAx, c:serAx); OOModels.Axis2 is that model. The chart's euj.cs parts call it by the
-    /// letters of their version (a index, c group, d type, cg the axis collection, cs the chart,
-    /// b between categories, bd the effective category kind, bt/bu crossing, bw/bx/bz the display
-    /// unit, cc the title).
+    /// c:dateAx, c:serAx); OOModels.Axis2 is that model. The chart's AxisParts.cs parts call it by
+    /// the letters of their version (a index, c group, d type, cs the chart, b between categories,
+    /// bd the effective category kind, bt/bu crossing, bw/bz the display unit, cc the title).
     /// </summary>
     internal class Axis2 : ChartBase
     {
@@ -72,7 +71,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         public uint a;
 
         /// <summary>The axis collection of the chart.</summary>
-        public AxisCollection cg => this.axes;
+        public AxisCollection Axes => this.axes;
 
         /// <summary>The chart of the axis.</summary>
         public Chart2 cs => this.axes.Chart;
@@ -188,10 +187,10 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// Whether it is a value axis (the chart view model's letter: two groups' horizontal axes
         /// are of one kind when both are value axes, or both category axes).
         /// </summary>
-        public bool ad() => this.type == AxisType.Value;
+        public bool IsValueAxis() => this.type == AxisType.Value;
 
         /// <summary>Whether it is a category axis (the chart view model's letter; see ad).</summary>
-        public bool aa() => this.type == AxisType.Category;
+        public bool IsCategoryAxis() => this.type == AxisType.Category;
 
         /// <summary>Whether the axis is shown (the chart view model's letter).</summary>
         public bool cp => this.IsVisible;
@@ -227,7 +226,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The value of a custom display unit.</summary>
-        public double bx { get; set; } = 1;
+        public double CustomDisplayUnit { get; set; } = 1;
 
         /// <summary>Whether the display unit's label is shown.</summary>
         public bool HasDisplayUnitLabel { get; set; }
@@ -276,7 +275,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 case DisplayUnit.MillionMillions:
                     return 1e12;
                 case DisplayUnit.Custom:
-                    return this.bx;
+                    return this.CustomDisplayUnit;
                 default:
                     return 1;
             }
@@ -549,7 +548,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             this.dataMinimum = minimum;
             this.dataMaximum = maximum;
-            AxisScaleRange scale = this.u(out double unit);
+            AxisScaleRange scale = this.GetAutomaticBounds(out double unit);
             if (this.MajorUnitIsAuto)
             {
                 this.majorUnit = unit;
@@ -573,7 +572,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             this.dataMinimum = minimum;
             this.dataMaximum = maximum;
-            AxisScaleRange scale = this.u(out double unit);
+            AxisScaleRange scale = this.GetAutomaticBounds(out double unit);
             if (this.MajorUnitIsAuto)
             {
                 this.majorUnit = unit;
@@ -598,7 +597,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// ten parts; the minimum is 0 while the data's minimum is at least 0 and under five
         /// sixths of its maximum (the same for negative data and the maximum).
         /// </summary>
-        public AxisScaleRange u(out double unit)
+        public AxisScaleRange GetAutomaticBounds(out double unit)
         {
             double minimum = this.MinimumScaleIsAuto ? this.dataMinimum : this.minimumScale;
             double maximum = this.MaximumScaleIsAuto ? this.dataMaximum : this.maximumScale;
@@ -636,7 +635,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Lays the axis out after the chart was loaded: its automatic scale from the series.</summary>
-        public void am()
+        public void LayoutAfterLoad()
         {
             this.RecalcMinMax();
         }
@@ -649,7 +648,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// Takes the axis from an axis of the chart part (any kind: a scatter chart's category axis
         /// reads a value axis).
         /// </summary>
-        public void azt(OOModels.Axis2 model, DrawingContext2 context)
+        public void LoadFromModel(OOModels.Axis2 model, DrawingContext2 context)
         {
             this.stored = model;
             if (model == null)
@@ -782,13 +781,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// Takes an extended chart's axis (a pareto's, a histogram's): what every axis has, and the
         /// bounds and units its value scaling gives.
         /// </summary>
-        public void au(fpf model, DrawingContext2 context)
+        public void LoadFromChartExModel(fpf model, DrawingContext2 context)
         {
             if (model == null)
             {
                 return;
             }
-            this.azt(model, context);
+            this.LoadFromModel(model, context);
             ChartExValueScaling scaling = model.b;
             if (scaling != null)
             {

@@ -108,7 +108,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         public IChartFormat ChartFormat => this.Format;
 
         /// <summary>The title's text (empty while no text was given).</summary>
-        public virtual string Text => this.Block.e;
+        public virtual string Text => this.Block.Text;
 
         /// <summary>The size of the title's text when nothing sets it, in points.</summary>
         public virtual int FontSize => 14;
@@ -143,11 +143,11 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.isOverlay = model.k != null && model.k.c;
             if (model.i != null)
             {
-                this.Block.azt(model.i, context);
+                this.Block.LoadFromModel(model.i, context);
             }
             else
             {
-                this.Block.azt(new fgo { e = model.m }, context);
+                this.Block.LoadFromModel(new fgo { e = model.m }, context);
             }
         }
 
@@ -161,8 +161,8 @@ namespace GrapeCity.Documents.Excel.Drawing
             ChartTitleModel model = (this.stored != null) ? (reuse ? this.stored : this.stored.a()) : new ChartTitleModel();
             model.l = this.b(context, reuse);
             model.k = new BooleanValue { c = this.isOverlay };
-            fgo text = this.Block.azu(context, reuse);
-            if (string.IsNullOrEmpty(this.Block.e) && !isChartEx)
+            fgo text = this.Block.ToModel(context, reuse);
+            if (string.IsNullOrEmpty(this.Block.Text) && !isChartEx)
             {
                 model.m = text.e;
                 model.i = null;
@@ -265,7 +265,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.a(info.ShapeProperties, context);
             if (info.TextProperties != null)
             {
-                this.textFrame.e.azt(new fgo { e = info.TextProperties }, context);
+                this.textFrame.e.LoadFromModel(new fgo { e = info.TextProperties }, context);
             }
         }
 
@@ -276,7 +276,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 RoundedCorners = this.RoundedCorners ?? false,
                 ShapeProperties = (this.storedShape != null || this.IsFormatSet) ? this.b(context, reuse) : null,
-                TextProperties = this.textFrame.e.azu(context, reuse).e ?? this.storedText,
+                TextProperties = this.textFrame.e.ToModel(context, reuse).e ?? this.storedText,
                 IsChartEx = ChartConverter.IsChartEx(this.chart.ChartType)
             };
         }
@@ -793,7 +793,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.a(model.n, context);
             if (model.o != null)
             {
-                this.textFrame.e.azt(new fgo { e = model.o }, context);
+                this.textFrame.e.LoadFromModel(new fgo { e = model.o }, context);
             }
             this.entries.Refresh(true);
             this.entries.LoadEntries(model.k, context);
@@ -823,7 +823,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             model.m = new BooleanValue { c = this.IsOverlay };
             model.n = this.b(context, reuse);
-            model.o = this.textFrame.e.azu(context, reuse).e;
+            model.o = this.textFrame.e.ToModel(context, reuse).e;
             model.k = this.entries.ToModel(context, reuse);
             return model;
         }

@@ -1042,13 +1042,13 @@ namespace GrapeCity.Documents.Excel.Drawing
             if (this.HasErrorBars)
             {
                 // Only error bars whose s is 0 follow the sheet ranges.
-                if (this.hasXErrorBars && (this.xErrorBars.s == 0))
+                if (this.hasXErrorBars && (this.xErrorBars.Type == 0))
                 {
-                    this.xErrorBars.h(dataRangeList);
+                    this.xErrorBars.OnRangesChanged(dataRangeList);
                 }
-                if (this.hasYErrorBars && (this.yErrorBars.s == 0))
+                if (this.hasYErrorBars && (this.yErrorBars.Type == 0))
                 {
-                    this.yErrorBars.h(dataRangeList);
+                    this.yErrorBars.OnRangesChanged(dataRangeList);
                 }
             }
             if (AnchorHelper.o(this.ChartType))
@@ -3995,17 +3995,17 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             // Label text comes from the label range when gp_ is set, otherwise from the first row
             // of the cached label array. Positions past either give an empty string.
-            if (this.dataLabels.Range.gp_ != null)
+            if (this.dataLabels.Range.Range != null)
             {
-                var labels = this.dataLabels.Range.e(this.dataLabels.Range.gp_.Value);
+                var labels = this.dataLabels.Range.GetCellTexts(this.dataLabels.Range.Range.Value);
                 if (labels.Count > 0 && index < labels.Count)
                 {
                     return labels[index];
                 }
             }
-            else if (this.dataLabels.Range.q != null && this.dataLabels.Range.q.Values != null && this.dataLabels.Range.q.Values.ig > index)
+            else if (this.dataLabels.Range.Values != null && this.dataLabels.Range.Values.Values != null && this.dataLabels.Range.Values.Values.ig > index)
             {
-                return this.dataLabels.Range.q.Values[0, index].n;
+                return this.dataLabels.Range.Values.Values[0, index].n;
             }
             return "";
         }
@@ -5496,9 +5496,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         List<GrapeCity.Documents.Excel.Drawing.OOModels.TrendlineElement> BuildTrendlines(DrawingContext2 context, bool reuse = true)
         {
             List<GrapeCity.Documents.Excel.Drawing.OOModels.TrendlineElement> retval = new List<GrapeCity.Documents.Excel.Drawing.OOModels.TrendlineElement>();
-            if (this.trendlines.b > 0)
+            if (this.trendlines.Count > 0)
             {
-                using (IEnumerator<ChartTrendline> enumerator = this.trendlines.a())
+                using (IEnumerator<ChartTrendline> enumerator = this.trendlines.GetEnumerator())
                 {
                     while (enumerator.MoveNext())
                     {
@@ -5524,7 +5524,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             if (models != null)
             {
-                this.trendlines.d(models, context);
+                this.trendlines.LoadFromModels(models, context);
             }
             else
             {
@@ -5548,12 +5548,12 @@ namespace GrapeCity.Documents.Excel.Drawing
                         if ((model.j != null) && (model.j.b == GrapeCity.Documents.Excel.Drawing.OOModels.ErrorDirection.x))
                         {
                             this.hasXErrorBars = true;
-                            this.XErrorBars.baf(model, context);
+                            this.XErrorBars.LoadFromModel(model, context);
                         }
                         else
                         {
                             this.hasYErrorBars = true;
-                            this.YErrorBars.baf(model, context);
+                            this.YErrorBars.LoadFromModel(model, context);
                         }
                     }
                 }
@@ -5566,14 +5566,14 @@ namespace GrapeCity.Documents.Excel.Drawing
             // q is non-zero, and Y bars only when their q is non-zero.
             if (this.hasErrorBars && AnchorHelper.SupportsErrorBars(this.ChartType))
             {
-                if (this.hasXErrorBars && this.xErrorBars.q != 0)
+                if (this.hasXErrorBars && this.xErrorBars.Include != 0)
                 {
                     if (AnchorHelper.@as(this.ChartType) || AnchorHelper.au(this.ChartType))
                     {
                         retval.Add(this.xErrorBars.BuildModel(context, reuse));
                     }
                 }
-                if (this.hasYErrorBars && this.yErrorBars.q != 0)
+                if (this.hasYErrorBars && this.yErrorBars.Include != 0)
                 {
                     retval.Add(this.yErrorBars.BuildModel(context, reuse));
                 }
@@ -5782,7 +5782,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else if (this.hasRichTitle)
             {
-                return this.titleModel.azu(context, reuse);
+                return this.titleModel.ToModel(context, reuse);
             }
             return ret;
         }
@@ -5840,9 +5840,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             if (model.e != null)
             {
                 this.titleModel = new ewz(this.Chart.Container, this.Chart.PlotArea.b);
-                this.titleModel.azt(model, context);
+                this.titleModel.LoadFromModel(model, context);
 
-                this.SetNameCore(this.titleModel.e);
+                this.SetNameCore(this.titleModel.Text);
                 this.hasRichTitle = true;
             }
         }
@@ -6483,10 +6483,10 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 // A label-range cache is written only when the labels come from a range or a
                 // cached array.
-                if (this.dataLabels.Range.gp_ != null || this.dataLabels.Range.q != null)
+                if (this.dataLabels.Range.Range != null || this.dataLabels.Range.Values != null)
                 {
                     GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionItem extension = new GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionItem();
-                    extension.g = new GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache() { c = ((DataLabelsRange)this.dataLabels.Range).j };
+                    extension.g = new GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache() { c = ((DataLabelsRange)this.dataLabels.Range).Cache };
                     ret.c.Add(extension);
                 }
             }
@@ -6539,7 +6539,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     else if (extension.g is GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache)
                     {
                         GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache rangeCache = (GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache)extension.g;
-                        ((DataLabelsRange)this.dataLabels.Range).j = rangeCache.c;
+                        ((DataLabelsRange)this.dataLabels.Range).Cache = rangeCache.c;
 
                         this.dataLabels.ShowRange = true;
                     }

@@ -242,7 +242,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     if (FormulaCell != null)
                     {
                         CellReference cq = EvaluateFormula(Sheet, FormulaText);
-                        this.TextFrameBody.e.e = this.Sheet.GetCellText(cq.m, cq.n, true);
+                        this.TextFrameBody.e.Text = this.Sheet.GetCellText(cq.m, cq.n, true);
                         ReleaseFormulaCell();
                         TextFrameBody = this.CreateDefaultTextFrame(TextFrameBody);
                         FormulaCell = null;
@@ -306,7 +306,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         TextFrameAdapter CreateDefaultTextFrame(TextFrameAdapter a)
         {
-            var text = a.e.e;
+            var text = a.e.Text;
             var tf = new TextFrameAdapter(this, null, null);
             tf.MarginBottom = a.MarginBottom;
             tf.MarginTop = a.MarginTop;
@@ -314,7 +314,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             tf.MarginRight = a.MarginRight;
             tf.HorizontalAnchor = a.HorizontalAnchor;
             tf.VerticalAnchor = a.VerticalAnchor;
-            tf.e.e = text;
+            tf.e.Text = text;
             // Arc, bracket, brace and LineInverse shapes get Dark1 text and all others Light1,
             // matching the tx1/lt1 choice in CreateMinorFontTheme. Margins, anchors and text are
             // carried over from the old frame.

@@ -153,7 +153,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.a(model.p, context);
             if (model.q != null)
             {
-                this.textFrame.e.azt(new fgo { e = model.q }, context);
+                this.textFrame.e.LoadFromModel(new fgo { e = model.q }, context);
             }
             foreach (ChartDataLabel label in model.a)
             {
@@ -202,7 +202,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 model.o = new ChartNumberFormat { d = this.NumberFormat, e = false };
             }
             model.p = this.b(context, reuse);
-            model.q = this.textFrame.e.azu(context, reuse).e;
+            model.q = this.textFrame.e.ToModel(context, reuse).e;
             return model;
         }
     }
@@ -511,9 +511,9 @@ namespace GrapeCity.Documents.Excel.Drawing
     }
 
     /// <summary>
-    /// The error bars of a series in one direction (c:errBars): direction (p), which side (q),
-    /// format (r), kind (s), end cap (t), amount (u), and for custom bars the formulas of the plus
-    /// and minus values (v, w) and their numbers (x, y); z is the series.
+    /// The error bars of a series in one direction (c:errBars): direction, which side, format,
+    /// kind, end cap, amount, and for custom bars the formulas of the plus and minus values and
+    /// their numbers; and the series.
     /// </summary>
     internal class ErrorBarModel
     {
@@ -532,13 +532,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The direction of the bars.</summary>
-        public ErrorBarDirection p => this.direction;
+        public ErrorBarDirection Direction => this.direction;
 
         /// <summary>Which side of the points the bars are drawn to (None: no bars).</summary>
-        public ErrorBarInclude q { get; set; } = ErrorBarInclude.Both;
+        public ErrorBarInclude Include { get; set; } = ErrorBarInclude.Both;
 
         /// <summary>The bars' format.</summary>
-        public ChartFillFormat r
+        public ChartFillFormat Format
         {
             get
             {
@@ -551,37 +551,37 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>How the bars' length is given.</summary>
-        public ErrorBarType s { get; set; } = ErrorBarType.FixedValue;
+        public ErrorBarType Type { get; set; } = ErrorBarType.FixedValue;
 
         /// <summary>Whether the bars end with a cap.</summary>
-        public EndStyleCap t { get; set; } = EndStyleCap.Cap;
+        public EndStyleCap EndStyle { get; set; } = EndStyleCap.Cap;
 
         /// <summary>The fixed value, percentage or number of standard deviations.</summary>
-        public double u { get; set; } = 1;
+        public double Amount { get; set; } = 1;
 
         /// <summary>The formula of the custom plus values.</summary>
-        public string v { get; set; }
+        public string PlusFormula { get; set; }
 
         /// <summary>The formula of the custom minus values.</summary>
-        public string w { get; set; }
+        public string MinusFormula { get; set; }
 
         /// <summary>The custom plus values.</summary>
-        public double?[] x { get; set; } = new double?[0];
+        public double?[] PlusValues { get; set; } = new double?[0];
 
         /// <summary>The custom minus values.</summary>
-        public double?[] y { get; set; } = new double?[0];
+        public double?[] MinusValues { get; set; } = new double?[0];
 
         /// <summary>The series of the bars.</summary>
-        public ChartSeries z => this.series;
+        public ChartSeries Series => this.series;
 
         /// <summary>
         /// The sheet ranges changed: custom values read from a range that lies in one of them are
         /// read again from the sheet.
         /// </summary>
-        public void h(List<RenderArea> changed)
+        public void OnRangesChanged(List<RenderArea> changed)
         {
-            this.x = this.ReadValues(this.v, this.x);
-            this.y = this.ReadValues(this.w, this.y);
+            this.PlusValues = this.ReadValues(this.PlusFormula, this.PlusValues);
+            this.MinusValues = this.ReadValues(this.MinusFormula, this.MinusValues);
         }
 
         private double?[] ReadValues(string formula, double?[] current)
@@ -595,7 +595,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Takes the bars of the part.</summary>
-        public void baf(ErrorBarsElement model, DrawingContext2 context)
+        public void LoadFromModel(ErrorBarsElement model, DrawingContext2 context)
         {
             this.stored = model;
             if (model == null)
@@ -604,22 +604,22 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             if (model.k != null)
             {
-                this.q = model.k.b == ErrorBarKind.plus ? ErrorBarInclude.Plus : model.k.b == ErrorBarKind.minus ? ErrorBarInclude.Minus : ErrorBarInclude.Both;
+                this.Include = model.k.b == ErrorBarKind.plus ? ErrorBarInclude.Plus : model.k.b == ErrorBarKind.minus ? ErrorBarInclude.Minus : ErrorBarInclude.Both;
             }
             if (model.l != null)
             {
-                this.s = ToType(model.l.b);
+                this.Type = ToType(model.l.b);
             }
-            this.t = (model.m != null && model.m.c) ? EndStyleCap.NoCap : EndStyleCap.Cap;
+            this.EndStyle = (model.m != null && model.m.c) ? EndStyleCap.NoCap : EndStyleCap.Cap;
             if (model.p != null)
             {
-                this.u = model.p.b;
+                this.Amount = model.p.b;
             }
-            this.v = ReadSource(model.n, out double?[] plus);
-            this.x = plus;
-            this.w = ReadSource(model.o, out double?[] minus);
-            this.y = minus;
-            this.r.baf(model.q, context);
+            this.PlusFormula = ReadSource(model.n, out double?[] plus);
+            this.PlusValues = plus;
+            this.MinusFormula = ReadSource(model.o, out double?[] minus);
+            this.MinusValues = minus;
+            this.Format.baf(model.q, context);
         }
 
         /// <summary>The bars as the part has them.</summary>
@@ -627,16 +627,16 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             ErrorBarsElement model = (this.stored != null && reuse) ? this.stored : new ErrorBarsElement { r = this.stored?.r };
             model.j = new ErrorDirectionElement { b = this.direction == ErrorBarDirection.X ? ErrorDirection.x : ErrorDirection.y };
-            model.k = new ErrorBarTypeElement { b = this.q == ErrorBarInclude.Plus ? ErrorBarKind.plus : this.q == ErrorBarInclude.Minus ? ErrorBarKind.minus : ErrorBarKind.both };
-            model.l = new ErrorValueTypeElement { b = ToKind(this.s) };
-            model.m = new BooleanValue { c = this.t == EndStyleCap.NoCap };
-            model.p = this.s == ErrorBarType.Custom ? null : (DoubleValue)this.u;
-            if (this.s == ErrorBarType.Custom)
+            model.k = new ErrorBarTypeElement { b = this.Include == ErrorBarInclude.Plus ? ErrorBarKind.plus : this.Include == ErrorBarInclude.Minus ? ErrorBarKind.minus : ErrorBarKind.both };
+            model.l = new ErrorValueTypeElement { b = ToKind(this.Type) };
+            model.m = new BooleanValue { c = this.EndStyle == EndStyleCap.NoCap };
+            model.p = this.Type == ErrorBarType.Custom ? null : (DoubleValue)this.Amount;
+            if (this.Type == ErrorBarType.Custom)
             {
-                model.n = WriteSource(this.v, this.x);
-                model.o = WriteSource(this.w, this.y);
+                model.n = WriteSource(this.PlusFormula, this.PlusValues);
+                model.o = WriteSource(this.MinusFormula, this.MinusValues);
             }
-            model.q = this.r.ToModel(context, reuse);
+            model.q = this.Format.ToModel(context, reuse);
             return model;
         }
 
@@ -847,7 +847,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
     }
 
-    /// <summary>The trendlines of a series (b: their number, a(): them in order).</summary>
+    /// <summary>The trendlines of a series (their number, and them in order).</summary>
     internal class TrendlineCollection
     {
         private readonly ChartSeries series;
@@ -860,13 +860,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The number of trendlines.</summary>
-        public int b => this.items.Count;
+        public int Count => this.items.Count;
 
         /// <summary>The trendline at an index.</summary>
         public ChartTrendline this[int index] => this.items[index];
 
         /// <summary>The trendlines in order.</summary>
-        public IEnumerator<ChartTrendline> a()
+        public IEnumerator<ChartTrendline> GetEnumerator()
         {
             return this.items.GetEnumerator();
         }
@@ -880,7 +880,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Takes the trendlines of the part (in place of those the series had).</summary>
-        public void d(List<TrendlineElement> models, DrawingContext2 context)
+        public void LoadFromModels(List<TrendlineElement> models, DrawingContext2 context)
         {
             this.items.Clear();
             foreach (TrendlineElement model in models)
@@ -899,8 +899,8 @@ namespace GrapeCity.Documents.Excel.Drawing
 namespace GrapeCity.Documents.Excel.Drawing
 {
     /// <summary>
-    /// The cells a series' data labels take their text from (c15:datalabelsRange): the range
-    /// (gp_) on the chart's sheet, or, without one, the cached array of texts (q); j is the cache
+    /// The cells a series' data labels take their text from (c15:datalabelsRange): the range on
+    /// the chart's sheet, or, without one, the cached array of texts (Values); Cache is the cache
     /// the part keeps of those texts (c15:dlblRangeCache).
     /// </summary>
     internal class DataLabelsRange
@@ -913,16 +913,16 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The range of the labels' texts, or null.</summary>
-        public CellRange5? gp_ { get; set; }
+        public CellRange5? Range { get; set; }
 
         /// <summary>The labels' texts as a constant array, or null.</summary>
-        public ArrayConstant q { get; set; }
+        public ArrayConstant Values { get; set; }
 
         /// <summary>The texts the part keeps for the labels.</summary>
-        public OOModels.StringCache j { get; set; }
+        public OOModels.StringCache Cache { get; set; }
 
         /// <summary>The shown texts of the cells of a range, row by row.</summary>
-        public List<string> e(CellRange5 range)
+        public List<string> GetCellTexts(CellRange5 range)
         {
             List<string> texts = new List<string>();
             IDrawingHost sheet = this.series.SheetData;

@@ -20,7 +20,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 return;
             }
-            frame.azt(new SeriesText { e = new TextPropertiesModel { BodyProperties = body.BodyProperties } }, context);
+            frame.LoadFromModel(new SeriesText { e = new TextPropertiesModel { BodyProperties = body.BodyProperties } }, context);
             TextRangeFormatter all = frame.Body.a;
             all.Clear();
             if (body.Paragraphs == null)
@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             foreach (ParagraphModel paragraphModel in body.Paragraphs)
             {
-                TextRangeFormatter paragraph = all.c(string.Empty, -1);
+                TextRangeFormatter paragraph = all.AddParagraph(string.Empty, -1);
                 paragraph.Clear();
                 foreach (ParagraphRunBase item in paragraphModel.TextRuns)
                 {
@@ -39,7 +39,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     {
                         continue;
                     }
-                    TextRangeFormatter part = paragraph.d(text, -1);
+                    TextRangeFormatter part = paragraph.InsertRun(text, -1);
                     ApplyRunProperties(part.OwnFont, item.RunProperties);
                 }
                 if (paragraphModel.EndParagraphRunProperties != null && paragraph.EndParagraphFont is FontImpl endFont)
@@ -64,7 +64,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             TextBody body = source == null ? new TextBody() : (clone ? source : source.Clone());
             body.BodyProperties = body.BodyProperties == null ? new BodyProperties() : (clone ? body.BodyProperties : body.BodyProperties.Clone());
             BodyProperties properties = body.BodyProperties;
-            SeriesText saved = frame.Body.azu(context, true);
+            SeriesText saved = frame.Body.ToModel(context, true);
             if (saved.e != null && saved.e.BodyProperties != null)
             {
                 properties.Rotation = saved.e.BodyProperties.Rotation;

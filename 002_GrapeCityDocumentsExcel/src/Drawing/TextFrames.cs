@@ -160,7 +160,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                         this.parts.Clear();
                         foreach (string line in value2.Split('\n'))
                         {
-                            this.c(line.TrimEnd('\r'), -1);
+                            this.AddParagraph(line.TrimEnd('\r'), -1);
                         }
                         break;
                 }
@@ -168,7 +168,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Adds a paragraph of a text (one run) to the whole text at a position (-1: at the end).</summary>
-        public TextRangeFormatter c(string paragraphText, int index)
+        public TextRangeFormatter AddParagraph(string paragraphText, int index)
         {
             TextRangeFormatter paragraph = new TextRangeFormatter(this.host, TextRangeType.Paragraph, this, this.font);
             paragraph.AddRun(paragraphText ?? string.Empty, -1);
@@ -179,11 +179,11 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>Adds a paragraph to the whole text (the readable name of c).</summary>
         public TextRangeFormatter Add(string paragraphText, int index)
         {
-            return this.c(paragraphText, index);
+            return this.AddParagraph(paragraphText, index);
         }
 
         /// <summary>Inserts a run of a text into a paragraph at a position (-1: at the end) and gives it.</summary>
-        public TextRangeFormatter d(string runText, int index)
+        public TextRangeFormatter InsertRun(string runText, int index)
         {
             return this.AddRun(runText ?? string.Empty, index);
         }
@@ -191,7 +191,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>Inserts a run into a paragraph (the readable name of d).</summary>
         public TextRangeFormatter Insert(string runText, int index)
         {
-            return this.d(runText, index);
+            return this.InsertRun(runText, index);
         }
 
         private TextRangeFormatter AddRun(string runText, int index)
@@ -212,9 +212,9 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     /// <summary>
     /// The text body of a shape's or chart element's text frame: its paragraphs (a, also
-    /// Paragraphs, with the frame's font), its text (e), the formula a shape's text follows, the
-    /// rotation (b) and direction (c) of its body, and the chart text model it was loaded from
-    /// (azt) and is saved to (azu).
+    /// Paragraphs, with the frame's font), its text, the formula a shape's text follows, the
+    /// rotation and direction of its body, and the chart text model it was loaded from
+    /// (LoadFromModel) and is saved to (ToModel).
     /// </summary>
     internal class FormatBlock
     {
@@ -241,14 +241,14 @@ namespace GrapeCity.Documents.Excel.Drawing
         public TextRangeFormatter Paragraphs => this.paragraphs;
 
         /// <summary>The text, one paragraph a line; empty when there is none.</summary>
-        public string e
+        public string Text
         {
             get { return this.paragraphs.Text; }
             set { this.paragraphs.Text = value; }
         }
 
         /// <summary>Replaces the whole text.</summary>
-        public void f(string text)
+        public void SetText(string text)
         {
             this.paragraphs.Clear();
             if (!string.IsNullOrEmpty(text))
@@ -260,7 +260,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>Replaces the whole text (the readable name of f).</summary>
         public void UpdateText(string text)
         {
-            this.f(text);
+            this.SetText(text);
         }
 
         /// <summary>
@@ -280,26 +280,26 @@ namespace GrapeCity.Documents.Excel.Drawing
         public object LinkedCell => this.linkedCell;
 
         /// <summary>The rotation of the text body, in degrees.</summary>
-        public int b { get; set; }
+        public int Rotation { get; set; }
 
         /// <summary>The direction of the text.</summary>
-        public TextDirection c { get; set; }
+        public TextDirection Direction { get; set; }
 
         /// <summary>Whether the text is a number format that shows percentages (its code ends in a percent sign).</summary>
-        public bool d
+        public bool IsPercentFormat
         {
             get
             {
-                string code = this.e;
+                string code = this.Text;
                 return !string.IsNullOrEmpty(code) && code.TrimEnd().EndsWith("%", StringComparison.Ordinal);
             }
         }
 
         /// <summary>The point of the text's string reference whose text is shown, when the text comes from one point.</summary>
-        public uint? gh_ { get; set; }
+        public uint? ShownPointIndex { get; set; }
 
         /// <summary>Loads the text of a chart element: the body's rotation and direction, and the text of its string reference.</summary>
-        public void azt(SeriesText model, ICultureProvider context)
+        public void LoadFromModel(SeriesText model, ICultureProvider context)
         {
             this.source = model;
             if (model == null)
@@ -311,11 +311,11 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 if (body.Rotation.HasValue)
                 {
-                    this.b = body.Rotation.Value / 60000;
+                    this.Rotation = body.Rotation.Value / 60000;
                 }
                 if (body.Vertical.HasValue)
                 {
-                    this.c = ToDirection(body.Vertical.Value);
+                    this.Direction = ToDirection(body.Vertical.Value);
                 }
             }
             if (model.d != null)
@@ -324,14 +324,14 @@ namespace GrapeCity.Documents.Excel.Drawing
                 if (model.d.e != null && model.d.e.e.Count > 0)
                 {
                     StringPoint point = model.d.e.e[0];
-                    this.gh_ = point.d;
-                    this.e = point.c;
+                    this.ShownPointIndex = point.d;
+                    this.Text = point.c;
                 }
             }
         }
 
         /// <summary>The text of the chart element to write: the loaded model (or a copy) with the body's rotation and direction.</summary>
-        public SeriesText azu(ICultureProvider context, bool clone)
+        public SeriesText ToModel(ICultureProvider context, bool clone)
         {
             SeriesText model = this.source == null ? new SeriesText() : (clone ? this.source : this.source.a());
             if (model.e == null)
@@ -342,8 +342,8 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 model.e.BodyProperties = new BodyProperties();
             }
-            model.e.BodyProperties.Rotation = this.b * 60000;
-            model.e.BodyProperties.Vertical = ToVertical(this.c);
+            model.e.BodyProperties.Rotation = this.Rotation * 60000;
+            model.e.BodyProperties.Vertical = ToVertical(this.Direction);
             if (this.formula != null && model.d == null)
             {
                 model.d = new fgn { d = this.formula };
@@ -419,7 +419,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.body = new FormatBlock(container, parentFont);
             if (model != null)
             {
-                this.body.azt(model, null);
+                this.body.LoadFromModel(model, null);
             }
         }
 
@@ -444,8 +444,8 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         public TextDirection Direction
         {
-            get { return this.body.c; }
-            set { this.body.c = value; }
+            get { return this.body.Direction; }
+            set { this.body.Direction = value; }
         }
 
         public HorizontalAnchor HorizontalAnchor { get; set; }
@@ -477,9 +477,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Loads the text of the frame (the body's text, rotation and direction, and its insets as margins).</summary>
-        public void azt(SeriesText model, ICultureProvider context)
+        public void LoadFromModel(SeriesText model, ICultureProvider context)
         {
-            this.body.azt(model, context);
+            this.body.LoadFromModel(model, context);
             BodyProperties props = model != null && model.e != null ? model.e.BodyProperties : null;
             if (props == null)
             {
@@ -518,7 +518,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// </summary>
         public void ApplyModel(IList<RichTextRun> runs, ICultureProvider context)
         {
-            this.body.f(null);
+            this.body.SetText(null);
             if (runs == null)
             {
                 return;
@@ -531,14 +531,14 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     if (paragraph == null || i > 0)
                     {
-                        paragraph = this.body.a.c(string.Empty, -1);
+                        paragraph = this.body.a.AddParagraph(string.Empty, -1);
                         paragraph.Clear();
                     }
                     if (lines[i].Length == 0)
                     {
                         continue;
                     }
-                    TextRangeFormatter part = paragraph.d(lines[i].TrimEnd('\r'), -1);
+                    TextRangeFormatter part = paragraph.InsertRun(lines[i].TrimEnd('\r'), -1);
                     if (run.Font != null)
                     {
                         part.OwnFont.ApplyModel(run.Font, context);
@@ -574,7 +574,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Makes the frame's text follow a cell (a shape's text linked to a cell while the workbook calculates).</summary>
-        public void d(CellReference reference)
+        public void LinkToCell(CellReference reference)
         {
             this.linkedReference = reference;
         }

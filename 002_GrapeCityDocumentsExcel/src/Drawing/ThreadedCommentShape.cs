@@ -156,15 +156,15 @@ namespace GrapeCity.Documents.Excel.Drawing
 
 		public void ClearText()
 		{
-			((TextFrame)this.v).e.f("");
+			((TextFrame)this.v).e.SetText("");
 		}
 
 		private void SetText(string a)
 		{
-			TextRangeFormatter textRange = ((TextFrame)this.v).e.a.c(a, -1);
+			TextRangeFormatter textRange = ((TextFrame)this.v).e.a.AddParagraph(a, -1);
 			if (!string.IsNullOrEmpty(this.CommentThread.bs))
 			{
-				textRange.d(this.CommentThread.bs + "\n", 0).Font.Bold = true;
+				textRange.InsertRun(this.CommentThread.bs + "\n", 0).Font.Bold = true;
 			}
 		}
 

@@ -424,8 +424,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
       // True only when second has no cp and both axes pass the same one of the two checks ad() or
       // aa(). A null on either side gives false.
       if (first != null && second != null && !second.cp &&
-          (first.ad() && second.ad() ||
-           first.aa() && second.aa()))
+          (first.IsValueAxis() && second.IsValueAxis() ||
+           first.IsCategoryAxis() && second.IsCategoryAxis()))
       {
         return true;
       }
@@ -462,41 +462,41 @@ namespace GrapeCity.Documents.Excel.ViewModel
     public static List<IErrorValueOption> BuildErrorValues(ErrorBarModel errorBar)
     {
       List<IErrorValueOption> errorValues = new List<IErrorValueOption>();
-      object[] categories = errorBar.z.dt;
-      double?[] values = errorBar.z.ds;
+      object[] categories = errorBar.Series.dt;
+      double?[] values = errorBar.Series.ds;
 
       // Emits one entry per point that is kept. A point is kept when blanks count as zero, or when
       // it has both a category and a value. Skipped points get no entry, so the list can be
       // shorter than ei.
-      for (int index = 0; index < errorBar.z.ei; index++)
+      for (int index = 0; index < errorBar.Series.ei; index++)
       {
-        if (errorBar.z.hn_.ab == DisplayBlanksAs.Zero || categories[index] != null && values[index].HasValue)
+        if (errorBar.Series.hn_.ab == DisplayBlanksAs.Zero || categories[index] != null && values[index].HasValue)
         {
           IErrorValueOption errorValue = new _ErrorValueOption();
-          if (!string.IsNullOrEmpty(errorBar.v))
+          if (!string.IsNullOrEmpty(errorBar.PlusFormula))
           {
             // A single custom value is used for every point. Otherwise values are read by index,
             // and points past the end of the array get no positive value. The negative side below
             // follows the same rule.
-            if (errorBar.x.Length == 1)
+            if (errorBar.PlusValues.Length == 1)
             {
-              errorValue.positive = errorBar.x[0].Value;
+              errorValue.positive = errorBar.PlusValues[0].Value;
             }
-            else if (index < errorBar.x.Length)
+            else if (index < errorBar.PlusValues.Length)
             {
-              errorValue.positive = errorBar.x[index].Value;
+              errorValue.positive = errorBar.PlusValues[index].Value;
             }
           }
 
-          if (!string.IsNullOrEmpty(errorBar.w))
+          if (!string.IsNullOrEmpty(errorBar.MinusFormula))
           {
-            if (errorBar.y.Length == 1)
+            if (errorBar.MinusValues.Length == 1)
             {
-              errorValue.negative = errorBar.y[0].Value;
+              errorValue.negative = errorBar.MinusValues[0].Value;
             }
-            else if (index < errorBar.y.Length)
+            else if (index < errorBar.MinusValues.Length)
             {
-              errorValue.negative = errorBar.y[index].Value;
+              errorValue.negative = errorBar.MinusValues[index].Value;
             }
           }
 
@@ -707,7 +707,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     {
       foreach (var series in seriesList)
       {
-        if (series.dx != null && series.dx.b > 0)
+        if (series.dx != null && series.dx.Count > 0)
         {
           return true;
         }
@@ -950,7 +950,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       double unit;
       double minimum = 0.0;
       double maximum = 1.0;
-      AxisScaleRange range = axis.u(out unit);
+      AxisScaleRange range = axis.GetAutomaticBounds(out unit);
       double dataMaximum = range.Maximum;
       double dataMinimum = range.Minimum;
       // An automatic maximum stays at 1, or drops to 0 when the data is not positive. This means
@@ -996,9 +996,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
       double maximum = double.MinValue;
       foreach (ewh series in seriesList)
       {
-        if (series.dx != null && series.dx.b > 0)
+        if (series.dx != null && series.dx.Count > 0)
         {
-          foreach (ewl errorBar in series.dx.a())
+          foreach (ewl errorBar in series.dx.GetEnumerator())
           {
             maximum = Math.Max(maximum, usePlus ? errorBar.u : errorBar.p);
           }
@@ -1321,13 +1321,13 @@ namespace GrapeCity.Documents.Excel.ViewModel
     public static void AddErrorBarOverlay(ErrorBarModel errorBar, string detailKey, double scale, List<IOverlayOption> overlays)
     {
       // Nothing is drawn when the include value is 0.
-      if (errorBar.q == 0)
+      if (errorBar.Include == 0)
       {
         return;
       }
 
       _ErrorBarOption overlay = new _ErrorBarOption();
-      ColorRange stroke = ChartOptionsBuilder.CreateStrokeOption(errorBar.r, false, false, false);
+      ColorRange stroke = ChartOptionsBuilder.CreateStrokeOption(errorBar.Format, false, false, false);
       if (stroke.Minimum <= 0.0)
       {
         stroke.Minimum = 0.75;
@@ -1342,39 +1342,39 @@ namespace GrapeCity.Documents.Excel.ViewModel
         overlay.style.strokeDasharray = stroke.Label;
       }
       overlay.type = "ErrorBar";
-      overlay.display = GetOverlayDisplay(errorBar.z.ct);
-      overlay.orientation = errorBar.p == GrapeCity.Documents.Excel.Drawing.ErrorBarDirection.Y ? ErrorBarOrientation.Vertical : ErrorBarOrientation.Horizontal;
+      overlay.display = GetOverlayDisplay(errorBar.Series.ct);
+      overlay.orientation = errorBar.Direction == GrapeCity.Documents.Excel.Drawing.ErrorBarDirection.Y ? ErrorBarOrientation.Vertical : ErrorBarOrientation.Horizontal;
       // For chart types where ad is true, the bars are always horizontal, whatever direction is
       // set.
-      if (ChartConverter.ad(errorBar.z.ct))
+      if (ChartConverter.ad(errorBar.Series.ct))
       {
         overlay.orientation = ErrorBarOrientation.Horizontal;
       }
 
-      overlay.direction = ChartOptionsBuilder.ToErrorBarDirection(errorBar.q);
-      overlay.errorType = ChartOptionsBuilder.ToErrorBarErrorType(errorBar.s);
-      overlay.endCap = errorBar.t == EndStyleCap.Cap;
+      overlay.direction = ChartOptionsBuilder.ToErrorBarDirection(errorBar.Include);
+      overlay.errorType = ChartOptionsBuilder.ToErrorBarErrorType(errorBar.Type);
+      overlay.endCap = errorBar.EndStyle == EndStyleCap.Cap;
       overlay.detailKey = (new List<DataValueType>
       {
         (DataValueType) detailKey
       });
-      switch (errorBar.s)
+      switch (errorBar.Type)
       {
         case ErrorBarType.Custom:
           overlay.detailLevel = DetailLevel.Custom;
           overlay.errorValues = ChartOptionsBuilder.BuildErrorValues(errorBar);
           break;
         case ErrorBarType.StDev:
-          overlay.value = errorBar.u;
+          overlay.value = errorBar.Amount;
           overlay.detailLevel = DetailLevel.Custom;
           break;
         case ErrorBarType.FixedValue:
-          overlay.value = errorBar.u;
+          overlay.value = errorBar.Amount;
           break;
         case ErrorBarType.Percentage:
           // The percentage is stored from 0 to 100, and the engine takes a fraction, so 5 becomes
           // 0.05.
-          overlay.value = errorBar.u / 100.0;
+          overlay.value = errorBar.Amount / 100.0;
           break;
         case ErrorBarType.StError:
           overlay.detailLevel = DetailLevel.Custom;
