@@ -570,7 +570,7 @@ namespace GrapeCity.Documents.Excel
 			foreach (Worksheet2 item in document.GetSheets(false))
 			{
 				ISheetDrawingLayer pictures = (ISheetDrawingLayer)item.Pictures;
-				if (pictures.aev)
+				if (pictures.HasDrawingPart)
 				{
 					WorksheetDrawing drawing = new WorksheetDrawing();
 					drawing.d = pictures.aeu;

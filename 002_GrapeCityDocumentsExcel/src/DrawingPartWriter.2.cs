@@ -528,7 +528,7 @@ namespace GrapeCity.Documents.Excel
             foreach (Worksheet2 item in coll.GetSheets(false))
             {
                 Drawing.ISheetDrawingLayer shape = (Drawing.ISheetDrawingLayer)item.Pictures;
-                if (shape.aev)
+                if (shape.HasDrawingPart)
                 {
                     WorksheetDrawing wsDr = new WorksheetDrawing();
                     wsDr.d = shape.aeu;

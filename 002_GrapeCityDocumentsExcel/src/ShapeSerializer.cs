@@ -548,7 +548,7 @@ namespace GrapeCity.Documents.Excel
 
             if (ooModel is oo.TwoCellAnchor twoCellModel)
             {
-                twoCellModel.f = GrapeCity.Documents.Excel.Drawing.AnchorFlagsConverter.bc(StyleConverter3.GetPlacement(isDynamicMove, isDynamicSize));
+                twoCellModel.f = GrapeCity.Documents.Excel.Drawing.AnchorFlagsConverter.ToEditAs(StyleConverter3.GetPlacement(isDynamicMove, isDynamicSize));
                 bag.Entries.Add(new Tuple<string, object>("anchor", twoCellModel));
                 return twoCellModel;
             }

@@ -373,7 +373,7 @@ namespace GrapeCity.Documents.Excel
                     drawings = null;
             }
             this.Hyperlinks.InsertCells(row, column, rowCount, columnCount, shiftRight);
-            this.Pictures.bba(new CellRange5(row, column, rowCount, columnCount), shiftRight, true);
+            this.Pictures.OnCellsInsertedOrDeleted(new CellRange5(row, column, rowCount, columnCount), shiftRight, true);
 
             // These merges run after the shift so the added areas land on the newly inserted rows
             // rather than being shifted again.
@@ -455,7 +455,7 @@ namespace GrapeCity.Documents.Excel
             IEnumerable<IndexSpan> spans = this.Hyperlinks.DeleteCells(row, column, rowCount, columnCount, shiftLeft);
             if (spans != null)
                 this.Rows.SetHidden(spans, false);
-            this.Pictures.bba(new CellRange5(row, column, rowCount, columnCount), shiftLeft, false);
+            this.Pictures.OnCellsInsertedOrDeleted(new CellRange5(row, column, rowCount, columnCount), shiftLeft, false);
             // Workbook state is cleared only when the cell-data shift reports a change.
             if (cellsChanged)
                 this.Book.ClearState();

@@ -34,8 +34,8 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            if ((format.appliedFlags & StyleParts.FormatCode) == StyleParts.FormatCode && Pictures.aew)
-                Pictures.bbb(new List<CellRange5> { new CellRange5(row, column, 1, 1) }, format);
+            if ((format.appliedFlags & StyleParts.FormatCode) == StyleParts.FormatCode && Pictures.FollowsNumberFormats)
+                Pictures.OnCellsFormatted(new List<CellRange5> { new CellRange5(row, column, 1, 1) }, format);
         }
 
         /// <inheritdoc/>
@@ -45,7 +45,7 @@ namespace GrapeCity.Documents.Excel
 
             if ((format.appliedFlags & StyleParts.FormatCode) == StyleParts.FormatCode)
             {
-                Pictures.bbb(ranges, format);
+                Pictures.OnCellsFormatted(ranges, format);
             }
         }
 

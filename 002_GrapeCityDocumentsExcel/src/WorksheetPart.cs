@@ -79,7 +79,7 @@ namespace GrapeCity.Documents.Excel
             var autofilterChangeSerializer = new apo(worksheet);
             Serializers.Add(autofilterChangeSerializer);
 
-            useVmlDrawing = worksheet.Pictures.aev;
+            useVmlDrawing = worksheet.Pictures.HasDrawingPart;
             if (useVmlDrawing)
             {
                 Serializers.Add(new DrawingPart() { Index = FirstDrawingRelationship() });

@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     public TextFrame CreateTextFrame()
     {
       var tt = axis.Axes.Chart;
-      return new TextFrame(tt.Container, tt.PlotArea.b as FontImpl, null)
+      return new TextFrame(tt.Container, tt.PlotArea.DefaultFont as FontImpl, null)
       {
         e = { a = { Font = { Size = 10d } } }
       };
@@ -245,7 +245,7 @@ namespace GrapeCity.Documents.Excel.Drawing
           storedData = clone ? storedLabel.g : storedLabel.g.a();
         else
           storedData = new DisplayUnitsLabel();
-        storedData.g = b(ctx, clone);
+        storedData.g = BuildFormat(ctx, clone);
         fgo cdt = Block.ToModel(ctx, clone);
         // With no user text only the text body is saved; with user text the rich text is saved and
         // the body is cleared, since the two are exclusive.
@@ -279,10 +279,10 @@ namespace GrapeCity.Documents.Excel.Drawing
       if (storedData == null)
       {
         this.axis.bz = false;
-        a(null, ctx);
+        LoadFormat(null, ctx);
         return;
       }
-      a(storedData.g, ctx);
+      LoadFormat(storedData.g, ctx);
       this.axis.bz = true;
       fgo cdt;
       // A label without rich text gets its text body wrapped so the block can load it the same
@@ -340,7 +340,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     {
       storedModel = storedData;
       // Throws when the stored data is null.
-      this.a(storedData.c, ctx);
+      this.LoadFormat(storedData.c, ctx);
     }
 
     /// <summary>
@@ -355,7 +355,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         r = clone ? this.storedModel : this.storedModel.a();
       else
         r = new ChartLines();
-      r.c = b(ctx, clone);
+      r.c = BuildFormat(ctx, clone);
       return r;
     }
 
@@ -388,7 +388,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       linkedToSource = true;
       this.axis = axis;
       var tt = this.axis.Axes.Chart;
-      textFrame = new TextFrame(tt.Container, tt.PlotArea.b as FontImpl, null);
+      textFrame = new TextFrame(tt.Container, tt.PlotArea.DefaultFont as FontImpl, null);
       // Tick labels default to 9 point text, display unit labels to 10.
       this.textFrame.TextRange.Font.Size = 9d;
       // Marked at construction from the axis type and group alone; format resolution also sets the
@@ -653,7 +653,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     void ResetTextFrame()
     {
       var tt = axis.Axes.Chart;
-      var newFp = new TextFrame(tt.Container, tt.PlotArea.b as FontImpl, null);
+      var newFp = new TextFrame(tt.Container, tt.PlotArea.DefaultFont as FontImpl, null);
 
       // Detaching the old font stops it from keeping a link to the frame being replaced.
       if (this.textFrame != null)
@@ -1034,7 +1034,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       axisType = tp;
       // Value axis titles are vertical by default.
       if (axisType == AxisType.Value)
-        h = TextDirection.Rotate270;
+        Direction = TextDirection.Rotate270;
     }
 
     public override string Text => "Axis Title";
@@ -1045,7 +1045,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     {
       // Hides the title of the axis of this type and group; throws if that axis is not in the
       // chart.
-      this.bl.Axes.GetAxis(axisType, axisGroup).cc = false;
+      this.Chart.Axes.GetAxis(axisType, axisGroup).cc = false;
     }
   }
 }

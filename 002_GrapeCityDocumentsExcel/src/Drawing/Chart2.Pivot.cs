@@ -47,7 +47,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             if (references.Count > 0)
             {
-                this.UpdateSeriesValues(formula.ToString(), references, this.seriesCollection.hw_);
+                this.UpdateSeriesValues(formula.ToString(), references, this.seriesCollection.PlotBy);
             }
         }
     }

@@ -14,13 +14,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         public abstract ChartFillFormat Format { get; }
 
         /// <summary>Takes the element's format from its shape properties (null: the defaults).</summary>
-        public void a(AxisStyle model, DrawingContext2 context)
+        public void LoadFormat(AxisStyle model, DrawingContext2 context)
         {
             this.Format.baf(model, context);
         }
 
         /// <summary>The element's format as shape properties (with reuse, written over the loaded ones).</summary>
-        public AxisStyle b(DrawingContext2 context, bool reuse = true)
+        public AxisStyle BuildFormat(DrawingContext2 context, bool reuse = true)
         {
             return this.Format.ToModel(context, reuse);
         }
@@ -80,7 +80,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         private bool isOverlay;
 
         /// <summary>The direction of the title's text.</summary>
-        protected TextDirection h
+        protected TextDirection Direction
         {
             get { return this.textFrame.Direction; }
             set { this.textFrame.Direction = value; }
@@ -89,12 +89,12 @@ namespace GrapeCity.Documents.Excel.Drawing
         protected TitleBase(Chart2 chart)
         {
             this.chart = chart;
-            this.textFrame = new TextFrame(chart.Container, chart.PlotArea?.b as FontImpl, null);
+            this.textFrame = new TextFrame(chart.Container, chart.PlotArea?.DefaultFont as FontImpl, null);
             this.textFrame.TextRange.Font.Size = this.FontSize;
         }
 
         /// <summary>The chart of the title.</summary>
-        public Chart2 bl => this.chart;
+        public Chart2 Chart => this.chart;
 
         /// <summary>The title's text frame.</summary>
         public TextFrame TextFrame => this.textFrame;
@@ -139,7 +139,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 return;
             }
-            this.a(model.l, context);
+            this.LoadFormat(model.l, context);
             this.isOverlay = model.k != null && model.k.c;
             if (model.i != null)
             {
@@ -159,7 +159,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         public ChartTitleModel ToTitleModel(DrawingContext2 context, bool isChartEx, bool reuse = true)
         {
             ChartTitleModel model = (this.stored != null) ? (reuse ? this.stored : this.stored.a()) : new ChartTitleModel();
-            model.l = this.b(context, reuse);
+            model.l = this.BuildFormat(context, reuse);
             model.k = new BooleanValue { c = this.isOverlay };
             fgo text = this.Block.ToModel(context, reuse);
             if (string.IsNullOrEmpty(this.Block.Text) && !isChartEx)
@@ -193,7 +193,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>Deleting the chart's title hides it.</summary>
         public override void Delete()
         {
-            this.bl.HasTitle = false;
+            this.Chart.HasTitle = false;
         }
     }
 
@@ -236,7 +236,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The chart's default font.</summary>
-        public FontImpl b => (FontImpl)this.textFrame.e.a.Font;
+        public FontImpl DefaultFont => (FontImpl)this.textFrame.e.a.Font;
 
         /// <summary>The chart's default font.</summary>
         public IFontFormat Font => this.textFrame.e.a.Font;
@@ -262,7 +262,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.RoundedCorners = info.RoundedCorners;
             this.storedShape = info.ShapeProperties;
             this.storedText = info.TextProperties;
-            this.a(info.ShapeProperties, context);
+            this.LoadFormat(info.ShapeProperties, context);
             if (info.TextProperties != null)
             {
                 this.textFrame.e.LoadFromModel(new fgo { e = info.TextProperties }, context);
@@ -275,7 +275,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return new PlotAreaModelInfo
             {
                 RoundedCorners = this.RoundedCorners ?? false,
-                ShapeProperties = (this.storedShape != null || this.IsFormatSet) ? this.b(context, reuse) : null,
+                ShapeProperties = (this.storedShape != null || this.IsFormatSet) ? this.BuildFormat(context, reuse) : null,
                 TextProperties = this.textFrame.e.ToModel(context, reuse).e ?? this.storedText,
                 IsChartEx = ChartConverter.IsChartEx(this.chart.ChartType)
             };
@@ -319,7 +319,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 return;
             }
-            this.a(model.ag, context);
+            this.LoadFormat(model.ag, context);
             SeriesCollection2 seriesCollection = this.chart.SeriesCollection;
             seriesCollection.Items.Clear();
             List<IndexedItem> primaryAxes = null;
@@ -357,7 +357,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 model = new PlotArea { h = this.stored.h, aa = new List<OOModels.Axis2>(this.stored.aa), af = this.stored.af, ah = this.stored.ah, ai = this.stored.ai };
             }
-            model.ag = this.b(context, reuse);
+            model.ag = this.BuildFormat(context, reuse);
             List<ChartGroup> groups = new List<ChartGroup>();
             Dictionary<ChartGroup, List<SeriesBase>> seriesOfGroup = new Dictionary<ChartGroup, List<SeriesBase>>();
             List<ChartGroup> storedGroups = this.stored?.i ?? new List<ChartGroup>();
@@ -673,7 +673,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 this.thickness = (int)model.e.b;
             }
-            this.a(model.f, context);
+            this.LoadFormat(model.f, context);
         }
 
         /// <summary>The wall as the chart part has it.</summary>
@@ -681,7 +681,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             WallModel model = (this.stored != null && reuse) ? this.stored : new WallModel { h = this.stored?.h };
             model.e = (UnsignedIntValue)this.thickness;
-            model.f = this.b(context, reuse);
+            model.f = this.BuildFormat(context, reuse);
             return model;
         }
     }
@@ -741,7 +741,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         public ChartLegend(Chart2 chart)
         {
             this.chart = chart;
-            this.textFrame = new TextFrame(chart.Container, chart.PlotArea?.b as FontImpl, null);
+            this.textFrame = new TextFrame(chart.Container, chart.PlotArea?.DefaultFont as FontImpl, null);
             this.entries = new LegendEntryCollection(this);
         }
 
@@ -790,7 +790,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             this.Position = ToPosition(model.j);
             this.IsOverlay = model.m != null && model.m.c;
-            this.a(model.n, context);
+            this.LoadFormat(model.n, context);
             if (model.o != null)
             {
                 this.textFrame.e.LoadFromModel(new fgo { e = model.o }, context);
@@ -822,7 +822,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 model.Align = this.Alignment == LegendAlignment.Min ? AlignValue.min : (this.Alignment == LegendAlignment.Max ? AlignValue.max : AlignValue.ctr);
             }
             model.m = new BooleanValue { c = this.IsOverlay };
-            model.n = this.b(context, reuse);
+            model.n = this.BuildFormat(context, reuse);
             model.o = this.textFrame.e.ToModel(context, reuse).e;
             model.k = this.entries.ToModel(context, reuse);
             return model;
@@ -869,7 +869,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     /// <summary>
     /// One entry of a chart's legend (a series, or a point of a chart whose points vary their
-    /// colours): whether it is deleted (gr_), its font's text properties, and the format an extended
+    /// colours): whether it is deleted, its font's text properties, and the format an extended
     /// chart gives it (a format override of the part).
     /// </summary>
     internal class LegendEntry
@@ -890,7 +890,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         public int Index { get; }
 
         /// <summary>Whether the entry is deleted (not shown).</summary>
-        public bool gr_ { get; set; }
+        public bool IsDeleted { get; set; }
 
         /// <summary>The entry's own text properties, or null.</summary>
         public TextPropertiesModel TextProperties { get; set; }
@@ -912,20 +912,20 @@ namespace GrapeCity.Documents.Excel.Drawing
         public void LoadModel(OOModels.LegendEntry model)
         {
             this.stored = model;
-            this.gr_ = model.f != null && model.f.c;
+            this.IsDeleted = model.f != null && model.f.c;
             this.TextProperties = model.g;
         }
 
         /// <summary>The entry as the part has it, or null for an entry with nothing of its own.</summary>
         public OOModels.LegendEntry ToModel()
         {
-            if (!this.gr_ && this.TextProperties == null && this.stored == null)
+            if (!this.IsDeleted && this.TextProperties == null && this.stored == null)
             {
                 return null;
             }
             OOModels.LegendEntry model = this.stored ?? new OOModels.LegendEntry();
             model.e = (UnsignedIntValue)this.Index;
-            model.f = new BooleanValue { c = this.gr_ };
+            model.f = new BooleanValue { c = this.IsDeleted };
             model.g = this.TextProperties;
             return model;
         }
@@ -970,7 +970,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         public LegendEntry this[int index] => this.entries[index];
 
         /// <summary>The entries (the view model reads them under this letter).</summary>
-        public List<LegendEntry> gq_ => this.entries;
+        public List<LegendEntry> Items => this.entries;
 
         /// <summary>The entries in their order.</summary>
         public IEnumerable<LegendEntry> GetEntries()

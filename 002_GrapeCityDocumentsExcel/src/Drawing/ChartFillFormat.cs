@@ -68,7 +68,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 this.parent = value;
                 if (this.fill != null)
                 {
-                    this.fill.aeq = value?.Fill;
+                    this.fill.Parent = value?.Fill;
                 }
                 if (this.line != null)
                 {
@@ -131,7 +131,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>Whether the fill, the line or the 3-D format changed (with inclParent, also the parent's).</summary>
         public bool bav(bool inclParent = false)
         {
-            if (this.fill != null && this.fill.bav(inclParent))
+            if (this.fill != null && this.fill.IsSet(inclParent))
             {
                 return true;
             }
@@ -174,23 +174,23 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             if (model.u != null)
             {
-                this.Fill.baf(model.u, context);
+                this.Fill.LoadFromModel(model.u, context);
             }
             else if (model.x != null)
             {
-                this.Fill.baf(model.x, context);
+                this.Fill.LoadFromModel(model.x, context);
             }
             else if (model.w != null)
             {
-                this.Fill.baf(model.w, context);
+                this.Fill.LoadFromModel(model.w, context);
             }
             else if (model.v != null)
             {
-                this.Fill.baf(model.v, context);
+                this.Fill.LoadFromModel(model.v, context);
             }
             else if (model.afw != null)
             {
-                this.Fill.baf(model.afw, context);
+                this.Fill.LoadFromModel(model.afw, context);
             }
             else if (model.t != null)
             {
@@ -215,7 +215,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         public AxisStyle ToModel(DrawingContext2 context, bool reuse = true)
         {
             AxisStyle model = (this.stored != null) ? (reuse ? this.stored : this.stored.Clone()) : new AxisStyle();
-            if (this.fill != null && this.fill.bav(true))
+            if (this.fill != null && this.fill.IsSet(true))
             {
                 model.u = null;
                 model.x = null;
@@ -223,7 +223,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 model.v = null;
                 model.afw = null;
                 model.t = null;
-                ShapeFillBase fillModel = this.fill.bai(context, reuse);
+                ShapeFillBase fillModel = this.fill.ToModel(context, reuse);
                 if (!this.fill.Visible || fillModel is AxisLineFormat)
                 {
                     model.t = new AxisLineFormat();

@@ -133,14 +133,14 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.chart = chart;
             // A missing type follows the chart's j, and the enum default falls back to
             // ColumnClustered.
-            this.chartType = (chartType == null) ? this.chart.a.ChartType : chartType.Value;
+            this.chartType = (chartType == null) ? this.chart.Chart.ChartType : chartType.Value;
             if (this.chartType == default(ChartType))
             {
                 this.chartType = ChartType.ColumnClustered;
             }
 
             this.axisGroup = axisGroup == null ? AxisGroup.Primary : axisGroup.Value;
-            this.skipBlanks = this.chart.a.y;
+            this.skipBlanks = this.chart.Chart.y;
             this.colorPalette = this.CreateDefaultColorPalette();
             // Initialize runs last because it reads chartType and SeriesIndex.
             this.initialIndex = seriesIndex;
@@ -236,7 +236,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     return ret;
                 }
 
-                ret = this.chart.e(this);
+                ret = this.chart.IndexOf(this);
 
                 // A series that chart.e(this) does not find falls back to chart.b.
                 if (ret == -1)
@@ -439,7 +439,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             set
             {
                 this.hasDataLabels = value;
-                // Showing labels creates them if needed and sets ah and ai. c is then told the
+                // Showing labels creates them if needed and sets ShowValue and ShowLeaderLines. SetDeleted is then told the
                 // inverse of the new value.
                 if (value)
                 {
@@ -592,7 +592,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         public bool IsNameLoaded { get => this.isNameLoaded; set => this.isNameLoaded = value; }
 
-        public bool AutoPlotOrder { get => this.autoPlotOrder; set { if (this.autoPlotOrder != value) { this.autoPlotOrder = value; this.ParentGroup.x(); } } }
+        public bool AutoPlotOrder { get => this.autoPlotOrder; set { if (this.autoPlotOrder != value) { this.autoPlotOrder = value; this.ParentGroup.RemoveDeletedSeries(); } } }
         public bool BubbleSizesReady { get => this.bubbleSizesReady; set => this.bubbleSizesReady = value; }
         public bool ShowMeanLine { get => this.showMeanLine; set => this.showMeanLine = value; }
         public bool ShowFirstTotalValue { get => this.showFirstTotalValue; set => this.showFirstTotalValue = value; }
@@ -814,7 +814,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.BindValuesFormula(null);
             this.BindBubbleSizesFormula(null);
 
-            this.chart.ap(this);
+            this.chart.Remove(this);
             this.chart = null;
         }
 
@@ -844,7 +844,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 this.indexOverride = value;
             }
         }
-        internal ChartType DefaultChartType => this.chart.a.ChartType;
+        internal ChartType DefaultChartType => this.chart.Chart.ChartType;
 
         public int PointCount
         {
@@ -889,9 +889,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         internal bool HasEmptyValueRanges => ((this.valueRanges != null) && (this.valueRanges.Count > 0)) && (this.IsRangeHidden(this.valueRanges));
         internal SeriesCategoryLabels MultiLevelData => this.multiLevelData;
 
-        internal int DefaultIndex => this.chart.f(this);
+        internal int DefaultIndex => this.chart.GetColorIndex(this);
 
-        public IDrawingHost SheetData => this.chart.a.Container.Worksheet;
+        public IDrawingHost SheetData => this.chart.Chart.Container.Worksheet;
 
         public BinsType BinsType
         {
@@ -1258,7 +1258,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                         {
                             list2.Add(bright.d);
                         }
-                        fill.Brightness = fill.k(list, list2);
+                        fill.Brightness = fill.GetBrightness(list, list2);
                     }
                 }
                 fillList.Add(fill);
@@ -1302,14 +1302,14 @@ namespace GrapeCity.Documents.Excel.Drawing
                         {
                             list2.Add(bright.d);
                         }
-                        fill.Brightness = fill.k(list, list2);
+                        fill.Brightness = fill.GetBrightness(list, list2);
                     }
                 } else if (i < count / 2)
                 {
-                    fill.p(step * (i + 1) + 50000);
+                    fill.ApplyShade(step * (i + 1) + 50000);
                 } else
                 {
-                    fill.o(step * (count - i - 1) + 50000);
+                    fill.ApplyTint(step * (count - i - 1) + 50000);
                 }
                 fillList.Add(fill);
             }
@@ -1429,7 +1429,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         public ChartType SeriesChartType => this.chartType;
 
-        internal ChartSettings Chart => this.chart.a;
+        internal ChartSettings Chart => this.chart.Chart;
         #endregion
 
         #region Initialization.
@@ -1460,7 +1460,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         internal void ApplyChartType(ChartType? chartType = default, AxisGroup? axisGroup = default)
         {
-            this.chartType = (chartType == null) ? this.chart.a.ChartType : chartType.Value;
+            this.chartType = (chartType == null) ? this.chart.Chart.ChartType : chartType.Value;
             this.chartTypeOverride = this.chartType;
             this.cachedModel = null; // Resets the cached model.
 
@@ -2713,7 +2713,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             var length2 = grid.GetLength(1);
             // In Columns orientation each grid row becomes one category holding one value per
             // column; otherwise each column becomes one category.
-            if (this.chart.hw_ == RowCol.Columns)
+            if (this.chart.PlotBy == RowCol.Columns)
             {
                 for (int i = 0; i < length; i++) // for rows
                 {
@@ -3593,7 +3593,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // Maps a point m and a level n to a flat index into xValues. With 4 points and 3
             // levels, point 2 at level 2 is 2 + 2 * 4 = 10 when not in Columns orientation, and 2
             // * 3 + 2 = 8 in Columns orientation.
-            if (this.chart.hw_ != RowCol.Columns)
+            if (this.chart.PlotBy != RowCol.Columns)
             {
                 return m + n * within;
             }
@@ -3810,7 +3810,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         private ColorFill CreateWhiteFill()
         {
-            return new ColorFill(this.Chart, null) { n = ColorValue.d(0xff, 0xff, 0xff, 0xff) };
+            return new ColorFill(this.Chart, null) { RgbValue = ColorValue.d(0xff, 0xff, 0xff, 0xff) };
         }
         private ColorFill CreateThemeFill(int index)
         {
@@ -4197,7 +4197,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     var obj = objs[i] as object[];
 
-                    if (this.chart.hw_ == RowCol.Columns)
+                    if (this.chart.PlotBy == RowCol.Columns)
                     {
                         for (int j = 0; j < obj.Length; j++)
                         {
@@ -4592,7 +4592,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             chartSeries.e = this.BuildDataPoints(context, reuse, false);
 
             chartSeries.h = this.BuildLayoutSettings(context, reuse);
-            chartSeries.b = this.b(context, reuse);
+            chartSeries.b = this.BuildFormat(context, reuse);
             if ((this.extensions != null) && (this.extensions.Count > 0))
             {
                 chartSeries.l = this.extensions;
@@ -4678,7 +4678,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 this.LoadLayoutSettings(model.h, context);
             }
-            this.a(model.b, context);
+            this.LoadFormat(model.b, context);
             this.LoadDataLabels(((GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase)model).g);
             this.LoadTrendlines(((GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase)model).r, context);
             if (model.l != null && model.l.Count > 0)
@@ -4742,7 +4742,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             if (model.d == null)
             {
-                this.a(model.d, this.GetWorkbook());
+                this.LoadFormat(model.d, this.GetWorkbook());
             }
         }
 
@@ -4787,7 +4787,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 }
                 if (model.d == null)
                 {
-                    this.a(model.d, this.GetWorkbook());
+                    this.LoadFormat(model.d, this.GetWorkbook());
                 }
             }
         }
@@ -4912,7 +4912,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             if (model.d == null)
             {
-                this.a(model.d, this.GetWorkbook());
+                this.LoadFormat(model.d, this.GetWorkbook());
             }
         }
 
@@ -4961,7 +4961,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 ((GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase)data).b = (GrapeCity.Documents.Excel.Drawing.OOModels.UnsignedIntValue)(this.plotOrder - 1); // zero-based.
             }
             data.c = this.BuildSeriesTitle();
-            data.d = this.b(context, reuse);
+            data.d = this.BuildFormat(context, reuse);
             data.a = this.BuildXValuesModel(reuse);
             data.b = this.BuildValuesModel();
             data.f = this.BuildDataPoints(context, reuse, false);
@@ -4994,7 +4994,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
 
             this.LoadSeriesTitle(data.c);
-            this.a(data.d, this.GetWorkbook());
+            this.LoadFormat(data.d, this.GetWorkbook());
             this.LoadXValuesModel(data.a);
             this.LoadValuesModel(data.b);
             this.LoadDataLabels(data.g);
@@ -5434,7 +5434,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             ((GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase)data).b = (GrapeCity.Documents.Excel.Drawing.OOModels.UnsignedIntValue)(this.PlotOrder - 1);
 
             data.c = this.BuildSeriesTitle();
-            data.d = this.b(context, reuse);
+            data.d = this.BuildFormat(context, reuse);
             data.a = this.BuildXValuesModel(reuse);
             data.b = this.BuildValuesModel();
             data.g = this.BuildDataLabels(context, reuse);
@@ -5464,7 +5464,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
 
             this.LoadSeriesTitle(data.c);
-            this.a(data.d, this.GetWorkbook());
+            this.LoadFormat(data.d, this.GetWorkbook());
             this.LoadXValuesModel(data.a);
             this.LoadValuesModel(data.b);
             this.LoadValues();
@@ -5839,7 +5839,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             if (model.e != null)
             {
-                this.titleModel = new ewz(this.Chart.Container, this.Chart.PlotArea.b);
+                this.titleModel = new ewz(this.Chart.Container, this.Chart.PlotArea.DefaultFont);
                 this.titleModel.LoadFromModel(model, context);
 
                 this.SetNameCore(this.titleModel.Text);
@@ -6449,7 +6449,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 // One cache level per line of the first category range: z in Columns orientation
                 // and y otherwise.
-                var frameHeight = this.chart.hw_ == RowCol.Columns ? this.xValueRanges[0].z : this.xValueRanges[0].y;
+                var frameHeight = this.chart.PlotBy == RowCol.Columns ? this.xValueRanges[0].z : this.xValueRanges[0].y;
                 for (int m = 0; m < frameHeight; m++)
                 {
                     // Cached strings store all values as formatted texts.
@@ -6474,7 +6474,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionListWithFlag ret = new GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionListWithFlag();
             // The foreground colour is written only when it has changes (bav).
-            if (this.foreColor != null && this.foreColor.bav(false))
+            if (this.foreColor != null && this.foreColor.IsSet(false))
             {
                 ret.c.Add(this.BuildForegroundExtension(context, reuse));
             }
@@ -6533,7 +6533,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                         // Only the u fill of the holder is read back into the foreground colour.
                         if (holder.b != null)
                         {
-                            this.foreColor.baf((GrapeCity.Documents.Excel.Drawing.OOModels.ShapeFillBase)holder.b.u, this.GetWorkbook());
+                            this.foreColor.LoadFromFill((GrapeCity.Documents.Excel.Drawing.OOModels.ShapeFillBase)holder.b.u, this.GetWorkbook());
                         }
                     }
                     else if (extension.g is GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache)

@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <summary>
     /// The colour of a shape's or chart element's fill, line or text (IColorFormat): how it is given
     /// (none, automatic, RGB or a theme colour), its tint or shade and its brightness. What it does
-    /// not set itself it takes from its parent colour (aeq: the group's, or the style reference's);
+    /// not set itself it takes from its parent colour (Parent: the group's, or the style reference's);
     /// an automatic or unset colour is drawn in the default colour its owner gives (tcg, e.g. a
     /// series' accent). It loads from and saves to the DrawingML colour choice (azt/azu) and the
     /// solid fill of a shape's properties (baf/BuildModel); bav tells whether anything was set.
@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         public object Host => this.host;
 
         /// <summary>The parent colour (the group's or the style's), or null.</summary>
-        public ColorFill aeq
+        public ColorFill Parent
         {
             get { return this.Parent as ColorFill; }
             set { this.Parent = value; }
@@ -71,9 +71,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             get
             {
-                if (!this.IsFlagSet(ColorFillProperty.ColorType) && this.aeq != null)
+                if (!this.IsFlagSet(ColorFillProperty.ColorType) && this.Parent != null)
                 {
-                    return this.aeq.ColorType;
+                    return this.Parent.ColorType;
                 }
                 return this.colorType;
             }
@@ -88,17 +88,17 @@ namespace GrapeCity.Documents.Excel.Drawing
         public System.Drawing.Color RGB
         {
             get { return (System.Drawing.Color)this.Resolve(); }
-            set { this.n = (ColorValue)value; }
+            set { this.RgbValue = (ColorValue)value; }
         }
 
         /// <summary>The RGB value given (not resolved); setting it makes the colour an RGB colour.</summary>
-        public ColorValue n
+        public ColorValue RgbValue
         {
             get
             {
-                if (!this.IsFlagSet(ColorFillProperty.RGB) && this.aeq != null)
+                if (!this.IsFlagSet(ColorFillProperty.RGB) && this.Parent != null)
                 {
-                    return this.aeq.n;
+                    return this.Parent.RgbValue;
                 }
                 return this.rgb;
             }
@@ -114,9 +114,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             get
             {
-                if (!this.IsFlagSet(ColorFillProperty.ThemeColor) && this.aeq != null)
+                if (!this.IsFlagSet(ColorFillProperty.ThemeColor) && this.Parent != null)
                 {
-                    return this.aeq.ObjectThemeColor;
+                    return this.Parent.ObjectThemeColor;
                 }
                 return this.themeColor;
             }
@@ -133,9 +133,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             get
             {
-                if (!this.IsFlagSet(ColorFillProperty.TintAndShade) && this.aeq != null)
+                if (!this.IsFlagSet(ColorFillProperty.TintAndShade) && this.Parent != null)
                 {
-                    return this.aeq.TintAndShade;
+                    return this.Parent.TintAndShade;
                 }
                 return this.tintAndShade;
             }
@@ -151,9 +151,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             get
             {
-                if (!this.IsFlagSet(ColorFillProperty.Brightness) && this.aeq != null)
+                if (!this.IsFlagSet(ColorFillProperty.Brightness) && this.Parent != null)
                 {
-                    return this.aeq.Brightness;
+                    return this.Parent.Brightness;
                 }
                 return this.brightness;
             }
@@ -169,9 +169,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             get
             {
-                if (!this.IsFlagSet(ColorFillProperty.Transparency) && this.aeq != null)
+                if (!this.IsFlagSet(ColorFillProperty.Transparency) && this.Parent != null)
                 {
-                    return this.aeq.Transparency;
+                    return this.Parent.Transparency;
                 }
                 return this.transparency;
             }
@@ -188,18 +188,18 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// </summary>
         public ColorEntry Model
         {
-            get { return this.azu(null, true); }
-            set { this.azt(value, null); }
+            get { return this.ToModel(null, true); }
+            set { this.LoadFromModel(value, null); }
         }
 
         /// <summary>Whether the colour was set or loaded (on itself, or on its parents too).</summary>
-        public bool bav(bool inclParent)
+        public bool IsSet(bool inclParent)
         {
             return this.HasChanges(inclParent);
         }
 
         /// <summary>Forgets what was set on this colour, so that it is inherited again (or unset).</summary>
-        public void j()
+        public void Reset()
         {
             this.colorType = SolidColorType.None;
             this.rgb = ColorValue.Empty;
@@ -213,13 +213,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Lightens the colour by a DrawingML tint (the share of the colour kept, 0 to 100000).</summary>
-        public void o(int tint)
+        public void ApplyTint(int tint)
         {
             this.TintAndShade = 1d - Clamp(tint / 100000d, 0d, 1d);
         }
 
         /// <summary>Darkens the colour by a DrawingML shade (the share of the colour kept, 0 to 100000).</summary>
-        public void p(int shade)
+        public void ApplyShade(int shade)
         {
             this.TintAndShade = -(1d - Clamp(shade / 100000d, 0d, 1d));
         }
@@ -228,7 +228,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// The brightness that a luminance modulation and offset give (the last of each list): an
         /// offset lightens by itself (lumOff 40000 = 0.4), a modulation alone darkens (lumMod 75000 = -0.25).
         /// </summary>
-        public double k(List<PercentageTransform> lumMod, List<PercentageTransform> lumOff)
+        public double GetBrightness(List<PercentageTransform> lumMod, List<PercentageTransform> lumOff)
         {
             PercentageTransform mod = lumMod != null && lumMod.Count > 0 ? lumMod[lumMod.Count - 1] : null;
             PercentageTransform off = lumOff != null && lumOff.Count > 0 ? lumOff[lumOff.Count - 1] : null;
@@ -273,7 +273,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             switch (this.ColorType)
             {
                 case SolidColorType.RGB:
-                    color = this.n;
+                    color = this.RgbValue;
                     break;
                 case SolidColorType.Theme:
                     color = ResolveThemeColor(this.host, this.ObjectThemeColor);
@@ -300,7 +300,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private ColorFill DefaultColor()
         {
-            for (ColorFill c = this; c != null; c = c.aeq)
+            for (ColorFill c = this; c != null; c = c.Parent)
             {
                 if (c.tcg != null)
                 {
@@ -374,7 +374,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Loads a DrawingML colour choice (a style reference's, a font's): its colour and its changes.</summary>
-        public void azt(ColorEntry model, ICultureProvider context)
+        public void LoadFromModel(ColorEntry model, ICultureProvider context)
         {
             if (model == null)
             {
@@ -384,7 +384,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The colour as a DrawingML colour choice: an sRGB or scheme colour with its changes, or none.</summary>
-        public ColorEntry azu(ICultureProvider context, bool clone)
+        public ColorEntry ToModel(ICultureProvider context, bool clone)
         {
             ColorEntry entry = new ColorEntry();
             switch (this.ColorType)
@@ -399,7 +399,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     ColorFill fallback = this.DefaultColor();
                     if (fallback != null && fallback.ColorType != SolidColorType.Automatic)
                     {
-                        return fallback.azu(context, clone);
+                        return fallback.ToModel(context, clone);
                     }
                     break;
             }
@@ -407,7 +407,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Loads the solid fill (or the no-fill) of a shape's properties.</summary>
-        public void baf(ShapeFillBase model, ICultureProvider context)
+        public void LoadFromFill(ShapeFillBase model, ICultureProvider context)
         {
             if (model is AxisLineFormat)
             {
@@ -428,7 +428,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 return new AxisLineFormat();
             }
-            ColorEntry entry = this.azu(context, reuse);
+            ColorEntry entry = this.ToModel(context, reuse);
             if (entry.afl == null && entry.afo == null)
             {
                 return new AxisLineFormat();
@@ -448,7 +448,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>The colour as a colour choice of a pattern fill.</summary>
         public ColorChoice BuildChoice(ICultureProvider context, bool clone)
         {
-            ColorEntry entry = this.azu(context, clone);
+            ColorEntry entry = this.ToModel(context, clone);
             return new ColorChoice { afp = entry.afk, afq = entry.afl, afr = entry.afm, afs = entry.afn, aft = entry.afo };
         }
 
@@ -463,25 +463,25 @@ namespace GrapeCity.Documents.Excel.Drawing
             else if (sRgb != null)
             {
                 byte[] hex = sRgb.ValHex;
-                this.n = hex != null && hex.Length >= 3 ? ColorValue.FromRgb(hex[0], hex[1], hex[2]) : ColorValue.Black;
+                this.RgbValue = hex != null && hex.Length >= 3 ? ColorValue.FromRgb(hex[0], hex[1], hex[2]) : ColorValue.Black;
                 changes = sRgb;
             }
             else if (scRgb != null)
             {
-                this.n = ColorValue.FromRgb(Percent(scRgb.R), Percent(scRgb.G), Percent(scRgb.B));
+                this.RgbValue = ColorValue.FromRgb(Percent(scRgb.R), Percent(scRgb.G), Percent(scRgb.B));
                 changes = scRgb;
             }
             else if (system != null)
             {
                 byte[] last = system.LastClr;
-                this.n = last != null && last.Length >= 3 ? ColorValue.FromRgb(last[0], last[1], last[2]) : ColorValue.Black;
+                this.RgbValue = last != null && last.Length >= 3 ? ColorValue.FromRgb(last[0], last[1], last[2]) : ColorValue.Black;
                 changes = system;
             }
             else if (hsl != null)
             {
                 double sat = hsl.Saturation != null ? hsl.Saturation.b / 100000d : 0d;
                 double lum = hsl.Luminance != null ? hsl.Luminance.b / 100000d : 0d;
-                this.n = HslToRgb(hsl.Hue / 21600000d, sat, lum);
+                this.RgbValue = HslToRgb(hsl.Hue / 21600000d, sat, lum);
                 changes = hsl;
             }
             else
@@ -503,15 +503,15 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             if (changes.TintSequence.Count > 0 && changes.TintSequence[0].b != null)
             {
-                this.o(changes.TintSequence[0].b.b);
+                this.ApplyTint(changes.TintSequence[0].b.b);
             }
             else if (changes.ShadeSequence.Count > 0 && changes.ShadeSequence[0].b != null)
             {
-                this.p(changes.ShadeSequence[0].b.b);
+                this.ApplyShade(changes.ShadeSequence[0].b.b);
             }
             if (changes.LumModSequence.Count > 0 || changes.LumOffSequence.Count > 0)
             {
-                this.Brightness = this.k(changes.LumModSequence, changes.LumOffSequence);
+                this.Brightness = this.GetBrightness(changes.LumModSequence, changes.LumOffSequence);
             }
             if (changes.AlphaSequence.Count > 0 && changes.AlphaSequence[0].b != null)
             {
@@ -538,7 +538,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private ExtendedColor BuildRgb()
         {
-            ColorValue color = this.n;
+            ColorValue color = this.RgbValue;
             ExtendedColor model = new ExtendedColor { ValHex = new byte[] { color.R, color.G, color.B } };
             this.WriteChanges(model);
             return model;

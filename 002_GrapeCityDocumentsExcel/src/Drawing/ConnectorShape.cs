@@ -205,8 +205,8 @@ namespace GrapeCity.Documents.Excel.Drawing
 			this.ApplyNonVisualData(model.a, b);
 			this.bz(model.f, b);
 			this.bj(model.d, b);
-			this.connectorFormat.i = AnchorFlagsConverter.e(model.d.s.d);
-			this.connectorKind = AnchorFlagsConverter.d(model.d.s.d);
+			this.connectorFormat.i = AnchorFlagsConverter.ToConnectorType(model.d.s.d);
+			this.connectorKind = AnchorFlagsConverter.GetConnectorSegments(model.d.s.d);
 		}
 
 		internal override OOModels.GroupNode SaveFormula(DrawingContext2 a, bool b = true)
@@ -235,7 +235,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			{
 				properties = new fxn();
 			}
-			PresetShapeType preset = (arg ? PresetShapeType.line : AnchorFlagsConverter.f(this.ConnectorFormat.i, this.connectorKind));
+			PresetShapeType preset = (arg ? PresetShapeType.line : AnchorFlagsConverter.ToConnectorPreset(this.ConnectorFormat.i, this.connectorKind));
 			model.d = this.bk(preset, properties, a, true, b);
 			this.ApplyFlip(model.d.q);
 			model.f = this.ca(a, b);

@@ -14,9 +14,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// (before and after they are inserted, deleted, hidden, shown, copied or resized), its shifted
     /// cell blocks and the number formats of its cells.
     /// The names of another version: aet = Anchors, aex = LinkedPictureLayers, aeu the drawing
-    /// part's alternate content beside its anchors, aev tells whether the
-    /// sheet has a drawing part to write, aew whether anything follows number formats, bba a shifted
-    /// cell block, bbb a number format change.
+    /// part's alternate content beside its anchors.
     /// </summary>
     internal partial class DrawingLayout : ISheetDrawingLayer
     {
@@ -65,13 +63,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Whether the sheet has a drawing part to write (it has anchors).</summary>
-        public bool aev
+        public bool HasDrawingPart
         {
             get { return this.anchors.Count > 0; }
         }
 
         /// <summary>Whether anything follows the number formats of the sheet's cells.</summary>
-        public bool aew
+        public bool FollowsNumberFormats
         {
             get { return this.FormatChanged != null; }
         }
@@ -100,7 +98,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// Tells the shapes that a block of cells was inserted (insert) or deleted; shift says the
         /// cells beside it moved sideways (right on insert, left on delete) rather than down or up.
         /// </summary>
-        public void bba(CellRange5 range, bool shift, bool insert)
+        public void OnCellsInsertedOrDeleted(CellRange5 range, bool shift, bool insert)
         {
             EventHandler<RangeShiftArgs> handler = this.RangeShifted;
             if (handler == null)
@@ -119,7 +117,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Tells the shapes that the cells of the ranges got a new format.</summary>
-        public void bbb(IEnumerable<CellRange5> ranges, CellFormat4 format)
+        public void OnCellsFormatted(IEnumerable<CellRange5> ranges, CellFormat4 format)
         {
             EventHandler<FormatChangeArgs> handler = this.FormatChanged;
             if (handler == null)
@@ -184,11 +182,12 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     /// <summary>
     /// A sheet's drawing layer as the drawing part writers of another version reach it: whether the
-    /// sheet has a drawing part (aev), its anchors (aet) and the alternate content beside them (aeu).
+    /// sheet has a drawing part (HasDrawingPart), its anchors (aet) and the alternate content beside
+    /// them (aeu).
     /// </summary>
     internal interface ISheetDrawingLayer
     {
-        bool aev { get; }
+        bool HasDrawingPart { get; }
 
         IList<OOModels.DrawingAnchor> aet { get; }
 

@@ -2376,7 +2376,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // empty.
             if (this.Connector)
             {
-                PresetShapeType cs = LineDashConverter.f(((TextBoxShape)this).ConnectorFormat.i, ((TextBoxShape)this).ConnectorKind);
+                PresetShapeType cs = LineDashConverter.ToConnectorPreset(((TextBoxShape)this).ConnectorFormat.i, ((TextBoxShape)this).ConnectorKind);
                 cq = PresetGeometryDefaults.Default.ForPreset(cs);
             }
             else if (this.AutoShapeType == AutoShapeType.None && this is GenericShape cu)
@@ -2421,7 +2421,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             for (int cs = 0; cs < b.Count; cs++)
             {
                 string[] ct = b[cs].d.Split(' ');
-                int cu = (LineDashConverter.a(ShapeGeometry, cs) ? 60000 : 100000);
+                int cu = (LineDashConverter.IsAngleAdjustment(ShapeGeometry, cs) ? 60000 : 100000);
                 if (ct.Length == 2)
                 {
                     double cv = (double)double.Parse(ct[1], CultureInfo.InvariantCulture) / cu;
@@ -2475,7 +2475,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 AnchorBase cq = (AnchorBase)this.ShapeModel;
                 this.ApplyTwoCellAnchor(cq);
-                this.PlacementMode = LineDashConverter.bd(cq.f);
+                this.PlacementMode = LineDashConverter.ToPlacement(cq.f);
                 this.IsSizeDirty = true;
                 this.IsPositionDirty = true;
             }
@@ -2739,7 +2739,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             a.c = new AnchorMarker() { g = this.LeftColumn, e = this.TopRow, h = FormulaDecoder.PointsToEmu(this.LeftCellOffset), f = FormulaDecoder.PointsToEmu(this.TopCellOffset) };
             a.e = this.CreateToAnchor();
-            a.f = LineDashConverter.bc(this.PlacementMode);
+            a.f = LineDashConverter.ToEditAs(this.PlacementMode);
         }
 
         protected AnchorMarker CreateToAnchor()
@@ -2772,23 +2772,23 @@ namespace GrapeCity.Documents.Excel.Drawing
             // becomes a solid fill with no color.
             if (a.u != null)
             {
-                this.FillFormat.baf(a.u, b);
+                this.FillFormat.LoadFromModel(a.u, b);
             }
             else if (a.x != null)
             {
-                this.FillFormat.baf(a.x, b);
+                this.FillFormat.LoadFromModel(a.x, b);
             }
             else if (a.w != null)
             {
-                this.FillFormat.baf(a.w, b);
+                this.FillFormat.LoadFromModel(a.w, b);
             }
             else if (a.v != null)
             {
-                this.FillFormat.baf(a.v, b);
+                this.FillFormat.LoadFromModel(a.v, b);
             }
             else if (a.afw != null)
             {
-                this.FillFormat.baf(a.afw, b);
+                this.FillFormat.LoadFromModel(a.afw, b);
             }
             else if (a.t != null)
             {
@@ -2805,7 +2805,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // geometry the type is None.
             if (a.s != null)
             {
-                AutoShapeType = LineDashConverter.b(a.s.d);
+                AutoShapeType = LineDashConverter.ToAutoShapeType(a.s.d);
                 if (a.s.c?.c != null
                     && a.s.c.c.Count > 0)
                 {
@@ -2842,9 +2842,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             b.afw = null;
             b.t = null;
 
-            if (this.FillFormat.bav(true))
+            if (this.FillFormat.IsSet(true))
             {
-                ShapeFillBase cu = this.FillFormat.bai(c, e);
+                ShapeFillBase cu = this.FillFormat.ToModel(c, e);
                 if (this.FillFormat.Visible)
                 {
                     if (cu is ColorReference)
@@ -3196,7 +3196,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 for (int cs = 0; cs < Adjustments.Count; cs++)
                 {
                     ShapeGuide ct = new ShapeGuide();
-                    int cu = (LineDashConverter.a(ShapeGeometry, cs) ? 60000 : 100000);
+                    int cu = (LineDashConverter.IsAngleAdjustment(ShapeGeometry, cs) ? 60000 : 100000);
                     ct.c = Adjustments.d[cr];
                     ct.d = string.Format(CultureInfo.InvariantCulture, "val {0}", Convert.ToInt64(Adjustments[cs] * cu));
                     cq.c.c.Add(ct);

@@ -89,10 +89,10 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <summary>
     /// The fill of a shape or chart element (IFillFormat; the renderers name it ShapeFill): solid,
     /// patterned, gradient, picture or texture, or the group's. What it does not set itself it takes
-    /// from its parent fill (aeq, also af: the style reference's fill, whose own parent is the
-    /// group's). It loads the fill of a shape's properties with baf (solid, pattern, gradient,
-    /// picture or group fill) and saves it with bai; azt/azu read and write the style matrix's
-    /// colour; bav tells whether anything was set.
+    /// from its parent fill (Parent, also af: the style reference's fill, whose own parent is the
+    /// group's). It loads the fill of a shape's properties with LoadFromModel (solid, pattern,
+    /// gradient, picture or group fill) and saves it with ToModel; LoadStyleColor/ToStyleColor read
+    /// and write the style matrix's colour; IsSet tells whether anything was set.
     /// </summary>
     internal class ExtendedFillFormat : FlagNode<FillProperty>, IFillFormat
     {
@@ -158,29 +158,29 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The parent fill (the style reference's or the group's), or null.</summary>
-        public ExtendedFillFormat aeq
+        public ExtendedFillFormat Parent
         {
             get { return this.Parent as ExtendedFillFormat; }
             set { this.Parent = value; }
         }
 
         /// <summary>The parent fill, as the renderers walk a group fill up to the group's.</summary>
-        public ExtendedFillFormat af => this.aeq;
+        public ExtendedFillFormat af => this.Parent;
 
         protected override void OnParentChanged(IChildNode<FillProperty> value)
         {
             ExtendedFillFormat parent = value as ExtendedFillFormat;
-            this.color.aeq = parent != null ? parent.color : null;
-            this.patternColor.aeq = parent != null ? parent.patternColor : null;
+            this.color.Parent = parent != null ? parent.color : null;
+            this.patternColor.Parent = parent != null ? parent.patternColor : null;
         }
 
         public FillType Type
         {
             get
             {
-                if (!this.IsFlagSet(FillProperty.Type) && this.aeq != null)
+                if (!this.IsFlagSet(FillProperty.Type) && this.Parent != null)
                 {
-                    return this.aeq.Type;
+                    return this.Parent.Type;
                 }
                 return this.type;
             }
@@ -196,9 +196,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             get
             {
-                if (!this.IsFlagSet(FillProperty.Visible) && this.aeq != null)
+                if (!this.IsFlagSet(FillProperty.Visible) && this.Parent != null)
                 {
-                    return this.aeq.Visible;
+                    return this.Parent.Visible;
                 }
                 return this.visible;
             }
@@ -217,9 +217,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             get
             {
-                if (!this.IsFlagSet(FillProperty.Pattern) && this.aeq != null)
+                if (!this.IsFlagSet(FillProperty.Pattern) && this.Parent != null)
                 {
-                    return this.aeq.Pattern;
+                    return this.Parent.Pattern;
                 }
                 return this.pattern;
             }
@@ -236,9 +236,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             get
             {
                 ExtendedFillFormat f = this;
-                while (!f.IsFlagSet(FillProperty.Gradient) && f.aeq != null)
+                while (!f.IsFlagSet(FillProperty.Gradient) && f.Parent != null)
                 {
-                    f = f.aeq;
+                    f = f.Parent;
                 }
                 return f;
             }
@@ -270,11 +270,11 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         public GradientColorMode ColorMode => this.GradientSource.colorMode;
 
-        /// <summary>Whether the gradient is linear (else it follows a path: al).</summary>
-        public bool ai => this.GradientSource.linear;
+        /// <summary>Whether the gradient is linear (else it follows a path: GradientPath).</summary>
+        public bool IsLinearGradient => this.GradientSource.linear;
 
         /// <summary>The path a non-linear gradient follows (circle, rect or shape).</summary>
-        public GradientPathType al => this.GradientSource.pathType;
+        public GradientPathType GradientPath => this.GradientSource.pathType;
 
         /// <summary>How transparent the fill is (its colour's transparency), 0 to 1.</summary>
         public double Transparency
@@ -291,7 +291,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 if (this.picture == null)
                 {
                     PictureFormatKind kind = this.type == FillType.Textured ? PictureFormatKind.TextureFill : PictureFormatKind.PictureFill;
-                    this.picture = new PictureFormat(kind, this.aeq != null ? this.aeq.ag : null);
+                    this.picture = new PictureFormat(kind, this.Parent != null ? this.Parent.ag : null);
                     if (this.owner != null)
                     {
                         this.picture.Shape = this.owner;
@@ -320,9 +320,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             get
             {
                 ExtendedFillFormat f = this;
-                while (!f.IsFlagSet(FillProperty.Texture) && f.aeq != null)
+                while (!f.IsFlagSet(FillProperty.Texture) && f.Parent != null)
                 {
-                    f = f.aeq;
+                    f = f.Parent;
                 }
                 return f;
             }
@@ -338,32 +338,32 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Whether anything was set or loaded on the fill or its colours (on its parents too when asked).</summary>
-        public bool bav(bool inclParent)
+        public bool IsSet(bool inclParent)
         {
-            return this.HasChanges(inclParent) || this.color.bav(false) || this.patternColor.bav(false)
+            return this.HasChanges(inclParent) || this.color.IsSet(false) || this.patternColor.IsSet(false)
                 || (this.picture != null && this.picture.HasChanges(false));
         }
 
         /// <summary>Loads a solid fill.</summary>
-        public void baf(ColorReference model, ICultureProvider context)
+        public void LoadFromModel(ColorReference model, ICultureProvider context)
         {
             this.Load(model, context);
         }
 
         /// <summary>Loads a group fill: the shape takes its group's fill.</summary>
-        public void baf(GroupFill model, ICultureProvider context)
+        public void LoadFromModel(GroupFill model, ICultureProvider context)
         {
             this.Load(model, context);
         }
 
         /// <summary>Loads a pattern fill: its pattern and its fore and back colours.</summary>
-        public void baf(GradientFillModel model, ICultureProvider context)
+        public void LoadFromModel(GradientFillModel model, ICultureProvider context)
         {
             this.Load(model, context);
         }
 
         /// <summary>Loads a gradient fill: its stops (positions and colours), and its angle or its path.</summary>
-        public void baf(GradientFillProperties model, ICultureProvider context)
+        public void LoadFromModel(GradientFillProperties model, ICultureProvider context)
         {
             if (model == null)
             {
@@ -445,7 +445,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Loads a picture fill; a tiled one is a texture.</summary>
-        public void baf(BlipFill model, ICultureProvider context)
+        public void LoadFromModel(BlipFill model, ICultureProvider context)
         {
             this.Load(model, context);
         }
@@ -467,7 +467,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             else if (gradient != null && phColor)
             {
                 ColorEntry own = this.color.Model;
-                this.baf(gradient, context);
+                this.LoadFromModel(gradient, context);
                 this.stops = new GradientStopCollection();
                 foreach (GradientStopModel model in gradient.a != null ? gradient.a.c : new List<GradientStopModel>(0))
                 {
@@ -489,7 +489,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else if (gradient != null)
             {
-                this.baf(gradient, context);
+                this.LoadFromModel(gradient, context);
             }
             else if (style != null)
             {
@@ -506,7 +506,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else if (model is ColorReference)
             {
-                this.color.baf(model, context);
+                this.color.LoadFromFill(model, context);
                 this.Type = FillType.Solid;
             }
             else if (model is GroupFill)
@@ -549,7 +549,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// The fill to write into a shape's properties: a no-fill, a solid, pattern, gradient or
         /// picture fill, or the group's fill.
         /// </summary>
-        public ShapeFillBase bai(ICultureProvider context, bool clone)
+        public ShapeFillBase ToModel(ICultureProvider context, bool clone)
         {
             switch (this.Type)
             {
@@ -587,9 +587,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Loads the style matrix's fill colour (a:fillRef's colour): a solid fill in it.</summary>
-        public void azt(ColorEntry model, ICultureProvider context)
+        public void LoadStyleColor(ColorEntry model, ICultureProvider context)
         {
-            this.color.azt(model, context);
+            this.color.LoadFromModel(model, context);
             if (!this.IsFlagSet(FillProperty.Type))
             {
                 this.Type = FillType.Solid;
@@ -597,9 +597,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The fill's colour as the style matrix's colour.</summary>
-        public ColorEntry azu(ICultureProvider context, bool clone)
+        public ColorEntry ToStyleColor(ICultureProvider context, bool clone)
         {
-            return this.color.azu(context, clone);
+            return this.color.ToModel(context, clone);
         }
 
         private static GradientStyle StyleOfAngle(double degree)

@@ -77,7 +77,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         protected override void OnParentChanged(IChildNode<FontProperty> value)
         {
-            this.color.aeq = value is FontImpl parent ? parent.color : this.defaultFont?.color;
+            this.color.Parent = value is FontImpl parent ? parent.color : this.defaultFont?.color;
         }
 
         /// <summary>The shape's style font: what neither this font nor its parents set comes from it.</summary>
@@ -89,7 +89,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 this.defaultFont = value;
                 if (this.aeq == null)
                 {
-                    this.color.aeq = value != null ? value.color : null;
+                    this.color.Parent = value != null ? value.color : null;
                 }
             }
         }
@@ -241,19 +241,19 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>Whether anything was set or loaded on the font or its colour (on its parents too when asked).</summary>
         public bool bav(bool inclParent)
         {
-            return this.HasChanges(inclParent) || this.color.bav(false);
+            return this.HasChanges(inclParent) || this.color.IsSet(false);
         }
 
         /// <summary>Loads the style matrix's font colour (a:fontRef's colour).</summary>
         public void azt(ColorEntry model, ICultureProvider context)
         {
-            this.color.azt(model, context);
+            this.color.LoadFromModel(model, context);
         }
 
         /// <summary>The font's colour as the style matrix's colour.</summary>
         public ColorEntry azu(ICultureProvider context, bool clone)
         {
-            return this.color.azu(context, clone);
+            return this.color.ToModel(context, clone);
         }
 
         /// <summary>Takes the parts of a font that the font model says it applies.</summary>
@@ -308,7 +308,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 }
                 else if (c.Kind == ColorKind.RGB)
                 {
-                    this.color.n = ColorValue.FromArgb(c.Value);
+                    this.color.RgbValue = ColorValue.FromArgb(c.Value);
                 }
                 else if (c.Kind == ColorKind.Auto)
                 {

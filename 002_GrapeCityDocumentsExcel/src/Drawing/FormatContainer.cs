@@ -27,13 +27,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Takes the element's format from the chart part's shape properties.</summary>
-        public void a(OOModels.AxisStyle model, DrawingContext2 context)
+        public void LoadFormat(OOModels.AxisStyle model, DrawingContext2 context)
         {
             ((ewm)this.c).baf(model, context);
         }
 
         /// <summary>The element's format as the chart part's shape properties.</summary>
-        public OOModels.AxisStyle b(DrawingContext2 context, bool reuse = true)
+        public OOModels.AxisStyle BuildFormat(DrawingContext2 context, bool reuse = true)
         {
             return ((ewm)this.c).ToModel(context, reuse);
         }

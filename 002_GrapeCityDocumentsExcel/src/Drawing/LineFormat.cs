@@ -75,8 +75,8 @@ namespace GrapeCity.Documents.Excel.Drawing
         protected override void OnParentChanged(IChildNode<LinePropertyKind> value)
         {
             LineFormat parent = value as LineFormat;
-            this.color.aeq = parent != null ? parent.color : null;
-            this.patternColor.aeq = parent != null ? parent.patternColor : null;
+            this.color.Parent = parent != null ? parent.color : null;
+            this.patternColor.Parent = parent != null ? parent.patternColor : null;
         }
 
         /// <summary>The line's colour (the colour the style matrix loads into).</summary>
@@ -185,7 +185,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>Whether anything was set or loaded on the line or its colours (on its parents too when asked).</summary>
         public bool bav(bool inclParent)
         {
-            return this.HasChanges(inclParent) || this.color.bav(false) || this.patternColor.bav(false);
+            return this.HasChanges(inclParent) || this.color.IsSet(false) || this.patternColor.IsSet(false);
         }
 
         /// <summary>Loads the a:ln of a shape's properties: its fill, width, compound style, dash, cap and join.</summary>
@@ -203,7 +203,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else if (model.r != null)
             {
-                this.color.baf(model.r, context);
+                this.color.LoadFromFill(model.r, context);
                 this.Type = FillType.Solid;
             }
             else if (model.s != null)

@@ -362,7 +362,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         else
         {
-          (this.owner.Fill.Color as ColorFill).j();
+          (this.owner.Fill.Color as ColorFill).Reset();
           this.bbg(PictureProperty.TransparentBackground, true);
         }
       }
@@ -1062,8 +1062,8 @@ namespace GrapeCity.Documents.Excel.Drawing
         return;
 
       // These go through the setters, so a converted value outside 0 to 1 throws.
-      this.Brightness = LineDashConverter.ak(effectLst.c.b);
-      this.Contrast = LineDashConverter.ak(effectLst.d.b);
+      this.Brightness = LineDashConverter.FromLuminanceValue(effectLst.c.b);
+      this.Contrast = LineDashConverter.FromLuminanceValue(effectLst.d.b);
     }
 
     private LuminanceEffect CreateLuminance()
@@ -1073,11 +1073,11 @@ namespace GrapeCity.Documents.Excel.Drawing
       {
         c =
                 {
-                    b = LineDashConverter.aj(Brightness),
+                    b = LineDashConverter.ToLuminanceValue(Brightness),
                 },
         d =
                 {
-                    b = LineDashConverter.aj(Contrast),
+                    b = LineDashConverter.ToLuminanceValue(Contrast),
                 },
       };
     }

@@ -59,7 +59,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 this.items[i].SetValuesFormula("=" + lines[i].ToA1String(0, 0, lines[i].SheetName));
             }
-            this.hw_ = rowCol;
+            this.PlotBy = rowCol;
         }
 
         /// <summary>Every series takes the categories' formula.</summary>

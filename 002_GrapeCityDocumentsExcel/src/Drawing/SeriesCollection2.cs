@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The chart the series belong to.</summary>
-        public Chart2 a => this.chart;
+        public Chart2 Chart => this.chart;
 
         public List<ChartSeries> Items => this.items;
 
@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         public ChartSeries this[int index] => this.items[index];
 
         /// <summary>Whether the series take their values from the rows or the columns of the source.</summary>
-        public RowCol hw_ { get; set; } = RowCol.Columns;
+        public RowCol PlotBy { get; set; } = RowCol.Columns;
 
         /// <summary>All series, in their order.</summary>
         public IEnumerable<ChartSeries> ho_ => this.items;
@@ -79,13 +79,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>A series' position among the chart's series; -1 for one the chart does not hold.</summary>
-        public int e(ChartSeries series) => this.items.IndexOf(series);
+        public int IndexOf(ChartSeries series) => this.items.IndexOf(series);
 
         /// <summary>
         /// The position a series takes its automatic colour and marker by: its position among the
         /// chart's series, or the number of series for one the chart does not hold yet.
         /// </summary>
-        public int f(ChartSeries series)
+        public int GetColorIndex(ChartSeries series)
         {
             int index = this.items.IndexOf(series);
             return index == -1 ? this.items.Count : index;
@@ -99,7 +99,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// The series take their places by their plot order again (after a series' order became
         /// automatic or fixed); the chart is told the collection changed.
         /// </summary>
-        public void x()
+        public void RemoveDeletedSeries()
         {
             List<ChartSeries> ordered = new List<ChartSeries>(this.items);
             ordered.Sort((first, second) => first.PlotOrder.CompareTo(second.PlotOrder));
@@ -108,7 +108,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.chart.NotifyChange(ChartChangeTarget.SeriesCollection, this, "Collection", this.items.Count, this.items.Count);
         }
 
-        public void ap(ChartSeries series)
+        public void Remove(ChartSeries series)
         {
             int order = series.PlotOrder;
             if (!this.items.Remove(series))

@@ -38,7 +38,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         public SeriesDataLabels(ChartSeries series)
         {
             this.series = series;
-            this.textFrame = new TextFrame(series.Chart.Container, series.Chart.PlotArea?.b as FontImpl, null);
+            this.textFrame = new TextFrame(series.Chart.Container, series.Chart.PlotArea?.DefaultFont as FontImpl, null);
             this.Range = new DataLabelsRange(series);
             this.ResetToChartTypeDefaults();
         }
@@ -150,7 +150,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 this.NumberFormat = model.o.e ? null : model.o.d;
             }
-            this.a(model.p, context);
+            this.LoadFormat(model.p, context);
             if (model.q != null)
             {
                 this.textFrame.e.LoadFromModel(new fgo { e = model.q }, context);
@@ -201,7 +201,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 model.o = new ChartNumberFormat { d = this.NumberFormat, e = false };
             }
-            model.p = this.b(context, reuse);
+            model.p = this.BuildFormat(context, reuse);
             model.q = this.textFrame.e.ToModel(context, reuse).e;
             return model;
         }
@@ -347,7 +347,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 this.Bubble3D = model.l.c;
             }
-            this.a(model.n, context);
+            this.LoadFormat(model.n, context);
         }
 
         /// <summary>The point as the part has it.</summary>
@@ -358,7 +358,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             model.m = this.Explosion != 0 ? (UnsignedIntValue)this.Explosion : null;
             model.j = this.InvertIfNegative.HasValue ? new BooleanValue { c = this.InvertIfNegative.Value } : null;
             model.l = this.Bubble3D.HasValue ? new BooleanValue { c = this.Bubble3D.Value } : null;
-            model.n = this.b(context, reuse);
+            model.n = this.BuildFormat(context, reuse);
             return model;
         }
     }

@@ -137,7 +137,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// the inverse line); any other preset is NotPrimitive, so its stored geometry is written
         /// back as it was read.
         /// </summary>
-        internal static AutoShapeType b(OOModels.PresetShapeType preset)
+        internal static AutoShapeType ToAutoShapeType(OOModels.PresetShapeType preset)
         {
             switch (preset)
             {
@@ -194,7 +194,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// Whether an adjustment of a shape is an angle (in 60000ths of a degree) rather than a
         /// fraction (in 100000ths): both adjustments of an arc are its start and end angles.
         /// </summary>
-        internal static bool a(AutoShapeType type, int index)
+        internal static bool IsAngleAdjustment(AutoShapeType type, int index)
         {
             return type == AutoShapeType.Arc && (index == 0 || index == 1);
         }
@@ -203,7 +203,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// The preset a connector is written with: straightConnector1 for a straight one, and for an
         /// elbow (bent) or curved one the preset of its number of segments (kind: 2 to 5).
         /// </summary>
-        internal static OOModels.PresetShapeType f(ConnectorType type, int kind)
+        internal static OOModels.PresetShapeType ToConnectorPreset(ConnectorType type, int kind)
         {
             int segments = Math.Max(2, Math.Min(5, kind));
             switch (type)
@@ -218,7 +218,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The kind of connector a preset draws: elbow for bentConnector2..5, curve for curvedConnector2..5, straight otherwise.</summary>
-        internal static ConnectorType e(OOModels.PresetShapeType preset)
+        internal static ConnectorType ToConnectorType(OOModels.PresetShapeType preset)
         {
             if (preset >= OOModels.PresetShapeType.bentConnector2 && preset <= OOModels.PresetShapeType.bentConnector5)
             {
@@ -232,7 +232,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The number of segments of a bent or curved connector's preset (2 to 5); 2 for any other preset.</summary>
-        internal static int d(OOModels.PresetShapeType preset)
+        internal static int GetConnectorSegments(OOModels.PresetShapeType preset)
         {
             if (preset >= OOModels.PresetShapeType.bentConnector2 && preset <= OOModels.PresetShapeType.bentConnector5)
             {
@@ -246,7 +246,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The anchor's editAs for how a shape follows its cells.</summary>
-        internal static OOModels.EditAsMode bc(Placement placement)
+        internal static OOModels.EditAsMode ToEditAs(Placement placement)
         {
             switch (placement)
             {
@@ -260,7 +260,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>How a shape follows its cells, for the anchor's editAs.</summary>
-        internal static Placement bd(OOModels.EditAsMode editAs)
+        internal static Placement ToPlacement(OOModels.EditAsMode editAs)
         {
             switch (editAs)
             {
@@ -396,13 +396,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// A picture's brightness or contrast (0 to 1; 0.5 unchanged) of the luminance effect's bright
         /// or contrast (a:lum, in 1000ths of a percent, -100000 to 100000; 0 unchanged).
         /// </summary>
-        internal static double ak(int value)
+        internal static double FromLuminanceValue(int value)
         {
             return (value / 100000.0 + 1.0) / 2.0;
         }
 
         /// <summary>The luminance effect's bright or contrast (1000ths of a percent) of a picture's brightness or contrast (0 to 1).</summary>
-        internal static int aj(double value)
+        internal static int ToLuminanceValue(double value)
         {
             return (int)Math.Round((value * 2.0 - 1.0) * 100000.0);
         }

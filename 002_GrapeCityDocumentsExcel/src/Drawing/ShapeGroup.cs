@@ -291,7 +291,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             fnvSpPr.o = null;
             if (this.FillFormat != null)
             {
-                ShapeFillBase fgroupFill = this.FillFormat.bai(wb, dataOnly);
+                ShapeFillBase fgroupFill = this.FillFormat.ToModel(wb, dataOnly);
                 if (fgroupFill is ColorReference)
                 {
                     fnvSpPr.p = fgroupFill as ColorReference;
@@ -329,28 +329,28 @@ namespace GrapeCity.Documents.Excel.Drawing
         private void LoadGroupShapeProperties(GroupShapeProperties2 fgroup, RenderContext wb)
         {
             ApplyTransform(fgroup.n); // transform
-            this.FillFormat.aeq = this.styleReference.FillFormat;
+            this.FillFormat.Parent = this.styleReference.FillFormat;
             // Only the first present fill is applied, in the order p, t, s, q, r. When only o is
             // present, the fill colour type is set to None.
             if (fgroup.p != null)
             {
-                FillFormat.baf(fgroup.p, wb);
+                FillFormat.LoadFromModel(fgroup.p, wb);
             }
             else if (fgroup.t != null)
             {
-                FillFormat.baf(fgroup.t, wb);
+                FillFormat.LoadFromModel(fgroup.t, wb);
             }
             else if (fgroup.s != null)
             {
-                FillFormat.baf(fgroup.s, wb);
+                FillFormat.LoadFromModel(fgroup.s, wb);
             }
             else if (fgroup.q != null)
             {
-                FillFormat.baf(fgroup.q, wb);
+                FillFormat.LoadFromModel(fgroup.q, wb);
             }
             else if (fgroup.r != null)
             {
-                FillFormat.baf(fgroup.r, wb);
+                FillFormat.LoadFromModel(fgroup.r, wb);
             }
             else if (fgroup.o != null)
             {
@@ -1045,7 +1045,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             var formatAutoShapeProp = item1.StyleReference;
             if(formatAutoShapeProp.FillFormat != null)
             {
-                (formatAutoShapeProp.FillFormat).aeq = second.Fill as ExtendedFillFormat;
+                (formatAutoShapeProp.FillFormat).Parent = second.Fill as ExtendedFillFormat;
             }
 
             if (formatAutoShapeProp.LineFormat != null)
@@ -1087,7 +1087,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             foreach (DrawingShape item in shape.GroupItems)
             {
-                ((ExtendedFillFormat)item.Fill).aeq = null;
+                ((ExtendedFillFormat)item.Fill).Parent = null;
             }
 
             return true;

@@ -141,7 +141,7 @@ internal class ShapeStyleState : FlagNode<ShapeStyleParts>, FormatConverter<fxq>
 			lineType = (int)e.c;
 			if (lineType != 0)
 			{
-				LineFormat.u.azt(e.d, ctx);
+				LineFormat.u.LoadFromModel(e.d, ctx);
 			}
 		}
 	}
@@ -158,7 +158,7 @@ internal class ShapeStyleState : FlagNode<ShapeStyleParts>, FormatConverter<fxq>
 		}
 		else
 		{
-			line.d = LineFormat.u.azu(ctx, true) as OutlineColorChoice;
+			line.d = LineFormat.u.ToModel(ctx, true) as OutlineColorChoice;
 		}
 		line.c = (uint)lineType;
 		return line;
@@ -172,7 +172,7 @@ internal class ShapeStyleState : FlagNode<ShapeStyleParts>, FormatConverter<fxq>
 			// Fill types 0 and 1000 have no color data to read.
 			if (fillType != 0 && fillType != 1000)
 			{
-				FillFormat.azt(f.d, ctx);
+				FillFormat.LoadStyleColor(f.d, ctx);
 			}
 		}
 	}
@@ -191,7 +191,7 @@ internal class ShapeStyleState : FlagNode<ShapeStyleParts>, FormatConverter<fxq>
 			}
 			else
 			{
-				fill.d = FillFormat.azu(ctx, true) as OutlineColorChoice;
+				fill.d = FillFormat.ToStyleColor(ctx, true) as OutlineColorChoice;
 			}
 		}
 		fill.c = (uint)fillType;
@@ -204,7 +204,7 @@ internal class ShapeStyleState : FlagNode<ShapeStyleParts>, FormatConverter<fxq>
 	/// </summary>
 	public override bool HasChanges(bool inclUnderlying = false)
 	{
-		if (fillFormat != null && fillFormat.bav(false))
+		if (fillFormat != null && fillFormat.IsSet(false))
 		{
 			return true;
 		}

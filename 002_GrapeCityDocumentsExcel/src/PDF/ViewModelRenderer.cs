@@ -1320,11 +1320,11 @@ namespace GrapeCity.Documents.Excel.PDF
                     flex.Model.plotAreas[0].legends[0] is
                         GrapeCity.DataVisualization.Chart.IItemizedLegendModel ilmodel)
                 {
-                    var n = Math.Min(chartModel.Legend.c.gq_.Count, ilmodel.items.Count);
+                    var n = Math.Min(chartModel.Legend.c.Items.Count, ilmodel.items.Count);
                     {
                         for (var i = 0; i < n; ++i)
                         {
-                            if (chartModel.Legend.c.gq_[i].gr_)
+                            if (chartModel.Legend.c.Items[i].IsDeleted)
                                 ilmodel.items[i].visible = false;
                         }
                     }
@@ -2028,7 +2028,7 @@ namespace GrapeCity.Documents.Excel.PDF
                     // Circle path gradients become radial. GradientVariant 1..4 puts the origin at
                     // a corner, and anything else at the centre. FromCenter always uses the
                     // centre.
-                    if (((ShapeFill)f).al == GrapeCity.Documents.Excel.Drawing.OOModels.GradientPathType.circle)
+                    if (((ShapeFill)f).GradientPath == GrapeCity.Documents.Excel.Drawing.OOModels.GradientPathType.circle)
                     {
                         var radialGradient = new RadialGradientBrush(c1, c2)
                         {

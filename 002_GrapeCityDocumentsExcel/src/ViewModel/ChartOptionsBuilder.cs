@@ -1772,11 +1772,11 @@ namespace GrapeCity.Documents.Excel.ViewModel
       IColorOption color = null;
       // A linear gradient takes priority. A radial gradient is used only for the circle path. Any
       // other gradient falls back to the solid base colour.
-      if (((ShapeFill) fill).ai)
+      if (((ShapeFill) fill).IsLinearGradient)
       {
         color = CreateLinearGradient(fill.GradientAngle, fill.GradientStops);
       }
-      else if (((ShapeFill) fill).al == GrapeCity.Documents.Excel.Drawing.OOModels.GradientPathType.circle)
+      else if (((ShapeFill) fill).GradientPath == GrapeCity.Documents.Excel.Drawing.OOModels.GradientPathType.circle)
       {
         color = CreateRadialGradient(fill.GradientStyle, fill.GradientStops);
       }
