@@ -3035,7 +3035,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         AddControlReference(references, control.i.Properties.LinkedCell);
                     }
-                    Drawing.AnchorData anchor = control.f?.c();
+                    Drawing.AnchorData anchor = control.f?.GetClientData();
                     if (anchor != null)
                     {
                         AddControlReference(references, anchor.bh);
@@ -3071,7 +3071,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         control.i.Properties.LinkedCell = RemapReference(control.i.Properties.LinkedCell, map);
                     }
-                    Drawing.AnchorData anchor = control.f?.c();
+                    Drawing.AnchorData anchor = control.f?.GetClientData();
                     if (anchor != null)
                     {
                         anchor.bh = RemapReference(anchor.bh, map);

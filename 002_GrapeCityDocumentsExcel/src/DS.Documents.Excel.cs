@@ -3544,7 +3544,7 @@ namespace GrapeCity.Documents.Excel
         {
             foreach (IWorksheet sheet in Worksheets)
             {
-                GrapeCity.Documents.Excel.Drawing.IShape shape = ((GrapeCity.Documents.Excel.Drawing.ShapeCollection2)sheet.Shapes).a(name);
+                GrapeCity.Documents.Excel.Drawing.IShape shape = ((GrapeCity.Documents.Excel.Drawing.ShapeCollection2)sheet.Shapes).GetShape(name);
                 if (shape != null)
                 {
                     return shape;

@@ -327,10 +327,10 @@ namespace GrapeCity.Documents.Excel
       PageSettings pageSettings = printManager.aa(sheet.bp as WorksheetImpl, PageType.OddPage);
       pageSettings.PrintGridlines = showGridlines;
       layout.a(printContext, printRange.zv, printRange.zw, printRange.zv + printRange.h - 1, printRange.zw + printRange.i - 1, pageSettings, false, true, null, false);
-      cells = layout.dw_;
-      overflowStart = layout.dx_.b.av().aa();
+      cells = layout.CellViews;
+      overflowStart = layout.OverflowCells.b.av().aa();
       overflowStart.w(0 - firstRow, 0 - firstColumn);
-      overflowEnd = layout.dy_.b.av().aa();
+      overflowEnd = layout.OverflowEnds.b.av().aa();
       overflowEnd.w(0 - firstRow, 0 - firstColumn);
       commentIndexes = new RangeMap<int>();
       if (options.Minify)
@@ -762,8 +762,8 @@ namespace GrapeCity.Documents.Excel
       }
       else if (cells[columnOffset, rowOffset] != null)
       {
-        text = cells[columnOffset, rowOffset].di;
-        format = cells[columnOffset, rowOffset].i;
+        text = cells[columnOffset, rowOffset].Text;
+        format = cells[columnOffset, rowOffset].Format;
         view = cells[columnOffset, rowOffset];
         if (((ValueCell)cells[columnOffset, rowOffset]).b is double && !string.IsNullOrEmpty(text) && text.Contains("#"))
         {
@@ -797,7 +797,7 @@ namespace GrapeCity.Documents.Excel
         {
           if (cells[columnOffset, rowOffset] != null && !string.IsNullOrEmpty(text) && !(((ValueCell)view).b is List<RichTextRun>))
           {
-            alignment = view.e(view, format.FormatCode, ((ValueCell)view).b);
+            alignment = view.GetHorizontalAlignment(view, format.FormatCode, ((ValueCell)view).b);
           }
           if (alignment != format.Alignment.nau && alignment != HorizontalAlignment.Left)
           {
@@ -1012,7 +1012,7 @@ namespace GrapeCity.Documents.Excel
       ApplyRotation(column, format, view, colSpan, content);
       if (options.ShowGridlines && !cell.Styles.ContainsKey("overflow"))
       {
-        SizeD textSize = ((TextMeasurerBase)sheet.Book.Tag).MeasureTextWithOptions(view.di, format.Font, ((ValueCell)view).b, false, 0d);
+        SizeD textSize = ((TextMeasurerBase)sheet.Book.Tag).MeasureTextWithOptions(view.Text, format.Font, ((ValueCell)view).b, false, 0d);
         if (this.GetColumnsWidth(column, colSpan) < FontMetrics.PixelsToPoints(textSize.Width))
         {
           cell.Attributes["title"] = text;
@@ -1022,7 +1022,7 @@ namespace GrapeCity.Documents.Excel
       {
         if (((ValueCell)view).b is List<RichTextRun>)
         {
-          if (!string.IsNullOrEmpty(view.di))
+          if (!string.IsNullOrEmpty(view.Text))
           {
             AddRichText(cell, row, column, css, format, view, className, content);
           }
@@ -1318,7 +1318,7 @@ namespace GrapeCity.Documents.Excel
       {
         return;
       }
-      SizeD size = ((TextMeasurerBase)sheet.Book.Tag).MeasureTextWithOptions(view.di, format.Font, ((ValueCell)view).b, false, 0d);
+      SizeD size = ((TextMeasurerBase)sheet.Book.Tag).MeasureTextWithOptions(view.Text, format.Font, ((ValueCell)view).b, false, 0d);
       int angle = (format.Alignment.g <= 90.0) ? -(int)format.Alignment.g : (int)format.Alignment.g - 90;
       content.Styles["transform"] = "rotate(" + angle.ToString(CultureInfo.InvariantCulture) + "deg)";
       int offset = (int)(this.GetColumnsWidth(column, colSpan) - FontMetrics.PixelsToPoints(size.Height)) / 2;
@@ -1504,7 +1504,7 @@ namespace GrapeCity.Documents.Excel
       width = (int)(width * 1.25);
       height = (int)(height * 1.25);
       var bounds = new RectD(width / 6.0, height / 6.0, width, height);
-      ClippedGroupShape icon = IconFactory.b(view.g.Value.a, view.g.Value.b, bounds);
+      ClippedGroupShape icon = IconFactory.DrawIcon(view.g.Value.a, view.g.Value.b, bounds);
       MemoryStream memoryStream = new MemoryStream();
       Workbook.PdfExporter.SaveLayoutAsPdf(memoryStream, width, height, icon);
       HtmlRawNode item = new HtmlRawNode
@@ -1805,7 +1805,7 @@ namespace GrapeCity.Documents.Excel
 
     private static AlignmentInfo GetImageAlignment(CellView view)
     {
-      AlignmentInfo source = view.i?.Alignment;
+      AlignmentInfo source = view.Format?.Alignment;
       AlignmentInfo alignment = (source == null) ? new AlignmentInfo() : source.b();
       if (alignment.nau == HorizontalAlignment.General)
       {

@@ -80,7 +80,7 @@ namespace GrapeCity.Documents.Excel
         public void b(ViewModelRenderer renderer)
         {
             RichTextNode node = this.a();
-            node.c();
+            node.ApplyPending();
             renderer.LastFontSize = -1;
             renderer.DrawItem(node);
         }
@@ -184,7 +184,7 @@ namespace GrapeCity.Documents.Excel
                 RichTextNode layer = drawings.Build();
                 if (layer != null && zoom != 1d)
                 {
-                    layer.avh(zoom, zoom);
+                    layer.Scale(zoom, zoom);
                 }
                 AddPart(items, layer, left + headingWidth + body.Left, top + headingHeight + body.Top);
             }

@@ -687,7 +687,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     CommentShape shape2 = new CommentShape();
                     shape2.aa = item.Key;
-                    shape2.al = CommentShape.e(item.Value.Stream);
+                    shape2.al = CommentShape.ReadPictureBytes(item.Value.Stream);
                     shape2.av.k.d = item.Value.Relationship;
                     shape2.ao.n.c = 0;
                     shape2.ao.o.c = 0;
@@ -1306,7 +1306,7 @@ namespace GrapeCity.Documents.Excel
             {
                 CommentShape shape2 = new CommentShape();
                 shape2.aa = image.Key;
-                shape2.al = CommentShape.e(image.Value.Stream);
+                shape2.al = CommentShape.ReadPictureBytes(image.Value.Stream);
                 shape2.av.k.d = image.Value.Relationship;
                 shape2.ao.n.c = 0;
                 shape2.ao.o.c = 0;
@@ -1359,7 +1359,7 @@ namespace GrapeCity.Documents.Excel
             {
                 CommentShape shape2 = new CommentShape();
                 shape2.aa = image.Key;
-                shape2.al = CommentShape.e(image.Value.Stream);
+                shape2.al = CommentShape.ReadPictureBytes(image.Value.Stream);
                 shape2.av.k.d = image.Value.Relationship;
                 shape2.ao.n.c = 0;
                 shape2.ao.o.c = 0;
@@ -1411,7 +1411,7 @@ namespace GrapeCity.Documents.Excel
             {
                 CommentShape shape2 = new CommentShape();
                 shape2.aa = image.Key;
-                shape2.al = CommentShape.e(image.Value.Stream);
+                shape2.al = CommentShape.ReadPictureBytes(image.Value.Stream);
                 shape2.av.k.d = image.Value.Relationship;
                 shape2.ao.n.c = 0;
                 shape2.ao.o.c = 0;

@@ -65,7 +65,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Finds the shape by the anchor's top-left cell.
         /// </summary>
-        public IShape Shape => ((ShapeCollection2)_workSheetImp.Shapes).c(_commentShape.h.Row, _commentShape.h.Column);
+        public IShape Shape => ((ShapeCollection2)_workSheetImp.Shapes).GetNoteShape(_commentShape.h.Row, _commentShape.h.Column);
 
         CellRange5 azq.CellPosition => _commentShape.h;
 

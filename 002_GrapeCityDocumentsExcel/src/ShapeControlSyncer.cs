@@ -261,7 +261,7 @@ namespace GrapeCity.Documents.Excel
 
     private void RemoveFailed(HashSet<int> ids, Dictionary<int, VmlShape> vmlShapes)
     {
-      this.ControlExtensions.a(ids);
+      this.ControlExtensions.RemoveControls(ids);
       ShapeControlSyncer.RemoveShapes(ids, this.Shapes);
       // DrawingPart is non-null here because BuildIdToVmlMap returned a map.
       ShapeControlSyncer.RemoveVmlShapes(ids, this.DrawingPart.e, vmlShapes);

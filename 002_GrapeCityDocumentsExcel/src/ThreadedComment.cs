@@ -73,7 +73,7 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        public IShape Shape => ((ShapeCollection2)_workSheetImp.Shapes).d(commentShape.Anchor.Row, commentShape.Anchor.Column);
+        public IShape Shape => ((ShapeCollection2)_workSheetImp.Shapes).GetThreadedCommentShape(commentShape.Anchor.Row, commentShape.Anchor.Column);
         public CellRange5 Anchor => commentShape.Anchor;
 
         public CommentsSheet Collection => _summary;

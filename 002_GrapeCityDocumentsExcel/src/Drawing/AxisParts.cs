@@ -659,7 +659,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       if (this.textFrame != null)
       {
         //remove reference to old font.
-        ((FontImpl)this.textFrame.e.a.Font).b(null);
+        ((FontImpl)this.textFrame.e.a.Font).SetParent(null);
       }
       this.textFrame = newFp;
     }

@@ -691,7 +691,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 this.TickLabelPosition = ToTickLabelPosition(model.ag.b);
             }
-            this.Format.baf(model.ah, context);
+            this.Format.LoadFromModel(model.ah, context);
             if (model.ak != null)
             {
                 this.CrossesAt = model.ak.b;

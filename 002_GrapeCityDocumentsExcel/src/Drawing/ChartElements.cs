@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>Takes the element's format from its shape properties (null: the defaults).</summary>
         public void LoadFormat(AxisStyle model, DrawingContext2 context)
         {
-            this.Format.baf(model, context);
+            this.Format.LoadFromModel(model, context);
         }
 
         /// <summary>The element's format as shape properties (with reuse, written over the loaded ones).</summary>
@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         public IChartFormat a => this.Format;
 
         /// <summary>Whether the element's format was changed or loaded with settings of its own.</summary>
-        public bool IsFormatSet => this.format != null && this.format.bav(false);
+        public bool IsFormatSet => this.format != null && this.format.IsSet(false);
 
         /// <summary>Makes the element's format as a new element has it.</summary>
         protected abstract eut CreateLayout();
@@ -933,13 +933,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>Takes the format an extended chart part gives the entry.</summary>
         public void LoadFormatModel(AxisStyle model, DrawingContext2 context)
         {
-            this.Format.baf(model, context);
+            this.Format.LoadFromModel(model, context);
         }
 
         /// <summary>The entry's format as shape properties, or null when it has none of its own.</summary>
         public AxisStyle ToFormatModel(DrawingContext2 context, bool reuse = true)
         {
-            if (this.format == null || !this.format.bav(false))
+            if (this.format == null || !this.format.IsSet(false))
             {
                 return null;
             }

@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// chart part (spPr, the same AxisStyle a shape's spPr is) the way a shape's format is: one fill
     /// kind, the line, the 3-D scene and shape. A series gives the automatic colours of its fill and
     /// its line (the theme accent of its index) as factories, which the colours fall back to while
-    /// no colour is set. A format can stand under a parent format (aeq) and take what it does not
+    /// no colour is set. A format can stand under a parent format (Parent) and take what it does not
     /// set from it.
     /// </summary>
     internal class ChartFillFormat : IChartFormat
@@ -49,7 +49,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.lineColor = lineColor;
             if (defaults != null)
             {
-                this.baf(defaults, null);
+                this.LoadFromModel(defaults, null);
             }
         }
 
@@ -57,7 +57,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         public Chart2 Chart => this.chart;
 
         /// <summary>The parent format, or null; the fill and line follow it.</summary>
-        public ChartFillFormat aeq
+        public ChartFillFormat Parent
         {
             get
             {
@@ -72,7 +72,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 }
                 if (this.line != null)
                 {
-                    this.line.aeq = value?.Line;
+                    this.line.Parent = value?.Line;
                 }
             }
         }
@@ -129,13 +129,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Whether the fill, the line or the 3-D format changed (with inclParent, also the parent's).</summary>
-        public bool bav(bool inclParent = false)
+        public bool IsSet(bool inclParent = false)
         {
             if (this.fill != null && this.fill.IsSet(inclParent))
             {
                 return true;
             }
-            if (this.line != null && this.line.bav(inclParent))
+            if (this.line != null && this.line.IsSet(inclParent))
             {
                 return true;
             }
@@ -143,14 +143,14 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 return true;
             }
-            return inclParent && this.parent != null && this.parent.bav(true);
+            return inclParent && this.parent != null && this.parent.IsSet(true);
         }
 
         /// <summary>
         /// Takes the fill, line and 3-D parts of another format (sharing them); with null the format
         /// drops its own and is back at its defaults.
         /// </summary>
-        public void b(ChartFillFormat other)
+        public void ShareFrom(ChartFillFormat other)
         {
             this.stored = other?.stored;
             this.fill = other?.fill;
@@ -163,7 +163,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// gradient, pattern, picture; no fill makes a solid fill without colour), the line and the
         /// 3-D scene and shape. Null leaves the format at its defaults.
         /// </summary>
-        public void baf(AxisStyle model, DrawingContext2 context)
+        public void LoadFromModel(AxisStyle model, DrawingContext2 context)
         {
             this.stored = model;
             this.fill = null;
@@ -199,7 +199,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             if (model.y != null)
             {
-                this.Line.baf(model.y, context);
+                this.Line.LoadFromModel(model.y, context);
             }
             if (model.ab != null || model.ac != null)
             {
@@ -249,9 +249,9 @@ namespace GrapeCity.Documents.Excel.Drawing
                     model.x = new GroupFill();
                 }
             }
-            if (this.line != null && this.line.bav(true))
+            if (this.line != null && this.line.IsSet(true))
             {
-                AxisStyleSettings lineModel = this.line.bai(context, reuse);
+                AxisStyleSettings lineModel = this.line.ToModel(context, reuse);
                 model.y = this.line.Visible ? lineModel : new AxisStyleSettings { q = new AxisLineFormat() };
             }
             if (this.threeD != null)

@@ -1588,11 +1588,11 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.isSmooth = AnchorHelper.IsSmoothByDefault(this.chartType);
 
             this.markerSize = 5;
-            this.bbh(FormatState.MarkerSize);
+            this.ResetSetting(FormatState.MarkerSize);
             this.markerStyle = MarkerStyle.None;
-            this.bbh(FormatState.MarkerStyle);
+            this.ResetSetting(FormatState.MarkerStyle);
             this.has3DEffect = false;
-            this.bbh(FormatState.Has3DEffect);
+            this.ResetSetting(FormatState.Has3DEffect);
 
             switch (this.chartType)
             {
@@ -3837,19 +3837,19 @@ namespace GrapeCity.Documents.Excel.Drawing
             return (null != this.suu) && (this.suu.Fill.Type == FillType.Picture || this.suu.Fill.Type == FillType.Textured);
         }
 
-        public override bool bav(bool a = false)
+        public override bool IsSet(bool a = false)
         {
             // The series counts as changed when its own format, its marker format or the base
             // state reports changes.
-            if (null != this.suu && this.suu.bav(false))
+            if (null != this.suu && this.suu.IsSet(false))
             {
                 return true;
             }
-            if (null != this.markerFormat && this.markerFormat.bav(false))
+            if (null != this.markerFormat && this.markerFormat.IsSet(false))
             {
                 return true;
             }
-            return base.bav(a);
+            return base.IsSet(a);
         }
 
         private bool IsRangeHidden(List<CellReference> dataRanges)
@@ -5727,9 +5727,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             if (options == null)
             {
                 this.pictureType = DrawingPictureType.Stretch;
-                this.bbh(FormatState.PictureType);
+                this.ResetSetting(FormatState.PictureType);
                 this.pictureUnit = 1;
-                this.bbh(FormatState.PictureUnit);
+                this.ResetSetting(FormatState.PictureUnit);
                 return;
             }
 
@@ -5979,7 +5979,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     {
                         this.markerFormat = this.CreateMarkerFormat();
                     }
-                    this.markerFormat.baf(model.g, this.GetWorkbook());
+                    this.markerFormat.LoadFromModel(model.g, this.GetWorkbook());
                 }
                 else
                 {
@@ -6007,9 +6007,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             if (this.markerFormat != null)
             {
-                this.markerFormat.b(null);
+                this.markerFormat.ShareFrom(null);
 
-                this.markerFormat.aeq = null;
+                this.markerFormat.Parent = null;
                 this.markerFormat = null;
             }
         }
@@ -6573,7 +6573,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         bool IsPointChanged(LabelContext point)
         {
             // Only changed points are added
-            return point.bav(false);
+            return point.IsSet(false);
         }
         #endregion OOModel.
         #region Methods.

@@ -25,8 +25,8 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// (none, automatic, RGB or a theme colour), its tint or shade and its brightness. What it does
     /// not set itself it takes from its parent colour (Parent: the group's, or the style reference's);
     /// an automatic or unset colour is drawn in the default colour its owner gives (tcg, e.g. a
-    /// series' accent). It loads from and saves to the DrawingML colour choice (azt/azu) and the
-    /// solid fill of a shape's properties (baf/BuildModel); bav tells whether anything was set.
+    /// series' accent). It loads from and saves to the DrawingML colour choice (LoadFromModel/ToModel) and the
+    /// solid fill of a shape's properties (LoadFromFill/BuildModel); IsSet tells whether anything was set.
     /// </summary>
     internal class ColorFill : FlagNode<ColorFillProperty>, IColorFormat, IModelHolder<ShapeFillBase>
     {
@@ -183,7 +183,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>
-        /// The colour as a DrawingML colour choice (what azu writes); setting it loads one. A line's
+        /// The colour as a DrawingML colour choice (what ToModel writes); setting it loads one. A line's
         /// colour is copied to a fill this way.
         /// </summary>
         public ColorEntry Model

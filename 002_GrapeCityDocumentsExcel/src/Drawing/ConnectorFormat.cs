@@ -5,7 +5,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <summary>
     /// The connector settings of a connector shape (ConnectorShape.ConnectorFormat): its kind (i:
     /// straight, elbow, curve) and the shapes and connection sites its ends are glued to, as read
-    /// from and written to the connector's connection properties (azt loads them, azu builds them).
+    /// from and written to the connector's connection properties (LoadFromModel loads them, ToModel builds them).
     /// </summary>
     internal class ConnectorFormat : IConnectorFormat
     {
@@ -40,7 +40,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Takes the connections of a connector's connection properties (none when null).</summary>
-        public void azt(ConnectorProperties properties, ICultureProvider context)
+        public void LoadFromModel(ConnectorProperties properties, ICultureProvider context)
         {
             this.BeginConnection = Copy(properties?.StartConnection);
             this.EndConnection = Copy(properties?.EndConnection);
@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// The connection properties to write: the connections of these settings (copies when
         /// reuse is off, so the model written does not share them).
         /// </summary>
-        public ConnectorProperties azu(ICultureProvider context, bool reuse = true)
+        public ConnectorProperties ToModel(ICultureProvider context, bool reuse = true)
         {
             return new ConnectorProperties()
             {

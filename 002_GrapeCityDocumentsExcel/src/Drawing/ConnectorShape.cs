@@ -187,14 +187,14 @@ namespace GrapeCity.Documents.Excel.Drawing
 				value = new ShapeNonVisualProps();
 			}
 			nonVisual.c = this.ce(value);
-			nonVisual.d = this.ConnectorFormat.azu(a, b);
+			nonVisual.d = this.ConnectorFormat.ToModel(a, b);
 			return nonVisual;
 		}
 
 		private void ApplyNonVisualData(ConnectorNonVisualData a, DrawingContext2 b)
 		{
 			this.cc(a.c);
-			this.connectorFormat.azt(a.d, b);
+			this.connectorFormat.LoadFromModel(a.d, b);
 		}
 
 		/// <summary>The connector's own part of the drawing (xdr:cxnSp), as the anchor or its group holds it.</summary>
@@ -299,7 +299,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			{
 				return;
 			}
-			this.connectorFormat.azt(this.connectorModel.a.d, a);
+			this.connectorFormat.LoadFromModel(this.connectorModel.a.d, a);
 		}
 
 		protected override ShapeStyleState CreateStyleReference()

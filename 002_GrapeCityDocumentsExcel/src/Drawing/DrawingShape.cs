@@ -2798,7 +2798,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             if (a.y != null)
             {
-                this.LineFormat.baf(a.y, b);
+                this.LineFormat.LoadFromModel(a.y, b);
             }
 
             // Adjustments read from the file replace those built from the preset. With no preset
@@ -2880,9 +2880,9 @@ namespace GrapeCity.Documents.Excel.Drawing
                     b.ad.b.Add(this.CreateHiddenFillExtension(cu));
                 }
             }
-            if (this.LineFormat.bav(true))
+            if (this.LineFormat.IsSet(true))
             {
-                AxisStyleSettings cs = this.LineFormat.bai(c, e);
+                AxisStyleSettings cs = this.LineFormat.ToModel(c, e);
                 if (this.LineFormat.Visible)
                 {
                     b.y = cs;
@@ -2899,7 +2899,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             b.z = this.SaveEffects(c, e);
 
-            ShapeAltText cq = this.ThreeDFormat.bai(c, e);
+            ShapeAltText cq = this.ThreeDFormat.ToModel(c, e);
             if (this.ThreeDFormat.Visible)
             {
                 b.ab = cq.e;
@@ -3083,7 +3083,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     this.ThreeDFormat.Dirty(ShapeState.Visible);
                 }
             }
-            this.ThreeDFormat.baf(cq, b);
+            this.ThreeDFormat.LoadFromModel(cq, b);
         }
 
         protected void LoadTransform(Transform2D a)

@@ -20,9 +20,9 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <summary>
     /// The font of a shape's or chart element's text (IFontFormat): name or theme font, size,
     /// bold, italic, strikethrough, underline and colour. What it does not set itself it takes from
-    /// its parent font (aeq, set with b: a paragraph's for a run, the frame's for a paragraph), then
+    /// its parent font (Parent, set with SetParent: a paragraph's for a run, the frame's for a paragraph), then
     /// from the shape's style font (DefaultFont). It reads and writes the run properties as a
-    /// cell font (ApplyModel/BuildModel) and the style matrix's font colour (azt/azu).
+    /// cell font (ApplyModel/BuildModel) and the style matrix's font colour (LoadStyleColor/ToStyleColor).
     /// </summary>
     internal class FontImpl : FlagNode<FontProperty>, IFontFormat, FormatConverter<FontInfo2>
     {
@@ -63,16 +63,16 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The parent font, or null.</summary>
-        public FontImpl aeq
+        public FontImpl Parent
         {
             get { return this.Parent as FontImpl; }
             set { this.Parent = value; }
         }
 
         /// <summary>Puts the font under another parent font (null detaches it from its parent).</summary>
-        public void b(FontImpl parent)
+        public void SetParent(FontImpl parent)
         {
-            this.aeq = parent;
+            this.Parent = parent;
         }
 
         protected override void OnParentChanged(IChildNode<FontProperty> value)
@@ -87,7 +87,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             set
             {
                 this.defaultFont = value;
-                if (this.aeq == null)
+                if (this.Parent == null)
                 {
                     this.color.Parent = value != null ? value.color : null;
                 }
@@ -97,14 +97,14 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>The font whose value of a setting counts: the nearest on the parent chain that sets it, else the style font's.</summary>
         private FontImpl Source(FontProperty prop)
         {
-            for (FontImpl f = this; f != null; f = f.aeq)
+            for (FontImpl f = this; f != null; f = f.Parent)
             {
                 if (f.IsFlagSet(prop))
                 {
                     return f;
                 }
             }
-            for (FontImpl f = this; f != null; f = f.aeq)
+            for (FontImpl f = this; f != null; f = f.Parent)
             {
                 if (f.defaultFont != null && f.defaultFont != f)
                 {
@@ -239,19 +239,19 @@ namespace GrapeCity.Documents.Excel.Drawing
         public ColorFill ColorFormat => this.color;
 
         /// <summary>Whether anything was set or loaded on the font or its colour (on its parents too when asked).</summary>
-        public bool bav(bool inclParent)
+        public bool IsSet(bool inclParent)
         {
             return this.HasChanges(inclParent) || this.color.IsSet(false);
         }
 
         /// <summary>Loads the style matrix's font colour (a:fontRef's colour).</summary>
-        public void azt(ColorEntry model, ICultureProvider context)
+        public void LoadStyleColor(ColorEntry model, ICultureProvider context)
         {
             this.color.LoadFromModel(model, context);
         }
 
         /// <summary>The font's colour as the style matrix's colour.</summary>
-        public ColorEntry azu(ICultureProvider context, bool clone)
+        public ColorEntry ToStyleColor(ICultureProvider context, bool clone)
         {
             return this.color.ToModel(context, clone);
         }

@@ -5,7 +5,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <summary>
     /// A chart element with a format of its own (a series, a point): a node of the change-flag
     /// tree whose flags (one bit a value of T) mark the settings changed from their defaults
-    /// (Dirty sets one, bbh clears it again, bav tells whether any changed), with the element's
+    /// (Dirty sets one, ResetSetting clears it again, IsSet tells whether any changed), with the element's
     /// format (c), made on first use by CreateDefaultFormat, loaded from (a) and written to (b)
     /// the chart part's shape properties.
     /// </summary>
@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>Takes the element's format from the chart part's shape properties.</summary>
         public void LoadFormat(OOModels.AxisStyle model, DrawingContext2 context)
         {
-            ((ewm)this.c).baf(model, context);
+            ((ewm)this.c).LoadFromModel(model, context);
         }
 
         /// <summary>The element's format as the chart part's shape properties.</summary>
@@ -48,13 +48,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         protected abstract ewm CreateLineFormat();
 
         /// <summary>The setting is back at its default.</summary>
-        public void bbh(T setting)
+        public void ResetSetting(T setting)
         {
             this.ClearFlag(setting);
         }
 
         /// <summary>Whether any setting of the element (or, with inclParent, of those above) changed.</summary>
-        public virtual bool bav(bool inclParent = false)
+        public virtual bool IsSet(bool inclParent = false)
         {
             return this.HasChanges(inclParent);
         }

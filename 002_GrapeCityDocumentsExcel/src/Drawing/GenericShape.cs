@@ -36,14 +36,14 @@ internal partial class GenericShape : Shape2
 			// The scale factors hi and hj are the parent's point size in EMU divided by its stored
 			// extent; for example 100 pt (1270000 EMU) over an extent of 635000 gives a factor of
 			// 2.
-			hi = (double)FontMetrics.PointsToEmu(iv.Width) / (double)iv.b.b.n.k.c;
-			hj = (double)FontMetrics.PointsToEmu(iv.Height) / (double)iv.b.b.n.k.d;
+			hi = (double)FontMetrics.PointsToEmu(iv.Width) / (double)iv.GroupModel.b.n.k.c;
+			hj = (double)FontMetrics.PointsToEmu(iv.Height) / (double)iv.GroupModel.b.n.k.d;
 			if (frame.f != null)
 			{
 				// The offset from the parent's child origin is scaled to the parent's size, turned
 				// into points, then shifted by the parent's own Left and Top.
-				Left = FontMetrics.EmuToPoints((long)((frame.f.c - iv.b.b.n.j.c) * hi)) + iv.Left;
-				Top = FontMetrics.EmuToPoints((long)((frame.f.d - iv.b.b.n.j.d) * hj)) + iv.Top;
+				Left = FontMetrics.EmuToPoints((long)((frame.f.c - iv.GroupModel.b.n.j.c) * hi)) + iv.Left;
+				Top = FontMetrics.EmuToPoints((long)((frame.f.d - iv.GroupModel.b.n.j.d) * hj)) + iv.Top;
 			}
 			bu(frame.g);
 		}

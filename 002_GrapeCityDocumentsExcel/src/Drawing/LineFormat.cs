@@ -20,9 +20,9 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <summary>
     /// The outline of a shape or chart element (ILineFormat; the comment shapes name it
     /// LineFormatImpl): its fill (solid, gradient or pattern, or none), weight, compound style,
-    /// dashes, caps and joins. What it does not set itself it takes from its parent line (aeq: the
-    /// style reference's line, or the group's). It loads the a:ln of a shape's properties with baf
-    /// and writes it with bai; bav tells whether anything was set.
+    /// dashes, caps and joins. What it does not set itself it takes from its parent line (Parent: the
+    /// style reference's line, or the group's). It loads the a:ln of a shape's properties with LoadFromModel
+    /// and writes it with ToModel; IsSet tells whether anything was set.
     /// </summary>
     internal class LineFormat : FlagNode<LinePropertyKind>, ILineFormat
     {
@@ -61,12 +61,12 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.patternColor = new ColorFill(host, parent != null ? parent.patternColor : null);
             if (model != null)
             {
-                this.baf(model, null);
+                this.LoadFromModel(model, null);
             }
         }
 
         /// <summary>The parent line (the style reference's or the group's), or null.</summary>
-        public LineFormat aeq
+        public LineFormat Parent
         {
             get { return this.Parent as LineFormat; }
             set { this.Parent = value; }
@@ -90,9 +90,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             get
             {
-                if (this.stops.Count == 0 && !this.IsFlagSet(LinePropertyKind.Type) && this.aeq != null)
+                if (this.stops.Count == 0 && !this.IsFlagSet(LinePropertyKind.Type) && this.Parent != null)
                 {
-                    return this.aeq.GradientStops;
+                    return this.Parent.GradientStops;
                 }
                 return this.stops;
             }
@@ -106,7 +106,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         public FillType Type
         {
-            get { return this.IsFlagSet(LinePropertyKind.Type) || this.aeq == null ? this.type : this.aeq.Type; }
+            get { return this.IsFlagSet(LinePropertyKind.Type) || this.Parent == null ? this.type : this.Parent.Type; }
             set
             {
                 this.type = value;
@@ -116,7 +116,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         public bool Visible
         {
-            get { return this.IsFlagSet(LinePropertyKind.Visible) || this.aeq == null ? this.visible : this.aeq.Visible; }
+            get { return this.IsFlagSet(LinePropertyKind.Visible) || this.Parent == null ? this.visible : this.Parent.Visible; }
             set
             {
                 this.visible = value;
@@ -127,7 +127,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>The width in points.</summary>
         public double Weight
         {
-            get { return this.IsFlagSet(LinePropertyKind.Weight) || this.aeq == null ? this.weight : this.aeq.Weight; }
+            get { return this.IsFlagSet(LinePropertyKind.Weight) || this.Parent == null ? this.weight : this.Parent.Weight; }
             set
             {
                 this.weight = Math.Max(0d, value);
@@ -137,7 +137,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         public LineStyle Style
         {
-            get { return this.IsFlagSet(LinePropertyKind.Style) || this.aeq == null ? this.style : this.aeq.Style; }
+            get { return this.IsFlagSet(LinePropertyKind.Style) || this.Parent == null ? this.style : this.Parent.Style; }
             set
             {
                 this.style = value;
@@ -147,7 +147,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         public LineDashStyle DashStyle
         {
-            get { return this.IsFlagSet(LinePropertyKind.DashStyle) || this.aeq == null ? this.dashStyle : this.aeq.DashStyle; }
+            get { return this.IsFlagSet(LinePropertyKind.DashStyle) || this.Parent == null ? this.dashStyle : this.Parent.DashStyle; }
             set
             {
                 this.dashStyle = value;
@@ -157,7 +157,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         public LineCapStyle CapStyle
         {
-            get { return this.IsFlagSet(LinePropertyKind.CapStyle) || this.aeq == null ? this.capStyle : this.aeq.CapStyle; }
+            get { return this.IsFlagSet(LinePropertyKind.CapStyle) || this.Parent == null ? this.capStyle : this.Parent.CapStyle; }
             set
             {
                 this.capStyle = value;
@@ -167,7 +167,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         public LineJoinStyle JoinStyle
         {
-            get { return this.IsFlagSet(LinePropertyKind.JoinStyle) || this.aeq == null ? this.joinStyle : this.aeq.JoinStyle; }
+            get { return this.IsFlagSet(LinePropertyKind.JoinStyle) || this.Parent == null ? this.joinStyle : this.Parent.JoinStyle; }
             set
             {
                 this.joinStyle = value;
@@ -183,13 +183,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Whether anything was set or loaded on the line or its colours (on its parents too when asked).</summary>
-        public bool bav(bool inclParent)
+        public bool IsSet(bool inclParent)
         {
             return this.HasChanges(inclParent) || this.color.IsSet(false) || this.patternColor.IsSet(false);
         }
 
         /// <summary>Loads the a:ln of a shape's properties: its fill, width, compound style, dash, cap and join.</summary>
-        public void baf(AxisStyleSettings model, ICultureProvider context)
+        public void LoadFromModel(AxisStyleSettings model, ICultureProvider context)
         {
             if (model == null)
             {
@@ -256,7 +256,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 return;
             }
             ColorEntry own = phColor ? this.color.Model : null;
-            this.baf(style, context);
+            this.LoadFromModel(style, context);
             if (own != null && style.r != null && ColorFill.IsPlaceholder(style.r.aft))
             {
                 this.color.Model = own;
@@ -268,7 +268,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// The a:ln to write: the loaded one (changed in place when clone is set, else a copy) with
         /// the line's fill, width, compound style, dash, cap and join.
         /// </summary>
-        public AxisStyleSettings bai(ICultureProvider context, bool clone)
+        public AxisStyleSettings ToModel(ICultureProvider context, bool clone)
         {
             AxisStyleSettings model = clone && this.source != null ? this.source : new AxisStyleSettings();
             if (this.source != null && model != this.source)

@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// The picture format this one takes its unset properties from (a grouped shape's picture
         /// from the group's): set through the flag tree's Parent, which SetParent keeps as parent.
         /// </summary>
-        internal PictureFormat aeq
+        internal PictureFormat Parent
         {
             get { return this.parent; }
             set { this.Parent = value; }
@@ -20,7 +20,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// rectangle, its first adjustment (the corner as a part of the shorter side, 0.16667 when
         /// the shape has none) of the shorter side; 0 for a plain rectangle or any other frame.
         /// </summary>
-        internal double af
+        internal double CornerRadius
         {
             get
             {

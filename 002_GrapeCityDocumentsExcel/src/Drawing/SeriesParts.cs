@@ -314,13 +314,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Whether the point has settings of its own (a format, a loaded point, an explosion).</summary>
-        public override bool bav(bool inclParent = false)
+        public override bool IsSet(bool inclParent = false)
         {
             if (this.stored != null || this.Explosion != 0 || this.InvertIfNegative.HasValue || this.Bubble3D.HasValue)
             {
                 return true;
             }
-            if (this.suu != null && this.suu.bav(false))
+            if (this.suu != null && this.suu.IsSet(false))
             {
                 return true;
             }
@@ -619,7 +619,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.PlusValues = plus;
             this.MinusFormula = ReadSource(model.o, out double?[] minus);
             this.MinusValues = minus;
-            this.Format.baf(model.q, context);
+            this.Format.LoadFromModel(model.q, context);
         }
 
         /// <summary>The bars as the part has them.</summary>
@@ -788,7 +788,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.Intercept = model.t?.b;
             this.DisplayRSquared = model.u != null && model.u.c;
             this.DisplayEquation = model.v != null && model.v.c;
-            this.Format.baf(model.n, context);
+            this.Format.LoadFromModel(model.n, context);
         }
 
         /// <summary>The trendline as the part has it.</summary>

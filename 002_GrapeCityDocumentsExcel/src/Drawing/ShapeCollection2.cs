@@ -46,23 +46,23 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>The shape of that name (null when the sheet has none).</summary>
         public IShape this[string name]
         {
-            get { return this.a(name); }
+            get { return this.GetShape(name); }
         }
 
         /// <summary>The shape of that name (null when the sheet has none).</summary>
-        public IShape a(string name)
+        public IShape GetShape(string name)
         {
             return Face(this.Sheet.FindShapeByName(name));
         }
 
         /// <summary>The note shape of a cell (null when the cell has none).</summary>
-        public IShape c(int row, int column)
+        public IShape GetNoteShape(int row, int column)
         {
             return Face(this.Sheet.FindCommentShape(row, column));
         }
 
         /// <summary>The threaded comment shape of a cell (null when the cell has none).</summary>
-        public IShape d(int row, int column)
+        public IShape GetThreadedCommentShape(int row, int column)
         {
             return Face(this.Sheet.FindThreadedCommentShape(row, column));
         }

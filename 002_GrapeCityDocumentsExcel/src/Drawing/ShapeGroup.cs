@@ -64,7 +64,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The group's loaded model (its grpSp: b.b its properties, whose xfrm's chOff/chExt place the grouped shapes), as the grouped shapes read it.</summary>
-        internal GroupContainer b
+        internal GroupContainer GroupModel
         {
             get { return groupModel; }
         }
@@ -320,7 +320,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             fnvSpPr.u = SaveEffects(wb, dataOnly);
             if (this.ThreeDFormat.Visible)
             {
-                ShapeAltText shapeProp = this.ThreeDFormat.bai(wb, dataOnly);
+                ShapeAltText shapeProp = this.ThreeDFormat.ToModel(wb, dataOnly);
                 fnvSpPr.w = shapeProp.e;
             }
             return fnvSpPr;
@@ -564,7 +564,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 }
             }
             // Alt text and Decorative
-            this.ThreeDFormat.baf(shapeProp, wb);
+            this.ThreeDFormat.LoadFromModel(shapeProp, wb);
         }
 
         private static bool HasGraphicData(GraphicFrame prstGeom)
@@ -1040,7 +1040,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
 
             var second = item2;
-            // Each child format object's aeq is pointed at the parent's matching format, provided
+            // Each child format object's Parent is pointed at the parent's matching format, provided
             // the child has one.
             var formatAutoShapeProp = item1.StyleReference;
             if(formatAutoShapeProp.FillFormat != null)
@@ -1050,26 +1050,26 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             if (formatAutoShapeProp.LineFormat != null)
             {
-                (formatAutoShapeProp.LineFormat).aeq = second.Line as LineFormat;
+                (formatAutoShapeProp.LineFormat).Parent = second.Line as LineFormat;
             }
 
             var threeD = item1.ThreeD as ThreeDFormat;
             if (threeD != null)
             {
-                threeD.aeq = second.ThreeD as ThreeDFormat;
+                threeD.Parent = second.ThreeD as ThreeDFormat;
             }
 
             // The child's Fill must be an ExtendedFillFormat, or this line throws.
             var fillPicture = (item1.Fill as ExtendedFillFormat).ag;
             if (fillPicture != null)
             {
-                fillPicture.aeq = ((ExtendedFillFormat)second.Fill).ag;
+                fillPicture.Parent = ((ExtendedFillFormat)second.Fill).ag;
             }
 
             var pictureFormat = item1.PictureFormat as PictureFormat;
             if (pictureFormat != null)
             {
-                pictureFormat.aeq = second.PictureFormat as PictureFormat;
+                pictureFormat.Parent = second.PictureFormat as PictureFormat;
             }
         }
 

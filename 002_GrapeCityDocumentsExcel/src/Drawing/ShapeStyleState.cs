@@ -104,7 +104,7 @@ internal class ShapeStyleState : FlagNode<ShapeStyleParts>, FormatConverter<fxq>
 	{
 		if (f != null)
 		{
-			FontFormat.azt(f.s, ctx);
+			FontFormat.LoadStyleColor(f.s, ctx);
 			switch (f.t)
 			{
 			case SurfaceSeriesModel.major:
@@ -120,7 +120,7 @@ internal class ShapeStyleState : FlagNode<ShapeStyleParts>, FormatConverter<fxq>
 	private fse BuildFont(DrawingContext2 ctx)
 	{
 		fse font = new fse();
-		font.s = FontFormat.azu(ctx, true);
+		font.s = FontFormat.ToStyleColor(ctx, true);
 		switch (FontFormat.ThemeFont)
 		{
 		case ThemeFont.Major:
@@ -208,11 +208,11 @@ internal class ShapeStyleState : FlagNode<ShapeStyleParts>, FormatConverter<fxq>
 		{
 			return true;
 		}
-		if (lineFormat != null && lineFormat.bav(false))
+		if (lineFormat != null && lineFormat.IsSet(false))
 		{
 			return true;
 		}
-		if (fontFormat != null && fontFormat.bav(false))
+		if (fontFormat != null && fontFormat.IsSet(false))
 		{
 			return true;
 		}

@@ -94,12 +94,12 @@ internal class SlicerShape : Shape2
 			// The hard cast assumes the data is AlternateContentShape with a, f and b present,
 			// even though frame above used a soft cast to another type.
 			ffm anchor = ((AlternateContentShape)mdShapeProps).a.f.b;
-			hi = (double)FontMetrics.PointsToEmu(iv.Width) / (double)iv.b.b.n.k.c;
-			hj = (double)FontMetrics.PointsToEmu(iv.Height) / (double)iv.b.b.n.k.d;
+			hi = (double)FontMetrics.PointsToEmu(iv.Width) / (double)iv.GroupModel.b.n.k.c;
+			hj = (double)FontMetrics.PointsToEmu(iv.Height) / (double)iv.GroupModel.b.n.k.d;
 			if (anchor.f != null)
 			{
-				Left = FontMetrics.EmuToPoints((long)((anchor.f.c - iv.b.b.n.j.c) * hi)) + iv.Left;
-				Top = FontMetrics.EmuToPoints((long)((anchor.f.d - iv.b.b.n.j.d) * hj)) + iv.Top;
+				Left = FontMetrics.EmuToPoints((long)((anchor.f.c - iv.GroupModel.b.n.j.c) * hi)) + iv.Left;
+				Top = FontMetrics.EmuToPoints((long)((anchor.f.d - iv.GroupModel.b.n.j.d) * hj)) + iv.Top;
 			}
 			bu(anchor.g);
 		}

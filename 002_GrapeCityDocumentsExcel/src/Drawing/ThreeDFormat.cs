@@ -30,9 +30,9 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     /// <summary>
     /// The 3-D format of a shape: the scene (a:scene3d) and shape 3-D properties (a:sp3d) the
-    /// shape's properties carry, and whether they are visible (al): the shape loads them with baf
+    /// shape's properties carry, and whether they are visible (al): the shape loads them with LoadFromModel
     /// (from the spPr or, when only the hidden extensions carry them, as not visible) and saves
-    /// them with bai. A shape in a group has its group's format as parent (aeq): what it does not
+    /// them with ToModel. A shape in a group has its group's format as parent (Parent): what it does not
     /// set itself, it takes from the group's.
     /// </summary>
     internal class ThreeDFormat : FlagNode<ShapeState>, IThreeDFormat
@@ -57,7 +57,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         public Shape2 Shape => this.shape;
 
         /// <summary>The parent format (the group's), or null.</summary>
-        public ThreeDFormat aeq
+        public ThreeDFormat Parent
         {
             get { return this.Parent as ThreeDFormat; }
             set { this.Parent = value; }
@@ -68,9 +68,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             get
             {
-                if (!this.IsFlagSet(ShapeState.Visible) && this.aeq != null)
+                if (!this.IsFlagSet(ShapeState.Visible) && this.Parent != null)
                 {
-                    return this.aeq.Visible;
+                    return this.Parent.Visible;
                 }
                 return this.al;
             }
@@ -86,9 +86,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             get
             {
-                if (!this.IsFlagSet(ShapeState.Scene) && this.aeq != null)
+                if (!this.IsFlagSet(ShapeState.Scene) && this.Parent != null)
                 {
-                    return this.aeq.Scene;
+                    return this.Parent.Scene;
                 }
                 return this.scene;
             }
@@ -104,9 +104,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             get
             {
-                if (!this.IsFlagSet(ShapeState.Shape) && this.aeq != null)
+                if (!this.IsFlagSet(ShapeState.Shape) && this.Parent != null)
                 {
-                    return this.aeq.Shape3D;
+                    return this.Parent.Shape3D;
                 }
                 return this.shape3D;
             }
@@ -121,7 +121,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// Takes the scene (e) and the shape 3-D properties (f) of a shape's properties as loaded;
         /// a part the model does not carry is left as it was.
         /// </summary>
-        public void baf(ShapeAltText model, ICultureProvider context)
+        public void LoadFromModel(ShapeAltText model, ICultureProvider context)
         {
             if (model == null)
             {
@@ -141,7 +141,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// The scene and shape 3-D properties to write for the shape (its own or, where it sets
         /// none, its group's); the models are the format's, which the writers only read.
         /// </summary>
-        public ShapeAltText bai(ICultureProvider context, bool clone)
+        public ShapeAltText ToModel(ICultureProvider context, bool clone)
         {
             return new ShapeAltText { e = this.Scene, f = this.Shape3D };
         }

@@ -70,7 +70,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Removes the controls with the given shape ids from both lists.</summary>
-        public void a(HashSet<int> ids)
+        public void RemoveControls(HashSet<int> ids)
         {
             if (this.c != null)
             {

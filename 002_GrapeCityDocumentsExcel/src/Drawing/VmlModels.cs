@@ -144,13 +144,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The client data of the shape (x:ClientData), as a control's property record reads it.</summary>
-        public AnchorData c()
+        public AnchorData GetClientData()
         {
             return this.at;
         }
 
         /// <summary>Reads a picture's stream from its start into bytes.</summary>
-        public static byte[] e(Stream stream)
+        public static byte[] ReadPictureBytes(Stream stream)
         {
             if (stream == null)
             {

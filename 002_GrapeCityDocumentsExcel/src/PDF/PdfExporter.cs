@@ -517,7 +517,7 @@ namespace GrapeCity.Documents.Excel.PDF
                 g.Transform *= Matrix3x2.CreateScale((float)scaleX, (float)(scaleY * c.g.g));
 
                 g.Transform *= Matrix3x2.CreateScale(4.0f / 3.0f, 4.0f / 3.0f);
-                pageContent.c();
+                pageContent.ApplyPending();
                 gd_.LastFontSize = -1;
                 gd_.DrawItem(pageContent);
 
@@ -872,7 +872,7 @@ namespace GrapeCity.Documents.Excel.PDF
             WorksheetImpl worksheet = (WorksheetImpl)shape.Worksheet.bp;
             FontInfo2 metricProvider = worksheet.ParentWorkbook.GetSheetStyleInfo(0).ndc;
             RichTextNode controlView = ControlRenderFactory.Create(worksheet.Controls[shape.Name], t, shapeOffset, metricProvider, null).Build();
-            controlView.c();
+            controlView.ApplyPending();
             t.DrawItem(controlView);
         }
 
@@ -890,7 +890,7 @@ namespace GrapeCity.Documents.Excel.PDF
                     var signatureLineView = new SignatureRender(item, b, c, null, ((WorksheetImpl)a.Worksheet.bp).ParentWorkbook.GetSheetStyleInfo(0).ndc);
 
                     var view = signatureLineView.Build();
-                    view.c();
+                    view.ApplyPending();
                     c.DrawItem(view);
                     return;
                 }
@@ -922,7 +922,7 @@ namespace GrapeCity.Documents.Excel.PDF
             var g = new GcSvgGraphics((float)FontMetrics.PixelsToPoints(w), (float)FontMetrics.PixelsToPoints(h));
             g.ApplyLicenseKey(LicenseKey);
             ViewModelRenderer t = new PdfClosedPathShapeRenderer(g, GetFontCollection(), null, false);
-            a.c();
+            a.ApplyPending();
             t.LastFontSize = -1;
             t.DrawItem(a);
 
@@ -1049,9 +1049,9 @@ namespace GrapeCity.Documents.Excel.PDF
                 return;
             }
             List<FreeformPath> itModels = new List<FreeformPath>();
-            if (pictureData.af != 0)
+            if (pictureData.CornerRadius != 0)
             {
-                double rotateAngle = FontMetrics.PointsToPixels(pictureData.af, -1);
+                double rotateAngle = FontMetrics.PointsToPixels(pictureData.CornerRadius, -1);
                 itModels = cht.f(boundOffset, rotateAngle);
             }
 
@@ -1094,7 +1094,7 @@ namespace GrapeCity.Documents.Excel.PDF
                         {
                             return;
                         }
-                        if (pictureData.af != 0)
+                        if (pictureData.CornerRadius != 0)
                         {
                             ViewModel.GroupShape shapeBorderView = new ViewModel.GroupShape();
                             shapeBorderView.h = new RectD(0, 0, boundOffset.Width, boundOffset.Height);
@@ -1108,7 +1108,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             }
                             shapeBorderView.gi = transBorder;
 
-                            shapeBorderView.avg(num / 2.0, num / 2.0);
+                            shapeBorderView.Move(num / 2.0, num / 2.0);
                             shapeBorderView.gn = true;
                             foreach (var grayLine in tupleList)
                             {
@@ -1127,7 +1127,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             {
                                 shapeBorderView.m.Add(new Tuple<double, int, Vector2>(grayLine.Item1, grayLine.Item2, grayLine.Item3));
                             }
-                            shapeBorderView.avg(num / 2.0, num / 2.0);
+                            shapeBorderView.Move(num / 2.0, num / 2.0);
                             c.DrawItem(shapeBorderView);
                         }
                         break;
@@ -1135,7 +1135,7 @@ namespace GrapeCity.Documents.Excel.PDF
 
                 case FillType.Gradient:
                     {
-                        if (pictureData.af != 0)
+                        if (pictureData.CornerRadius != 0)
                         {
                             ViewModel.GroupShape shapeBorderView = new ViewModel.GroupShape();
                             shapeBorderView.h = new RectD(0, 0, boundOffset.Width, boundOffset.Height);
@@ -1149,7 +1149,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             }
                             shapeBorderView.gi = transBorder;
 
-                            shapeBorderView.avg(num / 2.0, num / 2.0);
+                            shapeBorderView.Move(num / 2.0, num / 2.0);
                             shapeBorderView.gn = true;
                             foreach (var grayLine in tupleList)
                             {
@@ -1170,7 +1170,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             {
                                 shapeBorderView.m.Add(new Tuple<double, int, Vector2>(grayLine.Item1, grayLine.Item2, grayLine.Item3));
                             }
-                            shapeBorderView.avg(num / 2.0, num / 2.0);
+                            shapeBorderView.Move(num / 2.0, num / 2.0);
                             c.DrawItem(shapeBorderView);
                         }
                         break;
@@ -1286,7 +1286,7 @@ namespace GrapeCity.Documents.Excel.PDF
                         SlicerRender slicerView = new SlicerRender(slicerEx, shapeOffset, gd_, null, ((WorksheetImpl)shape.Worksheet.bp).ParentWorkbook.GetSheetStyleInfo(0).ndc);
 
                         var view = ((ViewModelItem)slicerView).Build();
-                        view.c();
+                        view.ApplyPending();
                         gd_.DrawItem(view);
                         break;
                     }
@@ -1312,7 +1312,7 @@ namespace GrapeCity.Documents.Excel.PDF
                         var tableView = new TimelineRenderer(tableInfo, tableCharchartXmlInfo, shapeOffset, gd_, ((WorksheetImpl)shape.Worksheet.bp).ParentWorkbook.GetSheetStyleInfo(0).ndc, tableStyleObj);
 
                         var view = ((ViewModelItem)tableView).Build();
-                        view.c();
+                        view.ApplyPending();
                         gd_.DrawItem(view);
                         break;
                     }
@@ -2169,7 +2169,7 @@ namespace GrapeCity.Documents.Excel.PDF
                     w *= uniformScale;
                     h *= uniformScale;
 
-                    vm.avh(uniformScale, uniformScale);
+                    vm.Scale(uniformScale, uniformScale);
                 }
 
                 double offsetX = constraint.X + (constraint.Width - w) / 2.0;
@@ -2177,8 +2177,8 @@ namespace GrapeCity.Documents.Excel.PDF
 
                 PdfPageRenderer zContext = new PdfPageRenderer(b, GetFontCollection(), d, null, a.g.h.ModelCulture.cn);
                 zContext.ApplyColorValue(ColorValue.ey);
-                vm.avg(offsetX, offsetY);
-                vm.c();
+                vm.Move(offsetX, offsetY);
+                vm.ApplyPending();
                 zContext.DrawItem(vm);
             }
         }

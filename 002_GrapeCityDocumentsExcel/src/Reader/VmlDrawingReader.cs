@@ -183,7 +183,7 @@ namespace GrapeCity.Documents.Excel.Reader
 
                         // A shape counts as hyperlinked when the object returned by c() has a
                         // non-empty at value.
-                        bool hasHyperlink = shape.c() != null && !string.IsNullOrEmpty(shape.c().at);
+                        bool hasHyperlink = shape.GetClientData() != null && !string.IsNullOrEmpty(shape.GetClientData().at);
 
                         Drawing.DrawingKind kind = shape.ac;
                         switch (kind)

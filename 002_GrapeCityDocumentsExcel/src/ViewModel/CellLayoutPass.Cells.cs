@@ -4,9 +4,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
 {
     /// <summary>
     /// The block's cells as views of their own, for an export that places each cell itself (the
-    /// HTML export): dw_ the view of each cell that shows something, [column, row] from the block's
+    /// HTML export): CellViews the view of each cell that shows something, [column, row] from the block's
     /// top-left corner (null for an empty cell and for the cells of a merged area after its first);
-    /// dx_ the cells whose text runs on over the empty cells beside them, dy_ the cells such a run
+    /// OverflowCells the cells whose text runs on over the empty cells beside them, OverflowEnds the cells such a run
     /// ends in (sheet rows and columns; the value is the column of the run's other end).
     /// </summary>
     internal partial class CellLayoutPass
@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         private CellOverflow overflowEnds;
 
         /// <summary>The views of the block's cells, [column - Column, row - Row].</summary>
-        public CellView[,] dw_
+        public CellView[,] CellViews
         {
             get
             {
@@ -26,7 +26,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         }
 
         /// <summary>The cells whose text runs on over their neighbours.</summary>
-        public CellOverflow dx_
+        public CellOverflow OverflowCells
         {
             get
             {
@@ -36,7 +36,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         }
 
         /// <summary>The cells where a text that runs on over its neighbours ends.</summary>
-        public CellOverflow dy_
+        public CellOverflow OverflowEnds
         {
             get
             {
@@ -90,8 +90,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
                     view.Width = box.Width;
                     view.Height = box.Height;
                     // A copy: an export may settle the view's alignment on it.
-                    view.i = this.context.Worksheet.GetCellFormat(cell.Row, cell.Column)?.Clone();
-                    view.di = text;
+                    view.Format = this.context.Worksheet.GetCellFormat(cell.Row, cell.Column)?.Clone();
+                    view.Text = text;
                     view.h = cell.Hyperlinks != null && cell.Hyperlinks.Count > 0 ? cell.Hyperlinks[0].Address : null;
                     if (cell.HorizontalAlignment == HorizontalAlignment.Left)
                     {

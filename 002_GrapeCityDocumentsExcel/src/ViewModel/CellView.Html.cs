@@ -27,10 +27,10 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// stays General, else a text format ('@') puts it left and the value decides: numbers and
         /// dates right, text left, logical values and errors centred.
         /// </summary>
-        public HorizontalAlignment e(CellView view, string formatCode, object value)
+        public HorizontalAlignment GetHorizontalAlignment(CellView view, string formatCode, object value)
         {
             HorizontalAlignment alignment = HorizontalAlignment.General;
-            CellFormat4 format = view.i;
+            CellFormat4 format = view.Format;
             if (format == null || format.Alignment == null)
             {
                 return alignment;

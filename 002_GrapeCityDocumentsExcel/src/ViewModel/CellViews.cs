@@ -22,13 +22,13 @@ namespace GrapeCity.Documents.Excel.ViewModel
         public PageSettings PageSettings { get; }
 
         /// <summary>The cell's format (null: the workbook's default style).</summary>
-        public CellFormat4 i { get; set; }
+        public CellFormat4 Format { get; set; }
 
         /// <summary>The cell's shown text.</summary>
-        public string di { get; set; }
+        public string Text { get; set; }
 
         /// <summary>The text measurer of the print context.</summary>
-        public TextMeasurerBase m
+        public TextMeasurerBase TextMeasurer
         {
             get { return this.ef_.Settings.Measurer; }
         }

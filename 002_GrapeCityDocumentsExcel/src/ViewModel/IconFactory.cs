@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         private static readonly ColorValue Gold = ColorValue.FromRgb(0xF0, 0xC0, 0x20);
 
         /// <summary>The icon at index (0 the lowest) of an icon set, drawn in bounds and clipped to them.</summary>
-        public static ClippedGroupShape b(IconSetType2 iconSet, int index, RectD bounds)
+        public static ClippedGroupShape DrawIcon(IconSetType2 iconSet, int index, RectD bounds)
         {
             ClippedGroupShape group = new ClippedGroupShape { Clip = bounds };
             int count = Count(iconSet);

@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     /// An item of a printed page's drawing list, as the PDF renderer draws it (ViewModelRenderer.DrawItem):
     /// its box (h, in points), an optional clip (i), its colour (j) and transparency (k; o: the colour's
     /// own alpha instead), the flips and rotations applied around points (m) and clip geometries (n).
-    /// Groups hold their items in f. Moves and scales are kept (avg, avh, Offset) and applied to the
+    /// Groups hold their items in f. Moves and scales are kept (Move, Scale, Offset) and applied to the
     /// item and all items under it at once (c, DataGroup), scales before moves.
     /// </summary>
     internal abstract class RichTextNode
@@ -41,14 +41,14 @@ namespace GrapeCity.Documents.Excel.ViewModel
         private double pendingScaleY = 1d;
 
         /// <summary>Moves the item (and the items under it) by dx, dy when the moves are applied.</summary>
-        public void avg(double dx, double dy)
+        public void Move(double dx, double dy)
         {
             this.pendingX += dx;
             this.pendingY += dy;
         }
 
         /// <summary>Scales the item (and the items under it) when the moves are applied.</summary>
-        public void avh(double scaleX, double scaleY)
+        public void Scale(double scaleX, double scaleY)
         {
             this.pendingScaleX *= scaleX;
             this.pendingScaleY *= scaleY;
@@ -58,18 +58,18 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public void Offset(double dx, double dy)
         {
-            this.avg(dx, dy);
+            this.Move(dx, dy);
         }
 
         /// <summary>Applies the kept scales and moves to this item and every item under it.</summary>
-        public void c()
+        public void ApplyPending()
         {
             this.Apply(1d, 1d, 0d, 0d);
         }
 
         public void DataGroup()
         {
-            this.c();
+            this.ApplyPending();
         }
 
         /// <summary>The item to draw for this content.</summary>
@@ -278,9 +278,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
             {
                 path.Transform(scaleX, scaleY, dx, dy);
             }
-            this.gm?.avh(scaleX, scaleY);
-            this.gm?.avg(dx, dy);
-            this.gm?.c();
+            this.gm?.Scale(scaleX, scaleY);
+            this.gm?.Move(dx, dy);
+            this.gm?.ApplyPending();
         }
     }
 

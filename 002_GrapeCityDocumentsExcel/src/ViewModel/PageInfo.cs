@@ -111,7 +111,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         }
 
         /// <summary>The height of the column letters above the page's cells: one standard row of the print model's grid.</summary>
-        public double g(PrintContext context)
+        public double ColumnHeaderHeight(PrintContext context)
         {
             return context.Grid.ColumnHeaderHeight;
         }

@@ -39,16 +39,16 @@ namespace GrapeCity.Documents.Excel.ViewModel
         public double height { get { return jbg; } set { jbg = value; } }
 
         /// <summary>The left edge.</summary>
-        public double e { get { return jbd; } }
+        public double Left { get { return jbd; } }
 
         /// <summary>The right edge.</summary>
-        public double f { get { return jbd + jbf; } }
+        public double Right { get { return jbd + jbf; } }
 
         /// <summary>The top edge.</summary>
-        public double g { get { return jbe; } }
+        public double Top { get { return jbe; } }
 
         /// <summary>The bottom edge.</summary>
-        public double h { get { return jbe + jbg; } }
+        public double Bottom { get { return jbe + jbg; } }
 
         /// <summary>
         /// Moves every edge outwards by amount (inwards when negative), e.g. -1 leaves a 1-point
@@ -133,10 +133,10 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// </summary>
         public static RectF e(this RectF rect, RectF other)
         {
-            double left = Math.Max(rect.e, other.e);
-            double top = Math.Max(rect.g, other.g);
-            double right = Math.Min(rect.f, other.f);
-            double bottom = Math.Min(rect.h, other.h);
+            double left = Math.Max(rect.Left, other.Left);
+            double top = Math.Max(rect.Top, other.Top);
+            double right = Math.Min(rect.Right, other.Right);
+            double bottom = Math.Min(rect.Bottom, other.Bottom);
             return new RectF(left, top, Math.Max(0d, right - left), Math.Max(0d, bottom - top));
         }
     }
