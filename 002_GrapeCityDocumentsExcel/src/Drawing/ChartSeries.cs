@@ -6486,7 +6486,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 if (this.dataLabels.Range.Range != null || this.dataLabels.Range.Values != null)
                 {
                     GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionItem extension = new GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionItem();
-                    extension.g = new GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache() { c = ((DataLabelsRange)this.dataLabels.Range).Cache };
+                    extension.g = new GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache() { c = this.dataLabels.Range.Cache };
                     ret.c.Add(extension);
                 }
             }
@@ -6539,7 +6539,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     else if (extension.g is GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache)
                     {
                         GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache rangeCache = (GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache)extension.g;
-                        ((DataLabelsRange)this.dataLabels.Range).Cache = rangeCache.c;
+                        this.dataLabels.Range.Cache = rangeCache.c;
 
                         this.dataLabels.ShowRange = true;
                     }
