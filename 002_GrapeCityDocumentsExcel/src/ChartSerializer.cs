@@ -26,7 +26,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         internal static void WriteChart(Shape2 shape, JsonWriter2 writer, AnchorCollection<double> columns = null, AnchorCollection<double> rows = null)
         {
-            oo.DrawingAnchor model = shape.ToModel(shape.jk_.Workbook, true);
+            oo.DrawingAnchor model = shape.ToModel(shape.AnchorSheet.Workbook, true);
             oo.ChartDocument chart = model?.c?.c?.b?.f?.e as oo.ChartDocument;
             double left;
             double right;

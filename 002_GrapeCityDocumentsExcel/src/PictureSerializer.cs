@@ -62,7 +62,7 @@ namespace GrapeCity.Documents.Excel
             writer.WriteProperty("height", (bottom - top));
             writer.WriteProperty("isVisible", picture.t);
             // The crop values are written as doubles and truncated back to ints by ReadCrop.
-            var cropData = ((PictureData)picture.PictureFormat).azu(picture.jk_.Workbook, true);
+            var cropData = ((PictureData)picture.PictureFormat).azu(picture.AnchorSheet.Workbook, true);
             if (cropData != null && cropData.b != null)
             {
                 writer.WritePropertyName("srcRect");
@@ -397,7 +397,7 @@ namespace GrapeCity.Documents.Excel
                 ImageType imageType = flag ? PictureSerializer.GetImageType(model.Src) : default(ImageType);
                 if (existing != null)
                 {
-                    ((PictureShape)existing).h(existing.jk_, model.Name, memoryStream, imageType, bounds, columns, rows);
+                    ((PictureShape)existing).h(existing.AnchorSheet, model.Name, memoryStream, imageType, bounds, columns, rows);
                     shape = new ShapeFormat(existing);
                 }
                 else

@@ -70,7 +70,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (!shape.IsJsonExportable) return;
 
-            var absolutModel = shape.ToModel(shape.jk_.Workbook, true);
+            var absolutModel = shape.ToModel(shape.AnchorSheet.Workbook, true);
             writer.WriteStartObject();
             if (shape.Name != null)
                 writer.WriteProperty("name", shape.MakeUniqueName(shape.Name.Replace("\"", "\\\"")));
@@ -113,7 +113,7 @@ namespace GrapeCity.Documents.Excel
                 shapeType = ShapeTypeChart;
             else if (shape.Type == GrapeCity.Documents.Excel.Drawing.ShapeType.Slicer)
                 shapeType = ShapeTypeSlicer;
-            else if (shape.afa)
+            else if (shape.IsPresetAutoShape)
                 shapeType = ShapeTypeAutomatic;
 
             writer.WriteProperty("shapeType", shapeType);

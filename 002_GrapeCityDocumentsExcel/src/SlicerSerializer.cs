@@ -758,7 +758,7 @@ namespace GrapeCity.Documents.Excel
 				// name.
 				if (slicer.Name != data.Name)
 				{
-					var colSheet = (Worksheet2)shape.jk_;
+					var colSheet = (Worksheet2)shape.AnchorSheet;
 					foreach (var list in colSheet.Outlines.qa)
 					{
 						if (list.Name.Equals(data.Name))
@@ -782,7 +782,7 @@ namespace GrapeCity.Documents.Excel
 				// before converting to EMU. Keep it in step with the subtraction in WriteSlicer,
 				// or the height will drift on every save and restore.
 				slicer.Id = FontMetrics.PointsToEmu(FontMetrics.PointsToPixels(data.ItemHeight + 4, -1));
-				((SlicerShape)shape).Reinitialize(shape.jk_, null, data.X, data.Y, data.Width, data.Height, columnWidths, rowHeights);
+				((SlicerShape)shape).Reinitialize(shape.AnchorSheet, null, data.X, data.Y, data.Width, data.Height, columnWidths, rowHeights);
 				shape.PlacementOption = StyleConverter3.GetPlacement(data.DynamicMove, data.DynamicSize);
 				((SlicerShape)shape).Locked = data.IsLocked;
 				((SlicerShape)shape).Visible = data.IsVisible;

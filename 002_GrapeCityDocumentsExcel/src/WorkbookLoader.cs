@@ -331,7 +331,7 @@ namespace GrapeCity.Documents.Excel
         {
             foreach (Worksheet2 sheet in book.Worksheets2)
             {
-                sheet.Extents.dm();
+                sheet.Extents.BindFormControls();
             }
         }
 

@@ -317,11 +317,11 @@ namespace GrapeCity.Documents.Excel.Drawing
       IDrawingAnchor parent = (IDrawingAnchor)host;
       var cloneShape = new AutoShapeElement(parent);
       // The model is built without custom parts so the clone does not share them with this shape.
-      OOModels.DrawingAnchor app = this.BuildModel(jk_.Workbook, cloneCustomPart: false);
+      OOModels.DrawingAnchor app = this.BuildModel(AnchorSheet.Workbook, cloneCustomPart: false);
       OOModels.ShapeBody shape = app.Shape;
       shape.k = this.CreateBodyProperties(shape);
-      shape.l = this.bk(AnchorFlagsConverter.ToShapeGeometry(this.AutoShapeType), shape.l != null ? shape.l : new OOModels.AxisStyle(), jk_.Workbook, this.AutoShapeType != AutoShapeType.NotPrimitive);
-      shape.m = this.ca(jk_.Workbook);
+      shape.l = this.bk(AnchorFlagsConverter.ToShapeGeometry(this.AutoShapeType), shape.l != null ? shape.l : new OOModels.AxisStyle(), AnchorSheet.Workbook, this.AutoShapeType != AutoShapeType.NotPrimitive);
+      shape.m = this.ca(AnchorSheet.Workbook);
 
 
       cloneShape.LoadFromModel(app, parent.Workbook);

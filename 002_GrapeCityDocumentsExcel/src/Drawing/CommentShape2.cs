@@ -105,7 +105,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // A shape with no comment has nothing to detach.
             if (this.comment == null)
                 return;
-            ((CommentCollection)this.jk_.Comments).RemoveComment(this.comment.h);
+            ((CommentCollection)this.AnchorSheet.Comments).RemoveComment(this.comment.h);
         }
 
         /// <summary>
@@ -145,7 +145,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             TextRangeFormatter paragraph = ((TextFrame)base.TextFrameInternal).Body.Paragraphs.Add(text, -1);
             // When the comment has an author, it goes at the front in bold, followed by a newline,
             // so the body text starts on the next line.
-            string author = ((CommentCollection)this.jk_.Comments).e[this.comment.i];
+            string author = ((CommentCollection)this.AnchorSheet.Comments).e[this.comment.i];
             if (!string.IsNullOrEmpty(author))
             {
                 paragraph.Insert(string.Concat(author, "\n"), 0).Font.Bold = true;

@@ -327,7 +327,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 		{
 			IDrawingAnchor a = (IDrawingAnchor)host;
 			ConnectorShape clone = new ConnectorShape(a);
-			OOModels.DrawingAnchor result = this.BuildModel(this.jk_.Workbook, true);
+			OOModels.DrawingAnchor result = this.BuildModel(this.AnchorSheet.Workbook, true);
 			clone.LoadFromModel(result, a.Workbook);
 			return clone;
 		}

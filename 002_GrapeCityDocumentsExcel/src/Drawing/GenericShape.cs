@@ -36,14 +36,14 @@ internal partial class GenericShape : Shape2
 			// The scale factors hi and hj are the parent's point size in EMU divided by its stored
 			// extent; for example 100 pt (1270000 EMU) over an extent of 635000 gives a factor of
 			// 2.
-			hi = (double)FontMetrics.PointsToEmu(iv.Width) / (double)iv.GroupModel.b.n.k.c;
-			hj = (double)FontMetrics.PointsToEmu(iv.Height) / (double)iv.GroupModel.b.n.k.d;
+			hi = (double)FontMetrics.PointsToEmu(ParentShapeGroup.Width) / (double)ParentShapeGroup.GroupModel.b.n.k.c;
+			hj = (double)FontMetrics.PointsToEmu(ParentShapeGroup.Height) / (double)ParentShapeGroup.GroupModel.b.n.k.d;
 			if (frame.f != null)
 			{
 				// The offset from the parent's child origin is scaled to the parent's size, turned
 				// into points, then shifted by the parent's own Left and Top.
-				Left = FontMetrics.EmuToPoints((long)((frame.f.c - iv.GroupModel.b.n.j.c) * hi)) + iv.Left;
-				Top = FontMetrics.EmuToPoints((long)((frame.f.d - iv.GroupModel.b.n.j.d) * hj)) + iv.Top;
+				Left = FontMetrics.EmuToPoints((long)((frame.f.c - ParentShapeGroup.GroupModel.b.n.j.c) * hi)) + ParentShapeGroup.Left;
+				Top = FontMetrics.EmuToPoints((long)((frame.f.d - ParentShapeGroup.GroupModel.b.n.j.d) * hj)) + ParentShapeGroup.Top;
 			}
 			bu(frame.g);
 		}
@@ -90,7 +90,7 @@ internal partial class GenericShape : Shape2
 	{
 		IDrawingAnchor sl = (IDrawingAnchor)host;
 		GenericShape obj = new GenericShape(sl);
-		OOModels.DrawingAnchor mdDrawing = BuildModel(jk_.Workbook, true);
+		OOModels.DrawingAnchor mdDrawing = BuildModel(AnchorSheet.Workbook, true);
 		obj.LoadFromModel(mdDrawing, sl.Workbook);
 		return obj;
 	}

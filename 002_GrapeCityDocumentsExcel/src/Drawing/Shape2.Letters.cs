@@ -2,15 +2,15 @@ namespace GrapeCity.Documents.Excel.Drawing
 {
     /// <summary>
     /// The shape's sheet, group and bounds under the letters the shape kinds read them by (the
-    /// slicer, timeline, generic, auto and connector shapes and the threaded comment): jk_ the sheet
-    /// the shape stands on as an anchor sheet (its workbook, names and copy maps), iv the group it
+    /// slicer, timeline, generic, auto and connector shapes and the threaded comment): AnchorSheet the sheet
+    /// the shape stands on as an anchor sheet (its workbook, names and copy maps), ParentShapeGroup the group it
     /// stands in (whose child space a grouped slicer is placed in, at the scale hi/hj), iz_/iy_/m/n
     /// its left, top, width and height, ix_ its id, aey/aez its flips, ig its placement.
     /// </summary>
     internal abstract partial class Shape2
     {
         /// <summary>The sheet the shape stands on, as an anchor sheet.</summary>
-        internal IDrawingAnchor jk_
+        internal IDrawingAnchor AnchorSheet
         {
             get { return this.Sheet as IDrawingAnchor; }
         }
@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// shape type, ShapeSerializer.WriteShape): its type is AutoShape and its geometry is one of
         /// the presets, not none, mixed or a drawn path.
         /// </summary>
-        internal bool afa
+        internal bool IsPresetAutoShape
         {
             get
             {
@@ -80,7 +80,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The group the shape stands in (null for a shape on the sheet).</summary>
-        internal ShapeGroup iv
+        internal ShapeGroup ParentShapeGroup
         {
             get { return this.ParentGroup as ShapeGroup; }
         }
@@ -547,7 +547,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         protected OOModels.SizeExtent bv(double width, double height) => this.CreateExtentModel(width, height);
 
-        protected double q => this.Rotation * 60000;
+        protected double RotationIn60000ths => this.Rotation * 60000;
 
         protected bool? cd(OOModels.ExtensionList extensions) => this.ReadDecorativeFlag(extensions);
 

@@ -210,10 +210,10 @@ namespace GrapeCity.Documents.Excel.Drawing
                             var relId = fgraphicFrame.a.f.c.b.i.b;
                             if (!string.IsNullOrEmpty(relId))
                             {
-                                var chartsheet = this.jk_.Workbook.auq(relId);
+                                var chartsheet = this.AnchorSheet.Workbook.auq(relId);
                                 if (chartsheet != null)
                                 {
-                                    item = new SlicerShape(this.jk_, chartsheet, 0, 0, 0, 0);
+                                    item = new SlicerShape(this.AnchorSheet, chartsheet, 0, 0, 0, 0);
                                 }
                             }
 
@@ -226,17 +226,17 @@ namespace GrapeCity.Documents.Excel.Drawing
                             var relId = fgraphicFrame.a.f.c.b.j.b;
                             if (!string.IsNullOrEmpty(relId))
                             {
-                                var worksheet = this.jk_.Workbook.aur(relId);
+                                var worksheet = this.AnchorSheet.Workbook.aur(relId);
                                 if (worksheet != null)
                                 {
-                                    item = new TableSlicerShape(this.jk_, worksheet, 0, 0, 0, 0);
+                                    item = new TableSlicerShape(this.AnchorSheet, worksheet, 0, 0, 0, 0);
                                 }
                             }
                         }
                     }
                     else
                     {
-                        item = new GenericShape(this.jk_);
+                        item = new GenericShape(this.AnchorSheet);
                     }
                 }
                 else

@@ -26,7 +26,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         List<ControlProperties> ce { get; }
 
         /// <summary>Binds the form controls read with the sheet at the end of its load.</summary>
-        void dm();
+        void BindFormControls();
     }
 }
 
@@ -141,7 +141,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// The end of a sheet's load (dm): binds the form controls read from the sheet's parts. Each
+        /// The end of a sheet's load (BindFormControls): binds the form controls read from the sheet's parts. Each
         /// x14 control entry (DrawingOptions) whose control properties part was read (ControlsById,
         /// by the entry's relationship id) becomes a control record (FormControlsHistory) with the
         /// drawing anchor whose shape has the entry's shape id and the legacy VML shape of that id
@@ -149,7 +149,7 @@ namespace GrapeCity.Documents.Excel
         /// under the entry's name. An entry whose part or shape is missing is left out. Records bound
         /// before are kept.
         /// </summary>
-        public void dm()
+        public void BindFormControls()
         {
             if (this.DrawingOptions == null)
             {

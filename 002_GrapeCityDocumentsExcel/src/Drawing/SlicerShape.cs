@@ -94,12 +94,12 @@ internal class SlicerShape : Shape2
 			// The hard cast assumes the data is AlternateContentShape with a, f and b present,
 			// even though frame above used a soft cast to another type.
 			ffm anchor = ((AlternateContentShape)mdShapeProps).a.f.b;
-			hi = (double)FontMetrics.PointsToEmu(iv.Width) / (double)iv.GroupModel.b.n.k.c;
-			hj = (double)FontMetrics.PointsToEmu(iv.Height) / (double)iv.GroupModel.b.n.k.d;
+			hi = (double)FontMetrics.PointsToEmu(ParentShapeGroup.Width) / (double)ParentShapeGroup.GroupModel.b.n.k.c;
+			hj = (double)FontMetrics.PointsToEmu(ParentShapeGroup.Height) / (double)ParentShapeGroup.GroupModel.b.n.k.d;
 			if (anchor.f != null)
 			{
-				Left = FontMetrics.EmuToPoints((long)((anchor.f.c - iv.GroupModel.b.n.j.c) * hi)) + iv.Left;
-				Top = FontMetrics.EmuToPoints((long)((anchor.f.d - iv.GroupModel.b.n.j.d) * hj)) + iv.Top;
+				Left = FontMetrics.EmuToPoints((long)((anchor.f.c - ParentShapeGroup.GroupModel.b.n.j.c) * hi)) + ParentShapeGroup.Left;
+				Top = FontMetrics.EmuToPoints((long)((anchor.f.d - ParentShapeGroup.GroupModel.b.n.j.d) * hj)) + ParentShapeGroup.Top;
 			}
 			bu(anchor.g);
 		}
@@ -141,7 +141,7 @@ internal class SlicerShape : Shape2
 					g = frame.f,
 					j = aez,
 					i = aey,
-					h = (int)q
+					h = (int)RotationIn60000ths
 				},
 				c = new ShapeTextBody
 				{
@@ -159,7 +159,7 @@ internal class SlicerShape : Shape2
 		frame.b = cache.qd;
 		// The lookup by cache.qb may return null; c records whether the workbook cache exists, and
 		// d is true only when it exists and ahs() is false.
-		ISlicerCache2 slicerCache = jk_.Workbook.kf.pv[cache.qb];
+		ISlicerCache2 slicerCache = AnchorSheet.Workbook.kf.pv[cache.qb];
 		frame.c = slicerCache != null;
 		frame.d = slicerCache != null && !slicerCache.ahs();
 		return frame;
@@ -256,7 +256,7 @@ internal class SlicerShape : Shape2
 		// Within the same workbook only the per-sheet cache entry is copied, and it shares the
 		// workbook slicer cache. fromCopy skips renaming because the caller is expected to handle
 		// names.
-		if (jk_.Workbook == worksheet.Workbook)
+		if (AnchorSheet.Workbook == worksheet.Workbook)
 		{
 			IDrawingSlicer cacheCopy = cache.CloneForSheet(worksheet);
 			if (!fromCopy)
@@ -284,7 +284,7 @@ internal class SlicerShape : Shape2
 				flag = ((ShapeCollection)sheet.Shapes).FindShapeByName(name) != null;
 				if (flag)
 				{
-					name = jk_.aus(name);
+					name = AnchorSheet.aus(name);
 					break;
 				}
 			}
@@ -305,13 +305,13 @@ internal class SlicerShape : Shape2
 		OOModels.DrawingAnchor mdDrawing = BuildModel(sl.Workbook, false);
 		IDrawingSlicer cacheCopy = cache.CloneForSheet(sl);
 		cacheCopy.qd = EnsureUniqueName(sl, cacheCopy.qd);
-		if (jk_.Workbook == sl.Workbook)
+		if (AnchorSheet.Workbook == sl.Workbook)
 		{
-			ISlicerCache2 sourceCache = jk_.Workbook.kf.pv[cache.qb];
+			ISlicerCache2 sourceCache = AnchorSheet.Workbook.kf.pv[cache.qb];
 			int pz = sourceCache.pz;
 			// A new workbook cache is made only when the source index pz is mapped to a different
 			// index. It gets a new name from ahq and a placeholder "#N/A" defined name.
-			if (pz >= 0 && jk_.aag.TryGetValue(pz, out var value) && value != pz)
+			if (pz >= 0 && AnchorSheet.aag.TryGetValue(pz, out var value) && value != pz)
 			{
 				sourceCache = sourceCache.aht(sl.aac);
 				sourceCache.pz = value;
@@ -325,14 +325,14 @@ internal class SlicerShape : Shape2
 		else
 		{
 			// Across workbooks, qc is mapped into the target workbook's store.
-			cacheCopy.qc = sl.aae.sr.uh.ResolveName(cache.qc, jk_.aae.sr.uh);
-			Dictionary<string, string> nameMap = jk_.aaf;
+			cacheCopy.qc = sl.aae.sr.uh.ResolveName(cache.qc, AnchorSheet.aae.sr.uh);
+			Dictionary<string, string> nameMap = AnchorSheet.aaf;
 			// aaf remembers cache names already copied in this operation, so several slicers on
 			// one cache share a single target cache.
 			if (!nameMap.TryGetValue(cache.qb, out var newName))
 			{
 				newName = cache.qb;
-				ISlicerCache2 newCache = jk_.Workbook.kf.pv[cache.qb].aht(sl.aac);
+				ISlicerCache2 newCache = AnchorSheet.Workbook.kf.pv[cache.qb].aht(sl.aac);
 				SlicerCacheListBase targetCaches = sl.Workbook.kf.pv;
 				// The name is changed only on a clash in the target workbook; otherwise the source
 				// name is kept.
@@ -342,7 +342,7 @@ internal class SlicerShape : Shape2
 					newCache.pw = newName;
 				}
 				int pz2 = newCache.pz;
-				if (pz2 >= 0 && jk_.aag.TryGetValue(pz2, out var mappedIndex))
+				if (pz2 >= 0 && AnchorSheet.aag.TryGetValue(pz2, out var mappedIndex))
 				{
 					newCache.pz = mappedIndex;
 				}

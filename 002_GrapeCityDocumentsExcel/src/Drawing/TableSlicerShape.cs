@@ -97,15 +97,15 @@ internal class TableSlicerShape : Shape2
 		IShape2 cacheCopy = cache.aic(sl);
 		cacheCopy.qk = EnsureUniqueName(sl, cacheCopy.qk);
 		// Within the same workbook, the existing table cache qm is reused with no remapping.
-		if (jk_.Workbook != sl.Workbook)
+		if (AnchorSheet.Workbook != sl.Workbook)
 		{
 			// qv is mapped into the target workbook only when it is set; otherwise it stays null.
-			cacheCopy.qv = ((cache.qv != null) ? sl.aae.sr.uh.ResolveName(cache.qv, jk_.aae.sr.uh) : null);
-			Dictionary<string, string> nameMap = jk_.aaf;
+			cacheCopy.qv = ((cache.qv != null) ? sl.aae.sr.uh.ResolveName(cache.qv, AnchorSheet.aae.sr.uh) : null);
+			Dictionary<string, string> nameMap = AnchorSheet.aaf;
 			if (!nameMap.TryGetValue(cache.qm, out var newName))
 			{
 				newName = cache.qm;
-				DrawingObject tableCache = jk_.Workbook.kg.qe[cache.qm].aia(sl.aac);
+				DrawingObject tableCache = AnchorSheet.Workbook.kg.qe[cache.qm].aia(sl.aac);
 				ISlicerCacheList targetCaches = sl.Workbook.kg.qe;
 				if (targetCaches.Contains(newName))
 				{
@@ -139,7 +139,7 @@ internal class TableSlicerShape : Shape2
 				flag = ((ShapeCollection)sheet.Shapes).FindShapeByName(name) != null;
 				if (flag)
 				{
-					name = jk_.aus(name);
+					name = AnchorSheet.aus(name);
 					break;
 				}
 			}
@@ -155,12 +155,12 @@ internal class TableSlicerShape : Shape2
 			// The hard cast assumes AlternateContentShape data even though frame is taken with a
 			// soft cast to TimeSlicerFrame.
 			ffm anchor = ((AlternateContentShape)mdShapeProps).a.f.b;
-			hi = (double)FontMetrics.PointsToEmu(iv.Width) / (double)iv.GroupModel.b.n.k.c;
-			hj = (double)FontMetrics.PointsToEmu(iv.Height) / (double)iv.GroupModel.b.n.k.d;
+			hi = (double)FontMetrics.PointsToEmu(ParentShapeGroup.Width) / (double)ParentShapeGroup.GroupModel.b.n.k.c;
+			hj = (double)FontMetrics.PointsToEmu(ParentShapeGroup.Height) / (double)ParentShapeGroup.GroupModel.b.n.k.d;
 			if (anchor.f != null)
 			{
-				Left = FontMetrics.EmuToPoints((long)((anchor.f.c - iv.GroupModel.b.n.j.c) * hi)) + iv.Left;
-				Top = FontMetrics.EmuToPoints((long)((anchor.f.d - iv.GroupModel.b.n.j.d) * hj)) + iv.Top;
+				Left = FontMetrics.EmuToPoints((long)((anchor.f.c - ParentShapeGroup.GroupModel.b.n.j.c) * hi)) + ParentShapeGroup.Left;
+				Top = FontMetrics.EmuToPoints((long)((anchor.f.d - ParentShapeGroup.GroupModel.b.n.j.d) * hj)) + ParentShapeGroup.Top;
 			}
 			bu(anchor.g);
 		}
@@ -202,7 +202,7 @@ internal class TableSlicerShape : Shape2
 					g = frame.e,
 					j = aez,
 					i = aey,
-					h = (int)q
+					h = (int)RotationIn60000ths
 				},
 				c = new ShapeTextBody
 				{
@@ -219,7 +219,7 @@ internal class TableSlicerShape : Shape2
 		frame.Name = Name;
 		frame.b = cache.qk;
 		// Only existence is recorded here; unlike SlicerShape there is no d flag.
-		DrawingObject tableCache = jk_.Workbook.kg.qe[cache.qm];
+		DrawingObject tableCache = AnchorSheet.Workbook.kg.qe[cache.qm];
 		frame.c = tableCache != null;
 		return frame;
 	}
@@ -315,7 +315,7 @@ internal class TableSlicerShape : Shape2
 	internal override Shape2 CreateCopy(IDrawingHost host, bool fromCopy = false, int xDelta = 0, int yDelta = 0)
 	{
 		IDrawingAnchor worksheet = (IDrawingAnchor)host;
-		if (jk_.Workbook == worksheet.Workbook)
+		if (AnchorSheet.Workbook == worksheet.Workbook)
 		{
 			IShape2 cacheCopy = cache.aic(worksheet);
 			if (!fromCopy)

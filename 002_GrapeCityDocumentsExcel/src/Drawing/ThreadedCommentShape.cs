@@ -811,7 +811,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			clone.ApplyModel(model);
 			// Within the same workbook the clone always gets a new name; across workbooks only
 			// when its name already exists there.
-			if (jk_.Workbook == a.Workbook)
+			if (AnchorSheet.Workbook == a.Workbook)
 			{
 				clone.Name = a.Shapes.GenerateCommentName();
 			}
