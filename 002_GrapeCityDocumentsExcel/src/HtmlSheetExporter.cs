@@ -765,11 +765,11 @@ namespace GrapeCity.Documents.Excel
         text = cells[columnOffset, rowOffset].Text;
         format = cells[columnOffset, rowOffset].Format;
         view = cells[columnOffset, rowOffset];
-        if (((ValueCell)cells[columnOffset, rowOffset]).b is double && !string.IsNullOrEmpty(text) && text.Contains("#"))
+        if (((ValueCell)cells[columnOffset, rowOffset]).Value is double && !string.IsNullOrEmpty(text) && text.Contains("#"))
         {
           if (!string.IsNullOrEmpty(format.FormatCode) && string.Compare(format.FormatCode, "General", true) != 0)
           {
-            string formatted = sheet.Book.GetNames(format.FormatCode).aki(((ValueCell)cells[columnOffset, rowOffset]).b);
+            string formatted = sheet.Book.GetNames(format.FormatCode).aki(((ValueCell)cells[columnOffset, rowOffset]).Value);
             if (FontMetrics.PixelsToPoints(((TextMeasurerBase)sheet.Book.Tag).MeasureTextWithOptions(formatted, format.Font, null, false, 0d).Width) < this.GetColumnsWidth(column, 1))
             {
               text = formatted;
@@ -778,7 +778,7 @@ namespace GrapeCity.Documents.Excel
         }
         else
         {
-          object value = ((ValueCell)cells[columnOffset, rowOffset]).b;
+          object value = ((ValueCell)cells[columnOffset, rowOffset]).Value;
           string arrayText;
           if (value != null && value.GetType().IsArray && sheet.TryGetCellText(null, value, out arrayText) && arrayText != null)
           {
@@ -795,9 +795,9 @@ namespace GrapeCity.Documents.Excel
         HorizontalAlignment alignment = format.Alignment.nau;
         if (alignment == HorizontalAlignment.General)
         {
-          if (cells[columnOffset, rowOffset] != null && !string.IsNullOrEmpty(text) && !(((ValueCell)view).b is List<RichTextRun>))
+          if (cells[columnOffset, rowOffset] != null && !string.IsNullOrEmpty(text) && !(((ValueCell)view).Value is List<RichTextRun>))
           {
-            alignment = view.GetHorizontalAlignment(view, format.FormatCode, ((ValueCell)view).b);
+            alignment = view.GetHorizontalAlignment(view, format.FormatCode, ((ValueCell)view).Value);
           }
           if (alignment != format.Alignment.nau && alignment != HorizontalAlignment.Left)
           {
@@ -817,22 +817,22 @@ namespace GrapeCity.Documents.Excel
           }
         }
         format.Alignment.nau = alignment;
-        BorderLine leftBorder = borderCell.dr_.b(rowOffset, columnOffset);
+        BorderLine leftBorder = borderCell.LeftLines.b(rowOffset, columnOffset);
         if (leftBorder != null)
         {
           cell.Styles["border-left"] = GetBorder(sheet, leftBorder);
         }
-        BorderLine topBorder = borderCell.ds_.b(columnOffset, rowOffset);
+        BorderLine topBorder = borderCell.TopLines.b(columnOffset, rowOffset);
         if (topBorder != null)
         {
           cell.Styles["border-top"] = GetBorder(sheet, topBorder);
         }
         if (isLastRow)
         {
-          var bottomBorder = borderCell.ds_.b(columnOffset, rowOffset + 1);
+          var bottomBorder = borderCell.TopLines.b(columnOffset, rowOffset + 1);
           if (!span.Equals(CellRange5.Empty))
           {
-            bottomBorder = borderCell.ds_.b(columnOffset, span.EndRow - firstRow);
+            bottomBorder = borderCell.TopLines.b(columnOffset, span.EndRow - firstRow);
           }
           if (bottomBorder != null)
           {
@@ -841,10 +841,10 @@ namespace GrapeCity.Documents.Excel
         }
         if (isLastColumn)
         {
-          var rightBorder = borderCell.dr_.b(rowOffset, columnOffset + 1);
+          var rightBorder = borderCell.LeftLines.b(rowOffset, columnOffset + 1);
           if (!span.Equals(CellRange5.Empty))
           {
-            rightBorder = borderCell.dr_.b(rowOffset, span.EndColumn - firstColumn);
+            rightBorder = borderCell.LeftLines.b(rowOffset, span.EndColumn - firstColumn);
           }
           if (rightBorder != null)
           {
@@ -915,12 +915,12 @@ namespace GrapeCity.Documents.Excel
       }
       bool hasGraphics = false;
       int padding = 0;
-      if (view.dv != null)
+      if (view.Buttons != null)
       {
         hasGraphics = true;
         this.AddRangeImage(row, column, container, view, colSpan, rowSpan);
       }
-      if (view.dj != null)
+      if (view.OutlineControls != null)
       {
         hasGraphics = true;
         if (format.Alignment != null && format.Alignment.naw > 0)
@@ -928,15 +928,15 @@ namespace GrapeCity.Documents.Excel
           cell.Styles["padding-left"] = HtmlNode.ToPixels(0);
           padding += format.Alignment.naw * (int)FontMetrics.PixelsToPoints(charWidth);
         }
-        if (view.dj.j)
+        if (view.OutlineControls.HasCheckBox)
         {
           padding += 19;
         }
-        if (view.dj.l)
+        if (view.OutlineControls.HasExpandIndicator)
         {
           padding += 19;
         }
-        if (view.dj.q)
+        if (view.OutlineControls.HasLevelImage)
         {
           padding += 19;
         }
@@ -963,18 +963,18 @@ namespace GrapeCity.Documents.Excel
         hasGraphics = true;
         this.AddCellRangeImage(row, column, container, view, colSpan, rowSpan);
       }
-      if (view.df != null)
+      if (view.DataBar != null)
       {
         hasGraphics = true;
         this.AddPageImage(row, column, container, view, colSpan, rowSpan);
       }
-      if (view.g.HasValue && view.g.Value.a != IconSetType2.IconNoIcons && (format.Alignment.g == 0.0 || (!(format.Alignment.g > 0.0) || !(format.Alignment.g <= 180.0)) && format.Alignment.g != 255.0))
+      if (view.Icon.HasValue && view.Icon.Value.a != IconSetType2.IconNoIcons && (format.Alignment.g == 0.0 || (!(format.Alignment.g > 0.0) || !(format.Alignment.g <= 180.0)) && format.Alignment.g != 255.0))
       {
         hasGraphics = true;
         padding += 16;
         AddIcon(row, column, container, format, view, colSpan, rowSpan);
       }
-      if (view.dg != null)
+      if (view.Sparkline != null)
       {
         hasGraphics = true;
         AddPreviewImage(row, column, container, view, colSpan, rowSpan);
@@ -1001,7 +1001,7 @@ namespace GrapeCity.Documents.Excel
       }
 
       HtmlNode content = null;
-      if (!string.IsNullOrEmpty(view.h))
+      if (!string.IsNullOrEmpty(view.HyperlinkAddress))
       {
         content = CreateHyperlink(row, column, css, format, view);
       }
@@ -1012,7 +1012,7 @@ namespace GrapeCity.Documents.Excel
       ApplyRotation(column, format, view, colSpan, content);
       if (options.ShowGridlines && !cell.Styles.ContainsKey("overflow"))
       {
-        SizeD textSize = ((TextMeasurerBase)sheet.Book.Tag).MeasureTextWithOptions(view.Text, format.Font, ((ValueCell)view).b, false, 0d);
+        SizeD textSize = ((TextMeasurerBase)sheet.Book.Tag).MeasureTextWithOptions(view.Text, format.Font, ((ValueCell)view).Value, false, 0d);
         if (this.GetColumnsWidth(column, colSpan) < FontMetrics.PixelsToPoints(textSize.Width))
         {
           cell.Attributes["title"] = text;
@@ -1020,7 +1020,7 @@ namespace GrapeCity.Documents.Excel
       }
       if (!(view is CellBlockView) && !(view is SheetPageContent) && !(view is ChartCell) && !(view is ImageCell))
       {
-        if (((ValueCell)view).b is List<RichTextRun>)
+        if (((ValueCell)view).Value is List<RichTextRun>)
         {
           if (!string.IsNullOrEmpty(view.Text))
           {
@@ -1103,12 +1103,12 @@ namespace GrapeCity.Documents.Excel
       }
       if (!cell.Styles.ContainsKey("padding-left"))
       {
-        if (view.g.HasValue && view.g.Value.a != IconSetType2.IconNoIcons && format.Alignment.naw > 0)
+        if (view.Icon.HasValue && view.Icon.Value.a != IconSetType2.IconNoIcons && format.Alignment.naw > 0)
         {
           content.Styles["left"] = HtmlNode.ToPixels(-1 * format.Alignment.naw * (int)FontMetrics.PixelsToPoints(charWidth));
           cell.Styles["padding-left"] = "0px";
         }
-        if (view.df != null && format.Alignment.naw > 0)
+        if (view.DataBar != null && format.Alignment.naw > 0)
         {
           content.Styles["left"] = HtmlNode.ToPixels(-1 * format.Alignment.naw * (int)FontMetrics.PixelsToPoints(charWidth));
           cell.Styles["padding-left"] = "0px";
@@ -1137,10 +1137,10 @@ namespace GrapeCity.Documents.Excel
 
     private void PlaceContent(HtmlElement cell, int row, int column, HtmlElement container, string text, CellFormat4 format, CellView view, int colSpan, int rowSpan, bool hasGraphics, int padding, HtmlNode content)
     {
-      if (!(view.b & hasGraphics) && !string.IsNullOrEmpty(text))
+      if (!(view.IconOnly & hasGraphics) && !string.IsNullOrEmpty(text))
       {
         content.Styles["position"] = "absolute";
-        content.Styles["left"] = HtmlNode.ToPixels((int)(((ValueCell)view).c / ((ViewModelItem)view).Width * this.GetColumnsWidth(column, colSpan)));
+        content.Styles["left"] = HtmlNode.ToPixels((int)(((ValueCell)view).TextStart / ((ViewModelItem)view).Width * this.GetColumnsWidth(column, colSpan)));
         content.Styles["width"] = HtmlNode.ToPixels(this.GetColumnsWidth(column, colSpan) - (int)(view.j / ((ViewModelItem)view).Width * this.GetColumnsWidth(column, colSpan))
         - 2);
         VerticalAlignment verticalAlignment = format.Alignment.nav;
@@ -1236,7 +1236,7 @@ namespace GrapeCity.Documents.Excel
         content.Styles["float"] = "right";
       }
       int num = 0;
-      foreach (RichTextRun run in (((ValueCell)view).b as List<RichTextRun>))
+      foreach (RichTextRun run in (((ValueCell)view).Value as List<RichTextRun>))
       {
         num++;
         HtmlFontElement font = new HtmlFontElement();
@@ -1318,7 +1318,7 @@ namespace GrapeCity.Documents.Excel
       {
         return;
       }
-      SizeD size = ((TextMeasurerBase)sheet.Book.Tag).MeasureTextWithOptions(view.Text, format.Font, ((ValueCell)view).b, false, 0d);
+      SizeD size = ((TextMeasurerBase)sheet.Book.Tag).MeasureTextWithOptions(view.Text, format.Font, ((ValueCell)view).Value, false, 0d);
       int angle = (format.Alignment.g <= 90.0) ? -(int)format.Alignment.g : (int)format.Alignment.g - 90;
       content.Styles["transform"] = "rotate(" + angle.ToString(CultureInfo.InvariantCulture) + "deg)";
       int offset = (int)(this.GetColumnsWidth(column, colSpan) - FontMetrics.PixelsToPoints(size.Height)) / 2;
@@ -1339,9 +1339,9 @@ namespace GrapeCity.Documents.Excel
           ["target"] = this.GetTarget(options.LinkTarget)
         }
       };
-      if (!IsScriptUri(view.h))
+      if (!IsScriptUri(view.HyperlinkAddress))
       {
-        hyperlink.Attributes["href"] = XmlEntities.Escape(view.h);
+        hyperlink.Attributes["href"] = XmlEntities.Escape(view.HyperlinkAddress);
       }
       if (format.Font != null && format.Font.ncr != default)
       {
@@ -1484,7 +1484,7 @@ namespace GrapeCity.Documents.Excel
       var holder = new HtmlElement();
       holder.Styles["position"] = "absolute";
       holder.Styles["width"] = HtmlNode.ToPixels(this.GetColumnsWidth(column, colSpan));
-      if (!view.b)
+      if (!view.IconOnly)
       {
         holder.Styles["text-align"] = "left";
       }
@@ -1504,7 +1504,7 @@ namespace GrapeCity.Documents.Excel
       width = (int)(width * 1.25);
       height = (int)(height * 1.25);
       var bounds = new RectD(width / 6.0, height / 6.0, width, height);
-      ClippedGroupShape icon = IconFactory.DrawIcon(view.g.Value.a, view.g.Value.b, bounds);
+      ClippedGroupShape icon = IconFactory.DrawIcon(view.Icon.Value.a, view.Icon.Value.b, bounds);
       MemoryStream memoryStream = new MemoryStream();
       Workbook.PdfExporter.SaveLayoutAsPdf(memoryStream, width, height, icon);
       HtmlRawNode item = new HtmlRawNode
@@ -1569,7 +1569,7 @@ namespace GrapeCity.Documents.Excel
       holder.Styles["width"] = HtmlNode.ToPixels(this.GetColumnsWidth(column, colSpan));
       holder.Styles["height"] = HtmlNode.ToPixels(this.GetRowsHeight(row, rowSpan));
       container.Children.Add(holder);
-      if (view.a)
+      if (view.DrawnByPage)
       {
         this.AddRenderedImage(holder, view);
         return;
@@ -1600,12 +1600,12 @@ namespace GrapeCity.Documents.Excel
       byte[] data = null;
       string imageId = null;
       string sourceKind = "unknown";
-      KeyedValue localImage = ((ValueCell)view).b as KeyedValue;
+      KeyedValue localImage = ((ValueCell)view).Value as KeyedValue;
       if (localImage != null)
       {
         imageId = localImage.Name;
         sourceKind = "local";
-        ContentEntry entry = (ContentEntry)(view.ef_.Sheet.ParentWorkbook.Model as SpreadsheetDocument).Protection.dc.b(localImage.Id);
+        ContentEntry entry = (ContentEntry)(view.PrintContext.Sheet.ParentWorkbook.Model as SpreadsheetDocument).Protection.dc.b(localImage.Id);
         if (entry != null)
         {
           data = entry.Payload;
@@ -1613,14 +1613,14 @@ namespace GrapeCity.Documents.Excel
       }
       else
       {
-        ItemProperties webImage = ((ValueCell)view).b as ItemProperties;
+        ItemProperties webImage = ((ValueCell)view).Value as ItemProperties;
         if (webImage != null)
         {
           imageId = webImage.Label;
           sourceKind = "web";
           lock (WebRequestHandlers.SyncRoot)
           {
-            ContentEntry entry = (ContentEntry)(view.ef_.Sheet.ParentWorkbook.Model as SpreadsheetDocument).Protection.db.b(webImage.Index);
+            ContentEntry entry = (ContentEntry)(view.PrintContext.Sheet.ParentWorkbook.Model as SpreadsheetDocument).Protection.db.b(webImage.Index);
             if (entry != null)
             {
               data = entry.Payload;

@@ -11,11 +11,11 @@ namespace GrapeCity.Documents.Excel.Forms
     internal abstract class ControlPeer
     {
         /// <summary>The culture the names and fonts are chosen for.</summary>
-        protected readonly LocaleSettings b;
+        protected readonly LocaleSettings Locale;
 
         protected ControlPeer(LocaleSettings locale)
         {
-            this.b = locale;
+            this.Locale = locale;
         }
 
         public abstract Drawing.OOModels.ShapeBody BuildShapeModel(DrawingBounds bounds);

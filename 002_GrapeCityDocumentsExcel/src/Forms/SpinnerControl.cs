@@ -209,7 +209,7 @@ namespace GrapeCity.Documents.Excel.Forms
         /// </summary>
         protected override string GetFontName()
         {
-            switch (b.cl)
+            switch (Locale.cl)
             {
                 case LocaleSettings.LanguageCodeId.ja_JP:
                     {
@@ -242,7 +242,7 @@ namespace GrapeCity.Documents.Excel.Forms
         /// </summary>
         protected override string GetLocalizedName()
         {
-            switch (b.cl)
+            switch (Locale.cl)
             {
                 case LocaleSettings.LanguageCodeId.ja_JP:
                     {

@@ -1063,7 +1063,7 @@ namespace GrapeCity.Documents.Excel.PDF
             cko.ey = pictureData.ColorType == PictureColorType.Grayscale || pictureData.ColorType == PictureColorType.BlackAndWhite;
             cko.ez = pictureData.PictureData;
 
-            cko.l = pictureShape.Rotation;
+            cko.ShapeName = pictureShape.Rotation;
             cko.aj = pictureShape.Fill;
             cko.fb = (d) ? 0 : pictureData.Transparency;
 
@@ -1100,7 +1100,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             shapeBorderView.h = new RectD(0, 0, boundOffset.Width, boundOffset.Height);
                             shapeBorderView.gj = pictureShape.Line;
                             shapeBorderView.gk = pictureShape.Line.Weight;
-                            shapeBorderView.l = pictureShape.Rotation;
+                            shapeBorderView.ShapeName = pictureShape.Rotation;
                             List<FreeformPath> transBorder = new List<FreeformPath>();
                             foreach (var itemModel in itModels)
                             {
@@ -1122,7 +1122,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             shapeBorderView.et = pictureShape.Line.CapStyle;
                             shapeBorderView.eu = pictureShape.Line.JoinStyle;
                             shapeBorderView.ev = pictureShape.Line.DashStyle;
-                            shapeBorderView.l = pictureShape.Rotation;
+                            shapeBorderView.ShapeName = pictureShape.Rotation;
                             foreach (var grayLine in tupleList)
                             {
                                 shapeBorderView.m.Add(new Tuple<double, int, Vector2>(grayLine.Item1, grayLine.Item2, grayLine.Item3));
@@ -1141,7 +1141,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             shapeBorderView.h = new RectD(0, 0, boundOffset.Width, boundOffset.Height);
                             shapeBorderView.gj = pictureShape.Line;
                             shapeBorderView.gk = pictureShape.Line.Weight;
-                            shapeBorderView.l = pictureShape.Rotation;
+                            shapeBorderView.ShapeName = pictureShape.Rotation;
                             List<FreeformPath> transBorder = new List<FreeformPath>();
                             foreach (var itemModel in itModels)
                             {
@@ -1165,7 +1165,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             shapeBorderView.et = pictureShape.Line.CapStyle;
                             shapeBorderView.eu = pictureShape.Line.JoinStyle;
                             shapeBorderView.ev = pictureShape.Line.DashStyle;
-                            shapeBorderView.l = pictureShape.Rotation;
+                            shapeBorderView.ShapeName = pictureShape.Rotation;
                             foreach (var grayLine in tupleList)
                             {
                                 shapeBorderView.m.Add(new Tuple<double, int, Vector2>(grayLine.Item1, grayLine.Item2, grayLine.Item3));

@@ -1374,7 +1374,7 @@ namespace GrapeCity.Documents.Excel.PDF
 
         /// <summary>
         /// Draws a picture or texture clipped to a path. The clip is pushed before the flip
-        /// transform and popped after it is restored. In tile mode (fc) the image repeats across
+        /// transform and popped after it is restored. In tile mode (Tiled) the image repeats across
         /// the tile rectangles.
         /// </summary>
         protected void FillClipWithImage(GroupShape group, IPath clipPath)
@@ -1417,7 +1417,7 @@ namespace GrapeCity.Documents.Excel.PDF
             this.graphics.PushClip(clip1);
             var transform = this.graphics.Transform;
             this.ApplyFlipSequence(block.m, transform);
-            if (!block.fc)
+            if (!block.Tiled)
             {
                 if (block.fk == ImageType.SVG)
                 {
@@ -1558,36 +1558,36 @@ namespace GrapeCity.Documents.Excel.PDF
         }
 
         /// <summary>
-        /// Returns the tile rectangles in row-major order. Tile size is scale (fg, fh) times the
+        /// Returns the tile rectangles in row-major order. Tile size is scale (TileScaleX, TileScaleY) times the
         /// image size. Counts are rounded up, for example 100 wide with 30-wide tiles gives 4
         /// columns. A nonzero offset adds one row or column. The offset is taken modulo the tile
-        /// size, so fe = 45 with 30-wide tiles gives 15.
+        /// size, so TileOffsetX = 45 with 30-wide tiles gives 15.
         /// </summary>
         private RectangleF[] ComputeTileRectangles(PictureFillData pic, double width, double height)
         {
-            var imgWidth = pic.fg * width;
-            var imgHeight = pic.fh * height;
+            var imgWidth = pic.TileScaleX * width;
+            var imgHeight = pic.TileScaleY * height;
             var columnCount = (int)Math.Ceiling(pic.ex.Width / imgWidth);
             var rowCount = (int)Math.Ceiling(pic.ex.Height / imgHeight);
             var left = pic.ex.Left;
             var top = pic.ex.Top;
 
             // calc shiftG
-            var offsetX = pic.fe - (int)(pic.fe / imgWidth) * imgWidth;
-            var offsetY = pic.ff - (int)(pic.ff / imgHeight) * imgHeight;
+            var offsetX = pic.TileOffsetX - (int)(pic.TileOffsetX / imgWidth) * imgWidth;
+            var offsetY = pic.TileOffsetY - (int)(pic.TileOffsetY / imgHeight) * imgHeight;
 
             //defalut value repeat
-            if (pic.fe != 0)
+            if (pic.TileOffsetX != 0)
             {
                 columnCount++;
             }
 
-            if (pic.ff != 0)
+            if (pic.TileOffsetY != 0)
             {
                 rowCount++;
             }
 
-            switch (pic.fd)
+            switch (pic.TileAlignment)
             {
                 case TextureAlignment.TopLeft:
                 case TextureAlignment.Left:
@@ -1616,7 +1616,7 @@ namespace GrapeCity.Documents.Excel.PDF
                     break;
             }
 
-            switch (pic.fd)
+            switch (pic.TileAlignment)
             {
                 case TextureAlignment.TopLeft:
                 case TextureAlignment.Top:
@@ -2503,13 +2503,13 @@ namespace GrapeCity.Documents.Excel.PDF
             var rc = new RectangleF((float)marker.h.X, (float)marker.h.Y, (float)marker.h.Width, (float)marker.h.Height);
             var p = new Pen(
                 Color.FromArgb(255, marker.j.fc, marker.j.fd, marker.j.fe),
-                (float)marker.eo);
+                (float)marker.OutlineWidth);
             this.graphics.DrawRectangle(rc, p);
             PointF lt;
-            if (marker.gr != null)
+            if (marker.MarkerImage != null)
             {
                 RectangleF lcRect;
-                if (marker.go == AnchorPosition.OutsideLeft)
+                if (marker.Side == AnchorPosition.OutsideLeft)
                 {
                     var x = (float)(marker.h.X - 12 - 1.5);
                     var y = (float)(marker.h.Y + marker.h.Height / 2 - 6.0);
@@ -2522,17 +2522,17 @@ namespace GrapeCity.Documents.Excel.PDF
                     lcRect = new RectangleF(x, y, 12, 12);
                 }
 
-                this.graphics.DrawImage(marker.gr, lcRect, null, ImageAlign.StretchImage);
+                this.graphics.DrawImage(marker.MarkerImage, lcRect, null, ImageAlign.StretchImage);
             }
             else
             {
                 float startX = 0;
                 float startY = (float)(marker.h.Y + marker.h.Height / 2);
-                if (marker.go == AnchorPosition.OutsideLeft)
+                if (marker.Side == AnchorPosition.OutsideLeft)
                 {
                     startX = (float)marker.h.X - 14;
                 }
-                else if (marker.go == AnchorPosition.OutsideRight)
+                else if (marker.Side == AnchorPosition.OutsideRight)
                 {
                     startX = (float)marker.h.X + 2 + (float)marker.h.Width;
                 }

@@ -92,16 +92,16 @@ namespace GrapeCity.Documents.Excel.ViewModel
                     // A copy: an export may settle the view's alignment on it.
                     view.Format = this.context.Worksheet.GetCellFormat(cell.Row, cell.Column)?.Clone();
                     view.Text = text;
-                    view.h = cell.Hyperlinks != null && cell.Hyperlinks.Count > 0 ? cell.Hyperlinks[0].Address : null;
+                    view.HyperlinkAddress = cell.Hyperlinks != null && cell.Hyperlinks.Count > 0 ? cell.Hyperlinks[0].Address : null;
                     if (cell.HorizontalAlignment == HorizontalAlignment.Left)
                     {
                         // An indent level is three character widths (as AddText places it).
-                        view.c = cell.IndentLevel * 7.5d * this.Zoom;
+                        view.TextStart = cell.IndentLevel * 7.5d * this.Zoom;
                     }
                     IOutlineColumn outline = this.context.Worksheet.OutlineColumn;
                     if (outline != null && outline.ColumnIndex == cell.Column)
                     {
-                        view.dj = new CellOutlineControls { j = outline.ShowCheckBox, l = outline.ShowIndicator, q = outline.ShowImage };
+                        view.OutlineControls = new CellOutlineControls { HasCheckBox = outline.ShowCheckBox, HasExpandIndicator = outline.ShowIndicator, HasLevelImage = outline.ShowImage };
                     }
                     this.cellViews[c - this.firstColumn, r - this.firstRow] = view;
                     if (!string.IsNullOrEmpty(text) && !cell.WrapText && !cell.MergeCells)

@@ -11,12 +11,12 @@ namespace GrapeCity.Documents.Excel.ViewModel
     internal abstract partial class CellView
     {
         /// <summary>The cell's data bar, as its conditional formats give it (ConditionalFormat.DataBar).</summary>
-        public DataBarRule df;
+        public DataBarRule DataBar;
 
         /// <summary>The sparkline drawn in the cell.</summary>
-        public ISparkline dg;
+        public ISparkline Sparkline;
 
         /// <summary>The buttons of the cell's button cell type, left to right.</summary>
-        public List<GrapeCity.Documents.Excel.AutoIo.Styles.CellButton> dv;
+        public List<GrapeCity.Documents.Excel.AutoIo.Styles.CellButton> Buttons;
     }
 }

@@ -10,16 +10,16 @@ namespace GrapeCity.Documents.Excel.ViewModel
     internal abstract partial class CellView
     {
         /// <summary>The icon of an icon set rule drawn in the cell (null: none).</summary>
-        public CellIconEntry? g;
+        public CellIconEntry? Icon;
 
         /// <summary>The address the cell's hyperlink opens (null: no hyperlink).</summary>
-        public string h;
+        public string HyperlinkAddress;
 
         /// <summary>The cell shows its icon or data bar alone, without its value.</summary>
-        public bool b;
+        public bool IconOnly;
 
         /// <summary>The outline column's controls drawn before the cell's text (null: the cell is not in the outline column).</summary>
-        public CellOutlineControls dj;
+        public CellOutlineControls OutlineControls;
 
         /// <summary>
         /// The horizontal alignment of a cell: its own; for General, stacked text (255) is centred,
@@ -57,7 +57,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             {
                 return alignment;
             }
-            Worksheet2 sheet = this.ef_?.Worksheet?.bv_ as Worksheet2;
+            Worksheet2 sheet = this.PrintContext?.Worksheet?.bv_ as Worksheet2;
             TextFormatter formatter = sheet?.Book?.GetNames(string.IsNullOrEmpty(formatCode) ? "General" : formatCode);
             if (formatter != null && formatter.IsText)
             {
@@ -79,7 +79,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     internal abstract partial class ValueCell
     {
         /// <summary>Where the text starts, from the view's left edge (view units; an icon or indent before it moves it right).</summary>
-        public double c;
+        public double TextStart;
     }
 
     /// <summary>An icon of an icon set drawn in a cell: the set (a) and the icon's index in it (b).</summary>
@@ -98,12 +98,12 @@ namespace GrapeCity.Documents.Excel.ViewModel
     internal sealed class CellOutlineControls
     {
         /// <summary>A check box is drawn.</summary>
-        public bool j;
+        public bool HasCheckBox;
 
         /// <summary>The expand or collapse indicator is drawn.</summary>
-        public bool l;
+        public bool HasExpandIndicator;
 
         /// <summary>The level's image is drawn.</summary>
-        public bool q;
+        public bool HasLevelImage;
     }
 }

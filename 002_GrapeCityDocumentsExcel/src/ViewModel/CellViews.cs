@@ -3,18 +3,18 @@ namespace GrapeCity.Documents.Excel.ViewModel
     /// <summary>
     /// The view of one cell's content as a page or an export lays it out (the cell layout's views,
     /// a sheet shown in a cell, a cell type's block of items): the print context it is measured in
-    /// (ef_: the sheet, the workbook, the text measurer), the page settings, the cell's format (i;
-    /// null for the workbook's default) and its shown text (di). BuildPage puts the drawing of the
+    /// (PrintContext: the sheet, the workbook, the text measurer), the page settings, the cell's format
+    /// (Format; null for the workbook's default) and its shown text (Text). BuildPage puts the drawing of the
     /// content in ModelContent; Build gives it (the view is built again when it was marked dirty).
     /// </summary>
     internal abstract partial class CellView : ViewModelItem
     {
         /// <summary>The print context the cell is laid out in.</summary>
-        public PrintContext ef_;
+        public PrintContext PrintContext;
 
         protected CellView(PrintContext context, PageSettings pageSettings)
         {
-            this.ef_ = context;
+            this.PrintContext = context;
             this.PageSettings = pageSettings;
         }
 
@@ -30,7 +30,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// <summary>The text measurer of the print context.</summary>
         public TextMeasurerBase TextMeasurer
         {
-            get { return this.ef_.Settings.Measurer; }
+            get { return this.PrintContext.Settings.Measurer; }
         }
 
         /// <summary>Lays out the cell's content into ModelContent.</summary>
@@ -68,12 +68,12 @@ namespace GrapeCity.Documents.Excel.ViewModel
     internal abstract partial class ValueCell : CellView
     {
         /// <summary>The cell's value.</summary>
-        public object b;
+        public object Value;
 
         protected ValueCell(PrintContext context, PageSettings pageSettings, object value)
             : base(context, pageSettings)
         {
-            this.b = value;
+            this.Value = value;
         }
     }
 
@@ -85,12 +85,12 @@ namespace GrapeCity.Documents.Excel.ViewModel
     internal abstract class ImageCell : ValueCell
     {
         /// <summary>The picture is drawn by the page rather than copied as its bytes.</summary>
-        public bool a;
+        public bool DrawnByPage;
 
         protected ImageCell(PrintContext context, PageSettings pageSettings, object value, bool rendered)
             : base(context, pageSettings, value)
         {
-            this.a = rendered;
+            this.DrawnByPage = rendered;
         }
 
         /// <summary>The drawing list the picture in the cell (a sparkline's among them) is saved from (GetPageViewModel).</summary>

@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         public double k;
 
         /// <summary>The name of the shape the item draws.</summary>
-        public object l;
+        public object ShapeName;
 
         public List<Tuple<double, int, Vector2>> m = new List<Tuple<double, int, Vector2>>();
 
@@ -477,20 +477,20 @@ namespace GrapeCity.Documents.Excel.ViewModel
         public IFillFormat aj;
 
         /// <summary>Whether a fill picture is tiled (else stretched over the box).</summary>
-        public bool fc;
+        public bool Tiled;
 
         /// <summary>Where the tiles start from.</summary>
-        public TextureAlignment fd;
+        public TextureAlignment TileAlignment;
 
         /// <summary>How far the tiles are moved across and down (points).</summary>
-        public double fe;
+        public double TileOffsetX;
 
-        public double ff;
+        public double TileOffsetY;
 
         /// <summary>The size of a tile against the picture's own, across and down (1 is its own size).</summary>
-        public double fg = 1d;
+        public double TileScaleX = 1d;
 
-        public double fh = 1d;
+        public double TileScaleY = 1d;
 
         /// <summary>The clip of the picture (i).</summary>
         public RectD? ClipRect
@@ -555,39 +555,39 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public TextureAlignment TextureAlignment
         {
-            get { return this.fd; }
-            set { this.fd = value; }
+            get { return this.TileAlignment; }
+            set { this.TileAlignment = value; }
         }
 
         public double TextureOffsetX
         {
-            get { return this.fe; }
-            set { this.fe = value; }
+            get { return this.TileOffsetX; }
+            set { this.TileOffsetX = value; }
         }
 
         public double TextureOffsetY
         {
-            get { return this.ff; }
-            set { this.ff = value; }
+            get { return this.TileOffsetY; }
+            set { this.TileOffsetY = value; }
         }
 
         public double TextureHorizontalScale
         {
-            get { return this.fg; }
-            set { this.fg = value; }
+            get { return this.TileScaleX; }
+            set { this.TileScaleX = value; }
         }
 
         public double TextureVerticalScale
         {
-            get { return this.fh; }
-            set { this.fh = value; }
+            get { return this.TileScaleY; }
+            set { this.TileScaleY = value; }
         }
 
         private object tileInfo;
 
         /// <summary>
         /// The tile element of the picture's fill (a:tile), or null when the picture is stretched
-        /// over the box: a picture with one is tiled (fc).
+        /// over the box: a picture with one is tiled (Tiled).
         /// </summary>
         public object TileInfo
         {
@@ -595,7 +595,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             set
             {
                 this.tileInfo = value;
-                this.fc = value != null;
+                this.Tiled = value != null;
             }
         }
 

@@ -22,7 +22,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
     internal RichTextNode BuildSheet()
     {
-      var workbook = ef_.Settings.Workbook.CreateEmptyCopy();
+      var workbook = PrintContext.Settings.Workbook.CreateEmptyCopy();
       workbook.Model.Validations.au = true;
 
       IWorksheet sheet = workbook.ActiveSheet;
@@ -49,7 +49,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       for (var c = 0; c < style.at.l.Count; c++)
       {
         sheet.Columns[c + cellRange.StartColumn].ColumnWidthInPixel =
-          (ef_.h.Columns[cx].ColumnWidthInPixel - columnWidth) *
+          (PrintContext.h.Columns[cx].ColumnWidthInPixel - columnWidth) *
           (style.at.l[c].d.Value / lastColumnWidth);
         columnWidth += sheet.Columns[c + cellRange.StartColumn].ColumnWidthInPixel;
         lastColumnWidth -= style.at.l[c].d.Value;
@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       for (var r = 0; r < style.at.k.Count; r++)
       {
         sheet.Rows[r + cellRange.StartRow].RowHeight =
-          ef_.h.Rows[cy].Height * style.at.k[r].d.Value;
+          PrintContext.h.Rows[cy].Height * style.at.k[r].d.Value;
       }
 
       for (int row = 0; row < cellRange.RowCount; row++)
