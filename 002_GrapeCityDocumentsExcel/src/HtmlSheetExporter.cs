@@ -326,7 +326,7 @@ namespace GrapeCity.Documents.Excel
       CellLayoutPass layout = new CellLayoutPass(showSummary);
       PageSettings pageSettings = printManager.aa(sheet.bp as WorksheetImpl, PageType.OddPage);
       pageSettings.PrintGridlines = showGridlines;
-      layout.a(printContext, printRange.zv, printRange.zw, printRange.zv + printRange.h - 1, printRange.zw + printRange.i - 1, pageSettings, false, true, null, false);
+      layout.LayoutCells(printContext, printRange.zv, printRange.zw, printRange.zv + printRange.h - 1, printRange.zw + printRange.i - 1, pageSettings, false, true, null, false);
       cells = layout.CellViews;
       overflowStart = layout.OverflowCells.b.av().aa();
       overflowStart.w(0 - firstRow, 0 - firstColumn);

@@ -112,7 +112,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     CellLayoutPass block = new CellLayoutPass(this.context.f);
                     block.Zoom = zoom;
-                    block.a(this.context, rows[0], columns[0], rows[1], columns[1], settings, this.printTransparentCell, true, this.borderOptions, false);
+                    block.LayoutCells(this.context, rows[0], columns[0], rows[1], columns[1], settings, this.printTransparentCell, true, this.borderOptions, false);
                     block.Left = x;
                     block.Top = y;
                     x += block.Width;

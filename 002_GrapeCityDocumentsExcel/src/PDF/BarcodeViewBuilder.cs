@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Excel.PDF
         /// The barcode drawn in a box of width by height (pixels) at the origin. The value itself is
         /// written as the fallback text, drawn when the symbol cannot be encoded.
         /// </summary>
-        public static RichTextNode c(BarcodeBase barcode, WorksheetImpl sheet, double width, double height)
+        public static RichTextNode Build(BarcodeBase barcode, WorksheetImpl sheet, double width, double height)
         {
             RectD box = new RectD(0, 0, width, height);
             BarcodeShape shape = new BarcodeShape();

@@ -347,7 +347,7 @@ namespace GrapeCity.Documents.Excel.PDF
 
             PrintPageModel printPage = new PrintPageModel(psView);
             CellLayoutPass chartPageView = new CellLayoutPass(includeAutoMergedCells);
-            chartPageView.a(activeSheetObject, rangeToUse.Row, rangeToUse.Column, rangeToUse.LastRow, rangeToUse.LastColumn, psView, false, showDrawingObjects, null, false);
+            chartPageView.LayoutCells(activeSheetObject, rangeToUse.Row, rangeToUse.Column, rangeToUse.LastRow, rangeToUse.LastColumn, psView, false, showDrawingObjects, null, false);
             printPage.i.Add(chartPageView);
 
             // header area
@@ -936,7 +936,7 @@ namespace GrapeCity.Documents.Excel.PDF
         /// </summary>
         internal void SaveSizedImage(Stream fileName, ImageType format, BarcodeBase a, WorksheetImpl sheet, double w, double h)
         {
-            RichTextNode cBmp = cii.c(a, sheet, w * 4.0 / 3.0, h * 4.0 / 3.0);
+            RichTextNode cBmp = cii.Build(a, sheet, w * 4.0 / 3.0, h * 4.0 / 3.0);
             if (format == ImageType.SVG)
             {
                 using (var g = new GcSvgGraphics((float)Math.Ceiling(w * 4.0 / 3.0), (float)Math.Ceiling(h * 4.0 / 3.0)))
@@ -1052,7 +1052,7 @@ namespace GrapeCity.Documents.Excel.PDF
             if (pictureData.CornerRadius != 0)
             {
                 double rotateAngle = FontMetrics.PointsToPixels(pictureData.CornerRadius, -1);
-                itModels = cht.f(boundOffset, rotateAngle);
+                itModels = cht.RoundedRectangle(boundOffset, rotateAngle);
             }
 
             PictureFillData cko = new PictureFillData(shapeOffset);
@@ -1081,7 +1081,7 @@ namespace GrapeCity.Documents.Excel.PDF
             cko.n = transPicture;
 
             // The fill is inset by half the line weight so the stroke centres on the edge.
-            cko.a(num / 2.0, num / 2.0);
+            cko.ApplyInset(num / 2.0, num / 2.0);
             c.DrawItem(cko);
 
             switch (pictureShape.Line.Type)

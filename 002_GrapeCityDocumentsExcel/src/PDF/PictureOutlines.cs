@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Excel.PDF
         /// than half the shorter side), as one closed path in EMUs from the box's top-left corner,
         /// the way the drawing list's paths are placed.
         /// </summary>
-        public static List<FreeformPath> f(RectD box, double radius)
+        public static List<FreeformPath> RoundedRectangle(RectD box, double radius)
         {
             double width = FontMetrics.PointsToEmu(box.Width);
             double height = FontMetrics.PointsToEmu(box.Height);

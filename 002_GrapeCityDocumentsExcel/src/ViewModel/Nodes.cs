@@ -616,7 +616,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         public double ShadowAngle { get; set; }
 
         /// <summary>Draws the picture inside its box by dx on the left and right and dy at the top and bottom.</summary>
-        public void a(double dx, double dy)
+        public void ApplyInset(double dx, double dy)
         {
             this.h = Inset(this.h, dx, dy);
             this.ex = Inset(this.ex, dx, dy);

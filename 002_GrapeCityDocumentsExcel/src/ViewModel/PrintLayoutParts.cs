@@ -135,7 +135,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// partly transparent, borderOptions gives border styles other widths. The sheet's drawings
         /// (showDrawingObjects) and form fields (formFields) are layers of their own, not drawn here.
         /// </summary>
-        public void a(PrintContext context, int firstRow, int firstColumn, int lastRow, int lastColumn, PageSettings settings,
+        public void LayoutCells(PrintContext context, int firstRow, int firstColumn, int lastRow, int lastColumn, PageSettings settings,
             bool printTransparentCell, bool showDrawingObjects, Dictionary<BorderLineStyle, CustomBorderStyle> borderOptions, bool formFields)
         {
             this.context = context;
@@ -157,7 +157,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         public void AddData(PrintContext context, int firstRow, int firstColumn, int lastRow, int lastColumn, PageSettings settings,
             bool printTransparentCell, bool showDrawingObjects, Dictionary<BorderLineStyle, CustomBorderStyle> borderOptions, bool formFields)
         {
-            this.a(context, firstRow, firstColumn, lastRow, lastColumn, settings, printTransparentCell, showDrawingObjects, borderOptions, formFields);
+            this.LayoutCells(context, firstRow, firstColumn, lastRow, lastColumn, settings, printTransparentCell, showDrawingObjects, borderOptions, formFields);
         }
 
         /// <summary>The drawing list of the block (Build).</summary>

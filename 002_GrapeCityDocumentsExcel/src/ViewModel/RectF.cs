@@ -98,31 +98,31 @@ namespace GrapeCity.Documents.Excel.ViewModel
     }
 
     /// <summary>
-    /// The one-letter operations of RectF whose names the rectangle's edges also bear: a call
-    /// such as rect.g(-1) reaches these, a read such as rect.g the edge.
+    /// The operations of RectF, as extension methods on the rectangle: a call such as
+    /// rect.Inflate(-1) reaches these.
     /// </summary>
     internal static class RectFOperations
     {
         /// <summary>Moves the rectangle by dx, dy.</summary>
-        public static void a(this ref RectF rect, double dx, double dy)
+        public static void Offset(this ref RectF rect, double dx, double dy)
         {
             rect.Offset(dx, dy);
         }
 
         /// <summary>Moves every edge outwards by amount.</summary>
-        public static void g(this ref RectF rect, double amount)
+        public static void Inflate(this ref RectF rect, double amount)
         {
             rect.AdjustRect(amount);
         }
 
         /// <summary>Moves the side edges by dx and the top and bottom edges by dy.</summary>
-        public static void h(this ref RectF rect, double dx, double dy)
+        public static void InflateBy(this ref RectF rect, double dx, double dy)
         {
             rect.AdjustRect(dx, dy);
         }
 
         /// <summary>Moves the left, top, right and bottom edges outwards by their amounts.</summary>
-        public static void i(this ref RectF rect, double left, double top, double right, double bottom)
+        public static void InflateEdges(this ref RectF rect, double left, double top, double right, double bottom)
         {
             rect.AdjustWH(left, top, right, bottom);
         }
@@ -131,7 +131,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// The part both rectangles cover; where they do not meet, an empty rectangle at the
         /// nearer corner.
         /// </summary>
-        public static RectF e(this RectF rect, RectF other)
+        public static RectF Intersect(this RectF rect, RectF other)
         {
             double left = Math.Max(rect.Left, other.Left);
             double top = Math.Max(rect.Top, other.Top);

@@ -84,7 +84,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         }
       }
       var block = new CellLayoutPass(false);
-      block.a(new PrintContext((WorksheetImpl)sheet), cellRange.StartRow, cellRange.StartColumn, cellRange.StartRow + cellRange.RowCount - 1,
+      block.LayoutCells(new PrintContext((WorksheetImpl)sheet), cellRange.StartRow, cellRange.StartColumn, cellRange.StartRow + cellRange.RowCount - 1,
         cellRange.StartColumn + cellRange.ColumnCount - 1, PageSettings, false, true, null, false);
       return block.GetPageViewModel();
     }

@@ -122,7 +122,7 @@ namespace GrapeCity.Documents.Tests.Excel.Printing
             sheet.Range["B2:D4"].Borders.LineStyle = BorderLineStyle.Thin;
             sheet.Range["B2:D4"].Merge();
             var block = new CellLayoutPass(false);
-            block.a(new PrintContext((WorksheetImpl)sheet), 0, 0, 5, 5, new PageSettings(), false, false, null, false);
+            block.LayoutCells(new PrintContext((WorksheetImpl)sheet), 0, 0, 5, 5, new PageSettings(), false, false, null, false);
             var items = ((ClippedGroupShape)block.GetPageViewModel()).Items;
             // Three cells on each side of the outline; the lines between the area's cells are gone.
             Assert.Equal(12, items.OfType<LineShape>().Count());
