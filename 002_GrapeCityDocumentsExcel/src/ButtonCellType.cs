@@ -38,9 +38,9 @@ namespace GrapeCity.Documents.Excel
       get
       {
         // An unset margin reads as 2; the other three margins share this default.
-        return this.Style.v.HasValue ? this.Style.v.Value : 2.0;
+        return this.Style.MarginLeft.HasValue ? this.Style.MarginLeft.Value : 2.0;
       }
-      set => this.Style.v = new double?(value);
+      set => this.Style.MarginLeft = new double?(value);
     }
 
     /// <summary>MarginRight property.</summary>
@@ -48,9 +48,9 @@ namespace GrapeCity.Documents.Excel
     {
       get
       {
-        return this.Style.t.HasValue ? this.Style.t.Value : 2.0;
+        return this.Style.MarginRight.HasValue ? this.Style.MarginRight.Value : 2.0;
       }
-      set => this.Style.t = new double?(value);
+      set => this.Style.MarginRight = new double?(value);
     }
 
     /// <summary>MarginTop property.</summary>
@@ -58,9 +58,9 @@ namespace GrapeCity.Documents.Excel
     {
       get
       {
-        return this.Style.s.HasValue ? this.Style.s.Value : 2.0;
+        return this.Style.MarginTop.HasValue ? this.Style.MarginTop.Value : 2.0;
       }
-      set => this.Style.s = new double?(value);
+      set => this.Style.MarginTop = new double?(value);
     }
 
     /// <summary>MarginBottom property.</summary>
@@ -68,23 +68,23 @@ namespace GrapeCity.Documents.Excel
     {
       get
       {
-        return this.Style.u.HasValue ? this.Style.u.Value : 2.0;
+        return this.Style.MarginBottom.HasValue ? this.Style.MarginBottom.Value : 2.0;
       }
-      set => this.Style.u = new double?(value);
+      set => this.Style.MarginBottom = new double?(value);
     }
 
     /// <summary>Text of button.</summary>
     public string Text
     {
-      get => this.Style.bf;
-      set => this.Style.bf = value;
+      get => this.Style.Text;
+      set => this.Style.Text = value;
     }
 
     /// <summary>Color of a button's background.</summary>
     public string ButtonBackColor
     {
-      get => this.Style.w;
-      set => this.Style.w = value;
+      get => this.Style.ButtonBackColor;
+      set => this.Style.ButtonBackColor = value;
     }
   }
 }

@@ -37,36 +37,36 @@ namespace GrapeCity.Documents.Excel
     {
       get
       {
-        return this.Style.ab == null ? (string) null : this.Style.ab.d;
+        return this.Style.Caption == null ? (string) null : this.Style.Caption.d;
       }
       set
       {
         // The caption holder is created only on first write; reads of an unset caption give null.
-        if (this.Style.ab == null)
-          this.Style.ab = new CaptionInfo();
-        this.Style.ab.d = value;
+        if (this.Style.Caption == null)
+          this.Style.Caption = new CaptionInfo();
+        this.Style.Caption.d = value;
       }
     }
 
     /// <summary>TextTrue of checkbox</summary>
     public string TextTrue
     {
-      get => this.Style.ac;
-      set => this.Style.ac = value;
+      get => this.Style.TextTrue;
+      set => this.Style.TextTrue = value;
     }
 
     /// <summary>TextFalse of checkbox</summary>
     public string TextFalse
     {
-      get => this.Style.ae;
-      set => this.Style.ae = value;
+      get => this.Style.TextFalse;
+      set => this.Style.TextFalse = value;
     }
 
     /// <summary>TextIndeterminate of checkbox</summary>
     public string TextIndeterminate
     {
-      get => this.Style.ad;
-      set => this.Style.ad = value;
+      get => this.Style.TextIndeterminate;
+      set => this.Style.TextIndeterminate = value;
     }
 
     /// <summary>TextAlign of checkbox</summary>
@@ -75,9 +75,9 @@ namespace GrapeCity.Documents.Excel
       get
       {
         // With no stored alignment the getter reports Right.
-        return !this.Style.bg.HasValue ? CheckBoxAlign.Right : (CheckBoxAlign) this.Style.bg.Value;
+        return !this.Style.TextAlign.HasValue ? CheckBoxAlign.Right : (CheckBoxAlign) this.Style.TextAlign.Value;
       }
-      set => this.Style.bg = new int?((int) value);
+      set => this.Style.TextAlign = new int?((int) value);
     }
 
     /// <summary>IsThreeState of checkbox</summary>
@@ -85,9 +85,9 @@ namespace GrapeCity.Documents.Excel
     {
       get
       {
-        return this.Style.af.HasValue && this.Style.af.Value;
+        return this.Style.IsThreeState.HasValue && this.Style.IsThreeState.Value;
       }
-      set => this.Style.af = new bool?(value);
+      set => this.Style.IsThreeState = new bool?(value);
     }
 
     /// <summary>BoxSize of checkbox</summary>
@@ -96,7 +96,7 @@ namespace GrapeCity.Documents.Excel
       get
       {
         // Auto sizing or no stored size reports 12, whatever size value is kept.
-        return this.Style.ay == null || this.AutoBoxSize ? 12 : Convert.ToInt32(BoxSizeInfo.a(this.Style.ay));
+        return this.Style.BoxSize == null || this.AutoBoxSize ? 12 : Convert.ToInt32(BoxSizeInfo.a(this.Style.BoxSize));
       }
       set
       {
@@ -104,7 +104,7 @@ namespace GrapeCity.Documents.Excel
         if (value <= 0)
           return;
         // Replacing the size object also drops the "auto" marker; the next line clears it again.
-        this.Style.ay = new BoxSizeInfo() { c = new double?((double) value) };
+        this.Style.BoxSize = new BoxSizeInfo() { c = new double?((double) value) };
         this.AutoBoxSize = false;
       }
     }
@@ -112,19 +112,19 @@ namespace GrapeCity.Documents.Excel
     /// <summary>AutoBoxSize of checkbox</summary>
     public bool AutoBoxSize
     {
-      get => this.Style.ay != null && this.Style.ay.d == "auto";
+      get => this.Style.BoxSize != null && this.Style.BoxSize.d == "auto";
       set
       {
         if (value)
         {
-          this.Style.ay = new BoxSizeInfo() { d = "auto" };
+          this.Style.BoxSize = new BoxSizeInfo() { d = "auto" };
         }
         else
         {
           // Turning auto off with no size stored leaves the size unset, so BoxSize still reads 12.
-          if (this.Style.ay == null)
+          if (this.Style.BoxSize == null)
             return;
-          this.Style.ay.d = (string) null;
+          this.Style.BoxSize.d = (string) null;
         }
       }
     }

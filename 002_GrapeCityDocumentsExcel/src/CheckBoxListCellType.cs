@@ -41,7 +41,7 @@ namespace GrapeCity.Documents.Excel
         public IList<SelectFieldItem> Items
         {
             // Items are read from the shared style, so changes to the list are stored there.
-            get { return CellStyle.b(); }
+            get { return CellStyle.GetSelectItems(); }
         }
         /// <summary>
         /// Represents the CellTypeDirection that indicates whether the check boxes are displayed in a horizontal or vertical direction.
@@ -51,15 +51,15 @@ namespace GrapeCity.Documents.Excel
             get
             {
                 // An unset value reads as Horizontal.
-                if (!CellStyle.az.HasValue)
+                if (!CellStyle.Direction.HasValue)
                 {
                     return CellTypeDirection.Horizontal;
                 }
-                return (CellTypeDirection)CellStyle.az.Value;
+                return (CellTypeDirection)CellStyle.Direction.Value;
             }
             set
             {
-                CellStyle.az = (int)value;
+                CellStyle.Direction = (int)value;
             }
         }
         /// <summary>
@@ -69,16 +69,16 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                if (!CellStyle.ba.HasValue)
+                if (!CellStyle.IsFlowLayout.HasValue)
                 {
                     // An unset value reads as true.
                     return true;
                 }
-                return CellStyle.ba.Value;
+                return CellStyle.IsFlowLayout.Value;
             }
             set
             {
-                CellStyle.ba = value;
+                CellStyle.IsFlowLayout = value;
             }
         }
         /// <summary>
@@ -88,15 +88,15 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                if (!CellStyle.bg.HasValue)
+                if (!CellStyle.TextAlign.HasValue)
                 {
                     return CellTypeTextAlign.Right;
                 }
-                return (CellTypeTextAlign)CellStyle.bg.Value;
+                return (CellTypeTextAlign)CellStyle.TextAlign.Value;
             }
             set
             {
-                CellStyle.bg = (int)value;
+                CellStyle.TextAlign = (int)value;
             }
         }
         /// <summary>
@@ -106,16 +106,16 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                if (!CellStyle.be.HasValue)
+                if (!CellStyle.MaxRowCount.HasValue)
                 {
                     // An unset value reads as 1; the value is stored as a double.
                     return 1;
                 }
-                return Convert.ToInt32(CellStyle.be.Value);
+                return Convert.ToInt32(CellStyle.MaxRowCount.Value);
             }
             set
             {
-                CellStyle.be = (double)value;
+                CellStyle.MaxRowCount = (double)value;
             }
         }
         /// <summary>
@@ -125,15 +125,15 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                if (!CellStyle.bd.HasValue)
+                if (!CellStyle.MaxColumnCount.HasValue)
                 {
                     return 1;
                 }
-                return Convert.ToInt32(CellStyle.bd.Value);
+                return Convert.ToInt32(CellStyle.MaxColumnCount.Value);
             }
             set
             {
-                CellStyle.bd = (double)value;
+                CellStyle.MaxColumnCount = (double)value;
             }
         }
         /// <summary>
@@ -144,20 +144,20 @@ namespace GrapeCity.Documents.Excel
             get
             {
                 // Both spacings share one spacing object; an unset value reads as 20.
-                if (CellStyle.bc == null || !CellStyle.bc.c.HasValue)
+                if (CellStyle.ItemSpacing == null || !CellStyle.ItemSpacing.c.HasValue)
                 {
                     return 20;
                 }
-                return Convert.ToInt32(CellStyle.bc.c.Value);
+                return Convert.ToInt32(CellStyle.ItemSpacing.c.Value);
             }
             set
             {
                 // Created on the first write of either spacing.
-                if (CellStyle.bc == null)
+                if (CellStyle.ItemSpacing == null)
                 {
-                    CellStyle.bc = new CellTypeSpacing();
+                    CellStyle.ItemSpacing = new CellTypeSpacing();
                 }
-                CellStyle.bc.c = (double)value;
+                CellStyle.ItemSpacing.c = (double)value;
             }
         }
         /// <summary>
@@ -167,19 +167,19 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                if (CellStyle.bc == null || !CellStyle.bc.d.HasValue)
+                if (CellStyle.ItemSpacing == null || !CellStyle.ItemSpacing.d.HasValue)
                 {
                     return 20;
                 }
-                return Convert.ToInt32(CellStyle.bc.d.Value);
+                return Convert.ToInt32(CellStyle.ItemSpacing.d.Value);
             }
             set
             {
-                if (CellStyle.bc == null)
+                if (CellStyle.ItemSpacing == null)
                 {
-                    CellStyle.bc = new CellTypeSpacing();
+                    CellStyle.ItemSpacing = new CellTypeSpacing();
                 }
-                CellStyle.bc.d = (double)value;
+                CellStyle.ItemSpacing.d = (double)value;
             }
         }
         /// <summary>
@@ -190,18 +190,18 @@ namespace GrapeCity.Documents.Excel
             get
             {
                 // Reads 12 when no size is set or when auto size is on.
-                if (CellStyle.ay == null || AutoBoxSize)
+                if (CellStyle.BoxSize == null || AutoBoxSize)
                 {
                     return 12;
                 }
-                return Convert.ToInt32(BoxSizeInfo.a(CellStyle.ay));
+                return Convert.ToInt32(BoxSizeInfo.a(CellStyle.BoxSize));
             }
             set
             {
                 // Zero or a negative size is ignored and the previous setting stays.
                 if (value > 0)
                 {
-                    CellStyle.ay = new BoxSizeInfo() { c = (double)value };
+                    CellStyle.BoxSize = new BoxSizeInfo() { c = (double)value };
                     // Clears the auto flag on the new size object.
                     AutoBoxSize = false;
                 }
@@ -214,19 +214,19 @@ namespace GrapeCity.Documents.Excel
         public bool AutoBoxSize
         {
             // Auto means the size object holds the text "auto"; a numeric size has no text.
-            get { return CellStyle.ay != null && CellStyle.ay.d == "auto"; }
+            get { return CellStyle.BoxSize != null && CellStyle.BoxSize.d == "auto"; }
             set
             {
                 if (value == true)
                 {
-                    CellStyle.ay = new BoxSizeInfo() { d = "auto" };
+                    CellStyle.BoxSize = new BoxSizeInfo() { d = "auto" };
                 }
                 else
                 {
                     // Turning auto off clears only the flag; the earlier size object stays and is
                     // used if it holds a number.
-                    if (CellStyle.ay != null)
-                        CellStyle.ay.d = null;
+                    if (CellStyle.BoxSize != null)
+                        CellStyle.BoxSize.d = null;
                 }
             }
         }

@@ -36,40 +36,40 @@ namespace GrapeCity.Documents.Excel
       get
       {
         // An unset value type reads as Text.
-        return this.Style.aj.HasValue ? (EditorValueType) this.Style.aj.Value : EditorValueType.Text;
+        return this.Style.EditorValueType.HasValue ? (EditorValueType) this.Style.EditorValueType.Value : EditorValueType.Text;
       }
-      set => this.Style.aj = new int?((int) value);
+      set => this.Style.EditorValueType = new int?((int) value);
     }
 
     /// <summary>The list items of a combo box cell.</summary>
     public IList<object> Items
     {
       // Returns the list kept by the style, so callers edit the items in place.
-      get => this.Style.c();
+      get => this.Style.GetComboItems();
     }
 
     /// <summary>The height of a combo-box item in pixels.</summary>
     public int ItemHeight
     {
       // An unset height reads as 0; no range is checked on set.
-      get => !this.Style.ak.HasValue ? 0 : this.Style.ak.Value;
-      set => this.Style.ak = new int?(value);
+      get => !this.Style.ItemHeight.HasValue ? 0 : this.Style.ItemHeight.Value;
+      set => this.Style.ItemHeight = new int?(value);
     }
 
     /// <summary>Whether the combo-box cell can be edited.</summary>
     public bool Editable
     {
       // An unset flag reads as false.
-      get => this.Style.al.HasValue && this.Style.al.Value;
-      set => this.Style.al = new bool?(value);
+      get => this.Style.Editable.HasValue && this.Style.Editable.Value;
+      set => this.Style.Editable = new bool?(value);
     }
 
     /// <summary>Maximum number of drop-down items to be displayed.</summary>
     public int MaxDropDownItems
     {
       // An unset maximum reads as 0; any value is stored as given.
-      get => !this.Style.am.HasValue ? 0 : this.Style.am.Value;
-      set => this.Style.am = new int?(value);
+      get => !this.Style.MaxDropDownItems.HasValue ? 0 : this.Style.MaxDropDownItems.Value;
+      set => this.Style.MaxDropDownItems = new int?(value);
     }
   }
 }

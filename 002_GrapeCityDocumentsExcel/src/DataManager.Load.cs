@@ -399,15 +399,15 @@ namespace GrapeCity.Documents.Excel
             var result = new AutoIo.Styles.CellStyle()
             {
                 bh = "5",
-                ay = new BoxSizeInfo()
+                BoxSize = new BoxSizeInfo()
                 {
                     d = "auto"
                 },
-                ag = "modern",
-                ah = "checkbox",
-                ai = false,
-                bi = false,
-                af = v
+                Mode = "modern",
+                HitTestMode = "checkbox",
+                TextEditable = false,
+                ThreeStateChecked = false,
+                IsThreeState = v
             };
             return result;
         }

@@ -32,30 +32,30 @@ namespace GrapeCity.Documents.Excel
     /// <summary>LinkColor of a hyper-link.</summary> 
     public string LinkColor
     {
-      get => this.Style.an;
-      set => this.Style.an = value;
+      get => this.Style.LinkColor;
+      set => this.Style.LinkColor = value;
     }
 
     /// <summary>VisitedLinkColor of a hyper-link.</summary>
     public string VisitedLinkColor
     {
-      get => this.Style.ao;
-      set => this.Style.ao = value;
+      get => this.Style.VisitedLinkColor;
+      set => this.Style.VisitedLinkColor = value;
     }
 
     /// <summary>Text of a hyper-link.</summary>
     public string Text
     {
       // Uses the same style member as the button text.
-      get => this.Style.bf;
-      set => this.Style.bf = value;
+      get => this.Style.Text;
+      set => this.Style.Text = value;
     }
 
     /// <summary>Specifies tip text.</summary>
     public string LinkToolTip
     {
-      get => this.Style.ap;
-      set => this.Style.ap = value;
+      get => this.Style.LinkToolTip;
+      set => this.Style.LinkToolTip = value;
     }
 
     /// <summary>Specifies the method to open the link.</summary>
@@ -64,17 +64,17 @@ namespace GrapeCity.Documents.Excel
       get
       {
         // An unset target reads as Blank.
-        return this.Style.aq.HasValue ? (HyperLinkTargetType) this.Style.aq.Value : HyperLinkTargetType.Blank;
+        return this.Style.Target.HasValue ? (HyperLinkTargetType) this.Style.Target.Value : HyperLinkTargetType.Blank;
       }
-      set => this.Style.aq = new int?((int) value);
+      set => this.Style.Target = new int?((int) value);
     }
 
     /// <summary>Whether to enable by clicking the cell.</summary>
     public bool ActiveOnClick
     {
       // An unset flag reads as true, unlike the other boolean options, which default to false.
-      get => !this.Style.@as.HasValue || this.Style.@as.Value;
-      set => this.Style.@as = new bool?(value);
+      get => !this.Style.ActiveOnClick.HasValue || this.Style.ActiveOnClick.Value;
+      set => this.Style.ActiveOnClick = new bool?(value);
     }
   }
 }

@@ -105,7 +105,7 @@ namespace GrapeCity.Documents.Excel
 				foreach (RangeEntry<int> rowItem in item.Items)
 				{
 					CellStyle style = areaStyles.GetValue(rowItem.Value);
-					if (style != null && style.ag == "modern")
+					if (style != null && style.Mode == "modern")
 					{
 						result.SetValue(new CellRange5(item.Index, rowItem.Start, item.Length, rowItem.Count), rowItem.Value);
 						flag = true;

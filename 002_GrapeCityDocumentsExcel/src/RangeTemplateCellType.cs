@@ -98,13 +98,13 @@ namespace GrapeCity.Documents.Excel
         private void InitProperties(IWorksheet worksheet)
         {
             Worksheet2 sheet = ((WorksheetImpl)worksheet).SheetDataAccess as Worksheet2;
-            CellStyle.at = new CellTypeLayout();
-            CellStyle.at.i = _templateRange.RowCount;
-            CellStyle.at.j = _templateRange.ColumnCount;
+            CellStyle.Layout = new CellTypeLayout();
+            CellStyle.Layout.i = _templateRange.RowCount;
+            CellStyle.Layout.j = _templateRange.ColumnCount;
             // Total template height and width, rounded to whole points; the per-row and per-column
             // fractions below divide by these totals.
-            CellStyle.at.p = (int)Math.Round(FontMetrics.PixelsToPoints(sheet.GetRowHeightRange(_templateRange.Row, _templateRange.RowCount)));
-            CellStyle.at.o = (int)Math.Round(FontMetrics.PixelsToPoints(sheet.GetColumnWidthInUnits(RenderTarget.Screen, _templateRange.Column, _templateRange.ColumnCount, true)));
+            CellStyle.Layout.p = (int)Math.Round(FontMetrics.PixelsToPoints(sheet.GetRowHeightRange(_templateRange.Row, _templateRange.RowCount)));
+            CellStyle.Layout.o = (int)Math.Round(FontMetrics.PixelsToPoints(sheet.GetColumnWidthInUnits(RenderTarget.Screen, _templateRange.Column, _templateRange.ColumnCount, true)));
 
             //data
             StringBuilder data = new StringBuilder();
@@ -117,7 +117,7 @@ namespace GrapeCity.Documents.Excel
                 // Each row height is a fraction of the rounded total, so the fractions sum to
                 // about 1, not exactly. Example: rows of 15 and 30 points with total 45 give
                 // offsets 0 and 0.333 and sizes 0.333 and 0.667.
-                var rowHeight = FontMetrics.PixelsToPoints(sheet.GetRowHeightRange(i, 1)) / CellStyle.at.p.Value;
+                var rowHeight = FontMetrics.PixelsToPoints(sheet.GetRowHeightRange(i, 1)) / CellStyle.Layout.p.Value;
                 rows.Add(new CellTypeSegment()
                 {
                     c = sum,
@@ -144,7 +144,7 @@ namespace GrapeCity.Documents.Excel
             for (int j = _templateRange.Column; j < _templateRange.Column + _templateRange.ColumnCount; j++)
             {
                 // Same fraction scheme as rows, based on screen column widths.
-                var colWidth = FontMetrics.PixelsToPoints(sheet.GetColumnWidthInUnits(RenderTarget.Screen, j, 1, true)) / CellStyle.at.o.Value;
+                var colWidth = FontMetrics.PixelsToPoints(sheet.GetColumnWidthInUnits(RenderTarget.Screen, j, 1, true)) / CellStyle.Layout.o.Value;
                 columns.Add(new CellTypeSegment()
                 {
                     c = sum,
@@ -152,9 +152,9 @@ namespace GrapeCity.Documents.Excel
                 });
                 sum += colWidth;
             }
-            CellStyle.at.k = rows;
-            CellStyle.at.l = columns;
-            CellStyle.at.n = JToken.Parse(data.ToString());
+            CellStyle.Layout.k = rows;
+            CellStyle.Layout.l = columns;
+            CellStyle.Layout.n = JToken.Parse(data.ToString());
 
             //styles & spans
 
@@ -226,10 +226,10 @@ namespace GrapeCity.Documents.Excel
                 }
                 styleData.Add(rowEntry);
             }
-            CellStyle.at.m = styleData;
+            CellStyle.Layout.m = styleData;
             // The template's bounds and a JSON copy of the whole worksheet are stored with the
             // style.
-            CellStyle.au = new CellTypeBody() { g = false, e = new List<CellTypeBounds>(), h = new CellTypeBounds() { e = _templateRange.Row, f = _templateRange.Column, g = _templateRange.RowCount, h = _templateRange.ColumnCount }, i = worksheet.ToJson() };
+            CellStyle.Resolver = new CellTypeBody() { g = false, e = new List<CellTypeBounds>(), h = new CellTypeBounds() { e = _templateRange.Row, f = _templateRange.Column, g = _templateRange.RowCount, h = _templateRange.ColumnCount }, i = worksheet.ToJson() };
         }
     }
 }

@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		public static double ComputeHeight(CellStyle style, TextMeasurerBase config, FontInfo2 font, double maxWidth)
 		{
-			IReadOnlyList<ValueEntry> entries = style.bb;
+			IReadOnlyList<ValueEntry> entries = style.Items;
 			if (entries == null || entries.Count == 0)
 			{
 				return 0.0;
@@ -75,10 +75,10 @@ namespace GrapeCity.Documents.Excel
 					c = 0.0
 				};
 			}
-			int orientation = style.az.GetValueOrDefault();
-			bool autoFit = style.ba.GetValueOrDefault(defaultValue: true);
-			int fixedGroupCount = style.be.HasValue ? Convert.ToInt32(style.be) : 1;
-			int fixedColumnCount = style.bd.HasValue ? Convert.ToInt32(style.bd) : 1;
+			int orientation = style.Direction.GetValueOrDefault();
+			bool autoFit = style.IsFlowLayout.GetValueOrDefault(defaultValue: true);
+			int fixedGroupCount = style.MaxRowCount.HasValue ? Convert.ToInt32(style.MaxRowCount) : 1;
+			int fixedColumnCount = style.MaxColumnCount.HasValue ? Convert.ToInt32(style.MaxColumnCount) : 1;
 			LayoutResult result = default(LayoutResult);
 			if (orientation == 0)
 			{
@@ -133,20 +133,20 @@ namespace GrapeCity.Documents.Excel
 
 		public static double GetPaddingTop(CellStyle style)
 		{
-			if (style.bc == null || !style.bc.d.HasValue)
+			if (style.ItemSpacing == null || !style.ItemSpacing.d.HasValue)
 			{
 				return FormulaDecoder.PointsToPixels(5.0, -1);
 			}
-			return FormulaDecoder.PointsToPixels(Convert.ToInt32(style.bc.d.Value), -1);
+			return FormulaDecoder.PointsToPixels(Convert.ToInt32(style.ItemSpacing.d.Value), -1);
 		}
 
 		public static double GetPaddingBottom(CellStyle style)
 		{
-			if (style.bc == null || !style.bc.c.HasValue)
+			if (style.ItemSpacing == null || !style.ItemSpacing.c.HasValue)
 			{
 				return FormulaDecoder.PointsToPixels(20.0, -1);
 			}
-			return FormulaDecoder.PointsToPixels(Convert.ToInt32(style.bc.c.Value), -1);
+			return FormulaDecoder.PointsToPixels(Convert.ToInt32(style.ItemSpacing.c.Value), -1);
 		}
 
 		public static SizeD GetLeadingSize(CellStyle style, SizeD fontMetrics, bool isButtonStyle)
@@ -155,12 +155,12 @@ namespace GrapeCity.Documents.Excel
 			{
 				return new SizeD(0.0, 0.0);
 			}
-			if (style.ay != null && style.ay.d == "auto")
+			if (style.BoxSize != null && style.BoxSize.d == "auto")
 			{
 				return new SizeD(fontMetrics.Height, fontMetrics.Height);
 			}
 			// Without ay the size is 12 before conversion.
-			double size = FormulaDecoder.PointsToPixels((style.ay != null) ? Convert.ToInt32(BoxSizeInfo.a(style.ay)) : 12, -1);
+			double size = FormulaDecoder.PointsToPixels((style.BoxSize != null) ? Convert.ToInt32(BoxSizeInfo.a(style.BoxSize)) : 12, -1);
 			return new SizeD(size, size);
 		}
 
@@ -170,11 +170,11 @@ namespace GrapeCity.Documents.Excel
 			{
 				return new Thickness(0);
 			}
-			if (string.IsNullOrEmpty(style.x))
+			if (string.IsNullOrEmpty(style.Padding))
 			{
 				return Thickness.Parse("5 5 5 5");
 			}
-			return Thickness.Parse(style.x);
+			return Thickness.Parse(style.Padding);
 		}
 
 		/// <summary>

@@ -105,10 +105,10 @@ namespace GrapeCity.Documents.Excel
     {
       // Setting AutoBoxSize here stores an "auto" box size on the style before it is applied.
       AutoIo.Styles.CellStyle style = new CheckBoxCellType() { AutoBoxSize = true }.Style;
-      style.ag = "modern";
-      style.ah = "checkbox";
-      style.ai = new bool?(false);
-      style.bi = false;
+      style.Mode = "modern";
+      style.HitTestMode = "checkbox";
+      style.TextEditable = new bool?(false);
+      style.ThreeStateChecked = false;
       if (this.scope == SelectionScope.Row && this.columnCount == 16384)
       {
         CalcOperand rangeAddrs = new CalcOperand();

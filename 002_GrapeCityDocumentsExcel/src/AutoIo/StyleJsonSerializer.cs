@@ -1257,342 +1257,342 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.s.HasValue)
+				if (value.MarginTop.HasValue)
 				{
 					writer.WritePropertyName("marginTop");
-					writer.WriteValue(value.s);
+					writer.WriteValue(value.MarginTop);
 				}
-				if (value.t.HasValue)
+				if (value.MarginRight.HasValue)
 				{
 					writer.WritePropertyName("marginRight");
-					writer.WriteValue(value.t);
+					writer.WriteValue(value.MarginRight);
 				}
-				if (value.u.HasValue)
+				if (value.MarginBottom.HasValue)
 				{
 					writer.WritePropertyName("marginBottom");
-					writer.WriteValue(value.u);
+					writer.WriteValue(value.MarginBottom);
 				}
-				if (value.v.HasValue)
+				if (value.MarginLeft.HasValue)
 				{
 					writer.WritePropertyName("marginLeft");
-					writer.WriteValue(value.v);
+					writer.WriteValue(value.MarginLeft);
 				}
-				if (value.w != null)
+				if (value.ButtonBackColor != null)
 				{
 					writer.WritePropertyName("buttonBackColor");
-					writer.WriteValue(value.w);
+					writer.WriteValue(value.ButtonBackColor);
 				}
-				if (value.x != null)
+				if (value.Padding != null)
 				{
 					writer.WritePropertyName("padding");
-					writer.WriteValue(value.x);
+					writer.WriteValue(value.Padding);
 				}
-				if (value.y != null)
+				if (value.SelectedBackColor != null)
 				{
 					writer.WritePropertyName("selectedBackColor");
-					writer.WriteValue(value.y);
+					writer.WriteValue(value.SelectedBackColor);
 				}
-				if (value.z != null)
+				if (value.SelectedForeColor != null)
 				{
 					writer.WritePropertyName("selectedForeColor");
-					writer.WriteValue(value.z);
+					writer.WriteValue(value.SelectedForeColor);
 				}
-				if (value.aa.HasValue)
+				if (value.SelectionMode.HasValue)
 				{
 					writer.WritePropertyName("selectionMode");
-					writer.WriteValue(value.aa);
+					writer.WriteValue(value.SelectionMode);
 				}
-				if (value.ab != null)
+				if (value.Caption != null)
 				{
 					writer.WritePropertyName("caption");
-					WriteCaptionInfo(writer, value.ab);
+					WriteCaptionInfo(writer, value.Caption);
 				}
-				if (value.ac != null)
+				if (value.TextTrue != null)
 				{
 					writer.WritePropertyName("textTrue");
-					writer.WriteValue(value.ac);
+					writer.WriteValue(value.TextTrue);
 				}
-				if (value.ad != null)
+				if (value.TextIndeterminate != null)
 				{
 					writer.WritePropertyName("textIndeterminate");
-					writer.WriteValue(value.ad);
+					writer.WriteValue(value.TextIndeterminate);
 				}
-				if (value.ae != null)
+				if (value.TextFalse != null)
 				{
 					writer.WritePropertyName("textFalse");
-					writer.WriteValue(value.ae);
+					writer.WriteValue(value.TextFalse);
 				}
-				if (value.af.HasValue)
+				if (value.IsThreeState.HasValue)
 				{
 					writer.WritePropertyName("isThreeState");
-					writer.WriteValue(value.af);
+					writer.WriteValue(value.IsThreeState);
 				}
-				if (value.ag != null)
+				if (value.Mode != null)
 				{
 					writer.WritePropertyName("mode");
-					writer.WriteValue(value.ag);
+					writer.WriteValue(value.Mode);
 				}
-				if (value.ah != null)
+				if (value.HitTestMode != null)
 				{
 					writer.WritePropertyName("hitTestMode");
-					writer.WriteValue(value.ah);
+					writer.WriteValue(value.HitTestMode);
 				}
-				if (value.ai.HasValue)
+				if (value.TextEditable.HasValue)
 				{
 					writer.WritePropertyName("textEditable");
-					writer.WriteValue(value.ai);
+					writer.WriteValue(value.TextEditable);
 				}
-				if (value.aj.HasValue)
+				if (value.EditorValueType.HasValue)
 				{
 					writer.WritePropertyName("editorValueType");
-					writer.WriteValue(value.aj);
+					writer.WriteValue(value.EditorValueType);
 				}
-				if (value.ak.HasValue)
+				if (value.ItemHeight.HasValue)
 				{
 					writer.WritePropertyName("itemHeight");
-					writer.WriteValue(value.ak);
+					writer.WriteValue(value.ItemHeight);
 				}
-				if (value.al.HasValue)
+				if (value.Editable.HasValue)
 				{
 					writer.WritePropertyName("editable");
-					writer.WriteValue(value.al);
+					writer.WriteValue(value.Editable);
 				}
-				if (value.am.HasValue)
+				if (value.MaxDropDownItems.HasValue)
 				{
 					writer.WritePropertyName("maxDropDownItems");
-					writer.WriteValue(value.am);
+					writer.WriteValue(value.MaxDropDownItems);
 				}
-				if (value.an != null)
+				if (value.LinkColor != null)
 				{
 					writer.WritePropertyName("linkColor");
-					writer.WriteValue(value.an);
+					writer.WriteValue(value.LinkColor);
 				}
-				if (value.ao != null)
+				if (value.VisitedLinkColor != null)
 				{
 					writer.WritePropertyName("visitedLinkColor");
-					writer.WriteValue(value.ao);
+					writer.WriteValue(value.VisitedLinkColor);
 				}
-				if (value.ap != null)
+				if (value.LinkToolTip != null)
 				{
 					writer.WritePropertyName("linkToolTip");
-					writer.WriteValue(value.ap);
+					writer.WriteValue(value.LinkToolTip);
 				}
-				if (value.aq.HasValue)
+				if (value.Target.HasValue)
 				{
 					writer.WritePropertyName("target");
-					writer.WriteValue(value.aq);
+					writer.WriteValue(value.Target);
 				}
-				if (value.ar != null)
+				if (value.Link != null)
 				{
 					writer.WritePropertyName("link");
-					writer.WriteValue(value.ar);
+					writer.WriteValue(value.Link);
 				}
-				if (value.@as.HasValue)
+				if (value.ActiveOnClick.HasValue)
 				{
 					writer.WritePropertyName("activeOnClick");
-					writer.WriteValue(value.@as);
+					writer.WriteValue(value.ActiveOnClick);
 				}
-				if (value.at != null)
+				if (value.Layout != null)
 				{
 					writer.WritePropertyName("layout");
-					WriteCellTypeLayout(writer, value.at);
+					WriteCellTypeLayout(writer, value.Layout);
 				}
-				if (value.au != null)
+				if (value.Resolver != null)
 				{
 					writer.WritePropertyName("resolver");
-					WriteCellTypeBody(writer, value.au);
+					WriteCellTypeBody(writer, value.Resolver);
 				}
-				if (value.av != null)
+				if (value.LegacyResolver != null)
 				{
 					// As in the formula editor, resolver and resolvor are separate keys filled
 					// from separate fields.
 					writer.WritePropertyName("resolvor");
-					WriteCellTypeBody(writer, value.av);
+					WriteCellTypeBody(writer, value.LegacyResolver);
 				}
-				if (value.aw.HasValue)
+				if (value.EditorType.HasValue)
 				{
 					writer.WritePropertyName("editorType");
-					writer.WriteValue(value.aw);
+					writer.WriteValue(value.EditorType);
 				}
-				if (value.ax != null)
+				if (value.Format != null)
 				{
 					writer.WritePropertyName("format");
-					writer.WriteValue(value.ax);
+					writer.WriteValue(value.Format);
 				}
-				if (value.ay != null)
+				if (value.BoxSize != null)
 				{
 					writer.WritePropertyName("boxSize");
-					WriteBoxSizeInfo(writer, value.ay);
+					WriteBoxSizeInfo(writer, value.BoxSize);
 				}
-				if (value.az.HasValue)
+				if (value.Direction.HasValue)
 				{
 					writer.WritePropertyName("direction");
-					writer.WriteValue(value.az);
+					writer.WriteValue(value.Direction);
 				}
-				if (value.ba.HasValue)
+				if (value.IsFlowLayout.HasValue)
 				{
 					writer.WritePropertyName("isFlowLayout");
-					writer.WriteValue(value.ba);
+					writer.WriteValue(value.IsFlowLayout);
 				}
-				if (value.bb != null)
+				if (value.Items != null)
 				{
 					writer.WritePropertyName("items");
 					// Items here use the five-form value entry writer, not the item-entry writer
 					// used by the combo and drop-down editors.
-					WriteValueEntries(writer, value.bb);
+					WriteValueEntries(writer, value.Items);
 				}
-				if (value.bc != null)
+				if (value.ItemSpacing != null)
 				{
 					writer.WritePropertyName("itemSpacing");
-					WriteCellTypeSpacing(writer, value.bc);
+					WriteCellTypeSpacing(writer, value.ItemSpacing);
 				}
-				if (value.bd.HasValue)
+				if (value.MaxColumnCount.HasValue)
 				{
 					writer.WritePropertyName("maxColumnCount");
-					writer.WriteValue(value.bd);
+					writer.WriteValue(value.MaxColumnCount);
 				}
-				if (value.be.HasValue)
+				if (value.MaxRowCount.HasValue)
 				{
 					writer.WritePropertyName("maxRowCount");
-					writer.WriteValue(value.be);
+					writer.WriteValue(value.MaxRowCount);
 				}
-				if (value.bf != null)
+				if (value.Text != null)
 				{
 					writer.WritePropertyName("text");
-					writer.WriteValue(value.bf);
+					writer.WriteValue(value.Text);
 				}
-				if (value.bg.HasValue)
+				if (value.TextAlign.HasValue)
 				{
 					writer.WritePropertyName("textAlign");
-					writer.WriteValue(value.bg);
+					writer.WriteValue(value.TextAlign);
 				}
 				if (value.bh != null)
 				{
 					writer.WritePropertyName("typeName");
 					writer.WriteValue(value.bh);
 				}
-				if (value.bk.HasValue)
+				if (value.AllowFloat.HasValue)
 				{
 					writer.WritePropertyName("allowFloat");
-					writer.WriteValue(value.bk);
+					writer.WriteValue(value.AllowFloat);
 				}
-				if (value.bj.HasValue)
+				if (value.ForStartDate.HasValue)
 				{
 					writer.WritePropertyName("forStartDate");
-					writer.WriteValue(value.bj);
+					writer.WriteValue(value.ForStartDate);
 				}
-				if (value.bl != null)
+				if (value.LeftTextStyle != null)
 				{
 					writer.WritePropertyName("leftTextStyle");
-					WriteTextStyle(writer, value.bl);
+					WriteTextStyle(writer, value.LeftTextStyle);
 				}
-				if (value.bm != null)
+				if (value.TopTextStyle != null)
 				{
 					writer.WritePropertyName("topTextStyle");
-					WriteTextStyle(writer, value.bm);
+					WriteTextStyle(writer, value.TopTextStyle);
 				}
-				if (value.bn != null)
+				if (value.RightTextStyle != null)
 				{
 					writer.WritePropertyName("rightTextStyle");
-					WriteTextStyle(writer, value.bn);
+					WriteTextStyle(writer, value.RightTextStyle);
 				}
-				if (value.bo != null)
+				if (value.BottomTextStyle != null)
 				{
 					writer.WritePropertyName("bottomTextStyle");
-					WriteTextStyle(writer, value.bo);
+					WriteTextStyle(writer, value.BottomTextStyle);
 				}
-				if (value.bp != null)
+				if (value.InsideTextStyle != null)
 				{
 					writer.WritePropertyName("insideTextStyle");
-					WriteTextStyle(writer, value.bp);
+					WriteTextStyle(writer, value.InsideTextStyle);
 				}
-				if (value.bq.HasValue)
+				if (value.ShowDefaultTips.HasValue)
 				{
 					writer.WritePropertyName("showDefaultTips");
-					writer.WriteValue(value.bq);
+					writer.WriteValue(value.ShowDefaultTips);
 				}
-				if (value.br.HasValue)
+				if (value.AllowMoveOrResizeTask.HasValue)
 				{
 					writer.WritePropertyName("allowMoveOrResizeTask");
-					writer.WriteValue(value.br);
+					writer.WriteValue(value.AllowMoveOrResizeTask);
 				}
-				if (value.bs.HasValue)
+				if (value.AllowLinkTask.HasValue)
 				{
 					writer.WritePropertyName("allowLinkTask");
-					writer.WriteValue(value.bs);
+					writer.WriteValue(value.AllowLinkTask);
 				}
-				if (value.bt.HasValue)
+				if (value.AllowChangeProgress.HasValue)
 				{
 					writer.WritePropertyName("allowChangeProgress");
-					writer.WriteValue(value.bt);
+					writer.WriteValue(value.AllowChangeProgress);
 				}
-				if (value.bu.HasValue)
+				if (value.AllowDragNewTask.HasValue)
 				{
 					writer.WritePropertyName("allowDragNewTask");
-					writer.WriteValue(value.bu);
+					writer.WriteValue(value.AllowDragNewTask);
 				}
-				if (value.bv != null)
+				if (value.BackColor != null)
 				{
 					writer.WritePropertyName("backColor");
-					writer.WriteValue(value.bv);
+					writer.WriteValue(value.BackColor);
 				}
-				if (value.bw != null)
+				if (value.TopTierTextStyle != null)
 				{
 					writer.WritePropertyName("topTierTextStyle");
-					WriteTextStyle(writer, value.bw);
+					WriteTextStyle(writer, value.TopTierTextStyle);
 				}
-				if (value.bx != null)
+				if (value.MiddleTierTextStyle != null)
 				{
 					writer.WritePropertyName("middleTierTextStyle");
-					WriteTextStyle(writer, value.bx);
+					WriteTextStyle(writer, value.MiddleTierTextStyle);
 				}
-				if (value.by != null)
+				if (value.BottomTierTextStyle != null)
 				{
 					writer.WritePropertyName("bottomTierTextStyle");
-					WriteTextStyle(writer, value.by);
+					WriteTextStyle(writer, value.BottomTierTextStyle);
 				}
-				if (value.bz.HasValue)
+				if (value.AllowDragScroll.HasValue)
 				{
 					writer.WritePropertyName("allowDragScroll");
-					writer.WriteValue(value.bz);
+					writer.WriteValue(value.AllowDragScroll);
 				}
-				if (value.ca.HasValue)
+				if (value.MaxSize.HasValue)
 				{
 					writer.WritePropertyName("maxSize");
-					writer.WriteValue(value.ca);
+					writer.WriteValue(value.MaxSize);
 				}
-				if (value.cb != null)
+				if (value.Accept != null)
 				{
 					writer.WritePropertyName("accept");
-					writer.WriteValue(value.cb);
+					writer.WriteValue(value.Accept);
 				}
-				if (value.cc.HasValue)
+				if (value.IsPreviewEnabled.HasValue)
 				{
 					writer.WritePropertyName("isPreviewEnabled");
-					writer.WriteValue(value.cc);
+					writer.WriteValue(value.IsPreviewEnabled);
 				}
-				if (value.cd.HasValue)
+				if (value.IsDownloadEnabled.HasValue)
 				{
 					writer.WritePropertyName("isDownloadEnabled");
-					writer.WriteValue(value.cd);
+					writer.WriteValue(value.IsDownloadEnabled);
 				}
-				if (value.ce.HasValue)
+				if (value.IsClearEnabled.HasValue)
 				{
 					writer.WritePropertyName("isClearEnabled");
-					writer.WriteValue(value.ce);
+					writer.WriteValue(value.IsClearEnabled);
 				}
 				// The same explicit-null rule as backColor applies here. valuePath is written as
-				// null when cf is unset but cg is true, and is left out when both are unset.
-				if (value.cf != null || value.cg)
+				// null when ValuePath is unset but WriteNullValuePath is true, and is left out when both are unset.
+				if (value.ValuePath != null || value.WriteNullValuePath)
 				{
 					writer.WritePropertyName("valuePath");
-					if (value.cf == null)
+					if (value.ValuePath == null)
 					{
 						writer.WriteNull();
 					}
 					else
 					{
-						writer.WriteValue(value.cf);
+						writer.WriteValue(value.ValuePath);
 					}
 				}
 				if (value.ch != null)

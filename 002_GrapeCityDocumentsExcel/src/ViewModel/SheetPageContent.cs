@@ -26,11 +26,11 @@ namespace GrapeCity.Documents.Excel.ViewModel
       workbook.Model.Validations.au = true;
 
       IWorksheet sheet = workbook.ActiveSheet;
-      sheet.FromJson(style.au.i, null);
+      sheet.FromJson(style.Resolver.i, null);
 
       var cellRange = new CellRange5(
-        Convert.ToInt32(style.au.h.e), Convert.ToInt32(style.au.h.f),
-        Convert.ToInt32(style.au.h.g), Convert.ToInt32(style.au.h.h));
+        Convert.ToInt32(style.Resolver.h.e), Convert.ToInt32(style.Resolver.h.f),
+        Convert.ToInt32(style.Resolver.h.g), Convert.ToInt32(style.Resolver.h.h));
       sheet.PageSetup.PrintArea = sheet.Range[
         cellRange.StartRow, cellRange.StartColumn, cellRange.RowCount, cellRange.ColumnCount].ToString();
       sheet.PageSetup.PrintGridlines = sheet.SheetView.DisplayGridlines;
@@ -46,26 +46,26 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
       double columnWidth = 0;
       double lastColumnWidth = 1;
-      for (var c = 0; c < style.at.l.Count; c++)
+      for (var c = 0; c < style.Layout.l.Count; c++)
       {
         sheet.Columns[c + cellRange.StartColumn].ColumnWidthInPixel =
           (PrintContext.h.Columns[cx].ColumnWidthInPixel - columnWidth) *
-          (style.at.l[c].d.Value / lastColumnWidth);
+          (style.Layout.l[c].d.Value / lastColumnWidth);
         columnWidth += sheet.Columns[c + cellRange.StartColumn].ColumnWidthInPixel;
-        lastColumnWidth -= style.at.l[c].d.Value;
+        lastColumnWidth -= style.Layout.l[c].d.Value;
       }
 
-      for (var r = 0; r < style.at.k.Count; r++)
+      for (var r = 0; r < style.Layout.k.Count; r++)
       {
         sheet.Rows[r + cellRange.StartRow].RowHeight =
-          PrintContext.h.Rows[cy].Height * style.at.k[r].d.Value;
+          PrintContext.h.Rows[cy].Height * style.Layout.k[r].d.Value;
       }
 
       for (int row = 0; row < cellRange.RowCount; row++)
       {
         for (int col = 0; col < cellRange.ColumnCount; col++)
         {
-          var cell = style.at.m[row].b[col];
+          var cell = style.Layout.m[row].b[col];
 
           CalcOperand cellPosition = new CalcOperand();
           cellPosition.o(new CellRange5(row + cellRange.StartRow, col + cellRange.StartColumn, 1, 1));

@@ -10,208 +10,208 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class CellStyle : IEquatable<CellStyle>
     {
         /// <summary>"marginTop"</summary>
-        public double? s;
+        public double? MarginTop;
 
         /// <summary>"marginRight"</summary>
-        public double? t;
+        public double? MarginRight;
 
         /// <summary>"marginBottom"</summary>
-        public double? u;
+        public double? MarginBottom;
 
         /// <summary>"marginLeft"</summary>
-        public double? v;
+        public double? MarginLeft;
 
         /// <summary>"buttonBackColor"</summary>
-        public string w;
+        public string ButtonBackColor;
 
         /// <summary>"padding"</summary>
-        public string x;
+        public string Padding;
 
         /// <summary>"selectedBackColor"</summary>
-        public string y;
+        public string SelectedBackColor;
 
         /// <summary>"selectedForeColor"</summary>
-        public string z;
+        public string SelectedForeColor;
 
         /// <summary>"selectionMode"</summary>
-        public int? aa;
+        public int? SelectionMode;
 
         /// <summary>"caption"</summary>
-        public CaptionInfo ab;
+        public CaptionInfo Caption;
 
         /// <summary>"textTrue"</summary>
-        public string ac;
+        public string TextTrue;
 
         /// <summary>"textIndeterminate"</summary>
-        public string ad;
+        public string TextIndeterminate;
 
         /// <summary>"textFalse"</summary>
-        public string ae;
+        public string TextFalse;
 
         /// <summary>"isThreeState"</summary>
-        public bool? af;
+        public bool? IsThreeState;
 
         /// <summary>"mode"</summary>
-        public string ag;
+        public string Mode;
 
         /// <summary>"hitTestMode"</summary>
-        public string ah;
+        public string HitTestMode;
 
         /// <summary>"textEditable"</summary>
-        public bool? ai;
+        public bool? TextEditable;
 
         /// <summary>"editorValueType"</summary>
-        public int? aj;
+        public int? EditorValueType;
 
         /// <summary>"itemHeight"</summary>
-        public int? ak;
+        public int? ItemHeight;
 
         /// <summary>"editable"</summary>
-        public bool? al;
+        public bool? Editable;
 
         /// <summary>"maxDropDownItems"</summary>
-        public int? am;
+        public int? MaxDropDownItems;
 
         /// <summary>"linkColor"</summary>
-        public string an;
+        public string LinkColor;
 
         /// <summary>"visitedLinkColor"</summary>
-        public string ao;
+        public string VisitedLinkColor;
 
         /// <summary>"linkToolTip"</summary>
-        public string ap;
+        public string LinkToolTip;
 
         /// <summary>"target"</summary>
-        public int? aq;
+        public int? Target;
 
         /// <summary>"link"</summary>
-        public string ar;
+        public string Link;
 
         /// <summary>"activeOnClick"</summary>
-        public bool? @as;
+        public bool? ActiveOnClick;
 
         /// <summary>"layout"</summary>
-        public CellTypeLayout at;
+        public CellTypeLayout Layout;
 
         /// <summary>"resolver"</summary>
-        public CellTypeBody au;
+        public CellTypeBody Resolver;
 
         /// <summary>"editorType"</summary>
-        public int? aw;
+        public int? EditorType;
 
         /// <summary>"format"</summary>
-        public string ax;
+        public string Format;
 
         /// <summary>"boxSize": a size in pixels or "auto".</summary>
-        public BoxSizeInfo ay;
+        public BoxSizeInfo BoxSize;
 
         /// <summary>"direction"</summary>
-        public int? az;
+        public int? Direction;
 
         /// <summary>The cell type's other options, kept as the JSON they were read from (a JSON cell type).</summary>
         public Newtonsoft.Json.Linq.JObject ch;
 
         /// <summary>"isFlowLayout"</summary>
-        public bool? ba;
+        public bool? IsFlowLayout;
 
         /// <summary>"itemSpacing"</summary>
-        public CellTypeSpacing bc;
+        public CellTypeSpacing ItemSpacing;
 
         /// <summary>"maxColumnCount"</summary>
-        public double? bd;
+        public double? MaxColumnCount;
 
         /// <summary>"maxRowCount"</summary>
-        public double? be;
+        public double? MaxRowCount;
 
         /// <summary>"text"</summary>
-        public string bf;
+        public string Text;
 
         /// <summary>"textAlign"</summary>
-        public int? bg;
+        public int? TextAlign;
 
         /// <summary>"typeName"</summary>
         public string bh;
 
         /// <summary>"allowFloat"</summary>
-        public bool? bk;
+        public bool? AllowFloat;
 
         /// <summary>"forStartDate"</summary>
-        public bool? bj;
+        public bool? ForStartDate;
 
         /// <summary>"leftTextStyle"</summary>
-        public TextStyle bl;
+        public TextStyle LeftTextStyle;
 
         /// <summary>"topTextStyle"</summary>
-        public TextStyle bm;
+        public TextStyle TopTextStyle;
 
         /// <summary>"rightTextStyle"</summary>
-        public TextStyle bn;
+        public TextStyle RightTextStyle;
 
         /// <summary>"bottomTextStyle"</summary>
-        public TextStyle bo;
+        public TextStyle BottomTextStyle;
 
         /// <summary>"insideTextStyle"</summary>
-        public TextStyle bp;
+        public TextStyle InsideTextStyle;
 
         /// <summary>"showDefaultTips"</summary>
-        public bool? bq;
+        public bool? ShowDefaultTips;
 
         /// <summary>"allowMoveOrResizeTask"</summary>
-        public bool? br;
+        public bool? AllowMoveOrResizeTask;
 
         /// <summary>"allowLinkTask"</summary>
-        public bool? bs;
+        public bool? AllowLinkTask;
 
         /// <summary>"allowChangeProgress"</summary>
-        public bool? bt;
+        public bool? AllowChangeProgress;
 
         /// <summary>"allowDragNewTask"</summary>
-        public bool? bu;
+        public bool? AllowDragNewTask;
 
         /// <summary>"backColor"</summary>
-        public string bv;
+        public string BackColor;
 
         /// <summary>"topTierTextStyle"</summary>
-        public TextStyle bw;
+        public TextStyle TopTierTextStyle;
 
         /// <summary>"middleTierTextStyle"</summary>
-        public TextStyle bx;
+        public TextStyle MiddleTierTextStyle;
 
         /// <summary>"bottomTierTextStyle"</summary>
-        public TextStyle by;
+        public TextStyle BottomTierTextStyle;
 
         /// <summary>"allowDragScroll"</summary>
-        public bool? bz;
+        public bool? AllowDragScroll;
 
         /// <summary>"maxSize"</summary>
-        public int? ca;
+        public int? MaxSize;
 
         /// <summary>"accept"</summary>
-        public string cb;
+        public string Accept;
 
         /// <summary>"isPreviewEnabled"</summary>
-        public bool? cc;
+        public bool? IsPreviewEnabled;
 
         /// <summary>"isDownloadEnabled"</summary>
-        public bool? cd;
+        public bool? IsDownloadEnabled;
 
         /// <summary>"isClearEnabled"</summary>
-        public bool? ce;
+        public bool? IsClearEnabled;
 
         /// <summary>"valuePath"</summary>
-        public string cf;
+        public string ValuePath;
 
         /// <summary>whether "valuePath" is written even when unset (as an explicit null)</summary>
-        public bool cg;
+        public bool WriteNullValuePath;
 
         /// <summary>"resolvor" (the older spelling of resolver)</summary>
-        public CellTypeBody av;
+        public CellTypeBody LegacyResolver;
 
         /// <summary>"items": the entries of a combo box or list</summary>
-        public System.Collections.Generic.IReadOnlyList<ValueEntry> bb;
+        public System.Collections.Generic.IReadOnlyList<ValueEntry> Items;
 
         /// <summary>whether the check box is drawn checked in its three-state cycle</summary>
-        public bool bi;
+        public bool ThreeStateChecked;
 
         /// <summary>The check boxes or radio buttons of a list cell type (text and value each), in order.</summary>
         public System.Collections.Generic.List<SelectFieldItem> SelectItems;
@@ -221,16 +221,16 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
 
         /// <summary>
         /// The check box or radio button items, kept by the style: on first use they are the items
-        /// the style was read with ("items", bb), in order.
+        /// the style was read with ("items", Items), in order.
         /// </summary>
-        public System.Collections.Generic.IList<SelectFieldItem> b()
+        public System.Collections.Generic.IList<SelectFieldItem> GetSelectItems()
         {
             if (SelectItems == null)
             {
                 SelectItems = new System.Collections.Generic.List<SelectFieldItem>();
-                if (bb != null)
+                if (Items != null)
                 {
-                    foreach (ValueEntry entry in bb)
+                    foreach (ValueEntry entry in Items)
                     {
                         object value = EntryValue(entry);
                         SelectItems.Add(new SelectFieldItem(entry.g != null ? entry.g.b : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture), value));
@@ -242,16 +242,16 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
 
         /// <summary>
         /// The combo box items, kept by the style: on first use they are the items the style was
-        /// read with ("items", bb): a text and value item as a ComboBoxCellItem, else its value.
+        /// read with ("items", Items): a text and value item as a ComboBoxCellItem, else its value.
         /// </summary>
-        public System.Collections.Generic.IList<object> c()
+        public System.Collections.Generic.IList<object> GetComboItems()
         {
             if (ComboItems == null)
             {
                 ComboItems = new System.Collections.Generic.List<object>();
-                if (bb != null)
+                if (Items != null)
                 {
-                    foreach (ValueEntry entry in bb)
+                    foreach (ValueEntry entry in Items)
                     {
                         ComboItems.Add(entry.g != null ? new ComboBoxCellItem { Text = entry.g.b, Value = BoxSizeInfo.a(entry.g.c) } : EntryValue(entry));
                     }
@@ -261,8 +261,8 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         }
 
         /// <summary>
-        /// Makes the style ready to be written or drawn: the items edited through b() or c() become
-        /// its "items" (bb), each a text and value pair, a text, a number or a logical.
+        /// Makes the style ready to be written or drawn: the items edited through GetSelectItems() or GetComboItems() become
+        /// its "items" (Items), each a text and value pair, a text, a number or a logical.
         /// </summary>
         public void e()
         {
@@ -273,7 +273,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
                 {
                     entries.Add(new ValueEntry { g = new ItemValue { b = item?.Text, c = ToBoxValue(item?.Value) } });
                 }
-                bb = entries;
+                Items = entries;
             }
             else if (ComboItems != null)
             {
@@ -282,7 +282,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
                 {
                     entries.Add(ToEntry(item));
                 }
-                bb = entries;
+                Items = entries;
             }
         }
 
@@ -380,9 +380,9 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         {
             var hash = new HashCode();
             hash.Add(bh);
-            hash.Add(ag);
-            hash.Add(ac);
-            hash.Add(ae);
+            hash.Add(Mode);
+            hash.Add(TextTrue);
+            hash.Add(TextFalse);
             return hash.ToHashCode();
         }
     }
