@@ -195,47 +195,47 @@ namespace GrapeCity.Documents.Excel
                             value.@as = ReadJsonBackColorValue(reader, context);
                         }
                         return true;
-                    case "foreColor": value.au = Text(reader); return true;
-                    case "hAlign": value.av = (HorizontalAlignment2?)Integer(reader); return true;
-                    case "vAlign": value.aw = (VerticalAlignment2?)Integer(reader); return true;
-                    case "font": value.ax = ParseCssFont(Text(reader)); return true;
-                    case "themeFont": value.ay = Text(reader); return true;
-                    case "formatter": value.az = ReadJsonCellFormatWrapper(reader, context); return true;
-                    case "borderLeft": value.ba = ReadJsonBorderSide(reader, context); return true;
-                    case "borderTop": value.bb = ReadJsonBorderSide(reader, context); return true;
-                    case "borderRight": value.bc = ReadJsonBorderSide(reader, context); return true;
-                    case "borderBottom": value.bd = ReadJsonBorderSide(reader, context); return true;
-                    case "diagonalUp": value.be = ReadJsonBorderSide(reader, context); return true;
-                    case "diagonalDown": value.bf = ReadJsonBorderSide(reader, context); return true;
-                    case "locked": value.bg = Boolean(reader); return true;
-                    case "textIndent": value.bh = Number(reader); return true;
-                    case "hidden": value.bj = Boolean(reader); return true;
-                    case "wordWrap": value.bi = Boolean(reader); return true;
-                    case "showEllipsis": value.bk = Boolean(reader); return true;
-                    case "shrinkToFit": value.bl = Boolean(reader); return true;
-                    case "isVerticalText": value.bm = Boolean(reader); return true;
-                    case "backgroundImage": value.bn = Text(reader); return true;
-                    case "backgroundImageLayout": value.bo = Integer(reader); return true;
-                    case "cellType": value.bp = ReadJsonCellTypeOptions(reader, context); return true;
-                    case "tabStop": value.bq = Boolean(reader); return true;
-                    case "name": value.br = Text(reader); return true;
-                    case "parentName": value.bs = Text(reader); return true;
-                    case "textDecoration": value.bt = (FontUnderlineKinds?)Integer(reader); return true;
-                    case "decoration": value.bu = ReadDecoration(reader, context); return true;
-                    case "cellButtons": value.cc = ReadJsonCellButtons(reader, context); return true;
-                    case "dropDowns": value.cd = ReadJsonCellDropDowns(reader, context); return true;
-                    case "imeMode": value.bw = Integer(reader); return true;
-                    case "watermark": value.bx = Text(reader); return true;
-                    case "cellPadding": value.by = Text(reader); return true;
-                    case "labelOptions": value.bz = ReadJsonLabelOptions(reader, context); return true;
-                    case "quotePrefix": value.ca = Boolean(reader); return true;
-                    case "textOrientation": value.cb = Number(reader); return true;
-                    case "applyFont": value.ce = Boolean(reader); return true;
-                    case "applyFill": value.cf = Boolean(reader); return true;
-                    case "applyAlignment": value.cg = Boolean(reader); return true;
-                    case "applyBorder": value.ch = Boolean(reader); return true;
-                    case "applyProtection": value.ci = Boolean(reader); return true;
-                    case "applyNumberFormat": value.cj = Boolean(reader); return true;
+                    case "foreColor": value.ForeColor = Text(reader); return true;
+                    case "hAlign": value.HAlign = (HorizontalAlignment2?)Integer(reader); return true;
+                    case "vAlign": value.VAlign = (VerticalAlignment2?)Integer(reader); return true;
+                    case "font": value.Font = ParseCssFont(Text(reader)); return true;
+                    case "themeFont": value.ThemeFont = Text(reader); return true;
+                    case "formatter": value.Formatter = ReadJsonCellFormatWrapper(reader, context); return true;
+                    case "borderLeft": value.BorderLeft = ReadJsonBorderSide(reader, context); return true;
+                    case "borderTop": value.BorderTop = ReadJsonBorderSide(reader, context); return true;
+                    case "borderRight": value.BorderRight = ReadJsonBorderSide(reader, context); return true;
+                    case "borderBottom": value.BorderBottom = ReadJsonBorderSide(reader, context); return true;
+                    case "diagonalUp": value.DiagonalUp = ReadJsonBorderSide(reader, context); return true;
+                    case "diagonalDown": value.DiagonalDown = ReadJsonBorderSide(reader, context); return true;
+                    case "locked": value.Locked = Boolean(reader); return true;
+                    case "textIndent": value.TextIndent = Number(reader); return true;
+                    case "hidden": value.Hidden = Boolean(reader); return true;
+                    case "wordWrap": value.WordWrap = Boolean(reader); return true;
+                    case "showEllipsis": value.ShowEllipsis = Boolean(reader); return true;
+                    case "shrinkToFit": value.ShrinkToFit = Boolean(reader); return true;
+                    case "isVerticalText": value.IsVerticalText = Boolean(reader); return true;
+                    case "backgroundImage": value.BackgroundImage = Text(reader); return true;
+                    case "backgroundImageLayout": value.BackgroundImageLayout = Integer(reader); return true;
+                    case "cellType": value.CellType = ReadJsonCellTypeOptions(reader, context); return true;
+                    case "tabStop": value.TabStop = Boolean(reader); return true;
+                    case "name": value.Name = Text(reader); return true;
+                    case "parentName": value.ParentName = Text(reader); return true;
+                    case "textDecoration": value.TextDecoration = (FontUnderlineKinds?)Integer(reader); return true;
+                    case "decoration": value.Decoration = ReadDecoration(reader, context); return true;
+                    case "cellButtons": value.CellButtons = ReadJsonCellButtons(reader, context); return true;
+                    case "dropDowns": value.DropDowns = ReadJsonCellDropDowns(reader, context); return true;
+                    case "imeMode": value.ImeMode = Integer(reader); return true;
+                    case "watermark": value.Watermark = Text(reader); return true;
+                    case "cellPadding": value.CellPadding = Text(reader); return true;
+                    case "labelOptions": value.LabelOptions = ReadJsonLabelOptions(reader, context); return true;
+                    case "quotePrefix": value.QuotePrefix = Boolean(reader); return true;
+                    case "textOrientation": value.TextOrientation = Number(reader); return true;
+                    case "applyFont": value.ApplyFont = Boolean(reader); return true;
+                    case "applyFill": value.ApplyFill = Boolean(reader); return true;
+                    case "applyAlignment": value.ApplyAlignment = Boolean(reader); return true;
+                    case "applyBorder": value.ApplyBorder = Boolean(reader); return true;
+                    case "applyProtection": value.ApplyProtection = Boolean(reader); return true;
+                    case "applyNumberFormat": value.ApplyNumberFormat = Boolean(reader); return true;
                     default: return false;
                 }
             });
@@ -443,8 +443,8 @@ namespace GrapeCity.Documents.Excel
             {
                 switch (name)
                 {
-                    case "color": value.c = Text(reader); return true;
-                    case "style": value.d = Integer(reader); return true;
+                    case "color": value.Color = Text(reader); return true;
+                    case "style": value.Style = Integer(reader); return true;
                     default: return false;
                 }
             });
@@ -617,15 +617,15 @@ namespace GrapeCity.Documents.Excel
             {
                 switch (name)
                 {
-                    case "patternColor": value.f = Text(reader); return true;
-                    case "backgroundColor": value.g = Text(reader); return true;
-                    case "degree": value.h = Number(reader); return true;
-                    case "left": value.i = Number(reader); return true;
-                    case "right": value.j = Number(reader); return true;
-                    case "top": value.k = Number(reader); return true;
-                    case "bottom": value.l = Number(reader); return true;
-                    case "stops": value.m = ReadJsonGradientStops(reader, context); return true;
-                    case "type": value.n = ReadJsonGradientTypeValue(reader, context); return true;
+                    case "patternColor": value.PatternColor = Text(reader); return true;
+                    case "backgroundColor": value.BackgroundColor = Text(reader); return true;
+                    case "degree": value.Degree = Number(reader); return true;
+                    case "left": value.Left = Number(reader); return true;
+                    case "right": value.Right = Number(reader); return true;
+                    case "top": value.Top = Number(reader); return true;
+                    case "bottom": value.Bottom = Number(reader); return true;
+                    case "stops": value.Stops = ReadJsonGradientStops(reader, context); return true;
+                    case "type": value.Type = ReadJsonGradientTypeValue(reader, context); return true;
                     default: return false;
                 }
             });
@@ -643,10 +643,10 @@ namespace GrapeCity.Documents.Excel
             {
                 switch (name)
                 {
-                    case "customerCultureName": value.c = Text(reader); return true;
-                    case "cultureName": value.ada = Text(reader); return true;
-                    case "typeName": value.adb = Text(reader); return true;
-                    case "formatCached": value.acz = Text(reader); return true;
+                    case "customerCultureName": value.CustomerCultureName = Text(reader); return true;
+                    case "cultureName": value.CultureName = Text(reader); return true;
+                    case "typeName": value.TypeName = Text(reader); return true;
+                    case "formatCached": value.FormatCached = Text(reader); return true;
                     default:
                         if (value.adc == null)
                         {
@@ -717,9 +717,9 @@ namespace GrapeCity.Documents.Excel
             {
                 switch (name)
                 {
-                    case "direction": value.d = Integer(reader); return true;
-                    case "displayAs": value.e = Integer(reader); return true;
-                    case "collapsible": value.f = Boolean(reader); return true;
+                    case "direction": value.Direction = Integer(reader); return true;
+                    case "displayAs": value.DisplayAs = Integer(reader); return true;
+                    case "collapsible": value.Collapsible = Boolean(reader); return true;
                     default: return false;
                 }
             });
@@ -833,8 +833,8 @@ namespace GrapeCity.Documents.Excel
             {
                 switch (name)
                 {
-                    case "text": value.b = Text(reader); return true;
-                    case "value": value.c = ReadJsonBoxSizeInfo(reader, context); return true;
+                    case "text": value.Text = Text(reader); return true;
+                    case "value": value.Value = ReadJsonBoxSizeInfo(reader, context); return true;
                     default: return false;
                 }
             });
@@ -897,9 +897,9 @@ namespace GrapeCity.Documents.Excel
             {
                 switch (name)
                 {
-                    case "hour": value.d = Integer(reader); return true;
-                    case "minute": value.e = Integer(reader); return true;
-                    case "second": value.f = Integer(reader); return true;
+                    case "hour": value.Hour = Integer(reader); return true;
+                    case "minute": value.Minute = Integer(reader); return true;
+                    case "second": value.Second = Integer(reader); return true;
                     default: return false;
                 }
             });
@@ -917,15 +917,15 @@ namespace GrapeCity.Documents.Excel
             {
                 switch (name)
                 {
-                    case "transitions": value.a = ReadJsonBoxSizes(reader, context); return true;
-                    case "value": value.d = Text(reader); return true;
-                    case "icon": value.e = Text(reader); return true;
-                    case "text": ((global::GrapeCity.Documents.Excel.AutoIo.Styles.TreeItemBase)value).a = Text(reader); return true;
-                    case "id": value.f = Text(reader); return true;
-                    case "layout": value.b = ReadJsonLayoutOptions(reader, context); return true;
-                    case "multiSelect": value.c = Boolean(reader); return true;
-                    case "valueType": ((global::GrapeCity.Documents.Excel.AutoIo.Styles.TreeItemBase)value).d = Integer(reader); return true;
-                    case "items": value.j = ReadJsonListItems(reader, context); return true;
+                    case "transitions": value.Transitions = ReadJsonBoxSizes(reader, context); return true;
+                    case "value": value.Value = Text(reader); return true;
+                    case "icon": value.Icon = Text(reader); return true;
+                    case "text": ((global::GrapeCity.Documents.Excel.AutoIo.Styles.TreeItemBase)value).Text = Text(reader); return true;
+                    case "id": value.Id = Text(reader); return true;
+                    case "layout": value.Layout = ReadJsonLayoutOptions(reader, context); return true;
+                    case "multiSelect": value.MultiSelect = Boolean(reader); return true;
+                    case "valueType": ((global::GrapeCity.Documents.Excel.AutoIo.Styles.TreeItemBase)value).ValueType = Integer(reader); return true;
+                    case "items": value.Items = ReadJsonListItems(reader, context); return true;
                     default: return false;
                 }
             });
@@ -943,9 +943,9 @@ namespace GrapeCity.Documents.Excel
             {
                 switch (name)
                 {
-                    case "datamanagerTable": value.d = Text(reader); return true;
-                    case "columns": value.e = ReadJsonColumnValues(reader, context); return true;
-                    case "viewName": value.f = Text(reader); return true;
+                    case "datamanagerTable": value.DatamanagerTable = Text(reader); return true;
+                    case "columns": value.Columns = ReadJsonColumnValues(reader, context); return true;
+                    case "viewName": value.ViewName = Text(reader); return true;
                     default: return false;
                 }
             });
@@ -1053,11 +1053,11 @@ namespace GrapeCity.Documents.Excel
             {
                 switch (name)
                 {
-                    case "style": value.f = ReadJsonCellStyle(reader, context); return true;
-                    case "spanWidth": value.g = Number(reader); return true;
-                    case "spanHeight": value.h = Number(reader); return true;
-                    case "isSpan": value.i = Boolean(reader); return true;
-                    case "span": value.j = ReadJsonSpanRange(reader, context); return true;
+                    case "style": value.Style = ReadJsonCellStyle(reader, context); return true;
+                    case "spanWidth": value.SpanWidth = Number(reader); return true;
+                    case "spanHeight": value.SpanHeight = Number(reader); return true;
+                    case "isSpan": value.IsSpan = Boolean(reader); return true;
+                    case "span": value.Span = ReadJsonSpanRange(reader, context); return true;
                     default: return false;
                 }
             });
@@ -1093,14 +1093,14 @@ namespace GrapeCity.Documents.Excel
             {
                 switch (name)
                 {
-                    case "value": value.d = Text(reader); return true;
-                    case "icon": value.e = Text(reader); return true;
-                    case "text": value.a = Text(reader); return true;
-                    case "id": value.f = Text(reader); return true;
-                    case "layout": value.b = ReadJsonLayoutOptions(reader, context); return true;
-                    case "multiSelect": value.c = Boolean(reader); return true;
-                    case "valueType": ((global::GrapeCity.Documents.Excel.AutoIo.Styles.TreeItemBase)value).d = Integer(reader); return true;
-                    case "items": value.j = ReadJsonListItems(reader, context); return true;
+                    case "value": value.Value = Text(reader); return true;
+                    case "icon": value.Icon = Text(reader); return true;
+                    case "text": value.Text = Text(reader); return true;
+                    case "id": value.Id = Text(reader); return true;
+                    case "layout": value.Layout = ReadJsonLayoutOptions(reader, context); return true;
+                    case "multiSelect": value.MultiSelect = Boolean(reader); return true;
+                    case "valueType": ((global::GrapeCity.Documents.Excel.AutoIo.Styles.TreeItemBase)value).ValueType = Integer(reader); return true;
+                    case "items": value.Items = ReadJsonListItems(reader, context); return true;
                     default: return false;
                 }
             });

@@ -59,8 +59,8 @@ namespace GrapeCity.Documents.Excel
             {
                 switch (name)
                 {
-                    case "cornerFold": decoration.ady = ReadCornerFold(reader, context); return true;
-                    case "icons": decoration.adz = ReadIconImages(reader, context); return true;
+                    case "cornerFold": decoration.CornerFold = ReadCornerFold(reader, context); return true;
+                    case "icons": decoration.Icons = ReadIconImages(reader, context); return true;
                     default: return false;
                 }
             });
@@ -78,10 +78,10 @@ namespace GrapeCity.Documents.Excel
             {
                 switch (name)
                 {
-                    case "pattern": mask.adr = Text(reader); return true;
-                    case "placeholder": mask.ads = Text(reader); return true;
-                    case "excludeLiteral": mask.adt = Boolean(reader); return true;
-                    case "excludePlaceholder": mask.adu = Boolean(reader); return true;
+                    case "pattern": mask.Pattern = Text(reader); return true;
+                    case "placeholder": mask.Placeholder = Text(reader); return true;
+                    case "excludeLiteral": mask.ExcludeLiteral = Boolean(reader); return true;
+                    case "excludePlaceholder": mask.ExcludePlaceholder = Boolean(reader); return true;
                     default: return false;
                 }
             });

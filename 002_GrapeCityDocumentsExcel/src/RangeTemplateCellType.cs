@@ -201,19 +201,19 @@ namespace GrapeCity.Documents.Excel
                     }
                     AutoIo.Styles.CellItem cssStyle = new AutoIo.Styles.CellItem()
                     {
-                        f = WorksheetStyleConverter.BuildWorksheetStyle(com.f.data, com.f.numberFormat, com.f.style, sheet.Book, null),
+                        Style = WorksheetStyleConverter.BuildWorksheetStyle(com.f.data, com.f.numberFormat, com.f.style, sheet.Book, null),
                     };
 
                     if (com.g)
                     {
-                        cssStyle.i = true;
-                        cssStyle.g = com.h;
-                        cssStyle.h = com.i;
+                        cssStyle.IsSpan = true;
+                        cssStyle.SpanWidth = com.h;
+                        cssStyle.SpanHeight = com.i;
                         // Cells other than the first in a merge keep an empty range and so get no
                         // SpanRange.
                         if (!CellRange5.Empty.Equals(com.j))
                         {
-                            cssStyle.j = new SpanRange()
+                            cssStyle.Span = new SpanRange()
                             {
                                 g = com.j.RowCount,
                                 h = com.j.ColumnCount,

@@ -479,9 +479,9 @@ namespace GrapeCity.Documents.Excel
                 style.data.CustomFormatter = details;
             }
 
-            if (details != null && details.acz != null)
+            if (details != null && details.FormatCached != null)
             {
-                formatCode = details.acz;
+                formatCode = details.FormatCached;
             }
 
             // A plain format string on the wrapper overrides the code from the custom formatter

@@ -36,7 +36,7 @@ namespace GrapeCity.Documents.Excel
         public AutoIo.Styles.StyleSheet Build()
         {
             var l_twiffStyles = _formatStyles.BuildModel();
-            l_twiffStyles.ag = _fontStyles.BuildModel() as ExtendedStyleSheetModel;
+            l_twiffStyles.Extended = _fontStyles.BuildModel() as ExtendedStyleSheetModel;
             return l_twiffStyles;
         }
 
@@ -48,49 +48,49 @@ namespace GrapeCity.Documents.Excel
         {
             _formatStyles.ApplyModel(data, index);
 
-            if (data.ag != null)
+            if (data.Extended != null)
             {
-                _fontStyles.ApplyModel(data.ag, index);
+                _fontStyles.ApplyModel(data.Extended, index);
             }
 
-            if (data.@as != null)
+            if (data.ExtendedStyles != null)
             {
                 _borderStyles.Tags.Clear();
-                if (data.@as.j != null)
+                if (data.ExtendedStyles.ColumnTags != null)
                 {
-                    foreach (NameModel item in data.@as.j)
+                    foreach (NameModel item in data.ExtendedStyles.ColumnTags)
                     {
                         _borderStyles.Tags.GetOrAddIndex(item?.b);
                     }
                 }
 
                 _borderStyles.Texts.Clear();
-                if (data.@as.k != null)
+                if (data.ExtendedStyles.ColumnTexts != null)
                 {
-                    _borderStyles.Texts.ReplaceAll(data.@as.k);
+                    _borderStyles.Texts.ReplaceAll(data.ExtendedStyles.ColumnTexts);
                 }
 
-                if (data.@as.i != null)
+                if (data.ExtendedStyles.i != null)
                 {
-                    _borderStyles.ApplyModel(data.@as.i, index);
+                    _borderStyles.ApplyModel(data.ExtendedStyles.i, index);
                 }
 
                 _fillStyles.Tags.Clear();
-                if (data.@as.n != null)
+                if (data.ExtendedStyles.RowTags != null)
                 {
-                    foreach (NameModel item in data.@as.n)
+                    foreach (NameModel item in data.ExtendedStyles.RowTags)
                     {
                         _fillStyles.Tags.GetOrAddIndex(item?.b);
                     }
                 }
                 _fillStyles.Texts.Clear();
-                if (data.@as.o != null)
+                if (data.ExtendedStyles.RowTexts != null)
                 {
-                    _fillStyles.Texts.ReplaceAll(data.@as.o);
+                    _fillStyles.Texts.ReplaceAll(data.ExtendedStyles.RowTexts);
                 }
-                if (data.@as.m != null)
+                if (data.ExtendedStyles.m != null)
                 {
-                    _fillStyles.ApplyModel(data.@as.m, index);
+                    _fillStyles.ApplyModel(data.ExtendedStyles.m, index);
                 }
             }
         }

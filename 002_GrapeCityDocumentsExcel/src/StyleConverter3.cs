@@ -844,10 +844,10 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
                     {
                         d = new AutoIo.Styles.CellFormatDetails()
                         {
-                            adb = styleData.Category,
-                            ada = styleData.Parent,
-                            c = null,
-                            acz = styleData.Name,
+                            TypeName = styleData.Category,
+                            CultureName = styleData.Parent,
+                            CustomerCultureName = null,
+                            FormatCached = styleData.Name,
                             adc = styleData.Properties
                         }
                     };

@@ -40,7 +40,7 @@ namespace GrapeCity.Documents.Excel
 			List<double> widths = new List<double>();
 			foreach (ValueEntry item in entries)
 			{
-				string text = item?.g?.b ?? "";
+				string text = item?.g?.Text ?? "";
 				SizeD textMetrics = config.MeasureTextWithOptions(text, font, null, false, 0.0);
 				double height = Math.Max(leading.Height, textMetrics.Height) + inset.Top + inset.Bottom;
 				// Non-button width is leading + 4 + text + insets, e.g. 12 + 4 + 50 = 66 with zero

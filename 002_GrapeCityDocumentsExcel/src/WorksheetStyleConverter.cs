@@ -27,69 +27,69 @@ namespace GrapeCity.Documents.Excel
             var style = new CellStyleData
             {
                 @as = includeFill ? ConvertBackColor(format?.Fill, document) : null,
-                bn = options?.BackgroundImage?.f,
+                BackgroundImage = options?.BackgroundImage?.f,
             };
 
-            style.bo = (int?)options?.ImageLayout;
+            style.BackgroundImageLayout = (int?)options?.ImageLayout;
             // Each border side is written only when borders are included and the side's bit is set
             // in nay. Otherwise it stays null, meaning unspecified rather than no border.
-            style.bd = includeBorder && borders?.nay.HasFlag(BorderSides.Bottom) == true ? ConvertBorderSide(borders.nbc, document) : null;
-            style.ba = includeBorder && borders?.nay.HasFlag(BorderSides.Left) == true ? ConvertBorderSide(borders.naz, document) : null;
-            style.bc = includeBorder && borders?.nay.HasFlag(BorderSides.Right) == true ? ConvertBorderSide(borders.nba, document) : null;
-            style.bb = includeBorder && borders?.nay.HasFlag(BorderSides.Top) == true ? ConvertBorderSide(borders.nbb, document) : null;
-            style.cc = ToCopiedNumberFormatList(options?.CellButtons);
-            style.by = options != null && options.CellPadding != null ? PaddingParser.b(options.CellPadding).ToString() : null;
-            style.bp = FinalizeStyleSheet(styleSheet);
-            style.bu = options?.Decorations?.FirstOrDefault();
+            style.BorderBottom = includeBorder && borders?.nay.HasFlag(BorderSides.Bottom) == true ? ConvertBorderSide(borders.nbc, document) : null;
+            style.BorderLeft = includeBorder && borders?.nay.HasFlag(BorderSides.Left) == true ? ConvertBorderSide(borders.naz, document) : null;
+            style.BorderRight = includeBorder && borders?.nay.HasFlag(BorderSides.Right) == true ? ConvertBorderSide(borders.nba, document) : null;
+            style.BorderTop = includeBorder && borders?.nay.HasFlag(BorderSides.Top) == true ? ConvertBorderSide(borders.nbb, document) : null;
+            style.CellButtons = ToCopiedNumberFormatList(options?.CellButtons);
+            style.CellPadding = options != null && options.CellPadding != null ? PaddingParser.b(options.CellPadding).ToString() : null;
+            style.CellType = FinalizeStyleSheet(styleSheet);
+            style.Decoration = options?.Decorations?.FirstOrDefault();
             // Both diagonals read the same edge h; the separate i and j booleans decide which
             // direction or directions get it.
-            style.bf = includeBorder && borders?.nay.HasFlag(BorderSides.DiagonalDown) == true && borders.i ? ConvertBorderSide(borders.h, document) : null;
-            style.be = includeBorder && borders?.nay.HasFlag(BorderSides.DiagonalUp) == true && borders.j ? ConvertBorderSide(borders.h, document) : null;
-            style.cd = ToCopiedStyleList(options?.DropDowns);
-            style.ax = includeFont ? ConvertFont(format?.Font, defaultFont) : null;
-            style.au = includeFont ? ConvertFontColor(format?.Font, document) : null;
-            style.az = includeFormatCode ? ConvertNumberFormat(format?.FormatCode, options?.CustomFormatter) : null;
-            style.av = includeAlignment && format?.Alignment?.nat.HasFlag(AlignmentProperties.HAlignment) == true
+            style.DiagonalDown = includeBorder && borders?.nay.HasFlag(BorderSides.DiagonalDown) == true && borders.i ? ConvertBorderSide(borders.h, document) : null;
+            style.DiagonalUp = includeBorder && borders?.nay.HasFlag(BorderSides.DiagonalUp) == true && borders.j ? ConvertBorderSide(borders.h, document) : null;
+            style.DropDowns = ToCopiedStyleList(options?.DropDowns);
+            style.Font = includeFont ? ConvertFont(format?.Font, defaultFont) : null;
+            style.ForeColor = includeFont ? ConvertFontColor(format?.Font, document) : null;
+            style.Formatter = includeFormatCode ? ConvertNumberFormat(format?.FormatCode, options?.CustomFormatter) : null;
+            style.HAlign = includeAlignment && format?.Alignment?.nat.HasFlag(AlignmentProperties.HAlignment) == true
                 ? ConvertHorizontalAlignment(format?.Alignment?.nau)
                 : null;
             // Cleared here and defaulted to 1 only by NormalizeWorksheetStyle.
-            style.bw = null;
-            style.bm = includeAlignment && format?.Alignment?.nat.HasFlag(AlignmentProperties.TextRotation) == true
+            style.ImeMode = null;
+            style.IsVerticalText = includeAlignment && format?.Alignment?.nat.HasFlag(AlignmentProperties.TextRotation) == true
                 ? ConvertVerticalText(format?.Alignment?.g)
                 : null;
-            style.bz = AsStyleDocument(options?.LabelData, defaultFont);
+            style.LabelOptions = AsStyleDocument(options?.LabelData, defaultFont);
             // Protection values are emitted only when their individual flag is set, so a format
             // with protection included but no flags gives null for both.
-            style.bg = includeProtection && format?.Protection.Flags.HasFlag(ProtectionFlags.Locked) == true
+            style.Locked = includeProtection && format?.Protection.Flags.HasFlag(ProtectionFlags.Locked) == true
                 ? format?.Protection.IsLocked
                 : null;
-            style.bj = includeProtection && format?.Protection.Flags.HasFlag(ProtectionFlags.Hidden) == true
+            style.Hidden = includeProtection && format?.Protection.Flags.HasFlag(ProtectionFlags.Hidden) == true
                 ? format?.Protection.IsHidden
                 : null;
-            style.br = state?.FormatCodeText;
-            style.bs = null;
-            style.ca = format?.appliedFlags.HasFlag(StyleParts.QuotePrefix) == true ? format?.QuotePrefix : null;
+            style.Name = state?.FormatCodeText;
+            style.ParentName = null;
+            style.QuotePrefix = format?.appliedFlags.HasFlag(StyleParts.QuotePrefix) == true ? format?.QuotePrefix : null;
             // Kept only when true; false is dropped to null. TabStop below keeps only false, so
             // each property is written only when it differs from its default.
-            style.bk = KeepIfEquals(options?.ShowEllipsis, true);
-            style.bl = includeAlignment && format?.Alignment?.nat.HasFlag(AlignmentProperties.ShrinkToFit) == true
+            style.ShowEllipsis = KeepIfEquals(options?.ShowEllipsis, true);
+            style.ShrinkToFit = includeAlignment && format?.Alignment?.nat.HasFlag(AlignmentProperties.ShrinkToFit) == true
                 ? format?.Alignment?.f
                 : null;
             // Pairs with ToCellFormat, which reads a missing value back as true.
-            style.bq = KeepIfEquals(options?.TabStop, false);
-            style.bt = includeFont ? ToUnderlineStyle(format?.Font) : null;
-            style.bh = includeAlignment && format?.Alignment?.nat.HasFlag(AlignmentProperties.Indent) == true
+            style.TabStop = KeepIfEquals(options?.TabStop, false);
+            style.TextDecoration = includeFont ? ToUnderlineStyle(format?.Font) : null;
+            style.TextIndent = includeAlignment && format?.Alignment?.nat.HasFlag(AlignmentProperties.Indent) == true
                 ? format?.Alignment?.naw
                 : null;
-            style.cb = includeAlignment && format?.Alignment?.nat.HasFlag(AlignmentProperties.TextRotation) == true
+            style.TextOrientation = includeAlignment && format?.Alignment?.nat.HasFlag(AlignmentProperties.TextRotation) == true
                 ? ConvertRotation(format?.Alignment?.g)
                 : null;
-            style.ay = includeFont ? ConvertFontScheme(format?.Font) : null;
-            style.aw = includeAlignment && format?.Alignment?.nat.HasFlag(AlignmentProperties.VAlignment) == true
+            style.ThemeFont = includeFont ? ConvertFontScheme(format?.Font) : null;
+            style.VAlign = includeAlignment && format?.Alignment?.nat.HasFlag(AlignmentProperties.VAlignment) == true
                 ? ConvertVerticalAlignment(format?.Alignment?.nav)
                 : null;
-            style.bx = options?.WaterMark;
-            style.bi = includeAlignment && format?.Alignment?.nat.HasFlag(AlignmentProperties.WrapText) == true
+            style.Watermark = options?.WaterMark;
+            style.WordWrap = includeAlignment && format?.Alignment?.nat.HasFlag(AlignmentProperties.WrapText) == true
                 ? format?.Alignment?.nax
                 : null;
 
@@ -99,14 +99,14 @@ namespace GrapeCity.Documents.Excel
         internal static void NormalizeWorksheetStyle(CellStyleData style)
         {
             // A back colour whose pattern type is 0 (None) is dropped entirely.
-            if (style.@as?.d?.n?.c == 0)
+            if (style.@as?.d?.Type?.c == 0)
                 style.@as = null;
 
             // Fills the defaults that BuildWorksheetStyle leaves null when alignment is not
             // included.
-            style.av = style.av ?? HorizontalAlignment2.General;
-            style.aw = style.aw ?? VerticalAlignment2.Bottom;
-            style.bw = style.bw ?? 1;
+            style.HAlign = style.HAlign ?? HorizontalAlignment2.General;
+            style.VAlign = style.VAlign ?? VerticalAlignment2.Bottom;
+            style.ImeMode = style.ImeMode ?? 1;
         }
 
         private static bool? KeepIfEquals(bool? value, bool expected)
@@ -270,7 +270,7 @@ namespace GrapeCity.Documents.Excel
                     d = new CellFormatDetails
                     {
                         Parent = customFormatter.Parent,
-                        c = null,
+                        CustomerCultureName = null,
                         Name = customFormatter.Name,
                         Properties = customFormatter.Properties,
                         Category = customFormatter.Category,
@@ -358,11 +358,11 @@ namespace GrapeCity.Documents.Excel
 
             var side = new BorderSide
             {
-                c = edge.nbd.HasFlag(BorderPartFlags.Color) ? StylesheetWriter.ResolveColorText(edge.nbe, true, document) : null
+                Color = edge.nbd.HasFlag(BorderPartFlags.Color) ? StylesheetWriter.ResolveColorText(edge.nbe, true, document) : null
             };
             // The line style is emitted only when its Style flag is set; otherwise the side
             // carries just a colour or nothing.
-            side.d = edge.nbd.HasFlag(BorderPartFlags.Style) ? StyleConverter3.FromBorderLineStyle(edge.nbf) : (int?)null;
+            side.Style = edge.nbd.HasFlag(BorderPartFlags.Style) ? StyleConverter3.FromBorderLineStyle(edge.nbf) : (int?)null;
             return side;
         }
 
@@ -384,10 +384,10 @@ namespace GrapeCity.Documents.Excel
                 {
                     var gradient = new AutoIo.WorksheetStyles.GradientFill
                     {
-                        g = patternFill.nci.HasFlag(FillParts.Background) ? StylesheetWriter.ResolveColorText(patternFill.ncl, false, document) : null,
-                        f = patternFill.nci.HasFlag(FillParts.Foreground) ? StylesheetWriter.ResolveColorText(patternFill.nck, true, document) : null,
+                        BackgroundColor = patternFill.nci.HasFlag(FillParts.Background) ? StylesheetWriter.ResolveColorText(patternFill.ncl, false, document) : null,
+                        PatternColor = patternFill.nci.HasFlag(FillParts.Foreground) ? StylesheetWriter.ResolveColorText(patternFill.nck, true, document) : null,
                     };
-                    gradient.n = patternFill.nci.HasFlag(FillParts.PatterType)
+                    gradient.Type = patternFill.nci.HasFlag(FillParts.PatterType)
                         ? new GradientTypeValue { c = ToPatternType(patternFill.ncj) }
                         : null;
                     return new BackColorValue { d = gradient };
@@ -410,21 +410,21 @@ namespace GrapeCity.Documents.Excel
                     case GradientFillType.Linear:
                         return new BackColorValue
                         {
-                            d = new AutoIo.WorksheetStyles.GradientFill { m = ToGradientStops(document, gradientFill) }
+                            d = new AutoIo.WorksheetStyles.GradientFill { Stops = ToGradientStops(document, gradientFill) }
                         };
                     case GradientFillType.Path:
                         var pathFill = new AutoIo.WorksheetStyles.GradientFill
                         {
-                            m = gradientFill.ncm.HasFlag(GradientParts.Stops) ? ToGradientStops(document, gradientFill) : null,
-                            n = new GradientTypeValue { d = "path" },
+                            Stops = gradientFill.ncm.HasFlag(GradientParts.Stops) ? ToGradientStops(document, gradientFill) : null,
+                            Type = new GradientTypeValue { d = "path" },
                         };
                         // Path edges and degree are copied only when their part flag is set,
                         // mirroring how ConvertFillGradient sets those flags.
-                        pathFill.i = gradientFill.ncm.HasFlag(GradientParts.Left) ? gradientFill.c : (double?)null;
-                        pathFill.k = gradientFill.ncm.HasFlag(GradientParts.Top) ? gradientFill.e : (double?)null;
-                        pathFill.j = gradientFill.ncm.HasFlag(GradientParts.Right) ? gradientFill.d : (double?)null;
-                        pathFill.l = gradientFill.ncm.HasFlag(GradientParts.Bottom) ? gradientFill.m : (double?)null;
-                        pathFill.h = gradientFill.ncm.HasFlag(GradientParts.Degree) ? gradientFill.a : (double?)null;
+                        pathFill.Left = gradientFill.ncm.HasFlag(GradientParts.Left) ? gradientFill.c : (double?)null;
+                        pathFill.Top = gradientFill.ncm.HasFlag(GradientParts.Top) ? gradientFill.e : (double?)null;
+                        pathFill.Right = gradientFill.ncm.HasFlag(GradientParts.Right) ? gradientFill.d : (double?)null;
+                        pathFill.Bottom = gradientFill.ncm.HasFlag(GradientParts.Bottom) ? gradientFill.m : (double?)null;
+                        pathFill.Degree = gradientFill.ncm.HasFlag(GradientParts.Degree) ? gradientFill.a : (double?)null;
                         return new BackColorValue { d = pathFill };
                 }
             }
@@ -454,7 +454,7 @@ namespace GrapeCity.Documents.Excel
                 Font = GetFontAll(style),
                 FormatCode = FormatCode(style),
                 Protection = GetProtection(style),
-                QuotePrefix = style.ca.GetValueOrDefault()
+                QuotePrefix = style.QuotePrefix.GetValueOrDefault()
             };
 
             // Flags are computed after every part is built, because detection inspects the built
@@ -469,13 +469,13 @@ namespace GrapeCity.Documents.Excel
             // Each explicit include flag overrides detection. Only when the flag is null is the
             // part included because the built format actually holds data for it (for example, a
             // non-null border or non-zero protection flags).
-            bool increaseAlign = style.cg.GetValueOrDefault() || (style.cg == null && (dsXf.Alignment?.nat).GetValueOrDefault() != 0);
-            bool increaseBorder = style.ch.GetValueOrDefault() || (style.ch == null && dsXf.Border != null);
-            bool increaseFill = style.cf.GetValueOrDefault() || (style.cf == null && dsXf.Fill != null);
-            bool increaseFont = style.ce.GetValueOrDefault() || (style.ce == null && dsXf.Font != null);
-            bool increaseFmt = style.cj.GetValueOrDefault() || (style.cj == null && dsXf.FormatCode != null);
+            bool increaseAlign = style.ApplyAlignment.GetValueOrDefault() || (style.ApplyAlignment == null && (dsXf.Alignment?.nat).GetValueOrDefault() != 0);
+            bool increaseBorder = style.ApplyBorder.GetValueOrDefault() || (style.ApplyBorder == null && dsXf.Border != null);
+            bool increaseFill = style.ApplyFill.GetValueOrDefault() || (style.ApplyFill == null && dsXf.Fill != null);
+            bool increaseFont = style.ApplyFont.GetValueOrDefault() || (style.ApplyFont == null && dsXf.Font != null);
+            bool increaseFmt = style.ApplyNumberFormat.GetValueOrDefault() || (style.ApplyNumberFormat == null && dsXf.FormatCode != null);
             // Protection is a value type, so its flags are tested for zero instead of null.
-            bool increaseProtection = style.ci.GetValueOrDefault() || (style.ci == null && dsXf.Protection.Flags != 0);
+            bool increaseProtection = style.ApplyProtection.GetValueOrDefault() || (style.ApplyProtection == null && dsXf.Protection.Flags != 0);
 
             var result = StyleParts.None;
 
@@ -499,7 +499,7 @@ namespace GrapeCity.Documents.Excel
 
             // Quote prefix has no include flag of its own; it is set only when the style's value
             // is true.
-            if (style.ca.GetValueOrDefault())
+            if (style.QuotePrefix.GetValueOrDefault())
                 result |= StyleParts.QuotePrefix;
 
             return result;
@@ -509,7 +509,7 @@ namespace GrapeCity.Documents.Excel
         {
             // An explicit false returns empty protection with no flags. Null or true both go
             // through ApplyProtection.
-            if (style.ci == false)
+            if (style.ApplyProtection == false)
                 return default(CellProtection);
 
             var protection = default(CellProtection);
@@ -521,9 +521,9 @@ namespace GrapeCity.Documents.Excel
         {
             // An unset Locked leaves its flag clear but still sets IsLocked to true. An unset
             // Hidden likewise sets IsHidden to false without the flag.
-            if (style.bg.HasValue)
+            if (style.Locked.HasValue)
             {
-                protection.IsLocked = style.bg.Value;
+                protection.IsLocked = style.Locked.Value;
                 protection.Flags |= ProtectionFlags.Locked;
             }
             else
@@ -531,9 +531,9 @@ namespace GrapeCity.Documents.Excel
                 protection.IsLocked = true;
             }
 
-            if (style.bj.HasValue)
+            if (style.Hidden.HasValue)
             {
-                protection.IsHidden = style.bj.Value;
+                protection.IsHidden = style.Hidden.Value;
                 protection.Flags |= ProtectionFlags.Hidden;
                 return;
             }
@@ -546,14 +546,14 @@ namespace GrapeCity.Documents.Excel
             // An explicit exclusion yields "General" rather than null, so the format code becomes
             // non-null. With a null include flag, that in turn makes ToIncludeFlags add
             // FormatCode.
-            if (style.cj == false)
+            if (style.ApplyNumberFormat == false)
                 return "General";
-            return style.az?.c;
+            return style.Formatter?.c;
         }
 
         private static FontInfo2 GetFontAll(CellStyleData style)
         {
-            if (style.ce == false)
+            if (style.ApplyFont == false)
                 return null;
 
             var font = new FontInfo2();
@@ -567,18 +567,18 @@ namespace GrapeCity.Documents.Excel
 
         public static void ApplyFont(CellStyleData style, FontInfo2 font)
         {
-            SetFont(style.ax, font);
+            SetFont(style.Font, font);
 
             // Only "Headings" and "Body" set a scheme; any other non-empty text leaves the theme
             // font as it was. Empty or null resets it to None, without clearing the Scheme flag.
-            if (!string.IsNullOrEmpty(style.ay))
+            if (!string.IsNullOrEmpty(style.ThemeFont))
             {
-                if (style.ay == "Headings")
+                if (style.ThemeFont == "Headings")
                 {
                     font.g = ThemeFont.Major;
                     font.ncr |= FontProperties.Scheme;
                 }
-                else if (style.ay == "Body")
+                else if (style.ThemeFont == "Body")
                 {
                     font.g = ThemeFont.Minor;
                     font.ncr |= FontProperties.Scheme;
@@ -591,9 +591,9 @@ namespace GrapeCity.Documents.Excel
 
             // A present colour sets the Color flag. An absent one resets the colour to default and
             // clears the flag, so a colour from an earlier call does not linger.
-            if (style.au != null)
+            if (style.ForeColor != null)
             {
-                font.ncs = StyleConverter3.ParseColor(style.au);
+                font.ncs = StyleConverter3.ParseColor(style.ForeColor);
                 font.ncr |= FontProperties.Color;
                 return;
             }
@@ -621,7 +621,7 @@ namespace GrapeCity.Documents.Excel
 
         private static SortFormat GetInterior(CellStyleData style)
         {
-            if (style.cf == false)
+            if (style.ApplyFill == false)
                 return null;
 
             SortFormat fill = null;
@@ -653,13 +653,13 @@ namespace GrapeCity.Documents.Excel
                     // The "path" type is checked first, so a path gradient with stops is never
                     // read as linear. Stops alone mean a linear gradient. Anything else is a
                     // pattern fill.
-                    if (gradient.n?.d == "path")
+                    if (gradient.Type?.d == "path")
                     {
                         fill = ConvertFillGradient(gradient);
                         return;
                     }
 
-                    if (gradient.m != null)
+                    if (gradient.Stops != null)
                     {
                         fill = ConvertLinearGradient(gradient);
                         return;
@@ -686,25 +686,25 @@ namespace GrapeCity.Documents.Excel
             gradFillType.n = ConvertGradientStop(autioFill);
             // Missing edge values default to 0 in the stored fill. Only the part flags below
             // record which edges were actually given.
-            gradFillType.c = autioFill.i.GetValueOrDefault();
-            gradFillType.e = autioFill.k.GetValueOrDefault();
-            gradFillType.d = autioFill.j.GetValueOrDefault();
-            gradFillType.m = autioFill.l.GetValueOrDefault();
+            gradFillType.c = autioFill.Left.GetValueOrDefault();
+            gradFillType.e = autioFill.Top.GetValueOrDefault();
+            gradFillType.d = autioFill.Right.GetValueOrDefault();
+            gradFillType.m = autioFill.Bottom.GetValueOrDefault();
             gradFillType.ncn = GradientFillType.Path;
             gradFillType.ncm = GradientParts.FillType;
-            gradFillType.a = autioFill.h.GetValueOrDefault();
+            gradFillType.a = autioFill.Degree.GetValueOrDefault();
 
-            if (autioFill.m != null)
+            if (autioFill.Stops != null)
                 gradFillType.ncm |= GradientParts.Stops;
-            if (autioFill.i != null)
+            if (autioFill.Left != null)
                 gradFillType.ncm |= GradientParts.Left;
-            if (autioFill.k != null)
+            if (autioFill.Top != null)
                 gradFillType.ncm |= GradientParts.Top;
-            if (autioFill.j != null)
+            if (autioFill.Right != null)
                 gradFillType.ncm |= GradientParts.Right;
-            if (autioFill.l != null)
+            if (autioFill.Bottom != null)
                 gradFillType.ncm |= GradientParts.Bottom;
-            if (autioFill.h != null)
+            if (autioFill.Degree != null)
                 gradFillType.ncm |= GradientParts.Degree;
 
             return gradFillType;
@@ -712,9 +712,9 @@ namespace GrapeCity.Documents.Excel
 
         private static List<GradientStop3> ConvertGradientStop(AutoIo.WorksheetStyles.GradientFill autioGrad)
         {
-            if (autioGrad.m != null)
+            if (autioGrad.Stops != null)
             {
-                return autioGrad.m
+                return autioGrad.Stops
                     .Select(x => new { Stop = x, ColorFlag = x.c != null ? ColorStopFlags.Color : 0 })
                     .Select(x => new { Item = x, PositionFlag = x.Stop.d.HasValue ? ColorStopFlags.Position : 0 })
                     .Select(x => new GradientStop3
@@ -730,18 +730,18 @@ namespace GrapeCity.Documents.Excel
         private static PatternFill ConvertFillPattern(AutoIo.WorksheetStyles.GradientFill autioFill)
         {
             var solidFill = new PatternFill();
-            solidFill.ncl = autioFill.g == null ? default(ThemeColor2) : ThemeColor2.Parse(autioFill.g);
-            solidFill.nck = autioFill.f == null ? default(ThemeColor2) : ThemeColor2.Parse(autioFill.f);
+            solidFill.ncl = autioFill.BackgroundColor == null ? default(ThemeColor2) : ThemeColor2.Parse(autioFill.BackgroundColor);
+            solidFill.nck = autioFill.PatternColor == null ? default(ThemeColor2) : ThemeColor2.Parse(autioFill.PatternColor);
             // A missing n or pattern type value falls back to the
             // enum default.
-            solidFill.ncj = WorkbookStyleWriter.ConvertPatternFill((autioFill.n?.c).GetValueOrDefault());
+            solidFill.ncj = WorkbookStyleWriter.ConvertPatternFill((autioFill.Type?.c).GetValueOrDefault());
             solidFill.nci = FillParts.PatterType;
 
-            if (autioFill.g != null)
+            if (autioFill.BackgroundColor != null)
             {
                 solidFill.nci |= FillParts.Background;
             }
-            if (autioFill.f != null)
+            if (autioFill.PatternColor != null)
             {
                 solidFill.nci |= FillParts.Foreground;
             }
@@ -759,14 +759,14 @@ namespace GrapeCity.Documents.Excel
             var gradFillType = new GradientFill3
             {
                 n = ConvertGradientStop(autioFill),
-                a = autioFill.h.GetValueOrDefault(),
+                a = autioFill.Degree.GetValueOrDefault(),
                 ncn = GradientFillType.Linear,
                 ncm = GradientParts.FillType
             };
 
-            if (autioFill.h != null)
+            if (autioFill.Degree != null)
                 gradFillType.ncm |= GradientParts.Degree;
-            if (autioFill.m != null)
+            if (autioFill.Stops != null)
                 gradFillType.ncm |= GradientParts.Stops;
 
             return gradFillType;
@@ -774,7 +774,7 @@ namespace GrapeCity.Documents.Excel
 
         private static BorderCollection GetBorder(CellStyleData style)
         {
-            if (style.ch == false)
+            if (style.ApplyBorder == false)
                 return null;
 
             var borders = new BorderCollection();
@@ -786,10 +786,10 @@ namespace GrapeCity.Documents.Excel
 
         public static void ApplyBorder(CellStyleData style, BorderCollection borders)
         {
-            ApplyBorderEdge(borders, style.ba, ref borders.naz, BorderSides.Left);
-            ApplyBorderEdge(borders, style.bb, ref borders.nbb, BorderSides.Top);
-            ApplyBorderEdge(borders, style.bc, ref borders.nba, BorderSides.Right);
-            ApplyBorderEdge(borders, style.bd, ref borders.nbc, BorderSides.Bottom);
+            ApplyBorderEdge(borders, style.BorderLeft, ref borders.naz, BorderSides.Left);
+            ApplyBorderEdge(borders, style.BorderTop, ref borders.nbb, BorderSides.Top);
+            ApplyBorderEdge(borders, style.BorderRight, ref borders.nba, BorderSides.Right);
+            ApplyBorderEdge(borders, style.BorderBottom, ref borders.nbc, BorderSides.Bottom);
         }
 
         private static void ApplyBorderEdge(BorderCollection borders, BorderSide side, ref BorderEdge edge, BorderSides part)
@@ -799,15 +799,15 @@ namespace GrapeCity.Documents.Excel
 
             borders.nay |= part;
 
-            if (side.c != null)
+            if (side.Color != null)
             {
-                edge.nbe = StyleConverter3.ParseColor(side.c);
+                edge.nbe = StyleConverter3.ParseColor(side.Color);
                 edge.nbd |= BorderPartFlags.Color;
             }
 
-            if (side.d.HasValue)
+            if (side.Style.HasValue)
             {
-                edge.nbf = StyleConverter3.ToBorderLineStyle(side.d.Value);
+                edge.nbf = StyleConverter3.ToBorderLineStyle(side.Style.Value);
                 edge.nbd |= BorderPartFlags.Style;
             }
         }
@@ -816,55 +816,55 @@ namespace GrapeCity.Documents.Excel
 
         private static AlignmentInfo GetAlignment(CellStyleData style)
         {
-            if (style.cg == false)
+            if (style.ApplyAlignment == false)
                 return null;
 
             var styleAlignment = new AlignmentInfo();
             // The default top alignment applies only when the alignment include flag is null.
-            ApplyAlignment(style, styleAlignment, !style.cg.HasValue);
+            ApplyAlignment(style, styleAlignment, !style.ApplyAlignment.HasValue);
             return styleAlignment;
         }
 
         public static void ApplyAlignment(CellStyleData autioXf, AlignmentInfo alignmnet, bool defaultVAlignSetting)
         {
-            if (autioXf.av != null)
+            if (autioXf.HAlign != null)
             {
                 // Flags are set alongside each value, so only the properties the style actually
                 // carries are marked as applied.
-                alignmnet.nau = WorkbookStyleWriter.ConvertHorizontalAlignment(autioXf.av.Value);
+                alignmnet.nau = WorkbookStyleWriter.ConvertHorizontalAlignment(autioXf.HAlign.Value);
                 alignmnet.nat |= AlignmentProperties.HAlignment;
             }
 
-            if (autioXf.aw != null)
+            if (autioXf.VAlign != null)
             {
                 alignmnet.nat |= AlignmentProperties.VAlignment;
-                alignmnet.nav = WorkbookStyleWriter.ConvertVerticalAlignment(autioXf.aw.Value);
+                alignmnet.nav = WorkbookStyleWriter.ConvertVerticalAlignment(autioXf.VAlign.Value);
             }
             else if (defaultVAlignSetting)
                 alignmnet.nav = VerticalAlignment.Top;
 
-            if (autioXf.bh != null)
+            if (autioXf.TextIndent != null)
             {
                 // Convert.ToInt32 rounds the indent to the nearest integer (2.5 gives 2) and
                 // throws on values outside the Int32 range.
-                alignmnet.naw = Convert.ToInt32(autioXf.bh.Value);
+                alignmnet.naw = Convert.ToInt32(autioXf.TextIndent.Value);
                 alignmnet.nat |= AlignmentProperties.Indent;
             }
 
-            if (autioXf.bi != null)
+            if (autioXf.WordWrap != null)
             {
-                alignmnet.nax = autioXf.bi.Value;
+                alignmnet.nax = autioXf.WordWrap.Value;
                 alignmnet.nat |= AlignmentProperties.WrapText;
             }
 
-            if (autioXf.bl != null)
+            if (autioXf.ShrinkToFit != null)
             {
-                alignmnet.f = autioXf.bl.Value;
+                alignmnet.f = autioXf.ShrinkToFit.Value;
                 alignmnet.nat |= AlignmentProperties.ShrinkToFit;
             }
 
-            bool? verticalText = autioXf.bm;
-            double? rotation = autioXf.cb;
+            bool? verticalText = autioXf.IsVerticalText;
+            double? rotation = autioXf.TextOrientation;
 
             // Vertical text wins over any rotation: the angle is forced to 255 and the rotation
             // value is ignored.
@@ -899,22 +899,22 @@ namespace GrapeCity.Documents.Excel
                 return null;
 
             var options = new CellStyleOptions();
-            options.BackgroundImage = style.bn != null ? new BackgroundImage { f = style.bn } : null;
+            options.BackgroundImage = style.BackgroundImage != null ? new BackgroundImage { f = style.BackgroundImage } : null;
             // A missing layout is parsed from 0.
-            options.ImageLayout = ImageLayoutConverter.ParseLayout(style.bo.GetValueOrDefault());
-            options.CellButtons = ToNumberFormatList(style.cc);
-            options.CellPadding = style.by != null ? PaddingParser.b(style.by).ToString() : null;
+            options.ImageLayout = ImageLayoutConverter.ParseLayout(style.BackgroundImageLayout.GetValueOrDefault());
+            options.CellButtons = ToNumberFormatList(style.CellButtons);
+            options.CellPadding = style.CellPadding != null ? PaddingParser.b(style.CellPadding).ToString() : null;
             // This list always has one element, which is null when bu is absent, matching
             // BuildWorksheetStyle reading only the first decoration.
-            options.Decorations = new List<BorderSource> { style.bu };
-            options.DropDowns = ToColorList(style.cd);
-            options.LabelData = style.bz;
-            options.ShowEllipsis = style.bk.GetValueOrDefault();
+            options.Decorations = new List<BorderSource> { style.Decoration };
+            options.DropDowns = ToColorList(style.DropDowns);
+            options.LabelData = style.LabelOptions;
+            options.ShowEllipsis = style.ShowEllipsis.GetValueOrDefault();
             // ShowTip is always true; the style data carries no value for it.
             options.ShowTip = true;
             // A missing tab stop defaults to true, the counterpart of keeping only false on write.
-            options.TabStop = style.bq.GetValueOrDefault(true);
-            options.WaterMark = style.bx;
+            options.TabStop = style.TabStop.GetValueOrDefault(true);
+            options.WaterMark = style.Watermark;
             return options;
         }
 
@@ -931,10 +931,10 @@ namespace GrapeCity.Documents.Excel
         {
             return borders.Select(x => new BorderStyleEntry
             {
-                adr = x.adr,
-                adt = x.adt,
-                adu = x.adu,
-                ads = x.ads,
+                Pattern = x.adr,
+                ExcludeLiteral = x.adt,
+                ExcludePlaceholder = x.adu,
+                Placeholder = x.ads,
             }).ToList();
         }
 

@@ -1062,23 +1062,23 @@ namespace GrapeCity.Documents.Excel
 			schema.a.ah = BuildTableStyles();
 			// The extended styles read the style sheet through the converter's workbook, not
 			// through this.document.
-			schema.a.@as = BuildExtendedStyles(converter.Workbook.Events.sr as StyleSheet, converter.Converters);
+			schema.a.ExtendedStyles = BuildExtendedStyles(converter.Workbook.Events.sr as StyleSheet, converter.Converters);
 			schema.azb(stream);
 		}
 		private GrapeCity.Documents.Excel.AutoIo.Styles.ExtendedStylesModel BuildExtendedStyles(StyleSheet styleSheet, StyleCollection styles)
 		{
 			GrapeCity.Documents.Excel.AutoIo.Styles.ExtendedStylesModel dks = new GrapeCity.Documents.Excel.AutoIo.Styles.ExtendedStylesModel();
 			dks.i = styles.Column.a() as ExtendedStyleSheetModel;
-			dks.j = styles.Column.b()?.ToList();
-			dks.k = styles.Column.c()?.ToList();
+			dks.ColumnTags = styles.Column.b()?.ToList();
+			dks.ColumnTexts = styles.Column.c()?.ToList();
 			// Empty lists are set to null, so they are left out rather than written as empty.
-			if (dks.j != null && dks.j.Count == 0)
+			if (dks.ColumnTags != null && dks.ColumnTags.Count == 0)
 			{
-				dks.j = null;
+				dks.ColumnTags = null;
 			}
-			if (dks.k != null && dks.k.Count == 0)
+			if (dks.ColumnTexts != null && dks.ColumnTexts.Count == 0)
 			{
-				dks.k = null;
+				dks.ColumnTexts = null;
 			}
 			List<PivotRowStyleEntry> list = new List<PivotRowStyleEntry>();
 			if (styleSheet.NameTable.vk.Source != null)
@@ -1121,7 +1121,7 @@ namespace GrapeCity.Documents.Excel
 						{
 							list3.Add(new PivotRowElementEntry
 							{
-								d = "slicerStyleElement",
+								Tag = "slicerStyleElement",
 								e = TableStyleMapper.ToTableElementKind(current3.g).ToString(),
 								f = new ElementModel
 								{
@@ -1136,18 +1136,18 @@ namespace GrapeCity.Documents.Excel
 			}
 			if (list.Count > 0)
 			{
-				dks.l = list;
+				dks.SlicerStyles = list;
 			}
 			dks.m = styles.Row.a() as ExtendedStyleSheetModel;
-			dks.n = styles.Row.b()?.ToList();
-			dks.o = styles.Row.c()?.ToList();
-			if (dks.n != null && dks.n.Count == 0)
+			dks.RowTags = styles.Row.b()?.ToList();
+			dks.RowTexts = styles.Row.c()?.ToList();
+			if (dks.RowTags != null && dks.RowTags.Count == 0)
 			{
-				dks.n = null;
+				dks.RowTags = null;
 			}
-			if (dks.o != null && dks.o.Count == 0)
+			if (dks.RowTexts != null && dks.RowTexts.Count == 0)
 			{
-				dks.o = null;
+				dks.RowTexts = null;
 			}
 			List<PivotColumnStyleEntry> list4 = new List<PivotColumnStyleEntry>();
 			if (styleSheet.NameTable.vk.Source != null)
@@ -1189,7 +1189,7 @@ namespace GrapeCity.Documents.Excel
 						{
 							list6.Add(new PivotColumnElementEntry
 							{
-								d = "timelineStyleElement",
+								Tag = "timelineStyleElement",
 								e = TableStyleMapper.ToTableElementKind(current6.g).ToString(),
 								f = new ElementModel
 								{
@@ -1204,7 +1204,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			if (list4.Count > 0)
 			{
-				dks.p = list4;
+				dks.TimelineStyles = list4;
 			}
 			return dks;
 		}
@@ -1255,7 +1255,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			Dictionary<int, int> dictionary = context?.Maps?.ColumnMap;
 			var result = new GrapeCity.Documents.Excel.AutoIo.Styles.TableStylesPart();
-			result.f = "tableStyles";
+			result.Tag = "tableStyles";
 			List<GrapeCity.Documents.Excel.AutoIo.Styles.TableStyleEntry> list = new List<GrapeCity.Documents.Excel.AutoIo.Styles.TableStyleEntry>();
 			TableStyleSettings vk = (document.Metadata as WorkbookContext2).vk;
 			result.i = GrapeCity.Documents.Excel.AutoIo.ColorConverter.b(vk.TableStyleName);
@@ -1263,7 +1263,7 @@ namespace GrapeCity.Documents.Excel
 			foreach (TableStyleDefinition current in vk.Source.e())
 			{
 				var dpa = new GrapeCity.Documents.Excel.AutoIo.Styles.TableStyleEntry();
-				dpa.g = "tableStyle";
+				dpa.Tag = "tableStyle";
 				dpa.i = GrapeCity.Documents.Excel.AutoIo.ColorConverter.b(current.Name);
 				if (!current.IsActive)
 				{
@@ -1285,7 +1285,7 @@ namespace GrapeCity.Documents.Excel
 						if (dictionary != null && dictionary.TryGetValue(current.Elements[i].i, out num))
 						{
 							var dpb = new GrapeCity.Documents.Excel.AutoIo.Styles.TableStyleElementEntry();
-							dpb.e = "tableStyleElement";
+							dpb.Tag = "tableStyleElement";
 							dpb.g = num;
 							bool flag = false;
 							// For these styles only the whole-table and header-row elements are
@@ -1329,17 +1329,17 @@ namespace GrapeCity.Documents.Excel
 						}
 					}
 				}
-				dpa.h = list2;
+				dpa.Elements = list2;
 				// The count stored on each style is the number of elements actually kept, not the
 				// number of elements in the definition.
-				dpa.j = list2.Count;
+				dpa.Count = list2.Count;
 				list.Add(dpa);
 			}
-			result.j = list.Count;
-			result.g = list;
+			result.Count = list.Count;
+			result.Styles = list;
 			// When there are no table styles, null is returned, so the schema gets no tableStyles
 			// part at all.
-			if (result.j == 0)
+			if (result.Count == 0)
 			{
 				return null;
 			}

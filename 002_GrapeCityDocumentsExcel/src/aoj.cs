@@ -364,7 +364,7 @@ namespace GrapeCity.Documents.Excel
             {
               Owner = range.Value,
               IsDefault = styleData.at,
-              NumberFormat = styleData.bp,
+              NumberFormat = styleData.CellType,
               Data = WorksheetStyleConverter.ToCellFormat(styleData),
               Style = WorksheetStyleConverter.ToStyleDefinition(styleData)
             };

@@ -956,7 +956,7 @@ namespace GrapeCity.Documents.Excel
             // list unset.
             if (cornerFold != null)
             {
-                style.ady = new CornerFold2
+                style.CornerFold = new CornerFold2
                 {
                     e = Excel.CornerFold.ToHex(cornerFold.Color),
                     f = (int)cornerFold.Position,
@@ -985,7 +985,7 @@ namespace GrapeCity.Documents.Excel
                         c.Add(null);
                     }
                 }
-                style.adz = c;
+                style.Icons = c;
             }
         }
 
@@ -1006,9 +1006,9 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                if (style?.ady == null)
+                if (style?.CornerFold == null)
                     return null;
-                return new CornerFold(style.ady);
+                return new CornerFold(style.CornerFold);
             }
             internal set
             {
@@ -1017,7 +1017,7 @@ namespace GrapeCity.Documents.Excel
 
                 // The fold's values are copied into new storage, so later changes to the passed
                 // object have no effect here.
-                style.ady = new CornerFold2
+                style.CornerFold = new CornerFold2
                 {
                     e = Excel.CornerFold.ToHex(value.Color),
                     f = (int)value.Position,
@@ -1030,10 +1030,10 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                if (style?.adz == null)
+                if (style?.Icons == null)
                     return null;
                 var icons = new List<ICellDecorationIcon>();
-                foreach (var icon in style.adz)
+                foreach (var icon in style.Icons)
                 {
                     // Each stored entry is wrapped without a null check, so null slots stored by
                     // the constructor become wrappers around null.
@@ -1058,7 +1058,7 @@ namespace GrapeCity.Documents.Excel
                         h = (int)icon.Position
                     });
                 }
-                style.adz = icons;
+                style.Icons = icons;
             }
         }
     }

@@ -63,16 +63,16 @@ namespace GrapeCity.Documents.Excel.AutoIo
                 switch (name)
                 {
                     case "customerCultureName":
-                        details.c = TextOf(reader);
+                        details.CustomerCultureName = TextOf(reader);
                         break;
                     case "cultureName":
-                        details.ada = TextOf(reader);
+                        details.CultureName = TextOf(reader);
                         break;
                     case "typeName":
-                        details.adb = TextOf(reader);
+                        details.TypeName = TextOf(reader);
                         break;
                     case "formatCached":
-                        details.acz = TextOf(reader);
+                        details.FormatCached = TextOf(reader);
                         break;
                     default:
                         if (others == null)

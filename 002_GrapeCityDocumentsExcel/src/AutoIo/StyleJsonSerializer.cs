@@ -27,10 +27,10 @@ namespace GrapeCity.Documents.Excel.AutoIo
 				// The object is opened before the check, so an empty holder still produces a valid
 				// empty object.
 				writer.WriteStartObject();
-				if (value.b != null)
+				if (value.Lossless != null)
 				{
 					writer.WritePropertyName("lossless");
-					WriteDefaultStyleHolder(writer, value.b);
+					WriteDefaultStyleHolder(writer, value.Lossless);
 				}
 				writer.WriteEndObject();
 			}
@@ -46,10 +46,10 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			{
 				// As with the lossless wrapper, a missing default style gives {} rather than null.
 				writer.WriteStartObject();
-				if (value.b != null)
+				if (value.DefaultStyle != null)
 				{
 					writer.WritePropertyName("defaultStyle");
-					WriteDefaultStyleValue(writer, value.b);
+					WriteDefaultStyleValue(writer, value.DefaultStyle);
 				}
 				writer.WriteEndObject();
 			}
@@ -85,219 +85,219 @@ namespace GrapeCity.Documents.Excel.AutoIo
 						WriteBackColorValue(writer, value.@as);
 					}
 				}
-				if (value.au != null)
+				if (value.ForeColor != null)
 				{
 					writer.WritePropertyName("foreColor");
-					writer.WriteValue(value.au);
+					writer.WriteValue(value.ForeColor);
 				}
-				if (value.av.HasValue)
+				if (value.HAlign.HasValue)
 				{
 					writer.WritePropertyName("hAlign");
 					// The alignment enum is passed through the shared mapper before writing. The
 					// output is whatever that mapper returns for the value, not the raw enum
 					// number.
-					writer.WriteValue(GenericParser<int?, HorizontalAlignment2?, EnumValueMapper<HorizontalAlignment2>>.b.azq(value.av));
+					writer.WriteValue(GenericParser<int?, HorizontalAlignment2?, EnumValueMapper<HorizontalAlignment2>>.b.azq(value.HAlign));
 				}
-				if (value.aw.HasValue)
+				if (value.VAlign.HasValue)
 				{
 					writer.WritePropertyName("vAlign");
-					writer.WriteValue(GenericParser<int?, VerticalAlignment2?, EnumValueMapper<VerticalAlignment2>>.b.azq(value.aw));
+					writer.WriteValue(GenericParser<int?, VerticalAlignment2?, EnumValueMapper<VerticalAlignment2>>.b.azq(value.VAlign));
 				}
-				if (value.ax != null)
+				if (value.Font != null)
 				{
 					writer.WritePropertyName("font");
 					// The font is converted to a string through the parser before writing.
-					writer.WriteValue(GenericParser<string, FontInfo2, FontSource>.b.azq(value.ax));
+					writer.WriteValue(GenericParser<string, FontInfo2, FontSource>.b.azq(value.Font));
 				}
-				if (value.ay != null)
+				if (value.ThemeFont != null)
 				{
 					writer.WritePropertyName("themeFont");
-					writer.WriteValue(value.ay);
+					writer.WriteValue(value.ThemeFont);
 				}
-				if (value.az != null)
+				if (value.Formatter != null)
 				{
 					writer.WritePropertyName("formatter");
-					WriteCellFormatWrapper(writer, value.az);
+					WriteCellFormatWrapper(writer, value.Formatter);
 				}
-				if (value.ba != null)
+				if (value.BorderLeft != null)
 				{
 					writer.WritePropertyName("borderLeft");
-					WriteBorderSide(writer, value.ba);
+					WriteBorderSide(writer, value.BorderLeft);
 				}
-				if (value.bb != null)
+				if (value.BorderTop != null)
 				{
 					writer.WritePropertyName("borderTop");
-					WriteBorderSide(writer, value.bb);
+					WriteBorderSide(writer, value.BorderTop);
 				}
-				if (value.bc != null)
+				if (value.BorderRight != null)
 				{
 					writer.WritePropertyName("borderRight");
-					WriteBorderSide(writer, value.bc);
+					WriteBorderSide(writer, value.BorderRight);
 				}
-				if (value.bd != null)
+				if (value.BorderBottom != null)
 				{
 					writer.WritePropertyName("borderBottom");
-					WriteBorderSide(writer, value.bd);
+					WriteBorderSide(writer, value.BorderBottom);
 				}
-				if (value.be != null)
+				if (value.DiagonalUp != null)
 				{
 					writer.WritePropertyName("diagonalUp");
-					WriteBorderSide(writer, value.be);
+					WriteBorderSide(writer, value.DiagonalUp);
 				}
-				if (value.bf != null)
+				if (value.DiagonalDown != null)
 				{
 					writer.WritePropertyName("diagonalDown");
-					WriteBorderSide(writer, value.bf);
+					WriteBorderSide(writer, value.DiagonalDown);
 				}
-				if (value.bg.HasValue)
+				if (value.Locked.HasValue)
 				{
 					writer.WritePropertyName("locked");
-					writer.WriteValue(value.bg);
+					writer.WriteValue(value.Locked);
 				}
-				if (value.bh.HasValue)
+				if (value.TextIndent.HasValue)
 				{
 					writer.WritePropertyName("textIndent");
-					writer.WriteValue(value.bh);
+					writer.WriteValue(value.TextIndent);
 				}
 				// Key order follows the order of the writes, not the field letters. hidden is
 				// written before wordWrap even though their fields are declared the other way
 				// round.
-				if (value.bj.HasValue)
+				if (value.Hidden.HasValue)
 				{
 					writer.WritePropertyName("hidden");
-					writer.WriteValue(value.bj);
+					writer.WriteValue(value.Hidden);
 				}
-				if (value.bi.HasValue)
+				if (value.WordWrap.HasValue)
 				{
 					writer.WritePropertyName("wordWrap");
-					writer.WriteValue(value.bi);
+					writer.WriteValue(value.WordWrap);
 				}
-				if (value.bk.HasValue)
+				if (value.ShowEllipsis.HasValue)
 				{
 					writer.WritePropertyName("showEllipsis");
-					writer.WriteValue(value.bk);
+					writer.WriteValue(value.ShowEllipsis);
 				}
-				if (value.bl.HasValue)
+				if (value.ShrinkToFit.HasValue)
 				{
 					writer.WritePropertyName("shrinkToFit");
-					writer.WriteValue(value.bl);
+					writer.WriteValue(value.ShrinkToFit);
 				}
-				if (value.bm.HasValue)
+				if (value.IsVerticalText.HasValue)
 				{
 					writer.WritePropertyName("isVerticalText");
-					writer.WriteValue(value.bm);
+					writer.WriteValue(value.IsVerticalText);
 				}
-				if (value.bn != null)
+				if (value.BackgroundImage != null)
 				{
 					writer.WritePropertyName("backgroundImage");
-					writer.WriteValue(value.bn);
+					writer.WriteValue(value.BackgroundImage);
 				}
-				if (value.bo.HasValue)
+				if (value.BackgroundImageLayout.HasValue)
 				{
 					writer.WritePropertyName("backgroundImageLayout");
-					writer.WriteValue(value.bo);
+					writer.WriteValue(value.BackgroundImageLayout);
 				}
-				if (value.bp != null)
+				if (value.CellType != null)
 				{
 					writer.WritePropertyName("cellType");
-					WriteCellTypeOptions(writer, value.bp);
+					WriteCellTypeOptions(writer, value.CellType);
 				}
-				if (value.bq.HasValue)
+				if (value.TabStop.HasValue)
 				{
 					writer.WritePropertyName("tabStop");
-					writer.WriteValue(value.bq);
+					writer.WriteValue(value.TabStop);
 				}
-				if (value.br != null)
+				if (value.Name != null)
 				{
 					writer.WritePropertyName("name");
-					writer.WriteValue(value.br);
+					writer.WriteValue(value.Name);
 				}
-				if (value.bs != null)
+				if (value.ParentName != null)
 				{
 					writer.WritePropertyName("parentName");
-					writer.WriteValue(value.bs);
+					writer.WriteValue(value.ParentName);
 				}
-				if (value.bt.HasValue)
+				if (value.TextDecoration.HasValue)
 				{
 					writer.WritePropertyName("textDecoration");
 					// The underline kind is mapped like the alignments, not written as its raw
 					// number.
-					writer.WriteValue(GenericParser<int?, FontUnderlineKinds?, EnumValueMapper<FontUnderlineKinds>>.b.azq(value.bt));
+					writer.WriteValue(GenericParser<int?, FontUnderlineKinds?, EnumValueMapper<FontUnderlineKinds>>.b.azq(value.TextDecoration));
 				}
-				if (value.bu != null)
+				if (value.Decoration != null)
 				{
 					writer.WritePropertyName("decoration");
-					WriteDecorationInfo(writer, value.bu);
+					WriteDecorationInfo(writer, value.Decoration);
 				}
-				if (value.cc != null)
+				if (value.CellButtons != null)
 				{
 					writer.WritePropertyName("cellButtons");
-					WriteCellButtons(writer, value.cc);
+					WriteCellButtons(writer, value.CellButtons);
 				}
-				if (value.cd != null)
+				if (value.DropDowns != null)
 				{
 					writer.WritePropertyName("dropDowns");
-					WriteCellDropDowns(writer, value.cd);
+					WriteCellDropDowns(writer, value.DropDowns);
 				}
-				if (value.bw.HasValue)
+				if (value.ImeMode.HasValue)
 				{
 					writer.WritePropertyName("imeMode");
-					writer.WriteValue(value.bw);
+					writer.WriteValue(value.ImeMode);
 				}
-				if (value.bx != null)
+				if (value.Watermark != null)
 				{
 					writer.WritePropertyName("watermark");
-					writer.WriteValue(value.bx);
+					writer.WriteValue(value.Watermark);
 				}
-				if (value.by != null)
+				if (value.CellPadding != null)
 				{
 					writer.WritePropertyName("cellPadding");
-					writer.WriteValue(value.by);
+					writer.WriteValue(value.CellPadding);
 				}
-				if (value.bz != null)
+				if (value.LabelOptions != null)
 				{
 					writer.WritePropertyName("labelOptions");
-					WriteLabelOptions(writer, value.bz);
+					WriteLabelOptions(writer, value.LabelOptions);
 				}
-				if (value.ca.HasValue)
+				if (value.QuotePrefix.HasValue)
 				{
 					writer.WritePropertyName("quotePrefix");
-					writer.WriteValue(value.ca);
+					writer.WriteValue(value.QuotePrefix);
 				}
-				if (value.cb.HasValue)
+				if (value.TextOrientation.HasValue)
 				{
 					writer.WritePropertyName("textOrientation");
-					writer.WriteValue(value.cb);
+					writer.WriteValue(value.TextOrientation);
 				}
-				if (value.ce.HasValue)
+				if (value.ApplyFont.HasValue)
 				{
 					writer.WritePropertyName("applyFont");
-					writer.WriteValue(value.ce);
+					writer.WriteValue(value.ApplyFont);
 				}
-				if (value.cf.HasValue)
+				if (value.ApplyFill.HasValue)
 				{
 					writer.WritePropertyName("applyFill");
-					writer.WriteValue(value.cf);
+					writer.WriteValue(value.ApplyFill);
 				}
-				if (value.cg.HasValue)
+				if (value.ApplyAlignment.HasValue)
 				{
 					writer.WritePropertyName("applyAlignment");
-					writer.WriteValue(value.cg);
+					writer.WriteValue(value.ApplyAlignment);
 				}
-				if (value.ch.HasValue)
+				if (value.ApplyBorder.HasValue)
 				{
 					writer.WritePropertyName("applyBorder");
-					writer.WriteValue(value.ch);
+					writer.WriteValue(value.ApplyBorder);
 				}
-				if (value.ci.HasValue)
+				if (value.ApplyProtection.HasValue)
 				{
 					writer.WritePropertyName("applyProtection");
-					writer.WriteValue(value.ci);
+					writer.WriteValue(value.ApplyProtection);
 				}
-				if (value.cj.HasValue)
+				if (value.ApplyNumberFormat.HasValue)
 				{
 					writer.WritePropertyName("applyNumberFormat");
-					writer.WriteValue(value.cj);
+					writer.WriteValue(value.ApplyNumberFormat);
 				}
 				writer.WriteEndObject();
 			}
@@ -312,15 +312,15 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.c != null)
+				if (value.FormatCached != null)
 				{
 					writer.WritePropertyName("formatCached");
-					writer.WriteValue(value.c);
+					writer.WriteValue(value.FormatCached);
 				}
-				if (value.d != null)
+				if (value.CustomerCultureName != null)
 				{
 					writer.WritePropertyName("customerCultureName");
-					writer.WriteValue(value.d);
+					writer.WriteValue(value.CustomerCultureName);
 				}
 				writer.WriteEndObject();
 			}
@@ -335,20 +335,20 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.acz != null)
+				if (value.FormatCached != null)
 				{
 					writer.WritePropertyName("formatCached");
-					writer.WriteValue(value.acz);
+					writer.WriteValue(value.FormatCached);
 				}
-				if (value.ada != null)
+				if (value.CultureName != null)
 				{
 					writer.WritePropertyName("cultureName");
-					writer.WriteValue(value.ada);
+					writer.WriteValue(value.CultureName);
 				}
-				if (value.adb != null)
+				if (value.TypeName != null)
 				{
 					writer.WritePropertyName("typeName");
-					writer.WriteValue(value.adb);
+					writer.WriteValue(value.TypeName);
 				}
 				if (value.adc != null)
 				{
@@ -374,25 +374,25 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.c != null)
+				if (value.CustomerCultureName != null)
 				{
 					writer.WritePropertyName("customerCultureName");
-					writer.WriteValue(value.c);
+					writer.WriteValue(value.CustomerCultureName);
 				}
-				if (value.ada != null)
+				if (value.CultureName != null)
 				{
 					writer.WritePropertyName("cultureName");
-					writer.WriteValue(value.ada);
+					writer.WriteValue(value.CultureName);
 				}
-				if (value.adb != null)
+				if (value.TypeName != null)
 				{
 					writer.WritePropertyName("typeName");
-					writer.WriteValue(value.adb);
+					writer.WriteValue(value.TypeName);
 				}
-				if (value.acz != null)
+				if (value.FormatCached != null)
 				{
 					writer.WritePropertyName("formatCached");
-					writer.WriteValue(value.acz);
+					writer.WriteValue(value.FormatCached);
 				}
 				if (value.adc != null)
 				{
@@ -417,15 +417,15 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.c != null)
+				if (value.Color != null)
 				{
 					writer.WritePropertyName("color");
-					writer.WriteValue(value.c);
+					writer.WriteValue(value.Color);
 				}
-				if (value.d.HasValue)
+				if (value.Style.HasValue)
 				{
 					writer.WritePropertyName("style");
-					writer.WriteValue(value.d);
+					writer.WriteValue(value.Style);
 				}
 				writer.WriteEndObject();
 			}
@@ -478,50 +478,50 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.f != null)
+				if (value.PatternColor != null)
 				{
 					writer.WritePropertyName("patternColor");
-					writer.WriteValue(value.f);
+					writer.WriteValue(value.PatternColor);
 				}
-				if (value.g != null)
+				if (value.BackgroundColor != null)
 				{
 					writer.WritePropertyName("backgroundColor");
-					writer.WriteValue(value.g);
+					writer.WriteValue(value.BackgroundColor);
 				}
-				if (value.h.HasValue)
+				if (value.Degree.HasValue)
 				{
 					writer.WritePropertyName("degree");
-					writer.WriteValue(value.h);
+					writer.WriteValue(value.Degree);
 				}
-				if (value.i.HasValue)
+				if (value.Left.HasValue)
 				{
 					writer.WritePropertyName("left");
-					writer.WriteValue(value.i);
+					writer.WriteValue(value.Left);
 				}
-				if (value.j.HasValue)
+				if (value.Right.HasValue)
 				{
 					writer.WritePropertyName("right");
-					writer.WriteValue(value.j);
+					writer.WriteValue(value.Right);
 				}
-				if (value.k.HasValue)
+				if (value.Top.HasValue)
 				{
 					writer.WritePropertyName("top");
-					writer.WriteValue(value.k);
+					writer.WriteValue(value.Top);
 				}
-				if (value.l.HasValue)
+				if (value.Bottom.HasValue)
 				{
 					writer.WritePropertyName("bottom");
-					writer.WriteValue(value.l);
+					writer.WriteValue(value.Bottom);
 				}
-				if (value.m != null)
+				if (value.Stops != null)
 				{
 					writer.WritePropertyName("stops");
-					WriteGradientStops(writer, value.m);
+					WriteGradientStops(writer, value.Stops);
 				}
-				if (value.n != null)
+				if (value.Type != null)
 				{
 					writer.WritePropertyName("type");
-					WriteGradientTypeValue(writer, value.n);
+					WriteGradientTypeValue(writer, value.Type);
 				}
 				writer.WriteEndObject();
 			}
@@ -564,15 +564,15 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.c.HasValue)
+				if (value.Degree.HasValue)
 				{
 					writer.WritePropertyName("degree");
-					writer.WriteValue(value.c);
+					writer.WriteValue(value.Degree);
 				}
-				if (value.d != null)
+				if (value.Stops != null)
 				{
 					writer.WritePropertyName("stops");
-					WriteGradientStops(writer, value.d);
+					WriteGradientStops(writer, value.Stops);
 				}
 				writer.WriteEndObject();
 			}
@@ -587,35 +587,35 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.g != null)
+				if (value.Type != null)
 				{
 					writer.WritePropertyName("type");
-					writer.WriteValue(value.g);
+					writer.WriteValue(value.Type);
 				}
-				if (value.h.HasValue)
+				if (value.Left.HasValue)
 				{
 					writer.WritePropertyName("left");
-					writer.WriteValue(value.h);
+					writer.WriteValue(value.Left);
 				}
-				if (value.i.HasValue)
+				if (value.Right.HasValue)
 				{
 					writer.WritePropertyName("right");
-					writer.WriteValue(value.i);
+					writer.WriteValue(value.Right);
 				}
-				if (value.j.HasValue)
+				if (value.Top.HasValue)
 				{
 					writer.WritePropertyName("top");
-					writer.WriteValue(value.j);
+					writer.WriteValue(value.Top);
 				}
-				if (value.k.HasValue)
+				if (value.Bottom.HasValue)
 				{
 					writer.WritePropertyName("bottom");
-					writer.WriteValue(value.k);
+					writer.WriteValue(value.Bottom);
 				}
-				if (value.l != null)
+				if (value.Stops != null)
 				{
 					writer.WritePropertyName("stops");
-					WriteGradientStops(writer, value.l);
+					WriteGradientStops(writer, value.Stops);
 				}
 				writer.WriteEndObject();
 			}
@@ -669,15 +669,15 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.c != null)
+				if (value.Text != null)
 				{
 					writer.WritePropertyName("text");
-					writer.WriteValue(value.c);
+					writer.WriteValue(value.Text);
 				}
-				if (value.d != null)
+				if (value.Value != null)
 				{
 					writer.WritePropertyName("value");
-					WriteBoxSizeInfo(writer, value.d);
+					WriteBoxSizeInfo(writer, value.Value);
 				}
 				writer.WriteEndObject();
 			}
@@ -692,10 +692,10 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.b != null)
+				if (value.TypeName != null)
 				{
 					writer.WritePropertyName("typeName");
-					writer.WriteValue(value.b);
+					writer.WriteValue(value.TypeName);
 				}
 				writer.WriteEndObject();
 			}
@@ -758,60 +758,60 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.l != null)
+				if (value.TypeName != null)
 				{
 					writer.WritePropertyName("typeName");
-					writer.WriteValue(value.l);
+					writer.WriteValue(value.TypeName);
 				}
-				if (value.m.HasValue)
+				if (value.Direction.HasValue)
 				{
 					writer.WritePropertyName("direction");
-					writer.WriteValue(value.m);
+					writer.WriteValue(value.Direction);
 				}
-				if (value.n.HasValue)
+				if (value.IsFlowLayout.HasValue)
 				{
 					writer.WritePropertyName("isFlowLayout");
-					writer.WriteValue(value.n);
+					writer.WriteValue(value.IsFlowLayout);
 				}
-				if (value.o != null)
+				if (value.Items != null)
 				{
 					writer.WritePropertyName("items");
-					WriteDataItems(writer, value.o);
+					WriteDataItems(writer, value.Items);
 				}
-				if (value.p != null)
+				if (value.ItemSpacing != null)
 				{
 					writer.WritePropertyName("itemSpacing");
-					WriteCellTypeSpacing(writer, value.p);
+					WriteCellTypeSpacing(writer, value.ItemSpacing);
 				}
-				if (value.q.HasValue)
+				if (value.MaxColumnCount.HasValue)
 				{
 					writer.WritePropertyName("maxColumnCount");
-					writer.WriteValue(value.q);
+					writer.WriteValue(value.MaxColumnCount);
 				}
-				if (value.r.HasValue)
+				if (value.MaxRowCount.HasValue)
 				{
 					writer.WritePropertyName("maxRowCount");
-					writer.WriteValue(value.r);
+					writer.WriteValue(value.MaxRowCount);
 				}
-				if (value.s != null)
+				if (value.Padding != null)
 				{
 					writer.WritePropertyName("padding");
-					writer.WriteValue(value.s);
+					writer.WriteValue(value.Padding);
 				}
-				if (value.t != null)
+				if (value.SelectedBackColor != null)
 				{
 					writer.WritePropertyName("selectedBackColor");
-					writer.WriteValue(value.t);
+					writer.WriteValue(value.SelectedBackColor);
 				}
-				if (value.u != null)
+				if (value.SelectedForeColor != null)
 				{
 					writer.WritePropertyName("selectedForeColor");
-					writer.WriteValue(value.u);
+					writer.WriteValue(value.SelectedForeColor);
 				}
-				if (value.v.HasValue)
+				if (value.SelectionMode.HasValue)
 				{
 					writer.WritePropertyName("selectionMode");
-					writer.WriteValue(value.v);
+					writer.WriteValue(value.SelectionMode);
 				}
 				writer.WriteEndObject();
 			}
@@ -826,60 +826,60 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.l != null)
+				if (value.TypeName != null)
 				{
 					writer.WritePropertyName("typeName");
-					writer.WriteValue(value.l);
+					writer.WriteValue(value.TypeName);
 				}
-				if (value.m != null)
+				if (value.Caption != null)
 				{
 					writer.WritePropertyName("caption");
-					WriteCaptionInfo(writer, value.m);
+					WriteCaptionInfo(writer, value.Caption);
 				}
-				if (value.n != null)
+				if (value.TextTrue != null)
 				{
 					writer.WritePropertyName("textTrue");
-					writer.WriteValue(value.n);
+					writer.WriteValue(value.TextTrue);
 				}
-				if (value.o != null)
+				if (value.TextIndeterminate != null)
 				{
 					writer.WritePropertyName("textIndeterminate");
-					writer.WriteValue(value.o);
+					writer.WriteValue(value.TextIndeterminate);
 				}
-				if (value.p != null)
+				if (value.TextFalse != null)
 				{
 					writer.WritePropertyName("textFalse");
-					writer.WriteValue(value.p);
+					writer.WriteValue(value.TextFalse);
 				}
-				if (value.q.HasValue)
+				if (value.TextAlign.HasValue)
 				{
 					writer.WritePropertyName("textAlign");
-					writer.WriteValue(value.q);
+					writer.WriteValue(value.TextAlign);
 				}
-				if (value.r.HasValue)
+				if (value.IsThreeState.HasValue)
 				{
 					writer.WritePropertyName("isThreeState");
-					writer.WriteValue(value.r);
+					writer.WriteValue(value.IsThreeState);
 				}
-				if (value.s != null)
+				if (value.BoxSize != null)
 				{
 					writer.WritePropertyName("boxSize");
-					WriteBoxSizeInfo(writer, value.s);
+					WriteBoxSizeInfo(writer, value.BoxSize);
 				}
-				if (value.t != null)
+				if (value.Mode != null)
 				{
 					writer.WritePropertyName("mode");
-					writer.WriteValue(value.t);
+					writer.WriteValue(value.Mode);
 				}
-				if (value.u != null)
+				if (value.HitTestMode != null)
 				{
 					writer.WritePropertyName("hitTestMode");
-					writer.WriteValue(value.u);
+					writer.WriteValue(value.HitTestMode);
 				}
-				if (value.v.HasValue)
+				if (value.TextEditable.HasValue)
 				{
 					writer.WritePropertyName("textEditable");
-					writer.WriteValue(value.v);
+					writer.WriteValue(value.TextEditable);
 				}
 				writer.WriteEndObject();
 			}
@@ -894,55 +894,55 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.k != null)
+				if (value.TypeName != null)
 				{
 					writer.WritePropertyName("typeName");
-					writer.WriteValue(value.k);
+					writer.WriteValue(value.TypeName);
 				}
-				if (value.l != null)
+				if (value.BoxSize != null)
 				{
 					writer.WritePropertyName("boxSize");
-					WriteBoxSizeInfo(writer, value.l);
+					WriteBoxSizeInfo(writer, value.BoxSize);
 				}
-				if (value.m.HasValue)
+				if (value.Direction.HasValue)
 				{
 					writer.WritePropertyName("direction");
-					writer.WriteValue(value.m);
+					writer.WriteValue(value.Direction);
 				}
-				if (value.n.HasValue)
+				if (value.IsFlowLayout.HasValue)
 				{
 					writer.WritePropertyName("isFlowLayout");
-					writer.WriteValue(value.n);
+					writer.WriteValue(value.IsFlowLayout);
 				}
-				if (value.o != null)
+				if (value.Items != null)
 				{
 					writer.WritePropertyName("items");
-					WriteItemEntries(writer, value.o);
+					WriteItemEntries(writer, value.Items);
 				}
-				if (value.p != null)
+				if (value.ItemSpacing != null)
 				{
 					writer.WritePropertyName("itemSpacing");
-					WriteCellTypeSpacing(writer, value.p);
+					WriteCellTypeSpacing(writer, value.ItemSpacing);
 				}
-				if (value.q.HasValue)
+				if (value.MaxColumnCount.HasValue)
 				{
 					writer.WritePropertyName("maxColumnCount");
-					writer.WriteValue(value.q);
+					writer.WriteValue(value.MaxColumnCount);
 				}
-				if (value.r.HasValue)
+				if (value.MaxRowCount.HasValue)
 				{
 					writer.WritePropertyName("maxRowCount");
-					writer.WriteValue(value.r);
+					writer.WriteValue(value.MaxRowCount);
 				}
-				if (value.s.HasValue)
+				if (value.TextAlign.HasValue)
 				{
 					writer.WritePropertyName("textAlign");
-					writer.WriteValue(value.s);
+					writer.WriteValue(value.TextAlign);
 				}
-				if (value.t != null)
+				if (value.Mode != null)
 				{
 					writer.WritePropertyName("mode");
-					writer.WriteValue(value.t);
+					writer.WriteValue(value.Mode);
 				}
 				writer.WriteEndObject();
 			}
@@ -957,10 +957,10 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.b != null)
+				if (value.TypeName != null)
 				{
 					writer.WritePropertyName("typeName");
-					writer.WriteValue(value.b);
+					writer.WriteValue(value.TypeName);
 				}
 				writer.WriteEndObject();
 			}
@@ -975,40 +975,40 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.h != null)
+				if (value.TypeName != null)
 				{
 					writer.WritePropertyName("typeName");
-					writer.WriteValue(value.h);
+					writer.WriteValue(value.TypeName);
 				}
-				if (value.i.HasValue)
+				if (value.EditorValueType.HasValue)
 				{
 					writer.WritePropertyName("editorValueType");
-					writer.WriteValue(value.i);
+					writer.WriteValue(value.EditorValueType);
 				}
-				if (value.j != null)
+				if (value.Items != null)
 				{
 					writer.WritePropertyName("items");
-					WriteValueEntries(writer, value.j);
+					WriteValueEntries(writer, value.Items);
 				}
-				if (value.k.HasValue)
+				if (value.ItemHeight.HasValue)
 				{
 					writer.WritePropertyName("itemHeight");
-					writer.WriteValue(value.k);
+					writer.WriteValue(value.ItemHeight);
 				}
-				if (value.l.HasValue)
+				if (value.Editable.HasValue)
 				{
 					writer.WritePropertyName("editable");
-					writer.WriteValue(value.l);
+					writer.WriteValue(value.Editable);
 				}
-				if (value.m.HasValue)
+				if (value.MaxDropDownItems.HasValue)
 				{
 					writer.WritePropertyName("maxDropDownItems");
-					writer.WriteValue(value.m);
+					writer.WriteValue(value.MaxDropDownItems);
 				}
-				if (value.n.HasValue)
+				if (value.AllowFloat.HasValue)
 				{
 					writer.WritePropertyName("allowFloat");
-					writer.WriteValue(value.n);
+					writer.WriteValue(value.AllowFloat);
 				}
 				writer.WriteEndObject();
 			}
@@ -1023,10 +1023,10 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.b != null)
+				if (value.TypeName != null)
 				{
 					writer.WritePropertyName("typeName");
-					writer.WriteValue(value.b);
+					writer.WriteValue(value.TypeName);
 				}
 				writer.WriteEndObject();
 			}
@@ -1094,50 +1094,50 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.j != null)
+				if (value.TypeName != null)
 				{
 					writer.WritePropertyName("typeName");
-					writer.WriteValue(value.j);
+					writer.WriteValue(value.TypeName);
 				}
-				if (value.k != null)
+				if (value.BoxSize != null)
 				{
 					writer.WritePropertyName("boxSize");
-					WriteBoxSizeInfo(writer, value.k);
+					WriteBoxSizeInfo(writer, value.BoxSize);
 				}
-				if (value.l.HasValue)
+				if (value.Direction.HasValue)
 				{
 					writer.WritePropertyName("direction");
-					writer.WriteValue(value.l);
+					writer.WriteValue(value.Direction);
 				}
-				if (value.m.HasValue)
+				if (value.IsFlowLayout.HasValue)
 				{
 					writer.WritePropertyName("isFlowLayout");
-					writer.WriteValue(value.m);
+					writer.WriteValue(value.IsFlowLayout);
 				}
-				if (value.n != null)
+				if (value.Items != null)
 				{
 					writer.WritePropertyName("items");
-					WriteItemEntries(writer, value.n);
+					WriteItemEntries(writer, value.Items);
 				}
-				if (value.o != null)
+				if (value.ItemSpacing != null)
 				{
 					writer.WritePropertyName("itemSpacing");
-					WriteCellTypeSpacing(writer, value.o);
+					WriteCellTypeSpacing(writer, value.ItemSpacing);
 				}
-				if (value.p.HasValue)
+				if (value.MaxColumnCount.HasValue)
 				{
 					writer.WritePropertyName("maxColumnCount");
-					writer.WriteValue(value.p);
+					writer.WriteValue(value.MaxColumnCount);
 				}
-				if (value.q.HasValue)
+				if (value.MaxRowCount.HasValue)
 				{
 					writer.WritePropertyName("maxRowCount");
-					writer.WriteValue(value.q);
+					writer.WriteValue(value.MaxRowCount);
 				}
-				if (value.r.HasValue)
+				if (value.TextAlign.HasValue)
 				{
 					writer.WritePropertyName("textAlign");
-					writer.WriteValue(value.r);
+					writer.WriteValue(value.TextAlign);
 				}
 				writer.WriteEndObject();
 			}
@@ -1152,28 +1152,28 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.d != null)
+				if (value.TypeName != null)
 				{
 					writer.WritePropertyName("typeName");
-					writer.WriteValue(value.d);
+					writer.WriteValue(value.TypeName);
 				}
-				if (value.e != null)
+				if (value.Layout != null)
 				{
 					writer.WritePropertyName("layout");
-					WriteCellTypeLayout(writer, value.e);
+					WriteCellTypeLayout(writer, value.Layout);
 				}
-				if (value.f != null)
+				if (value.Resolver != null)
 				{
 					writer.WritePropertyName("resolver");
-					WriteCellTypeBody(writer, value.f);
+					WriteCellTypeBody(writer, value.Resolver);
 				}
-				if (value.g != null)
+				if (value.Resolvor != null)
 				{
 					// "resolvor" is written from its own field, separate from "resolver". Both
 					// keys can appear in one object, and each is omitted on its own when its field
 					// is unset.
 					writer.WritePropertyName("resolvor");
-					WriteCellTypeBody(writer, value.g);
+					WriteCellTypeBody(writer, value.Resolvor);
 				}
 				writer.WriteEndObject();
 			}
@@ -1188,10 +1188,10 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.b != null)
+				if (value.TypeName != null)
 				{
 					writer.WritePropertyName("typeName");
-					writer.WriteValue(value.b);
+					writer.WriteValue(value.TypeName);
 				}
 				writer.WriteEndObject();
 			}
@@ -1206,15 +1206,15 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.c != null)
+				if (value.TypeName != null)
 				{
 					writer.WritePropertyName("typeName");
-					writer.WriteValue(value.c);
+					writer.WriteValue(value.TypeName);
 				}
-				if (value.d.HasValue)
+				if (value.EditorType.HasValue)
 				{
 					writer.WritePropertyName("editorType");
-					writer.WriteValue(value.d);
+					writer.WriteValue(value.EditorType);
 				}
 				writer.WriteEndObject();
 			}
@@ -1229,15 +1229,15 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.c != null)
+				if (value.TypeName != null)
 				{
 					writer.WritePropertyName("typeName");
-					writer.WriteValue(value.c);
+					writer.WriteValue(value.TypeName);
 				}
-				if (value.d != null)
+				if (value.Format != null)
 				{
 					writer.WritePropertyName("format");
-					writer.WriteValue(value.d);
+					writer.WriteValue(value.Format);
 				}
 				writer.WriteEndObject();
 			}
@@ -1733,50 +1733,50 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.h != null)
+				if (value.Pattern != null)
 				{
 					writer.WritePropertyName("pattern");
-					writer.WriteValue(value.h);
+					writer.WriteValue(value.Pattern);
 				}
-				if (value.i != null)
+				if (value.Placeholder != null)
 				{
 					writer.WritePropertyName("placeholder");
-					writer.WriteValue(value.i);
+					writer.WriteValue(value.Placeholder);
 				}
-				if (value.j.HasValue)
+				if (value.ExcludeLiteral.HasValue)
 				{
 					writer.WritePropertyName("excludeLiteral");
-					writer.WriteValue(value.j);
+					writer.WriteValue(value.ExcludeLiteral);
 				}
-				if (value.k.HasValue)
+				if (value.ExcludePlaceholder.HasValue)
 				{
 					writer.WritePropertyName("excludePlaceholder");
-					writer.WriteValue(value.k);
+					writer.WriteValue(value.ExcludePlaceholder);
 				}
-				if (value.e != null)
+				if (value.CornerFold != null)
 				{
 					writer.WritePropertyName("cornerFold");
-					WriteCornerFold(writer, value.e);
+					WriteCornerFold(writer, value.CornerFold);
 				}
-				if (value.f != null)
+				if (value.Icons != null)
 				{
 					writer.WritePropertyName("icons");
-					WriteIconImages(writer, value.f);
+					WriteIconImages(writer, value.Icons);
 				}
-				if (value.acz != null)
+				if (value.FormatCached != null)
 				{
 					writer.WritePropertyName("formatCached");
-					writer.WriteValue(value.acz);
+					writer.WriteValue(value.FormatCached);
 				}
-				if (value.ada != null)
+				if (value.CultureName != null)
 				{
 					writer.WritePropertyName("cultureName");
-					writer.WriteValue(value.ada);
+					writer.WriteValue(value.CultureName);
 				}
-				if (value.adb != null)
+				if (value.TypeName != null)
 				{
 					writer.WritePropertyName("typeName");
-					writer.WriteValue(value.adb);
+					writer.WriteValue(value.TypeName);
 				}
 				if (value.adc != null)
 				{
@@ -1801,25 +1801,25 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.adr != null)
+				if (value.Pattern != null)
 				{
 					writer.WritePropertyName("pattern");
-					writer.WriteValue(value.adr);
+					writer.WriteValue(value.Pattern);
 				}
-				if (value.ads != null)
+				if (value.Placeholder != null)
 				{
 					writer.WritePropertyName("placeholder");
-					writer.WriteValue(value.ads);
+					writer.WriteValue(value.Placeholder);
 				}
-				if (value.adt.HasValue)
+				if (value.ExcludeLiteral.HasValue)
 				{
 					writer.WritePropertyName("excludeLiteral");
-					writer.WriteValue(value.adt);
+					writer.WriteValue(value.ExcludeLiteral);
 				}
-				if (value.adu.HasValue)
+				if (value.ExcludePlaceholder.HasValue)
 				{
 					writer.WritePropertyName("excludePlaceholder");
-					writer.WriteValue(value.adu);
+					writer.WriteValue(value.ExcludePlaceholder);
 				}
 				writer.WriteEndObject();
 			}
@@ -1834,15 +1834,15 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.ady != null)
+				if (value.CornerFold != null)
 				{
 					writer.WritePropertyName("cornerFold");
-					WriteCornerFold(writer, value.ady);
+					WriteCornerFold(writer, value.CornerFold);
 				}
-				if (value.adz != null)
+				if (value.Icons != null)
 				{
 					writer.WritePropertyName("icons");
-					WriteIconImages(writer, value.adz);
+					WriteIconImages(writer, value.Icons);
 				}
 				writer.WriteEndObject();
 			}
@@ -2178,55 +2178,55 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.a != null)
+				if (value.Transitions != null)
 				{
 					writer.WritePropertyName("transitions");
-					WriteBoxSizes(writer, value.a);
+					WriteBoxSizes(writer, value.Transitions);
 				}
-				if (value.d != null)
+				if (value.Value != null)
 				{
 					writer.WritePropertyName("value");
-					writer.WriteValue(value.d);
+					writer.WriteValue(value.Value);
 				}
-				if (value.e != null)
+				if (value.Icon != null)
 				{
 					writer.WritePropertyName("icon");
-					writer.WriteValue(value.e);
+					writer.WriteValue(value.Icon);
 				}
 				// The cast reads the base-class members. TreeItem's own a is the transitions list
 				// written above, and without the cast the text and valueType would come from the
 				// wrong members.
-				if (((TreeItemBase)value).a != null)
+				if (((TreeItemBase)value).Text != null)
 				{
 					writer.WritePropertyName("text");
-					writer.WriteValue(((TreeItemBase)value).a);
+					writer.WriteValue(((TreeItemBase)value).Text);
 				}
-				if (value.f != null)
+				if (value.Id != null)
 				{
 					writer.WritePropertyName("id");
-					writer.WriteValue(value.f);
+					writer.WriteValue(value.Id);
 				}
-				if (value.b != null)
+				if (value.Layout != null)
 				{
 					writer.WritePropertyName("layout");
-					WriteLayoutOptions(writer, value.b);
+					WriteLayoutOptions(writer, value.Layout);
 				}
-				if (value.c.HasValue)
+				if (value.MultiSelect.HasValue)
 				{
 					writer.WritePropertyName("multiSelect");
-					writer.WriteValue(value.c);
+					writer.WriteValue(value.MultiSelect);
 				}
 				// The cast picks the base class's d, the value type. The unqualified value.d above
 				// is the item's own value string.
-				if (((TreeItemBase)value).d.HasValue)
+				if (((TreeItemBase)value).ValueType.HasValue)
 				{
 					writer.WritePropertyName("valueType");
-					writer.WriteValue(GenericParser<int?, ValueTypeKind?, EnumValueMapper<ValueTypeKind>>.b.azq(((TreeItemBase)value).d));
+					writer.WriteValue(GenericParser<int?, ValueTypeKind?, EnumValueMapper<ValueTypeKind>>.b.azq(((TreeItemBase)value).ValueType));
 				}
-				if (value.j != null)
+				if (value.Items != null)
 				{
 					writer.WritePropertyName("items");
-					WriteListItems(writer, value.j);
+					WriteListItems(writer, value.Items);
 				}
 				writer.WriteEndObject();
 			}
@@ -2241,46 +2241,46 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.d != null)
+				if (value.Value != null)
 				{
 					writer.WritePropertyName("value");
-					writer.WriteValue(value.d);
+					writer.WriteValue(value.Value);
 				}
-				if (value.e != null)
+				if (value.Icon != null)
 				{
 					writer.WritePropertyName("icon");
-					writer.WriteValue(value.e);
+					writer.WriteValue(value.Icon);
 				}
-				if (value.a != null)
+				if (value.Text != null)
 				{
 					writer.WritePropertyName("text");
-					writer.WriteValue(value.a);
+					writer.WriteValue(value.Text);
 				}
-				if (value.f != null)
+				if (value.Id != null)
 				{
 					writer.WritePropertyName("id");
-					writer.WriteValue(value.f);
+					writer.WriteValue(value.Id);
 				}
-				if (value.b != null)
+				if (value.Layout != null)
 				{
 					writer.WritePropertyName("layout");
-					WriteLayoutOptions(writer, value.b);
+					WriteLayoutOptions(writer, value.Layout);
 				}
-				if (value.c.HasValue)
+				if (value.MultiSelect.HasValue)
 				{
 					writer.WritePropertyName("multiSelect");
-					writer.WriteValue(value.c);
+					writer.WriteValue(value.MultiSelect);
 				}
 				// The cast reads the base-class value type, not the derived d written as "value".
-				if (((TreeItemBase)value).d.HasValue)
+				if (((TreeItemBase)value).ValueType.HasValue)
 				{
 					writer.WritePropertyName("valueType");
-					writer.WriteValue(GenericParser<int?, ValueTypeKind?, EnumValueMapper<ValueTypeKind>>.b.azq(((TreeItemBase)value).d));
+					writer.WriteValue(GenericParser<int?, ValueTypeKind?, EnumValueMapper<ValueTypeKind>>.b.azq(((TreeItemBase)value).ValueType));
 				}
-				if (value.j != null)
+				if (value.Items != null)
 				{
 					writer.WritePropertyName("items");
-					WriteListItems(writer, value.j);
+					WriteListItems(writer, value.Items);
 				}
 				writer.WriteEndObject();
 			}
@@ -2361,20 +2361,20 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.d.HasValue)
+				if (value.Direction.HasValue)
 				{
 					writer.WritePropertyName("direction");
-					writer.WriteValue(GenericParser<int?, Template.DirectionKind?, EnumValueMapper<Template.DirectionKind>>.b.azq(value.d));
+					writer.WriteValue(GenericParser<int?, Template.DirectionKind?, EnumValueMapper<Template.DirectionKind>>.b.azq(value.Direction));
 				}
-				if (value.e.HasValue)
+				if (value.DisplayAs.HasValue)
 				{
 					writer.WritePropertyName("displayAs");
-					writer.WriteValue(GenericParser<int?, DisplayAsKind?, EnumValueMapper<DisplayAsKind>>.b.azq(value.e));
+					writer.WriteValue(GenericParser<int?, DisplayAsKind?, EnumValueMapper<DisplayAsKind>>.b.azq(value.DisplayAs));
 				}
-				if (value.f.HasValue)
+				if (value.Collapsible.HasValue)
 				{
 					writer.WritePropertyName("collapsible");
-					writer.WriteValue(value.f);
+					writer.WriteValue(value.Collapsible);
 				}
 				writer.WriteEndObject();
 			}
@@ -2389,20 +2389,20 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.d.HasValue)
+				if (value.Hour.HasValue)
 				{
 					writer.WritePropertyName("hour");
-					writer.WriteValue(value.d);
+					writer.WriteValue(value.Hour);
 				}
-				if (value.e.HasValue)
+				if (value.Minute.HasValue)
 				{
 					writer.WritePropertyName("minute");
-					writer.WriteValue(value.e);
+					writer.WriteValue(value.Minute);
 				}
-				if (value.f.HasValue)
+				if (value.Second.HasValue)
 				{
 					writer.WritePropertyName("second");
-					writer.WriteValue(value.f);
+					writer.WriteValue(value.Second);
 				}
 				writer.WriteEndObject();
 			}
@@ -2417,15 +2417,15 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.b != null)
+				if (value.Text != null)
 				{
 					writer.WritePropertyName("text");
-					writer.WriteValue(value.b);
+					writer.WriteValue(value.Text);
 				}
-				if (value.c != null)
+				if (value.Value != null)
 				{
 					writer.WritePropertyName("value");
-					WriteBoxSizeInfo(writer, value.c);
+					WriteBoxSizeInfo(writer, value.Value);
 				}
 				writer.WriteEndObject();
 			}
@@ -2679,32 +2679,32 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.f != null)
+				if (value.Style != null)
 				{
 					writer.WritePropertyName("style");
 					// This calls back into WriteCellStyle. The depth of the output follows the
 					// depth of the data.
-					WriteCellStyle(writer, value.f);
+					WriteCellStyle(writer, value.Style);
 				}
-				if (value.g.HasValue)
+				if (value.SpanWidth.HasValue)
 				{
 					writer.WritePropertyName("spanWidth");
-					writer.WriteValue(value.g);
+					writer.WriteValue(value.SpanWidth);
 				}
-				if (value.h.HasValue)
+				if (value.SpanHeight.HasValue)
 				{
 					writer.WritePropertyName("spanHeight");
-					writer.WriteValue(value.h);
+					writer.WriteValue(value.SpanHeight);
 				}
-				if (value.i.HasValue)
+				if (value.IsSpan.HasValue)
 				{
 					writer.WritePropertyName("isSpan");
-					writer.WriteValue(value.i);
+					writer.WriteValue(value.IsSpan);
 				}
-				if (value.j != null)
+				if (value.Span != null)
 				{
 					writer.WritePropertyName("span");
-					WriteSpanRange(writer, value.j);
+					WriteSpanRange(writer, value.Span);
 				}
 				writer.WriteEndObject();
 			}
@@ -2825,20 +2825,20 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.d != null)
+				if (value.DatamanagerTable != null)
 				{
 					writer.WritePropertyName("datamanagerTable");
-					writer.WriteValue(value.d);
+					writer.WriteValue(value.DatamanagerTable);
 				}
-				if (value.e != null)
+				if (value.Columns != null)
 				{
 					writer.WritePropertyName("columns");
-					WriteColumnValues(writer, value.e);
+					WriteColumnValues(writer, value.Columns);
 				}
-				if (value.f != null)
+				if (value.ViewName != null)
 				{
 					writer.WritePropertyName("viewName");
-					writer.WriteValue(value.f);
+					writer.WriteValue(value.ViewName);
 				}
 				writer.WriteEndObject();
 			}
@@ -2881,10 +2881,10 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.b != null)
+				if (value.TypeName != null)
 				{
 					writer.WritePropertyName("typeName");
-					writer.WriteValue(value.b);
+					writer.WriteValue(value.TypeName);
 				}
 				writer.WriteEndObject();
 			}
@@ -2899,15 +2899,15 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.c != null)
+				if (value.TypeName != null)
 				{
 					writer.WritePropertyName("typeName");
-					writer.WriteValue(value.c);
+					writer.WriteValue(value.TypeName);
 				}
-				if (value.d.HasValue)
+				if (value.ForStartDate.HasValue)
 				{
 					writer.WritePropertyName("forStartDate");
-					writer.WriteValue(value.d);
+					writer.WriteValue(value.ForStartDate);
 				}
 				writer.WriteEndObject();
 			}
@@ -2922,10 +2922,10 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.b != null)
+				if (value.TypeName != null)
 				{
 					writer.WritePropertyName("typeName");
-					writer.WriteValue(value.b);
+					writer.WriteValue(value.TypeName);
 				}
 				writer.WriteEndObject();
 			}
@@ -2940,10 +2940,10 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.b != null)
+				if (value.TypeName != null)
 				{
 					writer.WritePropertyName("typeName");
-					writer.WriteValue(value.b);
+					writer.WriteValue(value.TypeName);
 				}
 				writer.WriteEndObject();
 			}
@@ -2958,10 +2958,10 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.b != null)
+				if (value.TypeName != null)
 				{
 					writer.WritePropertyName("typeName");
-					writer.WriteValue(value.b);
+					writer.WriteValue(value.TypeName);
 				}
 				writer.WriteEndObject();
 			}
@@ -2976,10 +2976,10 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.b != null)
+				if (value.TypeName != null)
 				{
 					writer.WritePropertyName("typeName");
-					writer.WriteValue(value.b);
+					writer.WriteValue(value.TypeName);
 				}
 				writer.WriteEndObject();
 			}
@@ -2994,60 +2994,60 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.l != null)
+				if (value.TypeName != null)
 				{
 					writer.WritePropertyName("typeName");
-					writer.WriteValue(value.l);
+					writer.WriteValue(value.TypeName);
 				}
-				if (value.m != null)
+				if (value.LeftTextStyle != null)
 				{
 					writer.WritePropertyName("leftTextStyle");
-					WriteTextStyle(writer, value.m);
+					WriteTextStyle(writer, value.LeftTextStyle);
 				}
-				if (value.n != null)
+				if (value.TopTextStyle != null)
 				{
 					writer.WritePropertyName("topTextStyle");
-					WriteTextStyle(writer, value.n);
+					WriteTextStyle(writer, value.TopTextStyle);
 				}
-				if (value.o != null)
+				if (value.RightTextStyle != null)
 				{
 					writer.WritePropertyName("rightTextStyle");
-					WriteTextStyle(writer, value.o);
+					WriteTextStyle(writer, value.RightTextStyle);
 				}
-				if (value.p != null)
+				if (value.BottomTextStyle != null)
 				{
 					writer.WritePropertyName("bottomTextStyle");
-					WriteTextStyle(writer, value.p);
+					WriteTextStyle(writer, value.BottomTextStyle);
 				}
-				if (value.q != null)
+				if (value.InsideTextStyle != null)
 				{
 					writer.WritePropertyName("insideTextStyle");
-					WriteTextStyle(writer, value.q);
+					WriteTextStyle(writer, value.InsideTextStyle);
 				}
-				if (value.r.HasValue)
+				if (value.ShowDefaultTips.HasValue)
 				{
 					writer.WritePropertyName("showDefaultTips");
-					writer.WriteValue(value.r);
+					writer.WriteValue(value.ShowDefaultTips);
 				}
-				if (value.s.HasValue)
+				if (value.AllowMoveOrResizeTask.HasValue)
 				{
 					writer.WritePropertyName("allowMoveOrResizeTask");
-					writer.WriteValue(value.s);
+					writer.WriteValue(value.AllowMoveOrResizeTask);
 				}
-				if (value.t.HasValue)
+				if (value.AllowLinkTask.HasValue)
 				{
 					writer.WritePropertyName("allowLinkTask");
-					writer.WriteValue(value.t);
+					writer.WriteValue(value.AllowLinkTask);
 				}
-				if (value.u.HasValue)
+				if (value.AllowChangeProgress.HasValue)
 				{
 					writer.WritePropertyName("allowChangeProgress");
-					writer.WriteValue(value.u);
+					writer.WriteValue(value.AllowChangeProgress);
 				}
-				if (value.v.HasValue)
+				if (value.AllowDragNewTask.HasValue)
 				{
 					writer.WritePropertyName("allowDragNewTask");
-					writer.WriteValue(value.v);
+					writer.WriteValue(value.AllowDragNewTask);
 				}
 				writer.WriteEndObject();
 			}
@@ -3062,45 +3062,45 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.i != null)
+				if (value.TypeName != null)
 				{
 					writer.WritePropertyName("typeName");
-					writer.WriteValue(value.i);
+					writer.WriteValue(value.TypeName);
 				}
-				if (value.j.HasValue)
+				if (value.MarginTop.HasValue)
 				{
 					writer.WritePropertyName("marginTop");
-					writer.WriteValue(value.j);
+					writer.WriteValue(value.MarginTop);
 				}
-				if (value.k.HasValue)
+				if (value.MarginBottom.HasValue)
 				{
 					writer.WritePropertyName("marginBottom");
-					writer.WriteValue(value.k);
+					writer.WriteValue(value.MarginBottom);
 				}
-				if (value.l != null)
+				if (value.BackColor != null)
 				{
 					writer.WritePropertyName("backColor");
-					writer.WriteValue(value.l);
+					writer.WriteValue(value.BackColor);
 				}
-				if (value.m != null)
+				if (value.TopTierTextStyle != null)
 				{
 					writer.WritePropertyName("topTierTextStyle");
-					WriteTextStyle(writer, value.m);
+					WriteTextStyle(writer, value.TopTierTextStyle);
 				}
-				if (value.n != null)
+				if (value.MiddleTierTextStyle != null)
 				{
 					writer.WritePropertyName("middleTierTextStyle");
-					WriteTextStyle(writer, value.n);
+					WriteTextStyle(writer, value.MiddleTierTextStyle);
 				}
-				if (value.o != null)
+				if (value.BottomTierTextStyle != null)
 				{
 					writer.WritePropertyName("bottomTierTextStyle");
-					WriteTextStyle(writer, value.o);
+					WriteTextStyle(writer, value.BottomTierTextStyle);
 				}
-				if (value.p.HasValue)
+				if (value.AllowDragScroll.HasValue)
 				{
 					writer.WritePropertyName("allowDragScroll");
-					writer.WriteValue(value.p);
+					writer.WriteValue(value.AllowDragScroll);
 				}
 				writer.WriteEndObject();
 			}
@@ -3118,65 +3118,65 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.n != null)
+				if (value.TypeName != null)
 				{
 					writer.WritePropertyName("typeName");
-					writer.WriteValue(value.n);
+					writer.WriteValue(value.TypeName);
 				}
-				if (value.o.HasValue)
+				if (value.MarginTop.HasValue)
 				{
 					writer.WritePropertyName("marginTop");
-					writer.WriteValue(value.o);
+					writer.WriteValue(value.MarginTop);
 				}
-				if (value.p.HasValue)
+				if (value.MarginRight.HasValue)
 				{
 					writer.WritePropertyName("marginRight");
-					writer.WriteValue(value.p);
+					writer.WriteValue(value.MarginRight);
 				}
-				if (value.q.HasValue)
+				if (value.MarginBottom.HasValue)
 				{
 					writer.WritePropertyName("marginBottom");
-					writer.WriteValue(value.q);
+					writer.WriteValue(value.MarginBottom);
 				}
-				if (value.r.HasValue)
+				if (value.MarginLeft.HasValue)
 				{
 					writer.WritePropertyName("marginLeft");
-					writer.WriteValue(value.r);
+					writer.WriteValue(value.MarginLeft);
 				}
-				if (value.s.HasValue)
+				if (value.MaxSize.HasValue)
 				{
 					writer.WritePropertyName("maxSize");
-					writer.WriteValue(value.s);
+					writer.WriteValue(value.MaxSize);
 				}
-				if (value.t != null)
+				if (value.Accept != null)
 				{
 					writer.WritePropertyName("accept");
-					writer.WriteValue(value.t);
+					writer.WriteValue(value.Accept);
 				}
-				if (value.u.HasValue)
+				if (value.IsPreviewEnabled.HasValue)
 				{
 					writer.WritePropertyName("isPreviewEnabled");
-					writer.WriteValue(value.u);
+					writer.WriteValue(value.IsPreviewEnabled);
 				}
-				if (value.v.HasValue)
+				if (value.IsDownloadEnabled.HasValue)
 				{
 					writer.WritePropertyName("isDownloadEnabled");
-					writer.WriteValue(value.v);
+					writer.WriteValue(value.IsDownloadEnabled);
 				}
-				if (value.w.HasValue)
+				if (value.IsClearEnabled.HasValue)
 				{
 					writer.WritePropertyName("isClearEnabled");
-					writer.WriteValue(value.w);
+					writer.WriteValue(value.IsClearEnabled);
 				}
-				if (value.x != null)
+				if (value.ValuePath != null)
 				{
 					writer.WritePropertyName("valuePath");
-					writer.WriteValue(value.x);
+					writer.WriteValue(value.ValuePath);
 				}
-				if (value.z != null)
+				if (value.PreviewCommand != null)
 				{
 					writer.WritePropertyName("previewCommand");
-					writer.WriteValue(value.z);
+					writer.WriteValue(value.PreviewCommand);
 				}
 				writer.WriteEndObject();
 			}

@@ -86,11 +86,11 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
             internal void MapCellItemProperties(TypeSchema<Styles.CellItem> schema)
             {
-                schema.ObjectProperty<CellStyleData>(e => e.f).JsonName("style");
-                schema.Property<double?>(e => e.g).JsonName("spanWidth");
-                schema.Property<double?>(e => e.h).JsonName("spanHeight");
-                schema.Property<bool?>(e => e.i).JsonName("isSpan");
-                schema.ObjectProperty<SpanRange>(e => e.j).JsonName("span");
+                schema.ObjectProperty<CellStyleData>(e => e.Style).JsonName("style");
+                schema.Property<double?>(e => e.SpanWidth).JsonName("spanWidth");
+                schema.Property<double?>(e => e.SpanHeight).JsonName("spanHeight");
+                schema.Property<bool?>(e => e.IsSpan).JsonName("isSpan");
+                schema.ObjectProperty<SpanRange>(e => e.Span).JsonName("span");
             }
 
             /// <summary>

@@ -71,14 +71,14 @@ namespace GrapeCity.Documents.Excel.ViewModel
           cellPosition.o(new CellRange5(row + cellRange.StartRow, col + cellRange.StartColumn, 1, 1));
 
           Worksheet2 sheetData = (Worksheet2)((WorksheetImpl)sheet).SheetDataAccess;
-          sheetData.Charts.ApplyStyleToRange(cellPosition, WorksheetStyleConverter.ToStyleDefinition(cell.f));
-          sheetData.CellStyles.e.Add(cellPosition, WorksheetStyleConverter.ToCellFormat(cell.f));
-          if (cell.j != null)
+          sheetData.Charts.ApplyStyleToRange(cellPosition, WorksheetStyleConverter.ToStyleDefinition(cell.Style));
+          sheetData.CellStyles.e.Add(cellPosition, WorksheetStyleConverter.ToCellFormat(cell.Style));
+          if (cell.Span != null)
           {
             var mergeRange = new CellRange5(
-              Convert.ToInt32(cell.j.e), Convert.ToInt32(cell.j.f),
-              Convert.ToInt32(cell.j.g), Convert.ToInt32(cell.j.h));
-            if (cell.i == true && !CellRange5.Empty.Equals(mergeRange))
+              Convert.ToInt32(cell.Span.e), Convert.ToInt32(cell.Span.f),
+              Convert.ToInt32(cell.Span.g), Convert.ToInt32(cell.Span.h));
+            if (cell.IsSpan == true && !CellRange5.Empty.Equals(mergeRange))
               sheetData.ClearCells(mergeRange);
           }
         }

@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class TypeNameOnly
     {
         /// <summary>"typeName"</summary>
-        public string b;
+        public string TypeName;
 
     }
 
@@ -16,37 +16,37 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class ListEditor
     {
         /// <summary>"typeName"</summary>
-        public string l;
+        public string TypeName;
 
         /// <summary>"direction"</summary>
-        public int? m;
+        public int? Direction;
 
         /// <summary>"isFlowLayout"</summary>
-        public bool? n;
+        public bool? IsFlowLayout;
 
         /// <summary>"items"</summary>
-        public IReadOnlyList<DataItem> o;
+        public IReadOnlyList<DataItem> Items;
 
         /// <summary>"itemSpacing"</summary>
-        public CellTypeSpacing p;
+        public CellTypeSpacing ItemSpacing;
 
         /// <summary>"maxColumnCount"</summary>
-        public int? q;
+        public int? MaxColumnCount;
 
         /// <summary>"maxRowCount"</summary>
-        public int? r;
+        public int? MaxRowCount;
 
         /// <summary>"padding"</summary>
-        public string s;
+        public string Padding;
 
         /// <summary>"selectedBackColor"</summary>
-        public string t;
+        public string SelectedBackColor;
 
         /// <summary>"selectedForeColor"</summary>
-        public string u;
+        public string SelectedForeColor;
 
         /// <summary>"selectionMode"</summary>
-        public int? v;
+        public int? SelectionMode;
 
     }
 
@@ -54,37 +54,37 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class CheckEditor
     {
         /// <summary>"typeName"</summary>
-        public string l;
+        public string TypeName;
 
         /// <summary>"caption"</summary>
-        public CaptionInfo m;
+        public CaptionInfo Caption;
 
         /// <summary>"textTrue"</summary>
-        public string n;
+        public string TextTrue;
 
         /// <summary>"textIndeterminate"</summary>
-        public string o;
+        public string TextIndeterminate;
 
         /// <summary>"textFalse"</summary>
-        public string p;
+        public string TextFalse;
 
         /// <summary>"textAlign"</summary>
-        public int? q;
+        public int? TextAlign;
 
         /// <summary>"isThreeState"</summary>
-        public bool? r;
+        public bool? IsThreeState;
 
         /// <summary>"boxSize"</summary>
-        public BoxSizeInfo s;
+        public BoxSizeInfo BoxSize;
 
         /// <summary>"mode"</summary>
-        public string t;
+        public string Mode;
 
         /// <summary>"hitTestMode"</summary>
-        public string u;
+        public string HitTestMode;
 
         /// <summary>"textEditable"</summary>
-        public bool? v;
+        public bool? TextEditable;
 
     }
 
@@ -92,34 +92,34 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class ComboEditor
     {
         /// <summary>"typeName"</summary>
-        public string k;
+        public string TypeName;
 
         /// <summary>"boxSize"</summary>
-        public BoxSizeInfo l;
+        public BoxSizeInfo BoxSize;
 
         /// <summary>"direction"</summary>
-        public int? m;
+        public int? Direction;
 
         /// <summary>"isFlowLayout"</summary>
-        public bool? n;
+        public bool? IsFlowLayout;
 
         /// <summary>"items"</summary>
-        public IReadOnlyList<ItemEntry> o;
+        public IReadOnlyList<ItemEntry> Items;
 
         /// <summary>"itemSpacing"</summary>
-        public CellTypeSpacing p;
+        public CellTypeSpacing ItemSpacing;
 
         /// <summary>"maxColumnCount"</summary>
-        public int? q;
+        public int? MaxColumnCount;
 
         /// <summary>"maxRowCount"</summary>
-        public int? r;
+        public int? MaxRowCount;
 
         /// <summary>"textAlign"</summary>
-        public int? s;
+        public int? TextAlign;
 
         /// <summary>"mode"</summary>
-        public string t;
+        public string Mode;
 
     }
 
@@ -127,25 +127,25 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class ListBoxEditor
     {
         /// <summary>"typeName"</summary>
-        public string h;
+        public string TypeName;
 
         /// <summary>"editorValueType"</summary>
-        public int? i;
+        public int? EditorValueType;
 
         /// <summary>"items"</summary>
-        public IReadOnlyList<ValueEntry> j;
+        public IReadOnlyList<ValueEntry> Items;
 
         /// <summary>"itemHeight"</summary>
-        public int? k;
+        public int? ItemHeight;
 
         /// <summary>"editable"</summary>
-        public bool? l;
+        public bool? Editable;
 
         /// <summary>"maxDropDownItems"</summary>
-        public int? m;
+        public int? MaxDropDownItems;
 
         /// <summary>"allowFloat"</summary>
-        public bool? n;
+        public bool? AllowFloat;
 
     }
 
@@ -153,31 +153,31 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class DropDownEditor
     {
         /// <summary>"typeName"</summary>
-        public string j;
+        public string TypeName;
 
         /// <summary>"boxSize"</summary>
-        public BoxSizeInfo k;
+        public BoxSizeInfo BoxSize;
 
         /// <summary>"direction"</summary>
-        public int? l;
+        public int? Direction;
 
         /// <summary>"isFlowLayout"</summary>
-        public bool? m;
+        public bool? IsFlowLayout;
 
         /// <summary>"items"</summary>
-        public IReadOnlyList<ItemEntry> n;
+        public IReadOnlyList<ItemEntry> Items;
 
         /// <summary>"itemSpacing"</summary>
-        public CellTypeSpacing o;
+        public CellTypeSpacing ItemSpacing;
 
         /// <summary>"maxColumnCount"</summary>
-        public int? p;
+        public int? MaxColumnCount;
 
         /// <summary>"maxRowCount"</summary>
-        public int? q;
+        public int? MaxRowCount;
 
         /// <summary>"textAlign"</summary>
-        public int? r;
+        public int? TextAlign;
 
     }
 
@@ -185,16 +185,16 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class FormulaEditor
     {
         /// <summary>"typeName"</summary>
-        public string d;
+        public string TypeName;
 
         /// <summary>"layout"</summary>
-        public CellTypeLayout e;
+        public CellTypeLayout Layout;
 
         /// <summary>"resolver"</summary>
-        public CellTypeBody f;
+        public CellTypeBody Resolver;
 
         /// <summary>"resolvor" (the older spelling of resolver, written from its own field)</summary>
-        public CellTypeBody g;
+        public CellTypeBody Resolvor;
 
     }
 
@@ -202,10 +202,10 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class EditorTypeInfo
     {
         /// <summary>"typeName"</summary>
-        public string c;
+        public string TypeName;
 
         /// <summary>"editorType"</summary>
-        public int? d;
+        public int? EditorType;
 
     }
 
@@ -213,13 +213,13 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class LayoutOptions
     {
         /// <summary>"direction"</summary>
-        public int? d;
+        public int? Direction;
 
         /// <summary>"displayAs"</summary>
-        public int? e;
+        public int? DisplayAs;
 
         /// <summary>"collapsible"</summary>
-        public bool? f;
+        public bool? Collapsible;
 
     }
 
@@ -227,13 +227,13 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class TimeValue
     {
         /// <summary>"hour"</summary>
-        public int? d;
+        public int? Hour;
 
         /// <summary>"minute"</summary>
-        public int? e;
+        public int? Minute;
 
         /// <summary>"second"</summary>
-        public int? f;
+        public int? Second;
 
     }
 
@@ -241,10 +241,10 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class ItemValue
     {
         /// <summary>"text"</summary>
-        public string b;
+        public string Text;
 
         /// <summary>"value"</summary>
-        public BoxSizeInfo c;
+        public BoxSizeInfo Value;
 
     }
 
@@ -252,13 +252,13 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class DataManagerSource
     {
         /// <summary>"datamanagerTable"</summary>
-        public string d;
+        public string DatamanagerTable;
 
         /// <summary>"columns"</summary>
-        public IReadOnlyList<ColumnValue> e;
+        public IReadOnlyList<ColumnValue> Columns;
 
         /// <summary>"viewName"</summary>
-        public string f;
+        public string ViewName;
 
     }
 
@@ -266,37 +266,37 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class GanttOptions
     {
         /// <summary>"typeName"</summary>
-        public string l;
+        public string TypeName;
 
         /// <summary>"leftTextStyle"</summary>
-        public TextStyle m;
+        public TextStyle LeftTextStyle;
 
         /// <summary>"topTextStyle"</summary>
-        public TextStyle n;
+        public TextStyle TopTextStyle;
 
         /// <summary>"rightTextStyle"</summary>
-        public TextStyle o;
+        public TextStyle RightTextStyle;
 
         /// <summary>"bottomTextStyle"</summary>
-        public TextStyle p;
+        public TextStyle BottomTextStyle;
 
         /// <summary>"insideTextStyle"</summary>
-        public TextStyle q;
+        public TextStyle InsideTextStyle;
 
         /// <summary>"showDefaultTips"</summary>
-        public bool? r;
+        public bool? ShowDefaultTips;
 
         /// <summary>"allowMoveOrResizeTask"</summary>
-        public bool? s;
+        public bool? AllowMoveOrResizeTask;
 
         /// <summary>"allowLinkTask"</summary>
-        public bool? t;
+        public bool? AllowLinkTask;
 
         /// <summary>"allowChangeProgress"</summary>
-        public bool? u;
+        public bool? AllowChangeProgress;
 
         /// <summary>"allowDragNewTask"</summary>
-        public bool? v;
+        public bool? AllowDragNewTask;
 
     }
 
@@ -304,40 +304,40 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class FileUploadOptions
     {
         /// <summary>"typeName"</summary>
-        public string n;
+        public string TypeName;
 
         /// <summary>"marginTop"</summary>
-        public int? o;
+        public int? MarginTop;
 
         /// <summary>"marginRight"</summary>
-        public int? p;
+        public int? MarginRight;
 
         /// <summary>"marginBottom"</summary>
-        public int? q;
+        public int? MarginBottom;
 
         /// <summary>"marginLeft"</summary>
-        public int? r;
+        public int? MarginLeft;
 
         /// <summary>"maxSize"</summary>
-        public int? s;
+        public int? MaxSize;
 
         /// <summary>"accept"</summary>
-        public string t;
+        public string Accept;
 
         /// <summary>"isPreviewEnabled"</summary>
-        public bool? u;
+        public bool? IsPreviewEnabled;
 
         /// <summary>"isDownloadEnabled"</summary>
-        public bool? v;
+        public bool? IsDownloadEnabled;
 
         /// <summary>"isClearEnabled"</summary>
-        public bool? w;
+        public bool? IsClearEnabled;
 
         /// <summary>"valuePath"</summary>
-        public string x;
+        public string ValuePath;
 
         /// <summary>"previewCommand"</summary>
-        public string z;
+        public string PreviewCommand;
 
     }
 
@@ -345,19 +345,19 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class CellItem
     {
         /// <summary>"style"</summary>
-        public CellStyleData f;
+        public CellStyleData Style;
 
         /// <summary>"spanWidth"</summary>
-        public double? g;
+        public double? SpanWidth;
 
         /// <summary>"spanHeight"</summary>
-        public double? h;
+        public double? SpanHeight;
 
         /// <summary>"isSpan"</summary>
-        public bool? i;
+        public bool? IsSpan;
 
         /// <summary>"span"</summary>
-        public SpanRange j;
+        public SpanRange Span;
 
     }
 
@@ -398,16 +398,16 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     }
 
     /// <summary>
-    /// What an entry of a cell type's tree or list has under the names of its base: the text ("text", a)
-    /// and the kind of its value ("valueType", d).
+    /// What an entry of a cell type's tree or list has under the names of its base: the text
+    /// ("text", Text) and the kind of its value ("valueType", ValueType).
     /// </summary>
     internal class TreeItemBase
     {
         /// <summary>"text"</summary>
-        public string a;
+        public string Text;
 
         /// <summary>"valueType"</summary>
-        public int? d;
+        public int? ValueType;
 
     }
 
@@ -415,22 +415,22 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class ListItem : TreeItemBase
     {
         /// <summary>"value"</summary>
-        public new string d;
+        public new string Value;
 
         /// <summary>"icon"</summary>
-        public string e;
+        public string Icon;
 
         /// <summary>"id"</summary>
-        public string f;
+        public string Id;
 
         /// <summary>"layout"</summary>
-        public LayoutOptions b;
+        public LayoutOptions Layout;
 
         /// <summary>"multiSelect"</summary>
-        public bool? c;
+        public bool? MultiSelect;
 
         /// <summary>"items"</summary>
-        public IReadOnlyList<ListItem> j;
+        public IReadOnlyList<ListItem> Items;
 
     }
 
@@ -438,7 +438,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class TreeItem : ListItem
     {
         /// <summary>"transitions"</summary>
-        public new IReadOnlyList<BoxSizeInfo> a;
+        public new IReadOnlyList<BoxSizeInfo> Transitions;
 
     }
 

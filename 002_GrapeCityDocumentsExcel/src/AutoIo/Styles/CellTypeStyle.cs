@@ -233,7 +233,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
                     foreach (ValueEntry entry in Items)
                     {
                         object value = EntryValue(entry);
-                        SelectItems.Add(new SelectFieldItem(entry.g != null ? entry.g.b : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture), value));
+                        SelectItems.Add(new SelectFieldItem(entry.g != null ? entry.g.Text : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture), value));
                     }
                 }
             }
@@ -253,7 +253,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
                 {
                     foreach (ValueEntry entry in Items)
                     {
-                        ComboItems.Add(entry.g != null ? new ComboBoxCellItem { Text = entry.g.b, Value = BoxSizeInfo.a(entry.g.c) } : EntryValue(entry));
+                        ComboItems.Add(entry.g != null ? new ComboBoxCellItem { Text = entry.g.Text, Value = BoxSizeInfo.a(entry.g.Value) } : EntryValue(entry));
                     }
                 }
             }
@@ -271,7 +271,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
                 System.Collections.Generic.List<ValueEntry> entries = new System.Collections.Generic.List<ValueEntry>();
                 foreach (SelectFieldItem item in SelectItems)
                 {
-                    entries.Add(new ValueEntry { g = new ItemValue { b = item?.Text, c = ToBoxValue(item?.Value) } });
+                    entries.Add(new ValueEntry { g = new ItemValue { Text = item?.Text, Value = ToBoxValue(item?.Value) } });
                 }
                 Items = entries;
             }
@@ -292,7 +292,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
             if (entry == null)
                 return null;
             if (entry.g != null)
-                return BoxSizeInfo.a(entry.g.c);
+                return BoxSizeInfo.a(entry.g.Value);
             if (entry.f != null)
                 return entry.f;
             if (entry.i.HasValue)
@@ -308,9 +308,9 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
             switch (item)
             {
                 case ComboBoxCellItem pair:
-                    return new ValueEntry { g = new ItemValue { b = pair.Text, c = ToBoxValue(pair.Value) } };
+                    return new ValueEntry { g = new ItemValue { Text = pair.Text, Value = ToBoxValue(pair.Value) } };
                 case SelectFieldItem pair:
-                    return new ValueEntry { g = new ItemValue { b = pair.Text, c = ToBoxValue(pair.Value) } };
+                    return new ValueEntry { g = new ItemValue { Text = pair.Text, Value = ToBoxValue(pair.Value) } };
                 case bool flag:
                     return new ValueEntry { j = flag };
                 case string text:

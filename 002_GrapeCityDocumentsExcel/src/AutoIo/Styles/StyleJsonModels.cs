@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class LosslessStyleHolder
     {
         /// <summary>"lossless"</summary>
-        public DefaultStyleHolder b;
+        public DefaultStyleHolder Lossless;
 
     }
 
@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class DefaultStyleHolder
     {
         /// <summary>"defaultStyle"</summary>
-        public DefaultStyleValue b;
+        public DefaultStyleValue DefaultStyle;
 
     }
 
@@ -29,127 +29,127 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         public bool at;
 
         /// <summary>"foreColor"</summary>
-        public string au;
+        public string ForeColor;
 
         /// <summary>"hAlign"</summary>
-        public HorizontalAlignment2? av;
+        public HorizontalAlignment2? HAlign;
 
         /// <summary>"vAlign"</summary>
-        public VerticalAlignment2? aw;
+        public VerticalAlignment2? VAlign;
 
         /// <summary>"font" (a font text in the JSON)</summary>
-        public FontInfo2 ax;
+        public FontInfo2 Font;
 
         /// <summary>"themeFont"</summary>
-        public string ay;
+        public string ThemeFont;
 
         /// <summary>"formatter"</summary>
-        public CellFormatWrapper az;
+        public CellFormatWrapper Formatter;
 
         /// <summary>"borderLeft"</summary>
-        public BorderSide ba;
+        public BorderSide BorderLeft;
 
         /// <summary>"borderTop"</summary>
-        public BorderSide bb;
+        public BorderSide BorderTop;
 
         /// <summary>"borderRight"</summary>
-        public BorderSide bc;
+        public BorderSide BorderRight;
 
         /// <summary>"borderBottom"</summary>
-        public BorderSide bd;
+        public BorderSide BorderBottom;
 
         /// <summary>"diagonalUp"</summary>
-        public BorderSide be;
+        public BorderSide DiagonalUp;
 
         /// <summary>"diagonalDown"</summary>
-        public BorderSide bf;
+        public BorderSide DiagonalDown;
 
         /// <summary>"locked"</summary>
-        public bool? bg;
+        public bool? Locked;
 
         /// <summary>"textIndent"</summary>
-        public double? bh;
+        public double? TextIndent;
 
         /// <summary>"hidden"</summary>
-        public bool? bj;
+        public bool? Hidden;
 
         /// <summary>"wordWrap"</summary>
-        public bool? bi;
+        public bool? WordWrap;
 
         /// <summary>"showEllipsis"</summary>
-        public bool? bk;
+        public bool? ShowEllipsis;
 
         /// <summary>"shrinkToFit"</summary>
-        public bool? bl;
+        public bool? ShrinkToFit;
 
         /// <summary>"isVerticalText"</summary>
-        public bool? bm;
+        public bool? IsVerticalText;
 
         /// <summary>"backgroundImage"</summary>
-        public string bn;
+        public string BackgroundImage;
 
         /// <summary>"backgroundImageLayout"</summary>
-        public int? bo;
+        public int? BackgroundImageLayout;
 
         /// <summary>"cellType"</summary>
-        public CellStyle bp;
+        public CellStyle CellType;
 
         /// <summary>"tabStop"</summary>
-        public bool? bq;
+        public bool? TabStop;
 
         /// <summary>"name"</summary>
-        public string br;
+        public string Name;
 
         /// <summary>"parentName"</summary>
-        public string bs;
+        public string ParentName;
 
         /// <summary>"textDecoration"</summary>
-        public FontUnderlineKinds? bt;
+        public FontUnderlineKinds? TextDecoration;
 
         /// <summary>"decoration"</summary>
-        public BorderSource bu;
+        public BorderSource Decoration;
 
         /// <summary>"cellButtons"</summary>
-        public IReadOnlyList<CellButton> cc;
+        public IReadOnlyList<CellButton> CellButtons;
 
         /// <summary>"dropDowns"</summary>
-        public IReadOnlyList<CellDropDown> cd;
+        public IReadOnlyList<CellDropDown> DropDowns;
 
         /// <summary>"imeMode"</summary>
-        public int? bw;
+        public int? ImeMode;
 
         /// <summary>"watermark"</summary>
-        public string bx;
+        public string Watermark;
 
         /// <summary>"cellPadding"</summary>
-        public string by;
+        public string CellPadding;
 
         /// <summary>"labelOptions"</summary>
-        public LabelOptions bz;
+        public LabelOptions LabelOptions;
 
         /// <summary>"quotePrefix"</summary>
-        public bool? ca;
+        public bool? QuotePrefix;
 
         /// <summary>"textOrientation"</summary>
-        public double? cb;
+        public double? TextOrientation;
 
         /// <summary>"applyFont"</summary>
-        public bool? ce;
+        public bool? ApplyFont;
 
         /// <summary>"applyFill"</summary>
-        public bool? cf;
+        public bool? ApplyFill;
 
         /// <summary>"applyAlignment"</summary>
-        public bool? cg;
+        public bool? ApplyAlignment;
 
         /// <summary>"applyBorder"</summary>
-        public bool? ch;
+        public bool? ApplyBorder;
 
         /// <summary>"applyProtection"</summary>
-        public bool? ci;
+        public bool? ApplyProtection;
 
         /// <summary>"applyNumberFormat"</summary>
-        public bool? cj;
+        public bool? ApplyNumberFormat;
 
     }
 
@@ -157,10 +157,10 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class FormatCacheInfo
     {
         /// <summary>"formatCached"</summary>
-        public string c;
+        public string FormatCached;
 
         /// <summary>"customerCultureName"</summary>
-        public string d;
+        public string CustomerCultureName;
 
     }
 
@@ -168,13 +168,13 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class CultureFormatInfo
     {
         /// <summary>"formatCached"</summary>
-        public string acz;
+        public string FormatCached;
 
         /// <summary>"cultureName"</summary>
-        public string ada;
+        public string CultureName;
 
         /// <summary>"typeName"</summary>
-        public string adb;
+        public string TypeName;
 
         public Newtonsoft.Json.Linq.JObject adc;
 
@@ -186,27 +186,27 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         // A custom formatter's settings under the names the style converters give them (as
         // StyleConverter3 writes a formatter's style data): Name the cached format, Parent the
         // culture, Category the type, Properties its other options, Owner the customer culture.
-        public string Name { get => acz; set => acz = value; }
+        public string Name { get => FormatCached; set => FormatCached = value; }
 
-        public string Parent { get => ada; set => ada = value; }
+        public string Parent { get => CultureName; set => CultureName = value; }
 
-        public string Category { get => adb; set => adb = value; }
+        public string Category { get => TypeName; set => TypeName = value; }
 
         public Newtonsoft.Json.Linq.JObject Properties { get => adc; set => adc = value; }
 
-        public string Owner { get => c; set => c = value; }
+        public string Owner { get => CustomerCultureName; set => CustomerCultureName = value; }
 
         /// <summary>"customerCultureName"</summary>
-        public string c;
+        public string CustomerCultureName;
 
         /// <summary>"cultureName"</summary>
-        public string ada;
+        public string CultureName;
 
         /// <summary>"typeName"</summary>
-        public string adb;
+        public string TypeName;
 
         /// <summary>"formatCached"</summary>
-        public string acz;
+        public string FormatCached;
 
         public Newtonsoft.Json.Linq.JObject adc;
 
@@ -216,10 +216,10 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class BorderSide
     {
         /// <summary>"color"</summary>
-        public string c;
+        public string Color;
 
         /// <summary>"style"</summary>
-        public int? d;
+        public int? Style;
 
     }
 
@@ -227,10 +227,10 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class LinearGradient2
     {
         /// <summary>"degree"</summary>
-        public double? c;
+        public double? Degree;
 
         /// <summary>"stops"</summary>
-        public IReadOnlyList<GradientStop2> d;
+        public IReadOnlyList<GradientStop2> Stops;
 
     }
 
@@ -238,22 +238,22 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class RectGradient
     {
         /// <summary>"type"</summary>
-        public string g;
+        public string Type;
 
         /// <summary>"left"</summary>
-        public double? h;
+        public double? Left;
 
         /// <summary>"right"</summary>
-        public double? i;
+        public double? Right;
 
         /// <summary>"top"</summary>
-        public double? j;
+        public double? Top;
 
         /// <summary>"bottom"</summary>
-        public double? k;
+        public double? Bottom;
 
         /// <summary>"stops"</summary>
-        public IReadOnlyList<GradientStop2> l;
+        public IReadOnlyList<GradientStop2> Stops;
 
     }
 
@@ -261,10 +261,10 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class TextValuePair
     {
         /// <summary>"text"</summary>
-        public string c;
+        public string Text;
 
         /// <summary>"value"</summary>
-        public BoxSizeInfo d;
+        public BoxSizeInfo Value;
 
     }
 
@@ -272,10 +272,10 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class FormatEditor
     {
         /// <summary>"typeName"</summary>
-        public string c;
+        public string TypeName;
 
         /// <summary>"format"</summary>
-        public string d;
+        public string Format;
 
     }
 
@@ -283,31 +283,31 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class BorderItem
     {
         /// <summary>"pattern"</summary>
-        public string h;
+        public string Pattern;
 
         /// <summary>"placeholder"</summary>
-        public string i;
+        public string Placeholder;
 
         /// <summary>"excludeLiteral"</summary>
-        public int? j;
+        public int? ExcludeLiteral;
 
         /// <summary>"excludePlaceholder"</summary>
-        public int? k;
+        public int? ExcludePlaceholder;
 
         /// <summary>"cornerFold"</summary>
-        public CornerFold2 e;
+        public CornerFold2 CornerFold;
 
         /// <summary>"icons"</summary>
-        public IReadOnlyList<IconImage> f;
+        public IReadOnlyList<IconImage> Icons;
 
         /// <summary>"formatCached"</summary>
-        public string acz;
+        public string FormatCached;
 
         /// <summary>"cultureName"</summary>
-        public string ada;
+        public string CultureName;
 
         /// <summary>"typeName"</summary>
-        public string adb;
+        public string TypeName;
 
         public Newtonsoft.Json.Linq.JObject adc;
 
@@ -323,16 +323,16 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class BorderStyleEntry
     {
         /// <summary>"pattern"</summary>
-        public string adr;
+        public string Pattern;
 
         /// <summary>"placeholder"</summary>
-        public string ads;
+        public string Placeholder;
 
         /// <summary>"excludeLiteral"</summary>
-        public bool? adt;
+        public bool? ExcludeLiteral;
 
         /// <summary>"excludePlaceholder"</summary>
-        public bool? adu;
+        public bool? ExcludePlaceholder;
 
         /// <summary>A copy of the mask (a cell style's copy takes one of each).</summary>
         public BorderStyleEntry Clone() => (BorderStyleEntry)this.MemberwiseClone();
@@ -342,14 +342,14 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class BorderSource
     {
         /// <summary>"cornerFold"</summary>
-        public CornerFold2 ady;
+        public CornerFold2 CornerFold;
 
         /// <summary>"icons"</summary>
-        public IReadOnlyList<IconImage> adz;
+        public IReadOnlyList<IconImage> Icons;
 
-        public CornerFold2 Alignment { get => ady; set => ady = value; }
+        public CornerFold2 Alignment { get => CornerFold; set => CornerFold = value; }
 
-        public IReadOnlyList<IconImage> Borders { get => adz; set => adz = value; }
+        public IReadOnlyList<IconImage> Borders { get => Icons; set => Icons = value; }
 
         /// <summary>A copy of the decoration (its corner fold and icon list are shared; the style copy does not change them).</summary>
         public BorderSource Clone() => (BorderSource)this.MemberwiseClone();
@@ -359,10 +359,10 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class DateCellType
     {
         /// <summary>"typeName"</summary>
-        public string c;
+        public string TypeName;
 
         /// <summary>"forStartDate"</summary>
-        public int? d;
+        public int? ForStartDate;
 
     }
 
@@ -370,28 +370,28 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class GanttBarStyle
     {
         /// <summary>"typeName"</summary>
-        public string i;
+        public string TypeName;
 
         /// <summary>"marginTop"</summary>
-        public double? j;
+        public double? MarginTop;
 
         /// <summary>"marginBottom"</summary>
-        public double? k;
+        public double? MarginBottom;
 
         /// <summary>"backColor"</summary>
-        public string l;
+        public string BackColor;
 
         /// <summary>"topTierTextStyle"</summary>
-        public TextStyle m;
+        public TextStyle TopTierTextStyle;
 
         /// <summary>"middleTierTextStyle"</summary>
-        public TextStyle n;
+        public TextStyle MiddleTierTextStyle;
 
         /// <summary>"bottomTierTextStyle"</summary>
-        public TextStyle o;
+        public TextStyle BottomTierTextStyle;
 
         /// <summary>"allowDragScroll"</summary>
-        public bool? p;
+        public bool? AllowDragScroll;
 
     }
 
@@ -470,31 +470,31 @@ namespace GrapeCity.Documents.Excel.AutoIo.WorksheetStyles
     internal class GradientFill
     {
         /// <summary>"patternColor"</summary>
-        public string f;
+        public string PatternColor;
 
         /// <summary>"backgroundColor"</summary>
-        public string g;
+        public string BackgroundColor;
 
         /// <summary>"degree"</summary>
-        public double? h;
+        public double? Degree;
 
         /// <summary>"left"</summary>
-        public double? i;
+        public double? Left;
 
         /// <summary>"right"</summary>
-        public double? j;
+        public double? Right;
 
         /// <summary>"top"</summary>
-        public double? k;
+        public double? Top;
 
         /// <summary>"bottom"</summary>
-        public double? l;
+        public double? Bottom;
 
         /// <summary>"stops"</summary>
-        public IReadOnlyList<GradientStop2> m;
+        public IReadOnlyList<GradientStop2> Stops;
 
         /// <summary>"type"</summary>
-        public GradientTypeValue n;
+        public GradientTypeValue Type;
 
     }
 }

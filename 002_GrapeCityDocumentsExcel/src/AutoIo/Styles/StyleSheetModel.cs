@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     /// (StyleCollection.Load): the named style tags (CellStyles), number formats, texts, the
     /// format, font, fill and border tables, the cell formats (WorkbookRecords, the xlsx
     /// converter's WorkbookRecordsSaved, the style formats WorkSheetRecords), the names of the
-    /// styles and their indexes; the extended (cell level) model (ag), the table styles (ah) and
+    /// styles and their indexes; the extended (cell level) model (Extended), the table styles (ah) and
     /// the extended styles: column and row style models, slicer and timeline styles (@as).
     /// An xlsx style sheet read as JSON also brings its cell formats as the file has them
     /// (CellXfs, CellStyleXfs with their named style's format, FixupCellStyles the built-in
@@ -87,7 +87,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
 
         /// <summary>The extended (cell level) style model.</summary>
         [JsonProperty("extended")]
-        public ExtendedStyleSheetModel ag;
+        public ExtendedStyleSheetModel Extended;
 
         /// <summary>The table styles (tableStyles).</summary>
         [JsonProperty("tableStyles")]
@@ -95,14 +95,14 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
 
         /// <summary>The extended styles: column and row models, slicer and timeline styles.</summary>
         [JsonProperty("extendedStyles")]
-        public ExtendedStylesModel @as;
+        public ExtendedStylesModel ExtendedStyles;
 
         [JsonIgnore]
         public TableStylesPart TableStyles { get => ah; set => ah = value; }
 
         /// <summary>The slicer styles (RowStyles) and timeline styles (ColumnStyles).</summary>
         [JsonIgnore]
-        public ExtendedStylesModel PivotStyles { get => @as; set => @as = value; }
+        public ExtendedStylesModel PivotStyles { get => ExtendedStyles; set => ExtendedStyles = value; }
     }
 
     /// <summary>
@@ -171,8 +171,9 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
 
     /// <summary>
     /// The extended styles of the style model: the column level style model (i) with its tags
-    /// (j) and texts (k), the slicer styles (l), the row level style model (m) with its tags (n)
-    /// and texts (o), and the timeline styles (p). An empty list is left null.
+    /// (ColumnTags) and texts (ColumnTexts), the slicer styles (SlicerStyles), the row level style
+    /// model (m) with its tags (RowTags) and texts (RowTexts), and the timeline styles
+    /// (TimelineStyles). An empty list is left null.
     /// </summary>
     internal class ExtendedStylesModel
     {
@@ -180,33 +181,33 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         public ExtendedStyleSheetModel i;
 
         [JsonProperty("columnTags")]
-        public List<NameModel> j;
+        public List<NameModel> ColumnTags;
 
         [JsonProperty("columnTexts")]
-        public List<string> k;
+        public List<string> ColumnTexts;
 
         [JsonProperty("slicerStyles")]
-        public List<PivotRowStyleEntry> l;
+        public List<PivotRowStyleEntry> SlicerStyles;
 
         [JsonProperty("rowStyles")]
         public ExtendedStyleSheetModel m;
 
         [JsonProperty("rowTags")]
-        public List<NameModel> n;
+        public List<NameModel> RowTags;
 
         [JsonProperty("rowTexts")]
-        public List<string> o;
+        public List<string> RowTexts;
 
         [JsonProperty("timelineStyles")]
-        public List<PivotColumnStyleEntry> p;
+        public List<PivotColumnStyleEntry> TimelineStyles;
 
         /// <summary>The slicer styles, whose elements go to highlighted table styles.</summary>
         [JsonIgnore]
-        public List<PivotRowStyleEntry> RowStyles { get => l; set => l = value; }
+        public List<PivotRowStyleEntry> RowStyles { get => SlicerStyles; set => SlicerStyles = value; }
 
         /// <summary>The timeline styles, whose elements go to striped table styles.</summary>
         [JsonIgnore]
-        public List<PivotColumnStyleEntry> ColumnStyles { get => p; set => p = value; }
+        public List<PivotColumnStyleEntry> ColumnStyles { get => TimelineStyles; set => TimelineStyles = value; }
     }
 
     /// <summary>A slicer style (x14:slicerStyle): its name (c) and elements (d).</summary>
@@ -226,13 +227,13 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     }
 
     /// <summary>
-    /// An element of a slicer style (x14:slicerStyleElement): the element's tag (d), its type
+    /// An element of a slicer style (x14:slicerStyleElement): the element's tag (Tag), its type
     /// (e) and its differential format (f).
     /// </summary>
     internal class PivotRowElementEntry
     {
         [JsonProperty("tag")]
-        public string d;
+        public string Tag;
 
         [JsonProperty("type")]
         public string e;
@@ -264,13 +265,13 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     }
 
     /// <summary>
-    /// An element of a timeline style (x15:timelineStyleElement): its tag (d), type (e) and
+    /// An element of a timeline style (x15:timelineStyleElement): its tag (Tag), type (e) and
     /// differential format (f).
     /// </summary>
     internal class PivotColumnElementEntry
     {
         [JsonProperty("tag")]
-        public string d;
+        public string Tag;
 
         [JsonProperty("type")]
         public string e;
@@ -286,16 +287,16 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     }
 
     /// <summary>
-    /// The table styles of the style model (tableStyles): its tag (f), the styles (g), the
-    /// default pivot style (h) and default table style (i), and the count (j).
+    /// The table styles of the style model (tableStyles): its tag (Tag), the styles (Styles), the
+    /// default pivot style (h) and default table style (i), and the count (Count).
     /// </summary>
     internal class TableStylesPart
     {
         [JsonProperty("tag")]
-        public string f;
+        public string Tag;
 
         [JsonProperty("styles")]
-        public List<TableStyleEntry> g;
+        public List<TableStyleEntry> Styles;
 
         [JsonProperty("defaultPivotStyle")]
         public string h;
@@ -304,10 +305,10 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         public string i;
 
         [JsonProperty("count")]
-        public int j;
+        public int Count;
 
         [JsonIgnore]
-        public List<TableStyleEntry> TableStyle { get => g; set => g = value; }
+        public List<TableStyleEntry> TableStyle { get => Styles; set => Styles = value; }
 
         [JsonIgnore]
         public string DefaultPivotStyle { get => h; set => h = value; }
@@ -317,22 +318,22 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     }
 
     /// <summary>
-    /// A table style (tableStyle): its tag (g), name (i), elements (h) and their count (j),
+    /// A table style (tableStyle): its tag (Tag), name (i), elements (Elements) and their count (Count),
     /// whether it serves tables (k, Table) and pivot tables (l, Pivot); both unset mean yes.
     /// </summary>
     internal class TableStyleEntry
     {
         [JsonProperty("tag")]
-        public string g;
+        public string Tag;
 
         [JsonProperty("elements")]
-        public List<TableStyleElementEntry> h;
+        public List<TableStyleElementEntry> Elements;
 
         [JsonProperty("name")]
         public string i;
 
         [JsonProperty("count")]
-        public int j;
+        public int Count;
 
         [JsonProperty("table")]
         public bool? k;
@@ -350,17 +351,17 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         public bool? Pivot { get => l; set => l = value; }
 
         [JsonIgnore]
-        public List<TableStyleElementEntry> TableStyleElement { get => h; set => h = value; }
+        public List<TableStyleElementEntry> TableStyleElement { get => Elements; set => Elements = value; }
     }
 
     /// <summary>
-    /// An element of a table style (tableStyleElement): its tag (e), type (f), differential
+    /// An element of a table style (tableStyleElement): its tag (Tag), type (f), differential
     /// format (g) and band size (h).
     /// </summary>
     internal class TableStyleElementEntry
     {
         [JsonProperty("tag")]
-        public string e;
+        public string Tag;
 
         [JsonProperty("type")]
         public string f;
