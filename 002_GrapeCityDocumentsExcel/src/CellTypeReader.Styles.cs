@@ -88,78 +88,78 @@ namespace GrapeCity.Documents.Excel
             {
                 switch (name)
                 {
-                    case "marginTop": value.s = Number(reader); return true;
-                    case "marginRight": value.t = Number(reader); return true;
-                    case "marginBottom": value.u = Number(reader); return true;
-                    case "marginLeft": value.v = Number(reader); return true;
-                    case "buttonBackColor": value.w = Text(reader); return true;
-                    case "padding": value.x = Text(reader); return true;
-                    case "selectedBackColor": value.y = Text(reader); return true;
-                    case "selectedForeColor": value.z = Text(reader); return true;
-                    case "selectionMode": value.aa = Integer(reader); return true;
-                    case "caption": value.ab = ReadJsonCaptionInfo(reader, context); return true;
-                    case "textTrue": value.ac = Text(reader); return true;
-                    case "textIndeterminate": value.ad = Text(reader); return true;
-                    case "textFalse": value.ae = Text(reader); return true;
-                    case "isThreeState": value.af = Boolean(reader); return true;
-                    case "mode": value.ag = Text(reader); return true;
-                    case "hitTestMode": value.ah = Text(reader); return true;
-                    case "textEditable": value.ai = Boolean(reader); return true;
-                    case "editorValueType": value.aj = Integer(reader); return true;
-                    case "itemHeight": value.ak = Integer(reader); return true;
-                    case "editable": value.al = Boolean(reader); return true;
-                    case "maxDropDownItems": value.am = Integer(reader); return true;
-                    case "linkColor": value.an = Text(reader); return true;
-                    case "visitedLinkColor": value.ao = Text(reader); return true;
-                    case "linkToolTip": value.ap = Text(reader); return true;
-                    case "target": value.aq = Integer(reader); return true;
-                    case "link": value.ar = Text(reader); return true;
-                    case "activeOnClick": value.@as = Boolean(reader); return true;
-                    case "layout": value.at = ReadJsonCellTypeLayout(reader, context); return true;
-                    case "resolver": value.au = ReadJsonCellTypeBody(reader, context); return true;
-                    case "resolvor": value.av = ReadJsonCellTypeBody(reader, context); return true;
-                    case "editorType": value.aw = Integer(reader); return true;
-                    case "format": value.ax = Text(reader); return true;
-                    case "boxSize": value.ay = ReadJsonBoxSizeInfo(reader, context); return true;
-                    case "direction": value.az = Integer(reader); return true;
-                    case "isFlowLayout": value.ba = Boolean(reader); return true;
-                    case "items": value.bb = ReadJsonValueEntries(reader, context); return true;
-                    case "itemSpacing": value.bc = ReadJsonCellTypeSpacing(reader, context); return true;
-                    case "maxColumnCount": value.bd = Number(reader); return true;
-                    case "maxRowCount": value.be = Number(reader); return true;
-                    case "text": value.bf = Text(reader); return true;
-                    case "textAlign": value.bg = Integer(reader); return true;
+                    case "marginTop": value.MarginTop = Number(reader); return true;
+                    case "marginRight": value.MarginRight = Number(reader); return true;
+                    case "marginBottom": value.MarginBottom = Number(reader); return true;
+                    case "marginLeft": value.MarginLeft = Number(reader); return true;
+                    case "buttonBackColor": value.ButtonBackColor = Text(reader); return true;
+                    case "padding": value.Padding = Text(reader); return true;
+                    case "selectedBackColor": value.SelectedBackColor = Text(reader); return true;
+                    case "selectedForeColor": value.SelectedForeColor = Text(reader); return true;
+                    case "selectionMode": value.SelectionMode = Integer(reader); return true;
+                    case "caption": value.Caption = ReadJsonCaptionInfo(reader, context); return true;
+                    case "textTrue": value.TextTrue = Text(reader); return true;
+                    case "textIndeterminate": value.TextIndeterminate = Text(reader); return true;
+                    case "textFalse": value.TextFalse = Text(reader); return true;
+                    case "isThreeState": value.IsThreeState = Boolean(reader); return true;
+                    case "mode": value.Mode = Text(reader); return true;
+                    case "hitTestMode": value.HitTestMode = Text(reader); return true;
+                    case "textEditable": value.TextEditable = Boolean(reader); return true;
+                    case "editorValueType": value.EditorValueType = Integer(reader); return true;
+                    case "itemHeight": value.ItemHeight = Integer(reader); return true;
+                    case "editable": value.Editable = Boolean(reader); return true;
+                    case "maxDropDownItems": value.MaxDropDownItems = Integer(reader); return true;
+                    case "linkColor": value.LinkColor = Text(reader); return true;
+                    case "visitedLinkColor": value.VisitedLinkColor = Text(reader); return true;
+                    case "linkToolTip": value.LinkToolTip = Text(reader); return true;
+                    case "target": value.Target = Integer(reader); return true;
+                    case "link": value.Link = Text(reader); return true;
+                    case "activeOnClick": value.ActiveOnClick = Boolean(reader); return true;
+                    case "layout": value.Layout = ReadJsonCellTypeLayout(reader, context); return true;
+                    case "resolver": value.Resolver = ReadJsonCellTypeBody(reader, context); return true;
+                    case "resolvor": value.LegacyResolver = ReadJsonCellTypeBody(reader, context); return true;
+                    case "editorType": value.EditorType = Integer(reader); return true;
+                    case "format": value.Format = Text(reader); return true;
+                    case "boxSize": value.BoxSize = ReadJsonBoxSizeInfo(reader, context); return true;
+                    case "direction": value.Direction = Integer(reader); return true;
+                    case "isFlowLayout": value.IsFlowLayout = Boolean(reader); return true;
+                    case "items": value.Items = ReadJsonValueEntries(reader, context); return true;
+                    case "itemSpacing": value.ItemSpacing = ReadJsonCellTypeSpacing(reader, context); return true;
+                    case "maxColumnCount": value.MaxColumnCount = Number(reader); return true;
+                    case "maxRowCount": value.MaxRowCount = Number(reader); return true;
+                    case "text": value.Text = Text(reader); return true;
+                    case "textAlign": value.TextAlign = Integer(reader); return true;
                     case "typeName": value.bh = Text(reader); return true;
-                    case "allowFloat": value.bk = Boolean(reader); return true;
-                    case "forStartDate": value.bj = Boolean(reader); return true;
-                    case "leftTextStyle": value.bl = ReadJsonTextStyle(reader, context); return true;
-                    case "topTextStyle": value.bm = ReadJsonTextStyle(reader, context); return true;
-                    case "rightTextStyle": value.bn = ReadJsonTextStyle(reader, context); return true;
-                    case "bottomTextStyle": value.bo = ReadJsonTextStyle(reader, context); return true;
-                    case "insideTextStyle": value.bp = ReadJsonTextStyle(reader, context); return true;
-                    case "showDefaultTips": value.bq = Boolean(reader); return true;
-                    case "allowMoveOrResizeTask": value.br = Boolean(reader); return true;
-                    case "allowLinkTask": value.bs = Boolean(reader); return true;
-                    case "allowChangeProgress": value.bt = Boolean(reader); return true;
-                    case "allowDragNewTask": value.bu = Boolean(reader); return true;
-                    case "backColor": value.bv = Text(reader); return true;
-                    case "topTierTextStyle": value.bw = ReadJsonTextStyle(reader, context); return true;
-                    case "middleTierTextStyle": value.bx = ReadJsonTextStyle(reader, context); return true;
-                    case "bottomTierTextStyle": value.by = ReadJsonTextStyle(reader, context); return true;
-                    case "allowDragScroll": value.bz = Boolean(reader); return true;
-                    case "maxSize": value.ca = Integer(reader); return true;
-                    case "accept": value.cb = Text(reader); return true;
-                    case "isPreviewEnabled": value.cc = Boolean(reader); return true;
-                    case "isDownloadEnabled": value.cd = Boolean(reader); return true;
-                    case "isClearEnabled": value.ce = Boolean(reader); return true;
+                    case "allowFloat": value.AllowFloat = Boolean(reader); return true;
+                    case "forStartDate": value.ForStartDate = Boolean(reader); return true;
+                    case "leftTextStyle": value.LeftTextStyle = ReadJsonTextStyle(reader, context); return true;
+                    case "topTextStyle": value.TopTextStyle = ReadJsonTextStyle(reader, context); return true;
+                    case "rightTextStyle": value.RightTextStyle = ReadJsonTextStyle(reader, context); return true;
+                    case "bottomTextStyle": value.BottomTextStyle = ReadJsonTextStyle(reader, context); return true;
+                    case "insideTextStyle": value.InsideTextStyle = ReadJsonTextStyle(reader, context); return true;
+                    case "showDefaultTips": value.ShowDefaultTips = Boolean(reader); return true;
+                    case "allowMoveOrResizeTask": value.AllowMoveOrResizeTask = Boolean(reader); return true;
+                    case "allowLinkTask": value.AllowLinkTask = Boolean(reader); return true;
+                    case "allowChangeProgress": value.AllowChangeProgress = Boolean(reader); return true;
+                    case "allowDragNewTask": value.AllowDragNewTask = Boolean(reader); return true;
+                    case "backColor": value.BackColor = Text(reader); return true;
+                    case "topTierTextStyle": value.TopTierTextStyle = ReadJsonTextStyle(reader, context); return true;
+                    case "middleTierTextStyle": value.MiddleTierTextStyle = ReadJsonTextStyle(reader, context); return true;
+                    case "bottomTierTextStyle": value.BottomTierTextStyle = ReadJsonTextStyle(reader, context); return true;
+                    case "allowDragScroll": value.AllowDragScroll = Boolean(reader); return true;
+                    case "maxSize": value.MaxSize = Integer(reader); return true;
+                    case "accept": value.Accept = Text(reader); return true;
+                    case "isPreviewEnabled": value.IsPreviewEnabled = Boolean(reader); return true;
+                    case "isDownloadEnabled": value.IsDownloadEnabled = Boolean(reader); return true;
+                    case "isClearEnabled": value.IsClearEnabled = Boolean(reader); return true;
                     case "valuePath":
                         if (reader.TokenType == JsonToken.Null)
                         {
-                            value.cg = true;
+                            value.WriteNullValuePath = true;
                         }
                         else
                         {
-                            value.cf = Text(reader);
+                            value.ValuePath = Text(reader);
                         }
                         return true;
                     default:
@@ -195,47 +195,47 @@ namespace GrapeCity.Documents.Excel
                             value.@as = ReadJsonBackColorValue(reader, context);
                         }
                         return true;
-                    case "foreColor": value.au = Text(reader); return true;
-                    case "hAlign": value.av = (HorizontalAlignment2?)Integer(reader); return true;
-                    case "vAlign": value.aw = (VerticalAlignment2?)Integer(reader); return true;
-                    case "font": value.ax = ParseCssFont(Text(reader)); return true;
-                    case "themeFont": value.ay = Text(reader); return true;
-                    case "formatter": value.az = ReadJsonCellFormatWrapper(reader, context); return true;
-                    case "borderLeft": value.ba = ReadJsonBorderSide(reader, context); return true;
-                    case "borderTop": value.bb = ReadJsonBorderSide(reader, context); return true;
-                    case "borderRight": value.bc = ReadJsonBorderSide(reader, context); return true;
-                    case "borderBottom": value.bd = ReadJsonBorderSide(reader, context); return true;
-                    case "diagonalUp": value.be = ReadJsonBorderSide(reader, context); return true;
-                    case "diagonalDown": value.bf = ReadJsonBorderSide(reader, context); return true;
-                    case "locked": value.bg = Boolean(reader); return true;
-                    case "textIndent": value.bh = Number(reader); return true;
-                    case "hidden": value.bj = Boolean(reader); return true;
-                    case "wordWrap": value.bi = Boolean(reader); return true;
-                    case "showEllipsis": value.bk = Boolean(reader); return true;
-                    case "shrinkToFit": value.bl = Boolean(reader); return true;
-                    case "isVerticalText": value.bm = Boolean(reader); return true;
-                    case "backgroundImage": value.bn = Text(reader); return true;
-                    case "backgroundImageLayout": value.bo = Integer(reader); return true;
-                    case "cellType": value.bp = ReadJsonCellTypeOptions(reader, context); return true;
-                    case "tabStop": value.bq = Boolean(reader); return true;
-                    case "name": value.br = Text(reader); return true;
-                    case "parentName": value.bs = Text(reader); return true;
-                    case "textDecoration": value.bt = (FontUnderlineKinds?)Integer(reader); return true;
-                    case "decoration": value.bu = ReadDecoration(reader, context); return true;
-                    case "cellButtons": value.cc = ReadJsonCellButtons(reader, context); return true;
-                    case "dropDowns": value.cd = ReadJsonCellDropDowns(reader, context); return true;
-                    case "imeMode": value.bw = Integer(reader); return true;
-                    case "watermark": value.bx = Text(reader); return true;
-                    case "cellPadding": value.by = Text(reader); return true;
-                    case "labelOptions": value.bz = ReadJsonLabelOptions(reader, context); return true;
-                    case "quotePrefix": value.ca = Boolean(reader); return true;
-                    case "textOrientation": value.cb = Number(reader); return true;
-                    case "applyFont": value.ce = Boolean(reader); return true;
-                    case "applyFill": value.cf = Boolean(reader); return true;
-                    case "applyAlignment": value.cg = Boolean(reader); return true;
-                    case "applyBorder": value.ch = Boolean(reader); return true;
-                    case "applyProtection": value.ci = Boolean(reader); return true;
-                    case "applyNumberFormat": value.cj = Boolean(reader); return true;
+                    case "foreColor": value.ForeColor = Text(reader); return true;
+                    case "hAlign": value.HAlign = (HorizontalAlignment2?)Integer(reader); return true;
+                    case "vAlign": value.VAlign = (VerticalAlignment2?)Integer(reader); return true;
+                    case "font": value.Font = ParseCssFont(Text(reader)); return true;
+                    case "themeFont": value.ThemeFont = Text(reader); return true;
+                    case "formatter": value.Formatter = ReadJsonCellFormatWrapper(reader, context); return true;
+                    case "borderLeft": value.BorderLeft = ReadJsonBorderSide(reader, context); return true;
+                    case "borderTop": value.BorderTop = ReadJsonBorderSide(reader, context); return true;
+                    case "borderRight": value.BorderRight = ReadJsonBorderSide(reader, context); return true;
+                    case "borderBottom": value.BorderBottom = ReadJsonBorderSide(reader, context); return true;
+                    case "diagonalUp": value.DiagonalUp = ReadJsonBorderSide(reader, context); return true;
+                    case "diagonalDown": value.DiagonalDown = ReadJsonBorderSide(reader, context); return true;
+                    case "locked": value.Locked = Boolean(reader); return true;
+                    case "textIndent": value.TextIndent = Number(reader); return true;
+                    case "hidden": value.Hidden = Boolean(reader); return true;
+                    case "wordWrap": value.WordWrap = Boolean(reader); return true;
+                    case "showEllipsis": value.ShowEllipsis = Boolean(reader); return true;
+                    case "shrinkToFit": value.ShrinkToFit = Boolean(reader); return true;
+                    case "isVerticalText": value.IsVerticalText = Boolean(reader); return true;
+                    case "backgroundImage": value.BackgroundImage = Text(reader); return true;
+                    case "backgroundImageLayout": value.BackgroundImageLayout = Integer(reader); return true;
+                    case "cellType": value.CellType = ReadJsonCellTypeOptions(reader, context); return true;
+                    case "tabStop": value.TabStop = Boolean(reader); return true;
+                    case "name": value.Name = Text(reader); return true;
+                    case "parentName": value.ParentName = Text(reader); return true;
+                    case "textDecoration": value.TextDecoration = (FontUnderlineKinds?)Integer(reader); return true;
+                    case "decoration": value.Decoration = ReadDecoration(reader, context); return true;
+                    case "cellButtons": value.CellButtons = ReadJsonCellButtons(reader, context); return true;
+                    case "dropDowns": value.DropDowns = ReadJsonCellDropDowns(reader, context); return true;
+                    case "imeMode": value.ImeMode = Integer(reader); return true;
+                    case "watermark": value.Watermark = Text(reader); return true;
+                    case "cellPadding": value.CellPadding = Text(reader); return true;
+                    case "labelOptions": value.LabelOptions = ReadJsonLabelOptions(reader, context); return true;
+                    case "quotePrefix": value.QuotePrefix = Boolean(reader); return true;
+                    case "textOrientation": value.TextOrientation = Number(reader); return true;
+                    case "applyFont": value.ApplyFont = Boolean(reader); return true;
+                    case "applyFill": value.ApplyFill = Boolean(reader); return true;
+                    case "applyAlignment": value.ApplyAlignment = Boolean(reader); return true;
+                    case "applyBorder": value.ApplyBorder = Boolean(reader); return true;
+                    case "applyProtection": value.ApplyProtection = Boolean(reader); return true;
+                    case "applyNumberFormat": value.ApplyNumberFormat = Boolean(reader); return true;
                     default: return false;
                 }
             });
@@ -443,8 +443,8 @@ namespace GrapeCity.Documents.Excel
             {
                 switch (name)
                 {
-                    case "color": value.c = Text(reader); return true;
-                    case "style": value.d = Integer(reader); return true;
+                    case "color": value.Color = Text(reader); return true;
+                    case "style": value.Style = Integer(reader); return true;
                     default: return false;
                 }
             });
@@ -617,15 +617,15 @@ namespace GrapeCity.Documents.Excel
             {
                 switch (name)
                 {
-                    case "patternColor": value.f = Text(reader); return true;
-                    case "backgroundColor": value.g = Text(reader); return true;
-                    case "degree": value.h = Number(reader); return true;
-                    case "left": value.i = Number(reader); return true;
-                    case "right": value.j = Number(reader); return true;
-                    case "top": value.k = Number(reader); return true;
-                    case "bottom": value.l = Number(reader); return true;
-                    case "stops": value.m = ReadJsonGradientStops(reader, context); return true;
-                    case "type": value.n = ReadJsonGradientTypeValue(reader, context); return true;
+                    case "patternColor": value.PatternColor = Text(reader); return true;
+                    case "backgroundColor": value.BackgroundColor = Text(reader); return true;
+                    case "degree": value.Degree = Number(reader); return true;
+                    case "left": value.Left = Number(reader); return true;
+                    case "right": value.Right = Number(reader); return true;
+                    case "top": value.Top = Number(reader); return true;
+                    case "bottom": value.Bottom = Number(reader); return true;
+                    case "stops": value.Stops = ReadJsonGradientStops(reader, context); return true;
+                    case "type": value.Type = ReadJsonGradientTypeValue(reader, context); return true;
                     default: return false;
                 }
             });
@@ -643,10 +643,10 @@ namespace GrapeCity.Documents.Excel
             {
                 switch (name)
                 {
-                    case "customerCultureName": value.c = Text(reader); return true;
-                    case "cultureName": value.ada = Text(reader); return true;
-                    case "typeName": value.adb = Text(reader); return true;
-                    case "formatCached": value.acz = Text(reader); return true;
+                    case "customerCultureName": value.CustomerCultureName = Text(reader); return true;
+                    case "cultureName": value.CultureName = Text(reader); return true;
+                    case "typeName": value.TypeName = Text(reader); return true;
+                    case "formatCached": value.FormatCached = Text(reader); return true;
                     default:
                         if (value.adc == null)
                         {
@@ -717,9 +717,9 @@ namespace GrapeCity.Documents.Excel
             {
                 switch (name)
                 {
-                    case "direction": value.d = Integer(reader); return true;
-                    case "displayAs": value.e = Integer(reader); return true;
-                    case "collapsible": value.f = Boolean(reader); return true;
+                    case "direction": value.Direction = Integer(reader); return true;
+                    case "displayAs": value.DisplayAs = Integer(reader); return true;
+                    case "collapsible": value.Collapsible = Boolean(reader); return true;
                     default: return false;
                 }
             });
@@ -833,8 +833,8 @@ namespace GrapeCity.Documents.Excel
             {
                 switch (name)
                 {
-                    case "text": value.b = Text(reader); return true;
-                    case "value": value.c = ReadJsonBoxSizeInfo(reader, context); return true;
+                    case "text": value.Text = Text(reader); return true;
+                    case "value": value.Value = ReadJsonBoxSizeInfo(reader, context); return true;
                     default: return false;
                 }
             });
@@ -897,9 +897,9 @@ namespace GrapeCity.Documents.Excel
             {
                 switch (name)
                 {
-                    case "hour": value.d = Integer(reader); return true;
-                    case "minute": value.e = Integer(reader); return true;
-                    case "second": value.f = Integer(reader); return true;
+                    case "hour": value.Hour = Integer(reader); return true;
+                    case "minute": value.Minute = Integer(reader); return true;
+                    case "second": value.Second = Integer(reader); return true;
                     default: return false;
                 }
             });
@@ -917,15 +917,15 @@ namespace GrapeCity.Documents.Excel
             {
                 switch (name)
                 {
-                    case "transitions": value.a = ReadJsonBoxSizes(reader, context); return true;
-                    case "value": value.d = Text(reader); return true;
-                    case "icon": value.e = Text(reader); return true;
-                    case "text": ((global::GrapeCity.Documents.Excel.AutoIo.Styles.TreeItemBase)value).a = Text(reader); return true;
-                    case "id": value.f = Text(reader); return true;
-                    case "layout": value.b = ReadJsonLayoutOptions(reader, context); return true;
-                    case "multiSelect": value.c = Boolean(reader); return true;
-                    case "valueType": ((global::GrapeCity.Documents.Excel.AutoIo.Styles.TreeItemBase)value).d = Integer(reader); return true;
-                    case "items": value.j = ReadJsonListItems(reader, context); return true;
+                    case "transitions": value.Transitions = ReadJsonBoxSizes(reader, context); return true;
+                    case "value": value.Value = Text(reader); return true;
+                    case "icon": value.Icon = Text(reader); return true;
+                    case "text": ((global::GrapeCity.Documents.Excel.AutoIo.Styles.TreeItemBase)value).Text = Text(reader); return true;
+                    case "id": value.Id = Text(reader); return true;
+                    case "layout": value.Layout = ReadJsonLayoutOptions(reader, context); return true;
+                    case "multiSelect": value.MultiSelect = Boolean(reader); return true;
+                    case "valueType": ((global::GrapeCity.Documents.Excel.AutoIo.Styles.TreeItemBase)value).ValueType = Integer(reader); return true;
+                    case "items": value.Items = ReadJsonListItems(reader, context); return true;
                     default: return false;
                 }
             });
@@ -943,9 +943,9 @@ namespace GrapeCity.Documents.Excel
             {
                 switch (name)
                 {
-                    case "datamanagerTable": value.d = Text(reader); return true;
-                    case "columns": value.e = ReadJsonColumnValues(reader, context); return true;
-                    case "viewName": value.f = Text(reader); return true;
+                    case "datamanagerTable": value.DatamanagerTable = Text(reader); return true;
+                    case "columns": value.Columns = ReadJsonColumnValues(reader, context); return true;
+                    case "viewName": value.ViewName = Text(reader); return true;
                     default: return false;
                 }
             });
@@ -1053,11 +1053,11 @@ namespace GrapeCity.Documents.Excel
             {
                 switch (name)
                 {
-                    case "style": value.f = ReadJsonCellStyle(reader, context); return true;
-                    case "spanWidth": value.g = Number(reader); return true;
-                    case "spanHeight": value.h = Number(reader); return true;
-                    case "isSpan": value.i = Boolean(reader); return true;
-                    case "span": value.j = ReadJsonSpanRange(reader, context); return true;
+                    case "style": value.Style = ReadJsonCellStyle(reader, context); return true;
+                    case "spanWidth": value.SpanWidth = Number(reader); return true;
+                    case "spanHeight": value.SpanHeight = Number(reader); return true;
+                    case "isSpan": value.IsSpan = Boolean(reader); return true;
+                    case "span": value.Span = ReadJsonSpanRange(reader, context); return true;
                     default: return false;
                 }
             });
@@ -1093,14 +1093,14 @@ namespace GrapeCity.Documents.Excel
             {
                 switch (name)
                 {
-                    case "value": value.d = Text(reader); return true;
-                    case "icon": value.e = Text(reader); return true;
-                    case "text": value.a = Text(reader); return true;
-                    case "id": value.f = Text(reader); return true;
-                    case "layout": value.b = ReadJsonLayoutOptions(reader, context); return true;
-                    case "multiSelect": value.c = Boolean(reader); return true;
-                    case "valueType": ((global::GrapeCity.Documents.Excel.AutoIo.Styles.TreeItemBase)value).d = Integer(reader); return true;
-                    case "items": value.j = ReadJsonListItems(reader, context); return true;
+                    case "value": value.Value = Text(reader); return true;
+                    case "icon": value.Icon = Text(reader); return true;
+                    case "text": value.Text = Text(reader); return true;
+                    case "id": value.Id = Text(reader); return true;
+                    case "layout": value.Layout = ReadJsonLayoutOptions(reader, context); return true;
+                    case "multiSelect": value.MultiSelect = Boolean(reader); return true;
+                    case "valueType": ((global::GrapeCity.Documents.Excel.AutoIo.Styles.TreeItemBase)value).ValueType = Integer(reader); return true;
+                    case "items": value.Items = ReadJsonListItems(reader, context); return true;
                     default: return false;
                 }
             });

@@ -80,7 +80,7 @@ namespace GrapeCity.Documents.Excel
         public void Draw(ViewModelRenderer renderer)
         {
             RichTextNode node = this.Compose();
-            node.c();
+            node.ApplyPending();
             renderer.LastFontSize = -1;
             renderer.DrawItem(node);
         }
@@ -112,7 +112,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     CellLayoutPass block = new CellLayoutPass(this.context.f);
                     block.Zoom = zoom;
-                    block.a(this.context, rows[0], columns[0], rows[1], columns[1], settings, this.printTransparentCell, true, this.borderOptions, false);
+                    block.LayoutCells(this.context, rows[0], columns[0], rows[1], columns[1], settings, this.printTransparentCell, true, this.borderOptions, false);
                     block.Left = x;
                     block.Top = y;
                     x += block.Width;
@@ -184,7 +184,7 @@ namespace GrapeCity.Documents.Excel
                 RichTextNode layer = drawings.Build();
                 if (layer != null && zoom != 1d)
                 {
-                    layer.avh(zoom, zoom);
+                    layer.Scale(zoom, zoom);
                 }
                 AddPart(items, layer, left + headingWidth + body.Left, top + headingHeight + body.Top);
             }

@@ -44,7 +44,7 @@ namespace GrapeCity.Documents.Excel
                 // lost.
                 _commentShape.l.Clear();
                 _commentShape.l.Add(new FontRun { Text = value });
-                ((TextFrame)Shape.TextFrame).e.e = value;
+                ((TextFrame)Shape.TextFrame).e.Text = value;
             }
         }
         
@@ -65,7 +65,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Finds the shape by the anchor's top-left cell.
         /// </summary>
-        public IShape Shape => ((ShapeCollection2)_workSheetImp.Shapes).c(_commentShape.h.Row, _commentShape.h.Column);
+        public IShape Shape => ((ShapeCollection2)_workSheetImp.Shapes).GetNoteShape(_commentShape.h.Row, _commentShape.h.Column);
 
         CellRange5 ICommentNote.CellPosition => _commentShape.h;
 

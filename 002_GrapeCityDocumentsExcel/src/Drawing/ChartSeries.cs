@@ -133,14 +133,14 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.chart = chart;
             // A missing type follows the chart's j, and the enum default falls back to
             // ColumnClustered.
-            this.chartType = (chartType == null) ? this.chart.a.ChartType : chartType.Value;
+            this.chartType = (chartType == null) ? this.chart.Chart.ChartType : chartType.Value;
             if (this.chartType == default(ChartType))
             {
                 this.chartType = ChartType.ColumnClustered;
             }
 
             this.axisGroup = axisGroup == null ? AxisGroup.Primary : axisGroup.Value;
-            this.skipBlanks = this.chart.a.y;
+            this.skipBlanks = this.chart.Chart.y;
             this.colorPalette = this.CreateDefaultColorPalette();
             // Initialize runs last because it reads chartType and SeriesIndex.
             this.initialIndex = seriesIndex;
@@ -236,7 +236,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     return ret;
                 }
 
-                ret = this.chart.e(this);
+                ret = this.chart.IndexOf(this);
 
                 // A series that chart.e(this) does not find falls back to chart.b.
                 if (ret == -1)
@@ -439,7 +439,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             set
             {
                 this.hasDataLabels = value;
-                // Showing labels creates them if needed and sets ah and ai. c is then told the
+                // Showing labels creates them if needed and sets ShowValue and ShowLeaderLines. SetDeleted is then told the
                 // inverse of the new value.
                 if (value)
                 {
@@ -592,7 +592,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         public bool IsNameLoaded { get => this.isNameLoaded; set => this.isNameLoaded = value; }
 
-        public bool AutoPlotOrder { get => this.autoPlotOrder; set { if (this.autoPlotOrder != value) { this.autoPlotOrder = value; this.ParentGroup.x(); } } }
+        public bool AutoPlotOrder { get => this.autoPlotOrder; set { if (this.autoPlotOrder != value) { this.autoPlotOrder = value; this.ParentGroup.RemoveDeletedSeries(); } } }
         public bool BubbleSizesReady { get => this.bubbleSizesReady; set => this.bubbleSizesReady = value; }
         public bool ShowMeanLine { get => this.showMeanLine; set => this.showMeanLine = value; }
         public bool ShowFirstTotalValue { get => this.showFirstTotalValue; set => this.showFirstTotalValue = value; }
@@ -814,7 +814,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.BindValuesFormula(null);
             this.BindBubbleSizesFormula(null);
 
-            this.chart.ap(this);
+            this.chart.Remove(this);
             this.chart = null;
         }
 
@@ -844,7 +844,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 this.indexOverride = value;
             }
         }
-        internal ChartType DefaultChartType => this.chart.a.ChartType;
+        internal ChartType DefaultChartType => this.chart.Chart.ChartType;
 
         public int PointCount
         {
@@ -889,9 +889,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         internal bool HasEmptyValueRanges => ((this.valueRanges != null) && (this.valueRanges.Count > 0)) && (this.IsRangeHidden(this.valueRanges));
         internal SeriesCategoryLabels MultiLevelData => this.multiLevelData;
 
-        internal int DefaultIndex => this.chart.f(this);
+        internal int DefaultIndex => this.chart.GetColorIndex(this);
 
-        public IDrawingHost SheetData => this.chart.a.Container.Worksheet;
+        public IDrawingHost SheetData => this.chart.Chart.Container.Worksheet;
 
         public BinsType BinsType
         {
@@ -1042,13 +1042,13 @@ namespace GrapeCity.Documents.Excel.Drawing
             if (this.HasErrorBars)
             {
                 // Only error bars whose s is 0 follow the sheet ranges.
-                if (this.hasXErrorBars && (this.xErrorBars.s == 0))
+                if (this.hasXErrorBars && (this.xErrorBars.Type == 0))
                 {
-                    this.xErrorBars.h(dataRangeList);
+                    this.xErrorBars.OnRangesChanged(dataRangeList);
                 }
-                if (this.hasYErrorBars && (this.yErrorBars.s == 0))
+                if (this.hasYErrorBars && (this.yErrorBars.Type == 0))
                 {
-                    this.yErrorBars.h(dataRangeList);
+                    this.yErrorBars.OnRangesChanged(dataRangeList);
                 }
             }
             if (AnchorHelper.o(this.ChartType))
@@ -1258,7 +1258,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                         {
                             list2.Add(bright.d);
                         }
-                        fill.Brightness = fill.k(list, list2);
+                        fill.Brightness = fill.GetBrightness(list, list2);
                     }
                 }
                 fillList.Add(fill);
@@ -1302,14 +1302,14 @@ namespace GrapeCity.Documents.Excel.Drawing
                         {
                             list2.Add(bright.d);
                         }
-                        fill.Brightness = fill.k(list, list2);
+                        fill.Brightness = fill.GetBrightness(list, list2);
                     }
                 } else if (i < count / 2)
                 {
-                    fill.p(step * (i + 1) + 50000);
+                    fill.ApplyShade(step * (i + 1) + 50000);
                 } else
                 {
-                    fill.o(step * (count - i - 1) + 50000);
+                    fill.ApplyTint(step * (count - i - 1) + 50000);
                 }
                 fillList.Add(fill);
             }
@@ -1429,7 +1429,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         public ChartType SeriesChartType => this.chartType;
 
-        internal ChartSettings Chart => this.chart.a;
+        internal ChartSettings Chart => this.chart.Chart;
         #endregion
 
         #region Initialization.
@@ -1460,7 +1460,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         internal void ApplyChartType(ChartType? chartType = default, AxisGroup? axisGroup = default)
         {
-            this.chartType = (chartType == null) ? this.chart.a.ChartType : chartType.Value;
+            this.chartType = (chartType == null) ? this.chart.Chart.ChartType : chartType.Value;
             this.chartTypeOverride = this.chartType;
             this.cachedModel = null; // Resets the cached model.
 
@@ -1588,11 +1588,11 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.isSmooth = AnchorHelper.IsSmoothByDefault(this.chartType);
 
             this.markerSize = 5;
-            this.bbh(FormatState.MarkerSize);
+            this.ResetSetting(FormatState.MarkerSize);
             this.markerStyle = MarkerStyle.None;
-            this.bbh(FormatState.MarkerStyle);
+            this.ResetSetting(FormatState.MarkerStyle);
             this.has3DEffect = false;
-            this.bbh(FormatState.Has3DEffect);
+            this.ResetSetting(FormatState.Has3DEffect);
 
             switch (this.chartType)
             {
@@ -2713,7 +2713,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             var length2 = grid.GetLength(1);
             // In Columns orientation each grid row becomes one category holding one value per
             // column; otherwise each column becomes one category.
-            if (this.chart.hw_ == RowCol.Columns)
+            if (this.chart.PlotBy == RowCol.Columns)
             {
                 for (int i = 0; i < length; i++) // for rows
                 {
@@ -3593,7 +3593,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // Maps a point m and a level n to a flat index into xValues. With 4 points and 3
             // levels, point 2 at level 2 is 2 + 2 * 4 = 10 when not in Columns orientation, and 2
             // * 3 + 2 = 8 in Columns orientation.
-            if (this.chart.hw_ != RowCol.Columns)
+            if (this.chart.PlotBy != RowCol.Columns)
             {
                 return m + n * within;
             }
@@ -3810,7 +3810,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         private ColorFill CreateWhiteFill()
         {
-            return new ColorFill(this.Chart, null) { n = ColorValue.d(0xff, 0xff, 0xff, 0xff) };
+            return new ColorFill(this.Chart, null) { RgbValue = ColorValue.d(0xff, 0xff, 0xff, 0xff) };
         }
         private ColorFill CreateThemeFill(int index)
         {
@@ -3837,19 +3837,19 @@ namespace GrapeCity.Documents.Excel.Drawing
             return (null != this.suu) && (this.suu.Fill.Type == FillType.Picture || this.suu.Fill.Type == FillType.Textured);
         }
 
-        public override bool bav(bool a = false)
+        public override bool IsSet(bool a = false)
         {
             // The series counts as changed when its own format, its marker format or the base
             // state reports changes.
-            if (null != this.suu && this.suu.bav(false))
+            if (null != this.suu && this.suu.IsSet(false))
             {
                 return true;
             }
-            if (null != this.markerFormat && this.markerFormat.bav(false))
+            if (null != this.markerFormat && this.markerFormat.IsSet(false))
             {
                 return true;
             }
-            return base.bav(a);
+            return base.IsSet(a);
         }
 
         private bool IsRangeHidden(List<CellReference> dataRanges)
@@ -3995,17 +3995,17 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             // Label text comes from the label range when gp_ is set, otherwise from the first row
             // of the cached label array. Positions past either give an empty string.
-            if (this.dataLabels.Range.gp_ != null)
+            if (this.dataLabels.Range.Range != null)
             {
-                var labels = this.dataLabels.Range.e(this.dataLabels.Range.gp_.Value);
+                var labels = this.dataLabels.Range.GetCellTexts(this.dataLabels.Range.Range.Value);
                 if (labels.Count > 0 && index < labels.Count)
                 {
                     return labels[index];
                 }
             }
-            else if (this.dataLabels.Range.q != null && this.dataLabels.Range.q.Values != null && this.dataLabels.Range.q.Values.ig > index)
+            else if (this.dataLabels.Range.Values != null && this.dataLabels.Range.Values.Values != null && this.dataLabels.Range.Values.Values.ig > index)
             {
-                return this.dataLabels.Range.q.Values[0, index].n;
+                return this.dataLabels.Range.Values.Values[0, index].n;
             }
             return "";
         }
@@ -4197,7 +4197,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     var obj = objs[i] as object[];
 
-                    if (this.chart.hw_ == RowCol.Columns)
+                    if (this.chart.PlotBy == RowCol.Columns)
                     {
                         for (int j = 0; j < obj.Length; j++)
                         {
@@ -4592,7 +4592,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             chartSeries.e = this.BuildDataPoints(context, reuse, false);
 
             chartSeries.h = this.BuildLayoutSettings(context, reuse);
-            chartSeries.b = this.b(context, reuse);
+            chartSeries.b = this.BuildFormat(context, reuse);
             if ((this.extensions != null) && (this.extensions.Count > 0))
             {
                 chartSeries.l = this.extensions;
@@ -4678,7 +4678,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 this.LoadLayoutSettings(model.h, context);
             }
-            this.a(model.b, context);
+            this.LoadFormat(model.b, context);
             this.LoadDataLabels(((GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase)model).g);
             this.LoadTrendlines(((GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase)model).r, context);
             if (model.l != null && model.l.Count > 0)
@@ -4742,7 +4742,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             if (model.d == null)
             {
-                this.a(model.d, this.GetWorkbook());
+                this.LoadFormat(model.d, this.GetWorkbook());
             }
         }
 
@@ -4787,7 +4787,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 }
                 if (model.d == null)
                 {
-                    this.a(model.d, this.GetWorkbook());
+                    this.LoadFormat(model.d, this.GetWorkbook());
                 }
             }
         }
@@ -4912,7 +4912,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             if (model.d == null)
             {
-                this.a(model.d, this.GetWorkbook());
+                this.LoadFormat(model.d, this.GetWorkbook());
             }
         }
 
@@ -4961,7 +4961,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 ((GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase)data).b = (GrapeCity.Documents.Excel.Drawing.OOModels.UnsignedIntValue)(this.plotOrder - 1); // zero-based.
             }
             data.c = this.BuildSeriesTitle();
-            data.d = this.b(context, reuse);
+            data.d = this.BuildFormat(context, reuse);
             data.a = this.BuildXValuesModel(reuse);
             data.b = this.BuildValuesModel();
             data.f = this.BuildDataPoints(context, reuse, false);
@@ -4994,7 +4994,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
 
             this.LoadSeriesTitle(data.c);
-            this.a(data.d, this.GetWorkbook());
+            this.LoadFormat(data.d, this.GetWorkbook());
             this.LoadXValuesModel(data.a);
             this.LoadValuesModel(data.b);
             this.LoadDataLabels(data.g);
@@ -5434,7 +5434,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             ((GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase)data).b = (GrapeCity.Documents.Excel.Drawing.OOModels.UnsignedIntValue)(this.PlotOrder - 1);
 
             data.c = this.BuildSeriesTitle();
-            data.d = this.b(context, reuse);
+            data.d = this.BuildFormat(context, reuse);
             data.a = this.BuildXValuesModel(reuse);
             data.b = this.BuildValuesModel();
             data.g = this.BuildDataLabels(context, reuse);
@@ -5464,7 +5464,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
 
             this.LoadSeriesTitle(data.c);
-            this.a(data.d, this.GetWorkbook());
+            this.LoadFormat(data.d, this.GetWorkbook());
             this.LoadXValuesModel(data.a);
             this.LoadValuesModel(data.b);
             this.LoadValues();
@@ -5496,9 +5496,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         List<GrapeCity.Documents.Excel.Drawing.OOModels.TrendlineElement> BuildTrendlines(DrawingContext2 context, bool reuse = true)
         {
             List<GrapeCity.Documents.Excel.Drawing.OOModels.TrendlineElement> retval = new List<GrapeCity.Documents.Excel.Drawing.OOModels.TrendlineElement>();
-            if (this.trendlines.b > 0)
+            if (this.trendlines.Count > 0)
             {
-                using (IEnumerator<ChartTrendline> enumerator = this.trendlines.a())
+                using (IEnumerator<ChartTrendline> enumerator = this.trendlines.GetEnumerator())
                 {
                     while (enumerator.MoveNext())
                     {
@@ -5524,7 +5524,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             if (models != null)
             {
-                this.trendlines.d(models, context);
+                this.trendlines.LoadFromModels(models, context);
             }
             else
             {
@@ -5548,12 +5548,12 @@ namespace GrapeCity.Documents.Excel.Drawing
                         if ((model.j != null) && (model.j.b == GrapeCity.Documents.Excel.Drawing.OOModels.ErrorDirection.x))
                         {
                             this.hasXErrorBars = true;
-                            this.XErrorBars.baf(model, context);
+                            this.XErrorBars.LoadFromModel(model, context);
                         }
                         else
                         {
                             this.hasYErrorBars = true;
-                            this.YErrorBars.baf(model, context);
+                            this.YErrorBars.LoadFromModel(model, context);
                         }
                     }
                 }
@@ -5566,14 +5566,14 @@ namespace GrapeCity.Documents.Excel.Drawing
             // q is non-zero, and Y bars only when their q is non-zero.
             if (this.hasErrorBars && AnchorHelper.SupportsErrorBars(this.ChartType))
             {
-                if (this.hasXErrorBars && this.xErrorBars.q != 0)
+                if (this.hasXErrorBars && this.xErrorBars.Include != 0)
                 {
                     if (AnchorHelper.@as(this.ChartType) || AnchorHelper.au(this.ChartType))
                     {
                         retval.Add(this.xErrorBars.BuildModel(context, reuse));
                     }
                 }
-                if (this.hasYErrorBars && this.yErrorBars.q != 0)
+                if (this.hasYErrorBars && this.yErrorBars.Include != 0)
                 {
                     retval.Add(this.yErrorBars.BuildModel(context, reuse));
                 }
@@ -5727,9 +5727,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             if (options == null)
             {
                 this.pictureType = DrawingPictureType.Stretch;
-                this.bbh(FormatState.PictureType);
+                this.ResetSetting(FormatState.PictureType);
                 this.pictureUnit = 1;
-                this.bbh(FormatState.PictureUnit);
+                this.ResetSetting(FormatState.PictureUnit);
                 return;
             }
 
@@ -5782,7 +5782,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else if (this.hasRichTitle)
             {
-                return this.titleModel.azu(context, reuse);
+                return this.titleModel.ToModel(context, reuse);
             }
             return ret;
         }
@@ -5839,10 +5839,10 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             if (model.e != null)
             {
-                this.titleModel = new ewz(this.Chart.Container, this.Chart.PlotArea.b);
-                this.titleModel.azt(model, context);
+                this.titleModel = new ewz(this.Chart.Container, this.Chart.PlotArea.DefaultFont);
+                this.titleModel.LoadFromModel(model, context);
 
-                this.SetNameCore(this.titleModel.e);
+                this.SetNameCore(this.titleModel.Text);
                 this.hasRichTitle = true;
             }
         }
@@ -5979,7 +5979,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     {
                         this.markerFormat = this.CreateMarkerFormat();
                     }
-                    this.markerFormat.baf(model.g, this.GetWorkbook());
+                    this.markerFormat.LoadFromModel(model.g, this.GetWorkbook());
                 }
                 else
                 {
@@ -6007,9 +6007,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             if (this.markerFormat != null)
             {
-                this.markerFormat.b(null);
+                this.markerFormat.ShareFrom(null);
 
-                this.markerFormat.aeq = null;
+                this.markerFormat.Parent = null;
                 this.markerFormat = null;
             }
         }
@@ -6449,7 +6449,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 // One cache level per line of the first category range: z in Columns orientation
                 // and y otherwise.
-                var frameHeight = this.chart.hw_ == RowCol.Columns ? this.xValueRanges[0].z : this.xValueRanges[0].y;
+                var frameHeight = this.chart.PlotBy == RowCol.Columns ? this.xValueRanges[0].z : this.xValueRanges[0].y;
                 for (int m = 0; m < frameHeight; m++)
                 {
                     // Cached strings store all values as formatted texts.
@@ -6474,7 +6474,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionListWithFlag ret = new GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionListWithFlag();
             // The foreground colour is written only when it has changes (bav).
-            if (this.foreColor != null && this.foreColor.bav(false))
+            if (this.foreColor != null && this.foreColor.IsSet(false))
             {
                 ret.c.Add(this.BuildForegroundExtension(context, reuse));
             }
@@ -6483,10 +6483,10 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 // A label-range cache is written only when the labels come from a range or a
                 // cached array.
-                if (this.dataLabels.Range.gp_ != null || this.dataLabels.Range.q != null)
+                if (this.dataLabels.Range.Range != null || this.dataLabels.Range.Values != null)
                 {
                     GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionItem extension = new GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionItem();
-                    extension.g = new GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache() { c = ((DataLabelsRange)this.dataLabels.Range).j };
+                    extension.g = new GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache() { c = this.dataLabels.Range.Cache };
                     ret.c.Add(extension);
                 }
             }
@@ -6533,13 +6533,13 @@ namespace GrapeCity.Documents.Excel.Drawing
                         // Only the u fill of the holder is read back into the foreground colour.
                         if (holder.b != null)
                         {
-                            this.foreColor.baf((GrapeCity.Documents.Excel.Drawing.OOModels.ShapeFillBase)holder.b.u, this.GetWorkbook());
+                            this.foreColor.LoadFromFill((GrapeCity.Documents.Excel.Drawing.OOModels.ShapeFillBase)holder.b.u, this.GetWorkbook());
                         }
                     }
                     else if (extension.g is GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache)
                     {
                         GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache rangeCache = (GrapeCity.Documents.Excel.Drawing.OOModels.DataLabelRangeCache)extension.g;
-                        ((DataLabelsRange)this.dataLabels.Range).j = rangeCache.c;
+                        this.dataLabels.Range.Cache = rangeCache.c;
 
                         this.dataLabels.ShowRange = true;
                     }
@@ -6573,7 +6573,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         bool IsPointChanged(LabelContext point)
         {
             // Only changed points are added
-            return point.bav(false);
+            return point.IsSet(false);
         }
         #endregion OOModel.
         #region Methods.

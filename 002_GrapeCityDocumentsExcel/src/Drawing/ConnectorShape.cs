@@ -187,14 +187,14 @@ namespace GrapeCity.Documents.Excel.Drawing
 				value = new ShapeNonVisualProps();
 			}
 			nonVisual.c = this.ce(value);
-			nonVisual.d = this.ConnectorFormat.azu(a, b);
+			nonVisual.d = this.ConnectorFormat.ToModel(a, b);
 			return nonVisual;
 		}
 
 		private void ApplyNonVisualData(ConnectorNonVisualData a, DrawingContext2 b)
 		{
 			this.cc(a.c);
-			this.connectorFormat.azt(a.d, b);
+			this.connectorFormat.LoadFromModel(a.d, b);
 		}
 
 		/// <summary>The connector's own part of the drawing (xdr:cxnSp), as the anchor or its group holds it.</summary>
@@ -205,8 +205,8 @@ namespace GrapeCity.Documents.Excel.Drawing
 			this.ApplyNonVisualData(model.a, b);
 			this.bz(model.f, b);
 			this.bj(model.d, b);
-			this.connectorFormat.i = AnchorFlagsConverter.e(model.d.s.d);
-			this.connectorKind = AnchorFlagsConverter.d(model.d.s.d);
+			this.connectorFormat.i = AnchorFlagsConverter.ToConnectorType(model.d.s.d);
+			this.connectorKind = AnchorFlagsConverter.GetConnectorSegments(model.d.s.d);
 		}
 
 		internal override OOModels.GroupNode SaveFormula(DrawingContext2 a, bool b = true)
@@ -235,7 +235,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			{
 				properties = new fxn();
 			}
-			PresetShapeType preset = (arg ? PresetShapeType.line : AnchorFlagsConverter.f(this.ConnectorFormat.i, this.connectorKind));
+			PresetShapeType preset = (arg ? PresetShapeType.line : AnchorFlagsConverter.ToConnectorPreset(this.ConnectorFormat.i, this.connectorKind));
 			model.d = this.bk(preset, properties, a, true, b);
 			this.ApplyFlip(model.d.q);
 			model.f = this.ca(a, b);
@@ -299,7 +299,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			{
 				return;
 			}
-			this.connectorFormat.azt(this.connectorModel.a.d, a);
+			this.connectorFormat.LoadFromModel(this.connectorModel.a.d, a);
 		}
 
 		protected override ShapeStyleState CreateStyleReference()
@@ -327,7 +327,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 		{
 			IDrawingAnchor a = (IDrawingAnchor)host;
 			ConnectorShape clone = new ConnectorShape(a);
-			OOModels.DrawingAnchor result = this.BuildModel(this.jk_.Workbook, true);
+			OOModels.DrawingAnchor result = this.BuildModel(this.AnchorSheet.Workbook, true);
 			clone.LoadFromModel(result, a.Workbook);
 			return clone;
 		}

@@ -64,7 +64,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The group's loaded model (its grpSp: b.b its properties, whose xfrm's chOff/chExt place the grouped shapes), as the grouped shapes read it.</summary>
-        internal GroupContainer b
+        internal GroupContainer GroupModel
         {
             get { return groupModel; }
         }
@@ -210,10 +210,10 @@ namespace GrapeCity.Documents.Excel.Drawing
                             var relId = fgraphicFrame.a.f.c.b.i.b;
                             if (!string.IsNullOrEmpty(relId))
                             {
-                                var chartsheet = this.jk_.Workbook.auq(relId);
+                                var chartsheet = this.AnchorSheet.Workbook.auq(relId);
                                 if (chartsheet != null)
                                 {
-                                    item = new SlicerShape(this.jk_, chartsheet, 0, 0, 0, 0);
+                                    item = new SlicerShape(this.AnchorSheet, chartsheet, 0, 0, 0, 0);
                                 }
                             }
 
@@ -226,17 +226,17 @@ namespace GrapeCity.Documents.Excel.Drawing
                             var relId = fgraphicFrame.a.f.c.b.j.b;
                             if (!string.IsNullOrEmpty(relId))
                             {
-                                var worksheet = this.jk_.Workbook.aur(relId);
+                                var worksheet = this.AnchorSheet.Workbook.aur(relId);
                                 if (worksheet != null)
                                 {
-                                    item = new TableSlicerShape(this.jk_, worksheet, 0, 0, 0, 0);
+                                    item = new TableSlicerShape(this.AnchorSheet, worksheet, 0, 0, 0, 0);
                                 }
                             }
                         }
                     }
                     else
                     {
-                        item = new GenericShape(this.jk_);
+                        item = new GenericShape(this.AnchorSheet);
                     }
                 }
                 else
@@ -291,7 +291,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             fnvSpPr.o = null;
             if (this.FillFormat != null)
             {
-                ShapeFillBase fgroupFill = this.FillFormat.bai(wb, dataOnly);
+                ShapeFillBase fgroupFill = this.FillFormat.ToModel(wb, dataOnly);
                 if (fgroupFill is ColorReference)
                 {
                     fnvSpPr.p = fgroupFill as ColorReference;
@@ -320,7 +320,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             fnvSpPr.u = SaveEffects(wb, dataOnly);
             if (this.ThreeDFormat.Visible)
             {
-                ShapeAltText shapeProp = this.ThreeDFormat.bai(wb, dataOnly);
+                ShapeAltText shapeProp = this.ThreeDFormat.ToModel(wb, dataOnly);
                 fnvSpPr.w = shapeProp.e;
             }
             return fnvSpPr;
@@ -329,28 +329,28 @@ namespace GrapeCity.Documents.Excel.Drawing
         private void LoadGroupShapeProperties(GroupShapeProperties2 fgroup, RenderContext wb)
         {
             ApplyTransform(fgroup.n); // transform
-            this.FillFormat.aeq = this.styleReference.FillFormat;
+            this.FillFormat.Parent = this.styleReference.FillFormat;
             // Only the first present fill is applied, in the order p, t, s, q, r. When only o is
             // present, the fill colour type is set to None.
             if (fgroup.p != null)
             {
-                FillFormat.baf(fgroup.p, wb);
+                FillFormat.LoadFromModel(fgroup.p, wb);
             }
             else if (fgroup.t != null)
             {
-                FillFormat.baf(fgroup.t, wb);
+                FillFormat.LoadFromModel(fgroup.t, wb);
             }
             else if (fgroup.s != null)
             {
-                FillFormat.baf(fgroup.s, wb);
+                FillFormat.LoadFromModel(fgroup.s, wb);
             }
             else if (fgroup.q != null)
             {
-                FillFormat.baf(fgroup.q, wb);
+                FillFormat.LoadFromModel(fgroup.q, wb);
             }
             else if (fgroup.r != null)
             {
-                FillFormat.baf(fgroup.r, wb);
+                FillFormat.LoadFromModel(fgroup.r, wb);
             }
             else if (fgroup.o != null)
             {
@@ -564,7 +564,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 }
             }
             // Alt text and Decorative
-            this.ThreeDFormat.baf(shapeProp, wb);
+            this.ThreeDFormat.LoadFromModel(shapeProp, wb);
         }
 
         private static bool HasGraphicData(GraphicFrame prstGeom)
@@ -1040,36 +1040,36 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
 
             var second = item2;
-            // Each child format object's aeq is pointed at the parent's matching format, provided
+            // Each child format object's Parent is pointed at the parent's matching format, provided
             // the child has one.
             var formatAutoShapeProp = item1.StyleReference;
             if(formatAutoShapeProp.FillFormat != null)
             {
-                (formatAutoShapeProp.FillFormat).aeq = second.Fill as ExtendedFillFormat;
+                (formatAutoShapeProp.FillFormat).Parent = second.Fill as ExtendedFillFormat;
             }
 
             if (formatAutoShapeProp.LineFormat != null)
             {
-                (formatAutoShapeProp.LineFormat).aeq = second.Line as LineFormat;
+                (formatAutoShapeProp.LineFormat).Parent = second.Line as LineFormat;
             }
 
             var threeD = item1.ThreeD as ThreeDFormat;
             if (threeD != null)
             {
-                threeD.aeq = second.ThreeD as ThreeDFormat;
+                threeD.Parent = second.ThreeD as ThreeDFormat;
             }
 
             // The child's Fill must be an ExtendedFillFormat, or this line throws.
             var fillPicture = (item1.Fill as ExtendedFillFormat).ag;
             if (fillPicture != null)
             {
-                fillPicture.aeq = ((ExtendedFillFormat)second.Fill).ag;
+                fillPicture.Parent = ((ExtendedFillFormat)second.Fill).ag;
             }
 
             var pictureFormat = item1.PictureFormat as PictureFormat;
             if (pictureFormat != null)
             {
-                pictureFormat.aeq = second.PictureFormat as PictureFormat;
+                pictureFormat.Parent = second.PictureFormat as PictureFormat;
             }
         }
 
@@ -1087,7 +1087,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             foreach (DrawingShape item in shape.GroupItems)
             {
-                ((ExtendedFillFormat)item.Fill).aeq = null;
+                ((ExtendedFillFormat)item.Fill).Parent = null;
             }
 
             return true;

@@ -104,7 +104,7 @@ internal class ShapeStyleState : FlagNode<ShapeStyleParts>, FormatConverter<fxq>
 	{
 		if (f != null)
 		{
-			FontFormat.azt(f.s, ctx);
+			FontFormat.LoadStyleColor(f.s, ctx);
 			switch (f.t)
 			{
 			case SurfaceSeriesModel.major:
@@ -120,7 +120,7 @@ internal class ShapeStyleState : FlagNode<ShapeStyleParts>, FormatConverter<fxq>
 	private fse BuildFont(DrawingContext2 ctx)
 	{
 		fse font = new fse();
-		font.s = FontFormat.azu(ctx, true);
+		font.s = FontFormat.ToStyleColor(ctx, true);
 		switch (FontFormat.ThemeFont)
 		{
 		case ThemeFont.Major:
@@ -141,7 +141,7 @@ internal class ShapeStyleState : FlagNode<ShapeStyleParts>, FormatConverter<fxq>
 			lineType = (int)e.c;
 			if (lineType != 0)
 			{
-				LineFormat.u.azt(e.d, ctx);
+				LineFormat.u.LoadFromModel(e.d, ctx);
 			}
 		}
 	}
@@ -158,7 +158,7 @@ internal class ShapeStyleState : FlagNode<ShapeStyleParts>, FormatConverter<fxq>
 		}
 		else
 		{
-			line.d = LineFormat.u.azu(ctx, true) as OutlineColorChoice;
+			line.d = LineFormat.u.ToModel(ctx, true) as OutlineColorChoice;
 		}
 		line.c = (uint)lineType;
 		return line;
@@ -172,7 +172,7 @@ internal class ShapeStyleState : FlagNode<ShapeStyleParts>, FormatConverter<fxq>
 			// Fill types 0 and 1000 have no color data to read.
 			if (fillType != 0 && fillType != 1000)
 			{
-				FillFormat.azt(f.d, ctx);
+				FillFormat.LoadStyleColor(f.d, ctx);
 			}
 		}
 	}
@@ -191,7 +191,7 @@ internal class ShapeStyleState : FlagNode<ShapeStyleParts>, FormatConverter<fxq>
 			}
 			else
 			{
-				fill.d = FillFormat.azu(ctx, true) as OutlineColorChoice;
+				fill.d = FillFormat.ToStyleColor(ctx, true) as OutlineColorChoice;
 			}
 		}
 		fill.c = (uint)fillType;
@@ -204,15 +204,15 @@ internal class ShapeStyleState : FlagNode<ShapeStyleParts>, FormatConverter<fxq>
 	/// </summary>
 	public override bool HasChanges(bool inclUnderlying = false)
 	{
-		if (fillFormat != null && fillFormat.bav(false))
+		if (fillFormat != null && fillFormat.IsSet(false))
 		{
 			return true;
 		}
-		if (lineFormat != null && lineFormat.bav(false))
+		if (lineFormat != null && lineFormat.IsSet(false))
 		{
 			return true;
 		}
-		if (fontFormat != null && fontFormat.bav(false))
+		if (fontFormat != null && fontFormat.IsSet(false))
 		{
 			return true;
 		}

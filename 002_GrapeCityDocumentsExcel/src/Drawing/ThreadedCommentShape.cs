@@ -156,15 +156,15 @@ namespace GrapeCity.Documents.Excel.Drawing
 
 		public void ClearText()
 		{
-			((TextFrame)this.v).e.f("");
+			((TextFrame)this.v).e.SetText("");
 		}
 
 		private void SetText(string a)
 		{
-			TextRangeFormatter textRange = ((TextFrame)this.v).e.a.c(a, -1);
+			TextRangeFormatter textRange = ((TextFrame)this.v).e.a.AddParagraph(a, -1);
 			if (!string.IsNullOrEmpty(this.CommentThread.bs))
 			{
-				textRange.d(this.CommentThread.bs + "\n", 0).Font.Bold = true;
+				textRange.InsertRun(this.CommentThread.bs + "\n", 0).Font.Bold = true;
 			}
 		}
 
@@ -811,7 +811,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			clone.ApplyModel(model);
 			// Within the same workbook the clone always gets a new name; across workbooks only
 			// when its name already exists there.
-			if (jk_.Workbook == a.Workbook)
+			if (AnchorSheet.Workbook == a.Workbook)
 			{
 				clone.Name = a.Shapes.GenerateCommentName();
 			}

@@ -347,7 +347,7 @@ namespace GrapeCity.Documents.Excel.PDF
 
             PrintPageModel printPage = new PrintPageModel(psView);
             CellLayoutPass chartPageView = new CellLayoutPass(includeAutoMergedCells);
-            chartPageView.a(activeSheetObject, rangeToUse.Row, rangeToUse.Column, rangeToUse.LastRow, rangeToUse.LastColumn, psView, false, showDrawingObjects, null, false);
+            chartPageView.LayoutCells(activeSheetObject, rangeToUse.Row, rangeToUse.Column, rangeToUse.LastRow, rangeToUse.LastColumn, psView, false, showDrawingObjects, null, false);
             printPage.i.Add(chartPageView);
 
             // header area
@@ -517,7 +517,7 @@ namespace GrapeCity.Documents.Excel.PDF
                 g.Transform *= Matrix3x2.CreateScale((float)scaleX, (float)(scaleY * c.g.g));
 
                 g.Transform *= Matrix3x2.CreateScale(4.0f / 3.0f, 4.0f / 3.0f);
-                pageContent.c();
+                pageContent.ApplyPending();
                 gd_.LastFontSize = -1;
                 gd_.DrawItem(pageContent);
 
@@ -872,7 +872,7 @@ namespace GrapeCity.Documents.Excel.PDF
             WorksheetImpl worksheet = (WorksheetImpl)shape.Worksheet.bp;
             FontInfo2 metricProvider = worksheet.ParentWorkbook.GetSheetStyleInfo(0).ndc;
             RichTextNode controlView = ControlRenderFactory.Create(worksheet.Controls[shape.Name], t, shapeOffset, metricProvider, null).Build();
-            controlView.c();
+            controlView.ApplyPending();
             t.DrawItem(controlView);
         }
 
@@ -890,7 +890,7 @@ namespace GrapeCity.Documents.Excel.PDF
                     var signatureLineView = new SignatureRender(item, b, c, null, ((WorksheetImpl)a.Worksheet.bp).ParentWorkbook.GetSheetStyleInfo(0).ndc);
 
                     var view = signatureLineView.Build();
-                    view.c();
+                    view.ApplyPending();
                     c.DrawItem(view);
                     return;
                 }
@@ -922,7 +922,7 @@ namespace GrapeCity.Documents.Excel.PDF
             var g = new GcSvgGraphics((float)FontMetrics.PixelsToPoints(w), (float)FontMetrics.PixelsToPoints(h));
             g.ApplyLicenseKey(LicenseKey);
             ViewModelRenderer t = new PdfClosedPathShapeRenderer(g, GetFontCollection(), null, false);
-            a.c();
+            a.ApplyPending();
             t.LastFontSize = -1;
             t.DrawItem(a);
 
@@ -936,7 +936,7 @@ namespace GrapeCity.Documents.Excel.PDF
         /// </summary>
         internal void SaveSizedImage(Stream fileName, ImageType format, BarcodeBase a, WorksheetImpl sheet, double w, double h)
         {
-            RichTextNode cBmp = cii.c(a, sheet, w * 4.0 / 3.0, h * 4.0 / 3.0);
+            RichTextNode cBmp = cii.Build(a, sheet, w * 4.0 / 3.0, h * 4.0 / 3.0);
             if (format == ImageType.SVG)
             {
                 using (var g = new GcSvgGraphics((float)Math.Ceiling(w * 4.0 / 3.0), (float)Math.Ceiling(h * 4.0 / 3.0)))
@@ -1049,10 +1049,10 @@ namespace GrapeCity.Documents.Excel.PDF
                 return;
             }
             List<FreeformPath> itModels = new List<FreeformPath>();
-            if (pictureData.af != 0)
+            if (pictureData.CornerRadius != 0)
             {
-                double rotateAngle = FontMetrics.PointsToPixels(pictureData.af, -1);
-                itModels = cht.f(boundOffset, rotateAngle);
+                double rotateAngle = FontMetrics.PointsToPixels(pictureData.CornerRadius, -1);
+                itModels = cht.RoundedRectangle(boundOffset, rotateAngle);
             }
 
             PictureFillData cko = new PictureFillData(shapeOffset);
@@ -1063,7 +1063,7 @@ namespace GrapeCity.Documents.Excel.PDF
             cko.ey = pictureData.ColorType == PictureColorType.Grayscale || pictureData.ColorType == PictureColorType.BlackAndWhite;
             cko.ez = pictureData.PictureData;
 
-            cko.l = pictureShape.Rotation;
+            cko.ShapeName = pictureShape.Rotation;
             cko.aj = pictureShape.Fill;
             cko.fb = (d) ? 0 : pictureData.Transparency;
 
@@ -1081,7 +1081,7 @@ namespace GrapeCity.Documents.Excel.PDF
             cko.n = transPicture;
 
             // The fill is inset by half the line weight so the stroke centres on the edge.
-            cko.a(num / 2.0, num / 2.0);
+            cko.ApplyInset(num / 2.0, num / 2.0);
             c.DrawItem(cko);
 
             switch (pictureShape.Line.Type)
@@ -1094,13 +1094,13 @@ namespace GrapeCity.Documents.Excel.PDF
                         {
                             return;
                         }
-                        if (pictureData.af != 0)
+                        if (pictureData.CornerRadius != 0)
                         {
                             ViewModel.GroupShape shapeBorderView = new ViewModel.GroupShape();
                             shapeBorderView.h = new RectD(0, 0, boundOffset.Width, boundOffset.Height);
                             shapeBorderView.gj = pictureShape.Line;
                             shapeBorderView.gk = pictureShape.Line.Weight;
-                            shapeBorderView.l = pictureShape.Rotation;
+                            shapeBorderView.ShapeName = pictureShape.Rotation;
                             List<FreeformPath> transBorder = new List<FreeformPath>();
                             foreach (var itemModel in itModels)
                             {
@@ -1108,7 +1108,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             }
                             shapeBorderView.gi = transBorder;
 
-                            shapeBorderView.avg(num / 2.0, num / 2.0);
+                            shapeBorderView.Move(num / 2.0, num / 2.0);
                             shapeBorderView.gn = true;
                             foreach (var grayLine in tupleList)
                             {
@@ -1122,12 +1122,12 @@ namespace GrapeCity.Documents.Excel.PDF
                             shapeBorderView.et = pictureShape.Line.CapStyle;
                             shapeBorderView.eu = pictureShape.Line.JoinStyle;
                             shapeBorderView.ev = pictureShape.Line.DashStyle;
-                            shapeBorderView.l = pictureShape.Rotation;
+                            shapeBorderView.ShapeName = pictureShape.Rotation;
                             foreach (var grayLine in tupleList)
                             {
                                 shapeBorderView.m.Add(new Tuple<double, int, Vector2>(grayLine.Item1, grayLine.Item2, grayLine.Item3));
                             }
-                            shapeBorderView.avg(num / 2.0, num / 2.0);
+                            shapeBorderView.Move(num / 2.0, num / 2.0);
                             c.DrawItem(shapeBorderView);
                         }
                         break;
@@ -1135,13 +1135,13 @@ namespace GrapeCity.Documents.Excel.PDF
 
                 case FillType.Gradient:
                     {
-                        if (pictureData.af != 0)
+                        if (pictureData.CornerRadius != 0)
                         {
                             ViewModel.GroupShape shapeBorderView = new ViewModel.GroupShape();
                             shapeBorderView.h = new RectD(0, 0, boundOffset.Width, boundOffset.Height);
                             shapeBorderView.gj = pictureShape.Line;
                             shapeBorderView.gk = pictureShape.Line.Weight;
-                            shapeBorderView.l = pictureShape.Rotation;
+                            shapeBorderView.ShapeName = pictureShape.Rotation;
                             List<FreeformPath> transBorder = new List<FreeformPath>();
                             foreach (var itemModel in itModels)
                             {
@@ -1149,7 +1149,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             }
                             shapeBorderView.gi = transBorder;
 
-                            shapeBorderView.avg(num / 2.0, num / 2.0);
+                            shapeBorderView.Move(num / 2.0, num / 2.0);
                             shapeBorderView.gn = true;
                             foreach (var grayLine in tupleList)
                             {
@@ -1165,12 +1165,12 @@ namespace GrapeCity.Documents.Excel.PDF
                             shapeBorderView.et = pictureShape.Line.CapStyle;
                             shapeBorderView.eu = pictureShape.Line.JoinStyle;
                             shapeBorderView.ev = pictureShape.Line.DashStyle;
-                            shapeBorderView.l = pictureShape.Rotation;
+                            shapeBorderView.ShapeName = pictureShape.Rotation;
                             foreach (var grayLine in tupleList)
                             {
                                 shapeBorderView.m.Add(new Tuple<double, int, Vector2>(grayLine.Item1, grayLine.Item2, grayLine.Item3));
                             }
-                            shapeBorderView.avg(num / 2.0, num / 2.0);
+                            shapeBorderView.Move(num / 2.0, num / 2.0);
                             c.DrawItem(shapeBorderView);
                         }
                         break;
@@ -1286,7 +1286,7 @@ namespace GrapeCity.Documents.Excel.PDF
                         SlicerRender slicerView = new SlicerRender(slicerEx, shapeOffset, gd_, null, ((WorksheetImpl)shape.Worksheet.bp).ParentWorkbook.GetSheetStyleInfo(0).ndc);
 
                         var view = ((ViewModelItem)slicerView).Build();
-                        view.c();
+                        view.ApplyPending();
                         gd_.DrawItem(view);
                         break;
                     }
@@ -1312,7 +1312,7 @@ namespace GrapeCity.Documents.Excel.PDF
                         var tableView = new TimelineRenderer(tableInfo, tableCharchartXmlInfo, shapeOffset, gd_, ((WorksheetImpl)shape.Worksheet.bp).ParentWorkbook.GetSheetStyleInfo(0).ndc, tableStyleObj);
 
                         var view = ((ViewModelItem)tableView).Build();
-                        view.c();
+                        view.ApplyPending();
                         gd_.DrawItem(view);
                         break;
                     }
@@ -2169,7 +2169,7 @@ namespace GrapeCity.Documents.Excel.PDF
                     w *= uniformScale;
                     h *= uniformScale;
 
-                    vm.avh(uniformScale, uniformScale);
+                    vm.Scale(uniformScale, uniformScale);
                 }
 
                 double offsetX = constraint.X + (constraint.Width - w) / 2.0;
@@ -2177,8 +2177,8 @@ namespace GrapeCity.Documents.Excel.PDF
 
                 PdfPageRenderer zContext = new PdfPageRenderer(b, GetFontCollection(), d, null, a.g.h.ModelCulture.cn);
                 zContext.ApplyColorValue(ColorValue.ey);
-                vm.avg(offsetX, offsetY);
-                vm.c();
+                vm.Move(offsetX, offsetY);
+                vm.ApplyPending();
                 zContext.DrawItem(vm);
             }
         }

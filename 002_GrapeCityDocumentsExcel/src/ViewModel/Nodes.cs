@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     /// An item of a printed page's drawing list, as the PDF renderer draws it (ViewModelRenderer.DrawItem):
     /// its box (h, in points), an optional clip (i), its colour (j) and transparency (k; o: the colour's
     /// own alpha instead), the flips and rotations applied around points (m) and clip geometries (n).
-    /// Groups hold their items in f. Moves and scales are kept (avg, avh, Offset) and applied to the
+    /// Groups hold their items in f. Moves and scales are kept (Move, Scale, Offset) and applied to the
     /// item and all items under it at once (c, DataGroup), scales before moves.
     /// </summary>
     internal abstract class RichTextNode
@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         public double k;
 
         /// <summary>The name of the shape the item draws.</summary>
-        public object l;
+        public object ShapeName;
 
         public List<Tuple<double, int, Vector2>> m = new List<Tuple<double, int, Vector2>>();
 
@@ -41,14 +41,14 @@ namespace GrapeCity.Documents.Excel.ViewModel
         private double pendingScaleY = 1d;
 
         /// <summary>Moves the item (and the items under it) by dx, dy when the moves are applied.</summary>
-        public void avg(double dx, double dy)
+        public void Move(double dx, double dy)
         {
             this.pendingX += dx;
             this.pendingY += dy;
         }
 
         /// <summary>Scales the item (and the items under it) when the moves are applied.</summary>
-        public void avh(double scaleX, double scaleY)
+        public void Scale(double scaleX, double scaleY)
         {
             this.pendingScaleX *= scaleX;
             this.pendingScaleY *= scaleY;
@@ -58,18 +58,18 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public void Offset(double dx, double dy)
         {
-            this.avg(dx, dy);
+            this.Move(dx, dy);
         }
 
         /// <summary>Applies the kept scales and moves to this item and every item under it.</summary>
-        public void c()
+        public void ApplyPending()
         {
             this.Apply(1d, 1d, 0d, 0d);
         }
 
         public void DataGroup()
         {
-            this.c();
+            this.ApplyPending();
         }
 
         /// <summary>The item to draw for this content.</summary>
@@ -278,9 +278,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
             {
                 path.Transform(scaleX, scaleY, dx, dy);
             }
-            this.gm?.avh(scaleX, scaleY);
-            this.gm?.avg(dx, dy);
-            this.gm?.c();
+            this.gm?.Scale(scaleX, scaleY);
+            this.gm?.Move(dx, dy);
+            this.gm?.ApplyPending();
         }
     }
 
@@ -477,20 +477,20 @@ namespace GrapeCity.Documents.Excel.ViewModel
         public IFillFormat aj;
 
         /// <summary>Whether a fill picture is tiled (else stretched over the box).</summary>
-        public bool fc;
+        public bool Tiled;
 
         /// <summary>Where the tiles start from.</summary>
-        public TextureAlignment fd;
+        public TextureAlignment TileAlignment;
 
         /// <summary>How far the tiles are moved across and down (points).</summary>
-        public double fe;
+        public double TileOffsetX;
 
-        public double ff;
+        public double TileOffsetY;
 
         /// <summary>The size of a tile against the picture's own, across and down (1 is its own size).</summary>
-        public double fg = 1d;
+        public double TileScaleX = 1d;
 
-        public double fh = 1d;
+        public double TileScaleY = 1d;
 
         /// <summary>The clip of the picture (i).</summary>
         public RectD? ClipRect
@@ -555,39 +555,39 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public TextureAlignment TextureAlignment
         {
-            get { return this.fd; }
-            set { this.fd = value; }
+            get { return this.TileAlignment; }
+            set { this.TileAlignment = value; }
         }
 
         public double TextureOffsetX
         {
-            get { return this.fe; }
-            set { this.fe = value; }
+            get { return this.TileOffsetX; }
+            set { this.TileOffsetX = value; }
         }
 
         public double TextureOffsetY
         {
-            get { return this.ff; }
-            set { this.ff = value; }
+            get { return this.TileOffsetY; }
+            set { this.TileOffsetY = value; }
         }
 
         public double TextureHorizontalScale
         {
-            get { return this.fg; }
-            set { this.fg = value; }
+            get { return this.TileScaleX; }
+            set { this.TileScaleX = value; }
         }
 
         public double TextureVerticalScale
         {
-            get { return this.fh; }
-            set { this.fh = value; }
+            get { return this.TileScaleY; }
+            set { this.TileScaleY = value; }
         }
 
         private object tileInfo;
 
         /// <summary>
         /// The tile element of the picture's fill (a:tile), or null when the picture is stretched
-        /// over the box: a picture with one is tiled (fc).
+        /// over the box: a picture with one is tiled (Tiled).
         /// </summary>
         public object TileInfo
         {
@@ -595,7 +595,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             set
             {
                 this.tileInfo = value;
-                this.fc = value != null;
+                this.Tiled = value != null;
             }
         }
 
@@ -616,7 +616,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         public double ShadowAngle { get; set; }
 
         /// <summary>Draws the picture inside its box by dx on the left and right and dy at the top and bottom.</summary>
-        public void a(double dx, double dy)
+        public void ApplyInset(double dx, double dy)
         {
             this.h = Inset(this.h, dx, dy);
             this.ex = Inset(this.ex, dx, dy);

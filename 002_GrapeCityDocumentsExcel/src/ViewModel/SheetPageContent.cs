@@ -22,15 +22,15 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
     internal RichTextNode BuildSheet()
     {
-      var workbook = ef_.Settings.Workbook.CreateEmptyCopy();
+      var workbook = PrintContext.Settings.Workbook.CreateEmptyCopy();
       workbook.Model.Validations.au = true;
 
       IWorksheet sheet = workbook.ActiveSheet;
-      sheet.FromJson(style.au.i, null);
+      sheet.FromJson(style.Resolver.i, null);
 
       var cellRange = new CellRange5(
-        Convert.ToInt32(style.au.h.e), Convert.ToInt32(style.au.h.f),
-        Convert.ToInt32(style.au.h.g), Convert.ToInt32(style.au.h.h));
+        Convert.ToInt32(style.Resolver.h.e), Convert.ToInt32(style.Resolver.h.f),
+        Convert.ToInt32(style.Resolver.h.g), Convert.ToInt32(style.Resolver.h.h));
       sheet.PageSetup.PrintArea = sheet.Range[
         cellRange.StartRow, cellRange.StartColumn, cellRange.RowCount, cellRange.ColumnCount].ToString();
       sheet.PageSetup.PrintGridlines = sheet.SheetView.DisplayGridlines;
@@ -46,45 +46,45 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
       double columnWidth = 0;
       double lastColumnWidth = 1;
-      for (var c = 0; c < style.at.l.Count; c++)
+      for (var c = 0; c < style.Layout.l.Count; c++)
       {
         sheet.Columns[c + cellRange.StartColumn].ColumnWidthInPixel =
-          (ef_.h.Columns[cx].ColumnWidthInPixel - columnWidth) *
-          (style.at.l[c].d.Value / lastColumnWidth);
+          (PrintContext.h.Columns[cx].ColumnWidthInPixel - columnWidth) *
+          (style.Layout.l[c].d.Value / lastColumnWidth);
         columnWidth += sheet.Columns[c + cellRange.StartColumn].ColumnWidthInPixel;
-        lastColumnWidth -= style.at.l[c].d.Value;
+        lastColumnWidth -= style.Layout.l[c].d.Value;
       }
 
-      for (var r = 0; r < style.at.k.Count; r++)
+      for (var r = 0; r < style.Layout.k.Count; r++)
       {
         sheet.Rows[r + cellRange.StartRow].RowHeight =
-          ef_.h.Rows[cy].Height * style.at.k[r].d.Value;
+          PrintContext.h.Rows[cy].Height * style.Layout.k[r].d.Value;
       }
 
       for (int row = 0; row < cellRange.RowCount; row++)
       {
         for (int col = 0; col < cellRange.ColumnCount; col++)
         {
-          var cell = style.at.m[row].b[col];
+          var cell = style.Layout.m[row].b[col];
 
           CalcOperand cellPosition = new CalcOperand();
           cellPosition.o(new CellRange5(row + cellRange.StartRow, col + cellRange.StartColumn, 1, 1));
 
           Worksheet2 sheetData = (Worksheet2)((WorksheetImpl)sheet).SheetDataAccess;
-          sheetData.Charts.ApplyStyleToRange(cellPosition, WorksheetStyleConverter.ToStyleDefinition(cell.f));
-          sheetData.CellStyles.e.Add(cellPosition, WorksheetStyleConverter.ToCellFormat(cell.f));
-          if (cell.j != null)
+          sheetData.Charts.ApplyStyleToRange(cellPosition, WorksheetStyleConverter.ToStyleDefinition(cell.Style));
+          sheetData.CellStyles.e.Add(cellPosition, WorksheetStyleConverter.ToCellFormat(cell.Style));
+          if (cell.Span != null)
           {
             var mergeRange = new CellRange5(
-              Convert.ToInt32(cell.j.e), Convert.ToInt32(cell.j.f),
-              Convert.ToInt32(cell.j.g), Convert.ToInt32(cell.j.h));
-            if (cell.i == true && !CellRange5.Empty.Equals(mergeRange))
+              Convert.ToInt32(cell.Span.e), Convert.ToInt32(cell.Span.f),
+              Convert.ToInt32(cell.Span.g), Convert.ToInt32(cell.Span.h));
+            if (cell.IsSpan == true && !CellRange5.Empty.Equals(mergeRange))
               sheetData.ClearCells(mergeRange);
           }
         }
       }
       var block = new CellLayoutPass(false);
-      block.a(new PrintContext((WorksheetImpl)sheet), cellRange.StartRow, cellRange.StartColumn, cellRange.StartRow + cellRange.RowCount - 1,
+      block.LayoutCells(new PrintContext((WorksheetImpl)sheet), cellRange.StartRow, cellRange.StartColumn, cellRange.StartRow + cellRange.RowCount - 1,
         cellRange.StartColumn + cellRange.ColumnCount - 1, PageSettings, false, true, null, false);
       return block.GetPageViewModel();
     }
