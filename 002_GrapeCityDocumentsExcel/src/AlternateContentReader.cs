@@ -143,12 +143,12 @@ namespace GrapeCity.Documents.Excel
 
             return new esy
             {
-                l = BoolAttribute.j(properties.Locked, null),
-                p = BoolAttribute.j(properties.DefaultSize, null),
+                l = BoolAttribute.ParseNumber(properties.Locked, null),
+                p = BoolAttribute.ParseNumber(properties.DefaultSize, null),
                 u = ReadAnchor(properties.Children),
-                q = BoolAttribute.j(properties.Disabled, null),
-                r = BoolAttribute.j(properties.RecalcAlways, null),
-                m = BoolAttribute.j(properties.Print, null)
+                q = BoolAttribute.ParseNumber(properties.Disabled, null),
+                r = BoolAttribute.ParseNumber(properties.RecalcAlways, null),
+                m = BoolAttribute.ParseNumber(properties.Print, null)
             };
         }
 
@@ -167,8 +167,8 @@ namespace GrapeCity.Documents.Excel
 
             var anchor = new esv
             {
-                e = BoolAttribute.j(element.MoveWithCells, null),
-                f = BoolAttribute.j(element.SizeWithCells, null)
+                e = BoolAttribute.ParseNumber(element.MoveWithCells, null),
+                f = BoolAttribute.ParseNumber(element.SizeWithCells, null)
             };
 
             // Only the "from" and "to" markers are read; any other child is ignored.

@@ -38,7 +38,7 @@ namespace GrapeCity.Documents.Excel
         /// shared by the cells that hold it; with files given, each file's bytes are added there
         /// under its name.
         /// </summary>
-        public void c(SheetShiftBase<AlignmentRecord> cells, List<AttachmentEntry> files)
+        public void CollectAttachments(SheetShiftBase<AlignmentRecord> cells, List<AttachmentEntry> files)
         {
             CellGrid2<AlignmentRecord> grid = cells.e;
             foreach (KeyValuePair<int, CalcOperand> entry in grid.Model.ay())

@@ -2,7 +2,7 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// The parts' flag and enum attributes as their readers take them (the other half of this
-    /// class, with FromBool, h, j and the chart part's conversions, stands in
+    /// class, with FromBool, ParseFlag, ParseNumber and the chart part's conversions, stands in
     /// src/ChartPartHelpers.cs).
     /// </summary>
     internal static partial class BoolAttribute

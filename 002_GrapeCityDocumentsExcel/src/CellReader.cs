@@ -101,13 +101,13 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Moves to the next element boundary; false at the end of the part.
         /// </summary>
-        public bool d() => h();
+        public bool d() => NextBoundary();
 
         /// <summary>
         /// Moves to the next element boundary (a start, an end, or an empty element), skipping
         /// text and other nodes; false at the end of the part.
         /// </summary>
-        public bool h()
+        public bool NextBoundary()
         {
             if (reader.NodeType == XmlNodeType.Attribute)
             {
@@ -156,7 +156,7 @@ namespace GrapeCity.Documents.Excel
         /// Moves to the next attribute of the element the reader stands on; false when there is
         /// none left (an end boundary has none).
         /// </summary>
-        public bool j()
+        public bool NextAttribute()
         {
             if (kpe == ElementBoundary.End || textRead)
             {
@@ -181,7 +181,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// The current attribute's value as a number.
         /// </summary>
-        public int o() => int.Parse(new string(buffer, kpk, kpl - kpk), NumberStyles.Integer, CultureInfo.InvariantCulture);
+        public int GetAttributeInt() => int.Parse(new string(buffer, kpk, kpl - kpk), NumberStyles.Integer, CultureInfo.InvariantCulture);
 
         /// <summary>
         /// Whether the element the reader stands on holds text.
@@ -191,22 +191,22 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// The element's text, trimmed unless its spaces are kept (xml:space="preserve").
         /// </summary>
-        public string t(bool preserveSpace)
+        public string GetText(bool preserveSpace)
         {
             string value = ReadText() ?? string.Empty;
             return preserveSpace ? value : value.Trim();
         }
 
-        public int r() => int.Parse(t(false), NumberStyles.Integer, CultureInfo.InvariantCulture);
+        public int GetTextInt() => int.Parse(GetText(false), NumberStyles.Integer, CultureInfo.InvariantCulture);
 
-        public double s() => double.Parse(t(false), NumberStyles.Float, CultureInfo.InvariantCulture);
+        public double GetTextDouble() => double.Parse(GetText(false), NumberStyles.Float, CultureInfo.InvariantCulture);
 
         /// <summary>
         /// The element's text as a flag: "1" or "true".
         /// </summary>
-        public bool w()
+        public bool GetTextFlag()
         {
-            string value = t(false);
+            string value = GetText(false);
             return value == "1" || value == "true";
         }
 

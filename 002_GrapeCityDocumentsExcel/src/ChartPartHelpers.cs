@@ -7,16 +7,16 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// The conversions of the chart model's values into the chart part's elements that
-    /// ChartStylePart makes: a boolean element (m), a list of elements (n) and a boolean
-    /// attribute that is left out at its default (g, FromBool); and the readings of boolean (h)
-    /// and whole number (j) attributes the drawing readers take.
+    /// ChartStylePart makes: a boolean element (ToElement), a list of elements (n) and a boolean
+    /// attribute that is left out at its default (ToText, FromBool); and the readings of boolean (ParseFlag)
+    /// and whole number (ParseNumber) attributes the drawing readers take.
     /// </summary>
     internal static partial class BoolAttribute
     {
         /// <summary>
         /// The element of a boolean value ("1" or "0"); none for a value the model does not hold.
         /// </summary>
-        public static ehz m(BooleanValue value)
+        public static ehz ToElement(BooleanValue value)
         {
             if (value == null)
             {
@@ -47,20 +47,20 @@ namespace GrapeCity.Documents.Excel
         /// A boolean attribute's text ("1" or "0"), or null, which leaves the attribute out, when
         /// the text is the attribute's default.
         /// </summary>
-        public static string g(bool value, string defaultText)
+        public static string ToText(bool value, string defaultText)
         {
             string text = value ? "1" : "0";
             return text == defaultText ? null : text;
         }
 
-        /// <summary>g under the name the slicer cache part writes its flags by.</summary>
-        public static string FromBool(bool value, string defaultText) => g(value, defaultText);
+        /// <summary>ToText under the name the slicer cache part writes its flags by.</summary>
+        public static string FromBool(bool value, string defaultText) => ToText(value, defaultText);
 
         /// <summary>
         /// A boolean attribute's value: "1", "t" or "true" (any case) are true, other texts false;
         /// a missing attribute takes the default (false when none is given).
         /// </summary>
-        public static bool h(string text, bool? defaultValue)
+        public static bool ParseFlag(string text, bool? defaultValue)
         {
             if (string.IsNullOrEmpty(text))
             {
@@ -75,7 +75,7 @@ namespace GrapeCity.Documents.Excel
         /// boolean text ("true"/"t" as 1, "false"/"f" as 0, as the controls' x14 flags are kept);
         /// a missing attribute, or one that is neither, takes the default.
         /// </summary>
-        public static int? j(string text, int? defaultValue)
+        public static int? ParseNumber(string text, int? defaultValue)
         {
             if (string.IsNullOrEmpty(text))
             {

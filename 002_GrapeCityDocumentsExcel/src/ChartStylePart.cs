@@ -111,15 +111,15 @@ namespace GrapeCity.Documents.Excel
             }
             return new ehy
             {
-                n = BoolAttribute.m(p.v),
+                n = BoolAttribute.ToElement(p.v),
                 o = this.CreateRoundedCorners(p.w),
-                p = BoolAttribute.m(p.x),
+                p = BoolAttribute.ToElement(p.x),
                 q = this.CreateStyle(p.y),
                 r = this.CreateColorMapOverride(p.ac),
                 s = this.CreateProtection(p.ae),
                 t = this.CreateChart(p.af),
-                u = DrawingXmlPart.ag(p.ag, null, false),
-                v = DrawingXmlPart.j(p.ah, null),
+                u = DrawingXmlPart.CreateShapeProperties(p.ag, null, false),
+                v = DrawingXmlPart.CreateTextProperties(p.ah, null),
                 w = this.CreateExternalData(p.ai),
                 x = this.CreatePrintSettings(p.aj),
                 y = this.CreateUserShapes(new UserShapesReference { RelationshipId = p.ak?.d }),
@@ -176,11 +176,11 @@ namespace GrapeCity.Documents.Excel
             }
             return new eic
             {
-                f = BoolAttribute.m(p.f),
-                g = BoolAttribute.m(p.g),
-                h = BoolAttribute.m(p.h),
-                i = BoolAttribute.m(p.i),
-                j = BoolAttribute.m(p.j)
+                f = BoolAttribute.ToElement(p.f),
+                g = BoolAttribute.ToElement(p.g),
+                h = BoolAttribute.ToElement(p.h),
+                i = BoolAttribute.ToElement(p.i),
+                j = BoolAttribute.ToElement(p.j)
             };
         }
 
@@ -193,16 +193,16 @@ namespace GrapeCity.Documents.Excel
             return new eid
             {
                 m = this.CreateTitle(p.o),
-                n = BoolAttribute.m(p.p),
+                n = BoolAttribute.ToElement(p.p),
                 o = this.CreateView3D(p.r),
                 p = this.CreateSurface(p.s),
                 q = this.CreateSurface(p.t),
                 r = this.CreateSurface(p.u),
                 s = this.CreatePlotArea(p.v),
                 t = this.CreateLegend(p.w),
-                u = BoolAttribute.m(p.x),
+                u = BoolAttribute.ToElement(p.x),
                 v = this.CreateDisplayBlanksAs(p.y),
-                w = BoolAttribute.m(p.z),
+                w = BoolAttribute.ToElement(p.z),
                 x = this.CreateExtensionList(p.ab)
             };
         }
@@ -217,9 +217,9 @@ namespace GrapeCity.Documents.Excel
             {
                 g = this.CreateText(p.i),
                 h = this.CreateLayout(p.j),
-                i = BoolAttribute.m(p.k),
-                j = DrawingXmlPart.ag(p.l, null, false),
-                k = DrawingXmlPart.j(p.m, null),
+                i = BoolAttribute.ToElement(p.k),
+                j = DrawingXmlPart.CreateShapeProperties(p.l, null, false),
+                k = DrawingXmlPart.CreateTextProperties(p.m, null),
                 l = this.CreateExtensionList(p.n)
             };
         }
@@ -233,7 +233,7 @@ namespace GrapeCity.Documents.Excel
             return new eih
             {
                 c = this.CreateStringReference(p.d),
-                d = DrawingXmlPart.j(p.e, null)
+                d = DrawingXmlPart.CreateTextProperties(p.e, null)
             };
         }
 
@@ -434,7 +434,7 @@ namespace GrapeCity.Documents.Excel
                 i = this.CreateHeightPercent(p.i),
                 j = this.CreateRotationY(p.j),
                 k = this.CreateDepthPercent(p.k),
-                l = BoolAttribute.m(p.l),
+                l = BoolAttribute.ToElement(p.l),
                 m = this.CreatePerspective(p.m),
                 n = this.CreateExtensionList(p.n)
             };
@@ -494,7 +494,7 @@ namespace GrapeCity.Documents.Excel
             return new ejr
             {
                 d = this.CreateThickness(p.e),
-                e = DrawingXmlPart.ag(p.f, null, false),
+                e = DrawingXmlPart.CreateShapeProperties(p.f, null, false),
                 f = this.CreateExtensionList(p.h)
             };
         }
@@ -523,7 +523,7 @@ namespace GrapeCity.Documents.Excel
                 i = this.CreateExtensionList(p.al),
                 j = new eim { b = p.v == null ? null : ElementModel.b(p.v.b) },
                 k = this.CreateScaling(p.x),
-                l = BoolAttribute.m(p.y),
+                l = BoolAttribute.ToElement(p.y),
                 m = this.CreateAxisPosition(p.z),
                 n = this.CreateChartLines(p.aa),
                 o = this.CreateChartLines(p.ab),
@@ -532,8 +532,8 @@ namespace GrapeCity.Documents.Excel
                 r = this.CreateTickMark(p.ae),
                 s = this.CreateTickMark(p.af),
                 t = this.CreateTickLabelPosition(p.ag),
-                u = DrawingXmlPart.ag(p.ah, null, false),
-                v = DrawingXmlPart.j(p.ai, null),
+                u = DrawingXmlPart.CreateShapeProperties(p.ah, null, false),
+                v = DrawingXmlPart.CreateTextProperties(p.ai, null),
                 w = this.CreateAxisId(p.w),
                 x = this.CreateCrosses(p.aj),
                 y = this.CreateDoubleValue(p.ak)
@@ -548,16 +548,16 @@ namespace GrapeCity.Documents.Excel
             }
             return new eks
             {
-                e = BoolAttribute.m(p.a),
+                e = BoolAttribute.ToElement(p.a),
                 f = this.CreateLabelAlignment(p.b),
                 g = this.CreateLabelOffset(p.c),
                 h = this.CreateSkip(p.d),
                 i = this.CreateSkip(p.e),
-                j = BoolAttribute.m(p.f),
+                j = BoolAttribute.ToElement(p.f),
                 k = this.CreateExtensionList(p.al),
                 l = this.CreateAxisId(p.v),
                 m = this.CreateScaling(p.x),
-                n = BoolAttribute.m(p.y),
+                n = BoolAttribute.ToElement(p.y),
                 o = this.CreateAxisPosition(p.z),
                 p = this.CreateChartLines(p.aa),
                 q = this.CreateChartLines(p.ab),
@@ -566,8 +566,8 @@ namespace GrapeCity.Documents.Excel
                 t = this.CreateTickMark(p.ae),
                 u = this.CreateTickMark(p.af),
                 v = this.CreateTickLabelPosition(p.ag),
-                w = DrawingXmlPart.ag(p.ah, null, false),
-                x = DrawingXmlPart.j(p.ai, null),
+                w = DrawingXmlPart.CreateShapeProperties(p.ah, null, false),
+                x = DrawingXmlPart.CreateTextProperties(p.ai, null),
                 y = this.CreateAxisId(p.w),
                 z = this.CreateCrosses(p.aj),
                 aa = this.CreateDoubleValue(p.ak)
@@ -582,7 +582,7 @@ namespace GrapeCity.Documents.Excel
             }
             return new ekv
             {
-                e = BoolAttribute.m(p.a),
+                e = BoolAttribute.ToElement(p.a),
                 f = this.CreateLabelOffset(p.b),
                 g = this.CreateTimeUnit(p.c),
                 h = this.CreateAxisUnit(p.d),
@@ -592,7 +592,7 @@ namespace GrapeCity.Documents.Excel
                 l = this.CreateExtensionList(p.al),
                 m = this.CreateAxisId(p.v),
                 n = this.CreateScaling(p.x),
-                o = BoolAttribute.m(p.y),
+                o = BoolAttribute.ToElement(p.y),
                 p = this.CreateAxisPosition(p.z),
                 q = this.CreateChartLines(p.aa),
                 r = this.CreateChartLines(p.ab),
@@ -601,8 +601,8 @@ namespace GrapeCity.Documents.Excel
                 u = this.CreateTickMark(p.ae),
                 v = this.CreateTickMark(p.af),
                 w = this.CreateTickLabelPosition(p.ag),
-                x = DrawingXmlPart.ag(p.ah, null, false),
-                y = DrawingXmlPart.j(p.ai, null),
+                x = DrawingXmlPart.CreateShapeProperties(p.ah, null, false),
+                y = DrawingXmlPart.CreateTextProperties(p.ai, null),
                 z = this.CreateAxisId(p.w),
                 aa = this.CreateCrosses(p.aj),
                 ab = this.CreateDoubleValue(p.ak)
@@ -622,7 +622,7 @@ namespace GrapeCity.Documents.Excel
                 g = this.CreateExtensionList(p.al),
                 h = this.CreateAxisId(p.v),
                 i = this.CreateScaling(p.x),
-                j = BoolAttribute.m(p.y),
+                j = BoolAttribute.ToElement(p.y),
                 k = this.CreateAxisPosition(p.z),
                 l = this.CreateChartLines(p.aa),
                 m = this.CreateChartLines(p.ab),
@@ -631,8 +631,8 @@ namespace GrapeCity.Documents.Excel
                 p = this.CreateTickMark(p.ae),
                 q = this.CreateTickMark(p.af),
                 r = this.CreateTickLabelPosition(p.ag),
-                s = DrawingXmlPart.ag(p.ah, null, false),
-                t = DrawingXmlPart.j(p.ai, null),
+                s = DrawingXmlPart.CreateShapeProperties(p.ah, null, false),
+                t = DrawingXmlPart.CreateTextProperties(p.ai, null),
                 u = this.CreateAxisId(p.w),
                 v = this.CreateCrosses(p.aj),
                 w = this.CreateDoubleValue(p.ak)
@@ -724,7 +724,7 @@ namespace GrapeCity.Documents.Excel
                         item.ap = this.CreateValueAxis(valueAxis);
                 }
             }
-            items.Add(new erf { @as = DrawingXmlPart.ag(p.ag, null, false) });
+            items.Add(new erf { @as = DrawingXmlPart.CreateShapeProperties(p.ag, null, false) });
             items.Add(new erf { at = this.CreateExtensionList(p.ah) });
             return items;
         }
@@ -738,11 +738,11 @@ namespace GrapeCity.Documents.Excel
             return new ell
             {
                 h = this.CreateIndexValue(p.i),
-                i = BoolAttribute.m(p.j),
+                i = BoolAttribute.ToElement(p.j),
                 j = this.CreateMarker(p.k),
-                k = BoolAttribute.m(p.l),
+                k = BoolAttribute.ToElement(p.l),
                 l = this.CreateIndexValue(p.m),
-                m = DrawingXmlPart.ag(p.n, null, false),
+                m = DrawingXmlPart.CreateShapeProperties(p.n, null, false),
                 n = this.CreateExtensionList(p.p)
             };
         }
@@ -756,15 +756,15 @@ namespace GrapeCity.Documents.Excel
             return new elm
             {
                 m = new dvw { b = p.m },
-                n = DrawingXmlPart.ag(p.n, null, false),
+                n = DrawingXmlPart.CreateShapeProperties(p.n, null, false),
                 o = this.CreateTrendlineType(p.o),
                 p = this.CreateTrendlineOrder(p.p),
                 q = this.CreateTrendlinePeriod(p.q),
                 r = this.CreateDoubleValue(p.r),
                 s = this.CreateDoubleValue(p.s),
                 t = this.CreateDoubleValue(p.t),
-                u = BoolAttribute.m(p.u),
-                v = BoolAttribute.m(p.v),
+                u = BoolAttribute.ToElement(p.u),
+                v = BoolAttribute.ToElement(p.v),
                 w = this.CreateTrendlineLabel(p.w),
                 x = this.CreateExtensionList(p.x)
             };
@@ -781,11 +781,11 @@ namespace GrapeCity.Documents.Excel
                 j = this.CreateErrorBarDirection(p.j),
                 k = this.CreateErrorBarType(p.k),
                 l = this.CreateErrorValueType(p.l),
-                m = BoolAttribute.m(p.m),
+                m = BoolAttribute.ToElement(p.m),
                 n = this.CreateNumberDataSource(p.n),
                 o = this.CreateNumberDataSource(p.o),
                 p = this.CreateDoubleValue(p.p),
-                q = DrawingXmlPart.ag(p.q, null, false),
+                q = DrawingXmlPart.CreateShapeProperties(p.q, null, false),
                 r = this.CreateExtensionList(p.r)
             };
         }
@@ -808,7 +808,7 @@ namespace GrapeCity.Documents.Excel
                 j = this.CreateIndexValue(((DataLabelsBase)p).a),
                 k = this.CreateIndexValue(((DataLabelsBase)p).b),
                 l = this.CreateReferenceData(p.c),
-                m = DrawingXmlPart.ag(p.d, null, false)
+                m = DrawingXmlPart.CreateShapeProperties(p.d, null, false)
             };
         }
 
@@ -823,7 +823,7 @@ namespace GrapeCity.Documents.Excel
                 c = BoolAttribute.n<eim, IndexedItem>(p.a, this.CreateAxisId),
                 d = this.CreateExtensionList(p.b),
                 e = this.CreateGrouping(p.f),
-                f = BoolAttribute.m(p.g),
+                f = BoolAttribute.ToElement(p.g),
                 g = BoolAttribute.n<elr, fjc>(p.h, this.CreateAreaSeries),
                 h = this.CreateDataLabels(p.i),
                 i = this.CreateChartLines(p.j)
@@ -862,7 +862,7 @@ namespace GrapeCity.Documents.Excel
             {
                 e = this.CreateMarkerStyle(p.e),
                 f = this.CreateMarkerSize(p.f),
-                g = DrawingXmlPart.ag(p.g, null, false),
+                g = DrawingXmlPart.CreateShapeProperties(p.g, null, false),
                 h = this.CreateExtensionList(p.h)
             };
         }
@@ -898,19 +898,19 @@ namespace GrapeCity.Documents.Excel
             {
                 e = this.CreateIndexValue(p.a),
                 f = this.CreateChartExtensionList(p.d),
-                g = p.n != null ? BoolAttribute.m(p.n) : null,
+                g = p.n != null ? BoolAttribute.ToElement(p.n) : null,
                 h = this.CreateLayout(p.b),
                 i = this.CreateText(p.c),
                 j = this.CreateNumberFormat(p.o),
-                k = DrawingXmlPart.ag(p.p, null, false),
-                l = DrawingXmlPart.j(p.q, null),
+                k = DrawingXmlPart.CreateShapeProperties(p.p, null, false),
+                l = DrawingXmlPart.CreateTextProperties(p.q, null),
                 m = this.CreateDataLabelPosition(p.r),
-                n = BoolAttribute.m(p.s),
-                o = BoolAttribute.m(p.t),
-                p = BoolAttribute.m(p.u),
-                q = BoolAttribute.m(p.v),
-                r = BoolAttribute.m(p.w),
-                s = BoolAttribute.m(p.x),
+                n = BoolAttribute.ToElement(p.s),
+                o = BoolAttribute.ToElement(p.t),
+                p = BoolAttribute.ToElement(p.u),
+                q = BoolAttribute.ToElement(p.v),
+                r = BoolAttribute.ToElement(p.w),
+                s = BoolAttribute.ToElement(p.x),
                 t = new dvw(p.y)
             };
         }
@@ -959,19 +959,19 @@ namespace GrapeCity.Documents.Excel
             {
                 e = BoolAttribute.n<eme, fic>(p.a, this.CreateDataLabel),
                 f = this.CreateDataLabelExtensionList(p.d),
-                g = p.n != null ? BoolAttribute.m(p.n) : null,
-                h = BoolAttribute.m(p.b),
+                g = p.n != null ? BoolAttribute.ToElement(p.n) : null,
+                h = BoolAttribute.ToElement(p.b),
                 i = this.CreateChartLines(p.c),
                 j = this.CreateNumberFormat(p.o),
-                k = DrawingXmlPart.ag(p.p, null, false),
-                l = DrawingXmlPart.j(p.q, null),
+                k = DrawingXmlPart.CreateShapeProperties(p.p, null, false),
+                l = DrawingXmlPart.CreateTextProperties(p.q, null),
                 m = this.CreateDataLabelPosition(p.r),
-                n = BoolAttribute.m(p.s),
-                o = BoolAttribute.m(p.t),
-                p = BoolAttribute.m(p.u),
-                q = BoolAttribute.m(p.v),
-                r = BoolAttribute.m(p.w),
-                s = BoolAttribute.m(p.x),
+                n = BoolAttribute.ToElement(p.s),
+                o = BoolAttribute.ToElement(p.t),
+                p = BoolAttribute.ToElement(p.u),
+                q = BoolAttribute.ToElement(p.v),
+                r = BoolAttribute.ToElement(p.w),
+                s = BoolAttribute.ToElement(p.x),
                 t = new dvw(p.y)
             };
         }
@@ -1019,7 +1019,7 @@ namespace GrapeCity.Documents.Excel
             return new emj
             {
                 c = p.d,
-                d = BoolAttribute.g(p.e, null)
+                d = BoolAttribute.ToText(p.e, null)
             };
         }
 
@@ -1038,7 +1038,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return new emm { b = DrawingXmlPart.ag(p.c, null, false) };
+            return new emm { b = DrawingXmlPart.CreateShapeProperties(p.c, null, false) };
         }
 
         private emn CreateTrendlineType(fik p)
@@ -1079,8 +1079,8 @@ namespace GrapeCity.Documents.Excel
                 g = this.CreateLayout(p.g),
                 h = this.CreateText(p.h),
                 i = this.CreateNumberFormat(p.i),
-                j = DrawingXmlPart.ag(p.j, null, false),
-                k = DrawingXmlPart.j(p.k, null),
+                j = DrawingXmlPart.CreateShapeProperties(p.j, null, false),
+                k = DrawingXmlPart.CreateTextProperties(p.k, null),
                 l = this.CreateExtensionList(p.l)
             };
         }
@@ -1242,7 +1242,7 @@ namespace GrapeCity.Documents.Excel
                 d = BoolAttribute.n<eim, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
                 e = this.CreateExtensionList(p.b),
                 f = this.CreateGrouping(p.f),
-                g = BoolAttribute.m(p.g),
+                g = BoolAttribute.ToElement(p.g),
                 h = BoolAttribute.n<elr, fjc>(p.h, this.CreateAreaSeries),
                 i = this.CreateDataLabels(p.i),
                 j = this.CreateChartLines(p.j)
@@ -1273,12 +1273,12 @@ namespace GrapeCity.Documents.Excel
                 g = (elo)new elo().b<ErrorBarsModel>(p.s, this.CreateErrorBars),
                 h = this.CreateAxisDataSource(((BarSeriesModel)p).a),
                 i = this.CreateNumberDataSource(((BarSeriesModel)p).b),
-                j = BoolAttribute.m(p.b),
+                j = BoolAttribute.ToElement(p.b),
                 k = this.CreateExtensionList(p.t),
                 l = this.CreateIndexValue(((DataLabelsBase)p).a),
                 m = this.CreateIndexValue(((DataLabelsBase)p).b),
                 n = this.CreateReferenceData(p.c),
-                o = DrawingXmlPart.ag(p.d, null, false)
+                o = DrawingXmlPart.CreateShapeProperties(p.d, null, false)
             };
         }
 
@@ -1292,12 +1292,12 @@ namespace GrapeCity.Documents.Excel
             {
                 c = this.CreateChartLines(p.a),
                 d = this.CreateUpDownBars(p.b),
-                e = BoolAttribute.m(p.c),
-                f = BoolAttribute.m(p.d),
+                e = BoolAttribute.ToElement(p.c),
+                f = BoolAttribute.ToElement(p.d),
                 g = BoolAttribute.n<eim, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
                 h = this.CreateExtensionList(((ChartGroup)p).b),
                 i = this.CreateGrouping(p.f),
-                j = BoolAttribute.m(p.g),
+                j = BoolAttribute.ToElement(p.g),
                 k = BoolAttribute.n<enl, fiy>(p.h, this.CreateLineSeries),
                 l = this.CreateDataLabels(p.i),
                 m = this.CreateChartLines(p.j)
@@ -1325,7 +1325,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return new enp { b = DrawingXmlPart.ag(p.b, null, false) };
+            return new enp { b = DrawingXmlPart.CreateShapeProperties(p.b, null, false) };
         }
 
         private enr CreateLine3DChart(fjl p)
@@ -1340,7 +1340,7 @@ namespace GrapeCity.Documents.Excel
                 d = BoolAttribute.n<eim, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
                 e = this.CreateExtensionList(p.b),
                 f = this.CreateGrouping(p.f),
-                g = BoolAttribute.m(p.g),
+                g = BoolAttribute.ToElement(p.g),
                 h = BoolAttribute.n<enl, fiy>(p.h, this.CreateLineSeries),
                 i = this.CreateDataLabels(p.i),
                 j = this.CreateChartLines(p.j)
@@ -1382,7 +1382,7 @@ namespace GrapeCity.Documents.Excel
                 i = this.CreateIndexValue(((DataLabelsBase)p).a),
                 j = this.CreateIndexValue(((DataLabelsBase)p).b),
                 k = this.CreateReferenceData(p.c),
-                l = DrawingXmlPart.ag(p.d, null, false)
+                l = DrawingXmlPart.CreateShapeProperties(p.d, null, false)
             };
         }
 
@@ -1395,7 +1395,7 @@ namespace GrapeCity.Documents.Excel
             return new env
             {
                 g = this.CreateRadarStyle(p.a),
-                h = BoolAttribute.m(p.e),
+                h = BoolAttribute.ToElement(p.e),
                 i = BoolAttribute.n<enu, fja>(p.f, this.CreateRadarSeries),
                 j = this.CreateDataLabels(p.g),
                 k = BoolAttribute.n<eim, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
@@ -1427,12 +1427,12 @@ namespace GrapeCity.Documents.Excel
                 g = (elo)new elo().b<ErrorBarsModel>(p.s, this.CreateErrorBars),
                 h = this.CreateAxisDataSource(((ScatterSeriesModel)p).a),
                 i = this.CreateNumberDataSource(((ScatterSeriesModel)p).b),
-                j = BoolAttribute.m(p.b),
+                j = BoolAttribute.ToElement(p.b),
                 k = this.CreateExtensionList(p.t),
                 l = this.CreateIndexValue(((DataLabelsBase)p).a),
                 m = this.CreateIndexValue(((DataLabelsBase)p).b),
                 n = this.CreateReferenceData(p.c),
-                o = DrawingXmlPart.ag(p.d, null, false)
+                o = DrawingXmlPart.CreateShapeProperties(p.d, null, false)
             };
         }
 
@@ -1447,7 +1447,7 @@ namespace GrapeCity.Documents.Excel
             return new enz
             {
                 g = this.CreateScatterStyle(p.a),
-                h = BoolAttribute.m(p.e),
+                h = BoolAttribute.ToElement(p.e),
                 i = BoolAttribute.n<eny, fiz>(p.f, this.CreateScatterSeries),
                 j = this.CreateDataLabels(p.g),
                 k = BoolAttribute.n<eim, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
@@ -1481,7 +1481,7 @@ namespace GrapeCity.Documents.Excel
                 i = this.CreateIndexValue(((DataLabelsBase)p).a),
                 j = this.CreateIndexValue(((DataLabelsBase)p).b),
                 k = this.CreateReferenceData(p.c),
-                l = DrawingXmlPart.ag(p.d, null, false)
+                l = DrawingXmlPart.CreateShapeProperties(p.d, null, false)
             };
         }
 
@@ -1495,7 +1495,7 @@ namespace GrapeCity.Documents.Excel
             {
                 c = this.CreateFirstSliceAngle(p.g),
                 d = this.CreateExtensionList(p.b),
-                e = BoolAttribute.m(p.a),
+                e = BoolAttribute.ToElement(p.a),
                 f = BoolAttribute.n<eod, fjd>(p.e, this.CreatePieSeries),
                 g = this.CreateDataLabels(p.f)
             };
@@ -1519,7 +1519,7 @@ namespace GrapeCity.Documents.Excel
             return new eoi
             {
                 c = this.CreateExtensionList(p.b),
-                d = BoolAttribute.m(p.a),
+                d = BoolAttribute.ToElement(p.a),
                 e = BoolAttribute.n<eod, fjd>(p.e, this.CreatePieSeries),
                 f = this.CreateDataLabels(p.f)
             };
@@ -1536,7 +1536,7 @@ namespace GrapeCity.Documents.Excel
                 c = this.CreateFirstSliceAngle(p.g),
                 d = this.CreateHoleSize(p.a),
                 e = this.CreateExtensionList(p.b),
-                f = BoolAttribute.m(((fkf)p).a),
+                f = BoolAttribute.ToElement(((fkf)p).a),
                 g = BoolAttribute.n<eod, fjd>(p.e, this.CreatePieSeries),
                 h = this.CreateDataLabels(p.f)
             };
@@ -1559,7 +1559,7 @@ namespace GrapeCity.Documents.Excel
             }
             return new eoo
             {
-                c = BoolAttribute.m(p.a),
+                c = BoolAttribute.ToElement(p.a),
                 d = BoolAttribute.n<ell, Drawing.OOModels.DataPoint>(((DataLabelsBase)p).f, this.CreateDataPoint),
                 e = this.CreateDataLabels(p.g),
                 f = BoolAttribute.n<elm, TrendlineModel>(p.r, this.CreateTrendline),
@@ -1570,7 +1570,7 @@ namespace GrapeCity.Documents.Excel
                 l = this.CreateIndexValue(((DataLabelsBase)p).a),
                 m = this.CreateIndexValue(((DataLabelsBase)p).b),
                 n = this.CreateReferenceData(p.c),
-                o = DrawingXmlPart.ag(p.d, null, false),
+                o = DrawingXmlPart.CreateShapeProperties(p.d, null, false),
                 g = (elo)new elo().b<ErrorBarsModel>(p.s, this.CreateErrorBars)
             };
         }
@@ -1590,7 +1590,7 @@ namespace GrapeCity.Documents.Excel
                 g = this.CreateExtensionList(((ChartGroup)p).b),
                 h = this.CreateBarDirection(p.e),
                 i = this.CreateBarGrouping(p.f),
-                j = BoolAttribute.m(p.g),
+                j = BoolAttribute.ToElement(p.g),
                 k = BoolAttribute.n<eoo, fjb>(p.h, this.CreateBarSeries),
                 l = this.CreateDataLabels(p.i)
             };
@@ -1647,7 +1647,7 @@ namespace GrapeCity.Documents.Excel
                 g = this.CreateExtensionList(((ChartGroup)p).b),
                 h = this.CreateBarDirection(p.e),
                 i = this.CreateBarGrouping(p.f),
-                j = BoolAttribute.m(p.g),
+                j = BoolAttribute.ToElement(p.g),
                 k = BoolAttribute.n<eoo, fjb>(p.h, this.CreateBarSeries),
                 l = this.CreateDataLabels(p.i)
             };
@@ -1669,7 +1669,7 @@ namespace GrapeCity.Documents.Excel
                 h = this.CreateSecondPieSize(p.f),
                 i = BoolAttribute.n<emm, fji>(p.g, this.CreateChartLines),
                 j = this.CreateExtensionList(((ChartGroup)p).b),
-                k = BoolAttribute.m(((fkf)p).a),
+                k = BoolAttribute.ToElement(((fkf)p).a),
                 l = BoolAttribute.n<eod, fjd>(((fkf)p).e, this.CreatePieSeries),
                 m = this.CreateDataLabels(((fkf)p).f)
             };
@@ -1727,7 +1727,7 @@ namespace GrapeCity.Documents.Excel
                 f = this.CreateIndexValue(((DataLabelsBase)p).a),
                 g = this.CreateIndexValue(((DataLabelsBase)p).b),
                 h = this.CreateReferenceData(p.c),
-                i = DrawingXmlPart.ag(p.d, null, false)
+                i = DrawingXmlPart.CreateShapeProperties(p.d, null, false)
             };
         }
 
@@ -1741,7 +1741,7 @@ namespace GrapeCity.Documents.Excel
             {
                 c = BoolAttribute.n<eim, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
                 d = this.CreateExtensionList(((ChartGroup)p).b),
-                e = BoolAttribute.m(p.a),
+                e = BoolAttribute.ToElement(p.a),
                 f = BoolAttribute.n<epe, fjf>(p.b, this.CreateSurfaceSeries),
                 g = this.CreateBandFormats(p.d)
             };
@@ -1756,7 +1756,7 @@ namespace GrapeCity.Documents.Excel
             return new eph
             {
                 c = this.CreateIndexValue(p.c),
-                d = DrawingXmlPart.ag(p.d, null, false)
+                d = DrawingXmlPart.CreateShapeProperties(p.d, null, false)
             };
         }
 
@@ -1781,7 +1781,7 @@ namespace GrapeCity.Documents.Excel
             {
                 c = BoolAttribute.n<eim, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
                 d = this.CreateExtensionList(((ChartGroup)p).b),
-                e = BoolAttribute.m(p.a),
+                e = BoolAttribute.ToElement(p.a),
                 f = BoolAttribute.n<epe, fjf>(p.b, this.CreateSurfaceSeries),
                 g = this.CreateBandFormats(p.d)
             };
@@ -1795,7 +1795,7 @@ namespace GrapeCity.Documents.Excel
             }
             return new epl
             {
-                c = BoolAttribute.m(p.a),
+                c = BoolAttribute.ToElement(p.a),
                 d = BoolAttribute.n<ell, Drawing.OOModels.DataPoint>(p.f, this.CreateDataPoint),
                 e = this.CreateDataLabels(p.g),
                 f = BoolAttribute.n<elm, TrendlineModel>(p.r, this.CreateTrendline),
@@ -1803,12 +1803,12 @@ namespace GrapeCity.Documents.Excel
                 h = this.CreateAxisDataSource(((ScatterSeriesModel)p).a),
                 i = this.CreateNumberDataSource(p.b),
                 j = this.CreateNumberDataSource(p.c),
-                k = BoolAttribute.m(p.d),
+                k = BoolAttribute.ToElement(p.d),
                 l = this.CreateExtensionList(p.t),
                 m = this.CreateIndexValue(((DataLabelsBase)p).a),
                 n = this.CreateIndexValue(((DataLabelsBase)p).b),
                 o = this.CreateReferenceData(((DataLabelsBase)p).c),
-                p = DrawingXmlPart.ag(((DataLabelsBase)p).d, null, false)
+                p = DrawingXmlPart.CreateShapeProperties(((DataLabelsBase)p).d, null, false)
             };
         }
 
@@ -1820,12 +1820,12 @@ namespace GrapeCity.Documents.Excel
             }
             return new epm
             {
-                j = BoolAttribute.m(p.a),
+                j = BoolAttribute.ToElement(p.a),
                 k = BoolAttribute.n<epl, fje>(p.e, this.CreateBubbleSeries),
                 l = this.CreateDataLabels(p.f),
-                m = BoolAttribute.m(p.g),
+                m = BoolAttribute.ToElement(p.g),
                 n = this.CreateBubbleScale(p.h),
-                o = BoolAttribute.m(p.i),
+                o = BoolAttribute.ToElement(p.i),
                 p = this.CreateSizeRepresents(p.j),
                 q = BoolAttribute.n<eim, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
                 r = this.CreateExtensionList(p.b)
@@ -1972,8 +1972,8 @@ namespace GrapeCity.Documents.Excel
             {
                 e = this.CreateLayout(p.e),
                 f = this.CreateText(p.f),
-                g = DrawingXmlPart.ag(p.g, null, false),
-                h = DrawingXmlPart.j(p.h, null)
+                g = DrawingXmlPart.CreateShapeProperties(p.g, null, false),
+                h = DrawingXmlPart.CreateTextProperties(p.h, null)
             };
         }
 
@@ -2023,8 +2023,8 @@ namespace GrapeCity.Documents.Excel
             {
                 d = this.CreateIndexValue(p.e),
                 e = this.CreateExtensionList(p.h),
-                f = BoolAttribute.m(p.f),
-                g = DrawingXmlPart.j(p.g, null)
+                f = BoolAttribute.ToElement(p.f),
+                g = DrawingXmlPart.CreateTextProperties(p.g, null)
             };
         }
 
@@ -2039,9 +2039,9 @@ namespace GrapeCity.Documents.Excel
                 h = this.CreateLegendPosition(p.j),
                 i = BoolAttribute.n<eqm, LegendEntry>(p.k, this.CreateLegendEntry),
                 j = this.CreateLayout(p.l),
-                k = BoolAttribute.m(p.m),
-                l = DrawingXmlPart.ag(p.n, null, false),
-                m = DrawingXmlPart.j(p.o, null),
+                k = BoolAttribute.ToElement(p.m),
+                l = DrawingXmlPart.CreateShapeProperties(p.n, null, false),
+                m = DrawingXmlPart.CreateTextProperties(p.o, null),
                 n = this.CreateExtensionList(p.p)
             };
         }
@@ -2073,7 +2073,7 @@ namespace GrapeCity.Documents.Excel
             return new eqq
             {
                 c = p.d,
-                d = BoolAttribute.m(p.c)
+                d = BoolAttribute.ToElement(p.c)
             };
         }
 
@@ -2099,9 +2099,9 @@ namespace GrapeCity.Documents.Excel
             }
             return new eqs
             {
-                j = BoolAttribute.g(p.p, "1"),
-                k = BoolAttribute.g(p.q, "0"),
-                l = BoolAttribute.g(p.r, "0"),
+                j = BoolAttribute.ToText(p.p, "1"),
+                k = BoolAttribute.ToText(p.q, "0"),
+                l = BoolAttribute.ToText(p.r, "0"),
                 m = new dvw(p.j),
                 n = new dvw(p.k),
                 o = new dvw(p.l),
@@ -2139,9 +2139,9 @@ namespace GrapeCity.Documents.Excel
                 l = ElementModel.b(p.j),
                 o = ElementModel.b(p.k),
                 p = p.l != 0 ? p.l.ToString() : null,
-                q = BoolAttribute.g(p.m, "0"),
-                r = BoolAttribute.g(p.n, "0"),
-                s = BoolAttribute.g(p.o, "0"),
+                q = BoolAttribute.ToText(p.m, "0"),
+                r = BoolAttribute.ToText(p.n, "0"),
+                s = BoolAttribute.ToText(p.o, "0"),
                 t = ElementModel.b(p.p),
                 u = ElementModel.b(p.q),
                 v = ElementModel.b(p.r)

@@ -96,7 +96,7 @@ namespace GrapeCity.Documents.Excel
       get
       {
         // Auto sizing or no stored size reports 12, whatever size value is kept.
-        return this.Style.ay == null || this.AutoBoxSize ? 12 : Convert.ToInt32(BoxSizeInfo.a(this.Style.ay));
+        return this.Style.ay == null || this.AutoBoxSize ? 12 : Convert.ToInt32(BoxSizeInfo.GetWrittenValue(this.Style.ay));
       }
       set
       {

@@ -120,7 +120,7 @@ namespace GrapeCity.Documents.Excel
         /// alpha from 0 to 1, or a color name (any case). Text that is none of these gives no
         /// color.
         /// </summary>
-        public static ColorValue h(string text)
+        public static ColorValue Parse(string text)
         {
             if (string.IsNullOrWhiteSpace(text))
             {
@@ -188,7 +188,7 @@ namespace GrapeCity.Documents.Excel
         /// L * (1 - tint) + 240 * tint for a positive one; hue, saturation and alpha stay. A tint
         /// of 0, or no color, leaves the color as it is.
         /// </summary>
-        public ColorValue o(double tint)
+        public ColorValue ApplyTint(double tint)
         {
             if (!isSet || tint == 0d)
             {

@@ -67,7 +67,7 @@ namespace GrapeCity.Documents.Excel
         /// values: its image, where it came from, whether it is computed, the height and width of a
         /// custom size (sizing 3, when set), the sizing and the alternative text (when set).
         /// </summary>
-        public static RichValueStructure a(ItemProperties item)
+        public static RichValueStructure ForWebImage(ItemProperties item)
         {
             RichValueStructure structure = new RichValueStructure("_webimage");
             structure.jht.Add(new RichValueKey2("_rvRel:WebImageIdentifier", "i"));
@@ -87,7 +87,7 @@ namespace GrapeCity.Documents.Excel
         /// The structure of a picture placed in a cell: its image, where it came from and the
         /// alternative text (when set), in the order the value table writes them.
         /// </summary>
-        public static RichValueStructure b(KeyedValue value)
+        public static RichValueStructure ForLocalImage(KeyedValue value)
         {
             RichValueStructure structure = new RichValueStructure("_localImage");
             structure.jht.Add(new RichValueKey2("_rvRel:LocalImageIdentifier", "i"));

@@ -39,7 +39,7 @@ namespace GrapeCity.Documents.Excel
         /// A copy of the index over another table (a copy of this one's, numbered alike): the cells
         /// keep their numbers.
         /// </summary>
-        public CommentIndex<T> h(StyleLookup2<T> other)
+        public CommentIndex<T> CopyFor(StyleLookup2<T> other)
         {
             CommentIndex<T> copy = new CommentIndex<T>(other);
             copy.c = this.c.au();

@@ -323,7 +323,7 @@ namespace GrapeCity.Documents.Excel
               continue;
             case "foreColor":
               reader.abq();
-              record.ForeColor = new ColorValue?(ColorValue.h(reader.nx as string));
+              record.ForeColor = new ColorValue?(ColorValue.Parse(reader.nx as string));
               continue;
             case "backColor":
               reader.abq();
@@ -332,15 +332,15 @@ namespace GrapeCity.Documents.Excel
               // other string goes to ColorValue.h.
               if ("infoBackground [80]".Equals(backColor, StringComparison.OrdinalIgnoreCase))
               {
-                record.BackColor = new ColorValue?(ColorValue.h("#FFFFE1"));
+                record.BackColor = new ColorValue?(ColorValue.Parse("#FFFFE1"));
                 continue;
               }
               if ("window [65]".Equals(backColor, StringComparison.OrdinalIgnoreCase))
               {
-                record.BackColor = new ColorValue?(ColorValue.h("#FFFFFF"));
+                record.BackColor = new ColorValue?(ColorValue.Parse("#FFFFFF"));
                 continue;
               }
-              record.BackColor = new ColorValue?(ColorValue.h(backColor));
+              record.BackColor = new ColorValue?(ColorValue.Parse(backColor));
               continue;
             case "opacity":
               reader.abq();
@@ -380,7 +380,7 @@ namespace GrapeCity.Documents.Excel
               continue;
             case "borderColor":
               reader.abq();
-              record.BorderColor = new ColorValue?(ColorValue.h(reader.nx as string));
+              record.BorderColor = new ColorValue?(ColorValue.Parse(reader.nx as string));
               continue;
             case "padding":
               reader.abq();

@@ -164,7 +164,7 @@ namespace GrapeCity.Documents.Excel
         /// the runs of rows that the same rules hold, with the indexes of those rules (the sheet
         /// evaluates them cell by cell over each run).
         /// </summary>
-        public ConditionalSpanResult df(IList<IndexSpan> columns, IList<IndexSpan> rows)
+        public ConditionalSpanResult GetRuleSpans(IList<IndexSpan> columns, IList<IndexSpan> rows)
         {
             ConditionalSpanResult result = new ConditionalSpanResult();
             if (columns == null || rows == null || this.rules.Count == 0)

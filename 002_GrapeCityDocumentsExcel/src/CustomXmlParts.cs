@@ -70,7 +70,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// A new datastore item id: a GUID in braces, upper case, as itemProps parts write it.
         /// </summary>
-        public static string a()
+        public static string NewItemId()
         {
             return Guid.NewGuid().ToString("B").ToUpperInvariant();
         }

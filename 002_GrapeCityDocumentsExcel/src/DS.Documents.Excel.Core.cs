@@ -167,7 +167,7 @@ namespace GrapeCity.Documents.Excel
 			// as in this collection.
 			clone.strings.Clear();
 			clone.strings.AddRange(strings);
-			if (this.index != null) clone.index = this.index.h(clone.lookup);
+			if (this.index != null) clone.index = this.index.CopyFor(clone.lookup);
 			return clone;
 		}
 

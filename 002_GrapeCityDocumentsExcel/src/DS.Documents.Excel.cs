@@ -1078,7 +1078,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 culture = value ?? System.Globalization.CultureInfo.CurrentCulture;
 
-                document.Culture = FormatContext.d(culture);
+                document.Culture = FormatContext.FromCulture(culture);
                 if (changed)
                 {
                     // Only a real change resets culture-dependent theme data.
@@ -3599,7 +3599,7 @@ namespace GrapeCity.Documents.Excel
         private IWorkbookDocument CreateDocument()
         {
             // Reads the Culture property, so the culture field must be set first.
-            return new SpreadsheetDocument(calcEngineProvider, FormatContext.d(this.Culture));
+            return new SpreadsheetDocument(calcEngineProvider, FormatContext.FromCulture(this.Culture));
         }
 
         private void AfterLoad()
@@ -3640,7 +3640,7 @@ namespace GrapeCity.Documents.Excel
         private void ApplySettings()
         {
             selectedSheets = null;
-            Model.Culture = FormatContext.d(Culture);
+            Model.Culture = FormatContext.FromCulture(Culture);
             Model.AutoParse = AutoParse;
             Model.IsLoaded = Options.Data.AutomaticGroupDateTimeInPivotTable;
             Model.EnableCalculation = EnableCalculation;

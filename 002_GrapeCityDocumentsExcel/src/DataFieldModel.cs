@@ -86,7 +86,7 @@ namespace GrapeCity.Documents.Excel
         /// Reads a showDataAs (or x14 pivotShowAs) value; an unknown or empty value is no
         /// additional calculation.
         /// </summary>
-        public static PivotFieldCalculation d(string text)
+        public static PivotFieldCalculation ParseShowDataAs(string text)
         {
             for (int index = 0; index < ShowDataAsNames.Length; index++)
             {

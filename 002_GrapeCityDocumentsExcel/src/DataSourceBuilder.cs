@@ -260,7 +260,7 @@ namespace GrapeCity.Documents.Excel
       KeyedValue r = v as KeyedValue;
       if (r != null)
       {
-        value = new RowRecord(GetOrAddDataType(data.UniqueItems, RichValueStructure.b(r)));
+        value = new RowRecord(GetOrAddDataType(data.UniqueItems, RichValueStructure.ForLocalImage(r)));
         value.Values.Add(r.Id.ToString());
         value.Values.Add(r.Rank.ToString());
         // Optional trailing values are left out when null, so the value count varies with the
@@ -273,7 +273,7 @@ namespace GrapeCity.Documents.Excel
         ItemProperties c = v as ItemProperties;
         if (c != null)
         {
-          value = new RowRecord(GetOrAddDataType(data.UniqueItems, RichValueStructure.a(c)));
+          value = new RowRecord(GetOrAddDataType(data.UniqueItems, RichValueStructure.ForWebImage(c)));
           value.Values.Add(c.Index.ToString());
           value.Values.Add(c.Version.ToString());
           value.Values.Add(c.IsActive ? "1" : "0");

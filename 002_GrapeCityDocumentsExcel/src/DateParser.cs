@@ -48,7 +48,7 @@ namespace GrapeCity.Documents.Excel
 		[ThreadStatic]
 		private static DateParser _instance;
 
-		private static readonly FormatContext EnUsContext = FormatContext.b("en-US");
+		private static readonly FormatContext EnUsContext = FormatContext.FromName("en-US");
 
 		/// <summary>
 		/// Lower-case month names, compared index by index against the lower-cased input in

@@ -183,7 +183,7 @@ namespace GrapeCity.Documents.Excel
         public int m;
 
         /// <summary>The opaque colour of a hue, luminance and saturation on the 0..240 scale (luminance clamped).</summary>
-        public static ColorValue e(int hue, int luminance, int saturation)
+        public static ColorValue FromHls(int hue, int luminance, int saturation)
         {
             const int max = 240;
             luminance = System.Math.Max(0, System.Math.Min(max, luminance));

@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Excel
         /// none): the body properties (WriteBodyProperties) and one a:p per paragraph of the model
         /// (a text body holds at least one).
         /// </summary>
-        internal static object j(TextPropertiesModel properties, DrawingContext context)
+        internal static object CreateTextProperties(TextPropertiesModel properties, DrawingContext context)
         {
             if (properties == null)
             {
@@ -48,7 +48,7 @@ namespace GrapeCity.Documents.Excel
         /// The c:spPr element of a chart element made from its shape properties (null when it has
         /// none); blipExtension as the part writer takes it (WriteShapeProperties).
         /// </summary>
-        internal static object ag(AxisStyle properties, DrawingContext context, bool blipExtension)
+        internal static object CreateShapeProperties(AxisStyle properties, DrawingContext context, bool blipExtension)
         {
             if (properties == null)
             {

@@ -45,7 +45,7 @@ namespace GrapeCity.Documents.Excel
         /// A copy of the item owned by the field (a copied pivot field's items): the same index,
         /// kind, name and flags.
         /// </summary>
-        public FilterItem c(PivotField field)
+        public FilterItem CopyFor(PivotField field)
         {
             FilterItem copy = new FilterItem(field);
             copy.f = this.f;

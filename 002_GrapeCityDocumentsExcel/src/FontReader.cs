@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel
         /// vertAlign. Flags records which of them the element sets. The reader ends on the
         /// element's last node.
         /// </summary>
-        public static FontInfo2 n(XmlReader reader)
+        public static FontInfo2 ReadFont(XmlReader reader)
         {
             FontInfo2 font = new FontInfo2();
             reader.MoveToElement();

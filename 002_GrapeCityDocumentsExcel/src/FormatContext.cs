@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Excel
     /// index i holds the code of format id i + 1, as the style sheet loads them from slot 1 on),
     /// the culture's own codes for the locale-dependent ids (CustomFormatCodes), the separators of
     /// numbers and lists, and the East Asian traits the date parser, sheet names and text widths
-    /// follow. One instance per culture name (d, b); e/Invariant is the invariant culture, whose
+    /// follow. One instance per culture name (FromCulture, FromName); e/Invariant is the invariant culture, whose
     /// built-in formats are those of en-US.
     /// </summary>
     internal sealed class FormatContext : IFormatProvider
@@ -133,7 +133,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The culture of the thread, read anew on each call.</summary>
         public static FormatContext Current
         {
-            get { return d(CultureInfo.CurrentCulture); }
+            get { return FromCulture(CultureInfo.CurrentCulture); }
         }
 
         /// <summary>The platform default: the culture of the thread.</summary>
@@ -149,7 +149,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>The context of a .NET culture (one per culture name).</summary>
-        public static FormatContext d(CultureInfo culture)
+        public static FormatContext FromCulture(CultureInfo culture)
         {
             if (culture == null || culture.Name.Length == 0)
             {
@@ -159,9 +159,9 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>The context of a culture by name, such as "en-US".</summary>
-        public static FormatContext b(string name)
+        public static FormatContext FromName(string name)
         {
-            return d(CultureInfo.GetCultureInfo(name));
+            return FromCulture(CultureInfo.GetCultureInfo(name));
         }
 
         /// <summary>The .NET culture.</summary>

@@ -207,7 +207,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// The size as it is written: the number, else the word, else null.
         /// </summary>
-        public static object a(BoxSizeInfo size)
+        public static object GetWrittenValue(BoxSizeInfo size)
         {
             if (size == null)
             {

@@ -3278,7 +3278,7 @@ namespace GrapeCity.Documents.Excel
                         case "showDataAs":
                             // The pivotShowAs extension below can overwrite this, because it is
                             // read later.
-                            pdf.o = CellKey.d(reader.ReadContentAsString());
+                            pdf.o = CellKey.ParseShowDataAs(reader.ReadContentAsString());
                             break;
                         case "subtotal":
                             pdf.r = (ConsolidationFunction)Enum.Parse(typeof(ConsolidationFunction), reader.ReadContentAsString(), true);
@@ -3338,7 +3338,7 @@ namespace GrapeCity.Documents.Excel
                         {
                             if (reader.LocalName == "pivotShowAs")
                             {
-                                dataField.o = CellKey.d(reader.ReadContentAsString());
+                                dataField.o = CellKey.ParseShowDataAs(reader.ReadContentAsString());
                             }
                         }
 

@@ -1552,7 +1552,7 @@ namespace GrapeCity.Documents.Excel
 			clone.Items = new List<FilterItem>();
 			foreach (FilterItem item in Items)
 			{
-				clone.Items.Add(item.c(clone));
+				clone.Items.Add(item.CopyFor(clone));
 			}
 			clone.SelectedItems = new List<FilterItem>();
 			foreach (FilterItem selected in SelectedItems)

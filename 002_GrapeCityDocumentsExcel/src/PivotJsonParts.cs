@@ -51,7 +51,7 @@ namespace GrapeCity.Documents.Excel
                     }
                     return;
                 case "showDataAs":
-                    this.field.o = DataFieldModel.d(reader.aaf());
+                    this.field.o = DataFieldModel.ParseShowDataAs(reader.aaf());
                     return;
                 case "subtotal":
                     this.field.r = (ConsolidationFunction)Enum.Parse(typeof(ConsolidationFunction), reader.aaf(), true);

@@ -196,7 +196,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     return 12;
                 }
-                return Convert.ToInt32(BoxSizeInfo.a(CellStyle.ay));
+                return Convert.ToInt32(BoxSizeInfo.GetWrittenValue(CellStyle.ay));
             }
             set
             {

@@ -197,7 +197,7 @@ namespace GrapeCity.Documents.Excel
 
 		public static FontInfo2 ReadRunProperties(XmlReader reader)
 		{
-			return FontReader.n(reader);
+			return FontReader.ReadFont(reader);
 		}
 
 		public static PhoneticProperties ReadPhoneticProperties(XmlReader reader)

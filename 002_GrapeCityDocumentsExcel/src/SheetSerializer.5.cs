@@ -1119,7 +1119,7 @@ namespace GrapeCity.Documents.Excel
                             break;
 
                         case "showDataAs":
-                            field.o = CellKey.d(reader.abs());
+                            field.o = CellKey.ParseShowDataAs(reader.abs());
                             break;
 
                         case "subtotal":

@@ -207,7 +207,7 @@ columnCount = Math.Max(columnCount, mergeExtent.Item2);
 JObjectNode attachments = new JObjectNode();
 if (sheet.Alignments.e.Model.k > 0)
 {
-attachments.c(sheet.Alignments, null);
+attachments.CollectAttachments(sheet.Alignments, null);
 }
 LoggerExtensions.LogDebug(SheetSerializer.logger, string.Concat(new string[]
 {

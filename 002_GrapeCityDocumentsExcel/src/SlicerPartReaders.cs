@@ -46,9 +46,9 @@ namespace GrapeCity.Documents.Excel
                 CacheName = item.Cache,
                 Caption = item.Caption,
                 Level = item.Level == null ? 1 : ElementModel.i(item.Level),
-                Visible = BoolAttribute.h(item.Visible, true),
+                Visible = BoolAttribute.ParseFlag(item.Visible, true),
                 StyleName = item.Style,
-                IsSelected = BoolAttribute.h(item.Selected, false),
+                IsSelected = BoolAttribute.ParseFlag(item.Selected, false),
                 Id = item.Id == null ? 0 : ElementModel.i(item.Id),
                 ShowHeader = item.Options?.ShowHeader ?? true,
             };
@@ -102,8 +102,8 @@ namespace GrapeCity.Documents.Excel
                 {
                     SourceColumnIndex = ElementModel.i(tabular.PivotCacheId),
                     Order = ParseEnum(tabular.SortOrder, SlicerSortOrder.Ascending),
-                    ShowAllItems = BoolAttribute.h(tabular.CustomListSort, true),
-                    ShowMissingItems = BoolAttribute.h(tabular.ShowMissing, true),
+                    ShowAllItems = BoolAttribute.ParseFlag(tabular.CustomListSort, true),
+                    ShowMissingItems = BoolAttribute.ParseFlag(tabular.ShowMissing, true),
                     SortKind = ParseEnum(tabular.CrossFilter, SlicerSortOrderKind.ShowItemsWithDataAtTop),
                 };
                 if (tabular.Items?.Items != null)
@@ -115,8 +115,8 @@ namespace GrapeCity.Documents.Excel
                             cache.SortState.SortItems.Add(new SlicerSortItem
                             {
                                 ItemIndex = item.Index == null ? -1 : ElementModel.i(item.Index),
-                                Descending = BoolAttribute.h(item.Selected, false),
-                                IsHidden = BoolAttribute.h(item.NoData, false),
+                                Descending = BoolAttribute.ParseFlag(item.Selected, false),
+                                IsHidden = BoolAttribute.ParseFlag(item.NoData, false),
                             });
                         }
                     }

@@ -176,9 +176,9 @@ namespace GrapeCity.Documents.Excel
             this.MaxScale = "individual";
             this.nameStore = a as LinkedNameStore;
             this.cursorOptions = ((LinkedNameStore) a).cf_;
-            var seriesColor = ColorValue.h("");
-            var defaultColor = ColorValue.h("");
-            var axisColor = ColorValue.h("");
+            var seriesColor = ColorValue.Parse("");
+            var defaultColor = ColorValue.Parse("");
+            var axisColor = ColorValue.Parse("");
             this.SeriesFormat = seriesColor;
             this.NegativeFormat = defaultColor;
             this.AxisFormat = axisColor;

@@ -154,7 +154,7 @@ namespace GrapeCity.Documents.Excel
 
         public static string ToRgbString(ColorValue jyo,double yi)
 {
-            ColorValue color = jyo.o(yi);
+            ColorValue color = jyo.ApplyTint(yi);
             byte alpha = color.ff;
             // Alpha 0 is written as opaque rgb(), the same as 255. Only alpha values from 1 to 254
             // produce rgba().
@@ -172,7 +172,7 @@ namespace GrapeCity.Documents.Excel
 
         public static string ToHexString(ColorValue jyo, double yi)
 {
-            ColorValue color = jyo.o(yi);
+            ColorValue color = jyo.ApplyTint(yi);
             // Opaque colours get six hex digits. Any other alpha adds a trailing two-digit alpha
             // byte, so alpha 128 gives "#rrggbb80".
             if(color.ff == 255)
@@ -2759,13 +2759,13 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
             {
                 // A theme index is resolved through the workbook theme. Automatic and other kinds
                 // return null.
-                return sh.Book.Events.ss.vh.m[(ThemeColor)colorInfo.Value].o(colorInfo.Tint);
+                return sh.Book.Events.ss.vh.m[(ThemeColor)colorInfo.Value].ApplyTint(colorInfo.Tint);
             }else if(colorInfo.Kind == ColorKind.RGB)
             {
-                return ColorValue.b(colorInfo.Value).o(colorInfo.Tint);
+                return ColorValue.b(colorInfo.Value).ApplyTint(colorInfo.Tint);
             }else if(colorInfo.Kind == ColorKind.Index)
             {
-                return sheet.ConvertUnits(colorInfo.Value,colorInfo.Tint).o(colorInfo.Tint);
+                return sheet.ConvertUnits(colorInfo.Value,colorInfo.Tint).ApplyTint(colorInfo.Tint);
             }
 
             return null;

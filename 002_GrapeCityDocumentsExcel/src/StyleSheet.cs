@@ -2189,7 +2189,7 @@ namespace GrapeCity.Documents.Excel
             {
                 this.InitDefaultPalette();
             }
-            return ColorValue.b(this.defaultPalette[colorIndex]).o(tint);
+            return ColorValue.b(this.defaultPalette[colorIndex]).ApplyTint(tint);
         }
 
         public int ComputeWidth(ColorValue color, int maxIndex = 64)

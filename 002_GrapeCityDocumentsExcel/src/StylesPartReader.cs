@@ -59,7 +59,7 @@ namespace GrapeCity.Documents.Excel
                             {
                                 if (item == "font")
                                 {
-                                    styles.AddBorder(n(reader), false);
+                                    styles.AddBorder(ReadFont(reader), false);
                                 }
                             }
                             break;
@@ -630,7 +630,7 @@ namespace GrapeCity.Documents.Excel
                 switch (name)
                 {
                     case "font":
-                        format.Font = n(reader);
+                        format.Font = ReadFont(reader);
                         format.appliedFlags |= StyleParts.Font;
                         break;
                     case "numFmt":

@@ -160,7 +160,7 @@ namespace GrapeCity.Documents.Excel
 				return new SizeD(fontMetrics.Height, fontMetrics.Height);
 			}
 			// Without ay the size is 12 before conversion.
-			double size = FormulaDecoder.PointsToPixels((style.ay != null) ? Convert.ToInt32(BoxSizeInfo.a(style.ay)) : 12, -1);
+			double size = FormulaDecoder.PointsToPixels((style.ay != null) ? Convert.ToInt32(BoxSizeInfo.GetWrittenValue(style.ay)) : 12, -1);
 			return new SizeD(size, size);
 		}
 

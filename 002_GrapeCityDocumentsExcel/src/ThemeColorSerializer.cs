@@ -82,7 +82,7 @@ namespace GrapeCity.Documents.Excel
                         string text = reader.nx as string;
                         if (!string.IsNullOrEmpty(text))
                         {
-                            scheme[slot.Color] = ColorValue.h(text);
+                            scheme[slot.Color] = ColorValue.Parse(text);
                         }
                         break;
                     }

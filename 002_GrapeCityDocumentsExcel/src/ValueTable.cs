@@ -258,12 +258,12 @@ namespace GrapeCity.Documents.Excel
 			ItemProperties item = value as ItemProperties;
 			if (item != null)
 			{
-				return this.AddStructure(RichValueStructure.a(item));
+				return this.AddStructure(RichValueStructure.ForWebImage(item));
 			}
 			KeyedValue keyed = value as KeyedValue;
 			if (keyed != null)
 			{
-				return this.AddStructure(RichValueStructure.b(keyed));
+				return this.AddStructure(RichValueStructure.ForLocalImage(keyed));
 			}
 			return -1;
 		}

@@ -156,7 +156,7 @@ namespace GrapeCity.Documents.Excel
             switch (color.Kind)
             {
                 case ColorKind.RGB:
-                    return ColorValue.FromArgb(color.Value).o(color.Tint);
+                    return ColorValue.FromArgb(color.Value).ApplyTint(color.Tint);
                 case ColorKind.Index:
                     return this.sr.ConvertUnits(color.Value, color.Tint);
                 case ColorKind.Auto:
@@ -238,7 +238,7 @@ namespace GrapeCity.Documents.Excel
 
         public ColorValue GetThemeColor(ThemeColor color, double tint)
         {
-            return this.ThemeStore.m[color].o(tint);
+            return this.ThemeStore.m[color].ApplyTint(tint);
         }
 
         /// <summary>

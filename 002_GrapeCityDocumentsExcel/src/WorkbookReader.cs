@@ -209,18 +209,18 @@ namespace GrapeCity.Documents.Excel
 				// Rows without an r attribute take the previous row plus one; r is 1-based, so
 				// r="5" gives row index 4.
 				num++;
-				reader.h();
+				reader.NextBoundary();
 				if (reader.kpf <= depth)
 				{
 					break;
 				}
 				if (num < range.EndRow)
 				{
-					while (reader.j())
+					while (reader.NextAttribute())
 					{
 						if (reader.kpj == 1 && reader.kpd[reader.kpi] == 'r')
 						{
-							num = reader.o() - 1;
+							num = reader.GetAttributeInt() - 1;
 						}
 					}
 				}
@@ -235,7 +235,7 @@ namespace GrapeCity.Documents.Excel
 					{
 						do
 						{
-							reader.h();
+							reader.NextBoundary();
 						}
 						while (reader.kpf > rowDepth);
 					}
@@ -246,7 +246,7 @@ namespace GrapeCity.Documents.Excel
 							// Cells without r likewise follow the previous column; an r such as
 							// "C5" replaces the counter.
 							rowColumn++;
-							reader.h();
+							reader.NextBoundary();
 							if (reader.kpf <= rowDepth)
 							{
 								break;
@@ -257,13 +257,13 @@ namespace GrapeCity.Documents.Excel
 							{
 								do
 								{
-									reader.h();
+									reader.NextBoundary();
 								}
 								while (reader.kpf > rowDepth);
 								break;
 							}
 							ExternalLinkHelper.CellValueType cellValueType = ExternalLinkHelper.CellValueType.Number;
-							while (reader.j())
+							while (reader.NextAttribute())
 							{
 								if (reader.kpj != 1)
 								{
@@ -326,14 +326,14 @@ namespace GrapeCity.Documents.Excel
 							{
 								do
 								{
-									reader.h();
+									reader.NextBoundary();
 								}
 								while (reader.kpf > cellDepth);
 								continue;
 							}
 							do
 							{
-								reader.h();
+								reader.NextBoundary();
 								if (reader.kpf <= cellDepth)
 								{
 									break;
@@ -346,13 +346,13 @@ namespace GrapeCity.Documents.Excel
 								{
 									if (cellValueType == ExternalLinkHelper.CellValueType.Number)
 									{
-										double number = reader.s();
+										double number = reader.GetTextDouble();
 										sheet.Data.SetFormatDouble(num, rowColumn, number, sheet.Data.RowCount);
 										continue;
 									}
 									if (cellValueType == ExternalLinkHelper.CellValueType.SharedString)
 									{
-										int index = reader.r();
+										int index = reader.GetTextInt();
 										sheet.Data.SetFormatNumber(num, rowColumn, index, sheet.Data.RowCount);
 										continue;
 									}
@@ -361,13 +361,13 @@ namespace GrapeCity.Documents.Excel
 										// Formula string results are interned in the document's
 										// cell map and stored by index, the same way shared-string
 										// cells are.
-										int stringIndex = document.CellMap.fc(TextDecoder.b(ExternalLinkHelper.Unescape(reader.t(IsSpacePreserved(reader)))));
+										int stringIndex = document.CellMap.fc(TextDecoder.b(ExternalLinkHelper.Unescape(reader.GetText(IsSpacePreserved(reader)))));
 										sheet.Data.SetFormatNumber(num, rowColumn, stringIndex, sheet.Data.RowCount);
 										continue;
 									}
 									if (cellValueType == ExternalLinkHelper.CellValueType.Boolean)
 									{
-										bool boolValue = reader.w();
+										bool boolValue = reader.GetTextFlag();
 										sheet.Data.SetFormatBool(num, rowColumn, boolValue, sheet.Data.RowCount);
 										continue;
 									}
@@ -376,7 +376,7 @@ namespace GrapeCity.Documents.Excel
 										CalcError error;
 										// An unrecognised error text is not checked, so the cell
 										// gets whatever TryParseErrorText leaves in error.
-										CalcErrors.TryParseErrorText(reader.t(false), out error);
+										CalcErrors.TryParseErrorText(reader.GetText(false), out error);
 										sheet.Data.SetFormatError(num, rowColumn, error, sheet.Data.RowCount);
 										continue;
 									}
@@ -400,7 +400,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private static bool IsSpacePreserved(CellReader reader)
 		{
-			while (reader.j())
+			while (reader.NextAttribute())
 			{
 				if (reader.kpj == 9 && reader.kpl - reader.kpk == 8 && reader.kpd[reader.kpk] == 'p' && reader.kpd[reader.kpk + 1] == 'r' && reader.kpd[reader.kpk + 2] == 'e' && reader.kpd[reader.kpk + 3] == 's' && reader.kpd[reader.kpk + 4] == 'e' && reader.kpd[reader.kpk + 5] == 'r' && reader.kpd[reader.kpk + 6] == 'v' && reader.kpd[reader.kpk + 7] == 'e')
 				{

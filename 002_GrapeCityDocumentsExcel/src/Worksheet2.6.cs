@@ -1146,7 +1146,7 @@ namespace GrapeCity.Documents.Excel
       if (this.conditionalFormats == null) return result2;
       var columnsInfo = this.Columns.GetSpans(columnFrom, columnTo, true).ToList();
       var rowsInfo = this.Rows.GetSpans(rowFrom, rowTo, true).ToList();
-      var rangeResult = this.conditionalFormats.df(columnsInfo, rowsInfo);
+      var rangeResult = this.conditionalFormats.GetRuleSpans(columnsInfo, rowsInfo);
       if (rangeResult == null || rangeResult.d)
       {
         return result2;

@@ -385,9 +385,9 @@ namespace GrapeCity.Documents.Excel{
             if (value is ThemeColor2) {
                 ThemeColor2 color=(ThemeColor2)value;
                 if (color.Kind == ColorKind.Theme) {
-                    result=this.Book.Events.ss.vh.m[(ThemeColor)color.Value].o(color.Tint).j();
+                    result=this.Book.Events.ss.vh.m[(ThemeColor)color.Value].ApplyTint(color.Tint).j();
                 } else if (color.Kind == ColorKind.RGB) {
-                    result=ColorValue.b(color.Value).o(color.Tint).j();
+                    result=ColorValue.b(color.Value).ApplyTint(color.Tint).j();
                 } else if (color.Kind == ColorKind.Index) {
                     result=this.Book.Events.sr.ape(color.Value, color.Tint).j();
                 } else if (color.Kind == ColorKind.Auto) {

@@ -47,7 +47,7 @@ namespace GrapeCity.Documents.Excel
             if (this.ws.Alignments.e.Model.k > 0)
             {
                 var attachmentList = new List<AttachmentEntry>();
-                this.attachments.c(this.ws.Alignments, attachmentList);
+                this.attachments.CollectAttachments(this.ws.Alignments, attachmentList);
                 Parent.Notes.Add(new NoteItem(this.sheetStyleInsert, attachmentList, this.attachments.d));
             }
 

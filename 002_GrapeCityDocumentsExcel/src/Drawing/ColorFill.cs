@@ -290,7 +290,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 return color;
             }
-            color = ApplyBrightness(color.o(this.TintAndShade), this.Brightness);
+            color = ApplyBrightness(color.ApplyTint(this.TintAndShade), this.Brightness);
             if (this.Transparency > 0d)
             {
                 color = ColorValue.FromArgb((int)Math.Round(color.A * (1d - this.Transparency)), color.R, color.G, color.B);

@@ -41,7 +41,7 @@ namespace GrapeCity.Documents.Excel.PDF
             shape.fp = zone?.Right ?? 0;
             shape.fq = zone?.Top ?? 0;
             shape.fr = zone?.Bottom ?? 0;
-            ColorValue background = ColorValue.h(barcode.BackgroundColor);
+            ColorValue background = ColorValue.Parse(barcode.BackgroundColor);
             shape.fv = background.IsEmpty ? System.Drawing.Color.White : System.Drawing.Color.FromArgb(background.ToArgb());
             shape.fw = FallbackText(shape.fn, box);
 

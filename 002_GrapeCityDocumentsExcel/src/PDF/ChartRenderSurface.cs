@@ -54,7 +54,7 @@ namespace GrapeCity.Documents.Excel.PDF
         private static ColorValue ToColor(IColorOption option)
         {
             ICssColorOption css = option as ICssColorOption;
-            return css == null ? ColorValue.Empty : ColorValue.h(css.color);
+            return css == null ? ColorValue.Empty : ColorValue.Parse(css.color);
         }
     }
 }

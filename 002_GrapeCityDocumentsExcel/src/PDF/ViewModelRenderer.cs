@@ -2351,11 +2351,11 @@ namespace GrapeCity.Documents.Excel.PDF
             if (diff > 0)
             {
                 oldL = (240 - color.k) * diff;
-                return HslColor.e(color.l, color.k + (int)Math.Ceiling(oldL), color.m);
+                return HslColor.FromHls(color.l, color.k + (int)Math.Ceiling(oldL), color.m);
             }
 
             var newL = color.k * -diff;
-            return HslColor.e(color.l, color.k - (int)newL, color.m);
+            return HslColor.FromHls(color.l, color.k - (int)newL, color.m);
         }
 
         /// <summary>

@@ -440,13 +440,13 @@ namespace GrapeCity.Documents.Excel.Reader
                         case "LockText":
                             if (HasValues(option.aq))
                             {
-                                anchor.bd = BoolAttribute.h(option.aq[0]?.d, null);
+                                anchor.bd = BoolAttribute.ParseFlag(option.aq[0]?.d, null);
                             }
                             break;
                         case "AutoFill":
                             if (HasValues(option.aq))
                             {
-                                anchor.aw = BoolAttribute.h(option.aq[0]?.d, null);
+                                anchor.aw = BoolAttribute.ParseFlag(option.aq[0]?.d, null);
                             }
                             break;
                         case "TextHAlign":
@@ -478,7 +478,7 @@ namespace GrapeCity.Documents.Excel.Reader
                         case "Visible":
                             if (HasValues(option.aq))
                             {
-                                anchor.bb = BoolAttribute.h(option.aq[0]?.d, null);
+                                anchor.bb = BoolAttribute.ParseFlag(option.aq[0]?.d, null);
                             }
                             else
                             {
@@ -488,7 +488,7 @@ namespace GrapeCity.Documents.Excel.Reader
                         case "PrintObject":
                             if (HasValues(option.aq))
                             {
-                                anchor.bg = BoolAttribute.h(option.aq[0]?.d, null);
+                                anchor.bg = BoolAttribute.ParseFlag(option.aq[0]?.d, null);
                             }
                             break;
                         case "FmlaMacro":
@@ -500,7 +500,7 @@ namespace GrapeCity.Documents.Excel.Reader
                         case "AutoLine":
                             if (HasValues(option.aq))
                             {
-                                anchor.bi = BoolAttribute.h(option.aq[0]?.d, null);
+                                anchor.bi = BoolAttribute.ParseFlag(option.aq[0]?.d, null);
                             }
                             break;
                         case "FmlaLink":

@@ -91,7 +91,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                 this.InitializeDefaultColors();
             }
 
-            return GrapeCity.Documents.Excel.ColorValue.b(this.defaultColors[index]).o(tint);
+            return GrapeCity.Documents.Excel.ColorValue.b(this.defaultColors[index]).ApplyTint(tint);
         }
 
         private void InitializeDefaultColors()

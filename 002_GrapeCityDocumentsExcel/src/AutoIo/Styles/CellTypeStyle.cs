@@ -253,7 +253,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
                 {
                     foreach (ValueEntry entry in bb)
                     {
-                        ComboItems.Add(entry.g != null ? new ComboBoxCellItem { Text = entry.g.b, Value = BoxSizeInfo.a(entry.g.c) } : EntryValue(entry));
+                        ComboItems.Add(entry.g != null ? new ComboBoxCellItem { Text = entry.g.b, Value = BoxSizeInfo.GetWrittenValue(entry.g.c) } : EntryValue(entry));
                     }
                 }
             }
@@ -292,7 +292,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
             if (entry == null)
                 return null;
             if (entry.g != null)
-                return BoxSizeInfo.a(entry.g.c);
+                return BoxSizeInfo.GetWrittenValue(entry.g.c);
             if (entry.f != null)
                 return entry.f;
             if (entry.i.HasValue)

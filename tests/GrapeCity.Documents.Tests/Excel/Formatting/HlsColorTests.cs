@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Tests.Excel.Formatting
         public void ColoursSurviveTheScale(int r, int g, int b)
         {
             var hls = new HslColor(ColorValue.FromArgb(255, r, g, b));
-            ColorValue back = HslColor.e(hls.l, hls.k, hls.m);
+            ColorValue back = HslColor.FromHls(hls.l, hls.k, hls.m);
             Assert.InRange(back.R, r - 2, r + 2);
             Assert.InRange(back.G, g - 2, g + 2);
             Assert.InRange(back.B, b - 2, b + 2);
@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Tests.Excel.Formatting
             Assert.Equal(240, white.k);
             Assert.Equal(0, white.m);
 
-            ColorValue grey = HslColor.e(0, 120, 0);
+            ColorValue grey = HslColor.FromHls(0, 120, 0);
             Assert.Equal(127, grey.R);
             Assert.Equal(grey.R, grey.B);
         }

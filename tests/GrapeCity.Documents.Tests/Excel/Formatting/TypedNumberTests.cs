@@ -46,7 +46,7 @@ namespace GrapeCity.Documents.Tests.Excel.Formatting
         public void CultureParseGivesTheImpliedFormat()
         {
             NumberParser2 parser = new NumberParser2();
-            FormatContext enUs = FormatContext.b("en-US");
+            FormatContext enUs = FormatContext.FromName("en-US");
             double value;
             string format;
             Assert.True(parser.c("1,000", out value, out format, enUs));
@@ -66,7 +66,7 @@ namespace GrapeCity.Documents.Tests.Excel.Formatting
         [Fact]
         public void WidthFoldingRoundTrips()
         {
-            FormatContext ja = FormatContext.b("ja-JP");
+            FormatContext ja = FormatContext.FromName("ja-JP");
             string wide = "\uFF21\uFF42\uFF43\u3000\uFF11\uFF10\uFFE5\u30AC\u30D1\u30F4\u30A2";
             string narrow = "Abc 10\u00A5\uFF76\uFF9E\uFF8A\uFF9F\uFF73\uFF9E\uFF71";
             Assert.Equal(narrow, WidthConverter.ConvertWidth(wide, WidthMode.Narrow, ja));

@@ -144,14 +144,14 @@ namespace GrapeCity.Documents.Tests.Excel.Model
             Assert.StartsWith("\"$\"#,##0.00_)", invariant.cp[6]);
             Assert.Null(invariant.CustomFormatCodes);
 
-            Assert.Same(invariant, FormatContext.d(CultureInfo.InvariantCulture));
-            FormatContext german = FormatContext.b("de-DE");
-            Assert.Same(german, FormatContext.d(new CultureInfo("de-DE")));
+            Assert.Same(invariant, FormatContext.FromCulture(CultureInfo.InvariantCulture));
+            FormatContext german = FormatContext.FromName("de-DE");
+            Assert.Same(german, FormatContext.FromCulture(new CultureInfo("de-DE")));
             Assert.Contains("\"€\"", german.CustomFormatCodes[7]);
             Assert.Equal(german.cp[6], german.CustomFormatCodes[7]);
             Assert.Equal(",", german.i.DecimalSeparator);
             Assert.False(german.ck);
-            FormatContext japanese = FormatContext.b("ja-JP");
+            FormatContext japanese = FormatContext.FromName("ja-JP");
             Assert.True(japanese.ck && japanese.co);
             Assert.Equal(FormatContext.LanguageCodeId.ja_JP, japanese.cl);
             Assert.Equal(".", invariant.i.DecimalSeparator);

@@ -18,26 +18,26 @@ namespace GrapeCity.Documents.Tests.Excel.Xlsx
             var seen = new List<string>();
             using (var reader = new CellReader(new StringReader(xml)))
             {
-                while (reader.h())
+                while (reader.NextBoundary())
                 {
                     string item = reader.kpe + ":" + reader.u + "@" + reader.kpf;
-                    while (reader.j())
+                    while (reader.NextAttribute())
                     {
                         item += " " + new string(reader.kpd, reader.kpi, reader.kpj) + "=" + new string(reader.kpd, reader.kpk, reader.kpl - reader.kpk);
                         if (reader.kpj == 1 && reader.kpd[reader.kpi] == 'r' && reader.u == "x:row")
                         {
-                            Assert.Equal(5, reader.o());
+                            Assert.Equal(5, reader.GetAttributeInt());
                         }
                     }
                     // The element's own name stays readable after its attributes.
                     Assert.Equal(reader.u[0], reader.kpd[reader.kpg]);
                     if (reader.kpe == ElementBoundary.Start && reader.u == "x:v" && reader.x)
                     {
-                        item += " =" + reader.r();
+                        item += " =" + reader.GetTextInt();
                     }
                     if (reader.kpe == ElementBoundary.Start && reader.u == "x:t")
                     {
-                        item += " ='" + reader.t(true) + "'";
+                        item += " ='" + reader.GetText(true) + "'";
                     }
                     seen.Add(item);
                 }
