@@ -85,20 +85,20 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// A property of the rows or columns of a sheet by runs (the parts of the code that name it
     /// PairRange or SizeLookup are pointed here): row heights, column widths, outline
-    /// levels, styles. The runs (g, h of them) are kept in order and do not overlap; an index no
-    /// run holds reads as the default value j. Callers may work on g directly (m opens slots, p
-    /// closes them). w sets the value of indexes, k does so after the last run (and joins equal
-    /// neighbours when asked), ak clears indexes, n and o insert indexes (with a value, or
-    /// empty) and q deletes them, the following runs moving; ae keeps only some indexes and ar
-    /// moves all runs; b and c read a value, a finds the run at or after an index.
+    /// levels, styles. The runs (Runs, RunCount of them) are kept in order and do not overlap; an index no
+    /// run holds reads as the default value DefaultValue. Callers may work on Runs directly (OpenSlots opens slots, CloseSlots
+    /// closes them). SetValue sets the value of indexes (and joins equal
+    /// neighbours when asked), ClearRange clears indexes, InsertAfter inserts indexes (with a value, or
+    /// empty) and DeleteRange deletes them, the following runs moving; KeepRange keeps only some indexes and MoveRuns
+    /// moves all runs; GetValue reads a value, FindRun finds the run at or after an index.
     /// </summary>
     internal sealed class AnchorCollection<T> : IEnumerable<RangeEntry<T>>
     {
-        /// <summary>The runs; the first h are in use.</summary>
-        public RangeEntry<T>[] g = new RangeEntry<T>[4];
+        /// <summary>The runs; the first RunCount are in use.</summary>
+        public RangeEntry<T>[] Runs = new RangeEntry<T>[4];
 
         /// <summary>The number of runs.</summary>
-        public int h;
+        public int RunCount;
 
         private T defaultValue;
         private readonly bool sizeZeroMeansHidden;
@@ -119,7 +119,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>The value of the indexes no run holds.</summary>
-        public T j
+        public T DefaultValue
         {
             get { return this.defaultValue; }
             set { this.defaultValue = value; }
@@ -132,19 +132,19 @@ namespace GrapeCity.Documents.Excel
 
         public int Count
         {
-            get { return this.h; }
+            get { return this.RunCount; }
         }
 
         public RangeEntry<T> this[int index]
         {
-            get { return this.g[index]; }
+            get { return this.Runs[index]; }
         }
 
         public IEnumerator<RangeEntry<T>> GetEnumerator()
         {
-            for (int i = 0; i < this.h; i++)
+            for (int i = 0; i < this.RunCount; i++)
             {
-                yield return this.g[i];
+                yield return this.Runs[i];
             }
         }
 
@@ -153,61 +153,61 @@ namespace GrapeCity.Documents.Excel
             return this.GetEnumerator();
         }
 
-        public AnchorCollection<T> au()
+        public AnchorCollection<T> Copy()
         {
             AnchorCollection<T> copy = new AnchorCollection<T>(this.defaultValue, this.sizeZeroMeansHidden);
-            copy.g = (RangeEntry<T>[])this.g.Clone();
-            copy.h = this.h;
+            copy.Runs = (RangeEntry<T>[])this.Runs.Clone();
+            copy.RunCount = this.RunCount;
             return copy;
         }
 
         /// <summary>Trims the run array to the runs it holds (the sheet's rows and columns once loaded keep their runs).</summary>
-        public void av()
+        public void TrimExcess()
         {
-            Array.Resize(ref this.g, this.h);
+            Array.Resize(ref this.Runs, this.RunCount);
         }
 
         // ---- the run array ----
 
-        /// <summary>Opens count empty slots at position index of g.</summary>
-        public void m(int index, int count)
+        /// <summary>Opens count empty slots at position index of Runs.</summary>
+        public void OpenSlots(int index, int count)
         {
             if (count <= 0)
             {
                 return;
             }
-            this.EnsureCapacity(this.h + count);
-            Array.Copy(this.g, index, this.g, index + count, this.h - index);
+            this.EnsureCapacity(this.RunCount + count);
+            Array.Copy(this.Runs, index, this.Runs, index + count, this.RunCount - index);
             for (int i = index; i < index + count; i++)
             {
-                this.g[i] = default(RangeEntry<T>);
+                this.Runs[i] = default(RangeEntry<T>);
             }
-            this.h += count;
+            this.RunCount += count;
         }
 
-        /// <summary>Closes count slots at position index of g.</summary>
-        public void p(int index, int count)
+        /// <summary>Closes count slots at position index of Runs.</summary>
+        public void CloseSlots(int index, int count)
         {
             if (count <= 0)
             {
                 return;
             }
-            Array.Copy(this.g, index + count, this.g, index, this.h - index - count);
-            this.h -= count;
-            Array.Clear(this.g, this.h, count);
+            Array.Copy(this.Runs, index + count, this.Runs, index, this.RunCount - index - count);
+            this.RunCount -= count;
+            Array.Clear(this.Runs, this.RunCount, count);
         }
 
         /// <summary>
-        /// The position in g of the run that holds index or, when none does, of the first run after
+        /// The position in Runs of the run that holds index or, when none does, of the first run after
         /// it; -1 when every run ends at or before index.
         /// </summary>
-        public int a(int index)
+        public int FindRun(int index)
         {
-            int low = 0, high = this.h - 1, found = -1;
+            int low = 0, high = this.RunCount - 1, found = -1;
             while (low <= high)
             {
                 int middle = (low + high) >> 1;
-                if (this.g[middle].iva > index)
+                if (this.Runs[middle].iva > index)
                 {
                     found = middle;
                     high = middle - 1;
@@ -223,26 +223,26 @@ namespace GrapeCity.Documents.Excel
         // ---- reading ----
 
         /// <summary>The value at index (the default value where no run holds it).</summary>
-        public T b(int index)
+        public T GetValue(int index)
         {
             bool isDefault;
-            return this.c(index, out isDefault);
+            return this.GetValue(index, out isDefault);
         }
 
         /// <summary>The size at index, for a collection of row heights or column widths.</summary>
         public T GetSize(int index)
         {
-            return this.b(index);
+            return this.GetValue(index);
         }
 
         /// <summary>The value at index; isDefault tells that no run holds it.</summary>
-        public T c(int index, out bool isDefault)
+        public T GetValue(int index, out bool isDefault)
         {
-            int position = this.a(index);
-            if (position >= 0 && this.g[position].iuz <= index)
+            int position = this.FindRun(index);
+            if (position >= 0 && this.Runs[position].iuz <= index)
             {
                 isDefault = false;
-                return this.g[position].ivb;
+                return this.Runs[position].ivb;
             }
             isDefault = true;
             return this.defaultValue;
@@ -251,16 +251,16 @@ namespace GrapeCity.Documents.Excel
         // ---- setting ----
 
         /// <summary>Gives the indexes from start, count of them, the value.</summary>
-        public void w(int start, int count, T value)
+        public void SetValue(int start, int count, T value)
         {
-            this.k(start, count, value, true);
+            this.SetValue(start, count, value, true);
         }
 
         /// <summary>
         /// Gives the indexes from start, count of them, the value; with merge, runs of the same
         /// value that touch it are joined with it.
         /// </summary>
-        public void k(int start, int count, T value, bool merge)
+        public void SetValue(int start, int count, T value, bool merge)
         {
             if (count <= 0)
             {
@@ -269,30 +269,30 @@ namespace GrapeCity.Documents.Excel
             int end = Sum(start, count);
             this.Clear(start, end);
             int position = this.InsertionPoint(start);
-            this.m(position, 1);
-            this.g[position] = new RangeEntry<T>(start, end) { ivb = value };
+            this.OpenSlots(position, 1);
+            this.Runs[position] = new RangeEntry<T>(start, end) { ivb = value };
             if (merge)
             {
                 this.JoinAround(position);
             }
         }
 
-        public void i(RangeEntry<T> entry, bool merge)
+        public void SetRun(RangeEntry<T> entry, bool merge)
         {
-            this.k(entry.iuz, entry.d, entry.ivb, merge);
+            this.SetValue(entry.iuz, entry.d, entry.ivb, merge);
         }
 
         /// <summary>Gives every span of the set the value.</summary>
-        public void ac(CellRefSet spans, T value)
+        public void SetValues(CellRefSet spans, T value)
         {
             foreach (IndexSpan span in spans.ToList())
             {
-                this.w(span.iux, span.c, value);
+                this.SetValue(span.iux, span.c, value);
             }
         }
 
         /// <summary>Clears the indexes from start, count of them (they read as the default).</summary>
-        public void ak(int start, int count)
+        public void ClearRange(int start, int count)
         {
             if (count > 0)
             {
@@ -301,16 +301,16 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Clears every span of the set.</summary>
-        public void an(CellRefSet spans)
+        public void ClearSpans(CellRefSet spans)
         {
             foreach (IndexSpan span in spans.ToList())
             {
-                this.ak(span.iux, span.c);
+                this.ClearRange(span.iux, span.c);
             }
         }
 
         /// <summary>Keeps only the indexes from start, count of them.</summary>
-        public void ae(int start, int count)
+        public void KeepRange(int start, int count)
         {
             int end = Sum(start, count);
             this.Clear(int.MinValue, start);
@@ -318,19 +318,19 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Moves every run by offset indexes.</summary>
-        public void ar(int offset)
+        public void MoveRuns(int offset)
         {
-            for (int i = 0; i < this.h; i++)
+            for (int i = 0; i < this.RunCount; i++)
             {
-                this.g[i].iuz = Sum(this.g[i].iuz, offset);
-                this.g[i].iva = Sum(this.g[i].iva, offset);
+                this.Runs[i].iuz = Sum(this.Runs[i].iuz, offset);
+                this.Runs[i].iva = Sum(this.Runs[i].iva, offset);
             }
         }
 
         /// <summary>Joins the neighbouring runs that touch and hold the same value.</summary>
-        public void s()
+        public void JoinEqualRuns()
         {
-            for (int i = this.h - 1; i > 0; i--)
+            for (int i = this.RunCount - 1; i > 0; i--)
             {
                 this.JoinWithPrevious(i);
             }
@@ -342,18 +342,18 @@ namespace GrapeCity.Documents.Excel
         /// Inserts count indexes after index after, holding the value; the indexes from after + 1
         /// on move up by count.
         /// </summary>
-        public void n(int after, int count, T value)
+        public void InsertAfter(int after, int count, T value)
         {
             if (count <= 0)
             {
                 return;
             }
             this.Shift(after + 1, count);
-            this.w(after + 1, count, value);
+            this.SetValue(after + 1, count, value);
         }
 
         /// <summary>Inserts count empty indexes after index after; those after them move up.</summary>
-        public void o(int after, int count)
+        public void InsertAfter(int after, int count)
         {
             if (count > 0)
             {
@@ -362,7 +362,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Deletes count indexes at index; those after them move down by count.</summary>
-        public void q(int index, int count)
+        public void DeleteRange(int index, int count)
         {
             if (count <= 0)
             {
@@ -370,15 +370,15 @@ namespace GrapeCity.Documents.Excel
             }
             int end = Sum(index, count);
             this.Clear(index, end);
-            for (int i = 0; i < this.h; i++)
+            for (int i = 0; i < this.RunCount; i++)
             {
-                if (this.g[i].iuz >= end)
+                if (this.Runs[i].iuz >= end)
                 {
-                    this.g[i].iuz -= count;
-                    this.g[i].iva -= count;
+                    this.Runs[i].iuz -= count;
+                    this.Runs[i].iva -= count;
                 }
             }
-            int position = this.a(index);
+            int position = this.FindRun(index);
             if (position > 0)
             {
                 this.JoinWithPrevious(position);
@@ -405,9 +405,9 @@ namespace GrapeCity.Documents.Excel
 
         private void EnsureCapacity(int size)
         {
-            if (this.g.Length < size)
+            if (this.Runs.Length < size)
             {
-                Array.Resize(ref this.g, Math.Max(size, this.g.Length * 2));
+                Array.Resize(ref this.Runs, Math.Max(size, this.Runs.Length * 2));
             }
         }
 
@@ -415,7 +415,7 @@ namespace GrapeCity.Documents.Excel
         private int InsertionPoint(int start)
         {
             int position = 0;
-            while (position < this.h && this.g[position].iuz < start)
+            while (position < this.RunCount && this.Runs[position].iuz < start)
             {
                 position++;
             }
@@ -425,59 +425,59 @@ namespace GrapeCity.Documents.Excel
         // Splits the run across index at index, so that index starts a run or falls in no run.
         private void SplitAt(int index)
         {
-            int position = this.a(index);
+            int position = this.FindRun(index);
             if (position < 0)
             {
                 return;
             }
-            RangeEntry<T> entry = this.g[position];
+            RangeEntry<T> entry = this.Runs[position];
             if (entry.iuz < index && index < entry.iva)
             {
-                this.m(position + 1, 1);
-                this.g[position + 1] = new RangeEntry<T>(index, entry.iva) { ivb = entry.ivb };
-                this.g[position].iva = index;
+                this.OpenSlots(position + 1, 1);
+                this.Runs[position + 1] = new RangeEntry<T>(index, entry.iva) { ivb = entry.ivb };
+                this.Runs[position].iva = index;
             }
         }
 
         // Removes the indexes from start up to end from the runs (no run moves).
         private void Clear(int start, int end)
         {
-            if (start >= end || this.h == 0)
+            if (start >= end || this.RunCount == 0)
             {
                 return;
             }
             this.SplitAt(start);
             this.SplitAt(end);
-            int first = this.a(start);
+            int first = this.FindRun(start);
             if (first < 0)
             {
                 return;
             }
             int last = first;
-            while (last < this.h && this.g[last].iva <= end)
+            while (last < this.RunCount && this.Runs[last].iva <= end)
             {
                 last++;
             }
-            this.p(first, last - first);
+            this.CloseSlots(first, last - first);
         }
 
         // Moves the indexes from index on up by count (a run across index is cut there).
         private void Shift(int index, int count)
         {
             this.SplitAt(index);
-            for (int i = 0; i < this.h; i++)
+            for (int i = 0; i < this.RunCount; i++)
             {
-                if (this.g[i].iuz >= index)
+                if (this.Runs[i].iuz >= index)
                 {
-                    this.g[i].iuz = Sum(this.g[i].iuz, count);
-                    this.g[i].iva = Sum(this.g[i].iva, count);
+                    this.Runs[i].iuz = Sum(this.Runs[i].iuz, count);
+                    this.Runs[i].iva = Sum(this.Runs[i].iva, count);
                 }
             }
         }
 
         private void JoinAround(int position)
         {
-            if (position + 1 < this.h)
+            if (position + 1 < this.RunCount)
             {
                 this.JoinWithPrevious(position + 1);
             }
@@ -489,16 +489,16 @@ namespace GrapeCity.Documents.Excel
 
         private void JoinWithPrevious(int position)
         {
-            if (position <= 0 || position >= this.h)
+            if (position <= 0 || position >= this.RunCount)
             {
                 return;
             }
-            RangeEntry<T> previous = this.g[position - 1];
-            RangeEntry<T> current = this.g[position];
+            RangeEntry<T> previous = this.Runs[position - 1];
+            RangeEntry<T> current = this.Runs[position];
             if (previous.iva == current.iuz && EqualityComparer<T>.Default.Equals(previous.ivb, current.ivb))
             {
-                this.g[position - 1].iva = current.iva;
-                this.p(position, 1);
+                this.Runs[position - 1].iva = current.iva;
+                this.CloseSlots(position, 1);
             }
         }
     }

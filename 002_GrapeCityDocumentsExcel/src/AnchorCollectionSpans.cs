@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel
             CellRefSet spans = new CellRefSet();
             foreach (RangeEntry<T> entry in runs)
             {
-                if (entry.d > 0 && !System.Collections.Generic.EqualityComparer<T>.Default.Equals(entry.ivb, runs.j))
+                if (entry.d > 0 && !System.Collections.Generic.EqualityComparer<T>.Default.Equals(entry.ivb, runs.DefaultValue))
                 {
                     spans.Add(entry.iuz, entry.d);
                 }

@@ -264,7 +264,7 @@ namespace GrapeCity.Documents.Excel
       int index = 0;
       int num1 = 0;
       double num2 = 0.0;
-      for (int index1 = 0; index1 < sizes.h; ++index1)
+      for (int index1 = 0; index1 < sizes.RunCount; ++index1)
       {
         num1 += sizes[index1].d;
         // Only entries that overlap the span count, and the overlap is clamped at both ends.

@@ -182,7 +182,7 @@ namespace GrapeCity.Documents.Excel
                 SegmentInfo run = Runs[i];
                 // Every stored run is registered with tag 1, so the merge below can clip runs
                 // against these ranges.
-                ranges.w(run.c, run.d, 1);
+                ranges.SetValue(run.c, run.d, 1);
             }
             if (includeSpill)
             {
@@ -202,21 +202,21 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (spillRows != null)
                 {
-                    ranges.an(spillRows);
+                    ranges.ClearSpans(spillRows);
                 }
             }
             if (!ignoreOverlay && overlayRows != null)
             {
                 // Overlay rows are added with tag 2, which the loop below turns into SpillValue
                 // runs.
-                ranges.ac(overlayRows.ae(), 2);
+                ranges.SetValues(overlayRows.ae(), 2);
             }
             List<SegmentInfo> result = new List<SegmentInfo>();
             int runIndex = 0;
             int rangeIndex = 0;
             // Two-pointer walk over stored runs and merged ranges, both sorted by row. The pointer
             // that ends first advances; when both end on the same row, both advance.
-            while (runIndex < RunCount && rangeIndex < ranges.h)
+            while (runIndex < RunCount && rangeIndex < ranges.RunCount)
             {
                 SegmentInfo run = Runs[runIndex];
                 RangeEntry<int> range = ranges[rangeIndex];
@@ -267,9 +267,9 @@ namespace GrapeCity.Documents.Excel
             }
             // Ranges left after the stored runs are exhausted can only be overlay or spill rows,
             // so they are all emitted as SpillValue.
-            if (rangeIndex < ranges.h)
+            if (rangeIndex < ranges.RunCount)
             {
-                for (int i = rangeIndex; i < ranges.h; i++)
+                for (int i = rangeIndex; i < ranges.RunCount; i++)
                 {
                     RangeEntry<int> range = ranges[i];
                     SegmentInfo spill = new SegmentInfo

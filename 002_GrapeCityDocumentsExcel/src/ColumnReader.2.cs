@@ -113,13 +113,13 @@ namespace GrapeCity.Documents.Excel
                 AnchorCollection<double> widths = sheet.Columns.HeightOverrides;
                 // A range that starts past the last stored range is appended. Otherwise it goes
                 // through w, which handles overlap with existing ranges.
-                if (widths.h == 0 || widths[widths.h - 1].iva < minColumn)
+                if (widths.RunCount == 0 || widths[widths.RunCount - 1].iva < minColumn)
                 {
-                    widths.k(minColumn, num, width, false);
+                    widths.SetValue(minColumn, num, width, false);
                 }
                 else
                 {
-                    widths.w(minColumn, num, width);
+                    widths.SetValue(minColumn, num, width);
                 }
             }
             // A width of 0, including a missing width, hides the columns.
@@ -138,13 +138,13 @@ namespace GrapeCity.Documents.Excel
             if (outlineLevel > 0)
             {
                 AnchorCollection<int> outlineLevels = sheet.Columns.at;
-                if (outlineLevels.h == 0 || outlineLevels[outlineLevels.h - 1].iva < minColumn)
+                if (outlineLevels.RunCount == 0 || outlineLevels[outlineLevels.RunCount - 1].iva < minColumn)
                 {
-                    outlineLevels.k(minColumn, num, outlineLevel, true);
+                    outlineLevels.SetValue(minColumn, num, outlineLevel, true);
                 }
                 else
                 {
-                    outlineLevels.w(minColumn, num, outlineLevel);
+                    outlineLevels.SetValue(minColumn, num, outlineLevel);
                 }
             }
             if (bestFit)

@@ -19,14 +19,14 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public override void Apply()
         {
-            if (sheet.Columns.at.h == 0)
+            if (sheet.Columns.at.RunCount == 0)
             {
                 sheet.Columns.au.Clear();
             }
             else
             {
                 int minIndex = sheet.Columns.at[0].iuz;
-                int maxIndex = sheet.Columns.at[sheet.Columns.at.h - 1].iva + 1;
+                int maxIndex = sheet.Columns.at[sheet.Columns.at.RunCount - 1].iva + 1;
                 sheet.Columns.au.RemoveWhere(index => index < minIndex || index > maxIndex);
             }
         }

@@ -460,11 +460,11 @@ namespace GrapeCity.Documents.Excel
           // lookup throws.
           Worksheet2 worksheet = workbook.Worksheets2[record.Sheet.Name];
           ISheet columnSpans = worksheet.Columns;
-          AnchorCollection<double> colWidthInfo = columnWidths[record.Sheet.Name].au();
-          colWidthInfo.ac(columnSpans.ao, 0.0);
+          AnchorCollection<double> colWidthInfo = columnWidths[record.Sheet.Name].Copy();
+          colWidthInfo.SetValues(columnSpans.ao, 0.0);
           ISheet rowSpans = worksheet.Rows;
-          AnchorCollection<double> rowHeightInfo = rowHeights[record.Sheet.Name].au();
-          rowHeightInfo.ac(rowSpans.ao, 0.0);
+          AnchorCollection<double> rowHeightInfo = rowHeights[record.Sheet.Name].Copy();
+          rowHeightInfo.SetValues(rowSpans.ao, 0.0);
           IWorksheet ownerSheet = (IWorksheet) record.Sheet.Tag2;
           System.Collections.Generic.HashSet<string> hashSet = dictionary[ownerSheet.Index];
           // Example: if another shape on the sheet is named "Comment 0", the first comment becomes

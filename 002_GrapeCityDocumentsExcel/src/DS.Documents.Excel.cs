@@ -2442,7 +2442,7 @@ namespace GrapeCity.Documents.Excel
                         SjsWorkbookWriter.CollectSheetMetrics(spreadsheet, columnMetrics, rowMetrics);
                         metricsCollected = true;
                     }
-                    PictureSerializer.InsertPicture(spreadsheet, columnMetrics[picture.ShapeName].au(), rowMetrics[picture.ShapeName].au(), picture, null);
+                    PictureSerializer.InsertPicture(spreadsheet, columnMetrics[picture.ShapeName].Copy(), rowMetrics[picture.ShapeName].Copy(), picture, null);
                 }
                 else
                 {

@@ -344,7 +344,7 @@ namespace GrapeCity.Documents.Excel
                 }
 
                 var dnsb = sheet.Charts.amt();
-                if (dnsb != null && dnsb.h > 0)
+                if (dnsb != null && dnsb.RunCount > 0)
                 {
                     var pr = new CalcOperand();
                     foreach (var item in dnsb)
@@ -364,7 +364,7 @@ namespace GrapeCity.Documents.Excel
                 }
 
                 var dnsr = sheet.Charts.ams();
-                if (dnsr != null && dnsr.h > 0)
+                if (dnsr != null && dnsr.RunCount > 0)
                 {
                     var pr = new CalcOperand();
                     foreach (var item in dnsr)

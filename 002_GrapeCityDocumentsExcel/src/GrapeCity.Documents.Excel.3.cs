@@ -1436,13 +1436,13 @@ namespace GrapeCity.Documents.Excel
 			// is cleared before the new one is loaded, and caches are invalidated afterwards.
 			if (a != null)
 			{
-				this.Rows.at.av();
+				this.Rows.at.TrimExcess();
 				this.Rows.at.y(a);
 				this.Rows.InvalidateCaches();
 			}
 			if (b != null)
 			{
-				this.Columns.at.av();
+				this.Columns.at.TrimExcess();
 				this.Columns.at.y(b);
 				this.Columns.InvalidateCaches();
 			}

@@ -572,13 +572,13 @@ namespace GrapeCity.Documents.Excel
         int height = (int)sheet.GetAverage(RenderTarget.Screen, i, false);
         if (height > 0)
         {
-          rowHeights.w(i, 1, height);
+          rowHeights.SetValue(i, 1, height);
           lastAvailableRow = i;
         }
       }
       for (int j = printRange.zv; j < printRange.zv + printRange.h; j++)
       {
-        int height = rowHeights.b(j);
+        int height = rowHeights.GetValue(j);
         if (height > 0)
         {
           HtmlTableRow row = new HtmlTableRow();
@@ -648,7 +648,7 @@ namespace GrapeCity.Documents.Excel
         {
           isLastColumn = true;
         }
-        if (columnWidths.b(column) <= 0)
+        if (columnWidths.GetValue(column) <= 0)
         {
           continue;
         }
@@ -1987,7 +1987,7 @@ namespace GrapeCity.Documents.Excel
       int width = 0;
       for (int i = column; i < column + count; i++)
       {
-        width += this.columnWidths.b(i);
+        width += this.columnWidths.GetValue(i);
       }
       return width;
     }
@@ -1997,7 +1997,7 @@ namespace GrapeCity.Documents.Excel
       int height = 0;
       for (int i = row; i < row + count; i++)
       {
-        height += this.rowHeights.b(i);
+        height += this.rowHeights.GetValue(i);
       }
       return height;
     }
@@ -2313,7 +2313,7 @@ namespace GrapeCity.Documents.Excel
         if (!(screenWidth <= 0.0))
         {
           int width = (int) Math.Round(FontMetrics.PixelsToPoints(screenWidth));
-          this.columnWidths.w(i, 1, width);
+          this.columnWidths.SetValue(i, 1, width);
           totalWidth += width;
         }
       }

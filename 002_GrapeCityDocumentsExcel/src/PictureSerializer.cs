@@ -355,7 +355,7 @@ namespace GrapeCity.Documents.Excel
             foreach (PictureModel model in models)
             {
                 if (model.TypeName == "1")
-                    PictureSerializer.InsertPicture(document, rows[model.ShapeName].au(), columns[model.ShapeName].au(), model, null);
+                    PictureSerializer.InsertPicture(document, rows[model.ShapeName].Copy(), columns[model.ShapeName].Copy(), model, null);
                 else
                     document.Worksheets2[model.ShapeName].nameList.Add(model.Notes);
             }
@@ -389,9 +389,9 @@ namespace GrapeCity.Documents.Excel
                 ISheet rowSheet = document.Worksheets2[model.ShapeName].Rows;
                 // Both anchor collections are set to the sheet's row and column data before the
                 // bounds are mapped to cells.
-                rows.ac(rowSheet.ao, 0.0);
+                rows.SetValues(rowSheet.ao, 0.0);
                 ISheet columnSheet = document.Worksheets2[model.ShapeName].Columns;
-                columns.ac(columnSheet.ao, 0.0);
+                columns.SetValues(columnSheet.ao, 0.0);
                 IShape shape = null;
                 RectD bounds = new RectD(model.X, model.Y, model.Width, model.Height);
                 ImageType imageType = flag ? PictureSerializer.GetImageType(model.Src) : default(ImageType);

@@ -586,15 +586,15 @@ namespace GrapeCity.Documents.Excel
                 AnchorCollection<T> columns = new AnchorCollection<T>(this.defaultValue, false);
                 foreach (RangeEntry<T> run in runs)
                 {
-                    int last = columns.h - 1;
-                    if (last >= 0 && columns.g[last].iva == run.iuz && comparer.Equals(columns.g[last].ivb, run.ivb))
+                    int last = columns.RunCount - 1;
+                    if (last >= 0 && columns.Runs[last].iva == run.iuz && comparer.Equals(columns.Runs[last].ivb, run.ivb))
                     {
-                        columns.g[last].iva = run.iva;
+                        columns.Runs[last].iva = run.iva;
                     }
                     else
                     {
-                        columns.m(columns.h, 1);
-                        columns.g[columns.h - 1] = run;
+                        columns.OpenSlots(columns.RunCount, 1);
+                        columns.Runs[columns.RunCount - 1] = run;
                     }
                 }
                 RowSpan<T> band = new RowSpan<T>(top, bottom, columns) { Owner = this };

@@ -149,14 +149,14 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The value at index; isDefault tells that no run holds it.</summary>
         public static T Get<T>(this AnchorCollection<T> runs, int index, out bool isDefault)
         {
-            return runs.c(index, out isDefault);
+            return runs.GetValue(index, out isDefault);
         }
 
         /// <summary>The value at index, or missing where no run holds it.</summary>
         public static T Get<T>(this AnchorCollection<T> runs, int index, T missing)
         {
             bool isDefault;
-            T value = runs.c(index, out isDefault);
+            T value = runs.GetValue(index, out isDefault);
             return isDefault ? missing : value;
         }
 
@@ -165,7 +165,7 @@ namespace GrapeCity.Documents.Excel
         {
             foreach (RangeEntry<T> run in other)
             {
-                runs.w(run.iuz, run.iva - run.iuz, run.ivb);
+                runs.SetValue(run.iuz, run.iva - run.iuz, run.ivb);
             }
         }
 
@@ -202,14 +202,14 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Gives one index the value (merge: joined with equal neighbouring runs).</summary>
         public static void Set<T>(this AnchorCollection<T> runs, int index, T value, bool merge)
         {
-            runs.k(index, 1, value, merge);
+            runs.SetValue(index, 1, value, merge);
         }
 
         /// <summary>The position of the run that holds index; -1 when none does.</summary>
         public static int HasRow<T>(this AnchorCollection<T> runs, int index)
         {
-            int position = runs.a(index);
-            return position >= 0 && runs.g[position].iuz <= index ? position : -1;
+            int position = runs.FindRun(index);
+            return position >= 0 && runs.Runs[position].iuz <= index ? position : -1;
         }
     }
 }

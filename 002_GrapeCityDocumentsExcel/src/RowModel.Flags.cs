@@ -72,7 +72,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public void ClearOutlineLevels(int index, int count)
         {
-            this.outlineLevels.ak(index, count);
+            this.outlineLevels.ClearRange(index, count);
             this.InvalidateCaches();
         }
     }

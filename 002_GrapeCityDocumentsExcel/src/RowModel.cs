@@ -59,9 +59,9 @@ namespace GrapeCity.Documents.Excel
             get
             {
                 int depth = 0;
-                if (outlineLevels != null && outlineLevels.h > 0)
+                if (outlineLevels != null && outlineLevels.RunCount > 0)
                 {
-                    depth = Math.Max(depth, outlineLevels[outlineLevels.h - 1].iva - 1);
+                    depth = Math.Max(depth, outlineLevels[outlineLevels.RunCount - 1].iva - 1);
                     if (SummaryBelow)
                     {
                         depth++;
@@ -80,7 +80,7 @@ namespace GrapeCity.Documents.Excel
             {
                 int level = int.MaxValue;
                 bool found = false;
-                if (outlineLevels != null && outlineLevels.h > 0)
+                if (outlineLevels != null && outlineLevels.RunCount > 0)
                 {
                     found = true;
                     level = Math.Min(level, outlineLevels[0].iuz);
@@ -136,18 +136,18 @@ namespace GrapeCity.Documents.Excel
                     visibleHeightsCache = new AnchorCollection<double>();
                     if (isColumns)
                     {
-                        visibleHeightsCache.w(0, 16384, -1d);
+                        visibleHeightsCache.SetValue(0, 16384, -1d);
                     }
                     else
                     {
-                        visibleHeightsCache.w(0, 1048576, -1d);
+                        visibleHeightsCache.SetValue(0, 1048576, -1d);
                     }
                     foreach (RangeEntry<double> entry in this.HeightOverrides)
                     {
-                        visibleHeightsCache.w(entry.iuz, entry.d, entry.ivb);
+                        visibleHeightsCache.SetValue(entry.iuz, entry.d, entry.ivb);
                     }
-                    visibleHeightsCache.an(hiddenRanges);
-                    visibleHeightsCache.s();
+                    visibleHeightsCache.ClearSpans(hiddenRanges);
+                    visibleHeightsCache.JoinEqualRuns();
                 }
                 return visibleHeightsCache;
             }
@@ -165,10 +165,10 @@ namespace GrapeCity.Documents.Excel
             CellRefSet changed = new CellRefSet();
             changed.p(index, count);
             sheet.ul(changed, !isColumns, RangeAction.Insert);
-            if (outlineLevels.h > 0)
+            if (outlineLevels.RunCount > 0)
             {
                 bool overflow = false;
-                int levelsEnd = outlineLevels[outlineLevels.h - 1].iva;
+                int levelsEnd = outlineLevels[outlineLevels.RunCount - 1].iva;
                 // Overflow is only possible when the insert point lies before the current end. For
                 // example, with levelsEnd = 1048570, index 10 and count 20, the end would reach
                 // 1048590, so 20 slots starting at the limit are dropped.
@@ -178,17 +178,17 @@ namespace GrapeCity.Documents.Excel
                 }
                 // The inserted block takes the level of the entry just before the insertion point
                 // (index - 1), so inserting inside a group extends that group.
-                outlineLevels.n(index - 1, count, outlineLevels.b(index - 1));
+                outlineLevels.InsertAfter(index - 1, count, outlineLevels.GetValue(index - 1));
                 if (overflow)
                 {
-                    outlineLevels.ak(limit, levelsEnd + count - limit);
+                    outlineLevels.ClearRange(limit, levelsEnd + count - limit);
                 }
                 this.InvalidateCaches();
             }
-            if (heights.h > 0)
+            if (heights.RunCount > 0)
             {
                 bool heightsOverflow = false;
-                int heightsEnd = heights[heights.h - 1].iva;
+                int heightsEnd = heights[heights.RunCount - 1].iva;
                 if (index < heightsEnd && heightsEnd + count > limit)
                 {
                     heightsOverflow = true;
@@ -197,33 +197,33 @@ namespace GrapeCity.Documents.Excel
                 // Inserted rows copy the neighbour's explicit size only when that neighbour has
                 // one. A default neighbour leaves the new rows default too, so the sheet-wide size
                 // still applies to them.
-                double previousHeight = heights.c(index - 1, out isDefault);
+                double previousHeight = heights.GetValue(index - 1, out isDefault);
                 if (isDefault)
                 {
-                    heights.o(index - 1, count);
+                    heights.InsertAfter(index - 1, count);
                 }
                 else
                 {
-                    heights.n(index - 1, count, previousHeight);
+                    heights.InsertAfter(index - 1, count, previousHeight);
                 }
                 if (heightsOverflow)
                 {
-                    heights.ak(limit, heightsEnd + count - limit);
+                    heights.ClearRange(limit, heightsEnd + count - limit);
                 }
             }
-            if (messages.h > 0)
+            if (messages.RunCount > 0)
             {
                 bool messagesOverflow = false;
-                int messagesEnd = messages[messages.h - 1].iva;
+                int messagesEnd = messages[messages.RunCount - 1].iva;
                 if (index < messagesEnd && messagesEnd + count > limit)
                 {
                     messagesOverflow = true;
                 }
-                string value = messages.b(index - 1);
-                messages.n(index - 1, count, value);
+                string value = messages.GetValue(index - 1);
+                messages.InsertAfter(index - 1, count, value);
                 if (messagesOverflow)
                 {
-                    messages.ak(limit, messagesEnd + count - limit);
+                    messages.ClearRange(limit, messagesEnd + count - limit);
                 }
             }
             // Every per-range set gets the same shift with the same overflow trimming, so flags
@@ -270,7 +270,7 @@ namespace GrapeCity.Documents.Excel
             CellRefSet changed = new CellRefSet();
             changed.p(index, count);
             sheet.ul(changed, !isColumns, RangeAction.Delete);
-            outlineLevels.q(index, count);
+            outlineLevels.DeleteRange(index, count);
             this.InvalidateCaches();
             hiddenRanges.m(index, count);
             this.visibleHeightsCache = null;
@@ -278,7 +278,7 @@ namespace GrapeCity.Documents.Excel
             // A size entry that reaches the column limit (16384) would be shortened by the delete.
             // Unless the deleted block itself ends at the limit, that last entry is saved and
             // written back afterwards so it still covers the axis tail.
-            bool keepLast = heights.h > 0 && heights[heights.h - 1].iva == 16384 && !(index + count == 16384);
+            bool keepLast = heights.RunCount > 0 && heights[heights.RunCount - 1].iva == 16384 && !(index + count == 16384);
             RangeEntry<double> lastEntry;
             if (!keepLast)
             {
@@ -286,14 +286,14 @@ namespace GrapeCity.Documents.Excel
             }
             else
             {
-                lastEntry = heights[heights.h - 1];
+                lastEntry = heights[heights.RunCount - 1];
             }
             var savedEntry = lastEntry;
-            heights.q(index, count);
+            heights.DeleteRange(index, count);
             if (keepLast)
-                heights.w(savedEntry.iuz, savedEntry.d, savedEntry.ivb);
+                heights.SetValue(savedEntry.iuz, savedEntry.d, savedEntry.ivb);
 
-            messages.q(index, count);
+            messages.DeleteRange(index, count);
             formatRanges.m(index, count);
             fontRanges.m(index, count);
             wrapRanges.m(index, count);
@@ -325,24 +325,24 @@ namespace GrapeCity.Documents.Excel
             CellRefSet changed = new CellRefSet();
             changed.p(source, count);
             destination.bp.ul(changed, !isColumns, RangeAction.Copy);
-            AnchorCollection<int> levels = outlineLevels.au();
-            levels.ae(source, count);
-            levels.ar(target - source);
-            destination.at.ak(target, count);
+            AnchorCollection<int> levels = outlineLevels.Copy();
+            levels.KeepRange(source, count);
+            levels.MoveRuns(target - source);
+            destination.at.ClearRange(target, count);
             // When the slice's default (j) equals the destination's default, it can be merged
             // directly. Otherwise the whole target span is first written with the slice's default
             // so that gaps in the slice keep the source meaning, and then each explicit entry is
             // written over it.
-            if (levels.j == destination.at.j)
+            if (levels.DefaultValue == destination.at.DefaultValue)
             {
                 destination.at.y(levels);
             }
             else
             {
-                destination.at.w(target, count, levels.j);
+                destination.at.SetValue(target, count, levels.DefaultValue);
                 foreach (RangeEntry<int> levelEntry in levels)
                 {
-                    destination.at.w(levelEntry.iuz, levelEntry.d, levelEntry.ivb);
+                    destination.at.SetValue(levelEntry.iuz, levelEntry.d, levelEntry.ivb);
                 }
             }
             destination.InvalidateCaches();
@@ -355,26 +355,26 @@ namespace GrapeCity.Documents.Excel
             destination.ao.r(hidden);
             destination.bc.y(target, count);
             destination.bc.r(hidden);
-            AnchorCollection<double> copiedHeights = heights.au();
-            copiedHeights.ae(source, count);
-            copiedHeights.ar(target - source);
-            destination.ap.ak(target, count);
-            if (copiedHeights.j == destination.ap.j)
+            AnchorCollection<double> copiedHeights = heights.Copy();
+            copiedHeights.KeepRange(source, count);
+            copiedHeights.MoveRuns(target - source);
+            destination.ap.ClearRange(target, count);
+            if (copiedHeights.DefaultValue == destination.ap.DefaultValue)
             {
                 destination.ap.y(copiedHeights);
             }
             else
             {
-                destination.ap.w(target, count, copiedHeights.j);
+                destination.ap.SetValue(target, count, copiedHeights.DefaultValue);
                 foreach (RangeEntry<double> heightEntry in copiedHeights)
                 {
-                    destination.ap.w(heightEntry.iuz, heightEntry.d, heightEntry.ivb);
+                    destination.ap.SetValue(heightEntry.iuz, heightEntry.d, heightEntry.ivb);
                 }
             }
-            AnchorCollection<string> copiedMessages = messages.au();
-            copiedMessages.ae(source, count);
-            copiedMessages.ar(target - source);
-            destination.aq.ak(target, count);
+            AnchorCollection<string> copiedMessages = messages.Copy();
+            copiedMessages.KeepRange(source, count);
+            copiedMessages.MoveRuns(target - source);
+            destination.aq.ClearRange(target, count);
             destination.aq.y(copiedMessages);
             CellRefSet formats = formatRanges.ae();
             formats.u(source, count);
@@ -426,21 +426,21 @@ namespace GrapeCity.Documents.Excel
             {
                 sheet.ul(sourceChanged, !isColumns, RangeAction.Cut);
             }
-            AnchorCollection<int> levels = outlineLevels.au();
-            levels.ae(source, count);
-            levels.ar(target - source);
-            outlineLevels.ak(source, count);
-            destination.at.ak(target, count);
-            if (levels.j == destination.at.j)
+            AnchorCollection<int> levels = outlineLevels.Copy();
+            levels.KeepRange(source, count);
+            levels.MoveRuns(target - source);
+            outlineLevels.ClearRange(source, count);
+            destination.at.ClearRange(target, count);
+            if (levels.DefaultValue == destination.at.DefaultValue)
             {
                 destination.at.y(levels);
             }
             else
             {
-                destination.at.w(target, count, levels.j);
+                destination.at.SetValue(target, count, levels.DefaultValue);
                 foreach (RangeEntry<int> levelEntry in levels)
                 {
-                    destination.at.w(levelEntry.iuz, levelEntry.d, levelEntry.ivb);
+                    destination.at.SetValue(levelEntry.iuz, levelEntry.d, levelEntry.ivb);
                 }
             }
             this.InvalidateCaches();
@@ -453,28 +453,28 @@ namespace GrapeCity.Documents.Excel
             destination.ao.r(hidden);
             destination.bc.y(target, count);
             destination.bc.r(hidden);
-            AnchorCollection<double> copiedHeights = heights.au();
-            copiedHeights.ae(source, count);
-            copiedHeights.ar(target - source);
-            heights.ak(source, count);
-            destination.ap.ak(target, count);
-            if (copiedHeights.j == destination.ap.j)
+            AnchorCollection<double> copiedHeights = heights.Copy();
+            copiedHeights.KeepRange(source, count);
+            copiedHeights.MoveRuns(target - source);
+            heights.ClearRange(source, count);
+            destination.ap.ClearRange(target, count);
+            if (copiedHeights.DefaultValue == destination.ap.DefaultValue)
             {
                 destination.ap.y(copiedHeights);
             }
             else
             {
-                destination.ap.w(target, count, copiedHeights.j);
+                destination.ap.SetValue(target, count, copiedHeights.DefaultValue);
                 foreach (RangeEntry<double> heightEntry in copiedHeights)
                 {
-                    destination.ap.w(heightEntry.iuz, heightEntry.d, heightEntry.ivb);
+                    destination.ap.SetValue(heightEntry.iuz, heightEntry.d, heightEntry.ivb);
                 }
             }
-            AnchorCollection<string> copiedMessages = messages.au();
-            copiedMessages.ae(source, count);
-            copiedMessages.ar(target - source);
-            messages.ak(source, count);
-            destination.aq.ak(target, count);
+            AnchorCollection<string> copiedMessages = messages.Copy();
+            copiedMessages.KeepRange(source, count);
+            copiedMessages.MoveRuns(target - source);
+            messages.ClearRange(source, count);
+            destination.aq.ClearRange(target, count);
             destination.aq.y(copiedMessages);
             CellRefSet formats = formatRanges.ae();
             formats.u(source, count);
@@ -590,12 +590,12 @@ namespace GrapeCity.Documents.Excel
             int last = -2147483648;
             if (this.outlineLevels.Any<RangeEntry<int>>())
             {
-                AnchorCollection<int> levels = this.outlineLevels.au();
-                levels.ae(start, count);
+                AnchorCollection<int> levels = this.outlineLevels.Copy();
+                levels.KeepRange(start, count);
                 if (levels.Any<RangeEntry<int>>())
                 {
                     int levelsStart = levels[0].iuz;
-                    int levelsEnd = levels[levels.h - 1].iva;
+                    int levelsEnd = levels[levels.RunCount - 1].iva;
                     first = levelsStart;
                     last = levelsEnd;
                 }
@@ -634,18 +634,18 @@ namespace GrapeCity.Documents.Excel
             int last = -2147483648;
             if (this.heights.Any<RangeEntry<double>>())
             {
-                AnchorCollection<double> sizes = this.heights.au();
-                sizes.ae(start, count);
+                AnchorCollection<double> sizes = this.heights.Copy();
+                sizes.KeepRange(start, count);
                 if (sizes.Any<RangeEntry<double>>())
                 {
                     int sizesStart = sizes[0].iuz;
-                    int sizesEnd = sizes[sizes.h - 1].iva;
+                    int sizesEnd = sizes[sizes.RunCount - 1].iva;
                     // Same open-tail rule as the hidden extent: a size entry that reaches 1048576
                     // reports only up to its start, with -1 as the first index.
                     if (sizesEnd == 1048576)
                     {
                         sizesStart = -1;
-                        sizesEnd = sizes[sizes.h - 1].iuz;
+                        sizesEnd = sizes[sizes.RunCount - 1].iuz;
                     }
                     first = sizesStart;
                     last = sizesEnd;
@@ -657,7 +657,7 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return heights.h > 0;
+                return heights.RunCount > 0;
             }
         }
         /// <summary>
@@ -682,7 +682,7 @@ namespace GrapeCity.Documents.Excel
             get
             {
                 // A negative sheet-wide default means the whole axis is hidden.
-                return heights.j < 0.0;
+                return heights.DefaultValue < 0.0;
             }
             set
             {
@@ -690,14 +690,14 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (value)
                     {
-                        heights.j = -1.0;
+                        heights.DefaultValue = -1.0;
                         return;
                     }
                     // Unhiding restores the computed default only when the stored value is still
                     // negative.
-                    if (heights.j < 0.0)
+                    if (heights.DefaultValue < 0.0)
                     {
-                        heights.j = this.DefaultRowHeight;
+                        heights.DefaultValue = this.DefaultRowHeight;
                     }
                 }
             }
@@ -706,15 +706,15 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                if (heights.j >= 0)
+                if (heights.DefaultValue >= 0)
                 {
-                    return heights.j;
+                    return heights.DefaultValue;
                 }
                 return this.DefaultRowHeight;
             }
             set
             {
-                heights.j = value;
+                heights.DefaultValue = value;
             }
         }
         public double HeightInPoints
@@ -723,10 +723,10 @@ namespace GrapeCity.Documents.Excel
             {
                 if (this.isColumns)
                 {
-                    if (heights.j >= 0.0)
+                    if (heights.DefaultValue >= 0.0)
                     {
                         double digitWidth = this.sheet.ts(RenderTarget.Screen);
-                        return RowModel.PixelsToPoints(heights.j, digitWidth, false);
+                        return RowModel.PixelsToPoints(heights.DefaultValue, digitWidth, false);
                     }
                     return this.GetDefaultSize(RenderTarget.Screen);
                 }
@@ -812,7 +812,7 @@ namespace GrapeCity.Documents.Excel
                     return 0.0;
                 }
             }
-            double size = this.HeightOverrides.c(index, out isDefault);
+            double size = this.HeightOverrides.GetValue(index, out isDefault);
             if (size < 0.0)
             {
                 return this.DefaultRowHeight;
@@ -827,11 +827,11 @@ namespace GrapeCity.Documents.Excel
                     {
                         return this.DefaultRowHeight;
                     }
-                    return heights.j;
+                    return heights.DefaultValue;
                 }
                 else
                 {
-                    double explicitSize = this.HeightOverrides.b(index);
+                    double explicitSize = this.HeightOverrides.GetValue(index);
                     if (explicitSize < 0.0)
                     {
                         return this.DefaultRowHeight;
@@ -947,7 +947,7 @@ namespace GrapeCity.Documents.Excel
                 }
             }
             bool isDefault;
-            double size = this.HeightOverrides.c(index, out isDefault);
+            double size = this.HeightOverrides.GetValue(index, out isDefault);
             // An explicit 0 means zero-sized, and that is returned before any default or unit
             // conversion.
             if (size == 0.0)
@@ -1016,7 +1016,7 @@ namespace GrapeCity.Documents.Excel
                 }
             }
             bool isDefault;
-            double size = this.HeightOverrides.c(index, out isDefault);
+            double size = this.HeightOverrides.GetValue(index, out isDefault);
             if (size == 0.0)
             {
                 return 0.0;
@@ -1085,12 +1085,12 @@ namespace GrapeCity.Documents.Excel
                 list.Add(item);
                 autoWidths = this.sheet.us(list);
                 double digitWidth = this.sheet.ts(RenderTarget.Screen);
-                for (int i = 0; i < autoWidths.h; i++)
+                for (int i = 0; i < autoWidths.RunCount; i++)
                 {
                     var widthEntry = autoWidths[i];
                     var pixels = RowModel.PixelsToPoints(widthEntry.ivb, digitWidth, true);
                     var characters = RowModel.PointsToPixels(pixels, digitWidth, false);
-                    autoWidths.w(widthEntry.iuz, widthEntry.d, characters);
+                    autoWidths.SetValue(widthEntry.iuz, widthEntry.d, characters);
                     boundaries.Add(widthEntry.iuz);
                     boundaries.Add(widthEntry.iva);
                 }
@@ -1111,7 +1111,7 @@ namespace GrapeCity.Documents.Excel
                     };
                     if (autoFitRows)
                     {
-                        segment.ivb = autoHeights.b(segmentStart);
+                        segment.ivb = autoHeights.GetValue(segmentStart);
                         // An auto-fit value of 0 means no fit result for that segment, so the
                         // regular size is used instead.
                         if (segment.ivb == 0.0)
@@ -1125,7 +1125,7 @@ namespace GrapeCity.Documents.Excel
                     }
                     else if (autoFitColumns)
                     {
-                        double characters = autoWidths.b(segmentStart);
+                        double characters = autoWidths.GetValue(segmentStart);
                         // Columns are scaled by the PDF digit width, while the unscaled character
                         // count is what gets stored.
                         segment.ivb = characters * pdfScale;
@@ -1144,7 +1144,7 @@ namespace GrapeCity.Documents.Excel
                     }
                     if (segment.ivb > 0.0)
                     {
-                        result.i(segment, true);
+                        result.SetRun(segment, true);
                     }
                 }
             }
@@ -1167,7 +1167,7 @@ namespace GrapeCity.Documents.Excel
                 int limit = this.isColumns ? 16384 : 1048576;
                 if (count >= limit)
                 {
-                    heights.j = size;
+                    heights.DefaultValue = size;
                     this.IsLocked = true;
                 }
             }
@@ -1183,11 +1183,11 @@ namespace GrapeCity.Documents.Excel
             CellRefSet changed = new CellRefSet();
             changed.p(index, count);
             sheet.ul(changed, !isColumns, RangeAction.Resize);
-            heights.w(index, count, size);
+            heights.SetValue(index, count, size);
             formatRanges.p(index, count);
             wrapRanges.y(index, count);
             lockRanges.y(index, count);
-            messages.ak(index, count);
+            messages.ClearRange(index, count);
             sheet.uk(changed, !isColumns, RangeAction.Resize);
         }
         public void ClearDirtyFlags(int index, int count)
@@ -1197,7 +1197,7 @@ namespace GrapeCity.Documents.Excel
         }
         public void ClearSegment(int index, int count)
         {
-            heights.ak(index, count);
+            heights.ClearRange(index, count);
             formatRanges.y(index, count);
         }
         public bool? GetHiddenFlag(int index, int count)
@@ -1220,7 +1220,7 @@ namespace GrapeCity.Documents.Excel
         public int GetHeightOffset(int index)
         {
             int offset = 0;
-            for (int i = 0; i < VisibleHeights.h; i++)
+            for (int i = 0; i < VisibleHeights.RunCount; i++)
             {
                 RangeEntry<double> entry = VisibleHeights[i];
                 if (index < entry.iva)
@@ -1243,7 +1243,7 @@ namespace GrapeCity.Documents.Excel
         public int GetRowAtOffset(int offset)
         {
             int position = 0;
-            for (int i = 0; i < VisibleHeights.h; i++)
+            for (int i = 0; i < VisibleHeights.RunCount; i++)
             {
                 RangeEntry<double> entry = VisibleHeights[i];
                 if (offset < position + entry.d)
@@ -1609,10 +1609,10 @@ namespace GrapeCity.Documents.Excel
         {
             List<RowOutline> list = new List<RowOutline>();
             Stack<RowOutline> stack = new Stack<RowOutline>();
-            int entryCount = levels.h;
+            int entryCount = levels.RunCount;
             for (int i = 0; i < entryCount; i++)
             {
-                RangeEntry<int> current = levels.g[i];
+                RangeEntry<int> current = levels.Runs[i];
                 if (stack.Count == 0)
                 {
                     this.PushGroups(stack, current, 1);
@@ -1623,7 +1623,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 else
                 {
-                    RangeEntry<int> next = levels.g[i + 1];
+                    RangeEntry<int> next = levels.Runs[i + 1];
                     if (current.iva == next.iuz)
                     {
                         if (current.ivb < next.ivb)
@@ -1793,29 +1793,29 @@ namespace GrapeCity.Documents.Excel
             this.InvalidateCaches();
             // Lookup at start: a negative result means there is no entry at or after start, so a
             // new level-1 entry is appended.
-            int index = this.outlineLevels.a(start);
+            int index = this.outlineLevels.FindRun(start);
             if (index < 0)
             {
-                this.outlineLevels.k(start, count, 1, true);
+                this.outlineLevels.SetValue(start, count, 1, true);
                 return;
             }
-            RangeEntry<int> current = this.outlineLevels.g[index];
+            RangeEntry<int> current = this.outlineLevels.Runs[index];
             int last = start + count - 1;
             if (last < current.iuz)
             {
                 if (index > 0)
                 {
-                    if (this.outlineLevels.g[index - 1].iva == start)
+                    if (this.outlineLevels.Runs[index - 1].iva == start)
                     {
-                        if (this.outlineLevels.g[index - 1].ivb == 1)
+                        if (this.outlineLevels.Runs[index - 1].ivb == 1)
                         {
-                            this.outlineLevels.g[index - 1].d += count;
+                            this.outlineLevels.Runs[index - 1].d += count;
                             if (last == current.iuz - 1)
                             {
                                 if (current.ivb == 1)
                                 {
-                                    this.outlineLevels.g[index - 1].d += current.d;
-                                    this.outlineLevels.p(index, 1);
+                                    this.outlineLevels.Runs[index - 1].d += current.d;
+                                    this.outlineLevels.CloseSlots(index, 1);
                                 }
                             }
                             return;
@@ -1826,12 +1826,12 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (current.ivb == 1)
                     {
-                        this.outlineLevels.g[index].iuz = start;
+                        this.outlineLevels.Runs[index].iuz = start;
                         return;
                     }
                 }
-                this.outlineLevels.m(index, 1);
-                this.outlineLevels.g[index] = new RangeEntry<int>
+                this.outlineLevels.OpenSlots(index, 1);
+                this.outlineLevels.Runs[index] = new RangeEntry<int>
                 {
                     iuz = start,
                     d = count,
@@ -1842,14 +1842,14 @@ namespace GrapeCity.Documents.Excel
             if (start < current.iuz)
             {
                 int gap = current.iuz - start;
-                if (index > 0 && this.outlineLevels.g[index - 1].iva == start && this.outlineLevels.g[index - 1].ivb == 1)
+                if (index > 0 && this.outlineLevels.Runs[index - 1].iva == start && this.outlineLevels.Runs[index - 1].ivb == 1)
                 {
-                    this.outlineLevels.g[index - 1].d += gap;
+                    this.outlineLevels.Runs[index - 1].d += gap;
                 }
                 else
                 {
-                    this.outlineLevels.m(index, 1);
-                    this.outlineLevels.g[index] = new RangeEntry<int>
+                    this.outlineLevels.OpenSlots(index, 1);
+                    this.outlineLevels.Runs[index] = new RangeEntry<int>
                     {
                         iuz = start,
                         d = gap,
@@ -1862,15 +1862,15 @@ namespace GrapeCity.Documents.Excel
             {
                 if (last < current.iva - 1)
                 {
-                    this.outlineLevels.g[index].iuz = last + 1;
-                    this.outlineLevels.g[index].d = current.iva - last - 1;
-                    if (index > 0 && this.outlineLevels.g[index - 1].iva == start && this.outlineLevels.g[index - 1].ivb == current.ivb + 1)
+                    this.outlineLevels.Runs[index].iuz = last + 1;
+                    this.outlineLevels.Runs[index].d = current.iva - last - 1;
+                    if (index > 0 && this.outlineLevels.Runs[index - 1].iva == start && this.outlineLevels.Runs[index - 1].ivb == current.ivb + 1)
                     {
-                        this.outlineLevels.g[index - 1].d += count;
+                        this.outlineLevels.Runs[index - 1].d += count;
                         return;
                     }
-                    this.outlineLevels.m(index, 1);
-                    this.outlineLevels.g[index] = new RangeEntry<int>
+                    this.outlineLevels.OpenSlots(index, 1);
+                    this.outlineLevels.Runs[index] = new RangeEntry<int>
                     {
                         iuz = start,
                         d = count,
@@ -1880,42 +1880,42 @@ namespace GrapeCity.Documents.Excel
                 }
                 else if (last == current.iva - 1)
                 {
-                    this.outlineLevels.g[index].ivb++;
-                    if (index > 0 && this.outlineLevels.g[index - 1].iva == start && this.outlineLevels.g[index - 1].ivb == current.ivb + 1)
+                    this.outlineLevels.Runs[index].ivb++;
+                    if (index > 0 && this.outlineLevels.Runs[index - 1].iva == start && this.outlineLevels.Runs[index - 1].ivb == current.ivb + 1)
                     {
-                        this.outlineLevels.g[index - 1].d += count;
-                        this.outlineLevels.p(index, 1);
+                        this.outlineLevels.Runs[index - 1].d += count;
+                        this.outlineLevels.CloseSlots(index, 1);
                         index--;
                     }
-                    if (index < this.outlineLevels.h - 1 && this.outlineLevels.g[index + 1].iuz == current.iva && this.outlineLevels.g[index + 1].ivb == current.ivb + 1)
+                    if (index < this.outlineLevels.RunCount - 1 && this.outlineLevels.Runs[index + 1].iuz == current.iva && this.outlineLevels.Runs[index + 1].ivb == current.ivb + 1)
                     {
-                        this.outlineLevels.g[index].d += this.outlineLevels.g[index + 1].d;
-                        this.outlineLevels.p(index + 1, 1);
+                        this.outlineLevels.Runs[index].d += this.outlineLevels.Runs[index + 1].d;
+                        this.outlineLevels.CloseSlots(index + 1, 1);
                     }
                     return;
                 }
-                else if (index > 0 && this.outlineLevels.g[index - 1].iva == start && this.outlineLevels.g[index - 1].ivb == current.ivb + 1)
+                else if (index > 0 && this.outlineLevels.Runs[index - 1].iva == start && this.outlineLevels.Runs[index - 1].ivb == current.ivb + 1)
                 {
-                    this.outlineLevels.g[index - 1].d += current.d;
-                    this.outlineLevels.p(index, 1);
+                    this.outlineLevels.Runs[index - 1].d += current.d;
+                    this.outlineLevels.CloseSlots(index, 1);
                 }
             }
             else if (last < current.iva - 1)
             {
-                this.outlineLevels.g[index].d = start - current.iuz;
+                this.outlineLevels.Runs[index].d = start - current.iuz;
                 index++;
                 // Splits the entry in three: head at the old level, middle at one level higher,
                 // tail at the old level. For example, the entry [10,20) at level 1 with span
                 // [12,15) becomes [10,12)@1, [12,15)@2 and [15,20)@1.
-                this.outlineLevels.m(index, 2);
-                this.outlineLevels.g[index] = new RangeEntry<int>
+                this.outlineLevels.OpenSlots(index, 2);
+                this.outlineLevels.Runs[index] = new RangeEntry<int>
                 {
                     iuz = start,
                     d = count,
                     ivb = current.ivb + 1
                 };
                 index++;
-                this.outlineLevels.g[index] = new RangeEntry<int>
+                this.outlineLevels.Runs[index] = new RangeEntry<int>
                 {
                     iuz = last + 1,
                     d = current.iva - last - 1,
@@ -1925,15 +1925,15 @@ namespace GrapeCity.Documents.Excel
             }
             else if (last == current.iva - 1)
             {
-                this.outlineLevels.g[index].d -= count;
-                if (index < this.outlineLevels.h - 1 && this.outlineLevels.g[index + 1].iuz == current.iva && this.outlineLevels.g[index + 1].ivb == current.ivb + 1)
+                this.outlineLevels.Runs[index].d -= count;
+                if (index < this.outlineLevels.RunCount - 1 && this.outlineLevels.Runs[index + 1].iuz == current.iva && this.outlineLevels.Runs[index + 1].ivb == current.ivb + 1)
                 {
-                    this.outlineLevels.g[index + 1].iuz = start;
+                    this.outlineLevels.Runs[index + 1].iuz = start;
                     return;
                 }
                 index++;
-                this.outlineLevels.m(index, 1);
-                this.outlineLevels.g[index] = new RangeEntry<int>
+                this.outlineLevels.OpenSlots(index, 1);
+                this.outlineLevels.Runs[index] = new RangeEntry<int>
                 {
                     iuz = start,
                     d = count,
@@ -1944,10 +1944,10 @@ namespace GrapeCity.Documents.Excel
             else
             {
                 int tail = current.iva - start;
-                this.outlineLevels.g[index].d -= tail;
+                this.outlineLevels.Runs[index].d -= tail;
                 index++;
-                this.outlineLevels.m(index, 1);
-                this.outlineLevels.g[index] = new RangeEntry<int>
+                this.outlineLevels.OpenSlots(index, 1);
+                this.outlineLevels.Runs[index] = new RangeEntry<int>
                 {
                     iuz = start,
                     d = tail,
@@ -1956,22 +1956,22 @@ namespace GrapeCity.Documents.Excel
             }
             // When the span runs past every entry, all later entries are raised, gaps between them
             // are filled at level 1, and the rest of the span is appended at level 1.
-            int endIndex = this.outlineLevels.a(last);
+            int endIndex = this.outlineLevels.FindRun(last);
             if (endIndex < 0)
             {
-                for (int i = index; i < this.outlineLevels.h; i++)
+                for (int i = index; i < this.outlineLevels.RunCount; i++)
                 {
-                    this.outlineLevels.g[i].ivb++;
+                    this.outlineLevels.Runs[i].ivb++;
                 }
-                for (int j = index; j < this.outlineLevels.h - 1; j++)
+                for (int j = index; j < this.outlineLevels.RunCount - 1; j++)
                 {
-                    int gapStart = this.outlineLevels.g[j].iva;
-                    int gapEnd = this.outlineLevels.g[j + 1].iuz;
+                    int gapStart = this.outlineLevels.Runs[j].iva;
+                    int gapEnd = this.outlineLevels.Runs[j + 1].iuz;
                     if (gapStart != gapEnd)
                     {
                         j++;
-                        this.outlineLevels.m(j, 1);
-                        this.outlineLevels.g[j] = new RangeEntry<int>
+                        this.outlineLevels.OpenSlots(j, 1);
+                        this.outlineLevels.Runs[j] = new RangeEntry<int>
                         {
                             iuz = gapStart,
                             iva = gapEnd,
@@ -1979,19 +1979,19 @@ namespace GrapeCity.Documents.Excel
                         };
                     }
                 }
-                int levelsEnd = this.outlineLevels.g[this.outlineLevels.h - 1].iva;
-                this.outlineLevels.k(levelsEnd, start + count - levelsEnd, 1, true);
+                int levelsEnd = this.outlineLevels.Runs[this.outlineLevels.RunCount - 1].iva;
+                this.outlineLevels.SetValue(levelsEnd, start + count - levelsEnd, 1, true);
                 return;
             }
-            RangeEntry<int> endEntry = this.outlineLevels.g[endIndex];
+            RangeEntry<int> endEntry = this.outlineLevels.Runs[endIndex];
             for (int k = index; k < endIndex; k++)
             {
-                this.outlineLevels.g[k].ivb++;
+                this.outlineLevels.Runs[k].ivb++;
             }
             for (int l = index; l < endIndex; l++)
             {
-                int gapStart = this.outlineLevels.g[l].iva;
-                int gapEnd = this.outlineLevels.g[l + 1].iuz;
+                int gapStart = this.outlineLevels.Runs[l].iva;
+                int gapEnd = this.outlineLevels.Runs[l + 1].iuz;
                 if (gapEnd > last)
                 {
                     gapEnd = last + 1;
@@ -1999,8 +1999,8 @@ namespace GrapeCity.Documents.Excel
                 if (gapStart != gapEnd)
                 {
                     l++;
-                    this.outlineLevels.m(l, 1);
-                    this.outlineLevels.g[l] = new RangeEntry<int>
+                    this.outlineLevels.OpenSlots(l, 1);
+                    this.outlineLevels.Runs[l] = new RangeEntry<int>
                     {
                         iuz = gapStart,
                         iva = gapEnd,
@@ -2011,9 +2011,9 @@ namespace GrapeCity.Documents.Excel
             }
             if (last < endEntry.iuz)
             {
-                int gapStart = this.outlineLevels.g[endIndex - 1].iva;
-                this.outlineLevels.m(endIndex, 1);
-                this.outlineLevels.g[endIndex] = new RangeEntry<int>
+                int gapStart = this.outlineLevels.Runs[endIndex - 1].iva;
+                this.outlineLevels.OpenSlots(endIndex, 1);
+                this.outlineLevels.Runs[endIndex] = new RangeEntry<int>
                 {
                     iuz = gapStart,
                     d = last - gapStart + 1,
@@ -2023,19 +2023,19 @@ namespace GrapeCity.Documents.Excel
             }
             if (last == endEntry.iva - 1)
             {
-                this.outlineLevels.g[endIndex].ivb++;
-                if (endIndex < this.outlineLevels.h - 1 && this.outlineLevels.g[endIndex + 1].iuz == endEntry.iva && this.outlineLevels.g[endIndex + 1].ivb == endEntry.ivb + 1)
+                this.outlineLevels.Runs[endIndex].ivb++;
+                if (endIndex < this.outlineLevels.RunCount - 1 && this.outlineLevels.Runs[endIndex + 1].iuz == endEntry.iva && this.outlineLevels.Runs[endIndex + 1].ivb == endEntry.ivb + 1)
                 {
-                    this.outlineLevels.g[endIndex].d += this.outlineLevels.g[endIndex + 1].d;
-                    this.outlineLevels.p(endIndex + 1, 1);
+                    this.outlineLevels.Runs[endIndex].d += this.outlineLevels.Runs[endIndex + 1].d;
+                    this.outlineLevels.CloseSlots(endIndex + 1, 1);
                 }
             }
             else
             {
-                this.outlineLevels.g[endIndex].iuz = last + 1;
-                this.outlineLevels.g[endIndex].d = endEntry.iva - last - 1;
-                this.outlineLevels.m(endIndex, 1);
-                this.outlineLevels.g[endIndex] = new RangeEntry<int>
+                this.outlineLevels.Runs[endIndex].iuz = last + 1;
+                this.outlineLevels.Runs[endIndex].d = endEntry.iva - last - 1;
+                this.outlineLevels.OpenSlots(endIndex, 1);
+                this.outlineLevels.Runs[endIndex] = new RangeEntry<int>
                 {
                     iuz = endEntry.iuz,
                     d = last - endEntry.iuz + 1,
@@ -2050,12 +2050,12 @@ namespace GrapeCity.Documents.Excel
         public void RemoveHiddenRows(int start, int count)
         {
             this.InvalidateCaches();
-            int index = this.outlineLevels.a(start);
+            int index = this.outlineLevels.FindRun(start);
             if (index < 0)
             {
                 return;
             }
-            RangeEntry<int> current = this.outlineLevels.g[index];
+            RangeEntry<int> current = this.outlineLevels.Runs[index];
             int last = start + count - 1;
             if (last < current.iuz)
             {
@@ -2067,23 +2067,23 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (last < current.iva - 1)
                     {
-                        this.outlineLevels.g[index].iuz = last + 1;
-                        this.outlineLevels.g[index].d = current.iva - last - 1;
+                        this.outlineLevels.Runs[index].iuz = last + 1;
+                        this.outlineLevels.Runs[index].d = current.iva - last - 1;
                         if (current.ivb > 1)
                         {
                             if (index > 0)
                             {
-                                if (this.outlineLevels.g[index - 1].iva == start)
+                                if (this.outlineLevels.Runs[index - 1].iva == start)
                                 {
-                                    if (this.outlineLevels.g[index - 1].ivb == current.ivb - 1)
+                                    if (this.outlineLevels.Runs[index - 1].ivb == current.ivb - 1)
                                     {
-                                        this.outlineLevels.g[index - 1].d += count;
+                                        this.outlineLevels.Runs[index - 1].d += count;
                                         return;
                                     }
                                 }
                             }
-                            this.outlineLevels.m(index, 1);
-                            this.outlineLevels.g[index] = new RangeEntry<int>
+                            this.outlineLevels.OpenSlots(index, 1);
+                            this.outlineLevels.Runs[index] = new RangeEntry<int>
                             {
                                 iuz = start,
                                 d = count,
@@ -2096,50 +2096,50 @@ namespace GrapeCity.Documents.Excel
                     {
                         if (current.ivb <= 1)
                         {
-                            this.outlineLevels.p(index, 1);
+                            this.outlineLevels.CloseSlots(index, 1);
                             return;
                         }
-                        this.outlineLevels.g[index].ivb--;
-                        if (index > 0 && this.outlineLevels.g[index - 1].iva == start && this.outlineLevels.g[index - 1].ivb == current.ivb - 1)
+                        this.outlineLevels.Runs[index].ivb--;
+                        if (index > 0 && this.outlineLevels.Runs[index - 1].iva == start && this.outlineLevels.Runs[index - 1].ivb == current.ivb - 1)
                         {
-                            this.outlineLevels.g[index - 1].d += count;
-                            this.outlineLevels.p(index, 1);
+                            this.outlineLevels.Runs[index - 1].d += count;
+                            this.outlineLevels.CloseSlots(index, 1);
                             index--;
                         }
-                        if (index < this.outlineLevels.h - 1 && this.outlineLevels.g[index + 1].iuz == current.iva && this.outlineLevels.g[index + 1].ivb == current.ivb - 1)
+                        if (index < this.outlineLevels.RunCount - 1 && this.outlineLevels.Runs[index + 1].iuz == current.iva && this.outlineLevels.Runs[index + 1].ivb == current.ivb - 1)
                         {
-                            this.outlineLevels.g[index].d += this.outlineLevels.g[index + 1].d;
-                            this.outlineLevels.p(index + 1, 1);
+                            this.outlineLevels.Runs[index].d += this.outlineLevels.Runs[index + 1].d;
+                            this.outlineLevels.CloseSlots(index + 1, 1);
                         }
                         return;
                     }
                     else if (current.ivb <= 1)
                     {
-                        this.outlineLevels.p(index, 1);
+                        this.outlineLevels.CloseSlots(index, 1);
                     }
-                    else if (index > 0 && this.outlineLevels.g[index - 1].iva == start && this.outlineLevels.g[index - 1].ivb == current.ivb - 1)
+                    else if (index > 0 && this.outlineLevels.Runs[index - 1].iva == start && this.outlineLevels.Runs[index - 1].ivb == current.ivb - 1)
                     {
-                        this.outlineLevels.g[index - 1].d += current.d;
-                        this.outlineLevels.p(index, 1);
+                        this.outlineLevels.Runs[index - 1].d += current.d;
+                        this.outlineLevels.CloseSlots(index, 1);
                     }
                 }
                 else
                 {
                     if (last < current.iva - 1)
                     {
-                        this.outlineLevels.g[index].d = start - current.iuz;
+                        this.outlineLevels.Runs[index].d = start - current.iuz;
                         index++;
                         if (current.ivb > 1)
                         {
-                            this.outlineLevels.m(index, 2);
-                            this.outlineLevels.g[index] = new RangeEntry<int>
+                            this.outlineLevels.OpenSlots(index, 2);
+                            this.outlineLevels.Runs[index] = new RangeEntry<int>
                             {
                                 iuz = start,
                                 d = count,
                                 ivb = current.ivb - 1
                             };
                             index++;
-                            this.outlineLevels.g[index] = new RangeEntry<int>
+                            this.outlineLevels.Runs[index] = new RangeEntry<int>
                             {
                                 iuz = last + 1,
                                 d = current.iva - last - 1,
@@ -2147,8 +2147,8 @@ namespace GrapeCity.Documents.Excel
                             };
                             return;
                         }
-                        this.outlineLevels.m(index, 1);
-                        this.outlineLevels.g[index] = new RangeEntry<int>
+                        this.outlineLevels.OpenSlots(index, 1);
+                        this.outlineLevels.Runs[index] = new RangeEntry<int>
                         {
                             iuz = last + 1,
                             d = current.iva - last - 1,
@@ -2159,10 +2159,10 @@ namespace GrapeCity.Documents.Excel
                     else if (last != current.iva - 1)
                     {
                         int tail = current.iva - start;
-                        this.outlineLevels.g[index].d -= tail;
+                        this.outlineLevels.Runs[index].d -= tail;
                         index++;
-                        this.outlineLevels.m(index, 1);
-                        this.outlineLevels.g[index] = new RangeEntry<int>
+                        this.outlineLevels.OpenSlots(index, 1);
+                        this.outlineLevels.Runs[index] = new RangeEntry<int>
                         {
                             iuz = start,
                             d = tail,
@@ -2171,23 +2171,23 @@ namespace GrapeCity.Documents.Excel
                     }
                     else
                     {
-                        this.outlineLevels.g[index].d -= count;
+                        this.outlineLevels.Runs[index].d -= count;
                         if (current.ivb > 1)
                         {
-                            if (index < this.outlineLevels.h - 1)
+                            if (index < this.outlineLevels.RunCount - 1)
                             {
-                                if (this.outlineLevels.g[index + 1].iuz == current.iva)
+                                if (this.outlineLevels.Runs[index + 1].iuz == current.iva)
                                 {
-                                    if (this.outlineLevels.g[index + 1].ivb == current.ivb - 1)
+                                    if (this.outlineLevels.Runs[index + 1].ivb == current.ivb - 1)
                                     {
-                                        this.outlineLevels.g[index + 1].iuz = start;
+                                        this.outlineLevels.Runs[index + 1].iuz = start;
                                         return;
                                     }
                                 }
                             }
                             index++;
-                            this.outlineLevels.m(index, 1);
-                            this.outlineLevels.g[index] = new RangeEntry<int>
+                            this.outlineLevels.OpenSlots(index, 1);
+                            this.outlineLevels.Runs[index] = new RangeEntry<int>
                             {
                                 iuz = start,
                                 d = count,
@@ -2198,17 +2198,17 @@ namespace GrapeCity.Documents.Excel
                     }
                 }
             }
-            int endIndex = this.outlineLevels.a(last);
+            int endIndex = this.outlineLevels.FindRun(last);
             if (endIndex < 0)
             {
-                for (int i = index; i < this.outlineLevels.h; i++)
+                for (int i = index; i < this.outlineLevels.RunCount; i++)
                 {
-                    this.outlineLevels.g[i].ivb--;
+                    this.outlineLevels.Runs[i].ivb--;
                     // Entries that fall to level 0 are removed, and the loop index steps back so
                     // that it does not skip the next entry.
-                    if (this.outlineLevels.g[i].ivb <= 0)
+                    if (this.outlineLevels.Runs[i].ivb <= 0)
                     {
-                        this.outlineLevels.p(i, 1);
+                        this.outlineLevels.CloseSlots(i, 1);
                         i--;
                     }
                 }
@@ -2216,13 +2216,13 @@ namespace GrapeCity.Documents.Excel
             }
             else
             {
-                RangeEntry<int> endEntry = this.outlineLevels.g[endIndex];
+                RangeEntry<int> endEntry = this.outlineLevels.Runs[endIndex];
                 for (int j = index; j < endIndex; j++)
                 {
-                    this.outlineLevels.g[j].ivb--;
-                    if (this.outlineLevels.g[j].ivb <= 0)
+                    this.outlineLevels.Runs[j].ivb--;
+                    if (this.outlineLevels.Runs[j].ivb <= 0)
                     {
-                        this.outlineLevels.p(j, 1);
+                        this.outlineLevels.CloseSlots(j, 1);
                         j--;
                         endIndex--;
                     }
@@ -2233,26 +2233,26 @@ namespace GrapeCity.Documents.Excel
                     {
                         if (endEntry.ivb <= 1)
                         {
-                            this.outlineLevels.p(endIndex, 1);
+                            this.outlineLevels.CloseSlots(endIndex, 1);
                             return;
                         }
-                        this.outlineLevels.g[endIndex].ivb--;
-                        if (endIndex < this.outlineLevels.h - 1 && this.outlineLevels.g[endIndex + 1].iuz == endEntry.iva && this.outlineLevels.g[endIndex + 1].ivb == endEntry.ivb - 1)
+                        this.outlineLevels.Runs[endIndex].ivb--;
+                        if (endIndex < this.outlineLevels.RunCount - 1 && this.outlineLevels.Runs[endIndex + 1].iuz == endEntry.iva && this.outlineLevels.Runs[endIndex + 1].ivb == endEntry.ivb - 1)
                         {
-                            this.outlineLevels.g[endIndex].d += this.outlineLevels.g[endIndex + 1].d;
-                            this.outlineLevels.p(endIndex + 1, 1);
+                            this.outlineLevels.Runs[endIndex].d += this.outlineLevels.Runs[endIndex + 1].d;
+                            this.outlineLevels.CloseSlots(endIndex + 1, 1);
                             return;
                         }
                         return;
                     }
                     else
                     {
-                        this.outlineLevels.g[endIndex].iuz = last + 1;
-                        this.outlineLevels.g[endIndex].d = endEntry.iva - last - 1;
+                        this.outlineLevels.Runs[endIndex].iuz = last + 1;
+                        this.outlineLevels.Runs[endIndex].d = endEntry.iva - last - 1;
                         if (endEntry.ivb > 1)
                         {
-                            this.outlineLevels.m(endIndex, 1);
-                            this.outlineLevels.g[endIndex] = new RangeEntry<int>
+                            this.outlineLevels.OpenSlots(endIndex, 1);
+                            this.outlineLevels.Runs[endIndex] = new RangeEntry<int>
                             {
                                 iuz = endEntry.iuz,
                                 d = last - endEntry.iuz + 1,
@@ -2292,13 +2292,13 @@ namespace GrapeCity.Documents.Excel
         {
             if (ranges.g > 0)
             {
-                this.outlineLevels.an(ranges);
+                this.outlineLevels.ClearSpans(ranges);
                 this.InvalidateCaches();
             }
         }
         public void ResetRowHeights(int index, int count)
         {
-            this.heights.ak(index, count);
+            this.heights.ClearRange(index, count);
             this.formatRanges.y(index, count);
         }
         public void InvalidateCaches()
@@ -2422,18 +2422,18 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public bool IsRowInGroupSummary(int row)
         {
-            if (this.outlineLevels == null || this.outlineLevels.h == 0)
+            if (this.outlineLevels == null || this.outlineLevels.RunCount == 0)
             {
                 return false;
             }
             if (this.SummaryBelow)
             {
-                if (row < this.outlineLevels.g[0].iva || row > this.outlineLevels.g[this.outlineLevels.h - 1].iva)
+                if (row < this.outlineLevels.Runs[0].iva || row > this.outlineLevels.Runs[this.outlineLevels.RunCount - 1].iva)
                 {
                     return false;
                 }
             }
-            else if (row < this.outlineLevels.g[0].iuz - 1 || row > this.outlineLevels.g[this.outlineLevels.h - 1].iuz - 1)
+            else if (row < this.outlineLevels.Runs[0].iuz - 1 || row > this.outlineLevels.Runs[this.outlineLevels.RunCount - 1].iuz - 1)
             {
                 return false;
             }
@@ -2455,18 +2455,18 @@ namespace GrapeCity.Documents.Excel
         }
         public void SetOutlineLevels(int index, int count, int level)
         {
-            this.outlineLevels.w(index, count, level);
+            this.outlineLevels.SetValue(index, count, level);
             this.InvalidateCaches();
         }
         public int GetOutlineLevelIndex(int row)
         {
-            return this.outlineLevels.b(row);
+            return this.outlineLevels.GetValue(row);
         }
         public void ClearAll()
         {
-            this.heights.av();
+            this.heights.TrimExcess();
             this.hiddenRanges.af();
-            this.outlineLevels.av();
+            this.outlineLevels.TrimExcess();
         }
         CellRefSet ISheet.HiddenRanges
         {
@@ -2703,7 +2703,7 @@ namespace GrapeCity.Documents.Excel
         {
             RowModel clone = (RowModel)this.MemberwiseClone();
             clone.sheet = owner;
-            clone.heights = this.heights.au();
+            clone.heights = this.heights.Copy();
             clone.formatRanges = this.formatRanges.ae();
             clone.fontRanges = this.fontRanges.ae();
             clone.patternRanges = this.patternRanges.ae();
@@ -2713,17 +2713,17 @@ namespace GrapeCity.Documents.Excel
             clone.hiddenRanges = this.hiddenRanges.ae();
             if (!shareOutline)
             {
-                clone.outlineLevels = this.outlineLevels.au();
+                clone.outlineLevels = this.outlineLevels.Copy();
             }
             clone.secondaryRanges = this.secondaryRanges.ae();
-            clone.messages = this.messages.au();
+            clone.messages = this.messages.Copy();
             if (!shareOutline && this.collapsedRows != null)
             {
                 clone.collapsedRows = new HashSet<int>(this.collapsedRows);
             }
             if (this.visibleHeightsCache != null)
             {
-                clone.visibleHeightsCache = this.visibleHeightsCache.au();
+                clone.visibleHeightsCache = this.visibleHeightsCache.Copy();
             }
             clone.outlineGroups = null;
             return clone;

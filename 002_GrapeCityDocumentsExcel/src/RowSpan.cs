@@ -109,7 +109,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The number of column runs.</summary>
         public int Count
         {
-            get { return this.e.h; }
+            get { return this.e.RunCount; }
         }
 
         public RangeEntry<T> this[int index]
@@ -126,18 +126,18 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The value of a column of the band, or the default value.</summary>
         public T GetValue(int column)
         {
-            return this.e.b(column);
+            return this.e.GetValue(column);
         }
 
         /// <summary>Takes the run at the position out; the map the band came from loses those cells.</summary>
         public void RemoveAt(int index)
         {
-            if (index < 0 || index >= this.e.h)
+            if (index < 0 || index >= this.e.RunCount)
             {
                 throw new ArgumentOutOfRangeException(nameof(index));
             }
-            RangeEntry<T> entry = this.e.g[index];
-            this.e.p(index, 1);
+            RangeEntry<T> entry = this.e.Runs[index];
+            this.e.CloseSlots(index, 1);
             if (this.owner != null)
             {
                 this.owner.ClearCells(this.ivn, this.ivo, entry.iuz, entry.iva);
@@ -147,15 +147,15 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Whether another band has the same runs with the same values.</summary>
         internal bool SameEntries(RowSpan<T> other)
         {
-            if (other == null || other.e.h != this.e.h)
+            if (other == null || other.e.RunCount != this.e.RunCount)
             {
                 return false;
             }
             EqualityComparer<T> comparer = EqualityComparer<T>.Default;
-            for (int i = 0; i < this.e.h; i++)
+            for (int i = 0; i < this.e.RunCount; i++)
             {
-                RangeEntry<T> a = this.e.g[i];
-                RangeEntry<T> b = other.e.g[i];
+                RangeEntry<T> a = this.e.Runs[i];
+                RangeEntry<T> b = other.e.Runs[i];
                 if (a.iuz != b.iuz || a.iva != b.iva || !comparer.Equals(a.ivb, b.ivb))
                 {
                     return false;
@@ -166,9 +166,9 @@ namespace GrapeCity.Documents.Excel
 
         public IEnumerator<RangeEntry<T>> GetEnumerator()
         {
-            for (int i = 0; i < this.e.h; i++)
+            for (int i = 0; i < this.e.RunCount; i++)
             {
-                yield return this.e.g[i];
+                yield return this.e.Runs[i];
             }
         }
 
@@ -179,7 +179,7 @@ namespace GrapeCity.Documents.Excel
 
         public override string ToString()
         {
-            return "rows [" + this.ivn + ", " + this.ivo + "): " + this.e.h + " runs";
+            return "rows [" + this.ivn + ", " + this.ivo + "): " + this.e.RunCount + " runs";
         }
     }
 }

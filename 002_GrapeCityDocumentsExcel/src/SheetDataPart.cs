@@ -77,13 +77,13 @@ namespace GrapeCity.Documents.Excel
         {
             ISheet rows = worksheet.Rows;
             bool noHeight;
-            double height = rows.HeightOverrides.c(row, out noHeight);
+            double height = rows.HeightOverrides.GetValue(row, out noHeight);
             bool hidden = rows.HiddenRanges.b(row);
             bool noLevel;
-            int level = rows.at.c(row, out noLevel);
+            int level = rows.at.GetValue(row, out noLevel);
             bool collapsed = rows.au.Contains(row);
             bool customFormat = rows.FontRanges.b(row);
-            int style = layout.RowStyleRanges == null ? -1 : layout.RowStyleRanges.b(row);
+            int style = layout.RowStyleRanges == null ? -1 : layout.RowStyleRanges.GetValue(row);
             object tag = worksheet.RowOptions.f.c(row, 0);
             bool started = false;
             if (!noHeight || hidden || (!noLevel && level > 0) || collapsed || customFormat || style >= 0 || tag != null)

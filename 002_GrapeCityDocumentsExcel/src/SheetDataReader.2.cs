@@ -516,7 +516,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (outlineLevel > 0)
             {
-                sheet.Rows.at.k(row, 1, outlineLevel, true);
+                sheet.Rows.at.SetValue(row, 1, outlineLevel, true);
             }
             if (collapsed)
             {

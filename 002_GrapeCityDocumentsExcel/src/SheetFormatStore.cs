@@ -75,11 +75,11 @@ namespace GrapeCity.Documents.Excel
             }
             foreach (RangeEntry<int> run in state.RowStyles)
             {
-                this.rowStyles.w(run.Start, run.Count, StyleId(run.Value));
+                this.rowStyles.SetValue(run.Start, run.Count, StyleId(run.Value));
             }
             foreach (RangeEntry<int> run in state.ColumnStyles)
             {
-                this.columnStyles.w(run.Start, run.Count, StyleId(run.Value));
+                this.columnStyles.SetValue(run.Start, run.Count, StyleId(run.Value));
             }
             this.formatCache.Clear();
             this.Changed();
@@ -95,7 +95,7 @@ namespace GrapeCity.Documents.Excel
         private static int Get(AnchorCollection<int> runs, int index)
         {
             bool isDefault;
-            int id = runs.c(index, out isDefault);
+            int id = runs.GetValue(index, out isDefault);
             return isDefault ? -1 : id;
         }
 
@@ -213,13 +213,13 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The runs of columns with a style (a copy).</summary>
         public AnchorCollection<int> GetIndexRanges()
         {
-            return this.columnStyles.au();
+            return this.columnStyles.Copy();
         }
 
         /// <summary>The runs of rows with a style (a copy).</summary>
         public AnchorCollection<int> GetIndexRangeList()
         {
-            return this.rowStyles.au();
+            return this.rowStyles.Copy();
         }
 
         /// <summary>The cells that have a style of their own.</summary>
@@ -581,14 +581,14 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Gives count rows from index the style id value.</summary>
         public void SetRangeValues(int index, int count, int value)
         {
-            this.rowStyles.w(index, count, value);
+            this.rowStyles.SetValue(index, count, value);
             this.Changed();
         }
 
         /// <summary>Takes the style of count rows from index away.</summary>
         public void SetRangeSize(int index, int count)
         {
-            this.rowStyles.ak(index, count);
+            this.rowStyles.ClearRange(index, count);
             this.Changed();
         }
 
@@ -695,7 +695,7 @@ namespace GrapeCity.Documents.Excel
         {
             this.cellStyles = SheetShiftBase<int>.Shift(this.cellStyles, index, count, true);
             this.valueKinds = SheetShiftBase<int>.Shift(this.valueKinds, index, count, true);
-            this.rowStyles.o(index - 1, count);
+            this.rowStyles.InsertAfter(index - 1, count);
             this.Changed();
         }
 
@@ -704,7 +704,7 @@ namespace GrapeCity.Documents.Excel
         {
             this.cellStyles = SheetShiftBase<int>.Shift(this.cellStyles, index, -count, true);
             this.valueKinds = SheetShiftBase<int>.Shift(this.valueKinds, index, -count, true);
-            this.rowStyles.q(index, count);
+            this.rowStyles.DeleteRange(index, count);
             this.Changed();
         }
 
@@ -713,7 +713,7 @@ namespace GrapeCity.Documents.Excel
         {
             this.cellStyles = SheetShiftBase<int>.Shift(this.cellStyles, index, count, false);
             this.valueKinds = SheetShiftBase<int>.Shift(this.valueKinds, index, count, false);
-            this.columnStyles.o(index - 1, count);
+            this.columnStyles.InsertAfter(index - 1, count);
             this.Changed();
         }
 
@@ -722,7 +722,7 @@ namespace GrapeCity.Documents.Excel
         {
             this.cellStyles = SheetShiftBase<int>.Shift(this.cellStyles, index, -count, false);
             this.valueKinds = SheetShiftBase<int>.Shift(this.valueKinds, index, -count, false);
-            this.columnStyles.q(index, count);
+            this.columnStyles.DeleteRange(index, count);
             this.Changed();
         }
 
@@ -928,8 +928,8 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Joins the neighbouring style runs of rows and columns that hold the same id.</summary>
         public void Normalize()
         {
-            this.rowStyles.s();
-            this.columnStyles.s();
+            this.rowStyles.JoinEqualRuns();
+            this.columnStyles.JoinEqualRuns();
         }
 
         /// <summary>A copy of the store for a sheet of the workbook (the style ids copied into its style sheet when it is another); its owner is set by the copying sheet.</summary>
@@ -944,11 +944,11 @@ namespace GrapeCity.Documents.Excel
             }
             foreach (RangeEntry<int> run in this.rowStyles)
             {
-                copy.rowStyles.w(run.Start, run.Count, other ? this.Layout.CopyCellFormatFrom(run.Value, workbook) : run.Value);
+                copy.rowStyles.SetValue(run.Start, run.Count, other ? this.Layout.CopyCellFormatFrom(run.Value, workbook) : run.Value);
             }
             foreach (RangeEntry<int> run in this.columnStyles)
             {
-                copy.columnStyles.w(run.Start, run.Count, other ? this.Layout.CopyCellFormatFrom(run.Value, workbook) : run.Value);
+                copy.columnStyles.SetValue(run.Start, run.Count, other ? this.Layout.CopyCellFormatFrom(run.Value, workbook) : run.Value);
             }
             copy.valueKinds = this.valueKinds.au();
             return copy;

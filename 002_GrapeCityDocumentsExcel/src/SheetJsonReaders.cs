@@ -1274,7 +1274,7 @@ namespace GrapeCity.Documents.Excel
               continue;
             case "starSize":
               string starSize = reader.aaf();
-              this.sheet.Columns.aq.w(column, 1, starSize);
+              this.sheet.Columns.aq.SetValue(column, 1, starSize);
               continue;
             case "visible":
               // Only visible false marks the column hidden; true or missing changes nothing.
@@ -1327,7 +1327,7 @@ namespace GrapeCity.Documents.Excel
                 continue;
               }
               double size = Convert.ToDouble(reader.aah(), (IFormatProvider) CultureInfo.InvariantCulture);
-              this.columnSizes.k(column, 1, size, true);
+              this.columnSizes.SetValue(column, 1, size, true);
               // A size always goes into the size collection, but it makes the column info stored
               // only when the workbook's printing flag is on.
               if (!this.sheet.Book.Printing.b)
@@ -1401,7 +1401,7 @@ namespace GrapeCity.Documents.Excel
         if (reader.aaj() == JsonToken2.PropertyName && (reader.aah() as string) == "starSize")
         {
           string starSize = reader.aaf();
-          rows.aq.w(row, 1, starSize);
+          rows.aq.SetValue(row, 1, starSize);
         }
       }
     }

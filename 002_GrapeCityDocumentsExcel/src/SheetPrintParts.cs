@@ -533,9 +533,9 @@ namespace GrapeCity.Documents.Excel
         {
             ISheet columns = worksheet.Columns;
             bool noWidth;
-            columns.HeightOverrides.c(column, out noWidth);
+            columns.HeightOverrides.GetValue(column, out noWidth);
             bool noLevel;
-            int level = columns.at.c(column, out noLevel);
+            int level = columns.at.GetValue(column, out noLevel);
             return !noWidth || columns.HiddenRanges.b(column) || (!noLevel && level > 0) || columns.WrapRanges.b(column) || columns.au.Contains(column);
         }
 
@@ -556,9 +556,9 @@ namespace GrapeCity.Documents.Excel
             {
                 int column = run.Key;
                 bool noWidth;
-                double width = columns.HeightOverrides.c(column, out noWidth);
+                double width = columns.HeightOverrides.GetValue(column, out noWidth);
                 bool noLevel;
-                int level = columns.at.c(column, out noLevel);
+                int level = columns.at.GetValue(column, out noLevel);
                 writer.BeginObject();
                 writer.WriteStringProperty(XmlNames.NodePrefix, "col");
                 writer.WriteIntProperty("min", column + 1);

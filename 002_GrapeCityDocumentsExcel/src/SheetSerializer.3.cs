@@ -156,7 +156,7 @@ internal partial class SheetSerializer
             bool isDefaultSize = !sheet.Columns.GetCustomHeight(start, 1).Value;
             double width = sheet.Columns.GetSizeIn(RenderTarget.Screen, start, true);
             bool hidden = sheet.Columns.ao.b(start);
-            sizes.w(start, end - start, hidden ? (-1.0) : width);
+            sizes.SetValue(start, end - start, hidden ? (-1.0) : width);
             // The written columns may be cut back to the end of the used range (start column plus
             // column count), but sizes still covers the whole segment.
             if (ShouldWriteSourceRanges(sheet))
@@ -209,9 +209,9 @@ internal partial class SheetSerializer
                 {
                     writer.WriteProperty("size", width);
                 }
-                if (!string.IsNullOrEmpty(sheet.Columns.aq.b(column)))
+                if (!string.IsNullOrEmpty(sheet.Columns.aq.GetValue(column)))
                 {
-                    writer.WriteProperty("starSize", sheet.Columns.aq.b(column));
+                    writer.WriteProperty("starSize", sheet.Columns.aq.GetValue(column));
                 }
                 writer.WriteEndObject();
             }
@@ -254,13 +254,13 @@ internal partial class SheetSerializer
                 {
                     double size = FontMetrics.PixelsToPoints(height);
                     writer.WriteProperty("size", size);
-                    sizes.w(row, 1, hidden ? (-1.0) : size);
+                    sizes.SetValue(row, 1, hidden ? (-1.0) : size);
                 }
                 else
                 {
                     // A default-size row that is hidden or collapsed is still recorded as -1 so
                     // the viewer knows it takes no space.
-                    sizes.w(row, 1, -1.0);
+                    sizes.SetValue(row, 1, -1.0);
                 }
                 // Collapsed rows are always invisible. A hidden row counts as invisible only when
                 // the visible-row set does not contain it.
@@ -305,9 +305,9 @@ internal partial class SheetSerializer
                     }
                 }
             }
-            if (!string.IsNullOrEmpty(sheet.Rows.aq.b(row)))
+            if (!string.IsNullOrEmpty(sheet.Rows.aq.GetValue(row)))
             {
-                writer.WriteProperty("starSize", sheet.Rows.aq.b(row));
+                writer.WriteProperty("starSize", sheet.Rows.aq.GetValue(row));
             }
             if (pageBreaks.Contains(row))
             {
@@ -429,9 +429,9 @@ internal partial class SheetSerializer
             // becomes a one-column map covering those rows.
             foreach (RowSpan<int> span in styleIds)
             {
-                if (span.e[span.e.h - 1].iva == int.MaxValue)
+                if (span.e[span.e.RunCount - 1].iva == int.MaxValue)
                 {
-                    columnIds.ac(new CellRange5(0, span.ivn, 1, span.d), span.e[span.e.h - 1].ivb);
+                    columnIds.ac(new CellRange5(0, span.ivn, 1, span.d), span.e[span.e.RunCount - 1].ivb);
                 }
             }
             styleIds = columnIds;
@@ -599,9 +599,9 @@ internal partial class SheetSerializer
         RangeMap<int> indexes = hyperlinks.RangeIndexes;
         foreach (RowSpan<int> span in indexes)
         {
-            for (int i = 0; i < span.e.h; i++)
+            for (int i = 0; i < span.e.RunCount; i++)
             {
-                span.e.g[i].ivb += 10000000;
+                span.e.Runs[i].ivb += 10000000;
             }
         }
         return indexes;
@@ -627,9 +627,9 @@ internal partial class SheetSerializer
         }
         foreach (RowSpan<int> span in ids)
         {
-            for (int i = 0; i < span.e.h; i++)
+            for (int i = 0; i < span.e.RunCount; i++)
             {
-                span.e.g[i].ivb += 20000000;
+                span.e.Runs[i].ivb += 20000000;
             }
         }
         return ids;
@@ -655,9 +655,9 @@ internal partial class SheetSerializer
         }
         foreach (RowSpan<int> span in ids)
         {
-            for (int i = 0; i < span.e.h; i++)
+            for (int i = 0; i < span.e.RunCount; i++)
             {
-                span.e.g[i].ivb += 30000000;
+                span.e.Runs[i].ivb += 30000000;
             }
         }
         return ids;
@@ -732,7 +732,7 @@ internal partial class SheetSerializer
                 {
                     foreach (RowSpan<int> span in styleSpans)
                     {
-                        RangeEntry<int> lastEntry = span.e[span.e.h - 1];
+                        RangeEntry<int> lastEntry = span.e[span.e.RunCount - 1];
                         if (columnCount < lastEntry.iva)
                         {
                             columnCount = lastEntry.iva;

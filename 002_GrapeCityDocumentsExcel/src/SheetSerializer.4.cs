@@ -315,7 +315,7 @@ namespace GrapeCity.Documents.Excel
             // index, yields a value here. A bounded final span returns null.
             if (last.End == int.MaxValue)
             {
-                value = last.e.b(index);
+                value = last.e.GetValue(index);
             }
             return value;
         }
@@ -480,28 +480,28 @@ namespace GrapeCity.Documents.Excel
             }
             // Row sizes are snapshotted and re-applied after the new default height is set, so
             // explicit heights are not lost or rescaled by the default change.
-            AnchorCollection<double> rowSizes = sheet.Rows.HeightOverrideValue.au();
-            sheet.Rows.HeightOverrideValue.av();
+            AnchorCollection<double> rowSizes = sheet.Rows.HeightOverrideValue.Copy();
+            sheet.Rows.HeightOverrideValue.TrimExcess();
             sheet.DefaultRowHeight4 = defaultRowHeight;
             foreach (RangeEntry<double> rowSize in rowSizes)
             {
-                sheet.Rows.HeightOverrideValue.i(rowSize, true);
+                sheet.Rows.HeightOverrideValue.SetRun(rowSize, true);
             }
             // A missing or non-positive default column width stores -1 as a "use built-in default"
             // marker. Otherwise explicit widths are re-applied around the new default, as with
             // rows.
             if (defaultColumnWidth <= 0d)
             {
-                sheet.Columns.HeightOverrideValue.j = -1d;
+                sheet.Columns.HeightOverrideValue.DefaultValue = -1d;
             }
             else
             {
-                AnchorCollection<double> columnSizes = sheet.Columns.HeightOverrideValue.au();
-                sheet.Columns.HeightOverrideValue.av();
+                AnchorCollection<double> columnSizes = sheet.Columns.HeightOverrideValue.Copy();
+                sheet.Columns.HeightOverrideValue.TrimExcess();
                 sheet.ColumnWidthPoints = defaultColumnWidth;
                 foreach (RangeEntry<double> columnSize in columnSizes)
                 {
-                    sheet.Columns.HeightOverrideValue.i(columnSize, true);
+                    sheet.Columns.HeightOverrideValue.SetRun(columnSize, true);
                 }
             }
             // Table renames are resolved only after every table and formula on the sheet has been

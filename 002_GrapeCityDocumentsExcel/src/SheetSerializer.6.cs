@@ -392,7 +392,7 @@ namespace GrapeCity.Documents.Excel
         private void ReadRows(Worksheet2 sheet, JsonTokenReader reader)
         {
             ISheet rows = sheet.Rows;
-            rows.HeightOverrideValue.av();
+            rows.HeightOverrideValue.TrimExcess();
             sheet.DefaultRowHeight4 = -1d;
             int index = -1;
             int depth = reader.Depth;
@@ -473,7 +473,7 @@ namespace GrapeCity.Documents.Excel
                             break;
                         case "starSize":
                             string starSize = reader.ReadAsString();
-                            rows.aq.w(index, 1, starSize);
+                            rows.aq.SetValue(index, 1, starSize);
                             break;
                     }
                 }
@@ -488,7 +488,7 @@ namespace GrapeCity.Documents.Excel
         private void ReadColumns(Worksheet2 sheet, JsonTokenReader reader)
         {
             ISheet columns = sheet.Columns;
-            columns.HeightOverrideValue.av();
+            columns.HeightOverrideValue.TrimExcess();
             columns.Sizes.DefaultSize = -1d;
             int index = -1;
             int depth = reader.Depth;

@@ -338,7 +338,7 @@ namespace GrapeCity.Documents.Excel
 
                     foreach (var area in item.Value.ac())
                     {
-                        l_colStyle.w(area.Column, area.ColumnCount, l_encodeId);
+                        l_colStyle.SetValue(area.Column, area.ColumnCount, l_encodeId);
                         // Each column entry covers every row, recorded as start 0 with a count of
                         // 1048576.
                         l_asArea.o(new CellRange5(0, area.Column, 1048576, area.ColumnCount));
@@ -348,7 +348,7 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            if (l_colStyle.h > 0)
+            if (l_colStyle.RunCount > 0)
             {
                 ColumnStyleRanges = l_colStyle;
             }
@@ -436,7 +436,7 @@ namespace GrapeCity.Documents.Excel
                     var l_encodeId = Context.Host.Converters.AddFormat(l_cellStyle);
                     foreach (var area in item.Value.ac())
                     {
-                        l_rowStyle.w(area.Row, area.RowCount, l_encodeId);
+                        l_rowStyle.SetValue(area.Row, area.RowCount, l_encodeId);
                         // Only rows are recorded, across all 16384 columns; the exact columns are
                         // worked out in the second step.
                         l_asArea.o(new CellRange5(area.Row, 0, area.RowCount, 16384));//仅记录行，具体列由第二部计算
@@ -446,7 +446,7 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            if (l_rowStyle.h > 0)
+            if (l_rowStyle.RunCount > 0)
             {
                 RowStyleRanges = l_rowStyle;
             }

@@ -61,13 +61,13 @@ namespace GrapeCity.Documents.Excel
         /// <summary>A row's style index (the row's customFormat style).</summary>
         public virtual void amh(int row, int styleIndex)
         {
-            this.rowStyles.w(row, 1, styleIndex);
+            this.rowStyles.SetValue(row, 1, styleIndex);
         }
 
         /// <summary>The style index of count columns from column.</summary>
         public virtual void ami(int column, int styleIndex, int count)
         {
-            this.columnStyles.w(column, count, styleIndex);
+            this.columnStyles.SetValue(column, count, styleIndex);
         }
 
         public bool TryGetCellStyle(int row, int column, out int styleIndex)
@@ -78,14 +78,14 @@ namespace GrapeCity.Documents.Excel
         public bool TryGetRowStyle(int row, out int styleIndex)
         {
             bool isDefault;
-            styleIndex = this.rowStyles.c(row, out isDefault);
+            styleIndex = this.rowStyles.GetValue(row, out isDefault);
             return !isDefault;
         }
 
         public bool TryGetColumnStyle(int column, out int styleIndex)
         {
             bool isDefault;
-            styleIndex = this.columnStyles.c(column, out isDefault);
+            styleIndex = this.columnStyles.GetValue(column, out isDefault);
             return !isDefault;
         }
 

@@ -536,19 +536,19 @@ namespace GrapeCity.Documents.Excel
         {
             foreach (Worksheet2 sheet in workbook.Worksheets2)
             {
-                if (sheet.Columns.HeightOverrideValue.j == -1d)
+                if (sheet.Columns.HeightOverrideValue.DefaultValue == -1d)
                 {
                     double defaultWidth = 62d;
-                    AnchorCollection<double> widths = sheet.Columns.HeightOverrideValue.au();
-                    sheet.Columns.HeightOverrideValue.av();
-                    sheet.Columns.HeightOverrideValue.j = defaultWidth;
+                    AnchorCollection<double> widths = sheet.Columns.HeightOverrideValue.Copy();
+                    sheet.Columns.HeightOverrideValue.TrimExcess();
+                    sheet.Columns.HeightOverrideValue.DefaultValue = defaultWidth;
                     foreach (RangeEntry<double> entry in widths)
                     {
-                        sheet.Columns.HeightOverrideValue.i(entry, true);
+                        sheet.Columns.HeightOverrideValue.SetRun(entry, true);
                     }
                 }
-                rowHeights.Add(sheet.Name, sheet.Rows.HeightOverrideValue.au());
-                columnWidths.Add(sheet.Name, sheet.Columns.HeightOverrideValue.au());
+                rowHeights.Add(sheet.Name, sheet.Rows.HeightOverrideValue.Copy());
+                columnWidths.Add(sheet.Name, sheet.Columns.HeightOverrideValue.Copy());
             }
         }
 

@@ -523,7 +523,7 @@ namespace GrapeCity.Documents.Excel
                 int num = range.EndRow;
                 foreach (RowSpan<int> item in blocked)
                 {
-                    if (item.e.h > 0 && item.e[0].iuz < num)
+                    if (item.e.RunCount > 0 && item.e[0].iuz < num)
                     {
                         num = item.e[0].iuz;
                         area.u(new CellRange5(num, item.ivn, MaxRows(), MaxColumns()));
@@ -913,7 +913,7 @@ namespace GrapeCity.Documents.Excel
                     int num = result.k.EndRow;
                     foreach (RowSpan<int> item in map)
                     {
-                        if (item.e.h > 0 && item.e[0].iuz < num)
+                        if (item.e.RunCount > 0 && item.e[0].iuz < num)
                         {
                             num = item.e[0].iuz;
                             result.u(new CellRange5(num, item.ivn, MaxRows(), MaxColumns()));

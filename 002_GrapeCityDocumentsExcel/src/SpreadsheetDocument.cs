@@ -2605,9 +2605,9 @@ namespace GrapeCity.Documents.Excel
             {
                 // The override set is snapshotted and cleared before reinsertion so converted
                 // values do not mix with unconverted ones.
-                AnchorCollection<double> rowHeights = sheet.Rows.HeightOverrideValue.au();
-                sheet.Rows.HeightOverrideValue.av();
-                sheet.DefaultRowHeight4 = FontMetrics.PointsToPixels(rowHeights.j, -1);
+                AnchorCollection<double> rowHeights = sheet.Rows.HeightOverrideValue.Copy();
+                sheet.Rows.HeightOverrideValue.TrimExcess();
+                sheet.DefaultRowHeight4 = FontMetrics.PointsToPixels(rowHeights.DefaultValue, -1);
                 if (sheet.DefaultRowHeight4 != sheet.Rows.DefaultRowHeight)
                 {
                     sheet.Rows.IsLocked = true;
@@ -2615,20 +2615,20 @@ namespace GrapeCity.Documents.Excel
                 foreach (RangeEntry<double> entry in (IEnumerable<RangeEntry<double>>)rowHeights)
                 {
                     double height = FontMetrics.PointsToPixels(entry.ivb, -1);
-                    sheet.Rows.HeightOverrideValue.i(new RangeEntry<double>
+                    sheet.Rows.HeightOverrideValue.SetRun(new RangeEntry<double>
                     {
                         iuz = entry.iuz,
                         iva = entry.iva,
                         ivb = height
                     }, true);
                 }
-                AnchorCollection<double> columnWidths = sheet.Columns.HeightOverrides.au();
-                sheet.Columns.HeightOverrides.av();
-                sheet.ColumnWidthPoints = FontMetrics.FromPixelWidth(columnWidths.j, charWidth.Value, sheet.Columns.IsHidden);
+                AnchorCollection<double> columnWidths = sheet.Columns.HeightOverrides.Copy();
+                sheet.Columns.HeightOverrides.TrimExcess();
+                sheet.ColumnWidthPoints = FontMetrics.FromPixelWidth(columnWidths.DefaultValue, charWidth.Value, sheet.Columns.IsHidden);
                 foreach (RangeEntry<double> entry in (IEnumerable<RangeEntry<double>>)columnWidths)
                 {
                     double width = RowModel.PointsToPixels(entry.ivb, charWidth.Value, sheet.Columns.IsHidden);
-                    sheet.Columns.HeightOverrides.i(new RangeEntry<double>
+                    sheet.Columns.HeightOverrides.SetRun(new RangeEntry<double>
                     {
                         iuz = entry.iuz,
                         iva = entry.iva,

@@ -3225,13 +3225,13 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
 
         public static void ApplyChartFontScale(Worksheet2 sh, AnchorCollection<double> hsl, AnchorCollection<double> vsl)
         {
-            var hpl = sh.Rows.HeightOverrideValue.au();
-            var vpl = sh.Columns.ap.au();
+            var hpl = sh.Rows.HeightOverrideValue.Copy();
+            var vpl = sh.Columns.ap.Copy();
 
             // Default row height is stored in points, converted from pixels. The default column
             // offset is already in points.
-            hsl.j = FontMetrics.PixelsToPoints(sh.DefaultRowHeight4);
-            vsl.j = sh.ColumnOffsetPoints;
+            hsl.DefaultValue = FontMetrics.PixelsToPoints(sh.DefaultRowHeight4);
+            vsl.DefaultValue = sh.ColumnOffsetPoints;
 
             var style = sh.Charts.ty.GetFormatAt(0);
 
@@ -3252,7 +3252,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
             foreach (RangeEntry<double> item in hpl)
             {
                 var width = FontMetrics.PixelsToPoints(item.ivb);
-                hsl.i(new RangeEntry<double>() {iuz = item.iuz, iva = item.iva, ivb = width }, true);
+                hsl.SetRun(new RangeEntry<double>() {iuz = item.iuz, iva = item.iva, ivb = width }, true);
             }
 
             foreach (RangeEntry<double> item in vpl)
@@ -3260,7 +3260,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
                 // Column widths depend on the default font's width, so they are converted through
                 // RowModel with fontWidth rather than a fixed ratio.
                 var height = RowModel.PixelsToPoints(item.ivb, fontWidth, sh.Columns.ae);
-                vsl.i(new RangeEntry<double>() {iuz = item.iuz, iva = item.iva, ivb = height }, true);
+                vsl.SetRun(new RangeEntry<double>() {iuz = item.iuz, iva = item.iva, ivb = height }, true);
             }
         }
 

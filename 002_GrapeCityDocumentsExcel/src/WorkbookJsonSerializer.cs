@@ -2996,19 +2996,19 @@ namespace GrapeCity.Documents.Excel
       {
         // A width of -1 marks an unset default column width. It is replaced by 62 and the explicit
         // widths are applied again, because resetting clears them.
-        if (sheet.Columns.ap.j == -1.0)
+        if (sheet.Columns.ap.DefaultValue == -1.0)
         {
           double columnWidth = 62.0;
-          AnchorCollection<double> savedWidths = sheet.Columns.ap.au();
-          sheet.Columns.ap.av();
-          sheet.Columns.ap.j = columnWidth;
+          AnchorCollection<double> savedWidths = sheet.Columns.ap.Copy();
+          sheet.Columns.ap.TrimExcess();
+          sheet.Columns.ap.DefaultValue = columnWidth;
           foreach (RangeEntry<double> entry in (IEnumerable<RangeEntry<double>>) savedWidths)
-            sheet.Columns.ap.i(entry, true);
+            sheet.Columns.ap.SetRun(entry, true);
         }
         // Row and column sizes are snapshotted per sheet name. Pictures, slicers and comments are
         // placed against these sizes.
-        rowSizes.Add(sheet.Name, sheet.Rows.@as.au());
-        columnSizes.Add(sheet.Name, sheet.Columns.ap.au());
+        rowSizes.Add(sheet.Name, sheet.Rows.@as.Copy());
+        columnSizes.Add(sheet.Name, sheet.Columns.ap.Copy());
       }
       this.ApplyShapeAnchors(anchorAttributes);
       document.ApplyDefaultWidth(GetDefaultColumnWidth(document));
@@ -3703,11 +3703,11 @@ namespace GrapeCity.Documents.Excel
                 ISheet rows = sheet.Rows;
                 // Copies of the captured sizes are filled with zeros by the sheet's own rule
                 // before being used to anchor the shape.
-                AnchorCollection<double> rowHeights = rowSizes[shape.qx.Name].au();
-                rowHeights.ac(rows.ao, 0.0);
+                AnchorCollection<double> rowHeights = rowSizes[shape.qx.Name].Copy();
+                rowHeights.SetValues(rows.ao, 0.0);
                 ISheet columns = sheet.Columns;
-                AnchorCollection<double> columnWidths = columnSizes[shape.qx.Name].au();
-                columnWidths.ac(columns.ao, 0.0);
+                AnchorCollection<double> columnWidths = columnSizes[shape.qx.Name].Copy();
+                columnWidths.SetValues(columns.ao, 0.0);
                 Shape2 added = ((ShapeCollection) shape.qx.Shapes).AddShapeFromEtsWithOffsets(shape, placement.MarginLeft, placement.MarginTop, placement.MarginBottom, placement.MarginRight, columnWidths, rowHeights);
                 TableSlicerShape slicerShape = (TableSlicerShape) (object) added;
                 slicerShape.Locked = placement.BlackAndWhite;
@@ -3762,11 +3762,11 @@ namespace GrapeCity.Documents.Excel
                 if (placement.FitToPages != -1)
                   placement.MarginBottom = this.GetRowOffset(sheet, placement.FitToPages, placement.PaperHeight) - placement.MarginLeft;
                 ISheet rows = sheet.Rows;
-                AnchorCollection<double> rowHeights = rowSizes[container.SlicerData.TableName].au();
-                rowHeights.ac(rows.ao, 0.0);
+                AnchorCollection<double> rowHeights = rowSizes[container.SlicerData.TableName].Copy();
+                rowHeights.SetValues(rows.ao, 0.0);
                 ISheet columns = sheet.Columns;
-                AnchorCollection<double> columnWidths = columnSizes[container.SlicerData.TableName].au();
-                columnWidths.ac(columns.ao, 0.0);
+                AnchorCollection<double> columnWidths = columnSizes[container.SlicerData.TableName].Copy();
+                columnWidths.SetValues(columns.ao, 0.0);
                 Shape2 shape = sheet.Shapes.AddShapeFromEtlWithOffsets(container.SlicerData, placement.MarginLeft, placement.MarginTop, placement.MarginBottom, placement.MarginRight, columnWidths, rowHeights);
                 SlicerShape slicerShape = (SlicerShape) shape;
                 slicerShape.Locked = placement.BlackAndWhite;

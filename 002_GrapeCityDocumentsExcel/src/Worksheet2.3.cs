@@ -283,7 +283,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public void SetNumber2(int row, int count, double height)
         {
-            Rows.HeightOverrideValue.ak(row, count);
+            Rows.HeightOverrideValue.ClearRange(row, count);
             Rows.SetSizes(row, count, height * 72d / 96d);
             if (height <= 0d)
                 Rows.SetSecondaryFlag(row, count, true);
@@ -508,7 +508,7 @@ namespace GrapeCity.Documents.Excel
                         {
                             var start = styles[i - 1].End;
                             var d = styles[i].Start - styles[i - 1].End;
-                            styles.w(start, d, styles[i - 1].Value);
+                            styles.SetValue(start, d, styles[i - 1].Value);
                         }
                     }
 

@@ -459,7 +459,7 @@ namespace GrapeCity.Documents.Excel
         {
             foreach (RowSpan<int> item in b)
             {
-                for (int i = 0; i < item.e.h; i++)
+                for (int i = 0; i < item.e.RunCount; i++)
                 {
                     RangeEntry<int> entry = item.e[i];
                     // Entry codes 2, 32 and 128 always take part. Code 1 takes part only under
@@ -477,7 +477,7 @@ namespace GrapeCity.Documents.Excel
                     }
                     // If the right-edge pass already claimed the overflow (flag is set), the
                     // left-edge pass is skipped so the same cell is not added twice.
-                    if (!flag && (i == item.e.h - 1 || entry.iva != item.e[i + 1].iuz))
+                    if (!flag && (i == item.e.RunCount - 1 || entry.iva != item.e[i + 1].iuz))
                     {
                         AddLeftOverflowEntries(a, c, d, e, f, item, i, entry);
                     }
@@ -540,7 +540,7 @@ namespace GrapeCity.Documents.Excel
                     // The last run in the row overflows up to column 16383, the final column of
                     // the sheet. Otherwise the overflow stops one column before the next run
                     // starts.
-                    if (g == f.e.h - 1)
+                    if (g == f.e.RunCount - 1)
                     {
                         info.rotation = 16383;
                     }
@@ -636,7 +636,7 @@ namespace GrapeCity.Documents.Excel
                     // run's start, or to column 16383 when it is the last run.
                     if (column == h.iva - 1)
                     {
-                        if (g == f.e.h - 1)
+                        if (g == f.e.RunCount - 1)
                         {
                             rotated.rotation = 16383;
                         }
@@ -731,10 +731,10 @@ namespace GrapeCity.Documents.Excel
                     }
                     // A one-column run at the end of a group may also spill rightward, up to the
                     // next run or column 16383. Otherwise the right bound stays on the own column.
-                    if (h.d == 1 && (g == f.e.h - 1 || h.iva != f.e[g + 1].iuz))
+                    if (h.d == 1 && (g == f.e.RunCount - 1 || h.iva != f.e[g + 1].iuz))
                     {
                         i = true;
-                        if (g == f.e.h - 1)
+                        if (g == f.e.RunCount - 1)
                         {
                             info.rotation = 16383;
                         }
@@ -824,7 +824,7 @@ namespace GrapeCity.Documents.Excel
                         }
                         if (column == h.iva - 1)
                         {
-                            if (g == f.e.h - 1)
+                            if (g == f.e.RunCount - 1)
                             {
                                 rotated.rotation = 16383;
                             }
@@ -1001,7 +1001,7 @@ namespace GrapeCity.Documents.Excel
             {
                 var item = formats.e[i];
                 int num2 = 0;
-                for (int j = 0; j < item.e.h; j++)
+                for (int j = 0; j < item.e.RunCount; j++)
                 {
                     RangeEntry<int> entry = item.e[j];
                     relativeFormats.g(new CellRange5(num2, num, entry.d, item.d), formats.d[entry.ivb]);

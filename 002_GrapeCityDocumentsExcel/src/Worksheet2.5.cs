@@ -156,7 +156,7 @@ namespace GrapeCity.Documents.Excel
                 for (int j = 0; j < span.d; j++)
                 {
                     int columnBase = 0;
-                    for (int m = 0; m < span.e.h; m++)
+                    for (int m = 0; m < span.e.RunCount; m++)
                     {
                         RangeEntry<int> entry = span.e[m];
                         for (int n = 0; n < entry.d; n++)
@@ -199,7 +199,7 @@ namespace GrapeCity.Documents.Excel
                             {
                                 CellData cell = cells[i, j];
                                 int cellRow = cell.Row;
-                                for (int m = startEntry; m < span.e.h; m++)
+                                for (int m = startEntry; m < span.e.RunCount; m++)
                                 {
                                     RangeEntry<int> entry = span.e[m];
                                     if (cellRow < entry.iuz)
@@ -879,7 +879,7 @@ namespace GrapeCity.Documents.Excel
             int start = 0;
             int end = 0;
             double total = 0d;
-            for (int i = 0; i < spans.h; i++)
+            for (int i = 0; i < spans.RunCount; i++)
             {
                 end += spans[i].d;
                 if (first < end && last >= start)

@@ -1115,7 +1115,7 @@ namespace GrapeCity.Documents.Excel
       for (var i = 0; i < rangeResult.k; i++)
       {
         var r = rangeResult[i];
-        for (var iColumn = 0; iColumn < r.e.h; iColumn++)
+        for (var iColumn = 0; iColumn < r.e.RunCount; iColumn++)
         {
           var columnIndex = r.e[iColumn].ivb;
           var styleIndex =

@@ -312,10 +312,10 @@ namespace GrapeCity.Documents.Excel{
             return !this.Selection2.j && !range.ContainsRange(this.Selection2.k);
         }
         public double GetNumber(int index, out bool found) {
-            return this.Rows.@as.c(index, out found);
+            return this.Rows.@as.GetValue(index, out found);
         }
         public void SetNumber(int index, double value) {
-            this.Rows.@as.w(index, 1, value);
+            this.Rows.@as.SetValue(index, 1, value);
         }
         public void SetRowNumber(int index, double value) {
             this.Rows.SetSize(index, 1, value);
@@ -324,10 +324,10 @@ namespace GrapeCity.Documents.Excel{
             this.Rows.SetOutlineLevels(index, 1, value);
         }
         public double GetColumnNumber(int index, out bool found) {
-            return this.Columns.@as.c(index, out found);
+            return this.Columns.@as.GetValue(index, out found);
         }
         public void SetColumnNumber(int index, double value) {
-            this.Columns.@as.w(index, 1, value);
+            this.Columns.@as.SetValue(index, 1, value);
         }
         public void SetColumnRowNumber(int index, double value) {
             this.Columns.SetSize(index, 1, value);

@@ -560,7 +560,7 @@ namespace GrapeCity.Documents.Excel
                 // only when includeMerged is on and the row's tallest cell came from a horizontal
                 // merge.
                 this.Rows.FormatRanges.y(entry.Start, entry.Count);
-                if (includeMerged && result.Item2.b(entry.Start))
+                if (includeMerged && result.Item2.GetValue(entry.Start))
                 {
                     this.Rows.FormatRanges.p(entry.Start, entry.Count);
                 }

@@ -223,8 +223,8 @@ namespace GrapeCity.Documents.Excel
 
             var rowOffsetsHolder = Parent.Model.Entries[ws.Name].Builder.RowStyleRanges;
             var rowOffsets = rowOffsetsHolder == null ? new CellRefSet() : rowOffsetsHolder.at();
-            var rowSizes = ws.Rows.HeightsWithOutline.au();
-            rowSizes.s();
+            var rowSizes = ws.Rows.HeightsWithOutline.Copy();
+            rowSizes.JoinEqualRuns();
             rowOffsets.r(rowSizes.at());
             rowOffsets.r(ws.Rows.ao);
             rowOffsets.r(ws.Rows.FontRanges);
@@ -1187,9 +1187,9 @@ namespace GrapeCity.Documents.Excel
                         a.WriteDoubleProperty("size", width);
                     }
 
-                    if (!String.IsNullOrEmpty(this.ws.Columns.aq.b(j)))
+                    if (!String.IsNullOrEmpty(this.ws.Columns.aq.GetValue(j)))
                     {
-                        a.WriteStringProperty("starSize", this.ws.Columns.aq.b(j));
+                        a.WriteStringProperty("starSize", this.ws.Columns.aq.GetValue(j));
                     }
 
                     a.EndObject();
@@ -1204,9 +1204,9 @@ namespace GrapeCity.Documents.Excel
             var rowcnt = 0;
             // The row count comes from the last star-size range, so it reaches to the end of that
             // range. For example, a last range starting at 12 with length 3 gives 15 entries.
-            if (this.ws.Rows.aq.h > 0)
+            if (this.ws.Rows.aq.RunCount > 0)
             {
-                RangeEntry<string> row = this.ws.Rows.aq.g[this.ws.Rows.aq.h - 1];
+                RangeEntry<string> row = this.ws.Rows.aq.Runs[this.ws.Rows.aq.RunCount - 1];
                 rowcnt = row.iuz + row.d;
             }
             if (rowcnt > 0)
@@ -1217,7 +1217,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     // Rows without a star size are written as null to keep array positions aligned
                     // with row indexes.
-                    string size_star = this.ws.Rows.aq.b(i);
+                    string size_star = this.ws.Rows.aq.GetValue(i);
                     if (String.IsNullOrEmpty(size_star))
                     {
                         a.WriteNull2();

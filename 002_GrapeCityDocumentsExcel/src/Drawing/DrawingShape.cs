@@ -1741,7 +1741,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             double cq = 0;
             for (int cr = 0; cr < this.RightColumn; cr++)
             {
-                var cs = a.b(cr);
+                var cs = a.GetValue(cr);
                 if (cs > 0)
                 {
                     cq += (double)cs;
@@ -1756,7 +1756,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             double cq = 0;
             for (int cr = 0; cr < this.LeftColumn; cr++)
             {
-                var cs = a.b(cr);
+                var cs = a.GetValue(cr);
                 if (cs > 0)
                 {
                     cq += (double)cs;
@@ -1771,7 +1771,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             double cq = 0;
             for (int cr = 0; cr < this.TopRow; cr++)
             {
-                var cs = a.b(cr);
+                var cs = a.GetValue(cr);
                 if (cs > 0)
                 {
                     cq += (double)cs;
@@ -1786,7 +1786,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             double cq = 0;
             for (int cr = 0; cr < this.BottomRow; cr++)
             {
-                var cs = a.b(cr);
+                var cs = a.GetValue(cr);
                 if (cs > 0)
                 {
                     cq += (double)cs;
@@ -1808,7 +1808,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             for (int cq = 0; cq < 16384; cq++)
             {
-                double cr = b.b(cq);
+                double cr = b.GetValue(cq);
                 if (cr <= 0)
                 {
                     continue;
@@ -1827,7 +1827,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             for (int cq = 0; cq < 16384; cq++)
             {
-                double cr = b.b(cq);
+                double cr = b.GetValue(cq);
                 if (cr <= 0)
                 {
                     continue;
@@ -1846,7 +1846,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             for (int cq = 0; cq < 1048576; cq++)
             {
-                double cr = b.b(cq);
+                double cr = b.GetValue(cq);
                 if (cr <= 0)
                 {
                     continue;
@@ -1865,7 +1865,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             for (int cq = 0; cq < 1048576; cq++)
             {
-                double cr = b.b(cq);
+                double cr = b.GetValue(cq);
                 if (cr <= 0)
                 {
                     continue;

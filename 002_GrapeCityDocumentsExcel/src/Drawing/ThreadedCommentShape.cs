@@ -384,7 +384,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			// Column sum includes the comment's own column, so measures begin at its right edge.
 			for (int i = 0; i <= this.commentThread.br.Column; i++)
 			{
-				num += a.b(i);
+				num += a.GetValue(i);
 			}
 			return num;
 		}
@@ -394,7 +394,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			double num = 0.0;
 			for (int i = 0; i < this.commentThread.br.Row; i++)
 			{
-				num += a.b(i);
+				num += a.GetValue(i);
 			}
 			return num;
 		}

@@ -1373,11 +1373,11 @@ namespace GrapeCity.Documents.Excel.PDF
                 {
                     if (sheet.PrintSetup.zj.v)
                     {
-                        landscapePageBreaks = sheet.Rows.ap.au();
+                        landscapePageBreaks = sheet.Rows.ap.Copy();
                     }
                     if (sheet.PrintSetup.zj.u)
                     {
-                        portraitPageBreaks = sheet.Columns.ap.au();
+                        portraitPageBreaks = sheet.Columns.ap.Copy();
                     }
                 }
 
@@ -1416,19 +1416,19 @@ namespace GrapeCity.Documents.Excel.PDF
                     {
                         // The live break list is cleared before the saved entries are re-added, so
                         // entries added during pagination do not remain.
-                        sheet.Rows.ap.av();
+                        sheet.Rows.ap.TrimExcess();
                         foreach (RangeEntry<double> item in (IEnumerable<RangeEntry<double>>)landscape)
                         {
-                            sheet.Rows.ap.w(item.iuz, item.d, item.ivb);
+                            sheet.Rows.ap.SetValue(item.iuz, item.d, item.ivb);
                         }
                     }
 
                     if (portrait != null)
                     {
-                        sheet.Columns.ap.av();
+                        sheet.Columns.ap.TrimExcess();
                         foreach (RangeEntry<double> item in (IEnumerable<RangeEntry<double>>)portrait)
                         {
-                            sheet.Columns.ap.w(item.iuz, item.d, item.ivb);
+                            sheet.Columns.ap.SetValue(item.iuz, item.d, item.ivb);
                         }
                     }
                 }

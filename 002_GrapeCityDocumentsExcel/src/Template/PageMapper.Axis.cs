@@ -33,16 +33,16 @@ namespace GrapeCity.Documents.Excel.Template
 
             public AnchorCollection<T> e<T>(AnchorCollection<T> runs) where T : IEquatable<T>
             {
-                LabelList<T> labels = new LabelList<T>(runs.j, false);
+                LabelList<T> labels = new LabelList<T>(runs.DefaultValue, false);
                 foreach (RangeEntry<T> run in runs)
                 {
                     labels.i(new LabelSpan<T> { iuz = run.iuz, iva = run.iva, ivb = run.ivb }, false);
                 }
                 LabelList<T> mapped = this.MapLabels<T>(labels);
-                AnchorCollection<T> result = new AnchorCollection<T>(runs.j, runs.IsSizeZeroMeansHidden);
+                AnchorCollection<T> result = new AnchorCollection<T>(runs.DefaultValue, runs.IsSizeZeroMeansHidden);
                 foreach (LabelSpan<T> span in mapped)
                 {
-                    result.i(new RangeEntry<T> { iuz = span.iuz, iva = span.iva, ivb = span.ivb }, false);
+                    result.SetRun(new RangeEntry<T> { iuz = span.iuz, iva = span.iva, ivb = span.ivb }, false);
                 }
                 return result;
             }

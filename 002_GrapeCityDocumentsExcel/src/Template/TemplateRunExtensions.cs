@@ -16,22 +16,22 @@ namespace GrapeCity.Documents.Excel.Template
         {
             public AnchorCollection<T> Clone()
             {
-                return runs.au();
+                return runs.Copy();
             }
 
             public void AddEntry(RangeEntry<T> entry, bool merge)
             {
-                runs.i(entry, merge);
+                runs.SetRun(entry, merge);
             }
 
             public void AddSpan(int start, int count, T value, bool merge)
             {
-                runs.k(start, count, value, merge);
+                runs.SetValue(start, count, value, merge);
             }
 
             public void Normalize()
             {
-                runs.s();
+                runs.JoinEqualRuns();
             }
 
             /// <summary>Takes in every run of other (over the runs this collection has at those indexes).</summary>
@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Excel.Template
                 }
                 foreach (RangeEntry<T> entry in other)
                 {
-                    runs.i(entry, true);
+                    runs.SetRun(entry, true);
                 }
             }
 
@@ -67,7 +67,7 @@ namespace GrapeCity.Documents.Excel.Template
                 AnchorCollection<int> gaps = new AnchorCollection<int>(spans.j, spans.k);
                 foreach (LabelSpan<int> span in spans)
                 {
-                    gaps.k(span.iuz, span.d, span.ivb, false);
+                    gaps.SetValue(span.iuz, span.d, span.ivb, false);
                 }
                 return gaps;
             }

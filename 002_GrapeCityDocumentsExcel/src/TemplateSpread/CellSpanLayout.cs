@@ -130,7 +130,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                         {
                             RangeEntry<int> item = span.Items[j];
                             item.Length = rowCount;
-                            span.Items.g[j] = item;
+                            span.Items.Runs[j] = item;
                             next = j + 1;
                             break;
                         }
@@ -148,7 +148,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                             }
                             RangeEntry<int> moved = span.Items[j];
                             moved.Offset(span.Items[j - 1].End - moved.Start);
-                            span.Items.g[j] = moved;
+                            span.Items.Runs[j] = moved;
                             AnchorCollection<int> anchors;
                             if (!pending.TryGetValue(moved.Value, out anchors))
                             {
@@ -159,9 +159,9 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                                 // can be decided afterwards whether the entry moves as a whole or
                                 // must split.
                                 LayoutEntry owner = entries[moved.Value];
-                                anchors.w(owner.Range.Column, owner.Range.ColumnCount, owner.Range.Row);
+                                anchors.SetValue(owner.Range.Column, owner.Range.ColumnCount, owner.Range.Row);
                             }
-                            anchors.w(span.Start, span.Length, moved.Start);
+                            anchors.SetValue(span.Start, span.Length, moved.Start);
                         }
                     }
                 }
@@ -268,7 +268,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                         {
                             RangeEntry<int> item = span.Items[j];
                             item.Value = newIndex;
-                            span.Items.g[j] = item;
+                            span.Items.Runs[j] = item;
                             break;
                         }
                     }
@@ -307,7 +307,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                             // Offsets by the difference, so a move from row 3 to row 7 shifts the
                             // item by 4.
                             item.Offset(row - item.Start);
-                            span.Items.g[j] = item;
+                            span.Items.Runs[j] = item;
                             next = j + 1;
                             break;
                         }
@@ -322,16 +322,16 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                             }
                             RangeEntry<int> moved = span.Items[j];
                             moved.Offset(span.Items[j - 1].End - moved.Start);
-                            span.Items.g[j] = moved;
+                            span.Items.Runs[j] = moved;
                             AnchorCollection<int> anchors;
                             if (!pending.TryGetValue(moved.Value, out anchors))
                             {
                                 anchors = new AnchorCollection<int>();
                                 pending.Add(moved.Value, anchors);
                                 LayoutEntry owner = entries[moved.Value];
-                                anchors.w(owner.Range.Column, owner.Range.ColumnCount, owner.Range.Row);
+                                anchors.SetValue(owner.Range.Column, owner.Range.ColumnCount, owner.Range.Row);
                             }
-                            anchors.w(span.Start, span.Length, moved.Start);
+                            anchors.SetValue(span.Start, span.Length, moved.Start);
                         }
                     }
                 }

@@ -129,7 +129,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
               RangeEntry<double> gap = default(RangeEntry<double>);
               gap.SetBounds(last, entry.Start);
               gap.Value = GetSize(0, sizeCache);
-              sizes.i(gap, true);
+              sizes.SetRun(gap, true);
             }
             double size = GetSize(entry.Value, sizeCache);
             if (size > 0d)
@@ -137,7 +137,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
               RangeEntry<double> sized = default(RangeEntry<double>);
               sized.SetBounds(entry.Start, entry.End);
               sized.Value = size;
-              sizes.i(sized, true);
+              sizes.SetRun(sized, true);
             }
             // Later overrides are taken to start at or after the previous End.
             last = entry.End;
@@ -147,7 +147,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
             RangeEntry<double> tail = default(RangeEntry<double>);
             tail.SetBounds(last, _maxCount);
             tail.Value = GetSize(0, sizeCache);
-            sizes.i(tail, true);
+            sizes.SetRun(tail, true);
           }
 
           _ranges = new List<AxisRange>();
@@ -221,7 +221,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
         RangeEntry<double> entry = default(RangeEntry<double>);
         entry.SetBounds(range.index, range.EndIndex);
         entry.Value = range.size;
-        result.i(entry, true);
+        result.SetRun(entry, true);
       }
       return result;
     }
@@ -322,7 +322,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
     public AxisData GetStyleAt(int index)
     {
       // Style id 0 is the default entry added by AxisDataCollection, so it means no override.
-      int styleId = _sizeOverrides.b(index);
+      int styleId = _sizeOverrides.GetValue(index);
       if (styleId == 0)
         return null;
 
@@ -332,7 +332,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
     public void SetStyle(int start, int count, AxisData data)
     {
       int styleId = Context.LayoutOptions.FindIndex(data);
-      _sizeOverrides.w(start, count, styleId);
+      _sizeOverrides.SetValue(start, count, styleId);
     }
 
     /// <summary>
@@ -341,16 +341,16 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
     /// </summary>
     public void ApplyStyle(int start, int count, AxisData data)
     {
-      AnchorCollection<int> existing = _sizeOverrides.au();
-      existing.ae(start, count);
+      AnchorCollection<int> existing = _sizeOverrides.Copy();
+      existing.KeepRange(start, count);
       AnchorCollection<int> updated = new AnchorCollection<int>();
       foreach (RangeEntry<int> entry in existing)
       {
         int styleId = Context.LayoutOptions.CloneAt(entry.Value, data);
-        updated.k(entry.Start, entry.Count, styleId, true);
+        updated.SetValue(entry.Start, entry.Count, styleId, true);
       }
       foreach (RangeEntry<int> entry in updated)
-        _sizeOverrides.i(entry, true);
+        _sizeOverrides.SetRun(entry, true);
     }
 
     public void SetSize(int start, int count, double size)
@@ -367,7 +367,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
 
     public bool IsDefaultSizeAt(int index)
     {
-      int styleId = _sizeOverrides.b(index);
+      int styleId = _sizeOverrides.GetValue(index);
       if (styleId == 0)
         return true;
 
@@ -380,7 +380,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
 
     public bool IsHiddenAt(int index)
     {
-      int styleId = _sizeOverrides.b(index);
+      int styleId = _sizeOverrides.GetValue(index);
       if (styleId == 0)
         return false;
 
@@ -389,7 +389,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
 
     public double GetPointSize(int index)
     {
-      int styleId = _sizeOverrides.b(index);
+      int styleId = _sizeOverrides.GetValue(index);
       AxisData data = Context.LayoutOptions.GetAt(styleId);
       // Size defaults to -1, so a negative extent means no explicit size and the fallback or
       // default is used.

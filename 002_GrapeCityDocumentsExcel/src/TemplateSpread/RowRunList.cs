@@ -87,11 +87,11 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                         int c = item.StartIndex + i;
                         // Every cell in a Formula run holds a CellValue3, because GetKind only
                         // files CellValue3 values under that kind.
-                        r.k(c, 1, ((CellValue3)item.GetValueAt(c)).ReferenceId, true);
+                        r.SetValue(c, 1, ((CellValue3)item.GetValueAt(c)).ReferenceId, true);
                     }
                 }
             }
-            if (r.h > 0)
+            if (r.RunCount > 0)
                 return r;
             else
                 return null;

@@ -231,12 +231,12 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
             SpreadRegionState state = new SpreadRegionState(context);
             if (this.rowAnchors != null)
             {
-                state.rowAnchors = this.rowAnchors.au();
+                state.rowAnchors = this.rowAnchors.Copy();
             }
 
             if (this.columnAnchors != null)
             {
-                state.columnAnchors = this.columnAnchors.au();
+                state.columnAnchors = this.columnAnchors.Copy();
             }
 
             if (this.styleMap != null)
@@ -347,12 +347,12 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
         {
             if (this.rowAnchors != null)
             {
-                this.rowAnchors.av();
+                this.rowAnchors.TrimExcess();
             }
 
             if (this.columnAnchors != null)
             {
-                this.columnAnchors.av();
+                this.columnAnchors.TrimExcess();
             }
 
             this.styleMap = new RangeMap<int>(0, false);
@@ -363,12 +363,12 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
         {
             if (this.rowAnchors != null)
             {
-                this.rowAnchors.ar(rowOffset);
+                this.rowAnchors.MoveRuns(rowOffset);
             }
 
             if (this.columnAnchors != null)
             {
-                this.columnAnchors.ar(columnOffset);
+                this.columnAnchors.MoveRuns(columnOffset);
             }
 
             if (this.styleMap != null)

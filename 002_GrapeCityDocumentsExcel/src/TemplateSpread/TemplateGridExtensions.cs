@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                 {
                     return;
                 }
-                target.ak(targetStart, count);
+                target.ClearRange(targetStart, count);
                 int sourceEnd = sourceStart + count;
                 foreach (RangeEntry<T> entry in runs.ToList())
                 {
@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                     int end = Math.Min(entry.End, sourceEnd);
                     if (start < end)
                     {
-                        target.k(targetStart + start - sourceStart, end - start, entry.Value, true);
+                        target.SetValue(targetStart + start - sourceStart, end - start, entry.Value, true);
                     }
                 }
             }

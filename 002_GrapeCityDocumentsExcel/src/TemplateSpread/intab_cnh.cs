@@ -193,7 +193,7 @@ if (!rowMap.l)
             {
                 AnchorCollection<int> spanList = rowMap[0].e;
                 AnchorCollection<int> moved = new AnchorCollection<int>(-1, true);
-                if (rowChanges?.h > 0)
+                if (rowChanges?.RunCount > 0)
                 {
                     foreach (var entry in rowChanges)
                     {
@@ -202,7 +202,7 @@ if (!rowMap.l)
                 }
                 // Only the spans the change pass reports as moved are written to the target, each
                 // at column 0 with a width of one.
-                if (moved.h > 0)
+                if (moved.RunCount > 0)
                 {
                     foreach (var entry in moved)
                     {
@@ -219,14 +219,14 @@ if (!columnMap.l)
             {
                 AnchorCollection<int> spanList = columnMap[0].e;
                 AnchorCollection<int> moved = new AnchorCollection<int>(-1, true);
-                if (columnChanges?.h > 0)
+                if (columnChanges?.RunCount > 0)
                 {
                     foreach (var entry in columnChanges)
                     {
                         spanList.aq(entry.iuz - entry.ivb, entry.d, entry.iuz, entry.d, moved);
                     }
                 }
-                if (moved.h > 0)
+                if (moved.RunCount > 0)
                 {
                     foreach (var entry in moved)
                     {

@@ -639,12 +639,12 @@ public void Remap(GrapeCity.Documents.Excel.Template.PageMapper mapper)
                         };
                         // ivb records the run index, so each mapped span can be traced back to the
                         // run it came from.
-                        spans.i(entry, true);
+                        spans.SetRun(entry, true);
                     }
                     spans = mapper.rowMap.e<int>(spans);
                     int lastRun = -1;
                     int offset = 0;
-                    for (int k = 0; k < spans.h; k++)
+                    for (int k = 0; k < spans.RunCount; k++)
                     {
                         RangeEntry<int> mappedEntry = spans[k];
                         global::CellRun part = this.columns[i].Entries[mappedEntry.ivb];

@@ -178,23 +178,23 @@ namespace GrapeCity.Documents.Tests.Excel.Model
         public void RowHeightRunsFollowInsertedAndDeletedRows()
         {
             AnchorCollection<double> heights = new AnchorCollection<double>(-1d, false);
-            heights.w(2, 3, 20d);
-            heights.w(10, 2, 30d);
-            heights.w(5, 1, 20d);
+            heights.SetValue(2, 3, 20d);
+            heights.SetValue(10, 2, 30d);
+            heights.SetValue(5, 1, 20d);
             Assert.Equal("[2, 6) = 20 [10, 12) = 30", heights.ToString());
             bool isDefault;
-            Assert.Equal(-1d, heights.c(7, out isDefault));
+            Assert.Equal(-1d, heights.GetValue(7, out isDefault));
             Assert.True(isDefault);
-            heights.n(3, 2, heights.b(3));
+            heights.InsertAfter(3, 2, heights.GetValue(3));
             Assert.Equal("[2, 8) = 20 [12, 14) = 30", heights.ToString());
-            heights.o(0, 1);
+            heights.InsertAfter(0, 1);
             Assert.Equal("[3, 9) = 20 [13, 15) = 30", heights.ToString());
-            heights.q(4, 10);
+            heights.DeleteRange(4, 10);
             Assert.Equal("[3, 4) = 20 [4, 5) = 30", heights.ToString());
-            heights.ak(0, 4);
-            Assert.Equal(0, heights.a(0));
-            Assert.Equal(-1, heights.a(5));
-            Assert.Equal(30d, heights.b(4));
+            heights.ClearRange(0, 4);
+            Assert.Equal(0, heights.FindRun(0));
+            Assert.Equal(-1, heights.FindRun(5));
+            Assert.Equal(30d, heights.GetValue(4));
         }
 
         // A1 addresses: rows and columns from 0, a missing part reads -1, letters beyond Z.
