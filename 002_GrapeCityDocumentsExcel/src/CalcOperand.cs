@@ -79,7 +79,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     CellRefSet set = run.e;
                     secondaryStart = Math.Min(secondaryStart, set[0].iux);
-                    secondaryEnd = Math.Max(secondaryEnd, set[set.g - 1].iuy);
+                    secondaryEnd = Math.Max(secondaryEnd, set[set.SpanCount - 1].iuy);
                 }
                 return this.ToRange(primaryStart, primaryEnd, secondaryStart, secondaryEnd);
             }
@@ -201,7 +201,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Adds the cells of a run (columns ivk to ivl with the rows e).</summary>
         public void Add(CellRun run, bool merge)
         {
-            if (run == null || run.d <= 0 || run.e.g == 0)
+            if (run == null || run.d <= 0 || run.e.SpanCount == 0)
             {
                 return;
             }
@@ -412,8 +412,8 @@ namespace GrapeCity.Documents.Excel
                 int start = Math.Max(Shift(run.ivk, primaryOffset), primaryMinimum);
                 int end = Shift(run.ivl, primaryOffset);
                 CellRefSet set = run.e.ae();
-                set.ad(secondaryOffset, secondaryMinimum);
-                if (start < end && set.g > 0)
+                set.MoveSpans(secondaryOffset, secondaryMinimum);
+                if (start < end && set.SpanCount > 0)
                 {
                     moved.Add(new CellRun { ivk = start, ivl = end, e = set });
                 }
@@ -541,7 +541,7 @@ namespace GrapeCity.Documents.Excel
                             }
                             break;
                     }
-                    if (rows != null && rows.g > 0)
+                    if (rows != null && rows.SpanCount > 0)
                     {
                         Append(result, previous, bound, rows);
                     }
@@ -564,7 +564,7 @@ namespace GrapeCity.Documents.Excel
                     // Overlapping runs: unite through the general path.
                     return Combine(result, sorted.GetRange(result.Count, sorted.Count - result.Count), Operation.Union);
                 }
-                if (run.d > 0 && run.e.g > 0)
+                if (run.d > 0 && run.e.SpanCount > 0)
                 {
                     Append(result, run.ivk, run.ivl, run.e);
                 }
@@ -588,11 +588,11 @@ namespace GrapeCity.Documents.Excel
 
         private static bool SameSpans(CellRefSet x, CellRefSet y)
         {
-            if (x.g != y.g)
+            if (x.SpanCount != y.SpanCount)
             {
                 return false;
             }
-            for (int index = 0; index < x.g; index++)
+            for (int index = 0; index < x.SpanCount; index++)
             {
                 if (x[index].iux != y[index].iux || x[index].iuy != y[index].iuy)
                 {

@@ -121,7 +121,7 @@ namespace GrapeCity.Documents.Excel
           column = -1;
           columnCount = -1;
         }
-        for (int bandIndex = 0; bandIndex < run.e.g; ++bandIndex)
+        for (int bandIndex = 0; bandIndex < run.e.SpanCount; ++bandIndex)
         {
           int row = run.e[bandIndex].iux;
           int rowCount = run.e[bandIndex].c;

@@ -9,11 +9,11 @@ namespace GrapeCity.Documents.Excel
     /// the rows of a column run in a cell region (CellRun.e), the rows a filter leaves. Spans that
     /// overlap or touch are joined, so each index set has one form. Indexes run from 0 to
     /// int.MaxValue - 1.
-    /// The names the callers use: g the number of spans, this[i] the spans, p/Add a span,
-    /// y/Set(false) clears a span, u/Clip keeps only a span, r/Add unites with another set,
-    /// aa/ExceptWith/Remove takes another set away, j inserts and m deletes indexes (those after
-    /// move), ad moves all spans, b/Contains tests an index, c tells whether a span is all in
-    /// (true), all out (false) or partly in (null), ae/Clone copies, n empties, af trims.
+    /// The names the callers use: SpanCount the number of spans, this[i] the spans, p/Add a span,
+    /// ClearRange/Set(false) clears a span, u/Clip keeps only a span, r/Add unites with another set,
+    /// aa/ExceptWith/Remove takes another set away, InsertIndexes inserts and DeleteIndexes deletes indexes (those after
+    /// move), MoveSpans moves all spans, b/Contains tests an index, GetCoverage tells whether a span is all in
+    /// (true), all out (false) or partly in (null), ae/Clone copies, Clear empties, TrimExcess trims.
     /// </summary>
     internal sealed class CellRefSet : IEnumerable<IndexSpan>
     {
@@ -39,12 +39,12 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>The number of spans.</summary>
-        public int g
+        public int SpanCount
         {
             get { return this.spans.Count; }
         }
 
-        /// <summary>The span at a position (0 to g - 1), in order.</summary>
+        /// <summary>The span at a position (0 to SpanCount - 1), in order.</summary>
         public IndexSpan this[int index]
         {
             get { return this.spans[index]; }
@@ -108,12 +108,12 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Trims the span list to the spans it holds (a loaded sheet's hidden rows stay).</summary>
-        public void af()
+        public void TrimExcess()
         {
             this.spans.TrimExcess();
         }
 
-        public void n()
+        public void Clear()
         {
             this.spans.Clear();
         }
@@ -164,7 +164,7 @@ namespace GrapeCity.Documents.Excel
             }
             else
             {
-                this.y(start, count);
+                this.ClearRange(start, count);
             }
         }
 
@@ -174,7 +174,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Clears the indexes from start, count of them (the others stay where they are).</summary>
-        public void y(int start, int count)
+        public void ClearRange(int start, int count)
         {
             this.RemoveSpan(start, End(start, count));
         }
@@ -267,7 +267,7 @@ namespace GrapeCity.Documents.Excel
         /// Inserts count indexes at index: the indexes from index on move up by count (a span
         /// across index is cut there and its upper part moves).
         /// </summary>
-        public void j(int index, int count)
+        public void InsertIndexes(int index, int count)
         {
             if (count <= 0)
             {
@@ -294,7 +294,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Deletes count indexes at index: those after them move down by count.</summary>
-        public void m(int index, int count)
+        public void DeleteIndexes(int index, int count)
         {
             if (count <= 0)
             {
@@ -318,7 +318,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Moves every span by offset; the indexes that would fall below minimum are dropped.
         /// </summary>
-        public void ad(int offset, int minimum)
+        public void MoveSpans(int offset, int minimum)
         {
             List<IndexSpan> result = new List<IndexSpan>(this.spans.Count);
             foreach (IndexSpan span in this.spans)
@@ -338,7 +338,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Whether the set holds the index.</summary>
         public bool b(int index)
         {
-            int position = this.a(index);
+            int position = this.FindSpan(index);
             return position >= 0 && this.spans[position].iuy > index;
         }
 
@@ -351,7 +351,7 @@ namespace GrapeCity.Documents.Excel
         /// The position of the last span that starts at or before index, or -1 when every span
         /// starts after it.
         /// </summary>
-        public int a(int index)
+        public int FindSpan(int index)
         {
             int low = 0, high = this.spans.Count - 1, found = -1;
             while (low <= high)
@@ -374,7 +374,7 @@ namespace GrapeCity.Documents.Excel
         /// Whether the indexes from start, count of them, are all in the set (true), none of them
         /// (false), or some (null).
         /// </summary>
-        public bool? c(int start, int count)
+        public bool? GetCoverage(int start, int count)
         {
             int end = End(start, count);
             long covered = 0;

@@ -107,7 +107,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     // With no overlay rows the effective view is the base view itself, and no copy
                     // is built.
-                    if (overlayRows != null && overlayRows.g > 0)
+                    if (overlayRows != null && overlayRows.SpanCount > 0)
                     {
                         effectiveRuns = BuildEffectiveRuns();
                     }
@@ -149,7 +149,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public SpanList GetRuns(bool ignoreOverlay = false, bool includeSpill = false)
         {
-            bool useOverlay = !ignoreOverlay && overlayRows != null && overlayRows.g > 0;
+            bool useOverlay = !ignoreOverlay && overlayRows != null && overlayRows.SpanCount > 0;
 
             bool useSpill = false;
             if (includeSpill)
@@ -194,7 +194,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         // Only a spill whose column span contains this column contributes rows. If
                         // several do, the last match wins.
-                        if (cellRun.ivk <= StoreIndex && cellRun.ivl > StoreIndex && cellRun.e != null && cellRun.e.g > 0)
+                        if (cellRun.ivk <= StoreIndex && cellRun.ivl > StoreIndex && cellRun.e != null && cellRun.e.SpanCount > 0)
                         {
                             spillRows = cellRun.e.ae();
                         }

@@ -126,7 +126,7 @@ namespace GrapeCity.Documents.Excel
             if (isHidden || width == 0.0)
             {
                 CellRefSet hiddenColumns = sheet.Columns.HiddenRanges;
-                if (hiddenColumns.g == 0 || hiddenColumns[hiddenColumns.g - 1].iuy < minColumn)
+                if (hiddenColumns.SpanCount == 0 || hiddenColumns[hiddenColumns.SpanCount - 1].iuy < minColumn)
                 {
                     hiddenColumns.f(minColumn, num, true);
                 }

@@ -11,18 +11,18 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
-    /// How a data validation marks an invalid cell (its highlight): where the mark stands (e), its
-    /// shape (f), colour (g, red by default) and image (h).
+    /// How a data validation marks an invalid cell (its highlight): where the mark stands, its
+    /// shape, colour (red by default) and image.
     /// </summary>
     internal class HighlightStyle
     {
-        public CornerAnchor e;
+        public CornerAnchor Position;
 
-        public ShapeKind f;
+        public ShapeKind Type;
 
-        public string g;
+        public string Color;
 
-        public string h;
+        public string Image;
     }
 
     /// <summary>

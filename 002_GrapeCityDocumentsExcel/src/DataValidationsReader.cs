@@ -238,30 +238,30 @@ namespace GrapeCity.Documents.Excel
                   // type property has no such fallback.
                   try
                   {
-                    style.e = (CornerAnchor) reader.aak();
+                    style.Position = (CornerAnchor) reader.aak();
                     break;
                   }
                   catch (Exception )
                   {
-                    style.e = CornerAnchor.None;
+                    style.Position = CornerAnchor.None;
                     break;
                   }
                 case "type":
-                  style.f = (ShapeKind) reader.aak();
+                  style.Type = (ShapeKind) reader.aak();
                   break;
                 case "color":
-                  style.g = reader.aam();
+                  style.Color = reader.aam();
                   break;
                 case "image":
-                  style.h = reader.aam();
+                  style.Image = reader.aam();
                   break;
               }
             }
           }
         }
       }
-      if (style.g == null)
-        style.g = "rgb(255, 0, 0)";
+      if (style.Color == null)
+        style.Color = "rgb(255, 0, 0)";
       return style;
     }
 

@@ -53,7 +53,7 @@ namespace GrapeCity.Documents.Excel
 					for (int i = 0; i < value.i; i++)
 					{
 						CellRun run = value[i];
-						for (int j = 0; j < run.e.g; j++)
+						for (int j = 0; j < run.e.SpanCount; j++)
 						{
 							IndexSpan span = run.e[j];
 							// A run that is one row and one column wide, a table without data, or

@@ -282,7 +282,7 @@ namespace GrapeCity.Documents.Excel
 				// Past the span, move to the next span, then to the next column, then to the next
 				// run.
 				this.runIndex++;
-				if (this.runIndex >= this.operand[this.segmentIndex].e.g)
+				if (this.runIndex >= this.operand[this.segmentIndex].e.SpanCount)
 				{
 					this.Index4++;
 					if (this.Limit + this.Index4 >= this.operand[this.segmentIndex].ivl)
@@ -323,7 +323,7 @@ namespace GrapeCity.Documents.Excel
 				return true;
 			}
 			this.runIndex++;
-			if (this.runIndex >= this.operand[this.segmentIndex].e.g)
+			if (this.runIndex >= this.operand[this.segmentIndex].e.SpanCount)
 			{
 				this.Limit++;
 				if (this.Limit >= this.operand[this.segmentIndex].ivl)

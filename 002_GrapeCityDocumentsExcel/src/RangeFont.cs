@@ -285,7 +285,7 @@ namespace GrapeCity.Documents.Excel
 				return;
 			var target = ((RangeFontTarget)parent).b;
 			var sheet = target.br_.bv_ as Worksheet2;
-			var state = sheet.Rows.ay.c(target.Row, target.RowCount);
+			var state = sheet.Rows.ay.GetCoverage(target.Row, target.RowCount);
 			// The last argument is true unless the rows already report true, and then it is false.
 			sheet.Rows.SetWrapFlag(target.Row, target.RowCount, !state.HasValue || !state.Value);
 		}

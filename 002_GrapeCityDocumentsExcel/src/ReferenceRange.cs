@@ -866,7 +866,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         return null;
                     }
-                    if (matches.g > 0)
+                    if (matches.SpanCount > 0)
                         result.Add(new CellRun
                         {
                             ivk = columnIndex,
@@ -1559,7 +1559,7 @@ namespace GrapeCity.Documents.Excel
                         for (int stop = System.Math.Min(run.ivl, end), column = start; column < stop; column++)
                         {
                             CellRefSet matched = columns[column - first].FilterRanges(run.e, rowLimit, op, criteria, this.Owner.Culture);
-                            if (matched != null && matched.g > 0)
+                            if (matched != null && matched.SpanCount > 0)
                             {
                                 CellRun found = new CellRun();
                                 found.ivk = column;

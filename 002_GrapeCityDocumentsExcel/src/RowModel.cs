@@ -246,18 +246,18 @@ namespace GrapeCity.Documents.Excel
         private void ShiftRanges(CellRefSet ranges, int index, int count)
         {
             int limit = isColumns ? 16384 : 1048576;
-            if (ranges.g > 0)
+            if (ranges.SpanCount > 0)
             {
                 bool overflow = false;
-                int rangesEnd = ranges[ranges.g - 1].iuy;
+                int rangesEnd = ranges[ranges.SpanCount - 1].iuy;
                 if (index < rangesEnd && rangesEnd + count > limit)
                 {
                     overflow = true;
                 }
-                ranges.j(index, count);
+                ranges.InsertIndexes(index, count);
                 if (overflow)
                 {
-                    ranges.y(limit, rangesEnd + count - limit);
+                    ranges.ClearRange(limit, rangesEnd + count - limit);
                 }
             }
         }
@@ -272,9 +272,9 @@ namespace GrapeCity.Documents.Excel
             sheet.ul(changed, !isColumns, RangeAction.Delete);
             outlineLevels.DeleteRange(index, count);
             this.InvalidateCaches();
-            hiddenRanges.m(index, count);
+            hiddenRanges.DeleteIndexes(index, count);
             this.visibleHeightsCache = null;
-            secondaryRanges.m(index, count);
+            secondaryRanges.DeleteIndexes(index, count);
             // A size entry that reaches the column limit (16384) would be shortened by the delete.
             // Unless the deleted block itself ends at the limit, that last entry is saved and
             // written back afterwards so it still covers the axis tail.
@@ -294,12 +294,12 @@ namespace GrapeCity.Documents.Excel
                 heights.SetValue(savedEntry.iuz, savedEntry.d, savedEntry.ivb);
 
             messages.DeleteRange(index, count);
-            formatRanges.m(index, count);
-            fontRanges.m(index, count);
-            wrapRanges.m(index, count);
-            lockRanges.m(index, count);
-            patternRanges.m(index, count);
-            borderRanges.m(index, count);
+            formatRanges.DeleteIndexes(index, count);
+            fontRanges.DeleteIndexes(index, count);
+            wrapRanges.DeleteIndexes(index, count);
+            lockRanges.DeleteIndexes(index, count);
+            patternRanges.DeleteIndexes(index, count);
+            borderRanges.DeleteIndexes(index, count);
             sheet.uk(changed, !isColumns, RangeAction.Delete);
         }
         /// <summary>
@@ -350,10 +350,10 @@ namespace GrapeCity.Documents.Excel
             // (ao) and its secondary set (bc), so both get the same pattern.
             CellRefSet hidden = this.hiddenRanges.ae();
             hidden.u(source, count);
-            hidden.ad(target - source, 0);
-            destination.ao.y(target, count);
+            hidden.MoveSpans(target - source, 0);
+            destination.ao.ClearRange(target, count);
             destination.ao.r(hidden);
-            destination.bc.y(target, count);
+            destination.bc.ClearRange(target, count);
             destination.bc.r(hidden);
             AnchorCollection<double> copiedHeights = heights.Copy();
             copiedHeights.KeepRange(source, count);
@@ -378,33 +378,33 @@ namespace GrapeCity.Documents.Excel
             destination.aq.y(copiedMessages);
             CellRefSet formats = formatRanges.ae();
             formats.u(source, count);
-            formats.ad(target - source, 0);
-            destination.ay.y(target, count);
+            formats.MoveSpans(target - source, 0);
+            destination.ay.ClearRange(target, count);
             destination.ay.r(formats);
             CellRefSet fonts = fontRanges.ae();
             fonts.u(source, count);
-            fonts.ad(target - source, 0);
-            destination.FontRanges.y(target, count);
+            fonts.MoveSpans(target - source, 0);
+            destination.FontRanges.ClearRange(target, count);
             destination.FontRanges.r(fonts);
             CellRefSet locks = lockRanges.ae();
             locks.u(source, count);
-            locks.ad(target - source, 0);
-            destination.ba.y(target, count);
+            locks.MoveSpans(target - source, 0);
+            destination.ba.ClearRange(target, count);
             destination.ba.r(locks);
             CellRefSet wraps = wrapRanges.ae();
             wraps.u(source, count);
-            wraps.ad(target - source, 0);
-            destination.az.y(target, count);
+            wraps.MoveSpans(target - source, 0);
+            destination.az.ClearRange(target, count);
             destination.az.r(wraps);
             CellRefSet borders = borderRanges.ae();
             borders.u(source, count);
-            borders.ad(target - source, 0);
-            destination.ax.y(target, count);
+            borders.MoveSpans(target - source, 0);
+            destination.ax.ClearRange(target, count);
             destination.ax.r(borders);
             CellRefSet patterns = patternRanges.ae();
             patterns.u(source, count);
-            patterns.ad(target - source, 0);
-            destination.aw.y(target, count);
+            patterns.MoveSpans(target - source, 0);
+            destination.aw.ClearRange(target, count);
             destination.aw.r(patterns);
             destination.bp.uk(changed, !isColumns, RangeAction.Copy);
         }
@@ -447,11 +447,11 @@ namespace GrapeCity.Documents.Excel
             destination.InvalidateCaches();
             CellRefSet hidden = this.hiddenRanges.ae();
             hidden.u(source, count);
-            hidden.ad(target - source, 0);
-            this.hiddenRanges.y(source, count);
-            destination.ao.y(target, count);
+            hidden.MoveSpans(target - source, 0);
+            this.hiddenRanges.ClearRange(source, count);
+            destination.ao.ClearRange(target, count);
             destination.ao.r(hidden);
-            destination.bc.y(target, count);
+            destination.bc.ClearRange(target, count);
             destination.bc.r(hidden);
             AnchorCollection<double> copiedHeights = heights.Copy();
             copiedHeights.KeepRange(source, count);
@@ -478,39 +478,39 @@ namespace GrapeCity.Documents.Excel
             destination.aq.y(copiedMessages);
             CellRefSet formats = formatRanges.ae();
             formats.u(source, count);
-            formats.ad(target - source, 0);
-            formatRanges.y(source, count);
-            destination.ay.y(target, count);
+            formats.MoveSpans(target - source, 0);
+            formatRanges.ClearRange(source, count);
+            destination.ay.ClearRange(target, count);
             destination.ay.r(formats);
             CellRefSet fonts = fontRanges.ae();
             fonts.u(source, count);
-            fonts.ad(target - source, 0);
-            fontRanges.y(source, count);
-            destination.FontRanges.y(target, count);
+            fonts.MoveSpans(target - source, 0);
+            fontRanges.ClearRange(source, count);
+            destination.FontRanges.ClearRange(target, count);
             destination.FontRanges.r(fonts);
             CellRefSet locks = lockRanges.ae();
             locks.u(source, count);
-            locks.ad(target - source, 0);
-            lockRanges.y(source, count);
-            destination.ba.y(target, count);
+            locks.MoveSpans(target - source, 0);
+            lockRanges.ClearRange(source, count);
+            destination.ba.ClearRange(target, count);
             destination.ba.r(locks);
             CellRefSet wraps = wrapRanges.ae();
             wraps.u(source, count);
-            wraps.ad(target - source, 0);
-            wrapRanges.y(source, count);
-            destination.az.y(target, count);
+            wraps.MoveSpans(target - source, 0);
+            wrapRanges.ClearRange(source, count);
+            destination.az.ClearRange(target, count);
             destination.az.r(wraps);
             CellRefSet borders = borderRanges.ae();
             borders.u(source, count);
-            borders.ad(target - source, 0);
-            borderRanges.y(source, count);
-            destination.ax.y(target, count);
+            borders.MoveSpans(target - source, 0);
+            borderRanges.ClearRange(source, count);
+            destination.ax.ClearRange(target, count);
             destination.ax.r(borders);
             CellRefSet patterns = patternRanges.ae();
             patterns.u(source, count);
-            patterns.ad(target - source, 0);
-            patternRanges.y(source, count);
-            destination.aw.y(target, count);
+            patterns.MoveSpans(target - source, 0);
+            patternRanges.ClearRange(source, count);
+            destination.aw.ClearRange(target, count);
             destination.aw.r(patterns);
             destination.bp.uk(targetChanged, !isColumns, RangeAction.Cut);
             if (this != destination)
@@ -613,14 +613,14 @@ namespace GrapeCity.Documents.Excel
                 if (hidden.Any<IndexSpan>())
                 {
                     int hiddenStart = hidden[0].iux;
-                    int hiddenEnd = hidden[hidden.g - 1].iuy;
+                    int hiddenEnd = hidden[hidden.SpanCount - 1].iuy;
                     // A hidden span that runs to the row limit is treated as an open tail. The
                     // reported first becomes -1 and the end becomes that span's start, so the used
                     // range is not stretched to the end of the sheet.
                     if (hiddenEnd == 1048576)
                     {
                         hiddenStart = -1;
-                        hiddenEnd = hidden[hidden.g - 1].iux;
+                        hiddenEnd = hidden[hidden.SpanCount - 1].iux;
                     }
                     first = hiddenStart;
                     last = hiddenEnd;
@@ -1185,20 +1185,20 @@ namespace GrapeCity.Documents.Excel
             sheet.ul(changed, !isColumns, RangeAction.Resize);
             heights.SetValue(index, count, size);
             formatRanges.p(index, count);
-            wrapRanges.y(index, count);
-            lockRanges.y(index, count);
+            wrapRanges.ClearRange(index, count);
+            lockRanges.ClearRange(index, count);
             messages.ClearRange(index, count);
             sheet.uk(changed, !isColumns, RangeAction.Resize);
         }
         public void ClearDirtyFlags(int index, int count)
         {
-            wrapRanges.y(index, count);
-            lockRanges.y(index, count);
+            wrapRanges.ClearRange(index, count);
+            lockRanges.ClearRange(index, count);
         }
         public void ClearSegment(int index, int count)
         {
             heights.ClearRange(index, count);
-            formatRanges.y(index, count);
+            formatRanges.ClearRange(index, count);
         }
         public bool? GetHiddenFlag(int index, int count)
         {
@@ -1206,7 +1206,7 @@ namespace GrapeCity.Documents.Excel
         }
         public int GetVisibleRow(int index)
         {
-            int position = hiddenRanges.a(index);
+            int position = hiddenRanges.FindSpan(index);
             if (position >= 0 && hiddenRanges[position].iux <= index)
             {
                 index = hiddenRanges[position].iuy;
@@ -1274,7 +1274,7 @@ namespace GrapeCity.Documents.Excel
                     }
                 }
             }
-            int index = hidden.a(start);
+            int index = hidden.FindSpan(start);
             if (index < 0 || hidden[index].iux >= start + count)
             {
                 yield return new IndexSpan
@@ -1285,7 +1285,7 @@ namespace GrapeCity.Documents.Excel
                 yield break;
             }
             int position = start;
-            while (index < hidden.g)
+            while (index < hidden.SpanCount)
             {
                 int hiddenStart = hidden[index].iux;
                 if (hiddenStart > position)
@@ -1340,18 +1340,18 @@ namespace GrapeCity.Documents.Excel
                 to = swap;
                 sign = -1;
             }
-            if (this.hiddenRanges.g == 0)
+            if (this.hiddenRanges.SpanCount == 0)
             {
                 return (to - from) * sign;
             }
-            int index = this.hiddenRanges.a(from);
+            int index = this.hiddenRanges.FindSpan(from);
             if (index < 0)
             {
                 return (to - from) * sign;
             }
             from = Math.Min(from, this.hiddenRanges[index].iux);
             int visible = 0;
-            for (int i = index; i < this.hiddenRanges.g; i++)
+            for (int i = index; i < this.hiddenRanges.SpanCount; i++)
             {
                 if (to < this.hiddenRanges[i].iuy)
                 {
@@ -1366,7 +1366,7 @@ namespace GrapeCity.Documents.Excel
         }
         public bool? IsHiddenRange(int index, int count)
         {
-            return this.hiddenRanges.c(index, count);
+            return this.hiddenRanges.GetCoverage(index, count);
         }
         public void SetWrapFlag(int index, int count, bool value)
         {
@@ -1389,7 +1389,7 @@ namespace GrapeCity.Documents.Excel
             }
             else
             {
-                this.wrapRanges.y(index, count);
+                this.wrapRanges.ClearRange(index, count);
             }
         }
         public void MarkLockRange(int index, int count)
@@ -1408,7 +1408,7 @@ namespace GrapeCity.Documents.Excel
             }
             else
             {
-                this.hiddenRanges.y(index, count);
+                this.hiddenRanges.ClearRange(index, count);
             }
             this.visibleHeightsCache = null;
             CellRefSet changed = new CellRefSet();
@@ -1436,7 +1436,7 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (IndexSpan span in spans)
                 {
-                    this.hiddenRanges.y(span.iux, span.c);
+                    this.hiddenRanges.ClearRange(span.iux, span.c);
                 }
             }
             this.visibleHeightsCache = null;
@@ -2290,7 +2290,7 @@ namespace GrapeCity.Documents.Excel
         }
         public void RemoveRangesFrom(CellRefSet ranges)
         {
-            if (ranges.g > 0)
+            if (ranges.SpanCount > 0)
             {
                 this.outlineLevels.ClearSpans(ranges);
                 this.InvalidateCaches();
@@ -2299,7 +2299,7 @@ namespace GrapeCity.Documents.Excel
         public void ResetRowHeights(int index, int count)
         {
             this.heights.ClearRange(index, count);
-            this.formatRanges.y(index, count);
+            this.formatRanges.ClearRange(index, count);
         }
         public void InvalidateCaches()
         {
@@ -2308,7 +2308,7 @@ namespace GrapeCity.Documents.Excel
         }
         public int GetNextVisibleRow(int index)
         {
-            int position = this.hiddenRanges.a(index);
+            int position = this.hiddenRanges.FindSpan(index);
             if (position < 0)
             {
                 return index;
@@ -2321,7 +2321,7 @@ namespace GrapeCity.Documents.Excel
         }
         public int GetPrevVisibleRow(int index)
         {
-            int position = this.hiddenRanges.a(index);
+            int position = this.hiddenRanges.FindSpan(index);
             if (position < 0)
             {
                 return index;
@@ -2465,7 +2465,7 @@ namespace GrapeCity.Documents.Excel
         public void ClearAll()
         {
             this.heights.TrimExcess();
-            this.hiddenRanges.af();
+            this.hiddenRanges.TrimExcess();
             this.outlineLevels.TrimExcess();
         }
         CellRefSet ISheet.HiddenRanges
@@ -2489,28 +2489,28 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public void FlushPendingRanges()
         {
-            if (!this.isColumns && this.WrapRanges.g > 0)
+            if (!this.isColumns && this.WrapRanges.SpanCount > 0)
             {
                 List<CellRange5> list = new List<CellRange5>();
-                for (int i = 0; i < this.WrapRanges.g; i++)
+                for (int i = 0; i < this.WrapRanges.SpanCount; i++)
                 {
                     IndexSpan span = this.WrapRanges[i];
                     CellRange5 item = new CellRange5(span.iux, 0, span.c, 2147483647);
                     list.Add(item);
                 }
-                this.WrapRanges.n();
+                this.WrapRanges.Clear();
                 this.sheet.up(list, false);
             }
-            if (!this.isColumns && this.LockRanges.g > 0)
+            if (!this.isColumns && this.LockRanges.SpanCount > 0)
             {
                 List<CellRange5> list2 = new List<CellRange5>();
-                for (int j = 0; j < this.LockRanges.g; j++)
+                for (int j = 0; j < this.LockRanges.SpanCount; j++)
                 {
                     IndexSpan span = this.LockRanges[j];
                     CellRange5 item2 = new CellRange5(span.iux, 0, span.c, 2147483647);
                     list2.Add(item2);
                 }
-                this.LockRanges.n();
+                this.LockRanges.Clear();
                 this.sheet.up(list2, false);
             }
         }
@@ -2537,16 +2537,16 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                if (!this.isColumns && this.WrapRanges.g > 0)
+                if (!this.isColumns && this.WrapRanges.SpanCount > 0)
                 {
                     List<CellRange5> list = new List<CellRange5>();
-                    for (int i = 0; i < this.WrapRanges.g; i++)
+                    for (int i = 0; i < this.WrapRanges.SpanCount; i++)
                     {
                         IndexSpan span = this.WrapRanges[i];
                         CellRange5 item = new CellRange5(span.iux, 0, span.c, 2147483647);
                         list.Add(item);
                     }
-                    this.WrapRanges.n();
+                    this.WrapRanges.Clear();
                     this.sheet.up(list, false);
                 }
                 return this.heights;
@@ -2735,7 +2735,7 @@ namespace GrapeCity.Documents.Excel
                 this.secondaryRanges.p(index, count);
                 return;
             }
-            this.secondaryRanges.y(index, count);
+            this.secondaryRanges.ClearRange(index, count);
         }
     }
 }

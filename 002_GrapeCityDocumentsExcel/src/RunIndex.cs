@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Excel
         public void AddRun(int index, int group)
         {
             CellRefSet set = this.GetOrCreateSet(group);
-            if (set.g == 0)
+            if (set.SpanCount == 0)
             {
                 set.e(new IndexSpan
                 {
@@ -21,13 +21,13 @@ namespace GrapeCity.Documents.Excel
             }
             else
             {
-                IndexSpan last = set[set.g - 1];
+                IndexSpan last = set[set.SpanCount - 1];
                 // An index equal to the last run's iuy extends that run by one; a larger index
                 // leaves a gap and starts a new single-position run.
                 if (index == last.iuy)
                 {
                     last.c++;
-                    set[set.g - 1] = last;
+                    set[set.SpanCount - 1] = last;
                 }
                 else if (index > last.iuy)
                 {
@@ -74,7 +74,7 @@ namespace GrapeCity.Documents.Excel
             {
                 CellRefSet h = sets[g];
                 // Empty groups are left out of the exported table.
-                if (h.g != 0)
+                if (h.SpanCount != 0)
                 {
                     CellRun i = new CellRun();
                     i.ivk = g;

@@ -1051,16 +1051,16 @@ namespace GrapeCity.Documents.Excel
         {
             Newtonsoft.Json.Linq.JObject json = new Newtonsoft.Json.Linq.JObject
             {
-                ["position"] = (int)style.e,
-                ["type"] = (int)style.f,
+                ["position"] = (int)style.Position,
+                ["type"] = (int)style.Type,
             };
-            if (style.g != null)
+            if (style.Color != null)
             {
-                json["color"] = style.g;
+                json["color"] = style.Color;
             }
-            if (style.h != null)
+            if (style.Image != null)
             {
-                json["image"] = style.h;
+                json["image"] = style.Image;
             }
             return json.ToString(Newtonsoft.Json.Formatting.None);
         }

@@ -1785,7 +1785,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (p.iml != ValueFlags.SpillValue)
                 {
-                    ret.y(r, cnt);
+                    ret.ClearRange(r, cnt);
                     continue;
                 }
                 int rowBegin = Math.Max(r, first);
@@ -1802,7 +1802,7 @@ namespace GrapeCity.Documents.Excel
                         int row = itr.Item1 + j;
                         if (itr.Item2[j].Kind != CellValueType2.Empty)
                         {
-                            ret.y(row, 1);
+                            ret.ClearRange(row, 1);
                         }
                     }
                 }

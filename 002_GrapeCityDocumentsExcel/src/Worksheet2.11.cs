@@ -104,22 +104,22 @@ namespace GrapeCity.Documents.Excel
             var rowIni = Rows.ao;
             // Only the last entry is read, so this relies on the collection being sorted by start
             // index.
-            if (rowIni != null && rowIni.g > 0)
+            if (rowIni != null && rowIni.SpanCount > 0)
             {
-                lastRow = Math.Max(rowIni[rowIni.g - 1].iux, lastRow);
+                lastRow = Math.Max(rowIni[rowIni.SpanCount - 1].iux, lastRow);
             }
 
             var colIni = Columns.ao;
-            if (colIni != null && colIni.g > 0)
+            if (colIni != null && colIni.SpanCount > 0)
             {
-                lastCol = Math.Max(colIni[colIni.g - 1].iux, lastCol);
+                lastCol = Math.Max(colIni[colIni.SpanCount - 1].iux, lastCol);
             }
 
             var rowHidden = Rows.ay;
-            if (rowHidden != null && rowHidden.g > 0)
+            if (rowHidden != null && rowHidden.SpanCount > 0)
             {
                 // One is added because the stored value is an index while the extent is a count.
-                lastRow = Math.Max(rowHidden[rowHidden.g - 1].iux + 1, lastRow);
+                lastRow = Math.Max(rowHidden[rowHidden.SpanCount - 1].iux + 1, lastRow);
             }
 
             // A forced row count only raises the extent here; it replaces the computed value only

@@ -559,14 +559,14 @@ namespace GrapeCity.Documents.Excel
                 // The custom-height state is reset first and then set or cleared. The flag is set
                 // only when includeMerged is on and the row's tallest cell came from a horizontal
                 // merge.
-                this.Rows.FormatRanges.y(entry.Start, entry.Count);
+                this.Rows.FormatRanges.ClearRange(entry.Start, entry.Count);
                 if (includeMerged && result.Item2.GetValue(entry.Start))
                 {
                     this.Rows.FormatRanges.p(entry.Start, entry.Count);
                 }
                 else
                 {
-                    this.Rows.FormatRanges.y(entry.Start, entry.Count);
+                    this.Rows.FormatRanges.ClearRange(entry.Start, entry.Count);
                 }
             }
             // Drawings anchored to the resized rows are repositioned.

@@ -800,7 +800,7 @@ namespace GrapeCity.Documents.Excel
             {
                 CellRun run = ranges[runIndex];
                 int spanIndex = started ? Math.Max(state.ParentIndex, 0) : 0;
-                for (; spanIndex < run.e.g; spanIndex++)
+                for (; spanIndex < run.e.SpanCount; spanIndex++)
                 {
                     IndexSpan span = run.e[spanIndex];
                     int row = started ? Math.Max(state.Position, span.iux) : span.iux;

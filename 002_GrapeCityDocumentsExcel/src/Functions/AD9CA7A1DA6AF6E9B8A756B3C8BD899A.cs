@@ -897,7 +897,7 @@ namespace GrapeCity.Documents.Excel.Functions
 						if (flag10)
 						{
 							CellRefSet pk = sh.GetPageSetup();
-							bool flag11 = pk != null && pk.g > 0;
+							bool flag11 = pk != null && pk.SpanCount > 0;
 							if (flag11)
 							{
 								CellRun hiddenRun = new CellRun

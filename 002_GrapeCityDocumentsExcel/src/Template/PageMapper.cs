@@ -40,15 +40,15 @@ namespace GrapeCity.Documents.Excel.Template
                 columns = this.columnMap.MapCells(columns);
                 // An entry whose columns map to nothing ends the whole loop, so later entries are
                 // dropped too.
-                if (columns.g == 0)
+                if (columns.SpanCount == 0)
                 {
                     break;
                 }
 
                 CellRefSet rows = this.rowMap.MapCells(entry.e);
-                if (rows.g != 0)
+                if (rows.SpanCount != 0)
                 {
-                    int remaining = columns.g;
+                    int remaining = columns.SpanCount;
                     foreach (IndexSpan mapped in columns)
                     {
                         remaining--;
@@ -86,7 +86,7 @@ namespace GrapeCity.Documents.Excel.Template
                 CellRefSet rows = new CellRefSet();
                 rows.e(span, true);
                 rows = this.rowMap.MapCells(rows);
-                if (rows.g == 0)
+                if (rows.SpanCount == 0)
                 {
                     break;
                 }
@@ -308,7 +308,7 @@ namespace GrapeCity.Documents.Excel.Template
                 int index = 0;
                 int segmentIndex = 0;
                 CellRefSet result = new CellRefSet();
-                while (index < spans.g && segmentIndex < this.Segments.Count)
+                while (index < spans.SpanCount && segmentIndex < this.Segments.Count)
                 {
                     IndexSpan span = spans[index];
                     var segment = this.Segments[segmentIndex];
@@ -360,10 +360,10 @@ namespace GrapeCity.Documents.Excel.Template
 
                 // Spans past the last segment move by the last segment's shift, are clipped at
                 // Limit, and the loop stops at the first one that starts at or past it.
-                if (index < spans.g)
+                if (index < spans.SpanCount)
                 {
                     int shift = this.Segments.Last<PageMapper.AxisSegment>().MappedStart - this.Segments.Last<PageMapper.AxisSegment>().Start;
-                    for (int k = index; k < spans.g; k++)
+                    for (int k = index; k < spans.SpanCount; k++)
                     {
                         IndexSpan rest = spans[k];
                         rest.SetBounds(rest.iux + (shift), rest.iuy + (shift));

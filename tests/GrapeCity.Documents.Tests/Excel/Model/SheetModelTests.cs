@@ -74,21 +74,21 @@ namespace GrapeCity.Documents.Tests.Excel.Model
             set.p(10, 5);
             set.p(5, 1);
             Assert.Equal("0-6 10-15", Spans(set));
-            set.j(3, 2);
+            set.InsertIndexes(3, 2);
             Assert.Equal("0-3 5-8 12-17", Spans(set));
-            set.m(0, 4);
+            set.DeleteIndexes(0, 4);
             Assert.Equal("1-4 8-13", Spans(set));
-            set.y(9, 2);
+            set.ClearRange(9, 2);
             Assert.Equal("1-4 8-9 11-13", Spans(set));
             Assert.Equal(6, set.Count);
-            Assert.True(set.c(1, 3));
-            Assert.False(set.c(4, 4));
-            Assert.Null(set.c(0, 3));
+            Assert.True(set.GetCoverage(1, 3));
+            Assert.False(set.GetCoverage(4, 4));
+            Assert.Null(set.GetCoverage(0, 3));
             CellRefSet all = new CellRefSet();
             all.p(0, 20);
             all.aa(set);
             Assert.Equal("0-1 4-8 9-11 13-20", Spans(all));
-            Assert.Equal(1, set.a(9));
+            Assert.Equal(1, set.FindSpan(9));
             Assert.False(set.b(9));
         }
 
