@@ -10,12 +10,12 @@ namespace GrapeCity.Documents.Excel
     /// in column order, each with the set of rows its columns hold; runs do not overlap, and
     /// neighbouring runs with the same rows are joined, so a region has one form. Ranges that
     /// reach past the sheet (whole rows and columns) are cut at 1048576 rows and 16384 columns.
-    /// After ad the runs are runs of rows holding sets of columns (the region is the same).
-    /// The names the callers use: o/Add a range, n/Union/AddRange a region, u a range taken
+    /// After Transpose the runs are runs of rows holding sets of columns (the region is the same).
+    /// The names the callers use: o/Add a range, n/Union/AddRange a region, SubtractRange a range taken
     /// away, v/Subtract/Exclude a region taken away, q/p/IntersectWith keep only the cells in a
     /// range or region, r/s/Intersects test for common cells, t/Contains a cell, k/Bounds the
     /// bounding range, i the number of runs and this[i] the runs, j/IsEmpty, aa/Clone a copy,
-    /// ac/GetRanges/ToRanges the region as ranges, w/x/Offset move it, y the run holding an index.
+    /// ac/GetRanges/ToRanges the region as ranges, w/x/Offset move it, FindRun the run holding an index.
     /// </summary>
     internal sealed class CalcOperand : IEnumerable<CellRun>
     {
@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Excel
 
         private List<CellRun> runs = new List<CellRun>();
 
-        // True after ad: the runs are runs of rows, each holding columns.
+        // True after Transpose: the runs are runs of rows, each holding columns.
         private bool rowsFirst;
 
         public CalcOperand()
@@ -153,7 +153,7 @@ namespace GrapeCity.Documents.Excel
         /// Turns the runs round: runs of rows, each holding the columns of its rows (or back).
         /// The cells stay the same.
         /// </summary>
-        public void ad()
+        public void Transpose()
         {
             List<CellRange5> ranges = new List<CellRange5>(this.ac());
             this.runs = new List<CellRun>();
@@ -164,8 +164,8 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        /// <summary>The run that holds the index on the runs' axis (a column; a row after ad), or null.</summary>
-        public CellRun y(int index)
+        /// <summary>The run that holds the index on the runs' axis (a column; a row after Transpose), or null.</summary>
+        public CellRun FindRun(int index)
         {
             foreach (CellRun run in this.runs)
             {
@@ -237,7 +237,7 @@ namespace GrapeCity.Documents.Excel
         // ---- taking away ----
 
         /// <summary>Takes the cells of a range away.</summary>
-        public void u(CellRange5 range)
+        public void SubtractRange(CellRange5 range)
         {
             CalcOperand other = this.FromRange(range);
             if (other != null)
@@ -249,7 +249,7 @@ namespace GrapeCity.Documents.Excel
         public bool Remove(CellRange5 range)
         {
             bool hit = this.r(range);
-            this.u(range);
+            this.SubtractRange(range);
             return hit;
         }
 
@@ -276,7 +276,7 @@ namespace GrapeCity.Documents.Excel
         {
             foreach (CellRange5 range in ranges)
             {
-                this.u(range);
+                this.SubtractRange(range);
             }
         }
 
@@ -349,7 +349,7 @@ namespace GrapeCity.Documents.Excel
         {
             int primary = this.rowsFirst ? row : column;
             int secondary = this.rowsFirst ? column : row;
-            CellRun run = this.y(primary);
+            CellRun run = this.FindRun(primary);
             return run != null && run.e.b(secondary);
         }
 
@@ -435,7 +435,7 @@ namespace GrapeCity.Documents.Excel
                 return other.runs;
             }
             CalcOperand turned = other.aa();
-            turned.ad();
+            turned.Transpose();
             return turned.runs;
         }
 

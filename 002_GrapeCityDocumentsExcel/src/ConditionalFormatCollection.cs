@@ -283,8 +283,8 @@ namespace GrapeCity.Documents.Excel
             {
                 return result;
             }
-            lefts.e(rights, MaxBorder);
-            tops.e(bottoms, MaxBorder);
+            lefts.MergeFrom(rights, MaxBorder);
+            tops.MergeFrom(bottoms, MaxBorder);
             result.a = lefts;
             result.b = tops;
             return result;
@@ -301,7 +301,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return false;
             }
-            lines.g(place, line);
+            lines.SetValue(place, line);
             return true;
         }
 

@@ -460,7 +460,7 @@ namespace GrapeCity.Documents.Excel
             var sr = CreateSet(addresses);
             foreach (var range in target)
             {
-                sr.u(range);
+                sr.SubtractRange(range);
             }
             return sr.ac();
         }

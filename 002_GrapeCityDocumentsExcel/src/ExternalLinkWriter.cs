@@ -139,7 +139,7 @@ namespace GrapeCity.Documents.Excel
                                 }
 
                                 CalcOperand rows = dataSheet.ChartObjects.s().av();
-                                rows.ad();
+                                rows.Transpose();
 
                                 foreach (CellRun row in rows)
                                 {
@@ -148,7 +148,7 @@ namespace GrapeCity.Documents.Excel
                                         w.WriteStartElement("row");
                                         w.WriteAttributeString("r", (k + 1).ToString());
 
-                                        foreach (IndexSpan span in rows.y(k).e)
+                                        foreach (IndexSpan span in rows.FindRun(k).e)
                                         {
                                             for (int m = span.iux; m < span.iuy; m++)
                                             {

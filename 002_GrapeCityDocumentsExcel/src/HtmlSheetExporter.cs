@@ -898,7 +898,7 @@ namespace GrapeCity.Documents.Excel
       int colSpan = (!cell.Attributes.ContainsKey("colspan")) ? 1 : Convert.ToInt32(cell.Attributes["colspan"]);
       int rowSpan = (!cell.Attributes.ContainsKey("rowspan")) ? 1 : Convert.ToInt32(cell.Attributes["rowspan"]);
       bool isDefault = false;
-      int styleIndex = sheetData.LineFormats.e.b(row, column, out isDefault);
+      int styleIndex = sheetData.LineFormats.Positions.b(row, column, out isDefault);
       string className = string.Format(CultureInfo.InvariantCulture, "{0}Sheet{1}style{2}", options.Footer, sheet.Index, styleIndex);
       string key = "." + className;
       if (options.CssExportMode == CssExportType.Inline && styleSheet.Text.ContainsKey(key))
@@ -2005,7 +2005,7 @@ namespace GrapeCity.Documents.Excel
     private void AddFormatStyles(StyleSheet css, CellFormatList<CellFormat4> formats)
     {
       int num = -1;
-      foreach (CellFormat4 format in formats.d)
+      foreach (CellFormat4 format in formats.Values)
       {
         num++;
         format.Trim();

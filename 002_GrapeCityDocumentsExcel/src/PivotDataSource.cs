@@ -48,13 +48,13 @@ namespace GrapeCity.Documents.Excel
                     cells.Intersect(range);
                     if (!cells.IsEmpty)
                     {
-                        layer.g(cells, format);
+                        layer.SetValue(cells, format);
                     }
                 }
-                result.e(layer, Overlay);
+                result.MergeFrom(layer, Overlay);
             }
             this.AddFormatRules(result, range);
-            result.l(range);
+            result.KeepRange(range);
             return result;
         }
 
@@ -94,10 +94,10 @@ namespace GrapeCity.Documents.Excel
                     cells.Intersect(range);
                     if (!cells.IsEmpty)
                     {
-                        layer.g(cells, format);
+                        layer.SetValue(cells, format);
                     }
                 }
-                result.e(layer, Overlay);
+                result.MergeFrom(layer, Overlay);
             }
         }
 
@@ -147,7 +147,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return lines;
             }
-            foreach (KeyValuePair<CellFormat4, CalcOperand> entry in this.f(range).p())
+            foreach (KeyValuePair<CellFormat4, CalcOperand> entry in this.f(range).GetValueRegions())
             {
                 if (entry.Key.Border == null)
                 {
@@ -158,7 +158,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     continue;
                 }
-                lines.i(entry.Value.aa(), cells.ParseTemplate(edge, false));
+                lines.SetValue(entry.Value.aa(), cells.ParseTemplate(edge, false));
             }
             return lines;
         }

@@ -807,18 +807,18 @@ namespace GrapeCity.Documents.Excel
 				dataPart.q(table.DataRange);
 				if (!dataPart.j)
 				{
-					formats.d(table.GetCellFormats(dataPart.k));
+					formats.LayOver(table.GetCellFormats(dataPart.k));
 				}
 				if (table.AllRanges.Count > 1)
 				{
 					headerPart.q(table.AllRanges[0]);
 					if (!headerPart.j)
 					{
-						formats.d(table.GetCellFormats(headerPart.k));
+						formats.LayOver(table.GetCellFormats(headerPart.k));
 					}
 				}
 			}
-			formats.k(area.aa());
+			formats.KeepRegion(area.aa());
 			foreach (CellFormat4 item in (IEnumerable<CellFormat4>)formats)
 			{
 				if (item.Border != null && (item.Border.nay & (BorderSides.Diagonal | BorderSides.DiagonalDown | BorderSides.DiagonalUp)) != 0)
@@ -869,9 +869,9 @@ namespace GrapeCity.Documents.Excel
 			CellFormatList<BorderLine> list = new CellFormatList<BorderLine>();
 			foreach (PivotTableModel table in this.Tables)
 			{
-				list.d(table.GetRowBorders(area));
+				list.LayOver(table.GetRowBorders(area));
 			}
-			list.l(area);
+			list.KeepRange(area);
 			return list;
 		}
 
@@ -880,9 +880,9 @@ namespace GrapeCity.Documents.Excel
 			CellFormatList<BorderLine> list = new CellFormatList<BorderLine>();
 			foreach (PivotTableModel table in this.Tables)
 			{
-				list.d(table.GetColumnBorders(area));
+				list.LayOver(table.GetColumnBorders(area));
 			}
-			list.l(area);
+			list.KeepRange(area);
 			return list;
 		}
 

@@ -891,8 +891,8 @@ namespace GrapeCity.Documents.Excel
             CalcOperand ranges = new CalcOperand();
             ranges.o(range);
             CellFormatList<CellFormat4> formats = this.Host.tp(ranges, false, true, true, false) as CellFormatList<CellFormat4>;
-            formats.e.ar(row - range.Row, column - range.Column);
-            foreach (KeyValuePair<CellFormat4, CalcOperand> entry in formats.p())
+            formats.Positions.ar(row - range.Row, column - range.Column);
+            foreach (KeyValuePair<CellFormat4, CalcOperand> entry in formats.GetValueRegions())
             {
                 ((IWorksheetOperations)target.kh).ApplyStyle(entry.Value, entry.Key, true, false);
             }

@@ -135,7 +135,7 @@ namespace GrapeCity.Documents.Excel
             foreach (T key in this.regions.Keys.ToArray())
             {
                 CalcOperand cells = this.regions[key];
-                cells.u(range);
+                cells.SubtractRange(range);
                 if (cells.j)
                 {
                     this.regions.Remove(key);

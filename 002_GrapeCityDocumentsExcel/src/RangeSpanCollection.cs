@@ -364,7 +364,7 @@ namespace GrapeCity.Documents.Excel
 
             // Switches the area to the other axis, so the outer loop walks the other direction.
             // SpillByColumnRow calls this on an area that SpillByColumn already walked.
-            area.ad();
+            area.Transpose();
 
             int cellLeft = spillRange.Row;
             int cellDown = spillRange.Column + spillRange.ColumnCount - 1;
@@ -454,7 +454,7 @@ namespace GrapeCity.Documents.Excel
             var cellDict = t.Index;
             var combineAbleCells = t.Fragments;
 
-            area.ad();
+            area.Transpose();
 
             int cellDown = spillRange.Column + spillRange.ColumnCount - 1;
             foreach (CellRun colRange in area)

@@ -512,12 +512,12 @@ internal partial class SheetSerializer
         if (defaultRanges != null && !defaultRanges.j)
         {
             CellFormatList<CellFormat4> merged = new CellFormatList<CellFormat4>();
-            merged.i(defaultRanges.aa(), defaultFormat);
-            merged.d(cellFormats);
+            merged.SetValue(defaultRanges.aa(), defaultFormat);
+            merged.LayOver(cellFormats);
             cellFormats = merged;
         }
-        CalcOperand extraRanges = extraFormats.n();
-        foreach (KeyValuePair<CellFormat4, CalcOperand> entry in cellFormats.p())
+        CalcOperand extraRanges = extraFormats.GetCells();
+        foreach (KeyValuePair<CellFormat4, CalcOperand> entry in cellFormats.GetValueRegions())
         {
             // For cells whose format equals the default, the part outside the default ranges gets
             // id 0. The default ranges are then subtracted, and the entry is skipped if nothing is
@@ -544,15 +544,15 @@ internal partial class SheetSerializer
             // Where extra formats overlap this entry, each overlapping format the entry's format
             // contains gets its own id (or 0 if it equals the default). Those cells are then taken
             // out of the entry.
-            if (!extraFormats.c)
+            if (!extraFormats.IsEmpty)
             {
                 CalcOperand overlap = entry.Value.aa();
                 overlap.p(extraRanges.aa());
                 if (!overlap.j)
                 {
-                    CellFormatList<CellFormat4> overlapFormats = extraFormats.r();
-                    overlapFormats.k(overlap.aa());
-                    foreach (KeyValuePair<CellFormat4, CalcOperand> overlapEntry in overlapFormats.p())
+                    CellFormatList<CellFormat4> overlapFormats = extraFormats.Copy();
+                    overlapFormats.KeepRegion(overlap.aa());
+                    foreach (KeyValuePair<CellFormat4, CalcOperand> overlapEntry in overlapFormats.GetValueRegions())
                     {
                         CellFormat4 combined = entry.Key.Clone();
                         // Font parts are cleared from the overlapping format before the
@@ -776,7 +776,7 @@ internal partial class SheetSerializer
         {
             occupiedRanges = sheet.BuildOccupiedRanges();
         }
-        cells.ad();
+        cells.Transpose();
         RangeMap<int> hyperlinkIndexes = sheet.Names.RangeIndexes;
         bool hasHyperlinks = !hyperlinkIndexes.l;
         QueryResult dynamicArrays = sheet.ChartObjects.GetPrintSettings();
@@ -1045,7 +1045,7 @@ internal partial class SheetSerializer
         // Merge areas are marked when the formats are calculated, so merged cells still get a
         // format.
         CellFormatList<CellFormat4> formats = sheet.CalculateRanges(cells, true, true, true, true, false, true);
-        cells.ad();
+        cells.Transpose();
         IndexedValue cellValue = null;
         RangeMap<int> hyperlinkIndexes = sheet.Names.RangeIndexes;
         bool hasHyperlinks = !hyperlinkIndexes.l;

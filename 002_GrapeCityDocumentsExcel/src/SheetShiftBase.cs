@@ -294,7 +294,7 @@ namespace GrapeCity.Documents.Excel
                 CalcOperand kept = entry.Value.aa();
                 CalcOperand moved = entry.Value.aa();
                 moved.q(tail);
-                kept.u(changed);
+                kept.SubtractRange(changed);
                 moved.w(rows ? count : 0, rows ? 0 : count);
                 moved.q(sheet);
                 result.ad(kept, entry.Key);
@@ -325,7 +325,7 @@ namespace GrapeCity.Documents.Excel
                 CalcOperand kept = entry.Value.aa();
                 CalcOperand moved = entry.Value.aa();
                 moved.q(tail);
-                kept.u(band);
+                kept.SubtractRange(band);
                 moved.w(across ? 0 : offset, across ? offset : 0);
                 moved.q(sheet);
                 result.ad(kept, entry.Key);

@@ -703,7 +703,7 @@ namespace GrapeCity.Documents.Excel
             {
                 var l_tableStyle = new CellFormatList<CellFormat4>();
                 table.ak(l_tableStyle, table.b);
-                foreach (var item in l_tableStyle.p())
+                foreach (var item in l_tableStyle.GetValueRegions())
                 {
                     writer.ApplyStyle(item.Value, item.Key, true, false);
                 }

@@ -379,7 +379,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 CalcOperand area = new CalcOperand();
                 area.o(new CellRange5(cell.row, cell.column, cell.CellMatrix.Rows, cell.CellMatrix.Columns));
-                area.u(new CellRange5(cell.row, cell.column, 1, 1));
+                area.SubtractRange(new CellRange5(cell.row, cell.column, 1, 1));
                 bool flag = false;
                 // An uncalculated cell must find room in occupiedMap and claims both maps. A
                 // calculated cell only competes in resultMap.
@@ -427,7 +427,7 @@ namespace GrapeCity.Documents.Excel
                     hashSet.Add(item2);
                     CalcOperand area2 = new CalcOperand();
                     area2.o(new CellRange5(cell2.row, cell2.column, cell2.CellMatrix.Rows, cell2.CellMatrix.Columns));
-                    area2.u(new CellRange5(cell2.row, cell2.column, 1, 1));
+                    area2.SubtractRange(new CellRange5(cell2.row, cell2.column, 1, 1));
                     bool flag2 = false;
                     if (!occupiedMap.aj(area2))
                     {
@@ -455,7 +455,7 @@ namespace GrapeCity.Documents.Excel
                     hashSet.Add(item3);
                     CalcOperand area3 = new CalcOperand();
                     area3.o(new CellRange5(cell3.row, cell3.column, cell3.CellMatrix.Rows, cell3.CellMatrix.Columns));
-                    area3.u(new CellRange5(cell3.row, cell3.column, 1, 1));
+                    area3.SubtractRange(new CellRange5(cell3.row, cell3.column, 1, 1));
                     bool flag3 = false;
                     if (!occupiedMap.aj(area3))
                     {
@@ -482,7 +482,7 @@ namespace GrapeCity.Documents.Excel
                     }
                     CalcOperand area4 = new CalcOperand();
                     area4.o(new CellRange5(cell4.row, cell4.column, cell4.CellMatrix.Rows, cell4.CellMatrix.Columns));
-                    area4.u(new CellRange5(cell4.row, cell4.column, 1, 1));
+                    area4.SubtractRange(new CellRange5(cell4.row, cell4.column, 1, 1));
                     bool flag4 = false;
                     if (!resultMap.aj(area4))
                     {
@@ -513,7 +513,7 @@ namespace GrapeCity.Documents.Excel
             area.o(range);
             // The anchor is removed from the area because it holds the formula itself and must not
             // count as its own blocker.
-            area.u(new CellRange5(range.Row, range.Column, 1, 1));
+            area.SubtractRange(new CellRange5(range.Row, range.Column, 1, 1));
             RangeMap<int> blocked = blockedMap.au();
             blocked.ag(area.aa());
             // Each blocked span that starts above the current cut moves the cut up and removes
@@ -526,7 +526,7 @@ namespace GrapeCity.Documents.Excel
                     if (item.e.RunCount > 0 && item.e[0].iuz < num)
                     {
                         num = item.e[0].iuz;
-                        area.u(new CellRange5(num, item.ivn, MaxRows(), MaxColumns()));
+                        area.SubtractRange(new CellRange5(num, item.ivn, MaxRows(), MaxColumns()));
                     }
                 }
             }
@@ -806,7 +806,7 @@ namespace GrapeCity.Documents.Excel
                     CellInfo3 member2 = spillCells[item2];
                     CalcOperand area = new CalcOperand();
                     area.o(new CellRange5(member2.row, member2.column, member2.CellMatrix.Rows, member2.CellMatrix.Columns));
-                    area.u(new CellRange5(member2.row, member2.column, 1, 1));
+                    area.SubtractRange(new CellRange5(member2.row, member2.column, 1, 1));
                     if (resultMap.aj(area))
                     {
                         member2.IsSingleCell = false;
@@ -854,7 +854,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         CalcOperand area = new CalcOperand();
                         area.o(new CellRange5(spillCells[item].row, spillCells[item].column, spillCells[item].CellMatrix.Rows, spillCells[item].CellMatrix.Columns));
-                        area.u(new CellRange5(spillCells[item].row, spillCells[item].column, 1, 1));
+                        area.SubtractRange(new CellRange5(spillCells[item].row, spillCells[item].column, 1, 1));
                         if (!occupiedMap.aj(area))
                         {
                             occupiedMap.ac(new CellRange5(spillCells[item].row, spillCells[item].column, spillCells[item].CellMatrix.Rows, spillCells[item].CellMatrix.Columns), item);
@@ -892,7 +892,7 @@ namespace GrapeCity.Documents.Excel
                     CellRange5 range = new CellRange5(cell.row, cell.column, cell.CellMatrix.Rows, cell.CellMatrix.Columns);
                     CalcOperand area = new CalcOperand();
                     area.o(range);
-                    area.u(new CellRange5(cell.row, cell.column, 1, 1));
+                    area.SubtractRange(new CellRange5(cell.row, cell.column, 1, 1));
                     if (occupiedMap.aj(area))
                     {
                         result.o(new CellRange5(cell.row, cell.column, 1, 1));
@@ -916,7 +916,7 @@ namespace GrapeCity.Documents.Excel
                         if (item.e.RunCount > 0 && item.e[0].iuz < num)
                         {
                             num = item.e[0].iuz;
-                            result.u(new CellRange5(num, item.ivn, MaxRows(), MaxColumns()));
+                            result.SubtractRange(new CellRange5(num, item.ivn, MaxRows(), MaxColumns()));
                         }
                     }
                 }
@@ -1095,7 +1095,7 @@ namespace GrapeCity.Documents.Excel
             // When every possible spill area lies inside the formula ranges, those ranges already
             // give the extent.
             CalcOperand outside = spillArea.aa();
-            outside.u(new CellRange5(0, 0, result.EndRow, result.EndColumn));
+            outside.SubtractRange(new CellRange5(0, 0, result.EndRow, result.EndColumn));
             if (outside.j)
             {
                 return result;
@@ -1106,7 +1106,7 @@ namespace GrapeCity.Documents.Excel
             {
                 CalcOperand region = new CalcOperand();
                 region.o(new CellRange5(0, 0, 1048576, 16384));
-                region.u(new CellRange5(0, 0, result.EndRow, result.EndColumn));
+                region.SubtractRange(new CellRange5(0, 0, result.EndRow, result.EndColumn));
                 RecalculateRegion(region);
             }
             if (occupiedMap == null || occupiedMap.l)

@@ -93,7 +93,7 @@ namespace GrapeCity.Documents.Excel
       foreach (CellRange5 range in ranges)
       {
         cells.o(range);
-        cells.u(new CellRange5(range.Row, range.Column, 1, 1));
+        cells.SubtractRange(new CellRange5(range.Row, range.Column, 1, 1));
       }
       foreach (CellRange5 range in cells.ac())
         this.RemoveComment(range);
@@ -386,7 +386,7 @@ namespace GrapeCity.Documents.Excel
       CalcOperand cells = new CalcOperand();
       cells.o(source);
       if (this == target)
-        cells.u(destination);
+        cells.SubtractRange(destination);
       foreach (CellRange5 range in cells.ac())
         this.RemoveComment(range);
     }

@@ -99,7 +99,7 @@ namespace GrapeCity.Documents.Excel
             CalcOperand dataManager = sheet.ChartObjects.GetIndexMap().av();
             // The used ranges are normalized before they are enumerated, so the row runs are
             // walked in their normalized form.
-            dataManager.ad();
+            dataManager.Transpose();
             foreach (CellRun rec in dataManager)
             {
                 // The End values of runs and spans are exclusive, so a run of 2 to 5 writes rows
@@ -110,7 +110,7 @@ namespace GrapeCity.Documents.Excel
                     writer.WriteStartObject();
                     // A row object is written even when no cell in it has a target, so empty row
                     // objects can appear in the output.
-                    foreach (IndexSpan dataNode in dataManager.y(i).e)
+                    foreach (IndexSpan dataNode in dataManager.FindRun(i).e)
                     {
                         for (int j = dataNode.Start; j < dataNode.End; j++)
                         {

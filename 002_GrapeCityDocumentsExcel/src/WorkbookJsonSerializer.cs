@@ -3848,8 +3848,8 @@ namespace GrapeCity.Documents.Excel
                   if (!tableRanges.j)
                   {
                     CellFormatList<CellFormat4> tableFormats = sheet.Tables.afs(tableRanges, !(kind == StyleTargets.CellStyle), true);
-                    tableFormats.k(ranges);
-                    foreach (KeyValuePair<CellFormat4, CalcOperand> formatEntry in tableFormats.p())
+                    tableFormats.KeepRegion(ranges);
+                    foreach (KeyValuePair<CellFormat4, CalcOperand> formatEntry in tableFormats.GetValueRegions())
                     {
                       CellFormat4 format = formatEntry.Key.Clone();
                       format.ClearUnusedParts();

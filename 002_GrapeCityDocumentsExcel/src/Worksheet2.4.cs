@@ -997,21 +997,21 @@ namespace GrapeCity.Documents.Excel
             int num = 0;
             // Formats are re-keyed to offsets from the range origin. num tracks the column offset
             // and num2 the row offset, so fills line up with result.Cells.
-            for (int i = 0; i < formats.e.k; i++)
+            for (int i = 0; i < formats.Positions.k; i++)
             {
-                var item = formats.e[i];
+                var item = formats.Positions[i];
                 int num2 = 0;
                 for (int j = 0; j < item.e.RunCount; j++)
                 {
                     RangeEntry<int> entry = item.e[j];
-                    relativeFormats.g(new CellRange5(num2, num, entry.d, item.d), formats.d[entry.ivb]);
+                    relativeFormats.SetValue(new CellRange5(num2, num, entry.d, item.d), formats.Values[entry.ivb]);
                     num2 += entry.d;
                 }
                 num += item.d;
             }
             result.LineFormats = formats;
             CellFormatList<SortFormat> fills = new CellFormatList<SortFormat>();
-            foreach (KeyValuePair<CellFormat4, CalcOperand> keyValuePair in relativeFormats.p())
+            foreach (KeyValuePair<CellFormat4, CalcOperand> keyValuePair in relativeFormats.GetValueRegions())
             {
                 if (keyValuePair.Key.Fill != null)
                 {
@@ -1020,7 +1020,7 @@ namespace GrapeCity.Documents.Excel
                     // empty fills do not hide gridlines.
                     if (patternFill == null || patternFill.ncj != 0 || patternFill.ncl.nbh != 0 || patternFill.nck.nbh != 0)
                     {
-                        fills.i(keyValuePair.Value, keyValuePair.Key.Fill);
+                        fills.SetValue(keyValuePair.Value, keyValuePair.Key.Fill);
                     }
                 }
             }
@@ -1040,15 +1040,15 @@ namespace GrapeCity.Documents.Excel
             {
                 // Border grids are one wider (horizontal) or one taller (vertical) than the range
                 // so that the closing edge lines are included.
-                horizontalBorders.d(GetGridLines(new CellRange5(a.Row, a.Column, range.RowCount, range.ColumnCount + 1), b, false, f));
-                verticalBorders.d(GetGridLines(new CellRange5(a.Row, a.Column, range.RowCount + 1, range.ColumnCount), b, true, f));
+                horizontalBorders.LayOver(GetGridLines(new CellRange5(a.Row, a.Column, range.RowCount, range.ColumnCount + 1), b, false, f));
+                verticalBorders.LayOver(GetGridLines(new CellRange5(a.Row, a.Column, range.RowCount + 1, range.ColumnCount), b, true, f));
                 // Gridlines are removed under filled areas unless d or e is set.
-                if (!d && !e && !fills.c)
+                if (!d && !e && !fills.IsEmpty)
                 {
-                    foreach (CellRange5 item2 in fills.e.av().ac())
+                    foreach (CellRange5 item2 in fills.Positions.av().ac())
                     {
-                        horizontalBorders.e.ak(new CellRange5(item2.Row, item2.Column, item2.RowCount, item2.ColumnCount + 1));
-                        verticalBorders.e.ak(new CellRange5(item2.Row, item2.Column, item2.RowCount + 1, item2.ColumnCount));
+                        horizontalBorders.Positions.ak(new CellRange5(item2.Row, item2.Column, item2.RowCount, item2.ColumnCount + 1));
+                        verticalBorders.Positions.ak(new CellRange5(item2.Row, item2.Column, item2.RowCount + 1, item2.ColumnCount));
                     }
                 }
             }
@@ -1130,7 +1130,7 @@ namespace GrapeCity.Documents.Excel
                         if (cell.Border != null && cell.Border.Fill != null)
                         {
                             // The merged cell's fill is spread over its whole clipped area.
-                            result.NamedRanges.g(new CellRange5(num4, num3, num6 - num4, num5 - num3), cell.Border.Fill);
+                            result.NamedRanges.SetValue(new CellRange5(num4, num3, num6 - num4, num5 - num3), cell.Border.Fill);
                         }
                     }
                 }
@@ -1143,8 +1143,8 @@ namespace GrapeCity.Documents.Excel
             // Cell border lines are applied after the gridlines unless e is set.
             if (flag2)
             {
-                horizontalBorders.d(GetHorizontalBorderLines(new CellRange5(a.Row, a.Column, range.RowCount, range.ColumnCount), b, f));
-                verticalBorders.d(GetVerticalBorderLines(new CellRange5(a.Row, a.Column, range.RowCount, range.ColumnCount), b, f));
+                horizontalBorders.LayOver(GetHorizontalBorderLines(new CellRange5(a.Row, a.Column, range.RowCount, range.ColumnCount), b, f));
+                verticalBorders.LayOver(GetVerticalBorderLines(new CellRange5(a.Row, a.Column, range.RowCount, range.ColumnCount), b, f));
             }
             result.Tables = NormalizeBorders(horizontalBorders);
             result.SharedTables = NormalizeBorders(verticalBorders);
@@ -1157,7 +1157,7 @@ namespace GrapeCity.Documents.Excel
         private static CellFormatList<BorderLine> NormalizeBorders(CellFormatList<BorderLine> inputHBorder)
         {
             bool flag = false;
-            foreach (var item in inputHBorder.d)
+            foreach (var item in inputHBorder.Values)
             {
                 if (item.Kind == 0)
                 {
@@ -1169,11 +1169,11 @@ namespace GrapeCity.Documents.Excel
                 return inputHBorder;
             }
             CellFormatList<BorderLine> borders = new CellFormatList<BorderLine>();
-            foreach (KeyValuePair<BorderLine, CalcOperand> keyValuePair in inputHBorder.p())
+            foreach (KeyValuePair<BorderLine, CalcOperand> keyValuePair in inputHBorder.GetValueRegions())
             {
                 if (keyValuePair.Key.Kind != 0)
                 {
-                    borders.i(keyValuePair.Value, keyValuePair.Key);
+                    borders.SetValue(keyValuePair.Value, keyValuePair.Key);
                 }
             }
             return borders;

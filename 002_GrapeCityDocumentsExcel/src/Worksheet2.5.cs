@@ -150,9 +150,9 @@ namespace GrapeCity.Documents.Excel
             // rowBase and columnBase convert them to grid offsets. For example, a run of 2 rows
             // with entries of 3 and 1 columns fills rows 0–1, columns 0–2 with one border and
             // column 3 with another.
-            for (int i = 0; i < formats.e.k; i++)
+            for (int i = 0; i < formats.Positions.k; i++)
             {
-                RowSpan<int> span = formats.e[i];
+                RowSpan<int> span = formats.Positions[i];
                 for (int j = 0; j < span.d; j++)
                 {
                     int columnBase = 0;
@@ -163,7 +163,7 @@ namespace GrapeCity.Documents.Excel
                         {
                             // The grid is indexed [column, row], but here j + rowBase is the first
                             // index and n + columnBase the second.
-                            cells[j + rowBase, n + columnBase].Border = formats.d[entry.ivb];
+                            cells[j + rowBase, n + columnBase].Border = formats.Values[entry.ivb];
                         }
                         columnBase += entry.d;
                     }
@@ -172,7 +172,7 @@ namespace GrapeCity.Documents.Excel
             }
 
             CellFormatList<ConditionalFormat> conditions = EvaluateConditionalFormats(row, column, rowCount, columnCount);
-            if (!conditions.c)
+            if (!conditions.IsEmpty)
             {
                 // startSpan and startEntry pick up where the last match left off, so each column
                 // and row continues the search instead of starting over. This relies on spans
@@ -183,9 +183,9 @@ namespace GrapeCity.Documents.Excel
                     // Every cell in grid column i shares one sheet column, so row 0 gives the
                     // column for all of them.
                     int cellColumn = cells[i, 0].Column;
-                    for (int s = startSpan; s < conditions.e.k; s++)
+                    for (int s = startSpan; s < conditions.Positions.k; s++)
                     {
-                        RowSpan<int> span = conditions.e[s];
+                        RowSpan<int> span = conditions.Positions[s];
                         // Spans are ordered, so a span starting after this column means no later
                         // span covers it either.
                         if (cellColumn < span.ivn)
@@ -208,7 +208,7 @@ namespace GrapeCity.Documents.Excel
                                     }
                                     if (cellRow < entry.iva)
                                     {
-                                        ConditionalFormat format = conditions.d[entry.ivb];
+                                        ConditionalFormat format = conditions.Values[entry.ivb];
                                         if (format.DataBar != null)
                                         {
                                             cell.Comment = format.DataBar;
@@ -1094,11 +1094,11 @@ namespace GrapeCity.Documents.Excel
             // and removes every distinct format from it, keeping only the parts all ranges share.
             // The loop stops early once no flags are left.
             CellFormat4 result = Book.GetSheetFormat(0);
-            if (!formats.c)
+            if (!formats.IsEmpty)
             {
-                result = formats.d[formats.e[0].e[0].ivb];
+                result = formats.Values[formats.Positions[0].e[0].ivb];
                 result.Normalize();
-                foreach (KeyValuePair<CellFormat4, CalcOperand> pair in formats.p())
+                foreach (KeyValuePair<CellFormat4, CalcOperand> pair in formats.GetValueRegions())
                 {
                     CellFormat4 format = pair.Key;
                     format.Normalize();

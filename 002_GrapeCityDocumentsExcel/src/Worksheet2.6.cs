@@ -28,13 +28,13 @@ namespace GrapeCity.Documents.Excel
       if (includeTables)
       {
         var tableFormats = this.Tables.afs(ranges, true);
-        tableRanges = tableFormats.r();
-        if (tableFormats != null && !tableFormats.c)
+        tableRanges = tableFormats.Copy();
+        if (tableFormats != null && !tableFormats.IsEmpty)
         {
-          tableFormats.k(ranges);
-          if (!tableFormats.c)
+          tableFormats.KeepRegion(ranges);
+          if (!tableFormats.IsEmpty)
           {
-            tableCells = tableFormats.n();
+            tableCells = tableFormats.GetCells();
             tableData = tableFormats;
           }
         }
@@ -45,12 +45,12 @@ namespace GrapeCity.Documents.Excel
       if (includeConditions)
       {
         var conditionFormats = this.Conditions.GetCellFormat(ranges);
-        if (conditionFormats != null && !conditionFormats.c)
+        if (conditionFormats != null && !conditionFormats.IsEmpty)
         {
-          conditionFormats.k(ranges);
-          if (!conditionFormats.c)
+          conditionFormats.KeepRegion(ranges);
+          if (!conditionFormats.IsEmpty)
           {
-            conditionCells = conditionFormats.n();
+            conditionCells = conditionFormats.GetCells();
             conditionData = conditionFormats;
           }
         }
@@ -92,21 +92,21 @@ namespace GrapeCity.Documents.Excel
                     insertedData.appliedFlags |= StyleParts.Font;
                   }
 
-                  var clone = tableData.r();
-                  clone.k(c.Value);
+                  var clone = tableData.Copy();
+                  clone.KeepRegion(c.Value);
                   var combineData = new CellFormatList<CellFormat4>();
-                  combineData.i(clone.n(), insertedData);
+                  combineData.SetValue(clone.GetCells(), insertedData);
                   // Table values are laid over the default base with MergeOverwriting, so any part
                   // the table sets replaces the default.
-                  combineData.e(clone, MergeOverwriting);
+                  combineData.MergeFrom(clone, MergeOverwriting);
 
-                  referData.i(c.Value, originData);
+                  referData.SetValue(c.Value, originData);
                   // The cell's own format is merged with MergePreserving over the table-on-default
                   // layer, so the two differ only in the flag passed to Add.
-                  referData.e(combineData, MergePreserving);
+                  referData.MergeFrom(combineData, MergePreserving);
                 }
                 styleData = referData;
-                tableData.m(referCellsNext);
+                tableData.ClearRegion(referCellsNext);
                 data.am(referCellsNext);
               }
             }
@@ -133,18 +133,18 @@ namespace GrapeCity.Documents.Excel
                     insertedData.appliedFlags |= StyleParts.Font;
                   }
 
-                  var clone = conditionData.r();
-                  clone.k(c.Value);
+                  var clone = conditionData.Copy();
+                  clone.KeepRegion(c.Value);
                   var combineData = new CellFormatList<CellFormat4>();
-                  combineData.i(clone.n(), insertedData);
-                  combineData.e(clone, MergeOverwriting);
+                  combineData.SetValue(clone.GetCells(), insertedData);
+                  combineData.MergeFrom(clone, MergeOverwriting);
 
-                  conditionReferCells.i(c.Value, originData);
-                  conditionReferCells.e(combineData, MergePreserving);
+                  conditionReferCells.SetValue(c.Value, originData);
+                  conditionReferCells.MergeFrom(combineData, MergePreserving);
                 }
 
-                styleData.d(conditionReferCells);
-                conditionData.m(nextReferCells);
+                styleData.LayOver(conditionReferCells);
+                conditionData.ClearRegion(nextReferCells);
                 data.am(nextReferCells);
               }
             }
@@ -174,7 +174,7 @@ namespace GrapeCity.Documents.Excel
               cellFormat.appliedFlags |= StyleParts.Border;
               cellFormat.Protection.aqe();
               cellFormat.appliedFlags |= StyleParts.Protection;
-              styleData.i(cell.Value, cellFormat);
+              styleData.SetValue(cell.Value, cellFormat);
             }
           }
         }
@@ -184,46 +184,46 @@ namespace GrapeCity.Documents.Excel
 
       // The table layer is put over a normalized clone of the default, so parts the table leaves
       // unset take default values.
-      if (!tableData.c)
+      if (!tableData.IsEmpty)
       {
         var updateData = new CellFormatList<CellFormat4>();
         var clone = defaultCells.Clone();
         clone.Normalize();
-        updateData.i(tableData.n(), clone);
-        updateData.e(tableData, MergeOverwriting);
-        result.d(updateData);
+        updateData.SetValue(tableData.GetCells(), clone);
+        updateData.MergeFrom(tableData, MergeOverwriting);
+        result.LayOver(updateData);
       }
 
-      if (!conditionData.c)
+      if (!conditionData.IsEmpty)
       {
         var rr = new CellFormatList<CellFormat4>();
         var clone = defaultCells.Clone();
         clone.Normalize();
-        rr.i(conditionData.n(), clone);
-        rr.e(conditionData, MergeOverwriting);
-        result.d(rr);
+        rr.SetValue(conditionData.GetCells(), clone);
+        rr.MergeFrom(conditionData, MergeOverwriting);
+        result.LayOver(rr);
       }
 
       // Layers are added in this order: tables, conditions, then cell styles.
-      result.d(styleData);
+      result.LayOver(styleData);
 
       if (fillDefaults)
       {
         // When fillDefaults is set, cells of ranges with no entry so far get the normalized
         // default format.
         var cellsToUpdate = ranges.aa();
-        cellsToUpdate.v(result.n());
+        cellsToUpdate.v(result.GetCells());
 
         defaultCells.Normalize();
 
-        result.i(cellsToUpdate, defaultCells);
+        result.SetValue(cellsToUpdate, defaultCells);
       }
 
       var colorFormattedCells = new CalcOperand();
       if (includeConditionalStyles)
       {
         var combinedData = new CellFormatList<CellFormat4>();
-        foreach (var m in this.EvaluateConditionalStyles(ranges).p())
+        foreach (var m in this.EvaluateConditionalStyles(ranges).GetValueRegions())
         {
           var clone = m.Key.Format.Clone();
           if (clone.Font != null)
@@ -235,7 +235,7 @@ namespace GrapeCity.Documents.Excel
           }
 
           clone.Trim();
-          combinedData.i(m.Value, clone);
+          combinedData.SetValue(m.Value, clone);
 
           // These cells are handed to formatData.m before the number-format color pass.
           if (clone.Font != null && (clone.Font.ncr & FontProperties.Color) != 0)
@@ -245,21 +245,21 @@ namespace GrapeCity.Documents.Excel
         }
 
         // Conditional styles are merged after the table, condition, cell-style and default layers.
-        result.e(combinedData, MergeOverwriting);
+        result.MergeFrom(combinedData, MergeOverwriting);
       }
 
       var formatColorCells = new RangeMap<ColorValue>();
 
       if (includeFormatColors)
       {
-        var formatData = result.r();
-        formatData.k(this.ChartObjects.GetIndexMap().av());
+        var formatData = result.Copy();
+        formatData.KeepRegion(this.ChartObjects.GetIndexMap().av());
         if (!colorFormattedCells.j)
         {
-          formatData.m(colorFormattedCells);
+          formatData.ClearRegion(colorFormattedCells);
         }
 
-        foreach (var m in formatData.p())
+        foreach (var m in formatData.GetValueRegions())
         {
           var formatCode = m.Key.FormatCode;
           if (!string.IsNullOrEmpty(formatCode))
@@ -356,11 +356,11 @@ namespace GrapeCity.Documents.Excel
           };
           format.Font.ncs.Normalize();
           format.Trim();
-          colorData.i(colorCell.Value, format);
+          colorData.SetValue(colorCell.Value, format);
         }
 
         // Format colors are merged last, after conditional styles, as RGB font colors.
-        result.e(colorData, MergeOverwriting);
+        result.MergeFrom(colorData, MergeOverwriting);
       }
 
       return result;
@@ -623,8 +623,8 @@ namespace GrapeCity.Documents.Excel
           // The offset is the running count minus the span's own start, so each span's lines
           // follow the previous span's lines. For column spans at 4 (2 columns) and 9, the offsets
           // are -4 and 2 - 9 = -7.
-          result2.a(rowSum - range.StartRow, columnSum - range.StartColumn);
-          allData.e(result2, MaxBorder);
+          result2.Offset(rowSum - range.StartRow, columnSum - range.StartColumn);
+          allData.MergeFrom(result2, MaxBorder);
           rowSum += row.c;
         }
 
@@ -632,7 +632,7 @@ namespace GrapeCity.Documents.Excel
       }
 
       // The output is clipped to ColumnCount + 1 columns, one per column boundary.
-      allData.l(new CellRange5(0, 0, r.RowCount, r.ColumnCount + 1));
+      allData.KeepRange(new CellRange5(0, 0, r.RowCount, r.ColumnCount + 1));
 
       return allData;
     }
@@ -659,14 +659,14 @@ namespace GrapeCity.Documents.Excel
           var range = new CellRange5(row.iux, column.iux, rowLength,
             columnLength);
           var result2 = new CellFormatList<BorderLine>();
-          result2.g(range, emptyCell);
+          result2.SetValue(range, emptyCell);
           this.ExcludeMergedBorders(result2, range, isRow, scrollBarPart);
           // The offset passed is rowSum - StartRow for rows and columnSum - StartColumn for
           // columns. For row spans starting at 10 (3 rows) and 20 (2 rows), the offsets are -10
           // and 3 - 20 = -17, so the second block begins at 3, right after the first.
-          result2.a(rowSum - range.StartRow,
+          result2.Offset(rowSum - range.StartRow,
             columnSum - range.StartColumn);
-          allData.d(result2);
+          allData.LayOver(result2);
           rowSum += row.c;
         }
 
@@ -674,7 +674,7 @@ namespace GrapeCity.Documents.Excel
       }
 
       // Grid lines are clipped to the range size itself, with no extra boundary row or column.
-      allData.l(new CellRange5(0, 0, r.RowCount, r.ColumnCount));
+      allData.KeepRange(new CellRange5(0, 0, r.RowCount, r.ColumnCount));
       return allData;
     }
 
@@ -705,7 +705,7 @@ namespace GrapeCity.Documents.Excel
               // StartRow 3 and EndRow 6 the block starts at row 4 and is 2 rows tall.
               var realRow = startRow < 0 ? 0 : startRow + 1;
 
-              result.e.ak(new CellRange5(realRow, realColumn,
+              result.Positions.ak(new CellRange5(realRow, realColumn,
                 endRow - realRow, endColumn - realColumn));
             }
           }
@@ -719,7 +719,7 @@ namespace GrapeCity.Documents.Excel
               // EndColumn 5 the block starts at 3 and is 2 columns wide.
               var realColumn = startColumn < 0 ? 0 : startColumn + 1;
               var realRow = Math.Max(startRow, 0);
-              result.e.ak(new CellRange5(realRow, realColumn,
+              result.Positions.ak(new CellRange5(realRow, realColumn,
                 endRow - realRow, endColumn - realColumn));
             }
           }
@@ -748,9 +748,9 @@ namespace GrapeCity.Documents.Excel
             column.c);
           var result2 = this.GetVerticalBorder(isRow, range, fontOnly);
           this.ExcludeMergedBorders(result2, range, isRow, true);
-          result2.a(rowSum - range.StartRow,
+          result2.Offset(rowSum - range.StartRow,
             columnSum - range.StartColumn);
-          allData.e(result2, MaxBorder);
+          allData.MergeFrom(result2, MaxBorder);
           rowSum += row.c;
         }
 
@@ -758,7 +758,7 @@ namespace GrapeCity.Documents.Excel
       }
 
       // The output is clipped to RowCount + 1 rows, one per row boundary.
-      allData.l(new CellRange5(0, 0, r.RowCount + 1, r.ColumnCount));
+      allData.KeepRange(new CellRange5(0, 0, r.RowCount + 1, r.ColumnCount));
       return allData;
     }
 
@@ -793,7 +793,7 @@ namespace GrapeCity.Documents.Excel
       }
 
       var spanResult = this.Tables.afq(query);
-      if (!spanResult.c)
+      if (!spanResult.IsEmpty)
       {
         var tableEdges = new CalcOperand();
         // Each table's first and last column is pulled out of the table lines. Those edge lines
@@ -806,12 +806,12 @@ namespace GrapeCity.Documents.Excel
             spanTable.b.RowCount, 1));
         }
 
-        var edgeLines = spanResult.r();
-        edgeLines.k(tableEdges);
-        if (!edgeLines.c)
+        var edgeLines = spanResult.Copy();
+        edgeLines.KeepRegion(tableEdges);
+        if (!edgeLines.IsEmpty)
         {
-          allData.d(edgeLines);
-          spanResult.m(tableEdges);
+          allData.LayOver(edgeLines);
+          spanResult.ClearRegion(tableEdges);
         }
       }
 
@@ -841,14 +841,14 @@ namespace GrapeCity.Documents.Excel
         {
           // The default line is filled first, and the table, filter, cell-style and conditional
           // borders are added over it in that order.
-          allData.g(query, defaultLine);
+          allData.SetValue(query, defaultLine);
         }
       }
 
-      allData.d(spanResult);
+      allData.LayOver(spanResult);
 
       var filterLines = this.Conditions.GetFilterAreas(query);
-      allData.d(filterLines);
+      allData.LayOver(filterLines);
 
       var rangeBottoms = new CellFormatList<BorderLine>();
       var queryColumns = this.GetStyleIndexRanges(nextRange);
@@ -862,7 +862,7 @@ namespace GrapeCity.Documents.Excel
           if (lineStyle.nbf != 0)
           {
             var result = this.Charts.ParseTemplate(lineStyle, true);
-            rangeBottoms.i(p.Value, result);
+            rangeBottoms.SetValue(p.Value, result);
           }
         }
       }
@@ -880,17 +880,17 @@ namespace GrapeCity.Documents.Excel
           if (lineStyle.nbf != 0)
           {
             var result = this.Charts.ParseTemplate(lineStyle, true);
-            r2Rights.i(p.Value, result);
+            r2Rights.SetValue(p.Value, result);
           }
         }
       }
 
       // Each cell's nba edge is moved one column right, onto the same boundary as the next cell's
       // naz edge. MaxBorder then keeps the heavier of the two lines that share that boundary.
-      r2Rights.a(0, 1);
-      rangeBottoms.e(r2Rights, MaxBorder);
+      r2Rights.Offset(0, 1);
+      rangeBottoms.MergeFrom(r2Rights, MaxBorder);
 
-      allData.d(rangeBottoms);
+      allData.LayOver(rangeBottoms);
 
       var mergedIndexes = this.ChartObjects.GetMergedIndexes(isRow).au();
       mergedIndexes.ah(rangeClone);
@@ -901,10 +901,10 @@ namespace GrapeCity.Documents.Excel
       // Only the a part of the conditional result holds lines in this direction.
       if (conditionalBorders.a != null)
       {
-        allData.d(conditionalBorders.a);
+        allData.LayOver(conditionalBorders.a);
       }
 
-      allData.l(query);
+      allData.KeepRange(query);
 
       return allData;
     }
@@ -951,7 +951,7 @@ namespace GrapeCity.Documents.Excel
       }
 
       var spanResult = this.Tables.afr(query);
-      if (!spanResult.c)
+      if (!spanResult.IsEmpty)
       {
         var tableEdges = new CalcOperand();
         // Each table's first and last row is handled apart from the interior table lines.
@@ -963,12 +963,12 @@ namespace GrapeCity.Documents.Excel
             spanTable.b.ColumnCount));
         }
 
-        var edgeLines = spanResult.r();
-        edgeLines.k(tableEdges);
-        if (!edgeLines.c)
+        var edgeLines = spanResult.Copy();
+        edgeLines.KeepRegion(tableEdges);
+        if (!edgeLines.IsEmpty)
         {
-          allData.d(edgeLines);
-          spanResult.m(tableEdges);
+          allData.LayOver(edgeLines);
+          spanResult.ClearRegion(tableEdges);
         }
       }
 
@@ -994,14 +994,14 @@ namespace GrapeCity.Documents.Excel
 
         if (defaultLine != null)
         {
-          allData.g(query, defaultLine);
+          allData.SetValue(query, defaultLine);
         }
       }
 
-      allData.d(spanResult);
+      allData.LayOver(spanResult);
 
       var totalLines = this.Conditions.GetTotalAreas(query);
-      allData.d(totalLines);
+      allData.LayOver(totalLines);
 
       var rangeBottoms = new CellFormatList<BorderLine>();
       var queryColumns = this.GetStyleIndexRanges(nextRange);
@@ -1015,7 +1015,7 @@ namespace GrapeCity.Documents.Excel
           if (lineStyle.nbf != 0)
           {
             var result = this.Charts.ParseTemplate(lineStyle, true);
-            rangeBottoms.i(p.Value, result);
+            rangeBottoms.SetValue(p.Value, result);
           }
         }
       }
@@ -1032,17 +1032,17 @@ namespace GrapeCity.Documents.Excel
           if (lineStyle.nbf != 0)
           {
             var result = this.Charts.ParseTemplate(lineStyle, true);
-            r2Rights.i(p.Value, result);
+            r2Rights.SetValue(p.Value, result);
           }
         }
       }
 
       // Each cell's nbc edge is moved one row down, onto the same boundary as the next cell's nbb
       // edge. MaxBorder keeps the heavier line where the two meet.
-      r2Rights.a(1, 0);
-      rangeBottoms.e(r2Rights, MaxBorder);
+      r2Rights.Offset(1, 0);
+      rangeBottoms.MergeFrom(r2Rights, MaxBorder);
 
-      allData.d(rangeBottoms);
+      allData.LayOver(rangeBottoms);
 
       var mergedIndexes = this.ChartObjects.GetMergedIndexes(isRow).au();
       mergedIndexes.ah(rangeClone);
@@ -1052,10 +1052,10 @@ namespace GrapeCity.Documents.Excel
       // Only the b part of the conditional result holds lines in this direction.
       if (conditionalBorders.b != null)
       {
-        allData.d(conditionalBorders.b);
+        allData.LayOver(conditionalBorders.b);
       }
 
-      allData.l(query);
+      allData.KeepRange(query);
 
       return allData;
     }
@@ -1187,7 +1187,7 @@ namespace GrapeCity.Documents.Excel
               // Only results that change something are kept, one 1×1 cell each.
               if (data != null && data.Changes != 0)
               {
-                result2.g(
+                result2.SetValue(
                   new CellRange5(row, column, 1, 1),
                   data);
               }
@@ -1255,7 +1255,7 @@ namespace GrapeCity.Documents.Excel
                 this.GetCellValue(k, j, false, true));
               if (conditionalData.Changes != 0)
               {
-                allConditionalData.g(
+                allConditionalData.SetValue(
                   new CellRange5(k, j, 1, 1),
                   conditionalData);
               }
@@ -1264,7 +1264,7 @@ namespace GrapeCity.Documents.Excel
         }
       }
 
-      foreach (ConditionalFormat conditional in allConditionalData.d)
+      foreach (ConditionalFormat conditional in allConditionalData.Values)
       {
         var style = conditional.Format;
         // Diagonal borders from conditional rules are dropped: the nay bits are cleared and the h,

@@ -219,7 +219,7 @@ namespace GrapeCity.Documents.Excel
             {
                 sparkline.q(Parent.Mode);
             }
-            sparkline.ad();
+            sparkline.Transpose();
 
             var rowOffsetsHolder = Parent.Model.Entries[ws.Name].Builder.RowStyleRanges;
             var rowOffsets = rowOffsetsHolder == null ? new CellRefSet() : rowOffsetsHolder.at();

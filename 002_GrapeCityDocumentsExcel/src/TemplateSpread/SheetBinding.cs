@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
         {
             if (this.CellMap != null)
             {
-                return this.CellMap.e.c(row, column);
+                return this.CellMap.Positions.c(row, column);
             }
 
             return (this.Sheet as Worksheet2).Charts.GetCellIndex(row, column);

@@ -74,7 +74,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
             if (this.Context.SkipDefaults)
             {
                 this.cellMap = BuildCellMap(sheet); //获得源数据;
-                this.styleMap = this.cellMap.e.au();
+                this.styleMap = this.cellMap.Positions.au();
             }
             else
             {
@@ -154,7 +154,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                 key.RowIndex = item.Key.b[0];
                 key.ColumnIndex = item.Key.b[1];
                 key.SheetIndex = item.Key.b[2];
-                result.i(item.Value, key);
+                result.SetValue(item.Value, key);
             }
 
             return result;
@@ -184,7 +184,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                     {
                         // item.Key is a combination index from BuildCellMap, and the row part
                         // belongs to the first layer.
-                        int num = keys.d[item.Key].RowIndex;
+                        int num = keys.Values[item.Key].RowIndex;
                         map.ad(item.Value, num);
                     }
 
@@ -196,7 +196,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                         map = new RangeMap<int>(-1, true);
                         foreach (KeyValuePair<int, CalcOperand> item2 in this.styleMap.ay())
                         {
-                            int num2 = keys.d[item2.Key].ColumnIndex;
+                            int num2 = keys.Values[item2.Key].ColumnIndex;
                             map.ad(item2.Value, num2);
                         }
 
@@ -208,7 +208,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                         map = new RangeMap<int>(-1, true);
                         foreach (KeyValuePair<int, CalcOperand> item3 in this.styleMap.ay())
                         {
-                            int num3 = keys.d[item3.Key].SheetIndex;
+                            int num3 = keys.Values[item3.Key].SheetIndex;
                             map.ad(item3.Value, num3);
                         }
 

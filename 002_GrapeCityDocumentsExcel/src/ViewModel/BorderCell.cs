@@ -29,11 +29,11 @@ namespace GrapeCity.Documents.Excel.ViewModel
             {
                 return result;
             }
-            foreach (var entry in lines.p())
+            foreach (var entry in lines.GetValueRegions())
             {
                 foreach (CellRange5 range in entry.Value.ac())
                 {
-                    result.g(new CellRange5(range.Column, range.Row, range.ColumnCount, range.RowCount), entry.Key);
+                    result.SetValue(new CellRange5(range.Column, range.Row, range.ColumnCount, range.RowCount), entry.Key);
                 }
             }
             return result;

@@ -41,9 +41,9 @@ namespace GrapeCity.Documents.Excel.Core.Table
                     table.ak(formats, bounds);
                 }
             }
-            if (clip && !formats.c)
+            if (clip && !formats.IsEmpty)
             {
-                formats.k(ranges);
+                formats.KeepRegion(ranges);
             }
             return formats;
         }
@@ -51,14 +51,14 @@ namespace GrapeCity.Documents.Excel.Core.Table
         public CellFormat4 afs(int row, int column)
         {
             CellFormatList<CellFormat4> formats = this.afs(new CalcOperand(new CellRange5(row, column, 1, 1)), true);
-            return formats.c ? null : formats.b(row, column);
+            return formats.IsEmpty ? null : formats.b(row, column);
         }
 
         public RangeMap<string> aft(CellRange5 range)
         {
             RangeMap<string> codes = new RangeMap<string>(null, true);
             CellFormatList<CellFormat4> formats = this.afs(new CalcOperand(range), true);
-            foreach (KeyValuePair<CellFormat4, CalcOperand> part in formats.p())
+            foreach (KeyValuePair<CellFormat4, CalcOperand> part in formats.GetValueRegions())
             {
                 if (part.Key != null && part.Key.FormatCode != null)
                 {
@@ -87,7 +87,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
             CellFormatList<BorderLine> first = new CellFormatList<BorderLine>();
             CellFormatList<BorderLine> second = new CellFormatList<BorderLine>();
             CellFormatList<CellFormat4> formats = this.afs(new CalcOperand(range), true);
-            foreach (KeyValuePair<CellFormat4, CalcOperand> part in formats.p())
+            foreach (KeyValuePair<CellFormat4, CalcOperand> part in formats.GetValueRegions())
             {
                 BorderCollection border = part.Key == null ? null : part.Key.Border;
                 if (border == null)
@@ -101,7 +101,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
                     BorderLine line = this.Worksheet.Charts.ParseTemplate(near, true);
                     if (line != null)
                     {
-                        first.i(part.Value, line);
+                        first.SetValue(part.Value, line);
                     }
                 }
                 if (far.nbf != 0)
@@ -109,19 +109,19 @@ namespace GrapeCity.Documents.Excel.Core.Table
                     BorderLine line = this.Worksheet.Charts.ParseTemplate(far, true);
                     if (line != null)
                     {
-                        second.i(part.Value, line);
+                        second.SetValue(part.Value, line);
                     }
                 }
             }
             if (columns)
             {
-                second.a(0, 1);
+                second.Offset(0, 1);
             }
             else
             {
-                second.a(1, 0);
+                second.Offset(1, 0);
             }
-            first.e(second, (a, b) => a > b || ReferenceEquals(a, b) ? a : b);
+            first.MergeFrom(second, (a, b) => a > b || ReferenceEquals(a, b) ? a : b);
             return first;
         }
     }

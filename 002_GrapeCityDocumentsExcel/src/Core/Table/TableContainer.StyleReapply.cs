@@ -31,9 +31,9 @@ namespace GrapeCity.Documents.Excel.Core.Table
                     table.ak(formats, bounds);
                 }
             }
-            if (clip && !formats.c)
+            if (clip && !formats.IsEmpty)
             {
-                formats.k(ranges);
+                formats.KeepRegion(ranges);
             }
             return formats;
         }

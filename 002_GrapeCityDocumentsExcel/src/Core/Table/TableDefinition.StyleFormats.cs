@@ -56,12 +56,12 @@ namespace GrapeCity.Documents.Excel.Core.Table
                     cells.Intersect(range);
                     if (!cells.IsEmpty)
                     {
-                        layer.g(cells, format);
+                        layer.SetValue(cells, format);
                     }
                 }
-                formats.e(layer, Overlay);
+                formats.MergeFrom(layer, Overlay);
             }
-            formats.l(range);
+            formats.KeepRange(range);
         }
 
         private TableStyleDefinition GetTableStyle()
