@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Excel
                     // kept.
                     if (value.i == CellValueType.UserDefined && value.o < 0)
                     {
-                        int index = context.Book.Protection.db.g(value.p, 1);
+                        int index = context.Book.Protection.db.AddValue(value.p, 1);
                         value.o = index;
                         values[row, col] = value;
                     }

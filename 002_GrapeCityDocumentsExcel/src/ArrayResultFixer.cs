@@ -30,7 +30,7 @@ namespace GrapeCity.Documents.Excel
           }
           else if (value.RawKind == CellValueType2.UserDefined && value.UserIndex < 0)
           {
-            int id = worksheet.Workbook.da.g(value.ObjectValue, 1);
+            int id = worksheet.Workbook.da.AddValue(value.ObjectValue, 1);
             value.UserIndex = id;
             grid[index1, index2] = value;
           }

@@ -8,9 +8,9 @@ namespace GrapeCity.Documents.Excel
     /// the data fields, at position d, -1 when they are not on this axis) and the tree of the items
     /// shown (e: the root, whose children are the first field's items, theirs the next field's,
     /// the leaves holding the records of their item path; null when nothing shows).
-    /// <see cref="a"/> lays the tree out as the axis's lines (the rowItems or colItems of the
+    /// <see cref="GetLines"/> lays the tree out as the axis's lines (the rowItems or colItems of the
     /// table: each line's type, the level its items start at, the items from there down, the data
-    /// field it totals), <see cref="b"/> gives the nodes of one level.
+    /// field it totals), <see cref="GetLevelNodes"/> gives the nodes of one level.
     /// </summary>
     internal class AxisTree
     {
@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// The nodes of a level: -1 the root, 0 the items of the axis's first field, and so on.
         /// </summary>
-        public IEnumerable<PivotCellNode> b(int level)
+        public IEnumerable<PivotCellNode> GetLevelNodes(int level)
         {
             List<PivotCellNode> nodes = new List<PivotCellNode>();
             if (this.e != null)
@@ -64,7 +64,7 @@ namespace GrapeCity.Documents.Excel
         /// The field's flags by the attributes the package reader sets them from: outline
         /// (UseTabularLayout), compact (IsCompact), subtotalTop (IsIncluded).
         /// </summary>
-        public List<PivotFieldSettings> a()
+        public List<PivotFieldSettings> GetLines()
         {
             List<PivotFieldSettings> lines = new List<PivotFieldSettings>();
             if (this.e == null || this.e.p.Count == 0)

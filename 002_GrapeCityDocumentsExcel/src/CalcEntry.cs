@@ -6,8 +6,8 @@ namespace GrapeCity.Documents.Excel
     /// One name a formula refers to, kept in its snapshot (CalcSnapshot.entries) beside the cell
     /// references: the workbook index n (0 this workbook, more than 0 an external book, -1 a
     /// function called by name), the sheet name o (empty for a workbook-level name) and the name p.
-    /// Formula2.ResolveName binds it either to a range (b) or to the name's formula (c); the
-    /// formula's span of rows (d) is then the bound range's or the bound formula's.
+    /// Formula2.ResolveName binds it either to a range (BindRange) or to the name's formula (BindFormula); the
+    /// formula's span of rows (GetBoundRows) is then the bound range's or the bound formula's.
     /// </summary>
     internal class CalcEntry
     {
@@ -92,7 +92,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Binds the name to a range (dropping a formula bound before).</summary>
-        public void b(RangeReference reference)
+        public void BindRange(RangeReference reference)
         {
             this.r = null;
             this.Reference = reference;
@@ -103,7 +103,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Binds the name to a named formula (dropping a range bound before).</summary>
-        public void c(Formula2 formula)
+        public void BindFormula(Formula2 formula)
         {
             this.Reference = null;
             this.r = formula;
@@ -114,7 +114,7 @@ namespace GrapeCity.Documents.Excel
         /// so a name that refers back to a formula on the path is not followed again), a bound range
         /// gives its own span, an unresolved entry does not narrow the span.
         /// </summary>
-        public IndexSpan d(CalcRequest request, bool force, WorkbookContext3 context, HashSet<Formula2> visited)
+        public IndexSpan GetBoundRows(CalcRequest request, bool force, WorkbookContext3 context, HashSet<Formula2> visited)
         {
             if (this.r != null)
             {
@@ -128,7 +128,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>A copy for a cloned snapshot: the bound range is copied, a bound formula shared.</summary>
-        public CalcEntry e()
+        public CalcEntry CopyForSnapshot()
         {
             CalcEntry copy = new CalcEntry(this.n, this.o, this.p)
             {

@@ -454,12 +454,12 @@ namespace GrapeCity.Documents.Excel
             CellRun run = new CellRun();
             if (this.rowsFirst)
             {
-                run.c(row, (int)rowEnd);
+                run.SetColumns(row, (int)rowEnd);
                 set.p(column, (int)(columnEnd - column));
             }
             else
             {
-                run.c(column, (int)columnEnd);
+                run.SetColumns(column, (int)columnEnd);
                 set.p(row, (int)(rowEnd - row));
             }
             run.e = set;

@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Excel
         copy.entries = new CalcEntry[this.entries.Length];
         // A null entry throws here, while null values are skipped.
         for (int index = 0; index < this.entries.Length; ++index)
-          copy.entries[index] = this.entries[index].e();
+          copy.entries[index] = this.entries[index].CopyForSnapshot();
       }
       return copy;
     }

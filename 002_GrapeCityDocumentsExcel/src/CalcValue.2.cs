@@ -286,7 +286,7 @@ namespace GrapeCity.Documents.Excel
                         target.SetUserDefined(userIndex);
                     else
                     {
-                        int tId = state.Sheet.Workbook.da.g(objectValue, 1);
+                        int tId = state.Sheet.Workbook.da.AddValue(objectValue, 1);
                         target.SetUserDefined(tId);
                     }
                     target.ValueKind = CellValueType2.UserDefined;
@@ -337,7 +337,7 @@ namespace GrapeCity.Documents.Excel
                         target.SetUserDefined(userIndex);
                     else
                     {
-                        int tId = table.g(objectValue, 1);
+                        int tId = table.AddValue(objectValue, 1);
                         target.SetUserDefined(tId);
                     }
                     target.ValueKind = CellValueType2.UserDefined;

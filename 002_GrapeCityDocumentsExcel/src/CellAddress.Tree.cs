@@ -5,9 +5,9 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// The node as the pivot layout engine builds its axis trees of it (PivotCellNode): made for
     /// an axis (the AxisTree) with an empty record list o, which the engine fills for the leaves
-    /// (the cache records of the leaf's item path); j() gathers the records up the tree, l() links
-    /// each node to its parent, n(level) numbers the levels, m() gives the nodes added after the
-    /// gathering their records, and i() inserts the data fields' level where the data fields stand
+    /// (the cache records of the leaf's item path); GatherRecords() gathers the records up the tree, LinkParents() links
+    /// each node to its parent, NumberLevels(level) numbers the levels, FillEmptyRecords() gives the nodes added after the
+    /// gathering their records, and InsertDataLevel() inserts the data fields' level where the data fields stand
     /// on the axis.
     /// </summary>
     internal sealed partial class CellAddress
@@ -30,7 +30,7 @@ namespace GrapeCity.Documents.Excel
         /// Gathers the records up the tree: a node with children holds the records of all of them,
         /// in ascending order (deepest nodes first); a leaf keeps its own.
         /// </summary>
-        public void j()
+        public void GatherRecords()
         {
             if (this.p.Count == 0)
             {
@@ -42,40 +42,40 @@ namespace GrapeCity.Documents.Excel
             }
             foreach (CellAddress child in this.p)
             {
-                child.j();
+                child.GatherRecords();
             }
             this.o = UnionOfChildren(this.p);
         }
 
         /// <summary>Links every node below this one to its parent (cf).</summary>
-        public void l()
+        public void LinkParents()
         {
             foreach (CellAddress child in this.p)
             {
                 child.cf = this;
-                child.l();
+                child.LinkParents();
             }
         }
 
         /// <summary>Numbers the levels: this node takes <paramref name="level"/>, its children the next.</summary>
-        public void n(int level)
+        public void NumberLevels(int level)
         {
             this.lru = level;
             foreach (CellAddress child in this.p)
             {
-                child.n(level + 1);
+                child.NumberLevels(level + 1);
             }
         }
 
         /// <summary>
-        /// Gives the nodes that hold no records yet (those added after j(): the plain nodes placed
+        /// Gives the nodes that hold no records yet (those added after GatherRecords(): the plain nodes placed
         /// beside calculated items) the records of their children, deepest first.
         /// </summary>
-        public void m()
+        public void FillEmptyRecords()
         {
             foreach (CellAddress child in this.p)
             {
-                child.m();
+                child.FillEmptyRecords();
             }
             if (this.p.Count > 0 && (this.o == null || this.o.Count == 0))
             {
@@ -89,7 +89,7 @@ namespace GrapeCity.Documents.Excel
         /// records and a copy of the node's former children, so every data field repeats the item
         /// paths below it.
         /// </summary>
-        public void i()
+        public void InsertDataLevel()
         {
             if (this.axisTree == null || this.axisTree.d < 0 || this.axisTree.mem == null)
             {
@@ -99,7 +99,7 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (CellAddress child in this.p)
                 {
-                    child.i();
+                    child.InsertDataLevel();
                 }
                 return;
             }
@@ -119,8 +119,8 @@ namespace GrapeCity.Documents.Excel
                 }
                 this.p.Add(dataNode);
             }
-            this.l();
-            this.n(this.lru);
+            this.LinkParents();
+            this.NumberLevels(this.lru);
         }
 
         /// <summary>A copy of the node and the nodes below it, for another parent.</summary>

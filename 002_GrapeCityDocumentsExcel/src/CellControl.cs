@@ -84,7 +84,7 @@ namespace GrapeCity.Documents.Excel
         int num2 = isRow ? range.RowCount : range.ColumnCount;
         for (int index = num1; index < num1 + num2; ++index)
         {
-          AutoIo.Styles.CellStyle style = isRow ? grid.c(index, 0) : grid.c(0, index);
+          AutoIo.Styles.CellStyle style = isRow ? grid.GetCellValue(index, 0) : grid.GetCellValue(0, index);
           if (style != null && style.bh == "5")
             flag1 = true;
           else

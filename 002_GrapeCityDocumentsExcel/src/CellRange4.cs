@@ -1675,7 +1675,7 @@ namespace GrapeCity.Documents.Excel
 			CalcValue result = default(CalcValue);
 			if (o != null)
 			{
-				int o2 = Owner.Workbook.da.g(o, 1);
+				int o2 = Owner.Workbook.da.AddValue(o, 1);
 				result.UserIndex = o2;
 			}
 			// The tag is set after OnSetValue, because OnSetValue clears it.

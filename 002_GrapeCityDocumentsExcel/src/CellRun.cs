@@ -4,7 +4,7 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// One column run of a cell region (CalcOperand): the columns from ivk up to ivl (not
-    /// included), all holding the same rows, e. After CalcOperand.ad (rows first) the roles of
+    /// included), all holding the same rows, e. After CalcOperand.Transpose (rows first) the roles of
     /// rows and columns swap: the run is then a run of rows and e holds columns.
     /// </summary>
     internal class CellRun
@@ -67,7 +67,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Sets the columns: from start up to end (not included).</summary>
-        public void c(int start, int end)
+        public void SetColumns(int start, int end)
         {
             this.ivk = start;
             this.ivl = end;

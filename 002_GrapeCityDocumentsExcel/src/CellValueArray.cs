@@ -68,7 +68,7 @@ namespace GrapeCity.Documents.Excel
           // column.
           return this.sheet.GetValue(a, this.column, true);
         case CellValueType2.UserDefined:
-          return this.lookup.b(cell.GetUserDefined());
+          return this.lookup.GetValue(cell.GetUserDefined());
         // An unrecognized value kind reads as zero.
         default:
           return 0.0;

@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Excel
         public int Count => values.Count;
 
         /// <summary>The value at an index; the default value for an index the table does not hold.</summary>
-        public T a(int index)
+        public T ValueAt(int index)
         {
             return index >= 0 && index < values.Count ? values[index] : default(T);
         }
@@ -64,17 +64,17 @@ namespace GrapeCity.Documents.Excel
         public RangeMap<int> Model { get; set; }
 
         /// <summary>The value of a cell, or the default value when it has none.</summary>
-        public T c(int row, int column)
+        public T GetCellValue(int row, int column)
         {
             int index = Model.c(row, column);
-            return index < 0 ? default(T) : values.a(index);
+            return index < 0 ? default(T) : values.ValueAt(index);
         }
 
         /// <summary>
         /// The row and the column after the last cell with a value (the extent a walk over the
         /// layer's cells stays within); 0 and 0 when no cell has one.
         /// </summary>
-        public System.Tuple<int, int> e()
+        public System.Tuple<int, int> GetExtent()
         {
             CellRange5 bounds = Model.n;
             return bounds.IsEmpty ? System.Tuple.Create(0, 0) : System.Tuple.Create(bounds.EndRow, bounds.EndColumn);
@@ -112,14 +112,14 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Takes the values of the cells of the ranges out.</summary>
-        public void arg(IEnumerable<CellRange5> ranges)
+        public void RemoveRanges(IEnumerable<CellRange5> ranges)
         {
             foreach (CellRange5 range in ranges)
                 Model.ak(range);
         }
 
         /// <summary>The parts of the ranges whose cells hold the value (a value equal to it).</summary>
-        public IEnumerable<CellRange5> d(IEnumerable<CellRange5> ranges, T value)
+        public IEnumerable<CellRange5> FindValueRanges(IEnumerable<CellRange5> ranges, T value)
         {
             CalcOperand within = new CalcOperand();
             foreach (CellRange5 range in ranges)
@@ -127,7 +127,7 @@ namespace GrapeCity.Documents.Excel
             CalcOperand found = new CalcOperand();
             foreach (KeyValuePair<int, CalcOperand> entry in Model.ay())
             {
-                if (entry.Key >= 0 && EqualityComparer<T>.Default.Equals(values.a(entry.Key), value))
+                if (entry.Key >= 0 && EqualityComparer<T>.Default.Equals(values.ValueAt(entry.Key), value))
                     found.n(entry.Value);
             }
             found.p(within);
@@ -140,17 +140,17 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The value at an index of the shared table.</summary>
         public T GetValue(int index)
         {
-            return values.a(index);
+            return values.ValueAt(index);
         }
 
         public T GetItem(int index)
         {
-            return values.a(index);
+            return values.ValueAt(index);
         }
 
         public T GetAt(int index)
         {
-            return values.a(index);
+            return values.ValueAt(index);
         }
     }
 }

@@ -3442,7 +3442,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         int value = UserDefinedIds[pho.b + row - pho.c];
                         // Ids outside the object table give null rather than an exception.
-                        object obj = value < Sheet.ObjectTable.Count ? Sheet.ObjectTable.b(value) : null;
+                        object obj = value < Sheet.ObjectTable.Count ? Sheet.ObjectTable.GetValue(value) : null;
                         if (obj != null && obj.GetType().IsArray && Sheet.TryParseInput(null, obj, out string refstr) && refstr != null)
                         {
                             type = ValueFlags.Text;
@@ -3558,7 +3558,7 @@ namespace GrapeCity.Documents.Excel
                     if (pho.iml == ValueFlags.UserDefined)
                     {
                         int value = UserDefinedIds[pho.b + row - pho.c];
-                        return Sheet.ObjectTable.b(value);
+                        return Sheet.ObjectTable.GetValue(value);
                     }
                 }
             }
@@ -4631,7 +4631,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (run.iml == ValueFlags.UserDefined)
             {
-                return Sheet.ObjectTable.b(UserDefinedIds[valueIndex]);
+                return Sheet.ObjectTable.GetValue(UserDefinedIds[valueIndex]);
             }
             if (run.iml == ValueFlags.Error)
             {

@@ -150,7 +150,7 @@ namespace GrapeCity.Documents.Excel
             {
                 var result = ResolveRichValue(book, v);
                 results.Add(result);
-                book.Protection.da.g(result, 1);
+                book.Protection.da.AddValue(result, 1);
             }
 
             book.Renderer.g = results;
@@ -444,7 +444,7 @@ namespace GrapeCity.Documents.Excel
             // Builds the true cells and then calls p with the full address set. The result is what
             // SplitToList treats as the unchecked ranges.
             var sr = sheet.ChartObjects.s().av();
-            foreach (var range in sheet.BoolCells.e.d(addresses, true))
+            foreach (var range in sheet.BoolCells.e.FindValueRanges(addresses, true))
             {
                 sr.o(range);
             }

@@ -20,7 +20,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Names a kind of object the table holds.
         /// </summary>
-        public void q(Type type)
+        public void AddType(Type type)
         {
             if (!types.Contains(type))
             {
@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Excel
         /// The index of an object, added when the table does not hold it yet; its use count grows
         /// by <paramref name="useCount"/>.
         /// </summary>
-        public int g(object value, int useCount)
+        public int AddValue(object value, int useCount)
         {
             int index;
             if (value != null && lookup.TryGetValue(value, out index))
@@ -54,7 +54,7 @@ namespace GrapeCity.Documents.Excel
         /// Puts an object in place of the one at an index (a placeholder the loader registered
         /// before the value was resolved); the use count stays. An index out of the table is passed over.
         /// </summary>
-        public void h(int index, object value)
+        public void ReplaceValue(int index, object value)
         {
             if (index < 0 || index >= items.Count)
             {
@@ -75,7 +75,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// The object at an index; null for an index out of the table.
         /// </summary>
-        public object b(int index)
+        public object GetValue(int index)
         {
             if (index < 0 || index >= items.Count)
             {

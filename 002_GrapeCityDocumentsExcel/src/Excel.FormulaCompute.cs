@@ -1210,7 +1210,7 @@ namespace GrapeCity.Documents.Excel
 						// this formula's entries.
 						if (value != null && value.TryGetValue(entry.p, out Formula2 formula))
 						{
-							entry.c(formula);
+							entry.BindFormula(formula);
 						}
 						else
 						{
@@ -1246,7 +1246,7 @@ namespace GrapeCity.Documents.Excel
 				// in this pass.
 				if (!entry2.k && (entry2.r == null || !visited.Contains(entry2.r)))
 				{
-					IndexSpan span2 = entry2.d(request, force, workbookContext, visited);
+					IndexSpan span2 = entry2.GetBoundRows(request, force, workbookContext, visited);
 					if (result.iux < span2.iux)
 					{
 						result.iux = span2.iux;
@@ -1393,7 +1393,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (obj is RangeReference)
 				{
-					entry.b(((RangeReference)obj).Copy());
+					entry.BindRange(((RangeReference)obj).Copy());
 				}
 				else if (obj is Formula2 formula)
 				{
@@ -1403,7 +1403,7 @@ namespace GrapeCity.Documents.Excel
 					{
 						formula = formula.Clone();
 					}
-					entry.c(formula);
+					entry.BindFormula(formula);
 				}
 			}
 			else
@@ -1411,7 +1411,7 @@ namespace GrapeCity.Documents.Excel
 				// A name that resolves to nothing binds a #NAME error range.
 				CellRange4 nameError = new CellRange4(null, true);
 				nameError.OnSetError(CalcError.Name);
-				entry.b(nameError);
+				entry.BindRange(nameError);
 			}
 		}
 

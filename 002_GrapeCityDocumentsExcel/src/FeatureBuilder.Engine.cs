@@ -557,13 +557,13 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The object at an index of the workbook's object table (a cell's user-defined value: WorksheetCore.Fonts, da).</summary>
         public object GetConstant(int id)
         {
-            return this.host == null ? null : this.host.da.b(id);
+            return this.host == null ? null : this.host.da.GetValue(id);
         }
 
         /// <summary>The index of an object in the workbook's object table, added when new with one more use (GetConstant reads it back).</summary>
         public int CountMatches(object value)
         {
-            return this.host == null ? -1 : this.host.da.g(value, 1);
+            return this.host == null ? -1 : this.host.da.AddValue(value, 1);
         }
 
         /// <summary>The grouping of a table source's rows and headers (the source's own grouper when it has one).</summary>

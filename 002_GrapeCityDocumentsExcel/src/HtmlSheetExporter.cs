@@ -880,11 +880,11 @@ namespace GrapeCity.Documents.Excel
       }
       else if (target == ReferenceTarget.Row)
       {
-        value = sheet.RowOptions.f.c(row, 0);
+        value = sheet.RowOptions.f.GetCellValue(row, 0);
       }
       else if (target == ReferenceTarget.Column)
       {
-        value = sheet.RowOptions.g.c(0, column);
+        value = sheet.RowOptions.g.GetCellValue(0, column);
       }
       if (value != null)
       {
@@ -1605,7 +1605,7 @@ namespace GrapeCity.Documents.Excel
       {
         imageId = localImage.Name;
         sourceKind = "local";
-        ContentEntry entry = (ContentEntry)(view.ef_.Sheet.ParentWorkbook.Model as SpreadsheetDocument).Protection.dc.b(localImage.Id);
+        ContentEntry entry = (ContentEntry)(view.ef_.Sheet.ParentWorkbook.Model as SpreadsheetDocument).Protection.dc.GetValue(localImage.Id);
         if (entry != null)
         {
           data = entry.Payload;
@@ -1620,7 +1620,7 @@ namespace GrapeCity.Documents.Excel
           sourceKind = "web";
           lock (WebRequestHandlers.SyncRoot)
           {
-            ContentEntry entry = (ContentEntry)(view.ef_.Sheet.ParentWorkbook.Model as SpreadsheetDocument).Protection.db.b(webImage.Index);
+            ContentEntry entry = (ContentEntry)(view.ef_.Sheet.ParentWorkbook.Model as SpreadsheetDocument).Protection.db.GetValue(webImage.Index);
             if (entry != null)
             {
               data = entry.Payload;

@@ -187,7 +187,7 @@ namespace GrapeCity.Documents.Excel
           return null;
         }
 
-        return loadingContext.Protection.db.b(resourceIndex) as ContentEntry;
+        return loadingContext.Protection.db.GetValue(resourceIndex) as ContentEntry;
       }
     }
 
@@ -201,7 +201,7 @@ namespace GrapeCity.Documents.Excel
         return null;
       }
 
-      return loadingContext.Protection.dc.b(resourceIndex) as ContentEntry;
+      return loadingContext.Protection.dc.GetValue(resourceIndex) as ContentEntry;
     }
 
     /// <summary>

@@ -29,6 +29,6 @@ namespace GrapeCity.Documents.Excel
     /// The stored ids are resolved through the lookup table, so SetLookup must be called before any
     /// read.
     /// </summary>
-    public override object GetValue(int a) => this.lookup.b(this.ids[a + this.offset]);
+    public override object GetValue(int a) => this.lookup.GetValue(this.ids[a + this.offset]);
   }
 }

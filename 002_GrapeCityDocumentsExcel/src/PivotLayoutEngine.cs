@@ -2819,7 +2819,7 @@ namespace GrapeCity.Documents.Excel
 							DataFieldModel dataField = model.GetDataFieldOf(comparer.SortField.Filter);
 							ConsolidationFunction function = dataField.r;
 							int cacheIndex = PivotFields[dataField.h].FieldIndex;
-							foreach (PivotCellNode parent in axis.b(level - 1))
+							foreach (PivotCellNode parent in axis.GetLevelNodes(level - 1))
 							{
 								foreach (PivotCellNode child in parent.p)
 								{
@@ -3070,8 +3070,8 @@ namespace GrapeCity.Documents.Excel
 				ColumnAxis = this.BuildAxisTree(false);
 				this.ApplyGroupSorts();
 				this.SortByValues();
-				RowItems = this.RowAxis.a();
-				ColumnItems = this.ColumnAxis.a();
+				RowItems = this.RowAxis.GetLines();
+				ColumnItems = this.ColumnAxis.GetLines();
 				this.CalculateSingleAxisItems();
 				this.CalculateCrossAxisItems();
 				// Must run after both trees exist and before CalculateValues, since it only
@@ -3119,8 +3119,8 @@ namespace GrapeCity.Documents.Excel
 			ColumnAxis = this.BuildAxisTree(false);
 			this.ApplyGroupSorts();
 			this.SortByValues();
-			RowItems = this.RowAxis.a();
-			ColumnItems = this.ColumnAxis.a();
+			RowItems = this.RowAxis.GetLines();
+			ColumnItems = this.ColumnAxis.GetLines();
 			this.visibleRecords = null;
 		}
 
@@ -3182,7 +3182,7 @@ namespace GrapeCity.Documents.Excel
 			// emptied.
 			if (root.p.Count > 0)
 			{
-				root.j();
+				root.GatherRecords();
 				return;
 			}
 			root.o.Clear();
@@ -3202,7 +3202,7 @@ namespace GrapeCity.Documents.Excel
 					foreach (PivotCellNode node in nodes)
 					{
 						this.SortNodes(node.p, groups[index].Value);
-						node.j();
+						node.GatherRecords();
 					}
 				}
 			}
@@ -3479,17 +3479,17 @@ namespace GrapeCity.Documents.Excel
 					}
 				}
 			}
-			root.j();
+			root.GatherRecords();
 			if (addCalculatedNodes)
 			{
 				this.AddCalculatedNodes(root, tree, otherAxisHasCalculated, 0);
 			}
-			root.l();
-			root.n(-1);
-			root.m();
+			root.LinkParents();
+			root.NumberLevels(-1);
+			root.FillEmptyRecords();
 			if (tree.d >= 0)		//需要销毁可见项防止变成过滤条件
 			{
-				root.i();
+				root.InsertDataLevel();
 			}
 			return root;
 		}

@@ -230,7 +230,7 @@ namespace GrapeCity.Documents.Excel
 						int userIndex = value.UserIndex;
 						if (userIndex < 0)
 						{
-							userIndex = this.Sheet2.Book.Fonts.g(value.ObjectValue, 1);
+							userIndex = this.Sheet2.Book.Fonts.AddValue(value.ObjectValue, 1);
 						}
 						for (int j = 0; j < ranges.i; j++)
 						{

@@ -1077,7 +1077,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            object resolved = this.Sheet.Book.da.b(value.UserIndex);
+            object resolved = this.Sheet.Book.da.GetValue(value.UserIndex);
             if (GrapeCity.Documents.Excel.FontMetrics.IsReferenceValue(resolved))
             {
                 return resolved;
@@ -1428,7 +1428,7 @@ namespace GrapeCity.Documents.Excel
                                         // in the grid by their index.
                                         if (GrapeCity.Documents.Excel.FontMetrics.IsReferenceValue(cell))
                                         {
-                                            int userIndex = this.Sheet.Book.da.g(cell, 1);
+                                            int userIndex = this.Sheet.Book.da.AddValue(cell, 1);
                                             grid[targetRow, targetColumn] = new CalcValue
                                             {
                                                 UserIndex = userIndex

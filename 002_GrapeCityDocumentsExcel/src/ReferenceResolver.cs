@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Excel
                     return null;
                 }
 
-                index = sheet.Book.Protection.dc.g(new ContentEntry((string)null, bytes), 1);
+                index = sheet.Book.Protection.dc.AddValue(new ContentEntry((string)null, bytes), 1);
                 this.textIndexes[key] = index;
             }
 
@@ -81,7 +81,7 @@ namespace GrapeCity.Documents.Excel
                     return null;
                 }
 
-                index = sheet.Book.Protection.db.g(new ContentEntry(image.Url, bytes), 1);
+                index = sheet.Book.Protection.db.AddValue(new ContentEntry(image.Url, bytes), 1);
                 this.styleIndexes[image.ImageId] = index;
             }
 
@@ -125,7 +125,7 @@ namespace GrapeCity.Documents.Excel
 
                 if (obj != null)
                 {
-                    item.Sheet.ChartObjects.ag.h(item.Id, obj);
+                    item.Sheet.ChartObjects.ag.ReplaceValue(item.Id, obj);
                 }
             }
 

@@ -207,7 +207,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			foreach (ContentEntry item3 in list2)
 			{
-				document.Protection.db.g(item3, 1);
+				document.Protection.db.AddValue(item3, 1);
 			}
 		}
 
@@ -271,7 +271,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			foreach (ContentEntry item3 in list2)
 			{
-				document.Protection.dc.g(item3, 1);
+				document.Protection.dc.AddValue(item3, 1);
 			}
 		}
 

@@ -179,7 +179,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 // The image is registered even when the part is missing or failed to read. In that
                 // case data stays null and the entry has a null payload.
-                int index = document.Protection.dc.g(new ContentEntry((string)null, data), 1);
+                int index = document.Protection.dc.AddValue(new ContentEntry((string)null, data), 1);
                 table.RelIndexes.Add(index);
             }
         }
@@ -229,7 +229,7 @@ namespace GrapeCity.Documents.Excel
                     }
                 }
                 string address = ToText(itemObject.Entries["address"]);
-                int index = document.Protection.db.g(new ContentEntry() { Key = address, Payload = data }, 1);
+                int index = document.Protection.db.AddValue(new ContentEntry() { Key = address, Payload = data }, 1);
                 table.WebImageIndexes.Add(index);
             }
         }

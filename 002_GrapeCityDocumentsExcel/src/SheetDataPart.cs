@@ -84,7 +84,7 @@ namespace GrapeCity.Documents.Excel
             bool collapsed = rows.au.Contains(row);
             bool customFormat = rows.FontRanges.b(row);
             int style = layout.RowStyleRanges == null ? -1 : layout.RowStyleRanges.GetValue(row);
-            object tag = worksheet.RowOptions.f.c(row, 0);
+            object tag = worksheet.RowOptions.f.GetCellValue(row, 0);
             bool started = false;
             if (!noHeight || hidden || (!noLevel && level > 0) || collapsed || customFormat || style >= 0 || tag != null)
             {
@@ -157,9 +157,9 @@ namespace GrapeCity.Documents.Excel
             {
                 attachmentIds.TryGetValue(new IntPoint(row, column), out attachment);
             }
-            object tag = worksheet.RowOptions.e.c(row, column);
-            string altText = worksheet.ColumnOptions.e.c(row, column) as string;
-            string bindingPath = worksheet.CellTexts.e.c(row, column);
+            object tag = worksheet.RowOptions.e.GetCellValue(row, column);
+            string altText = worksheet.ColumnOptions.e.GetCellValue(row, column) as string;
+            string bindingPath = worksheet.CellTexts.e.GetCellValue(row, column);
             string formula = null;
             int rangeIndex = -1;
             CellRange5 range = default(CellRange5);

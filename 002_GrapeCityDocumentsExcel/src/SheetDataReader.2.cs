@@ -235,7 +235,7 @@ namespace GrapeCity.Documents.Excel
                                     }
                                     else
                                     {
-                                        value = sheet.ChartObjects.ag.g(obj, 1);
+                                        value = sheet.ChartObjects.ag.AddValue(obj, 1);
                                         valueType = CellValueType2.UserDefined;
                                     }
                                     continue;
@@ -276,7 +276,7 @@ namespace GrapeCity.Documents.Excel
                                                 continue;
                                             }
                                         }
-                                        value = sheet.ChartObjects.ag.g(obj2, 1);
+                                        value = sheet.ChartObjects.ag.AddValue(obj2, 1);
                                         valueType = CellValueType2.UserDefined;
                                     }
                                     else
@@ -368,7 +368,7 @@ namespace GrapeCity.Documents.Excel
                         // lookup returns non-null.
                         if (userValueIndex >= 0)
                         {
-                            object userValue = base.a?.ch?.a(userValueIndex);
+                            object userValue = base.a?.ch?.ValueAt(userValueIndex);
                             if (userValue is not null)
                             {
                                 hasValue = true;

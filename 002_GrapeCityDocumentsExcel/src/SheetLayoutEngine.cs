@@ -160,7 +160,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The value of the cell's default formula, worked out at the cell; null when the cell has no default formula.</summary>
         public object GetFormulaValue(int row, int column)
         {
-            global::CellData data = this.layer.e.c(row, column);
+            global::CellData data = this.layer.e.GetCellValue(row, column);
             if (data == null || data.Kind != ValueKind2.Formula || data.l == null || this.Owner == null)
             {
                 return null;
@@ -225,7 +225,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The cell's default data; with create, a new empty one is recorded for a cell without.</summary>
         public global::CellData GetCell(int row, int column, bool create)
         {
-            global::CellData data = this.grid.c(row, column);
+            global::CellData data = this.grid.GetCellValue(row, column);
             if (data == null && create)
             {
                 data = new global::CellData();

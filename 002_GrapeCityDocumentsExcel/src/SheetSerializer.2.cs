@@ -632,7 +632,7 @@ namespace GrapeCity.Documents.Excel
             {
                 for (int index = item.ivk; index < item.d; index++)
                 {
-                    string text = sheet.CellFormats.g.c(0, index).h;
+                    string text = sheet.CellFormats.g.GetCellValue(0, index).h;
                     list.Add(new JProperty(index.ToString(), new JObject(new JProperty("value", text))));
                 }
             }

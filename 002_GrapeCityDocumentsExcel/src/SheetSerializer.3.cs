@@ -114,7 +114,7 @@ internal partial class SheetSerializer
         // and [3,5).
         HashSet<int> boundaries = new HashSet<int>();
         boundaries.Add(0);
-        boundaries.Add(sheet.CellFormats.g.e().Item2);
+        boundaries.Add(sheet.CellFormats.g.GetExtent().Item2);
         foreach (RangeEntry<double> entry in sheet.Columns.ap)
         {
             boundaries.Add(entry.iuz);
@@ -165,7 +165,7 @@ internal partial class SheetSerializer
             }
             for (int column = start; column < end; column++)
             {
-                ExpressionValue info = sheet.CellFormats.g.c(0, column);
+                ExpressionValue info = sheet.CellFormats.g.GetCellValue(0, column);
                 writer.WriteStartObject();
                 if (info != null)
                 {
@@ -855,11 +855,11 @@ internal partial class SheetSerializer
                                 writeStyle = false;
                             }
                         }
-                        bool hasCellType = sheet.CellTypes.e.c(row, column) != null && !IsTabularLayoutSet();
-                        object tag = sheet.RowOptions.e.c(row, column);
+                        bool hasCellType = sheet.CellTypes.e.GetCellValue(row, column) != null && !IsTabularLayoutSet();
+                        object tag = sheet.RowOptions.e.GetCellValue(row, column);
                         bool hasTag = tag != null;
-                        object altText = sheet.ColumnOptions.e.c(row, column);
-                        string bindingPath = sheet.CellTexts.e.c(row, column);
+                        object altText = sheet.ColumnOptions.e.GetCellValue(row, column);
+                        string bindingPath = sheet.CellTexts.e.GetCellValue(row, column);
                         bool hasBindingPath = !string.IsNullOrEmpty(bindingPath);
                         bool hasExtras = hasCellType || hasTag || hasBindingPath || altText != null;
                         // skipValue hides the value and formula only. The cell object itself is
@@ -1063,14 +1063,14 @@ internal partial class SheetSerializer
                         cellValue = sheet.GetCellTarget(row, column);
                         CellFormat4 format = formats.b(row, column);
                         bool hasFormat = format != null;
-                        GrapeCity.Documents.Excel.AutoIo.Styles.CellStyle cellType = sheet.CellTypes.e.c(row, column);
+                        GrapeCity.Documents.Excel.AutoIo.Styles.CellStyle cellType = sheet.CellTypes.e.GetCellValue(row, column);
                         bool hasCellType = cellType != null;
-                        CellStyleOptions styleOptions = sheet.CellStyles.e.c(row, column);
+                        CellStyleOptions styleOptions = sheet.CellStyles.e.GetCellValue(row, column);
                         bool hasStyleOptions = styleOptions != null;
-                        object tag = sheet.RowOptions.e.c(row, column);
+                        object tag = sheet.RowOptions.e.GetCellValue(row, column);
                         bool hasTag = tag != null;
-                        object altText = sheet.ColumnOptions.e.c(row, column);
-                        string bindingPath = sheet.CellTexts.e.c(row, column);
+                        object altText = sheet.ColumnOptions.e.GetCellValue(row, column);
+                        string bindingPath = sheet.CellTexts.e.GetCellValue(row, column);
                         bool hasBindingPath = !string.IsNullOrEmpty(bindingPath);
                         bool hasExtras = hasCellType || hasTag || hasBindingPath || hasStyleOptions || altText != null;
                         if (cellValue != null || hasExtras || hasFormat)

@@ -267,8 +267,8 @@ namespace GrapeCity.Documents.Excel
             for (int index = 0; index < limit; index++)
             {
                 string style = styles.GetValue(0, index);
-                object tag = sheet.RowOptions.ByColumn.c(0, index);
-                object altText = sheet.ColumnOptions.ByColumn.c(0, index);
+                object tag = sheet.RowOptions.ByColumn.GetCellValue(0, index);
+                object altText = sheet.ColumnOptions.ByColumn.GetCellValue(0, index);
                 // An entry is emitted when it has a non-generated style name, a tag or alt text.
                 // Generated style names alone do not make the entry appear.
                 if (!string.IsNullOrEmpty(style) && !WorkbookJsonSerializer.IsGeneratedStyleName(style) || (tag != null || altText != null))
@@ -354,8 +354,8 @@ namespace GrapeCity.Documents.Excel
             for (int index = 0; index < count; index++)
             {
                 string style = styles.GetValue(index, 0);
-                object tag = sheet.RowOptions.ByRow.c(index, 0);
-                object altText = sheet.ColumnOptions.ByRow.c(index, 0);
+                object tag = sheet.RowOptions.ByRow.GetCellValue(index, 0);
+                object altText = sheet.ColumnOptions.ByRow.GetCellValue(index, 0);
                 if (!string.IsNullOrEmpty(style) && !WorkbookJsonSerializer.IsGeneratedStyleName(style) || (tag != null || altText != null))
                 {
                     for (int gap = written; gap < index; gap++)

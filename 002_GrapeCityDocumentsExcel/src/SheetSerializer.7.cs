@@ -1267,7 +1267,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private static int RegisterObjectValue(Worksheet2 sheet, object valueObj, int i, int j, bool normalizeAI, bool onlyAddToPlaceholder)
 		{
-			int index = sheet.ChartObjects.ag.g(valueObj, 1);
+			int index = sheet.ChartObjects.ag.AddValue(valueObj, 1);
 			if (!onlyAddToPlaceholder)
 			{
 				if (normalizeAI)

@@ -324,7 +324,7 @@ foreach (CellRun run in headerCells)
 // A run covers columns from its start up to, but not including, its end.
 for (int column = run.ivk; column < run.d; column++)
 {
-string headerText = sheet.CellFormats.g.c(0, column).h;
+string headerText = sheet.CellFormats.g.GetCellValue(0, column).h;
 if (!string.IsNullOrEmpty(headerText))
 {
 // Keys are column indexes as strings, for example column 3 -> "3".

@@ -63,7 +63,7 @@ namespace GrapeCity.Documents.Excel
                 index = f.Model.c(row, 0);
             if (index < 0)
                 index = g.Model.c(0, column);
-            return index < 0 ? d : Values.a(index);
+            return index < 0 ? d : Values.ValueAt(index);
         }
 
         public T Get(int row, int column, bool doIgnoreMergedCell)
@@ -190,7 +190,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The row and the column after the last cell that holds a value of its own (0 and 0 when none does).</summary>
         public System.Tuple<int, int> b()
         {
-            return e.e();
+            return e.GetExtent();
         }
 
         public void arm(int row, int count)
@@ -339,7 +339,7 @@ namespace GrapeCity.Documents.Excel
         {
             RangeMap<int> result = new RangeMap<int>(-1, true);
             foreach (KeyValuePair<int, CalcOperand> entry in map.ay())
-                result.ad(entry.Value.aa(), values.Add(Values.a(entry.Key)));
+                result.ad(entry.Value.aa(), values.Add(Values.ValueAt(entry.Key)));
             return result;
         }
     }

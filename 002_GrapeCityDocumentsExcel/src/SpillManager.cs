@@ -736,7 +736,7 @@ namespace GrapeCity.Documents.Excel
                     }
                     if (item.RawKind == CellValueType2.UserDefined && item.UserIndex < 0)
                     {
-                        int num3 = sheet.Book.da.g(item.ObjectValue, 1);
+                        int num3 = sheet.Book.da.AddValue(item.ObjectValue, 1);
                         item.UserIndex = num3;
                         values[i, j] = item;
                     }

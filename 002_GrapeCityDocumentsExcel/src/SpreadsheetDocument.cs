@@ -3917,7 +3917,7 @@ namespace GrapeCity.Documents.Excel
                 KeyedValue keyedValue = value as KeyedValue;
                 if (keyedValue != null)
                 {
-                    entry = this.Protection.Fills.b(keyedValue.Id) as ContentEntry;
+                    entry = this.Protection.Fills.GetValue(keyedValue.Id) as ContentEntry;
                 }
                 else
                 {
@@ -3926,7 +3926,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         lock (WebRequestHandlers.SyncRoot)
                         {
-                            entry = this.Protection.Borders.b(item.Index) as ContentEntry;
+                            entry = this.Protection.Borders.GetValue(item.Index) as ContentEntry;
                         }
                     }
                 }

@@ -199,7 +199,7 @@ namespace GrapeCity.Documents.Excel
                 return null;
             }
 
-            return this.document.Protection.dc.b(index) as ContentEntry;
+            return this.document.Protection.dc.GetValue(index) as ContentEntry;
         }
 
         private ContentEntry GetStyleEntry(int index)
@@ -217,7 +217,7 @@ namespace GrapeCity.Documents.Excel
                     return null;
                 }
 
-                return this.document.Protection.db.b(index) as ContentEntry;
+                return this.document.Protection.db.GetValue(index) as ContentEntry;
             }
         }
     }

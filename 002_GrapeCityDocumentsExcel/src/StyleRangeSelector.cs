@@ -63,7 +63,7 @@ namespace GrapeCity.Documents.Excel
           CellRun run = new CellRun();
           // Each run covers the single index num, from num up to num + 1 exclusive; key 5 gives 5
           // to 6.
-          run.c(num, num + 1);
+          run.SetColumns(num, num + 1);
           run.e = this.Styles.CellStyles[num].ae();
           ranges.Add(run, true);
         }

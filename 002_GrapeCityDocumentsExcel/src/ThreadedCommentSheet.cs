@@ -376,7 +376,7 @@ namespace GrapeCity.Documents.Excel
     private CommentThread GetComment(int row, int column)
     {
       CellRange5 cell = new CellRange5(row, column, 1, 1);
-      return !this.GetIndex().ai(cell) ? (CommentThread) null : this.grid.c(row, column);
+      return !this.GetIndex().ai(cell) ? (CommentThread) null : this.grid.GetCellValue(row, column);
     }
 
     public void CopyRange(CellRange5 source, int row, int column, CommentsSheet target)
@@ -427,7 +427,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// Reads the grid directly, bypassing the index check that GetComment does.
     /// </summary>
-    public CommentThread GetCommentAt(CellRange5 range) => this.grid.c(range.Row, range.Column);
+    public CommentThread GetCommentAt(CellRange5 range) => this.grid.GetCellValue(range.Row, range.Column);
 
     public void AddCommentThread(CommentThread comment)
     {
@@ -481,7 +481,7 @@ namespace GrapeCity.Documents.Excel
         {
           // Uses the cell position from the index as the anchor, because after a shift it is the
           // only up-to-date source.
-          CommentThread comment = this.values.a(entry.ivb);
+          CommentThread comment = this.values.ValueAt(entry.ivb);
           comment.Range = new CellRange5(entry.iuz, span.ivn, 1, 1);
           this.UpdateReplies(comment);
         }
@@ -513,6 +513,6 @@ namespace GrapeCity.Documents.Excel
       this.InvalidateSortedComments();
     }
 
-    private void AddSortedComment(int index) => this.sortedComments.Add(this.values.a(index));
+    private void AddSortedComment(int index) => this.sortedComments.Add(this.values.ValueAt(index));
   }
 }

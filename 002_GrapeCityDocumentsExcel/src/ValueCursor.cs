@@ -972,7 +972,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (value.RawKind == CellValueType2.UserDefined && value.UserIndex >= 0 && Context.Reference.SheetIndex > 0)
             {
-                value.ObjectValue = Context.Sheet.ae.da.b(value.UserIndex);
+                value.ObjectValue = Context.Sheet.ae.da.GetValue(value.UserIndex);
             }
             return value;
         }
@@ -3248,7 +3248,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            object value = fromSheet ? Context.Sheet.ah.fe(id) : Context.Sheet.ae.da.b(id);
+            object value = fromSheet ? Context.Sheet.ah.fe(id) : Context.Sheet.ae.da.GetValue(id);
             if (!IsReference(value))
             {
                 return null;

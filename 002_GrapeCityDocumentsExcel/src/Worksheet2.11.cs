@@ -412,7 +412,7 @@ namespace GrapeCity.Documents.Excel
                 int endRow = rowinterval.ivo;
                 for (int row = startRow; row < endRow; row++)
                 {
-                    var value = cc1.c(0, row);
+                    var value = cc1.GetCellValue(0, row);
                     if (value != null && value.h != null)
                     {
                         // A row carrying a value in column 0 is marked as occupied across the full
@@ -689,7 +689,7 @@ namespace GrapeCity.Documents.Excel
 
         public ContentEntry GetStyleAt(int index)
         {
-            return this.ChartObjects.Book.dc.b(index) as ContentEntry;
+            return this.ChartObjects.Book.dc.GetValue(index) as ContentEntry;
         }
 
         private bool IsActiveSelection(Selection2 selection) { return selection.Anchor == SheetView.Pane.ActivePane; }

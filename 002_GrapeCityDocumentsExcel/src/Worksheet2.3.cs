@@ -877,7 +877,7 @@ namespace GrapeCity.Documents.Excel
         {
             // Returns null for a cell in the non-empty bool-cell map that has a formula value,
             // instead of formatted text.
-            if (!BoolCells.e.Model.IsEmpty && BoolCells.e.c(row, column) && PageSetup.GetFormulaValue(row, column) != null)
+            if (!BoolCells.e.Model.IsEmpty && BoolCells.e.GetCellValue(row, column) && PageSetup.GetFormulaValue(row, column) != null)
             {
                 return null;
             }

@@ -497,7 +497,7 @@ namespace GrapeCity.Documents.Excel
             int columnIndex = Columns.GetRowAtOffset(column);
             for (int i = f.ivn; i < f.ivo; i++)
             {
-                CellStyleOptions options = CellStyles.e.c(i, columnIndex);
+                CellStyleOptions options = CellStyles.e.GetCellValue(i, columnIndex);
                 // Cells set to show an ellipsis never overflow.
                 if (options != null && options.ShowEllipsis)
                     continue;
@@ -690,7 +690,7 @@ namespace GrapeCity.Documents.Excel
             int columnIndex = Columns.GetRowAtOffset(column);
             for (int j = f.ivn; j < f.ivo; j++)
             {
-                CellStyleOptions options = CellStyles.e.c(j, columnIndex);
+                CellStyleOptions options = CellStyles.e.GetCellValue(j, columnIndex);
                 if (options != null && options.ShowEllipsis)
                     continue;
                 bool flag = a && b.r(new CellRange5(j, columnIndex, 1, 1));

@@ -616,7 +616,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     Charts.AssignText(changed.av(), "Hyperlink");
                 }
-                BoolCells.e.arg(ranges);
+                BoolCells.e.RemoveRanges(ranges);
                 foreach (CellRange5 range in ranges)
                 {
                     RefreshCell(range.Row, range.Column, range.RowCount, range.ColumnCount);
@@ -709,7 +709,7 @@ namespace GrapeCity.Documents.Excel
             }
             else
             {
-                BoolCells.e.arg(ranges);
+                BoolCells.e.RemoveRanges(ranges);
             }
         }
 
@@ -722,14 +722,14 @@ namespace GrapeCity.Documents.Excel
             }
             // Only cells inside the extent PageSetup tracks are visited. The loops use < EndRow
             // and < EndColumn, so the end row and end column are not included.
-            Tuple<int, int> extent = PageSetup.cg_.e.e();
+            Tuple<int, int> extent = PageSetup.cg_.e.GetExtent();
             int rowEnd = Math.Min(extent.Item1, range.EndRow);
             int columnEnd = Math.Min(extent.Item2, range.EndColumn);
             for (int currentColumn = range.Column; currentColumn < columnEnd; currentColumn++)
             {
                 for (int currentRow = range.Row; currentRow < rowEnd; currentRow++)
                 {
-                    global::CellData data = PageSetup.cg_.e.c(currentRow, currentColumn);
+                    global::CellData data = PageSetup.cg_.e.GetCellValue(currentRow, currentColumn);
                     if (data != null)
                     {
                         // A formula is written back as text through SetCellText, and any other
@@ -770,7 +770,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (value == null)
                 {
-                    BoolCells.e.arg(ranges);
+                    BoolCells.e.RemoveRanges(ranges);
                 }
                 else
                 {
@@ -789,7 +789,7 @@ namespace GrapeCity.Documents.Excel
             // The union of spill ranges and tracked ranges from BoolCells, with duplicates
             // removed.
             IEnumerable<CellRange5> spillRanges = ChartObjects.GetRangesForSpill(ranges);
-            IEnumerable<CellRange5> trackedRanges = BoolCells.e.d(ranges, true);
+            IEnumerable<CellRange5> trackedRanges = BoolCells.e.FindValueRanges(ranges, true);
             return spillRanges.Union(trackedRanges);
         }
 

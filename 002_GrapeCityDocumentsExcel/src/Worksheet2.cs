@@ -608,7 +608,7 @@ namespace GrapeCity.Documents.Excel
                             CellRange5 region = this.GetCellRegion(row, column);
                             // Only the top-left cell of a region is checked for a special cell
                             // type, so merged tails are not measured twice.
-                            CellStyle cellType = row == region.Row && column == region.Column ? this.CellTypes.Grid.c(row, column) : null;
+                            CellStyle cellType = row == region.Row && column == region.Column ? this.CellTypes.Grid.GetCellValue(row, column) : null;
                             // The types "11", "12" and "13" are measured through GetRichTextHeight
                             // even when their formatted text is empty.
                             bool isRichType = cellType != null && (cellType.CellTypeId == "11" || cellType.CellTypeId == "12" || cellType.CellTypeId == "13");

@@ -152,8 +152,8 @@ namespace GrapeCity.Documents.Excel
                 if (fonts == null)
                 {
                     fonts = new DynamicTable();
-                    fonts.q(typeof(ItemProperties));
-                    fonts.q(typeof(KeyedValue));
+                    fonts.AddType(typeof(ItemProperties));
+                    fonts.AddType(typeof(KeyedValue));
                 }
                 return fonts;
             }
@@ -300,7 +300,7 @@ namespace GrapeCity.Documents.Excel
         private static DynamicTable CreateContentTable()
         {
             DynamicTable table = new DynamicTable();
-            table.q(typeof(ContentEntry));
+            table.AddType(typeof(ContentEntry));
             return table;
         }
 
@@ -724,7 +724,7 @@ namespace GrapeCity.Documents.Excel
 
         object IIndexedValues.GetObject(int index)
         {
-            return Fonts.b(index);
+            return Fonts.GetValue(index);
         }
 
         string IIndexedValues.GetString(int index)

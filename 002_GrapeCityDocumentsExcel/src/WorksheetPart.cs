@@ -636,7 +636,7 @@ namespace GrapeCity.Documents.Excel
                             {
                                 for (int i = rng.ivk; i < rng.d; i++)
                                 {
-                                    string headerText = this.ws.CellFormats.g.c(0, i).h;
+                                    string headerText = this.ws.CellFormats.g.GetCellValue(0, i).h;
                                     if (!String.IsNullOrEmpty(headerText))
                                     {
                                         // An existing cell entry has only its value replaced. A
@@ -865,7 +865,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (!rangeStyles.l)
                 {
-                    var defaultRange = ws.PageSetup.cg_.e.e();
+                    var defaultRange = ws.PageSetup.cg_.e.GetExtent();
                     a.WritePropertyName2("defaultData");
                     a.WriteRawValue2(SheetSerializer.GetCellsJson(ws, defaultRange.Item1, defaultRange.Item2));
                 }
@@ -1077,7 +1077,7 @@ namespace GrapeCity.Documents.Excel
             {
                 for (int i = rng.ivk; i < rng.d; i++)
                 {
-                    string headerText = this.ws.CellFormats.g.c(0, i).h;
+                    string headerText = this.ws.CellFormats.g.GetCellValue(0, i).h;
                     plist.Add(new JProperty(i.ToString(), new JObject(new JProperty("value", headerText))));
                 }
             }
@@ -1098,8 +1098,8 @@ namespace GrapeCity.Documents.Excel
             // {0, 3, 8} give the runs 0–2 and 3–7.
             var borders = new HashSet<int>();
             borders.Add(0);
-            borders.Add(this.ws.CellFormats.g.e().Item2);
-            borders.Add(this.ws.RowOptions.g.e().Item2);
+            borders.Add(this.ws.CellFormats.g.GetExtent().Item2);
+            borders.Add(this.ws.RowOptions.g.GetExtent().Item2);
             foreach (RangeEntry<string> s in (IEnumerable<RangeEntry<string>>)this.ws.Columns.aq)
             {
                 borders.Add(s.iuz);
@@ -1137,13 +1137,13 @@ namespace GrapeCity.Documents.Excel
                 {
                     a.BeginObject();
 
-                    object followObj = this.ws.RowOptions.g.c(0, j);
+                    object followObj = this.ws.RowOptions.g.GetCellValue(0, j);
                     if (followObj != null)
                     {
                         SheetSerializer.WriteTag(a, followObj);
                     }
 
-                    ExpressionValue header = this.ws.CellFormats.g.c(0, j);
+                    ExpressionValue header = this.ws.CellFormats.g.GetCellValue(0, j);
                     if (header != null)
                     {
                         if (!header.l)

@@ -155,7 +155,7 @@ namespace GrapeCity.Documents.Excel.Functions
             lock(WebRequestHandlers.SyncRoot)
             {
                 imageId=a.Sheet.Workbook
-                    .db.g(new ContentEntry()
+                    .db.AddValue(new ContentEntry()
                     {
                         Key=source,
                         Payload=bytes,

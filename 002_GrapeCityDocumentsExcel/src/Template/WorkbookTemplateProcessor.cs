@@ -2725,22 +2725,22 @@ namespace GrapeCity.Documents.Excel.Template
 							node.IsRepeatable = hasSlicer;
 							node.IsFrozen = hasOtherShape;
 							node.Validation = sheet;
-							object rowOption = ((Worksheet2)sheet).RowOptions.Cells.c(row, column);
+							object rowOption = ((Worksheet2)sheet).RowOptions.Cells.GetCellValue(row, column);
 							if (rowOption != null)
 							{
 								node.Payload = rowOption;
 							}
-							string cellText = ((Worksheet2)sheet).CellTexts.Cells.c(row, column);
+							string cellText = ((Worksheet2)sheet).CellTexts.Cells.GetCellValue(row, column);
 							if (cellText != null)
 							{
 								node.Formula = cellText;
 							}
-							CellStyleOptions styleOptions = ((Worksheet2)sheet).CellStyles.Cells.c(row, column);
+							CellStyleOptions styleOptions = ((Worksheet2)sheet).CellStyles.Cells.GetCellValue(row, column);
 							if (styleOptions != null)
 							{
 								node.Filter = styleOptions;
 							}
-							CellStyle cellStyle = ((Worksheet2)sheet).CellTypes.Cells.c(row, column);
+							CellStyle cellStyle = ((Worksheet2)sheet).CellTypes.Cells.GetCellValue(row, column);
 							if (cellStyle != null)
 							{
 								node.CellStyle = cellStyle;

@@ -122,7 +122,7 @@ public void SaveTo(Worksheet2 sheet)
             {
                 foreach (var entry in rowSpan.e)
                 {
-                    T item = this.Values.a(entry.ivb);
+                    T item = this.Values.ValueAt(entry.ivb);
                     part.e.Add(new CellRange5(entry.iuz, rowSpan.ivn, entry.d, rowSpan.d), item);
                 }
             }
@@ -206,7 +206,7 @@ if (!rowMap.l)
                 {
                     foreach (var entry in moved)
                     {
-                        T item = this.GetValues(source as Worksheet2).a(entry.ivb);
+                        T item = this.GetValues(source as Worksheet2).ValueAt(entry.ivb);
                         this.GetPart(target as Worksheet2).f.Add(new CellRange5(entry.iuz, 0, entry.d, 1), item);
                     }
                 }
@@ -230,7 +230,7 @@ if (!columnMap.l)
                 {
                     foreach (var entry in moved)
                     {
-                        T item = this.GetValues(source as Worksheet2).a(entry.ivb);
+                        T item = this.GetValues(source as Worksheet2).ValueAt(entry.ivb);
                         // Column settings go in at row 0 with a height of one, mirroring the row
                         // case.
                         this.GetPart(target as Worksheet2).g.Add(new CellRange5(0, entry.iuz, 1, entry.d), item);
