@@ -4,9 +4,9 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// One axis (rows or columns) of a pivot table's layout as the layout engine builds it: the
-    /// table (mem), whether it is the row axis (men), the fields on it in order (c; -2 stands for
-    /// the data fields, at position d, -1 when they are not on this axis) and the tree of the items
-    /// shown (e: the root, whose children are the first field's items, theirs the next field's,
+    /// table, whether it is the row axis, the fields on it in order (-2 stands for
+    /// the data fields, at DataPosition, -1 when they are not on this axis) and the tree of the items
+    /// shown (Root: the root, whose children are the first field's items, theirs the next field's,
     /// the leaves holding the records of their item path; null when nothing shows).
     /// <see cref="GetLines"/> lays the tree out as the axis's lines (the rowItems or colItems of the
     /// table: each line's type, the level its items start at, the items from there down, the data
@@ -14,15 +14,15 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal class AxisTree
     {
-        public PivotTableModel mem;
+        public PivotTableModel Table;
 
-        public bool men;
+        public bool IsRowAxis;
 
-        public List<int> c;
+        public List<int> Fields;
 
-        public int d = -1;
+        public int DataPosition = -1;
 
-        public PivotCellNode e;
+        public PivotCellNode Root;
 
         /// <summary>
         /// The nodes of a level: -1 the root, 0 the items of the axis's first field, and so on.
@@ -30,9 +30,9 @@ namespace GrapeCity.Documents.Excel
         public IEnumerable<PivotCellNode> GetLevelNodes(int level)
         {
             List<PivotCellNode> nodes = new List<PivotCellNode>();
-            if (this.e != null)
+            if (this.Root != null)
             {
-                Collect(this.e, -1, level, nodes);
+                Collect(this.Root, -1, level, nodes);
             }
             return nodes;
         }
@@ -67,9 +67,9 @@ namespace GrapeCity.Documents.Excel
         public List<PivotFieldSettings> GetLines()
         {
             List<PivotFieldSettings> lines = new List<PivotFieldSettings>();
-            if (this.e == null || this.e.p.Count == 0)
+            if (this.Root == null || this.Root.p.Count == 0)
             {
-                PivotFieldSettings line = new PivotFieldSettings(this.e);
+                PivotFieldSettings line = new PivotFieldSettings(this.Root);
                 line.SortMode = PivotSummaryFunction.Data;
                 line.Position = 0;
                 lines.Add(line);
@@ -77,13 +77,13 @@ namespace GrapeCity.Documents.Excel
             }
             List<int> previous = new List<int>();
             List<int> path = new List<int>();
-            this.AddLines(this.e, 0, path, previous, lines);
-            bool grand = this.men ? this.mem.showValuesAxis : this.mem.showDrillIndicators;
+            this.AddLines(this.Root, 0, path, previous, lines);
+            bool grand = this.IsRowAxis ? this.Table.showValuesAxis : this.Table.showDrillIndicators;
             if (grand)
             {
                 foreach (int dataIndex in this.DataFieldsBelow(-1))
                 {
-                    PivotFieldSettings line = new PivotFieldSettings(this.e);
+                    PivotFieldSettings line = new PivotFieldSettings(this.Root);
                     line.SortMode = PivotSummaryFunction.Grand;
                     line.Position = 0;
                     line.AutoSortIndex = dataIndex;
@@ -189,8 +189,8 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private IEnumerable<int> DataFieldsBelow(int depth)
         {
-            int count = this.mem.dataFields.Count;
-            if (this.d > depth && count > 1)
+            int count = this.Table.dataFields.Count;
+            if (this.DataPosition > depth && count > 1)
             {
                 for (int index = 0; index < count; index++)
                 {
@@ -204,11 +204,11 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The data field on the node's path (the data level's item), or -1.</summary>
         private int DataFieldOf(PivotCellNode node)
         {
-            for (PivotCellNode current = node; current != null && current != this.e; current = current.cf)
+            for (PivotCellNode current = node; current != null && current != this.Root; current = current.cf)
             {
                 if (current.mea != null)
                 {
-                    return this.mem.dataFields.IndexOf(current.mea);
+                    return this.Table.dataFields.IndexOf(current.mea);
                 }
             }
             return -1;
@@ -217,23 +217,23 @@ namespace GrapeCity.Documents.Excel
 
     /// <summary>
     /// The item path of a node of an axis tree, from the node up to the axis's first field: each
-    /// step the field (d, the table's field index; -2 for the data fields), the item (e) and the
-    /// step above (f, null at the first field). Show-values-as calculations compare paths to find
+    /// step the field (the table's field index; -2 for the data fields), the item and the
+    /// step above (Parent, null at the first field). Show-values-as calculations compare paths to find
     /// the base field's item of a cell.
     /// </summary>
     internal class ItemPath
     {
-        public int d;
+        public int Field;
 
-        public int e;
+        public int Item;
 
-        public ItemPath f;
+        public ItemPath Parent;
 
         public ItemPath(int field, int item, ItemPath parent)
         {
-            this.d = field;
-            this.e = item;
-            this.f = parent;
+            this.Field = field;
+            this.Item = item;
+            this.Parent = parent;
         }
     }
 }

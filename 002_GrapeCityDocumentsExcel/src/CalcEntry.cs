@@ -4,8 +4,8 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// One name a formula refers to, kept in its snapshot (CalcSnapshot.entries) beside the cell
-    /// references: the workbook index n (0 this workbook, more than 0 an external book, -1 a
-    /// function called by name), the sheet name o (empty for a workbook-level name) and the name p.
+    /// references: the workbook index (0 this workbook, more than 0 an external book, -1 a
+    /// function called by name), the sheet name (empty for a workbook-level name) and the name.
     /// Formula2.ResolveName binds it either to a range (BindRange) or to the name's formula (BindFormula); the
     /// formula's span of rows (GetBoundRows) is then the bound range's or the bound formula's.
     /// </summary>
@@ -15,34 +15,34 @@ namespace GrapeCity.Documents.Excel
 
         public CalcEntry(int workbookIndex, string sheetName, string name)
         {
-            this.n = workbookIndex;
-            this.o = sheetName;
-            this.p = name;
+            this.WorkbookIndex = workbookIndex;
+            this.SheetName = sheetName;
+            this.Name = name;
         }
 
         /// <summary>The workbook index: 0 this workbook, more than 0 an external one, -1 a function name.</summary>
-        public int n;
+        public int WorkbookIndex;
 
         /// <summary>The sheet the name is scoped to (empty for a workbook name).</summary>
-        public string o;
+        public string SheetName;
 
         /// <summary>The name.</summary>
-        public string p;
+        public string Name;
 
         /// <summary>The name was written with its prefix (_xlfn. etc.): it is kept as it is and never resolved.</summary>
-        public bool k;
+        public bool HasPrefix;
 
         /// <summary>The name is a function of a later version (a future function).</summary>
-        public bool t;
+        public bool IsFutureFunction;
 
         /// <summary>The name stands for an operator.</summary>
-        public bool l;
+        public bool IsOperator;
 
         /// <summary>The formula whose snapshot holds this entry.</summary>
-        public Formula2 u;
+        public Formula2 OwnerFormula;
 
         /// <summary>The formula the name resolved to (null while the name is bound to a range or unresolved).</summary>
-        public Formula2 r;
+        public Formula2 BoundFormula;
 
         /// <summary>The range the name resolved to (a reference, or an error range for #NAME?/#REF!).</summary>
         public RangeReference Reference;
@@ -51,7 +51,7 @@ namespace GrapeCity.Documents.Excel
         /// The options the owning formula evaluates under; a bound range follows them, as the
         /// formula's own references do when its options change.
         /// </summary>
-        public IEvaluationOptions s
+        public IEvaluationOptions Options
         {
             get { return this.scope; }
             set
@@ -68,13 +68,13 @@ namespace GrapeCity.Documents.Excel
         /// Whether what the name resolved to does not move with the cell: a range whose cells are all
         /// absolute, or a formula that is stable itself. An unresolved entry is not stable.
         /// </summary>
-        public bool q
+        public bool IsBindingStable
         {
             get
             {
-                if (this.r != null)
+                if (this.BoundFormula != null)
                 {
-                    return this.r.IsStable;
+                    return this.BoundFormula.IsStable;
                 }
                 if (this.Reference == null)
                 {
@@ -94,7 +94,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Binds the name to a range (dropping a formula bound before).</summary>
         public void BindRange(RangeReference reference)
         {
-            this.r = null;
+            this.BoundFormula = null;
             this.Reference = reference;
             if (reference != null && this.scope != null)
             {
@@ -106,7 +106,7 @@ namespace GrapeCity.Documents.Excel
         public void BindFormula(Formula2 formula)
         {
             this.Reference = null;
-            this.r = formula;
+            this.BoundFormula = formula;
         }
 
         /// <summary>
@@ -116,9 +116,9 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public IndexSpan GetBoundRows(CalcRequest request, bool force, WorkbookContext3 context, HashSet<Formula2> visited)
         {
-            if (this.r != null)
+            if (this.BoundFormula != null)
             {
-                return this.r.Calculate(request, force, context, visited);
+                return this.BoundFormula.Calculate(request, force, context, visited);
             }
             if (this.Reference != null)
             {
@@ -130,13 +130,13 @@ namespace GrapeCity.Documents.Excel
         /// <summary>A copy for a cloned snapshot: the bound range is copied, a bound formula shared.</summary>
         public CalcEntry CopyForSnapshot()
         {
-            CalcEntry copy = new CalcEntry(this.n, this.o, this.p)
+            CalcEntry copy = new CalcEntry(this.WorkbookIndex, this.SheetName, this.Name)
             {
-                k = this.k,
-                t = this.t,
-                l = this.l,
-                u = this.u,
-                r = this.r,
+                HasPrefix = this.HasPrefix,
+                IsFutureFunction = this.IsFutureFunction,
+                IsOperator = this.IsOperator,
+                OwnerFormula = this.OwnerFormula,
+                BoundFormula = this.BoundFormula,
                 Reference = this.Reference?.Copy()
             };
             copy.scope = this.scope;

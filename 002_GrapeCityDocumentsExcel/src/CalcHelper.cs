@@ -50,9 +50,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Whether the path has a step on the field.</summary>
         public static bool i(ItemPath path, int field)
         {
-            for (ItemPath current = path; current != null; current = current.f)
+            for (ItemPath current = path; current != null; current = current.Parent)
             {
-                if (current.d == field)
+                if (current.Field == field)
                 {
                     return true;
                 }
@@ -80,11 +80,11 @@ namespace GrapeCity.Documents.Excel
             int count = System.Math.Min(left.Count, right.Count);
             for (int index = 0; index < count; index++)
             {
-                if (left[index].d != right[index].d)
+                if (left[index].Field != right[index].Field)
                 {
                     return false;
                 }
-                if (left[index].d != baseField && left[index].e != right[index].e)
+                if (left[index].Field != baseField && left[index].Item != right[index].Item)
                 {
                     return false;
                 }
@@ -170,7 +170,7 @@ namespace GrapeCity.Documents.Excel
         private static List<ItemPath> Steps(ItemPath path)
         {
             List<ItemPath> steps = new List<ItemPath>();
-            for (ItemPath current = path; current != null; current = current.f)
+            for (ItemPath current = path; current != null; current = current.Parent)
             {
                 steps.Insert(0, current);
             }
@@ -179,11 +179,11 @@ namespace GrapeCity.Documents.Excel
 
         private static int ItemOn(ItemPath path, int field)
         {
-            for (ItemPath current = path; current != null; current = current.f)
+            for (ItemPath current = path; current != null; current = current.Parent)
             {
-                if (current.d == field)
+                if (current.Field == field)
                 {
-                    return current.e;
+                    return current.Item;
                 }
             }
             return -1;

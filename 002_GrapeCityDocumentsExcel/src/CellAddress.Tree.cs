@@ -84,18 +84,18 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Inserts the data fields' level at the axis's data position (the tree's d): each node on
+        /// Inserts the data fields' level at the axis's data position (the tree's DataPosition): each node on
         /// the level above it gets one child per data field of the table, each holding the node's
         /// records and a copy of the node's former children, so every data field repeats the item
         /// paths below it.
         /// </summary>
         public void InsertDataLevel()
         {
-            if (this.axisTree == null || this.axisTree.d < 0 || this.axisTree.mem == null)
+            if (this.axisTree == null || this.axisTree.DataPosition < 0 || this.axisTree.Table == null)
             {
                 return;
             }
-            if (this.lru + 1 < this.axisTree.d)
+            if (this.lru + 1 < this.axisTree.DataPosition)
             {
                 foreach (CellAddress child in this.p)
                 {
@@ -103,7 +103,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 return;
             }
-            List<CellKey> dataFields = this.axisTree.mem.dataFields;
+            List<CellKey> dataFields = this.axisTree.Table.dataFields;
             List<CellAddress> former = new List<CellAddress>(this.p);
             this.p.Clear();
             for (int index = 0; index < dataFields.Count; index++)

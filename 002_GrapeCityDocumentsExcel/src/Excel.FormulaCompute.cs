@@ -165,7 +165,7 @@ namespace GrapeCity.Documents.Excel
 						CalcEntry[] entries = snapshot.entries;
 						foreach (CalcEntry entry in entries)
 						{
-							entry.s = options;
+							entry.Options = options;
 						}
 					}
 					finally
@@ -285,10 +285,10 @@ namespace GrapeCity.Documents.Excel
 						int index3 = entries.Count;
 						CalcEntry item = new CalcEntry(nameToken.WorkbookIndex, nameToken.SheetName, nameToken.Name)
 						{
-							k = nameToken.NeedsPrefix,
-							t = nameToken.IsFutureName,
-							l = nameToken.IsOperatorName,
-							u = this
+							HasPrefix = nameToken.NeedsPrefix,
+							IsFutureFunction = nameToken.IsFutureName,
+							IsOperator = nameToken.IsOperatorName,
+							OwnerFormula = this
 						};
 						entries.Add(item);
 						result = new IndexedToken(index3);
@@ -1204,11 +1204,11 @@ namespace GrapeCity.Documents.Excel
 				{
 					// Entries flagged k (set from NeedsPrefix at conversion) are never re-resolved
 					// or recalculated here.
-					if (!entry.k)
+					if (!entry.HasPrefix)
 					{
 						// A per-request scope map takes precedence over normal name lookup for
 						// this formula's entries.
-						if (value != null && value.TryGetValue(entry.p, out Formula2 formula))
+						if (value != null && value.TryGetValue(entry.Name, out Formula2 formula))
 						{
 							entry.BindFormula(formula);
 						}
@@ -1244,7 +1244,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				// Entries whose resolved formula is already in visited are not recalculated again
 				// in this pass.
-				if (!entry2.k && (entry2.r == null || !visited.Contains(entry2.r)))
+				if (!entry2.HasPrefix && (entry2.BoundFormula == null || !visited.Contains(entry2.BoundFormula)))
 				{
 					IndexSpan span2 = entry2.GetBoundRows(request, force, workbookContext, visited);
 					if (result.iux < span2.iux)
@@ -1288,7 +1288,7 @@ namespace GrapeCity.Documents.Excel
 					CalcEntry[] entries3 = Dependencies.entries;
 					foreach (CalcEntry entry3 in entries3)
 					{
-						if (!entry3.q)
+						if (!entry3.IsBindingStable)
 						{
 							isStable = false;
 							break;
@@ -1307,9 +1307,9 @@ namespace GrapeCity.Documents.Excel
 			bool valueOrDefault = false;
 			// A positive workbook index refers to another workbook. Its reference is built
 			// directly, and an invalid one gives #REF.
-			if (entry.n > 0)
+			if (entry.WorkbookIndex > 0)
 			{
-				CellReference reference = options.Workbook.CreateSheetRef(entry.n, entry.o, entry.p);
+				CellReference reference = options.Workbook.CreateSheetRef(entry.WorkbookIndex, entry.SheetName, entry.Name);
 				if (reference.IsInvalid)
 				{
 					CellRange4 refError = new CellRange4(null, true);
@@ -1325,53 +1325,53 @@ namespace GrapeCity.Documents.Excel
 			{
 				CellFormat5 name = null;
 				IFormulaContext owner = null;
-				if (!string.IsNullOrEmpty(entry.o))
+				if (!string.IsNullOrEmpty(entry.SheetName))
 				{
-					IWorksheet3 sheet = options.Workbook.Sheets[entry.o];
+					IWorksheet3 sheet = options.Workbook.Sheets[entry.SheetName];
 					if (sheet != null)
 					{
-						name = sheet.dl.ex(entry.p);
+						name = sheet.dl.ex(entry.Name);
 						owner = sheet.dl;
 					}
 				}
-				else if (entry.n == 0)
+				else if (entry.WorkbookIndex == 0)
 				{
-					name = options.Workbook.Names.ex(entry.p);
+					name = options.Workbook.Names.ex(entry.Name);
 				}
 				else if (packageReader != null)
 				{
 					// With a package reader and an empty sheet name, the given context or the
 					// snapshot's scope is searched first, then workbook names.
-					if (entry.o == string.Empty)
+					if (entry.SheetName == string.Empty)
 					{
 						if (context != null)
 						{
-							name = context.ex(entry.p);
+							name = context.ex(entry.Name);
 							owner = context;
 						}
 						else
 						{
-							name = options.Workbook3.dl.ex(entry.p);
+							name = options.Workbook3.dl.ex(entry.Name);
 							owner = options.Workbook3.dl;
 						}
 						if (name == null)
 						{
-							name = options.Workbook.Names.ex(entry.p);
+							name = options.Workbook.Names.ex(entry.Name);
 							owner = null;
 						}
 					}
 					else
 					{
-						name = options.Workbook.Names.ex(entry.p);
+						name = options.Workbook.Names.ex(entry.Name);
 					}
 				}
 				else
 				{
-					name = options.Workbook3.dl.ex(entry.p);
+					name = options.Workbook3.dl.ex(entry.Name);
 					owner = options.Workbook3.dl;
 					if (name == null)
 					{
-						name = options.Workbook.Names.ex(entry.p);
+						name = options.Workbook.Names.ex(entry.Name);
 						owner = null;
 					}
 				}

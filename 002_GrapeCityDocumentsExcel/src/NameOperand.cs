@@ -20,26 +20,26 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>The name (LetFunction and LambdaFunction read their parameters' names by it).</summary>
-        public string Name => this.entry.p;
+        public string Name => this.entry.Name;
 
         /// <summary>The name was written with its prefix (_xlpm. for a LAMBDA parameter).</summary>
-        public bool IsHidden => this.entry.k;
+        public bool IsHidden => this.entry.HasPrefix;
 
-        public override bool IsVolatile() => this.entry.r != null && this.entry.r.IsVolatile;
+        public override bool IsVolatile() => this.entry.BoundFormula != null && this.entry.BoundFormula.IsVolatile;
 
-        public override string GetName() => this.entry.p;
+        public override string GetName() => this.entry.Name;
 
         public override RangeReference Resolve(ICalcState a)
         {
-            if (a.HasVariable(this.entry.p))
+            if (a.HasVariable(this.entry.Name))
             {
-                return a.GetVariable(this.entry.p);
+                return a.GetVariable(this.entry.Name);
             }
             if (this.entry.Reference != null)
             {
                 return new ReferenceOperand(this.entry.Reference).Resolve(a);
             }
-            if (this.entry.r == null)
+            if (this.entry.BoundFormula == null)
             {
                 a.Error = CalcError.Name;
                 CellRange4 unresolved = new CellRange4(a.Options, true);
@@ -49,7 +49,7 @@ namespace GrapeCity.Documents.Excel
             CalcRequest request = a.Result as CalcRequest;
             if (request == null)
             {
-                return this.entry.r.EvaluateRecursive(a);
+                return this.entry.BoundFormula.EvaluateRecursive(a);
             }
             CalcNode parent = request.Dependent;
             CalcNode node = parent != null ? parent.FindChild(this) : request.Precedent;
@@ -70,7 +70,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         ancestor.state = CalcState2.Wait;
                     }
-                    return this.entry.r.EvaluateRecursive(a);
+                    return this.entry.BoundFormula.EvaluateRecursive(a);
                 }
             }
             else
@@ -88,7 +88,7 @@ namespace GrapeCity.Documents.Excel
             request.Dependent = node;
             try
             {
-                RangeReference result = this.entry.r.EvaluateRecursive(a);
+                RangeReference result = this.entry.BoundFormula.EvaluateRecursive(a);
                 // Only a node still open takes the result; one moved to Wait meanwhile stays so.
                 if (node.state == CalcState2.None || node.state == CalcState2.Dirty)
                 {

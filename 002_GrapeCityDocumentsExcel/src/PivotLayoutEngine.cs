@@ -2136,9 +2136,9 @@ namespace GrapeCity.Documents.Excel
 
 		private bool PathContainsField(ItemPath path, int fieldIndex)
 		{
-			for (ItemPath current = path; current != null; current = current.f)
+			for (ItemPath current = path; current != null; current = current.Parent)
 			{
-				if (current.d == fieldIndex)
+				if (current.Field == fieldIndex)
 				{
 					return true;
 				}
@@ -3136,9 +3136,9 @@ namespace GrapeCity.Documents.Excel
 		private void ApplyGroupSorts()
 		{
 			this.ApplyAxisGroupSort(RowAxis, RowFieldIndexes);
-			if (RowAxis.e != null)
+			if (RowAxis.Root != null)
 			{
-				this.sortRecords = RowAxis.e.o;
+				this.sortRecords = RowAxis.Root.o;
 			}
 			this.ApplyAxisGroupSort(ColumnAxis, ColumnFieldIndexes);
 			this.sortRecords = null;
@@ -3171,7 +3171,7 @@ namespace GrapeCity.Documents.Excel
 					}
 				}
 			}
-			PivotCellNode root = axis.e;
+			PivotCellNode root = axis.Root;
 			if (root == null)
 			{
 				return;
@@ -3334,18 +3334,18 @@ namespace GrapeCity.Documents.Excel
 		private AxisTree BuildAxisTree(bool isRowAxis)
 		{
 			AxisTree tree = new AxisTree();
-			tree.mem = model;
-			tree.men = isRowAxis;
+			tree.Table = model;
+			tree.IsRowAxis = isRowAxis;
 			if (isRowAxis)
 			{
-				tree.c = RowFieldIndexes;
+				tree.Fields = RowFieldIndexes;
 			}
 			else
 			{
-				tree.c = ColumnFieldIndexes;
+				tree.Fields = ColumnFieldIndexes;
 			}
-			tree.d = this.FindDataFieldPosition(tree.c);			// 行、列轴的二层字段是"值"字段，值字段的位置
-			tree.e = this.BuildAxisRoot(tree);
+			tree.DataPosition = this.FindDataFieldPosition(tree.Fields);			// 行、列轴的二层字段是"值"字段，值字段的位置
+			tree.Root = this.BuildAxisRoot(tree);
 			return tree;
 		}
 
@@ -3364,7 +3364,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			PivotLayoutEngine.ItemOrderComparer comparer = new PivotLayoutEngine.ItemOrderComparer();
 			comparer.Owner = this;
-			if (tree.c == null || !tree.c.Any())
+			if (tree.Fields == null || !tree.Fields.Any())
 			{
 				return null;
 			}
@@ -3373,7 +3373,7 @@ namespace GrapeCity.Documents.Excel
 			comparer.SortFieldIndexes = new System.Collections.Generic.List<int>();
 			// 行（或列）字段的项索引（整数索引，用于排序）。-2的值为"值"字段项，"值"字段位于末尾
 			comparer.SortItemOrders = new System.Collections.Generic.List<int[]>();
-			foreach (int fieldIndex in tree.c)
+			foreach (int fieldIndex in tree.Fields)
 			{
 				if (fieldIndex >= 0)
 				{
@@ -3399,7 +3399,7 @@ namespace GrapeCity.Documents.Excel
 				}
 			}
 			bool otherAxisHasCalculated;
-			if (tree.men)
+			if (tree.IsRowAxis)
 			{
 				otherAxisHasCalculated = this.HasCalculatedItems(ColumnFieldIndexes);
 			}
@@ -3409,7 +3409,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			// Calculated nodes are added in two cases: this axis has a calculated item and at
 			// least one real field, or the other axis has a calculated item at all.
-			bool addCalculatedNodes = ((this.HasCalculatedItems(tree.c) && fieldIndexes.Count > 0) || otherAxisHasCalculated);
+			bool addCalculatedNodes = ((this.HasCalculatedItems(tree.Fields) && fieldIndexes.Count > 0) || otherAxisHasCalculated);
 			PivotCellNode root = new PivotCellNode(tree);
 			root.o = null;
 			if (comparer.SortFieldIndexes.Count > 0)
@@ -3487,7 +3487,7 @@ namespace GrapeCity.Documents.Excel
 			root.LinkParents();
 			root.NumberLevels(-1);
 			root.FillEmptyRecords();
-			if (tree.d >= 0)		//需要销毁可见项防止变成过滤条件
+			if (tree.DataPosition >= 0)		//需要销毁可见项防止变成过滤条件
 			{
 				root.InsertDataLevel();
 			}
@@ -4517,9 +4517,9 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private void AddCalculatedNodes(PivotCellNode parent, AxisTree tree, bool otherAxisHasCalculated, int level)
 		{
-			if (level < tree.c.Count && tree.c[level] > -1)
+			if (level < tree.Fields.Count && tree.Fields[level] > -1)
 			{
-				PivotField field = PivotFields[tree.c[level]];
+				PivotField field = PivotFields[tree.Fields[level]];
 				if (PivotCache.HasItemGroup(field.FieldIndex) || (PivotCache.Fields[field.FieldIndex].Shared != null && PivotCache.Fields[field.FieldIndex].Shared.TopCount >= 0 && PivotCache.HasItemGroup(PivotCache.Fields[field.FieldIndex].Shared.TopCount)) || (otherAxisHasCalculated && level > 0))
 				{
 					CellFormula cacheField = PivotCache.Fields[field.FieldIndex];
@@ -4572,7 +4572,7 @@ namespace GrapeCity.Documents.Excel
 									}
 								}
 							}
-							else if (otherAxisHasCalculated && level >= 0 || this.HasDataFieldsBelow(level + 1, tree.c))
+							else if (otherAxisHasCalculated && level >= 0 || this.HasDataFieldsBelow(level + 1, tree.Fields))
 							{
 								if (parent.p.Cast<PivotCellNode>().ToList().Find(filter.MatchesPageCounter) == null)
 								{
@@ -4663,13 +4663,13 @@ namespace GrapeCity.Documents.Excel
 		private void AddChildNodes(PivotCellNode node, AxisTree tree, bool otherAxisHasCalculated, int level)
 		{
 			PivotLayoutEngine.FieldPositionHolder holder = new PivotLayoutEngine.FieldPositionHolder();
-			int nextLevel = tree.c.IndexOf(node.mdz.FieldIndex) + 1;
-			if (nextLevel >= tree.c.Count)
+			int nextLevel = tree.Fields.IndexOf(node.mdz.FieldIndex) + 1;
+			if (nextLevel >= tree.Fields.Count)
 			{
 				return;
 			}
-			holder.Field = PivotFields[tree.c[nextLevel]];
-			System.Collections.Generic.List<FilterItem> items = PivotFields[tree.c[nextLevel]].Items;
+			holder.Field = PivotFields[tree.Fields[nextLevel]];
+			System.Collections.Generic.List<FilterItem> items = PivotFields[tree.Fields[nextLevel]].Items;
 			bool hasCalculated = false;
 			holder.Index = 0;
 			while (holder.Index < items.Count - 1)
@@ -4873,8 +4873,8 @@ namespace GrapeCity.Documents.Excel
 			{
 				return;
 			}
-			this.ClearChildOutputs(this.RowAxis.e);
-			this.ClearChildOutputs(this.ColumnAxis.e);
+			this.ClearChildOutputs(this.RowAxis.Root);
+			this.ClearChildOutputs(this.ColumnAxis.Root);
 		}
 
 		#endregion
