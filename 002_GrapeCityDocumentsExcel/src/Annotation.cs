@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel
         public int Max { get; set; }
 
         /// <summary>The break was set by a pivot table (brk's pt attribute), as PageBreaksReader reads it.</summary>
-        public bool e { get; set; }
+        public bool SetByPivot { get; set; }
 
         /// <summary>Index under the letter the sheet serializer reads.</summary>
         public int nny

@@ -44,7 +44,7 @@ namespace GrapeCity.Documents.Excel
                 nodes.Add(node);
                 return;
             }
-            foreach (PivotCellNode child in node.p)
+            foreach (PivotCellNode child in node.Children)
             {
                 Collect(child, depth + 1, level, nodes);
             }
@@ -67,7 +67,7 @@ namespace GrapeCity.Documents.Excel
         public List<PivotFieldSettings> GetLines()
         {
             List<PivotFieldSettings> lines = new List<PivotFieldSettings>();
-            if (this.Root == null || this.Root.p.Count == 0)
+            if (this.Root == null || this.Root.Children.Count == 0)
             {
                 PivotFieldSettings line = new PivotFieldSettings(this.Root);
                 line.SortMode = PivotSummaryFunction.Data;
@@ -96,11 +96,11 @@ namespace GrapeCity.Documents.Excel
 
         private void AddLines(PivotCellNode node, int depth, List<int> path, List<int> previous, List<PivotFieldSettings> lines)
         {
-            foreach (PivotCellNode child in node.p)
+            foreach (PivotCellNode child in node.Children)
             {
                 path.Add(child.mdy);
                 PivotField field = child.mdz;
-                bool leaf = child.p.Count == 0;
+                bool leaf = child.Children.Count == 0;
                 bool outline = field != null && (field.UseTabularLayout || field.IsCompact);
                 if (leaf || outline)
                 {

@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel
         private readonly string name;
 
         /// <summary>The array mode the call was written with (FunctionToken.ArrayMode; Formula2.CreateNode sets it).</summary>
-        public ArrayKind a;
+        public ArrayKind ArrayMode;
 
         public CachedFormula(IFunctionInvoker function, ParamList arguments, string name)
         {

@@ -80,7 +80,7 @@ namespace GrapeCity.Documents.Excel {
 						this.resetRequested = false;
 						this.CancelAll();
 					}
-					lock (engine.am) {
+					lock (engine.SchedulerLock) {
 						// Cleared under the lock; a Suspend or MarkPending from another thread
 						// sets it again and breaks the loop below.
 						this.isPending = false;

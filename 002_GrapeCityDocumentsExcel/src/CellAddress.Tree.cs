@@ -4,7 +4,7 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// The node as the pivot layout engine builds its axis trees of it (PivotCellNode): made for
-    /// an axis (the AxisTree) with an empty record list o, which the engine fills for the leaves
+    /// an axis (the AxisTree) with an empty record list (Records), which the engine fills for the leaves
     /// (the cache records of the leaf's item path); GatherRecords() gathers the records up the tree, LinkParents() links
     /// each node to its parent, NumberLevels(level) numbers the levels, FillEmptyRecords() gives the nodes added after the
     /// gathering their records, and InsertDataLevel() inserts the data fields' level where the data fields stand
@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Excel
         public CellAddress(AxisTree tree)
         {
             this.axisTree = tree;
-            this.o = new List<int>();
+            this.Records = new List<int>();
         }
 
         /// <summary>The axis tree the node belongs to (null for a node made outside one).</summary>
@@ -32,25 +32,25 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public void GatherRecords()
         {
-            if (this.p.Count == 0)
+            if (this.Children.Count == 0)
             {
-                if (this.o == null)
+                if (this.Records == null)
                 {
-                    this.o = new List<int>();
+                    this.Records = new List<int>();
                 }
                 return;
             }
-            foreach (CellAddress child in this.p)
+            foreach (CellAddress child in this.Children)
             {
                 child.GatherRecords();
             }
-            this.o = UnionOfChildren(this.p);
+            this.Records = UnionOfChildren(this.Children);
         }
 
         /// <summary>Links every node below this one to its parent (cf).</summary>
         public void LinkParents()
         {
-            foreach (CellAddress child in this.p)
+            foreach (CellAddress child in this.Children)
             {
                 child.cf = this;
                 child.LinkParents();
@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Excel
         public void NumberLevels(int level)
         {
             this.lru = level;
-            foreach (CellAddress child in this.p)
+            foreach (CellAddress child in this.Children)
             {
                 child.NumberLevels(level + 1);
             }
@@ -73,13 +73,13 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public void FillEmptyRecords()
         {
-            foreach (CellAddress child in this.p)
+            foreach (CellAddress child in this.Children)
             {
                 child.FillEmptyRecords();
             }
-            if (this.p.Count > 0 && (this.o == null || this.o.Count == 0))
+            if (this.Children.Count > 0 && (this.Records == null || this.Records.Count == 0))
             {
-                this.o = UnionOfChildren(this.p);
+                this.Records = UnionOfChildren(this.Children);
             }
         }
 
@@ -97,27 +97,27 @@ namespace GrapeCity.Documents.Excel
             }
             if (this.lru + 1 < this.axisTree.DataPosition)
             {
-                foreach (CellAddress child in this.p)
+                foreach (CellAddress child in this.Children)
                 {
                     child.InsertDataLevel();
                 }
                 return;
             }
             List<CellKey> dataFields = this.axisTree.Table.dataFields;
-            List<CellAddress> former = new List<CellAddress>(this.p);
-            this.p.Clear();
+            List<CellAddress> former = new List<CellAddress>(this.Children);
+            this.Children.Clear();
             for (int index = 0; index < dataFields.Count; index++)
             {
                 CellAddress dataNode = new CellAddress(this.axisTree);
                 dataNode.lrx = dataFields[index];
                 dataNode.lrv = index;
                 dataNode.cf = this;
-                dataNode.o = this.o == null ? new List<int>() : new List<int>(this.o);
+                dataNode.Records = this.Records == null ? new List<int>() : new List<int>(this.Records);
                 foreach (CellAddress child in former)
                 {
-                    dataNode.p.Add(index == 0 ? child : child.CopyTree());
+                    dataNode.Children.Add(index == 0 ? child : child.CopyTree());
                 }
-                this.p.Add(dataNode);
+                this.Children.Add(dataNode);
             }
             this.LinkParents();
             this.NumberLevels(this.lru);
@@ -131,13 +131,13 @@ namespace GrapeCity.Documents.Excel
             copy.lrv = this.lrv;
             copy.lrx = this.lrx;
             copy.lru = this.lru;
-            copy.mee = this.mee;
-            copy.o = this.o == null ? null : new List<int>(this.o);
-            foreach (CellAddress child in this.p)
+            copy.AggregatedValue = this.AggregatedValue;
+            copy.Records = this.Records == null ? null : new List<int>(this.Records);
+            foreach (CellAddress child in this.Children)
             {
                 CellAddress childCopy = child.CopyTree();
                 childCopy.cf = copy;
-                copy.p.Add(childCopy);
+                copy.Children.Add(childCopy);
             }
             return copy;
         }
@@ -147,9 +147,9 @@ namespace GrapeCity.Documents.Excel
             SortedSet<int> records = new SortedSet<int>();
             foreach (CellAddress child in children)
             {
-                if (child.o != null)
+                if (child.Records != null)
                 {
-                    records.UnionWith(child.o);
+                    records.UnionWith(child.Records);
                 }
             }
             return new List<int>(records);

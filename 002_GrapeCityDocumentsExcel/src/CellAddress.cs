@@ -6,13 +6,13 @@ namespace GrapeCity.Documents.Excel
     /// Where a pivot header cell comes from: one node of the path of row or column items that
     /// leads to it. A node stands for an item of a field (lrw the field, lrv the item's index in
     /// it) or for a data field (lrx, in the values area's position); cf is the parent node (the
-    /// item of the outer field), lru the node's position (depth) on the axis, and o the indexes
+    /// item of the outer field), lru the node's position (depth) on the axis, and Records the indexes
     /// of the items the header lists (the field settings' item list).
     /// Two nodes are equal when they stand for the same field item (or data field) at the same
     /// depth under equal parents.
     /// The pivot layout engine names the same node PivotCellNode (global alias in
     /// PivotNodeAlias.cs): mdz/Field the field, mdy/ItemIndex the item, mea/DataField the data field,
-    /// Parent the parent, Level the depth, p the child nodes, mee the aggregated value of the node.
+    /// Parent the parent, Level the depth, Children the child nodes, AggregatedValue the aggregated value of the node.
     /// </summary>
     internal sealed partial class CellAddress
     {
@@ -32,13 +32,13 @@ namespace GrapeCity.Documents.Excel
         public int lru;
 
         /// <summary>The indexes of the items listed under this node, or null.</summary>
-        public List<int> o;
+        public List<int> Records;
 
         /// <summary>The child nodes (the items of the next field under this one).</summary>
-        public List<CellAddress> p = new List<CellAddress>();
+        public List<CellAddress> Children = new List<CellAddress>();
 
         /// <summary>The node's aggregated value (a sort-by-value key), or null.</summary>
-        public object mee;
+        public object AggregatedValue;
 
         public CellAddress()
         {

@@ -185,7 +185,7 @@ namespace GrapeCity.Documents.Excel
 					{
 						// A cell with no fill, an unused fill, a None pattern or an empty gradient
 						// counts as unfilled.
-						flag = (format.Fill == null || !format.Fill.vi || (format.Fill is PatternFill && ((PatternFill)format.Fill).ncj == PatternType2.None) || (format.Fill is GradientFill3 && ((GradientFill3)format.Fill).ncm == GradientParts.None));
+						flag = (format.Fill == null || !format.Fill.IsUserSet || (format.Fill is PatternFill && ((PatternFill)format.Fill).ncj == PatternType2.None) || (format.Fill is GradientFill3 && ((GradientFill3)format.Fill).ncm == GradientParts.None));
 					}
 					else if (this.IsEnabled)
 					{

@@ -13,11 +13,11 @@ namespace GrapeCity.Documents.Excel
         public CommentIndex(StyleLookup2<T> lookup)
         {
             this.lookup = lookup;
-            this.c = new RangeMap<int>(-1, true);
+            this.CellNumbers = new RangeMap<int>(-1, true);
         }
 
         /// <summary>Each cell's number in the table.</summary>
-        public RangeMap<int> c { get; private set; }
+        public RangeMap<int> CellNumbers { get; private set; }
 
         /// <summary>The table the numbers point into.</summary>
         public StyleLookup2<T> Lookup => this.lookup;
@@ -25,13 +25,13 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Gives the cells of the range the value (numbered in the table first).</summary>
         public void Add(CellRange5 range, T value)
         {
-            this.c.ac(range, this.lookup.Add(value));
+            this.CellNumbers.ac(range, this.lookup.Add(value));
         }
 
         /// <summary>The value of a cell, or the default when it has none.</summary>
         public T Get(int row, int column)
         {
-            int number = this.c.c(row, column);
+            int number = this.CellNumbers.c(row, column);
             return number < 0 ? default(T) : this.lookup.a(number);
         }
 
@@ -42,7 +42,7 @@ namespace GrapeCity.Documents.Excel
         public CommentIndex<T> CopyFor(StyleLookup2<T> other)
         {
             CommentIndex<T> copy = new CommentIndex<T>(other);
-            copy.c = this.c.au();
+            copy.CellNumbers = this.CellNumbers.au();
             return copy;
         }
     }

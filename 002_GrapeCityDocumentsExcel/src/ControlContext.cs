@@ -228,7 +228,7 @@ namespace GrapeCity.Documents.Excel
 
         private static Annotation Copy(Annotation item)
         {
-            return new Annotation { Index = item.Index, IsManual = item.IsManual, Min = item.Min, Max = item.Max, e = item.e };
+            return new Annotation { Index = item.Index, IsManual = item.IsManual, Min = item.Min, Max = item.Max, SetByPivot = item.SetByPivot };
         }
 
         private static Annotation Find(List<Annotation> breaks, int index, int position)

@@ -186,7 +186,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					this.index = new CommentIndex<LegacyComment>(this.lookup);
 				}
-				return this.index.c;
+				return this.index.CellNumbers;
 			}
 		}
 

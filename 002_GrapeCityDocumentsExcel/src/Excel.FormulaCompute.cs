@@ -476,7 +476,7 @@ namespace GrapeCity.Documents.Excel
 				var paramList = new ParamList(this, arguments);
 				var functionOperand = new CachedFormula(functionToken.Attributes, paramList, functionToken.FunctionName);
 				PushArrayRowArguments(functionToken, functionOperand);
-				functionOperand.a = functionToken.ArrayMode;
+				functionOperand.ArrayMode = functionToken.ArrayMode;
 				functionOperand.IsNamed = functionToken.IsDynamic;
 				// SavedStack is a copy of the argument stack taken after the array-row arguments
 				// are pushed.

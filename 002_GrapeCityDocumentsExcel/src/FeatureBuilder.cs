@@ -26,7 +26,7 @@ namespace GrapeCity.Documents.Excel
         private readonly ThreadLocal<Stack<bool>> openScopes = new ThreadLocal<Stack<bool>>();
 
         /// <summary>The lock a scheduler pass over the pending calculations holds (CalcScheduler).</summary>
-        public readonly object am = new object();
+        public readonly object SchedulerLock = new object();
 
         /// <summary>The lock of the operations that must not run beside one another (MonitorScope, isNotReentrant).</summary>
         public readonly object ControllerLocker = new object();

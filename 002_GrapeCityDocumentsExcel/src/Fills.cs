@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Excel
         public bool a;
 
         /// <summary>Whether the fill is one the user set on the cell (the JSON writer writes those); a new fill is.</summary>
-        public bool vi = true;
+        public bool IsUserSet = true;
 
         public abstract SortFormat Clone();
 

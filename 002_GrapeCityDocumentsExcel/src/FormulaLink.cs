@@ -8,9 +8,9 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// A formula that something outside the cells keeps on a sheet (a chart series' name, values
     /// and categories, a linked picture, a shape's text, a sparkline's data: IDrawingHost.aho makes
-    /// one through the sheet's formula context, ahp lets it go). It holds the parsed formula (gp: a
+    /// one through the sheet's formula context, ahp lets it go). It holds the parsed formula (Formula: a
     /// FormulaTarget, or a FormulaBase marked as an error when the text does not parse) and the
-    /// sheet it was made on (gq), and tells its owner when the cells it reads were changed (m,
+    /// sheet it was made on (Sheet), and tells its owner when the cells it reads were changed (m,
     /// dirty) and recalculated (l, changed): the sheet's context raises both after a recalculation
     /// of cells the formula reads. CellItem is its other name (PictureFormat, the sparklines).
     /// </summary>
@@ -18,25 +18,25 @@ namespace GrapeCity.Documents.Excel
     {
         public FormulaLink(FormulaBase formula, Worksheet2 sheet)
         {
-            this.gp = formula;
-            this.gq = sheet;
+            this.Formula = formula;
+            this.Sheet = sheet;
         }
 
         /// <summary>The parsed formula.</summary>
-        public FormulaBase gp;
+        public FormulaBase Formula;
 
         /// <summary>The sheet the formula was made on (its references without a sheet name are this sheet's).</summary>
-        public Worksheet2 gq;
+        public Worksheet2 Sheet;
 
         /// <summary>The row and column of the cell the formula was made at (its relative references are from there; a sparkline's own cell).</summary>
-        public int gr;
+        public int Row;
 
-        public int gs;
+        public int Column;
 
-        /// <summary>The row and column the formula was made at (gr, gs), under the letters the sheet's sparkline pictures read them by.</summary>
-        public int gi => this.gr;
+        /// <summary>The row and column the formula was made at (Row, Column), under the letters the sheet's sparkline pictures read them by.</summary>
+        public int gi => this.Row;
 
-        public int gj => this.gs;
+        public int gj => this.Column;
 
         /// <summary>The cells the formula reads were recalculated.</summary>
         public event EventHandler l;
@@ -111,25 +111,25 @@ namespace GrapeCity.Documents.Excel
 
         public FormulaTarget(string text, FormulaArrayContext parsed, Formula2 compiled, FeatureBuilder engine) : base(text)
         {
-            this.t = parsed;
-            this.u = compiled;
+            this.Parsed = parsed;
+            this.Compiled = compiled;
             this.engine = engine;
         }
 
         /// <summary>The parsed tree.</summary>
-        public FormulaArrayContext t;
+        public FormulaArrayContext Parsed;
 
         /// <summary>The compiled formula.</summary>
-        public Formula2 u;
+        public Formula2 Compiled;
 
         public override bool gb => false;
 
-        public override bool fw => !(this.t.RootNode is CellReferenceToken) && !(this.t.RootNode is SheetRangeToken);
+        public override bool fw => !(this.Parsed.RootNode is CellReferenceToken) && !(this.Parsed.RootNode is SheetRangeToken);
 
         /// <summary>The formula written at a cell (option1: with the sheet name always written).</summary>
         public override string nq(IWorksheet3 sheet, int row, int column, bool r1c1, OutputFormat format, bool withEquals, bool option1, bool option2, bool option3)
         {
-            string written = this.engine.x(this.t, new ParsedFormula(this.engine.ei, row, column, r1c1, format, (string)null, option1, option2, option3, (FormatContext)null, false));
+            string written = this.engine.x(this.Parsed, new ParsedFormula(this.engine.ei, row, column, r1c1, format, (string)null, option1, option2, option3, (FormatContext)null, false));
             return withEquals && written != null ? "=" + written : written;
         }
 
@@ -140,7 +140,7 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                foreach (CellReferenceToken token in this.t.GetNodes<CellReferenceToken>())
+                foreach (CellReferenceToken token in this.Parsed.GetNodes<CellReferenceToken>())
                 {
                     yield return token.n;
                 }

@@ -51,46 +51,46 @@ namespace GrapeCity.Documents.Excel
 
     /// <summary>
     /// Rows or columns inserted into or deleted from a sheet, as the shapes on it follow them: a band of
-    /// whole rows (all columns, i = int.MaxValue) or of whole columns (all rows, j = int.MaxValue).
+    /// whole rows (all columns, ColumnCount = int.MaxValue) or of whole columns (all rows, RowCount = int.MaxValue).
     /// </summary>
     internal struct RenderArea
     {
         public RenderArea(int row, int column, int rowCount, int columnCount)
         {
-            this.h = row;
-            this.g = column;
-            this.j = rowCount;
-            this.i = columnCount;
+            this.FirstRow = row;
+            this.FirstColumn = column;
+            this.RowCount = rowCount;
+            this.ColumnCount = columnCount;
         }
 
         /// <summary>The first column.</summary>
-        public int g;
+        public int FirstColumn;
 
         /// <summary>The first row.</summary>
-        public int h;
+        public int FirstRow;
 
         /// <summary>The number of columns.</summary>
-        public int i;
+        public int ColumnCount;
 
         /// <summary>The number of rows.</summary>
-        public int j;
+        public int RowCount;
 
         /// <summary>The first row.</summary>
-        public int o => this.h;
+        public int o => this.FirstRow;
 
         /// <summary>The first row (as the comment shapes read it).</summary>
-        public int Row => this.h;
+        public int Row => this.FirstRow;
 
         /// <summary>The first column (as the comment shapes read it).</summary>
-        public int Column => this.g;
+        public int Column => this.FirstColumn;
 
         /// <summary>The first column.</summary>
-        public int p => this.g;
+        public int p => this.FirstColumn;
 
         /// <summary>One past the last row.</summary>
-        public int q => (int)Math.Min(int.MaxValue, (long)this.h + this.j);
+        public int q => (int)Math.Min(int.MaxValue, (long)this.FirstRow + this.RowCount);
 
         /// <summary>One past the last column.</summary>
-        public int r => (int)Math.Min(int.MaxValue, (long)this.g + this.i);
+        public int r => (int)Math.Min(int.MaxValue, (long)this.FirstColumn + this.ColumnCount);
     }
 }

@@ -316,7 +316,7 @@ formula.Arguments = arguments;
 // array.
 if (hasArray)
 {
-formula.a = ArrayKind.StrongArray;
+formula.ArrayMode = ArrayKind.StrongArray;
 }
 }
 

@@ -202,7 +202,7 @@ namespace GrapeCity.Documents.Excel
         /// The workbook's user-defined cell values by index (a cell's "u" entry points into it),
         /// when the package gives them; null otherwise, and the cells keep their own values.
         /// </summary>
-        public SheetContext<object> ch;
+        public SheetContext<object> UserValues;
 
         /// <summary>
         /// The default style of the package's first sheet (its "defaultStyle"), read before the
@@ -222,18 +222,18 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>
         /// The product that wrote the file and its version, as the workbook part's version entry
-        /// gives them (ay, az; null when the version does not parse).
+        /// gives them (Producer, ProducerVersion; null when the version does not parse).
         /// </summary>
-        public WorkbookProducer ay;
+        public WorkbookProducer Producer;
 
-        public System.Version az;
+        public System.Version ProducerVersion;
 
         /// <summary>
-        /// What the file's producer version says about its content (ba.b: whether it comes from a
+        /// What the file's producer version says about its content (Features.b: whether it comes from a
         /// current version, SpreadJS 17.0.0 or later, this library 7.1.0 or later, or an unknown
         /// one; the workbook part reader clears it for older files).
         /// </summary>
-        public LoadFeatures ba = new LoadFeatures();
+        public LoadFeatures Features = new LoadFeatures();
 
         /// <summary>
         /// The workbook's renamed named styles (old name to new name), when it gives any.
@@ -289,7 +289,7 @@ namespace GrapeCity.Documents.Excel
     /// and the decoded bitmap (for its pixel size). Data stays null when none was given.
     /// </summary>
     /// <summary>
-    /// The version features of a loaded file (LoadOptions.ba): b whether the file comes from a
+    /// The version features of a loaded file (LoadOptions.Features): b whether the file comes from a
     /// current version of its producer (true unless the version entry says an older one).
     /// </summary>
     internal class LoadFeatures

@@ -88,7 +88,7 @@ namespace GrapeCity.Documents.Excel
                                         {
                                             if (str == "pt")
                                             {
-                                                _entry.e = reader.aaj();
+                                                _entry.SetByPivot = reader.aaj();
                                             }
                                         }
                                     }

@@ -368,7 +368,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>An item line of an outer field, whose items go on below it.</summary>
         private static bool IsSubheading(PivotFieldSettings line)
         {
-            return line.SortMode == PivotSummaryFunction.Index && line.Source != null && line.Source.p.Count > 0;
+            return line.SortMode == PivotSummaryFunction.Index && line.Source != null && line.Source.Children.Count > 0;
         }
 
         /// <summary>The line's field level, the third tier standing for all below the second.</summary>

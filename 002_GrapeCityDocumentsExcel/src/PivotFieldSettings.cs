@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					return null;
 				}
-				return Source.o;
+				return Source.Records;
 			}
 		}
 

@@ -1935,9 +1935,9 @@ namespace GrapeCity.Documents.Excel
 				result[0] = null;
 				return result;
 			}
-			System.Collections.Generic.IList<int> records = this.IntersectRecords(parent.o, RowItems[row].Items);
+			System.Collections.Generic.IList<int> records = this.IntersectRecords(parent.Records, RowItems[row].Items);
 			result[1] = AggregateDataField(dataField, records);
-			CellRange5 range = CalcHelper.e(dataField.o, row, column, 1, parent.p.Count, AxisDirection.Column);
+			CellRange5 range = CalcHelper.e(dataField.o, row, column, 1, parent.Children.Count, AxisDirection.Column);
 			valueCache.b(range, result[1]);
 			return result;
 		}
@@ -1965,9 +1965,9 @@ namespace GrapeCity.Documents.Excel
 				result[1] = null;
 				return result;
 			}
-			System.Collections.Generic.IList<int> records = this.IntersectRecords(parent.o, ColumnItems[column].Items);
+			System.Collections.Generic.IList<int> records = this.IntersectRecords(parent.Records, ColumnItems[column].Items);
 			result[1] = AggregateDataField(dataField, records);
-			CellRange5 range = CalcHelper.e(dataField.o, row, column, parent.p.Count, 1, AxisDirection.Column);
+			CellRange5 range = CalcHelper.e(dataField.o, row, column, parent.Children.Count, 1, AxisDirection.Column);
 			valueCache.b(range, result[1]);
 			return result;
 		}
@@ -2101,7 +2101,7 @@ namespace GrapeCity.Documents.Excel
 				result[0] = null;
 				return result;
 			}
-			records = this.IntersectRecords(parent.o, otherItem.Items);
+			records = this.IntersectRecords(parent.Records, otherItem.Items);
 			result[1] = AggregateDataField(dataField, records);
 			return result;
 		}
@@ -2273,7 +2273,7 @@ namespace GrapeCity.Documents.Excel
 				return result;
 			}
 			PivotCellNode root = this.GetRoot(ColumnItems[column].Source);
-			System.Collections.Generic.IList<int> records = this.IntersectRecords(root.o, RowItems[row].Items);
+			System.Collections.Generic.IList<int> records = this.IntersectRecords(root.Records, RowItems[row].Items);
 			result[1] = AggregateDataField(dataField, records);
 			valueCache.h[row] = result[1];
 			return result;
@@ -2295,7 +2295,7 @@ namespace GrapeCity.Documents.Excel
 				return result;
 			}
 			PivotCellNode root = this.GetRoot(RowItems[row].Source);
-			System.Collections.Generic.IList<int> records = this.IntersectRecords(root.o, ColumnItems[column].Items);
+			System.Collections.Generic.IList<int> records = this.IntersectRecords(root.Records, ColumnItems[column].Items);
 			result[1] = AggregateDataField(dataField, records);
 			valueCache.i[column] = result[1];
 			return result;
@@ -2320,7 +2320,7 @@ namespace GrapeCity.Documents.Excel
 				return result;
 			}
 			PivotCellNode root = this.GetRoot(RowItems[row].Source);
-			result[1] = AggregateDataField(dataField, root.o);
+			result[1] = AggregateDataField(dataField, root.Records);
 			valueCache.j.Add(dataField, result[1]);
 			return result;
 		}
@@ -2361,7 +2361,7 @@ namespace GrapeCity.Documents.Excel
 				}
 				if (node.cf != null)
 				{
-					if (node.cf.mea != null || node.cf.mdz != null || node.cf.o != null)
+					if (node.cf.mea != null || node.cf.mdz != null || node.cf.Records != null)
 					{
 						return node.cf;
 					}
@@ -2821,18 +2821,18 @@ namespace GrapeCity.Documents.Excel
 							int cacheIndex = PivotFields[dataField.h].FieldIndex;
 							foreach (PivotCellNode parent in axis.GetLevelNodes(level - 1))
 							{
-								foreach (PivotCellNode child in parent.p)
+								foreach (PivotCellNode child in parent.Children)
 								{
-									child.mee = this.AggregateCacheItems(child.o, cacheIndex, function);
+									child.AggregatedValue = this.AggregateCacheItems(child.Records, cacheIndex, function);
 								}
 								// The children are copied, sorted and written back, so the parent
 								// keeps its list instance.
-								System.Collections.Generic.List<PivotCellNode> sorted = parent.p.ToList();
+								System.Collections.Generic.List<PivotCellNode> sorted = parent.Children.ToList();
 								sorted.Sort(comparer.SortComparison ?? (comparer.SortComparison = new System.Comparison<PivotCellNode>(comparer.CompareItems)));
-								parent.p.Clear();
+								parent.Children.Clear();
 								foreach (PivotCellNode child in sorted)
 								{
-									parent.p.Add(child);
+									parent.Children.Add(child);
 								}
 							}
 						}
@@ -3138,7 +3138,7 @@ namespace GrapeCity.Documents.Excel
 			this.ApplyAxisGroupSort(RowAxis, RowFieldIndexes);
 			if (RowAxis.Root != null)
 			{
-				this.sortRecords = RowAxis.Root.o;
+				this.sortRecords = RowAxis.Root.Records;
 			}
 			this.ApplyAxisGroupSort(ColumnAxis, ColumnFieldIndexes);
 			this.sortRecords = null;
@@ -3180,12 +3180,12 @@ namespace GrapeCity.Documents.Excel
 			this.SortGroupedNodes(orderedGroups, nodesByGroup);
 			// After sorting, a root with children calls j; a root without children has its o list
 			// emptied.
-			if (root.p.Count > 0)
+			if (root.Children.Count > 0)
 			{
 				root.GatherRecords();
 				return;
 			}
-			root.o.Clear();
+			root.Records.Clear();
 		}
 
 		#endregion
@@ -3201,7 +3201,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					foreach (PivotCellNode node in nodes)
 					{
-						this.SortNodes(node.p, groups[index].Value);
+						this.SortNodes(node.Children, groups[index].Value);
 						node.GatherRecords();
 					}
 				}
@@ -3220,11 +3220,11 @@ namespace GrapeCity.Documents.Excel
 		private static void CollectGroupNodes(System.Collections.Generic.Dictionary<int, PivotGroup> groups, System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<int, PivotGroup>> orderedGroups, System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<PivotCellNode>> nodesByGroup, PivotCellNode node)
 		{
 			PivotLayoutEngine.SubtotalSourceFilter filter = new PivotLayoutEngine.SubtotalSourceFilter();
-			if (node == null || node.p == null || node.p.Count == 0)
+			if (node == null || node.Children == null || node.Children.Count == 0)
 			{
 				return;
 			}
-			PivotCellNode firstChild = node.p[0];
+			PivotCellNode firstChild = node.Children[0];
 			if (firstChild.mdz != null && groups.TryGetValue(firstChild.mdz.FieldIndex, out filter.TargetItem))
 			{
 				int groupIndex = orderedGroups.FindIndex(filter.IsSameItem);
@@ -3240,7 +3240,7 @@ namespace GrapeCity.Documents.Excel
 				}
 				nodes.Add(node);
 			}
-			foreach (PivotCellNode child in node.p)
+			foreach (PivotCellNode child in node.Children)
 			{
 				CollectGroupNodes(groups, orderedGroups, nodesByGroup, child);
 			}
@@ -3266,11 +3266,11 @@ namespace GrapeCity.Documents.Excel
 				ConsolidationFunction function = DataFields[dataIndex].r;
 				if (PivotCache.Fields[DataFields[dataIndex].h].HasName)
 				{
-					value = this.EvaluateCalculatedField(this.IntersectRecords(node.o, this.sortRecords), PivotCache.Fields[DataFields[dataIndex].h], false);
+					value = this.EvaluateCalculatedField(this.IntersectRecords(node.Records, this.sortRecords), PivotCache.Fields[DataFields[dataIndex].h], false);
 				}
 				else
 				{
-					value = this.AggregateCacheItems(this.IntersectRecords(node.o, this.sortRecords), PivotFields[DataFields[dataIndex].h].FieldIndex, function);
+					value = this.AggregateCacheItems(this.IntersectRecords(node.Records, this.sortRecords), PivotFields[DataFields[dataIndex].h].FieldIndex, function);
 				}
 				if (value is CalcError)
 				{
@@ -3411,7 +3411,7 @@ namespace GrapeCity.Documents.Excel
 			// least one real field, or the other axis has a calculated item at all.
 			bool addCalculatedNodes = ((this.HasCalculatedItems(tree.Fields) && fieldIndexes.Count > 0) || otherAxisHasCalculated);
 			PivotCellNode root = new PivotCellNode(tree);
-			root.o = null;
+			root.Records = null;
 			if (comparer.SortFieldIndexes.Count > 0)
 			{
 				System.Collections.Generic.List<int> records = this.GetVisibleCombinations();
@@ -3436,14 +3436,14 @@ namespace GrapeCity.Documents.Excel
 						node = new PivotCellNode(tree);
 						node.mdy = comparer.SortItemOrders[level][currentRecord[comparer.SortFieldIndexes[level]]] - 1;
 						node.mdz = PivotFields[fieldIndexes[level]];
-						node.cf = parent; parent.p.Add(node);
+						node.cf = parent; parent.Children.Add(node);
 						parent = node;
 					}
 					if (node == null)
 					{
 						throw new System.InvalidOperationException("CacheField was not found");
 					}
-					node.o.Add(records[0]);
+					node.Records.Add(records[0]);
 					for (int index = 1; index < records.Count; index++)
 					{
 						System.Collections.Generic.List<int> record = PivotCache.RenderResult.Groups[records[index]];
@@ -3468,14 +3468,14 @@ namespace GrapeCity.Documents.Excel
 									node = new PivotCellNode(tree);
 									node.mdy = comparer.SortItemOrders[depth][currentRecord[comparer.SortFieldIndexes[depth]]] - 1;
 									node.mdz = PivotFields[fieldIndexes[depth]];
-									node.cf = parent; parent.p.Add(node);
+									node.cf = parent; parent.Children.Add(node);
 									parent = node;
 								}
 							}
 						}
 						// Every record lands in exactly one leaf, the one for its full item path,
 						// and keeps its sorted order there.
-						node.o.Add(records[index]);
+						node.Records.Add(records[index]);
 					}
 				}
 			}
@@ -4541,7 +4541,7 @@ namespace GrapeCity.Documents.Excel
 							{
 								if (this.IsInGroupRange(parent, field.FieldIndex, item.Index))
 								{
-									PivotCellNode existing = parent.p.Cast<PivotCellNode>().ToList().Find(filter.MatchesPageIndex);
+									PivotCellNode existing = parent.Children.Cast<PivotCellNode>().ToList().Find(filter.MatchesPageIndex);
 									// An existing node at this index is replaced only when the
 									// cache field has a range with ColumnOffset ≥ 0 and the item
 									// passes IsItemVisible. Otherwise it is kept.
@@ -4549,7 +4549,7 @@ namespace GrapeCity.Documents.Excel
 									{
 										if (existing != null)
 										{
-											parent.p.Remove(existing);
+											parent.Children.Remove(existing);
 										}
 										FilterRule rule = PivotCache.GetLastMatchingItem(new System.Collections.Generic.List<FormulaPart>()
 										{
@@ -4560,37 +4560,37 @@ namespace GrapeCity.Documents.Excel
 										{
 											// A parent without records stands for every cache
 											// record.
-											System.Collections.Generic.List<int> indexList = parent.o ?? new System.Collections.Generic.List<int>(Enumerable.Range(0, PivotCache.RenderResult.Groups.Count));
+											System.Collections.Generic.List<int> indexList = parent.Records ?? new System.Collections.Generic.List<int>(Enumerable.Range(0, PivotCache.RenderResult.Groups.Count));
 											this.CollectCalculatedRecords(indexList, records, rule,
 												new System.Collections.Generic.List<FormulaPart>());
 										}
 										// Sorted because IntersectRecords needs ascending lists.
 										records.Sort();
-										node.o = records;
+										node.Records = records;
 										this.AddChildNodes(node, tree, otherAxisHasCalculated, level + 1);
-										parent.p.Add(node);
+										parent.Children.Add(node);
 									}
 								}
 							}
 							else if (otherAxisHasCalculated && level >= 0 || this.HasDataFieldsBelow(level + 1, tree.Fields))
 							{
-								if (parent.p.Cast<PivotCellNode>().ToList().Find(filter.MatchesPageCounter) == null)
+								if (parent.Children.Cast<PivotCellNode>().ToList().Find(filter.MatchesPageCounter) == null)
 								{
 									if (level == 0)
 									{
 										// Top-level plain nodes take every cache record holding
 										// the item; deeper ones keep o unset.
-										node.o = this.FindRecordsWithItem(field.FieldIndex, item.Index);
+										node.Records = this.FindRecordsWithItem(field.FieldIndex, item.Index);
 									}
 									// The insert index is clamped to the current child count.
-									parent.p.Insert(filter.PageIndex > parent.p.Count ? parent.p.Count : filter.PageIndex, node);
+									parent.Children.Insert(filter.PageIndex > parent.Children.Count ? parent.Children.Count : filter.PageIndex, node);
 								}
 							}
 						}
 						filter.PageIndex++;
 					}
 				}
-				foreach (PivotCellNode child in parent.p)
+				foreach (PivotCellNode child in parent.Children)
 				{
 					this.AddCalculatedNodes(child, tree, otherAxisHasCalculated, level + 1);
 				}
@@ -4690,9 +4690,9 @@ namespace GrapeCity.Documents.Excel
 					filter.Positions = PivotCache.RenderResult.Groups;
 					// FindAll runs before holder.Index advances, so each child gets the records
 					// for its own index even though all filters share holder.
-					child.o = node.o.FindAll(filter.MatchesSelectedIndex);
+					child.Records = node.Records.FindAll(filter.MatchesSelectedIndex);
 					this.AddChildNodes(child, tree, otherAxisHasCalculated, level + 1);
-					node.p.Add(child);
+					node.Children.Add(child);
 				}
 				holder.Index++;
 			}
@@ -4779,7 +4779,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private bool IsLeaf(PivotCellNode node)
 		{
-			return node == null || node.p.Count == 0;
+			return node == null || node.Children.Count == 0;
 		}
 
 		#endregion
@@ -4801,11 +4801,11 @@ namespace GrapeCity.Documents.Excel
 			System.Collections.Generic.IList<PivotCellNode> siblings;
 			if (isRowFirst)
 			{
-				siblings = rowItem.Source.cf.p;
+				siblings = rowItem.Source.cf.Children;
 			}
 			else
 			{
-				siblings = columnItem.Source.cf.p;
+				siblings = columnItem.Source.cf.Children;
 			}
 			foreach (PivotCellNode sibling in siblings)
 			{
@@ -4887,10 +4887,10 @@ namespace GrapeCity.Documents.Excel
 			{
 				return;
 			}
-			node.o = null;
-			if (node.p.Count > 0)
+			node.Records = null;
+			if (node.Children.Count > 0)
 			{
-				foreach (PivotCellNode child in node.p)
+				foreach (PivotCellNode child in node.Children)
 				{
 					this.ClearChildOutputs(child);
 				}
@@ -4999,8 +4999,8 @@ namespace GrapeCity.Documents.Excel
 			/// </summary>
 			internal int CompareItems(PivotCellNode first, PivotCellNode second)
 			{
-				System.Nullable<double> firstValue = PivotLayoutEngine.ToNullableDouble(first.mee);
-				System.Nullable<double> secondValue = PivotLayoutEngine.ToNullableDouble(second.mee);
+				System.Nullable<double> firstValue = PivotLayoutEngine.ToNullableDouble(first.AggregatedValue);
+				System.Nullable<double> secondValue = PivotLayoutEngine.ToNullableDouble(second.AggregatedValue);
 				int result = 0;
 				if (!firstValue.HasValue && !secondValue.HasValue)
 				{

@@ -30,7 +30,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     return null;
                 }
-                return pivotField.o;
+                return pivotField.Records;
             }
         }
         public bool IsEnabled

@@ -368,7 +368,7 @@ namespace GrapeCity.Documents.Excel
                         // lookup returns non-null.
                         if (userValueIndex >= 0)
                         {
-                            object userValue = base.a?.ch?.ValueAt(userValueIndex);
+                            object userValue = base.a?.UserValues?.ValueAt(userValueIndex);
                             if (userValue is not null)
                             {
                                 hasValue = true;

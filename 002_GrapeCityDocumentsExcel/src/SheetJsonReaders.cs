@@ -926,7 +926,7 @@ namespace GrapeCity.Documents.Excel
         if (format.Fill is PatternFill)
         {
           PatternFill fill = format.Fill as PatternFill;
-          if (fill != null && fill.vi)
+          if (fill != null && fill.IsUserSet)
           {
             if ((fill.nci & FillParts.PatterType) == FillParts.PatterType)
             {

@@ -55,7 +55,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     writer.WriteStringProperty("man", "1");
                 }
-                if (item.e)
+                if (item.SetByPivot)
                 {
                     writer.WriteStringProperty("pt", "1");
                 }

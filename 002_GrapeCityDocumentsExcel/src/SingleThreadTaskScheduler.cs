@@ -82,7 +82,7 @@ namespace GrapeCity.Documents.Excel {
 			}
 		}
 		private bool ExecuteLocked(Task task) {
-			lock (engine.am) {
+			lock (engine.SchedulerLock) {
 				return (this.TryExecuteTask(task));
 			}
 		}

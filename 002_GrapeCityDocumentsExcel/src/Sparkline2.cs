@@ -42,8 +42,8 @@ namespace GrapeCity.Documents.Excel
         }
         private void UpdateFormula(bool rangeChanged = false) {
             string formulaText = null;
-            if (this.formula != null && this.formula.gp != null)
-                formulaText = this.formula.gp.gi;
+            if (this.formula != null && this.formula.Formula != null)
+                formulaText = this.formula.Formula.gi;
             DetachFormula();
             if (!String.IsNullOrEmpty(formulaText) & rangeChanged) {
                 AttachFormula(formulaText, this.Range.g, this.Range.h, true);
@@ -56,21 +56,21 @@ namespace GrapeCity.Documents.Excel
             }
         }
         private void OnSparkSourceChanged(object sender, EventArgs e) {
-            if (this.formula.gp == null) {
+            if (this.formula.Formula == null) {
                 this.DetachFormula();
                 this.nameStore.aiu(new List<CellRange>(new CellRange[] { this.Range }));
                 return;
-            } else if (!this.formula.gp.ft.Any()) {
+            } else if (!this.formula.Formula.ft.Any()) {
                 CellResult emptyCell;
                 emptyCell = default(CellResult);
                 emptyCell.iwg = CellResultKind.Empty;
                 this.cells = new List<CellResult>(new CellResult[] { emptyCell });
                 this.cellsDirty = false;
                 return;
-            } else if (this.formula.gq == null || !(this.formula.gq.Name != this.nameStore.cg_.Name)) {
+            } else if (this.formula.Sheet == null || !(this.formula.Sheet.Name != this.nameStore.cg_.Name)) {
                 this.RefreshCells();
-                this.range.g = this.formula.gr;
-                this.range.h = this.formula.gs;
+                this.range.g = this.formula.Row;
+                this.range.h = this.formula.Column;
             }
         }
 
@@ -95,20 +95,20 @@ namespace GrapeCity.Documents.Excel
             string newSheetName = ((LinkedNameStore) a).cg_.Name;
             if (oldSheetName != newSheetName)
                 clone.ReplaceSheetName(oldSheetName, newSheetName);
-            if (this.formula != null && this.formula.gp != null)
+            if (this.formula != null && this.formula.Formula != null)
                 clone.SetFormula(this.GetFormulaText(null), false);
             return clone;
         }
 
         public string GetFormulaText(string a = null)
         {
-            if (this.formula != null && this.formula.gp != null && this.formula.gp.gb)
-                return ExcelReferenceHelper.GetText(this.formula, ExcelReferenceHelper.GetReference(this.nameStore.cg_), this.formula.gr, this.formula.gs);
+            if (this.formula != null && this.formula.Formula != null && this.formula.Formula.gb)
+                return ExcelReferenceHelper.GetText(this.formula, ExcelReferenceHelper.GetReference(this.nameStore.cg_), this.formula.Row, this.formula.Column);
             var cellList = this.GetCells();
             if (cellList == null || cellList.Count <= 0)
                 this.cells = cellList = new List<CellResult>(new CellResult[] { new CellResult() {iwg = CellResultKind.Error} });
-            if (cellList.Count > 1 && this.formula != null && this.formula.gp != null)
-                return ExcelReferenceHelper.GetText(this.formula, ExcelReferenceHelper.GetReference(this.nameStore.cg_), this.formula.gr, this.formula.gs);
+            if (cellList.Count > 1 && this.formula != null && this.formula.Formula != null)
+                return ExcelReferenceHelper.GetText(this.formula, ExcelReferenceHelper.GetReference(this.nameStore.cg_), this.formula.Row, this.formula.Column);
             var cell = cellList[0];
             if (this.nameStore.cg_.Name == cell.iwe) {
                 var localCell = cell;
@@ -180,7 +180,7 @@ namespace GrapeCity.Documents.Excel
             if (string.IsNullOrEmpty(a))
                 return;
             this.formula = ((GrapeCity.Documents.Excel.Drawing.IDrawingHost)this.nameStore.cg_).aho(a, b, c, true, d);
-            if (this.formula != null && !this.formula.gp.gb)
+            if (this.formula != null && !this.formula.Formula.gb)
                 this.formula.l += OnSparkSourceChanged;
         }
 
@@ -195,7 +195,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         private void RefreshCells() {
-            if (this.formula == null || this.formula.gp == null) {
+            if (this.formula == null || this.formula.Formula == null) {
                 CellResult errorCell;
                 errorCell = default(CellResult);
                 errorCell.iwg = CellResultKind.Error;
@@ -203,8 +203,8 @@ namespace GrapeCity.Documents.Excel
                 this.cellsDirty = true;
                 return;
             } 
-            else if (this.formula.gp.ft != null) {
-                List<CellResult> results = this.formula.gp.ft.ToList();
+            else if (this.formula.Formula.ft != null) {
+                List<CellResult> results = this.formula.Formula.ft.ToList();
                 if (results.Count > 0) {
                     this.cells = ExcelReferenceHelper.FillEmptyText(results, this.nameStore.cg_.Name);
                     this.cellsDirty = false;

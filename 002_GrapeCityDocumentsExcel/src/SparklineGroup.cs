@@ -226,7 +226,7 @@ namespace GrapeCity.Documents.Excel
             clone.ShowFirst = this.ShowFirst;
             clone.ShowMarkers = this.ShowMarkers;
             clone.SparkType = this.SparkType;
-            if (this.Formula != null && this.Formula.gp != null)
+            if (this.Formula != null && this.Formula.Formula != null)
                 clone.SetLocation(this.GetFormulaText(), false);
             return clone;
         }
@@ -237,7 +237,7 @@ namespace GrapeCity.Documents.Excel
             var cellList = this.GetCells();
             if (cellList == null || cellList.Count <= 0)
                 return "";
-            if (cellList.Count > 1 && this.Formula != null && this.Formula.gp != null)
+            if (cellList.Count > 1 && this.Formula != null && this.Formula.Formula != null)
                 return ExcelReferenceHelper.GetText(this.Formula, ExcelReferenceHelper.GetReference(this.nameStore.cg_), this.Sparklines[0].Range.g, this.Sparklines[0].Range.h);
             var first = this.Sparklines[0];
             var cell = cellList[0];
@@ -420,21 +420,21 @@ namespace GrapeCity.Documents.Excel
         }
 
         private void OnSparkSourceChanged(object sender, EventArgs e) {
-            if (this.Formula.gp == null) {
+            if (this.Formula.Formula == null) {
                 this.DetachFormula();
                 CellResult emptyCell;
                 emptyCell = default(CellResult);
                 emptyCell.iwg = CellResultKind.Empty;
                 this.cells = new List<CellResult>(new CellResult[] { emptyCell });
                 return;
-            } else if (!this.Formula.gp.ft.Any()) {
+            } else if (!this.Formula.Formula.ft.Any()) {
                 CellResult emptyCell;
                 emptyCell = default(CellResult);
                 emptyCell.iwg = CellResultKind.Empty;
                 this.cells = new List<CellResult>(new CellResult[] { emptyCell });
                 this.cellsDirty = false;
                 return;
-            } else if (this.Formula.gq == null || !(this.Formula.gq.Name != this.nameStore.cg_.Name)) {
+            } else if (this.Formula.Sheet == null || !(this.Formula.Sheet.Name != this.nameStore.cg_.Name)) {
                 this.RefreshCells();
             }
             this.cellsDirty = false;
@@ -469,7 +469,7 @@ namespace GrapeCity.Documents.Excel
             if (string.IsNullOrEmpty(a))
                 return;
             this.Formula = ((Drawing.IDrawingHost)this.nameStore.cg_).aho(a, b, c, false, d);
-            if (this.Formula != null && !this.Formula.gp.gb)
+            if (this.Formula != null && !this.Formula.Formula.gb)
                 this.Formula.l += OnSparkSourceChanged;
         }
 
@@ -485,7 +485,7 @@ namespace GrapeCity.Documents.Excel
 
         private void RefreshCells() {
             this.cellsDirty = false;
-            if (this.Formula == null || this.Formula.gp == null)
+            if (this.Formula == null || this.Formula.Formula == null)
             {
                 CellResult emptyCell;
                 emptyCell = default(CellResult);
@@ -493,10 +493,10 @@ namespace GrapeCity.Documents.Excel
                 this.cells = new List<CellResult>(new CellResult[] { emptyCell });
                 return;
             }
-            else if (this.Formula.gp.ft != null)
+            else if (this.Formula.Formula.ft != null)
             {
                 List<CellResult> results;
-                results = this.Formula.gp.ft.ToList();
+                results = this.Formula.Formula.ft.ToList();
                 if (results.Count > 0)
                 {
                     this.cells = ExcelReferenceHelper.FillEmptyText(results, this.nameStore.cg_.Name);

@@ -417,22 +417,22 @@ namespace GrapeCity.Documents.Excel
             // Returns null for a cell with no gp. It also returns null when gp.gb is set; GetText
             // handles that case on its own path.
             if (item == null ||
-                item.gp == null)
+                item.Formula == null)
             {
                 return null;
             }
-            if (item.gp.gb)
+            if (item.Formula.gb)
             {
                 return null;
             }
 
-            var formula = (FormulaTarget)item.gp;
+            var formula = (FormulaTarget)item.Formula;
             bool flag;
             // item.gq, when set, takes precedence over the sheet passed in.
-            Worksheet2 targetSheet = item.gq ?? sheet;
+            Worksheet2 targetSheet = item.Sheet ?? sheet;
 
             // The out flag is not used.
-            var result = formula.u.g(targetSheet, row, column, CellRange.jar, out flag, false, null);
+            var result = formula.Compiled.g(targetSheet, row, column, CellRange.jar, out flag, false, null);
             return result;
         }
 
@@ -512,7 +512,7 @@ namespace GrapeCity.Documents.Excel
         internal static string GetText(CellItem item, Worksheet2 sheet, int row, int column)
         {
             if (item == null ||
-                item.gp == null)
+                item.Formula == null)
             {
                 // Returns an empty string, not null, when the cell has no gp.
                 return string.Empty;
@@ -521,14 +521,14 @@ namespace GrapeCity.Documents.Excel
             Worksheet2 targetSheet;
             // When gb is set, nq is called on gp directly, without the FormulaTarget cast. Both
             // paths pass the same arguments.
-            if (item.gp.gb)
+            if (item.Formula.gb)
             {
-                Worksheet2 ownerSheet = item.gq ?? sheet;
-                return item.gp.nq(ownerSheet, row, column, false, TextSourceKind.File, true, false, false, false);
+                Worksheet2 ownerSheet = item.Sheet ?? sheet;
+                return item.Formula.nq(ownerSheet, row, column, false, TextSourceKind.File, true, false, false, false);
             }
 
-            FormulaTarget formula = (FormulaTarget)item.gp;
-            targetSheet = item.gq ?? sheet;
+            FormulaTarget formula = (FormulaTarget)item.Formula;
+            targetSheet = item.Sheet ?? sheet;
             return formula.nq(targetSheet, row, column, false, TextSourceKind.File, true, false, false, false);
         }
     }

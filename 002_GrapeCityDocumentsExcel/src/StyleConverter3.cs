@@ -1044,7 +1044,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
 {
             // vi must be true or no fill is written. The pattern type takes priority over the
             // background colour, which takes priority over the foreground colour.
-            if(_f != null && _f.vi)
+            if(_f != null && _f.IsUserSet)
             {
                 if ((_f.nci & FillParts.PatterType) == FillParts.PatterType)
                 {
@@ -1199,7 +1199,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
 
         public static void WriteBackgroundFill(SpreadsheetDocument sh, PatternFill _f, JsonWriter2 wjw)
 {
-            if (_f != null && _f.vi)
+            if (_f != null && _f.IsUserSet)
             {
                 // Unlike WritePatternFill, a flagged pattern type other than None still falls
                 // through to the background or foreground colour.

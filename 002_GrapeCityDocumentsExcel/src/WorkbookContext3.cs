@@ -1415,8 +1415,8 @@ namespace GrapeCity.Documents.Excel
                 ? new FormulaBase(formula)
                 : new FormulaTarget(text, parsed, new Formula2(text, parsed, this.Book, this, FormulaKind.General), this.engine);
             FormulaLink link = new FormulaLink(target, this.sheet as Worksheet2);
-            link.gr = row;
-            link.gs = column;
+            link.Row = row;
+            link.Column = column;
             if (parsed != null)
             {
                 this.links.Add(link);
@@ -1438,7 +1438,7 @@ namespace GrapeCity.Documents.Excel
         {
             foreach (FormulaLink link in this.links.ToArray())
             {
-                FormulaTarget target = link.gp as FormulaTarget;
+                FormulaTarget target = link.Formula as FormulaTarget;
                 if (target == null)
                 {
                     continue;

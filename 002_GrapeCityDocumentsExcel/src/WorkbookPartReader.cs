@@ -221,11 +221,11 @@ namespace GrapeCity.Documents.Excel
                                 // name leaves the producer unchanged.
                                 if (string.Equals(productName, "Document Solution for Excel-net", StringComparison.InvariantCultureIgnoreCase))
                                 {
-                                    base.a.ay = WorkbookProducer.GcExcel;
+                                    base.a.Producer = WorkbookProducer.GcExcel;
                                 }
                                 else if (string.Equals(productName, "sjs", StringComparison.InvariantCultureIgnoreCase))
                                 {
-                                    base.a.ay = WorkbookProducer.SpreadJS;
+                                    base.a.Producer = WorkbookProducer.SpreadJS;
                                 }
 
                                 // Version.Parse throws on null or malformed text, for example when
@@ -233,21 +233,21 @@ namespace GrapeCity.Documents.Excel
                                 // version and does not stop the load.
                                 try
                                 {
-                                    base.a.az = Version.Parse(productVersion);
+                                    base.a.ProducerVersion = Version.Parse(productVersion);
                                 }
                                 catch (Exception)
                                 {
-                                    base.a.az = null;
+                                    base.a.ProducerVersion = null;
                                 }
 
                                 // Workaround for files written by older SpreadJS or GcExcel versions
-                                if ((base.a.ay == WorkbookProducer.SpreadJS && base.a.az != null && base.a.az < new Version(17, 0, 0)) ||
-                                    (base.a.ay == WorkbookProducer.GcExcel && base.a.az != null && base.a.az < new Version(7, 1, 0)))
+                                if ((base.a.Producer == WorkbookProducer.SpreadJS && base.a.ProducerVersion != null && base.a.ProducerVersion < new Version(17, 0, 0)) ||
+                                    (base.a.Producer == WorkbookProducer.GcExcel && base.a.ProducerVersion != null && base.a.ProducerVersion < new Version(7, 1, 0)))
                                 {
                                     // Files from SpreadJS before 17.0.0, or from GcExcel before
                                     // 7.1.0, clear this flag. An unknown version (null) never
                                     // clears it.
-                                    base.a.ba.b = false;
+                                    base.a.Features.b = false;
                                 }
                             }
                         }

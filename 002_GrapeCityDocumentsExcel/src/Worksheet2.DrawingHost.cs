@@ -179,7 +179,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>A formula parsed at a cell of this sheet, as a series reads its parts: the link's formula.</summary>
         object IDrawingHost.sp(string formula, int row, int column, bool r1c1, bool array)
         {
-            return ((IDrawingHost)this).aho(formula, row, column, r1c1, false).gp;
+            return ((IDrawingHost)this).aho(formula, row, column, r1c1, false).Formula;
         }
 
         /// <summary>The sheet's embedded objects, which the shapes find by id (ShapeLocator).</summary>

@@ -330,7 +330,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       // then bound again on the clone's text.
       if (this.ia != null)
       {
-        cloneShape.ia = new FormulaLink(this.ia.gp, parent as Worksheet2) { gr = this.ia.gr, gs = this.ia.gs };
+        cloneShape.ia = new FormulaLink(this.ia.Formula, parent as Worksheet2) { Row = this.ia.Row, Column = this.ia.Column };
         // handle short formula case
         if(!string.IsNullOrEmpty(cloneShape.f))
         {

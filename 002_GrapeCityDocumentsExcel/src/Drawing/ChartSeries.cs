@@ -1118,7 +1118,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             if (this.nameFormula != null)
             {
-                return this.FormatFormula(this.nameFormula.gp, explicitSheetName, folderPath);
+                return this.FormatFormula(this.nameFormula.Formula, explicitSheetName, folderPath);
             }
             return "";
         }
@@ -1126,7 +1126,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             if (this.xValuesFormula != null)
             {
-                return this.FormatFormula(this.xValuesFormula.gp, explicitSheetName, folderPath);
+                return this.FormatFormula(this.xValuesFormula.Formula, explicitSheetName, folderPath);
             }
             return "";
         }
@@ -1135,7 +1135,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             if (this.valuesFormula != null)
             {
-                return this.FormatFormula(this.valuesFormula.gp, explicitSheetName, folderPath);
+                return this.FormatFormula(this.valuesFormula.Formula, explicitSheetName, folderPath);
             }
             return "";
         }
@@ -1144,7 +1144,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             if (this.bubbleSizesFormula != null)
             {
-                return this.FormatFormula(this.bubbleSizesFormula.gp, explicitSheetName, folderPath);
+                return this.FormatFormula(this.bubbleSizesFormula.Formula, explicitSheetName, folderPath);
             }
             return "";
         }
@@ -1165,7 +1165,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     // A plain reference with an empty c whose d does not start with an underscore
                     // gets the ExternalWorkbookPrefix, unless the text already contains '[' and so
                     // carries its own workbook part.
-                    var reference = (expression as FormulaTarget).t.m as CellRef2;
+                    var reference = (expression as FormulaTarget).Parsed.m as CellRef2;
                     if (reference != null &&
                         string.IsNullOrEmpty(reference.c) && !reference.d.StartsWith("_", StringComparison.Ordinal) &&
                         !string.IsNullOrEmpty(text) && !text.Contains('['))
@@ -1814,7 +1814,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             if (parsed != null)
             {
                 var target = (FormulaTarget)parsed;
-                var args = target.t.m.p; // function arguments
+                var args = target.Parsed.m.p; // function arguments
                 var isBubble = AnchorHelper.au(this.chartType);
                 // The argument count must match the series kind: 5 arguments for bubbles and 4
                 // otherwise. Anything else throws with the original formula text.
@@ -1824,7 +1824,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     // literal, clears the name.
                     if (args[0] is FormulaReference nameArg)
                     {
-                        var nameText = this.Slice(target.t.l, nameArg.m, nameArg.n);
+                        var nameText = this.Slice(target.Parsed.l, nameArg.m, nameArg.n);
                         this.SetNameFormulaReference(nameText, false);
                     }
                     else
@@ -1836,7 +1836,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     // untouched.
                     if (args[1] is FormulaReference categoryArg)
                     {
-                        var categoryText = this.Slice(target.t.l, categoryArg.m, categoryArg.n);
+                        var categoryText = this.Slice(target.Parsed.l, categoryArg.m, categoryArg.n);
                         this.SetXValuesFormula(categoryText, false);
                         // Array constants notify with the resolved values; references notify with
                         // their formula text.
@@ -1851,7 +1851,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     }
 
                     var valuesArg = args[2];
-                    var valuesText = this.Slice(target.t.l, valuesArg.m, valuesArg.n);
+                    var valuesText = this.Slice(target.Parsed.l, valuesArg.m, valuesArg.n);
                     this.SetValuesFormula(valuesText, false);
 
                     var orderArg = args[3];
@@ -1862,7 +1862,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     if (isBubble)
                     {
                         var sizesArg = args[4];
-                        var sizesText = this.Slice(target.t.l, sizesArg.m, sizesArg.n);
+                        var sizesText = this.Slice(target.Parsed.l, sizesArg.m, sizesArg.n);
                         this.SetBubbleSizesFormula(sizesText, false);
                     }
                 }
@@ -1936,7 +1936,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.BindNameFormula(formula);
             if (TryGetFormulaResult(this.nameFormula, out var target))
             {
-                this.ApplyNameNode(target.t.m);   // Synchronize the value.
+                this.ApplyNameNode(target.Parsed.m);   // Synchronize the value.
             }
         }
         private void ApplyNameNode(FormulaReference node)
@@ -2001,7 +2001,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.BindXValuesFormula(formula);
             if (TryGetFormulaResult(this.xValuesFormula, out var target))
             {
-                this.ApplyXValuesNode(target.t.m);   // Synchronize the value.
+                this.ApplyXValuesNode(target.Parsed.m);   // Synchronize the value.
             }
         }
         void BindXValuesFormula(string expressionString)
@@ -2092,7 +2092,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.BindValuesFormula(formula);
             if (TryGetFormulaResult(this.valuesFormula, out var target))
             {
-                this.ApplyValuesNode(target.t.m);   // Synchronize the value.
+                this.ApplyValuesNode(target.Parsed.m);   // Synchronize the value.
             }
         }
         private void BindValuesFormula(string expressionString)
@@ -2209,7 +2209,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.BindBubbleSizesFormula(formula);
             if (TryGetFormulaResult(this.bubbleSizesFormula, out var target))
             {
-                this.ApplyBubbleSizesNode(target.t.m);   // Synchronize the value.
+                this.ApplyBubbleSizesNode(target.Parsed.m);   // Synchronize the value.
             }
         }
         private void BindBubbleSizesFormula(string expressionString)
@@ -2898,7 +2898,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     ret = this.SheetData.aho(formula, 0, 0, false, false);
                     // Handlers are attached only to links that parsed without error; an error link
                     // stays unsubscribed.
-                    if (ret != null && !ret.gp.gb)
+                    if (ret != null && !ret.Formula.gb)
                     {
                         ret.l += changedHandler;
                         ret.m += dirtyHandler;
@@ -2933,11 +2933,11 @@ namespace GrapeCity.Documents.Excel.Drawing
             result = null;
             // A missing link, a missing parse result or an error result (gb) all count as "no
             // usable formula".
-            if (link == null || link.gp == null || link.gp.gb)
+            if (link == null || link.Formula == null || link.Formula.gb)
             {
                 return false;
             }
-            result = (FormulaTarget)link.gp;
+            result = (FormulaTarget)link.Formula;
             return true;
         }
 
@@ -2957,7 +2957,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 return;
             }
 
-            this.ApplyNameNode(target.t.m);
+            this.ApplyNameNode(target.Parsed.m);
         }
         private void OnNameFormulaDirty(object sender, EventArgs e)
         {
@@ -2980,7 +2980,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 return;
             }
 
-            this.ApplyXValuesNode(target.t.m);
+            this.ApplyXValuesNode(target.Parsed.m);
         }
 
         private void OnXValuesFormulaDirty(object sender, EventArgs e)
@@ -3027,7 +3027,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 return;
             }
 
-            this.ApplyValuesNode(target.t.m);
+            this.ApplyValuesNode(target.Parsed.m);
         }
         private void OnValuesFormulaDirty(object sender, EventArgs e)
         {
@@ -3082,7 +3082,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 return;
             }
 
-            this.ApplyBubbleSizesNode(target.t.m);
+            this.ApplyBubbleSizesNode(target.Parsed.m);
         }
         private void OnBubbleSizesFormulaDirty(object sender, EventArgs e)
         {
@@ -3098,7 +3098,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             // Only a resolvable name cell produces text. A cell with the ab flag, a name formula
             // with fw set, or an unresolved sheet all end with a null name.
-            if (cell != null && !cell.Value.ab && !this.nameFormula.gp.fw)
+            if (cell != null && !cell.Value.ab && !this.nameFormula.Formula.fw)
             {
                 var sheet = this.SheetData.ahk(cell.Value);
 
@@ -3349,7 +3349,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             if (this.nameDirty
                 && TryGetFormulaResult(this.nameFormula, out var target) && this.Chart.LinkedTable == null)
             {
-                this.ApplyNameNode(target.t.m);
+                this.ApplyNameNode(target.Parsed.m);
             }
         }
         private void EnsureXValues()
@@ -3357,7 +3357,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             if (this.xValuesDirty
                 && TryGetFormulaResult(this.xValuesFormula, out var target) && this.Chart.LinkedTable == null)
             {
-                this.ApplyXValuesNode(target.t.m);
+                this.ApplyXValuesNode(target.Parsed.m);
             }
         }
         private void EnsureBubbleSizes()
@@ -3365,7 +3365,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             if (this.bubbleSizesDirty
                 && TryGetFormulaResult(this.bubbleSizesFormula, out var target) && this.Chart.LinkedTable == null)
             {
-                this.ApplyBubbleSizesNode(target.t.m);
+                this.ApplyBubbleSizesNode(target.Parsed.m);
             }
         }
         public void LoadValues()
@@ -3375,7 +3375,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             if (this.valuesDirty
                 && TryGetFormulaResult(this.valuesFormula, out var target) && this.Chart.LinkedTable == null)
             {
-                this.ApplyValuesNode(target.t.m);
+                this.ApplyValuesNode(target.Parsed.m);
             }
         }
 
@@ -5639,7 +5639,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     // When any referenced cell has the ab flag, the cached numbers replace what
                     // was read while the formula stays bound. BuildValuesModel writes reference.f
                     // for the same condition.
-                    if (AnchorHelper.dq(target.t.m, false).Any(cell => cell.ab))
+                    if (AnchorHelper.dq(target.Parsed.m, false).Any(cell => cell.ab))
                     {
                         this.UpdateValueNumbers(list.ToArray());
                     }
@@ -6219,7 +6219,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 reference.g = cache;
                 if (TryGetFormulaResult(this.valuesFormula, out var target))
                 {
-                    if (AnchorHelper.dq(target.t.m, false).Any(cell => cell.ab))
+                    if (AnchorHelper.dq(target.Parsed.m, false).Any(cell => cell.ab))
                     {
                         reference.f = true;
                     }

@@ -146,7 +146,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 List<CellRange5> ranges = new List<CellRange5>();
                 foreach (RenderArea area in areas)
                 {
-                    ranges.Add(new CellRange5(area.Row, area.Column, area.j, area.i));
+                    ranges.Add(new CellRange5(area.Row, area.Column, area.RowCount, area.ColumnCount));
                 }
                 return sheet.GetRangesStyleInfo(ranges);
             }

@@ -412,9 +412,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         string GetFormulaString()
         {
             if (this.FormulaCell != null
-                && this.FormulaCell.gp != null)
+                && this.FormulaCell.Formula != null)
             {
-                return Sheet.ahq(this.FormulaCell.gp, 0, 0, false, false);
+                return Sheet.ahq(this.FormulaCell.Formula, 0, 0, false, false);
             }
             return null;
         }
@@ -2100,27 +2100,27 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             foreach (var cr in a)
             {
-                if (cr.i == int.MaxValue)
+                if (cr.ColumnCount == int.MaxValue)
                 {
                     if (cr.o <= this.TopRow)
                     {
                         if (cr.q - 1 < this.TopRow)
                         {
-                            this.TopRow = this.TopRow - cr.j;
-                            this.BottomRow = this.BottomRow - cr.j;
+                            this.TopRow = this.TopRow - cr.RowCount;
+                            this.BottomRow = this.BottomRow - cr.RowCount;
                         }
                         else if (cr.q - 1 >= this.TopRow && cr.q - 1 < this.BottomRow)
                         {
-                            this.TopRow = cr.h;
+                            this.TopRow = cr.FirstRow;
                             this.TopCellOffset = 0f;
-                            this.BottomRow = this.BottomRow - cr.j;
+                            this.BottomRow = this.BottomRow - cr.RowCount;
                         }
                     }
                     else if (b == Placement.MoveAndSize && cr.o > this.TopRow && cr.o <= this.BottomRow)
                     {
                         if (cr.q - 1 < this.BottomRow)
                         {
-                            this.BottomRow = this.BottomRow - cr.j;
+                            this.BottomRow = this.BottomRow - cr.RowCount;
                         }
                         else
                         {
@@ -2129,27 +2129,27 @@ namespace GrapeCity.Documents.Excel.Drawing
                         }
                     }
                 }
-                else if (cr.j == int.MaxValue)
+                else if (cr.RowCount == int.MaxValue)
                 {
                     if (cr.p <= this.LeftColumn)
                     {
                         if (cr.r - 1 < this.LeftColumn)
                         {
-                            this.LeftColumn = this.LeftColumn - cr.i;
-                            this.RightColumn = this.RightColumn - cr.i;
+                            this.LeftColumn = this.LeftColumn - cr.ColumnCount;
+                            this.RightColumn = this.RightColumn - cr.ColumnCount;
                         }
                         else if (cr.r - 1 >= this.LeftColumn && cr.r - 1 < this.RightColumn)
                         {
-                            this.LeftColumn = cr.g;
+                            this.LeftColumn = cr.FirstColumn;
                             this.LeftCellOffset = 0f;
-                            this.RightColumn = this.RightColumn - cr.i;
+                            this.RightColumn = this.RightColumn - cr.ColumnCount;
                         }
                     }
                     else if (b == Placement.MoveAndSize && cr.p > this.LeftColumn && cr.p <= this.RightColumn)
                     {
                         if (cr.r - 1 < this.RightColumn)
                         {
-                            this.RightColumn = this.RightColumn - cr.i;
+                            this.RightColumn = this.RightColumn - cr.ColumnCount;
                         }
                         else
                         {
@@ -2172,28 +2172,28 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             foreach (var cr in a)
             {
-                if (cr.i == int.MaxValue)
+                if (cr.ColumnCount == int.MaxValue)
                 {
-                    if (cr.h <= this.TopRow)
+                    if (cr.FirstRow <= this.TopRow)
                     {
-                        this.TopRow = this.TopRow + cr.j;
-                        this.BottomRow = this.BottomRow + cr.j;
+                        this.TopRow = this.TopRow + cr.RowCount;
+                        this.BottomRow = this.BottomRow + cr.RowCount;
                     }
-                    else if (b == Placement.MoveAndSize && cr.h > this.TopRow && cr.h <= this.BottomRow)
+                    else if (b == Placement.MoveAndSize && cr.FirstRow > this.TopRow && cr.FirstRow <= this.BottomRow)
                     {
-                        this.BottomRow = this.BottomRow + cr.j;
+                        this.BottomRow = this.BottomRow + cr.RowCount;
                     }
                 }
-                else if (cr.j == int.MaxValue)
+                else if (cr.RowCount == int.MaxValue)
                 {
-                    if (cr.g <= this.LeftColumn)
+                    if (cr.FirstColumn <= this.LeftColumn)
                     {
-                        this.LeftColumn = this.LeftColumn + cr.i;
-                        this.RightColumn = this.RightColumn + cr.i;
+                        this.LeftColumn = this.LeftColumn + cr.ColumnCount;
+                        this.RightColumn = this.RightColumn + cr.ColumnCount;
                     }
-                    else if (b == Placement.MoveAndSize && cr.g > this.LeftColumn && cr.g <= this.RightColumn)
+                    else if (b == Placement.MoveAndSize && cr.FirstColumn > this.LeftColumn && cr.FirstColumn <= this.RightColumn)
                     {
-                        this.RightColumn = this.RightColumn + cr.i;
+                        this.RightColumn = this.RightColumn + cr.ColumnCount;
                     }
                 }
             }
@@ -2210,31 +2210,31 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             if (b)
             {
-                if (a.g <= this.LeftColumnIndex && a.r > this.RightColumnIndex)
+                if (a.FirstColumn <= this.LeftColumnIndex && a.r > this.RightColumnIndex)
                 {
-                    if (a.h <= this.TopRowIndex)
+                    if (a.FirstRow <= this.TopRowIndex)
                     {
-                        this.TopRowIndex = this.TopRowIndex + a.j;
-                        this.BottomRowIndex = this.BottomRowIndex + a.j;
+                        this.TopRowIndex = this.TopRowIndex + a.RowCount;
+                        this.BottomRowIndex = this.BottomRowIndex + a.RowCount;
                     }
-                    else if (c == Placement.MoveAndSize && a.h > this.TopRowIndex && a.h <= this.BottomRowIndex)
+                    else if (c == Placement.MoveAndSize && a.FirstRow > this.TopRowIndex && a.FirstRow <= this.BottomRowIndex)
                     {
-                        this.BottomRowIndex = this.BottomRowIndex + a.j;
+                        this.BottomRowIndex = this.BottomRowIndex + a.RowCount;
                     }
                 }
             }
             else
             {
-                if (a.h <= this.TopRowIndex && a.q > this.BottomRowIndex)
+                if (a.FirstRow <= this.TopRowIndex && a.q > this.BottomRowIndex)
                 {
-                    if (a.g <= this.LeftColumnIndex)
+                    if (a.FirstColumn <= this.LeftColumnIndex)
                     {
-                        this.LeftColumnIndex = this.LeftColumnIndex + a.i;
-                        this.RightColumnIndex = this.RightColumnIndex + a.i;
+                        this.LeftColumnIndex = this.LeftColumnIndex + a.ColumnCount;
+                        this.RightColumnIndex = this.RightColumnIndex + a.ColumnCount;
                     }
-                    else if (c == Placement.MoveAndSize && a.g > this.LeftColumnIndex && a.g <= this.RightColumnIndex)
+                    else if (c == Placement.MoveAndSize && a.FirstColumn > this.LeftColumnIndex && a.FirstColumn <= this.RightColumnIndex)
                     {
-                        this.RightColumnIndex = this.RightColumnIndex + a.i;
+                        this.RightColumnIndex = this.RightColumnIndex + a.ColumnCount;
                     }
                 }
             }
@@ -2249,27 +2249,27 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             if (b)
             {
-                if (a.g <= this.LeftColumnIndex && a.r > this.RightColumnIndex)
+                if (a.FirstColumn <= this.LeftColumnIndex && a.r > this.RightColumnIndex)
                 {
                     if (a.o <= this.TopRowIndex)
                     {
                         if (a.q - 1 < this.TopRowIndex)
                         {
-                            this.TopRowIndex = this.TopRowIndex - a.j;
-                            this.BottomRowIndex = this.BottomRowIndex - a.j;
+                            this.TopRowIndex = this.TopRowIndex - a.RowCount;
+                            this.BottomRowIndex = this.BottomRowIndex - a.RowCount;
                         }
                         else if (a.q - 1 >= this.TopRowIndex && a.q - 1 < this.BottomRowIndex)
                         {
-                            this.TopRowIndex = a.h;
+                            this.TopRowIndex = a.FirstRow;
                             this.TopCellOffset = 0f;
-                            this.BottomRowIndex = this.BottomRowIndex - a.j;
+                            this.BottomRowIndex = this.BottomRowIndex - a.RowCount;
                         }
                     }
                     else if (c == Placement.MoveAndSize && a.o > this.TopRowIndex && a.o <= this.BottomRowIndex)
                     {
                         if (a.q - 1 < this.BottomRowIndex)
                         {
-                            this.BottomRowIndex = this.BottomRowIndex - a.j;
+                            this.BottomRowIndex = this.BottomRowIndex - a.RowCount;
                         }
                         else
                         {
@@ -2281,27 +2281,27 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else
             {
-                if (a.h <= this.TopRowIndex && a.q > this.BottomRowIndex)
+                if (a.FirstRow <= this.TopRowIndex && a.q > this.BottomRowIndex)
                 {
                     if (a.p <= this.LeftColumnIndex)
                     {
                         if (a.r - 1 < this.LeftColumnIndex)
                         {
-                            this.LeftColumnIndex = this.LeftColumnIndex - a.i;
-                            this.RightColumnIndex = this.RightColumnIndex - a.i;
+                            this.LeftColumnIndex = this.LeftColumnIndex - a.ColumnCount;
+                            this.RightColumnIndex = this.RightColumnIndex - a.ColumnCount;
                         }
                         else if (a.r - 1 >= this.LeftColumnIndex && a.r - 1 < this.RightColumnIndex)
                         {
-                            this.LeftColumnIndex = a.g;
+                            this.LeftColumnIndex = a.FirstColumn;
                             this.LeftCellOffset = 0f;
-                            this.RightColumnIndex = this.RightColumnIndex - a.i;
+                            this.RightColumnIndex = this.RightColumnIndex - a.ColumnCount;
                         }
                     }
                     else if (c == Placement.MoveAndSize && a.p > this.LeftColumnIndex && a.p <= this.RightColumnIndex)
                     {
                         if (a.r - 1 < this.RightColumnIndex)
                         {
-                            this.RightColumnIndex = this.RightColumnIndex - a.i;
+                            this.RightColumnIndex = this.RightColumnIndex - a.ColumnCount;
                         }
                         else
                         {
@@ -3508,8 +3508,8 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// </summary>
         internal virtual Shape2 CopyTo(RenderArea a, int b, int c, IDrawingHost d, int e, bool f = false)
         {
-            int cq = b - a.g;
-            int cr = c - a.h;
+            int cq = b - a.FirstColumn;
+            int cr = c - a.FirstRow;
 
             // IsDuplicating is restored in finally, so it keeps its earlier value even if model
             // creation throws.

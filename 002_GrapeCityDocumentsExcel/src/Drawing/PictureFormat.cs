@@ -574,7 +574,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         CellItem link = this.owner.OwnerSheet.aho(a, 0, 0, false, false);
         // No change handler is attached when link.gp.gb is set. The same condition makes
         // RecalculateImage and GetFormulaValue return early.
-        if (link != null && !link.gp.gb)
+        if (link != null && !link.Formula.gb)
         {
           link.m += OnFormulaLinkChanged;
         }
@@ -585,9 +585,9 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     private string GetFormula()
     {
-      if (this.formulaLink != null && this.formulaLink.gp != null)
+      if (this.formulaLink != null && this.formulaLink.Formula != null)
       {
-        return this.owner.OwnerSheet.ahq(this.formulaLink.gp, 0, 0, new bool?(false), false);
+        return this.owner.OwnerSheet.ahq(this.formulaLink.Formula, 0, 0, new bool?(false), false);
       }
       return null;
     }
@@ -601,7 +601,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     internal void RecalculateImage()
     {
-      if (this.formulaLink != null && this.formulaLink.gp != null && this.formulaLink.gp.gb)
+      if (this.formulaLink != null && this.formulaLink.Formula != null && this.formulaLink.Formula.gb)
       {
         return;
       }
@@ -675,7 +675,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     public CellResult GetFormulaValue()
     {
-      if (this.formulaLink != null && this.formulaLink.gp != null && this.formulaLink.gp.gb)
+      if (this.formulaLink != null && this.formulaLink.Formula != null && this.formulaLink.Formula.gb)
       {
         return default(CellResult);
       }
