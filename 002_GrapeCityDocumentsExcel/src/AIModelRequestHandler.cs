@@ -8,26 +8,26 @@ namespace GrapeCity.Documents.Excel
   /// </summary>
   public class AIModelRequest
   {
-    private readonly List<AIMessage> a = new List<AIMessage>();
+    private readonly List<AIMessage> messages = new List<AIMessage>();
 
-    public List<AIMessage> Messages => this.a;
+    public List<AIMessage> Messages => this.messages;
   }
 
   public class AIMessage
   {
-    private string a;
-    private string b;
+    private string role;
+    private string content;
 
     public string Role
     {
-      get => this.a;
-      set => this.a = value;
+      get => this.role;
+      set => this.role = value;
     }
 
     public string Content
     {
-      get => this.b;
-      set => this.b = value;
+      get => this.content;
+      set => this.content = value;
     }
   }
 
@@ -36,19 +36,19 @@ namespace GrapeCity.Documents.Excel
   /// </summary>
   public class AIModelResponse
   {
-    private bool a;
-    private string b;
+    private bool isSuccess;
+    private string content;
 
     public bool IsSuccess
     {
-      get => this.a;
-      set => this.a = value;
+      get => this.isSuccess;
+      set => this.isSuccess = value;
     }
 
     public string Content
     {
-      get => this.b;
-      set => this.b = value;
+      get => this.content;
+      set => this.content = value;
     }
   }
 }

@@ -317,7 +317,7 @@ internal class CellGrid3 : IEnumerable<CalcValue>
 
         private sealed class RangeView : CellRange3
         {
-            private readonly Storage o;
+            private readonly Storage storage;
             private readonly int beginRow;
             private readonly int endRow;
             private readonly int beginColumn;
@@ -325,7 +325,7 @@ internal class CellGrid3 : IEnumerable<CalcValue>
 
             public RangeView(Storage outer, int beginRow, int endRow, int beginColumn, int endColumn)
             {
-                this.o = outer;
+                this.storage = outer;
                 this.beginRow = beginRow;
                 this.endRow = endRow;
                 this.beginColumn = beginColumn;
@@ -333,7 +333,7 @@ internal class CellGrid3 : IEnumerable<CalcValue>
             }
 
             /// <inheritdoc />
-            public override CalcValue this[int row, int column] => o[row, column];
+            public override CalcValue this[int row, int column] => storage[row, column];
 
             /// <inheritdoc />
             public override int StartRow => beginRow;
@@ -452,21 +452,21 @@ internal class CellGrid3 : IEnumerable<CalcValue>
 
         private sealed class DictionaryRangeView : CellRange3
         {
-            private readonly DictionaryStorage o;
+            private readonly DictionaryStorage storage;
 
             public DictionaryRangeView(DictionaryStorage o)
             {
-                this.o = o;
+                this.storage = o;
             }
 
             /// <inheritdoc />
-            public override CalcValue this[int row, int column] => o[row, column];
+            public override CalcValue this[int row, int column] => storage[row, column];
 
             /// <inheritdoc />
-            public override int RowCount => o.rowCount;
+            public override int RowCount => storage.rowCount;
 
             /// <inheritdoc />
-            public override int ColumnCount => o.columnCount;
+            public override int ColumnCount => storage.columnCount;
 
             /// <inheritdoc />
             public override int StartRow => 0;
@@ -675,13 +675,13 @@ internal class CellGrid3 : IEnumerable<CalcValue>
 
         private sealed class PopulatedChunkView : CellRange3
         {
-            private readonly ChunkedStorage o;
+            private readonly ChunkedStorage storage;
             private readonly int rowCount;
             private readonly int firstRow;
 
             public PopulatedChunkView(ChunkedStorage o)
             {
-                this.o = o;
+                this.storage = o;
 
                 CalcValue[][] p = o.pages;
                 int length = p.Length;
@@ -718,13 +718,13 @@ internal class CellGrid3 : IEnumerable<CalcValue>
             }
 
             /// <inheritdoc />
-            public override CalcValue this[int row, int column] => o[row, column];
+            public override CalcValue this[int row, int column] => storage[row, column];
 
             /// <inheritdoc />
             public override int RowCount => rowCount;
 
             /// <inheritdoc />
-            public override int ColumnCount => o.columns;
+            public override int ColumnCount => storage.columns;
 
             /// <inheritdoc />
             public override int StartRow => firstRow;
@@ -734,14 +734,14 @@ internal class CellGrid3 : IEnumerable<CalcValue>
 
             public override ChunkCursor GetChunkCursor()
             {
-                var enumerable = o.RowRange(StartRow, StartRow + RowCount);
+                var enumerable = storage.RowRange(StartRow, StartRow + RowCount);
                 return enumerable.GetChunkCursor();
             }
         }
 
         private sealed class ChunkedRangeView : CellRange3
         {
-            private readonly ChunkedStorage o;
+            private readonly ChunkedStorage storage;
             private readonly int beginRow;
             private readonly int endRow;
             private readonly int beginColumn;
@@ -749,7 +749,7 @@ internal class CellGrid3 : IEnumerable<CalcValue>
 
             public ChunkedRangeView(ChunkedStorage outer, int beginRow, int endRow, int beginColumn, int endColumn)
             {
-                o = outer;
+                storage = outer;
                 this.beginRow = beginRow;
                 this.endRow = endRow;
                 this.beginColumn = beginColumn;
@@ -757,7 +757,7 @@ internal class CellGrid3 : IEnumerable<CalcValue>
             }
 
             /// <inheritdoc />
-            public override CalcValue this[int row, int column] => o[row, column];
+            public override CalcValue this[int row, int column] => storage[row, column];
 
             /// <inheritdoc />
             public override int StartRow => beginRow;
@@ -773,12 +773,12 @@ internal class CellGrid3 : IEnumerable<CalcValue>
 
             public override ChunkCursor? GetChunkCursor()
             {
-                if (beginColumn != 0 || endColumn != o.columns)
+                if (beginColumn != 0 || endColumn != storage.columns)
                 {
                     return null;
                 }
 
-                return new ChunkCursor(o.pages, o.emptyCell, o.pageLength, beginRow, beginColumn, o.columns, o.memManager);
+                return new ChunkCursor(storage.pages, storage.emptyCell, storage.pageLength, beginRow, beginColumn, storage.columns, storage.memManager);
             }
         }
     }
@@ -865,15 +865,15 @@ internal class CellGrid3 : IEnumerable<CalcValue>
 
         private sealed class ArrayFullView : CellRange3
         {
-            private readonly ArrayStorage o;
+            private readonly ArrayStorage storage;
 
             public ArrayFullView(ArrayStorage o)
             {
-                this.o = o;
+                this.storage = o;
             }
 
             /// <inheritdoc />
-            public override CalcValue this[int row, int column] => o[row, column];
+            public override CalcValue this[int row, int column] => storage[row, column];
 
             /// <inheritdoc />
             public override int StartRow => 0;
@@ -882,21 +882,21 @@ internal class CellGrid3 : IEnumerable<CalcValue>
             public override int StartColumn => 0;
 
             /// <inheritdoc />
-            public override int RowCount => o.rows;
+            public override int RowCount => storage.rows;
 
             /// <inheritdoc />
-            public override int ColumnCount => o.columns;
+            public override int ColumnCount => storage.columns;
 
             public override ChunkCursor? GetChunkCursor()
             {
-                var enumerable = o.RowRange(0, RowCount);
+                var enumerable = storage.RowRange(0, RowCount);
                 return enumerable.GetChunkCursor();
             }
         }
 
         private sealed class ArrayRangeView : CellRange3
         {
-            private readonly ArrayStorage o;
+            private readonly ArrayStorage storage;
             private readonly int beginRow;
             private readonly int endRow;
             private readonly int beginColumn;
@@ -904,7 +904,7 @@ internal class CellGrid3 : IEnumerable<CalcValue>
 
             public ArrayRangeView(ArrayStorage outer, int beginRow, int endRow, int beginColumn, int endColumn)
             {
-                o = outer;
+                storage = outer;
                 this.beginRow = beginRow;
                 this.endRow = endRow;
                 this.beginColumn = beginColumn;
@@ -912,7 +912,7 @@ internal class CellGrid3 : IEnumerable<CalcValue>
             }
 
             /// <inheritdoc />
-            public override CalcValue this[int row, int column] => o[row, column];
+            public override CalcValue this[int row, int column] => storage[row, column];
 
             /// <inheritdoc />
             public override int StartRow => beginRow;
@@ -928,14 +928,14 @@ internal class CellGrid3 : IEnumerable<CalcValue>
 
             public override ChunkCursor? GetChunkCursor()
             {
-                if (beginColumn != 0 || endColumn != o.columns)
+                if (beginColumn != 0 || endColumn != storage.columns)
                 {
                     return null;
                 }
 
                 // The flat array acts as a single page of o.rows rows, so the cursor never wraps
                 // to a missing next page within range.
-                return new ChunkCursor(new[] { o.array2d }, o.DefaultValue, Math.Max(o.rows, 1), beginRow, beginColumn, o.columns, PlainAllocator.Instance);
+                return new ChunkCursor(new[] { storage.array2d }, storage.DefaultValue, Math.Max(storage.rows, 1), beginRow, beginColumn, storage.columns, PlainAllocator.Instance);
             }
         }
     }
@@ -943,7 +943,7 @@ internal class CellGrid3 : IEnumerable<CalcValue>
 
 internal class SubGrid : CellGrid3
 {
-    private readonly CellGrid3 o;
+    private readonly CellGrid3 source;
 
     private readonly int firstRow;
     private readonly int lastRow;
@@ -957,7 +957,7 @@ internal class SubGrid : CellGrid3
     public SubGrid(CellGrid3 outer, int firstRow, int lastRow, int firstColumn, int lastColumn) : base(outer.Rows,
         outer.Columns, outer.DefaultValue, ZOrderMode.Default, PoolMode.None)
     {
-        o = outer;
+        source = outer;
         this.firstRow = firstRow;
         this.lastRow = lastRow;
         this.firstColumn = firstColumn;
@@ -999,8 +999,8 @@ internal class SubGrid : CellGrid3
     /// <returns></returns>
     public override CalcValue this[int row, int column]
     {
-        get => o[row + firstRow, column + firstColumn];
-        set => o[row + firstRow, column + firstColumn] = value;
+        get => source[row + firstRow, column + firstColumn];
+        set => source[row + firstRow, column + firstColumn] = value;
     }
 
     public override int GetLength(int dimension)
@@ -1020,16 +1020,16 @@ internal class SubGrid : CellGrid3
     {
         // The clone is a window over a copy of the outer grid, so writes through it never reach
         // the original.
-        return new SubGrid(o.Clone(), firstRow, lastRow, firstColumn, lastColumn);
+        return new SubGrid(source.Clone(), firstRow, lastRow, firstColumn, lastColumn);
     }
 
     /// <summary>
     ///  A range of the cells of the outer grid covered by this object.
     /// </summary>
-    public override CellRange3 PopulatedCells => o.SubRange(firstRow, lastRow + 1, firstColumn, lastColumn + 1);
+    public override CellRange3 PopulatedCells => source.SubRange(firstRow, lastRow + 1, firstColumn, lastColumn + 1);
 
     /// <inheritdoc />
-    public override CellRange3 AllCells => o.SubRange(firstRow, lastRow + 1, firstColumn, lastColumn + 1);
+    public override CellRange3 AllCells => source.SubRange(firstRow, lastRow + 1, firstColumn, lastColumn + 1);
 
     /// <summary>
     /// Returns a <see cref="CellRange3" /> for the rows of this object with the specified indexes.
@@ -1040,17 +1040,17 @@ internal class SubGrid : CellGrid3
     public override CellRange3 RowRange(int zeroBasedFromRow, int zeroBasedToRow)
     {
         // The range reads the outer grid's cells within this window's columns.
-        return o.SubRange(zeroBasedFromRow + firstRow, zeroBasedToRow + firstRow, firstColumn, lastColumn + 1);
+        return source.SubRange(zeroBasedFromRow + firstRow, zeroBasedToRow + firstRow, firstColumn, lastColumn + 1);
     }
 
     public override CellRange3 SubRange(int fromRow, int toRow, int fromColumn, int toColumn)
     {
-        return o.SubRange(fromRow + firstRow, toRow + firstRow, fromColumn + firstColumn, toColumn + firstColumn);
+        return source.SubRange(fromRow + firstRow, toRow + firstRow, fromColumn + firstColumn, toColumn + firstColumn);
     }
 
     public override void Release()
     {
-        o.Release();
+        source.Release();
     }
 }
 

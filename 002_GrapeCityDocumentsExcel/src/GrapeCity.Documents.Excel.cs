@@ -291,15 +291,15 @@ namespace GrapeCity.Documents.Excel {
     // https://github.com/dotnet/runtime/issues/8300
     internal class FormatStreamWriter : StreamWriter
     {
-        private readonly IFormatProvider a;
+        private readonly IFormatProvider formatProvider;
 
         /// <summary>
-        /// All number-to-text writes on this writer go through the provider a, so it controls how
+        /// All number-to-text writes on this writer go through the provider formatProvider, so it controls how
         /// numbers are formatted in the JSON.
         /// </summary>
-        public FormatStreamWriter(IFormatProvider a, Stream b, Encoding c, int d, bool autoFlush) : base(b, c, d, autoFlush)
+        public FormatStreamWriter(IFormatProvider formatProvider, Stream stream, Encoding encoding, int bufferSize, bool autoFlush) : base(stream, encoding, bufferSize, autoFlush)
         {
-            this.a = a;
+            this.formatProvider = formatProvider;
         }
 
         //
@@ -309,7 +309,7 @@ namespace GrapeCity.Documents.Excel {
         {
             get
             {
-                return a;
+                return formatProvider;
             }
         }
     }
@@ -317,7 +317,7 @@ namespace GrapeCity.Documents.Excel {
     internal class JsonStreamWriter2 : JsonWriter2
     {
         private static readonly Microsoft.Extensions.Logging.ILogger Logger = AppLogger.CreateLogger<JsonStreamWriter2>();
-        private readonly StreamWriter d;
+        private readonly StreamWriter writer;
 
 
         /// <summary>
@@ -327,27 +327,27 @@ namespace GrapeCity.Documents.Excel {
         {
             this.CurrentState = JsonWriteToken.None;
             // JSON で標準的な UTF-8 を使用 (BOM なし)
-            this.d = new FormatStreamWriter(FormatContext.e, stream, new UTF8Encoding(false), 4096, true);
+            this.writer = new FormatStreamWriter(FormatContext.e, stream, new UTF8Encoding(false), 4096, true);
         }
 
         public override void WriteString(string value)
         {
             if (value == null)
             {
-                d.Write(NullLiteral);
+                writer.Write(NullLiteral);
                 return;
             }
 
             // Fast path: a string with nothing to escape is written in one call between quotes.
             if (!NeedsEscape(value))
             {
-                d.Write('\"');
-                d.Write(value);
-                d.Write('\"');
+                writer.Write('\"');
+                writer.Write(value);
+                writer.Write('\"');
                 return;
             }
 
-            d.Write('\"');
+            writer.Write('\"');
             // Each case that writes a short escape uses continue so it skips the generic handling
             // below. Only '\v' and control characters without a named escape fall through to it.
             foreach (var c in value)
@@ -355,57 +355,57 @@ namespace GrapeCity.Documents.Excel {
                 switch (c)
                 {
                     case '\"':
-                        d.Write('\\');
-                        d.Write('\"');
+                        writer.Write('\\');
+                        writer.Write('\"');
                         continue;
                     case '\b':
-                        d.Write('\\');
-                        d.Write('b');
+                        writer.Write('\\');
+                        writer.Write('b');
                         continue;
                     case '\f':
-                        d.Write('\\');
-                        d.Write('f');
+                        writer.Write('\\');
+                        writer.Write('f');
                         continue;
                     case '\n':
-                        d.Write('\\');
-                        d.Write('n');
+                        writer.Write('\\');
+                        writer.Write('n');
                         continue;
                     case '\r':
-                        d.Write('\\');
-                        d.Write('r');
+                        writer.Write('\\');
+                        writer.Write('r');
                         continue;
                     case '\t':
-                        d.Write('\\');
-                        d.Write('t');
+                        writer.Write('\\');
+                        writer.Write('t');
                         continue;
                     case '\v':
                         break;
                     case '\\':
-                        d.Write('\\');
-                        d.Write('\\');
+                        writer.Write('\\');
+                        writer.Write('\\');
                         continue;
                 }
 
                 if (c <= 31)
                 {
-                    d.Write('\\');
-                    d.Write('u');
-                    d.Write('0');
-                    d.Write('0');
-                    d.Write(ToHexDigit(c >> 4 & 15));
-                    d.Write(ToHexDigit(c & 15));
+                    writer.Write('\\');
+                    writer.Write('u');
+                    writer.Write('0');
+                    writer.Write('0');
+                    writer.Write(ToHexDigit(c >> 4 & 15));
+                    writer.Write(ToHexDigit(c & 15));
                 }
                 else
                 {
-                    d.Write(c);
+                    writer.Write(c);
                 }
             }
-            d.Write('\"');
+            writer.Write('\"');
         }
 
         private void Append(object obj)
         {
-            d.Write(obj);
+            writer.Write(obj);
         }
 
         /// <summary>
@@ -618,8 +618,8 @@ namespace GrapeCity.Documents.Excel {
         /// </summary>
         public override void Dispose()
         {
-            d.Flush();
-            d.Dispose();
+            writer.Flush();
+            writer.Dispose();
         }
 
     }

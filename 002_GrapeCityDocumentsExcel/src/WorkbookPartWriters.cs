@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Excel
         private readonly WorkbookExportContext context;
         private int index;
         // The extra nodes written at the head of the lossless block (the version information).
-        private readonly List<ExportPart> d = new List<ExportPart>();
+        private readonly List<ExportPart> headParts = new List<ExportPart>();
         public WorkbookWriter2(SpreadsheetDocument bookInternal, WorkbookExportContext ctx)
           : base("workbook")
         {
@@ -38,7 +38,7 @@ namespace GrapeCity.Documents.Excel
                 nq.Add(new PivotCachesWriter(selectedPivotCacheBookInternal));
             }
             nq.Add(new ExtLstWriter(bookInternal, ctx));
-            d.Add(new VersionWriter());
+            headParts.Add(new VersionWriter());
         }
 
         public override bool AlwaysWrite
@@ -127,7 +127,7 @@ namespace GrapeCity.Documents.Excel
             // The lossless block is skipped entirely only when there are no extra nodes and no
             // extra entries. Because VersionWriter is always added in the constructor, this check
             // does not return early for this class.
-            if (d.Count == 0 && book.Validations.bj.Count == 0)
+            if (headParts.Count == 0 && book.Validations.bj.Count == 0)
             {
                 return;
             }
@@ -135,7 +135,7 @@ namespace GrapeCity.Documents.Excel
             nsXmlWriter.WritePropertyName2(XmlNames.LosslessFormat);
             nsXmlWriter.BeginObject();
             // Each extra node (for now, version information) is written first inside the block.
-            foreach (ExportPart anhVar in d)
+            foreach (ExportPart anhVar in headParts)
             {
                 anhVar.WriteElement(nsXmlWriter);
             }
