@@ -1,13 +1,13 @@
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// The caption of a check box cell type: a text (d), or a caption object written as it is
-    /// (c, e.g. the texts for the checked, unchecked and indeterminate states).
+    /// The caption of a check box cell type: a text, or a caption object written as it is
+    /// (e.g. the texts for the checked, unchecked and indeterminate states).
     /// </summary>
     internal class CaptionInfo
     {
-        public object c;
-        public string d;
+        public object CaptionObject;
+        public string Text;
 
         public CaptionInfo Clone()
         {
@@ -15,11 +15,11 @@ namespace GrapeCity.Documents.Excel
         }
     }
 
-    /// <summary>The horizontal (c) and vertical (d) space between the items of a check box list cell type.</summary>
+    /// <summary>The horizontal and vertical space between the items of a check box list cell type.</summary>
     internal class CellTypeSpacing
     {
-        public double? c;
-        public double? d;
+        public double? Horizontal;
+        public double? Vertical;
     }
 
     /// <summary>
@@ -29,19 +29,19 @@ namespace GrapeCity.Documents.Excel
     internal class ButtonEditor
     {
         /// <summary>typeName</summary>
-        public string h;
+        public string TypeName;
         /// <summary>marginTop</summary>
-        public double? i;
+        public double? MarginTop;
         /// <summary>marginRight</summary>
-        public double? j;
+        public double? MarginRight;
         /// <summary>marginBottom</summary>
-        public double? k;
+        public double? MarginBottom;
         /// <summary>marginLeft</summary>
-        public double? l;
+        public double? MarginLeft;
         /// <summary>text</summary>
-        public string m;
+        public string Text;
         /// <summary>buttonBackColor</summary>
-        public string n;
+        public string BackColor;
     }
 }
 
@@ -65,7 +65,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         /// <summary>enabled</summary>
         public bool? adh;
         /// <summary>hasOverLay</summary>
-        public bool? adi;
+        public bool? HasOverlay;
         /// <summary>hoverBackColor</summary>
         public string adj;
         /// <summary>imageSize</summary>

@@ -273,9 +273,9 @@ namespace GrapeCity.Documents.Excel
                 case JsonToken.Null:
                     return null;
                 case JsonToken.String:
-                    return new global::GrapeCity.Documents.Excel.CaptionInfo { d = Text(reader) };
+                    return new global::GrapeCity.Documents.Excel.CaptionInfo { Text = Text(reader) };
                 default:
-                    return new global::GrapeCity.Documents.Excel.CaptionInfo { c = JsonSerializer.CreateDefault().Deserialize<object>(reader) };
+                    return new global::GrapeCity.Documents.Excel.CaptionInfo { CaptionObject = JsonSerializer.CreateDefault().Deserialize<object>(reader) };
             }
         }
 
@@ -364,8 +364,8 @@ namespace GrapeCity.Documents.Excel
             {
                 switch (name)
                 {
-                    case "horizontal": value.c = Number(reader); return true;
-                    case "vertical": value.d = Number(reader); return true;
+                    case "horizontal": value.Horizontal = Number(reader); return true;
+                    case "vertical": value.Vertical = Number(reader); return true;
                     default: return false;
                 }
             });

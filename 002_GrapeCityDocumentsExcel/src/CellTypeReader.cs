@@ -41,7 +41,7 @@ namespace GrapeCity.Documents.Excel
                     case "useButtonStyle": button.ado = Boolean(reader); return true;
                     case "visibility": button.adp = Integer(reader); return true;
                     case "width": button.adq = Number(reader); return true;
-                    case "hasOverLay": button.adi = Boolean(reader); return true;
+                    case "hasOverLay": button.HasOverlay = Boolean(reader); return true;
                     default: return false;
                 }
             });

@@ -37,14 +37,14 @@ namespace GrapeCity.Documents.Excel
     {
       get
       {
-        return this.Style.ab == null ? (string) null : this.Style.ab.d;
+        return this.Style.ab == null ? (string) null : this.Style.ab.Text;
       }
       set
       {
         // The caption holder is created only on first write; reads of an unset caption give null.
         if (this.Style.ab == null)
           this.Style.ab = new CaptionInfo();
-        this.Style.ab.d = value;
+        this.Style.ab.Text = value;
       }
     }
 

@@ -144,11 +144,11 @@ namespace GrapeCity.Documents.Excel
             get
             {
                 // Both spacings share one spacing object; an unset value reads as 20.
-                if (CellStyle.bc == null || !CellStyle.bc.c.HasValue)
+                if (CellStyle.bc == null || !CellStyle.bc.Horizontal.HasValue)
                 {
                     return 20;
                 }
-                return Convert.ToInt32(CellStyle.bc.c.Value);
+                return Convert.ToInt32(CellStyle.bc.Horizontal.Value);
             }
             set
             {
@@ -157,7 +157,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     CellStyle.bc = new CellTypeSpacing();
                 }
-                CellStyle.bc.c = (double)value;
+                CellStyle.bc.Horizontal = (double)value;
             }
         }
         /// <summary>
@@ -167,11 +167,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                if (CellStyle.bc == null || !CellStyle.bc.d.HasValue)
+                if (CellStyle.bc == null || !CellStyle.bc.Vertical.HasValue)
                 {
                     return 20;
                 }
-                return Convert.ToInt32(CellStyle.bc.d.Value);
+                return Convert.ToInt32(CellStyle.bc.Vertical.Value);
             }
             set
             {
@@ -179,7 +179,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     CellStyle.bc = new CellTypeSpacing();
                 }
-                CellStyle.bc.d = (double)value;
+                CellStyle.bc.Vertical = (double)value;
             }
         }
         /// <summary>

@@ -146,11 +146,11 @@ namespace GrapeCity.Documents.Excel
             get
             {
                 // Both spacings share one spacing object; an unset value reads as 20.
-                if (CellStyle.bc == null || !CellStyle.bc.c.HasValue)
+                if (CellStyle.bc == null || !CellStyle.bc.Horizontal.HasValue)
                 {
                     return 20;
                 }
-                return Convert.ToInt32(CellStyle.bc.c.Value);
+                return Convert.ToInt32(CellStyle.bc.Horizontal.Value);
             }
             set
             {
@@ -159,7 +159,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     CellStyle.bc = new CellTypeSpacing();
                 }
-                CellStyle.bc.c = (double)value;
+                CellStyle.bc.Horizontal = (double)value;
             }
         }
         /// <summary>
@@ -169,11 +169,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                if (CellStyle.bc == null || !CellStyle.bc.d.HasValue)
+                if (CellStyle.bc == null || !CellStyle.bc.Vertical.HasValue)
                 {
                     return 20;
                 }
-                return Convert.ToInt32(CellStyle.bc.d.Value);
+                return Convert.ToInt32(CellStyle.bc.Vertical.Value);
             }
             set
             {
@@ -181,7 +181,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     CellStyle.bc = new CellTypeSpacing();
                 }
-                CellStyle.bc.d = (double)value;
+                CellStyle.bc.Vertical = (double)value;
             }
         }
         /// <summary>

@@ -133,20 +133,20 @@ namespace GrapeCity.Documents.Excel
 
 		public static double GetPaddingTop(CellStyle style)
 		{
-			if (style.bc == null || !style.bc.d.HasValue)
+			if (style.bc == null || !style.bc.Vertical.HasValue)
 			{
 				return FormulaDecoder.PointsToPixels(5.0, -1);
 			}
-			return FormulaDecoder.PointsToPixels(Convert.ToInt32(style.bc.d.Value), -1);
+			return FormulaDecoder.PointsToPixels(Convert.ToInt32(style.bc.Vertical.Value), -1);
 		}
 
 		public static double GetPaddingBottom(CellStyle style)
 		{
-			if (style.bc == null || !style.bc.c.HasValue)
+			if (style.bc == null || !style.bc.Horizontal.HasValue)
 			{
 				return FormulaDecoder.PointsToPixels(20.0, -1);
 			}
-			return FormulaDecoder.PointsToPixels(Convert.ToInt32(style.bc.c.Value), -1);
+			return FormulaDecoder.PointsToPixels(Convert.ToInt32(style.bc.Horizontal.Value), -1);
 		}
 
 		public static SizeD GetLeadingSize(CellStyle style, SizeD fontMetrics, bool isButtonStyle)

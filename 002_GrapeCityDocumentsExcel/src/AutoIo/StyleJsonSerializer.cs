@@ -710,40 +710,40 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.h != null)
+				if (value.TypeName != null)
 				{
 					writer.WritePropertyName("typeName");
-					writer.WriteValue(value.h);
+					writer.WriteValue(value.TypeName);
 				}
-				if (value.i.HasValue)
+				if (value.MarginTop.HasValue)
 				{
 					writer.WritePropertyName("marginTop");
-					writer.WriteValue(value.i);
+					writer.WriteValue(value.MarginTop);
 				}
-				if (value.j.HasValue)
+				if (value.MarginRight.HasValue)
 				{
 					writer.WritePropertyName("marginRight");
-					writer.WriteValue(value.j);
+					writer.WriteValue(value.MarginRight);
 				}
-				if (value.k.HasValue)
+				if (value.MarginBottom.HasValue)
 				{
 					writer.WritePropertyName("marginBottom");
-					writer.WriteValue(value.k);
+					writer.WriteValue(value.MarginBottom);
 				}
-				if (value.l.HasValue)
+				if (value.MarginLeft.HasValue)
 				{
 					writer.WritePropertyName("marginLeft");
-					writer.WriteValue(value.l);
+					writer.WriteValue(value.MarginLeft);
 				}
-				if (value.m != null)
+				if (value.Text != null)
 				{
 					writer.WritePropertyName("text");
-					writer.WriteValue(value.m);
+					writer.WriteValue(value.Text);
 				}
-				if (value.n != null)
+				if (value.BackColor != null)
 				{
 					writer.WritePropertyName("buttonBackColor");
-					writer.WriteValue(value.n);
+					writer.WriteValue(value.BackColor);
 				}
 				writer.WriteEndObject();
 			}
@@ -1711,10 +1711,10 @@ namespace GrapeCity.Documents.Excel.AutoIo
 					writer.WritePropertyName("width");
 					writer.WriteValue(value.adq);
 				}
-				if (value.adi.HasValue)
+				if (value.HasOverlay.HasValue)
 				{
 					writer.WritePropertyName("hasOverLay");
-					writer.WriteValue(value.adi);
+					writer.WriteValue(value.HasOverlay);
 				}
 				writer.WriteEndObject();
 			}
@@ -2440,15 +2440,15 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.c.HasValue)
+				if (value.Horizontal.HasValue)
 				{
 					writer.WritePropertyName("horizontal");
-					writer.WriteValue(value.c);
+					writer.WriteValue(value.Horizontal);
 				}
-				if (value.d.HasValue)
+				if (value.Vertical.HasValue)
 				{
 					writer.WritePropertyName("vertical");
-					writer.WriteValue(value.d);
+					writer.WriteValue(value.Vertical);
 				}
 				writer.WriteEndObject();
 			}
@@ -2532,10 +2532,10 @@ namespace GrapeCity.Documents.Excel.AutoIo
 					writer.WritePropertyName("width");
 					writer.WriteValue(value.adq);
 				}
-				if (value.adi.HasValue)
+				if (value.HasOverlay.HasValue)
 				{
 					writer.WritePropertyName("hasOverLay");
-					writer.WriteValue(value.adi);
+					writer.WriteValue(value.HasOverlay);
 				}
 				if (value.adv.HasValue)
 				{
@@ -3735,13 +3735,13 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			{
 				writer.WriteNull();
 			}
-			else if (value.c != null)
+			else if (value.CaptionObject != null)
 			{
-				JsonSerializer.CreateDefault().Serialize(writer, value.c);
+				JsonSerializer.CreateDefault().Serialize(writer, value.CaptionObject);
 			}
-			else if (value.d != null)
+			else if (value.Text != null)
 			{
-				writer.WriteValue(value.d);
+				writer.WriteValue(value.Text);
 			}
 			else
 			{

@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
 
         public bool? Bold { get { return this.adh; } set { this.adh = value; } }
 
-        public bool? Italic { get { return this.adi; } set { this.adi = value; } }
+        public bool? Italic { get { return this.HasOverlay; } set { this.HasOverlay = value; } }
 
         public string VerticalAlign { get { return this.adj; } set { this.adj = value; } }
 
