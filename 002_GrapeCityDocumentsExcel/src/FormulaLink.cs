@@ -64,7 +64,7 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
-    /// A link's formula as given. This base stands for text that did not parse (gb): it keeps the
+    /// A link's formula as given. This base stands for text that did not parse (IsError): it keeps the
     /// text and gives it back as it was; FormulaTarget is a formula that parsed.
     /// </summary>
     internal class FormulaBase
@@ -77,33 +77,33 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>The formula's text as given.</summary>
-        public string gi => this.text;
+        public string Text => this.text;
 
         /// <summary>The text did not parse (an error formula).</summary>
-        public virtual bool gb => true;
+        public virtual bool IsError => true;
 
         /// <summary>The cell references the formula reads (an error formula reads none).</summary>
-        public virtual System.Collections.Generic.IEnumerable<CellReference> ft => Array.Empty<CellReference>();
+        public virtual System.Collections.Generic.IEnumerable<CellReference> ReferencedCells => Array.Empty<CellReference>();
 
         /// <summary>The formula is no plain reference to cells (a constant, an expression or an error), so it names no cell.</summary>
-        public virtual bool fw => true;
+        public virtual bool IsNotCellReference => true;
 
         /// <summary>The formula as text (an error formula: the text as given).</summary>
-        public virtual string nq(IWorksheet3 sheet, int row, int column, bool r1c1, OutputFormat format, bool withEquals, bool option1, bool option2, bool option3)
+        public virtual string ToText(IWorksheet3 sheet, int row, int column, bool r1c1, OutputFormat format, bool withEquals, bool option1, bool option2, bool option3)
         {
             return this.text;
         }
 
         /// <summary>The same on a sheet of the model (the sparkline readers): written on its calculation sheet (Worksheet4, its ChartObjects).</summary>
-        public string nq(Worksheet2 sheet, int row, int column, bool r1c1, OutputFormat format, bool withEquals, bool option1, bool option2, bool option3)
+        public string ToText(Worksheet2 sheet, int row, int column, bool r1c1, OutputFormat format, bool withEquals, bool option1, bool option2, bool option3)
         {
-            return this.nq(sheet?.ChartObjects, row, column, r1c1, format, withEquals, option1, option2, option3);
+            return this.ToText(sheet?.ChartObjects, row, column, r1c1, format, withEquals, option1, option2, option3);
         }
     }
 
     /// <summary>
-    /// A link's formula that parsed: its tree (t; t.m the root token, t.l the characters) and its
-    /// compiled form (u), which evaluates it on a sheet.
+    /// A link's formula that parsed: its tree (Parsed; its RootNode the root token, its FormulaChars the characters) and its
+    /// compiled form (Compiled), which evaluates it on a sheet.
     /// </summary>
     internal class FormulaTarget : FormulaBase
     {
@@ -122,18 +122,18 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The compiled formula.</summary>
         public Formula2 Compiled;
 
-        public override bool gb => false;
+        public override bool IsError => false;
 
-        public override bool fw => !(this.Parsed.RootNode is CellReferenceToken) && !(this.Parsed.RootNode is SheetRangeToken);
+        public override bool IsNotCellReference => !(this.Parsed.RootNode is CellReferenceToken) && !(this.Parsed.RootNode is SheetRangeToken);
 
         /// <summary>The formula written at a cell (option1: with the sheet name always written).</summary>
-        public override string nq(IWorksheet3 sheet, int row, int column, bool r1c1, OutputFormat format, bool withEquals, bool option1, bool option2, bool option3)
+        public override string ToText(IWorksheet3 sheet, int row, int column, bool r1c1, OutputFormat format, bool withEquals, bool option1, bool option2, bool option3)
         {
             string written = this.engine.x(this.Parsed, new ParsedFormula(this.engine.ei, row, column, r1c1, format, (string)null, option1, option2, option3, (FormatContext)null, false));
             return withEquals && written != null ? "=" + written : written;
         }
 
-        public override System.Collections.Generic.IEnumerable<CellReference> ft => this.References;
+        public override System.Collections.Generic.IEnumerable<CellReference> ReferencedCells => this.References;
 
         /// <summary>The cell references the formula reads.</summary>
         internal System.Collections.Generic.IEnumerable<CellReference> References

@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Excel
         private void UpdateFormula(bool rangeChanged = false) {
             string formulaText = null;
             if (this.formula != null && this.formula.Formula != null)
-                formulaText = this.formula.Formula.gi;
+                formulaText = this.formula.Formula.Text;
             DetachFormula();
             if (!String.IsNullOrEmpty(formulaText) & rangeChanged) {
                 AttachFormula(formulaText, this.Range.g, this.Range.h, true);
@@ -60,7 +60,7 @@ namespace GrapeCity.Documents.Excel
                 this.DetachFormula();
                 this.nameStore.aiu(new List<CellRange>(new CellRange[] { this.Range }));
                 return;
-            } else if (!this.formula.Formula.ft.Any()) {
+            } else if (!this.formula.Formula.ReferencedCells.Any()) {
                 CellResult emptyCell;
                 emptyCell = default(CellResult);
                 emptyCell.iwg = CellResultKind.Empty;
@@ -102,7 +102,7 @@ namespace GrapeCity.Documents.Excel
 
         public string GetFormulaText(string a = null)
         {
-            if (this.formula != null && this.formula.Formula != null && this.formula.Formula.gb)
+            if (this.formula != null && this.formula.Formula != null && this.formula.Formula.IsError)
                 return ExcelReferenceHelper.GetText(this.formula, ExcelReferenceHelper.GetReference(this.nameStore.cg_), this.formula.Row, this.formula.Column);
             var cellList = this.GetCells();
             if (cellList == null || cellList.Count <= 0)
@@ -180,7 +180,7 @@ namespace GrapeCity.Documents.Excel
             if (string.IsNullOrEmpty(a))
                 return;
             this.formula = ((GrapeCity.Documents.Excel.Drawing.IDrawingHost)this.nameStore.cg_).aho(a, b, c, true, d);
-            if (this.formula != null && !this.formula.Formula.gb)
+            if (this.formula != null && !this.formula.Formula.IsError)
                 this.formula.l += OnSparkSourceChanged;
         }
 
@@ -203,8 +203,8 @@ namespace GrapeCity.Documents.Excel
                 this.cellsDirty = true;
                 return;
             } 
-            else if (this.formula.Formula.ft != null) {
-                List<CellResult> results = this.formula.Formula.ft.ToList();
+            else if (this.formula.Formula.ReferencedCells != null) {
+                List<CellResult> results = this.formula.Formula.ReferencedCells.ToList();
                 if (results.Count > 0) {
                     this.cells = ExcelReferenceHelper.FillEmptyText(results, this.nameStore.cg_.Name);
                     this.cellsDirty = false;

@@ -427,7 +427,7 @@ namespace GrapeCity.Documents.Excel
                 emptyCell.iwg = CellResultKind.Empty;
                 this.cells = new List<CellResult>(new CellResult[] { emptyCell });
                 return;
-            } else if (!this.Formula.Formula.ft.Any()) {
+            } else if (!this.Formula.Formula.ReferencedCells.Any()) {
                 CellResult emptyCell;
                 emptyCell = default(CellResult);
                 emptyCell.iwg = CellResultKind.Empty;
@@ -469,7 +469,7 @@ namespace GrapeCity.Documents.Excel
             if (string.IsNullOrEmpty(a))
                 return;
             this.Formula = ((Drawing.IDrawingHost)this.nameStore.cg_).aho(a, b, c, false, d);
-            if (this.Formula != null && !this.Formula.Formula.gb)
+            if (this.Formula != null && !this.Formula.Formula.IsError)
                 this.Formula.l += OnSparkSourceChanged;
         }
 
@@ -493,10 +493,10 @@ namespace GrapeCity.Documents.Excel
                 this.cells = new List<CellResult>(new CellResult[] { emptyCell });
                 return;
             }
-            else if (this.Formula.Formula.ft != null)
+            else if (this.Formula.Formula.ReferencedCells != null)
             {
                 List<CellResult> results;
-                results = this.Formula.Formula.ft.ToList();
+                results = this.Formula.Formula.ReferencedCells.ToList();
                 if (results.Count > 0)
                 {
                     this.cells = ExcelReferenceHelper.FillEmptyText(results, this.nameStore.cg_.Name);

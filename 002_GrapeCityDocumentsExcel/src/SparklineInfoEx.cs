@@ -421,7 +421,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            if (item.Formula.gb)
+            if (item.Formula.IsError)
             {
                 return null;
             }
@@ -521,15 +521,15 @@ namespace GrapeCity.Documents.Excel
             Worksheet2 targetSheet;
             // When gb is set, nq is called on gp directly, without the FormulaTarget cast. Both
             // paths pass the same arguments.
-            if (item.Formula.gb)
+            if (item.Formula.IsError)
             {
                 Worksheet2 ownerSheet = item.Sheet ?? sheet;
-                return item.Formula.nq(ownerSheet, row, column, false, TextSourceKind.File, true, false, false, false);
+                return item.Formula.ToText(ownerSheet, row, column, false, TextSourceKind.File, true, false, false, false);
             }
 
             FormulaTarget formula = (FormulaTarget)item.Formula;
             targetSheet = item.Sheet ?? sheet;
-            return formula.nq(targetSheet, row, column, false, TextSourceKind.File, true, false, false, false);
+            return formula.ToText(targetSheet, row, column, false, TextSourceKind.File, true, false, false, false);
         }
     }
 }

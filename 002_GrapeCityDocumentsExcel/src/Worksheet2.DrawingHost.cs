@@ -173,7 +173,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>A link's formula as text at a cell of this sheet (the sheet's name written when asked).</summary>
         string IDrawingHost.ahq(FormulaBase formula, int row, int column, bool? explicitSheetName, bool local)
         {
-            return formula.nq(this.ChartObjects, row, column, false, OutputFormat.General, false, explicitSheetName == true, local, false);
+            return formula.ToText(this.ChartObjects, row, column, false, OutputFormat.General, false, explicitSheetName == true, local, false);
         }
 
         /// <summary>A formula parsed at a cell of this sheet, as a series reads its parts: the link's formula.</summary>

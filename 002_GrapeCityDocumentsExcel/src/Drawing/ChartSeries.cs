@@ -1158,7 +1158,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     var text = this.SheetData.ahq(expression, 0, 0, explicitSheetName, folderPath);
 
                     // Error formulas are returned as text and never prefixed.
-                    if (expression.gb) // error
+                    if (expression.IsError) // error
                     {
                         return text;
                     }
@@ -2898,7 +2898,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     ret = this.SheetData.aho(formula, 0, 0, false, false);
                     // Handlers are attached only to links that parsed without error; an error link
                     // stays unsubscribed.
-                    if (ret != null && !ret.Formula.gb)
+                    if (ret != null && !ret.Formula.IsError)
                     {
                         ret.l += changedHandler;
                         ret.m += dirtyHandler;
@@ -2933,7 +2933,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             result = null;
             // A missing link, a missing parse result or an error result (gb) all count as "no
             // usable formula".
-            if (link == null || link.Formula == null || link.Formula.gb)
+            if (link == null || link.Formula == null || link.Formula.IsError)
             {
                 return false;
             }
@@ -3098,7 +3098,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             // Only a resolvable name cell produces text. A cell with the ab flag, a name formula
             // with fw set, or an unresolved sheet all end with a null name.
-            if (cell != null && !cell.Value.ab && !this.nameFormula.Formula.fw)
+            if (cell != null && !cell.Value.ab && !this.nameFormula.Formula.IsNotCellReference)
             {
                 var sheet = this.SheetData.ahk(cell.Value);
 

@@ -574,7 +574,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         CellItem link = this.owner.OwnerSheet.aho(a, 0, 0, false, false);
         // No change handler is attached when link.gp.gb is set. The same condition makes
         // RecalculateImage and GetFormulaValue return early.
-        if (link != null && !link.Formula.gb)
+        if (link != null && !link.Formula.IsError)
         {
           link.m += OnFormulaLinkChanged;
         }
@@ -601,7 +601,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     internal void RecalculateImage()
     {
-      if (this.formulaLink != null && this.formulaLink.Formula != null && this.formulaLink.Formula.gb)
+      if (this.formulaLink != null && this.formulaLink.Formula != null && this.formulaLink.Formula.IsError)
       {
         return;
       }
@@ -675,7 +675,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     public CellResult GetFormulaValue()
     {
-      if (this.formulaLink != null && this.formulaLink.Formula != null && this.formulaLink.Formula.gb)
+      if (this.formulaLink != null && this.formulaLink.Formula != null && this.formulaLink.Formula.IsError)
       {
         return default(CellResult);
       }
