@@ -143,12 +143,12 @@ namespace GrapeCity.Documents.Excel
 
             return new SheetControlProperties
             {
-                Locked = BoolAttribute.j(properties.Locked, null),
-                DefaultSize = BoolAttribute.j(properties.DefaultSize, null),
+                Locked = BoolAttribute.ParseNumber(properties.Locked, null),
+                DefaultSize = BoolAttribute.ParseNumber(properties.DefaultSize, null),
                 Anchor = ReadAnchor(properties.Children),
-                Disabled = BoolAttribute.j(properties.Disabled, null),
-                RecalcAlways = BoolAttribute.j(properties.RecalcAlways, null),
-                Print = BoolAttribute.j(properties.Print, null)
+                Disabled = BoolAttribute.ParseNumber(properties.Disabled, null),
+                RecalcAlways = BoolAttribute.ParseNumber(properties.RecalcAlways, null),
+                Print = BoolAttribute.ParseNumber(properties.Print, null)
             };
         }
 
@@ -167,8 +167,8 @@ namespace GrapeCity.Documents.Excel
 
             var anchor = new esv
             {
-                e = BoolAttribute.j(element.MoveWithCells, null),
-                f = BoolAttribute.j(element.SizeWithCells, null)
+                e = BoolAttribute.ParseNumber(element.MoveWithCells, null),
+                f = BoolAttribute.ParseNumber(element.SizeWithCells, null)
             };
 
             // Only the "from" and "to" markers are read; any other child is ignored.

@@ -4,10 +4,10 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// The node as the pivot layout engine builds its axis trees of it (PivotCellNode): made for
-    /// an axis (the AxisTree) with an empty record list o, which the engine fills for the leaves
-    /// (the cache records of the leaf's item path); j() gathers the records up the tree, l() links
-    /// each node to its parent, n(level) numbers the levels, m() gives the nodes added after the
-    /// gathering their records, and i() inserts the data fields' level where the data fields stand
+    /// an axis (the AxisTree) with an empty record list (Records), which the engine fills for the leaves
+    /// (the cache records of the leaf's item path); GatherRecords() gathers the records up the tree, LinkParents() links
+    /// each node to its parent, NumberLevels(level) numbers the levels, FillEmptyRecords() gives the nodes added after the
+    /// gathering their records, and InsertDataLevel() inserts the data fields' level where the data fields stand
     /// on the axis.
     /// </summary>
     internal sealed partial class CellAddress
@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Excel
         public CellAddress(AxisTree tree)
         {
             this.axisTree = tree;
-            this.o = new List<int>();
+            this.Records = new List<int>();
         }
 
         /// <summary>The axis tree the node belongs to (null for a node made outside one).</summary>
@@ -30,97 +30,97 @@ namespace GrapeCity.Documents.Excel
         /// Gathers the records up the tree: a node with children holds the records of all of them,
         /// in ascending order (deepest nodes first); a leaf keeps its own.
         /// </summary>
-        public void j()
+        public void GatherRecords()
         {
-            if (this.p.Count == 0)
+            if (this.Children.Count == 0)
             {
-                if (this.o == null)
+                if (this.Records == null)
                 {
-                    this.o = new List<int>();
+                    this.Records = new List<int>();
                 }
                 return;
             }
-            foreach (CellAddress child in this.p)
+            foreach (CellAddress child in this.Children)
             {
-                child.j();
+                child.GatherRecords();
             }
-            this.o = UnionOfChildren(this.p);
+            this.Records = UnionOfChildren(this.Children);
         }
 
         /// <summary>Links every node below this one to its parent (cf).</summary>
-        public void l()
+        public void LinkParents()
         {
-            foreach (CellAddress child in this.p)
+            foreach (CellAddress child in this.Children)
             {
                 child.cf = this;
-                child.l();
+                child.LinkParents();
             }
         }
 
         /// <summary>Numbers the levels: this node takes <paramref name="level"/>, its children the next.</summary>
-        public void n(int level)
+        public void NumberLevels(int level)
         {
             this.lru = level;
-            foreach (CellAddress child in this.p)
+            foreach (CellAddress child in this.Children)
             {
-                child.n(level + 1);
+                child.NumberLevels(level + 1);
             }
         }
 
         /// <summary>
-        /// Gives the nodes that hold no records yet (those added after j(): the plain nodes placed
+        /// Gives the nodes that hold no records yet (those added after GatherRecords(): the plain nodes placed
         /// beside calculated items) the records of their children, deepest first.
         /// </summary>
-        public void m()
+        public void FillEmptyRecords()
         {
-            foreach (CellAddress child in this.p)
+            foreach (CellAddress child in this.Children)
             {
-                child.m();
+                child.FillEmptyRecords();
             }
-            if (this.p.Count > 0 && (this.o == null || this.o.Count == 0))
+            if (this.Children.Count > 0 && (this.Records == null || this.Records.Count == 0))
             {
-                this.o = UnionOfChildren(this.p);
+                this.Records = UnionOfChildren(this.Children);
             }
         }
 
         /// <summary>
-        /// Inserts the data fields' level at the axis's data position (the tree's d): each node on
+        /// Inserts the data fields' level at the axis's data position (the tree's DataPosition): each node on
         /// the level above it gets one child per data field of the table, each holding the node's
         /// records and a copy of the node's former children, so every data field repeats the item
         /// paths below it.
         /// </summary>
-        public void i()
+        public void InsertDataLevel()
         {
-            if (this.axisTree == null || this.axisTree.d < 0 || this.axisTree.mem == null)
+            if (this.axisTree == null || this.axisTree.DataPosition < 0 || this.axisTree.Table == null)
             {
                 return;
             }
-            if (this.lru + 1 < this.axisTree.d)
+            if (this.lru + 1 < this.axisTree.DataPosition)
             {
-                foreach (CellAddress child in this.p)
+                foreach (CellAddress child in this.Children)
                 {
-                    child.i();
+                    child.InsertDataLevel();
                 }
                 return;
             }
-            List<CellKey> dataFields = this.axisTree.mem.dataFields;
-            List<CellAddress> former = new List<CellAddress>(this.p);
-            this.p.Clear();
+            List<CellKey> dataFields = this.axisTree.Table.dataFields;
+            List<CellAddress> former = new List<CellAddress>(this.Children);
+            this.Children.Clear();
             for (int index = 0; index < dataFields.Count; index++)
             {
                 CellAddress dataNode = new CellAddress(this.axisTree);
                 dataNode.lrx = dataFields[index];
                 dataNode.lrv = index;
                 dataNode.cf = this;
-                dataNode.o = this.o == null ? new List<int>() : new List<int>(this.o);
+                dataNode.Records = this.Records == null ? new List<int>() : new List<int>(this.Records);
                 foreach (CellAddress child in former)
                 {
-                    dataNode.p.Add(index == 0 ? child : child.CopyTree());
+                    dataNode.Children.Add(index == 0 ? child : child.CopyTree());
                 }
-                this.p.Add(dataNode);
+                this.Children.Add(dataNode);
             }
-            this.l();
-            this.n(this.lru);
+            this.LinkParents();
+            this.NumberLevels(this.lru);
         }
 
         /// <summary>A copy of the node and the nodes below it, for another parent.</summary>
@@ -131,13 +131,13 @@ namespace GrapeCity.Documents.Excel
             copy.lrv = this.lrv;
             copy.lrx = this.lrx;
             copy.lru = this.lru;
-            copy.mee = this.mee;
-            copy.o = this.o == null ? null : new List<int>(this.o);
-            foreach (CellAddress child in this.p)
+            copy.AggregatedValue = this.AggregatedValue;
+            copy.Records = this.Records == null ? null : new List<int>(this.Records);
+            foreach (CellAddress child in this.Children)
             {
                 CellAddress childCopy = child.CopyTree();
                 childCopy.cf = copy;
-                copy.p.Add(childCopy);
+                copy.Children.Add(childCopy);
             }
             return copy;
         }
@@ -147,9 +147,9 @@ namespace GrapeCity.Documents.Excel
             SortedSet<int> records = new SortedSet<int>();
             foreach (CellAddress child in children)
             {
-                if (child.o != null)
+                if (child.Records != null)
                 {
-                    records.UnionWith(child.o);
+                    records.UnionWith(child.Records);
                 }
             }
             return new List<int>(records);

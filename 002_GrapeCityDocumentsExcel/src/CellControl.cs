@@ -84,7 +84,7 @@ namespace GrapeCity.Documents.Excel
         int num2 = isRow ? range.RowCount : range.ColumnCount;
         for (int index = num1; index < num1 + num2; ++index)
         {
-          AutoIo.Styles.CellStyle style = isRow ? grid.c(index, 0) : grid.c(0, index);
+          AutoIo.Styles.CellStyle style = isRow ? grid.GetCellValue(index, 0) : grid.GetCellValue(0, index);
           if (style != null && style.bh == "5")
             flag1 = true;
           else
@@ -264,7 +264,7 @@ namespace GrapeCity.Documents.Excel
       int index = 0;
       int num1 = 0;
       double num2 = 0.0;
-      for (int index1 = 0; index1 < sizes.h; ++index1)
+      for (int index1 = 0; index1 < sizes.RunCount; ++index1)
       {
         num1 += sizes[index1].d;
         // Only entries that overlap the span count, and the overlap is clamped at both ends.

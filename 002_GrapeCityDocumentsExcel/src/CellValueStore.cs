@@ -107,7 +107,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     // With no overlay rows the effective view is the base view itself, and no copy
                     // is built.
-                    if (overlayRows != null && overlayRows.g > 0)
+                    if (overlayRows != null && overlayRows.SpanCount > 0)
                     {
                         effectiveRuns = BuildEffectiveRuns();
                     }
@@ -149,7 +149,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public SpanList GetRuns(bool ignoreOverlay = false, bool includeSpill = false)
         {
-            bool useOverlay = !ignoreOverlay && overlayRows != null && overlayRows.g > 0;
+            bool useOverlay = !ignoreOverlay && overlayRows != null && overlayRows.SpanCount > 0;
 
             bool useSpill = false;
             if (includeSpill)
@@ -182,7 +182,7 @@ namespace GrapeCity.Documents.Excel
                 SegmentInfo run = Runs[i];
                 // Every stored run is registered with tag 1, so the merge below can clip runs
                 // against these ranges.
-                ranges.w(run.c, run.d, 1);
+                ranges.SetValue(run.c, run.d, 1);
             }
             if (includeSpill)
             {
@@ -194,7 +194,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         // Only a spill whose column span contains this column contributes rows. If
                         // several do, the last match wins.
-                        if (cellRun.ivk <= StoreIndex && cellRun.ivl > StoreIndex && cellRun.e != null && cellRun.e.g > 0)
+                        if (cellRun.ivk <= StoreIndex && cellRun.ivl > StoreIndex && cellRun.e != null && cellRun.e.SpanCount > 0)
                         {
                             spillRows = cellRun.e.ae();
                         }
@@ -202,21 +202,21 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (spillRows != null)
                 {
-                    ranges.an(spillRows);
+                    ranges.ClearSpans(spillRows);
                 }
             }
             if (!ignoreOverlay && overlayRows != null)
             {
                 // Overlay rows are added with tag 2, which the loop below turns into SpillValue
                 // runs.
-                ranges.ac(overlayRows.ae(), 2);
+                ranges.SetValues(overlayRows.ae(), 2);
             }
             List<SegmentInfo> result = new List<SegmentInfo>();
             int runIndex = 0;
             int rangeIndex = 0;
             // Two-pointer walk over stored runs and merged ranges, both sorted by row. The pointer
             // that ends first advances; when both end on the same row, both advance.
-            while (runIndex < RunCount && rangeIndex < ranges.h)
+            while (runIndex < RunCount && rangeIndex < ranges.RunCount)
             {
                 SegmentInfo run = Runs[runIndex];
                 RangeEntry<int> range = ranges[rangeIndex];
@@ -267,9 +267,9 @@ namespace GrapeCity.Documents.Excel
             }
             // Ranges left after the stored runs are exhausted can only be overlay or spill rows,
             // so they are all emitted as SpillValue.
-            if (rangeIndex < ranges.h)
+            if (rangeIndex < ranges.RunCount)
             {
-                for (int i = rangeIndex; i < ranges.h; i++)
+                for (int i = rangeIndex; i < ranges.RunCount; i++)
                 {
                     RangeEntry<int> range = ranges[i];
                     SegmentInfo spill = new SegmentInfo
@@ -3442,7 +3442,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         int value = UserDefinedIds[pho.b + row - pho.c];
                         // Ids outside the object table give null rather than an exception.
-                        object obj = value < Sheet.ObjectTable.Count ? Sheet.ObjectTable.b(value) : null;
+                        object obj = value < Sheet.ObjectTable.Count ? Sheet.ObjectTable.GetValue(value) : null;
                         if (obj != null && obj.GetType().IsArray && Sheet.TryParseInput(null, obj, out string refstr) && refstr != null)
                         {
                             type = ValueFlags.Text;
@@ -3558,7 +3558,7 @@ namespace GrapeCity.Documents.Excel
                     if (pho.iml == ValueFlags.UserDefined)
                     {
                         int value = UserDefinedIds[pho.b + row - pho.c];
-                        return Sheet.ObjectTable.b(value);
+                        return Sheet.ObjectTable.GetValue(value);
                     }
                 }
             }
@@ -4631,7 +4631,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (run.iml == ValueFlags.UserDefined)
             {
-                return Sheet.ObjectTable.b(UserDefinedIds[valueIndex]);
+                return Sheet.ObjectTable.GetValue(UserDefinedIds[valueIndex]);
             }
             if (run.iml == ValueFlags.Error)
             {

@@ -37,14 +37,14 @@ namespace GrapeCity.Documents.Excel
     {
       get
       {
-        return this.Style.Caption == null ? (string) null : this.Style.Caption.d;
+        return this.Style.Caption == null ? (string) null : this.Style.Caption.Text;
       }
       set
       {
         // The caption holder is created only on first write; reads of an unset caption give null.
         if (this.Style.Caption == null)
           this.Style.Caption = new CaptionInfo();
-        this.Style.Caption.d = value;
+        this.Style.Caption.Text = value;
       }
     }
 
@@ -96,7 +96,7 @@ namespace GrapeCity.Documents.Excel
       get
       {
         // Auto sizing or no stored size reports 12, whatever size value is kept.
-        return this.Style.BoxSize == null || this.AutoBoxSize ? 12 : Convert.ToInt32(BoxSizeInfo.a(this.Style.BoxSize));
+        return this.Style.BoxSize == null || this.AutoBoxSize ? 12 : Convert.ToInt32(BoxSizeInfo.GetWrittenValue(this.Style.BoxSize));
       }
       set
       {

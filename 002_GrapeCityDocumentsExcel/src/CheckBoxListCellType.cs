@@ -144,11 +144,11 @@ namespace GrapeCity.Documents.Excel
             get
             {
                 // Both spacings share one spacing object; an unset value reads as 20.
-                if (CellStyle.ItemSpacing == null || !CellStyle.ItemSpacing.c.HasValue)
+                if (CellStyle.ItemSpacing == null || !CellStyle.ItemSpacing.Horizontal.HasValue)
                 {
                     return 20;
                 }
-                return Convert.ToInt32(CellStyle.ItemSpacing.c.Value);
+                return Convert.ToInt32(CellStyle.ItemSpacing.Horizontal.Value);
             }
             set
             {
@@ -157,7 +157,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     CellStyle.ItemSpacing = new CellTypeSpacing();
                 }
-                CellStyle.ItemSpacing.c = (double)value;
+                CellStyle.ItemSpacing.Horizontal = (double)value;
             }
         }
         /// <summary>
@@ -167,11 +167,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                if (CellStyle.ItemSpacing == null || !CellStyle.ItemSpacing.d.HasValue)
+                if (CellStyle.ItemSpacing == null || !CellStyle.ItemSpacing.Vertical.HasValue)
                 {
                     return 20;
                 }
-                return Convert.ToInt32(CellStyle.ItemSpacing.d.Value);
+                return Convert.ToInt32(CellStyle.ItemSpacing.Vertical.Value);
             }
             set
             {
@@ -179,7 +179,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     CellStyle.ItemSpacing = new CellTypeSpacing();
                 }
-                CellStyle.ItemSpacing.d = (double)value;
+                CellStyle.ItemSpacing.Vertical = (double)value;
             }
         }
         /// <summary>
@@ -194,7 +194,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     return 12;
                 }
-                return Convert.ToInt32(BoxSizeInfo.a(CellStyle.BoxSize));
+                return Convert.ToInt32(BoxSizeInfo.GetWrittenValue(CellStyle.BoxSize));
             }
             set
             {

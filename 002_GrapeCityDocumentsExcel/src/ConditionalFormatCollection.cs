@@ -164,7 +164,7 @@ namespace GrapeCity.Documents.Excel
         /// the runs of rows that the same rules hold, with the indexes of those rules (the sheet
         /// evaluates them cell by cell over each run).
         /// </summary>
-        public ConditionalSpanResult df(IList<IndexSpan> columns, IList<IndexSpan> rows)
+        public ConditionalSpanResult GetRuleSpans(IList<IndexSpan> columns, IList<IndexSpan> rows)
         {
             ConditionalSpanResult result = new ConditionalSpanResult();
             if (columns == null || rows == null || this.rules.Count == 0)
@@ -283,8 +283,8 @@ namespace GrapeCity.Documents.Excel
             {
                 return result;
             }
-            lefts.e(rights, MaxBorder);
-            tops.e(bottoms, MaxBorder);
+            lefts.MergeFrom(rights, MaxBorder);
+            tops.MergeFrom(bottoms, MaxBorder);
             result.RowLines = lefts;
             result.ColumnLines = tops;
             return result;
@@ -301,7 +301,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return false;
             }
-            lines.g(place, line);
+            lines.SetValue(place, line);
             return true;
         }
 

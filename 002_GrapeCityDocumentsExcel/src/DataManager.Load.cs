@@ -150,7 +150,7 @@ namespace GrapeCity.Documents.Excel
             {
                 var result = ResolveRichValue(book, v);
                 results.Add(result);
-                book.Protection.da.g(result, 1);
+                book.Protection.da.AddValue(result, 1);
             }
 
             book.Renderer.g = results;
@@ -344,7 +344,7 @@ namespace GrapeCity.Documents.Excel
                 }
 
                 var dnsb = sheet.Charts.amt();
-                if (dnsb != null && dnsb.h > 0)
+                if (dnsb != null && dnsb.RunCount > 0)
                 {
                     var pr = new CalcOperand();
                     foreach (var item in dnsb)
@@ -364,7 +364,7 @@ namespace GrapeCity.Documents.Excel
                 }
 
                 var dnsr = sheet.Charts.ams();
-                if (dnsr != null && dnsr.h > 0)
+                if (dnsr != null && dnsr.RunCount > 0)
                 {
                     var pr = new CalcOperand();
                     foreach (var item in dnsr)
@@ -444,7 +444,7 @@ namespace GrapeCity.Documents.Excel
             // Builds the true cells and then calls p with the full address set. The result is what
             // SplitToList treats as the unchecked ranges.
             var sr = sheet.ChartObjects.s().av();
-            foreach (var range in sheet.BoolCells.e.d(addresses, true))
+            foreach (var range in sheet.BoolCells.e.FindValueRanges(addresses, true))
             {
                 sr.o(range);
             }
@@ -460,7 +460,7 @@ namespace GrapeCity.Documents.Excel
             var sr = CreateSet(addresses);
             foreach (var range in target)
             {
-                sr.u(range);
+                sr.SubtractRange(range);
             }
             return sr.ac();
         }

@@ -572,13 +572,13 @@ namespace GrapeCity.Documents.Excel
         int height = (int)sheet.GetAverage(RenderTarget.Screen, i, false);
         if (height > 0)
         {
-          rowHeights.w(i, 1, height);
+          rowHeights.SetValue(i, 1, height);
           lastAvailableRow = i;
         }
       }
       for (int j = printRange.Row; j < printRange.Row + printRange.RowCount; j++)
       {
-        int height = rowHeights.b(j);
+        int height = rowHeights.GetValue(j);
         if (height > 0)
         {
           HtmlTableRow row = new HtmlTableRow();
@@ -648,7 +648,7 @@ namespace GrapeCity.Documents.Excel
         {
           isLastColumn = true;
         }
-        if (columnWidths.b(column) <= 0)
+        if (columnWidths.GetValue(column) <= 0)
         {
           continue;
         }
@@ -880,11 +880,11 @@ namespace GrapeCity.Documents.Excel
       }
       else if (target == ReferenceTarget.Row)
       {
-        value = sheet.RowOptions.f.c(row, 0);
+        value = sheet.RowOptions.f.GetCellValue(row, 0);
       }
       else if (target == ReferenceTarget.Column)
       {
-        value = sheet.RowOptions.g.c(0, column);
+        value = sheet.RowOptions.g.GetCellValue(0, column);
       }
       if (value != null)
       {
@@ -898,7 +898,7 @@ namespace GrapeCity.Documents.Excel
       int colSpan = (!cell.Attributes.ContainsKey("colspan")) ? 1 : Convert.ToInt32(cell.Attributes["colspan"]);
       int rowSpan = (!cell.Attributes.ContainsKey("rowspan")) ? 1 : Convert.ToInt32(cell.Attributes["rowspan"]);
       bool isDefault = false;
-      int styleIndex = sheetData.LineFormats.e.b(row, column, out isDefault);
+      int styleIndex = sheetData.LineFormats.Positions.b(row, column, out isDefault);
       string className = string.Format(CultureInfo.InvariantCulture, "{0}Sheet{1}style{2}", options.Footer, sheet.Index, styleIndex);
       string key = "." + className;
       if (options.CssExportMode == CssExportType.Inline && styleSheet.Text.ContainsKey(key))
@@ -1605,7 +1605,7 @@ namespace GrapeCity.Documents.Excel
       {
         imageId = localImage.Name;
         sourceKind = "local";
-        ContentEntry entry = (ContentEntry)(view.PrintContext.Sheet.ParentWorkbook.Model as SpreadsheetDocument).Protection.dc.b(localImage.Id);
+        ContentEntry entry = (ContentEntry)(view.PrintContext.Sheet.ParentWorkbook.Model as SpreadsheetDocument).Protection.dc.GetValue(localImage.Id);
         if (entry != null)
         {
           data = entry.Payload;
@@ -1620,7 +1620,7 @@ namespace GrapeCity.Documents.Excel
           sourceKind = "web";
           lock (WebRequestHandlers.SyncRoot)
           {
-            ContentEntry entry = (ContentEntry)(view.PrintContext.Sheet.ParentWorkbook.Model as SpreadsheetDocument).Protection.db.b(webImage.Index);
+            ContentEntry entry = (ContentEntry)(view.PrintContext.Sheet.ParentWorkbook.Model as SpreadsheetDocument).Protection.db.GetValue(webImage.Index);
             if (entry != null)
             {
               data = entry.Payload;
@@ -1987,7 +1987,7 @@ namespace GrapeCity.Documents.Excel
       int width = 0;
       for (int i = column; i < column + count; i++)
       {
-        width += this.columnWidths.b(i);
+        width += this.columnWidths.GetValue(i);
       }
       return width;
     }
@@ -1997,7 +1997,7 @@ namespace GrapeCity.Documents.Excel
       int height = 0;
       for (int i = row; i < row + count; i++)
       {
-        height += this.rowHeights.b(i);
+        height += this.rowHeights.GetValue(i);
       }
       return height;
     }
@@ -2005,7 +2005,7 @@ namespace GrapeCity.Documents.Excel
     private void AddFormatStyles(StyleSheet css, CellFormatList<CellFormat4> formats)
     {
       int num = -1;
-      foreach (CellFormat4 format in formats.d)
+      foreach (CellFormat4 format in formats.Values)
       {
         num++;
         format.Trim();
@@ -2313,7 +2313,7 @@ namespace GrapeCity.Documents.Excel
         if (!(screenWidth <= 0.0))
         {
           int width = (int) Math.Round(FontMetrics.PixelsToPoints(screenWidth));
-          this.columnWidths.w(i, 1, width);
+          this.columnWidths.SetValue(i, 1, width);
           totalWidth += width;
         }
       }

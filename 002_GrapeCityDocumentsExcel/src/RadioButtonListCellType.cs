@@ -146,11 +146,11 @@ namespace GrapeCity.Documents.Excel
             get
             {
                 // Both spacings share one spacing object; an unset value reads as 20.
-                if (CellStyle.ItemSpacing == null || !CellStyle.ItemSpacing.c.HasValue)
+                if (CellStyle.ItemSpacing == null || !CellStyle.ItemSpacing.Horizontal.HasValue)
                 {
                     return 20;
                 }
-                return Convert.ToInt32(CellStyle.ItemSpacing.c.Value);
+                return Convert.ToInt32(CellStyle.ItemSpacing.Horizontal.Value);
             }
             set
             {
@@ -159,7 +159,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     CellStyle.ItemSpacing = new CellTypeSpacing();
                 }
-                CellStyle.ItemSpacing.c = (double)value;
+                CellStyle.ItemSpacing.Horizontal = (double)value;
             }
         }
         /// <summary>
@@ -169,11 +169,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                if (CellStyle.ItemSpacing == null || !CellStyle.ItemSpacing.d.HasValue)
+                if (CellStyle.ItemSpacing == null || !CellStyle.ItemSpacing.Vertical.HasValue)
                 {
                     return 20;
                 }
-                return Convert.ToInt32(CellStyle.ItemSpacing.d.Value);
+                return Convert.ToInt32(CellStyle.ItemSpacing.Vertical.Value);
             }
             set
             {
@@ -181,7 +181,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     CellStyle.ItemSpacing = new CellTypeSpacing();
                 }
-                CellStyle.ItemSpacing.d = (double)value;
+                CellStyle.ItemSpacing.Vertical = (double)value;
             }
         }
         /// <summary>
@@ -196,7 +196,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     return 12;
                 }
-                return Convert.ToInt32(BoxSizeInfo.a(CellStyle.BoxSize));
+                return Convert.ToInt32(BoxSizeInfo.GetWrittenValue(CellStyle.BoxSize));
             }
             set
             {

@@ -866,7 +866,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         return null;
                     }
-                    if (matches.g > 0)
+                    if (matches.SpanCount > 0)
                         result.Add(new CellRun
                         {
                             ivk = columnIndex,
@@ -1077,7 +1077,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            object resolved = this.Sheet.Book.da.b(value.UserIndex);
+            object resolved = this.Sheet.Book.da.GetValue(value.UserIndex);
             if (GrapeCity.Documents.Excel.FontMetrics.IsReferenceValue(resolved))
             {
                 return resolved;
@@ -1428,7 +1428,7 @@ namespace GrapeCity.Documents.Excel
                                         // in the grid by their index.
                                         if (GrapeCity.Documents.Excel.FontMetrics.IsReferenceValue(cell))
                                         {
-                                            int userIndex = this.Sheet.Book.da.g(cell, 1);
+                                            int userIndex = this.Sheet.Book.da.AddValue(cell, 1);
                                             grid[targetRow, targetColumn] = new CalcValue
                                             {
                                                 UserIndex = userIndex
@@ -1559,7 +1559,7 @@ namespace GrapeCity.Documents.Excel
                         for (int stop = System.Math.Min(run.ivl, end), column = start; column < stop; column++)
                         {
                             CellRefSet matched = columns[column - first].FilterRanges(run.e, rowLimit, op, criteria, this.Owner.Culture);
-                            if (matched != null && matched.g > 0)
+                            if (matched != null && matched.SpanCount > 0)
                             {
                                 CellRun found = new CellRun();
                                 found.ivk = column;

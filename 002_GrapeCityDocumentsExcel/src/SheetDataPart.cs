@@ -77,14 +77,14 @@ namespace GrapeCity.Documents.Excel
         {
             ISheet rows = worksheet.Rows;
             bool noHeight;
-            double height = rows.HeightOverrides.c(row, out noHeight);
+            double height = rows.HeightOverrides.GetValue(row, out noHeight);
             bool hidden = rows.HiddenRanges.b(row);
             bool noLevel;
-            int level = rows.at.c(row, out noLevel);
+            int level = rows.at.GetValue(row, out noLevel);
             bool collapsed = rows.au.Contains(row);
             bool customFormat = rows.FontRanges.b(row);
-            int style = layout.RowStyleRanges == null ? -1 : layout.RowStyleRanges.b(row);
-            object tag = worksheet.RowOptions.f.c(row, 0);
+            int style = layout.RowStyleRanges == null ? -1 : layout.RowStyleRanges.GetValue(row);
+            object tag = worksheet.RowOptions.f.GetCellValue(row, 0);
             bool started = false;
             if (!noHeight || hidden || (!noLevel && level > 0) || collapsed || customFormat || style >= 0 || tag != null)
             {
@@ -157,9 +157,9 @@ namespace GrapeCity.Documents.Excel
             {
                 attachmentIds.TryGetValue(new IntPoint(row, column), out attachment);
             }
-            object tag = worksheet.RowOptions.e.c(row, column);
-            string altText = worksheet.ColumnOptions.e.c(row, column) as string;
-            string bindingPath = worksheet.CellTexts.e.c(row, column);
+            object tag = worksheet.RowOptions.e.GetCellValue(row, column);
+            string altText = worksheet.ColumnOptions.e.GetCellValue(row, column) as string;
+            string bindingPath = worksheet.CellTexts.e.GetCellValue(row, column);
             string formula = null;
             int rangeIndex = -1;
             CellRange5 range = default(CellRange5);

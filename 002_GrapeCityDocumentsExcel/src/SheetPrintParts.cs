@@ -55,7 +55,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     writer.WriteStringProperty("man", "1");
                 }
-                if (item.e)
+                if (item.SetByPivot)
                 {
                     writer.WriteStringProperty("pt", "1");
                 }
@@ -533,9 +533,9 @@ namespace GrapeCity.Documents.Excel
         {
             ISheet columns = worksheet.Columns;
             bool noWidth;
-            columns.HeightOverrides.c(column, out noWidth);
+            columns.HeightOverrides.GetValue(column, out noWidth);
             bool noLevel;
-            int level = columns.at.c(column, out noLevel);
+            int level = columns.at.GetValue(column, out noLevel);
             return !noWidth || columns.HiddenRanges.b(column) || (!noLevel && level > 0) || columns.WrapRanges.b(column) || columns.au.Contains(column);
         }
 
@@ -556,9 +556,9 @@ namespace GrapeCity.Documents.Excel
             {
                 int column = run.Key;
                 bool noWidth;
-                double width = columns.HeightOverrides.c(column, out noWidth);
+                double width = columns.HeightOverrides.GetValue(column, out noWidth);
                 bool noLevel;
-                int level = columns.at.c(column, out noLevel);
+                int level = columns.at.GetValue(column, out noLevel);
                 writer.BeginObject();
                 writer.WriteStringProperty(XmlNames.NodePrefix, "col");
                 writer.WriteIntProperty("min", column + 1);
@@ -1051,16 +1051,16 @@ namespace GrapeCity.Documents.Excel
         {
             Newtonsoft.Json.Linq.JObject json = new Newtonsoft.Json.Linq.JObject
             {
-                ["position"] = (int)style.e,
-                ["type"] = (int)style.f,
+                ["position"] = (int)style.Position,
+                ["type"] = (int)style.Type,
             };
-            if (style.g != null)
+            if (style.Color != null)
             {
-                json["color"] = style.g;
+                json["color"] = style.Color;
             }
-            if (style.h != null)
+            if (style.Image != null)
             {
-                json["image"] = style.h;
+                json["image"] = style.Image;
             }
             return json.ToString(Newtonsoft.Json.Formatting.None);
         }

@@ -114,7 +114,7 @@ internal partial class SheetSerializer
         // and [3,5).
         HashSet<int> boundaries = new HashSet<int>();
         boundaries.Add(0);
-        boundaries.Add(sheet.CellFormats.g.e().Item2);
+        boundaries.Add(sheet.CellFormats.g.GetExtent().Item2);
         foreach (RangeEntry<double> entry in sheet.Columns.ap)
         {
             boundaries.Add(entry.iuz);
@@ -156,7 +156,7 @@ internal partial class SheetSerializer
             bool isDefaultSize = !sheet.Columns.GetCustomHeight(start, 1).Value;
             double width = sheet.Columns.GetSizeIn(RenderTarget.Screen, start, true);
             bool hidden = sheet.Columns.ao.b(start);
-            sizes.w(start, end - start, hidden ? (-1.0) : width);
+            sizes.SetValue(start, end - start, hidden ? (-1.0) : width);
             // The written columns may be cut back to the end of the used range (start column plus
             // column count), but sizes still covers the whole segment.
             if (ShouldWriteSourceRanges(sheet))
@@ -165,7 +165,7 @@ internal partial class SheetSerializer
             }
             for (int column = start; column < end; column++)
             {
-                ExpressionValue info = sheet.CellFormats.g.c(0, column);
+                ExpressionValue info = sheet.CellFormats.g.GetCellValue(0, column);
                 writer.WriteStartObject();
                 if (info != null)
                 {
@@ -209,9 +209,9 @@ internal partial class SheetSerializer
                 {
                     writer.WriteProperty("size", width);
                 }
-                if (!string.IsNullOrEmpty(sheet.Columns.aq.b(column)))
+                if (!string.IsNullOrEmpty(sheet.Columns.aq.GetValue(column)))
                 {
-                    writer.WriteProperty("starSize", sheet.Columns.aq.b(column));
+                    writer.WriteProperty("starSize", sheet.Columns.aq.GetValue(column));
                 }
                 writer.WriteEndObject();
             }
@@ -254,13 +254,13 @@ internal partial class SheetSerializer
                 {
                     double size = FontMetrics.PixelsToPoints(height);
                     writer.WriteProperty("size", size);
-                    sizes.w(row, 1, hidden ? (-1.0) : size);
+                    sizes.SetValue(row, 1, hidden ? (-1.0) : size);
                 }
                 else
                 {
                     // A default-size row that is hidden or collapsed is still recorded as -1 so
                     // the viewer knows it takes no space.
-                    sizes.w(row, 1, -1.0);
+                    sizes.SetValue(row, 1, -1.0);
                 }
                 // Collapsed rows are always invisible. A hidden row counts as invisible only when
                 // the visible-row set does not contain it.
@@ -305,9 +305,9 @@ internal partial class SheetSerializer
                     }
                 }
             }
-            if (!string.IsNullOrEmpty(sheet.Rows.aq.b(row)))
+            if (!string.IsNullOrEmpty(sheet.Rows.aq.GetValue(row)))
             {
-                writer.WriteProperty("starSize", sheet.Rows.aq.b(row));
+                writer.WriteProperty("starSize", sheet.Rows.aq.GetValue(row));
             }
             if (pageBreaks.Contains(row))
             {
@@ -429,9 +429,9 @@ internal partial class SheetSerializer
             // becomes a one-column map covering those rows.
             foreach (RowSpan<int> span in styleIds)
             {
-                if (span.e[span.e.h - 1].iva == int.MaxValue)
+                if (span.e[span.e.RunCount - 1].iva == int.MaxValue)
                 {
-                    columnIds.ac(new CellRange5(0, span.ivn, 1, span.d), span.e[span.e.h - 1].ivb);
+                    columnIds.ac(new CellRange5(0, span.ivn, 1, span.d), span.e[span.e.RunCount - 1].ivb);
                 }
             }
             styleIds = columnIds;
@@ -512,12 +512,12 @@ internal partial class SheetSerializer
         if (defaultRanges != null && !defaultRanges.j)
         {
             CellFormatList<CellFormat4> merged = new CellFormatList<CellFormat4>();
-            merged.i(defaultRanges.aa(), defaultFormat);
-            merged.d(cellFormats);
+            merged.SetValue(defaultRanges.aa(), defaultFormat);
+            merged.LayOver(cellFormats);
             cellFormats = merged;
         }
-        CalcOperand extraRanges = extraFormats.n();
-        foreach (KeyValuePair<CellFormat4, CalcOperand> entry in cellFormats.p())
+        CalcOperand extraRanges = extraFormats.GetCells();
+        foreach (KeyValuePair<CellFormat4, CalcOperand> entry in cellFormats.GetValueRegions())
         {
             // For cells whose format equals the default, the part outside the default ranges gets
             // id 0. The default ranges are then subtracted, and the entry is skipped if nothing is
@@ -544,15 +544,15 @@ internal partial class SheetSerializer
             // Where extra formats overlap this entry, each overlapping format the entry's format
             // contains gets its own id (or 0 if it equals the default). Those cells are then taken
             // out of the entry.
-            if (!extraFormats.c)
+            if (!extraFormats.IsEmpty)
             {
                 CalcOperand overlap = entry.Value.aa();
                 overlap.p(extraRanges.aa());
                 if (!overlap.j)
                 {
-                    CellFormatList<CellFormat4> overlapFormats = extraFormats.r();
-                    overlapFormats.k(overlap.aa());
-                    foreach (KeyValuePair<CellFormat4, CalcOperand> overlapEntry in overlapFormats.p())
+                    CellFormatList<CellFormat4> overlapFormats = extraFormats.Copy();
+                    overlapFormats.KeepRegion(overlap.aa());
+                    foreach (KeyValuePair<CellFormat4, CalcOperand> overlapEntry in overlapFormats.GetValueRegions())
                     {
                         CellFormat4 combined = entry.Key.Clone();
                         // Font parts are cleared from the overlapping format before the
@@ -599,9 +599,9 @@ internal partial class SheetSerializer
         RangeMap<int> indexes = hyperlinks.RangeIndexes;
         foreach (RowSpan<int> span in indexes)
         {
-            for (int i = 0; i < span.e.h; i++)
+            for (int i = 0; i < span.e.RunCount; i++)
             {
-                span.e.g[i].ivb += 10000000;
+                span.e.Runs[i].ivb += 10000000;
             }
         }
         return indexes;
@@ -627,9 +627,9 @@ internal partial class SheetSerializer
         }
         foreach (RowSpan<int> span in ids)
         {
-            for (int i = 0; i < span.e.h; i++)
+            for (int i = 0; i < span.e.RunCount; i++)
             {
-                span.e.g[i].ivb += 20000000;
+                span.e.Runs[i].ivb += 20000000;
             }
         }
         return ids;
@@ -655,9 +655,9 @@ internal partial class SheetSerializer
         }
         foreach (RowSpan<int> span in ids)
         {
-            for (int i = 0; i < span.e.h; i++)
+            for (int i = 0; i < span.e.RunCount; i++)
             {
-                span.e.g[i].ivb += 30000000;
+                span.e.Runs[i].ivb += 30000000;
             }
         }
         return ids;
@@ -732,7 +732,7 @@ internal partial class SheetSerializer
                 {
                     foreach (RowSpan<int> span in styleSpans)
                     {
-                        RangeEntry<int> lastEntry = span.e[span.e.h - 1];
+                        RangeEntry<int> lastEntry = span.e[span.e.RunCount - 1];
                         if (columnCount < lastEntry.iva)
                         {
                             columnCount = lastEntry.iva;
@@ -776,7 +776,7 @@ internal partial class SheetSerializer
         {
             occupiedRanges = sheet.BuildOccupiedRanges();
         }
-        cells.ad();
+        cells.Transpose();
         RangeMap<int> hyperlinkIndexes = sheet.Names.RangeIndexes;
         bool hasHyperlinks = !hyperlinkIndexes.l;
         QueryResult dynamicArrays = sheet.ChartObjects.GetPrintSettings();
@@ -855,11 +855,11 @@ internal partial class SheetSerializer
                                 writeStyle = false;
                             }
                         }
-                        bool hasCellType = sheet.CellTypes.e.c(row, column) != null && !IsTabularLayoutSet();
-                        object tag = sheet.RowOptions.e.c(row, column);
+                        bool hasCellType = sheet.CellTypes.e.GetCellValue(row, column) != null && !IsTabularLayoutSet();
+                        object tag = sheet.RowOptions.e.GetCellValue(row, column);
                         bool hasTag = tag != null;
-                        object altText = sheet.ColumnOptions.e.c(row, column);
-                        string bindingPath = sheet.CellTexts.e.c(row, column);
+                        object altText = sheet.ColumnOptions.e.GetCellValue(row, column);
+                        string bindingPath = sheet.CellTexts.e.GetCellValue(row, column);
                         bool hasBindingPath = !string.IsNullOrEmpty(bindingPath);
                         bool hasExtras = hasCellType || hasTag || hasBindingPath || altText != null;
                         // skipValue hides the value and formula only. The cell object itself is
@@ -1045,7 +1045,7 @@ internal partial class SheetSerializer
         // Merge areas are marked when the formats are calculated, so merged cells still get a
         // format.
         CellFormatList<CellFormat4> formats = sheet.CalculateRanges(cells, true, true, true, true, false, true);
-        cells.ad();
+        cells.Transpose();
         IndexedValue cellValue = null;
         RangeMap<int> hyperlinkIndexes = sheet.Names.RangeIndexes;
         bool hasHyperlinks = !hyperlinkIndexes.l;
@@ -1063,14 +1063,14 @@ internal partial class SheetSerializer
                         cellValue = sheet.GetCellTarget(row, column);
                         CellFormat4 format = formats.b(row, column);
                         bool hasFormat = format != null;
-                        GrapeCity.Documents.Excel.AutoIo.Styles.CellStyle cellType = sheet.CellTypes.e.c(row, column);
+                        GrapeCity.Documents.Excel.AutoIo.Styles.CellStyle cellType = sheet.CellTypes.e.GetCellValue(row, column);
                         bool hasCellType = cellType != null;
-                        CellStyleOptions styleOptions = sheet.CellStyles.e.c(row, column);
+                        CellStyleOptions styleOptions = sheet.CellStyles.e.GetCellValue(row, column);
                         bool hasStyleOptions = styleOptions != null;
-                        object tag = sheet.RowOptions.e.c(row, column);
+                        object tag = sheet.RowOptions.e.GetCellValue(row, column);
                         bool hasTag = tag != null;
-                        object altText = sheet.ColumnOptions.e.c(row, column);
-                        string bindingPath = sheet.CellTexts.e.c(row, column);
+                        object altText = sheet.ColumnOptions.e.GetCellValue(row, column);
+                        string bindingPath = sheet.CellTexts.e.GetCellValue(row, column);
                         bool hasBindingPath = !string.IsNullOrEmpty(bindingPath);
                         bool hasExtras = hasCellType || hasTag || hasBindingPath || hasStyleOptions || altText != null;
                         if (cellValue != null || hasExtras || hasFormat)

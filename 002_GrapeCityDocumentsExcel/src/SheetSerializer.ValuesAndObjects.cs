@@ -267,8 +267,8 @@ namespace GrapeCity.Documents.Excel
             for (int index = 0; index < limit; index++)
             {
                 string style = styles.GetValue(0, index);
-                object tag = sheet.RowOptions.ByColumn.c(0, index);
-                object altText = sheet.ColumnOptions.ByColumn.c(0, index);
+                object tag = sheet.RowOptions.ByColumn.GetCellValue(0, index);
+                object altText = sheet.ColumnOptions.ByColumn.GetCellValue(0, index);
                 // An entry is emitted when it has a non-generated style name, a tag or alt text.
                 // Generated style names alone do not make the entry appear.
                 if (!string.IsNullOrEmpty(style) && !WorkbookJsonSerializer.IsGeneratedStyleName(style) || (tag != null || altText != null))
@@ -315,7 +315,7 @@ namespace GrapeCity.Documents.Excel
             // index, yields a value here. A bounded final span returns null.
             if (last.End == int.MaxValue)
             {
-                value = last.e.b(index);
+                value = last.e.GetValue(index);
             }
             return value;
         }
@@ -354,8 +354,8 @@ namespace GrapeCity.Documents.Excel
             for (int index = 0; index < count; index++)
             {
                 string style = styles.GetValue(index, 0);
-                object tag = sheet.RowOptions.ByRow.c(index, 0);
-                object altText = sheet.ColumnOptions.ByRow.c(index, 0);
+                object tag = sheet.RowOptions.ByRow.GetCellValue(index, 0);
+                object altText = sheet.ColumnOptions.ByRow.GetCellValue(index, 0);
                 if (!string.IsNullOrEmpty(style) && !WorkbookJsonSerializer.IsGeneratedStyleName(style) || (tag != null || altText != null))
                 {
                     for (int gap = written; gap < index; gap++)
@@ -480,28 +480,28 @@ namespace GrapeCity.Documents.Excel
             }
             // Row sizes are snapshotted and re-applied after the new default height is set, so
             // explicit heights are not lost or rescaled by the default change.
-            AnchorCollection<double> rowSizes = sheet.Rows.HeightOverrideValue.au();
-            sheet.Rows.HeightOverrideValue.av();
+            AnchorCollection<double> rowSizes = sheet.Rows.HeightOverrideValue.Copy();
+            sheet.Rows.HeightOverrideValue.TrimExcess();
             sheet.DefaultRowHeight4 = defaultRowHeight;
             foreach (RangeEntry<double> rowSize in rowSizes)
             {
-                sheet.Rows.HeightOverrideValue.i(rowSize, true);
+                sheet.Rows.HeightOverrideValue.SetRun(rowSize, true);
             }
             // A missing or non-positive default column width stores -1 as a "use built-in default"
             // marker. Otherwise explicit widths are re-applied around the new default, as with
             // rows.
             if (defaultColumnWidth <= 0d)
             {
-                sheet.Columns.HeightOverrideValue.j = -1d;
+                sheet.Columns.HeightOverrideValue.DefaultValue = -1d;
             }
             else
             {
-                AnchorCollection<double> columnSizes = sheet.Columns.HeightOverrideValue.au();
-                sheet.Columns.HeightOverrideValue.av();
+                AnchorCollection<double> columnSizes = sheet.Columns.HeightOverrideValue.Copy();
+                sheet.Columns.HeightOverrideValue.TrimExcess();
                 sheet.ColumnWidthPoints = defaultColumnWidth;
                 foreach (RangeEntry<double> columnSize in columnSizes)
                 {
-                    sheet.Columns.HeightOverrideValue.i(columnSize, true);
+                    sheet.Columns.HeightOverrideValue.SetRun(columnSize, true);
                 }
             }
             // Table renames are resolved only after every table and formula on the sheet has been

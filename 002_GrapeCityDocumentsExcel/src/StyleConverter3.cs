@@ -154,7 +154,7 @@ namespace GrapeCity.Documents.Excel
 
         public static string ToRgbString(ColorValue jyo,double yi)
 {
-            ColorValue color = jyo.o(yi);
+            ColorValue color = jyo.ApplyTint(yi);
             byte alpha = color.ff;
             // Alpha 0 is written as opaque rgb(), the same as 255. Only alpha values from 1 to 254
             // produce rgba().
@@ -172,7 +172,7 @@ namespace GrapeCity.Documents.Excel
 
         public static string ToHexString(ColorValue jyo, double yi)
 {
-            ColorValue color = jyo.o(yi);
+            ColorValue color = jyo.ApplyTint(yi);
             // Opaque colours get six hex digits. Any other alpha adds a trailing two-digit alpha
             // byte, so alpha 128 gives "#rrggbb80".
             if(color.ff == 255)
@@ -1044,7 +1044,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
 {
             // vi must be true or no fill is written. The pattern type takes priority over the
             // background colour, which takes priority over the foreground colour.
-            if(_f != null && _f.vi)
+            if(_f != null && _f.IsUserSet)
             {
                 if ((_f.nci & FillParts.PatterType) == FillParts.PatterType)
                 {
@@ -1199,7 +1199,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
 
         public static void WriteBackgroundFill(SpreadsheetDocument sh, PatternFill _f, JsonWriter2 wjw)
 {
-            if (_f != null && _f.vi)
+            if (_f != null && _f.IsUserSet)
             {
                 // Unlike WritePatternFill, a flagged pattern type other than None still falls
                 // through to the background or foreground colour.
@@ -2759,13 +2759,13 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
             {
                 // A theme index is resolved through the workbook theme. Automatic and other kinds
                 // return null.
-                return sh.Book.Events.ss.vh.m[(ThemeColor)colorInfo.Value].o(colorInfo.Tint);
+                return sh.Book.Events.ss.vh.m[(ThemeColor)colorInfo.Value].ApplyTint(colorInfo.Tint);
             }else if(colorInfo.Kind == ColorKind.RGB)
             {
-                return ColorValue.b(colorInfo.Value).o(colorInfo.Tint);
+                return ColorValue.b(colorInfo.Value).ApplyTint(colorInfo.Tint);
             }else if(colorInfo.Kind == ColorKind.Index)
             {
-                return sheet.ConvertUnits(colorInfo.Value,colorInfo.Tint).o(colorInfo.Tint);
+                return sheet.ConvertUnits(colorInfo.Value,colorInfo.Tint).ApplyTint(colorInfo.Tint);
             }
 
             return null;
@@ -3225,13 +3225,13 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
 
         public static void ApplyChartFontScale(Worksheet2 sh, AnchorCollection<double> hsl, AnchorCollection<double> vsl)
         {
-            var hpl = sh.Rows.HeightOverrideValue.au();
-            var vpl = sh.Columns.ap.au();
+            var hpl = sh.Rows.HeightOverrideValue.Copy();
+            var vpl = sh.Columns.ap.Copy();
 
             // Default row height is stored in points, converted from pixels. The default column
             // offset is already in points.
-            hsl.j = FontMetrics.PixelsToPoints(sh.DefaultRowHeight4);
-            vsl.j = sh.ColumnOffsetPoints;
+            hsl.DefaultValue = FontMetrics.PixelsToPoints(sh.DefaultRowHeight4);
+            vsl.DefaultValue = sh.ColumnOffsetPoints;
 
             var style = sh.Charts.ty.GetFormatAt(0);
 
@@ -3252,7 +3252,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
             foreach (RangeEntry<double> item in hpl)
             {
                 var width = FontMetrics.PixelsToPoints(item.ivb);
-                hsl.i(new RangeEntry<double>() {iuz = item.iuz, iva = item.iva, ivb = width }, true);
+                hsl.SetRun(new RangeEntry<double>() {iuz = item.iuz, iva = item.iva, ivb = width }, true);
             }
 
             foreach (RangeEntry<double> item in vpl)
@@ -3260,7 +3260,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
                 // Column widths depend on the default font's width, so they are converted through
                 // RowModel with fontWidth rather than a fixed ratio.
                 var height = RowModel.PixelsToPoints(item.ivb, fontWidth, sh.Columns.ae);
-                vsl.i(new RangeEntry<double>() {iuz = item.iuz, iva = item.iva, ivb = height }, true);
+                vsl.SetRun(new RangeEntry<double>() {iuz = item.iuz, iva = item.iva, ivb = height }, true);
             }
         }
 

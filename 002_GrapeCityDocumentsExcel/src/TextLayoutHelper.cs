@@ -133,20 +133,20 @@ namespace GrapeCity.Documents.Excel
 
 		public static double GetPaddingTop(CellStyle style)
 		{
-			if (style.ItemSpacing == null || !style.ItemSpacing.d.HasValue)
+			if (style.ItemSpacing == null || !style.ItemSpacing.Vertical.HasValue)
 			{
 				return FormulaDecoder.PointsToPixels(5.0, -1);
 			}
-			return FormulaDecoder.PointsToPixels(Convert.ToInt32(style.ItemSpacing.d.Value), -1);
+			return FormulaDecoder.PointsToPixels(Convert.ToInt32(style.ItemSpacing.Vertical.Value), -1);
 		}
 
 		public static double GetPaddingBottom(CellStyle style)
 		{
-			if (style.ItemSpacing == null || !style.ItemSpacing.c.HasValue)
+			if (style.ItemSpacing == null || !style.ItemSpacing.Horizontal.HasValue)
 			{
 				return FormulaDecoder.PointsToPixels(20.0, -1);
 			}
-			return FormulaDecoder.PointsToPixels(Convert.ToInt32(style.ItemSpacing.c.Value), -1);
+			return FormulaDecoder.PointsToPixels(Convert.ToInt32(style.ItemSpacing.Horizontal.Value), -1);
 		}
 
 		public static SizeD GetLeadingSize(CellStyle style, SizeD fontMetrics, bool isButtonStyle)
@@ -160,7 +160,7 @@ namespace GrapeCity.Documents.Excel
 				return new SizeD(fontMetrics.Height, fontMetrics.Height);
 			}
 			// Without ay the size is 12 before conversion.
-			double size = FormulaDecoder.PointsToPixels((style.BoxSize != null) ? Convert.ToInt32(BoxSizeInfo.a(style.BoxSize)) : 12, -1);
+			double size = FormulaDecoder.PointsToPixels((style.BoxSize != null) ? Convert.ToInt32(BoxSizeInfo.GetWrittenValue(style.BoxSize)) : 12, -1);
 			return new SizeD(size, size);
 		}
 

@@ -150,20 +150,20 @@ namespace GrapeCity.Documents.Excel
             // rowBase and columnBase convert them to grid offsets. For example, a run of 2 rows
             // with entries of 3 and 1 columns fills rows 0–1, columns 0–2 with one border and
             // column 3 with another.
-            for (int i = 0; i < formats.e.k; i++)
+            for (int i = 0; i < formats.Positions.k; i++)
             {
-                RowSpan<int> span = formats.e[i];
+                RowSpan<int> span = formats.Positions[i];
                 for (int j = 0; j < span.d; j++)
                 {
                     int columnBase = 0;
-                    for (int m = 0; m < span.e.h; m++)
+                    for (int m = 0; m < span.e.RunCount; m++)
                     {
                         RangeEntry<int> entry = span.e[m];
                         for (int n = 0; n < entry.d; n++)
                         {
                             // The grid is indexed [column, row], but here j + rowBase is the first
                             // index and n + columnBase the second.
-                            cells[j + rowBase, n + columnBase].Border = formats.d[entry.ivb];
+                            cells[j + rowBase, n + columnBase].Border = formats.Values[entry.ivb];
                         }
                         columnBase += entry.d;
                     }
@@ -172,7 +172,7 @@ namespace GrapeCity.Documents.Excel
             }
 
             CellFormatList<ConditionalFormat> conditions = EvaluateConditionalFormats(row, column, rowCount, columnCount);
-            if (!conditions.c)
+            if (!conditions.IsEmpty)
             {
                 // startSpan and startEntry pick up where the last match left off, so each column
                 // and row continues the search instead of starting over. This relies on spans
@@ -183,9 +183,9 @@ namespace GrapeCity.Documents.Excel
                     // Every cell in grid column i shares one sheet column, so row 0 gives the
                     // column for all of them.
                     int cellColumn = cells[i, 0].Column;
-                    for (int s = startSpan; s < conditions.e.k; s++)
+                    for (int s = startSpan; s < conditions.Positions.k; s++)
                     {
-                        RowSpan<int> span = conditions.e[s];
+                        RowSpan<int> span = conditions.Positions[s];
                         // Spans are ordered, so a span starting after this column means no later
                         // span covers it either.
                         if (cellColumn < span.ivn)
@@ -199,7 +199,7 @@ namespace GrapeCity.Documents.Excel
                             {
                                 CellData cell = cells[i, j];
                                 int cellRow = cell.Row;
-                                for (int m = startEntry; m < span.e.h; m++)
+                                for (int m = startEntry; m < span.e.RunCount; m++)
                                 {
                                     RangeEntry<int> entry = span.e[m];
                                     if (cellRow < entry.iuz)
@@ -208,7 +208,7 @@ namespace GrapeCity.Documents.Excel
                                     }
                                     if (cellRow < entry.iva)
                                     {
-                                        ConditionalFormat format = conditions.d[entry.ivb];
+                                        ConditionalFormat format = conditions.Values[entry.ivb];
                                         if (format.DataBar != null)
                                         {
                                             cell.Comment = format.DataBar;
@@ -616,7 +616,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     Charts.AssignText(changed.av(), "Hyperlink");
                 }
-                BoolCells.e.arg(ranges);
+                BoolCells.e.RemoveRanges(ranges);
                 foreach (CellRange5 range in ranges)
                 {
                     RefreshCell(range.Row, range.Column, range.RowCount, range.ColumnCount);
@@ -709,7 +709,7 @@ namespace GrapeCity.Documents.Excel
             }
             else
             {
-                BoolCells.e.arg(ranges);
+                BoolCells.e.RemoveRanges(ranges);
             }
         }
 
@@ -722,14 +722,14 @@ namespace GrapeCity.Documents.Excel
             }
             // Only cells inside the extent PageSetup tracks are visited. The loops use < EndRow
             // and < EndColumn, so the end row and end column are not included.
-            Tuple<int, int> extent = PageSetup.cg_.e.e();
+            Tuple<int, int> extent = PageSetup.cg_.e.GetExtent();
             int rowEnd = Math.Min(extent.Item1, range.EndRow);
             int columnEnd = Math.Min(extent.Item2, range.EndColumn);
             for (int currentColumn = range.Column; currentColumn < columnEnd; currentColumn++)
             {
                 for (int currentRow = range.Row; currentRow < rowEnd; currentRow++)
                 {
-                    global::CellData data = PageSetup.cg_.e.c(currentRow, currentColumn);
+                    global::CellData data = PageSetup.cg_.e.GetCellValue(currentRow, currentColumn);
                     if (data != null)
                     {
                         // A formula is written back as text through SetCellText, and any other
@@ -770,7 +770,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (value == null)
                 {
-                    BoolCells.e.arg(ranges);
+                    BoolCells.e.RemoveRanges(ranges);
                 }
                 else
                 {
@@ -789,7 +789,7 @@ namespace GrapeCity.Documents.Excel
             // The union of spill ranges and tracked ranges from BoolCells, with duplicates
             // removed.
             IEnumerable<CellRange5> spillRanges = ChartObjects.GetRangesForSpill(ranges);
-            IEnumerable<CellRange5> trackedRanges = BoolCells.e.d(ranges, true);
+            IEnumerable<CellRange5> trackedRanges = BoolCells.e.FindValueRanges(ranges, true);
             return spillRanges.Union(trackedRanges);
         }
 
@@ -879,7 +879,7 @@ namespace GrapeCity.Documents.Excel
             int start = 0;
             int end = 0;
             double total = 0d;
-            for (int i = 0; i < spans.h; i++)
+            for (int i = 0; i < spans.RunCount; i++)
             {
                 end += spans[i].d;
                 if (first < end && last >= start)
@@ -1094,11 +1094,11 @@ namespace GrapeCity.Documents.Excel
             // and removes every distinct format from it, keeping only the parts all ranges share.
             // The loop stops early once no flags are left.
             CellFormat4 result = Book.GetSheetFormat(0);
-            if (!formats.c)
+            if (!formats.IsEmpty)
             {
-                result = formats.d[formats.e[0].e[0].ivb];
+                result = formats.Values[formats.Positions[0].e[0].ivb];
                 result.Normalize();
-                foreach (KeyValuePair<CellFormat4, CalcOperand> pair in formats.p())
+                foreach (KeyValuePair<CellFormat4, CalcOperand> pair in formats.GetValueRegions())
                 {
                     CellFormat4 format = pair.Key;
                     format.Normalize();

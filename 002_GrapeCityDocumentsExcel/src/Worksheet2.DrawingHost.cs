@@ -173,13 +173,13 @@ namespace GrapeCity.Documents.Excel
         /// <summary>A link's formula as text at a cell of this sheet (the sheet's name written when asked).</summary>
         string IDrawingHost.ahq(FormulaBase formula, int row, int column, bool? explicitSheetName, bool local)
         {
-            return formula.nq(this.ChartObjects, row, column, false, OutputFormat.General, false, explicitSheetName == true, local, false);
+            return formula.ToText(this.ChartObjects, row, column, false, OutputFormat.General, false, explicitSheetName == true, local, false);
         }
 
         /// <summary>A formula parsed at a cell of this sheet, as a series reads its parts: the link's formula.</summary>
         object IDrawingHost.sp(string formula, int row, int column, bool r1c1, bool array)
         {
-            return ((IDrawingHost)this).aho(formula, row, column, r1c1, false).gp;
+            return ((IDrawingHost)this).aho(formula, row, column, r1c1, false).Formula;
         }
 
         /// <summary>The sheet's embedded objects, which the shapes find by id (ShapeLocator).</summary>

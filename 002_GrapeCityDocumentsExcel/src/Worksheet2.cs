@@ -559,14 +559,14 @@ namespace GrapeCity.Documents.Excel
                 // The custom-height state is reset first and then set or cleared. The flag is set
                 // only when includeMerged is on and the row's tallest cell came from a horizontal
                 // merge.
-                this.Rows.FormatRanges.y(entry.Start, entry.Count);
-                if (includeMerged && result.Item2.b(entry.Start))
+                this.Rows.FormatRanges.ClearRange(entry.Start, entry.Count);
+                if (includeMerged && result.Item2.GetValue(entry.Start))
                 {
                     this.Rows.FormatRanges.p(entry.Start, entry.Count);
                 }
                 else
                 {
-                    this.Rows.FormatRanges.y(entry.Start, entry.Count);
+                    this.Rows.FormatRanges.ClearRange(entry.Start, entry.Count);
                 }
             }
             // Drawings anchored to the resized rows are repositioned.
@@ -608,7 +608,7 @@ namespace GrapeCity.Documents.Excel
                             CellRange5 region = this.GetCellRegion(row, column);
                             // Only the top-left cell of a region is checked for a special cell
                             // type, so merged tails are not measured twice.
-                            CellStyle cellType = row == region.Row && column == region.Column ? this.CellTypes.Grid.c(row, column) : null;
+                            CellStyle cellType = row == region.Row && column == region.Column ? this.CellTypes.Grid.GetCellValue(row, column) : null;
                             // The types "11", "12" and "13" are measured through GetRichTextHeight
                             // even when their formatted text is empty.
                             bool isRichType = cellType != null && (cellType.CellTypeId == "11" || cellType.CellTypeId == "12" || cellType.CellTypeId == "13");

@@ -47,7 +47,7 @@ namespace GrapeCity.Documents.Excel
             if (this.ws.Alignments.e.Model.k > 0)
             {
                 var attachmentList = new List<AttachmentEntry>();
-                this.attachments.c(this.ws.Alignments, attachmentList);
+                this.attachments.CollectAttachments(this.ws.Alignments, attachmentList);
                 Parent.Notes.Add(new NoteItem(this.sheetStyleInsert, attachmentList, this.attachments.d));
             }
 
@@ -219,12 +219,12 @@ namespace GrapeCity.Documents.Excel
             {
                 sparkline.q(Parent.Mode);
             }
-            sparkline.ad();
+            sparkline.Transpose();
 
             var rowOffsetsHolder = Parent.Model.Entries[ws.Name].Builder.RowStyleRanges;
             var rowOffsets = rowOffsetsHolder == null ? new CellRefSet() : rowOffsetsHolder.at();
-            var rowSizes = ws.Rows.HeightsWithOutline.au();
-            rowSizes.s();
+            var rowSizes = ws.Rows.HeightsWithOutline.Copy();
+            rowSizes.JoinEqualRuns();
             rowOffsets.r(rowSizes.at());
             rowOffsets.r(ws.Rows.ao);
             rowOffsets.r(ws.Rows.FontRanges);
@@ -636,7 +636,7 @@ namespace GrapeCity.Documents.Excel
                             {
                                 for (int i = rng.ivk; i < rng.d; i++)
                                 {
-                                    string headerText = this.ws.CellFormats.g.c(0, i).h;
+                                    string headerText = this.ws.CellFormats.g.GetCellValue(0, i).h;
                                     if (!String.IsNullOrEmpty(headerText))
                                     {
                                         // An existing cell entry has only its value replaced. A
@@ -865,7 +865,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (!rangeStyles.l)
                 {
-                    var defaultRange = ws.PageSetup.cg_.e.e();
+                    var defaultRange = ws.PageSetup.cg_.e.GetExtent();
                     a.WritePropertyName2("defaultData");
                     a.WriteRawValue2(SheetSerializer.GetCellsJson(ws, defaultRange.Item1, defaultRange.Item2));
                 }
@@ -1077,7 +1077,7 @@ namespace GrapeCity.Documents.Excel
             {
                 for (int i = rng.ivk; i < rng.d; i++)
                 {
-                    string headerText = this.ws.CellFormats.g.c(0, i).h;
+                    string headerText = this.ws.CellFormats.g.GetCellValue(0, i).h;
                     plist.Add(new JProperty(i.ToString(), new JObject(new JProperty("value", headerText))));
                 }
             }
@@ -1098,8 +1098,8 @@ namespace GrapeCity.Documents.Excel
             // {0, 3, 8} give the runs 0–2 and 3–7.
             var borders = new HashSet<int>();
             borders.Add(0);
-            borders.Add(this.ws.CellFormats.g.e().Item2);
-            borders.Add(this.ws.RowOptions.g.e().Item2);
+            borders.Add(this.ws.CellFormats.g.GetExtent().Item2);
+            borders.Add(this.ws.RowOptions.g.GetExtent().Item2);
             foreach (RangeEntry<string> s in (IEnumerable<RangeEntry<string>>)this.ws.Columns.aq)
             {
                 borders.Add(s.iuz);
@@ -1137,13 +1137,13 @@ namespace GrapeCity.Documents.Excel
                 {
                     a.BeginObject();
 
-                    object followObj = this.ws.RowOptions.g.c(0, j);
+                    object followObj = this.ws.RowOptions.g.GetCellValue(0, j);
                     if (followObj != null)
                     {
                         SheetSerializer.WriteTag(a, followObj);
                     }
 
-                    ExpressionValue header = this.ws.CellFormats.g.c(0, j);
+                    ExpressionValue header = this.ws.CellFormats.g.GetCellValue(0, j);
                     if (header != null)
                     {
                         if (!header.l)
@@ -1187,9 +1187,9 @@ namespace GrapeCity.Documents.Excel
                         a.WriteDoubleProperty("size", width);
                     }
 
-                    if (!String.IsNullOrEmpty(this.ws.Columns.aq.b(j)))
+                    if (!String.IsNullOrEmpty(this.ws.Columns.aq.GetValue(j)))
                     {
-                        a.WriteStringProperty("starSize", this.ws.Columns.aq.b(j));
+                        a.WriteStringProperty("starSize", this.ws.Columns.aq.GetValue(j));
                     }
 
                     a.EndObject();
@@ -1204,9 +1204,9 @@ namespace GrapeCity.Documents.Excel
             var rowcnt = 0;
             // The row count comes from the last star-size range, so it reaches to the end of that
             // range. For example, a last range starting at 12 with length 3 gives 15 entries.
-            if (this.ws.Rows.aq.h > 0)
+            if (this.ws.Rows.aq.RunCount > 0)
             {
-                RangeEntry<string> row = this.ws.Rows.aq.g[this.ws.Rows.aq.h - 1];
+                RangeEntry<string> row = this.ws.Rows.aq.Runs[this.ws.Rows.aq.RunCount - 1];
                 rowcnt = row.iuz + row.d;
             }
             if (rowcnt > 0)
@@ -1217,7 +1217,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     // Rows without a star size are written as null to keep array positions aligned
                     // with row indexes.
-                    string size_star = this.ws.Rows.aq.b(i);
+                    string size_star = this.ws.Rows.aq.GetValue(i);
                     if (String.IsNullOrEmpty(size_star))
                     {
                         a.WriteNull2();

@@ -19,16 +19,16 @@ namespace GrapeCity.Documents.Excel.Template
 
             public AnchorCollection<T> MapRuns<T>(AnchorCollection<T> runs) where T : IEquatable<T>
             {
-                LabelList<T> labels = new LabelList<T>(runs.j, false);
+                LabelList<T> labels = new LabelList<T>(runs.DefaultValue, false);
                 foreach (RangeEntry<T> run in runs)
                 {
                     labels.Add(new LabelSpan<T> { Start = run.iuz, End = run.iva, Label = run.ivb }, false);
                 }
                 LabelList<T> mapped = this.MapLabels<T>(labels);
-                AnchorCollection<T> result = new AnchorCollection<T>(runs.j, runs.IsSizeZeroMeansHidden);
+                AnchorCollection<T> result = new AnchorCollection<T>(runs.DefaultValue, runs.IsSizeZeroMeansHidden);
                 foreach (LabelSpan<T> span in mapped)
                 {
-                    result.i(new RangeEntry<T> { iuz = span.Start, iva = span.End, ivb = span.Label }, false);
+                    result.SetRun(new RangeEntry<T> { iuz = span.Start, iva = span.End, ivb = span.Label }, false);
                 }
                 return result;
             }

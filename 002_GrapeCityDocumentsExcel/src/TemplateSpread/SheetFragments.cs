@@ -122,7 +122,7 @@ public void SaveTo(Worksheet2 sheet)
             {
                 foreach (var entry in rowSpan.e)
                 {
-                    T item = this.Values.a(entry.ivb);
+                    T item = this.Values.ValueAt(entry.ivb);
                     part.e.Add(new CellRange5(entry.iuz, rowSpan.ivn, entry.d, rowSpan.d), item);
                 }
             }
@@ -193,7 +193,7 @@ if (!rowMap.l)
             {
                 AnchorCollection<int> spanList = rowMap[0].e;
                 AnchorCollection<int> moved = new AnchorCollection<int>(-1, true);
-                if (rowChanges?.h > 0)
+                if (rowChanges?.RunCount > 0)
                 {
                     foreach (var entry in rowChanges)
                     {
@@ -202,11 +202,11 @@ if (!rowMap.l)
                 }
                 // Only the spans the change pass reports as moved are written to the target, each
                 // at column 0 with a width of one.
-                if (moved.h > 0)
+                if (moved.RunCount > 0)
                 {
                     foreach (var entry in moved)
                     {
-                        T item = this.GetValues(source as Worksheet2).a(entry.ivb);
+                        T item = this.GetValues(source as Worksheet2).ValueAt(entry.ivb);
                         this.GetPart(target as Worksheet2).f.Add(new CellRange5(entry.iuz, 0, entry.d, 1), item);
                     }
                 }
@@ -219,18 +219,18 @@ if (!columnMap.l)
             {
                 AnchorCollection<int> spanList = columnMap[0].e;
                 AnchorCollection<int> moved = new AnchorCollection<int>(-1, true);
-                if (columnChanges?.h > 0)
+                if (columnChanges?.RunCount > 0)
                 {
                     foreach (var entry in columnChanges)
                     {
                         spanList.CopyRunsTo(entry.iuz - entry.ivb, entry.d, entry.iuz, entry.d, moved);
                     }
                 }
-                if (moved.h > 0)
+                if (moved.RunCount > 0)
                 {
                     foreach (var entry in moved)
                     {
-                        T item = this.GetValues(source as Worksheet2).a(entry.ivb);
+                        T item = this.GetValues(source as Worksheet2).ValueAt(entry.ivb);
                         // Column settings go in at row 0 with a height of one, mirroring the row
                         // case.
                         this.GetPart(target as Worksheet2).g.Add(new CellRange5(0, entry.iuz, 1, entry.d), item);

@@ -253,7 +253,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
                 {
                     foreach (ValueEntry entry in Items)
                     {
-                        ComboItems.Add(entry.g != null ? new ComboBoxCellItem { Text = entry.g.Text, Value = BoxSizeInfo.a(entry.g.Value) } : EntryValue(entry));
+                        ComboItems.Add(entry.g != null ? new ComboBoxCellItem { Text = entry.g.Text, Value = BoxSizeInfo.GetWrittenValue(entry.g.Value) } : EntryValue(entry));
                     }
                 }
             }
@@ -292,7 +292,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
             if (entry == null)
                 return null;
             if (entry.g != null)
-                return BoxSizeInfo.a(entry.g.Value);
+                return BoxSizeInfo.GetWrittenValue(entry.g.Value);
             if (entry.f != null)
                 return entry.f;
             if (entry.i.HasValue)

@@ -74,21 +74,21 @@ namespace GrapeCity.Documents.Tests.Excel.Model
             set.p(10, 5);
             set.p(5, 1);
             Assert.Equal("0-6 10-15", Spans(set));
-            set.j(3, 2);
+            set.InsertIndexes(3, 2);
             Assert.Equal("0-3 5-8 12-17", Spans(set));
-            set.m(0, 4);
+            set.DeleteIndexes(0, 4);
             Assert.Equal("1-4 8-13", Spans(set));
-            set.y(9, 2);
+            set.ClearRange(9, 2);
             Assert.Equal("1-4 8-9 11-13", Spans(set));
             Assert.Equal(6, set.Count);
-            Assert.True(set.c(1, 3));
-            Assert.False(set.c(4, 4));
-            Assert.Null(set.c(0, 3));
+            Assert.True(set.GetCoverage(1, 3));
+            Assert.False(set.GetCoverage(4, 4));
+            Assert.Null(set.GetCoverage(0, 3));
             CellRefSet all = new CellRefSet();
             all.p(0, 20);
             all.aa(set);
             Assert.Equal("0-1 4-8 9-11 13-20", Spans(all));
-            Assert.Equal(1, set.a(9));
+            Assert.Equal(1, set.FindSpan(9));
             Assert.False(set.b(9));
         }
 
@@ -144,14 +144,14 @@ namespace GrapeCity.Documents.Tests.Excel.Model
             Assert.StartsWith("\"$\"#,##0.00_)", invariant.cp[6]);
             Assert.Null(invariant.CustomFormatCodes);
 
-            Assert.Same(invariant, FormatContext.d(CultureInfo.InvariantCulture));
-            FormatContext german = FormatContext.b("de-DE");
-            Assert.Same(german, FormatContext.d(new CultureInfo("de-DE")));
+            Assert.Same(invariant, FormatContext.FromCulture(CultureInfo.InvariantCulture));
+            FormatContext german = FormatContext.FromName("de-DE");
+            Assert.Same(german, FormatContext.FromCulture(new CultureInfo("de-DE")));
             Assert.Contains("\"€\"", german.CustomFormatCodes[7]);
             Assert.Equal(german.cp[6], german.CustomFormatCodes[7]);
             Assert.Equal(",", german.i.DecimalSeparator);
             Assert.False(german.ck);
-            FormatContext japanese = FormatContext.b("ja-JP");
+            FormatContext japanese = FormatContext.FromName("ja-JP");
             Assert.True(japanese.ck && japanese.co);
             Assert.Equal(FormatContext.LanguageCodeId.ja_JP, japanese.cl);
             Assert.Equal(".", invariant.i.DecimalSeparator);
@@ -178,23 +178,23 @@ namespace GrapeCity.Documents.Tests.Excel.Model
         public void RowHeightRunsFollowInsertedAndDeletedRows()
         {
             AnchorCollection<double> heights = new AnchorCollection<double>(-1d, false);
-            heights.w(2, 3, 20d);
-            heights.w(10, 2, 30d);
-            heights.w(5, 1, 20d);
+            heights.SetValue(2, 3, 20d);
+            heights.SetValue(10, 2, 30d);
+            heights.SetValue(5, 1, 20d);
             Assert.Equal("[2, 6) = 20 [10, 12) = 30", heights.ToString());
             bool isDefault;
-            Assert.Equal(-1d, heights.c(7, out isDefault));
+            Assert.Equal(-1d, heights.GetValue(7, out isDefault));
             Assert.True(isDefault);
-            heights.n(3, 2, heights.b(3));
+            heights.InsertAfter(3, 2, heights.GetValue(3));
             Assert.Equal("[2, 8) = 20 [12, 14) = 30", heights.ToString());
-            heights.o(0, 1);
+            heights.InsertAfter(0, 1);
             Assert.Equal("[3, 9) = 20 [13, 15) = 30", heights.ToString());
-            heights.q(4, 10);
+            heights.DeleteRange(4, 10);
             Assert.Equal("[3, 4) = 20 [4, 5) = 30", heights.ToString());
-            heights.ak(0, 4);
-            Assert.Equal(0, heights.a(0));
-            Assert.Equal(-1, heights.a(5));
-            Assert.Equal(30d, heights.b(4));
+            heights.ClearRange(0, 4);
+            Assert.Equal(0, heights.FindRun(0));
+            Assert.Equal(-1, heights.FindRun(5));
+            Assert.Equal(30d, heights.GetValue(4));
         }
 
         // A1 addresses: rows and columns from 0, a missing part reads -1, letters beyond Z.
