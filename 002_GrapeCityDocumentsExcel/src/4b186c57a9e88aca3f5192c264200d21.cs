@@ -258,12 +258,12 @@ namespace GrapeCity.Documents.Excel
 			{
 				foreach (TableDefinition table in sheet.Tables.Tables)
 				{
-					foreach (SortFieldData sortField in table.l.a)
+					foreach (SortFieldData sortField in table.l.Conditions)
 					{
 						_ = sortField.f;
 					}
 				}
-				foreach (SortFieldData sortField2 in sheet.PrintOptions.a)
+				foreach (SortFieldData sortField2 in sheet.PrintOptions.Conditions)
 				{
 					_ = sortField2.f;
 				}

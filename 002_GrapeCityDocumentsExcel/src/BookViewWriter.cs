@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			// The WriteEndElement at the end of this method closes the element that this call
 			// opens.
-			TableStylesWriter.b(writer, prefix, localName, ns);
+			TableStylesWriter.OpenElement(writer, prefix, localName, ns);
 			for (int i = 0; i < views.Items.Count; i++)
 			{
 				// Null entries in the collection are skipped, so there may be fewer views written
@@ -26,7 +26,7 @@ namespace GrapeCity.Documents.Excel
 
 		public static void WriteWorkbookView(XmlWriter writer, string prefix, string localName, string ns, WorkbookViewModel view)
 		{
-			TableStylesWriter.b(writer, prefix, localName, ns);
+			TableStylesWriter.OpenElement(writer, prefix, localName, ns);
 			if (view.Visibility != Visibility.Visible)
 			{
 				string val = view.Visibility.ToString();
@@ -85,7 +85,7 @@ namespace GrapeCity.Documents.Excel
 
 			if (view.ExtLst != null)
 			{
-				TableStylesWriter.p(writer, "", "extLst", "", view.ExtLst);
+				TableStylesWriter.WriteExtensionList(writer, "", "extLst", "", view.ExtLst);
 			}
 
 			writer.WriteEndElement();

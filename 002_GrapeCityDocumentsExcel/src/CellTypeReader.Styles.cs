@@ -1118,9 +1118,9 @@ namespace GrapeCity.Documents.Excel
             {
                 switch (name)
                 {
-                    case "value": value.d = Text(reader); return true;
-                    case "name": value.e = Text(reader); return true;
-                    case "width": value.f = Number(reader); return true;
+                    case "value": value.Value = Text(reader); return true;
+                    case "name": value.Caption = Text(reader); return true;
+                    case "width": value.Width = Number(reader); return true;
                     default: return false;
                 }
             });

@@ -166,14 +166,14 @@ namespace GrapeCity.Documents.Excel
             }
             if (styleIndex >= 0)
             {
-                styles.ami(minColumn, styleIndex, num);
+                styles.SetColumnStyle(minColumn, styleIndex, num);
             }
             if (styleId >= 0)
             {
                 // Ids are complemented like row and cell ids. When both an index and an id are
                 // given, both are applied and the id is applied last.
                 styleId = ~styleId;
-                styles.ami(minColumn, styleId, num);
+                styles.SetColumnStyle(minColumn, styleId, num);
             }
         }
     }

@@ -51,7 +51,7 @@ namespace GrapeCity.Documents.Excel
             }
 
             // Runs after both counts are set, so it gets the final column count.
-            styles.amf(sheet.Data.ColumnCount);
+            styles.SetColumnCount(sheet.Data.ColumnCount);
         }
     }
 }

@@ -348,7 +348,7 @@ namespace GrapeCity.Documents.Excel
             string rowStyle = reader.GetAttribute("s");
             if (options.IncludesStyle && !string.IsNullOrEmpty(rowStyle) && IsTrue(reader.GetAttribute("customFormat")))
             {
-                styles.amh(row, int.Parse(rowStyle, NumberStyles.Integer, CultureInfo.InvariantCulture));
+                styles.SetRowStyle(row, int.Parse(rowStyle, NumberStyles.Integer, CultureInfo.InvariantCulture));
             }
             if (reader.IsEmptyElement)
             {
@@ -381,7 +381,7 @@ namespace GrapeCity.Documents.Excel
             string style = reader.GetAttribute("s");
             if (options.IncludesStyle && !string.IsNullOrEmpty(style))
             {
-                styles.amg(row, column, int.Parse(style, NumberStyles.Integer, CultureInfo.InvariantCulture));
+                styles.SetCellStyle(row, column, int.Parse(style, NumberStyles.Integer, CultureInfo.InvariantCulture));
             }
             CellValueType type = ValueType(reader.GetAttribute("t"));
             Worksheet4 data = sheet.Data;

@@ -74,8 +74,8 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// A value the pivot layout engine worked out for a leaf cell under a calculated item (from the
     /// single-axis or the cross-axis pass), kept with the row and column items of that cell so that
-    /// the subtotals above it take it in (ApplyCalculatedFields, SumCalculatedSiblings): a(row, column)
-    /// tells whether the cell lies under the given row and column nodes, f is the value (a number or
+    /// the subtotals above it take it in (ApplyCalculatedFields, SumCalculatedSiblings): LiesUnder(row, column)
+    /// tells whether the cell lies under the given row and column nodes, Value is the value (a number or
     /// a CalcError).
     /// </summary>
     internal sealed class CalculatedValue
@@ -84,20 +84,20 @@ namespace GrapeCity.Documents.Excel
 
         private readonly PivotFieldSettings columnItem;
 
-        public readonly object f;
+        public readonly object Value;
 
         public CalculatedValue(PivotFieldSettings rowItem, PivotFieldSettings columnItem, object value)
         {
             this.rowItem = rowItem;
             this.columnItem = columnItem;
-            this.f = value;
+            this.Value = value;
         }
 
         /// <summary>
         /// True when the cell's row node is the given row node or lies under it, and the same for the
         /// columns. A null node (a grand total) covers its whole axis.
         /// </summary>
-        public bool a(PivotCellNode row, PivotCellNode column)
+        public bool LiesUnder(PivotCellNode row, PivotCellNode column)
         {
             return Covers(row, this.rowItem == null ? null : this.rowItem.Source)
                 && Covers(column, this.columnItem == null ? null : this.columnItem.Source);

@@ -7,8 +7,8 @@ namespace GrapeCity.Documents.Excel
     /// What a pivot table's style and data fields give the cells it covers, as the sheet asks for
     /// it when it resolves a cell's look (PivotSheet: GetCellFormat, GetTableNameRanges,
     /// GetFilterAreas, GetTotalAreas): the formats of the pivot style's elements laid over the
-    /// parts of the table they style (f), the number formats of the data fields over their values
-    /// (g), and the border lines the style draws between rows (o) and between columns (p).
+    /// parts of the table they style (GetStyleFormats), the number formats of the data fields over their values
+    /// (GetNumberFormats), and the border lines the style draws between rows (GetRowBorders) and between columns (GetColumnBorders).
     /// The style is the workbook's table style the table names (sourceRef, a built-in pivot style
     /// by default); its elements apply in the order of <see cref="PivotCalculations.TableStyleElementOrder"/>,
     /// a later element's parts over an earlier one's. Header rows and the first column are styled
@@ -26,7 +26,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>The formats of the pivot style over the cells of the range the table covers.</summary>
-        public CellFormatList<CellFormat4> f(CellRange5 range)
+        public CellFormatList<CellFormat4> GetStyleFormats(CellRange5 range)
         {
             CellFormatList<CellFormat4> result = new CellFormatList<CellFormat4>();
             TableStyleDefinition style = this.GetStyle();
@@ -102,7 +102,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>The number format codes of the data fields over their values in the range.</summary>
-        public RangeMap<string> g(CellRange5 range)
+        public RangeMap<string> GetNumberFormats(CellRange5 range)
         {
             RangeMap<string> result = new RangeMap<string>();
             CellRange5 data = this.table.DataBounds;
@@ -128,13 +128,13 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>The line under each cell of the range, from the bottom edge of its style format.</summary>
-        public CellFormatList<BorderLine> o(CellRange5 range)
+        public CellFormatList<BorderLine> GetRowBorders(CellRange5 range)
         {
             return this.Lines(range, true);
         }
 
         /// <summary>The line right of each cell of the range, from the right edge of its style format.</summary>
-        public CellFormatList<BorderLine> p(CellRange5 range)
+        public CellFormatList<BorderLine> GetColumnBorders(CellRange5 range)
         {
             return this.Lines(range, false);
         }
@@ -147,7 +147,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return lines;
             }
-            foreach (KeyValuePair<CellFormat4, CalcOperand> entry in this.f(range).p())
+            foreach (KeyValuePair<CellFormat4, CalcOperand> entry in this.GetStyleFormats(range).p())
             {
                 if (entry.Key.Border == null)
                 {

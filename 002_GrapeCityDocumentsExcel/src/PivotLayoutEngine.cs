@@ -3722,13 +3722,13 @@ namespace GrapeCity.Documents.Excel
 			}
 			foreach (CalculatedValue calculated in calculatedValues)
 			{
-				if (calculated.a(rowItem.Source, columnItem.Source))
+				if (calculated.LiesUnder(rowItem.Source, columnItem.Source))
 				{
-					if (calculated.f is CalcError)
+					if (calculated.Value is CalcError)
 					{
-						return calculated.f;
+						return calculated.Value;
 					}
-					values.Add(System.Convert.ToDouble(calculated.f));
+					values.Add(System.Convert.ToDouble(calculated.Value));
 				}
 			}
 			if (values.Count == 0)
@@ -4814,13 +4814,13 @@ namespace GrapeCity.Documents.Excel
 					foreach (CalculatedValue calculated in this.calculatedValues)
 					{
 						object calculatedValue = null;
-						if (isRowFirst && calculated.a(sibling, columnItem.Source))
+						if (isRowFirst && calculated.LiesUnder(sibling, columnItem.Source))
 						{
-							calculatedValue = calculated.f;
+							calculatedValue = calculated.Value;
 						}
-						if (!isRowFirst && calculated.a(rowItem.Source, sibling))
+						if (!isRowFirst && calculated.LiesUnder(rowItem.Source, sibling))
 						{
-							calculatedValue = calculated.f;
+							calculatedValue = calculated.Value;
 						}
 						if (calculatedValue != null)
 						{

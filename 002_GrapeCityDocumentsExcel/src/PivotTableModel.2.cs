@@ -2321,22 +2321,22 @@ namespace GrapeCity.Documents.Excel
 
         internal CellFormatList<CellFormat4> GetCellFormats(CellRange5 range)
         {
-            return pivotDataSource.f(range);
+            return pivotDataSource.GetStyleFormats(range);
         }
 
         internal RangeMap<string> GetCellTexts(CellRange5 range)
         {
-            return pivotDataSource.g(range);
+            return pivotDataSource.GetNumberFormats(range);
         }
 
         internal CellFormatList<BorderLine> GetRowBorders(CellRange5 range)
         {
-            return pivotDataSource.o(range);
+            return pivotDataSource.GetRowBorders(range);
         }
 
         internal CellFormatList<BorderLine> GetColumnBorders(CellRange5 range)
         {
-            return pivotDataSource.p(range);
+            return pivotDataSource.GetColumnBorders(range);
         }
 
         /// <summary>

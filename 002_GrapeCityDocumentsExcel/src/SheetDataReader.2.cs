@@ -307,7 +307,7 @@ namespace GrapeCity.Documents.Excel
                                         if (base.a.bs.IncludeStyles)
                                         {
                                             // "e" passes the style index unchanged.
-                                            styles.amg(row, column, num);
+                                            styles.SetCellStyle(row, column, num);
                                         }
                                         continue;
                                     }
@@ -351,7 +351,7 @@ namespace GrapeCity.Documents.Excel
                                         num2 = ~num2;
                                         if (base.a.bs.IncludeStyles)
                                         {
-                                            styles.amg(row, column, num2);
+                                            styles.SetCellStyle(row, column, num2);
                                         }
                                         continue;
                                     }
@@ -502,12 +502,12 @@ namespace GrapeCity.Documents.Excel
                 // the cell-level "t".
                 if (styleIndex >= 0)
                 {
-                    styles.amh(row, styleIndex);
+                    styles.SetRowStyle(row, styleIndex);
                 }
                 else if (styleId >= 0)
                 {
                     styleId = ~styleId;
-                    styles.amh(row, styleId);
+                    styles.SetRowStyle(row, styleId);
                 }
             }
             if (hidden || height == 0.0)

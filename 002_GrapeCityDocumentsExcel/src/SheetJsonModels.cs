@@ -23,26 +23,26 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
-    /// A column of a table sheet view as JSON writes it: d = the value (the field it shows),
-    /// e = its name (caption), f = its width.
+    /// A column of a table sheet view as JSON writes it: Value = the value (the field it shows),
+    /// Caption = its name (caption), Width = its width.
     /// </summary>
     internal class ColumnValue
     {
-        public string d;
-        public string e;
-        public double? f;
+        public string Value;
+        public string Caption;
+        public double? Width;
     }
 
     /// <summary>
-    /// A person of the persons part (threaded comment authors): g = display name, h = id (without
-    /// its braces), i = user id, j = provider id.
+    /// A person of the persons part (threaded comment authors): DisplayName = display name, h = id (without
+    /// its braces), UserId = user id, ProviderId = provider id.
     /// </summary>
     internal class Person
     {
-        public string g;
+        public string DisplayName;
         public string h;
-        public string i;
-        public string j;
+        public string UserId;
+        public string ProviderId;
 
         public Person()
         {
@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Excel
 
         public Person(string displayName, string id)
         {
-            g = displayName;
+            DisplayName = displayName;
             h = id;
         }
 
@@ -58,23 +58,23 @@ namespace GrapeCity.Documents.Excel
 
         public Person Clone()
         {
-            return new Person { g = g, h = h, i = i, j = j };
+            return new Person { DisplayName = DisplayName, h = h, UserId = UserId, ProviderId = ProviderId };
         }
     }
 
     /// <summary>
-    /// The persons of a workbook, in part order (c).
+    /// The persons of a workbook, in part order (Items).
     /// </summary>
     internal class PersonList
     {
-        public System.Collections.Generic.List<Person> c = new System.Collections.Generic.List<Person>();
+        public System.Collections.Generic.List<Person> Items = new System.Collections.Generic.List<Person>();
 
         /// <summary>
         /// The person of the given id, or null.
         /// </summary>
         public Person Find(string id)
         {
-            foreach (Person person in c)
+            foreach (Person person in Items)
             {
                 if (string.Equals(person.h, id, System.StringComparison.OrdinalIgnoreCase))
                     return person;

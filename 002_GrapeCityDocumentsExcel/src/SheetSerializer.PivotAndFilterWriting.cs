@@ -920,12 +920,12 @@ namespace GrapeCity.Documents.Excel
                 writer.WriteEmptyProperty();
                 // Only the first sort key is written, and "ascending" is the negation of its
                 // stored flag.
-                if (autoFilter.Definition != null && autoFilter.Definition.a != null && autoFilter.Definition.a.Count > 0)
+                if (autoFilter.Definition != null && autoFilter.Definition.Conditions != null && autoFilter.Definition.Conditions.Count > 0)
                 {
                     writer.WritePropertyName("sortInfo");
                     writer.WriteStartObject();
-                    writer.WriteProperty("index", autoFilter.Definition.a[0].ex.h);
-                    writer.WriteProperty("ascending", !autoFilter.Definition.a[0].b);
+                    writer.WriteProperty("index", autoFilter.Definition.Conditions[0].ex.h);
+                    writer.WriteProperty("ascending", !autoFilter.Definition.Conditions[0].b);
                     writer.WriteEndObject();
                     writer.WriteEmptyProperty();
                 }

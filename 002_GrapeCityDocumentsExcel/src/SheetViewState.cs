@@ -4,8 +4,8 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// The style indexes a sheet's readers find while a sheet part is read, kept until the sheet
-    /// is complete: each cell's (amg), each row's (amh) and each run of columns' (ami) style index,
-    /// the sheet's column count from its dimension (amf), and the default, row header, column
+    /// is complete: each cell's (SetCellStyle), each row's (SetRowStyle) and each run of columns' (SetColumnStyle) style index,
+    /// the sheet's column count from its dimension (SetColumnCount), and the default, row header, column
     /// header and hidden row/column style indexes the loader hands to the sheet's style builder.
     /// A negative index is a style id complemented by the reader (~id); -1 in the four sheet-wide
     /// indexes means none was given.
@@ -47,25 +47,25 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>The sheet's dimension has been read: its column count.</summary>
-        public virtual void amf(int columnCount)
+        public virtual void SetColumnCount(int columnCount)
         {
             this.ColumnCount = columnCount;
         }
 
         /// <summary>A cell's style index.</summary>
-        public virtual void amg(int row, int column, int styleIndex)
+        public virtual void SetCellStyle(int row, int column, int styleIndex)
         {
             this.cellStyles[Key(row, column)] = styleIndex;
         }
 
         /// <summary>A row's style index (the row's customFormat style).</summary>
-        public virtual void amh(int row, int styleIndex)
+        public virtual void SetRowStyle(int row, int styleIndex)
         {
             this.rowStyles.w(row, 1, styleIndex);
         }
 
         /// <summary>The style index of count columns from column.</summary>
-        public virtual void ami(int column, int styleIndex, int count)
+        public virtual void SetColumnStyle(int column, int styleIndex, int count)
         {
             this.columnStyles.w(column, count, styleIndex);
         }

@@ -112,7 +112,7 @@ namespace GrapeCity.Documents.Excel
         public override void Apply()
         {
             // Conditions are appended in input order, and duplicates are kept.
-            this.sortState.a.Add(this.condition);
+            this.sortState.Conditions.Add(this.condition);
         }
     }
 }

@@ -4,15 +4,15 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// The sort state of a sheet or a table (a &lt;sortState&gt;): the cells sorted (ex), the sort
-    /// conditions in priority order (a), whether columns are sorted left to right (ColumnSort)
+    /// conditions in priority order (Conditions), whether columns are sorted left to right (ColumnSort)
     /// and whether case matters (IsCheckCase), and the sort method. It follows the sheet's edits: rows and
-    /// columns inserted or deleted (InsertRows, c(row, n) deleting rows, d inserting and e
-    /// deleting columns) and cells shifted (f inserting, g deleting) move or resize its range and
+    /// columns inserted or deleted (InsertRows, DeleteRows, InsertColumns and
+    /// DeleteColumns) and cells shifted (InsertCells, DeleteCells) move or resize its range and
     /// its conditions' ranges; a range left empty means the state no longer applies.
     /// </summary>
     internal class SortState2 : DocumentBase
     {
-        public List<SortFieldData> a = new List<SortFieldData>();
+        public List<SortFieldData> Conditions = new List<SortFieldData>();
 
         private bool columnSort;
 
@@ -30,9 +30,9 @@ namespace GrapeCity.Documents.Excel
 
         public CellRange5 SortRange { get => ex; set => ex = value; }
 
-        public List<SortFieldData> SortConditions => a;
+        public List<SortFieldData> SortConditions => Conditions;
 
-        public List<SortFieldData> SortFields => a;
+        public List<SortFieldData> SortFields => Conditions;
 
         /// <summary>The cells the sort state covers.</summary>
         public CellRange5 UsedRange => ex;
@@ -50,32 +50,32 @@ namespace GrapeCity.Documents.Excel
         private void Apply(Edit edit)
         {
             edit(ref ex);
-            foreach (SortFieldData field in a)
+            foreach (SortFieldData field in Conditions)
                 edit(ref field.ex);
         }
 
         public void InsertRows(int row, int count) => Apply((ref CellRange5 r) => r.InsertRows(row, count));
 
         /// <summary>Rows deleted.</summary>
-        public void c(int row, int count) => Apply((ref CellRange5 r) => r.RemoveRows(row, count));
+        public void DeleteRows(int row, int count) => Apply((ref CellRange5 r) => r.RemoveRows(row, count));
 
         /// <summary>Columns inserted.</summary>
-        public void d(int column, int count) => Apply((ref CellRange5 r) => r.InsertColumns(column, count));
+        public void InsertColumns(int column, int count) => Apply((ref CellRange5 r) => r.InsertColumns(column, count));
 
         /// <summary>Columns deleted.</summary>
-        public void e(int column, int count) => Apply((ref CellRange5 r) => r.RemoveColumns(column, count));
+        public void DeleteColumns(int column, int count) => Apply((ref CellRange5 r) => r.RemoveColumns(column, count));
 
         /// <summary>Cells inserted, shifting right (else down).</summary>
-        public void f(CellRange5 cells, bool shiftRight) => Apply((ref CellRange5 r) => r.ApplyInsert(cells, shiftRight));
+        public void InsertCells(CellRange5 cells, bool shiftRight) => Apply((ref CellRange5 r) => r.ApplyInsert(cells, shiftRight));
 
         /// <summary>Cells deleted, shifting left (else up).</summary>
-        public void g(CellRange5 cells, bool shiftLeft) => Apply((ref CellRange5 r) => r.ApplyRemove(cells, shiftLeft));
+        public void DeleteCells(CellRange5 cells, bool shiftLeft) => Apply((ref CellRange5 r) => r.ApplyRemove(cells, shiftLeft));
 
         /// <summary>A copy with its own conditions.</summary>
         public SortState2 Clone()
         {
             var copy = (SortState2)MemberwiseClone();
-            copy.a = a.ConvertAll(field => field.Clone());
+            copy.Conditions = Conditions.ConvertAll(field => field.Clone());
             return copy;
         }
 
@@ -94,12 +94,12 @@ namespace GrapeCity.Documents.Excel
             target.SortMethod = SortMethod;
             target.ex = ex;
             target.ex.Offset(columnOffset, rowOffset);
-            target.a = new List<SortFieldData>();
-            foreach (SortFieldData field in a)
+            target.Conditions = new List<SortFieldData>();
+            foreach (SortFieldData field in Conditions)
             {
                 SortFieldData copy = field.Clone();
                 copy.ex.Offset(columnOffset, rowOffset);
-                target.a.Add(copy);
+                target.Conditions.Add(copy);
             }
         }
     }

@@ -123,7 +123,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (tableStyleElement.g == type)
                 {
-                    return tableStyleElement.a(this.IsTotal);
+                    return tableStyleElement.GetFormat(this.IsTotal);
                 }
             }
             return null;

@@ -49,7 +49,7 @@ namespace GrapeCity.Documents.Excel
         /// The format the element gives: a copy of the extra style (extra set) or of the
         /// differential format at its position; null when the position holds none.
         /// </summary>
-        public CellFormat4 a(bool extra)
+        public CellFormat4 GetFormat(bool extra)
         {
             StyleSheet sheet = this.Sheet;
             if (sheet == null || this.i < 0)
@@ -70,7 +70,7 @@ namespace GrapeCity.Documents.Excel
         /// styles when extra is set, else among the differential formats) and the element keeps
         /// its position.
         /// </summary>
-        public void d(CellFormat4 format, bool extra)
+        public void SetFormat(CellFormat4 format, bool extra)
         {
             StyleSheet sheet = this.Sheet;
             if (sheet == null || format == null)
@@ -101,10 +101,10 @@ namespace GrapeCity.Documents.Excel
                 copy.i = this.i;
                 return copy;
             }
-            CellFormat4 format = this.a(this.f);
+            CellFormat4 format = this.GetFormat(this.f);
             if (format != null)
             {
-                copy.d(format, this.f);
+                copy.SetFormat(format, this.f);
             }
             return copy;
         }

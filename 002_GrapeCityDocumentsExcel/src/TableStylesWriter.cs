@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// XML pieces the part writers share: the start of an element by prefix, name and namespace
-    /// (b), an extension list (p), the workbook's own table styles (tableStyles of the style part)
+    /// (OpenElement), an extension list (WriteExtensionList), the workbook's own table styles (tableStyles of the style part)
     /// and an auto filter with its filter columns (WriteAutoFilter, g; the timeline cache's and a
     /// pivot filter's).
     /// </summary>
@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Excel
         /// written under a parent with a default namespace), a prefix with no namespace takes the
         /// namespace its prefix is declared for.
         /// </summary>
-        public static void b(XmlWriter writer, string prefix, string localName, string ns)
+        public static void OpenElement(XmlWriter writer, string prefix, string localName, string ns)
         {
             if (string.IsNullOrEmpty(ns))
             {
@@ -36,14 +36,14 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>An extension list: one ext element per extension, by its uri.</summary>
-        public static void p(XmlWriter writer, string prefix, string localName, string ns, ExtensionList extensions)
+        public static void WriteExtensionList(XmlWriter writer, string prefix, string localName, string ns, ExtensionList extensions)
         {
-            b(writer, prefix, localName, ns);
+            OpenElement(writer, prefix, localName, ns);
             if (extensions != null)
             {
                 foreach (var extension in extensions.b)
                 {
-                    b(writer, prefix, "ext", ns);
+                    OpenElement(writer, prefix, "ext", ns);
                     if (extension?.d != null)
                     {
                         writer.WriteAttributeString("uri", extension.d);
@@ -72,13 +72,13 @@ namespace GrapeCity.Documents.Excel
                     }
                 }
             }
-            b(writer, prefix, localName, ns);
+            OpenElement(writer, prefix, localName, ns);
             writer.WriteAttributeString("count", styles.Count.ToString(CultureInfo.InvariantCulture));
             writer.WriteAttributeString("defaultTableStyle", settings?.TableStyleName ?? TableStyleSettings.DefaultTableStyle);
             writer.WriteAttributeString("defaultPivotStyle", settings?.PivotStyleName ?? TableStyleSettings.DefaultPivotStyle);
             foreach (TableStyleDefinition style in styles)
             {
-                b(writer, prefix, "tableStyle", ns);
+                OpenElement(writer, prefix, "tableStyle", ns);
                 writer.WriteAttributeString("name", style.Name);
                 if (!style.IsBanded)
                 {
@@ -91,7 +91,7 @@ namespace GrapeCity.Documents.Excel
                 writer.WriteAttributeString("count", style.Elements.Count.ToString(CultureInfo.InvariantCulture));
                 foreach (TableStyleElement element in style.Elements)
                 {
-                    b(writer, prefix, "tableStyleElement", ns);
+                    OpenElement(writer, prefix, "tableStyleElement", ns);
                     writer.WriteAttributeString("type", TableStyleMapper.ToTableElementKind(element.Type).ToString());
                     if (element.Size > 1)
                     {

@@ -1037,7 +1037,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (index < 0 || index >= Count)
 					throw new System.IndexOutOfRangeException();
-				return this.GetOrCreateField(sortState.a[index]);
+				return this.GetOrCreateField(sortState.Conditions[index]);
 			}
 		}
 
@@ -1065,12 +1065,12 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		public int Count => this.sortState.a.Count;
+		public int Count => this.sortState.Conditions.Count;
 
 		public void Add(ISortField sortField)
 		{
 			SortFieldBase field = (SortFieldBase)sortField;
-			this.sortState.a.Add(field.fieldData);
+			this.sortState.Conditions.Add(field.fieldData);
 			// Data added twice is listed twice, but both entries share one cached field object.
 			if (!this.fieldCache.ContainsKey(field.fieldData))
 				this.fieldCache.Add(field.fieldData, field);
@@ -1078,17 +1078,17 @@ namespace GrapeCity.Documents.Excel
 
 		internal void InsertField(int index, SortFieldBase field)
 		{
-			this.sortState.a.Insert(index, field.FieldData);
+			this.sortState.Conditions.Insert(index, field.FieldData);
 		}
 
 		public void Clear()
 		{
-			this.sortState.a.Clear();
+			this.sortState.Conditions.Clear();
 		}
 
 		public bool Remove(ISortField sortField)
 		{
-			return this.sortState.a.Remove(((SortFieldBase)sortField).FieldData);
+			return this.sortState.Conditions.Remove(((SortFieldBase)sortField).FieldData);
 		}
 
 		public SortFieldCollection(ISort sort, SortState2 sortState, WorksheetImpl sheet)

@@ -733,7 +733,7 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     private static void WriteSlicerStyleElement(TableStyleElement element, SpreadsheetDocument document, JsonWriter2 writer)
     {
-      CellFormat4 format = element.a(false);
+      CellFormat4 format = element.GetFormat(false);
       writer.WriteStartObject();
       if (format != null)
       {
@@ -1044,7 +1044,7 @@ namespace GrapeCity.Documents.Excel
               reader.abq();
               StyleReference reference = SheetSerializer.ReadStyle(reader, new CellRange5?());
               TableStyleElement element = Reader.TableReader.r(styles, elementName);
-              element.d(reference.style, false);
+              element.SetFormat(reference.style, false);
               style.Elements.Add(element);
               continue;
             // Stripe sizes can come before or after their style element, so they are held until
@@ -1785,7 +1785,7 @@ namespace GrapeCity.Documents.Excel
     internal static void WriteStyleFormat(TableStyleElement element, JsonWriter2 writer, SpreadsheetDocument document)
     {
       writer.WriteStartObject();
-      StyleConverter3.WriteCellFormat(document, element.a(element.f), null, writer, false, null);
+      StyleConverter3.WriteCellFormat(document, element.GetFormat(element.f), null, writer, false, null);
       writer.WriteEndObject();
     }
 
@@ -2520,7 +2520,7 @@ namespace GrapeCity.Documents.Excel
               reader.abq();
               StyleReference reference = SheetSerializer.ReadStyle(reader, new CellRange5?());
               TableStyleElement element = Reader.TableReader.r(styles, elementName);
-              element.d(reference.style, false);
+              element.SetFormat(reference.style, false);
               style.Elements.Add(element);
               continue;
             case "firstRowStripSize":
@@ -2614,7 +2614,7 @@ namespace GrapeCity.Documents.Excel
               {
                 g = GetSlicerElementType(propertyName)
               };
-              element.d(reference.style, false);
+              element.SetFormat(reference.style, false);
               elements.Add(element);
               continue;
             default:
@@ -2659,7 +2659,7 @@ namespace GrapeCity.Documents.Excel
               {
                 g = GetTimelineElementType(propertyName)
               };
-              element.d(reference.style, false);
+              element.SetFormat(reference.style, false);
               elements.Add(element);
               continue;
             default:

@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Excel
             this.Book.Styles.afb(row, count, this);
             if (drawings != null)
             {
-                drawings.c(row, count);
+                drawings.DeleteRows(row, count);
                 if (drawings.ex.s)
                     drawings = null;
             }
@@ -137,7 +137,7 @@ namespace GrapeCity.Documents.Excel
             this.Book.Styles.afc(column, count, this);
             if (drawings != null)
             {
-                drawings.d(column, count);
+                drawings.InsertColumns(column, count);
                 if (drawings.ex.s)
                     drawings = null;
             }
@@ -199,7 +199,7 @@ namespace GrapeCity.Documents.Excel
             this.Book.Styles.afd(column, count, this);
             if (drawings != null)
             {
-                drawings.e(column, count);
+                drawings.DeleteColumns(column, count);
                 if (drawings.ex.s)
                     drawings = null;
             }
@@ -368,7 +368,7 @@ namespace GrapeCity.Documents.Excel
             // later calls see null and skip it.
             if (drawings != null)
             {
-                drawings.f(new CellRange5(row, column, rowCount, columnCount), shiftRight);
+                drawings.InsertCells(new CellRange5(row, column, rowCount, columnCount), shiftRight);
                 if (drawings.ex.s)
                     drawings = null;
             }
@@ -446,7 +446,7 @@ namespace GrapeCity.Documents.Excel
             this.Book.Styles.aff(row, column, rowCount, columnCount, shiftLeft, this);
             if (drawings != null)
             {
-                drawings.g(new CellRange5(row, column, rowCount, columnCount), shiftLeft);
+                drawings.DeleteCells(new CellRange5(row, column, rowCount, columnCount), shiftLeft);
                 if (drawings.ex.s)
                     drawings = null;
             }

@@ -2853,20 +2853,20 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartObject();
-				if (value.d != null)
+				if (value.Value != null)
 				{
 					writer.WritePropertyName("value");
-					writer.WriteValue(value.d);
+					writer.WriteValue(value.Value);
 				}
-				if (value.e != null)
+				if (value.Caption != null)
 				{
 					writer.WritePropertyName("name");
-					writer.WriteValue(value.e);
+					writer.WriteValue(value.Caption);
 				}
-				if (value.f.HasValue)
+				if (value.Width.HasValue)
 				{
 					writer.WritePropertyName("width");
-					writer.WriteValue(value.f);
+					writer.WriteValue(value.Width);
 				}
 				writer.WriteEndObject();
 			}

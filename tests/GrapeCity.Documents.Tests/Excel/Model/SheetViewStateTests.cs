@@ -11,10 +11,10 @@ namespace GrapeCity.Documents.Tests.Excel.Model
             SheetViewState state = new DefaultSheetViewState();
             Assert.Equal(-1, state.DefaultStyleIndex);
             state.DefaultStyleIndex = 0;
-            state.ami(2, 7, 3);          // columns C:E
-            state.amh(4, 5);             // row 5
-            state.amg(4, 3, 9);          // D5
-            state.amf(10);
+            state.SetColumnStyle(2, 7, 3);          // columns C:E
+            state.SetRowStyle(4, 5);             // row 5
+            state.SetCellStyle(4, 3, 9);          // D5
+            state.SetColumnCount(10);
 
             Assert.Equal(10, state.ColumnCount);
             Assert.Equal(9, state.GetEffectiveStyle(4, 3));
@@ -30,7 +30,7 @@ namespace GrapeCity.Documents.Tests.Excel.Model
         public void ComplementedIdsAreKeptAsGiven()
         {
             SheetViewState state = new DefaultSheetViewState();
-            state.amg(0, 0, ~0);
+            state.SetCellStyle(0, 0, ~0);
             Assert.True(state.TryGetCellStyle(0, 0, out int s));
             Assert.Equal(-1, s);
         }
