@@ -1,7 +1,7 @@
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// The workbook document under the letter the slicer cache facades (Workbook.2.cs) call before
+    /// The workbook document under the letter the slicer cache facades (SheetTabSlicerAndSortFacades.cs) call before
     /// they read a cache's items and slicers.
     /// </summary>
     internal partial interface IWorkbookDocument
