@@ -7,7 +7,7 @@ global using wx = GrapeCity.Documents.Excel.CachedFormula;
 // FormulaCache: the sheet's conditional format store that ConditionalFormattingReader adds the rules it reads to
 // (formulaCache.bv.Add(rule)): IConditionalFormats, which Worksheet2 hands out (its PivotTables property).
 global using FormulaCache = GrapeCity.Documents.Excel.IConditionalFormats;
-// fe: the same store as the pivot table model reads its rules (PivotTableModel.2.cs: ((fe)Host.kw).bv).
+// fe: the same store as the pivot table model reads its rules (PivotTableModel.Layout.cs: ((fe)Host.kw).bv).
 global using fe = GrapeCity.Documents.Excel.IConditionalFormats;
 // CellRange: the cell rectangle of the pivot, table, comment, sparkline and array files (a value type: CellRange?,
 // default(CellRange), CellRange.Empty; new CellRange(row, column, rowCount, columnCount); Offset(0, count) moves it down

@@ -1,4 +1,4 @@
-// Joins of the pivot table model (PivotTableModel.2.cs) with the classes that stand under
+// Joins of the pivot table model (PivotTableModel.Layout.cs) with the classes that stand under
 // the other version's names (PivotTableModel.cs, kept out, is that version of the same class):
 // PivotRenderer, the model's layout engine (new PivotRenderer(this); RefreshRenderer, Layout,
 // RefreshCells, ClearRenderer, GetItemRanges, GetCellText, IndexOfName, ResetRendererState call it),
