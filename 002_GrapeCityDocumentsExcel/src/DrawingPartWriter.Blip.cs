@@ -90,16 +90,16 @@ namespace GrapeCity.Documents.Excel
             if (blip.ab != null)
             {
                 WriteStartElement(writer, "a", "alphaModFix", ANamespaceUri);
-                if (blip.ab.Amount != null)
+                if (blip.ab.b != null)
                 {
-                    writer.WriteAttributeString("amt", blip.ab.Amount.b.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteAttributeString("amt", blip.ab.b.b.ToString(CultureInfo.InvariantCulture));
                 }
                 writer.WriteEndElement();
             }
             if (blip.ad != null)
             {
                 WriteStartElement(writer, "a", "biLevel", ANamespaceUri);
-                writer.WriteAttributeString("thresh", Percent(blip.ad.Threshold));
+                writer.WriteAttributeString("thresh", Percent(blip.ad.b));
                 writer.WriteEndElement();
             }
             if (blip.af != null)

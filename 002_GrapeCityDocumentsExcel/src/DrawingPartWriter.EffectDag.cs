@@ -56,9 +56,9 @@ namespace GrapeCity.Documents.Excel
             if (container.an != null)
             {
                 WriteStartElement(writer, "a", "alphaModFix", ANamespaceUri);
-                if (container.an.Amount != null)
+                if (container.an.b != null)
                 {
-                    WriteLong(writer, "amt", container.an.Amount.b, 100000);
+                    WriteLong(writer, "amt", container.an.b.b, 100000);
                 }
                 writer.WriteEndElement();
             }
@@ -72,7 +72,7 @@ namespace GrapeCity.Documents.Excel
             if (container.aq != null)
             {
                 WriteStartElement(writer, "a", "biLevel", ANamespaceUri);
-                writer.WriteAttributeString("thresh", Percent(container.aq.Threshold));
+                writer.WriteAttributeString("thresh", Percent(container.aq.b));
                 writer.WriteEndElement();
             }
             if (container.ar != null)
@@ -239,10 +239,10 @@ namespace GrapeCity.Documents.Excel
             if (shadow != null)
             {
                 WriteStartElement(writer, "a", localName, ANamespaceUri);
-                WriteLong(writer, "blurRad", shadow.BlurRadius, 0);
-                WriteLong(writer, "dist", shadow.Distance, 0);
-                WriteLong(writer, "dir", shadow.Direction, 0);
-                WriteColor(writer, shadow.ScRgbClr, shadow.SRgbClr, shadow.HslClr, shadow.SysClr, shadow.SchemeClr);
+                WriteLong(writer, "blurRad", shadow.p, 0);
+                WriteLong(writer, "dist", shadow.q, 0);
+                WriteLong(writer, "dir", shadow.r, 0);
+                WriteColor(writer, shadow.j, shadow.k, shadow.l, shadow.m, shadow.n);
                 writer.WriteEndElement();
             }
         }

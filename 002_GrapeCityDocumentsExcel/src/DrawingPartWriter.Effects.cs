@@ -37,10 +37,10 @@ namespace GrapeCity.Documents.Excel
             {
                 InnerShadowModel shadow = effects.l;
                 WriteStartElement(writer, "a", "innerShdw", ANamespaceUri);
-                WriteLong(writer, "blurRad", shadow.BlurRadius, 0);
-                WriteLong(writer, "dist", shadow.Distance, 0);
-                WriteLong(writer, "dir", shadow.Direction, 0);
-                WriteColor(writer, shadow.ScRgbClr, shadow.SRgbClr, shadow.HslClr, shadow.SysClr, shadow.SchemeClr);
+                WriteLong(writer, "blurRad", shadow.p, 0);
+                WriteLong(writer, "dist", shadow.q, 0);
+                WriteLong(writer, "dir", shadow.r, 0);
+                WriteColor(writer, shadow.j, shadow.k, shadow.l, shadow.m, shadow.n);
                 writer.WriteEndElement();
             }
             if (effects.m != null)
@@ -95,10 +95,10 @@ namespace GrapeCity.Documents.Excel
         private static void WritePresetShadow(XmlWriter writer, PresetShadowModel shadow)
         {
             WriteStartElement(writer, "a", "prstShdw", ANamespaceUri);
-            writer.WriteAttributeString("prst", shadow.Preset.ToString());
-            WriteLong(writer, "dist", shadow.Distance, 0);
-            WriteLong(writer, "dir", shadow.Direction, 0);
-            WriteColor(writer, shadow.ScRgbClr, shadow.SRgbClr, shadow.HslClr, shadow.SysClr, shadow.SchemeClr);
+            writer.WriteAttributeString("prst", shadow.p.ToString());
+            WriteLong(writer, "dist", shadow.q, 0);
+            WriteLong(writer, "dir", shadow.r, 0);
+            WriteColor(writer, shadow.j, shadow.k, shadow.l, shadow.m, shadow.n);
             writer.WriteEndElement();
         }
 
@@ -106,28 +106,28 @@ namespace GrapeCity.Documents.Excel
         private static void WriteOuterShadow(XmlWriter writer, OuterShadowModel shadow)
         {
             WriteStartElement(writer, "a", "outerShdw", ANamespaceUri);
-            WriteLong(writer, "blurRad", shadow.BlurRadius, 0);
-            WriteLong(writer, "dist", shadow.Distance, 0);
-            WriteLong(writer, "dir", shadow.Direction, 0);
-            if (shadow.ScaleX != null)
+            WriteLong(writer, "blurRad", shadow.v, 0);
+            WriteLong(writer, "dist", shadow.w, 0);
+            WriteLong(writer, "dir", shadow.x, 0);
+            if (shadow.y != null)
             {
-                WriteLong(writer, "sx", shadow.ScaleX.b, 100000);
+                WriteLong(writer, "sx", shadow.y.b, 100000);
             }
-            if (shadow.ScaleY != null)
+            if (shadow.z != null)
             {
-                WriteLong(writer, "sy", shadow.ScaleY.b, 100000);
+                WriteLong(writer, "sy", shadow.z.b, 100000);
             }
-            WriteLong(writer, "kx", shadow.SkewX, 0);
-            WriteLong(writer, "ky", shadow.SkewY, 0);
-            if (shadow.Alignment != RectAlignment.b)
+            WriteLong(writer, "kx", shadow.aa, 0);
+            WriteLong(writer, "ky", shadow.ab, 0);
+            if (shadow.ac != RectAlignment.b)
             {
-                writer.WriteAttributeString("algn", shadow.Alignment.ToString());
+                writer.WriteAttributeString("algn", shadow.ac.ToString());
             }
-            if (!shadow.RotateWithShape)
+            if (!shadow.ad)
             {
                 writer.WriteAttributeString("rotWithShape", "0");
             }
-            WriteColor(writer, shadow.ScRgbClr, shadow.SRgbClr, shadow.HslClr, shadow.SysClr, shadow.SchemeClr);
+            WriteColor(writer, shadow.p, shadow.q, shadow.r, shadow.s, shadow.t);
             writer.WriteEndElement();
         }
 

@@ -775,34 +775,34 @@ namespace GrapeCity.Documents.Excel
                     switch (a.nx as string)
                     {
                         case "scrgbClr":
-                            value.ScRgbClr = u(a);
+                            value.j = u(a);
                             break;
                         case "srgbClr":
-                            value.SRgbClr = v(a);
+                            value.k = v(a);
                             break;
                         case "hslClr":
-                            value.HslClr = w(a);
+                            value.l = w(a);
                             break;
                         case "sysClr":
-                            value.SysClr = z(a);
+                            value.m = z(a);
                             break;
                         case "schemeClr":
-                            value.SchemeClr = ReadSchemeSlot(a);
+                            value.n = ReadSchemeSlot(a);
                             break;
                         case "prstClr":
-                            value.PrstClr = ad(a);
+                            value.o = ad(a);
                             break;
                         case "blurRad":
                             a.abq();
-                            value.BlurRadius = Convert.ToInt64(a.nx);
+                            value.p = Convert.ToInt64(a.nx);
                             break;
                         case "dist":
                             a.abq();
-                            value.Distance = Convert.ToInt64(a.nx);
+                            value.q = Convert.ToInt64(a.nx);
                             break;
                         case "dir":
                             a.abq();
-                            value.Direction = Convert.ToInt32(a.nx);
+                            value.r = Convert.ToInt32(a.nx);
                             break;
                     }
                 }
@@ -857,56 +857,56 @@ namespace GrapeCity.Documents.Excel
                     switch (a.nx as string)
                     {
                         case "scrgbClr":
-                            value.ScRgbClr = u(a);
+                            value.p = u(a);
                             break;
                         case "srgbClr":
-                            value.SRgbClr = v(a);
+                            value.q = v(a);
                             break;
                         case "hslClr":
-                            value.HslClr = w(a);
+                            value.r = w(a);
                             break;
                         case "sysClr":
-                            value.SysClr = z(a);
+                            value.s = z(a);
                             break;
                         case "schemeClr":
-                            value.SchemeClr = ReadSchemeSlot(a);
+                            value.t = ReadSchemeSlot(a);
                             break;
                         case "prstClr":
-                            value.PrstClr = ad(a);
+                            value.u = ad(a);
                             break;
                         case "blurRad":
                             a.abq();
-                            value.BlurRadius = Convert.ToInt64(a.nx);
+                            value.v = Convert.ToInt64(a.nx);
                             break;
                         case "dist":
                             a.abq();
-                            value.Distance = Convert.ToInt64(a.nx);
+                            value.w = Convert.ToInt64(a.nx);
                             break;
                         case "dir":
                             a.abq();
-                            value.Direction = Convert.ToInt32(a.nx);
+                            value.x = Convert.ToInt32(a.nx);
                             break;
                         case "sx":
-                            value.ScaleX = new PercentageValue { b = i(a, true) };
+                            value.y = new PercentageValue { b = i(a, true) };
                             break;
                         case "sy":
-                            value.ScaleY = new PercentageValue { b = i(a, true) };
+                            value.z = new PercentageValue { b = i(a, true) };
                             break;
                         case "kx":
                             a.abq();
-                            value.SkewX = Convert.ToInt32(a.nx);
+                            value.aa = Convert.ToInt32(a.nx);
                             break;
                         case "ky":
                             a.abq();
-                            value.SkewY = Convert.ToInt32(a.nx);
+                            value.ab = Convert.ToInt32(a.nx);
                             break;
                         case "algn":
                             a.abq();
-                            value.Alignment = (RectAlignment)Convert.ToInt32(a.nx);
+                            value.ac = (RectAlignment)Convert.ToInt32(a.nx);
                             break;
                         case "rotWithShape":
                             a.abq();
-                            value.RotateWithShape = Convert.ToBoolean(a.nx);
+                            value.ad = Convert.ToBoolean(a.nx);
                             break;
                     }
                 }
@@ -952,34 +952,34 @@ namespace GrapeCity.Documents.Excel
                     switch (a.nx as string)
                     {
                         case "scrgbClr":
-                            value.ScRgbClr = u(a);
+                            value.j = u(a);
                             break;
                         case "srgbClr":
-                            value.SRgbClr = v(a);
+                            value.k = v(a);
                             break;
                         case "hslClr":
-                            value.HslClr = w(a);
+                            value.l = w(a);
                             break;
                         case "sysClr":
-                            value.SysClr = z(a);
+                            value.m = z(a);
                             break;
                         case "schemeClr":
-                            value.SchemeClr = ReadSchemeSlot(a);
+                            value.n = ReadSchemeSlot(a);
                             break;
                         case "prstClr":
-                            value.PrstClr = ad(a);
+                            value.o = ad(a);
                             break;
                         case "prst":
                             a.abq();
-                            value.Preset = (ShadowPreset)Convert.ToInt32(a.nx);
+                            value.p = (ShadowPreset)Convert.ToInt32(a.nx);
                             break;
                         case "dist":
                             a.abq();
-                            value.Distance = Convert.ToInt64(a.nx);
+                            value.q = Convert.ToInt64(a.nx);
                             break;
                         case "dir":
                             a.abq();
-                            value.Direction = Convert.ToInt32(a.nx);
+                            value.r = Convert.ToInt32(a.nx);
                             break;
                     }
                 }

@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Excel
     internal class AlphaModFixModel
     {
         /// <summary>amt: the amount</summary>
-        public PercentageValue Amount;
+        public PercentageValue b;
     }
 
     /// <summary>
@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Excel
     internal class BiLevelModel
     {
         /// <summary>thresh: the threshold</summary>
-        public PercentageValue Threshold;
+        public PercentageValue b;
     }
 
     /// <summary>
@@ -35,23 +35,23 @@ namespace GrapeCity.Documents.Excel
     internal class InnerShadowModel : fvy
     {
         /// <summary>scrgbClr colour</summary>
-        public RgbColor ScRgbClr;
+        public RgbColor j;
         /// <summary>srgbClr colour</summary>
-        public ExtendedColor SRgbClr;
+        public ExtendedColor k;
         /// <summary>hslClr colour</summary>
-        public HslColor HslClr;
+        public HslColor l;
         /// <summary>sysClr colour</summary>
-        public SystemColor SysClr;
+        public SystemColor m;
         /// <summary>schemeClr colour</summary>
-        public PresetColor SchemeClr;
+        public PresetColor n;
         /// <summary>prstClr colour</summary>
-        public ColorTransforms PrstClr;
+        public ColorTransforms o;
         /// <summary>blurRad (EMU)</summary>
-        public long BlurRadius;
+        public long p;
         /// <summary>dist (EMU)</summary>
-        public long Distance;
+        public long q;
         /// <summary>dir, in 60000ths of a degree</summary>
-        public int Direction;
+        public int r;
     }
 
     /// <summary>
@@ -60,35 +60,35 @@ namespace GrapeCity.Documents.Excel
     internal class OuterShadowModel : fvy
     {
         /// <summary>scrgbClr colour</summary>
-        public RgbColor ScRgbClr;
+        public RgbColor p;
         /// <summary>srgbClr colour</summary>
-        public ExtendedColor SRgbClr;
+        public ExtendedColor q;
         /// <summary>hslClr colour</summary>
-        public HslColor HslClr;
+        public HslColor r;
         /// <summary>sysClr colour</summary>
-        public SystemColor SysClr;
+        public SystemColor s;
         /// <summary>schemeClr colour</summary>
-        public PresetColor SchemeClr;
+        public PresetColor t;
         /// <summary>prstClr colour</summary>
-        public ColorTransforms PrstClr;
+        public ColorTransforms u;
         /// <summary>blurRad (EMU)</summary>
-        public long BlurRadius;
+        public long v;
         /// <summary>dist (EMU)</summary>
-        public long Distance;
+        public long w;
         /// <summary>dir, in 60000ths of a degree</summary>
-        public int Direction;
+        public int x;
         /// <summary>sx: the horizontal scale</summary>
-        public PercentageValue ScaleX;
+        public PercentageValue y;
         /// <summary>sy: the vertical scale</summary>
-        public PercentageValue ScaleY;
+        public PercentageValue z;
         /// <summary>kx: the horizontal skew angle</summary>
-        public int SkewX;
+        public int aa;
         /// <summary>ky: the vertical skew angle</summary>
-        public int SkewY;
+        public int ab;
         /// <summary>algn: the alignment of the shadow</summary>
-        public RectAlignment Alignment;
+        public RectAlignment ac;
         /// <summary>rotWithShape: whether the shadow turns with the shape</summary>
-        public bool RotateWithShape;
+        public bool ad;
     }
 
     /// <summary>
@@ -97,22 +97,22 @@ namespace GrapeCity.Documents.Excel
     internal class PresetShadowModel : fvy
     {
         /// <summary>scrgbClr colour</summary>
-        public RgbColor ScRgbClr;
+        public RgbColor j;
         /// <summary>srgbClr colour</summary>
-        public ExtendedColor SRgbClr;
+        public ExtendedColor k;
         /// <summary>hslClr colour</summary>
-        public HslColor HslClr;
+        public HslColor l;
         /// <summary>sysClr colour</summary>
-        public SystemColor SysClr;
+        public SystemColor m;
         /// <summary>schemeClr colour</summary>
-        public PresetColor SchemeClr;
+        public PresetColor n;
         /// <summary>prstClr colour</summary>
-        public ColorTransforms PrstClr;
+        public ColorTransforms o;
         /// <summary>prst: the preset shadow</summary>
-        public ShadowPreset Preset;
+        public ShadowPreset p;
         /// <summary>dist (EMU)</summary>
-        public long Distance;
+        public long q;
         /// <summary>dir, in 60000ths of a degree</summary>
-        public int Direction;
+        public int r;
     }
 }

@@ -927,13 +927,13 @@ namespace GrapeCity.Documents.Excel
                     switch (reader.LocalName)
                     {
                         case "blurRad":
-                            shadow.BlurRadius = reader.ReadContentAsLong();
+                            shadow.p = reader.ReadContentAsLong();
                             break;
                         case "dist":
-                            shadow.Distance = reader.ReadContentAsLong();
+                            shadow.q = reader.ReadContentAsLong();
                             break;
                         case "dir":
-                            shadow.Direction = reader.ReadContentAsInt();
+                            shadow.r = reader.ReadContentAsInt();
                             break;
                     }
                 }
@@ -951,22 +951,22 @@ namespace GrapeCity.Documents.Excel
                             switch (reader.LocalName)
                             {
                                 case "scrgbClr":
-                                    shadow.ScRgbClr = ChartXmlReader.ReadRgbColor(reader);
+                                    shadow.j = ChartXmlReader.ReadRgbColor(reader);
                                     break;
                                 case "srgbClr":
-                                    shadow.SRgbClr = ChartXmlReader.ReadExtendedColor(reader);
+                                    shadow.k = ChartXmlReader.ReadExtendedColor(reader);
                                     break;
                                 case "hslClr":
-                                    shadow.HslClr = ChartXmlReader.ReadHslColor(reader);
+                                    shadow.l = ChartXmlReader.ReadHslColor(reader);
                                     break;
                                 case "sysClr":
-                                    shadow.SysClr = ChartXmlReader.ReadSystemColor(reader);
+                                    shadow.m = ChartXmlReader.ReadSystemColor(reader);
                                     break;
                                 case "schemeClr":
-                                    shadow.SchemeClr = ChartXmlReader.ReadPresetColor(reader);
+                                    shadow.n = ChartXmlReader.ReadPresetColor(reader);
                                     break;
                                 case "prstClr":
-                                    shadow.PrstClr = ChartXmlReader.ReadColorTransform2(reader);
+                                    shadow.o = ChartXmlReader.ReadColorTransform2(reader);
                                     break;
                             }
                         }
@@ -1023,33 +1023,33 @@ namespace GrapeCity.Documents.Excel
                     switch (reader.LocalName)
                     {
                         case "blurRad":
-                            effect.BlurRadius = reader.ReadContentAsInt();
+                            effect.v = reader.ReadContentAsInt();
                             break;
                         case "dist":
-                            effect.Distance = reader.ReadContentAsInt();
+                            effect.w = reader.ReadContentAsInt();
                             break;
                         case "dir":
-                            effect.Direction = reader.ReadContentAsInt();
+                            effect.x = reader.ReadContentAsInt();
                             break;
                         case "sx":
-                            effect.ScaleX = new PercentageValue { b = ChartXmlReader.ParsePercentage(reader.Value) };
+                            effect.y = new PercentageValue { b = ChartXmlReader.ParsePercentage(reader.Value) };
                             break;
                         case "sy":
-                            effect.ScaleY = new PercentageValue { b = ChartXmlReader.ParsePercentage(reader.Value) };
+                            effect.z = new PercentageValue { b = ChartXmlReader.ParsePercentage(reader.Value) };
                             break;
                         case "kx":
-                            effect.SkewX = reader.ReadContentAsInt();
+                            effect.aa = reader.ReadContentAsInt();
                             break;
                         case "ky":
-                            effect.SkewY = reader.ReadContentAsInt();
+                            effect.ab = reader.ReadContentAsInt();
                             break;
                         case "algn":
                             // algn must exactly match a RectAlignment member name, or Enum.Parse
                             // throws.
-                            effect.Alignment = (RectAlignment)Enum.Parse(typeof(RectAlignment), reader.ReadContentAsString());
+                            effect.ac = (RectAlignment)Enum.Parse(typeof(RectAlignment), reader.ReadContentAsString());
                             break;
                         case "rotWithShape":
-                            effect.RotateWithShape = reader.ReadContentAsBoolean();
+                            effect.ad = reader.ReadContentAsBoolean();
                             break;
                     }
                 }
@@ -1066,22 +1066,22 @@ namespace GrapeCity.Documents.Excel
                             switch (reader.LocalName)
                             {
                                 case "scrgbClr":
-                                    effect.ScRgbClr = ChartXmlReader.ReadRgbColor(reader);
+                                    effect.p = ChartXmlReader.ReadRgbColor(reader);
                                     break;
                                 case "srgbClr":
-                                    effect.SRgbClr = ChartXmlReader.ReadExtendedColor(reader);
+                                    effect.q = ChartXmlReader.ReadExtendedColor(reader);
                                     break;
                                 case "hslClr":
-                                    effect.HslClr = ChartXmlReader.ReadHslColor(reader);
+                                    effect.r = ChartXmlReader.ReadHslColor(reader);
                                     break;
                                 case "sysClr":
-                                    effect.SysClr = ChartXmlReader.ReadSystemColor(reader);
+                                    effect.s = ChartXmlReader.ReadSystemColor(reader);
                                     break;
                                 case "schemeClr":
-                                    effect.SchemeClr = ChartXmlReader.ReadPresetColor(reader);
+                                    effect.t = ChartXmlReader.ReadPresetColor(reader);
                                     break;
                                 case "prstClr":
-                                    effect.PrstClr = ChartXmlReader.ReadColorTransform2(reader);
+                                    effect.u = ChartXmlReader.ReadColorTransform2(reader);
                                     break;
                             }
                         }
@@ -1111,13 +1111,13 @@ namespace GrapeCity.Documents.Excel
                     switch (reader.LocalName)
                     {
                         case "prst":
-                            shadow.Preset = (ShadowPreset)Enum.Parse(typeof(ShadowPreset), reader.ReadContentAsString());
+                            shadow.p = (ShadowPreset)Enum.Parse(typeof(ShadowPreset), reader.ReadContentAsString());
                             break;
                         case "dist":
-                            shadow.Distance = reader.ReadContentAsLong();
+                            shadow.q = reader.ReadContentAsLong();
                             break;
                         case "dir":
-                            shadow.Direction = reader.ReadContentAsInt();
+                            shadow.r = reader.ReadContentAsInt();
                             break;
                     }
                 }
@@ -1133,22 +1133,22 @@ namespace GrapeCity.Documents.Excel
                             switch (reader.LocalName)
                             {
                                 case "scrgbClr":
-                                    shadow.ScRgbClr = ChartXmlReader.ReadRgbColor(reader);
+                                    shadow.j = ChartXmlReader.ReadRgbColor(reader);
                                     break;
                                 case "srgbClr":
-                                    shadow.SRgbClr = ChartXmlReader.ReadExtendedColor(reader);
+                                    shadow.k = ChartXmlReader.ReadExtendedColor(reader);
                                     break;
                                 case "hslClr":
-                                    shadow.HslClr = ChartXmlReader.ReadHslColor(reader);
+                                    shadow.l = ChartXmlReader.ReadHslColor(reader);
                                     break;
                                 case "sysClr":
-                                    shadow.SysClr = ChartXmlReader.ReadSystemColor(reader);
+                                    shadow.m = ChartXmlReader.ReadSystemColor(reader);
                                     break;
                                 case "schemeClr":
-                                    shadow.SchemeClr = ChartXmlReader.ReadPresetColor(reader);
+                                    shadow.n = ChartXmlReader.ReadPresetColor(reader);
                                     break;
                                 case "prstClr":
-                                    shadow.PrstClr = ChartXmlReader.ReadColorTransform2(reader);
+                                    shadow.o = ChartXmlReader.ReadColorTransform2(reader);
                                     break;
                             }
                         }

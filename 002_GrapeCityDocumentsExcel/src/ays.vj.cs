@@ -543,7 +543,7 @@ namespace GrapeCity.Documents.Excel
                 switch(reader.LocalName)
                 {
                     case "amt":
-                        item.Amount = ReadPercentageValue(reader);
+                        item.b = ReadPercentageValue(reader);
                         break;
                 }
             }
@@ -618,7 +618,7 @@ namespace GrapeCity.Documents.Excel
                 switch(reader.LocalName)
                 {
                     case "thresh":
-                        item.Threshold = ReadPercentageValue(reader);
+                        item.b = ReadPercentageValue(reader);
                         break;
                 }
             }
@@ -1010,13 +1010,13 @@ namespace GrapeCity.Documents.Excel
                 switch(reader.LocalName)
                 {
                     case "blurRad":
-                        item.BlurRadius = reader.ReadContentAsLong();
+                        item.p = reader.ReadContentAsLong();
                         break;
                     case "dist":
-                        item.Distance = reader.ReadContentAsLong();
+                        item.q = reader.ReadContentAsLong();
                         break;
                     case "dir":
-                        item.Direction = reader.ReadContentAsInt();
+                        item.r = reader.ReadContentAsInt();
                         break;
                 }
             }
@@ -1041,22 +1041,22 @@ namespace GrapeCity.Documents.Excel
                     switch(reader.LocalName)
                     {
                         case "scrgbClr":
-                            item.ScRgbClr = ReadRgbColor(reader);
+                            item.j = ReadRgbColor(reader);
                             break;
                         case "srgbClr":
-                            item.SRgbClr = ReadExtendedColor(reader);
+                            item.k = ReadExtendedColor(reader);
                             break;
                         case "hslClr":
-                            item.HslClr = ReadHslColor(reader);
+                            item.l = ReadHslColor(reader);
                             break;
                         case "sysClr":
-                            item.SysClr = ReadSystemColor(reader);
+                            item.m = ReadSystemColor(reader);
                             break;
                         case "schemeClr":
-                            item.SchemeClr = ReadPresetColor(reader);
+                            item.n = ReadPresetColor(reader);
                             break;
                         case "prstClr":
-                            item.PrstClr = ReadColorTransform2(reader);
+                            item.o = ReadColorTransform2(reader);
                             break;
                     }
                 }
@@ -1117,34 +1117,34 @@ namespace GrapeCity.Documents.Excel
                     case "blurRad":
                         // The blurRad, dist, dir, kx and ky values are all read as Int32, so text
                         // outside that range throws.
-                        item.BlurRadius = reader.ReadContentAsInt();
+                        item.v = reader.ReadContentAsInt();
                         break;
                     case "dist":
-                        item.Distance = reader.ReadContentAsInt();
+                        item.w = reader.ReadContentAsInt();
                         break;
                     case "dir":
-                        item.Direction = reader.ReadContentAsInt();
+                        item.x = reader.ReadContentAsInt();
                         break;
                     case "sx":
-                        item.ScaleX = ReadPercentageValue(reader);
+                        item.y = ReadPercentageValue(reader);
                         break;
                     case "sy":
-                        item.ScaleY = ReadPercentageValue(reader);
+                        item.z = ReadPercentageValue(reader);
                         break;
                     case "kx":
-                        item.SkewX = reader.ReadContentAsInt();
+                        item.aa = reader.ReadContentAsInt();
                         break;
                     case "ky":
-                        item.SkewY = reader.ReadContentAsInt();
+                        item.ab = reader.ReadContentAsInt();
                         break;
                     case "algn":
                         // RectAlignment is parsed by member name. The match is case-sensitive, and
                         // an unknown name throws ArgumentException.
-                        item.Alignment = (RectAlignment)Enum.Parse(typeof(RectAlignment), reader.ReadContentAsString());
+                        item.ac = (RectAlignment)Enum.Parse(typeof(RectAlignment), reader.ReadContentAsString());
                         break;
                     case "rotWithShape":
                         // The same boolean rules apply as for grow.
-                        item.RotateWithShape = reader.ReadContentAsBoolean();
+                        item.ad = reader.ReadContentAsBoolean();
                         break;
                 }
             }
@@ -1169,22 +1169,22 @@ namespace GrapeCity.Documents.Excel
                     switch(reader.LocalName)
                     {
                         case "scrgbClr":
-                            item.ScRgbClr = ReadRgbColor(reader);
+                            item.p = ReadRgbColor(reader);
                             break;
                         case "srgbClr":
-                            item.SRgbClr = ReadExtendedColor(reader);
+                            item.q = ReadExtendedColor(reader);
                             break;
                         case "hslClr":
-                            item.HslClr = ReadHslColor(reader);
+                            item.r = ReadHslColor(reader);
                             break;
                         case "sysClr":
-                            item.SysClr = ReadSystemColor(reader);
+                            item.s = ReadSystemColor(reader);
                             break;
                         case "schemeClr":
-                            item.SchemeClr = ReadPresetColor(reader);
+                            item.t = ReadPresetColor(reader);
                             break;
                         case "prstClr":
-                            item.PrstClr = ReadColorTransform2(reader);
+                            item.u = ReadColorTransform2(reader);
                             break;
                     }
                 }
@@ -1217,13 +1217,13 @@ namespace GrapeCity.Documents.Excel
                     case "prst":
                         // The fvx name must match a member exactly, or ArgumentException ends the
                         // read.
-                        item.Preset = (ShadowPreset)Enum.Parse(typeof(ShadowPreset), reader.ReadContentAsString());
+                        item.p = (ShadowPreset)Enum.Parse(typeof(ShadowPreset), reader.ReadContentAsString());
                         break;
                     case "dist":
-                        item.Distance = reader.ReadContentAsLong();
+                        item.q = reader.ReadContentAsLong();
                         break;
                     case "dir":
-                        item.Direction = reader.ReadContentAsInt();
+                        item.r = reader.ReadContentAsInt();
                         break;
                 }
             }
@@ -1248,22 +1248,22 @@ namespace GrapeCity.Documents.Excel
                     switch(reader.LocalName)
                     {
                         case "scrgbClr":
-                            item.ScRgbClr = ReadRgbColor(reader);
+                            item.j = ReadRgbColor(reader);
                             break;
                         case "srgbClr":
-                            item.SRgbClr = ReadExtendedColor(reader);
+                            item.k = ReadExtendedColor(reader);
                             break;
                         case "hslClr":
-                            item.HslClr = ReadHslColor(reader);
+                            item.l = ReadHslColor(reader);
                             break;
                         case "sysClr":
-                            item.SysClr = ReadSystemColor(reader);
+                            item.m = ReadSystemColor(reader);
                             break;
                         case "schemeClr":
-                            item.SchemeClr = ReadPresetColor(reader);
+                            item.n = ReadPresetColor(reader);
                             break;
                         case "prstClr":
-                            item.PrstClr = ReadColorTransform2(reader);
+                            item.o = ReadColorTransform2(reader);
                             break;
                     }
                 }

@@ -910,7 +910,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       {
         // Alpha is stored in 1/100000 units. For example, an alpha of 25000 gives a transparency
         // of 0.75.
-        this.transparency = 1 - (fill.ab.Amount.b / 100000d);
+        this.transparency = 1 - (fill.ab.b.b / 100000d);
       }
 
       ApplyColorChange(fill.af);
@@ -964,7 +964,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         // A transparency of 0.75 is written as (int)(0.25 * 100000) = 25000. A transparency of 0
         // writes nothing.
-        fill.ab.Amount.b = (int)((1 - this.transparency) * 100000);
+        fill.ab.b.b = (int)((1 - this.transparency) * 100000);
       }
       if (this.TransparencyColor != 0)
       {
@@ -984,7 +984,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       {
         // The black-and-white threshold is 50000, which is 50%. Automatic and Watermark write
         // neither this effect nor the grayscale one.
-        fill.ad = new BiLevelModel() { Threshold = new PercentageValue() { b = 50000 } };
+        fill.ad = new BiLevelModel() { b = new PercentageValue() { b = 50000 } };
       }
       if (this.PictureType == ImageType.SVG)
       {
