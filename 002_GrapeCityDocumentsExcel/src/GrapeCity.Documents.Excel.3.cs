@@ -1065,11 +1065,11 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return this.Filters.re;
+				return this.Filters.FilterEnabled;
 			}
 			set
 			{
-				this.Filters.re = value;
+				this.Filters.FilterEnabled = value;
 			}
 		}
 

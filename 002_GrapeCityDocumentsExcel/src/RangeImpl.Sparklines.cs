@@ -100,7 +100,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Removes the sparklines in the range (groups left empty go too).</summary>
         public void Clear()
         {
-            this.Store.ail(this.range.CellRanges);
+            this.Store.ClearRanges(this.range.CellRanges);
             this.range.j();
         }
 

@@ -104,7 +104,7 @@ namespace GrapeCity.Documents.Excel
 			pendingSheets = null;
 			foreach (var sheet in this)
 			{
-				sheet.Filters.afz(oldName, newName);
+				sheet.Filters.RenameSheetReference(oldName, newName);
 				((PivotSheet)sheet.Conditions).RenameSource(oldName, newName);
 			}
 		}

@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Excel
         private void OnSparkSourceChanged(object sender, EventArgs e) {
             if (this.formula.gp == null) {
                 this.DetachFormula();
-                this.nameStore.aiu(new List<CellRange>(new CellRange[] { this.Range }));
+                this.nameStore.DropInRanges(new List<CellRange>(new CellRange[] { this.Range }));
                 return;
             } else if (!this.formula.gp.ft.Any()) {
                 CellResult emptyCell;

@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Excel
         /// The sparklines whose cells lie in the range, each with its group, in the order of the
         /// groups (Worksheet2.GetSparklineData: the sparklines a page of cells draws).
         /// </summary>
-        public IList<Tuple<SparklineGroup, Sparkline2>> aio(CellRange5 range)
+        public IList<Tuple<SparklineGroup, Sparkline2>> GetSparklinesIn(CellRange5 range)
         {
             List<Tuple<SparklineGroup, Sparkline2>> result = new List<Tuple<SparklineGroup, Sparkline2>>();
             foreach (SparklineGroup group in this.groups)

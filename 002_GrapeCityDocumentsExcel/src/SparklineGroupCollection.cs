@@ -57,7 +57,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>The sheet's filter-enabled flag (Worksheet2.FilterEnabled keeps it here).</summary>
-        public bool re { get; set; }
+        public bool FilterEnabled { get; set; }
 
         private static int RowOf(Sparkline2 sparkline)
         {
@@ -99,7 +99,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Drops the sparklines in the ranges (a Sparkline2 whose source is gone).</summary>
-        public void aiu(List<CellRange> ranges)
+        public void DropInRanges(List<CellRange> ranges)
         {
             foreach (CellRange range in ranges)
             {
@@ -110,7 +110,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Clears the sparklines in the ranges (the sheet's clear of all parts).</summary>
-        public void ail(IEnumerable<CellRange5> ranges)
+        public void ClearRanges(IEnumerable<CellRange5> ranges)
         {
             foreach (CellRange5 range in ranges)
             {
@@ -128,7 +128,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Columns inserted at <paramref name="column"/>: the sparklines at and after it move right.</summary>
-        public void cf(int column, int count)
+        public void InsertColumns(int column, int count)
         {
             foreach (SparklineGroup group in this.groups)
             {
@@ -162,7 +162,7 @@ namespace GrapeCity.Documents.Excel
         /// block's rows at and right of it move right by the column count, else those in its
         /// columns at and below it move down by the row count.
         /// </summary>
-        public void ci(int row, int column, int rowCount, int columnCount, bool shiftRight)
+        public void InsertCells(int row, int column, int rowCount, int columnCount, bool shiftRight)
         {
             foreach (SparklineGroup group in this.groups)
             {
@@ -236,7 +236,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>A sheet renamed: the groups' and sparklines' source formulas name the new one.</summary>
-        public void afz(string oldName, string newName)
+        public void RenameSheetReference(string oldName, string newName)
         {
             foreach (SparklineGroup group in this.groups)
             {
@@ -285,7 +285,7 @@ namespace GrapeCity.Documents.Excel
         public SparklineGroupCollection Clone(Worksheet2 sheet)
         {
             SparklineGroupCollection clone = new SparklineGroupCollection(sheet.Book.Protection, sheet);
-            clone.re = this.re;
+            clone.FilterEnabled = this.FilterEnabled;
             foreach (SparklineGroup group in this.groups)
             {
                 clone.groups.Add(group.Clone(clone));

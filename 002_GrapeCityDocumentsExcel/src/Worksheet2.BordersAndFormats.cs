@@ -1207,7 +1207,7 @@ namespace GrapeCity.Documents.Excel
         return null;
       }
 
-      return protection.aio(new CellRange5(r, c, r1, v));
+      return protection.GetSparklinesIn(new CellRange5(r, c, r1, v));
     }
 
     public CellFormatList<ConditionalFormat> EvaluateConditionalStyles(CalcOperand rangeClone)

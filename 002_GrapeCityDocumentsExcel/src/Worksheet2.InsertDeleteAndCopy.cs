@@ -130,7 +130,7 @@ namespace GrapeCity.Documents.Excel
             this.Names.ResizeRows(column, count);
             this.CellComments.cf(column, count);
             this.Sparklines.InsertColumns(column, count);
-            this.Filters.cf(column, count);
+            this.Filters.InsertColumns(column, count);
             this.Conditions.InsertColumns(column, count);
             this.PrintSetup.SetPageBreakRow(column, count);
             this.Outline.ApplyColumnOffset(column, count);
@@ -359,7 +359,7 @@ namespace GrapeCity.Documents.Excel
             this.CellComments.ci(row, column, rowCount, columnCount, shiftRight);
             this.Sparklines.InsertCells(row, column, rowCount, columnCount, shiftRight);
             this.Names.IsInRange(row, column, rowCount, columnCount, shiftRight);
-            this.Filters.ci(row, column, rowCount, columnCount, shiftRight);
+            this.Filters.InsertCells(row, column, rowCount, columnCount, shiftRight);
             this.Conditions.ShiftTablesIntoRange(row, column, rowCount, columnCount, shiftRight);
             this.PrintSetup.SetPrintArea(row, column, rowCount, columnCount, shiftRight);
             this.Outline.ApplyRangeShift(row, column, rowCount, columnCount, shiftRight);

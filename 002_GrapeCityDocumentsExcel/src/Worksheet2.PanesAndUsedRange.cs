@@ -514,7 +514,7 @@ namespace GrapeCity.Documents.Excel
                         dataValidations.xo(ranges);
 
                     if (protection != null)
-                        protection.ail(ranges);
+                        protection.ClearRanges(ranges);
 
                     RowOptions.arp(li);
 
