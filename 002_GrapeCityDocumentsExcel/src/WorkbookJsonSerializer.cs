@@ -3013,7 +3013,7 @@ namespace GrapeCity.Documents.Excel
       this.ApplyShapeAnchors(anchorAttributes);
       document.ApplyDefaultWidth(GetDefaultColumnWidth(document));
       PictureSerializer.ApplyPictures(document, pictures, rowSizes, columnSizes);
-      yd.g(document);
+      yd.LoadSheetShapes(document);
       this.ApplySlicers(document, slicerPlacements, rowSizes, columnSizes);
       CommentSerializer.ApplyComments(document, comments, columnSizes, rowSizes);
       // Each table finishes its own setup once the sheet layout is final.

@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel
         /// sheet reader put in the sheet's drawing layer) become the sheet's shapes, as a package
         /// load's Validate makes them, between the calc engine's Flush and Cancel.
         /// </summary>
-        public static void g(SpreadsheetDocument document)
+        public static void LoadSheetShapes(SpreadsheetDocument document)
         {
             document.CellMap.Flush();
             try
