@@ -378,18 +378,18 @@ namespace GrapeCity.Documents.Excel
 			foreach (NoteItem note in context.Notes)
 			{
 				List<PartEntry> list2 = new List<PartEntry>();
-				foreach (AttachmentEntry item in note.e)
+				foreach (AttachmentEntry item in note.Attachments)
 				{
 					// A missing attachment lookup leaves value null, so the part receives null
 					// data instead of throwing.
-					note.f.TryGetValue(item.c, out AttachmentData2 value);
+					note.Data.TryGetValue(item.c, out AttachmentData2 value);
 					list2.Add(new PartEntry(item.c, new DataUriAttachmentPart(item.d, value?.f), string.Empty));
 				}
 				// Notes without attachments add no folder. The whole "attachments" node is omitted
 				// when nothing was collected.
 				if (list2.Count > 0)
 				{
-					list.Add(new PartEntry(note.d, list2));
+					list.Add(new PartEntry(note.Folder, list2));
 				}
 			}
 			foreach (KeyValuePair<string, byte[]> item2 in context.Media)

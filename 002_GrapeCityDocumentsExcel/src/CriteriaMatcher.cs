@@ -306,9 +306,9 @@ namespace GrapeCity.Documents.Excel
         {
             bool matched;
             string pattern = Convert.ToString(criteria);
-            if (WildcardHelper.j(criteria.ToString()))
+            if (WildcardHelper.HasWildcard(criteria.ToString()))
             {
-                matched = TextMatcher.b(text, pattern, false, true, false, culture);
+                matched = TextMatcher.IsMatch(text, pattern, false, true, false, culture);
             }
             else
             {

@@ -188,7 +188,7 @@ namespace GrapeCity.Documents.Excel
             var ctrlProps = new PropertyBagEntry(propsDtIndex);
             var colsPropertyValue = data.ItemLists.Count;
             data.ItemLists.Add(datasourceControlProps);
-            ctrlProps.b.Add(colsPropertyValue.ToString());
+            ctrlProps.Values.Add(colsPropertyValue.ToString());
 
             var ctrlPropsIndex = data.MetaEntries.Count;
             data.MetaEntries.Add(ctrlProps);

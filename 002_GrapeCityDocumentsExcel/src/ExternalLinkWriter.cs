@@ -175,7 +175,7 @@ namespace GrapeCity.Documents.Excel
                                                     }
                                                     else if (cellValue is string)
                                                     {
-                                                        if (VisibilityConverter.NeedsSpacePreserve(TextDecoder.a(cellValue as string)))
+                                                        if (VisibilityConverter.NeedsSpacePreserve(TextDecoder.Escape(cellValue as string)))
                                                         {
                                                             w.WriteAttributeString("xml", "space", null, "preserve");
                                                         }

@@ -196,7 +196,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (formula != null)
 				{
-					formula = TextDecoder.a(formula);
+					formula = TextDecoder.Escape(formula);
 					// Line breaks are written as CRLF inside the formula text.
 					formula = EscapeXml(formula.Replace("\n", "\r\n"));
 					if (rangeIndex >= 0)
@@ -277,7 +277,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					writer.WriteBytes(ValueOpen);
 					string str2 = document.CellMap.fd(value.GetText());
-					str2 = TextDecoder.a(str2);
+					str2 = TextDecoder.Escape(str2);
 					// Text that needs it gets xml:space="preserve" so its whitespace survives a
 					// round trip.
 					if (VisibilityConverter.NeedsSpacePreserve(str2))
@@ -346,7 +346,7 @@ namespace GrapeCity.Documents.Excel
 			ResolveFormula(row, col, out var rangeIndex, out var formula, out var range);
 			if (!xlsx && formula != null)
 			{
-				formula = TextDecoder.a(formula);
+				formula = TextDecoder.Escape(formula);
 				formula = EscapeXml(formula.Replace("\n", "\r\n"));
 				if (rangeIndex >= 0)
 				{
@@ -425,7 +425,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				writer.WriteBytes(ValueOpen);
 				string str2 = document.CellMap.fd(value.GetText());
-				str2 = TextDecoder.a(str2);
+				str2 = TextDecoder.Escape(str2);
 				if (VisibilityConverter.NeedsSpacePreserve(str2))
 				{
 					writer.WriteBytes(PreserveSpace);

@@ -1034,7 +1034,7 @@ namespace GrapeCity.Documents.Excel
 					{
 						sheetIndexes.Add(sheet.SheetIndex);
 					}
-					this.Book.Worksheets2.a(current, value);
+					this.Book.Worksheets2.Move(current, value);
 					for (int i = 0; i < this.Book.Worksheets2.Count; i++)
 					{
 						this.Book.Worksheets2[i].SheetIndex = sheetIndexes[i];

@@ -5,8 +5,8 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// A list of the model objects an owner holds (the sheets of a document, the pivot tables of a
-    /// sheet). Every way an item enters the list goes through <see cref="xc"/> and every way it
-    /// leaves through <see cref="xe"/>, so a derived list can keep its indexes in step.
+    /// sheet). Every way an item enters the list goes through <see cref="OnAdded"/> and every way it
+    /// leaves through <see cref="OnRemoved"/>, so a derived list can keep its indexes in step.
     /// </summary>
     internal class ObjectCollection<T> : IEnumerable<T> where T : class
     {
@@ -33,29 +33,29 @@ namespace GrapeCity.Documents.Excel
                 T old = items[index];
                 items[index] = value;
                 if (old != null)
-                    xe(old);
+                    OnRemoved(old);
                 if (value != null)
-                    xc(value);
+                    OnAdded(value);
             }
         }
 
         public void Add(T item)
         {
             items.Add(item);
-            xc(item);
+            OnAdded(item);
         }
 
         public void Insert(int index, T item)
         {
             items.Insert(index, item);
-            xc(item);
+            OnAdded(item);
         }
 
         public bool Remove(T item)
         {
             if (!items.Remove(item))
                 return false;
-            xe(item);
+            OnRemoved(item);
             return true;
         }
 
@@ -63,7 +63,7 @@ namespace GrapeCity.Documents.Excel
         {
             T item = items[index];
             items.RemoveAt(index);
-            xe(item);
+            OnRemoved(item);
         }
 
         public void Clear()
@@ -71,14 +71,14 @@ namespace GrapeCity.Documents.Excel
             List<T> removed = new List<T>(items);
             items.Clear();
             foreach (T item in removed)
-                xe(item);
+                OnRemoved(item);
         }
 
         /// <summary>
         /// Moves the item at <paramref name="oldIndex"/> to <paramref name="newIndex"/>; the item
         /// stays in the list, so neither hook is called.
         /// </summary>
-        public void a(int oldIndex, int newIndex)
+        public void Move(int oldIndex, int newIndex)
         {
             T item = items[oldIndex];
             items.RemoveAt(oldIndex);
@@ -100,7 +100,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Called after an item entered the list: a model part becomes the list owner's part.
         /// </summary>
-        protected virtual void xc(T item)
+        protected virtual void OnAdded(T item)
         {
             if (item is DocumentBase part && Owner is DocumentBase owner)
                 part.e = owner;
@@ -109,7 +109,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Called after an item left the list: a model part the list's owner held is released.
         /// </summary>
-        protected virtual void xe(T item)
+        protected virtual void OnRemoved(T item)
         {
             if (item is DocumentBase part && ReferenceEquals(part.e, Owner))
                 part.e = null;

@@ -4,14 +4,14 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// One value of a supporting property bag array (xl/richData/rdsupportingpropertybag.xml,
-    /// spbArrays/a/v): its type (a, the t attribute, e.g. "s" for a string) and its text (b).
+    /// spbArrays/a/v): its type (Type, the t attribute, e.g. "s" for a string) and its text (Text).
     /// </summary>
     internal class PropertyBagValue
     {
         /// <summary>t</summary>
-        public string a;
+        public string Type;
         /// <summary>the text</summary>
-        public string b;
+        public string Text;
 
         public PropertyBagValue()
         {
@@ -19,21 +19,21 @@ namespace GrapeCity.Documents.Excel
 
         public PropertyBagValue(string type, string text)
         {
-            this.a = type;
-            this.b = text;
+            this.Type = type;
+            this.Text = text;
         }
     }
 
     /// <summary>
-    /// One supporting property bag (spbData/spb): the index of the structure that describes it (a,
-    /// the s attribute) and its values in order (b).
+    /// One supporting property bag (spbData/spb): the index of the structure that describes it (StructureIndex,
+    /// the s attribute) and its values in order (Values).
     /// </summary>
     internal class PropertyBagEntry
     {
         /// <summary>s</summary>
-        public int a;
+        public int StructureIndex;
         /// <summary>the values</summary>
-        public List<string> b = new List<string>();
+        public List<string> Values = new List<string>();
 
         public PropertyBagEntry()
         {
@@ -41,7 +41,7 @@ namespace GrapeCity.Documents.Excel
 
         public PropertyBagEntry(int structureIndex)
         {
-            this.a = structureIndex;
+            this.StructureIndex = structureIndex;
         }
     }
 }

@@ -112,12 +112,12 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
-    /// The values one group of cells holds in each layer of a RangeGroups: b by layer (a layer's
+    /// The values one group of cells holds in each layer of a RangeGroups: Values by layer (a layer's
     /// default where it has none), Keys the values the layers set, in layer order.
     /// </summary>
     internal sealed class RangeKey<T> : IEquatable<RangeKey<T>>
     {
-        public T[] b = new T[0];
+        public T[] Values = new T[0];
 
         public List<T> Keys { get; } = new List<T>();
 
@@ -125,9 +125,9 @@ namespace GrapeCity.Documents.Excel
         public RangeKey<T> With(T value, bool isSet)
         {
             RangeKey<T> key = new RangeKey<T>();
-            key.b = new T[this.b.Length + 1];
-            Array.Copy(this.b, key.b, this.b.Length);
-            key.b[this.b.Length] = value;
+            key.Values = new T[this.Values.Length + 1];
+            Array.Copy(this.Values, key.Values, this.Values.Length);
+            key.Values[this.Values.Length] = value;
             key.Keys.AddRange(this.Keys);
             if (isSet)
             {
@@ -138,13 +138,13 @@ namespace GrapeCity.Documents.Excel
 
         public bool Equals(RangeKey<T> other)
         {
-            if (other == null || other.b.Length != this.b.Length || other.Keys.Count != this.Keys.Count)
+            if (other == null || other.Values.Length != this.Values.Length || other.Keys.Count != this.Keys.Count)
             {
                 return false;
             }
-            for (int i = 0; i < this.b.Length; i++)
+            for (int i = 0; i < this.Values.Length; i++)
             {
-                if (!EqualityComparer<T>.Default.Equals(this.b[i], other.b[i]))
+                if (!EqualityComparer<T>.Default.Equals(this.Values[i], other.Values[i]))
                 {
                     return false;
                 }
@@ -160,7 +160,7 @@ namespace GrapeCity.Documents.Excel
         public override int GetHashCode()
         {
             int hash = this.Keys.Count;
-            foreach (T value in this.b)
+            foreach (T value in this.Values)
             {
                 hash = hash * 31 + (value == null ? 0 : EqualityComparer<T>.Default.GetHashCode(value));
             }

@@ -170,9 +170,9 @@ namespace GrapeCity.Documents.Excel
             {
                 return false;
             }
-            if (WildcardHelper.j(what))
+            if (WildcardHelper.HasWildcard(what))
             {
-                return TextMatcher.b(text, what, matchCase, lookAt == LookAt.Whole, false, null);
+                return TextMatcher.IsMatch(text, what, matchCase, lookAt == LookAt.Whole, false, null);
             }
             StringComparison comparison = matchCase ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
             return lookAt == LookAt.Whole ? string.Equals(text, what, comparison) : text.IndexOf(what, comparison) >= 0;
@@ -238,7 +238,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     changed = with;
                 }
-                else if (WildcardHelper.j(pattern))
+                else if (WildcardHelper.HasWildcard(pattern))
                 {
                     changed = System.Text.RegularExpressions.Regex.Replace(text, WildcardPattern(pattern), with.Replace("$", "$$"),
                         options.MatchCase ? System.Text.RegularExpressions.RegexOptions.None : System.Text.RegularExpressions.RegexOptions.IgnoreCase);

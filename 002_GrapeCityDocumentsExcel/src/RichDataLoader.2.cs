@@ -411,8 +411,8 @@ namespace GrapeCity.Documents.Excel
 									if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.LocalName == "v")
 									{
 										PropertyBagValue value = new PropertyBagValue();
-										value.a = xmlReader.GetAttribute("t");
-										value.b = xmlReader.ReadString();
+										value.Type = xmlReader.GetAttribute("t");
+										value.Text = xmlReader.ReadString();
 										list3.Add(value);
 									}
 								}
@@ -437,14 +437,14 @@ namespace GrapeCity.Documents.Excel
 								string attribute = xmlReader.GetAttribute("s");
 								if (attribute != null)
 								{
-									bag.a = int.Parse(attribute);
+									bag.StructureIndex = int.Parse(attribute);
 								}
 								int depth4 = xmlReader.Depth;
 								while (xmlReader.Read() && xmlReader.Depth > depth4)
 								{
 									if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.LocalName == "v")
 									{
-										bag.b.Add(xmlReader.ReadString());
+										bag.Values.Add(xmlReader.ReadString());
 									}
 								}
 								list2.Add(bag);

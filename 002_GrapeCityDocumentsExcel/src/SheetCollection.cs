@@ -66,9 +66,9 @@ namespace GrapeCity.Documents.Excel
 		/// Once the index exists, a new sheet is queued instead of rebuilding the whole map. Before
 		/// the first lookup nothing needs to be queued.
 		/// </summary>
-		protected override void xc(Worksheet2 sheet)
+		protected override void OnAdded(Worksheet2 sheet)
 		{
-			base.xc(sheet);
+			base.OnAdded(sheet);
 			if (nameMap != null)
 			{
 				if (pendingSheets == null)
@@ -81,9 +81,9 @@ namespace GrapeCity.Documents.Excel
 		/// Removal cannot be patched in place, so the index is thrown away and rebuilt on the next
 		/// lookup.
 		/// </summary>
-		protected override void xe(Worksheet2 sheet)
+		protected override void OnRemoved(Worksheet2 sheet)
 		{
-			base.xe(sheet);
+			base.OnRemoved(sheet);
 			nameMap = null;
 			pendingSheets = null;
 		}

@@ -26,9 +26,9 @@ namespace GrapeCity.Documents.Excel
             var exceptParams = a.Workbook.Culture;
 
             bool f;
-            if (WildcardHelper.j(this.pattern))
+            if (WildcardHelper.HasWildcard(this.pattern))
             {
-                f = TextMatcher.b(str, this.pattern, false, true, false, exceptParams);
+                f = TextMatcher.IsMatch(str, this.pattern, false, true, false, exceptParams);
             }
             else
             {

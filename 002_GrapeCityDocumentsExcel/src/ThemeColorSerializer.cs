@@ -20,7 +20,7 @@ namespace GrapeCity.Documents.Excel
         };
 
         /// <summary>Writes the theme's colour scheme as one JSON object (a).</summary>
-        public static void a(Theme2 theme, JsonWriter2 writer)
+        public static void Write(Theme2 theme, JsonWriter2 writer)
         {
             writer.WriteStartObject();
             ColorTint scheme = theme.m;
@@ -43,10 +43,10 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Reads the colour scheme object the reader stands on (d) into the theme, up to its end;
+        /// Reads the colour scheme object the reader stands on (Read) into the theme, up to its end;
         /// keys it does not know are passed over.
         /// </summary>
-        public static void d(Theme2 theme, JsonTokenReader reader)
+        public static void Read(Theme2 theme, JsonTokenReader reader)
         {
             if (reader.nw != JsonTokenType2.StartObject)
             {

@@ -36,7 +36,7 @@ namespace GrapeCity.Documents.Excel
             writer.WriteProperty(NameKey, themeName);
             WriteFont(theme, writer);
             writer.WritePropertyName(ThemeColorKey);
-            ThemeColorSerializer.a(theme, writer);
+            ThemeColorSerializer.Write(theme, writer);
             writer.WriteEmptyProperty();
             writer.WriteProperty(HeadingFontKey, theme.n.sn.nim.c);
             writer.WriteProperty(BodyFontKey, theme.n.so.nim.c);
@@ -116,7 +116,7 @@ namespace GrapeCity.Documents.Excel
                             }
                         case ThemeColorKey:
                             reader.abq();
-                            ThemeColorSerializer.d(theme, reader);
+                            ThemeColorSerializer.Read(theme, reader);
                             break;
                         case HeadingFontKey:
                             reader.abq();

@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Excel
     internal static class WildcardHelper
     {
         /// <summary>The text holds a wildcard ('*' or '?' not escaped by '~'), so it is matched as a pattern.</summary>
-        public static bool j(string text)
+        public static bool HasWildcard(string text)
         {
             if (string.IsNullOrEmpty(text))
             {
@@ -69,7 +69,7 @@ namespace GrapeCity.Documents.Excel
         /// else anywhere in it, with multiline '^'/'$' line anchors when multiline. A null text is
         /// empty.
         /// </summary>
-        public static bool b(string text, string pattern, bool caseSensitive, bool matchWhole, bool multiline, FormatContext culture)
+        public static bool IsMatch(string text, string pattern, bool caseSensitive, bool matchWhole, bool multiline, FormatContext culture)
         {
             string expression = WildcardHelper.ToRegex(pattern ?? string.Empty);
             if (matchWhole)

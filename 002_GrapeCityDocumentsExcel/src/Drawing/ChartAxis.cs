@@ -539,8 +539,8 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     continue;
                 }
-                minimum = Math.Min(minimum, range.c);
-                maximum = Math.Max(maximum, range.d);
+                minimum = Math.Min(minimum, range.Min);
+                maximum = Math.Max(maximum, range.Max);
             }
             if (minimum == double.MaxValue)
             {

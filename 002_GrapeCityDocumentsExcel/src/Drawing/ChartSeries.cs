@@ -2486,26 +2486,26 @@ namespace GrapeCity.Documents.Excel.Drawing
                 this.binWidth = this.GetAutomaticBinWidth();
                 // The bin count is the value span divided by the width, rounded up. A span from 0
                 // to 100 with a width of 18 gives 5.56, so 6 bins.
-                this.binCount = (long)Math.Ceiling((this.valueRange.d - this.valueRange.c) / this.binWidth);
+                this.binCount = (long)Math.Ceiling((this.valueRange.Max - this.valueRange.Min) / this.binWidth);
             }
             else if (this.binsType == BinsType.BinsTypeCategorical)
             {
                 this.binCount = this.values.Length;
                 // Categorical bins use one bin per value and split the span evenly: 4 values
                 // spanning 0..100 give a width of 25.
-                this.binWidth = (this.valueRange.d - this.valueRange.c) / this.values.Length;
+                this.binWidth = (this.valueRange.Max - this.valueRange.Min) / this.values.Length;
             }
             else if (this.binsType == BinsType.BinsTypeBinCount)
             {
                 // With a fixed bin count only the width is derived: a span of 0..100 with 5 bins
                 // gives a width of 20.
-                this.binWidth = (this.valueRange.d - this.valueRange.c) / this.binCount;
+                this.binWidth = (this.valueRange.Max - this.valueRange.Min) / this.binCount;
             }
             else if (this.binsType == BinsType.BinsTypeBinSize)
             {
                 // With a fixed bin width only the count is derived, rounded up so the last partial
                 // bin is kept.
-                this.binCount = (long)Math.Ceiling((this.valueRange.d - this.valueRange.c) / this.binWidth);
+                this.binCount = (long)Math.Ceiling((this.valueRange.Max - this.valueRange.Min) / this.binWidth);
             }
 
             // The stored start and end are overwritten from the mean and three sample standard
@@ -2524,7 +2524,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             if (this.binsType == BinsType.BinsTypeAutomatic)
             {
                 this.binWidth = this.GetAutomaticBinWidth();
-                return (long)System.Math.Ceiling((this.valueRange.d - this.valueRange.c) / this.binWidth);
+                return (long)System.Math.Ceiling((this.valueRange.Max - this.valueRange.Min) / this.binWidth);
             }
             else if (this.binsType == BinsType.BinsTypeCategorical)
             {
@@ -2536,7 +2536,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else if (this.binsType == BinsType.BinsTypeBinSize)
             {
-                return (long)Math.Ceiling((this.valueRange.d - this.valueRange.c) / this.binWidth);
+                return (long)Math.Ceiling((this.valueRange.Max - this.valueRange.Min) / this.binWidth);
             }
             else
             {
@@ -2586,11 +2586,11 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else if (this.binsType == BinsType.BinsTypeCategorical)
             {
-                return (this.valueRange.d - this.valueRange.c) / this.values.Length;
+                return (this.valueRange.Max - this.valueRange.Min) / this.values.Length;
             }
             else if (this.binsType == BinsType.BinsTypeBinCount)
             {
-                return (this.valueRange.d - this.valueRange.c) / this.binCount;
+                return (this.valueRange.Max - this.valueRange.Min) / this.binCount;
             }
             else
             {
@@ -3232,8 +3232,8 @@ namespace GrapeCity.Documents.Excel.Drawing
             // ValueRange setter always notifies the chart here.
             this.ValueRange = new ScaleRange
             {
-                c = min == double.MaxValue ? 0 : min,
-                d = max == double.MinValue ? 1 : max,
+                Min = min == double.MaxValue ? 0 : min,
+                Max = max == double.MinValue ? 1 : max,
             };
 
             // AnchorHelper.aj series re-evaluate their split whenever the numbers change.
@@ -3319,15 +3319,15 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 this.XValueRange = new ScaleRange
                 {
-                    c = min,
-                    d = max,
+                    Min = min,
+                    Max = max,
                 };
             } else
             {
                 this.XValueRange = new ScaleRange
                 {
-                    c = 0,
-                    d = array.Length,
+                    Min = 0,
+                    Max = array.Length,
                 };
             }
 
@@ -3339,8 +3339,8 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             this.XValueRange = new ScaleRange
             {
-                c = 0,
-                d = count,
+                Min = 0,
+                Max = count,
             };
         }
 

@@ -1717,7 +1717,7 @@ namespace GrapeCity.Documents.Excel.Functions
 			else
 			{
 				string text = value as string;
-				result = (text != null && !WildcardHelper.j(text));
+				result = (text != null && !WildcardHelper.HasWildcard(text));
 			}
 			return result;
 		}

@@ -24,9 +24,9 @@ namespace GrapeCity.Documents.Excel.Template
             bool matched;
             // Wildcard text goes to the pattern matcher with the template culture. Plain text is
             // compared case-insensitively using the invariant culture.
-            if (WildcardHelper.j(Text))
+            if (WildcardHelper.HasWildcard(Text))
             {
-                matched = TextMatcher.b(valueText, Text, false, true, false, culture);
+                matched = TextMatcher.IsMatch(valueText, Text, false, true, false, culture);
             }
             else
             {

@@ -151,9 +151,9 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
             foreach (KeyValuePair<RangeKey<int>, CalcOperand> item in groups.c())
             {
                 CellKey key = new CellKey();
-                key.RowIndex = item.Key.b[0];
-                key.ColumnIndex = item.Key.b[1];
-                key.SheetIndex = item.Key.b[2];
+                key.RowIndex = item.Key.Values[0];
+                key.ColumnIndex = item.Key.Values[1];
+                key.SheetIndex = item.Key.Values[2];
                 result.i(item.Value, key);
             }
 

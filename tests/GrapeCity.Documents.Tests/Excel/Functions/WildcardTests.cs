@@ -10,14 +10,14 @@ namespace GrapeCity.Documents.Tests.Excel.Functions
         [Fact]
         public void WildcardsMatchTheWholeTextIgnoringCaseAndTildeEscapes()
         {
-            Assert.True(WildcardHelper.j("a*c"));
-            Assert.False(WildcardHelper.j("a~*c"));
-            Assert.True(TextMatcher.b("ABBC", "a*c", false, true, false, null));
-            Assert.False(TextMatcher.b("ABBCD", "a*c", false, true, false, null));
-            Assert.True(TextMatcher.b("a.c", "a?c", false, true, false, null));
-            Assert.False(TextMatcher.b("ac", "a?c", false, true, false, null));
-            Assert.True(TextMatcher.b("a*c", "a~*c", false, true, false, null));
-            Assert.False(TextMatcher.b("abc", "a~*c", false, true, false, null));
+            Assert.True(WildcardHelper.HasWildcard("a*c"));
+            Assert.False(WildcardHelper.HasWildcard("a~*c"));
+            Assert.True(TextMatcher.IsMatch("ABBC", "a*c", false, true, false, null));
+            Assert.False(TextMatcher.IsMatch("ABBCD", "a*c", false, true, false, null));
+            Assert.True(TextMatcher.IsMatch("a.c", "a?c", false, true, false, null));
+            Assert.False(TextMatcher.IsMatch("ac", "a?c", false, true, false, null));
+            Assert.True(TextMatcher.IsMatch("a*c", "a~*c", false, true, false, null));
+            Assert.False(TextMatcher.IsMatch("abc", "a~*c", false, true, false, null));
         }
     }
 }
