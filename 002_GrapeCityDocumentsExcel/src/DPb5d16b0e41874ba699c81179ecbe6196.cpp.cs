@@ -2063,7 +2063,7 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (PivotTableModel pivot in sheet.Conditions.Tables)
                 {
-                    pivot.Renderer.n();
+                    pivot.Renderer.Invalidate();
                 }
             }
         }

@@ -1446,8 +1446,8 @@ namespace GrapeCity.Documents.Excel
 				// false is passed so the refresh is requested once, at the end.
 				ClearSelectedItems(false);
 			}
-			Table.Renderer.t(FieldIndex);
-			Table.Renderer.u(FieldIndex);
+			Table.Renderer.RemoveLabelFilters(FieldIndex);
+			Table.Renderer.RemoveValueFilters(FieldIndex);
 			Table.IsSuspended = false;
 			if (refresh)
 			{

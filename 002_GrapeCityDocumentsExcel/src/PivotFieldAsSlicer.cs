@@ -1341,12 +1341,12 @@ namespace GrapeCity.Documents.Excel
         }
         public void ClearLabelFilter()
         {
-            Model.Table.Renderer.t(Model.FieldIndex);
+            Model.Table.Renderer.RemoveLabelFilters(Model.FieldIndex);
             Model.Table.Refresh();
         }
         public void ClearValueFilter()
         {
-            Model.Table.Renderer.u(Model.FieldIndex);
+            Model.Table.Renderer.RemoveValueFilters(Model.FieldIndex);
             Model.Table.Refresh();
         }
 
@@ -1358,7 +1358,7 @@ namespace GrapeCity.Documents.Excel
                 // wrapper on each lookup, so each lookup builds it again.
                 if (_pivotFilters == null)
                 {
-                    _pivotFilters = new PivotFilterCollection(Model.Table.Renderer.v(Model.FieldIndex), Model.Table);
+                    _pivotFilters = new PivotFilterCollection(Model.Table.Renderer.GetFieldFilters(Model.FieldIndex), Model.Table);
                 }
 
                 return _pivotFilters;

@@ -54,7 +54,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			// Options left null give defaults: no applied data field (-1), no name or description,
 			// and both flags false.
-			PivotFieldInfo filter = this.pivotTable.Renderer.c(type, value1, value2, this.filterSet.e, appliedDataField, name, description, wholeDayFilter, isTop10Type);
+			PivotFieldInfo filter = this.pivotTable.Renderer.CreateFilter(type, value1, value2, this.filterSet.e, appliedDataField, name, description, wholeDayFilter, isTop10Type);
 			// The field's ClearSelectedItems(false) runs after the filter is added and before the refresh.
 			this.pivotTable.fields[this.filterSet.e].ClearSelectedItems(false);
 			this.pivotTable.Refresh();

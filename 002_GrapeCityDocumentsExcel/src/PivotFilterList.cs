@@ -10,13 +10,13 @@ using System.Collections.Generic;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// The filters of a pivot table (its &lt;filters&gt;), kept per field (v: the field's
+    /// The filters of a pivot table (its &lt;filters&gt;), kept per field (GetFieldFilters: the field's
     /// <see cref="PivotFilterSet"/>) and in the order they were added (the enumeration, f). A
     /// field has at most one label or date filter and one value filter: adding one through the
-    /// table (c) replaces the field's filter of the same group. The label and date filters decide
-    /// which items of a field show (q, and p for a cache record); their criteria are an auto
-    /// filter over the captions of the field's shared items, worked out once per layout (o, after
-    /// n dropped the last results). The value filters (r) cut an axis by the aggregates of its
+    /// table (CreateFilter) replaces the field's filter of the same group. The label and date filters decide
+    /// which items of a field show (PassesItem, and PassesRecord for a cache record); their criteria are an auto
+    /// filter over the captions of the field's shared items, worked out once per layout (BeginLayout, after
+    /// Invalidate dropped the last results). The value filters (GetValueFilters) cut an axis by the aggregates of its
     /// items, which the layout engine computes.
     /// </summary>
     internal class PivotFilterList : IEnumerable<PivotFieldInfo>
@@ -66,7 +66,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>The filters of a field; the set is made on first use and kept.</summary>
-        public PivotFilterSet v(int fieldIndex)
+        public PivotFilterSet GetFieldFilters(int fieldIndex)
         {
             PivotFilterSet set;
             if (!this.sets.TryGetValue(fieldIndex, out set))
@@ -78,7 +78,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Adds a filter to its field (n). With <paramref name="replace"/>, the field's filters of
+        /// Adds a filter to its field (Field). With <paramref name="replace"/>, the field's filters of
         /// the same group (label and date, or value) go first; filters read from a file are added
         /// as they stand.
         /// </summary>
@@ -88,7 +88,7 @@ namespace GrapeCity.Documents.Excel
             {
                 this.RemoveWhere(filter.Field, FilterTypeNames.IsValueFilter(filter.Kind));
             }
-            this.v(filter.Field).lrl.Add(filter);
+            this.GetFieldFilters(filter.Field).lrl.Add(filter);
             this.filters.Add(filter);
             this.passing.Remove(filter.Field);
         }
@@ -96,9 +96,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Adds a filter read from a JSON document, whose criteria come as its kind and values: a
         /// top-10 kind keeps the top (<paramref name="isTop"/>) or bottom <paramref name="amount"/>
-        /// items, the others compare with the filter's values w and x.
+        /// items, the others compare with the filter's values StringValue1 and StringValue2.
         /// </summary>
-        public void b(PivotFieldInfo filter, bool isTop, double amount)
+        public void AddFromJson(PivotFieldInfo filter, bool isTop, double amount)
         {
             filter.AutoFilter = PivotFilterCriteria.CreateColumn(filter.Kind, filter.StringValue1, filter.StringValue2, isTop, amount);
             this.Add(filter, false);
@@ -110,7 +110,7 @@ namespace GrapeCity.Documents.Excel
         /// top-10 filter keeps the top (<paramref name="isTop"/>) or bottom count, percent or sum
         /// <paramref name="value1"/>.
         /// </summary>
-        public PivotFieldInfo c(PivotFilterType type, object value1, object value2, int fieldIndex, int dataField, string name, string description, bool wholeDay, bool isTop)
+        public PivotFieldInfo CreateFilter(PivotFilterType type, object value1, object value2, int fieldIndex, int dataField, string name, string description, bool wholeDay, bool isTop)
         {
             PivotFilterKind kind = (PivotFilterKind)type;
             PivotFieldInfo filter = new PivotFieldInfo();
@@ -134,19 +134,19 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Removes the label and date filters of a field.</summary>
-        public void t(int fieldIndex)
+        public void RemoveLabelFilters(int fieldIndex)
         {
             this.RemoveWhere(fieldIndex, false);
         }
 
         /// <summary>Removes the value filters of a field.</summary>
-        public void u(int fieldIndex)
+        public void RemoveValueFilters(int fieldIndex)
         {
             this.RemoveWhere(fieldIndex, true);
         }
 
         /// <summary>Drops what the last layout worked out; the next look-up works it out again.</summary>
-        public void n()
+        public void Invalidate()
         {
             this.passing.Clear();
         }
@@ -155,7 +155,7 @@ namespace GrapeCity.Documents.Excel
         /// Starts a layout with these fields on the row and column axes: only their label and date
         /// filters decide which items and records show.
         /// </summary>
-        public void o(IEnumerable<int> rowFields, IEnumerable<int> columnFields)
+        public void BeginLayout(IEnumerable<int> rowFields, IEnumerable<int> columnFields)
         {
             this.axisFields = new HashSet<int>();
             if (rowFields != null)
@@ -172,11 +172,11 @@ namespace GrapeCity.Documents.Excel
         /// Whether a cache record (one shared item index per cache field) passes the label and date
         /// filters of the fields on the axes.
         /// </summary>
-        public bool p(IList<int> record)
+        public bool PassesRecord(IList<int> record)
         {
             foreach (KeyValuePair<int, PivotFilterSet> entry in this.sets)
             {
-                if (entry.Key < record.Count && !this.q(entry.Key, record[entry.Key]))
+                if (entry.Key < record.Count && !this.PassesItem(entry.Key, record[entry.Key]))
                 {
                     return false;
                 }
@@ -188,7 +188,7 @@ namespace GrapeCity.Documents.Excel
         /// Whether a shared item of a field passes the field's label and date filters (always,
         /// for a field off the axes or without such filters).
         /// </summary>
-        public bool q(int fieldIndex, int sharedItemIndex)
+        public bool PassesItem(int fieldIndex, int sharedItemIndex)
         {
             if (this.axisFields != null && !this.axisFields.Contains(fieldIndex))
             {
@@ -205,7 +205,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// The value filter of each of the given fields that has one (the first added), by field.
         /// </summary>
-        public Dictionary<int, PivotFieldInfo> r(IEnumerable<int> fieldIndexes)
+        public Dictionary<int, PivotFieldInfo> GetValueFilters(IEnumerable<int> fieldIndexes)
         {
             Dictionary<int, PivotFieldInfo> result = new Dictionary<int, PivotFieldInfo>();
             foreach (int fieldIndex in fieldIndexes)
@@ -231,7 +231,7 @@ namespace GrapeCity.Documents.Excel
         /// Leaves each field one filter, the one added last (the table no longer allows a label or
         /// date filter and a value filter on the same field).
         /// </summary>
-        public void s()
+        public void KeepLastFilters()
         {
             foreach (KeyValuePair<int, PivotFilterSet> entry in this.sets)
             {

@@ -129,11 +129,11 @@ namespace GrapeCity.Documents.Excel
 			// that kind for the whole field, not only this one.
 			if (FilterTypeNames.l(this.filter))
 			{
-				this.pivotTable.Renderer.u(this.filterSet.e);
+				this.pivotTable.Renderer.RemoveValueFilters(this.filterSet.e);
 			}
 			else
 			{
-				this.pivotTable.Renderer.t(this.filterSet.e);
+				this.pivotTable.Renderer.RemoveLabelFilters(this.filterSet.e);
 			}
 			this.pivotTable.Refresh();
 		}

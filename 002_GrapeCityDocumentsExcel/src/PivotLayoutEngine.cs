@@ -3065,7 +3065,7 @@ namespace GrapeCity.Documents.Excel
 				this.RefreshDisplayRange();
 				this.UpdateLayoutMetrics();
 				PivotCache.Recalculate();
-				model.Renderer.o(RowFieldIndexes, ColumnFieldIndexes);
+				model.Renderer.BeginLayout(RowFieldIndexes, ColumnFieldIndexes);
 				RowAxis = this.BuildAxisTree(true);
 				ColumnAxis = this.BuildAxisTree(false);
 				this.ApplyGroupSorts();
@@ -3113,8 +3113,8 @@ namespace GrapeCity.Documents.Excel
 			}
 			this.UpdateLayoutMetrics();
 			PivotCache.Recalculate();
-			model.Renderer.n();
-			model.Renderer.o(RowFieldIndexes, ColumnFieldIndexes);
+			model.Renderer.Invalidate();
+			model.Renderer.BeginLayout(RowFieldIndexes, ColumnFieldIndexes);
 			RowAxis = this.BuildAxisTree(true);
 			ColumnAxis = this.BuildAxisTree(false);
 			this.ApplyGroupSorts();
@@ -3150,7 +3150,7 @@ namespace GrapeCity.Documents.Excel
 
 		private void ApplyAxisGroupSort(AxisTree axis, System.Collections.Generic.List<int> fieldIndexes)
 		{
-			System.Collections.Generic.Dictionary<int, PivotGroup> groups = model.Renderer.r(fieldIndexes);
+			System.Collections.Generic.Dictionary<int, PivotGroup> groups = model.Renderer.GetValueFilters(fieldIndexes);
 			if (groups.Count == 0)
 			{
 				return;
@@ -3558,7 +3558,7 @@ namespace GrapeCity.Documents.Excel
 				System.Collections.Generic.List<int> record = PivotCache.RenderResult.Groups[recordIndex];
 				bool visible = true;
 				// 条目 recordIndex 是否有手动过滤条件
-				bool included = model.Renderer.p(PivotCache.dataManagerCache.Groups[recordIndex]);
+				bool included = model.Renderer.PassesRecord(PivotCache.dataManagerCache.Groups[recordIndex]);
 				for (int fieldIndex = 0; fieldIndex < record.Count; fieldIndex++)
 				{
 					// Item indexes below 0, or past the end of the flag array, count as visible.
@@ -4530,7 +4530,7 @@ namespace GrapeCity.Documents.Excel
 					while (filter.PageIndex < field.Items.Count - 1)
 					{
 						FilterItem item = field.Items[filter.PageIndex];
-						if (!item.Hidden && this.model.Renderer.q(field.FieldIndex, item.Index))
+						if (!item.Hidden && this.model.Renderer.PassesItem(field.FieldIndex, item.Index))
 						{
 							PivotCellNode node = new PivotCellNode(tree)
 							{

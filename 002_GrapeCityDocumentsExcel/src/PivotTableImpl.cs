@@ -777,7 +777,7 @@ namespace GrapeCity.Documents.Excel
                 // stored. Turning it on only stores the flag.
                 if (!value)
                 {
-                    this.TableModel.Renderer.s();
+                    this.TableModel.Renderer.KeepLastFilters();
                     this.TableModel.Refresh();
                 }
                 this.TableModel.useCustomList = value;

@@ -693,7 +693,7 @@ namespace GrapeCity.Documents.Excel
             filter.StringValue1 = firstValue?.ToString();
             filter.StringValue2 = secondValue?.ToString();
 
-            table.Renderer.b(filter, typeFlag, expected);
+            table.Renderer.AddFromJson(filter, typeFlag, expected);
         }
 
         /// <summary>

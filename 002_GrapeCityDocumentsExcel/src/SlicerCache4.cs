@@ -204,7 +204,7 @@ namespace GrapeCity.Documents.Excel
           Start = new DateTime(cacheField.ModifiedAt.Year, 1, 1),
           End = new DateTime(cacheField.CreatedAt.Year + 1, 1, 1)
         };
-        PivotFieldInfo fieldInfo = this.PivotTable.Renderer.v(cacheField.Index).f;
+        PivotFieldInfo fieldInfo = this.PivotTable.Renderer.GetFieldFilters(cacheField.Index).f;
         FilterCriteria criteria = (FilterCriteria) null;
         if (fieldInfo != null)
         {

@@ -38,7 +38,7 @@ namespace GrapeCity.Documents.Excel
             }
           }
         }
-        return pivotTable.Renderer.v(this.ItemIndex)?.f?.AutoFilter;
+        return pivotTable.Renderer.GetFieldFilters(this.ItemIndex)?.f?.AutoFilter;
       }
     }
 
