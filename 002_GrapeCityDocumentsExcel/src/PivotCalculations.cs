@@ -122,29 +122,29 @@ namespace GrapeCity.Documents.Excel
 
     /// <summary>
     /// The show-values-as results of one pass of the pivot layout engine (CalculateValues), so that
-    /// the cells that share one are computed once: per cell (a reads, b stores over a range of cells:
-    /// the parent totals and base items), per row (h, the row totals), per column (i, the column
-    /// totals) and per data field (j, the grand totals, null included).
+    /// the cells that share one are computed once: per cell (Get reads, Set stores over a range of cells:
+    /// the parent totals and base items), per row (RowTotals, the row totals), per column (ColumnTotals, the column
+    /// totals) and per data field (GrandTotals, the grand totals, null included).
     /// </summary>
     internal sealed class ValueCache
     {
         private readonly object[,] cells;
 
-        public readonly object[] h;
+        public readonly object[] RowTotals;
 
-        public readonly object[] i;
+        public readonly object[] ColumnTotals;
 
-        public readonly Dictionary<DataFieldModel, object> j = new Dictionary<DataFieldModel, object>();
+        public readonly Dictionary<DataFieldModel, object> GrandTotals = new Dictionary<DataFieldModel, object>();
 
         public ValueCache(int rowCount, int columnCount)
         {
             this.cells = new object[rowCount, columnCount];
-            this.h = new object[rowCount];
-            this.i = new object[columnCount];
+            this.RowTotals = new object[rowCount];
+            this.ColumnTotals = new object[columnCount];
         }
 
         /// <summary>The value stored for the cell, or null.</summary>
-        public object a(int row, int column)
+        public object Get(int row, int column)
         {
             if (row < 0 || column < 0 || row >= this.cells.GetLength(0) || column >= this.cells.GetLength(1))
             {
@@ -154,7 +154,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Stores the value for every cell of the range (the part of it inside the data area).</summary>
-        public void b(CellRange5 range, object value)
+        public void Set(CellRange5 range, object value)
         {
             int lastRow = System.Math.Min(range.Row + range.RowCount, this.cells.GetLength(0));
             int lastColumn = System.Math.Min(range.Column + range.ColumnCount, this.cells.GetLength(1));

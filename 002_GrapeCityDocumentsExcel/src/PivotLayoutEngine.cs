@@ -1924,7 +1924,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			object[] result = new object[2];
 			result[0] = value;
-			result[1] = valueCache.a(row, column);
+			result[1] = valueCache.Get(row, column);
 			if (result[1] != null)
 			{
 				return result;
@@ -1938,7 +1938,7 @@ namespace GrapeCity.Documents.Excel
 			System.Collections.Generic.IList<int> records = this.IntersectRecords(parent.o, RowItems[row].Items);
 			result[1] = AggregateDataField(dataField, records);
 			CellRange5 range = CalcHelper.e(dataField.o, row, column, 1, parent.p.Count, AxisDirection.Column);
-			valueCache.b(range, result[1]);
+			valueCache.Set(range, result[1]);
 			return result;
 		}
 
@@ -1953,7 +1953,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			object[] result = new object[2];
 			result[0] = value;
-			result[1] = valueCache.a(row, column);
+			result[1] = valueCache.Get(row, column);
 			if (result[1] != null)
 			{
 				return result;
@@ -1968,7 +1968,7 @@ namespace GrapeCity.Documents.Excel
 			System.Collections.Generic.IList<int> records = this.IntersectRecords(parent.o, ColumnItems[column].Items);
 			result[1] = AggregateDataField(dataField, records);
 			CellRange5 range = CalcHelper.e(dataField.o, row, column, parent.p.Count, 1, AxisDirection.Column);
-			valueCache.b(range, result[1]);
+			valueCache.Set(range, result[1]);
 			return result;
 		}
 
@@ -2158,7 +2158,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private PivotFieldSettings GetBaseItem(System.Collections.Generic.List<PivotFieldSettings> items, int baseField, int baseItemIndex, CellAddress3 position, DataFieldModel dataField, AxisDirection direction)
 		{
-			PivotFieldSettings baseItem = valueCache.a(position.Row, position.Column) as PivotFieldSettings;
+			PivotFieldSettings baseItem = valueCache.Get(position.Row, position.Column) as PivotFieldSettings;
 			if (baseItem != null)
 			{
 				return baseItem;
@@ -2185,7 +2185,7 @@ namespace GrapeCity.Documents.Excel
 				baseItem = this.FindBaseItem(items, baseField, baseItemIndex, index);
 			}
 			CellRange5 range = CalcHelper.e(dataField.o, position.Row, position.Column, RowItems.Count, ColumnItems.Count, direction);
-			valueCache.b(range, baseItem);
+			valueCache.Set(range, baseItem);
 			return baseItem;
 		}
 
@@ -2267,7 +2267,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			object[] result = new object[2];
 			result[0] = value;
-			result[1] = valueCache.h[row];
+			result[1] = valueCache.RowTotals[row];
 			if (result[1] != null)
 			{
 				return result;
@@ -2275,7 +2275,7 @@ namespace GrapeCity.Documents.Excel
 			PivotCellNode root = this.GetRoot(ColumnItems[column].Source);
 			System.Collections.Generic.IList<int> records = this.IntersectRecords(root.o, RowItems[row].Items);
 			result[1] = AggregateDataField(dataField, records);
-			valueCache.h[row] = result[1];
+			valueCache.RowTotals[row] = result[1];
 			return result;
 		}
 		#endregion
@@ -2289,7 +2289,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			object[] result = new object[2];
 			result[0] = value;
-			result[1] = valueCache.i[column];
+			result[1] = valueCache.ColumnTotals[column];
 			if (result[1] != null)
 			{
 				return result;
@@ -2297,7 +2297,7 @@ namespace GrapeCity.Documents.Excel
 			PivotCellNode root = this.GetRoot(RowItems[row].Source);
 			System.Collections.Generic.IList<int> records = this.IntersectRecords(root.o, ColumnItems[column].Items);
 			result[1] = AggregateDataField(dataField, records);
-			valueCache.i[column] = result[1];
+			valueCache.ColumnTotals[column] = result[1];
 			return result;
 		}
 
@@ -2314,14 +2314,14 @@ namespace GrapeCity.Documents.Excel
 			object[] result = new object[2];
 			result[0] = value;
 			object cached;
-			if (valueCache.j.TryGetValue(dataField, out cached))
+			if (valueCache.GrandTotals.TryGetValue(dataField, out cached))
 			{
 				result[1] = cached;
 				return result;
 			}
 			PivotCellNode root = this.GetRoot(RowItems[row].Source);
 			result[1] = AggregateDataField(dataField, root.o);
-			valueCache.j.Add(dataField, result[1]);
+			valueCache.GrandTotals.Add(dataField, result[1]);
 			return result;
 		}
 

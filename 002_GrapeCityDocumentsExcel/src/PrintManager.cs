@@ -17,12 +17,12 @@ namespace GrapeCity.Documents.Excel
         private readonly Dictionary<IWorksheet, PrintContext> contexts = new Dictionary<IWorksheet, PrintContext>();
 
         /// <summary>The print models of all the workbook's sheets, in sheet order.</summary>
-        public WorkbookPrintData a(Workbook workbook)
+        public WorkbookPrintData GetPrintData(Workbook workbook)
         {
             WorkbookPrintData data = new WorkbookPrintData(workbook);
             foreach (IWorksheet sheet in workbook.Worksheets)
             {
-                data.i.Add(this.GetPrintTag(sheet));
+                data.Contexts.Add(this.GetPrintTag(sheet));
             }
             return data;
         }
@@ -78,7 +78,7 @@ namespace GrapeCity.Documents.Excel
 
         public Workbook Workbook { get; }
 
-        public PrintContextList i { get; } = new PrintContextList();
+        public PrintContextList Contexts { get; } = new PrintContextList();
     }
 
     /// <summary>A list of sheets' print models.</summary>

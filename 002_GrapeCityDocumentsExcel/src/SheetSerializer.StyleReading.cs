@@ -280,7 +280,7 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "validator":
                             reader.abq();
-                            result.f = ValidatorReader.l(range, reader);
+                            result.f = ValidatorReader.Read(range, reader);
                             continue;
                         case "textDecoration":
                             reader.abq();

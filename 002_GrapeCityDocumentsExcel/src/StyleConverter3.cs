@@ -949,7 +949,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
                 try
                 {
                     ValidatorReader kit = new ValidatorReader();
-                    kit.a(ypj, wjw);
+                    kit.Write(ypj, wjw);
                 }
                 catch (InvalidFormulaException wq)
                 {

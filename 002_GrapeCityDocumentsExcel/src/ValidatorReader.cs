@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel
     internal class ValidatorReader
     {
         /// <summary>Writes one rule object.</summary>
-        public void a(DataValidationRule rule, JsonWriter2 writer)
+        public void Write(DataValidationRule rule, JsonWriter2 writer)
         {
             writer.WriteStartObject();
             writer.WritePropertyName("ranges");
@@ -65,7 +65,7 @@ namespace GrapeCity.Documents.Excel
         /// Reads a cell style's validator object, which applies to the style's range; with no
         /// range, to the ranges the object names.
         /// </summary>
-        public static DataValidationRule l(CellRange5? range, JsonTokenReader reader)
+        public static DataValidationRule Read(CellRange5? range, JsonTokenReader reader)
         {
             return ReadRule(range.HasValue ? new CellRangeList { range.Value } : null, reader);
         }

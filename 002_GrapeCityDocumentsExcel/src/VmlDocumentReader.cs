@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Excel
     /// Reads a legacy drawing part of the JSON package (drawings/vmlDrawingN.json, the part
     /// element form: "n_" the local name, the attributes under their names as written, "c_" the
     /// children or the text, "rels" the part's relationships) into a <see cref="VmlDrawingDocument"/>
-    /// (<see cref="a"/>): its top-level elements as shape elements and its relationships. The
+    /// (<see cref="Document"/>): its top-level elements as shape elements and its relationships. The
     /// attributes of a shape's child elements go under the letters the VML drawing reader reads
     /// (<see cref="AttributeLetters"/>); the children of a child (x:ClientData's entries, the text
     /// box's div) become its options: their local name, their style and their text.
@@ -64,14 +64,14 @@ namespace GrapeCity.Documents.Excel
 
         private VmlDrawingDocument document;
 
-        /// <summary>The document read (null before <see cref="aza"/>).</summary>
-        public VmlDrawingDocument a
+        /// <summary>The document read (null before <see cref="Read"/>).</summary>
+        public VmlDrawingDocument Document
         {
             get { return this.document; }
         }
 
         /// <summary>Reads the part.</summary>
-        public void aza(Stream stream)
+        public void Read(Stream stream)
         {
             JObject root;
             using (StreamReader text = new StreamReader(stream))

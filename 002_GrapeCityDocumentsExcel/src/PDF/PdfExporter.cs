@@ -1330,7 +1330,7 @@ namespace GrapeCity.Documents.Excel.PDF
             List<WorkbookPrintData> printTargets = new List<WorkbookPrintData>();
             foreach (var wb in wbs)
             {
-                var printTarget = pm.a(wb);
+                var printTarget = pm.GetPrintData(wb);
                 printTargets.Add(printTarget);
             }
             IList<PageInfo> pageInfos = GetAllPages(printTargets);
@@ -1387,13 +1387,13 @@ namespace GrapeCity.Documents.Excel.PDF
                 }
             }
 
-            var printTarget = pm.a(wb);
+            var printTarget = pm.GetPrintData(wb);
 
             if (pageIndexOrNull != null)
             {
                 // A single sheet is picked by index without the visibility check that
                 // GetWorkbookPages applies, so a hidden sheet can still be exported this way.
-                pageInfos = GetSheetPages(printTarget.i[pageIndexOrNull.Value]);
+                pageInfos = GetSheetPages(printTarget.Contexts[pageIndexOrNull.Value]);
             }
             else
             {
@@ -1453,11 +1453,11 @@ namespace GrapeCity.Documents.Excel.PDF
 
             PrintManager pm = new PrintManager();
 
-            var printTarget = pm.a(wb);
+            var printTarget = pm.GetPrintData(wb);
 
             if (pageIndexOrNull != null)
             {
-                pageInfos = GetSheetPages(printTarget.i[pageIndexOrNull.Value]);
+                pageInfos = GetSheetPages(printTarget.Contexts[pageIndexOrNull.Value]);
             }
             else
             {
@@ -1523,7 +1523,7 @@ namespace GrapeCity.Documents.Excel.PDF
         public static IList<PageInfo> GetWorkbookPages(WorkbookPrintData a)
         {
             List<PageInfo> list = new List<PageInfo>();
-            using (IEnumerator<PrintContext> enumerator = a.i.a())
+            using (IEnumerator<PrintContext> enumerator = a.Contexts.a())
             {
                 while (enumerator.MoveNext())
                 {

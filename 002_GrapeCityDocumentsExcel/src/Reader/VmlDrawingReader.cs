@@ -30,9 +30,9 @@ namespace GrapeCity.Documents.Excel.Reader
         public override void Read(Stream stream)
         {
             var documentReader = new VmlDocumentReader();
-            documentReader.aza(stream);
+            documentReader.Read(stream);
 
-            var document = documentReader.a;
+            var document = documentReader.Document;
             // CommentToDrawing returns null for a null document, so the foreach below would throw
             // if the parser produced no document.
             _commentVmlDrawing = CommentToDrawing(document);
