@@ -79,7 +79,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (ranges.Count > 0 && type != IgnoredErrorType.None)
                 {
-                    IgnoredErrorStore.Of(this.sheet).b(ranges, type);
+                    IgnoredErrorStore.Of(this.sheet).Set(ranges, type);
                 }
             }
         }

@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				// A new view wrapper is made on each access, so two reads are equal only by
 				// content.
-				return new PivotFilterView(this.filterSet.lrl[index], this.pivotTable, this.filterSet);
+				return new PivotFilterView(this.filterSet.Filters[index], this.pivotTable, this.filterSet);
 			}
 		}
 
@@ -33,7 +33,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return this.filterSet.lrl.Count;
+				return this.filterSet.Filters.Count;
 			}
 		}
 
@@ -54,16 +54,16 @@ namespace GrapeCity.Documents.Excel
 			}
 			// Options left null give defaults: no applied data field (-1), no name or description,
 			// and both flags false.
-			PivotFieldInfo filter = this.pivotTable.Renderer.CreateFilter(type, value1, value2, this.filterSet.e, appliedDataField, name, description, wholeDayFilter, isTop10Type);
+			PivotFieldInfo filter = this.pivotTable.Renderer.CreateFilter(type, value1, value2, this.filterSet.FieldIndex, appliedDataField, name, description, wholeDayFilter, isTop10Type);
 			// The field's ClearSelectedItems(false) runs after the filter is added and before the refresh.
-			this.pivotTable.fields[this.filterSet.e].ClearSelectedItems(false);
+			this.pivotTable.fields[this.filterSet.FieldIndex].ClearSelectedItems(false);
 			this.pivotTable.Refresh();
 			return new PivotFilterView(filter, this.pivotTable, this.filterSet);
 		}
 
 		public IEnumerator<IPivotFilter> GetEnumerator()
 		{
-			foreach (PivotFieldInfo current in this.filterSet.lrl)
+			foreach (PivotFieldInfo current in this.filterSet.Filters)
 			{
 				yield return new PivotFilterView(current, this.pivotTable, this.filterSet);
 			}

@@ -88,7 +88,7 @@ namespace GrapeCity.Documents.Excel
             {
                 this.RemoveWhere(filter.Field, FilterTypeNames.IsValueFilter(filter.Kind));
             }
-            this.GetFieldFilters(filter.Field).lrl.Add(filter);
+            this.GetFieldFilters(filter.Field).Filters.Add(filter);
             this.filters.Add(filter);
             this.passing.Remove(filter.Field);
         }
@@ -215,7 +215,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     continue;
                 }
-                foreach (PivotFieldInfo filter in set.lrl)
+                foreach (PivotFieldInfo filter in set.Filters)
                 {
                     if (FilterTypeNames.IsValueFilter(filter.Kind) && filter.AutoFilter != null)
                     {
@@ -235,7 +235,7 @@ namespace GrapeCity.Documents.Excel
         {
             foreach (KeyValuePair<int, PivotFilterSet> entry in this.sets)
             {
-                List<PivotFieldInfo> fieldFilters = entry.Value.lrl;
+                List<PivotFieldInfo> fieldFilters = entry.Value.Filters;
                 if (fieldFilters.Count < 2)
                 {
                     continue;
@@ -268,12 +268,12 @@ namespace GrapeCity.Documents.Excel
             {
                 return;
             }
-            for (int index = set.lrl.Count - 1; index >= 0; index--)
+            for (int index = set.Filters.Count - 1; index >= 0; index--)
             {
-                PivotFieldInfo filter = set.lrl[index];
+                PivotFieldInfo filter = set.Filters[index];
                 if (FilterTypeNames.IsValueFilter(filter.Kind) == valueFilters)
                 {
-                    set.lrl.RemoveAt(index);
+                    set.Filters.RemoveAt(index);
                     this.filters.Remove(filter);
                 }
             }
@@ -315,7 +315,7 @@ namespace GrapeCity.Documents.Excel
             ValueGrouper host = new ValueGrouper(this.table, captions);
             List<IndexSpan> rows = new List<IndexSpan> { new IndexSpan(0, captions.Count) };
             bool any = false;
-            foreach (PivotFieldInfo filter in set.lrl)
+            foreach (PivotFieldInfo filter in set.Filters)
             {
                 if (FilterTypeNames.IsValueFilter(filter.Kind) || filter.AutoFilter == null)
                 {

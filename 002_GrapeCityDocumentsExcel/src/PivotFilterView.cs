@@ -129,11 +129,11 @@ namespace GrapeCity.Documents.Excel
 			// that kind for the whole field, not only this one.
 			if (FilterTypeNames.l(this.filter))
 			{
-				this.pivotTable.Renderer.RemoveValueFilters(this.filterSet.e);
+				this.pivotTable.Renderer.RemoveValueFilters(this.filterSet.FieldIndex);
 			}
 			else
 			{
-				this.pivotTable.Renderer.RemoveLabelFilters(this.filterSet.e);
+				this.pivotTable.Renderer.RemoveLabelFilters(this.filterSet.FieldIndex);
 			}
 			this.pivotTable.Refresh();
 		}

@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Excel
         public Condition PivotArea { get => lxw; set => lxw = value; }
 
         /// <summary>A copy with its own area.</summary>
-        public CellFormat3 a()
+        public CellFormat3 Clone()
         {
             var copy = (CellFormat3)MemberwiseClone();
             copy.lxw = lxw?.Copy();
@@ -77,15 +77,15 @@ namespace GrapeCity.Documents.Excel
 
     /// <summary>
     /// A shared string with phonetic guides (an &lt;si&gt; with rPh runs): its text (a), the
-    /// phonetic runs (b) and the phonetic properties (c).
+    /// phonetic runs (PhoneticRuns) and the phonetic properties (PhoneticProperties).
     /// </summary>
     internal class RichTextEntry
     {
         public string a;
 
-        public System.Collections.Generic.List<PhoneticRun> b;
+        public System.Collections.Generic.List<PhoneticRun> PhoneticRuns;
 
-        public PhoneticProperties c;
+        public PhoneticProperties PhoneticProperties;
 
         public string Text => a;
     }
@@ -93,23 +93,23 @@ namespace GrapeCity.Documents.Excel
 
 namespace GrapeCity.Documents.Excel
 {
-    /// <summary>The filters of one pivot field: the field's index (e) and its filters (lrl).</summary>
+    /// <summary>The filters of one pivot field: the field's index (FieldIndex) and its filters (Filters).</summary>
     internal class PivotFilterSet
     {
         public PivotFilterSet(int fieldIndex)
         {
-            e = fieldIndex;
+            FieldIndex = fieldIndex;
         }
 
-        public readonly int e;
+        public readonly int FieldIndex;
 
-        public readonly System.Collections.Generic.List<PivotFieldInfo> lrl = new System.Collections.Generic.List<PivotFieldInfo>();
+        public readonly System.Collections.Generic.List<PivotFieldInfo> Filters = new System.Collections.Generic.List<PivotFieldInfo>();
 
         /// <summary>
         /// The field's filter as a slicer on the field shows it (SlicerCache4, SlicerDisplaySettings:
         /// its type and criteria): the first of the field's filters, or null when it has none.
         /// </summary>
-        public PivotFieldInfo f => lrl.Count > 0 ? lrl[0] : null;
+        public PivotFieldInfo f => Filters.Count > 0 ? Filters[0] : null;
     }
 }
 

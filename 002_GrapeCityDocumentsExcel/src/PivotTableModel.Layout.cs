@@ -2170,7 +2170,7 @@ namespace GrapeCity.Documents.Excel
                 target.cellFormats = new List<CellFormat3>();
                 foreach (CellFormat3 format in source.cellFormats)
                 {
-                    target.cellFormats.Add(format.a());
+                    target.cellFormats.Add(format.Clone());
                 }
             }
         }

@@ -365,10 +365,10 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The error checks the first cell ignores; set: every cell of the areas.</summary>
         public IgnoredErrorType IgnoredError
         {
-            get { return IgnoredErrorStore.Of(this.Core).a(this.Row, this.Column); }
+            get { return IgnoredErrorStore.Of(this.Core).Get(this.Row, this.Column); }
             set
             {
-                IgnoredErrorStore.Of(this.Core).b(this.areas, value);
+                IgnoredErrorStore.Of(this.Core).Set(this.areas, value);
                 this.j();
             }
         }
@@ -394,7 +394,7 @@ namespace GrapeCity.Documents.Excel
         public IReadOnlyList<KeyValuePair<CellRange5, IgnoredErrorType>> Items => this.items;
 
         /// <summary>The checks a cell ignores (the last range given that holds it wins).</summary>
-        public IgnoredErrorType a(int row, int column)
+        public IgnoredErrorType Get(int row, int column)
         {
             for (int i = this.items.Count - 1; i >= 0; i--)
             {
@@ -407,7 +407,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Gives the cells of the ranges the checks (None removes what they covered alone).</summary>
-        public void b(IEnumerable<CellRange5> ranges, IgnoredErrorType type)
+        public void Set(IEnumerable<CellRange5> ranges, IgnoredErrorType type)
         {
             foreach (CellRange5 range in ranges)
             {

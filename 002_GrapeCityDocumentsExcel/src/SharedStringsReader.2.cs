@@ -105,8 +105,8 @@ namespace GrapeCity.Documents.Excel
 							phonetics.Add(num, new RichTextEntry
 							{
 								a = text,
-								b = list2,
-								c = properties
+								PhoneticRuns = list2,
+								PhoneticProperties = properties
 							});
 						}
 					}

@@ -82,7 +82,7 @@ namespace GrapeCity.Documents.Excel
         /// A format scheme's style lists as a theme that brings none starts them: empty fill,
         /// line and background fill lists.
         /// </summary>
-        public static FormatStyleList a()
+        public static FormatStyleList EmptyStyleLists()
         {
             return new FormatStyleList();
         }
@@ -91,7 +91,7 @@ namespace GrapeCity.Documents.Excel
         /// A copy whose colour scheme is its own (a built-in theme is copied before its colours
         /// are changed); the fonts, format scheme and extensions are shared.
         /// </summary>
-        public Theme2 b()
+        public Theme2 CloneWithOwnColors()
         {
             Theme2 copy = (Theme2)MemberwiseClone();
             if (ClrScheme != null)
@@ -343,13 +343,13 @@ namespace GrapeCity.Documents.Excel
     /// window, the dark and light second colours, six accents, the hyperlink colours) and its
     /// font scheme (Calibri Light for headings, Calibri for the body). A theme name it does not
     /// carry gives the Office theme as well, as the theme readers do for a name they do not
-    /// know. Callers copy the theme (b()) before they change it.
+    /// know. Callers copy the theme (CloneWithOwnColors()) before they change it.
     /// </summary>
     internal static class BuiltinThemes
     {
         private static Theme2 officeTheme;
 
-        public static Theme2 f(ThemeName name)
+        public static Theme2 Get(ThemeName name)
         {
             if (officeTheme == null)
             {
@@ -377,7 +377,7 @@ namespace GrapeCity.Documents.Excel
             {
                 Name = "Office Theme",
                 ClrScheme = colors,
-                FormatScheme = new ThemeFormatScheme { Name = "Office", Scheme = Theme2.a() },
+                FormatScheme = new ThemeFormatScheme { Name = "Office", Scheme = Theme2.EmptyStyleLists() },
                 IsBuiltIn = true,
             };
             theme.FontScheme.Name = "Office";

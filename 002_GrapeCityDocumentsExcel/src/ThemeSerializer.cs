@@ -70,10 +70,10 @@ namespace GrapeCity.Documents.Excel
                     logger.LogWarning("Unsupported BuiltinTheme: " + name);
                 }
 
-                theme = BuiltinThemes.f(builtinTheme);
+                theme = BuiltinThemes.Get(builtinTheme);
                 if (builtinTheme == ThemeName.OfficeTheme)
                 {
-                    theme = BuiltinThemes.f(builtinTheme).b();
+                    theme = BuiltinThemes.Get(builtinTheme).CloneWithOwnColors();
                     System.Drawing.Color accent1 = (System.Drawing.Color)theme.m[ThemeColor.Accent1];
                     System.Drawing.Color accent5 = (System.Drawing.Color)theme.m[ThemeColor.Accent5];
                     theme.m[ThemeColor.Accent1] = (ColorValue)accent5;
@@ -86,7 +86,7 @@ namespace GrapeCity.Documents.Excel
                 theme.n.so = new FontSchemeFonts();
                 theme.o = new ThemeFormatScheme
                 {
-                    b = Theme2.a()
+                    b = Theme2.EmptyStyleLists()
                 };
                 int depth = reader.nz;
                 while (reader.abq())
@@ -231,7 +231,7 @@ namespace GrapeCity.Documents.Excel
 
         internal static void FillMissingThemeParts(Theme2 theme)
         {
-            Theme2 officeTheme = BuiltinThemes.f(ThemeName.OfficeTheme);
+            Theme2 officeTheme = BuiltinThemes.Get(ThemeName.OfficeTheme);
             if (theme.m == null)
             {
                 theme.m = officeTheme.m;

@@ -223,7 +223,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (this.theme == null)
                 {
-                    this.theme = BuiltinThemes.f(ThemeName.OfficeTheme).b();
+                    this.theme = BuiltinThemes.Get(ThemeName.OfficeTheme).CloneWithOwnColors();
                 }
                 return this.theme;
             }
@@ -249,7 +249,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (this.theme == null || this.theme.p)
             {
-                this.theme = BuiltinThemes.f(ThemeName.OfficeTheme).b();
+                this.theme = BuiltinThemes.Get(ThemeName.OfficeTheme).CloneWithOwnColors();
             }
         }
 

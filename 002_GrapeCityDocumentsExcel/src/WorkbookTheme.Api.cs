@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Excel
 
         public Theme d()
         {
-            return new Theme(this.Model.b());
+            return new Theme(this.Model.CloneWithOwnColors());
         }
     }
 

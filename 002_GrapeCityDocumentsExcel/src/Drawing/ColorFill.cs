@@ -328,7 +328,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     return color;
                 }
             }
-            return BuiltinThemes.f(ThemeName.OfficeTheme).ClrScheme[theme];
+            return BuiltinThemes.Get(ThemeName.OfficeTheme).ClrScheme[theme];
         }
 
         /// <summary>Moves the luminance towards white (brightness above 0) or black (below 0), as lumMod/lumOff do.</summary>
