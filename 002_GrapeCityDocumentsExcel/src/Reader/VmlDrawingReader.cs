@@ -651,7 +651,7 @@ namespace GrapeCity.Documents.Excel.Reader
                                 string selection = option.aq[0]?.d;
                                 anchor.cl.AddRange(
                                     GenericParser<string, List<int>, ParserSettings>
-                                    .b.azp(selection));
+                                    .b.ParseSelection(selection));
                             }
                             break;
                         case "ListItem":
@@ -736,7 +736,7 @@ namespace GrapeCity.Documents.Excel.Reader
             shape.ao = VmlValueConverter.ParseStyle(element.l);
             shape.ae = element.m;
             shape.af = element.o;
-            shape.an = Drawing.ShapeFlagParser.b(element.p);
+            shape.an = Drawing.ShapeFlagParser.ParseLength(element.p);
             shape.ag = element.r;
             shape.ai = VmlValueConverter.ParseFlagDefaultOn(element.n);
             shape.aj = VmlValueConverter.ParseFlagDefaultOn(element.q);

@@ -40,10 +40,10 @@ namespace GrapeCity.Documents.Tests.Excel.Xlsx
             Assert.Equal(DrawingKind.Empty, VmlValueConverter.GetDrawingKind(null));
 
             // A stroke weight left out is VML's 0.75 pt; one without a unit is in points.
-            Assert.Equal(0.75, ShapeFlagParser.b(null).c);
-            Assert.Equal("mm", ShapeFlagParser.b("2mm").d);
-            Assert.Equal(3, ShapeFlagParser.b("3").c);
-            Assert.Equal("pt", ShapeFlagParser.b("3").d);
+            Assert.Equal(0.75, ShapeFlagParser.ParseLength(null).c);
+            Assert.Equal("mm", ShapeFlagParser.ParseLength("2mm").d);
+            Assert.Equal(3, ShapeFlagParser.ParseLength("3").c);
+            Assert.Equal("pt", ShapeFlagParser.ParseLength("3").d);
 
             Assert.True(VmlValueConverter.ParseFlag("t"));
             Assert.True(VmlValueConverter.ParseFlag("True"));
@@ -53,7 +53,7 @@ namespace GrapeCity.Documents.Tests.Excel.Xlsx
             Assert.True(VmlValueConverter.ParseFlagDefaultOn(null));
             Assert.False(VmlValueConverter.ParseFlagDefaultOn("f"));
 
-            Assert.Equal(new[] { 1, 3, 5 }, new ParserSettings().azp("1, 3,x,5"));
+            Assert.Equal(new[] { 1, 3, 5 }, new ParserSettings().ParseSelection("1, 3,x,5"));
         }
     }
 }
