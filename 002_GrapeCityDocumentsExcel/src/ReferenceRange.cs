@@ -275,7 +275,7 @@ namespace GrapeCity.Documents.Excel
                         cachedSheet = this.IsBlank.Sheet2.Book.ef(Reference.SheetIndex, Reference.SheetName) as Worksheet4;
                         // A sheet whose Views reports mo is dropped. Sheet then returns null and
                         // is resolved again on the next access.
-                        if (cachedSheet != null && cachedSheet.Views != null && cachedSheet.Views.mo)
+                        if (cachedSheet != null && cachedSheet.Views != null && cachedSheet.Views.IsDetached)
                             cachedSheet = null;
                     }
                 }

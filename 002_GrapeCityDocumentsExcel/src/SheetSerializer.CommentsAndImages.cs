@@ -260,8 +260,8 @@ namespace GrapeCity.Documents.Excel
             }
             // Runs after every formula has been read, even when the object was empty, so
             // invalidKeys may be empty.
-            sheet.ChartObjects.ei(invalidKeys);
-            sheet.ChartObjects.ek();
+            sheet.ChartObjects.DropInvalidSharedFormulas(invalidKeys);
+            sheet.ChartObjects.EndFormulaLoad();
         }
 
         private void ReadBackgroundImage(Worksheet2 sheet, JsonTokenReader reader)

@@ -1287,7 +1287,7 @@ namespace GrapeCity.Documents.Excel
 			if (normalizeAI)
 			{
 				string encodedStr = null;
-				sheet.ChartObjects.cr(arrayRange, formulaStr, fromRange, false, out encodedStr);
+				sheet.ChartObjects.SetArrayFormulaBlock(arrayRange, formulaStr, fromRange, false, out encodedStr);
 				return;
 			}
 			sheet.ChartObjects.eq(i, j, formulaStr, arrayRange, valueN, valueType, arrayDynamic, fromRange, false, new bool?(setStub));
@@ -1304,7 +1304,7 @@ namespace GrapeCity.Documents.Excel
 				this.arrayFormulaKinds[firstRow] = arrayKind;
 			}
 			int index = sheet.Data.dl.ke(firstRow, true);
-			sheet.Data.er(i, j, index, arrayRange, valueN, valueType, arrayDynamic, new bool?(setStub));
+			sheet.Data.SetBlockFormulaCell(i, j, index, arrayRange, valueN, valueType, arrayDynamic, new bool?(setStub));
 		}
 
 		private void ApplyFormulaToRange(Worksheet2 sheet, string formulaStr, int firstRow, double valueN, CellValueType2 valueType, int i, int j, bool normalizeAI, bool setStub, bool fromRange)
@@ -1328,7 +1328,7 @@ namespace GrapeCity.Documents.Excel
 			int index;
 			if (normalizeAI)
 			{
-				index = sheet.ChartObjects.cm(i, j, valueStr);
+				index = sheet.ChartObjects.SetRichTextCell(i, j, valueStr);
 			}
 			else
 			{

@@ -137,7 +137,7 @@ namespace GrapeCity.Documents.Excel
             spillCells = new List<CellInfo3>();
             cellIndex = new RangeMap<int>(-1, true);
             formulaRanges = sheet.GetFormulaRanges();
-            CalcOperand viewRanges = sheet.Views.ye();
+            CalcOperand viewRanges = sheet.Views.GetSpillRanges();
             if (viewRanges != null)
             {
                 formulaRanges.v(viewRanges);

@@ -1207,7 +1207,7 @@ namespace GrapeCity.Documents.Excel
             // Zero is shown as empty text when the sheet view's ShowScrollBars flag is false.
             if (cellValue is double && (double)cellValue == 0d && !SheetView.ShowScrollBars)
                 return String.Empty;
-            RangeMap<string> p1 = cs(new CellRange5(row0based, col0based, row0basedCount, col0basedCount));
+            RangeMap<string> p1 = GetCellFormatCodes(new CellRange5(row0based, col0based, row0basedCount, col0basedCount));
             string fmt = Book.GetSheetFormat(0).FormatCode;
             // When the cells use more than one format code, the code is cleared, and General is
             // used instead.

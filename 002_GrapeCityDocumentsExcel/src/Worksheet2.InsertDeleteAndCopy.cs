@@ -342,7 +342,7 @@ namespace GrapeCity.Documents.Excel
             this.PivotTables.SetRuleRange(row, column, rowCount, columnCount, shiftRight);
             this.DataValidations.IsInRange(row, column, rowCount, columnCount, shiftRight);
             // Only this step's result decides whether the workbook state is cleared at the end.
-            bool cellsChanged = this.ChartObjects.nf(row, column, rowCount, columnCount, shiftRight);
+            bool cellsChanged = this.ChartObjects.InsertCellBlock(row, column, rowCount, columnCount, shiftRight);
             this.PageSetup.InsertCells(row, column, rowCount, columnCount, shiftRight);
             this.BoolCells.arn(row, column, rowCount, columnCount, shiftRight);
             this.Charts.TryMergeRange(row, column, rowCount, columnCount, shiftRight);
@@ -423,7 +423,7 @@ namespace GrapeCity.Documents.Excel
 
             this.PivotTables.SetRuleRangeStyle(row, column, rowCount, columnCount, shiftLeft);
             this.DataValidations.IsOverlapping(row, column, rowCount, columnCount, shiftLeft);
-            bool cellsChanged = this.ChartObjects.ng(row, column, rowCount, columnCount, shiftLeft);
+            bool cellsChanged = this.ChartObjects.DeleteCellBlock(row, column, rowCount, columnCount, shiftLeft);
             this.PageSetup.DeleteCells(row, column, rowCount, columnCount, shiftLeft);
             this.BoolCells.ark(row, column, rowCount, columnCount, shiftLeft);
             this.Charts.TrySplitRange(row, column, rowCount, columnCount, shiftLeft);
@@ -843,7 +843,7 @@ namespace GrapeCity.Documents.Excel
                     names.Names.Add(name);
 
             if (pasteValues || pasteFormulas)
-                cellsCopied = this.ChartObjects.ar(source, destination, target.ChartObjects, pasteValues, pasteFormulas);
+                cellsCopied = this.ChartObjects.FillCellsRepeated(source, destination, target.ChartObjects, pasteValues, pasteFormulas);
 
             if (pasteFormats)
             {
@@ -873,7 +873,7 @@ namespace GrapeCity.Documents.Excel
                 if (!sameBook)
                     this.Charts.Copy(source, destination, target.Charts);
 
-                RangeMap<string> items = this.cs(source);
+                RangeMap<string> items = this.GetCellFormatCodes(source);
                 RangeMap<string> shifted = new RangeMap<string>();
 
                 // The number format map is moved from the source range to the destination into a
@@ -973,7 +973,7 @@ namespace GrapeCity.Documents.Excel
                     names.Names.Add(name);
 
             if (pasteValues || pasteFormulas)
-                cellsCopied = this.ChartObjects.ar(source, destination, target.ChartObjects, pasteValues, pasteFormulas);
+                cellsCopied = this.ChartObjects.FillCellsRepeated(source, destination, target.ChartObjects, pasteValues, pasteFormulas);
 
             if (pasteFormats)
             {
@@ -1000,7 +1000,7 @@ namespace GrapeCity.Documents.Excel
             else if ((pasteType & PasteType.NumberFormats) == PasteType.NumberFormats)
             {
                 this.Charts.Copy(source, row, column, target.Charts);
-                RangeMap<string> items = this.cs(source);
+                RangeMap<string> items = this.GetCellFormatCodes(source);
                 // The copied number format map is offset by the distance between the source corner
                 // and the paste cell. For example, a source at (2,3) pasted at (10,5) shifts by
                 // (8,2).

@@ -647,7 +647,7 @@ namespace GrapeCity.Documents.Excel{
                 columnCount=usedRange.Column + usedRange.ColumnCount;
             }
 
-            RangeMap<string> formats=this.cs(usedRange);
+            RangeMap<string> formats=this.GetCellFormatCodes(usedRange);
             FormatContext culture=this.Book.Culture;
             object[] values=new object[columnCount];
             int lastColumn=columnCount - 1;

@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel
         public string DefaultDataNode;
 
         /// <summary>The cells the sheet's dynamic array formulas spill into (the cell store's spill list); null when none spills.</summary>
-        public CalcOperand ye()
+        public CalcOperand GetSpillRanges()
         {
             CalcOperand spills = null;
             foreach (CellRange5 range in this.ChartObjects.GetSpillList())
@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>The number format code of each cell of the range that has a style of its own.</summary>
-        public RangeMap<string> cs(CellRange5 range)
+        public RangeMap<string> GetCellFormatCodes(CellRange5 range)
         {
             RangeMap<string> codes = this.Charts.ItemNames;
             codes.ah(range);
@@ -78,7 +78,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Whether the sheet has left its workbook (a reference to it no longer resolves).</summary>
-        public bool mo => this.Book == null || !this.Book.Worksheets2.Contains(this);
+        public bool IsDetached => this.Book == null || !this.Book.Worksheets2.Contains(this);
 
         /// <summary>
         /// Hands the style indexes a sheet reader kept (cells, rows, runs of columns) to the sheet's

@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>A rich text cell (SetRichText); the string id it got, -1 for no runs.</summary>
-        public int cm(int row, int column, List<RichTextRun> runs)
+        public int SetRichTextCell(int row, int column, List<RichTextRun> runs)
         {
             SetRichText(row, column, runs);
             return GetStringIdAt(row, column);
@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Excel
         /// An array formula from its text over its block, anchored on the block's first cell and
         /// to be calculated (SetArrayFormulaText); formatCode is the number format it implies.
         /// </summary>
-        public void cr(CellRange5 range, string formula, bool r1c1, bool a1, out string formatCode)
+        public void SetArrayFormulaBlock(CellRange5 range, string formula, bool r1c1, bool a1, out string formatCode)
         {
             string functionName;
             SetArrayFormulaText(new CellRange5[] { range }, formula, r1c1, a1, null, out formatCode, out functionName, range);
@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Excel
         /// cached result as <see cref="ex"/> keeps them; an array's block is registered once with the
         /// sheet's array formulas, as <see cref="eq"/> registers it.
         /// </summary>
-        public void er(int row, int column, int formulaId, CellRange5 range, double cachedValue, CellValueType2 valueType, bool isArray, bool? dirty)
+        public void SetBlockFormulaCell(int row, int column, int formulaId, CellRange5 range, double cachedValue, CellValueType2 valueType, bool isArray, bool? dirty)
         {
             ex(row, column, formulaId, cachedValue, valueType, RowCount, dirty);
             if (isArray && !arrayRanges.Contains(range))

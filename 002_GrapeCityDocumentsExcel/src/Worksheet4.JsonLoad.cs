@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel
         /// "sharedFormulas": the keys are the shared indexes the cells name): each cell that holds
         /// such a formula is emptied, so no cell keeps a formula that cannot be calculated.
         /// </summary>
-        public void ei(List<int> invalidKeys)
+        public void DropInvalidSharedFormulas(List<int> invalidKeys)
         {
             if (invalidKeys == null || invalidKeys.Count == 0)
             {
@@ -66,7 +66,7 @@ namespace GrapeCity.Documents.Excel
         /// Ends the formula load of the sheet: the sheet is handed to the book, whose next Flush
         /// calculates its formula cells that were read without a result (CalculateDirty).
         /// </summary>
-        public void ek()
+        public void EndFormulaLoad()
         {
             if (book != null)
             {

@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Excel
     {
         private const int LastColumn = 16383;
 
-        public bool nf(int row, int column, int rowCount, int columnCount, bool shiftRight)
+        public bool InsertCellBlock(int row, int column, int rowCount, int columnCount, bool shiftRight)
         {
             if (rowCount <= 0 || columnCount <= 0)
             {
@@ -142,7 +142,7 @@ namespace GrapeCity.Documents.Excel
         /// store, as often as the source fits in it down and across (once when it does not fit);
         /// says whether formula cells came along.
         /// </summary>
-        public bool ar(CellRange5 source, CellRange5 destination, Worksheet4 target, bool values, bool formulas)
+        public bool FillCellsRepeated(CellRange5 source, CellRange5 destination, Worksheet4 target, bool values, bool formulas)
         {
             if (source.RowCount <= 0 || source.ColumnCount <= 0)
             {
@@ -161,7 +161,7 @@ namespace GrapeCity.Documents.Excel
             return copied;
         }
 
-        public bool ng(int row, int column, int rowCount, int columnCount, bool shiftLeft)
+        public bool DeleteCellBlock(int row, int column, int rowCount, int columnCount, bool shiftLeft)
         {
             if (rowCount <= 0 || columnCount <= 0)
             {
