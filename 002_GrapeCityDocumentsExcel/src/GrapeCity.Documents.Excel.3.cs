@@ -1034,7 +1034,7 @@ namespace GrapeCity.Documents.Excel
 					{
 						sheetIndexes.Add(sheet.SheetIndex);
 					}
-					this.Book.Worksheets2.a(current, value);
+					this.Book.Worksheets2.Move(current, value);
 					for (int i = 0; i < this.Book.Worksheets2.Count; i++)
 					{
 						this.Book.Worksheets2[i].SheetIndex = sheetIndexes[i];
@@ -1065,11 +1065,11 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return this.Filters.re;
+				return this.Filters.FilterEnabled;
 			}
 			set
 			{
-				this.Filters.re = value;
+				this.Filters.FilterEnabled = value;
 			}
 		}
 

@@ -1924,7 +1924,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			object[] result = new object[2];
 			result[0] = value;
-			result[1] = valueCache.a(row, column);
+			result[1] = valueCache.Get(row, column);
 			if (result[1] != null)
 			{
 				return result;
@@ -1938,7 +1938,7 @@ namespace GrapeCity.Documents.Excel
 			System.Collections.Generic.IList<int> records = this.IntersectRecords(parent.Records, RowItems[row].Items);
 			result[1] = AggregateDataField(dataField, records);
 			CellRange5 range = CalcHelper.e(dataField.o, row, column, 1, parent.Children.Count, AxisDirection.Column);
-			valueCache.b(range, result[1]);
+			valueCache.Set(range, result[1]);
 			return result;
 		}
 
@@ -1953,7 +1953,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			object[] result = new object[2];
 			result[0] = value;
-			result[1] = valueCache.a(row, column);
+			result[1] = valueCache.Get(row, column);
 			if (result[1] != null)
 			{
 				return result;
@@ -1968,7 +1968,7 @@ namespace GrapeCity.Documents.Excel
 			System.Collections.Generic.IList<int> records = this.IntersectRecords(parent.Records, ColumnItems[column].Items);
 			result[1] = AggregateDataField(dataField, records);
 			CellRange5 range = CalcHelper.e(dataField.o, row, column, parent.Children.Count, 1, AxisDirection.Column);
-			valueCache.b(range, result[1]);
+			valueCache.Set(range, result[1]);
 			return result;
 		}
 
@@ -2158,7 +2158,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private PivotFieldSettings GetBaseItem(System.Collections.Generic.List<PivotFieldSettings> items, int baseField, int baseItemIndex, CellAddress3 position, DataFieldModel dataField, AxisDirection direction)
 		{
-			PivotFieldSettings baseItem = valueCache.a(position.Row, position.Column) as PivotFieldSettings;
+			PivotFieldSettings baseItem = valueCache.Get(position.Row, position.Column) as PivotFieldSettings;
 			if (baseItem != null)
 			{
 				return baseItem;
@@ -2185,7 +2185,7 @@ namespace GrapeCity.Documents.Excel
 				baseItem = this.FindBaseItem(items, baseField, baseItemIndex, index);
 			}
 			CellRange5 range = CalcHelper.e(dataField.o, position.Row, position.Column, RowItems.Count, ColumnItems.Count, direction);
-			valueCache.b(range, baseItem);
+			valueCache.Set(range, baseItem);
 			return baseItem;
 		}
 
@@ -2267,7 +2267,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			object[] result = new object[2];
 			result[0] = value;
-			result[1] = valueCache.h[row];
+			result[1] = valueCache.RowTotals[row];
 			if (result[1] != null)
 			{
 				return result;
@@ -2275,7 +2275,7 @@ namespace GrapeCity.Documents.Excel
 			PivotCellNode root = this.GetRoot(ColumnItems[column].Source);
 			System.Collections.Generic.IList<int> records = this.IntersectRecords(root.Records, RowItems[row].Items);
 			result[1] = AggregateDataField(dataField, records);
-			valueCache.h[row] = result[1];
+			valueCache.RowTotals[row] = result[1];
 			return result;
 		}
 		#endregion
@@ -2289,7 +2289,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			object[] result = new object[2];
 			result[0] = value;
-			result[1] = valueCache.i[column];
+			result[1] = valueCache.ColumnTotals[column];
 			if (result[1] != null)
 			{
 				return result;
@@ -2297,7 +2297,7 @@ namespace GrapeCity.Documents.Excel
 			PivotCellNode root = this.GetRoot(RowItems[row].Source);
 			System.Collections.Generic.IList<int> records = this.IntersectRecords(root.Records, ColumnItems[column].Items);
 			result[1] = AggregateDataField(dataField, records);
-			valueCache.i[column] = result[1];
+			valueCache.ColumnTotals[column] = result[1];
 			return result;
 		}
 
@@ -2314,14 +2314,14 @@ namespace GrapeCity.Documents.Excel
 			object[] result = new object[2];
 			result[0] = value;
 			object cached;
-			if (valueCache.j.TryGetValue(dataField, out cached))
+			if (valueCache.GrandTotals.TryGetValue(dataField, out cached))
 			{
 				result[1] = cached;
 				return result;
 			}
 			PivotCellNode root = this.GetRoot(RowItems[row].Source);
 			result[1] = AggregateDataField(dataField, root.Records);
-			valueCache.j.Add(dataField, result[1]);
+			valueCache.GrandTotals.Add(dataField, result[1]);
 			return result;
 		}
 
@@ -3065,7 +3065,7 @@ namespace GrapeCity.Documents.Excel
 				this.RefreshDisplayRange();
 				this.UpdateLayoutMetrics();
 				PivotCache.Recalculate();
-				model.Renderer.o(RowFieldIndexes, ColumnFieldIndexes);
+				model.Renderer.BeginLayout(RowFieldIndexes, ColumnFieldIndexes);
 				RowAxis = this.BuildAxisTree(true);
 				ColumnAxis = this.BuildAxisTree(false);
 				this.ApplyGroupSorts();
@@ -3113,8 +3113,8 @@ namespace GrapeCity.Documents.Excel
 			}
 			this.UpdateLayoutMetrics();
 			PivotCache.Recalculate();
-			model.Renderer.n();
-			model.Renderer.o(RowFieldIndexes, ColumnFieldIndexes);
+			model.Renderer.Invalidate();
+			model.Renderer.BeginLayout(RowFieldIndexes, ColumnFieldIndexes);
 			RowAxis = this.BuildAxisTree(true);
 			ColumnAxis = this.BuildAxisTree(false);
 			this.ApplyGroupSorts();
@@ -3150,7 +3150,7 @@ namespace GrapeCity.Documents.Excel
 
 		private void ApplyAxisGroupSort(AxisTree axis, System.Collections.Generic.List<int> fieldIndexes)
 		{
-			System.Collections.Generic.Dictionary<int, PivotGroup> groups = model.Renderer.r(fieldIndexes);
+			System.Collections.Generic.Dictionary<int, PivotGroup> groups = model.Renderer.GetValueFilters(fieldIndexes);
 			if (groups.Count == 0)
 			{
 				return;
@@ -3558,7 +3558,7 @@ namespace GrapeCity.Documents.Excel
 				System.Collections.Generic.List<int> record = PivotCache.RenderResult.Groups[recordIndex];
 				bool visible = true;
 				// 条目 recordIndex 是否有手动过滤条件
-				bool included = model.Renderer.p(PivotCache.dataManagerCache.Groups[recordIndex]);
+				bool included = model.Renderer.PassesRecord(PivotCache.dataManagerCache.Groups[recordIndex]);
 				for (int fieldIndex = 0; fieldIndex < record.Count; fieldIndex++)
 				{
 					// Item indexes below 0, or past the end of the flag array, count as visible.
@@ -3722,13 +3722,13 @@ namespace GrapeCity.Documents.Excel
 			}
 			foreach (CalculatedValue calculated in calculatedValues)
 			{
-				if (calculated.a(rowItem.Source, columnItem.Source))
+				if (calculated.LiesUnder(rowItem.Source, columnItem.Source))
 				{
-					if (calculated.f is CalcError)
+					if (calculated.Value is CalcError)
 					{
-						return calculated.f;
+						return calculated.Value;
 					}
-					values.Add(System.Convert.ToDouble(calculated.f));
+					values.Add(System.Convert.ToDouble(calculated.Value));
 				}
 			}
 			if (values.Count == 0)
@@ -4530,7 +4530,7 @@ namespace GrapeCity.Documents.Excel
 					while (filter.PageIndex < field.Items.Count - 1)
 					{
 						FilterItem item = field.Items[filter.PageIndex];
-						if (!item.Hidden && this.model.Renderer.q(field.FieldIndex, item.Index))
+						if (!item.Hidden && this.model.Renderer.PassesItem(field.FieldIndex, item.Index))
 						{
 							PivotCellNode node = new PivotCellNode(tree)
 							{
@@ -4814,13 +4814,13 @@ namespace GrapeCity.Documents.Excel
 					foreach (CalculatedValue calculated in this.calculatedValues)
 					{
 						object calculatedValue = null;
-						if (isRowFirst && calculated.a(sibling, columnItem.Source))
+						if (isRowFirst && calculated.LiesUnder(sibling, columnItem.Source))
 						{
-							calculatedValue = calculated.f;
+							calculatedValue = calculated.Value;
 						}
-						if (!isRowFirst && calculated.a(rowItem.Source, sibling))
+						if (!isRowFirst && calculated.LiesUnder(rowItem.Source, sibling))
 						{
-							calculatedValue = calculated.f;
+							calculatedValue = calculated.Value;
 						}
 						if (calculatedValue != null)
 						{

@@ -30,9 +30,9 @@ namespace GrapeCity.Documents.Excel.Reader
         public override void Read(Stream stream)
         {
             var documentReader = new VmlDocumentReader();
-            documentReader.aza(stream);
+            documentReader.Read(stream);
 
-            var document = documentReader.a;
+            var document = documentReader.Document;
             // CommentToDrawing returns null for a null document, so the foreach below would throw
             // if the parser produced no document.
             _commentVmlDrawing = CommentToDrawing(document);
@@ -651,7 +651,7 @@ namespace GrapeCity.Documents.Excel.Reader
                                 string selection = option.aq[0]?.d;
                                 anchor.cl.AddRange(
                                     GenericParser<string, List<int>, ParserSettings>
-                                    .b.azp(selection));
+                                    .b.ParseSelection(selection));
                             }
                             break;
                         case "ListItem":
@@ -736,7 +736,7 @@ namespace GrapeCity.Documents.Excel.Reader
             shape.ao = VmlValueConverter.ParseStyle(element.l);
             shape.ae = element.m;
             shape.af = element.o;
-            shape.an = Drawing.ShapeFlagParser.b(element.p);
+            shape.an = Drawing.ShapeFlagParser.ParseLength(element.p);
             shape.ag = element.r;
             shape.ai = VmlValueConverter.ParseFlagDefaultOn(element.n);
             shape.aj = VmlValueConverter.ParseFlagDefaultOn(element.q);
