@@ -123,7 +123,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
 
         public string ButtonBackColor { get { return this.add; } set { this.add = value; } }
 
-        public bool? HasOverlay { get { return this.HasOverlay; } set { this.HasOverlay = value; } }
+        public bool? HasOverlay { get { return base.HasOverlay; } set { base.HasOverlay = value; } }
 
         public int? Type { get { return this.adv; } set { this.adv = value; } }
 
