@@ -911,9 +911,9 @@ namespace GrapeCity.Documents.Excel.Template
             }
         }
 
-        public void ShiftConditionalFormats(ValidationValue a, CellRange5 b, CellRange5 c, Worksheet3 d)
+        public void ShiftConditionalFormats(ValidationValue formulaValue, CellRange5 oldRange, CellRange5 newRange, Worksheet3 targetSheet)
         {
-            FormulaArrayContext formulas = (FormulaArrayContext)a.GetParsedFormula(d.Formulas);
+            FormulaArrayContext formulas = (FormulaArrayContext)formulaValue.GetParsedFormula(targetSheet.Formulas);
             if (formulas != null)
             {
                 foreach (CellReferenceToken formula in formulas.GetNodes<CellReferenceToken>())
@@ -925,8 +925,8 @@ namespace GrapeCity.Documents.Excel.Template
                     // again to the new origin c. For example, a relative row 1 with b.Row 4 gives
                     // template row 5. If that row lands on row 12 and c.Row is 10, the stored row
                     // becomes 2.
-                    target.StartRow = refer.IsRowRelative ? refer.StartRow + b.Row : refer.StartRow;
-                    target.StartColumn = refer.IsColumnRelative ? refer.StartColumn + b.Column : refer.StartColumn;
+                    target.StartRow = refer.IsRowRelative ? refer.StartRow + oldRange.Row : refer.StartRow;
+                    target.StartColumn = refer.IsColumnRelative ? refer.StartColumn + oldRange.Column : refer.StartColumn;
                     target.SheetName = refer.SheetName;
                     // The lookup target is always given as a single cell, with row and column
                     // flags set.
@@ -940,23 +940,23 @@ namespace GrapeCity.Documents.Excel.Template
 
                         int h = refer.RowCount;
                         int w = refer.ColumnCount;
-                        refer.StartRow = refer.IsRowRelative ? target.StartRow - c.Row : target.StartRow;
-                        refer.StartColumn = refer.IsColumnRelative ? target.StartColumn - c.Column : target.StartColumn;
+                        refer.StartRow = refer.IsRowRelative ? target.StartRow - newRange.Row : target.StartRow;
+                        refer.StartColumn = refer.IsColumnRelative ? target.StartColumn - newRange.Column : target.StartColumn;
                         // A range keeps its original height and width from the new start. The end
                         // is relative only if the end was relative before.
                         if ((refer.Flags & CellReferenceFlags.Range) == CellReferenceFlags.Range)
                         {
-                            refer.EndRow = refer.IsLastRowRelative ? target.StartRow + h - 1 - c.Row : target.StartRow + h - 1;
-                            refer.EndColumn = refer.IsLastColumnRelative ? target.StartColumn + w - 1 - c.Column : target.StartColumn + w - 1;
+                            refer.EndRow = refer.IsLastRowRelative ? target.StartRow + h - 1 - newRange.Row : target.StartRow + h - 1;
+                            refer.EndColumn = refer.IsLastColumnRelative ? target.StartColumn + w - 1 - newRange.Column : target.StartColumn + w - 1;
                         }
                         formula.Reference = refer;
                     }
                 }
                 // The formula's base moves to the new top-left, to match the rebased references, and the
                 // formula is stored again as text from there.
-                a.Row = c.Row;
-                a.Column = c.Column;
-                a.SetFormula(formulas, d.Formulas);
+                formulaValue.Row = newRange.Row;
+                formulaValue.Column = newRange.Column;
+                formulaValue.SetFormula(formulas, targetSheet.Formulas);
             }
         }
 
@@ -1054,39 +1054,39 @@ namespace GrapeCity.Documents.Excel.Template
 
         /// <summary>
         /// Builds the new data reference from the union of resolved ranges. Relative parts are
-        /// stored relative to the sparkline cell (b, c).
+        /// stored relative to the sparkline cell (row, column).
         /// </summary>
-        private static CellReference BuildSparklineReference(CellReference a, int b, int c, List<CellReference> d)
+        private static CellReference BuildSparklineReference(CellReference dataReference, int row, int column, List<CellReference> references)
         {
-            CellReference result = a;
-             CellRange5 lo = new CellRange5(d[0].StartRow, d[0].StartColumn, d[0].RowCount, d[0].ColumnCount);
-             foreach (CellReference i in d)
+            CellReference result = dataReference;
+             CellRange5 lo = new CellRange5(references[0].StartRow, references[0].StartColumn, references[0].RowCount, references[0].ColumnCount);
+             foreach (CellReference i in references)
              {
                  lo.ExpandTo(new CellRange5(i.StartRow, i.StartColumn, i.RowCount, i.ColumnCount));
              }
 
-             result.StartRow = a.IsRowRelative ? lo.Row - b: lo.Row;
-             result.StartColumn = a.IsColumnRelative ? lo.Column - c: lo.Column;
+             result.StartRow = dataReference.IsRowRelative ? lo.Row - row: lo.Row;
+             result.StartColumn = dataReference.IsColumnRelative ? lo.Column - column: lo.Column;
              // If the source was one row high, a relative start also makes the end relative, so
              // that the widened range stays consistent.
-             if (a.RowCount > 1)
+             if (dataReference.RowCount > 1)
              {
-                 result.EndRow = a.IsLastRowRelative ? lo.Row + lo.RowCount - 1 - b: lo.Row + lo.RowCount - 1;
+                 result.EndRow = dataReference.IsLastRowRelative ? lo.Row + lo.RowCount - 1 - row: lo.Row + lo.RowCount - 1;
              }
              else
              {
-                 result.EndRow = a.IsRowRelative ? lo.Row + lo.RowCount - 1 - b: lo.Row + lo.RowCount - 1;
-                 if (a.IsRowRelative)
+                 result.EndRow = dataReference.IsRowRelative ? lo.Row + lo.RowCount - 1 - row: lo.Row + lo.RowCount - 1;
+                 if (dataReference.IsRowRelative)
                      result.Flags |= CellReferenceFlags.LastRowIsRelative;
              }
-             if (a.ColumnCount > 1)
+             if (dataReference.ColumnCount > 1)
              {
-                 result.EndColumn = a.IsLastColumnRelative ? lo.Column + lo.ColumnCount - 1 - c: lo.Column + lo.ColumnCount - 1;
+                 result.EndColumn = dataReference.IsLastColumnRelative ? lo.Column + lo.ColumnCount - 1 - column: lo.Column + lo.ColumnCount - 1;
              }
              else
              {
-                 result.EndColumn = a.IsColumnRelative ? lo.Column + lo.ColumnCount - 1 - c : lo.Column + lo.ColumnCount - 1;
-                 if (a.IsColumnRelative)
+                 result.EndColumn = dataReference.IsColumnRelative ? lo.Column + lo.ColumnCount - 1 - column : lo.Column + lo.ColumnCount - 1;
+                 if (dataReference.IsColumnRelative)
                      result.Flags |= CellReferenceFlags.LastColumnIsRelative;
              }
 
@@ -1094,7 +1094,7 @@ namespace GrapeCity.Documents.Excel.Template
              // below the data keeps a single column; otherwise it keeps a single row.
              if (result.RowCount > 1 && result.ColumnCount > 1)
              {
-                 if (b > lo.Row + lo.RowCount - 1)
+                 if (row > lo.Row + lo.RowCount - 1)
                  {
                      if (result.IsColumnRelative == result.IsLastColumnRelative)
                      {
@@ -1104,7 +1104,7 @@ namespace GrapeCity.Documents.Excel.Template
                      {
                          // When start and end relativity differ, the end is recomputed in the
                          // opposite mode from the start so it points at lo's column.
-                         result.EndColumn = result.IsColumnRelative ? lo.Column : (lo.Column - c);
+                         result.EndColumn = result.IsColumnRelative ? lo.Column : (lo.Column - column);
                      }
                  }
                  else
@@ -1115,7 +1115,7 @@ namespace GrapeCity.Documents.Excel.Template
                      }
                      else
                      {
-                         result.EndRow = result.IsRowRelative ? lo.Row : (lo.Row - b);
+                         result.EndRow = result.IsRowRelative ? lo.Row : (lo.Row - row);
                      }
                  }
              }
@@ -1864,42 +1864,42 @@ namespace GrapeCity.Documents.Excel.Template
         /// repeated ranges, and every reference that stays fixed points outside them. A shared copy
         /// shifts only the first kind.
         /// </summary>
-        private bool CanShareFormula(FormulaArrayContext a, ExpansionDirection b, CalcOperand c, int d, int e)
+        private bool CanShareFormula(FormulaArrayContext formula, ExpansionDirection direction, CalcOperand ranges, int rowOffset, int columnOffset)
         {
-            if (b == ExpansionDirection.V)
+            if (direction == ExpansionDirection.V)
             {
-                foreach (var item in a.GetNodes<CellReferenceToken>())
+                foreach (var item in formula.GetNodes<CellReferenceToken>())
                 {
                     if (item.Reference.HasRow)
                     {
-                        int num = item.Reference.IsRowRelative ? item.Reference.StartRow + d : item.Reference.StartRow;
+                        int num = item.Reference.IsRowRelative ? item.Reference.StartRow + rowOffset : item.Reference.StartRow;
                         // References are placed at absolute positions by adding the region offset
                         // (d, e) to their relative parts.
-                        int num2 = item.Reference.IsColumnRelative ? item.Reference.StartColumn + e : item.Reference.StartColumn;
+                        int num2 = item.Reference.IsColumnRelative ? item.Reference.StartColumn + columnOffset : item.Reference.StartColumn;
                         if (item.Reference.IsRowRelative)
                         {
-                            if (!c.Contains(num, num2))
+                            if (!ranges.Contains(num, num2))
                             {
                                 return false;
                             }
                         }
-                        else if (c.Contains(num, num2))
+                        else if (ranges.Contains(num, num2))
                         {
                             return false;
                         }
                         if (item.Reference.IsRange)
                         {
-                            int x = item.Reference.IsLastRowRelative ? item.Reference.EndRow + d : item.Reference.EndRow;
-                            int y = item.Reference.IsLastColumnRelative ? item.Reference.EndColumn + e : item.Reference.EndColumn;
+                            int x = item.Reference.IsLastRowRelative ? item.Reference.EndRow + rowOffset : item.Reference.EndRow;
+                            int y = item.Reference.IsLastColumnRelative ? item.Reference.EndColumn + columnOffset : item.Reference.EndColumn;
                             if (item.Reference.IsLastRowRelative)
                             {
-                                if (c.Contains(x, y))
+                                if (ranges.Contains(x, y))
                                 {
                                     continue;
                                 }
                                 return false;
                             }
-                            else if (c.Contains(x, y))
+                            else if (ranges.Contains(x, y))
                             {
                                 return false;
                             }
@@ -1909,36 +1909,36 @@ namespace GrapeCity.Documents.Excel.Template
             }
             else
             {
-                foreach (var item in a.GetNodes<CellReferenceToken>())
+                foreach (var item in formula.GetNodes<CellReferenceToken>())
                 {
                     if (item.Reference.HasColumn)
                     {
-                        int num = item.Reference.IsRowRelative ? item.Reference.StartRow + d : item.Reference.StartRow;
-                        int num2 = item.Reference.IsColumnRelative ? item.Reference.StartColumn + e : item.Reference.StartColumn;
+                        int num = item.Reference.IsRowRelative ? item.Reference.StartRow + rowOffset : item.Reference.StartRow;
+                        int num2 = item.Reference.IsColumnRelative ? item.Reference.StartColumn + columnOffset : item.Reference.StartColumn;
                         if (item.Reference.IsColumnRelative)
                         {
-                            if (!c.Contains(num, num2))
+                            if (!ranges.Contains(num, num2))
                             {
                                 return false;
                             }
                         }
-                        else if (c.Contains(num, num2))
+                        else if (ranges.Contains(num, num2))
                         {
                             return false;
                         }
                         if (item.Reference.IsRange)
                         {
-                            int x = item.Reference.IsLastRowRelative ? item.Reference.EndRow + d : item.Reference.EndRow;
-                            int y = item.Reference.IsLastColumnRelative ? item.Reference.EndColumn + e : item.Reference.EndColumn;
+                            int x = item.Reference.IsLastRowRelative ? item.Reference.EndRow + rowOffset : item.Reference.EndRow;
+                            int y = item.Reference.IsLastColumnRelative ? item.Reference.EndColumn + columnOffset : item.Reference.EndColumn;
                             if (item.Reference.IsLastColumnRelative)
                             {
-                                if (c.Contains(x, y))
+                                if (ranges.Contains(x, y))
                                 {
                                     continue;
                                 }
                                 return false;
                             }
-                            else if (c.Contains(x, y))
+                            else if (ranges.Contains(x, y))
                             {
                                 return false;
                             }
@@ -1951,47 +1951,47 @@ namespace GrapeCity.Documents.Excel.Template
 
         /// <summary>
         /// Works on a clone, so the shared formula is left unchanged. Relative references outside
-        /// the repeated ranges are rebased against the current repeat's row (d + f), which keeps
-        /// them pointing at the same absolute cell. Fixed references inside the ranges are set to
-        /// their absolute position.
+        /// the repeated ranges are rebased against the current repeat's row (rowOffset +
+        /// repeatRowOffset), which keeps them pointing at the same absolute cell. Fixed references
+        /// inside the ranges are set to their absolute position.
         /// </summary>
-        private FormulaArrayContext AdjustFormula(FormulaArrayContext a, ExpansionDirection b, CalcOperand c, int d, int e, int f, int g)
+        private FormulaArrayContext AdjustFormula(FormulaArrayContext formula, ExpansionDirection direction, CalcOperand ranges, int rowOffset, int columnOffset, int repeatRowOffset, int repeatColumnOffset)
         {
-            a = a.Clone();
-            if (b == ExpansionDirection.V)
+            formula = formula.Clone();
+            if (direction == ExpansionDirection.V)
             {
                 // num is the repeat's absolute row offset. For example, d 4 and f 3 give 7, so a
                 // relative ref at absolute row 2 becomes -5.
-                int num = d + f;
-                foreach (var item in a.GetNodes<CellReferenceToken>())
+                int num = rowOffset + repeatRowOffset;
+                foreach (var item in formula.GetNodes<CellReferenceToken>())
                 {
                     if (item.Reference.HasRow)
                     {
-                        int num2 = item.Reference.IsRowRelative ? item.Reference.StartRow + d : item.Reference.StartRow;
-                        int num3 = item.Reference.IsColumnRelative ? item.Reference.StartColumn + e : item.Reference.StartColumn;
+                        int num2 = item.Reference.IsRowRelative ? item.Reference.StartRow + rowOffset : item.Reference.StartRow;
+                        int num3 = item.Reference.IsColumnRelative ? item.Reference.StartColumn + columnOffset : item.Reference.StartColumn;
                         if (item.Reference.IsRowRelative)
                         {
-                            if (!c.Contains(num2, num3))
+                            if (!ranges.Contains(num2, num3))
                             {
                                 item.Reference.StartRow = num2 - num;
                             }
                         }
-                        else if (c.Contains(num2, num3))
+                        else if (ranges.Contains(num2, num3))
                         {
                             item.Reference.StartRow = num2;
                         }
                         if (item.Reference.IsRange)
                         {
-                            int x = item.Reference.IsLastRowRelative ? item.Reference.EndRow + d : item.Reference.EndRow;
-                            int y = item.Reference.IsLastColumnRelative ? item.Reference.EndColumn + e : item.Reference.EndColumn;
+                            int x = item.Reference.IsLastRowRelative ? item.Reference.EndRow + rowOffset : item.Reference.EndRow;
+                            int y = item.Reference.IsLastColumnRelative ? item.Reference.EndColumn + columnOffset : item.Reference.EndColumn;
                             if (item.Reference.IsLastRowRelative)
                             {
-                                if (!c.Contains(x, y))
+                                if (!ranges.Contains(x, y))
                                 {
                                     item.Reference.EndRow = x - num;
                                 }
                             }
-                            else if (c.Contains(x, y))
+                            else if (ranges.Contains(x, y))
                             {
                                 item.Reference.EndRow = x;
                             }
@@ -2002,36 +2002,36 @@ namespace GrapeCity.Documents.Excel.Template
             else
             {
                 // num4 is the column counterpart of num.
-                int num4 = e + g;
-                foreach (var item in a.GetNodes<CellReferenceToken>())
+                int num4 = columnOffset + repeatColumnOffset;
+                foreach (var item in formula.GetNodes<CellReferenceToken>())
                 {
                     if (item.Reference.HasColumn)
                     {
-                        int num2 = item.Reference.IsRowRelative ? item.Reference.StartRow + d : item.Reference.StartRow;
-                        int num3 = item.Reference.IsColumnRelative ? item.Reference.StartColumn + e : item.Reference.StartColumn;
+                        int num2 = item.Reference.IsRowRelative ? item.Reference.StartRow + rowOffset : item.Reference.StartRow;
+                        int num3 = item.Reference.IsColumnRelative ? item.Reference.StartColumn + columnOffset : item.Reference.StartColumn;
                         if (item.Reference.IsColumnRelative)
                         {
-                            if (!c.Contains(num2, num3))
+                            if (!ranges.Contains(num2, num3))
                             {
                                 item.Reference.StartColumn = num3 - num4;
                             }
                         }
-                        else if (c.Contains(num2, num3))
+                        else if (ranges.Contains(num2, num3))
                         {
                             item.Reference.StartColumn = num3;
                         }
                         if (item.Reference.IsRange)
                         {
-                            int x = item.Reference.IsLastRowRelative ? item.Reference.EndRow + d : item.Reference.EndRow;
-                            int y = item.Reference.IsLastColumnRelative ? item.Reference.EndColumn + e : item.Reference.EndColumn;
+                            int x = item.Reference.IsLastRowRelative ? item.Reference.EndRow + rowOffset : item.Reference.EndRow;
+                            int y = item.Reference.IsLastColumnRelative ? item.Reference.EndColumn + columnOffset : item.Reference.EndColumn;
                             if (item.Reference.IsLastColumnRelative)
                             {
-                                if (!c.Contains(x, y))
+                                if (!ranges.Contains(x, y))
                                 {
                                     item.Reference.EndColumn = y - num4;
                                 }
                             }
-                            else if (c.Contains(x, y))
+                            else if (ranges.Contains(x, y))
                             {
                                 item.Reference.EndColumn = y;
                             }
@@ -2039,7 +2039,7 @@ namespace GrapeCity.Documents.Excel.Template
                     }
                 }
             }
-            return a;
+            return formula;
         }
 
         private void CollectDrawings(TemplateRegion templateRegion, bool isExternal, List<PictureInfo.PictureSource> pictures)
@@ -2155,14 +2155,14 @@ namespace GrapeCity.Documents.Excel.Template
             targetSheet.Workbook.CellMap.IsCopyingShapes = false;
         }
 
-        private static bool CloneShape(TemplateRegion a, int b, int c, Shape2 d, Worksheet2 e, List<ChartShape> f)
+        private static bool CloneShape(TemplateRegion templateRegion, int row, int column, Shape2 sourceShape, Worksheet2 targetSheet, List<ChartShape> charts)
         {
-            Shape2 shape = d.CloneForSheet(e);
+            Shape2 shape = sourceShape.CloneForSheet(targetSheet);
             if (shape == null)
             {
                 // When CloneForSheet returns null, an existing shape with the same name on the target is
                 // used instead.
-                shape = e.Shapes.FindShapeByName(d.Name);
+                shape = targetSheet.Shapes.FindShapeByName(sourceShape.Name);
             }
             if (shape == null)
             {
@@ -2170,16 +2170,16 @@ namespace GrapeCity.Documents.Excel.Template
             }
             // ReportNumber is increased after every clone, so each copy gets a different suffixed
             // name.
-            shape.Name = a.Element.WithReportSuffix(d.Name);
-            a.Element.ReportNumber++;
+            shape.Name = templateRegion.Element.WithReportSuffix(sourceShape.Name);
+            templateRegion.Element.ReportNumber++;
             if (shape is CommentShape2)
             {
                 LegacyComment comment = (shape as CommentShape2).Comment as LegacyComment;
                 if (comment != null)
                 {
                     CellRange5 h = comment.Range;
-                    comment.Range = new CellRange5(b, c, h.RowCount, h.ColumnCount);
-                    e.Comments.Add(comment);
+                    comment.Range = new CellRange5(row, column, h.RowCount, h.ColumnCount);
+                    targetSheet.Comments.Add(comment);
                 }
             }
             if (shape is ThreadedCommentShape)
@@ -2188,26 +2188,26 @@ namespace GrapeCity.Documents.Excel.Template
                 if (thread != null)
                 {
                     CellRange5 o = thread.Range;
-                    thread.Range = new CellRange5(b, c, o.RowCount, o.ColumnCount);
+                    thread.Range = new CellRange5(row, column, o.RowCount, o.ColumnCount);
                 }
             }
             // Anchors move by the distance from the element's first row/column to the placed cell.
             // For example, a shape at row 5 in an element starting at row 3, placed at row 20,
             // lands at row 22.
-            shape.TopRow = b + shape.TopRow - a.Element.FirstRow;
-            shape.LeftColumn = c + shape.LeftColumn - a.Element.FirstColumn;
+            shape.TopRow = row + shape.TopRow - templateRegion.Element.FirstRow;
+            shape.LeftColumn = column + shape.LeftColumn - templateRegion.Element.FirstColumn;
             if (shape.PlacementOption == Placement.MoveAndSize)
             {
-                shape.BottomRow = b + shape.BottomRow - a.Element.FirstRow;
-                shape.RightColumn = c + shape.RightColumn - a.Element.FirstColumn;
+                shape.BottomRow = row + shape.BottomRow - templateRegion.Element.FirstRow;
+                shape.RightColumn = column + shape.RightColumn - templateRegion.Element.FirstColumn;
                 shape.RecalculateAll();
             }
             else
             {
                 // One-cell anchors keep the source's width and height instead of stretching with
                 // cells.
-                shape.Width = d.Width;
-                shape.Height = d.Height;
+                shape.Width = sourceShape.Width;
+                shape.Height = sourceShape.Height;
                 shape.RecalculatePositionFromAnchors();
                 shape.RecalculateBottomRight();
             }
@@ -2217,10 +2217,10 @@ namespace GrapeCity.Documents.Excel.Template
                 shape.PictureFormat.Crop.PictureHeight = shape.Height;
                 shape.PictureFormat.Crop.PictureWidth = shape.Width;
             }
-            e.Shapes.AddShapeInternal(shape);
+            targetSheet.Shapes.AddShapeInternal(shape);
             if (shape.Type == ShapeType.Chart)
             {
-                f.Add(shape as ChartShape);
+                charts.Add(shape as ChartShape);
             }
             return true;
         }
