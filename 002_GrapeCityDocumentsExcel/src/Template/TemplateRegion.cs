@@ -180,17 +180,17 @@ namespace GrapeCity.Documents.Excel.Template
         /// Spans start at 1 and are then overwritten from the node. The mapper is cloned so that
         /// per-region offsets do not change the node's mapper.
         /// </summary>
-        public TemplateRegion(ReportNode a)
+        public TemplateRegion(ReportNode node)
         {
             linkMap = new Dictionary<ReportNode, IList<LayoutGroup>>();
             rowSpan = 1;
             columnSpan = 1;
 
-            Element = a;
-            RowSpan = a.RowSpan;
-            ColumnSpan = a.ColumnSpan;
-            if (a.Mapper != null)
-                rangeMapper = a.Mapper.Clone();
+            Element = node;
+            RowSpan = node.RowSpan;
+            ColumnSpan = node.ColumnSpan;
+            if (node.Mapper != null)
+                rangeMapper = node.Mapper.Clone();
 
             // Container regions start with a zero size for every content row and column, keyed by
             // their absolute sheet index.
@@ -215,13 +215,13 @@ namespace GrapeCity.Documents.Excel.Template
         /// Expands every layout link first, then builds the cross groups that join two nested
         /// regions. Binding must be non-null here because its Edges are read unconditionally.
         /// </summary>
-        public void Render(ExpansionQueue a)
+        public void Render(ExpansionQueue queue)
         {
             foreach (var links in LinksByElement.Values)
             {
                 foreach (LayoutGroup link in links)
                 {
-                    link.Expand(a);
+                    link.Expand(queue);
                 }
             }
             // A cross group exists only where an upper and a lower region both map to bound data
@@ -253,7 +253,7 @@ namespace GrapeCity.Documents.Excel.Template
                                             foreach (GroupNode group in groups)
                                             {
                                                 LayoutGroup item = new LayoutGroup(group.Definition) { Link = group, HorizontalAnchor = upper, VerticalAnchor = lower };
-                                                item.Expand(a);
+                                                item.Expand(queue);
                                             }
                                         }
                                     }
@@ -266,14 +266,14 @@ namespace GrapeCity.Documents.Excel.Template
         }
 
         /// <summary>
-        /// Builds the chain of template nodes from Element's direct descendant down to a,
-        /// inclusive, by following Leading first and then Trailing. The result is empty when a is
+        /// Builds the chain of template nodes from Element's direct descendant down to target,
+        /// inclusive, by following Leading first and then Trailing. The result is empty when target is
         /// Element itself.
         /// </summary>
-        List<ReportNode> GetPath(ReportNode a)
+        List<ReportNode> GetPath(ReportNode target)
         {
             List<ReportNode> list = new List<ReportNode>();
-            ReportNode node = a;
+            ReportNode node = target;
             while (node != Element)
             {
                 list.Insert(0, node);
@@ -290,37 +290,37 @@ namespace GrapeCity.Documents.Excel.Template
             return list;
         }
 
-        List<TemplateRegion> FindRegions(List<ReportNode> a)
+        List<TemplateRegion> FindRegions(List<ReportNode> path)
         {
             List<TemplateRegion> list = new List<TemplateRegion>();
-            CollectRegions(this, a, 0, list);
+            CollectRegions(this, path, 0, list);
             return list;
         }
 
         /// <summary>
-        /// Recursive depth-first walk. c is the index into path b, and only regions reached at the
-        /// last path node are added to d. Every node on the path must have an entry in
+        /// Recursive depth-first walk. depth is the index into path, and only regions reached at the
+        /// last path node are added to result. Every node on the path must have an entry in
         /// LinksByElement, or the indexer throws.
         /// </summary>
-        void CollectRegions(TemplateRegion a, List<ReportNode> b, int c, List<TemplateRegion> d)
+        void CollectRegions(TemplateRegion region, List<ReportNode> path, int depth, List<TemplateRegion> result)
         {
-            if (c == b.Count - 1)
+            if (depth == path.Count - 1)
             {
-                foreach (LayoutGroup link in a.LinksByElement[b[c]])
+                foreach (LayoutGroup link in region.LinksByElement[path[depth]])
                 {
                     foreach (var child in link.Children)
                     {
-                        d.Add(child);
+                        result.Add(child);
                     }
                 }
             }
             else
             {
-                foreach (LayoutGroup link in a.LinksByElement[b[c]])
+                foreach (LayoutGroup link in region.LinksByElement[path[depth]])
                 {
                     foreach (var child in link.Children)
                     {
-                        CollectRegions(child, b, c + 1, d);
+                        CollectRegions(child, path, depth + 1, result);
                     }
                 }
             }
@@ -331,54 +331,54 @@ namespace GrapeCity.Documents.Excel.Template
         /// grouped by their template node, so several expanded copies of the same template share
         /// one list.
         /// </summary>
-        public void AddLink(LayoutGroup a)
+        public void AddLink(LayoutGroup link)
         {
-            if (a.HorizontalAnchor != this && a.VerticalAnchor != this)
+            if (link.HorizontalAnchor != this && link.VerticalAnchor != this)
                 throw new System.InvalidOperationException();
             IList<LayoutGroup> list = null;
-            if (!linkMap.TryGetValue(a.Template, out list))
+            if (!linkMap.TryGetValue(link.Template, out list))
             {
                 list = new List<LayoutGroup>();
-                linkMap.Add(a.Template, list);
+                linkMap.Add(link.Template, list);
             }
-            list.Add(a);
+            list.Add(link);
         }
 
         /// <summary>
         /// Removing a link whose template was never registered does nothing. An emptied list stays
         /// in the map.
         /// </summary>
-        public void RemoveLink(LayoutGroup a)
+        public void RemoveLink(LayoutGroup link)
         {
-            if (a.HorizontalAnchor != this && a.VerticalAnchor != this)
+            if (link.HorizontalAnchor != this && link.VerticalAnchor != this)
                 throw new System.InvalidOperationException();
 
             IList<LayoutGroup> list = null;
-            if (linkMap.TryGetValue(a.Template, out list))
+            if (linkMap.TryGetValue(link.Template, out list))
             {
-                list.Remove(a);
+                list.Remove(link);
             }
         }
 
         /// <summary>
-        /// Moves this region and, recursively, its children by a rows and b columns. A child
+        /// Moves this region and, recursively, its children by rowOffset rows and columnOffset columns. A child
         /// anchored on two regions appears under both of them, so it is moved only through its
         /// upper anchor; this keeps it from being shifted twice.
         /// </summary>
-        public void Shift(int a, int b)
+        public void Shift(int rowOffset, int columnOffset)
         {
-            origin.Row += a;
-            origin.Column += b;
+            origin.Row += rowOffset;
+            origin.Column += columnOffset;
 
-            this.RowOffset += a;
-            this.ColumnOffset += b;
+            this.RowOffset += rowOffset;
+            this.ColumnOffset += columnOffset;
 
             foreach (var child in this.Children)
             {
                 if (child.Upper == null || child.Lower == null)
-                    child.Shift(a, b);
+                    child.Shift(rowOffset, columnOffset);
                 else if (child.Upper == this)
-                    child.Shift(a, b);
+                    child.Shift(rowOffset, columnOffset);
             }
         }
 
@@ -975,13 +975,13 @@ namespace GrapeCity.Documents.Excel.Template
             }
         }
 
-        public IEnumerable<KeyValuePair<ReportNode, IList<LayoutGroup>>> GetLinksByKind(ExpansionDirection a)
+        public IEnumerable<KeyValuePair<ReportNode, IList<LayoutGroup>>> GetLinksByKind(ExpansionDirection direction)
         {
             foreach (KeyValuePair<ReportNode, IList<LayoutGroup>> item in LinksByElement)
             {
                 if (item.Key.Leading != null && item.Key.Trailing != null)
                 {
-                    if (a == ExpansionDirection.V)
+                    if (direction == ExpansionDirection.V)
                     {
                         if (item.Key.Leading != Element)
                             continue;
