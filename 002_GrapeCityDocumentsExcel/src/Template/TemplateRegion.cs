@@ -387,13 +387,13 @@ namespace GrapeCity.Documents.Excel.Template
         /// way as in Content. Worksheet nodes are skipped, but their children are still
         /// recalculated.
         /// </summary>
-        public void Recalculate(CalcContext a, IList<CalcContext> b)
+        public void Recalculate(CalcContext page, IList<CalcContext> pages)
         {
             if (Element.NodeType != ScopeLevel.Worksheet)
             {
                 if (Element.IsVisible && Element.Options != null)
                 {
-                    var results = Element.Options.Evaluate(new FormulaContext(Element, a, b));
+                    var results = Element.Options.Evaluate(new FormulaContext(Element, page, pages));
                     if (results != null)
                     {
                         if (results.Count > 0)
@@ -414,7 +414,7 @@ namespace GrapeCity.Documents.Excel.Template
             {
                 foreach (TemplateRegion child in Children)
                 {
-                    child.Recalculate(a, b);
+                    child.Recalculate(page, pages);
                 }
             }
         }
@@ -753,10 +753,10 @@ namespace GrapeCity.Documents.Excel.Template
             return false;
         }
 
-        public List<TemplateRegion> GetRegions(CellReference a, bool b, bool c)
+        public List<TemplateRegion> GetRegions(CellReference reference, bool firstOnly, bool exact)
         {
             List<TemplateRegion> list = new List<TemplateRegion>();
-            List<ReportBinding> bindings = Element.Layout.FindByRange(a.SheetName, ToCellRange(a), a.IsRange, false, c);
+            List<ReportBinding> bindings = Element.Layout.FindByRange(reference.SheetName, ToCellRange(reference), reference.IsRange, false, exact);
             foreach (ReportBinding item in bindings)
             {
                 list.AddRange(WorkbookTemplateProcessor.GetCellsForGroup(this, item.Node));
@@ -827,16 +827,16 @@ namespace GrapeCity.Documents.Excel.Template
             return new CellRange5(startRow, startColumn, rowCount, columnCount);
         }
 
-        public RegionCollection CollectRanges(RegionCollection a, bool b, TemplateRegion c)
+        public RegionCollection CollectRanges(RegionCollection nameRegions, bool asRange, TemplateRegion scopeRegion)
         {
             RegionCollection regions = new RegionCollection();
-            List<ReportBinding> list = Element.Layout.FindByName(null, a, b);
+            List<ReportBinding> list = Element.Layout.FindByName(null, nameRegions, asRange);
             foreach (ReportBinding item in list)
             {
                 List<TemplateRegion> cells = WorkbookTemplateProcessor.GetCellsForGroups(this, new List<ReportNode> { item.Node });
                 foreach (TemplateRegion cell in cells)
                 {
-                    regions.AddAll(cell.GetRanges(item, c, out _));
+                    regions.AddAll(cell.GetRanges(item, scopeRegion, out _));
                 }
             }
 
