@@ -1182,7 +1182,7 @@ namespace GrapeCity.Documents.Excel
 			int index;
 			if (normalizeAI)
 			{
-				index = sheet.ChartObjects.cl(i, j, valueStr);
+				index = sheet.ChartObjects.StoreTextCell(i, j, valueStr);
 			}
 			else
 			{
@@ -1203,7 +1203,7 @@ namespace GrapeCity.Documents.Excel
 			int index;
 			if (normalizeAI)
 			{
-				index = sheet.ChartObjects.cl(i, j, valueStr);
+				index = sheet.ChartObjects.StoreTextCell(i, j, valueStr);
 			}
 			else
 			{
@@ -1218,7 +1218,7 @@ namespace GrapeCity.Documents.Excel
 
 		private static void WriteObjectValue(Worksheet2 sheet, object valueObj, int i, int j)
 		{
-			sheet.ChartObjects.cw(i, j, 1, 1, valueObj);
+			sheet.ChartObjects.SetBlockValue(i, j, 1, 1, valueObj);
 		}
 
 		private static void WriteDoubleValue(Worksheet2 sheet, double valueN, int i, int j, bool normalizeAI)
@@ -1272,7 +1272,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (normalizeAI)
 				{
-					sheet.ChartObjects.cw(i, j, 1, 1, index);
+					sheet.ChartObjects.SetBlockValue(i, j, 1, 1, index);
 				}
 				else
 				{

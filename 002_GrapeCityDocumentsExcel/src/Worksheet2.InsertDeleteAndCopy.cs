@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Excel
             if (!skipCheck && !CanClearCell(row, count))
                 throw new InvalidOperationException(LocalizedMessages.cv);
 
-            this.ChartObjects.my(row, count);
+            this.ChartObjects.DeleteRows(row, count);
             this.PageSetup.DeleteRows(row, count);
             this.BoolCells.arm(row, count);
             this.Charts.InsertCells(row, count);
@@ -107,7 +107,7 @@ namespace GrapeCity.Documents.Excel
             if (!skipCheck && !CanMoveCell(column, count))
                 throw new InvalidOperationException(LocalizedMessages.PrimaryText);
 
-            this.ChartObjects.mz(column, count);
+            this.ChartObjects.InsertColumns(column, count);
             this.PageSetup.InsertColumns(column, count);
             this.BoolCells.ale(column, count);
             this.Charts.ShiftColumns(column, count);
@@ -171,7 +171,7 @@ namespace GrapeCity.Documents.Excel
             if (!skipCheck && !CanDeleteCell(column, count))
                 throw new InvalidOperationException(LocalizedMessages.cv);
 
-            this.ChartObjects.na(column, count);
+            this.ChartObjects.DeleteColumns(column, count);
             this.PageSetup.DeleteColumns(column, count);
             this.BoolCells.arl(column, count);
             this.Charts.DeleteCells(column, count);
@@ -641,7 +641,7 @@ namespace GrapeCity.Documents.Excel
                     if (!this.Hyperlinks.CanInsertCells(range, direction == InsertShiftDirection.Right))
                         throw new InvalidOperationException(WorkbookMessages.InsertInFilterRange);
 
-                    if (!this.ChartObjects.ai(range, direction == InsertShiftDirection.Right))
+                    if (!this.ChartObjects.CanInsertCells(range, direction == InsertShiftDirection.Right))
                         throw new InvalidOperationException(WorkbookMessages.InsertInMergedOrFormulaRange);
 
                     throw new InvalidOperationException(LocalizedMessages.PrimaryText);
@@ -695,7 +695,7 @@ namespace GrapeCity.Documents.Excel
                     if (!this.Hyperlinks.CanDeleteCells(range, direction == DeleteShiftDirection.Left))
                         throw new InvalidOperationException(WorkbookMessages.DeleteInFilterRange);
 
-                    if (!this.ChartObjects.aj(range, direction == DeleteShiftDirection.Left))
+                    if (!this.ChartObjects.CanDeleteCells(range, direction == DeleteShiftDirection.Left))
                         throw new InvalidOperationException(WorkbookMessages.DeleteInMergedOrFormulaRange);
 
                     throw new InvalidOperationException(LocalizedMessages.cv);

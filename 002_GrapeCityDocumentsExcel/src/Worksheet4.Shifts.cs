@@ -82,7 +82,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public void SetCellValue(int row, int column, object value, int rowCount)
         {
-            cw(row, column, 1, 1, value);
+            SetBlockValue(row, column, 1, 1, value);
         }
 
         /// <summary>

@@ -588,7 +588,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Stores a text cell and returns the text's id.
         /// </summary>
-        public int cl(int row, int column, string text)
+        public int StoreTextCell(int row, int column, string text)
         {
             int id = Styles.i(text, false, false);
             SetEntry(row, column, 1, ValueFlags.Text, id);
@@ -599,7 +599,7 @@ namespace GrapeCity.Documents.Excel
         /// Writes one value to every cell of a block, by its kind: null clears, a double (or other
         /// number), bool, CalcError or string is stored as such.
         /// </summary>
-        public void cw(int row, int column, int rowCount, int columnCount, object value)
+        public void SetBlockValue(int row, int column, int rowCount, int columnCount, object value)
         {
             if (value == null)
             {
@@ -634,7 +634,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Writes a user-defined value (an object table id) to every cell of a block.
         /// </summary>
-        public void cw(int row, int column, int rowCount, int columnCount, int objectId)
+        public void SetBlockValue(int row, int column, int rowCount, int columnCount, int objectId)
         {
             SetBlock(row, column, rowCount, columnCount, ValueFlags.UserDefined, objectId);
         }
@@ -834,7 +834,7 @@ namespace GrapeCity.Documents.Excel
             }
             else
             {
-                cw(row, column, rowCount, columnCount, value);
+                SetBlockValue(row, column, rowCount, columnCount, value);
             }
             if (notify)
             {
@@ -1016,7 +1016,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Deletes rows: the cells below move up, merges shrink or move.
         /// </summary>
-        public void my(int row, int count)
+        public void DeleteRows(int row, int count)
         {
             if (count <= 0)
             {
@@ -1033,7 +1033,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Inserts empty columns: the columns at and after <paramref name="column"/> move right.
         /// </summary>
-        public void mz(int column, int count)
+        public void InsertColumns(int column, int count)
         {
             if (count <= 0)
             {
@@ -1051,7 +1051,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Deletes columns: the columns after them move left.
         /// </summary>
-        public void na(int column, int count)
+        public void DeleteColumns(int column, int count)
         {
             if (count <= 0)
             {
@@ -1096,7 +1096,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Whether cells can be inserted at the range (shifted right or down) without cutting a merge.
         /// </summary>
-        public bool ai(CellRange5 range, bool shiftRight)
+        public bool CanInsertCells(CellRange5 range, bool shiftRight)
         {
             return MergeView.SetExpanded(range, shiftRight);
         }
@@ -1104,7 +1104,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Whether the range's cells can be deleted (shifted left or up) without cutting a merge.
         /// </summary>
-        public bool aj(CellRange5 range, bool shiftLeft)
+        public bool CanDeleteCells(CellRange5 range, bool shiftLeft)
         {
             return MergeView.SetCollapsed(range, shiftLeft);
         }
