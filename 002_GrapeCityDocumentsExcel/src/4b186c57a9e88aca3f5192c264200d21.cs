@@ -290,7 +290,7 @@ namespace GrapeCity.Documents.Excel
 			List<PartEntry> list = new List<PartEntry>
 			{
 				new PartEntry("workbook", new WorkbookWriter2(document, context)),
-				new PartEntry("theme", new ThemePart(document.Events.ss.vh)),
+				new PartEntry("theme", new ThemePart(document.Events.WorkbookTheme.vh)),
 				new PartEntry("styles", new StylesheetWriter(document, context))
 			};
 			if (options.IncludeStyles)

@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel
             {
                 case ColorKind.Theme:
                     text = resolveTheme
-                        ? StyleConverter3.ToRgbString(document.Events.ss.vh.m[(ThemeColor)color.Value], color.Tint)
+                        ? StyleConverter3.ToRgbString(document.Events.WorkbookTheme.vh.m[(ThemeColor)color.Value], color.Tint)
                         : StyleConverter3.GetThemeColorName((int)color.Value, color.Tint);
                     break;
                 case ColorKind.RGB:

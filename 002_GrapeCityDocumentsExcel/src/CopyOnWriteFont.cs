@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Excel
         {
             this.fontInfo = fontInfo;
             this.workbook = workbook;
-            this.themeSource = workbook.Model.Events.ss;
+            this.themeSource = workbook.Model.Events.WorkbookTheme;
             this.run = run;
             this.isOwnCopy = isOwnCopy;
         }

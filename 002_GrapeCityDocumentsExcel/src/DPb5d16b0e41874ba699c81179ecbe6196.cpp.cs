@@ -311,11 +311,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.Events.sq;
+                return this.Events.IsProtected;
             }
             set
             {
-                this.Events.sq = value;
+                this.Events.IsProtected = value;
             }
         }
 
@@ -590,7 +590,7 @@ namespace GrapeCity.Documents.Excel
                     IWorkbookModel model = this.Events.sr;
                     model.Reset();
                     model.ResetCache();
-                    this.Events.alv();
+                    this.Events.RefreshCulture();
                     this.ClearState();
                 }
             }
@@ -2428,7 +2428,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (!loaded || (!string.IsNullOrEmpty(this.LocaleTag) && this.LocaleTag != "1.0"))
             {
-                this.Events.alv();
+                this.Events.RefreshCulture();
             }
             if (loaded && this.Printing.IsEnabled && this.PendingValues.Count > 0)
             {
@@ -2504,17 +2504,17 @@ namespace GrapeCity.Documents.Excel
 
         public int GetSheetCount()
         {
-            return this.Events.all();
+            return this.Events.CountNamedStyles();
         }
 
         public void SetPropertyValue(string key, CellFormatState state)
         {
-            this.Events.alm(key, state);
+            this.Events.SetNamedStyle(key, state);
         }
 
         public bool RemoveProperty(string key)
         {
-            return this.Events.aln(key);
+            return this.Events.RemoveNamedStyle(key);
         }
 
         public void Reload()
@@ -2537,12 +2537,12 @@ namespace GrapeCity.Documents.Excel
 
         public CellFormatState GetProperty(string key)
         {
-            return this.Events.alo(key);
+            return this.Events.GetNamedStyle(key);
         }
 
         public CellFormatState GetProperty(int index)
         {
-            return this.Events.alq(index);
+            return this.Events.GetNamedStyleAt(index);
         }
 
         /// <summary>
@@ -2556,17 +2556,17 @@ namespace GrapeCity.Documents.Excel
             }
             state.FormatCodeText = key;
             state.FontIndex = -1;
-            return this.Events.alu(state);
+            return this.Events.AddNamedStyle(state);
         }
 
         public bool HasProperty(string key)
         {
-            return this.Events.alt(key);
+            return this.Events.HasNamedStyle(key);
         }
 
         public TextFormatter GetNames(string formatCode)
         {
-            return this.Events.st.aky(formatCode, this.Culture);
+            return this.Events.NumberFormats.aky(formatCode, this.Culture);
         }
 
         public List<int> GetSheetIds()
@@ -3515,7 +3515,7 @@ namespace GrapeCity.Documents.Excel
 
         internal ColorValue GetResolvedStyle(ThemeColor2 color)
         {
-            return this.Events.alz(color);
+            return this.Events.GetColorValue(color);
         }
 
         IWorksheetCollection IWorkbook2.Worksheets
@@ -3629,7 +3629,7 @@ namespace GrapeCity.Documents.Excel
 
         public string GetSheetName(int index)
         {
-            return this.Events.alr(index);
+            return this.Events.GetNamedStyleName(index);
         }
 
         /// <summary>
@@ -4070,7 +4070,7 @@ namespace GrapeCity.Documents.Excel
 
         public TextFormatter GetDefinedName(string formatCode)
         {
-            return this.Events.st.aky(formatCode, FormatContext.e);
+            return this.Events.NumberFormats.aky(formatCode, FormatContext.e);
         }
 
         /// <summary>

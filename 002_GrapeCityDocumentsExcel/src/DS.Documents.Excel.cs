@@ -1082,8 +1082,8 @@ namespace GrapeCity.Documents.Excel
                 if (changed)
                 {
                     // Only a real change resets culture-dependent theme data.
-                    document.Events.ss.aqc(document.Culture);
-                    ((Theme)Theme).IsBuiltIn = document.Events.ss.vh.p;
+                    document.Events.WorkbookTheme.aqc(document.Culture);
+                    ((Theme)Theme).IsBuiltIn = document.Events.WorkbookTheme.vh.p;
                 }
             }
         }
@@ -1196,7 +1196,7 @@ namespace GrapeCity.Documents.Excel
 
         internal ColorValue GetModelStyle(ThemeColor2 color)
         {
-            return document.Events.alz(color);
+            return document.Events.GetColorValue(color);
         }
 
         internal WorksheetImpl AddSheetInternal(int index, bool hidden = false)
@@ -2340,7 +2340,7 @@ namespace GrapeCity.Documents.Excel
             IWorkbookDocument newDocument = CreateDocument();
             newDocument.Tag = ValueJsonSettings;
             // Paired with the call in finally, so it is undone even when loading throws.
-            newDocument.Events.amd();
+            newDocument.Events.BeginLoad();
             try
             {
                 newDocument.Printing = Model.Printing;
@@ -2380,7 +2380,7 @@ namespace GrapeCity.Documents.Excel
             }
             finally
             {
-                newDocument.Events.ame();
+                newDocument.Events.EndLoad();
             }
         }
 
@@ -3489,7 +3489,7 @@ namespace GrapeCity.Documents.Excel
 
         internal void RefreshTheme()
         {
-            document.Events.alv();
+            document.Events.RefreshCulture();
             RaiseChanged();
         }
 

@@ -40,7 +40,7 @@ namespace GrapeCity.Documents.Excel
                 if (format.IncludesStyle)
                 {
                     // theme
-                    ThemeXmlReader.LoadTheme(zipArchive, book.Events.ss);
+                    ThemeXmlReader.LoadTheme(zipArchive, book.Events.WorkbookTheme);
 
                     FontReader.a(zipArchive, book.Events.sr, book.Culture);
                 }

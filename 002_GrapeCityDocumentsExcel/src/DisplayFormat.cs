@@ -297,7 +297,7 @@ namespace GrapeCity.Documents.Excel
 
 		public void ClearEdges(BorderSides sides)
 		{
-			range.br_.ParentWorkbook.Model.Events.ama(sides, parent);
+			range.br_.ParentWorkbook.Model.Events.ClearBorderSides(sides, parent);
 		}
 
 		public ColorValue ToColor(ThemeColor2 color)

@@ -204,35 +204,35 @@ internal class ExtensionFormattingReader : JsonConverterBase
                 {
                     case "colorSeries":
                         ThemeColor2 seriesColor = JsonHelper.ReadColor(element);
-                        group.SeriesFormat = worksheet.Book.Events.alz(seriesColor);
+                        group.SeriesFormat = worksheet.Book.Events.GetColorValue(seriesColor);
                         break;
                     case "colorNegative":
                         ThemeColor2 negativeColor = JsonHelper.ReadColor(element);
-                        group.NegativeFormat = worksheet.Book.Events.alz(negativeColor);
+                        group.NegativeFormat = worksheet.Book.Events.GetColorValue(negativeColor);
                         break;
                     case "colorAxis":
                         ThemeColor2 axisColor = JsonHelper.ReadColor(element);
-                        group.AxisFormat = worksheet.Book.Events.alz(axisColor);
+                        group.AxisFormat = worksheet.Book.Events.GetColorValue(axisColor);
                         break;
                     case "colorMarkers":
                         ThemeColor2 markersColor = JsonHelper.ReadColor(element);
-                        group.MarkerFormat = worksheet.Book.Events.alz(markersColor);
+                        group.MarkerFormat = worksheet.Book.Events.GetColorValue(markersColor);
                         break;
                     case "colorFirst":
                         ThemeColor2 firstColor = JsonHelper.ReadColor(element);
-                        group.FirstMarkerFormat = worksheet.Book.Events.alz(firstColor);
+                        group.FirstMarkerFormat = worksheet.Book.Events.GetColorValue(firstColor);
                         break;
                     case "colorLast":
                         ThemeColor2 lastColor = JsonHelper.ReadColor(element);
-                        group.LastMarkerFormat = worksheet.Book.Events.alz(lastColor);
+                        group.LastMarkerFormat = worksheet.Book.Events.GetColorValue(lastColor);
                         break;
                     case "colorHigh":
                         ThemeColor2 highColor = JsonHelper.ReadColor(element);
-                        group.HighMarkerFormat = worksheet.Book.Events.alz(highColor);
+                        group.HighMarkerFormat = worksheet.Book.Events.GetColorValue(highColor);
                         break;
                     case "colorLow":
                         ThemeColor2 lowColor = JsonHelper.ReadColor(element);
-                        group.LowMarkerFormat = worksheet.Book.Events.alz(lowColor);
+                        group.LowMarkerFormat = worksheet.Book.Events.GetColorValue(lowColor);
                         break;
                     case "f":
                         if (element.Items != null && element.Items.Count > 0 && element.Items[0] is string)

@@ -331,7 +331,7 @@ namespace GrapeCity.Documents.Excel
       {
         InitializeStyle();
       }
-      workbook.ParentWorkbook.Model.Events.ama(sides, _dxf);
+      workbook.ParentWorkbook.Model.Events.ClearBorderSides(sides, _dxf);
     }
 
     public ColorValue ResolveColor(ThemeColor2 color)

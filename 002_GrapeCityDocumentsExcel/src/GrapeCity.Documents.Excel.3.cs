@@ -1564,7 +1564,7 @@ namespace GrapeCity.Documents.Excel
 			if (this.layoutEngine == null)
 			{
 				// Created once from the workbook's factory, then reused.
-				this.layoutEngine = this.Book.Events.alk(this);
+				this.layoutEngine = this.Book.Events.CreateFormatStore(this);
 			}
 			this.RefreshLayout();
 			return this.layoutEngine;

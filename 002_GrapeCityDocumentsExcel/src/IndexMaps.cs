@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (theme)
                 {
-                    ColorValue themeColor = document.Events.ss.vh.m[(ThemeColor) color.Value];
+                    ColorValue themeColor = document.Events.WorkbookTheme.vh.m[(ThemeColor) color.Value];
                     if (asRgb)
                         x = StyleConverter3.ToRgbString(themeColor, color.Tint);
                     else

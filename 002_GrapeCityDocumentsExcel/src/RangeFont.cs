@@ -500,7 +500,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			parent = target;
 			workbook = book;
-			themeSource = book.Model.Events.ss;
+			themeSource = book.Model.Events.WorkbookTheme;
 		}
 
 		internal CellFormat4 Format

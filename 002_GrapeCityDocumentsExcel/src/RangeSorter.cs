@@ -145,7 +145,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return false;
             }
-            ColorValue color = this.sheet.Book.Events.alz(format.Font.Color);
+            ColorValue color = this.sheet.Book.Events.GetColorValue(format.Font.Color);
             return color.Equals(key.CustomList);
         }
 

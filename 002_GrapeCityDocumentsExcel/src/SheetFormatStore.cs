@@ -5,7 +5,7 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// A sheet's cell format store and editor (IWorksheetOperations: Worksheet2.Charts, made by
-    /// WorkbookContext.alk). Cells, rows and columns hold style ids, the indexes of the workbook's
+    /// WorkbookContext.CreateFormatStore). Cells, rows and columns hold style ids, the indexes of the workbook's
     /// cell formats (the xf records of its style sheet, Layout.Styles; 0 is the default format): a
     /// cell shows its own id, else its row's, else its column's, else 0. Edits lay a format over
     /// the ids of the cells (Layout.ApplyStyle / ApplyBorder give the id of the result), and the
@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Excel
         public StyleSheet Layout => this.sheet?.Book?.Events?.sr;
 
         /// <summary>The workbook's cache of parsed number formats.</summary>
-        public NumberFormatCache Options => this.sheet?.Book?.Events?.st;
+        public NumberFormatCache Options => this.sheet?.Book?.Events?.NumberFormats;
 
         /// <summary>The value kind (ValueKind3) of each cell that has one.</summary>
         public RangeMap<int> RowHeights => this.valueKinds;
@@ -356,7 +356,7 @@ namespace GrapeCity.Documents.Excel
         public ColorValue GetFontDescriptor(ThemeColor2 color)
         {
             WorkbookContext context = this.sheet?.Book?.Events;
-            return context == null ? ColorValue.Empty : context.alz(color);
+            return context == null ? ColorValue.Empty : context.GetColorValue(color);
         }
 
         /// <summary>The gridline colour: the automatic one when gridlines show, none when they do not.</summary>

@@ -33,14 +33,14 @@ namespace GrapeCity.Documents.Excel
 
 		public void ClearEdges(BorderSides sides)
 		{
-			document.Events.ama(sides, index);
+			document.Events.ClearBorderSides(sides, index);
 		}
 
 		public ColorValue ToColor(ThemeColor2 color)
 		{
 			if (color.Kind == ColorKind.RGB)
 				return ColorValue.b(color.Value);
-			return document.Events.alz(color);
+			return document.Events.GetColorValue(color);
 		}
 	}
 }

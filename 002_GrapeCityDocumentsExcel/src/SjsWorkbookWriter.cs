@@ -169,7 +169,7 @@ namespace GrapeCity.Documents.Excel
                     // read, so the style reader can start from it.
                     ReadDefaultStyle(workbook, package, data);
                     WritePart(package, new WorkbookStyleWriter(data), "styles.json");
-                    WritePart(package, new ThemePartReader(workbook.Events.ss), "theme.json");
+                    WritePart(package, new ThemePartReader(workbook.Events.WorkbookTheme), "theme.json");
                 }
                 // Shared strings must be loaded before ReadSheets, since cell values in the sheet
                 // parts refer to them.

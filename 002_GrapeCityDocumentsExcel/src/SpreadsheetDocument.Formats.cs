@@ -4,7 +4,7 @@ namespace GrapeCity.Documents.Excel
     {
         /// <summary>
         /// The formatter of a number format code in the workbook's culture, from the workbook's
-        /// format cache (Events.st), as the cell layout formats and aligns cell values with it.
+        /// format cache (Events.NumberFormats), as the cell layout formats and aligns cell values with it.
         /// </summary>
         /// <summary>The style, theme and format host under the letter the sheet's format store is made by (Events).</summary>
         public WorkbookContext kh => this.Events;
@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Excel
 
         public TextFormatter GetFormatter(string formatCode)
         {
-            return this.Events.st.aky(formatCode, this.Culture);
+            return this.Events.NumberFormats.aky(formatCode, this.Culture);
         }
     }
 }

@@ -1227,7 +1227,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
                 // asks for it resolved to rgb() through the workbook theme.
                 if (isDefultStyle)
                 {
-                    var tcolor = sh.Events.ss.vh.m[(ThemeColor)color.Value];
+                    var tcolor = sh.Events.WorkbookTheme.vh.m[(ThemeColor)color.Value];
 
                     wjw.WriteProperty(type, StyleConverter3.ToRgbString(tcolor, color.Tint));
                 }
@@ -1260,7 +1260,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
             {
                 if (isDefultStyle)
                 {
-                    var tcolor = sh.Events.ss.vh.m[color.ObjectThemeColor];
+                    var tcolor = sh.Events.WorkbookTheme.vh.m[color.ObjectThemeColor];
 
                     wjw.WriteProperty(type, StyleConverter3.ToRgbString(tcolor, color.TintAndShade));
                 }
@@ -2759,7 +2759,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
             {
                 // A theme index is resolved through the workbook theme. Automatic and other kinds
                 // return null.
-                return sh.Book.Events.ss.vh.m[(ThemeColor)colorInfo.Value].o(colorInfo.Tint);
+                return sh.Book.Events.WorkbookTheme.vh.m[(ThemeColor)colorInfo.Value].o(colorInfo.Tint);
             }else if(colorInfo.Kind == ColorKind.RGB)
             {
                 return ColorValue.b(colorInfo.Value).o(colorInfo.Tint);

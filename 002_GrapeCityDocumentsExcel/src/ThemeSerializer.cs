@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Excel
 
         internal static void WriteTheme(IWorkbookDocument workbook, JsonWriter2 writer)
         {
-            Theme2 theme = workbook.Events.ss.vh;
+            Theme2 theme = workbook.Events.WorkbookTheme.vh;
             writer.WriteStartObject();
             string themeName = theme.j;
             if (themeName == "Office2013")
@@ -147,7 +147,7 @@ namespace GrapeCity.Documents.Excel
                 FillMissingThemeParts(theme);
                 if (sheet.Index <= 0)
                 {
-                    sheet.Book.Events.ss.vh = theme;
+                    sheet.Book.Events.WorkbookTheme.vh = theme;
                 }
             }
         }

@@ -3,12 +3,12 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// The workbook's style, theme and number format host: what SpreadsheetDocument.Events gives.
     /// sr is the workbook's style sheet (cell formats, fonts, fills, borders, number formats and
-    /// named styles; the style writer and the sheets name it Model and StyleModel), ss the theme
-    /// (Theme gives its Theme2), st the cache of parsed number formats, and sq the document's
-    /// protection flag (IWorkbookDocument.IsProtected3). The al* methods are the named-style
+    /// named styles; the style writer and the sheets name it Model and StyleModel), WorkbookTheme the theme
+    /// (Theme gives its Theme2), NumberFormats the cache of parsed number formats, and IsProtected the document's
+    /// protection flag (IWorkbookDocument.IsProtected3). The *NamedStyle* methods are the named-style
     /// operations the document passes on (GetProperty, SetProperty, RemoveProperty, ...), the
-    /// resolution of a stored colour (alz), the culture refresh (alv) and the load bracket
-    /// (amd/ame) in which that refresh waits.
+    /// resolution of a stored colour (GetColorValue), the culture refresh (RefreshCulture) and the load bracket
+    /// (BeginLoad/EndLoad) in which that refresh waits.
     /// </summary>
     internal class WorkbookContext
     {
@@ -16,16 +16,16 @@ namespace GrapeCity.Documents.Excel
         private int suspendCount;
         private bool cultureChanged;
 
-        public bool sq;
+        public bool IsProtected;
         public StyleSheet sr;
-        public WorkbookTheme ss;
-        public NumberFormatCache st = new NumberFormatCache();
+        public WorkbookTheme WorkbookTheme;
+        public NumberFormatCache NumberFormats = new NumberFormatCache();
 
         public WorkbookContext(SpreadsheetDocument document)
         {
             this.document = document;
             this.sr = new StyleSheet(document, true);
-            this.ss = new WorkbookTheme();
+            this.WorkbookTheme = new WorkbookTheme();
         }
 
         /// <summary>The workbook whose styles and formats this is (what the view model's Book.Workbook reads).</summary>
@@ -46,7 +46,7 @@ namespace GrapeCity.Documents.Excel
 
         public Theme2 Theme
         {
-            get { return this.ss.ThemeStore; }
+            get { return this.WorkbookTheme.ThemeStore; }
         }
 
         /// <summary>The host under the names the sheets (Document.NamedStyles) and the feature bag loader (Settings.FeatureBags) use.</summary>
@@ -74,74 +74,74 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Applies the document's culture to the theme. Between amd and ame (a load under way) the
-        /// refresh waits and runs once when the outermost ame closes.
+        /// Applies the document's culture to the theme. Between BeginLoad and EndLoad (a load under way) the
+        /// refresh waits and runs once when the outermost EndLoad closes.
         /// </summary>
-        public void alv()
+        public void RefreshCulture()
         {
             if (this.suspendCount > 0)
             {
                 this.cultureChanged = true;
                 return;
             }
-            this.ss.ApplyCulture(this.document.Culture);
+            this.WorkbookTheme.ApplyCulture(this.document.Culture);
         }
 
-        public void amd()
+        public void BeginLoad()
         {
             this.suspendCount++;
         }
 
-        public void ame()
+        public void EndLoad()
         {
             if (this.suspendCount > 0 && --this.suspendCount == 0 && this.cultureChanged)
             {
                 this.cultureChanged = false;
-                this.alv();
+                this.RefreshCulture();
             }
         }
 
         /// <summary>The number of visible named styles.</summary>
-        public int all()
+        public int CountNamedStyles()
         {
             return this.sr.CountVisible();
         }
 
-        public void alm(string name, CellFormatState style)
+        public void SetNamedStyle(string name, CellFormatState style)
         {
             this.sr.SetNamedValue(name, style);
         }
 
         /// <summary>Removes (custom) or hides (built-in) the named style; false when none is visible under the name.</summary>
-        public bool aln(string name)
+        public bool RemoveNamedStyle(string name)
         {
             return this.sr.HasName(name);
         }
 
-        public CellFormatState alo(string name)
+        public CellFormatState GetNamedStyle(string name)
         {
             return this.sr.GetNamedValue(name);
         }
 
-        public CellFormatState alq(int index)
+        public CellFormatState GetNamedStyleAt(int index)
         {
             return this.sr.GetNamedValue(index);
         }
 
         /// <summary>The name of the visible named style at index, or null.</summary>
-        public string alr(int index)
+        public string GetNamedStyleName(int index)
         {
             CellFormatState style = this.sr.GetNamedValue(index);
             return style == null ? null : style.FormatCodeText;
         }
 
-        public bool alt(string name)
+        public bool HasNamedStyle(string name)
         {
             return this.sr.GetNamedValue(name) != null;
         }
 
         /// <summary>Adds a new named style; false when its name or id is taken.</summary>
-        public bool alu(CellFormatState style)
+        public bool AddNamedStyle(CellFormatState style)
         {
             return this.sr.ContainsValue(style);
         }
@@ -151,7 +151,7 @@ namespace GrapeCity.Documents.Excel
         /// the style sheet's palette (automatic is the system foreground, entry 64), theme colours
         /// from the theme; each with its tint.
         /// </summary>
-        public ColorValue alz(ThemeColor2 color)
+        public ColorValue GetColorValue(ThemeColor2 color)
         {
             switch (color.Kind)
             {
@@ -162,32 +162,32 @@ namespace GrapeCity.Documents.Excel
                 case ColorKind.Auto:
                     return this.sr.ConvertUnits(64, color.Tint);
                 case ColorKind.Theme:
-                    return this.ss.GetThemeColor((ThemeColor)color.Value, color.Tint);
+                    return this.WorkbookTheme.GetThemeColor((ThemeColor)color.Value, color.Tint);
                 default:
                     return ColorValue.Empty;
             }
         }
 
-        /// <summary>alz as the sheets' colour type (the frozen line colour).</summary>
+        /// <summary>GetColorValue as the sheets' colour type (the frozen line colour).</summary>
         public System.Drawing.Color ResolveColor(ThemeColor2 color)
         {
-            return (System.Drawing.Color)this.alz(color);
+            return (System.Drawing.Color)this.GetColorValue(color);
         }
 
         /// <summary>Removes the lines of the border sides from a format (a display format's edges that a neighbour draws).</summary>
-        public void ama(BorderSides sides, CellFormat4 format)
+        public void ClearBorderSides(BorderSides sides, CellFormat4 format)
         {
             this.sr.ClearBorderEdges(sides, format);
         }
 
         /// <summary>A new cell format store of the sheet (Worksheet2.Charts).</summary>
-        public IWorksheetOperations alk(Worksheet2 sheet)
+        public IWorksheetOperations CreateFormatStore(Worksheet2 sheet)
         {
             return new SheetFormatStore(sheet);
         }
 
         /// <summary>Clears the border sides of the differential format at index (a sheet style target's ClearEdges).</summary>
-        public void ama(BorderSides sides, int index)
+        public void ClearBorderSides(BorderSides sides, int index)
         {
             this.sr.ClearRowBorders(sides, index);
         }

@@ -3819,7 +3819,7 @@ namespace GrapeCity.Documents.Excel
             // back to "Normal".
             if ((selector.Scope & StyleTargets.NameStyle) == StyleTargets.NameStyle && !selector.Description.StartsWith("__b", StringComparison.Ordinal))
             {
-              CellFormatState namedStyle = sheet.Book.Events.alo(selector.Description);
+              CellFormatState namedStyle = sheet.Book.Events.GetNamedStyle(selector.Description);
               sheet.Charts.@and(ranges.ac(), namedStyle == null ? "Normal" : selector.Description);
             }
             else

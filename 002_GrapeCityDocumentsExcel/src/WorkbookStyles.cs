@@ -20,7 +20,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>The number of visible named styles.</summary>
-        public int Count => this.workbook.Model.Events.all();
+        public int Count => this.workbook.Model.Events.CountNamedStyles();
 
         /// <summary>The style of the name, or null when the workbook has no visible style of that name.</summary>
         public IStyle this[string name]
@@ -33,7 +33,7 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                string name = this.workbook.Model.Events.alr(index);
+                string name = this.workbook.Model.Events.GetNamedStyleName(index);
                 if (name == null)
                 {
                     throw new ArgumentOutOfRangeException(nameof(index));
@@ -82,7 +82,7 @@ namespace GrapeCity.Documents.Excel
             state.FontIndex = -1;
             state.IncludeCellControl = false;
             state.FormatCodeText = name;
-            if (!this.workbook.Model.Events.alu(state))
+            if (!this.workbook.Model.Events.AddNamedStyle(state))
             {
                 throw new ArgumentException(string.Format(Resources.LocalizedMessages.cl, "name style", name));
             }
@@ -162,7 +162,7 @@ namespace GrapeCity.Documents.Excel
 
         public void ClearEdges(BorderSides sides)
         {
-            this.Update(state => this.workbook.Model.Events.ama(sides, state.Format));
+            this.Update(state => this.workbook.Model.Events.ClearBorderSides(sides, state.Format));
         }
 
         public ColorValue ToColor(ThemeColor2 color)
@@ -171,7 +171,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return ColorValue.b(color.Value);
             }
-            return this.workbook.Model.Events.alz(color);
+            return this.workbook.Model.Events.GetColorValue(color);
         }
 
         /// <summary>Whether the style is one of the built-in styles (its record has a built-in id).</summary>

@@ -47,7 +47,7 @@ namespace GrapeCity.Documents.Excel
 
         public ITheme agh()
         {
-            Theme2 model = this.workbook.Model.Events.ss.vh;
+            Theme2 model = this.workbook.Model.Events.WorkbookTheme.vh;
             if (this.current == null || this.current.Model != model)
             {
                 this.current = new Theme(model) { i = this.workbook };
@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Excel
         public void agg(ITheme theme)
         {
             Theme taken = (Theme)theme;
-            this.workbook.Model.Events.ss.vh = taken.Model;
+            this.workbook.Model.Events.WorkbookTheme.vh = taken.Model;
             this.current = taken;
         }
 

@@ -1369,7 +1369,7 @@ namespace GrapeCity.Documents.Excel
       int styleId;
       if (layoutEngine is null)
       {
-        layoutEngine = this.Book.Events.alk(this);
+        layoutEngine = this.Book.Events.CreateFormatStore(this);
       }
       // Each format code is registered once as a style that holds only that code. Later calls
       // reuse the cached id from NameIndexes.
@@ -1391,7 +1391,7 @@ namespace GrapeCity.Documents.Excel
       // layoutEngine is created when first needed.
       if (layoutEngine is null)
       {
-        layoutEngine = this.Book.Events.alk(this);
+        layoutEngine = this.Book.Events.CreateFormatStore(this);
       }
       var cellStyle = new CellFormat4();
       cellStyle.QuotePrefix = flag;
@@ -1405,7 +1405,7 @@ namespace GrapeCity.Documents.Excel
     {
       if (layoutEngine is null)
       {
-        layoutEngine = this.Book.Events.alk(this);
+        layoutEngine = this.Book.Events.CreateFormatStore(this);
       }
       var cellStyle = new CellFormat4();
       cellStyle.QuotePrefix = flag;
@@ -1418,7 +1418,7 @@ namespace GrapeCity.Documents.Excel
     {
       if (layoutEngine is null)
       {
-        layoutEngine = this.Book.Events.alk(this);
+        layoutEngine = this.Book.Events.CreateFormatStore(this);
       }
       layoutEngine.InsertItem(r, column, value);
     }
@@ -1427,7 +1427,7 @@ namespace GrapeCity.Documents.Excel
     {
       if (layoutEngine is null)
       {
-        layoutEngine = this.Book.Events.alk(this);
+        layoutEngine = this.Book.Events.CreateFormatStore(this);
       }
       layoutEngine.ApplyCellFont(r, c, k);
     }

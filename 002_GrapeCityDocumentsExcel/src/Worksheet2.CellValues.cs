@@ -1057,7 +1057,7 @@ namespace GrapeCity.Documents.Excel
             ChartObjects.Recalculate();
             if (layoutEngine == null)
             {
-                layoutEngine = Book.Events.alk(this);
+                layoutEngine = Book.Events.CreateFormatStore(this);
             }
             layoutEngine.SetAutoFit(true);
             return layoutEngine.GetCellFormat(row, column);

@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel
             ChartObjects.Recalculate();
 
             if (layoutEngine == null)
-                layoutEngine = this.Book.kh.alk(this);
+                layoutEngine = this.Book.kh.CreateFormatStore(this);
             layoutEngine.ApplyFormatRange(row, column, format, notify, false);
 
             if ((format.appliedFlags & StyleParts.Font) == StyleParts.Font)
@@ -57,7 +57,7 @@ namespace GrapeCity.Documents.Excel
         public void SetColumnsFormat(int row, int column, BorderCollection border, bool notify = true)
         {
             if (layoutEngine == null)
-                layoutEngine = this.Book.kh.alk(this);
+                layoutEngine = this.Book.kh.CreateFormatStore(this);
             layoutEngine.ApplyFontRange(row, column, border, notify, Book.AutoSave);
         }
 

@@ -95,7 +95,7 @@ namespace GrapeCity.Documents.Excel{
         }
         ColorValue IWorksheet2.TabColor{
             get{
-                return this.Book.Events.alz(this.Protection.Sheet);
+                return this.Book.Events.GetColorValue(this.Protection.Sheet);
             }
 
             set{
@@ -385,7 +385,7 @@ namespace GrapeCity.Documents.Excel{
             if (value is ThemeColor2) {
                 ThemeColor2 color=(ThemeColor2)value;
                 if (color.Kind == ColorKind.Theme) {
-                    result=this.Book.Events.ss.vh.m[(ThemeColor)color.Value].o(color.Tint).j();
+                    result=this.Book.Events.WorkbookTheme.vh.m[(ThemeColor)color.Value].o(color.Tint).j();
                 } else if (color.Kind == ColorKind.RGB) {
                     result=ColorValue.b(color.Value).o(color.Tint).j();
                 } else if (color.Kind == ColorKind.Index) {
@@ -1154,7 +1154,7 @@ namespace GrapeCity.Documents.Excel{
             return this.Book.GetResolvedStyle(color);
         }
         string IDrawingHost.agz(ThemeFont font){
-            return this.Book.Events.ss.vh.n[font, this.Book.Workbook as Workbook];
+            return this.Book.Events.WorkbookTheme.vh.n[font, this.Book.Workbook as Workbook];
         }
         no IDrawingHost.aha() {
             return SpreadsheetDocument.CurrentApplication;

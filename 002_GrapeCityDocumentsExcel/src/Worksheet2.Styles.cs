@@ -88,7 +88,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (this.layoutEngine == null)
             {
-                this.layoutEngine = this.Book.Events.alk(this);
+                this.layoutEngine = this.Book.Events.CreateFormatStore(this);
             }
             SheetFormatStore store = this.layoutEngine as SheetFormatStore;
             if (store != null)

@@ -422,7 +422,7 @@ namespace GrapeCity.Documents.Excel
 				// left to move past it.
 				if (base.Context.Settings.IncludeStyles)
 				{
-					this.worksheet.SheetView.FrozenLineColor = this.worksheet.Book.Events.alz(StyleConverter3.ParseColor(reader.ReadString()));
+					this.worksheet.SheetView.FrozenLineColor = this.worksheet.Book.Events.GetColorValue(StyleConverter3.ParseColor(reader.ReadString()));
 				}
 				return;
 			case "rowHeaderData":

@@ -17,8 +17,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
             /// <summary>The number format of a format code in the workbook's culture (GetFormatter).</summary>
             public TextFormatter arz(string formatCode) => document.GetFormatter(formatCode);
 
-            /// <summary>The colour a stored colour stands for in the workbook's palette and theme, with its tint (WorkbookContext.alz).</summary>
-            public ColorValue ResolveColor(ThemeColor2 color) => document.Events.alz(color);
+            /// <summary>The colour a stored colour stands for in the workbook's palette and theme, with its tint (WorkbookContext.GetColorValue).</summary>
+            public ColorValue ResolveColor(ThemeColor2 color) => document.Events.GetColorValue(color);
         }
 
         extension(IFormatter formatter)
