@@ -512,7 +512,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			int num = 1;
 			List<PartEntry> list = new List<PartEntry>();
-			foreach (PivotCache2 item in ((PivotCacheSet)document.Styles).oy)
+			foreach (PivotCache2 item in ((PivotCacheSet)document.Styles).CachesToSave)
 			{
 				list.Add(new PartEntry($"pivotCacheDefinition{num}", new PivotCacheDefinitionElement(item, num, context)));
 				list.Add(new PartEntry($"pivotCacheRecords{num++}", new PivotCacheRecordsElement(item, context)));

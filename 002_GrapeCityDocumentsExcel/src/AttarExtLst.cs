@@ -81,7 +81,7 @@ namespace GrapeCity.Documents.Excel
         public PivotCachesWriter(GrapeCity.Documents.Excel.PivotCacheSet cacheSet) : base("pivotCaches")
         {
             var i = 0;
-            foreach (var s in cacheSet.oy)
+            foreach (var s in cacheSet.CachesToSave)
             {
                 // i advances only for exported caches, so indices stay dense: flags true, false,
                 // true give indices 0 and 1.

@@ -120,7 +120,7 @@ internal static class ContentTypesWriter
         }
         int cacheDefinitionIndex = 1;
         int cacheRecordsIndex = 1;
-        foreach (PivotCache2 pivotCache in document.Styles.oy)
+        foreach (PivotCache2 pivotCache in document.Styles.CachesToSave)
         {
             ContentTypesWriter.WriteOverrideElement(xmlWriter, "/xl/pivotCache/pivotCacheDefinition" + cacheDefinitionIndex + ".xml", "application/vnd.openxmlformats-officedocument.spreadsheetml.pivotCacheDefinition+xml");
             cacheDefinitionIndex++;

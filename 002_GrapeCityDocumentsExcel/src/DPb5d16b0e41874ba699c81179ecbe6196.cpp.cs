@@ -3770,7 +3770,7 @@ namespace GrapeCity.Documents.Excel
                     }
                 }
             }
-            this.Styles.afk(ids);
+            this.Styles.SetUsedIds(ids);
         }
 
         public IEnumerable<FontInfo> GetUsedFonts()

@@ -49,7 +49,7 @@ namespace GrapeCity.Documents.Excel
 
       // Only sheets whose identifier is non-null get a data source container, since that value
       // becomes the container's first value.
-      foreach (var sheet in loadingContext.Styles.oy) {
+      foreach (var sheet in loadingContext.Styles.CachesToSave) {
         if (sheet.bi.Footer2 != null)
         {
           var bndTables = new List<ColumnBinding>();

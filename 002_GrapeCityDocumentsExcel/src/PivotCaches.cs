@@ -10,7 +10,7 @@ using System.Collections.Generic;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// The workbook's pivot caches (SpreadsheetDocument.Styles): the list (ox, oy and Caches are
+    /// The workbook's pivot caches (SpreadsheetDocument.Styles): the list (ox, CachesToSave and Caches are
     /// one list), the release of a cache no pivot table uses any more, and the worksheet sources
     /// following the rows, columns and cells inserted into or deleted from their sheet.
     /// </summary>
@@ -27,18 +27,18 @@ namespace GrapeCity.Documents.Excel
         public List<PivotCache2> ox => this.caches;
 
         /// <summary>
-        /// The caches a save writes: all of them, less those afk found unused (a cache added since
+        /// The caches a save writes: all of them, less those SetUsedIds found unused (a cache added since
         /// counts as used).
         /// </summary>
-        public List<PivotCache2> oy => this.unused == null || this.unused.Count == 0 ? this.caches : this.caches.FindAll(cache => !this.unused.Contains(cache));
+        public List<PivotCache2> CachesToSave => this.unused == null || this.unused.Count == 0 ? this.caches : this.caches.FindAll(cache => !this.unused.Contains(cache));
 
         private HashSet<PivotCache2> unused;
 
         /// <summary>
         /// The ids (bj) of the caches some pivot table, slicer cache or timeline uses, gathered before
-        /// a save (SpreadsheetDocument.CollectDrawingIds): the other caches are left out of oy.
+        /// a save (SpreadsheetDocument.CollectDrawingIds): the other caches are left out of CachesToSave.
         /// </summary>
-        public void afk(HashSet<int> ids)
+        public void SetUsedIds(HashSet<int> ids)
         {
             this.unused = new HashSet<PivotCache2>();
             foreach (PivotCache2 cache in this.caches)
@@ -55,7 +55,7 @@ namespace GrapeCity.Documents.Excel
         public List<PivotCache2> PivotCaches => this.caches;
 
         /// <summary>Drops the cache from the list when no pivot table of any sheet uses it any more.</summary>
-        public void aez(PivotCache2 cache)
+        public void RemoveIfUnused(PivotCache2 cache)
         {
             if (cache == null)
             {
@@ -95,7 +95,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Rows deleted from the sheet (Worksheet2.HideColumns): the sources on it shrink or move up.</summary>
-        public void afb(int row, int count, Worksheet2 sheet)
+        public void DeleteRows(int row, int count, Worksheet2 sheet)
         {
             foreach (PivotCache2 cache in this.SourcesOn(sheet))
             {
@@ -104,7 +104,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Columns inserted (Worksheet2.ShowRows): the sources on the sheet right of them move (or grow).</summary>
-        public void afc(int column, int count, Worksheet2 sheet)
+        public void InsertColumns(int column, int count, Worksheet2 sheet)
         {
             foreach (PivotCache2 cache in this.SourcesOn(sheet))
             {
@@ -113,7 +113,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Columns deleted (Worksheet2.ShowColumns): the sources on the sheet shrink or move left.</summary>
-        public void afd(int column, int count, Worksheet2 sheet)
+        public void DeleteColumns(int column, int count, Worksheet2 sheet)
         {
             foreach (PivotCache2 cache in this.SourcesOn(sheet))
             {
@@ -122,7 +122,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Cells inserted in a block, shifting right or down: the sources follow the shift.</summary>
-        public void afe(int row, int column, int rowCount, int columnCount, bool shiftRight, Worksheet2 sheet)
+        public void InsertCells(int row, int column, int rowCount, int columnCount, bool shiftRight, Worksheet2 sheet)
         {
             CellRange5 block = new CellRange5(row, column, rowCount, columnCount);
             foreach (PivotCache2 cache in this.SourcesOn(sheet))
@@ -132,7 +132,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Cells deleted in a block, shifting left or up: the sources follow the shift.</summary>
-        public void aff(int row, int column, int rowCount, int columnCount, bool shiftLeft, Worksheet2 sheet)
+        public void DeleteCells(int row, int column, int rowCount, int columnCount, bool shiftLeft, Worksheet2 sheet)
         {
             CellRange5 block = new CellRange5(row, column, rowCount, columnCount);
             foreach (PivotCache2 cache in this.SourcesOn(sheet))
@@ -146,13 +146,13 @@ namespace GrapeCity.Documents.Excel
         /// worksheet source on the sheet lies under the pasted cells were built from data the paste
         /// replaced, so they are marked as needing a refresh (the cache's invalid flag).
         /// </summary>
-        public void afg(CellRange5 source, CellRange5 destination, Worksheet2 sheet)
+        public void InvalidatePasted(CellRange5 source, CellRange5 destination, Worksheet2 sheet)
         {
             this.MarkReplaced(destination, sheet);
         }
 
         /// <summary>Cells of the sheet pasted at (row, column): as above, over the pasted block.</summary>
-        public void afg(CellRange5 source, int row, int column, Worksheet2 sheet)
+        public void InvalidatePasted(CellRange5 source, int row, int column, Worksheet2 sheet)
         {
             this.MarkReplaced(new CellRange5(row, column, source.RowCount, source.ColumnCount), sheet);
         }

@@ -159,7 +159,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			table.NotifyLayout();
 			this.Tables.Remove(table);
-			((PivotCacheRegistry)this.sheet.Workbook.ke).aez(table.cache);
+			((PivotCacheRegistry)this.sheet.Workbook.ke).RemoveIfUnused(table.cache);
 			table.NotifyObservers();
 		}
 

@@ -171,7 +171,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     return sheetIndex;
                 }
-                return ((PivotCacheSet)this.SheetBinding.Sheet.Workbook.ke).oy.IndexOf(this.cache);
+                return ((PivotCacheSet)this.SheetBinding.Sheet.Workbook.ke).CachesToSave.IndexOf(this.cache);
             }
         }
 

@@ -113,7 +113,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The relationship to the table's cache definition (id, type, target, mode).</summary>
         public IEnumerable<string[]> GetRelationships()
         {
-            List<PivotCache2> caches = ((PivotCacheSet)this.document.Styles).oy;
+            List<PivotCache2> caches = ((PivotCacheSet)this.document.Styles).CachesToSave;
             int number = caches.IndexOf(this.table.cache) + 1;
             if (number > 0)
             {

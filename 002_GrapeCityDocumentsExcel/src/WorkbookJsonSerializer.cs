@@ -318,10 +318,10 @@ namespace GrapeCity.Documents.Excel
       writer.WriteEmptyProperty();
       WriteFormatStringNames(document, writer);
       // Pivot caches are left out when the view options ask for it, or when there are none.
-      if (!this.ShouldSkipPivotCaches() && document.Styles.oy.Count > 0)
+      if (!this.ShouldSkipPivotCaches() && document.Styles.CachesToSave.Count > 0)
       {
         writer.WritePropertyName("pivotCaches");
-        this.WritePivotCaches(document.Styles.oy, writer);
+        this.WritePivotCaches(document.Styles.CachesToSave, writer);
         writer.WriteEmptyProperty();
       }
       // "tableSlicerCaches" is always written, even as an empty array.

@@ -463,11 +463,11 @@ namespace GrapeCity.Documents.Excel
 		private static void WritePivotCaches(XmlWriter output, SpreadsheetDocument workbook, ref int nextId)
 		{
 			// Writes nothing unless Styles is a PivotCacheSet with at least one cache.
-			if (workbook.Styles is PivotCacheSet dscw && dscw.oy.Count > 0)
+			if (workbook.Styles is PivotCacheSet dscw && dscw.CachesToSave.Count > 0)
 			{
 				output.WriteStartElement("pivotCaches");
 				int index = 0;
-				foreach (PivotCache2 cache in dscw.oy)
+				foreach (PivotCache2 cache in dscw.CachesToSave)
 				{
 					// Only caches with lof set are written. cacheId counts only those, so it stays
 					// 0, 1, 2 with no gaps even when caches are skipped.

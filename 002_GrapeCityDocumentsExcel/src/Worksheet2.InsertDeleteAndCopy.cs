@@ -47,7 +47,7 @@ namespace GrapeCity.Documents.Excel
             this.Conditions.DeleteRows(row, count);
             this.PrintSetup.SetPrintTitleColumn(row, count);
             this.Outline.RemoveWithinRows(row, count);
-            this.Book.Styles.afb(row, count, this);
+            this.Book.Styles.DeleteRows(row, count, this);
             if (drawings != null)
             {
                 drawings.DeleteRows(row, count);
@@ -134,7 +134,7 @@ namespace GrapeCity.Documents.Excel
             this.Conditions.InsertColumns(column, count);
             this.PrintSetup.SetPageBreakRow(column, count);
             this.Outline.ApplyColumnOffset(column, count);
-            this.Book.Styles.afc(column, count, this);
+            this.Book.Styles.InsertColumns(column, count, this);
             if (drawings != null)
             {
                 drawings.InsertColumns(column, count);
@@ -196,7 +196,7 @@ namespace GrapeCity.Documents.Excel
             this.Conditions.DeleteColumns(column, count);
             this.PrintSetup.SetPageBreakColumn(column, count);
             this.Outline.RemoveWithinColumns(column, count);
-            this.Book.Styles.afd(column, count, this);
+            this.Book.Styles.DeleteColumns(column, count, this);
             if (drawings != null)
             {
                 drawings.DeleteColumns(column, count);
@@ -363,7 +363,7 @@ namespace GrapeCity.Documents.Excel
             this.Conditions.ShiftTablesIntoRange(row, column, rowCount, columnCount, shiftRight);
             this.PrintSetup.SetPrintArea(row, column, rowCount, columnCount, shiftRight);
             this.Outline.ApplyRangeShift(row, column, rowCount, columnCount, shiftRight);
-            this.Book.Styles.afe(row, column, rowCount, columnCount, shiftRight, this);
+            this.Book.Styles.InsertCells(row, column, rowCount, columnCount, shiftRight, this);
             // The drawings collection is dropped once the shift leaves it reporting its s flag, so
             // later calls see null and skip it.
             if (drawings != null)
@@ -443,7 +443,7 @@ namespace GrapeCity.Documents.Excel
             this.Conditions.PullTablesIntoRange(row, column, rowCount, columnCount, shiftLeft);
             this.PrintSetup.SetPrintRegion(row, column, rowCount, columnCount, shiftLeft);
             this.Outline.RemoveWithinRange(row, column, rowCount, columnCount, shiftLeft);
-            this.Book.Styles.aff(row, column, rowCount, columnCount, shiftLeft, this);
+            this.Book.Styles.DeleteCells(row, column, rowCount, columnCount, shiftLeft, this);
             if (drawings != null)
             {
                 drawings.DeleteCells(new CellRange5(row, column, rowCount, columnCount), shiftLeft);
@@ -859,7 +859,7 @@ namespace GrapeCity.Documents.Excel
                 this.CellFormats.ari(source, destination, target.CellFormats);
 
                 this.Conditions.Copy(source, destination, target.Conditions);
-                this.Book.Styles.afg(source, destination, this);
+                this.Book.Styles.InvalidatePasted(source, destination, this);
                 this.Tables.ck(source, destination, target.Tables);
                 this.Hyperlinks.Copy(source, destination, target.Hyperlinks);
                 this.Filters.Copy(source, destination, target.Filters);
@@ -991,7 +991,7 @@ namespace GrapeCity.Documents.Excel
                 this.Tables.ck(source, row, column, target.Tables);
                 this.Conditions.Copy(source, row, column, target.Conditions);
 
-                this.Book.Styles.afg(source, row, column, this);
+                this.Book.Styles.InvalidatePasted(source, row, column, this);
                 this.Hyperlinks.Copy(source, row, column, target.Hyperlinks);
                 this.Filters.Copy(source, row, column, target.Filters);
                 this.ChartObjects.au(source, row, column, target.ChartObjects);

@@ -33,7 +33,7 @@ namespace GrapeCity.Documents.Excel
             var selectedPivotCacheBookInternal = bookInternal.Styles as PivotCacheSet;
             // The pivot cache section is only added when the styles object is a PivotCacheSet with
             // at least one cache. A cast that gives null is the same as having no caches.
-            if (selectedPivotCacheBookInternal != null && selectedPivotCacheBookInternal.oy.Count > 0)
+            if (selectedPivotCacheBookInternal != null && selectedPivotCacheBookInternal.CachesToSave.Count > 0)
             {
                 nq.Add(new PivotCachesWriter(selectedPivotCacheBookInternal));
             }
@@ -91,7 +91,7 @@ namespace GrapeCity.Documents.Excel
             }
             // Cache part files are numbered from 1 in each category, whatever their relationship
             // id happens to be.
-            for (int i = 0; i < book.Styles.oy.Count; i++)
+            for (int i = 0; i < book.Styles.CachesToSave.Count; i++)
             {
                 RelationshipWriter.WriteRelationship(c, "rId" + num++, "http://schemas.openxmlformats.org/officeDocument/2006/relationships/pivotCacheDefinition", "pivotCache/pivotCacheDefinition" + (i + 1).ToString() + ".xml", null);
             }
