@@ -318,10 +318,10 @@ namespace GrapeCity.Documents.Excel
       writer.WriteEmptyProperty();
       WriteFormatStringNames(document, writer);
       // Pivot caches are left out when the view options ask for it, or when there are none.
-      if (!this.ShouldSkipPivotCaches() && document.Styles.oy.Count > 0)
+      if (!this.ShouldSkipPivotCaches() && document.Styles.CachesToSave.Count > 0)
       {
         writer.WritePropertyName("pivotCaches");
-        this.WritePivotCaches(document.Styles.oy, writer);
+        this.WritePivotCaches(document.Styles.CachesToSave, writer);
         writer.WriteEmptyProperty();
       }
       // "tableSlicerCaches" is always written, even as an empty array.
@@ -3819,7 +3819,7 @@ namespace GrapeCity.Documents.Excel
             // back to "Normal".
             if ((selector.Scope & StyleTargets.NameStyle) == StyleTargets.NameStyle && !selector.Description.StartsWith("__b", StringComparison.Ordinal))
             {
-              CellFormatState namedStyle = sheet.Book.Events.alo(selector.Description);
+              CellFormatState namedStyle = sheet.Book.Events.GetNamedStyle(selector.Description);
               sheet.Charts.@and(ranges.ac(), namedStyle == null ? "Normal" : selector.Description);
             }
             else

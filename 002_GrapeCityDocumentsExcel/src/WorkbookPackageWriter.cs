@@ -290,7 +290,7 @@ namespace GrapeCity.Documents.Excel
 			List<PartEntry> list = new List<PartEntry>
 			{
 				new PartEntry("workbook", new WorkbookWriter2(document, context)),
-				new PartEntry("theme", new ThemePart(document.Events.ss.vh)),
+				new PartEntry("theme", new ThemePart(document.Events.WorkbookTheme.vh)),
 				new PartEntry("styles", new StylesheetWriter(document, context))
 			};
 			if (options.IncludeStyles)
@@ -512,7 +512,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			int num = 1;
 			List<PartEntry> list = new List<PartEntry>();
-			foreach (PivotCache2 item in ((PivotCacheSet)document.Styles).oy)
+			foreach (PivotCache2 item in ((PivotCacheSet)document.Styles).CachesToSave)
 			{
 				list.Add(new PartEntry($"pivotCacheDefinition{num}", new PivotCacheDefinitionElement(item, num, context)));
 				list.Add(new PartEntry($"pivotCacheRecords{num++}", new PivotCacheRecordsElement(item, context)));
