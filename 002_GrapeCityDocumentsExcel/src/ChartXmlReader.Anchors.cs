@@ -18,82 +18,82 @@ namespace GrapeCity.Documents.Excel
 		/// kind and client data. A repeated child of the same kind overwrites the earlier one. The
 		/// reader is left on the anchor's closing node, or on the element itself when it is empty.
 		/// </summary>
-		public static GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor ReadTwoCellAnchor(XmlReader a)
+		public static GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor ReadTwoCellAnchor(XmlReader reader)
 		{
 			var f = new GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor();
 
 			// An empty element with no attributes yields an anchor with all defaults.
-			if (a.IsEmptyElement && !a.HasAttributes)
+			if (reader.IsEmptyElement && !reader.HasAttributes)
 				return f;
 
-			while (a.MoveToNextAttribute())
+			while (reader.MoveToNextAttribute())
 			{
 				// Enum.Parse is case-sensitive. A value that is not an EditAsMode name throws
 				// ArgumentException, and the exception leaves this method.
-				if (a.LocalName == "editAs")
-					f.f = (GrapeCity.Documents.Excel.Drawing.OOModels.EditAsMode)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.EditAsMode), a.ReadContentAsString());
+				if (reader.LocalName == "editAs")
+					f.f = (GrapeCity.Documents.Excel.Drawing.OOModels.EditAsMode)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.EditAsMode), reader.ReadContentAsString());
 			}
 
 			// IsEmptyElement is false while the reader is on an attribute, so it must be back on
 			// the element before this test.
-			a.MoveToElement();
-			if (a.IsEmptyElement)
+			reader.MoveToElement();
+			if (reader.IsEmptyElement)
 				return f;
 
-			int level = a.Depth;
+			int level = reader.Depth;
 			bool HasBeenRead = false;
             // Read is skipped for one pass when a child reader has already left the reader
             // positioned.
-            while (HasBeenRead || a.Read())
+            while (HasBeenRead || reader.Read())
             {
                 HasBeenRead = false;
 
-                if (a.Depth <= level) break;
+                if (reader.Depth <= level) break;
 
-                if (a.NodeType != XmlNodeType.Element) continue;
+                if (reader.NodeType != XmlNodeType.Element) continue;
 
-				switch (a.LocalName)
+				switch (reader.LocalName)
 				{
 					case "from":
-						f.c = ReadAnchorMarker(a);
+						f.c = ReadAnchorMarker(reader);
 						break;
 					case "to":
-						f.e = ReadAnchorMarker(a);
+						f.e = ReadAnchorMarker(reader);
 						break;
 					case "sp":
-						f.a = ReadShape2(a);
+						f.a = ReadShape2(reader);
 						break;
 					case "grpSp":
-						f.b = ReadGroupShape(a);
+						f.b = ReadGroupShape(reader);
 						break;
 					case "graphicFrame":
-						((Drawing.OOModels.DrawingAnchor)f).c = ReadGraphicFrame(a);
+						((Drawing.OOModels.DrawingAnchor)f).c = ReadGraphicFrame(reader);
 						break;
 					case "cxnSp":
-						((Drawing.OOModels.DrawingAnchor)f).e = ReadConnector(a);
+						((Drawing.OOModels.DrawingAnchor)f).e = ReadConnector(reader);
 						break;
 					case "pic":
-						f.v = ReadPicture(a);
+						f.v = ReadPicture(reader);
 						break;
 					case "AlternateContent":
-						f.w = ReadAlternateContent(a);
+						f.w = ReadAlternateContent(reader);
 						// ReadAlternateContent returns with the reader still on the
 						// AlternateContent closing node. The flag makes the next pass look at that
 						// node before calling Read again.
 						HasBeenRead = true;
 						break;
 					case "clientData":
-						f.x = ReadSheetLockFlags(a);
+						f.x = ReadSheetLockFlags(reader);
 						break;
 
 				}
 
 	            // A child reader may stop at or above this element's depth. Leaving here keeps the
 	            // loop from reading into sibling anchors.
-	            if (a.Depth <= level) break;
+	            if (reader.Depth <= level) break;
 			}
 
-			a.MoveToElement(); //Moves the XmlReader to the containing element where the current attribute is positioned.
+			reader.MoveToElement(); //Moves the XmlReader to the containing element where the current attribute is positioned.
 			return f;
 		}
 
@@ -101,69 +101,69 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Same parsing as ReadTwoCellAnchor, but the result is a TwoCellAnchorShape.
 		/// </summary>
-		public static GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor ReadGroupedTwoCellAnchor(XmlReader a)
+		public static GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor ReadGroupedTwoCellAnchor(XmlReader reader)
 		{
 			var f = new GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor();
 
-			if (a.IsEmptyElement && !a.HasAttributes)
+			if (reader.IsEmptyElement && !reader.HasAttributes)
 				return f;
 
-			while (a.MoveToNextAttribute())
+			while (reader.MoveToNextAttribute())
 			{
-				if (a.LocalName == "editAs")
-					f.f = (GrapeCity.Documents.Excel.Drawing.OOModels.EditAsMode)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.EditAsMode), a.ReadContentAsString());
+				if (reader.LocalName == "editAs")
+					f.f = (GrapeCity.Documents.Excel.Drawing.OOModels.EditAsMode)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.EditAsMode), reader.ReadContentAsString());
 			}
 
-			a.MoveToElement();
-			if (a.IsEmptyElement)
+			reader.MoveToElement();
+			if (reader.IsEmptyElement)
 				return f;
 
-			int level = a.Depth;
+			int level = reader.Depth;
 			bool HasBeenRead = false;
-            while (HasBeenRead || a.Read())
+            while (HasBeenRead || reader.Read())
             {
                 HasBeenRead = false;
 
-                if (a.Depth <= level) break;
+                if (reader.Depth <= level) break;
 
-                if (a.NodeType != XmlNodeType.Element) continue;
+                if (reader.NodeType != XmlNodeType.Element) continue;
 
-				switch (a.LocalName)
+				switch (reader.LocalName)
 				{
 					case "from":
-						f.c = ReadAnchorMarker(a);
+						f.c = ReadAnchorMarker(reader);
 						break;
 					case "to":
-						f.e = ReadAnchorMarker(a);
+						f.e = ReadAnchorMarker(reader);
 						break;
 					case "sp":
-						f.a = ReadShape2(a);
+						f.a = ReadShape2(reader);
 						break;
 					case "grpSp":
-						f.b = ReadGroupShape(a);
+						f.b = ReadGroupShape(reader);
 						break;
 					case "graphicFrame":
-						((Drawing.OOModels.DrawingAnchor)f).c = ReadGraphicFrame(a);
+						((Drawing.OOModels.DrawingAnchor)f).c = ReadGraphicFrame(reader);
 						break;
 					case "cxnSp":
-						((Drawing.OOModels.DrawingAnchor)f).e = ReadConnector(a);
+						((Drawing.OOModels.DrawingAnchor)f).e = ReadConnector(reader);
 						break;
 					case "pic":
-						f.v = ReadPicture(a);
+						f.v = ReadPicture(reader);
 						break;
 					case "AlternateContent":
-						f.w = ReadAlternateContent(a);
+						f.w = ReadAlternateContent(reader);
 						HasBeenRead = true;
 						break;
 					case "clientData":
-						f.x = ReadSheetLockFlags(a);
+						f.x = ReadSheetLockFlags(reader);
 						break;
 
 				}
 
-				if (a.Depth <= level) break;
+				if (reader.Depth <= level) break;
 			}
-			a.MoveToElement();
+			reader.MoveToElement();
 			return f;
 		}
 
@@ -172,29 +172,29 @@ namespace GrapeCity.Documents.Excel
 		/// Fallback body is read as a single shape. The reader is left on the closing
 		/// AlternateContent node, not moved past it.
 		/// </summary>
-		private static GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContentShape ReadAlternateContent(XmlReader a)
+		private static GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContentShape ReadAlternateContent(XmlReader reader)
 		{
 			var content = new GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContentShape();
 
-			if (a.IsEmptyElement)
+			if (reader.IsEmptyElement)
 				return content;
 
-			int level = a.Depth;
+			int level = reader.Depth;
 			var isDescendantRead = false;
-			while (a.Read())
+			while (reader.Read())
 			{
-				if (a.Depth <= level && isDescendantRead) break;
-				if (a.NodeType == XmlNodeType.Element)
+				if (reader.Depth <= level && isDescendantRead) break;
+				if (reader.NodeType == XmlNodeType.Element)
 				{
 					isDescendantRead = true;
-					switch (a.LocalName)
+					switch (reader.LocalName)
 					{
 						case "Choice":
-							content.a = ReadAlternateChoice(a);
+							content.a = ReadAlternateChoice(reader);
 							break;
 						case "Fallback":
 							content.b = new GrapeCity.Documents.Excel.Drawing.OOModels.AlternateFallback();
-							content.b.c = ReadShape2(a);
+							content.b.c = ReadShape2(reader);
 							break;
 						default:
 							break;
@@ -202,7 +202,7 @@ namespace GrapeCity.Documents.Excel
 				}
 				// Unlike the check above, this exits even before any child element has been seen,
 				// for example on the closing node of an element that holds only text.
-				if (a.Depth <= level) break;
+				if (reader.Depth <= level) break;
 			}
 			return content;
 		}
@@ -211,179 +211,179 @@ namespace GrapeCity.Documents.Excel
 		/// Reads the Requires attribute and the content choices. For each kind, the last element
 		/// wins.
 		/// </summary>
-		private static GrapeCity.Documents.Excel.Drawing.OOModels.AlternateChoice ReadAlternateChoice(XmlReader a)
+		private static GrapeCity.Documents.Excel.Drawing.OOModels.AlternateChoice ReadAlternateChoice(XmlReader reader)
 		{
 			var f = new GrapeCity.Documents.Excel.Drawing.OOModels.AlternateChoice();
 
-			if (a.IsEmptyElement && !a.HasAttributes)
+			if (reader.IsEmptyElement && !reader.HasAttributes)
 				return f;
 
-			while (a.MoveToNextAttribute())
+			while (reader.MoveToNextAttribute())
 			{
-				if (a.LocalName == "Requires")
-					f.i = a.ReadContentAsString();
+				if (reader.LocalName == "Requires")
+					f.i = reader.ReadContentAsString();
 			}
 
-			a.MoveToElement();
-			if (a.IsEmptyElement)
+			reader.MoveToElement();
+			if (reader.IsEmptyElement)
 				return f;
             
-			int level = a.Depth;
+			int level = reader.Depth;
 			bool HasBeenRead = false;
-            while (HasBeenRead || a.Read())
+            while (HasBeenRead || reader.Read())
             {
                 HasBeenRead = false;
 
-                if (a.Depth <= level) break;
+                if (reader.Depth <= level) break;
 
-                if (a.NodeType == XmlNodeType.Element)
+                if (reader.NodeType == XmlNodeType.Element)
                 {
-					switch (a.LocalName)
+					switch (reader.LocalName)
 					{
 						case "graphicFrame":
-							f.f = ReadGraphicFrame(a);
+							f.f = ReadGraphicFrame(reader);
 							break;
 						case "twoCellAnchor":
-							f.j = ReadTwoCellAnchor(a);
+							f.j = ReadTwoCellAnchor(reader);
 							break;
 						case "oneCellAnchor":
-							f.k = ReadOneCellAnchor(a);
+							f.k = ReadOneCellAnchor(reader);
 							break;
 						case "pic":
-							f.l = ReadPicture(a);
+							f.l = ReadPicture(reader);
 							break;
 						case "grpSp":
-							f.m = ReadGroupShape(a);
+							f.m = ReadGroupShape(reader);
 							break;
 						case "sp":
-							f.n = ReadShape2(a);
+							f.n = ReadShape2(reader);
 							break;
 					}
 
-					if (a.Depth <= level) break;
+					if (reader.Depth <= level) break;
 				}
 				// Returns to the owning element if a child reader stopped on an attribute. On any
 				// other node this has no effect.
-				a.MoveToElement();
+				reader.MoveToElement();
             }
 			return f;
 		}
 
-		public static OneCellAnchorShape ReadOneCellAnchor(XmlReader a)
+		public static OneCellAnchorShape ReadOneCellAnchor(XmlReader reader)
 		{
 			var f = new OneCellAnchorShape();
 
-			if (a.IsEmptyElement && !a.HasAttributes)
+			if (reader.IsEmptyElement && !reader.HasAttributes)
 				return f;
 
-			if (a.IsEmptyElement)
+			if (reader.IsEmptyElement)
 				return f;
 
-			int level = a.Depth;
+			int level = reader.Depth;
 			bool HasBeenRead = false;
-            while (HasBeenRead || a.Read())
+            while (HasBeenRead || reader.Read())
             {
                 HasBeenRead = false;
 
-                if (a.Depth <= level) break;
+                if (reader.Depth <= level) break;
 
-                if (a.NodeType != XmlNodeType.Element) continue;
+                if (reader.NodeType != XmlNodeType.Element) continue;
 
-				switch (a.LocalName)
+				switch (reader.LocalName)
 				{
 					case "from":
-						f.b = ReadAnchorMarker(a);
+						f.b = ReadAnchorMarker(reader);
 						break;
 					case "ext":
-						f.d = ReadSizeExtent(a);
+						f.d = ReadSizeExtent(reader);
 						break;
 					case "sp":
-						((Drawing.OOModels.DrawingAnchor)f).a = ReadShape2(a);
+						((Drawing.OOModels.DrawingAnchor)f).a = ReadShape2(reader);
 						break;
 					case "grpSp":
-						((Drawing.OOModels.DrawingAnchor)f).b = ReadGroupShape(a);
+						((Drawing.OOModels.DrawingAnchor)f).b = ReadGroupShape(reader);
 						break;
 					case "graphicFrame":
-						f.c = ReadGraphicFrame(a);
+						f.c = ReadGraphicFrame(reader);
 						break;
 					case "cxnSp":
-						f.e = ReadConnector(a);
+						f.e = ReadConnector(reader);
 						break;
 					case "pic":
-						f.v = ReadPicture(a);
+						f.v = ReadPicture(reader);
 						break;
 					case "AlternateContent":
-						f.w = ReadAlternateContent(a);
+						f.w = ReadAlternateContent(reader);
 						HasBeenRead = true;
 						break;
 					case "clientData":
-						f.x = ReadSheetLockFlags(a);
+						f.x = ReadSheetLockFlags(reader);
 						break;
 
 				}
 
-				if (a.Depth <= level) break;
+				if (reader.Depth <= level) break;
 			}
-			a.MoveToElement();
+			reader.MoveToElement();
 			return f;
 		}
 
-		public static AbsoluteAnchorShape ReadAbsoluteAnchor2(XmlReader a)
+		public static AbsoluteAnchorShape ReadAbsoluteAnchor2(XmlReader reader)
 		{
 			var f = new AbsoluteAnchorShape();
 
-			if (a.IsEmptyElement && !a.HasAttributes)
+			if (reader.IsEmptyElement && !reader.HasAttributes)
 				return f;
 
-			if (a.IsEmptyElement)
+			if (reader.IsEmptyElement)
 				return f;
 
-			int level = a.Depth;
+			int level = reader.Depth;
 			bool HasBeenRead = false;
-            while (HasBeenRead || a.Read())
+            while (HasBeenRead || reader.Read())
             {
                 HasBeenRead = false;
 
-                if (a.Depth <= level) break;
+                if (reader.Depth <= level) break;
 
-                if (a.NodeType != XmlNodeType.Element) continue;
+                if (reader.NodeType != XmlNodeType.Element) continue;
 
-				switch (a.LocalName)
+				switch (reader.LocalName)
 				{
 					case "pos":
-						f.a = ReadPointOffset(a);
+						f.a = ReadPointOffset(reader);
 						break;
 					case "ext":
-						f.b = ReadSizeExtent(a);
+						f.b = ReadSizeExtent(reader);
 						break;
 					case "sp":
-						((Drawing.OOModels.DrawingAnchor)f).a = ReadShape2(a);
+						((Drawing.OOModels.DrawingAnchor)f).a = ReadShape2(reader);
 						break;
 					case "grpSp":
-						((Drawing.OOModels.DrawingAnchor)f).b = ReadGroupShape(a);
+						((Drawing.OOModels.DrawingAnchor)f).b = ReadGroupShape(reader);
 						break;
 					case "graphicFrame":
-						f.c = ReadGraphicFrame(a);
+						f.c = ReadGraphicFrame(reader);
 						break;
 					case "cxnSp":
-						f.e = ReadConnector(a);
+						f.e = ReadConnector(reader);
 						break;
 					case "pic":
-						f.v = ReadPicture(a);
+						f.v = ReadPicture(reader);
 						break;
 					case "AlternateContent":
-						f.w = ReadAlternateContent(a);
+						f.w = ReadAlternateContent(reader);
 						HasBeenRead = true;
 						break;
 					case "clientData":
-						f.x = ReadSheetLockFlags(a);
+						f.x = ReadSheetLockFlags(reader);
 						break;
 
 				}
 
-				if (a.Depth <= level) break;
+				if (reader.Depth <= level) break;
 			}
-			a.MoveToElement();
+			reader.MoveToElement();
 			return f;
 		}
 
@@ -391,40 +391,40 @@ namespace GrapeCity.Documents.Excel
 		/// Collects the anchors under the drawing root in document order and drops those that
 		/// ShouldKeepAnchor rejects.
 		/// </summary>
-		public static GrapeCity.Documents.Excel.Drawing.OOModels.WorksheetDrawing ReadDrawingAnchors2(XmlReader a)
+		public static GrapeCity.Documents.Excel.Drawing.OOModels.WorksheetDrawing ReadDrawingAnchors2(XmlReader reader)
 		{
 			var f = new GrapeCity.Documents.Excel.Drawing.OOModels.WorksheetDrawing();
 
-			if (a.IsEmptyElement && !a.HasAttributes)
+			if (reader.IsEmptyElement && !reader.HasAttributes)
 				return f;
 
-			if (a.IsEmptyElement)
+			if (reader.IsEmptyElement)
 				return f;
 
-			int level = a.Depth;
+			int level = reader.Depth;
 			bool HasBeenRead = false;
-            while (HasBeenRead || a.Read())
+            while (HasBeenRead || reader.Read())
             {
                 HasBeenRead = false;
 
-                if (a.Depth <= level) break;
+                if (reader.Depth <= level) break;
 
-                if (a.NodeType != XmlNodeType.Element) continue;
+                if (reader.NodeType != XmlNodeType.Element) continue;
 
 				Drawing.OOModels.DrawingAnchor anchor = null;
-                switch (a.LocalName)
+                switch (reader.LocalName)
                 {
                     case "twoCellAnchor":
-						anchor = ReadTwoCellAnchor(a);
+						anchor = ReadTwoCellAnchor(reader);
                         break;
                     case "oneCellAnchor":
-						anchor = ReadOneCellAnchor(a);
+						anchor = ReadOneCellAnchor(reader);
                         break;
                     case "absoluteAnchor":
-						anchor = ReadAbsoluteAnchor2(a);
+						anchor = ReadAbsoluteAnchor2(reader);
                         break;
                     case "AlternateContent":
-                        var content = ReadAlternateContent(a);
+                        var content = ReadAlternateContent(reader);
 						// Only a twoCellAnchor or oneCellAnchor inside Choice becomes an anchor,
 						// and twoCellAnchor takes precedence. The wrapper is attached to that
 						// anchor.
@@ -448,10 +448,10 @@ namespace GrapeCity.Documents.Excel
 					f.c.Add(anchor);
 				}
 
-				if (a.Depth <= level) break;
+				if (reader.Depth <= level) break;
             }
 
-			a.MoveToElement();
+			reader.MoveToElement();
 			return f;
 		}
 
@@ -544,135 +544,135 @@ namespace GrapeCity.Documents.Excel
 		/// Reads runs, line breaks, fields and inline math into one item list in document order.
 		/// Paragraph properties and endParaRPr are stored apart from the items.
 		/// </summary>
-		public static GrapeCity.Documents.Excel.Drawing.OOModels.ParagraphModel ReadParagraph(XmlReader a)
+		public static GrapeCity.Documents.Excel.Drawing.OOModels.ParagraphModel ReadParagraph(XmlReader reader)
 		{
 			var f = new GrapeCity.Documents.Excel.Drawing.OOModels.ParagraphModel();
 
-			if (a.IsEmptyElement && !a.HasAttributes)
+			if (reader.IsEmptyElement && !reader.HasAttributes)
 				return f;
 
-			if (a.IsEmptyElement)
+			if (reader.IsEmptyElement)
 				return f;
 
-			int level = a.Depth;
+			int level = reader.Depth;
 			bool HasBeenRead = false;
-            while (HasBeenRead || a.Read())
+            while (HasBeenRead || reader.Read())
             {
                 HasBeenRead = false;
 
-                if (a.Depth <= level) break;
+                if (reader.Depth <= level) break;
 
-                if (a.NodeType != XmlNodeType.Element) continue;
+                if (reader.NodeType != XmlNodeType.Element) continue;
 
-				switch (a.LocalName)
+				switch (reader.LocalName)
 				{
 					case "pPr":
-						f.d = ReadParagraphProperties(a);
+						f.d = ReadParagraphProperties(reader);
 						break;
 					case "r":
-						f.e.Add((IParagraphItem)ReadTextRunText(a));
+						f.e.Add((IParagraphItem)ReadTextRunText(reader));
 						break;
 					case "br":
-						f.e.Add((IParagraphItem)ReadTextLineBreak(a));
+						f.e.Add((IParagraphItem)ReadTextLineBreak(reader));
 						break;
 					case "fld":
-						f.e.Add((IParagraphItem)ReadTextRun2(a));
+						f.e.Add((IParagraphItem)ReadTextRun2(reader));
 						break;
 					case "m":
                         // This matches the literal prefix a14, not the namespace URI, so an m
                         // element with any other prefix is skipped.
-                        if (a.Prefix == "a14")
-                            f.e.Add((IParagraphItem)ReadOfficeMathInline(a));
+                        if (reader.Prefix == "a14")
+                            f.e.Add((IParagraphItem)ReadOfficeMathInline(reader));
                         break;
 					case "endParaRPr":
-						f.EndParagraphRunProperties = ReadRunProperties2(a);
+						f.EndParagraphRunProperties = ReadRunProperties2(reader);
 						break;
 				}
 
-				if (a.Depth <= level) break;
+				if (reader.Depth <= level) break;
 			}
-			a.MoveToElement();
+			reader.MoveToElement();
 			return f;
 		}
 
 
-		public static OfficeMathInline ReadOfficeMathInline(XmlReader a)
+		public static OfficeMathInline ReadOfficeMathInline(XmlReader reader)
 		{
 			var f = new OfficeMathInline();
 
-			if (a.IsEmptyElement && !a.HasAttributes)
+			if (reader.IsEmptyElement && !reader.HasAttributes)
 				return f;
 
-			if (a.IsEmptyElement)
+			if (reader.IsEmptyElement)
 				return f;
 
-			int level = a.Depth;
+			int level = reader.Depth;
 			bool HasBeenRead = false;
-            while (HasBeenRead || a.Read())
+            while (HasBeenRead || reader.Read())
 			{
                 HasBeenRead = false;
 
-                if (a.Depth <= level) break;
+                if (reader.Depth <= level) break;
 
-                if (a.NodeType != XmlNodeType.Element) continue;
+                if (reader.NodeType != XmlNodeType.Element) continue;
 				// Elements outside the math namespace are skipped, but their subtrees are not. The
 				// next Read enters them, so math children of a foreign wrapper are still picked
 				// up.
-				if (a.NamespaceURI != MathNamespace)
+				if (reader.NamespaceURI != MathNamespace)
 					continue;
 
-				switch (a.LocalName)
+				switch (reader.LocalName)
 				{
 					case "oMathPara":
-						f.c.Add(ReadOfficeMathParagraph(a));
+						f.c.Add(ReadOfficeMathParagraph(reader));
 						break;
 					case "oMath":
-						f.d.Add(ReadMathElementContainer(a));
+						f.d.Add(ReadMathElementContainer(reader));
 						break;
 				}
 
-				if (a.Depth <= level) break;
+				if (reader.Depth <= level) break;
 
 			}
-			a.MoveToElement();
+			reader.MoveToElement();
 			return f;
 		}
 
-		public static MathParagraph ReadOfficeMathParagraph(XmlReader a)
+		public static MathParagraph ReadOfficeMathParagraph(XmlReader reader)
 		{
 			var f = new MathParagraph();
 
-			if (a.IsEmptyElement && !a.HasAttributes)
+			if (reader.IsEmptyElement && !reader.HasAttributes)
 				return f;
 
-			if (a.IsEmptyElement)
+			if (reader.IsEmptyElement)
 				return f;
 
-			int level = a.Depth;
+			int level = reader.Depth;
 			bool HasBeenRead = false;
-            while (HasBeenRead || a.Read())
+            while (HasBeenRead || reader.Read())
 			{
                 HasBeenRead = false;
 
-                if (a.Depth <= level) break;
+                if (reader.Depth <= level) break;
 
-                if (a.NodeType != XmlNodeType.Element) continue;
-				if (a.NamespaceURI != MathNamespace)
+                if (reader.NodeType != XmlNodeType.Element) continue;
+				if (reader.NamespaceURI != MathNamespace)
 					continue;
 
-				switch (a.LocalName)
+				switch (reader.LocalName)
 				{
 					case "oMathParaPr":
-						f.Type = ReadMathParagraphProperties(a);
+						f.Type = ReadMathParagraphProperties(reader);
 						break;
 					case "oMath":
-						f.Children.Add(ReadMathElementContainer(a));
+						f.Children.Add(ReadMathElementContainer(reader));
 						break;
 				}
 
-				if (a.Depth <= level) break;
+				if (reader.Depth <= level) break;
 			}
-			a.MoveToElement();
+			reader.MoveToElement();
 			return f;
 		}
 
@@ -680,33 +680,33 @@ namespace GrapeCity.Documents.Excel
 		/// Only jc children in the math namespace are read. When there are several, the last one
 		/// wins.
 		/// </summary>
-		public static MathRunSettings ReadMathParagraphProperties(XmlReader a)
+		public static MathRunSettings ReadMathParagraphProperties(XmlReader reader)
 		{
 			var f = new MathRunSettings();
 
-			if (a.IsEmptyElement && !a.HasAttributes)
+			if (reader.IsEmptyElement && !reader.HasAttributes)
 				return f;
 
-			if (a.IsEmptyElement)
+			if (reader.IsEmptyElement)
 				return f;
 
-			int level = a.Depth;
+			int level = reader.Depth;
 			bool HasBeenRead = false;
-            while (HasBeenRead || a.Read())
+            while (HasBeenRead || reader.Read())
 			{
                 HasBeenRead = false;
 
-                if (a.Depth <= level) break;
+                if (reader.Depth <= level) break;
 
-                if (a.NodeType == XmlNodeType.Element
-					&& a.NamespaceURI == MathNamespace
-					&& a.LocalName == "jc")
+                if (reader.NodeType == XmlNodeType.Element
+					&& reader.NamespaceURI == MathNamespace
+					&& reader.LocalName == "jc")
 				{
-					f.Properties = ReadMathJustification(a);
+					f.Properties = ReadMathJustification(reader);
 				}
-				if (a.Depth <= level) break;
+				if (reader.Depth <= level) break;
 			}
-			a.MoveToElement();
+			reader.MoveToElement();
 			return f;
 		}
 
@@ -715,20 +715,20 @@ namespace GrapeCity.Documents.Excel
 		/// StartAlias at its default instead of throwing. Child nodes are not consumed; the
 		/// caller's loop walks over them.
 		/// </summary>
-		public static Drawing.math.Gradient2 ReadMathJustification(XmlReader a)
+		public static Drawing.math.Gradient2 ReadMathJustification(XmlReader reader)
 		{
 			var f = new Drawing.math.Gradient2();
 
-			if (a.IsEmptyElement && !a.HasAttributes)
+			if (reader.IsEmptyElement && !reader.HasAttributes)
 				return f;
 
-			while (a.MoveToNextAttribute())
+			while (reader.MoveToNextAttribute())
 			{
-				if (a.LocalName == "val"
-					&& Enum.TryParse(a.ReadContentAsString(), true, out MathJustification val))
+				if (reader.LocalName == "val"
+					&& Enum.TryParse(reader.ReadContentAsString(), true, out MathJustification val))
 					f.StartAlias = val;
 			}
-			a.MoveToElement();
+			reader.MoveToElement();
 			return f;
 		}
 
@@ -736,146 +736,146 @@ namespace GrapeCity.Documents.Excel
 		/// Each child goes both into the list for its kind and into Objects. Only Objects keeps the
 		/// order across kinds. An oMath child is read recursively.
 		/// </summary>
-		public static Drawing2 ReadMathElementContainer(XmlReader a)
+		public static Drawing2 ReadMathElementContainer(XmlReader reader)
 		{
 			var f = new Drawing2();
 
-			if (a.IsEmptyElement && !a.HasAttributes)
+			if (reader.IsEmptyElement && !reader.HasAttributes)
 				return f;
 
-			if (a.IsEmptyElement)
+			if (reader.IsEmptyElement)
 				return f;
 
-			int level = a.Depth;
+			int level = reader.Depth;
 			bool HasBeenRead = false;
-            while (HasBeenRead || a.Read())
+            while (HasBeenRead || reader.Read())
 			{
                 HasBeenRead = false;
 
-                if (a.Depth <= level) break;
+                if (reader.Depth <= level) break;
 
-                if (a.NodeType != XmlNodeType.Element) continue;
-				if (a.NamespaceURI != MathNamespace)
+                if (reader.NodeType != XmlNodeType.Element) continue;
+				if (reader.NamespaceURI != MathNamespace)
 					continue;
 
-				switch (a.LocalName)
+				switch (reader.LocalName)
 				{
 					case "acc":
-						var acc = ReadAccent(a);
+						var acc = ReadAccent(reader);
 						f.Bullets.Add(acc);
                         f.Objects.Add(acc);
 						break;
 					
 					case "bar":
-						var bar = ReadBar(a);
+						var bar = ReadBar(reader);
 						f.Indents.Add(bar);
                         f.Objects.Add(bar);
 						break;
 					case "box":
-						var box = ReadBox(a);
+						var box = ReadBox(reader);
 						f.Numberings.Add(box);
                         f.Objects.Add(box);
 						break;
 					case "borderBox":
-						var borderBox = ReadBorderBox(a);
+						var borderBox = ReadBorderBox(reader);
 						f.Tabs.Add(borderBox);
                         f.Objects.Add(borderBox);
 						break;
 					case "d":
-						var d = ReadDelimiter(a);
+						var d = ReadDelimiter(reader);
 						f.PlotAreas.Add(d);
                         f.Objects.Add(d);
 						break;
 					case "eqArr":
-						var eqArr = ReadEquationArray(a);
+						var eqArr = ReadEquationArray(reader);
 						f.SeriesCollections.Add(eqArr);
                         f.Objects.Add(eqArr);
 						break;
 					case "f":
-						var f1 = ReadFraction(a);
+						var f1 = ReadFraction(reader);
 						f.DataLabels.Add(f1);
                         f.Objects.Add(f1);
 						break;
 					case "func":
-						var func = ReadFunction(a);
+						var func = ReadFunction(reader);
 						f.Borders.Add(func);
                         f.Objects.Add(func);
 						break;
 					case "groupChr":
-						var groupChr = ReadGroupCharacter(a);
+						var groupChr = ReadGroupCharacter(reader);
 						f.Trendlines.Add(groupChr);
                         f.Objects.Add(groupChr);
 						break;
 					case "limLow":
-						var limLow = ReadLowerLimit(a);
+						var limLow = ReadLowerLimit(reader);
 						f.Shadows.Add(limLow);
                         f.Objects.Add(limLow);
 						break;
 					case "limUpp":
-						var limUpp = ReadUpperLimit(a);
+						var limUpp = ReadUpperLimit(reader);
 						f.Reflections.Add(limUpp);
                         f.Objects.Add(limUpp);
 						break;
 					case "m":
-						var m = ReadMatrix(a);
+						var m = ReadMatrix(reader);
 						f.Paragraphs.Add(m);
                         f.Objects.Add(m);
 						break;
 					case "nary":
-						var nary = ReadNary(a);
+						var nary = ReadNary(reader);
 						f.Groups.Add(nary);
                         f.Objects.Add(nary);
 						break;
 					case "phant":
-						var phant = ReadPhantom(a);
+						var phant = ReadPhantom(reader);
 						f.Bevels.Add(phant);
                         f.Objects.Add(phant);
 						break;
 					case "rad":
-						var rad = ReadRadical(a);
+						var rad = ReadRadical(reader);
 						f.Scenes.Add(rad);
                         f.Objects.Add(rad);
 						break;
 					case "sPre":
-						var sPre = ReadPreSubSuperscript(a);
+						var sPre = ReadPreSubSuperscript(reader);
 						f.Cameras.Add(sPre);
                         f.Objects.Add(sPre);
 						break;
 					case "sSub":
-						var sSub = ReadSubScript(a);
+						var sSub = ReadSubScript(reader);
 						f.Lightings.Add(sSub);
                         f.Objects.Add(sSub);
 						break;
 					case "sSubSup":
-						var sSubSup = ReadSubSuperscript(a);
+						var sSubSup = ReadSubSuperscript(reader);
 						f.Materials.Add(sSubSup);
                         f.Objects.Add(sSubSup);
 						break;
 					case "sSup":
-						var sSup = ReadSuperScript(a);
+						var sSup = ReadSuperScript(reader);
 						f.Textures.Add(sSup);
                         f.Objects.Add(sSup);
 						break;
 					case "r":
-						var r = ReadMathRun(a);
+						var r = ReadMathRun(reader);
 						f.Patterns.Add(r);
                         f.Objects.Add(r);
 						break;
 					case "oMathPara":
-						var oMathPara = ReadOfficeMathParagraph(a);
+						var oMathPara = ReadOfficeMathParagraph(reader);
 						f.Sprites.Add(oMathPara);
                         f.Objects.Add(oMathPara);
 						break;
 					case "oMath":
-						var oMath = ReadMathElementContainer(a);
+						var oMath = ReadMathElementContainer(reader);
 						f.Drawings.Add(oMath);
                         f.Objects.Add(oMath);
 						break;
 				}
 
-				if (a.Depth <= level) break;
+				if (reader.Depth <= level) break;
 			}
-			a.MoveToElement();
+			reader.MoveToElement();
 			return f;
 		}
 
@@ -884,224 +884,224 @@ namespace GrapeCity.Documents.Excel
 		/// same kind replaces the slot, while ObjectsAlias still keeps all of them in order. argPr
 		/// and ctrlPr go to their own members and are not added to ObjectsAlias.
 		/// </summary>
-		public static Drawing.math.Shape2 ReadMathElementWithProperties(XmlReader a)
+		public static Drawing.math.Shape2 ReadMathElementWithProperties(XmlReader reader)
 		{
 			var f = new Drawing.math.Shape2();
-			if (a.IsEmptyElement && !a.HasAttributes)
+			if (reader.IsEmptyElement && !reader.HasAttributes)
 				return f;
 
-			if (a.IsEmptyElement)
+			if (reader.IsEmptyElement)
 				return f;
 
-			int level = a.Depth;
+			int level = reader.Depth;
 			bool HasBeenRead = false;
-            while (HasBeenRead || a.Read())
+            while (HasBeenRead || reader.Read())
 			{
                 HasBeenRead = false;
 
-                if (a.Depth <= level) break;
+                if (reader.Depth <= level) break;
 
-                if (a.NodeType != XmlNodeType.Element) continue;
-				if (a.NamespaceURI != MathNamespace)
+                if (reader.NodeType != XmlNodeType.Element) continue;
+				if (reader.NamespaceURI != MathNamespace)
 					continue;
 
-				switch (a.LocalName)
+				switch (reader.LocalName)
 				{
 					case "argPr":
-						f.PrimaryAlias = ReadMathArgumentProperties(a);
+						f.PrimaryAlias = ReadMathArgumentProperties(reader);
 						break;
 					case "acc":
-						var acc = ReadAccent(a);
+						var acc = ReadAccent(reader);
 						f.BulletAlias = acc;
                         f.ObjectsAlias.Add(acc);
 						break;
 					case "bar":
-						var bar = ReadBar(a);
+						var bar = ReadBar(reader);
 						f.IndentAlias = bar;
                         f.ObjectsAlias.Add(bar);
 						break;
 					case "box":
-						var box = ReadBox(a);
+						var box = ReadBox(reader);
 						f.NumberingAlias = box;
                         f.ObjectsAlias.Add(box);
 						break;
 					case "borderBox":
-						var borderBox = ReadBorderBox(a);
+						var borderBox = ReadBorderBox(reader);
 						f.TabAlias = borderBox;
                         f.ObjectsAlias.Add(borderBox);
 						break;
 					case "d":
-						var d = ReadDelimiter(a);
+						var d = ReadDelimiter(reader);
 						f.PlotAreaAlias = d;
                         f.ObjectsAlias.Add(d);
 						break;
 					case "eqArr":
-						var eqArr = ReadEquationArray(a);
+						var eqArr = ReadEquationArray(reader);
 						f.SeriesCollectionAlias = eqArr;
                         f.ObjectsAlias.Add(eqArr);
 						break;
 					case "f":
-						var f1 = ReadFraction(a);
+						var f1 = ReadFraction(reader);
 						f.DataLabelAlias = f1;
                         f.ObjectsAlias.Add(f1);
 						break;
 					case "func":
-						var func = ReadFunction(a);
+						var func = ReadFunction(reader);
 						f.BorderAlias = func;
                         f.ObjectsAlias.Add(func);
 						break;
 					case "groupChr":
-						var groupChr = ReadGroupCharacter(a);
+						var groupChr = ReadGroupCharacter(reader);
 						f.TrendlineAlias = groupChr;
                         f.ObjectsAlias.Add(groupChr);
 						break;
 					case "limLow":
-						var limLow = ReadLowerLimit(a);
+						var limLow = ReadLowerLimit(reader);
 						f.ShadowAlias = limLow;
                         f.ObjectsAlias.Add(limLow);
 						break;
 					case "limUpp":
-						var limUpp = ReadUpperLimit(a);
+						var limUpp = ReadUpperLimit(reader);
 						f.ReflectionAlias = limUpp;
                         f.ObjectsAlias.Add(limUpp);
 						break;
 					case "m":
-						var m = ReadMatrix(a);
+						var m = ReadMatrix(reader);
 						f.ParagraphAlias = m;
                         f.ObjectsAlias.Add(m);
 						break;
 					case "nary":
-						var nary = ReadNary(a);
+						var nary = ReadNary(reader);
 						f.GroupAlias = nary;
                         f.ObjectsAlias.Add(nary);
 						break;
 					case "phant":
-						var phant = ReadPhantom(a);
+						var phant = ReadPhantom(reader);
 						f.BevelAlias = phant;
                         f.ObjectsAlias.Add(phant);
 						break;
 					case "rad":
-						var rad = ReadRadical(a);
+						var rad = ReadRadical(reader);
 						f.SceneAlias = rad;
                         f.ObjectsAlias.Add(rad);
 						break;
 					case "sPre":
-						var sPre = ReadPreSubSuperscript(a);
+						var sPre = ReadPreSubSuperscript(reader);
 						f.CameraAlias = sPre;
                         f.ObjectsAlias.Add(sPre);
 						break;
 					case "sSub":
-						var sSub = ReadSubScript(a);
+						var sSub = ReadSubScript(reader);
 						f.LightingAlias = sSub;
                         f.ObjectsAlias.Add(sSub);
 						break;
 					case "sSubSup":
-						var sSubSup = ReadSubSuperscript(a);
+						var sSubSup = ReadSubSuperscript(reader);
 						f.MaterialAlias = sSubSup;
                         f.ObjectsAlias.Add(sSubSup);
 						break;
 					case "sSup":
-						var sSup = ReadSuperScript(a);
+						var sSup = ReadSuperScript(reader);
 						f.TextureAlias = sSup;
                         f.ObjectsAlias.Add(sSup);
 						break;
 					case "r":
-						var r = ReadMathRun(a);
+						var r = ReadMathRun(reader);
 						f.PatternAlias = r;
                         f.ObjectsAlias.Add(r);
 						break;
 					case "oMathPara":
-						var oMathPara = ReadOfficeMathParagraph(a);
+						var oMathPara = ReadOfficeMathParagraph(reader);
 						f.SpriteAlias = oMathPara;
 						f.ObjectsAlias.Add(oMathPara);
 						break;
 					case "oMath":
-						var oMath = ReadMathElementContainer(a);
+						var oMath = ReadMathElementContainer(reader);
 						f.DrawingAlias = oMath;
                         f.ObjectsAlias.Add(oMath);
 						break;
 					case "ctrlPr":
-						f.FormatAlias = ReadRunElement(a);
+						f.FormatAlias = ReadRunElement(reader);
 						break;
 
 				}
 
-				if (a.Depth <= level) break;
+				if (reader.Depth <= level) break;
 			}
-			a.MoveToElement();
+			reader.MoveToElement();
 			return f;
 		}
 
-		public static Placement2 ReadMathArgumentProperties(XmlReader a)
+		public static Placement2 ReadMathArgumentProperties(XmlReader reader)
 		{
 			var f = new Placement2();
 
-			if (a.IsEmptyElement && !a.HasAttributes)
+			if (reader.IsEmptyElement && !reader.HasAttributes)
 				return f;
 
-			if (a.IsEmptyElement)
+			if (reader.IsEmptyElement)
 				return f;
 
-			int level = a.Depth;
+			int level = reader.Depth;
 			bool HasBeenRead = false;
-            while (HasBeenRead || a.Read())
+            while (HasBeenRead || reader.Read())
 			{
                 HasBeenRead = false;
 
-                if (a.Depth <= level) break;
+                if (reader.Depth <= level) break;
 
                 // argSz is matched by local name in any namespace, unlike the math readers around
                 // it.
-                if (a.NodeType == XmlNodeType.Element
-					&& a.LocalName == "argSz")
-					f.Rank = ReadClampedIntegerValue(a);
+                if (reader.NodeType == XmlNodeType.Element
+					&& reader.LocalName == "argSz")
+					f.Rank = ReadClampedIntegerValue(reader);
 
-				if (a.Depth <= level) break;
+				if (reader.Depth <= level) break;
 			}
 
-			a.MoveToElement();
+			reader.MoveToElement();
 			return f;
 		}
 
-		public static MathShapeInfo ReadMathRun(XmlReader a)
+		public static MathShapeInfo ReadMathRun(XmlReader reader)
 		{
 			var f = new MathShapeInfo();
-			if (a.IsEmptyElement && !a.HasAttributes)
+			if (reader.IsEmptyElement && !reader.HasAttributes)
 				return f;
 
-			if (a.IsEmptyElement)
+			if (reader.IsEmptyElement)
 				return f;
 
-			int level = a.Depth;
+			int level = reader.Depth;
 			bool HasBeenRead = false;
-            while (HasBeenRead || a.Read())
+            while (HasBeenRead || reader.Read())
 			{
                 HasBeenRead = false;
 
-                if (a.Depth <= level) break;
+                if (reader.Depth <= level) break;
 
-                if (a.NodeType != XmlNodeType.Element) continue;
+                if (reader.NodeType != XmlNodeType.Element) continue;
 				// rPr in the math namespace and rPr under DrawingPartWriter.ANamespaceUri are read by
 				// different readers into different members.
-				if (a.NamespaceURI == MathNamespace)
+				if (reader.NamespaceURI == MathNamespace)
 				{
-					switch (a.LocalName)
+					switch (reader.LocalName)
 					{
 						case "rPr":
-							f.Shape = ReadRunProperties(a);
+							f.Shape = ReadRunProperties(reader);
 							break;
 						case "t":
-							f.Outline = ReadTextElement(a);
+							f.Outline = ReadTextElement(reader);
 							break;
 					}
 				}
-				else if (a.NamespaceURI == DrawingPartWriter.ANamespaceUri && a.LocalName == "rPr")
-					f.Fill = ReadRunProperties2(a);
+				else if (reader.NamespaceURI == DrawingPartWriter.ANamespaceUri && reader.LocalName == "rPr")
+					f.Fill = ReadRunProperties2(reader);
 
-				if (a.Depth <= level) break;
+				if (reader.Depth <= level) break;
 			}
 
-			a.MoveToElement();
+			reader.MoveToElement();
 			return f;
 		}
 	}

@@ -9,212 +9,212 @@ namespace GrapeCity.Documents.Excel
 	/// </summary>	
 	internal partial class ChartXmlReader
 	{
-		public static fkx ReadCrossBetween(System.Xml.XmlReader r)
+		public static fkx ReadCrossBetween(System.Xml.XmlReader reader)
 		{
 			fkx a = new fkx();
 
 			// Returns defaults for a bare empty element. An empty element that carries attributes
 			// still falls through, because its data is in the "val" attribute.
-			if(r.IsEmptyElement && !r.HasAttributes)
+			if(reader.IsEmptyElement && !reader.HasAttributes)
 				return a;
 
 
-			while(r.MoveToNextAttribute())
+			while(reader.MoveToNextAttribute())
 			{
 				// Only "val" is read and other attributes are skipped. Enum.Parse is
 				// case-sensitive here and throws ArgumentException for a name the enum does not
 				// define, so an unknown value stops the whole parse.
-				if(r.LocalName=="val")
-					a.b= (CrossBetween)Enum.Parse(typeof(CrossBetween),r.ReadContentAsString());
+				if(reader.LocalName=="val")
+					a.b= (CrossBetween)Enum.Parse(typeof(CrossBetween),reader.ReadContentAsString());
 			}
 			// Returns the reader from the last attribute to the owner element, so the caller's
 			// depth and node-type checks see the element again.
-			r.MoveToElement();
+			reader.MoveToElement();
 			return a;
 		}
 
-		public static fkz ReadTickMark(System.Xml.XmlReader r)
+		public static fkz ReadTickMark(System.Xml.XmlReader reader)
 		{
 			fkz a = new fkz();
 
-			if(r.IsEmptyElement && !r.HasAttributes)
+			if(reader.IsEmptyElement && !reader.HasAttributes)
 				return a;
 
 
-			while(r.MoveToNextAttribute())
+			while(reader.MoveToNextAttribute())
 			{
-				if(r.LocalName=="val")
-					a.b= (TickMark2)Enum.Parse(typeof(TickMark2),r.ReadContentAsString());
+				if(reader.LocalName=="val")
+					a.b= (TickMark2)Enum.Parse(typeof(TickMark2),reader.ReadContentAsString());
 			}
-			r.MoveToElement();
+			reader.MoveToElement();
 			return a;
 		}
 
-		public static flb ReadTickLabelPosition(System.Xml.XmlReader r)
+		public static flb ReadTickLabelPosition(System.Xml.XmlReader reader)
 		{
 			flb a = new flb();
 
-			if(r.IsEmptyElement && !r.HasAttributes)
+			if(reader.IsEmptyElement && !reader.HasAttributes)
 				return a;
 
 
-			while(r.MoveToNextAttribute())
+			while(reader.MoveToNextAttribute())
 			{
-				if(r.LocalName=="val")
-					a.b= (TickLabelPosition2)Enum.Parse(typeof(TickLabelPosition2),r.ReadContentAsString());
+				if(reader.LocalName=="val")
+					a.b= (TickLabelPosition2)Enum.Parse(typeof(TickLabelPosition2),reader.ReadContentAsString());
 			}
-			r.MoveToElement();
+			reader.MoveToElement();
 			return a;
 		}
 
-		public static TickSkip ReadTickSkip(System.Xml.XmlReader r)
+		public static TickSkip ReadTickSkip(System.Xml.XmlReader reader)
 		{
 			TickSkip a = new TickSkip();
 
-			if(r.IsEmptyElement && !r.HasAttributes)
+			if(reader.IsEmptyElement && !reader.HasAttributes)
 				return a;
 
 
-			while(r.MoveToNextAttribute())
+			while(reader.MoveToNextAttribute())
 			{
 				// ushort.Parse throws OverflowException for values outside 0 to 65535, including
 				// negatives, and FormatException for non-numeric text.
-				if(r.LocalName=="val")
-					a.b= ushort.Parse(r.ReadContentAsString());
+				if(reader.LocalName=="val")
+					a.b= ushort.Parse(reader.ReadContentAsString());
 			}
-			r.MoveToElement();
+			reader.MoveToElement();
 			return a;
 		}
 
-		public static fle ReadTimeUnit(System.Xml.XmlReader r)
+		public static fle ReadTimeUnit(System.Xml.XmlReader reader)
 		{
 			fle a = new fle();
 
-			if(r.IsEmptyElement && !r.HasAttributes)
+			if(reader.IsEmptyElement && !reader.HasAttributes)
 				return a;
 
 
-			while(r.MoveToNextAttribute())
+			while(reader.MoveToNextAttribute())
 			{
-				if(r.LocalName=="val")
-					a.b= (TimeUnit2)Enum.Parse(typeof(TimeUnit2),r.ReadContentAsString());
+				if(reader.LocalName=="val")
+					a.b= (TimeUnit2)Enum.Parse(typeof(TimeUnit2),reader.ReadContentAsString());
 			}
-			r.MoveToElement();
+			reader.MoveToElement();
 			return a;
 		}
 
-		public static UnitValue ReadUnitValue(System.Xml.XmlReader r)
+		public static UnitValue ReadUnitValue(System.Xml.XmlReader reader)
 		{
 			UnitValue a = new UnitValue();
 
-			if(r.IsEmptyElement && !r.HasAttributes)
+			if(reader.IsEmptyElement && !reader.HasAttributes)
 				return a;
 
 
-			while(r.MoveToNextAttribute())
+			while(reader.MoveToNextAttribute())
 			{
 				// ReadContentAsDouble uses XML number format rather than the current culture, so
 				// "1.5" parses the same everywhere. Malformed text throws.
-				if(r.LocalName=="val")
-					a.b= r.ReadContentAsDouble();
+				if(reader.LocalName=="val")
+					a.b= reader.ReadContentAsDouble();
 			}
-			r.MoveToElement();
+			reader.MoveToElement();
 			return a;
 		}
 
-		public static flh ReadBuiltInUnit(System.Xml.XmlReader r)
+		public static flh ReadBuiltInUnit(System.Xml.XmlReader reader)
 		{
 			flh a = new flh();
 
-			if(r.IsEmptyElement && !r.HasAttributes)
+			if(reader.IsEmptyElement && !reader.HasAttributes)
 				return a;
 
 
-			while(r.MoveToNextAttribute())
+			while(reader.MoveToNextAttribute())
 			{
-				if(r.LocalName=="val")
-					a.c= (BuiltInUnit)Enum.Parse(typeof(BuiltInUnit),r.ReadContentAsString());
+				if(reader.LocalName=="val")
+					a.c= (BuiltInUnit)Enum.Parse(typeof(BuiltInUnit),reader.ReadContentAsString());
 			}
-			r.MoveToElement();
+			reader.MoveToElement();
 			return a;
 		}
 
-		public static PictureFormat ReadPictureFormat(System.Xml.XmlReader r)
+		public static PictureFormat ReadPictureFormat(System.Xml.XmlReader reader)
 		{
 			PictureFormat a = new PictureFormat();
 
-			if(r.IsEmptyElement && !r.HasAttributes)
+			if(reader.IsEmptyElement && !reader.HasAttributes)
 				return a;
 
 
-			while(r.MoveToNextAttribute())
+			while(reader.MoveToNextAttribute())
 			{
-				if(r.LocalName=="val")
-					a.b= (PictureFormatType)Enum.Parse(typeof(PictureFormatType),r.ReadContentAsString());
+				if(reader.LocalName=="val")
+					a.b= (PictureFormatType)Enum.Parse(typeof(PictureFormatType),reader.ReadContentAsString());
 			}
-			r.MoveToElement();
+			reader.MoveToElement();
 			return a;
 		}
 
-		public static PictureStackUnit ReadPictureStackUnit(System.Xml.XmlReader r)
+		public static PictureStackUnit ReadPictureStackUnit(System.Xml.XmlReader reader)
 		{
 			PictureStackUnit a = new PictureStackUnit();
 
-			if(r.IsEmptyElement && !r.HasAttributes)
+			if(reader.IsEmptyElement && !reader.HasAttributes)
 				return a;
 
 
-			while(r.MoveToNextAttribute())
+			while(reader.MoveToNextAttribute())
 			{
-				if(r.LocalName=="val")
-					a.b= r.ReadContentAsDouble();
+				if(reader.LocalName=="val")
+					a.b= reader.ReadContentAsDouble();
 			}
-			r.MoveToElement();
+			reader.MoveToElement();
 			return a;
 		}
 
-		public static PictureOptions ReadPictureOptions(System.Xml.XmlReader r)
+		public static PictureOptions ReadPictureOptions(System.Xml.XmlReader reader)
 		{
 			PictureOptions a = new PictureOptions();
 
-			if(r.IsEmptyElement && !r.HasAttributes)
+			if(reader.IsEmptyElement && !reader.HasAttributes)
 				return a;
 
 			// An empty element with attributes also returns defaults, because this reader takes
 			// all its data from child elements and ignores attributes.
-			if(r.IsEmptyElement)
+			if(reader.IsEmptyElement)
 				return a;
 			
 			// Depth is taken before any Read, so it is the depth of this element's own start tag.
-			int depth = r.Depth;
+			int depth = reader.Depth;
 			bool isrunning=false;
-			while(isrunning || r.Read())
+			while(isrunning || reader.Read())
 			{
 				isrunning=false;
 				// The loop ends on the first node at or above the starting depth, which is this
 				// element's end tag. The caller then sees the reader on that end tag.
-				if(r.Depth<=depth)
+				if(reader.Depth<=depth)
 					break;
 			
-				if (r.NodeType == XmlNodeType.Element)
+				if (reader.NodeType == XmlNodeType.Element)
 				{
 				
-					switch(r.LocalName)
+					switch(reader.LocalName)
 					{
 					case "applyToFront":
-						a.f=ReadBooleanValue(r);
+						a.f=ReadBooleanValue(reader);
 						break;
 					case "applyToSides":
-						a.g=ReadBooleanValue(r);
+						a.g=ReadBooleanValue(reader);
 						break;
 					case "applyToEnd":
-						a.h=ReadBooleanValue(r);
+						a.h=ReadBooleanValue(reader);
 						break;
 					case "pictureFormat":
-						a.i=ReadPictureFormat(r);
+						a.i=ReadPictureFormat(reader);
 						break;
 					case "pictureStackUnit":
-						a.j=ReadPictureStackUnit(r);
+						a.j=ReadPictureStackUnit(reader);
 						break;
 						
 					default:
@@ -223,213 +223,213 @@ namespace GrapeCity.Documents.Excel
 				}
 				// A child reader may leave the reader on this element's end tag or past it.
 				// Stopping here keeps the next Read from consuming a sibling of this element.
-				if(r.Depth<=depth)
+				if(reader.Depth<=depth)
 					break;
 			}
-			r.MoveToElement();
+			reader.MoveToElement();
 			return a;
 		}
 
-		public static DispUnitsLabel ReadDispUnitsLabel(System.Xml.XmlReader r)
+		public static DispUnitsLabel ReadDispUnitsLabel(System.Xml.XmlReader reader)
 		{
 			DispUnitsLabel a = new DispUnitsLabel();
 
-			if(r.IsEmptyElement && !r.HasAttributes)
+			if(reader.IsEmptyElement && !reader.HasAttributes)
 				return a;
 
-			if(r.IsEmptyElement)
+			if(reader.IsEmptyElement)
 				return a;
 			
-			int depth = r.Depth;
+			int depth = reader.Depth;
 			bool isrunning=false;
-			while(isrunning || r.Read())
+			while(isrunning || reader.Read())
 			{
 				isrunning=false;
-				if(r.Depth<=depth)
+				if(reader.Depth<=depth)
 					break;
 			
-				if (r.NodeType == XmlNodeType.Element)
+				if (reader.NodeType == XmlNodeType.Element)
 				{
 				
-					switch(r.LocalName)
+					switch(reader.LocalName)
 					{
 					case "layout":
-						a.e=ReadChartLayout(r);
+						a.e=ReadChartLayout(reader);
 						break;
 					case "tx":
-						a.f=ReadSeriesText(r);
+						a.f=ReadSeriesText(reader);
 						break;
 					case "spPr":
-						a.g=ReadShapeProperties(r);
+						a.g=ReadShapeProperties(reader);
 						break;
 					case "txPr":
-						a.h=ReadTextBody(r);
+						a.h=ReadTextBody(reader);
 						break;
 						
 					default:
 						break;
 					}
 				}
-				if(r.Depth<=depth)
+				if(reader.Depth<=depth)
 					break;
 			}
-			r.MoveToElement();
+			reader.MoveToElement();
 			return a;
 		}
 
-		public static DisplayUnits ReadDisplayUnits(System.Xml.XmlReader r)
+		public static DisplayUnits ReadDisplayUnits(System.Xml.XmlReader reader)
 		{
 			DisplayUnits a = new DisplayUnits();
 
-			if(r.IsEmptyElement && !r.HasAttributes)
+			if(reader.IsEmptyElement && !reader.HasAttributes)
 				return a;
 
-			if(r.IsEmptyElement)
+			if(reader.IsEmptyElement)
 				return a;
 			
-			int depth = r.Depth;
+			int depth = reader.Depth;
 			bool isrunning=false;
-			while(isrunning || r.Read())
+			while(isrunning || reader.Read())
 			{
 				isrunning=false;
-				if(r.Depth<=depth)
+				if(reader.Depth<=depth)
 					break;
 			
-				if (r.NodeType == XmlNodeType.Element)
+				if (reader.NodeType == XmlNodeType.Element)
 				{
 				
-					switch(r.LocalName)
+					switch(reader.LocalName)
 					{
 					// custUnit and builtInUnit go to separate fields, and both are kept if both
 					// appear. This reader does not make them exclusive.
 					case "custUnit":
-						a.e=ReadDoubleValue(r);
+						a.e=ReadDoubleValue(reader);
 						break;
 					case "builtInUnit":
-						a.f=ReadBuiltInUnit(r);
+						a.f=ReadBuiltInUnit(reader);
 						break;
 					case "dispUnitsLbl":
-						a.g=ReadDispUnitsLabel(r);
+						a.g=ReadDispUnitsLabel(reader);
 						break;
 					case "extLst":
-						a.h=ReadExtensionListWithFlag(r);
+						a.h=ReadExtensionListWithFlag(reader);
 						break;
 						
 					default:
 						break;
 					}
 				}
-				if(r.Depth<=depth)
+				if(reader.Depth<=depth)
 					break;
 			}
-			r.MoveToElement();
+			reader.MoveToElement();
 			return a;
 		}
 
-		public static flp ReadOrientation(System.Xml.XmlReader r)
+		public static flp ReadOrientation(System.Xml.XmlReader reader)
 		{
 			flp a = new flp();
 
-			if(r.IsEmptyElement && !r.HasAttributes)
+			if(reader.IsEmptyElement && !reader.HasAttributes)
 				return a;
 
 
-			while(r.MoveToNextAttribute())
+			while(reader.MoveToNextAttribute())
 			{
-				if(r.LocalName=="val")
-					a.b= (AxisOrientation)Enum.Parse(typeof(AxisOrientation),r.ReadContentAsString());
+				if(reader.LocalName=="val")
+					a.b= (AxisOrientation)Enum.Parse(typeof(AxisOrientation),reader.ReadContentAsString());
 			}
-			r.MoveToElement();
+			reader.MoveToElement();
 			return a;
 		}
 
-		public static LogBase ReadLogBase(System.Xml.XmlReader r)
+		public static LogBase ReadLogBase(System.Xml.XmlReader reader)
 		{
 			LogBase a = new LogBase();
 
-			if(r.IsEmptyElement && !r.HasAttributes)
+			if(reader.IsEmptyElement && !reader.HasAttributes)
 				return a;
 
 
-			while(r.MoveToNextAttribute())
+			while(reader.MoveToNextAttribute())
 			{
 				// Parsed as a double. This reader does not check its range, so zero, one or a
 				// negative base is stored as written.
-				if(r.LocalName=="val")
-					a.b= r.ReadContentAsDouble();
+				if(reader.LocalName=="val")
+					a.b= reader.ReadContentAsDouble();
 			}
-			r.MoveToElement();
+			reader.MoveToElement();
 			return a;
 		}
 
-		public static Scaling ReadScaling(System.Xml.XmlReader r)
+		public static Scaling ReadScaling(System.Xml.XmlReader reader)
 		{
 			Scaling a = new Scaling();
 
-			if(r.IsEmptyElement && !r.HasAttributes)
+			if(reader.IsEmptyElement && !reader.HasAttributes)
 				return a;
 
-			if(r.IsEmptyElement)
+			if(reader.IsEmptyElement)
 				return a;
 			
-			int depth = r.Depth;
+			int depth = reader.Depth;
 			bool isrunning=false;
-			while(isrunning || r.Read())
+			while(isrunning || reader.Read())
 			{
 				isrunning=false;
-				if(r.Depth<=depth)
+				if(reader.Depth<=depth)
 					break;
 			
-				if (r.NodeType == XmlNodeType.Element)
+				if (reader.NodeType == XmlNodeType.Element)
 				{
 				
-					switch(r.LocalName)
+					switch(reader.LocalName)
 					{
 					// Scaling children may come in any order. Absent ones stay at their defaults,
 					// so a missing max or min leaves that bound unset.
 					case "logBase":
-						a.f=ReadLogBase(r);
+						a.f=ReadLogBase(reader);
 						break;
 					case "orientation":
-						a.g=ReadOrientation(r);
+						a.g=ReadOrientation(reader);
 						break;
 					case "max":
-						a.h=ReadDoubleValue(r);
+						a.h=ReadDoubleValue(reader);
 						break;
 					case "min":
-						a.i=ReadDoubleValue(r);
+						a.i=ReadDoubleValue(reader);
 						break;
 					case "extLst":
-						a.j=ReadExtensionListWithFlag(r);
+						a.j=ReadExtensionListWithFlag(reader);
 						break;
 						
 					default:
 						break;
 					}
 				}
-				if(r.Depth<=depth)
+				if(reader.Depth<=depth)
 					break;
 			}
-			r.MoveToElement();
+			reader.MoveToElement();
 			return a;
 		}
 
-		public static LabelOffset ReadLabelOffset(System.Xml.XmlReader r)
+		public static LabelOffset ReadLabelOffset(System.Xml.XmlReader reader)
 		{
 			LabelOffset a = new LabelOffset();
 
-			if(r.IsEmptyElement && !r.HasAttributes)
+			if(reader.IsEmptyElement && !reader.HasAttributes)
 				return a;
 
 
-			while(r.MoveToNextAttribute())
+			while(reader.MoveToNextAttribute())
 			{
 				// Same range rule as tick skip: outside 0 to 65535, or non-numeric, throws rather
 				// than clamping.
-				if(r.LocalName=="val")
-					a.b= ushort.Parse(r.ReadContentAsString());
+				if(reader.LocalName=="val")
+					a.b= ushort.Parse(reader.ReadContentAsString());
 			}
-			r.MoveToElement();
+			reader.MoveToElement();
 			return a;
 		}
 
@@ -471,630 +471,630 @@ namespace GrapeCity.Documents.Excel
 			return a;
 		}
 
-		public static CategoryAxis ReadCategoryAxis(System.Xml.XmlReader r)
+		public static CategoryAxis ReadCategoryAxis(System.Xml.XmlReader reader)
 		{
 			CategoryAxis a = new CategoryAxis();
 
-			if(r.IsEmptyElement && !r.HasAttributes)
+			if(reader.IsEmptyElement && !reader.HasAttributes)
 				return a;
 
-			if(r.IsEmptyElement)
+			if(reader.IsEmptyElement)
 				return a;
 			
-			int depth = r.Depth;
+			int depth = reader.Depth;
 			bool isrunning=false;
-			while(isrunning || r.Read())
+			while(isrunning || reader.Read())
 			{
 				isrunning=false;
-				if(r.Depth<=depth)
+				if(reader.Depth<=depth)
 					break;
 			
-				if (r.NodeType == XmlNodeType.Element)
+				if (reader.NodeType == XmlNodeType.Element)
 				{
 				
-					switch(r.LocalName)
+					switch(reader.LocalName)
 					{
 					case "axId":
-						a.v=ReadIntValue(r);
+						a.v=ReadIntValue(reader);
 						break;
 					case "scaling":
-						a.x=ReadScaling(r);
+						a.x=ReadScaling(reader);
 						break;
 					case "delete":
-						a.y=ReadBooleanValue(r);
+						a.y=ReadBooleanValue(reader);
 						break;
 					case "axPos":
-						a.z=ReadShape(r);
+						a.z=ReadShape(reader);
 						break;
 					case "majorGridlines":
-						a.aa=ReadSeriesFormat(r);
+						a.aa=ReadSeriesFormat(reader);
 						break;
 					case "minorGridlines":
-						a.ab=ReadSeriesFormat(r);
+						a.ab=ReadSeriesFormat(reader);
 						break;
 					case "title":
-						a.ac=ReadLegend(r);
+						a.ac=ReadLegend(reader);
 						break;
 					case "numFmt":
-						a.ad=ReadNumberFormat(r);
+						a.ad=ReadNumberFormat(reader);
 						break;
 					case "majorTickMark":
-						a.ae=ReadTickMark(r);
+						a.ae=ReadTickMark(reader);
 						break;
 					case "minorTickMark":
-						a.af=ReadTickMark(r);
+						a.af=ReadTickMark(reader);
 						break;
 					case "tickLblPos":
-						a.ag=ReadTickLabelPosition(r);
+						a.ag=ReadTickLabelPosition(reader);
 						break;
 					case "spPr":
-						a.ah=ReadShapeProperties(r);
+						a.ah=ReadShapeProperties(reader);
 						break;
 					case "txPr":
-						a.ai=ReadTextBody(r);
+						a.ai=ReadTextBody(reader);
 						break;
 					case "crossAx":
-						a.w=ReadIntValue(r);
+						a.w=ReadIntValue(reader);
 						break;
 					case "crosses":
-						a.aj=ReadDisplayBlanksAs(r);
+						a.aj=ReadDisplayBlanksAs(reader);
 						break;
 					case "crossesAt":
-						a.ak=ReadDoubleValue(r);
+						a.ak=ReadDoubleValue(reader);
 						break;
 					case "auto":
-						a.a=ReadBooleanValue(r);
+						a.a=ReadBooleanValue(reader);
 						break;
 					case "lblAlgn":
-						a.b=ReadTextAlignment(r);
+						a.b=ReadTextAlignment(reader);
 						break;
 					case "lblOffset":
-						a.c=ReadLabelOffset(r);
+						a.c=ReadLabelOffset(reader);
 						break;
 					// Label skip and mark skip share one reader and differ only in the target
 					// field. Swapping the cases would silently exchange the two settings.
 					case "tickLblSkip":
-						a.d=ReadTickSkip(r);
+						a.d=ReadTickSkip(reader);
 						break;
 					case "tickMarkSkip":
-						a.e=ReadTickSkip(r);
+						a.e=ReadTickSkip(reader);
 						break;
 					case "noMultiLvlLbl":
-						a.f=ReadBooleanValue(r);
+						a.f=ReadBooleanValue(reader);
 						break;
 					case "extLst":
-						a.al=ReadExtensionListWithFlag(r);
+						a.al=ReadExtensionListWithFlag(reader);
 						break;
 						
 					default:
 						break;
 					}
 				}
-				if(r.Depth<=depth)
+				if(reader.Depth<=depth)
 					break;
 			}
-			r.MoveToElement();
+			reader.MoveToElement();
 			return a;
 		}
 
-		public static DateAxis ReadDateAxis(System.Xml.XmlReader r)
+		public static DateAxis ReadDateAxis(System.Xml.XmlReader reader)
 		{
 			DateAxis a = new DateAxis();
 
-			if(r.IsEmptyElement && !r.HasAttributes)
+			if(reader.IsEmptyElement && !reader.HasAttributes)
 				return a;
 
-			if(r.IsEmptyElement)
+			if(reader.IsEmptyElement)
 				return a;
 			
-			int depth = r.Depth;
+			int depth = reader.Depth;
 			bool isrunning=false;
-			while(isrunning || r.Read())
+			while(isrunning || reader.Read())
 			{
 				isrunning=false;
-				if(r.Depth<=depth)
+				if(reader.Depth<=depth)
 					break;
 			
-				if (r.NodeType == XmlNodeType.Element)
+				if (reader.NodeType == XmlNodeType.Element)
 				{
 				
-					switch(r.LocalName)
+					switch(reader.LocalName)
 					{
 					case "axId":
-						a.v=ReadIntValue(r);
+						a.v=ReadIntValue(reader);
 						break;
 					case "scaling":
-						a.x=ReadScaling(r);
+						a.x=ReadScaling(reader);
 						break;
 					case "delete":
-						a.y=ReadBooleanValue(r);
+						a.y=ReadBooleanValue(reader);
 						break;
 					case "axPos":
-						a.z=ReadShape(r);
+						a.z=ReadShape(reader);
 						break;
 					case "majorGridlines":
-						a.aa=ReadSeriesFormat(r);
+						a.aa=ReadSeriesFormat(reader);
 						break;
 					case "minorGridlines":
-						a.ab=ReadSeriesFormat(r);
+						a.ab=ReadSeriesFormat(reader);
 						break;
 					case "title":
-						a.ac=ReadLegend(r);
+						a.ac=ReadLegend(reader);
 						break;
 					case "numFmt":
-						a.ad=ReadNumberFormat(r);
+						a.ad=ReadNumberFormat(reader);
 						break;
 					case "majorTickMark":
-						a.ae=ReadTickMark(r);
+						a.ae=ReadTickMark(reader);
 						break;
 					case "minorTickMark":
-						a.af=ReadTickMark(r);
+						a.af=ReadTickMark(reader);
 						break;
 					case "tickLblPos":
-						a.ag=ReadTickLabelPosition(r);
+						a.ag=ReadTickLabelPosition(reader);
 						break;
 					case "spPr":
-						a.ah=ReadShapeProperties(r);
+						a.ah=ReadShapeProperties(reader);
 						break;
 					case "txPr":
-						a.ai=ReadTextBody(r);
+						a.ai=ReadTextBody(reader);
 						break;
 					case "crossAx":
-						a.w=ReadIntValue(r);
+						a.w=ReadIntValue(reader);
 						break;
 					case "crosses":
-						a.aj=ReadDisplayBlanksAs(r);
+						a.aj=ReadDisplayBlanksAs(reader);
 						break;
 					case "crossesAt":
-						a.ak=ReadDoubleValue(r);
+						a.ak=ReadDoubleValue(reader);
 						break;
 					case "auto":
-						a.a=ReadBooleanValue(r);
+						a.a=ReadBooleanValue(reader);
 						break;
 					case "lblOffset":
-						a.b=ReadLabelOffset(r);
+						a.b=ReadLabelOffset(reader);
 						break;
 					// The base, major and minor time units share one reader but go to separate
 					// fields, so each must be looked up by its own element name.
 					case "baseTimeUnit":
-						a.c=ReadTimeUnit(r);
+						a.c=ReadTimeUnit(reader);
 						break;
 					case "majorUnit":
-						a.d=ReadUnitValue(r);
+						a.d=ReadUnitValue(reader);
 						break;
 					case "majorTimeUnit":
-						a.e=ReadTimeUnit(r);
+						a.e=ReadTimeUnit(reader);
 						break;
 					case "minorUnit":
-						a.f=ReadUnitValue(r);
+						a.f=ReadUnitValue(reader);
 						break;
 					case "minorTimeUnit":
-						a.g=ReadTimeUnit(r);
+						a.g=ReadTimeUnit(reader);
 						break;
 					case "extLst":
-						a.al=ReadExtensionListWithFlag(r);
+						a.al=ReadExtensionListWithFlag(reader);
 						break;
 						
 					default:
 						break;
 					}
 				}
-				if(r.Depth<=depth)
+				if(reader.Depth<=depth)
 					break;
 			}
-			r.MoveToElement();
+			reader.MoveToElement();
 			return a;
 		}
 
-		public static SeriesAxis ReadSeriesAxis(System.Xml.XmlReader r)
+		public static SeriesAxis ReadSeriesAxis(System.Xml.XmlReader reader)
 		{
 			SeriesAxis a = new SeriesAxis();
 
-			if(r.IsEmptyElement && !r.HasAttributes)
+			if(reader.IsEmptyElement && !reader.HasAttributes)
 				return a;
 
-			if(r.IsEmptyElement)
+			if(reader.IsEmptyElement)
 				return a;
 			
-			int depth = r.Depth;
+			int depth = reader.Depth;
 			bool isrunning=false;
-			while(isrunning || r.Read())
+			while(isrunning || reader.Read())
 			{
 				isrunning=false;
-				if(r.Depth<=depth)
+				if(reader.Depth<=depth)
 					break;
 			
-				if (r.NodeType == XmlNodeType.Element)
+				if (reader.NodeType == XmlNodeType.Element)
 				{
 				
-					switch(r.LocalName)
+					switch(reader.LocalName)
 					{
 					case "axId":
-						a.v=ReadIntValue(r);
+						a.v=ReadIntValue(reader);
 						break;
 					case "scaling":
-						a.x=ReadScaling(r);
+						a.x=ReadScaling(reader);
 						break;
 					case "delete":
-						a.y=ReadBooleanValue(r);
+						a.y=ReadBooleanValue(reader);
 						break;
 					case "axPos":
-						a.z=ReadShape(r);
+						a.z=ReadShape(reader);
 						break;
 					case "majorGridlines":
-						a.aa=ReadSeriesFormat(r);
+						a.aa=ReadSeriesFormat(reader);
 						break;
 					case "minorGridlines":
-						a.ab=ReadSeriesFormat(r);
+						a.ab=ReadSeriesFormat(reader);
 						break;
 					case "title":
-						a.ac=ReadLegend(r);
+						a.ac=ReadLegend(reader);
 						break;
 					case "numFmt":
-						a.ad=ReadNumberFormat(r);
+						a.ad=ReadNumberFormat(reader);
 						break;
 					case "majorTickMark":
-						a.ae=ReadTickMark(r);
+						a.ae=ReadTickMark(reader);
 						break;
 					case "minorTickMark":
-						a.af=ReadTickMark(r);
+						a.af=ReadTickMark(reader);
 						break;
 					case "tickLblPos":
-						a.ag=ReadTickLabelPosition(r);
+						a.ag=ReadTickLabelPosition(reader);
 						break;
 					case "spPr":
-						a.ah=ReadShapeProperties(r);
+						a.ah=ReadShapeProperties(reader);
 						break;
 					case "txPr":
-						a.ai=ReadTextBody(r);
+						a.ai=ReadTextBody(reader);
 						break;
 					case "crossAx":
-						a.w=ReadIntValue(r);
+						a.w=ReadIntValue(reader);
 						break;
 					case "crosses":
-						a.aj=ReadDisplayBlanksAs(r);
+						a.aj=ReadDisplayBlanksAs(reader);
 						break;
 					case "crossesAt":
-						a.ak=ReadDoubleValue(r);
+						a.ak=ReadDoubleValue(reader);
 						break;
 					// The series axis reads the same skip pair as the category axis, but into
 					// fields a and b rather than d and e.
 					case "tickLblSkip":
-						a.a=ReadTickSkip(r);
+						a.a=ReadTickSkip(reader);
 						break;
 					case "tickMarkSkip":
-						a.b=ReadTickSkip(r);
+						a.b=ReadTickSkip(reader);
 						break;
 					case "extLst":
-						a.al=ReadExtensionListWithFlag(r);
+						a.al=ReadExtensionListWithFlag(reader);
 						break;
 						
 					default:
 						break;
 					}
 				}
-				if(r.Depth<=depth)
+				if(reader.Depth<=depth)
 					break;
 			}
-			r.MoveToElement();
+			reader.MoveToElement();
 			return a;
 		}
 
-		public static ValueAxis ReadValueAxis(System.Xml.XmlReader r)
+		public static ValueAxis ReadValueAxis(System.Xml.XmlReader reader)
 		{
 			ValueAxis a = new ValueAxis();
 
-			if(r.IsEmptyElement && !r.HasAttributes)
+			if(reader.IsEmptyElement && !reader.HasAttributes)
 				return a;
 
-			if(r.IsEmptyElement)
+			if(reader.IsEmptyElement)
 				return a;
 			
-			int depth = r.Depth;
+			int depth = reader.Depth;
 			bool isrunning=false;
-			while(isrunning || r.Read())
+			while(isrunning || reader.Read())
 			{
 				isrunning=false;
-				if(r.Depth<=depth)
+				if(reader.Depth<=depth)
 					break;
 			
-				if (r.NodeType == XmlNodeType.Element)
+				if (reader.NodeType == XmlNodeType.Element)
 				{
 				
-					switch(r.LocalName)
+					switch(reader.LocalName)
 					{
 					case "axId":
-						a.v=ReadIntValue(r);
+						a.v=ReadIntValue(reader);
 						break;
 					case "scaling":
-						a.x=ReadScaling(r);
+						a.x=ReadScaling(reader);
 						break;
 					case "delete":
-						a.y=ReadBooleanValue(r);
+						a.y=ReadBooleanValue(reader);
 						break;
 					case "axPos":
-						a.z=ReadShape(r);
+						a.z=ReadShape(reader);
 						break;
 					case "majorGridlines":
-						a.aa=ReadSeriesFormat(r);
+						a.aa=ReadSeriesFormat(reader);
 						break;
 					case "minorGridlines":
-						a.ab=ReadSeriesFormat(r);
+						a.ab=ReadSeriesFormat(reader);
 						break;
 					case "title":
-						a.ac=ReadLegend(r);
+						a.ac=ReadLegend(reader);
 						break;
 					case "numFmt":
-						a.ad=ReadNumberFormat(r);
+						a.ad=ReadNumberFormat(reader);
 						break;
 					case "majorTickMark":
-						a.ae=ReadTickMark(r);
+						a.ae=ReadTickMark(reader);
 						break;
 					case "minorTickMark":
-						a.af=ReadTickMark(r);
+						a.af=ReadTickMark(reader);
 						break;
 					case "tickLblPos":
-						a.ag=ReadTickLabelPosition(r);
+						a.ag=ReadTickLabelPosition(reader);
 						break;
 					case "spPr":
-						a.ah=ReadShapeProperties(r);
+						a.ah=ReadShapeProperties(reader);
 						break;
 					case "txPr":
-						a.ai=ReadTextBody(r);
+						a.ai=ReadTextBody(reader);
 						break;
 					case "crossAx":
-						a.w=ReadIntValue(r);
+						a.w=ReadIntValue(reader);
 						break;
 					case "crosses":
-						a.aj=ReadDisplayBlanksAs(r);
+						a.aj=ReadDisplayBlanksAs(reader);
 						break;
 					case "crossesAt":
-						a.ak=ReadDoubleValue(r);
+						a.ak=ReadDoubleValue(reader);
 						break;
 					// The value-axis-only children are crossBetween, majorUnit, minorUnit and
 					// dispUnits. The shared axis children above fill the same fields as on the
 					// other axis types.
 					case "crossBetween":
-						a.a=ReadCrossBetween(r);
+						a.a=ReadCrossBetween(reader);
 						break;
 					case "majorUnit":
-						a.b=ReadUnitValue(r);
+						a.b=ReadUnitValue(reader);
 						break;
 					case "minorUnit":
-						a.c=ReadUnitValue(r);
+						a.c=ReadUnitValue(reader);
 						break;
 					case "dispUnits":
-						a.d=ReadDisplayUnits(r);
+						a.d=ReadDisplayUnits(reader);
 						break;
 					case "extLst":
-						a.al=ReadExtensionListWithFlag(r);
+						a.al=ReadExtensionListWithFlag(reader);
 						break;
 						
 					default:
 						break;
 					}
 				}
-				if(r.Depth<=depth)
+				if(reader.Depth<=depth)
 					break;
 			}
-			r.MoveToElement();
+			reader.MoveToElement();
 			return a;
 		}
 
-		public static PlotArea ReadPlotArea(System.Xml.XmlReader r)
+		public static PlotArea ReadPlotArea(System.Xml.XmlReader reader)
 		{
 			PlotArea a = new PlotArea();
 
-			if(r.IsEmptyElement && !r.HasAttributes)
+			if(reader.IsEmptyElement && !reader.HasAttributes)
 				return a;
 
-			if(r.IsEmptyElement)
+			if(reader.IsEmptyElement)
 				return a;
 			
-			int depth = r.Depth;
+			int depth = reader.Depth;
 			bool isrunning=false;
-			while(isrunning || r.Read())
+			while(isrunning || reader.Read())
 			{
 				isrunning=false;
-				if(r.Depth<=depth)
+				if(reader.Depth<=depth)
 					break;
 			
-				if (r.NodeType == XmlNodeType.Element)
+				if (reader.NodeType == XmlNodeType.Element)
 				{
 				
-					switch(r.LocalName)
+					switch(reader.LocalName)
 					{
 					case "layout":
-						a.h=ReadChartLayout(r);
+						a.h=ReadChartLayout(reader);
 						break;
 					case "areaChart":
 						// Every chart-group element is appended, so a plot area with several
 						// groups (for example bar plus line) keeps them all in document order. A
 						// repeated single-valued child such as layout or spPr overwrites the
 						// earlier one instead.
-						a.i.Add((ChartGroup)ReadAreaChart(r));
+						a.i.Add((ChartGroup)ReadAreaChart(reader));
 						break;
 					case "area3DChart":
-						a.i.Add((ChartGroup)ReadArea3DChart(r));
+						a.i.Add((ChartGroup)ReadArea3DChart(reader));
 						break;
 					case "barChart":
-						a.i.Add((ChartGroup)ReadBarChart(r));
+						a.i.Add((ChartGroup)ReadBarChart(reader));
 						break;
 					case "bar3DChart":
-						a.i.Add((ChartGroup)ReadBar3DChart(r));
+						a.i.Add((ChartGroup)ReadBar3DChart(reader));
 						break;
 					case "lineChart":
-						a.i.Add((ChartGroup)ReadLineChart(r));
+						a.i.Add((ChartGroup)ReadLineChart(reader));
 						break;
 					case "line3DChart":
-						a.i.Add((ChartGroup)ReadLine3DChart(r));
+						a.i.Add((ChartGroup)ReadLine3DChart(reader));
 						break;
 					case "stockChart":
-						a.i.Add((ChartGroup)ReadStockChart(r));
+						a.i.Add((ChartGroup)ReadStockChart(reader));
 						break;
 					case "radarChart":
-						a.i.Add((ChartGroup)ReadRadarChart(r));
+						a.i.Add((ChartGroup)ReadRadarChart(reader));
 						break;
 					case "scatterChart":
-						a.i.Add((ChartGroup)ReadScatterChart(r));
+						a.i.Add((ChartGroup)ReadScatterChart(reader));
 						break;
 					case "pieChart":
-						a.i.Add((ChartGroup)ReadPieChart(r));
+						a.i.Add((ChartGroup)ReadPieChart(reader));
 						break;
 					case "pie3DChart":
-						a.i.Add((ChartGroup)ReadPie3DChart(r));
+						a.i.Add((ChartGroup)ReadPie3DChart(reader));
 						break;
 					case "doughnutChart":
-						a.i.Add((ChartGroup)ReadDoughnutChart(r));
+						a.i.Add((ChartGroup)ReadDoughnutChart(reader));
 						break;
 					case "ofPieChart":
-						a.i.Add((ChartGroup)ReadOfPieChart(r));
+						a.i.Add((ChartGroup)ReadOfPieChart(reader));
 						break;
 					case "surfaceChart":
-						a.i.Add((ChartGroup)ReadSurfaceChart(r));
+						a.i.Add((ChartGroup)ReadSurfaceChart(reader));
 						break;
 					case "surface3DChart":
-						a.i.Add((ChartGroup)ReadSurface3DChart(r));
+						a.i.Add((ChartGroup)ReadSurface3DChart(reader));
 						break;
 					case "bubbleChart":
-						a.i.Add((ChartGroup)ReadBubbleChart(r));
+						a.i.Add((ChartGroup)ReadBubbleChart(reader));
 						break;
 					case "catAx":
-						a.aa.Add(ReadCategoryAxis(r));
+						a.aa.Add(ReadCategoryAxis(reader));
 						break;
 					case "valAx":
-						a.aa.Add(ReadValueAxis(r));
+						a.aa.Add(ReadValueAxis(reader));
 						break;
 					case "dateAx":
-						a.aa.Add(ReadDateAxis(r));
+						a.aa.Add(ReadDateAxis(reader));
 						break;
 					case "serAx":
-						a.aa.Add(ReadSeriesAxis(r));
+						a.aa.Add(ReadSeriesAxis(reader));
 						break;
 					case "dTable":
-						a.af=ReadDataTableSettings(r);
+						a.af=ReadDataTableSettings(reader);
 						break;
 					case "spPr":
-						a.ag=ReadShapeProperties(r);
+						a.ag=ReadShapeProperties(reader);
 						break;
 					case "extLst":
-						a.ah=ReadExtensionListWithFlag(r);
+						a.ah=ReadExtensionListWithFlag(reader);
 						break;
 					case "plotAreaRegion":
 						// Names are matched on LocalName only and at any depth below this element.
 						// A matching descendant of an unrecognized child is read here as if it
 						// were a direct child, and the namespace prefix is never checked.
-						a.ai=ChartDataHelper.ReadPlotAreaRegion(r);
+						a.ai=ChartDataHelper.ReadPlotAreaRegion(reader);
 						break;
 					case "axis":
 						// Elements named "axis" go into the same list as catAx, valAx, dateAx and
 						// serAx, so the axis list keeps document order across all five kinds.
-						a.aa.Add(ChartDataHelper.ReadAxis(r));
+						a.aa.Add(ChartDataHelper.ReadAxis(reader));
 						break;
 						
 					default:
 						break;
 					}
 				}
-				if(r.Depth<=depth)
+				if(reader.Depth<=depth)
 					break;
 			}
-			r.MoveToElement();
+			reader.MoveToElement();
 			return a;
 		}
 
-		public static PivotFormat ReadPivotFormat(System.Xml.XmlReader r)
+		public static PivotFormat ReadPivotFormat(System.Xml.XmlReader reader)
 		{
 			PivotFormat a = new PivotFormat();
 
-			if(r.IsEmptyElement && !r.HasAttributes)
+			if(reader.IsEmptyElement && !reader.HasAttributes)
 				return a;
 
-			if(r.IsEmptyElement)
+			if(reader.IsEmptyElement)
 				return a;
 			
-			int depth = r.Depth;
+			int depth = reader.Depth;
 			bool isrunning=false;
-			while(isrunning || r.Read())
+			while(isrunning || reader.Read())
 			{
 				isrunning=false;
-				if(r.Depth<=depth)
+				if(reader.Depth<=depth)
 					break;
 			
-				if (r.NodeType == XmlNodeType.Element)
+				if (reader.NodeType == XmlNodeType.Element)
 				{
 				
-					switch(r.LocalName)
+					switch(reader.LocalName)
 					{
 					// A repeated idx, or any other repeated child, overwrites the earlier value.
 					// The last occurrence in the document wins.
 					case "idx":
-						a.g=ReadUnsignedIntValue(r);
+						a.g=ReadUnsignedIntValue(reader);
 						break;
 					case "spPr":
-						a.h=ReadShapeProperties(r);
+						a.h=ReadShapeProperties(reader);
 						break;
 					case "txPr":
-						a.i=ReadTextBody(r);
+						a.i=ReadTextBody(reader);
 						break;
 					case "marker":
-						a.j=ReadMarker(r);
+						a.j=ReadMarker(reader);
 						break;
 					case "dLbl":
-						a.k=ReadDataLabel(r);
+						a.k=ReadDataLabel(reader);
 						break;
 					case "extLst":
-						a.l=ReadExtensionListWithFlag(r);
+						a.l=ReadExtensionListWithFlag(reader);
 						break;
 						
 					default:
 						break;
 					}
 				}
-				if(r.Depth<=depth)
+				if(reader.Depth<=depth)
 					break;
 			}
-			r.MoveToElement();
+			reader.MoveToElement();
 			return a;
 		}
 
-		public static PivotFormats ReadPivotFormats(System.Xml.XmlReader r)
+		public static PivotFormats ReadPivotFormats(System.Xml.XmlReader reader)
 		{
 			PivotFormats a = new PivotFormats();
 
-			if(r.IsEmptyElement && !r.HasAttributes)
+			if(reader.IsEmptyElement && !reader.HasAttributes)
 				return a;
 
-			if(r.IsEmptyElement)
+			if(reader.IsEmptyElement)
 				return a;
 			
-			int depth = r.Depth;
+			int depth = reader.Depth;
 			bool isrunning=false;
-			while(isrunning || r.Read())
+			while(isrunning || reader.Read())
 			{
 				isrunning=false;
-				if(r.Depth<=depth)
+				if(reader.Depth<=depth)
 					break;
 			
-				if (r.NodeType == XmlNodeType.Element)
+				if (reader.NodeType == XmlNodeType.Element)
 				{
 				
-					switch(r.LocalName)
+					switch(reader.LocalName)
 					{
 					case "pivotFmt":
 						// Each pivotFmt child is appended in document order. Other children are
 						// ignored, and an empty pivotFmts element gives an empty list.
-						a.b.Add(ReadPivotFormat(r));
+						a.b.Add(ReadPivotFormat(reader));
 						break;
 						
 					default:
 						break;
 					}
 				}
-				if(r.Depth<=depth)
+				if(reader.Depth<=depth)
 					break;
 			}
-			r.MoveToElement();
+			reader.MoveToElement();
 			return a;
 		}
 
