@@ -5,7 +5,7 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// Numbers compared as the sheet compares them: two numbers that agree to 15 significant digits
-    /// are equal (c, d), and only numbers that differ beyond that are less (b) or greater (a); the
+    /// are equal (AreEqual, d), and only numbers that differ beyond that are less (IsLess) or greater (IsGreater); the
     /// sort comparers and MIN/MAX's extremes use it so that rounding noise does not reorder them.
     /// </summary>
     internal static class DoubleCompare
@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Excel
         private const double Tolerance = 1e-15;
 
         /// <summary>The numbers are equal to 15 significant digits.</summary>
-        public static bool c(double x, double y)
+        public static bool AreEqual(double x, double y)
         {
             if (x == y)
             {
@@ -26,14 +26,14 @@ namespace GrapeCity.Documents.Excel
             return Math.Abs(x - y) <= Math.Max(Math.Abs(x), Math.Abs(y)) * Tolerance;
         }
 
-        /// <summary>The same test as c (a flag value read as a number, SheetDataReader).</summary>
-        public static bool d(double x, double y) => c(x, y);
+        /// <summary>The same test as AreEqual (a flag value read as a number, SheetDataReader).</summary>
+        public static bool d(double x, double y) => AreEqual(x, y);
 
         /// <summary>x is less than y beyond 15 significant digits.</summary>
-        public static bool b(double x, double y) => x < y && !c(x, y);
+        public static bool IsLess(double x, double y) => x < y && !AreEqual(x, y);
 
         /// <summary>x is greater than y beyond 15 significant digits.</summary>
-        public static bool a(double x, double y) => x > y && !c(x, y);
+        public static bool IsGreater(double x, double y) => x > y && !AreEqual(x, y);
     }
 
     /// <summary>

@@ -179,7 +179,7 @@ namespace GrapeCity.Documents.Excel
       if (!match.Success)
         throw new ArgumentException("Invalid column name.", nameof (name));
       // Upper and lower case letters both match; the helper result is range-checked next.
-      int num = CellReferenceHelper.c(match.Groups[1].Value);
+      int num = CellReferenceHelper.GetColumn(match.Groups[1].Value);
       if (num < 0 || num >= 16384)
         throw new ArgumentOutOfRangeException(nameof (name), (object) name, "Column name is out of valid range.");
       return num;

@@ -187,8 +187,8 @@ namespace GrapeCity.Documents.Excel
       string[] parts = reference.Split(':', StringSplitOptions.None);
       if (parts.Length == 1)
       {
-        int row = CellReferenceHelper.a(parts[0]);
-        int column = CellReferenceHelper.c(parts[0]);
+        int row = CellReferenceHelper.GetRow(parts[0]);
+        int column = CellReferenceHelper.GetColumn(parts[0]);
         CellRange5 range = new CellRange5()
         {
           Row = row,
@@ -213,10 +213,10 @@ namespace GrapeCity.Documents.Excel
       // Text with more than one ':' yields an all-zero, empty range.
       if (parts.Length != 2)
         return new CellRange5();
-      int row1 = CellReferenceHelper.a(parts[0]);
-      int row2 = CellReferenceHelper.a(parts[1]);
-      int column1 = CellReferenceHelper.c(parts[0]);
-      int column2 = CellReferenceHelper.c(parts[1]);
+      int row1 = CellReferenceHelper.GetRow(parts[0]);
+      int row2 = CellReferenceHelper.GetRow(parts[1]);
+      int column1 = CellReferenceHelper.GetColumn(parts[0]);
+      int column2 = CellReferenceHelper.GetColumn(parts[1]);
       CellRange5 result = new CellRange5();
       // Endpoints may come in either order: "C3:A1" and "A1:C3" give the same range.
       result.Row = Math.Min(row1, row2);

@@ -5,14 +5,14 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// Cell addresses in the A1 form: "B12", "$C$3", "AA" (a column alone), "7" (a row alone).
     /// Rows and columns are counted from 0; a part the address does not give reads as -1.
-    /// a is the row of an address, c its column, d the column of an address in a char buffer (the
+    /// GetRow is the row of an address, GetColumn its column (or the column of an address in a char buffer: the
     /// "r" attribute of a cell as the xlsx readers hold it), e and GetColumnName the letters of a
     /// column.
     /// </summary>
     internal static class CellReferenceHelper
     {
         /// <summary>The row of an address (0 for "A1"), or -1 when it has no row.</summary>
-        public static int a(string reference)
+        public static int GetRow(string reference)
         {
             if (string.IsNullOrEmpty(reference))
             {
@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>The column of an address (0 for "A1"), or -1 when it has no column.</summary>
-        public static int c(string reference)
+        public static int GetColumn(string reference)
         {
             if (string.IsNullOrEmpty(reference))
             {
@@ -36,7 +36,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>The column of the address in buffer from start up to end (not included).</summary>
-        public static int d(char[] buffer, int start, int end)
+        public static int GetColumn(char[] buffer, int start, int end)
         {
             int column;
             Parse(buffer, start, end, out _, out column);

@@ -7,16 +7,16 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal static class ComparisonHelper
     {
-        public static bool a(double x, double y) => DoubleCompare.a(x, y);
+        public static bool a(double x, double y) => DoubleCompare.IsGreater(x, y);
 
         public static bool IsGreater(double x, double y) => a(x, y);
 
-        public static bool b(double x, double y) => DoubleCompare.b(x, y);
+        public static bool b(double x, double y) => DoubleCompare.IsLess(x, y);
 
-        public static bool c(double x, double y) => DoubleCompare.c(x, y);
+        public static bool c(double x, double y) => DoubleCompare.AreEqual(x, y);
 
-        public static bool d(double x, double y) => x > y || DoubleCompare.c(x, y);
+        public static bool d(double x, double y) => x > y || DoubleCompare.AreEqual(x, y);
 
-        public static bool e(double x, double y) => x < y || DoubleCompare.c(x, y);
+        public static bool e(double x, double y) => x < y || DoubleCompare.AreEqual(x, y);
     }
 }

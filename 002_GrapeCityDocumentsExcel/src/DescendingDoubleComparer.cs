@@ -9,9 +9,9 @@ namespace GrapeCity.Documents.Excel
   {
     public int Compare(double a, double b)
     {
-      if (DoubleCompare.c(a, b))
+      if (DoubleCompare.AreEqual(a, b))
         return 0;
-      return DoubleCompare.b(a, b) ? 1 : -1;
+      return DoubleCompare.IsLess(a, b) ? 1 : -1;
     }
   }
 }

@@ -27,10 +27,10 @@ namespace GrapeCity.Documents.Excel
             if (parts.Length == 2)
             {
                 // 行、列の終端を探す
-                int startRow = CellReferenceHelper.a(parts[0]);
-                int endRow = CellReferenceHelper.a(parts[1]);
-                int startColumn = CellReferenceHelper.c(parts[0]);
-                int endColumn = CellReferenceHelper.c(parts[1]);
+                int startRow = CellReferenceHelper.GetRow(parts[0]);
+                int endRow = CellReferenceHelper.GetRow(parts[1]);
+                int startColumn = CellReferenceHelper.GetColumn(parts[0]);
+                int endColumn = CellReferenceHelper.GetColumn(parts[1]);
                 int rowCount = Math.Max(startRow, endRow) + 1;
                 int columnCount = Math.Max(startColumn, endColumn) + 1;
 
@@ -41,8 +41,8 @@ namespace GrapeCity.Documents.Excel
             {
                 // A reference without a colon is a single cell, whose indexes plus one give the
                 // counts.
-                int rowIndex = CellReferenceHelper.a(parts[0]);
-                int columnIndex = CellReferenceHelper.c(parts[0]);
+                int rowIndex = CellReferenceHelper.GetRow(parts[0]);
+                int columnIndex = CellReferenceHelper.GetColumn(parts[0]);
                 int rowCount = rowIndex + 1;
                 int columnCount = columnIndex + 1;
 

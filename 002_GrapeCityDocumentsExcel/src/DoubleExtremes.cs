@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Excel
       foreach (double value in values)
       {
         flag = true;
-        if (DoubleCompare.b(value, num))
+        if (DoubleCompare.IsLess(value, num))
           num = value;
       }
       return flag ? num : 0.0;
@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Excel
       foreach (double value in values)
       {
         flag = true;
-        if (DoubleCompare.a(value, num))
+        if (DoubleCompare.IsGreater(value, num))
           num = value;
       }
       return flag ? num : 0.0;

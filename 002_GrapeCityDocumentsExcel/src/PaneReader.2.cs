@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Excel
                 case "topLeftCell":
                     {
                         string text = reader.aaf();
-                        pane.FreezeOffset = new IntPoint(CellReferenceHelper.a(text), CellReferenceHelper.c(text));
+                        pane.FreezeOffset = new IntPoint(CellReferenceHelper.GetRow(text), CellReferenceHelper.GetColumn(text));
                         break;
                     }
                 case "activePane":

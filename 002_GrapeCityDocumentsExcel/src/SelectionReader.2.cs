@@ -40,7 +40,7 @@ namespace GrapeCity.Documents.Excel
                 case "activeCell":
                     {
                         string text2 = reader.aaf();
-                        selection.ActiveCell = new IntPoint(CellReferenceHelper.a(text2), CellReferenceHelper.c(text2));
+                        selection.ActiveCell = new IntPoint(CellReferenceHelper.GetRow(text2), CellReferenceHelper.GetColumn(text2));
                         break;
                     }
                 case "activeCellId":

@@ -105,7 +105,7 @@ namespace GrapeCity.Documents.Excel
                 case "topLeftCell":
                     {
                         string text2 = reader.aaf();
-                        view.Margins = new IntPoint(CellReferenceHelper.a(text2), CellReferenceHelper.c(text2));
+                        view.Margins = new IntPoint(CellReferenceHelper.GetRow(text2), CellReferenceHelper.GetColumn(text2));
                         break;
                     }
                 case "colorId":

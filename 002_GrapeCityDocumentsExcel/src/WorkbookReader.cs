@@ -272,7 +272,7 @@ namespace GrapeCity.Documents.Excel
 								switch (reader.kpd[reader.kpi])
 								{
 								case 'r':
-									rowColumn = CellReferenceHelper.d(reader.kpd, reader.kpk, reader.kpl);
+									rowColumn = CellReferenceHelper.GetColumn(reader.kpd, reader.kpk, reader.kpl);
 									break;
 								// The type is told apart by length and first letter alone: "s",
 								// "e", "b", "str" and the nine-letter "inlineStr"; any other value

@@ -10,12 +10,12 @@ namespace GrapeCity.Documents.Tests.Excel.Calculation
         [Fact]
         public void NumbersEqualToFifteenDigitsCompareEqualAndOthersOrder()
         {
-            Assert.True(DoubleCompare.c(0.1 + 0.2, 0.3));
-            Assert.False(DoubleCompare.b(0.1 + 0.2, 0.3));
-            Assert.False(DoubleCompare.a(0.3, 0.1 + 0.2));
-            Assert.True(DoubleCompare.b(1.0, 1.0 + 1e-12));
-            Assert.True(DoubleCompare.a(-1.0, -2.0));
-            Assert.False(DoubleCompare.c(double.NaN, double.NaN));
+            Assert.True(DoubleCompare.AreEqual(0.1 + 0.2, 0.3));
+            Assert.False(DoubleCompare.IsLess(0.1 + 0.2, 0.3));
+            Assert.False(DoubleCompare.IsGreater(0.3, 0.1 + 0.2));
+            Assert.True(DoubleCompare.IsLess(1.0, 1.0 + 1e-12));
+            Assert.True(DoubleCompare.IsGreater(-1.0, -2.0));
+            Assert.False(DoubleCompare.AreEqual(double.NaN, double.NaN));
         }
     }
 }

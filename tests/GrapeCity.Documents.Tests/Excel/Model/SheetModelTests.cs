@@ -206,8 +206,8 @@ namespace GrapeCity.Documents.Tests.Excel.Model
         [InlineData("7", 6, -1)]
         public void ReadsA1Addresses(string address, int row, int column)
         {
-            Assert.Equal(row, CellReferenceHelper.a(address));
-            Assert.Equal(column, CellReferenceHelper.c(address));
+            Assert.Equal(row, CellReferenceHelper.GetRow(address));
+            Assert.Equal(column, CellReferenceHelper.GetColumn(address));
             if (column >= 0)
             {
                 Assert.Equal(address.Replace("$", "").TrimEnd("0123456789".ToCharArray()), CellReferenceHelper.e(column));
