@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal partial class AutoFilterReader
     {
-        public static void g(XmlReader reader, AutoFilterColumn filter)
+        public static void ReadXml(XmlReader reader, AutoFilterColumn filter)
         {
             XmlElementForm part = new XmlElementForm("worksheet");
             part.Children.Add(XmlElementForm.Read(reader, null));

@@ -27,13 +27,11 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
-    /// The sheet serializer sets an image's source by the letter of its field (f(source)); a
-    /// method cannot share the field's name, so it stands here, where a call the field cannot take
-    /// finds it.
+    /// Sets an image's source, as the sheet serializer does (SetSource(source)).
     /// </summary>
     internal static class BackgroundImageSource
     {
-        public static void f(this BackgroundImage image, string source)
+        public static void SetSource(this BackgroundImage image, string source)
         {
             image.Source = source;
         }

@@ -41,7 +41,7 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal partial class StringTable
     {
-        public int k(string text)
+        public int IndexOf(string text)
         {
             int index;
             return text != null && lookup.TryGetValue(text, out index) ? index : -1;

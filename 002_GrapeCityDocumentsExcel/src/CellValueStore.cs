@@ -3494,7 +3494,7 @@ namespace GrapeCity.Documents.Excel
                         if (val is string)
                         {
                             type = ValueFlags.Text;
-                            int textIndex = Sheet.Styles.k(val as string);
+                            int textIndex = Sheet.Styles.IndexOf(val as string);
                             if (textIndex >= 0)
                                 return textIndex;
                             asStr = true;

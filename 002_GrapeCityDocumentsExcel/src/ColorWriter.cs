@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal static class ColorWriter
     {
-        public static void a(SpreadsheetDocument document, string name, ThemeColor2 color, JsonWriterBase writer, bool resolveTheme = false, bool alpha = true, bool byUserSet = false)
+        public static void WriteColor(SpreadsheetDocument document, string name, ThemeColor2 color, JsonWriterBase writer, bool resolveTheme = false, bool alpha = true, bool byUserSet = false)
         {
             string text;
             switch (color.Kind)

@@ -588,7 +588,7 @@ namespace GrapeCity.Documents.Excel
             this.indexes = indexes;
         }
 
-        public IList<int> f()
+        public IList<int> GetIndexes()
         {
             return this.indexes;
         }

@@ -4,7 +4,7 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// A JSON object of a data source read as a record: its property names in the order they were
-    /// written (ws) and the value of each (wt, null for a name it lacks). A name written twice
+    /// written (GetNames) and the value of each (GetValue, null for a name it lacks). A name written twice
     /// keeps its first place and its last value.
     /// </summary>
     internal class IDataRecord
@@ -22,9 +22,9 @@ namespace GrapeCity.Documents.Excel
             values[name] = value;
         }
 
-        public IReadOnlyList<string> ws() => names;
+        public IReadOnlyList<string> GetNames() => names;
 
-        public object wt(string name)
+        public object GetValue(string name)
         {
             object value;
             return name != null && values.TryGetValue(name, out value) ? value : null;

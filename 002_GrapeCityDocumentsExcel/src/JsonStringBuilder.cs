@@ -36,7 +36,7 @@ namespace GrapeCity.Documents.Excel
             return text;
         }
 
-        public static void a(StringBuilder builder, string value)
+        public static void AppendString(StringBuilder builder, string value)
         {
             if (value == null)
             {
@@ -89,8 +89,8 @@ namespace GrapeCity.Documents.Excel
             builder.Append('"');
         }
 
-        public static void AppendEscape(StringBuilder builder, string value) => a(builder, value);
+        public static void AppendEscape(StringBuilder builder, string value) => AppendString(builder, value);
 
-        public static void WriteStringValue(StringBuilder builder, string value) => a(builder, value);
+        public static void WriteStringValue(StringBuilder builder, string value) => AppendString(builder, value);
     }
 }

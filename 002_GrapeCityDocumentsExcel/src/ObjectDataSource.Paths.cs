@@ -42,7 +42,7 @@ namespace GrapeCity.Documents.Excel
             IDataRecord record = target as IDataRecord;
             if (record != null)
             {
-                return record.wt(name);
+                return record.GetValue(name);
             }
             IRowSource row = target as IRowSource;
             if (row != null)

@@ -81,7 +81,7 @@ namespace GrapeCity.Documents.Excel
                     IDataRecord record = current as IDataRecord;
                     if (record != null)
                     {
-                        return record.wt(part);
+                        return record.GetValue(part);
                     }
 
                     continue;
@@ -90,7 +90,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (current != null)
                     {
-                        current = ((IDataRecord)current).wt(part);
+                        current = ((IDataRecord)current).GetValue(part);
                     }
                 }
             }
@@ -190,13 +190,13 @@ namespace GrapeCity.Documents.Excel
                 IDataRecord record = (IDataRecord)current;
                 // A field absent from the record yields a MissingMarker instead of null. This lets
                 // callers tell a missing field apart from a field whose value is null.
-                if (!record.ws().Contains(path[i]))
+                if (!record.GetNames().Contains(path[i]))
                 {
                     missing = true;
                     return new MissingMarker();
                 }
 
-                current = record.wt(path[i]);
+                current = record.GetValue(path[i]);
             }
 
             return this.Materialize(current);

@@ -3818,7 +3818,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         case "autoFilter":
                             pf.z = new AutoFilterColumn();
-                            AutoFilterReader.g(reader, pf.z);
+                            AutoFilterReader.ReadXml(reader, pf.z);
                             break;
                         case "extLst":
                             ReadFilterExtensions(reader, pf);

@@ -290,7 +290,7 @@ namespace GrapeCity.Documents.Excel
                         return;
                     }
                     BackgroundImage image = o.BackgroundImage ?? new BackgroundImage();
-                    image.f(ImageDataUris.ToDataUri(value, ImageDataUris.DetectImageFormat(value)));
+                    image.SetSource(ImageDataUris.ToDataUri(value, ImageDataUris.DetectImageFormat(value)));
                     o.BackgroundImage = image;
                 });
             }

@@ -919,7 +919,7 @@ namespace GrapeCity.Documents.Excel
       {
         JsonHelper.an(document.Events.sr, format.Font, writer, true, true, baseFont, false);
         if ((format.Font.ncr & FontProperties.Color) == FontProperties.Color)
-          ColorWriter.a(document, "foreColor", format.Font.ncs, writer, false, false, true);
+          ColorWriter.WriteColor(document, "foreColor", format.Font.ncs, writer, false, false, true);
       }
       if ((format.appliedFlags & StyleParts.Fill) == StyleParts.Fill && format.Fill != null)
       {
@@ -936,22 +936,22 @@ namespace GrapeCity.Documents.Excel
                 writer.WriteStringProperty("backColor", "");
               else if (fill.ncj == PatternType2.Solid)
               {
-                ColorWriter.a(document, "backColor", fill.ncl, writer, false, true, true);
+                ColorWriter.WriteColor(document, "backColor", fill.ncl, writer, false, true, true);
               }
               else
               {
                 writer.WritePropertyName2("backColor");
                 writer.BeginObject();
                 writer.WriteIntProperty("type", Convert.ToInt32((object) StyleConverter3.ToPattern(fill.ncj)));
-                ColorWriter.a(document, "backgroundColor", fill.ncl, writer, false, true, false);
-                ColorWriter.a(document, "patternColor", fill.nck, writer, false, true, false);
+                ColorWriter.WriteColor(document, "backgroundColor", fill.ncl, writer, false, true, false);
+                ColorWriter.WriteColor(document, "patternColor", fill.nck, writer, false, true, false);
                 writer.EndObject();
               }
             }
             else if ((fill.nci & FillParts.Background) == FillParts.Background)
-              ColorWriter.a(document, "backColor", fill.ncl, writer, false, true, true);
+              ColorWriter.WriteColor(document, "backColor", fill.ncl, writer, false, true, true);
             else if ((fill.nci & FillParts.Foreground) == FillParts.Foreground)
-              ColorWriter.a(document, "backColor", fill.nck, writer, false, true, true);
+              ColorWriter.WriteColor(document, "backColor", fill.nck, writer, false, true, true);
           }
         }
         else if (format.Fill is GradientFill3)

@@ -397,7 +397,7 @@ namespace GrapeCity.Documents.Excel
 
                             BackgroundImage backgroundImage = result.data.BackgroundImage;
                             string imageSource = reader.nx as string;
-                            backgroundImage.f(imageSource);
+                            backgroundImage.SetSource(imageSource);
                             continue;
                         case "backgroundImageLayout":
                             reader.abq();

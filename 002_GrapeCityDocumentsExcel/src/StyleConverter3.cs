@@ -443,7 +443,7 @@ namespace GrapeCity.Documents.Excel
             // The builder is sized at twice the input length to leave room for escapes. It is
             // taken from a pool and handed back by StringBuilderPool.c.
             var result = StringBuilderPool.a(n.Length * 2);
-            JsonStringBuilder.a(result, n);
+            JsonStringBuilder.AppendString(result, n);
             return StringBuilderPool.c(result);
         }
 
@@ -2689,7 +2689,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
                 case JsonTokenType2.String:
                 case JsonTokenType2.Date:
                     // Strings and dates are escaped and quoted through JsonStringBuilder.
-                    JsonStringBuilder.a(sb, reader.nx as string);
+                    JsonStringBuilder.AppendString(sb, reader.nx as string);
                     return sb.ToString();
 
                 case JsonTokenType2.Integer:

@@ -246,7 +246,7 @@ namespace GrapeCity.Documents.Excel
             if (book.Validations.av.nbh != 0)
             {
                 // Colours are only written when nbh is non-zero.
-                ColorWriter.a(book, "backColor", book.Validations.av, nsXmlWriter, false, true, false);
+                ColorWriter.WriteColor(book, "backColor", book.Validations.av, nsXmlWriter, false, true, false);
             }
 
             if (book.Validations.au)
@@ -256,7 +256,7 @@ namespace GrapeCity.Documents.Excel
 
             if (book.Validations.aw.nbh != 0)
             {
-                ColorWriter.a(book, "grayAreaBackColor", book.Validations.aw, nsXmlWriter, false, true, false);
+                ColorWriter.WriteColor(book, "grayAreaBackColor", book.Validations.aw, nsXmlWriter, false, true, false);
             }
 
             if (!book.Validations.g)

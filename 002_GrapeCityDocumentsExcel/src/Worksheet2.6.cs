@@ -1164,7 +1164,7 @@ namespace GrapeCity.Documents.Excel
           var rowStart = r.c[iRow].ivc;
           var rowCount = r.c[iRow].d;
           var ruleIndexes =
-            r.c[iRow].ive.f();
+            r.c[iRow].ive.GetIndexes();
           var objs = this.GetValuesArray(rowStart,
             r.ivq, rowCount, r.ivr, false);
 
