@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Excel
     {
         extension(JsonHelper)
         {
-            public static CellRange5? z(JsonReader2 reader)
+            public static CellRange5? ReadRange(JsonReader2 reader)
             {
                 Dictionary<string, object> properties = new Dictionary<string, object>();
                 JsonHelper.ReadObject(properties, reader);

@@ -346,7 +346,7 @@ namespace GrapeCity.Documents.Excel
               {
                 case "range":
                   reader.aab();
-                  range = JsonHelper.z(reader);
+                  range = JsonHelper.ReadRange(reader);
                   continue;
                 case "style":
                   styleData = GeneratedJsonBridge.ReadModel<GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData>(reader, new Func<Newtonsoft.Json.JsonReader, ChartReadContext, GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData>(CellTypeReader.e));
@@ -509,7 +509,7 @@ namespace GrapeCity.Documents.Excel
                   }
                   if (reader.aaj() == JsonToken2.StartObject)
                   {
-                    CellRange5? range = JsonHelper.z(reader);
+                    CellRange5? range = JsonHelper.ReadRange(reader);
                     if (range.HasValue)
                       ranges.Add(range.Value);
                   }
@@ -636,7 +636,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.aaj() == JsonToken2.StartObject)
                 {
-                  CellRange5? range = JsonHelper.z(reader);
+                  CellRange5? range = JsonHelper.ReadRange(reader);
                   if (range.HasValue)
                   {
                     ranges.Add(range.Value);
