@@ -137,41 +137,41 @@ namespace GrapeCity.Documents.Excel
 
     /// <summary>
     /// The style parts of a cell style as the JSON sheet writer (SheetJsonReaders.cs WriteStyle) writes them to
-    /// a part writer: an the font, aq a gradient fill, ar the borders and av the alignment, through
+    /// a part writer: WriteFont the font, WriteFill a gradient fill, WriteBorders the borders and WriteAlignment the alignment, through
     /// StyleConverter3's writers of the same parts.
     /// </summary>
     internal static class JsonStyleWriting
     {
         extension(JsonHelper)
         {
-            public static void an(IWorkbookModel sheet, FontInfo2 font, JsonWriterBase writer, bool clear, bool baseFirst, FontInfo2 baseFont, bool isDgFont)
+            public static void WriteFont(IWorkbookModel sheet, FontInfo2 font, JsonWriterBase writer, bool clear, bool baseFirst, FontInfo2 baseFont, bool isDgFont)
                 => StyleConverter3.WriteFont(sheet, font, new JsonWriterBridge(writer), clear, baseFirst, baseFont, isDgFont);
 
-            public static void aq(SpreadsheetDocument document, SortFormat fill, JsonWriterBase writer)
+            public static void WriteFill(SpreadsheetDocument document, SortFormat fill, JsonWriterBase writer)
                 => StyleConverter3.WriteFill(document, fill, new JsonWriterBridge(writer));
 
-            public static void ar(SpreadsheetDocument document, BorderCollection border, JsonWriterBase writer)
+            public static void WriteBorders(SpreadsheetDocument document, BorderCollection border, JsonWriterBase writer)
                 => StyleConverter3.WriteBorderSection(document, border, new JsonWriterBridge(writer));
 
-            public static void av(AlignmentInfo alignment, JsonWriterBase writer)
+            public static void WriteAlignment(AlignmentInfo alignment, JsonWriterBase writer)
                 => StyleConverter3.WriteAlignment(alignment, new JsonWriterBridge(writer));
         }
     }
 
     /// <summary>
     /// The part writers' value writers (ValueWriter, the alias of FormulaWriter) the other
-    /// version's files call: e a font with all of StyleConverter3.WriteFont's options (the pivot
-    /// part's styles, PivotCacheElements.cs), c a value kept as read (the workbook options' extra entries, WorkbookPartWriters.cs:
+    /// version's files call: WriteFont a font with all of StyleConverter3.WriteFont's options (the pivot
+    /// part's styles, PivotCacheElements.cs), WriteValue a value kept as read (the workbook options' extra entries, WorkbookPartWriters.cs:
     /// a JSON object or array, a text, a number, a flag or null).
     /// </summary>
     internal static class JsonValueWriting
     {
         extension(FormulaWriter)
         {
-            public static void e(IWorkbookModel sheet, FontInfo2 font, JsonWriterBase writer, bool clear, bool baseFirst, FontInfo2 baseFont, bool isDgFont, bool isDefineFont)
+            public static void WriteFont(IWorkbookModel sheet, FontInfo2 font, JsonWriterBase writer, bool clear, bool baseFirst, FontInfo2 baseFont, bool isDgFont, bool isDefineFont)
                 => StyleConverter3.WriteFont(sheet, font, new JsonWriterBridge(writer), clear, baseFirst, baseFont, isDgFont, isDefineFont);
 
-            public static void c(JsonWriterBase writer, object value)
+            public static void WriteValue(JsonWriterBase writer, object value)
             {
                 switch (value)
                 {
@@ -182,7 +182,7 @@ namespace GrapeCity.Documents.Excel
                         writer.BeginArray();
                         foreach (object item in array)
                         {
-                            FormulaWriter.c(writer, item);
+                            FormulaWriter.WriteValue(writer, item);
                         }
                         writer.EndArray();
                         break;

@@ -1005,7 +1005,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				writer.WriteStringProperty("foreColor", ColorXmlHelper.GetColorString(workbook, font.ncs, false, true, true));
 			}
-			ValueWriter.e(workbook.Events.sr, font, writer, false, false, null, false, font.l != default);
+			ValueWriter.WriteFont(workbook.Events.sr, font, writer, false, false, null, false, font.l != default);
 			if (font.g != ThemeFont.None)
 			{
 				// Major maps to "Headings", and every other non-None theme font maps to "Body".

@@ -917,7 +917,7 @@ namespace GrapeCity.Documents.Excel
       }
       if ((format.appliedFlags & StyleParts.Font) == StyleParts.Font && format.Font != null)
       {
-        JsonHelper.an(document.Events.sr, format.Font, writer, true, true, baseFont, false);
+        JsonHelper.WriteFont(document.Events.sr, format.Font, writer, true, true, baseFont, false);
         if ((format.Font.ncr & FontProperties.Color) == FontProperties.Color)
           ColorWriter.WriteColor(document, "foreColor", format.Font.ncs, writer, false, false, true);
       }
@@ -955,14 +955,14 @@ namespace GrapeCity.Documents.Excel
           }
         }
         else if (format.Fill is GradientFill3)
-          JsonHelper.aq(document, format.Fill, writer);
+          JsonHelper.WriteFill(document, format.Fill, writer);
       }
       if ((format.appliedFlags & StyleParts.FormatCode) == StyleParts.FormatCode && format.FormatCode != null)
         writer.WriteStringProperty("formatter", format.FormatCode);
       if ((format.appliedFlags & StyleParts.Border) == StyleParts.Border && format.Border != null)
-        JsonHelper.ar(document, format.Border, writer);
+        JsonHelper.WriteBorders(document, format.Border, writer);
       if ((format.appliedFlags & StyleParts.Alignment) == StyleParts.Alignment && format.Alignment != null)
-        JsonHelper.av(format.Alignment, writer);
+        JsonHelper.WriteAlignment(format.Alignment, writer);
       writer.EndObject();
     }
 

@@ -549,7 +549,7 @@ namespace GrapeCity.Documents.Excel
             foreach (var entry in dictionary)
             {
                 nsXmlWriter.WritePropertyName2(entry.Key);
-                ValueWriter.c(nsXmlWriter, entry.Value);
+                ValueWriter.WriteValue(nsXmlWriter, entry.Value);
             }
 
             nsXmlWriter.EndObject();

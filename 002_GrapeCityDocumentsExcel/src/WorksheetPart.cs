@@ -974,7 +974,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 else if (asoPair.Value is JsonObject)
                 {
-                    ValueWriter.c(a, (asoPair.Value as JsonObject));
+                    ValueWriter.WriteValue(a, (asoPair.Value as JsonObject));
                 }
             }
 
