@@ -485,7 +485,7 @@ namespace GrapeCity.Documents.Excel
         /// values), as the JSON sheet serializer's DeserializeValue does; null when none serves it.
         /// The sheet is not needed to build the value.
         /// </summary>
-        public static object g(JsonReader reader, Worksheet2 sheet, bool isArray)
+        public static object ReadCellObject(JsonReader reader, Worksheet2 sheet, bool isArray)
         {
             string json = Newtonsoft.Json.Linq.JToken.ReadFrom(reader).ToString(Formatting.None);
             return new SerializerFactory().CreateSerializer(json, isArray).Deserialize(json);
@@ -545,7 +545,7 @@ namespace GrapeCity.Documents.Excel
         /// A scroll bar's or tab strip's visibility: a flag (shown or hidden), a number (the
         /// mode's value), or the mode's name.
         /// </summary>
-        public static VisibilityMode n(object value)
+        public static VisibilityMode ParseVisibility(object value)
         {
             if (value is bool flag)
             {
@@ -568,7 +568,7 @@ namespace GrapeCity.Documents.Excel
         /// Moves to the next value and gives it as text: a string, number or flag as its text, an
         /// object or array as its JSON (null for JSON null).
         /// </summary>
-        public static string c(JsonReader reader)
+        public static string ReadValueText(JsonReader reader)
         {
             if (!reader.Read())
             {

@@ -269,7 +269,7 @@ namespace GrapeCity.Documents.Excel
 					}
 					else if (name == "views")
 					{
-						this.PivotTable.caption = JsonHelper.c(reader);
+						this.PivotTable.caption = JsonHelper.ReadValueText(reader);
 					}
 				}
 				else

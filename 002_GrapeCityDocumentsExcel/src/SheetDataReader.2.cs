@@ -227,7 +227,7 @@ namespace GrapeCity.Documents.Excel
                                     }
                                     // Advances from the property name to its value token.
                                     reader.aab();
-                                    object obj = reader.aaj() == JsonToken2.StartObject || reader.aaj() == JsonToken2.StartArray ? JsonHelper.g(reader, sheet, reader.aaj() == JsonToken2.StartArray) : reader.aah();
+                                    object obj = reader.aaj() == JsonToken2.StartObject || reader.aaj() == JsonToken2.StartArray ? JsonHelper.ReadCellObject(reader, sheet, reader.aaj() == JsonToken2.StartArray) : reader.aah();
                                     if (obj is long || obj is double || obj is int || obj is float)
                                     {
                                         value = Convert.ToDouble(obj, CultureInfo.InvariantCulture);
@@ -247,7 +247,7 @@ namespace GrapeCity.Documents.Excel
                                     {
                                         // Object or array values go through the helper. A null
                                         // result leaves the cell without a value.
-                                        obj2 = JsonHelper.g(reader, sheet, reader.aaj() == JsonToken2.StartArray);
+                                        obj2 = JsonHelper.ReadCellObject(reader, sheet, reader.aaj() == JsonToken2.StartArray);
                                         if (obj2 is null)
                                         {
                                             hasValue = false;

@@ -649,7 +649,7 @@ namespace GrapeCity.Documents.Excel
               rule.DataRange = reader.aaf();
               continue;
             case "sparklineOptions":
-              rule.LocationRange = JsonHelper.c(reader);
+              rule.LocationRange = JsonHelper.ReadValueText(reader);
               continue;
             case "showSparklineOnly":
               rule.ShowHidden = reader.aac();
@@ -1423,7 +1423,7 @@ namespace GrapeCity.Documents.Excel
 
     public override void ReadJson(JsonReader2 reader)
     {
-      string json = JsonHelper.c(reader);
+      string json = JsonHelper.ReadValueText(reader);
       if (string.IsNullOrEmpty(json))
         return;
       using (StringReader stringReader = new StringReader(json))
@@ -1450,6 +1450,6 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// Keeps "defaultData" as raw JSON text on the sheet without parsing it here.
     /// </summary>
-    public override void ReadJson(JsonReader2 reader) => this.sheet.TextOption10 = JsonHelper.c(reader);
+    public override void ReadJson(JsonReader2 reader) => this.sheet.TextOption10 = JsonHelper.ReadValueText(reader);
   }
 }

@@ -2145,11 +2145,11 @@ namespace GrapeCity.Documents.Excel
               continue;
             case "showHorizontalScrollbar":
               reader.abq();
-              document.Views.w = JsonHelper.n(reader.nx);
+              document.Views.w = JsonHelper.ParseVisibility(reader.nx);
               continue;
             case "showVerticalScrollbar":
               reader.abq();
-              document.Views.x = JsonHelper.n(reader.nx);
+              document.Views.x = JsonHelper.ParseVisibility(reader.nx);
               continue;
             case "tabStripRatio":
               // Ratios are truncated to thousandths. For example, 0.6667 becomes 666.

@@ -138,11 +138,11 @@ namespace GrapeCity.Documents.Excel
                     {
                         // The scrollbar flags go through JsonHelper.n, not JsonHelper.k like the
                         // other booleans, so they may accept a different value shape.
-                        document.Views.w = JsonHelper.n(entry.Value);
+                        document.Views.w = JsonHelper.ParseVisibility(entry.Value);
                     }
                     else if (entry.Name == "showVerticalScrollbar")
                     {
-                        document.Views.x = JsonHelper.n(entry.Value);
+                        document.Views.x = JsonHelper.ParseVisibility(entry.Value);
                     }
                     else if (entry.Name == "tabStripVisible")
                     {
@@ -691,10 +691,10 @@ namespace GrapeCity.Documents.Excel
                                     view.v = property.AsBool;
                                     break;
                                 case "showHorizontalScroll":
-                                    view.w = JsonHelper.n(property.Value);
+                                    view.w = JsonHelper.ParseVisibility(property.Value);
                                     break;
                                 case "showVerticalScroll":
-                                    view.x = JsonHelper.n(property.Value);
+                                    view.x = JsonHelper.ParseVisibility(property.Value);
                                     break;
                                 case "showSheetTabs":
                                     view.y = property.AsBool;

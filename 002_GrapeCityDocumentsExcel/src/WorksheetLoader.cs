@@ -426,16 +426,16 @@ namespace GrapeCity.Documents.Excel
 				}
 				return;
 			case "rowHeaderData":
-				this.worksheet.TextOption1 = JsonHelper.c(reader);
+				this.worksheet.TextOption1 = JsonHelper.ReadValueText(reader);
 				return;
 			case "colHeaderData":
-				this.worksheet.TextOption2 = JsonHelper.c(reader);
+				this.worksheet.TextOption2 = JsonHelper.ReadValueText(reader);
 				return;
 			case "rowHeaderSpan":
-				this.worksheet.TextOption3 = JsonHelper.c(reader);
+				this.worksheet.TextOption3 = JsonHelper.ReadValueText(reader);
 				return;
 			case "colHeaderSpan":
-				this.worksheet.TextOption4 = JsonHelper.c(reader);
+				this.worksheet.TextOption4 = JsonHelper.ReadValueText(reader);
 				return;
 			case "rowHeaderColCount":
 				this.worksheet.IntOption1 = new int?(reader.ReadInt32());
@@ -444,10 +444,10 @@ namespace GrapeCity.Documents.Excel
 				this.worksheet.IntOption2 = new int?(reader.ReadInt32());
 				return;
 			case "rowHeaderColInfos":
-				this.worksheet.TextOption5 = JsonHelper.c(reader);
+				this.worksheet.TextOption5 = JsonHelper.ReadValueText(reader);
 				return;
 			case "colHeaderRowInfos":
-				this.worksheet.TextOption6 = JsonHelper.c(reader);
+				this.worksheet.TextOption6 = JsonHelper.ReadValueText(reader);
 				return;
 			case "frozenTrailingRowCount":
 				if (base.Context.Settings.IncludeStyles)
