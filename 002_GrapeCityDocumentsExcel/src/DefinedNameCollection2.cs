@@ -45,11 +45,11 @@ namespace GrapeCity.Documents.Excel
         {
           ParseState parseState = new ParseState(this.Engine.ei, 0, 0, FormulaKind.DefinedName, false, false, false, false, (FormatContext) null, false);
           IPackageReader reader = this.GetPackageReader();
-          entry.Value = this.Engine.l(entry.Text, parseState, reader);
+          entry.Value = this.Engine.ParseFormula(entry.Text, parseState, reader);
           if (entry.Value == null)
           {
             parseState.IsArray = true;
-            entry.Value = this.Engine.l(entry.Text, parseState, reader);
+            entry.Value = this.Engine.ParseFormula(entry.Text, parseState, reader);
           }
         }
         // A result of 1 or more means the name depends on the changed position, so its cached
@@ -83,18 +83,18 @@ namespace GrapeCity.Documents.Excel
         {
           ParseState parseState = new ParseState(this.Engine.ei, 0, 0, FormulaKind.DefinedName, false, false, false, false, (FormatContext) null, false);
           IPackageReader reader = this.GetPackageReader();
-          entry.Value = this.Engine.l(entry.Text, parseState, reader);
+          entry.Value = this.Engine.ParseFormula(entry.Text, parseState, reader);
           if (entry.Value == null)
           {
             parseState.IsArray = true;
-            entry.Value = this.Engine.l(entry.Text, parseState, reader);
+            entry.Value = this.Engine.ParseFormula(entry.Text, parseState, reader);
           }
         }
         int num = ((FormulaArrayContext) entry.Value).RemapReference(sheetName, sheetIndex, this.Engine.ei);
         if (num >= 2)
         {
           entry.NotifyChanged();
-          entry.Text = this.Engine.x(entry.Value as FormulaArrayContext, new ParsedFormula(this.Engine.ei, 0, 0, false, OutputFormat.File, (string) null, false, false, false, (FormatContext) null, false));
+          entry.Text = this.Engine.WriteFormula(entry.Value as FormulaArrayContext, new ParsedFormula(this.Engine.ei, 0, 0, false, OutputFormat.File, (string) null, false, false, false, (FormatContext) null, false));
         }
         if (num >= 1)
           this.Delete(entry.FontName);
@@ -127,11 +127,11 @@ namespace GrapeCity.Documents.Excel
         {
           ParseState parseState = new ParseState(this.Engine.ei, 0, 0, FormulaKind.DefinedName, false, false, false, false, (FormatContext) null, false);
           IPackageReader reader = this.GetPackageReader();
-          entry.Value = this.Engine.l(entry.Text, parseState, reader);
+          entry.Value = this.Engine.ParseFormula(entry.Text, parseState, reader);
           if (entry.Value == null)
           {
             parseState.IsArray = true;
-            entry.Value = this.Engine.l(entry.Text, parseState, reader);
+            entry.Value = this.Engine.ParseFormula(entry.Text, parseState, reader);
           }
           if (entry.Value == null)
             throw new InvalidFormulaException(entry.Text);
@@ -147,7 +147,7 @@ namespace GrapeCity.Documents.Excel
         if (flag)
         {
           entry.NotifyChanged();
-          entry.Text = this.Engine.x(entry.Value as FormulaArrayContext, new ParsedFormula(this.Engine.ei, 0, 0, false, OutputFormat.File, (string) null, false, false, false, (FormatContext) null, false));
+          entry.Text = this.Engine.WriteFormula(entry.Value as FormulaArrayContext, new ParsedFormula(this.Engine.ei, 0, 0, false, OutputFormat.File, (string) null, false, false, false, (FormatContext) null, false));
         }
       }
     }
@@ -180,11 +180,11 @@ namespace GrapeCity.Documents.Excel
         {
           ParseState parseState = new ParseState(this.Engine.ei, 0, 0, FormulaKind.DefinedName, false, false, false, false, (FormatContext) null, false);
           IPackageReader reader = this.GetPackageReader();
-          entry.Value = this.Engine.l(entry.Text, parseState, reader);
+          entry.Value = this.Engine.ParseFormula(entry.Text, parseState, reader);
           if (entry.Value == null)
           {
             parseState.IsArray = true;
-            entry.Value = this.Engine.l(entry.Text, parseState, reader);
+            entry.Value = this.Engine.ParseFormula(entry.Text, parseState, reader);
           }
         }
         foreach (SheetRangeToken sheetRange in ((FormulaArrayContext) entry.Value).GetNodes<SheetRangeToken>())
@@ -198,7 +198,7 @@ namespace GrapeCity.Documents.Excel
         if (flag)
         {
           entry.NotifyChanged();
-          entry.Text = this.Engine.x(entry.Value as FormulaArrayContext, new ParsedFormula(this.Engine.ei, 0, 0, false, OutputFormat.File, (string) null, false, false, false, (FormatContext) null, false));
+          entry.Text = this.Engine.WriteFormula(entry.Value as FormulaArrayContext, new ParsedFormula(this.Engine.ei, 0, 0, false, OutputFormat.File, (string) null, false, false, false, (FormatContext) null, false));
         }
       }
       // The entry keeps its old FontName here; only the index key moves.
@@ -222,11 +222,11 @@ namespace GrapeCity.Documents.Excel
         {
           ParseState parseState = new ParseState(this.Engine.ei, 0, 0, FormulaKind.DefinedName, false, false, false, false, (FormatContext) null, false);
           IPackageReader reader = this.GetPackageReader();
-          entry.Value = this.Engine.l(entry.Text, parseState, reader);
+          entry.Value = this.Engine.ParseFormula(entry.Text, parseState, reader);
           if (entry.Value == null)
           {
             parseState.IsArray = true;
-            entry.Value = this.Engine.l(entry.Text, parseState, reader);
+            entry.Value = this.Engine.ParseFormula(entry.Text, parseState, reader);
           }
         }
         foreach (SheetRangeToken sheetRange in ((FormulaArrayContext) entry.Value).GetNodes<SheetRangeToken>())
@@ -248,7 +248,7 @@ namespace GrapeCity.Documents.Excel
         if (flag)
         {
           entry.NotifyChanged();
-          entry.Text = this.Engine.x(entry.Value as FormulaArrayContext, new ParsedFormula(this.Engine.ei, 0, 0, false, OutputFormat.File, (string) null, false, false, false, (FormatContext) null, false));
+          entry.Text = this.Engine.WriteFormula(entry.Value as FormulaArrayContext, new ParsedFormula(this.Engine.ei, 0, 0, false, OutputFormat.File, (string) null, false, false, false, (FormatContext) null, false));
         }
       }
     }
@@ -468,12 +468,12 @@ namespace GrapeCity.Documents.Excel
       {
         formula = formula.Substring(1);
         ParseState listener = new ParseState(this.Engine.ei, 0, 0, FormulaKind.DefinedName, asArray, false, false, false, (FormatContext) null, ignoreExternalReference);
-        FormulaArrayContext parsed = engine.l(formula, listener, sheet.dl as IPackageReader);
+        FormulaArrayContext parsed = engine.ParseFormula(formula, listener, sheet.dl as IPackageReader);
         if (parsed == null)
         {
           // The retry flips asArray, so either mode can be tried first.
           listener.IsArray = !asArray;
-          parsed = engine.l(formula, listener, sheet.dl as IPackageReader);
+          parsed = engine.ParseFormula(formula, listener, sheet.dl as IPackageReader);
           if (parsed == null)
             throw new InvalidFormulaException(formula);
         }
@@ -490,13 +490,13 @@ namespace GrapeCity.Documents.Excel
           if (nameToken.SheetName == null && !workbookNames.Contains(nameToken.Name) && (!nameToken.r && sheet.dl.ek.Contains(nameToken.Name)))
             nameToken.SheetName = sheet.Name;
         }
-        formula = engine.x(parsed, new ParsedFormula(this.Engine.ei, 0, 0, false, OutputFormat.File, (string) null, false, false, false, (FormatContext) null, false));
+        formula = engine.WriteFormula(parsed, new ParsedFormula(this.Engine.ei, 0, 0, false, OutputFormat.File, (string) null, false, false, false, (FormatContext) null, false));
       }
       else
       {
         ParseState listener = new ParseState(this.Engine.ei, 0, 0, FormulaKind.DefinedName, false, false, false, false, (FormatContext) null, false);
-        FormulaArrayContext parsed = engine.l(formula, listener, sheet.dl as IPackageReader);
-        formula = parsed == null || parsed.RootNode is CellReferenceToken || parsed.RootNode is NameToken || parsed.RootNode.Arguments.Count > 0 ? "\"" + formula + "\"" : engine.x(parsed, new ParsedFormula(this.Engine.ei, 0, 0, false, OutputFormat.File, (string) null, false, false, false, (FormatContext) null, false));
+        FormulaArrayContext parsed = engine.ParseFormula(formula, listener, sheet.dl as IPackageReader);
+        formula = parsed == null || parsed.RootNode is CellReferenceToken || parsed.RootNode is NameToken || parsed.RootNode.Arguments.Count > 0 ? "\"" + formula + "\"" : engine.WriteFormula(parsed, new ParsedFormula(this.Engine.ei, 0, 0, false, OutputFormat.File, (string) null, false, false, false, (FormatContext) null, false));
       }
       return formula;
     }
@@ -547,7 +547,7 @@ namespace GrapeCity.Documents.Excel
         try
         {
           ParseState listener = new ParseState(engine.ei, 0, 0, FormulaKind.DefinedName, false, false, false, false, (FormatContext) null, ignoreExternalReference);
-          FormulaArrayContext parsed = engine.l(entry.Text, listener, sheet.dl as IPackageReader);
+          FormulaArrayContext parsed = engine.ParseFormula(entry.Text, listener, sheet.dl as IPackageReader);
           if (parsed == null)
             throw new InvalidFormulaException(entry.Text);
           entry.Value = parsed;
@@ -559,7 +559,7 @@ namespace GrapeCity.Documents.Excel
       }
       ParsedFormula options = (ParsedFormula) null;
       options = format == OutputFormat.General ? new ParsedFormula(this.Engine.ei, sheet.ActiveCell.X, sheet.ActiveCell.Y, relativeStyle, OutputFormat.General, (string) null, false, false, false, (FormatContext) null, false) : new ParsedFormula(this.Engine.ei, 0, 0, relativeStyle, format, (string) null, false, false, false, (FormatContext) null, false);
-      return engine.x(entry.Value as FormulaArrayContext, options);
+      return engine.WriteFormula(entry.Value as FormulaArrayContext, options);
     }
 
     /// <summary>
@@ -648,11 +648,11 @@ namespace GrapeCity.Documents.Excel
         bool modified;
         try
         {
-          entry.Value = this.Engine.l(entry.Text, parseState, reader);
+          entry.Value = this.Engine.ParseFormula(entry.Text, parseState, reader);
           if (entry.Value == null)
           {
             parseState.IsArray = true;
-            entry.Value = this.Engine.l(entry.Text, parseState, reader);
+            entry.Value = this.Engine.ParseFormula(entry.Text, parseState, reader);
           }
         }
         catch (InvalidFormulaException ex)
@@ -687,7 +687,7 @@ namespace GrapeCity.Documents.Excel
         if (modified)
         {
           entry.NotifyChanged();
-          entry.Text = this.Engine.x(entry.Value as FormulaArrayContext, new ParsedFormula(this.Engine.ei, 0, 0, false, OutputFormat.File, (string) null, false, false, false, (FormatContext) null, false));
+          entry.Text = this.Engine.WriteFormula(entry.Value as FormulaArrayContext, new ParsedFormula(this.Engine.ei, 0, 0, false, OutputFormat.File, (string) null, false, false, false, (FormatContext) null, false));
         }
       }
       return clone;
@@ -712,11 +712,11 @@ namespace GrapeCity.Documents.Excel
             {
               ParseState parseState = new ParseState(this.Engine.ei, 0, 0, FormulaKind.DefinedName, false, false, false, false, (FormatContext) null, false);
               IPackageReader reader = this.GetPackageReader();
-              this.items[index].Value = this.Engine.l(this.items[index].Text, parseState, reader);
+              this.items[index].Value = this.Engine.ParseFormula(this.items[index].Text, parseState, reader);
               if (this.items[index].Value == null)
               {
                 parseState.IsArray = true;
-                this.items[index].Value = this.Engine.l(this.items[index].Text, parseState, reader);
+                this.items[index].Value = this.Engine.ParseFormula(this.items[index].Text, parseState, reader);
               }
             }
             catch (InvalidFormulaException ex)
@@ -726,7 +726,7 @@ namespace GrapeCity.Documents.Excel
           }
           FormulaToken root = ((FormulaArrayContext) this.items[index].Value).RootNode;
           ((FormulaArrayContext) this.items[index].Value).RootNode = this.ReplaceNameInTree(tableName, root);
-          this.items[index].Text = this.Engine.x((FormulaArrayContext) this.items[index].Value, new ParsedFormula(this.Engine.ei, 0, 0, false, OutputFormat.File, (string) null, false, false, false, (FormatContext) null, false));
+          this.items[index].Text = this.Engine.WriteFormula((FormulaArrayContext) this.items[index].Value, new ParsedFormula(this.Engine.ei, 0, 0, false, OutputFormat.File, (string) null, false, false, false, (FormatContext) null, false));
         }
       }
     }
@@ -758,15 +758,15 @@ namespace GrapeCity.Documents.Excel
     {
       ParseState listener = new ParseState(this.Engine.ei, 0, 0, FormulaKind.DefinedName, false, false, false, false, (FormatContext) null, false);
       IPackageReader reader = this.GetPackageReader();
-      FormulaArrayContext parsed = this.Engine.l(formula, listener, reader);
+      FormulaArrayContext parsed = this.Engine.ParseFormula(formula, listener, reader);
       if (parsed == null)
       {
         listener.IsArray = true;
-        parsed = this.Engine.l(formula, listener, reader);
+        parsed = this.Engine.ParseFormula(formula, listener, reader);
         if (parsed == null)
           return formula;
       }
-      formula = this.Engine.x(parsed, new ParsedFormula(this.Engine.ei, 0, 0, false, OutputFormat.File, (string) null, false, false, false, (FormatContext) null, false));
+      formula = this.Engine.WriteFormula(parsed, new ParsedFormula(this.Engine.ei, 0, 0, false, OutputFormat.File, (string) null, false, false, false, (FormatContext) null, false));
       return formula;
     }
   }

@@ -1051,11 +1051,11 @@ namespace GrapeCity.Documents.Excel
 					if (cells[num].State != CalcState.Valid && cells[num].State != CalcState.Interative)
 					{
 						cells[num].State = CalcState.Calculating;
-						builder.h();
+						builder.BeginEvaluation();
 						EvaluationContext context = new EvaluationContext(Options);
 						double value = RootNode.ToNumber(context);
 						ApplyCalcState(cells, num, builder);
-						builder.i();
+						builder.EndEvaluation();
 						// A cell switched to iterative keeps its current value; only other cells
 						// receive the result or error.
 						if (cells[num].State != CalcState.Interative)
@@ -1089,12 +1089,12 @@ namespace GrapeCity.Documents.Excel
 				if (cells[num].State != CalcState.Valid && cells[num].State != CalcState.Interative)
 				{
 					cells[num].State = CalcState.Calculating;
-					builder.h();
+					builder.BeginEvaluation();
 					EvaluationContext context2 = new EvaluationContext(Options);
 					RangeReference result = RootNode.Resolve(context2);
 					result.Evaluate(context2);
 					ApplyCalcState(cells, num, builder);
-					builder.i();
+					builder.EndEvaluation();
 					if (cells[num].State != CalcState.Interative)
 					{
 						if (Kind == FormulaKind.DynamicArray)
@@ -1161,11 +1161,11 @@ namespace GrapeCity.Documents.Excel
 		{
 			// The builder's final mode decides whether the cell is left circular or iterative.
 			// Other modes leave the state as the write sets it.
-			if (builder.jlr == CalcOptions.Circle)
+			if (builder.EvaluationMode == CalcOptions.Circle)
 			{
 				cells[index].State = CalcState.Circle;
 			}
-			else if (builder.jlr == CalcOptions.Iterative)
+			else if (builder.EvaluationMode == CalcOptions.Iterative)
 			{
 				cells[index].State = CalcState.Interative;
 			}

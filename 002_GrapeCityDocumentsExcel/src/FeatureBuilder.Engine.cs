@@ -76,7 +76,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>The circular mode the last evaluation met, with Iterative when iteration is on.</summary>
-        public CalcOptions Options => (this.jlr & CalcOptions.Circle) | (this.iterative ? CalcOptions.Iterative : CalcOptions.None);
+        public CalcOptions Options => (this.EvaluationMode & CalcOptions.Circle) | (this.iterative ? CalcOptions.Iterative : CalcOptions.None);
 
         /// <summary>A recalculation pass is running (the document's IsSaved reads it).</summary>
         public bool IsCalculating => Volatile.Read(ref this.calcDepth) > 0;
@@ -100,7 +100,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>The last evaluation met a cell still being calculated (a circular reference).</summary>
-        public bool HasErrors => (this.jlr & CalcOptions.Circle) != 0;
+        public bool HasErrors => (this.EvaluationMode & CalcOptions.Circle) != 0;
 
         /// <summary>
         /// Dirty state is collected and not recalculated (DeferUpdateDirtyState); clearing it
@@ -226,7 +226,7 @@ namespace GrapeCity.Documents.Excel
                 this.pending.Suspend(true);
                 this.pending.Resume();
             }
-            this.jlr = CalcOptions.None;
+            this.EvaluationMode = CalcOptions.None;
             this.tracked.Clear();
             this.Names.Refresh();
         }
@@ -516,11 +516,11 @@ namespace GrapeCity.Documents.Excel
             if (parsed == null && entry.Text != null)
             {
                 ParseState state = new ParseState(this.host, 0, 0, FormulaKind.DefinedName, false, false, false, false, (FormatContext)null, false);
-                parsed = this.l(entry.Text, state, null);
+                parsed = this.ParseFormula(entry.Text, state, null);
                 if (parsed == null)
                 {
                     state.IsArray = true;
-                    parsed = this.l(entry.Text, state, null);
+                    parsed = this.ParseFormula(entry.Text, state, null);
                 }
                 entry.Value = parsed;
             }
@@ -813,7 +813,7 @@ namespace GrapeCity.Documents.Excel
             if (parsed == null && formula is string text)
             {
                 ParseState state = new ParseState(this.host, 0, 0, FormulaKind.General, false, false, false, false, (FormatContext)null, false);
-                parsed = this.l(text.StartsWith("=", StringComparison.Ordinal) ? text.Substring(1) : text, state, null);
+                parsed = this.ParseFormula(text.StartsWith("=", StringComparison.Ordinal) ? text.Substring(1) : text, state, null);
             }
             List<CellReference> result = new List<CellReference>();
             if (parsed != null)
@@ -833,7 +833,7 @@ namespace GrapeCity.Documents.Excel
             if (parsed == null && formula is string text)
             {
                 ParseState state = new ParseState(this.host, 0, 0, FormulaKind.General, false, false, false, false, (FormatContext)null, false);
-                parsed = this.l(text.StartsWith("=", StringComparison.Ordinal) ? text.Substring(1) : text, state, null);
+                parsed = this.ParseFormula(text.StartsWith("=", StringComparison.Ordinal) ? text.Substring(1) : text, state, null);
             }
             List<NamePair> result = new List<NamePair>();
             if (parsed != null)
@@ -921,7 +921,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return;
             }
-            this.h();
+            this.BeginEvaluation();
             try
             {
                 this.CalculateCell(position);
@@ -929,7 +929,7 @@ namespace GrapeCity.Documents.Excel
             }
             finally
             {
-                this.i();
+                this.EndEvaluation();
             }
         }
 
@@ -1115,12 +1115,12 @@ namespace GrapeCity.Documents.Excel
                 return null;
             }
             ParseState state = new ParseState(this.host, 0, 0, FormulaKind.General, option1, option2, false, false, (FormatContext)null, false);
-            FormulaArrayContext parsed = this.l(formula.StartsWith("=", StringComparison.Ordinal) ? formula.Substring(1) : formula, state, null);
+            FormulaArrayContext parsed = this.ParseFormula(formula.StartsWith("=", StringComparison.Ordinal) ? formula.Substring(1) : formula, state, null);
             if (parsed == null)
             {
                 return formula;
             }
-            return this.x(parsed, new ParsedFormula(this.host, origin.Y, origin.X, option1, option3 ? OutputFormat.File : OutputFormat.General, (string)null, option2, option4, false, (FormatContext)null, false));
+            return this.WriteFormula(parsed, new ParsedFormula(this.host, origin.Y, origin.X, option1, option3 ? OutputFormat.File : OutputFormat.General, (string)null, option2, option4, false, (FormatContext)null, false));
         }
 
         /// <summary>The cached results of the defined names and the registered formulas are dropped (FlushCache).</summary>
@@ -1253,7 +1253,7 @@ namespace GrapeCity.Documents.Excel
                 if (changed)
                 {
                     entry.NotifyChanged();
-                    entry.Text = this.x(parsed, new ParsedFormula(this.host, 0, 0, false, OutputFormat.File, (string)null, false, false, false, (FormatContext)null, false));
+                    entry.Text = this.WriteFormula(parsed, new ParsedFormula(this.host, 0, 0, false, OutputFormat.File, (string)null, false, false, false, (FormatContext)null, false));
                 }
             }
             this.ClearCache();
@@ -1287,7 +1287,7 @@ namespace GrapeCity.Documents.Excel
             bool hasEquals = formula.StartsWith("=", StringComparison.Ordinal);
             string body = hasEquals ? formula.Substring(1) : formula;
             ParseState state = new ParseState(this.host, 0, 0, option2 ? FormulaKind.DefinedName : FormulaKind.General, option1, false, false, false, (FormatContext)null, false);
-            FormulaArrayContext parsed = this.l(body, state, null);
+            FormulaArrayContext parsed = this.ParseFormula(body, state, null);
             if (parsed == null)
             {
                 return formula;
@@ -1324,7 +1324,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>A cell was read while circular or iterative (SpillManager): the evaluation met a circular reference.</summary>
         public void iy()
         {
-            this.jlr |= CalcOptions.Circle;
+            this.EvaluationMode |= CalcOptions.Circle;
         }
 
         /// <summary>An asynchronous calculation to follow (a function's pending result): it is queued on the scheduler.</summary>

@@ -7,10 +7,10 @@ namespace GrapeCity.Documents.Excel
     /// The workbook's calculation engine, which FeatureFactory makes for each workbook (its CellMap;
     /// a sheet's FormulaEngine). This part holds what the engine's own callers use of it by its
     /// class: the workbook it calculates (ei), the workbook-level defined names (ek, owned by this
-    /// engine), the formula parser and writer the names go through (l, x) and a sheet renamed inside a name's formula (eu, RenameSheetReference), the locks and the
-    /// count of operations running at once (am, ControllerLocker, EnterConcurrent/ExitConcurrent,
+    /// engine), the formula parser and writer the names go through (ParseFormula, WriteFormula) and a sheet renamed inside a name's formula (eu, RenameSheetReference), the locks and the
+    /// count of operations running at once (SchedulerLock, ControllerLocker, EnterConcurrent/ExitConcurrent,
     /// MonitorScope), the nesting of cell evaluations and the mode a circular reference leaves
-    /// (h, i, jlr; Formula2.Calculate), and the recalculation of changed cells sheet by sheet (ai;
+    /// (BeginEvaluation, EndEvaluation, EvaluationMode; Formula2.Calculate), and the recalculation of changed cells sheet by sheet (ai;
     /// CalcScheduler). ICalcEngine itself is implemented in FeatureBuilder.Engine.cs, written from the
     /// workflows that call it (its first-commit member names are guesses the callers contradict),
     /// with the sheet's formula context (WorkbookContext3, IFormulaContext) that ai hands each
@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Excel
         /// The mode the current cell's evaluation ended in: None, or Circle/Iterative once it met a
         /// cell that was still being calculated (Formula2.ApplyCalcState marks the cell by it).
         /// </summary>
-        public CalcOptions jlr;
+        public CalcOptions EvaluationMode;
 
         private xl templateState;
 
@@ -126,16 +126,16 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>A cell's evaluation begins; the outermost one starts with no circular mode.</summary>
-        public void h()
+        public void BeginEvaluation()
         {
             if (this.evaluationDepth++ == 0)
             {
-                this.jlr = CalcOptions.None;
+                this.EvaluationMode = CalcOptions.None;
             }
         }
 
-        /// <summary>The cell's evaluation that h began ends.</summary>
-        public void i()
+        /// <summary>The cell's evaluation that BeginEvaluation began ends.</summary>
+        public void EndEvaluation()
         {
             if (this.evaluationDepth > 0)
             {
@@ -150,7 +150,7 @@ namespace GrapeCity.Documents.Excel
         /// belongs to (a sheet's formula context, null for workbook names); names are resolved when
         /// the formula is calculated, not here. Null when the text does not tokenize.
         /// </summary>
-        public FormulaArrayContext l(string text, ParseState state, IPackageReader reader)
+        public FormulaArrayContext ParseFormula(string text, ParseState state, IPackageReader reader)
         {
             if (text == null)
             {
@@ -237,7 +237,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Writes a parsed formula back as text, its relative references taken from the formula's cell.</summary>
-        public string x(FormulaArrayContext context, ParsedFormula formula)
+        public string WriteFormula(FormulaArrayContext context, ParsedFormula formula)
         {
             return FormulaParser.ToFormulaString(context, formula);
         }
@@ -256,11 +256,11 @@ namespace GrapeCity.Documents.Excel
             if (parsed == null)
             {
                 ParseState state = new ParseState(this.host, 0, 0, FormulaKind.DefinedName, false, false, false, false, (FormatContext)null, false);
-                parsed = this.l(entry.Text, state, null);
+                parsed = this.ParseFormula(entry.Text, state, null);
                 if (parsed == null)
                 {
                     state.IsArray = true;
-                    parsed = this.l(entry.Text, state, null);
+                    parsed = this.ParseFormula(entry.Text, state, null);
                 }
                 if (parsed == null)
                 {
@@ -280,7 +280,7 @@ namespace GrapeCity.Documents.Excel
             if (changed)
             {
                 entry.NotifyChanged();
-                entry.Text = this.x(parsed, new ParsedFormula(this.host, 0, 0, false, OutputFormat.File, (string)null, false, false, false, (FormatContext)null, false));
+                entry.Text = this.WriteFormula(parsed, new ParsedFormula(this.host, 0, 0, false, OutputFormat.File, (string)null, false, false, false, (FormatContext)null, false));
             }
         }
 

@@ -129,7 +129,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The formula written at a cell (option1: with the sheet name always written).</summary>
         public override string ToText(IWorksheet3 sheet, int row, int column, bool r1c1, OutputFormat format, bool withEquals, bool option1, bool option2, bool option3)
         {
-            string written = this.engine.x(this.Parsed, new ParsedFormula(this.engine.ei, row, column, r1c1, format, (string)null, option1, option2, option3, (FormatContext)null, false));
+            string written = this.engine.WriteFormula(this.Parsed, new ParsedFormula(this.engine.ei, row, column, r1c1, format, (string)null, option1, option2, option3, (FormatContext)null, false));
             return withEquals && written != null ? "=" + written : written;
         }
 

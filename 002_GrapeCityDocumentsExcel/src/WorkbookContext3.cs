@@ -185,7 +185,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>A parsed formula written as the file keeps it (A1, from the sheet's first cell).</summary>
         private string FileText(FormulaArrayContext parsed)
         {
-            return this.engine.x(parsed, new ParsedFormula(this.Book, 0, 0, false, OutputFormat.File, (string)null, false, false, false, (FormatContext)null, false));
+            return this.engine.WriteFormula(parsed, new ParsedFormula(this.Book, 0, 0, false, OutputFormat.File, (string)null, false, false, false, (FormatContext)null, false));
         }
 
         /// <summary>Formula text without its leading '='.</summary>
@@ -203,11 +203,11 @@ namespace GrapeCity.Documents.Excel
                 return null;
             }
             ParseState state = new ParseState(this.Book, row, column, kind, array || kind == FormulaKind.ArrayFormula, false, false, false, (FormatContext)null, false);
-            FormulaArrayContext parsed = this.engine.l(text, state, this);
+            FormulaArrayContext parsed = this.engine.ParseFormula(text, state, this);
             if (parsed == null && !state.IsArray)
             {
                 state.IsArray = true;
-                parsed = this.engine.l(text, state, this);
+                parsed = this.engine.ParseFormula(text, state, this);
             }
             return parsed;
         }
@@ -364,7 +364,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return formula as string;
             }
-            string text = this.engine.x(parsed, new ParsedFormula(this.Book, row, column, option1 == true, format, (string)null, option3, false, option4, (FormatContext)null, false));
+            string text = this.engine.WriteFormula(parsed, new ParsedFormula(this.Book, row, column, option1 == true, format, (string)null, option3, false, option4, (FormatContext)null, false));
             return option2 && text != null ? "=" + text : text;
         }
 
@@ -1270,7 +1270,7 @@ namespace GrapeCity.Documents.Excel
                     continue;
                 }
                 compiled.CalculateRange(this.sheet, group.Value);
-                if ((this.engine.jlr & CalcOptions.Circle) != 0)
+                if ((this.engine.EvaluationMode & CalcOptions.Circle) != 0)
                 {
                     this.circular = true;
                 }
@@ -1410,7 +1410,7 @@ namespace GrapeCity.Documents.Excel
         {
             string text = Body(formula);
             ParseState state = new ParseState(this.Book, row, column, FormulaKind.General, false, r1c1, false, false, (FormatContext)null, false);
-            FormulaArrayContext parsed = text == null ? null : this.engine.l(text, state, this);
+            FormulaArrayContext parsed = text == null ? null : this.engine.ParseFormula(text, state, this);
             FormulaBase target = parsed == null
                 ? new FormulaBase(formula)
                 : new FormulaTarget(text, parsed, new Formula2(text, parsed, this.Book, this, FormulaKind.General), this.engine);
