@@ -11,8 +11,8 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// The cell style, cell type and drop-down JSON objects read back as StyleJsonSerializer writes
     /// them (WriteCellStyle, WriteCellTypeOptions, WriteCellTypeWithOption and the writers they
-    /// call), one reader per writer, property by property under the writer's names: e a cell
-    /// style (CellStyleData), ReadCellType (also bg) a cell type (the "cellType" object), bw a
+    /// call), one reader per writer, property by property under the writer's names: ReadCellStyle a cell
+    /// style (CellStyleData), ReadCellType (also bg) a cell type (the "cellType" object), ReadDropDown a
     /// drop-down. A value the writer writes in one of several forms (a colour text or a gradient,
     /// a format text or its details, ...) is told apart by its JSON token. Keys a reader does not
     /// know are reported to the context and passed over (a cell type's own extra keys are kept in
@@ -32,13 +32,13 @@ namespace GrapeCity.Documents.Excel
             return ReadCellType(reader, context);
         }
 
-        public static global::GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData e(JsonReader reader, ReaderContext context)
+        public static global::GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData ReadCellStyle(JsonReader reader, ReaderContext context)
         {
             SkipPropertyName(reader);
             return ReadJsonCellStyle(reader, context);
         }
 
-        public static global::GrapeCity.Documents.Excel.AutoIo.Styles.CellDropDown bw(JsonReader reader, ReaderContext context)
+        public static global::GrapeCity.Documents.Excel.AutoIo.Styles.CellDropDown ReadDropDown(JsonReader reader, ReaderContext context)
         {
             SkipPropertyName(reader);
             return ReadJsonCellTypeWithOption(reader, context);

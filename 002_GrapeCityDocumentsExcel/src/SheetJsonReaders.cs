@@ -349,7 +349,7 @@ namespace GrapeCity.Documents.Excel
                   range = JsonHelper.ReadRange(reader);
                   continue;
                 case "style":
-                  styleData = GeneratedJsonBridge.ReadModel<GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData>(reader, new Func<Newtonsoft.Json.JsonReader, ChartReadContext, GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData>(CellTypeReader.e));
+                  styleData = GeneratedJsonBridge.ReadModel<GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData>(reader, new Func<Newtonsoft.Json.JsonReader, ChartReadContext, GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData>(CellTypeReader.ReadCellStyle));
                   continue;
                 default:
                   continue;

@@ -635,7 +635,7 @@ namespace GrapeCity.Documents.Excel
                 CellDropDown item = null;
                 if (reader.nw == JsonTokenType2.StartObject)
                 {
-                    item = JsonHelper2.ReadJson<CellDropDown>(reader, CellTypeReader.bw);
+                    item = JsonHelper2.ReadJson<CellDropDown>(reader, CellTypeReader.ReadDropDown);
                 }
                 else
                 {
