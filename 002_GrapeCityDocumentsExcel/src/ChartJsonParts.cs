@@ -19,171 +19,171 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The DrawingML namespace (a), written in a chart style's header.</summary>
         public const string DrawingMlNamespace = "http://schemas.openxmlformats.org/drawingml/2006/main";
 
-        public static void WriteSchemeColor(JsonWriter2 writer, SchemeColor value) => ChartModelJson.Write(writer, value, typeof(SchemeColor));
+        public static void WriteSchemeColor(JsonWriter2 a, SchemeColor b) => ChartModelJson.Write(a, b, typeof(SchemeColor));
 
-        public static void WriteNumberSource(JsonWriter2 writer, NumberSource value) => ChartModelJson.Write(writer, value, typeof(NumberSource));
+        public static void WriteNumberSource(JsonWriter2 a, NumberSource b) => ChartModelJson.Write(a, b, typeof(NumberSource));
 
-        public static void WriteSeriesDataSource(JsonWriter2 writer, SeriesDataSource value) => ChartModelJson.Write(writer, value, typeof(SeriesDataSource));
+        public static void WriteSeriesDataSource(JsonWriter2 a, SeriesDataSource b) => ChartModelJson.Write(a, b, typeof(SeriesDataSource));
 
-        public static void WriteSeriesText(JsonWriter2 writer, SeriesText2 value) => ChartModelJson.Write(writer, value, typeof(SeriesText2));
+        public static void WriteSeriesText(JsonWriter2 a, SeriesText2 b) => ChartModelJson.Write(a, b, typeof(SeriesText2));
 
         /// <summary>A layout (read by ChartModelReader.ReadLayout).</summary>
-        public static void WriteLayout(JsonWriter2 writer, fha value) => ChartModelJson.Write(writer, value, typeof(fha));
+        public static void WriteLayout(JsonWriter2 a, fha b) => ChartModelJson.Write(a, b, typeof(fha));
 
         /// <summary>A title (read by ChartModelReader.ReadTitle).</summary>
-        public static void WriteTitle(JsonWriter2 writer, fhb value) => ChartModelJson.Write(writer, value, typeof(fhb));
+        public static void WriteTitle(JsonWriter2 a, fhb b) => ChartModelJson.Write(a, b, typeof(fhb));
 
         /// <summary>The 3-D view (read by ChartModelReader.ReadView3D).</summary>
-        public static void WriteView3D(JsonWriter2 writer, fhh value) => ChartModelJson.Write(writer, value, typeof(fhh));
+        public static void WriteView3D(JsonWriter2 a, fhh b) => ChartModelJson.Write(a, b, typeof(fhh));
 
         /// <summary>A floor or wall (read by ChartModelReader.ReadWall).</summary>
-        public static void WriteWall(JsonWriter2 writer, WallModel value) => ChartModelJson.Write(writer, value, typeof(WallModel));
+        public static void WriteWall(JsonWriter2 a, WallModel b) => ChartModelJson.Write(a, b, typeof(WallModel));
 
-        public static void WriteDataLabels(JsonWriter2 writer, DataLabels value) => ChartModelJson.Write(writer, value, typeof(DataLabels));
+        public static void WriteDataLabels(JsonWriter2 a, DataLabels b) => ChartModelJson.Write(a, b, typeof(DataLabels));
 
         /// <summary>A marker (read by ChartModelReader.ReadMarker).</summary>
-        public static void WriteMarker(JsonWriter2 writer, MarkerElement value) => ChartModelJson.Write(writer, value, typeof(MarkerElement));
+        public static void WriteMarker(JsonWriter2 a, MarkerElement b) => ChartModelJson.Write(a, b, typeof(MarkerElement));
 
-        public static void WriteDataPoint(JsonWriter2 writer, Drawing.OOModels.DataPoint value) => ChartModelJson.Write(writer, value, typeof(Drawing.OOModels.DataPoint));
+        public static void WriteDataPoint(JsonWriter2 a, Drawing.OOModels.DataPoint b) => ChartModelJson.Write(a, b, typeof(Drawing.OOModels.DataPoint));
 
-        public static void WriteTrendline(JsonWriter2 writer, TrendlineElement value) => ChartModelJson.Write(writer, value, typeof(TrendlineElement));
+        public static void WriteTrendline(JsonWriter2 a, TrendlineElement b) => ChartModelJson.Write(a, b, typeof(TrendlineElement));
 
-        public static void WriteErrorBars(JsonWriter2 writer, ErrorBarsElement value) => ChartModelJson.Write(writer, value, typeof(ErrorBarsElement));
+        public static void WriteErrorBars(JsonWriter2 a, ErrorBarsElement b) => ChartModelJson.Write(a, b, typeof(ErrorBarsElement));
 
         /// <summary>Chart lines (read by ChartModelReader.ReadChartLines).</summary>
-        public static void WriteChartLines(JsonWriter2 writer, fji value) => ChartModelJson.Write(writer, value, typeof(fji));
+        public static void WriteChartLines(JsonWriter2 a, fji b) => ChartModelJson.Write(a, b, typeof(fji));
 
         /// <summary>A colour modifier (read by ChartModelReader.ReadColorModifier).</summary>
-        public static void WriteColorModifierModel(JsonWriter2 writer, ColorModifierModel value) => ChartModelJson.Write(writer, value, typeof(ColorModifierModel));
+        public static void WriteColorModifierModel(JsonWriter2 a, ColorModifierModel b) => ChartModelJson.Write(a, b, typeof(ColorModifierModel));
 
         /// <summary>A data label field table (read by ChartModelReader.ReadDataLabelFieldTable).</summary>
-        public static void WriteDataLabelFieldTable(JsonWriter2 writer, DataLabelFieldTable value) => ChartModelJson.Write(writer, value, typeof(DataLabelFieldTable));
+        public static void WriteDataLabelFieldTable(JsonWriter2 a, DataLabelFieldTable b) => ChartModelJson.Write(a, b, typeof(DataLabelFieldTable));
 
-        public static void WriteExtent(JsonWriter2 writer, SizeExtent value) => ChartModelJson.Write(writer, value, typeof(SizeExtent));
+        public static void WriteExtent(JsonWriter2 a, SizeExtent b) => ChartModelJson.Write(a, b, typeof(SizeExtent));
 
         /// <summary>Shape properties (read by ChartModelReader.ReadShapeProperties).</summary>
-        public static void WriteShapeProperties(JsonWriter2 writer, AxisStyle value) => ChartModelJson.Write(writer, value, typeof(AxisStyle));
+        public static void WriteShapeProperties(JsonWriter2 a, AxisStyle b) => ChartModelJson.Write(a, b, typeof(AxisStyle));
 
         /// <summary>A chart style entry's shape properties.</summary>
-        public static void WriteShapeProperties(JsonWriter2 writer, ShapePropertiesModel value) => ChartModelJson.Write(writer, value, typeof(ShapePropertiesModel));
+        public static void WriteShapeProperties(JsonWriter2 a, ShapePropertiesModel b) => ChartModelJson.Write(a, b, typeof(ShapePropertiesModel));
 
         /// <summary>A font reference (read by ChartModelReader.ReadFontReference).</summary>
-        public static void WriteFontReference(JsonWriter2 writer, FontReference value) => ChartModelJson.Write(writer, value, typeof(FontReference));
+        public static void WriteFontReference(JsonWriter2 a, FontReference b) => ChartModelJson.Write(a, b, typeof(FontReference));
 
-        public static void WriteClientData(JsonWriter2 writer, ClientData value) => ChartModelJson.Write(writer, value, typeof(ClientData));
+        public static void WriteClientData(JsonWriter2 a, ClientData b) => ChartModelJson.Write(a, b, typeof(ClientData));
 
         /// <summary>A shape of an anchor (read by ChartModelReader.ReadAnchorShape).</summary>
-        public static void WriteAnchorShape(JsonWriter2 writer, GroupNode value) => ChartModelJson.Write(writer, value, typeof(GroupNode));
+        public static void WriteAnchorShape(JsonWriter2 a, GroupNode b) => ChartModelJson.Write(a, b, typeof(GroupNode));
 
-        public static void WriteConnector(JsonWriter2 writer, ConnectorData value) => ChartModelJson.Write(writer, value, typeof(ConnectorData));
+        public static void WriteConnector(JsonWriter2 a, ConnectorData b) => ChartModelJson.Write(a, b, typeof(ConnectorData));
 
         /// <summary>A picture of an anchor (read by ChartModelReader.ReadPicture).</summary>
-        public static void WritePicture(JsonWriter2 writer, Picture2 value) => ChartModelJson.Write(writer, value, typeof(Picture2));
+        public static void WritePicture(JsonWriter2 a, Picture2 b) => ChartModelJson.Write(a, b, typeof(Picture2));
 
-        public static void WriteGraphicFrame(JsonWriter2 writer, GraphicFrame value) => ChartModelJson.Write(writer, value, typeof(GraphicFrame));
+        public static void WriteGraphicFrame(JsonWriter2 a, GraphicFrame b) => ChartModelJson.Write(a, b, typeof(GraphicFrame));
 
         /// <summary>A group shape of an anchor.</summary>
-        public static void WriteAnchorGroupShape(JsonWriter2 writer, GroupNode value) => ChartModelJson.Write(writer, value, typeof(GroupNode));
+        public static void WriteAnchorGroupShape(JsonWriter2 a, GroupNode b) => ChartModelJson.Write(a, b, typeof(GroupNode));
 
         /// <summary>Body properties (read by ChartModelReader.ReadBodyProperties).</summary>
-        public static void WriteBodyProperties(JsonWriter2 writer, BodyProperties value) => ChartModelJson.Write(writer, value, typeof(BodyProperties));
+        public static void WriteBodyProperties(JsonWriter2 a, BodyProperties b) => ChartModelJson.Write(a, b, typeof(BodyProperties));
 
         /// <summary>Text properties (read by ChartModelReader.ReadTextProperties).</summary>
-        public static void WriteTextProperties(JsonWriter2 writer, TextPropertiesModel value) => ChartModelJson.Write(writer, value, typeof(TextPropertiesModel));
+        public static void WriteTextProperties(JsonWriter2 a, TextPropertiesModel b) => ChartModelJson.Write(a, b, typeof(TextPropertiesModel));
 
         /// <summary>Run properties (read by ChartModelReader.ReadRunProperties).</summary>
-        public static void WriteRunProperties(JsonWriter2 writer, RunPropertiesModel value) => ChartModelJson.Write(writer, value, typeof(RunPropertiesModel));
+        public static void WriteRunProperties(JsonWriter2 a, RunPropertiesModel b) => ChartModelJson.Write(a, b, typeof(RunPropertiesModel));
 
         /// <summary>An HSL colour (read by ChartModelReader.ReadHslColor).</summary>
-        public static void WriteHslColor(JsonWriter2 writer, HslColor value) => ChartModelJson.Write(writer, value, typeof(HslColor));
+        public static void WriteHslColor(JsonWriter2 a, HslColor b) => ChartModelJson.Write(a, b, typeof(HslColor));
 
         /// <summary>How blanks are plotted, as ChartModelReader.ReadDisplayBlanksAs reads it: the number.</summary>
-        public static void WriteDisplayBlanksAs(JsonWriter2 writer, DisplayBlanksAs2 value)
+        public static void WriteDisplayBlanksAs(JsonWriter2 a, DisplayBlanksAs2 b)
         {
-            writer.WriteValue((int)value.b);
+            a.WriteValue((int)b.b);
         }
 
         /// <summary>
         /// A pivot format, as ChartModelReader.ReadPivotFormat reads it: idx, spPr, txPr, marker,
         /// dLbl, extLst.
         /// </summary>
-        public static void WritePivotFormat(JsonWriter2 writer, PivotFormat value)
+        public static void WritePivotFormat(JsonWriter2 a, PivotFormat b)
         {
-            writer.WriteStartObject();
-            if (value.g != null)
+            a.WriteStartObject();
+            if (b.g != null)
             {
-                writer.WritePropertyName("idx");
-                WriteUnsignedIntValue(writer, value.g);
+                a.WritePropertyName("idx");
+                WriteUnsignedIntValue(a, b.g);
             }
-            WritePart(writer, "spPr", value.h, typeof(AxisStyle));
-            WritePart(writer, "txPr", value.i, typeof(TextPropertiesModel));
-            WritePart(writer, "marker", value.j, typeof(MarkerElement));
-            WritePart(writer, "dLbl", value.k, typeof(fic));
-            if (value.l != null)
+            WritePart(a, "spPr", b.h, typeof(AxisStyle));
+            WritePart(a, "txPr", b.i, typeof(TextPropertiesModel));
+            WritePart(a, "marker", b.j, typeof(MarkerElement));
+            WritePart(a, "dLbl", b.k, typeof(fic));
+            if (b.l != null)
             {
-                writer.WritePropertyName("extLst");
-                WriteExtensionListWithFlag(writer, value.l);
-                writer.WriteEmptyProperty();
+                a.WritePropertyName("extLst");
+                WriteExtensionListWithFlag(a, b.l);
+                a.WriteEmptyProperty();
             }
-            writer.WriteEndObject();
+            a.WriteEndObject();
         }
 
         /// <summary>
         /// A legend, as ChartModelReader.ReadLegend reads it: legendPos (the position's number),
         /// legendEntry (idx, delete, txPr, extLst of each), layout, overlay, spPr, txPr, extLst.
         /// </summary>
-        public static void WriteLegend(JsonWriter2 writer, Legend value)
+        public static void WriteLegend(JsonWriter2 a, Legend b)
         {
-            writer.WriteStartObject();
-            if (value.j != null)
+            a.WriteStartObject();
+            if (b.j != null)
             {
-                writer.WritePropertyName("legendPos");
-                writer.WriteValue(LegendPositionCode(value.j.b));
+                a.WritePropertyName("legendPos");
+                a.WriteValue(LegendPositionCode(b.j.b));
             }
-            if (value.k != null && value.k.Count > 0)
+            if (b.k != null && b.k.Count > 0)
             {
-                writer.WritePropertyName("legendEntry");
-                writer.WriteStartArray();
-                foreach (LegendEntry entry in value.k)
+                a.WritePropertyName("legendEntry");
+                a.WriteStartArray();
+                foreach (LegendEntry entry in b.k)
                 {
-                    writer.WriteStartObject();
+                    a.WriteStartObject();
                     if (entry.e != null)
                     {
-                        writer.WritePropertyName("idx");
-                        WriteUnsignedIntValue(writer, entry.e);
+                        a.WritePropertyName("idx");
+                        WriteUnsignedIntValue(a, entry.e);
                     }
                     if (entry.f != null)
                     {
-                        writer.WritePropertyName("delete");
-                        WriteBooleanValue(writer, entry.f);
+                        a.WritePropertyName("delete");
+                        WriteBooleanValue(a, entry.f);
                     }
-                    WritePart(writer, "txPr", entry.g, typeof(TextPropertiesModel));
+                    WritePart(a, "txPr", entry.g, typeof(TextPropertiesModel));
                     if (entry.h != null)
                     {
-                        writer.WritePropertyName("extLst");
-                        WriteExtensionListWithFlag(writer, entry.h);
-                        writer.WriteEmptyProperty();
+                        a.WritePropertyName("extLst");
+                        WriteExtensionListWithFlag(a, entry.h);
+                        a.WriteEmptyProperty();
                     }
-                    writer.WriteEndObject();
+                    a.WriteEndObject();
                 }
-                writer.WriteEndArray();
-                writer.WriteEmptyProperty();
+                a.WriteEndArray();
+                a.WriteEmptyProperty();
             }
-            WritePart(writer, "layout", value.l, typeof(fha));
-            if (value.m != null)
+            WritePart(a, "layout", b.l, typeof(fha));
+            if (b.m != null)
             {
-                writer.WritePropertyName("overlay");
-                WriteBooleanValue(writer, value.m);
+                a.WritePropertyName("overlay");
+                WriteBooleanValue(a, b.m);
             }
-            WritePart(writer, "spPr", value.n, typeof(AxisStyle));
-            WritePart(writer, "txPr", value.o, typeof(TextPropertiesModel));
-            if (value.p != null)
+            WritePart(a, "spPr", b.n, typeof(AxisStyle));
+            WritePart(a, "txPr", b.o, typeof(TextPropertiesModel));
+            if (b.p != null)
             {
-                writer.WritePropertyName("extLst");
-                WriteExtensionListWithFlag(writer, value.p);
-                writer.WriteEmptyProperty();
+                a.WritePropertyName("extLst");
+                WriteExtensionListWithFlag(a, b.p);
+                a.WriteEmptyProperty();
             }
-            writer.WriteEndObject();
+            a.WriteEndObject();
         }
 
         /// <summary>
@@ -191,41 +191,41 @@ namespace GrapeCity.Documents.Excel
         /// with its kind), axes (each with its kind), dTable, spPr, extLst. An extended chart's
         /// region keeps its own writer.
         /// </summary>
-        public static void WritePlotArea(JsonWriter2 writer, PlotArea value)
+        public static void WritePlotArea(JsonWriter2 a, PlotArea b)
         {
-            writer.WriteStartObject();
-            WritePart(writer, "layout", value.h, typeof(fha));
-            if (value.i != null && value.i.Count > 0)
+            a.WriteStartObject();
+            WritePart(a, "layout", b.h, typeof(fha));
+            if (b.i != null && b.i.Count > 0)
             {
-                writer.WritePropertyName("chartGroups");
-                writer.WriteStartArray();
-                foreach (ChartGroup group in value.i)
+                a.WritePropertyName("chartGroups");
+                a.WriteStartArray();
+                foreach (ChartGroup group in b.i)
                 {
-                    ChartModelJson.Write(writer, group, typeof(ChartGroup));
+                    ChartModelJson.Write(a, group, typeof(ChartGroup));
                 }
-                writer.WriteEndArray();
-                writer.WriteEmptyProperty();
+                a.WriteEndArray();
+                a.WriteEmptyProperty();
             }
-            if (value.aa != null && value.aa.Count > 0)
+            if (b.aa != null && b.aa.Count > 0)
             {
-                writer.WritePropertyName("axes");
-                writer.WriteStartArray();
-                foreach (Axis2 axis in value.aa)
+                a.WritePropertyName("axes");
+                a.WriteStartArray();
+                foreach (Axis2 axis in b.aa)
                 {
-                    ChartModelJson.Write(writer, axis, typeof(Axis2));
+                    ChartModelJson.Write(a, axis, typeof(Axis2));
                 }
-                writer.WriteEndArray();
-                writer.WriteEmptyProperty();
+                a.WriteEndArray();
+                a.WriteEmptyProperty();
             }
-            WritePart(writer, "dTable", value.af, typeof(DataTableModel));
-            WritePart(writer, "spPr", value.ag, typeof(AxisStyle));
-            if (value.ah != null)
+            WritePart(a, "dTable", b.af, typeof(DataTableModel));
+            WritePart(a, "spPr", b.ag, typeof(AxisStyle));
+            if (b.ah != null)
             {
-                writer.WritePropertyName("extLst");
-                WriteExtensionListWithFlag(writer, value.ah);
-                writer.WriteEmptyProperty();
+                a.WritePropertyName("extLst");
+                WriteExtensionListWithFlag(a, b.ah);
+                a.WriteEmptyProperty();
             }
-            writer.WriteEndObject();
+            a.WriteEndObject();
         }
 
         private static void WritePart(JsonWriter2 a, string name, object part, System.Type declaredType)
@@ -264,82 +264,82 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal partial class ChartModelReader
     {
-        static SchemeColor ReadSchemeColor(JsonTokenReader reader) => ChartModelJson.Read<SchemeColor>(reader);
+        static SchemeColor ReadSchemeColor(JsonTokenReader a) => ChartModelJson.Read<SchemeColor>(a);
 
-        static MarkerElement ReadMarker(JsonTokenReader reader) => ChartModelJson.Read<MarkerElement>(reader);
+        static MarkerElement ReadMarker(JsonTokenReader a) => ChartModelJson.Read<MarkerElement>(a);
 
         static fic cz(JsonTokenReader a) => ChartModelJson.Read<fic>(a);
 
         /// <summary>An extended series' text (tx), the chart text model.</summary>
-        static SeriesText ReadSeriesText(JsonTokenReader reader) => ChartModelJson.Read<SeriesText>(reader);
+        static SeriesText ReadSeriesText(JsonTokenReader a) => ChartModelJson.Read<SeriesText>(a);
 
-        static fha ReadLayout(JsonTokenReader reader) => ChartModelJson.Read<fha>(reader);
+        static fha ReadLayout(JsonTokenReader a) => ChartModelJson.Read<fha>(a);
 
-        static fhb ReadTitle(JsonTokenReader reader) => ChartModelJson.Read<fhb>(reader);
+        static fhb ReadTitle(JsonTokenReader a) => ChartModelJson.Read<fhb>(a);
 
-        static fhh ReadView3D(JsonTokenReader reader) => ChartModelJson.Read<fhh>(reader);
+        static fhh ReadView3D(JsonTokenReader a) => ChartModelJson.Read<fhh>(a);
 
-        static WallModel ReadWall(JsonTokenReader reader) => ChartModelJson.Read<WallModel>(reader);
+        static WallModel ReadWall(JsonTokenReader a) => ChartModelJson.Read<WallModel>(a);
 
-        static DataTableModel ReadDataTable(JsonTokenReader reader) => ChartModelJson.Read<DataTableModel>(reader);
+        static DataTableModel ReadDataTable(JsonTokenReader a) => ChartModelJson.Read<DataTableModel>(a);
 
-        static fji ReadChartLines(JsonTokenReader reader) => ChartModelJson.Read<fji>(reader);
+        static fji ReadChartLines(JsonTokenReader a) => ChartModelJson.Read<fji>(a);
 
-        static ChartGroup ReadChartGroup(JsonTokenReader reader) => ChartModelJson.Read<ChartGroup>(reader);
+        static ChartGroup ReadChartGroup(JsonTokenReader a) => ChartModelJson.Read<ChartGroup>(a);
 
         /// <summary>A colour modifier; with inPercent it was written as a percentage's thousandths (both are read alike).</summary>
-        static ColorModifierModel ReadColorModifier(JsonTokenReader reader, bool inPercent) => ChartModelJson.Read<ColorModifierModel>(reader);
+        static ColorModifierModel ReadColorModifier(JsonTokenReader a, bool inPercent) => ChartModelJson.Read<ColorModifierModel>(a);
 
-        static Axis2 ReadAxis(JsonTokenReader reader) => ChartModelJson.Read<Axis2>(reader);
+        static Axis2 ReadAxis(JsonTokenReader a) => ChartModelJson.Read<Axis2>(a);
 
-        static CategoryAxis ReadCategoryAxis(JsonTokenReader reader) => ChartModelJson.Read<CategoryAxis>(reader);
+        static CategoryAxis ReadCategoryAxis(JsonTokenReader a) => ChartModelJson.Read<CategoryAxis>(a);
 
-        static DateAxis ReadDateAxis(JsonTokenReader reader) => ChartModelJson.Read<DateAxis>(reader);
+        static DateAxis ReadDateAxis(JsonTokenReader a) => ChartModelJson.Read<DateAxis>(a);
 
-        static SeriesAxis ReadSeriesAxis(JsonTokenReader reader) => ChartModelJson.Read<SeriesAxis>(reader);
+        static SeriesAxis ReadSeriesAxis(JsonTokenReader a) => ChartModelJson.Read<SeriesAxis>(a);
 
-        static ValueAxis ReadValueAxis(JsonTokenReader reader) => ChartModelJson.Read<ValueAxis>(reader);
+        static ValueAxis ReadValueAxis(JsonTokenReader a) => ChartModelJson.Read<ValueAxis>(a);
 
-        static DataLabelFieldTable ReadDataLabelFieldTable(JsonTokenReader reader) => ChartModelJson.Read<DataLabelFieldTable>(reader);
+        static DataLabelFieldTable ReadDataLabelFieldTable(JsonTokenReader a) => ChartModelJson.Read<DataLabelFieldTable>(a);
 
-        static UserShape ReadUserShape(JsonTokenReader reader) => ChartModelJson.Read<UserShape>(reader);
+        static UserShape ReadUserShape(JsonTokenReader a) => ChartModelJson.Read<UserShape>(a);
 
-        static AxisStyle ReadShapeProperties(JsonTokenReader reader) => ChartModelJson.Read<AxisStyle>(reader);
+        static AxisStyle ReadShapeProperties(JsonTokenReader a) => ChartModelJson.Read<AxisStyle>(a);
 
-        static FontReference ReadFontReference(JsonTokenReader reader) => ChartModelJson.Read<FontReference>(reader);
+        static FontReference ReadFontReference(JsonTokenReader a) => ChartModelJson.Read<FontReference>(a);
 
         /// <summary>A shape of an anchor (ShapeSerializer's "sp").</summary>
-        public static ShapeBody ReadAnchorShape(JsonTokenReader reader) => ChartModelJson.Read<ShapeBody>(reader);
+        public static ShapeBody ReadAnchorShape(JsonTokenReader a) => ChartModelJson.Read<ShapeBody>(a);
 
         /// <summary>A connector of an anchor (ShapeSerializer's "cxnSp").</summary>
-        public static ConnectorData ReadConnector(JsonTokenReader reader) => ChartModelJson.Read<ConnectorData>(reader);
+        public static ConnectorData ReadConnector(JsonTokenReader a) => ChartModelJson.Read<ConnectorData>(a);
 
         /// <summary>A group shape of an anchor (ShapeSerializer's "grpSp").</summary>
-        public static GroupContainer ReadGroupShape(JsonTokenReader reader) => ChartModelJson.Read<GroupContainer>(reader);
+        public static GroupContainer ReadGroupShape(JsonTokenReader a) => ChartModelJson.Read<GroupContainer>(a);
 
         /// <summary>The client data of an anchor (ShapeSerializer's "clientData").</summary>
-        public static ClientData ReadClientData(JsonTokenReader reader) => ChartModelJson.Read<ClientData>(reader);
+        public static ClientData ReadClientData(JsonTokenReader a) => ChartModelJson.Read<ClientData>(a);
 
         /// <summary>The extent of an anchor (ShapeSerializer's "ext").</summary>
-        public static SizeExtent ReadExtent(JsonTokenReader reader) => ChartModelJson.Read<SizeExtent>(reader);
+        public static SizeExtent ReadExtent(JsonTokenReader a) => ChartModelJson.Read<SizeExtent>(a);
 
         /// <summary>A graphic frame of an anchor (ShapeSerializer's "graphicFrame").</summary>
-        public static GraphicFrame ReadGraphicFrame(JsonTokenReader reader) => ChartModelJson.Read<GraphicFrame>(reader);
+        public static GraphicFrame ReadGraphicFrame(JsonTokenReader a) => ChartModelJson.Read<GraphicFrame>(a);
 
         /// <summary>A picture of an anchor (ShapeSerializer's "pic").</summary>
-        public static Picture2 ReadPicture(JsonTokenReader reader) => ChartModelJson.Read<Picture2>(reader);
+        public static Picture2 ReadPicture(JsonTokenReader a) => ChartModelJson.Read<Picture2>(a);
 
         /// <summary>Body properties; with rich, those of a chart text's rich text (read alike).</summary>
-        static BodyProperties ReadBodyProperties(JsonTokenReader reader, bool rich) => ChartModelJson.Read<BodyProperties>(reader);
+        static BodyProperties ReadBodyProperties(JsonTokenReader a, bool rich) => ChartModelJson.Read<BodyProperties>(a);
 
         /// <summary>Text properties; with rich, a chart text's rich text rather than its txPr (read alike).</summary>
-        static TextPropertiesModel ReadTextProperties(JsonTokenReader reader, bool rich) => ChartModelJson.Read<TextPropertiesModel>(reader);
+        static TextPropertiesModel ReadTextProperties(JsonTokenReader a, bool rich) => ChartModelJson.Read<TextPropertiesModel>(a);
 
-        static RunPropertiesModel ReadRunProperties(JsonTokenReader reader) => ChartModelJson.Read<RunPropertiesModel>(reader);
+        static RunPropertiesModel ReadRunProperties(JsonTokenReader a) => ChartModelJson.Read<RunPropertiesModel>(a);
 
-        static HslColor ReadHslColor(JsonTokenReader reader) => ChartModelJson.Read<HslColor>(reader);
+        static HslColor ReadHslColor(JsonTokenReader a) => ChartModelJson.Read<HslColor>(a);
 
-        static Drawing.ColorValueModel ReadColorValue(JsonTokenReader reader) => ChartModelJson.Read<Drawing.ColorValueModel>(reader);
+        static Drawing.ColorValueModel ReadColorValue(JsonTokenReader a) => ChartModelJson.Read<Drawing.ColorValueModel>(a);
 
         /// <summary>A chart style entry's shape properties (cs:spPr, kept in the style's own model).</summary>
         static ShapePropertiesModel ReadStyleShapeProperties(JsonTokenReader a) => ChartModelJson.Read<ShapePropertiesModel>(a);

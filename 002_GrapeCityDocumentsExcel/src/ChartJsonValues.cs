@@ -12,27 +12,27 @@ namespace GrapeCity.Documents.Excel
     internal partial class ChartXmlWriter
     {
         /// <summary>A boolean element (CT_Boolean): its value.</summary>
-        public static void WriteBooleanValue(JsonWriter2 writer, BooleanValue value)
+        public static void WriteBooleanValue(JsonWriter2 a, BooleanValue b)
         {
-            writer.WriteValue(value.c);
+            a.WriteValue(b.c);
         }
 
         /// <summary>An unsigned number element (CT_UnsignedInt: an index, a count): its value.</summary>
-        public static void WriteUnsignedIntValue(JsonWriter2 writer, UnsignedIntValue value)
+        public static void WriteUnsignedIntValue(JsonWriter2 a, UnsignedIntValue b)
         {
-            writer.WriteValue((double)value.b);
+            a.WriteValue((double)b.b);
         }
 
         /// <summary>The language of a chart (c:lang): its tag.</summary>
-        public static void WriteLanguage(JsonWriter2 writer, LanguageValue value)
+        public static void WriteLanguage(JsonWriter2 a, LanguageValue b)
         {
-            writer.WriteValue(value.b);
+            a.WriteValue(b.b);
         }
 
         /// <summary>The legacy header and footer drawing of a chart's print settings: its relationship id.</summary>
-        public static void WriteLegacyDrawingHF(JsonWriter2 writer, string value)
+        public static void WriteLegacyDrawingHF(JsonWriter2 a, string b)
         {
-            writer.WriteValue(value);
+            a.WriteValue(b);
         }
 
         /// <summary>
@@ -40,9 +40,9 @@ namespace GrapeCity.Documents.Excel
         /// ("ext", each with its uri) and whether it was read ("dumy"). The entries' contents (a
         /// pivot chart's options) are not kept in this form.
         /// </summary>
-        public static void WriteExtensionListWithFlag(JsonWriter2 writer, ExtensionListWithFlag value)
+        public static void WriteExtensionListWithFlag(JsonWriter2 a, ExtensionListWithFlag b)
         {
-            WriteExtensionList(writer, value?.c, value?.d, (w, item) =>
+            WriteExtensionList(a, b?.c, b?.d, (w, item) =>
             {
                 w.WriteStartObject();
                 if (item.h != null)
@@ -58,84 +58,84 @@ namespace GrapeCity.Documents.Excel
         /// scheme colours stands for, by the attribute names, as numbers (the enum values, as the
         /// page setup's orientation is written).
         /// </summary>
-        public static void WriteColorMapOverride(JsonWriter2 writer, fnf value)
+        public static void WriteColorMapOverride(JsonWriter2 a, fnf b)
         {
-            writer.WriteStartObject();
-            writer.WriteProperty("bg1", (int)value.o);
-            writer.WriteProperty("tx1", (int)value.p);
-            writer.WriteProperty("bg2", (int)value.q);
-            writer.WriteProperty("tx2", (int)value.r);
-            writer.WriteProperty("accent1", (int)value.s);
-            writer.WriteProperty("accent2", (int)value.t);
-            writer.WriteProperty("accent3", (int)value.u);
-            writer.WriteProperty("accent4", (int)value.v);
-            writer.WriteProperty("accent5", (int)value.w);
-            writer.WriteProperty("accent6", (int)value.x);
-            writer.WriteProperty("hlink", (int)value.y);
-            writer.WriteProperty("folHlink", (int)value.z);
-            writer.WriteEndObject();
+            a.WriteStartObject();
+            a.WriteProperty("bg1", (int)b.o);
+            a.WriteProperty("tx1", (int)b.p);
+            a.WriteProperty("bg2", (int)b.q);
+            a.WriteProperty("tx2", (int)b.r);
+            a.WriteProperty("accent1", (int)b.s);
+            a.WriteProperty("accent2", (int)b.t);
+            a.WriteProperty("accent3", (int)b.u);
+            a.WriteProperty("accent4", (int)b.v);
+            a.WriteProperty("accent5", (int)b.w);
+            a.WriteProperty("accent6", (int)b.x);
+            a.WriteProperty("hlink", (int)b.y);
+            a.WriteProperty("folHlink", (int)b.z);
+            a.WriteEndObject();
         }
 
         /// <summary>A chartex data formula: its direction (when given) and its text.</summary>
-        public static void WriteFormula(JsonWriter2 writer, Drawing.OOModels.FormulaReference value)
+        public static void WriteFormula(JsonWriter2 a, Drawing.OOModels.FormulaReference b)
         {
-            writer.WriteStartObject();
-            if (value.c.HasValue)
+            a.WriteStartObject();
+            if (b.c.HasValue)
             {
-                writer.WriteProperty("dir", (int)value.c.Value);
+                a.WriteProperty("dir", (int)b.c.Value);
             }
-            if (value.d != null)
+            if (b.d != null)
             {
-                writer.WriteProperty("formula", value.d);
+                a.WriteProperty("formula", b.d);
             }
-            writer.WriteEndObject();
+            a.WriteEndObject();
         }
 
         /// <summary>
         /// A chartex numeric dimension: its kind, the formula of its cells, its levels and the
         /// formula of its name.
         /// </summary>
-        public static void WriteNumericDimension(JsonWriter2 writer, NumericDimension value)
+        public static void WriteNumericDimension(JsonWriter2 a, NumericDimension b)
         {
-            writer.WriteStartObject();
-            writer.WriteProperty("type", (int)value.h);
-            if (value.e != null)
+            a.WriteStartObject();
+            a.WriteProperty("type", (int)b.h);
+            if (b.e != null)
             {
-                writer.WritePropertyName("f");
-                ChartXmlWriter.WriteFormula(writer, value.e);
-                writer.WriteEmptyProperty();
+                a.WritePropertyName("f");
+                ChartXmlWriter.WriteFormula(a, b.e);
+                a.WriteEmptyProperty();
             }
-            if (value.g != null && value.g.Count > 0)
+            if (b.g != null && b.g.Count > 0)
             {
-                writer.WritePropertyName("lvl");
-                writer.WriteStartArray();
-                foreach (Level level in value.g)
+                a.WritePropertyName("lvl");
+                a.WriteStartArray();
+                foreach (Level level in b.g)
                 {
                     // A level's cached points are not kept, so each level is an empty object, as
                     // ChartModelReader.ReadLevel reads it.
-                    writer.WriteStartObject();
-                    writer.WriteEndObject();
+                    a.WriteStartObject();
+                    a.WriteEndObject();
                 }
-                writer.WriteEndArray();
-                writer.WriteEmptyProperty();
+                a.WriteEndArray();
+                a.WriteEmptyProperty();
             }
-            if (value.f != null)
+            if (b.f != null)
             {
-                writer.WritePropertyName("nf");
-                ChartXmlWriter.WriteFormula(writer, value.f);
-                writer.WriteEmptyProperty();
+                a.WritePropertyName("nf");
+                ChartXmlWriter.WriteFormula(a, b.f);
+                a.WriteEmptyProperty();
             }
-            writer.WriteEndObject();
+            a.WriteEndObject();
         }
 
         /// <summary>
         /// A level of a string dimension: its cached points are not kept, so it is an empty object,
         /// as ChartModelReader.ReadLevelItem reads it.
         /// </summary>
-        public static void WriteLevelItem(JsonWriter2 writer, DimensionLevelModel value)
+        public static void WriteLevelItem(JsonWriter2 a, DimensionLevelModel b)
         {
-            writer.WriteStartObject();
-            writer.WriteEndObject();
+            a.WriteStartObject();
+            a.WriteEndObject();
         }
     }
 

@@ -18,82 +18,82 @@ namespace GrapeCity.Documents.Excel
 		/// kind and client data. A repeated child of the same kind overwrites the earlier one. The
 		/// reader is left on the anchor's closing node, or on the element itself when it is empty.
 		/// </summary>
-		public static GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor ReadTwoCellAnchor(XmlReader reader)
+		public static GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor ReadTwoCellAnchor(XmlReader a)
 		{
 			var f = new GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor();
 
 			// An empty element with no attributes yields an anchor with all defaults.
-			if (reader.IsEmptyElement && !reader.HasAttributes)
+			if (a.IsEmptyElement && !a.HasAttributes)
 				return f;
 
-			while (reader.MoveToNextAttribute())
+			while (a.MoveToNextAttribute())
 			{
 				// Enum.Parse is case-sensitive. A value that is not an EditAsMode name throws
 				// ArgumentException, and the exception leaves this method.
-				if (reader.LocalName == "editAs")
-					f.f = (GrapeCity.Documents.Excel.Drawing.OOModels.EditAsMode)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.EditAsMode), reader.ReadContentAsString());
+				if (a.LocalName == "editAs")
+					f.f = (GrapeCity.Documents.Excel.Drawing.OOModels.EditAsMode)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.EditAsMode), a.ReadContentAsString());
 			}
 
 			// IsEmptyElement is false while the reader is on an attribute, so it must be back on
 			// the element before this test.
-			reader.MoveToElement();
-			if (reader.IsEmptyElement)
+			a.MoveToElement();
+			if (a.IsEmptyElement)
 				return f;
 
-			int level = reader.Depth;
+			int level = a.Depth;
 			bool HasBeenRead = false;
             // Read is skipped for one pass when a child reader has already left the reader
             // positioned.
-            while (HasBeenRead || reader.Read())
+            while (HasBeenRead || a.Read())
             {
                 HasBeenRead = false;
 
-                if (reader.Depth <= level) break;
+                if (a.Depth <= level) break;
 
-                if (reader.NodeType != XmlNodeType.Element) continue;
+                if (a.NodeType != XmlNodeType.Element) continue;
 
-				switch (reader.LocalName)
+				switch (a.LocalName)
 				{
 					case "from":
-						f.c = ReadAnchorMarker(reader);
+						f.c = ReadAnchorMarker(a);
 						break;
 					case "to":
-						f.e = ReadAnchorMarker(reader);
+						f.e = ReadAnchorMarker(a);
 						break;
 					case "sp":
-						f.a = ReadShape2(reader);
+						f.a = ReadShape2(a);
 						break;
 					case "grpSp":
-						f.b = ReadGroupShape(reader);
+						f.b = ReadGroupShape(a);
 						break;
 					case "graphicFrame":
-						((Drawing.OOModels.DrawingAnchor)f).c = ReadGraphicFrame(reader);
+						((Drawing.OOModels.DrawingAnchor)f).c = ReadGraphicFrame(a);
 						break;
 					case "cxnSp":
-						((Drawing.OOModels.DrawingAnchor)f).e = ReadConnector(reader);
+						((Drawing.OOModels.DrawingAnchor)f).e = ReadConnector(a);
 						break;
 					case "pic":
-						f.v = ReadPicture(reader);
+						f.v = ReadPicture(a);
 						break;
 					case "AlternateContent":
-						f.w = ReadAlternateContent(reader);
+						f.w = ReadAlternateContent(a);
 						// ReadAlternateContent returns with the reader still on the
 						// AlternateContent closing node. The flag makes the next pass look at that
 						// node before calling Read again.
 						HasBeenRead = true;
 						break;
 					case "clientData":
-						f.x = ReadSheetLockFlags(reader);
+						f.x = ReadSheetLockFlags(a);
 						break;
 
 				}
 
 	            // A child reader may stop at or above this element's depth. Leaving here keeps the
 	            // loop from reading into sibling anchors.
-	            if (reader.Depth <= level) break;
+	            if (a.Depth <= level) break;
 			}
 
-			reader.MoveToElement(); //Moves the XmlReader to the containing element where the current attribute is positioned.
+			a.MoveToElement(); //Moves the XmlReader to the containing element where the current attribute is positioned.
 			return f;
 		}
 
@@ -101,69 +101,69 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Same parsing as ReadTwoCellAnchor, but the result is a TwoCellAnchorShape.
 		/// </summary>
-		public static GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor ReadGroupedTwoCellAnchor(XmlReader reader)
+		public static GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor ReadGroupedTwoCellAnchor(XmlReader a)
 		{
 			var f = new GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor();
 
-			if (reader.IsEmptyElement && !reader.HasAttributes)
+			if (a.IsEmptyElement && !a.HasAttributes)
 				return f;
 
-			while (reader.MoveToNextAttribute())
+			while (a.MoveToNextAttribute())
 			{
-				if (reader.LocalName == "editAs")
-					f.f = (GrapeCity.Documents.Excel.Drawing.OOModels.EditAsMode)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.EditAsMode), reader.ReadContentAsString());
+				if (a.LocalName == "editAs")
+					f.f = (GrapeCity.Documents.Excel.Drawing.OOModels.EditAsMode)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.EditAsMode), a.ReadContentAsString());
 			}
 
-			reader.MoveToElement();
-			if (reader.IsEmptyElement)
+			a.MoveToElement();
+			if (a.IsEmptyElement)
 				return f;
 
-			int level = reader.Depth;
+			int level = a.Depth;
 			bool HasBeenRead = false;
-            while (HasBeenRead || reader.Read())
+            while (HasBeenRead || a.Read())
             {
                 HasBeenRead = false;
 
-                if (reader.Depth <= level) break;
+                if (a.Depth <= level) break;
 
-                if (reader.NodeType != XmlNodeType.Element) continue;
+                if (a.NodeType != XmlNodeType.Element) continue;
 
-				switch (reader.LocalName)
+				switch (a.LocalName)
 				{
 					case "from":
-						f.c = ReadAnchorMarker(reader);
+						f.c = ReadAnchorMarker(a);
 						break;
 					case "to":
-						f.e = ReadAnchorMarker(reader);
+						f.e = ReadAnchorMarker(a);
 						break;
 					case "sp":
-						f.a = ReadShape2(reader);
+						f.a = ReadShape2(a);
 						break;
 					case "grpSp":
-						f.b = ReadGroupShape(reader);
+						f.b = ReadGroupShape(a);
 						break;
 					case "graphicFrame":
-						((Drawing.OOModels.DrawingAnchor)f).c = ReadGraphicFrame(reader);
+						((Drawing.OOModels.DrawingAnchor)f).c = ReadGraphicFrame(a);
 						break;
 					case "cxnSp":
-						((Drawing.OOModels.DrawingAnchor)f).e = ReadConnector(reader);
+						((Drawing.OOModels.DrawingAnchor)f).e = ReadConnector(a);
 						break;
 					case "pic":
-						f.v = ReadPicture(reader);
+						f.v = ReadPicture(a);
 						break;
 					case "AlternateContent":
-						f.w = ReadAlternateContent(reader);
+						f.w = ReadAlternateContent(a);
 						HasBeenRead = true;
 						break;
 					case "clientData":
-						f.x = ReadSheetLockFlags(reader);
+						f.x = ReadSheetLockFlags(a);
 						break;
 
 				}
 
-				if (reader.Depth <= level) break;
+				if (a.Depth <= level) break;
 			}
-			reader.MoveToElement();
+			a.MoveToElement();
 			return f;
 		}
 
@@ -172,29 +172,29 @@ namespace GrapeCity.Documents.Excel
 		/// Fallback body is read as a single shape. The reader is left on the closing
 		/// AlternateContent node, not moved past it.
 		/// </summary>
-		private static GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContentShape ReadAlternateContent(XmlReader reader)
+		private static GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContentShape ReadAlternateContent(XmlReader a)
 		{
 			var content = new GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContentShape();
 
-			if (reader.IsEmptyElement)
+			if (a.IsEmptyElement)
 				return content;
 
-			int level = reader.Depth;
+			int level = a.Depth;
 			var isDescendantRead = false;
-			while (reader.Read())
+			while (a.Read())
 			{
-				if (reader.Depth <= level && isDescendantRead) break;
-				if (reader.NodeType == XmlNodeType.Element)
+				if (a.Depth <= level && isDescendantRead) break;
+				if (a.NodeType == XmlNodeType.Element)
 				{
 					isDescendantRead = true;
-					switch (reader.LocalName)
+					switch (a.LocalName)
 					{
 						case "Choice":
-							content.a = ReadAlternateChoice(reader);
+							content.a = ReadAlternateChoice(a);
 							break;
 						case "Fallback":
 							content.b = new GrapeCity.Documents.Excel.Drawing.OOModels.AlternateFallback();
-							content.b.c = ReadShape2(reader);
+							content.b.c = ReadShape2(a);
 							break;
 						default:
 							break;
@@ -202,7 +202,7 @@ namespace GrapeCity.Documents.Excel
 				}
 				// Unlike the check above, this exits even before any child element has been seen,
 				// for example on the closing node of an element that holds only text.
-				if (reader.Depth <= level) break;
+				if (a.Depth <= level) break;
 			}
 			return content;
 		}
@@ -211,179 +211,179 @@ namespace GrapeCity.Documents.Excel
 		/// Reads the Requires attribute and the content choices. For each kind, the last element
 		/// wins.
 		/// </summary>
-		private static GrapeCity.Documents.Excel.Drawing.OOModels.AlternateChoice ReadAlternateChoice(XmlReader reader)
+		private static GrapeCity.Documents.Excel.Drawing.OOModels.AlternateChoice ReadAlternateChoice(XmlReader a)
 		{
 			var f = new GrapeCity.Documents.Excel.Drawing.OOModels.AlternateChoice();
 
-			if (reader.IsEmptyElement && !reader.HasAttributes)
+			if (a.IsEmptyElement && !a.HasAttributes)
 				return f;
 
-			while (reader.MoveToNextAttribute())
+			while (a.MoveToNextAttribute())
 			{
-				if (reader.LocalName == "Requires")
-					f.i = reader.ReadContentAsString();
+				if (a.LocalName == "Requires")
+					f.i = a.ReadContentAsString();
 			}
 
-			reader.MoveToElement();
-			if (reader.IsEmptyElement)
+			a.MoveToElement();
+			if (a.IsEmptyElement)
 				return f;
             
-			int level = reader.Depth;
+			int level = a.Depth;
 			bool HasBeenRead = false;
-            while (HasBeenRead || reader.Read())
+            while (HasBeenRead || a.Read())
             {
                 HasBeenRead = false;
 
-                if (reader.Depth <= level) break;
+                if (a.Depth <= level) break;
 
-                if (reader.NodeType == XmlNodeType.Element)
+                if (a.NodeType == XmlNodeType.Element)
                 {
-					switch (reader.LocalName)
+					switch (a.LocalName)
 					{
 						case "graphicFrame":
-							f.f = ReadGraphicFrame(reader);
+							f.f = ReadGraphicFrame(a);
 							break;
 						case "twoCellAnchor":
-							f.j = ReadTwoCellAnchor(reader);
+							f.j = ReadTwoCellAnchor(a);
 							break;
 						case "oneCellAnchor":
-							f.k = ReadOneCellAnchor(reader);
+							f.k = ReadOneCellAnchor(a);
 							break;
 						case "pic":
-							f.l = ReadPicture(reader);
+							f.l = ReadPicture(a);
 							break;
 						case "grpSp":
-							f.m = ReadGroupShape(reader);
+							f.m = ReadGroupShape(a);
 							break;
 						case "sp":
-							f.n = ReadShape2(reader);
+							f.n = ReadShape2(a);
 							break;
 					}
 
-					if (reader.Depth <= level) break;
+					if (a.Depth <= level) break;
 				}
 				// Returns to the owning element if a child reader stopped on an attribute. On any
 				// other node this has no effect.
-				reader.MoveToElement();
+				a.MoveToElement();
             }
 			return f;
 		}
 
-		public static OneCellAnchorShape ReadOneCellAnchor(XmlReader reader)
+		public static OneCellAnchorShape ReadOneCellAnchor(XmlReader a)
 		{
 			var f = new OneCellAnchorShape();
 
-			if (reader.IsEmptyElement && !reader.HasAttributes)
+			if (a.IsEmptyElement && !a.HasAttributes)
 				return f;
 
-			if (reader.IsEmptyElement)
+			if (a.IsEmptyElement)
 				return f;
 
-			int level = reader.Depth;
+			int level = a.Depth;
 			bool HasBeenRead = false;
-            while (HasBeenRead || reader.Read())
+            while (HasBeenRead || a.Read())
             {
                 HasBeenRead = false;
 
-                if (reader.Depth <= level) break;
+                if (a.Depth <= level) break;
 
-                if (reader.NodeType != XmlNodeType.Element) continue;
+                if (a.NodeType != XmlNodeType.Element) continue;
 
-				switch (reader.LocalName)
+				switch (a.LocalName)
 				{
 					case "from":
-						f.b = ReadAnchorMarker(reader);
+						f.b = ReadAnchorMarker(a);
 						break;
 					case "ext":
-						f.d = ReadSizeExtent(reader);
+						f.d = ReadSizeExtent(a);
 						break;
 					case "sp":
-						((Drawing.OOModels.DrawingAnchor)f).a = ReadShape2(reader);
+						((Drawing.OOModels.DrawingAnchor)f).a = ReadShape2(a);
 						break;
 					case "grpSp":
-						((Drawing.OOModels.DrawingAnchor)f).b = ReadGroupShape(reader);
+						((Drawing.OOModels.DrawingAnchor)f).b = ReadGroupShape(a);
 						break;
 					case "graphicFrame":
-						f.c = ReadGraphicFrame(reader);
+						f.c = ReadGraphicFrame(a);
 						break;
 					case "cxnSp":
-						f.e = ReadConnector(reader);
+						f.e = ReadConnector(a);
 						break;
 					case "pic":
-						f.v = ReadPicture(reader);
+						f.v = ReadPicture(a);
 						break;
 					case "AlternateContent":
-						f.w = ReadAlternateContent(reader);
+						f.w = ReadAlternateContent(a);
 						HasBeenRead = true;
 						break;
 					case "clientData":
-						f.x = ReadSheetLockFlags(reader);
+						f.x = ReadSheetLockFlags(a);
 						break;
 
 				}
 
-				if (reader.Depth <= level) break;
+				if (a.Depth <= level) break;
 			}
-			reader.MoveToElement();
+			a.MoveToElement();
 			return f;
 		}
 
-		public static AbsoluteAnchorShape ReadAbsoluteAnchor2(XmlReader reader)
+		public static AbsoluteAnchorShape ReadAbsoluteAnchor2(XmlReader a)
 		{
 			var f = new AbsoluteAnchorShape();
 
-			if (reader.IsEmptyElement && !reader.HasAttributes)
+			if (a.IsEmptyElement && !a.HasAttributes)
 				return f;
 
-			if (reader.IsEmptyElement)
+			if (a.IsEmptyElement)
 				return f;
 
-			int level = reader.Depth;
+			int level = a.Depth;
 			bool HasBeenRead = false;
-            while (HasBeenRead || reader.Read())
+            while (HasBeenRead || a.Read())
             {
                 HasBeenRead = false;
 
-                if (reader.Depth <= level) break;
+                if (a.Depth <= level) break;
 
-                if (reader.NodeType != XmlNodeType.Element) continue;
+                if (a.NodeType != XmlNodeType.Element) continue;
 
-				switch (reader.LocalName)
+				switch (a.LocalName)
 				{
 					case "pos":
-						f.a = ReadPointOffset(reader);
+						f.a = ReadPointOffset(a);
 						break;
 					case "ext":
-						f.b = ReadSizeExtent(reader);
+						f.b = ReadSizeExtent(a);
 						break;
 					case "sp":
-						((Drawing.OOModels.DrawingAnchor)f).a = ReadShape2(reader);
+						((Drawing.OOModels.DrawingAnchor)f).a = ReadShape2(a);
 						break;
 					case "grpSp":
-						((Drawing.OOModels.DrawingAnchor)f).b = ReadGroupShape(reader);
+						((Drawing.OOModels.DrawingAnchor)f).b = ReadGroupShape(a);
 						break;
 					case "graphicFrame":
-						f.c = ReadGraphicFrame(reader);
+						f.c = ReadGraphicFrame(a);
 						break;
 					case "cxnSp":
-						f.e = ReadConnector(reader);
+						f.e = ReadConnector(a);
 						break;
 					case "pic":
-						f.v = ReadPicture(reader);
+						f.v = ReadPicture(a);
 						break;
 					case "AlternateContent":
-						f.w = ReadAlternateContent(reader);
+						f.w = ReadAlternateContent(a);
 						HasBeenRead = true;
 						break;
 					case "clientData":
-						f.x = ReadSheetLockFlags(reader);
+						f.x = ReadSheetLockFlags(a);
 						break;
 
 				}
 
-				if (reader.Depth <= level) break;
+				if (a.Depth <= level) break;
 			}
-			reader.MoveToElement();
+			a.MoveToElement();
 			return f;
 		}
 
@@ -391,40 +391,40 @@ namespace GrapeCity.Documents.Excel
 		/// Collects the anchors under the drawing root in document order and drops those that
 		/// ShouldKeepAnchor rejects.
 		/// </summary>
-		public static GrapeCity.Documents.Excel.Drawing.OOModels.WorksheetDrawing ReadDrawingAnchors2(XmlReader reader)
+		public static GrapeCity.Documents.Excel.Drawing.OOModels.WorksheetDrawing ReadDrawingAnchors2(XmlReader a)
 		{
 			var f = new GrapeCity.Documents.Excel.Drawing.OOModels.WorksheetDrawing();
 
-			if (reader.IsEmptyElement && !reader.HasAttributes)
+			if (a.IsEmptyElement && !a.HasAttributes)
 				return f;
 
-			if (reader.IsEmptyElement)
+			if (a.IsEmptyElement)
 				return f;
 
-			int level = reader.Depth;
+			int level = a.Depth;
 			bool HasBeenRead = false;
-            while (HasBeenRead || reader.Read())
+            while (HasBeenRead || a.Read())
             {
                 HasBeenRead = false;
 
-                if (reader.Depth <= level) break;
+                if (a.Depth <= level) break;
 
-                if (reader.NodeType != XmlNodeType.Element) continue;
+                if (a.NodeType != XmlNodeType.Element) continue;
 
 				Drawing.OOModels.DrawingAnchor anchor = null;
-                switch (reader.LocalName)
+                switch (a.LocalName)
                 {
                     case "twoCellAnchor":
-						anchor = ReadTwoCellAnchor(reader);
+						anchor = ReadTwoCellAnchor(a);
                         break;
                     case "oneCellAnchor":
-						anchor = ReadOneCellAnchor(reader);
+						anchor = ReadOneCellAnchor(a);
                         break;
                     case "absoluteAnchor":
-						anchor = ReadAbsoluteAnchor2(reader);
+						anchor = ReadAbsoluteAnchor2(a);
                         break;
                     case "AlternateContent":
-                        var content = ReadAlternateContent(reader);
+                        var content = ReadAlternateContent(a);
 						// Only a twoCellAnchor or oneCellAnchor inside Choice becomes an anchor,
 						// and twoCellAnchor takes precedence. The wrapper is attached to that
 						// anchor.
@@ -448,10 +448,10 @@ namespace GrapeCity.Documents.Excel
 					f.c.Add(anchor);
 				}
 
-				if (reader.Depth <= level) break;
+				if (a.Depth <= level) break;
             }
 
-			reader.MoveToElement();
+			a.MoveToElement();
 			return f;
 		}
 
@@ -544,135 +544,135 @@ namespace GrapeCity.Documents.Excel
 		/// Reads runs, line breaks, fields and inline math into one item list in document order.
 		/// Paragraph properties and endParaRPr are stored apart from the items.
 		/// </summary>
-		public static GrapeCity.Documents.Excel.Drawing.OOModels.ParagraphModel ReadParagraph(XmlReader reader)
+		public static GrapeCity.Documents.Excel.Drawing.OOModels.ParagraphModel ReadParagraph(XmlReader a)
 		{
 			var f = new GrapeCity.Documents.Excel.Drawing.OOModels.ParagraphModel();
 
-			if (reader.IsEmptyElement && !reader.HasAttributes)
+			if (a.IsEmptyElement && !a.HasAttributes)
 				return f;
 
-			if (reader.IsEmptyElement)
+			if (a.IsEmptyElement)
 				return f;
 
-			int level = reader.Depth;
+			int level = a.Depth;
 			bool HasBeenRead = false;
-            while (HasBeenRead || reader.Read())
+            while (HasBeenRead || a.Read())
             {
                 HasBeenRead = false;
 
-                if (reader.Depth <= level) break;
+                if (a.Depth <= level) break;
 
-                if (reader.NodeType != XmlNodeType.Element) continue;
+                if (a.NodeType != XmlNodeType.Element) continue;
 
-				switch (reader.LocalName)
+				switch (a.LocalName)
 				{
 					case "pPr":
-						f.d = ReadParagraphProperties(reader);
+						f.d = ReadParagraphProperties(a);
 						break;
 					case "r":
-						f.e.Add((IParagraphItem)ReadTextRunText(reader));
+						f.e.Add((IParagraphItem)ReadTextRunText(a));
 						break;
 					case "br":
-						f.e.Add((IParagraphItem)ReadTextLineBreak(reader));
+						f.e.Add((IParagraphItem)ReadTextLineBreak(a));
 						break;
 					case "fld":
-						f.e.Add((IParagraphItem)ReadTextRun2(reader));
+						f.e.Add((IParagraphItem)ReadTextRun2(a));
 						break;
 					case "m":
                         // This matches the literal prefix a14, not the namespace URI, so an m
                         // element with any other prefix is skipped.
-                        if (reader.Prefix == "a14")
-                            f.e.Add((IParagraphItem)ReadOfficeMathInline(reader));
+                        if (a.Prefix == "a14")
+                            f.e.Add((IParagraphItem)ReadOfficeMathInline(a));
                         break;
 					case "endParaRPr":
-						f.EndParagraphRunProperties = ReadRunProperties2(reader);
+						f.EndParagraphRunProperties = ReadRunProperties2(a);
 						break;
 				}
 
-				if (reader.Depth <= level) break;
+				if (a.Depth <= level) break;
 			}
-			reader.MoveToElement();
+			a.MoveToElement();
 			return f;
 		}
 
 
-		public static OfficeMathInline ReadOfficeMathInline(XmlReader reader)
+		public static OfficeMathInline ReadOfficeMathInline(XmlReader a)
 		{
 			var f = new OfficeMathInline();
 
-			if (reader.IsEmptyElement && !reader.HasAttributes)
+			if (a.IsEmptyElement && !a.HasAttributes)
 				return f;
 
-			if (reader.IsEmptyElement)
+			if (a.IsEmptyElement)
 				return f;
 
-			int level = reader.Depth;
+			int level = a.Depth;
 			bool HasBeenRead = false;
-            while (HasBeenRead || reader.Read())
+            while (HasBeenRead || a.Read())
 			{
                 HasBeenRead = false;
 
-                if (reader.Depth <= level) break;
+                if (a.Depth <= level) break;
 
-                if (reader.NodeType != XmlNodeType.Element) continue;
+                if (a.NodeType != XmlNodeType.Element) continue;
 				// Elements outside the math namespace are skipped, but their subtrees are not. The
 				// next Read enters them, so math children of a foreign wrapper are still picked
 				// up.
-				if (reader.NamespaceURI != MathNamespace)
+				if (a.NamespaceURI != MathNamespace)
 					continue;
 
-				switch (reader.LocalName)
+				switch (a.LocalName)
 				{
 					case "oMathPara":
-						f.c.Add(ReadOfficeMathParagraph(reader));
+						f.c.Add(ReadOfficeMathParagraph(a));
 						break;
 					case "oMath":
-						f.d.Add(ReadMathElementContainer(reader));
+						f.d.Add(ReadMathElementContainer(a));
 						break;
 				}
 
-				if (reader.Depth <= level) break;
+				if (a.Depth <= level) break;
 
 			}
-			reader.MoveToElement();
+			a.MoveToElement();
 			return f;
 		}
 
-		public static MathParagraph ReadOfficeMathParagraph(XmlReader reader)
+		public static MathParagraph ReadOfficeMathParagraph(XmlReader a)
 		{
 			var f = new MathParagraph();
 
-			if (reader.IsEmptyElement && !reader.HasAttributes)
+			if (a.IsEmptyElement && !a.HasAttributes)
 				return f;
 
-			if (reader.IsEmptyElement)
+			if (a.IsEmptyElement)
 				return f;
 
-			int level = reader.Depth;
+			int level = a.Depth;
 			bool HasBeenRead = false;
-            while (HasBeenRead || reader.Read())
+            while (HasBeenRead || a.Read())
 			{
                 HasBeenRead = false;
 
-                if (reader.Depth <= level) break;
+                if (a.Depth <= level) break;
 
-                if (reader.NodeType != XmlNodeType.Element) continue;
-				if (reader.NamespaceURI != MathNamespace)
+                if (a.NodeType != XmlNodeType.Element) continue;
+				if (a.NamespaceURI != MathNamespace)
 					continue;
 
-				switch (reader.LocalName)
+				switch (a.LocalName)
 				{
 					case "oMathParaPr":
-						f.Type = ReadMathParagraphProperties(reader);
+						f.Type = ReadMathParagraphProperties(a);
 						break;
 					case "oMath":
-						f.Children.Add(ReadMathElementContainer(reader));
+						f.Children.Add(ReadMathElementContainer(a));
 						break;
 				}
 
-				if (reader.Depth <= level) break;
+				if (a.Depth <= level) break;
 			}
-			reader.MoveToElement();
+			a.MoveToElement();
 			return f;
 		}
 
@@ -680,33 +680,33 @@ namespace GrapeCity.Documents.Excel
 		/// Only jc children in the math namespace are read. When there are several, the last one
 		/// wins.
 		/// </summary>
-		public static MathRunSettings ReadMathParagraphProperties(XmlReader reader)
+		public static MathRunSettings ReadMathParagraphProperties(XmlReader a)
 		{
 			var f = new MathRunSettings();
 
-			if (reader.IsEmptyElement && !reader.HasAttributes)
+			if (a.IsEmptyElement && !a.HasAttributes)
 				return f;
 
-			if (reader.IsEmptyElement)
+			if (a.IsEmptyElement)
 				return f;
 
-			int level = reader.Depth;
+			int level = a.Depth;
 			bool HasBeenRead = false;
-            while (HasBeenRead || reader.Read())
+            while (HasBeenRead || a.Read())
 			{
                 HasBeenRead = false;
 
-                if (reader.Depth <= level) break;
+                if (a.Depth <= level) break;
 
-                if (reader.NodeType == XmlNodeType.Element
-					&& reader.NamespaceURI == MathNamespace
-					&& reader.LocalName == "jc")
+                if (a.NodeType == XmlNodeType.Element
+					&& a.NamespaceURI == MathNamespace
+					&& a.LocalName == "jc")
 				{
-					f.Properties = ReadMathJustification(reader);
+					f.Properties = ReadMathJustification(a);
 				}
-				if (reader.Depth <= level) break;
+				if (a.Depth <= level) break;
 			}
-			reader.MoveToElement();
+			a.MoveToElement();
 			return f;
 		}
 
@@ -715,20 +715,20 @@ namespace GrapeCity.Documents.Excel
 		/// StartAlias at its default instead of throwing. Child nodes are not consumed; the
 		/// caller's loop walks over them.
 		/// </summary>
-		public static Drawing.math.Gradient2 ReadMathJustification(XmlReader reader)
+		public static Drawing.math.Gradient2 ReadMathJustification(XmlReader a)
 		{
 			var f = new Drawing.math.Gradient2();
 
-			if (reader.IsEmptyElement && !reader.HasAttributes)
+			if (a.IsEmptyElement && !a.HasAttributes)
 				return f;
 
-			while (reader.MoveToNextAttribute())
+			while (a.MoveToNextAttribute())
 			{
-				if (reader.LocalName == "val"
-					&& Enum.TryParse(reader.ReadContentAsString(), true, out MathJustification val))
+				if (a.LocalName == "val"
+					&& Enum.TryParse(a.ReadContentAsString(), true, out MathJustification val))
 					f.StartAlias = val;
 			}
-			reader.MoveToElement();
+			a.MoveToElement();
 			return f;
 		}
 
@@ -736,146 +736,146 @@ namespace GrapeCity.Documents.Excel
 		/// Each child goes both into the list for its kind and into Objects. Only Objects keeps the
 		/// order across kinds. An oMath child is read recursively.
 		/// </summary>
-		public static Drawing2 ReadMathElementContainer(XmlReader reader)
+		public static Drawing2 ReadMathElementContainer(XmlReader a)
 		{
 			var f = new Drawing2();
 
-			if (reader.IsEmptyElement && !reader.HasAttributes)
+			if (a.IsEmptyElement && !a.HasAttributes)
 				return f;
 
-			if (reader.IsEmptyElement)
+			if (a.IsEmptyElement)
 				return f;
 
-			int level = reader.Depth;
+			int level = a.Depth;
 			bool HasBeenRead = false;
-            while (HasBeenRead || reader.Read())
+            while (HasBeenRead || a.Read())
 			{
                 HasBeenRead = false;
 
-                if (reader.Depth <= level) break;
+                if (a.Depth <= level) break;
 
-                if (reader.NodeType != XmlNodeType.Element) continue;
-				if (reader.NamespaceURI != MathNamespace)
+                if (a.NodeType != XmlNodeType.Element) continue;
+				if (a.NamespaceURI != MathNamespace)
 					continue;
 
-				switch (reader.LocalName)
+				switch (a.LocalName)
 				{
 					case "acc":
-						var acc = ReadAccent(reader);
+						var acc = ReadAccent(a);
 						f.Bullets.Add(acc);
                         f.Objects.Add(acc);
 						break;
 					
 					case "bar":
-						var bar = ReadBar(reader);
+						var bar = ReadBar(a);
 						f.Indents.Add(bar);
                         f.Objects.Add(bar);
 						break;
 					case "box":
-						var box = ReadBox(reader);
+						var box = ReadBox(a);
 						f.Numberings.Add(box);
                         f.Objects.Add(box);
 						break;
 					case "borderBox":
-						var borderBox = ReadBorderBox(reader);
+						var borderBox = ReadBorderBox(a);
 						f.Tabs.Add(borderBox);
                         f.Objects.Add(borderBox);
 						break;
 					case "d":
-						var d = ReadDelimiter(reader);
+						var d = ReadDelimiter(a);
 						f.PlotAreas.Add(d);
                         f.Objects.Add(d);
 						break;
 					case "eqArr":
-						var eqArr = ReadEquationArray(reader);
+						var eqArr = ReadEquationArray(a);
 						f.SeriesCollections.Add(eqArr);
                         f.Objects.Add(eqArr);
 						break;
 					case "f":
-						var f1 = ReadFraction(reader);
+						var f1 = ReadFraction(a);
 						f.DataLabels.Add(f1);
                         f.Objects.Add(f1);
 						break;
 					case "func":
-						var func = ReadFunction(reader);
+						var func = ReadFunction(a);
 						f.Borders.Add(func);
                         f.Objects.Add(func);
 						break;
 					case "groupChr":
-						var groupChr = ReadGroupCharacter(reader);
+						var groupChr = ReadGroupCharacter(a);
 						f.Trendlines.Add(groupChr);
                         f.Objects.Add(groupChr);
 						break;
 					case "limLow":
-						var limLow = ReadLowerLimit(reader);
+						var limLow = ReadLowerLimit(a);
 						f.Shadows.Add(limLow);
                         f.Objects.Add(limLow);
 						break;
 					case "limUpp":
-						var limUpp = ReadUpperLimit(reader);
+						var limUpp = ReadUpperLimit(a);
 						f.Reflections.Add(limUpp);
                         f.Objects.Add(limUpp);
 						break;
 					case "m":
-						var m = ReadMatrix(reader);
+						var m = ReadMatrix(a);
 						f.Paragraphs.Add(m);
                         f.Objects.Add(m);
 						break;
 					case "nary":
-						var nary = ReadNary(reader);
+						var nary = ReadNary(a);
 						f.Groups.Add(nary);
                         f.Objects.Add(nary);
 						break;
 					case "phant":
-						var phant = ReadPhantom(reader);
+						var phant = ReadPhantom(a);
 						f.Bevels.Add(phant);
                         f.Objects.Add(phant);
 						break;
 					case "rad":
-						var rad = ReadRadical(reader);
+						var rad = ReadRadical(a);
 						f.Scenes.Add(rad);
                         f.Objects.Add(rad);
 						break;
 					case "sPre":
-						var sPre = ReadPreSubSuperscript(reader);
+						var sPre = ReadPreSubSuperscript(a);
 						f.Cameras.Add(sPre);
                         f.Objects.Add(sPre);
 						break;
 					case "sSub":
-						var sSub = ReadSubScript(reader);
+						var sSub = ReadSubScript(a);
 						f.Lightings.Add(sSub);
                         f.Objects.Add(sSub);
 						break;
 					case "sSubSup":
-						var sSubSup = ReadSubSuperscript(reader);
+						var sSubSup = ReadSubSuperscript(a);
 						f.Materials.Add(sSubSup);
                         f.Objects.Add(sSubSup);
 						break;
 					case "sSup":
-						var sSup = ReadSuperScript(reader);
+						var sSup = ReadSuperScript(a);
 						f.Textures.Add(sSup);
                         f.Objects.Add(sSup);
 						break;
 					case "r":
-						var r = ReadMathRun(reader);
+						var r = ReadMathRun(a);
 						f.Patterns.Add(r);
                         f.Objects.Add(r);
 						break;
 					case "oMathPara":
-						var oMathPara = ReadOfficeMathParagraph(reader);
+						var oMathPara = ReadOfficeMathParagraph(a);
 						f.Sprites.Add(oMathPara);
                         f.Objects.Add(oMathPara);
 						break;
 					case "oMath":
-						var oMath = ReadMathElementContainer(reader);
+						var oMath = ReadMathElementContainer(a);
 						f.Drawings.Add(oMath);
                         f.Objects.Add(oMath);
 						break;
 				}
 
-				if (reader.Depth <= level) break;
+				if (a.Depth <= level) break;
 			}
-			reader.MoveToElement();
+			a.MoveToElement();
 			return f;
 		}
 
@@ -884,224 +884,224 @@ namespace GrapeCity.Documents.Excel
 		/// same kind replaces the slot, while ObjectsAlias still keeps all of them in order. argPr
 		/// and ctrlPr go to their own members and are not added to ObjectsAlias.
 		/// </summary>
-		public static Drawing.math.Shape2 ReadMathElementWithProperties(XmlReader reader)
+		public static Drawing.math.Shape2 ReadMathElementWithProperties(XmlReader a)
 		{
 			var f = new Drawing.math.Shape2();
-			if (reader.IsEmptyElement && !reader.HasAttributes)
+			if (a.IsEmptyElement && !a.HasAttributes)
 				return f;
 
-			if (reader.IsEmptyElement)
+			if (a.IsEmptyElement)
 				return f;
 
-			int level = reader.Depth;
+			int level = a.Depth;
 			bool HasBeenRead = false;
-            while (HasBeenRead || reader.Read())
+            while (HasBeenRead || a.Read())
 			{
                 HasBeenRead = false;
 
-                if (reader.Depth <= level) break;
+                if (a.Depth <= level) break;
 
-                if (reader.NodeType != XmlNodeType.Element) continue;
-				if (reader.NamespaceURI != MathNamespace)
+                if (a.NodeType != XmlNodeType.Element) continue;
+				if (a.NamespaceURI != MathNamespace)
 					continue;
 
-				switch (reader.LocalName)
+				switch (a.LocalName)
 				{
 					case "argPr":
-						f.PrimaryAlias = ReadMathArgumentProperties(reader);
+						f.PrimaryAlias = ReadMathArgumentProperties(a);
 						break;
 					case "acc":
-						var acc = ReadAccent(reader);
+						var acc = ReadAccent(a);
 						f.BulletAlias = acc;
                         f.ObjectsAlias.Add(acc);
 						break;
 					case "bar":
-						var bar = ReadBar(reader);
+						var bar = ReadBar(a);
 						f.IndentAlias = bar;
                         f.ObjectsAlias.Add(bar);
 						break;
 					case "box":
-						var box = ReadBox(reader);
+						var box = ReadBox(a);
 						f.NumberingAlias = box;
                         f.ObjectsAlias.Add(box);
 						break;
 					case "borderBox":
-						var borderBox = ReadBorderBox(reader);
+						var borderBox = ReadBorderBox(a);
 						f.TabAlias = borderBox;
                         f.ObjectsAlias.Add(borderBox);
 						break;
 					case "d":
-						var d = ReadDelimiter(reader);
+						var d = ReadDelimiter(a);
 						f.PlotAreaAlias = d;
                         f.ObjectsAlias.Add(d);
 						break;
 					case "eqArr":
-						var eqArr = ReadEquationArray(reader);
+						var eqArr = ReadEquationArray(a);
 						f.SeriesCollectionAlias = eqArr;
                         f.ObjectsAlias.Add(eqArr);
 						break;
 					case "f":
-						var f1 = ReadFraction(reader);
+						var f1 = ReadFraction(a);
 						f.DataLabelAlias = f1;
                         f.ObjectsAlias.Add(f1);
 						break;
 					case "func":
-						var func = ReadFunction(reader);
+						var func = ReadFunction(a);
 						f.BorderAlias = func;
                         f.ObjectsAlias.Add(func);
 						break;
 					case "groupChr":
-						var groupChr = ReadGroupCharacter(reader);
+						var groupChr = ReadGroupCharacter(a);
 						f.TrendlineAlias = groupChr;
                         f.ObjectsAlias.Add(groupChr);
 						break;
 					case "limLow":
-						var limLow = ReadLowerLimit(reader);
+						var limLow = ReadLowerLimit(a);
 						f.ShadowAlias = limLow;
                         f.ObjectsAlias.Add(limLow);
 						break;
 					case "limUpp":
-						var limUpp = ReadUpperLimit(reader);
+						var limUpp = ReadUpperLimit(a);
 						f.ReflectionAlias = limUpp;
                         f.ObjectsAlias.Add(limUpp);
 						break;
 					case "m":
-						var m = ReadMatrix(reader);
+						var m = ReadMatrix(a);
 						f.ParagraphAlias = m;
                         f.ObjectsAlias.Add(m);
 						break;
 					case "nary":
-						var nary = ReadNary(reader);
+						var nary = ReadNary(a);
 						f.GroupAlias = nary;
                         f.ObjectsAlias.Add(nary);
 						break;
 					case "phant":
-						var phant = ReadPhantom(reader);
+						var phant = ReadPhantom(a);
 						f.BevelAlias = phant;
                         f.ObjectsAlias.Add(phant);
 						break;
 					case "rad":
-						var rad = ReadRadical(reader);
+						var rad = ReadRadical(a);
 						f.SceneAlias = rad;
                         f.ObjectsAlias.Add(rad);
 						break;
 					case "sPre":
-						var sPre = ReadPreSubSuperscript(reader);
+						var sPre = ReadPreSubSuperscript(a);
 						f.CameraAlias = sPre;
                         f.ObjectsAlias.Add(sPre);
 						break;
 					case "sSub":
-						var sSub = ReadSubScript(reader);
+						var sSub = ReadSubScript(a);
 						f.LightingAlias = sSub;
                         f.ObjectsAlias.Add(sSub);
 						break;
 					case "sSubSup":
-						var sSubSup = ReadSubSuperscript(reader);
+						var sSubSup = ReadSubSuperscript(a);
 						f.MaterialAlias = sSubSup;
                         f.ObjectsAlias.Add(sSubSup);
 						break;
 					case "sSup":
-						var sSup = ReadSuperScript(reader);
+						var sSup = ReadSuperScript(a);
 						f.TextureAlias = sSup;
                         f.ObjectsAlias.Add(sSup);
 						break;
 					case "r":
-						var r = ReadMathRun(reader);
+						var r = ReadMathRun(a);
 						f.PatternAlias = r;
                         f.ObjectsAlias.Add(r);
 						break;
 					case "oMathPara":
-						var oMathPara = ReadOfficeMathParagraph(reader);
+						var oMathPara = ReadOfficeMathParagraph(a);
 						f.SpriteAlias = oMathPara;
 						f.ObjectsAlias.Add(oMathPara);
 						break;
 					case "oMath":
-						var oMath = ReadMathElementContainer(reader);
+						var oMath = ReadMathElementContainer(a);
 						f.DrawingAlias = oMath;
                         f.ObjectsAlias.Add(oMath);
 						break;
 					case "ctrlPr":
-						f.FormatAlias = ReadRunElement(reader);
+						f.FormatAlias = ReadRunElement(a);
 						break;
 
 				}
 
-				if (reader.Depth <= level) break;
+				if (a.Depth <= level) break;
 			}
-			reader.MoveToElement();
+			a.MoveToElement();
 			return f;
 		}
 
-		public static Placement2 ReadMathArgumentProperties(XmlReader reader)
+		public static Placement2 ReadMathArgumentProperties(XmlReader a)
 		{
 			var f = new Placement2();
 
-			if (reader.IsEmptyElement && !reader.HasAttributes)
+			if (a.IsEmptyElement && !a.HasAttributes)
 				return f;
 
-			if (reader.IsEmptyElement)
+			if (a.IsEmptyElement)
 				return f;
 
-			int level = reader.Depth;
+			int level = a.Depth;
 			bool HasBeenRead = false;
-            while (HasBeenRead || reader.Read())
+            while (HasBeenRead || a.Read())
 			{
                 HasBeenRead = false;
 
-                if (reader.Depth <= level) break;
+                if (a.Depth <= level) break;
 
                 // argSz is matched by local name in any namespace, unlike the math readers around
                 // it.
-                if (reader.NodeType == XmlNodeType.Element
-					&& reader.LocalName == "argSz")
-					f.Rank = ReadClampedIntegerValue(reader);
+                if (a.NodeType == XmlNodeType.Element
+					&& a.LocalName == "argSz")
+					f.Rank = ReadClampedIntegerValue(a);
 
-				if (reader.Depth <= level) break;
+				if (a.Depth <= level) break;
 			}
 
-			reader.MoveToElement();
+			a.MoveToElement();
 			return f;
 		}
 
-		public static MathShapeInfo ReadMathRun(XmlReader reader)
+		public static MathShapeInfo ReadMathRun(XmlReader a)
 		{
 			var f = new MathShapeInfo();
-			if (reader.IsEmptyElement && !reader.HasAttributes)
+			if (a.IsEmptyElement && !a.HasAttributes)
 				return f;
 
-			if (reader.IsEmptyElement)
+			if (a.IsEmptyElement)
 				return f;
 
-			int level = reader.Depth;
+			int level = a.Depth;
 			bool HasBeenRead = false;
-            while (HasBeenRead || reader.Read())
+            while (HasBeenRead || a.Read())
 			{
                 HasBeenRead = false;
 
-                if (reader.Depth <= level) break;
+                if (a.Depth <= level) break;
 
-                if (reader.NodeType != XmlNodeType.Element) continue;
+                if (a.NodeType != XmlNodeType.Element) continue;
 				// rPr in the math namespace and rPr under DrawingPartWriter.ANamespaceUri are read by
 				// different readers into different members.
-				if (reader.NamespaceURI == MathNamespace)
+				if (a.NamespaceURI == MathNamespace)
 				{
-					switch (reader.LocalName)
+					switch (a.LocalName)
 					{
 						case "rPr":
-							f.Shape = ReadRunProperties(reader);
+							f.Shape = ReadRunProperties(a);
 							break;
 						case "t":
-							f.Outline = ReadTextElement(reader);
+							f.Outline = ReadTextElement(a);
 							break;
 					}
 				}
-				else if (reader.NamespaceURI == DrawingPartWriter.ANamespaceUri && reader.LocalName == "rPr")
-					f.Fill = ReadRunProperties2(reader);
+				else if (a.NamespaceURI == DrawingPartWriter.ANamespaceUri && a.LocalName == "rPr")
+					f.Fill = ReadRunProperties2(a);
 
-				if (reader.Depth <= level) break;
+				if (a.Depth <= level) break;
 			}
 
-			reader.MoveToElement();
+			a.MoveToElement();
 			return f;
 		}
 	}

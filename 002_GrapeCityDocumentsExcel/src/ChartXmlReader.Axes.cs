@@ -9,212 +9,212 @@ namespace GrapeCity.Documents.Excel
 	/// </summary>	
 	internal partial class ChartXmlReader
 	{
-		public static fkx ReadCrossBetween(System.Xml.XmlReader reader)
+		public static fkx ReadCrossBetween(System.Xml.XmlReader r)
 		{
 			fkx a = new fkx();
 
 			// Returns defaults for a bare empty element. An empty element that carries attributes
 			// still falls through, because its data is in the "val" attribute.
-			if(reader.IsEmptyElement && !reader.HasAttributes)
+			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
 
 
-			while(reader.MoveToNextAttribute())
+			while(r.MoveToNextAttribute())
 			{
 				// Only "val" is read and other attributes are skipped. Enum.Parse is
 				// case-sensitive here and throws ArgumentException for a name the enum does not
 				// define, so an unknown value stops the whole parse.
-				if(reader.LocalName=="val")
-					a.b= (CrossBetween)Enum.Parse(typeof(CrossBetween),reader.ReadContentAsString());
+				if(r.LocalName=="val")
+					a.b= (CrossBetween)Enum.Parse(typeof(CrossBetween),r.ReadContentAsString());
 			}
 			// Returns the reader from the last attribute to the owner element, so the caller's
 			// depth and node-type checks see the element again.
-			reader.MoveToElement();
+			r.MoveToElement();
 			return a;
 		}
 
-		public static fkz ReadTickMark(System.Xml.XmlReader reader)
+		public static fkz ReadTickMark(System.Xml.XmlReader r)
 		{
 			fkz a = new fkz();
 
-			if(reader.IsEmptyElement && !reader.HasAttributes)
+			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
 
 
-			while(reader.MoveToNextAttribute())
+			while(r.MoveToNextAttribute())
 			{
-				if(reader.LocalName=="val")
-					a.b= (TickMark2)Enum.Parse(typeof(TickMark2),reader.ReadContentAsString());
+				if(r.LocalName=="val")
+					a.b= (TickMark2)Enum.Parse(typeof(TickMark2),r.ReadContentAsString());
 			}
-			reader.MoveToElement();
+			r.MoveToElement();
 			return a;
 		}
 
-		public static flb ReadTickLabelPosition(System.Xml.XmlReader reader)
+		public static flb ReadTickLabelPosition(System.Xml.XmlReader r)
 		{
 			flb a = new flb();
 
-			if(reader.IsEmptyElement && !reader.HasAttributes)
+			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
 
 
-			while(reader.MoveToNextAttribute())
+			while(r.MoveToNextAttribute())
 			{
-				if(reader.LocalName=="val")
-					a.b= (TickLabelPosition2)Enum.Parse(typeof(TickLabelPosition2),reader.ReadContentAsString());
+				if(r.LocalName=="val")
+					a.b= (TickLabelPosition2)Enum.Parse(typeof(TickLabelPosition2),r.ReadContentAsString());
 			}
-			reader.MoveToElement();
+			r.MoveToElement();
 			return a;
 		}
 
-		public static TickSkip ReadTickSkip(System.Xml.XmlReader reader)
+		public static TickSkip ReadTickSkip(System.Xml.XmlReader r)
 		{
 			TickSkip a = new TickSkip();
 
-			if(reader.IsEmptyElement && !reader.HasAttributes)
+			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
 
 
-			while(reader.MoveToNextAttribute())
+			while(r.MoveToNextAttribute())
 			{
 				// ushort.Parse throws OverflowException for values outside 0 to 65535, including
 				// negatives, and FormatException for non-numeric text.
-				if(reader.LocalName=="val")
-					a.b= ushort.Parse(reader.ReadContentAsString());
+				if(r.LocalName=="val")
+					a.b= ushort.Parse(r.ReadContentAsString());
 			}
-			reader.MoveToElement();
+			r.MoveToElement();
 			return a;
 		}
 
-		public static fle ReadTimeUnit(System.Xml.XmlReader reader)
+		public static fle ReadTimeUnit(System.Xml.XmlReader r)
 		{
 			fle a = new fle();
 
-			if(reader.IsEmptyElement && !reader.HasAttributes)
+			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
 
 
-			while(reader.MoveToNextAttribute())
+			while(r.MoveToNextAttribute())
 			{
-				if(reader.LocalName=="val")
-					a.b= (TimeUnit2)Enum.Parse(typeof(TimeUnit2),reader.ReadContentAsString());
+				if(r.LocalName=="val")
+					a.b= (TimeUnit2)Enum.Parse(typeof(TimeUnit2),r.ReadContentAsString());
 			}
-			reader.MoveToElement();
+			r.MoveToElement();
 			return a;
 		}
 
-		public static UnitValue ReadUnitValue(System.Xml.XmlReader reader)
+		public static UnitValue ReadUnitValue(System.Xml.XmlReader r)
 		{
 			UnitValue a = new UnitValue();
 
-			if(reader.IsEmptyElement && !reader.HasAttributes)
+			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
 
 
-			while(reader.MoveToNextAttribute())
+			while(r.MoveToNextAttribute())
 			{
 				// ReadContentAsDouble uses XML number format rather than the current culture, so
 				// "1.5" parses the same everywhere. Malformed text throws.
-				if(reader.LocalName=="val")
-					a.b= reader.ReadContentAsDouble();
+				if(r.LocalName=="val")
+					a.b= r.ReadContentAsDouble();
 			}
-			reader.MoveToElement();
+			r.MoveToElement();
 			return a;
 		}
 
-		public static flh ReadBuiltInUnit(System.Xml.XmlReader reader)
+		public static flh ReadBuiltInUnit(System.Xml.XmlReader r)
 		{
 			flh a = new flh();
 
-			if(reader.IsEmptyElement && !reader.HasAttributes)
+			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
 
 
-			while(reader.MoveToNextAttribute())
+			while(r.MoveToNextAttribute())
 			{
-				if(reader.LocalName=="val")
-					a.c= (BuiltInUnit)Enum.Parse(typeof(BuiltInUnit),reader.ReadContentAsString());
+				if(r.LocalName=="val")
+					a.c= (BuiltInUnit)Enum.Parse(typeof(BuiltInUnit),r.ReadContentAsString());
 			}
-			reader.MoveToElement();
+			r.MoveToElement();
 			return a;
 		}
 
-		public static PictureFormat ReadPictureFormat(System.Xml.XmlReader reader)
+		public static PictureFormat ReadPictureFormat(System.Xml.XmlReader r)
 		{
 			PictureFormat a = new PictureFormat();
 
-			if(reader.IsEmptyElement && !reader.HasAttributes)
+			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
 
 
-			while(reader.MoveToNextAttribute())
+			while(r.MoveToNextAttribute())
 			{
-				if(reader.LocalName=="val")
-					a.b= (PictureFormatType)Enum.Parse(typeof(PictureFormatType),reader.ReadContentAsString());
+				if(r.LocalName=="val")
+					a.b= (PictureFormatType)Enum.Parse(typeof(PictureFormatType),r.ReadContentAsString());
 			}
-			reader.MoveToElement();
+			r.MoveToElement();
 			return a;
 		}
 
-		public static PictureStackUnit ReadPictureStackUnit(System.Xml.XmlReader reader)
+		public static PictureStackUnit ReadPictureStackUnit(System.Xml.XmlReader r)
 		{
 			PictureStackUnit a = new PictureStackUnit();
 
-			if(reader.IsEmptyElement && !reader.HasAttributes)
+			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
 
 
-			while(reader.MoveToNextAttribute())
+			while(r.MoveToNextAttribute())
 			{
-				if(reader.LocalName=="val")
-					a.b= reader.ReadContentAsDouble();
+				if(r.LocalName=="val")
+					a.b= r.ReadContentAsDouble();
 			}
-			reader.MoveToElement();
+			r.MoveToElement();
 			return a;
 		}
 
-		public static PictureOptions ReadPictureOptions(System.Xml.XmlReader reader)
+		public static PictureOptions ReadPictureOptions(System.Xml.XmlReader r)
 		{
 			PictureOptions a = new PictureOptions();
 
-			if(reader.IsEmptyElement && !reader.HasAttributes)
+			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
 
 			// An empty element with attributes also returns defaults, because this reader takes
 			// all its data from child elements and ignores attributes.
-			if(reader.IsEmptyElement)
+			if(r.IsEmptyElement)
 				return a;
 			
 			// Depth is taken before any Read, so it is the depth of this element's own start tag.
-			int depth = reader.Depth;
+			int depth = r.Depth;
 			bool isrunning=false;
-			while(isrunning || reader.Read())
+			while(isrunning || r.Read())
 			{
 				isrunning=false;
 				// The loop ends on the first node at or above the starting depth, which is this
 				// element's end tag. The caller then sees the reader on that end tag.
-				if(reader.Depth<=depth)
+				if(r.Depth<=depth)
 					break;
 			
-				if (reader.NodeType == XmlNodeType.Element)
+				if (r.NodeType == XmlNodeType.Element)
 				{
 				
-					switch(reader.LocalName)
+					switch(r.LocalName)
 					{
 					case "applyToFront":
-						a.f=ReadBooleanValue(reader);
+						a.f=ReadBooleanValue(r);
 						break;
 					case "applyToSides":
-						a.g=ReadBooleanValue(reader);
+						a.g=ReadBooleanValue(r);
 						break;
 					case "applyToEnd":
-						a.h=ReadBooleanValue(reader);
+						a.h=ReadBooleanValue(r);
 						break;
 					case "pictureFormat":
-						a.i=ReadPictureFormat(reader);
+						a.i=ReadPictureFormat(r);
 						break;
 					case "pictureStackUnit":
-						a.j=ReadPictureStackUnit(reader);
+						a.j=ReadPictureStackUnit(r);
 						break;
 						
 					default:
@@ -223,213 +223,213 @@ namespace GrapeCity.Documents.Excel
 				}
 				// A child reader may leave the reader on this element's end tag or past it.
 				// Stopping here keeps the next Read from consuming a sibling of this element.
-				if(reader.Depth<=depth)
+				if(r.Depth<=depth)
 					break;
 			}
-			reader.MoveToElement();
+			r.MoveToElement();
 			return a;
 		}
 
-		public static DispUnitsLabel ReadDispUnitsLabel(System.Xml.XmlReader reader)
+		public static DispUnitsLabel ReadDispUnitsLabel(System.Xml.XmlReader r)
 		{
 			DispUnitsLabel a = new DispUnitsLabel();
 
-			if(reader.IsEmptyElement && !reader.HasAttributes)
+			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
 
-			if(reader.IsEmptyElement)
+			if(r.IsEmptyElement)
 				return a;
 			
-			int depth = reader.Depth;
+			int depth = r.Depth;
 			bool isrunning=false;
-			while(isrunning || reader.Read())
+			while(isrunning || r.Read())
 			{
 				isrunning=false;
-				if(reader.Depth<=depth)
+				if(r.Depth<=depth)
 					break;
 			
-				if (reader.NodeType == XmlNodeType.Element)
+				if (r.NodeType == XmlNodeType.Element)
 				{
 				
-					switch(reader.LocalName)
+					switch(r.LocalName)
 					{
 					case "layout":
-						a.e=ReadChartLayout(reader);
+						a.e=ReadChartLayout(r);
 						break;
 					case "tx":
-						a.f=ReadSeriesText(reader);
+						a.f=ReadSeriesText(r);
 						break;
 					case "spPr":
-						a.g=ReadShapeProperties(reader);
+						a.g=ReadShapeProperties(r);
 						break;
 					case "txPr":
-						a.h=ReadTextBody(reader);
+						a.h=ReadTextBody(r);
 						break;
 						
 					default:
 						break;
 					}
 				}
-				if(reader.Depth<=depth)
+				if(r.Depth<=depth)
 					break;
 			}
-			reader.MoveToElement();
+			r.MoveToElement();
 			return a;
 		}
 
-		public static DisplayUnits ReadDisplayUnits(System.Xml.XmlReader reader)
+		public static DisplayUnits ReadDisplayUnits(System.Xml.XmlReader r)
 		{
 			DisplayUnits a = new DisplayUnits();
 
-			if(reader.IsEmptyElement && !reader.HasAttributes)
+			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
 
-			if(reader.IsEmptyElement)
+			if(r.IsEmptyElement)
 				return a;
 			
-			int depth = reader.Depth;
+			int depth = r.Depth;
 			bool isrunning=false;
-			while(isrunning || reader.Read())
+			while(isrunning || r.Read())
 			{
 				isrunning=false;
-				if(reader.Depth<=depth)
+				if(r.Depth<=depth)
 					break;
 			
-				if (reader.NodeType == XmlNodeType.Element)
+				if (r.NodeType == XmlNodeType.Element)
 				{
 				
-					switch(reader.LocalName)
+					switch(r.LocalName)
 					{
 					// custUnit and builtInUnit go to separate fields, and both are kept if both
 					// appear. This reader does not make them exclusive.
 					case "custUnit":
-						a.e=ReadDoubleValue(reader);
+						a.e=ReadDoubleValue(r);
 						break;
 					case "builtInUnit":
-						a.f=ReadBuiltInUnit(reader);
+						a.f=ReadBuiltInUnit(r);
 						break;
 					case "dispUnitsLbl":
-						a.g=ReadDispUnitsLabel(reader);
+						a.g=ReadDispUnitsLabel(r);
 						break;
 					case "extLst":
-						a.h=ReadExtensionListWithFlag(reader);
+						a.h=ReadExtensionListWithFlag(r);
 						break;
 						
 					default:
 						break;
 					}
 				}
-				if(reader.Depth<=depth)
+				if(r.Depth<=depth)
 					break;
 			}
-			reader.MoveToElement();
+			r.MoveToElement();
 			return a;
 		}
 
-		public static flp ReadOrientation(System.Xml.XmlReader reader)
+		public static flp ReadOrientation(System.Xml.XmlReader r)
 		{
 			flp a = new flp();
 
-			if(reader.IsEmptyElement && !reader.HasAttributes)
+			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
 
 
-			while(reader.MoveToNextAttribute())
+			while(r.MoveToNextAttribute())
 			{
-				if(reader.LocalName=="val")
-					a.b= (AxisOrientation)Enum.Parse(typeof(AxisOrientation),reader.ReadContentAsString());
+				if(r.LocalName=="val")
+					a.b= (AxisOrientation)Enum.Parse(typeof(AxisOrientation),r.ReadContentAsString());
 			}
-			reader.MoveToElement();
+			r.MoveToElement();
 			return a;
 		}
 
-		public static LogBase ReadLogBase(System.Xml.XmlReader reader)
+		public static LogBase ReadLogBase(System.Xml.XmlReader r)
 		{
 			LogBase a = new LogBase();
 
-			if(reader.IsEmptyElement && !reader.HasAttributes)
+			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
 
 
-			while(reader.MoveToNextAttribute())
+			while(r.MoveToNextAttribute())
 			{
 				// Parsed as a double. This reader does not check its range, so zero, one or a
 				// negative base is stored as written.
-				if(reader.LocalName=="val")
-					a.b= reader.ReadContentAsDouble();
+				if(r.LocalName=="val")
+					a.b= r.ReadContentAsDouble();
 			}
-			reader.MoveToElement();
+			r.MoveToElement();
 			return a;
 		}
 
-		public static Scaling ReadScaling(System.Xml.XmlReader reader)
+		public static Scaling ReadScaling(System.Xml.XmlReader r)
 		{
 			Scaling a = new Scaling();
 
-			if(reader.IsEmptyElement && !reader.HasAttributes)
+			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
 
-			if(reader.IsEmptyElement)
+			if(r.IsEmptyElement)
 				return a;
 			
-			int depth = reader.Depth;
+			int depth = r.Depth;
 			bool isrunning=false;
-			while(isrunning || reader.Read())
+			while(isrunning || r.Read())
 			{
 				isrunning=false;
-				if(reader.Depth<=depth)
+				if(r.Depth<=depth)
 					break;
 			
-				if (reader.NodeType == XmlNodeType.Element)
+				if (r.NodeType == XmlNodeType.Element)
 				{
 				
-					switch(reader.LocalName)
+					switch(r.LocalName)
 					{
 					// Scaling children may come in any order. Absent ones stay at their defaults,
 					// so a missing max or min leaves that bound unset.
 					case "logBase":
-						a.f=ReadLogBase(reader);
+						a.f=ReadLogBase(r);
 						break;
 					case "orientation":
-						a.g=ReadOrientation(reader);
+						a.g=ReadOrientation(r);
 						break;
 					case "max":
-						a.h=ReadDoubleValue(reader);
+						a.h=ReadDoubleValue(r);
 						break;
 					case "min":
-						a.i=ReadDoubleValue(reader);
+						a.i=ReadDoubleValue(r);
 						break;
 					case "extLst":
-						a.j=ReadExtensionListWithFlag(reader);
+						a.j=ReadExtensionListWithFlag(r);
 						break;
 						
 					default:
 						break;
 					}
 				}
-				if(reader.Depth<=depth)
+				if(r.Depth<=depth)
 					break;
 			}
-			reader.MoveToElement();
+			r.MoveToElement();
 			return a;
 		}
 
-		public static LabelOffset ReadLabelOffset(System.Xml.XmlReader reader)
+		public static LabelOffset ReadLabelOffset(System.Xml.XmlReader r)
 		{
 			LabelOffset a = new LabelOffset();
 
-			if(reader.IsEmptyElement && !reader.HasAttributes)
+			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
 
 
-			while(reader.MoveToNextAttribute())
+			while(r.MoveToNextAttribute())
 			{
 				// Same range rule as tick skip: outside 0 to 65535, or non-numeric, throws rather
 				// than clamping.
-				if(reader.LocalName=="val")
-					a.b= ushort.Parse(reader.ReadContentAsString());
+				if(r.LocalName=="val")
+					a.b= ushort.Parse(r.ReadContentAsString());
 			}
-			reader.MoveToElement();
+			r.MoveToElement();
 			return a;
 		}
 
@@ -471,630 +471,630 @@ namespace GrapeCity.Documents.Excel
 			return a;
 		}
 
-		public static CategoryAxis ReadCategoryAxis(System.Xml.XmlReader reader)
+		public static CategoryAxis ReadCategoryAxis(System.Xml.XmlReader r)
 		{
 			CategoryAxis a = new CategoryAxis();
 
-			if(reader.IsEmptyElement && !reader.HasAttributes)
+			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
 
-			if(reader.IsEmptyElement)
+			if(r.IsEmptyElement)
 				return a;
 			
-			int depth = reader.Depth;
+			int depth = r.Depth;
 			bool isrunning=false;
-			while(isrunning || reader.Read())
+			while(isrunning || r.Read())
 			{
 				isrunning=false;
-				if(reader.Depth<=depth)
+				if(r.Depth<=depth)
 					break;
 			
-				if (reader.NodeType == XmlNodeType.Element)
+				if (r.NodeType == XmlNodeType.Element)
 				{
 				
-					switch(reader.LocalName)
+					switch(r.LocalName)
 					{
 					case "axId":
-						a.v=ReadIntValue(reader);
+						a.v=ReadIntValue(r);
 						break;
 					case "scaling":
-						a.x=ReadScaling(reader);
+						a.x=ReadScaling(r);
 						break;
 					case "delete":
-						a.y=ReadBooleanValue(reader);
+						a.y=ReadBooleanValue(r);
 						break;
 					case "axPos":
-						a.z=ReadShape(reader);
+						a.z=ReadShape(r);
 						break;
 					case "majorGridlines":
-						a.aa=ReadSeriesFormat(reader);
+						a.aa=ReadSeriesFormat(r);
 						break;
 					case "minorGridlines":
-						a.ab=ReadSeriesFormat(reader);
+						a.ab=ReadSeriesFormat(r);
 						break;
 					case "title":
-						a.ac=ReadLegend(reader);
+						a.ac=ReadLegend(r);
 						break;
 					case "numFmt":
-						a.ad=ReadNumberFormat(reader);
+						a.ad=ReadNumberFormat(r);
 						break;
 					case "majorTickMark":
-						a.ae=ReadTickMark(reader);
+						a.ae=ReadTickMark(r);
 						break;
 					case "minorTickMark":
-						a.af=ReadTickMark(reader);
+						a.af=ReadTickMark(r);
 						break;
 					case "tickLblPos":
-						a.ag=ReadTickLabelPosition(reader);
+						a.ag=ReadTickLabelPosition(r);
 						break;
 					case "spPr":
-						a.ah=ReadShapeProperties(reader);
+						a.ah=ReadShapeProperties(r);
 						break;
 					case "txPr":
-						a.ai=ReadTextBody(reader);
+						a.ai=ReadTextBody(r);
 						break;
 					case "crossAx":
-						a.w=ReadIntValue(reader);
+						a.w=ReadIntValue(r);
 						break;
 					case "crosses":
-						a.aj=ReadDisplayBlanksAs(reader);
+						a.aj=ReadDisplayBlanksAs(r);
 						break;
 					case "crossesAt":
-						a.ak=ReadDoubleValue(reader);
+						a.ak=ReadDoubleValue(r);
 						break;
 					case "auto":
-						a.a=ReadBooleanValue(reader);
+						a.a=ReadBooleanValue(r);
 						break;
 					case "lblAlgn":
-						a.b=ReadTextAlignment(reader);
+						a.b=ReadTextAlignment(r);
 						break;
 					case "lblOffset":
-						a.c=ReadLabelOffset(reader);
+						a.c=ReadLabelOffset(r);
 						break;
 					// Label skip and mark skip share one reader and differ only in the target
 					// field. Swapping the cases would silently exchange the two settings.
 					case "tickLblSkip":
-						a.d=ReadTickSkip(reader);
+						a.d=ReadTickSkip(r);
 						break;
 					case "tickMarkSkip":
-						a.e=ReadTickSkip(reader);
+						a.e=ReadTickSkip(r);
 						break;
 					case "noMultiLvlLbl":
-						a.f=ReadBooleanValue(reader);
+						a.f=ReadBooleanValue(r);
 						break;
 					case "extLst":
-						a.al=ReadExtensionListWithFlag(reader);
+						a.al=ReadExtensionListWithFlag(r);
 						break;
 						
 					default:
 						break;
 					}
 				}
-				if(reader.Depth<=depth)
+				if(r.Depth<=depth)
 					break;
 			}
-			reader.MoveToElement();
+			r.MoveToElement();
 			return a;
 		}
 
-		public static DateAxis ReadDateAxis(System.Xml.XmlReader reader)
+		public static DateAxis ReadDateAxis(System.Xml.XmlReader r)
 		{
 			DateAxis a = new DateAxis();
 
-			if(reader.IsEmptyElement && !reader.HasAttributes)
+			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
 
-			if(reader.IsEmptyElement)
+			if(r.IsEmptyElement)
 				return a;
 			
-			int depth = reader.Depth;
+			int depth = r.Depth;
 			bool isrunning=false;
-			while(isrunning || reader.Read())
+			while(isrunning || r.Read())
 			{
 				isrunning=false;
-				if(reader.Depth<=depth)
+				if(r.Depth<=depth)
 					break;
 			
-				if (reader.NodeType == XmlNodeType.Element)
+				if (r.NodeType == XmlNodeType.Element)
 				{
 				
-					switch(reader.LocalName)
+					switch(r.LocalName)
 					{
 					case "axId":
-						a.v=ReadIntValue(reader);
+						a.v=ReadIntValue(r);
 						break;
 					case "scaling":
-						a.x=ReadScaling(reader);
+						a.x=ReadScaling(r);
 						break;
 					case "delete":
-						a.y=ReadBooleanValue(reader);
+						a.y=ReadBooleanValue(r);
 						break;
 					case "axPos":
-						a.z=ReadShape(reader);
+						a.z=ReadShape(r);
 						break;
 					case "majorGridlines":
-						a.aa=ReadSeriesFormat(reader);
+						a.aa=ReadSeriesFormat(r);
 						break;
 					case "minorGridlines":
-						a.ab=ReadSeriesFormat(reader);
+						a.ab=ReadSeriesFormat(r);
 						break;
 					case "title":
-						a.ac=ReadLegend(reader);
+						a.ac=ReadLegend(r);
 						break;
 					case "numFmt":
-						a.ad=ReadNumberFormat(reader);
+						a.ad=ReadNumberFormat(r);
 						break;
 					case "majorTickMark":
-						a.ae=ReadTickMark(reader);
+						a.ae=ReadTickMark(r);
 						break;
 					case "minorTickMark":
-						a.af=ReadTickMark(reader);
+						a.af=ReadTickMark(r);
 						break;
 					case "tickLblPos":
-						a.ag=ReadTickLabelPosition(reader);
+						a.ag=ReadTickLabelPosition(r);
 						break;
 					case "spPr":
-						a.ah=ReadShapeProperties(reader);
+						a.ah=ReadShapeProperties(r);
 						break;
 					case "txPr":
-						a.ai=ReadTextBody(reader);
+						a.ai=ReadTextBody(r);
 						break;
 					case "crossAx":
-						a.w=ReadIntValue(reader);
+						a.w=ReadIntValue(r);
 						break;
 					case "crosses":
-						a.aj=ReadDisplayBlanksAs(reader);
+						a.aj=ReadDisplayBlanksAs(r);
 						break;
 					case "crossesAt":
-						a.ak=ReadDoubleValue(reader);
+						a.ak=ReadDoubleValue(r);
 						break;
 					case "auto":
-						a.a=ReadBooleanValue(reader);
+						a.a=ReadBooleanValue(r);
 						break;
 					case "lblOffset":
-						a.b=ReadLabelOffset(reader);
+						a.b=ReadLabelOffset(r);
 						break;
 					// The base, major and minor time units share one reader but go to separate
 					// fields, so each must be looked up by its own element name.
 					case "baseTimeUnit":
-						a.c=ReadTimeUnit(reader);
+						a.c=ReadTimeUnit(r);
 						break;
 					case "majorUnit":
-						a.d=ReadUnitValue(reader);
+						a.d=ReadUnitValue(r);
 						break;
 					case "majorTimeUnit":
-						a.e=ReadTimeUnit(reader);
+						a.e=ReadTimeUnit(r);
 						break;
 					case "minorUnit":
-						a.f=ReadUnitValue(reader);
+						a.f=ReadUnitValue(r);
 						break;
 					case "minorTimeUnit":
-						a.g=ReadTimeUnit(reader);
+						a.g=ReadTimeUnit(r);
 						break;
 					case "extLst":
-						a.al=ReadExtensionListWithFlag(reader);
+						a.al=ReadExtensionListWithFlag(r);
 						break;
 						
 					default:
 						break;
 					}
 				}
-				if(reader.Depth<=depth)
+				if(r.Depth<=depth)
 					break;
 			}
-			reader.MoveToElement();
+			r.MoveToElement();
 			return a;
 		}
 
-		public static SeriesAxis ReadSeriesAxis(System.Xml.XmlReader reader)
+		public static SeriesAxis ReadSeriesAxis(System.Xml.XmlReader r)
 		{
 			SeriesAxis a = new SeriesAxis();
 
-			if(reader.IsEmptyElement && !reader.HasAttributes)
+			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
 
-			if(reader.IsEmptyElement)
+			if(r.IsEmptyElement)
 				return a;
 			
-			int depth = reader.Depth;
+			int depth = r.Depth;
 			bool isrunning=false;
-			while(isrunning || reader.Read())
+			while(isrunning || r.Read())
 			{
 				isrunning=false;
-				if(reader.Depth<=depth)
+				if(r.Depth<=depth)
 					break;
 			
-				if (reader.NodeType == XmlNodeType.Element)
+				if (r.NodeType == XmlNodeType.Element)
 				{
 				
-					switch(reader.LocalName)
+					switch(r.LocalName)
 					{
 					case "axId":
-						a.v=ReadIntValue(reader);
+						a.v=ReadIntValue(r);
 						break;
 					case "scaling":
-						a.x=ReadScaling(reader);
+						a.x=ReadScaling(r);
 						break;
 					case "delete":
-						a.y=ReadBooleanValue(reader);
+						a.y=ReadBooleanValue(r);
 						break;
 					case "axPos":
-						a.z=ReadShape(reader);
+						a.z=ReadShape(r);
 						break;
 					case "majorGridlines":
-						a.aa=ReadSeriesFormat(reader);
+						a.aa=ReadSeriesFormat(r);
 						break;
 					case "minorGridlines":
-						a.ab=ReadSeriesFormat(reader);
+						a.ab=ReadSeriesFormat(r);
 						break;
 					case "title":
-						a.ac=ReadLegend(reader);
+						a.ac=ReadLegend(r);
 						break;
 					case "numFmt":
-						a.ad=ReadNumberFormat(reader);
+						a.ad=ReadNumberFormat(r);
 						break;
 					case "majorTickMark":
-						a.ae=ReadTickMark(reader);
+						a.ae=ReadTickMark(r);
 						break;
 					case "minorTickMark":
-						a.af=ReadTickMark(reader);
+						a.af=ReadTickMark(r);
 						break;
 					case "tickLblPos":
-						a.ag=ReadTickLabelPosition(reader);
+						a.ag=ReadTickLabelPosition(r);
 						break;
 					case "spPr":
-						a.ah=ReadShapeProperties(reader);
+						a.ah=ReadShapeProperties(r);
 						break;
 					case "txPr":
-						a.ai=ReadTextBody(reader);
+						a.ai=ReadTextBody(r);
 						break;
 					case "crossAx":
-						a.w=ReadIntValue(reader);
+						a.w=ReadIntValue(r);
 						break;
 					case "crosses":
-						a.aj=ReadDisplayBlanksAs(reader);
+						a.aj=ReadDisplayBlanksAs(r);
 						break;
 					case "crossesAt":
-						a.ak=ReadDoubleValue(reader);
+						a.ak=ReadDoubleValue(r);
 						break;
 					// The series axis reads the same skip pair as the category axis, but into
 					// fields a and b rather than d and e.
 					case "tickLblSkip":
-						a.a=ReadTickSkip(reader);
+						a.a=ReadTickSkip(r);
 						break;
 					case "tickMarkSkip":
-						a.b=ReadTickSkip(reader);
+						a.b=ReadTickSkip(r);
 						break;
 					case "extLst":
-						a.al=ReadExtensionListWithFlag(reader);
+						a.al=ReadExtensionListWithFlag(r);
 						break;
 						
 					default:
 						break;
 					}
 				}
-				if(reader.Depth<=depth)
+				if(r.Depth<=depth)
 					break;
 			}
-			reader.MoveToElement();
+			r.MoveToElement();
 			return a;
 		}
 
-		public static ValueAxis ReadValueAxis(System.Xml.XmlReader reader)
+		public static ValueAxis ReadValueAxis(System.Xml.XmlReader r)
 		{
 			ValueAxis a = new ValueAxis();
 
-			if(reader.IsEmptyElement && !reader.HasAttributes)
+			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
 
-			if(reader.IsEmptyElement)
+			if(r.IsEmptyElement)
 				return a;
 			
-			int depth = reader.Depth;
+			int depth = r.Depth;
 			bool isrunning=false;
-			while(isrunning || reader.Read())
+			while(isrunning || r.Read())
 			{
 				isrunning=false;
-				if(reader.Depth<=depth)
+				if(r.Depth<=depth)
 					break;
 			
-				if (reader.NodeType == XmlNodeType.Element)
+				if (r.NodeType == XmlNodeType.Element)
 				{
 				
-					switch(reader.LocalName)
+					switch(r.LocalName)
 					{
 					case "axId":
-						a.v=ReadIntValue(reader);
+						a.v=ReadIntValue(r);
 						break;
 					case "scaling":
-						a.x=ReadScaling(reader);
+						a.x=ReadScaling(r);
 						break;
 					case "delete":
-						a.y=ReadBooleanValue(reader);
+						a.y=ReadBooleanValue(r);
 						break;
 					case "axPos":
-						a.z=ReadShape(reader);
+						a.z=ReadShape(r);
 						break;
 					case "majorGridlines":
-						a.aa=ReadSeriesFormat(reader);
+						a.aa=ReadSeriesFormat(r);
 						break;
 					case "minorGridlines":
-						a.ab=ReadSeriesFormat(reader);
+						a.ab=ReadSeriesFormat(r);
 						break;
 					case "title":
-						a.ac=ReadLegend(reader);
+						a.ac=ReadLegend(r);
 						break;
 					case "numFmt":
-						a.ad=ReadNumberFormat(reader);
+						a.ad=ReadNumberFormat(r);
 						break;
 					case "majorTickMark":
-						a.ae=ReadTickMark(reader);
+						a.ae=ReadTickMark(r);
 						break;
 					case "minorTickMark":
-						a.af=ReadTickMark(reader);
+						a.af=ReadTickMark(r);
 						break;
 					case "tickLblPos":
-						a.ag=ReadTickLabelPosition(reader);
+						a.ag=ReadTickLabelPosition(r);
 						break;
 					case "spPr":
-						a.ah=ReadShapeProperties(reader);
+						a.ah=ReadShapeProperties(r);
 						break;
 					case "txPr":
-						a.ai=ReadTextBody(reader);
+						a.ai=ReadTextBody(r);
 						break;
 					case "crossAx":
-						a.w=ReadIntValue(reader);
+						a.w=ReadIntValue(r);
 						break;
 					case "crosses":
-						a.aj=ReadDisplayBlanksAs(reader);
+						a.aj=ReadDisplayBlanksAs(r);
 						break;
 					case "crossesAt":
-						a.ak=ReadDoubleValue(reader);
+						a.ak=ReadDoubleValue(r);
 						break;
 					// The value-axis-only children are crossBetween, majorUnit, minorUnit and
 					// dispUnits. The shared axis children above fill the same fields as on the
 					// other axis types.
 					case "crossBetween":
-						a.a=ReadCrossBetween(reader);
+						a.a=ReadCrossBetween(r);
 						break;
 					case "majorUnit":
-						a.b=ReadUnitValue(reader);
+						a.b=ReadUnitValue(r);
 						break;
 					case "minorUnit":
-						a.c=ReadUnitValue(reader);
+						a.c=ReadUnitValue(r);
 						break;
 					case "dispUnits":
-						a.d=ReadDisplayUnits(reader);
+						a.d=ReadDisplayUnits(r);
 						break;
 					case "extLst":
-						a.al=ReadExtensionListWithFlag(reader);
+						a.al=ReadExtensionListWithFlag(r);
 						break;
 						
 					default:
 						break;
 					}
 				}
-				if(reader.Depth<=depth)
+				if(r.Depth<=depth)
 					break;
 			}
-			reader.MoveToElement();
+			r.MoveToElement();
 			return a;
 		}
 
-		public static PlotArea ReadPlotArea(System.Xml.XmlReader reader)
+		public static PlotArea ReadPlotArea(System.Xml.XmlReader r)
 		{
 			PlotArea a = new PlotArea();
 
-			if(reader.IsEmptyElement && !reader.HasAttributes)
+			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
 
-			if(reader.IsEmptyElement)
+			if(r.IsEmptyElement)
 				return a;
 			
-			int depth = reader.Depth;
+			int depth = r.Depth;
 			bool isrunning=false;
-			while(isrunning || reader.Read())
+			while(isrunning || r.Read())
 			{
 				isrunning=false;
-				if(reader.Depth<=depth)
+				if(r.Depth<=depth)
 					break;
 			
-				if (reader.NodeType == XmlNodeType.Element)
+				if (r.NodeType == XmlNodeType.Element)
 				{
 				
-					switch(reader.LocalName)
+					switch(r.LocalName)
 					{
 					case "layout":
-						a.h=ReadChartLayout(reader);
+						a.h=ReadChartLayout(r);
 						break;
 					case "areaChart":
 						// Every chart-group element is appended, so a plot area with several
 						// groups (for example bar plus line) keeps them all in document order. A
 						// repeated single-valued child such as layout or spPr overwrites the
 						// earlier one instead.
-						a.i.Add((ChartGroup)ReadAreaChart(reader));
+						a.i.Add((ChartGroup)ReadAreaChart(r));
 						break;
 					case "area3DChart":
-						a.i.Add((ChartGroup)ReadArea3DChart(reader));
+						a.i.Add((ChartGroup)ReadArea3DChart(r));
 						break;
 					case "barChart":
-						a.i.Add((ChartGroup)ReadBarChart(reader));
+						a.i.Add((ChartGroup)ReadBarChart(r));
 						break;
 					case "bar3DChart":
-						a.i.Add((ChartGroup)ReadBar3DChart(reader));
+						a.i.Add((ChartGroup)ReadBar3DChart(r));
 						break;
 					case "lineChart":
-						a.i.Add((ChartGroup)ReadLineChart(reader));
+						a.i.Add((ChartGroup)ReadLineChart(r));
 						break;
 					case "line3DChart":
-						a.i.Add((ChartGroup)ReadLine3DChart(reader));
+						a.i.Add((ChartGroup)ReadLine3DChart(r));
 						break;
 					case "stockChart":
-						a.i.Add((ChartGroup)ReadStockChart(reader));
+						a.i.Add((ChartGroup)ReadStockChart(r));
 						break;
 					case "radarChart":
-						a.i.Add((ChartGroup)ReadRadarChart(reader));
+						a.i.Add((ChartGroup)ReadRadarChart(r));
 						break;
 					case "scatterChart":
-						a.i.Add((ChartGroup)ReadScatterChart(reader));
+						a.i.Add((ChartGroup)ReadScatterChart(r));
 						break;
 					case "pieChart":
-						a.i.Add((ChartGroup)ReadPieChart(reader));
+						a.i.Add((ChartGroup)ReadPieChart(r));
 						break;
 					case "pie3DChart":
-						a.i.Add((ChartGroup)ReadPie3DChart(reader));
+						a.i.Add((ChartGroup)ReadPie3DChart(r));
 						break;
 					case "doughnutChart":
-						a.i.Add((ChartGroup)ReadDoughnutChart(reader));
+						a.i.Add((ChartGroup)ReadDoughnutChart(r));
 						break;
 					case "ofPieChart":
-						a.i.Add((ChartGroup)ReadOfPieChart(reader));
+						a.i.Add((ChartGroup)ReadOfPieChart(r));
 						break;
 					case "surfaceChart":
-						a.i.Add((ChartGroup)ReadSurfaceChart(reader));
+						a.i.Add((ChartGroup)ReadSurfaceChart(r));
 						break;
 					case "surface3DChart":
-						a.i.Add((ChartGroup)ReadSurface3DChart(reader));
+						a.i.Add((ChartGroup)ReadSurface3DChart(r));
 						break;
 					case "bubbleChart":
-						a.i.Add((ChartGroup)ReadBubbleChart(reader));
+						a.i.Add((ChartGroup)ReadBubbleChart(r));
 						break;
 					case "catAx":
-						a.aa.Add(ReadCategoryAxis(reader));
+						a.aa.Add(ReadCategoryAxis(r));
 						break;
 					case "valAx":
-						a.aa.Add(ReadValueAxis(reader));
+						a.aa.Add(ReadValueAxis(r));
 						break;
 					case "dateAx":
-						a.aa.Add(ReadDateAxis(reader));
+						a.aa.Add(ReadDateAxis(r));
 						break;
 					case "serAx":
-						a.aa.Add(ReadSeriesAxis(reader));
+						a.aa.Add(ReadSeriesAxis(r));
 						break;
 					case "dTable":
-						a.af=ReadDataTableSettings(reader);
+						a.af=ReadDataTableSettings(r);
 						break;
 					case "spPr":
-						a.ag=ReadShapeProperties(reader);
+						a.ag=ReadShapeProperties(r);
 						break;
 					case "extLst":
-						a.ah=ReadExtensionListWithFlag(reader);
+						a.ah=ReadExtensionListWithFlag(r);
 						break;
 					case "plotAreaRegion":
 						// Names are matched on LocalName only and at any depth below this element.
 						// A matching descendant of an unrecognized child is read here as if it
 						// were a direct child, and the namespace prefix is never checked.
-						a.ai=ChartDataHelper.ReadPlotAreaRegion(reader);
+						a.ai=ChartDataHelper.ReadPlotAreaRegion(r);
 						break;
 					case "axis":
 						// Elements named "axis" go into the same list as catAx, valAx, dateAx and
 						// serAx, so the axis list keeps document order across all five kinds.
-						a.aa.Add(ChartDataHelper.ReadAxis(reader));
+						a.aa.Add(ChartDataHelper.ReadAxis(r));
 						break;
 						
 					default:
 						break;
 					}
 				}
-				if(reader.Depth<=depth)
+				if(r.Depth<=depth)
 					break;
 			}
-			reader.MoveToElement();
+			r.MoveToElement();
 			return a;
 		}
 
-		public static PivotFormat ReadPivotFormat(System.Xml.XmlReader reader)
+		public static PivotFormat ReadPivotFormat(System.Xml.XmlReader r)
 		{
 			PivotFormat a = new PivotFormat();
 
-			if(reader.IsEmptyElement && !reader.HasAttributes)
+			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
 
-			if(reader.IsEmptyElement)
+			if(r.IsEmptyElement)
 				return a;
 			
-			int depth = reader.Depth;
+			int depth = r.Depth;
 			bool isrunning=false;
-			while(isrunning || reader.Read())
+			while(isrunning || r.Read())
 			{
 				isrunning=false;
-				if(reader.Depth<=depth)
+				if(r.Depth<=depth)
 					break;
 			
-				if (reader.NodeType == XmlNodeType.Element)
+				if (r.NodeType == XmlNodeType.Element)
 				{
 				
-					switch(reader.LocalName)
+					switch(r.LocalName)
 					{
 					// A repeated idx, or any other repeated child, overwrites the earlier value.
 					// The last occurrence in the document wins.
 					case "idx":
-						a.g=ReadUnsignedIntValue(reader);
+						a.g=ReadUnsignedIntValue(r);
 						break;
 					case "spPr":
-						a.h=ReadShapeProperties(reader);
+						a.h=ReadShapeProperties(r);
 						break;
 					case "txPr":
-						a.i=ReadTextBody(reader);
+						a.i=ReadTextBody(r);
 						break;
 					case "marker":
-						a.j=ReadMarker(reader);
+						a.j=ReadMarker(r);
 						break;
 					case "dLbl":
-						a.k=ReadDataLabel(reader);
+						a.k=ReadDataLabel(r);
 						break;
 					case "extLst":
-						a.l=ReadExtensionListWithFlag(reader);
+						a.l=ReadExtensionListWithFlag(r);
 						break;
 						
 					default:
 						break;
 					}
 				}
-				if(reader.Depth<=depth)
+				if(r.Depth<=depth)
 					break;
 			}
-			reader.MoveToElement();
+			r.MoveToElement();
 			return a;
 		}
 
-		public static PivotFormats ReadPivotFormats(System.Xml.XmlReader reader)
+		public static PivotFormats ReadPivotFormats(System.Xml.XmlReader r)
 		{
 			PivotFormats a = new PivotFormats();
 
-			if(reader.IsEmptyElement && !reader.HasAttributes)
+			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
 
-			if(reader.IsEmptyElement)
+			if(r.IsEmptyElement)
 				return a;
 			
-			int depth = reader.Depth;
+			int depth = r.Depth;
 			bool isrunning=false;
-			while(isrunning || reader.Read())
+			while(isrunning || r.Read())
 			{
 				isrunning=false;
-				if(reader.Depth<=depth)
+				if(r.Depth<=depth)
 					break;
 			
-				if (reader.NodeType == XmlNodeType.Element)
+				if (r.NodeType == XmlNodeType.Element)
 				{
 				
-					switch(reader.LocalName)
+					switch(r.LocalName)
 					{
 					case "pivotFmt":
 						// Each pivotFmt child is appended in document order. Other children are
 						// ignored, and an empty pivotFmts element gives an empty list.
-						a.b.Add(ReadPivotFormat(reader));
+						a.b.Add(ReadPivotFormat(r));
 						break;
 						
 					default:
 						break;
 					}
 				}
-				if(reader.Depth<=depth)
+				if(r.Depth<=depth)
 					break;
 			}
-			reader.MoveToElement();
+			r.MoveToElement();
 			return a;
 		}
 
