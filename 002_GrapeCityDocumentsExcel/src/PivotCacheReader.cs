@@ -3818,7 +3818,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         case "autoFilter":
                             pf.AutoFilter = new AutoFilterColumn();
-                            AutoFilterReader.g(reader, pf.AutoFilter);
+                            AutoFilterReader.ReadXml(reader, pf.AutoFilter);
                             break;
                         case "extLst":
                             ReadFilterExtensions(reader, pf);

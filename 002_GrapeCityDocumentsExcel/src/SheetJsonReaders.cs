@@ -346,10 +346,10 @@ namespace GrapeCity.Documents.Excel
               {
                 case "range":
                   reader.aab();
-                  range = JsonHelper.z(reader);
+                  range = JsonHelper.ReadRange(reader);
                   continue;
                 case "style":
-                  styleData = GeneratedJsonBridge.ReadModel<GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData>(reader, new Func<Newtonsoft.Json.JsonReader, ChartReadContext, GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData>(CellTypeReader.e));
+                  styleData = GeneratedJsonBridge.ReadModel<GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData>(reader, new Func<Newtonsoft.Json.JsonReader, ChartReadContext, GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData>(CellTypeReader.ReadCellStyle));
                   continue;
                 default:
                   continue;
@@ -509,7 +509,7 @@ namespace GrapeCity.Documents.Excel
                   }
                   if (reader.aaj() == JsonToken2.StartObject)
                   {
-                    CellRange5? range = JsonHelper.z(reader);
+                    CellRange5? range = JsonHelper.ReadRange(reader);
                     if (range.HasValue)
                       ranges.Add(range.Value);
                   }
@@ -636,7 +636,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.aaj() == JsonToken2.StartObject)
                 {
-                  CellRange5? range = JsonHelper.z(reader);
+                  CellRange5? range = JsonHelper.ReadRange(reader);
                   if (range.HasValue)
                   {
                     ranges.Add(range.Value);
@@ -649,7 +649,7 @@ namespace GrapeCity.Documents.Excel
               rule.DataRange = reader.aaf();
               continue;
             case "sparklineOptions":
-              rule.LocationRange = JsonHelper.c(reader);
+              rule.LocationRange = JsonHelper.ReadValueText(reader);
               continue;
             case "showSparklineOnly":
               rule.ShowHidden = reader.aac();
@@ -917,9 +917,9 @@ namespace GrapeCity.Documents.Excel
       }
       if ((format.appliedFlags & StyleParts.Font) == StyleParts.Font && format.Font != null)
       {
-        JsonHelper.an(document.Events.sr, format.Font, writer, true, true, baseFont, false);
+        JsonHelper.WriteFont(document.Events.sr, format.Font, writer, true, true, baseFont, false);
         if ((format.Font.ncr & FontProperties.Color) == FontProperties.Color)
-          ColorWriter.a(document, "foreColor", format.Font.ncs, writer, false, false, true);
+          ColorWriter.WriteColor(document, "foreColor", format.Font.ncs, writer, false, false, true);
       }
       if ((format.appliedFlags & StyleParts.Fill) == StyleParts.Fill && format.Fill != null)
       {
@@ -936,33 +936,33 @@ namespace GrapeCity.Documents.Excel
                 writer.WriteStringProperty("backColor", "");
               else if (fill.ncj == PatternType2.Solid)
               {
-                ColorWriter.a(document, "backColor", fill.ncl, writer, false, true, true);
+                ColorWriter.WriteColor(document, "backColor", fill.ncl, writer, false, true, true);
               }
               else
               {
                 writer.WritePropertyName2("backColor");
                 writer.BeginObject();
                 writer.WriteIntProperty("type", Convert.ToInt32((object) StyleConverter3.ToPattern(fill.ncj)));
-                ColorWriter.a(document, "backgroundColor", fill.ncl, writer, false, true, false);
-                ColorWriter.a(document, "patternColor", fill.nck, writer, false, true, false);
+                ColorWriter.WriteColor(document, "backgroundColor", fill.ncl, writer, false, true, false);
+                ColorWriter.WriteColor(document, "patternColor", fill.nck, writer, false, true, false);
                 writer.EndObject();
               }
             }
             else if ((fill.nci & FillParts.Background) == FillParts.Background)
-              ColorWriter.a(document, "backColor", fill.ncl, writer, false, true, true);
+              ColorWriter.WriteColor(document, "backColor", fill.ncl, writer, false, true, true);
             else if ((fill.nci & FillParts.Foreground) == FillParts.Foreground)
-              ColorWriter.a(document, "backColor", fill.nck, writer, false, true, true);
+              ColorWriter.WriteColor(document, "backColor", fill.nck, writer, false, true, true);
           }
         }
         else if (format.Fill is GradientFill3)
-          JsonHelper.aq(document, format.Fill, writer);
+          JsonHelper.WriteFill(document, format.Fill, writer);
       }
       if ((format.appliedFlags & StyleParts.FormatCode) == StyleParts.FormatCode && format.FormatCode != null)
         writer.WriteStringProperty("formatter", format.FormatCode);
       if ((format.appliedFlags & StyleParts.Border) == StyleParts.Border && format.Border != null)
-        JsonHelper.ar(document, format.Border, writer);
+        JsonHelper.WriteBorders(document, format.Border, writer);
       if ((format.appliedFlags & StyleParts.Alignment) == StyleParts.Alignment && format.Alignment != null)
-        JsonHelper.av(format.Alignment, writer);
+        JsonHelper.WriteAlignment(format.Alignment, writer);
       writer.EndObject();
     }
 
@@ -1423,7 +1423,7 @@ namespace GrapeCity.Documents.Excel
 
     public override void ReadJson(JsonReader2 reader)
     {
-      string json = JsonHelper.c(reader);
+      string json = JsonHelper.ReadValueText(reader);
       if (string.IsNullOrEmpty(json))
         return;
       using (StringReader stringReader = new StringReader(json))
@@ -1450,6 +1450,6 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// Keeps "defaultData" as raw JSON text on the sheet without parsing it here.
     /// </summary>
-    public override void ReadJson(JsonReader2 reader) => this.sheet.TextOption10 = JsonHelper.c(reader);
+    public override void ReadJson(JsonReader2 reader) => this.sheet.TextOption10 = JsonHelper.ReadValueText(reader);
   }
 }

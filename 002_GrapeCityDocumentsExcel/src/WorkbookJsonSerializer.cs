@@ -2145,11 +2145,11 @@ namespace GrapeCity.Documents.Excel
               continue;
             case "showHorizontalScrollbar":
               reader.abq();
-              document.Views.ShowHorizontalScroll = JsonHelper.n(reader.nx);
+              document.Views.ShowHorizontalScroll = JsonHelper.ParseVisibility(reader.nx);
               continue;
             case "showVerticalScrollbar":
               reader.abq();
-              document.Views.ShowVerticalScroll = JsonHelper.n(reader.nx);
+              document.Views.ShowVerticalScroll = JsonHelper.ParseVisibility(reader.nx);
               continue;
             case "tabStripRatio":
               // Ratios are truncated to thousandths. For example, 0.6667 becomes 666.

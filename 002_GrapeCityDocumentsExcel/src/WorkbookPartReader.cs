@@ -138,11 +138,11 @@ namespace GrapeCity.Documents.Excel
                     {
                         // The scrollbar flags go through JsonHelper.n, not JsonHelper.k like the
                         // other booleans, so they may accept a different value shape.
-                        document.Views.ShowHorizontalScroll = JsonHelper.n(entry.Value);
+                        document.Views.ShowHorizontalScroll = JsonHelper.ParseVisibility(entry.Value);
                     }
                     else if (entry.Name == "showVerticalScrollbar")
                     {
-                        document.Views.ShowVerticalScroll = JsonHelper.n(entry.Value);
+                        document.Views.ShowVerticalScroll = JsonHelper.ParseVisibility(entry.Value);
                     }
                     else if (entry.Name == "tabStripVisible")
                     {
@@ -691,10 +691,10 @@ namespace GrapeCity.Documents.Excel
                                     view.Minimized = property.AsBool;
                                     break;
                                 case "showHorizontalScroll":
-                                    view.ShowHorizontalScroll = JsonHelper.n(property.Value);
+                                    view.ShowHorizontalScroll = JsonHelper.ParseVisibility(property.Value);
                                     break;
                                 case "showVerticalScroll":
-                                    view.ShowVerticalScroll = JsonHelper.n(property.Value);
+                                    view.ShowVerticalScroll = JsonHelper.ParseVisibility(property.Value);
                                     break;
                                 case "showSheetTabs":
                                     view.ShowSheetTabs = property.AsBool;
