@@ -142,7 +142,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return new StyleXml { b = ElementModel.b(p.aj) };
+            return new StyleXml { b = ElementModel.ToInvariantText(p.aj) };
         }
 
         private ColorMapOverrideXml CreateColorMapOverride(ColorMapOverride p)
@@ -259,7 +259,7 @@ namespace GrapeCity.Documents.Excel
             }
             return new StringPointXml
             {
-                c = ElementModel.b(p.d),
+                c = ElementModel.ToInvariantText(p.d),
                 d = new TextContentXml(p.c)
             };
         }
@@ -284,7 +284,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return new IntegerValueXml { b = ElementModel.b(p.b) };
+            return new IntegerValueXml { b = ElementModel.ToInvariantText(p.b) };
         }
 
         private IntegerValueXml CreateIndexValue(DataPointIndex p)
@@ -293,7 +293,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return new IntegerValueXml { b = ElementModel.b(p.b) };
+            return new IntegerValueXml { b = ElementModel.ToInvariantText(p.b) };
         }
 
         /// <summary>
@@ -446,7 +446,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return new RotationXXml { b = ElementModel.b(p.b) };
+            return new RotationXXml { b = ElementModel.ToInvariantText(p.b) };
         }
 
         private HeightPercentXml CreateHeightPercent(HeightPercentElement p)
@@ -455,7 +455,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return new HeightPercentXml { b = ElementModel.b(p.b) };
+            return new HeightPercentXml { b = ElementModel.ToInvariantText(p.b) };
         }
 
         private RotationYXml CreateRotationY(RotationYElement p)
@@ -464,7 +464,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return new RotationYXml { b = ElementModel.b(p.b) };
+            return new RotationYXml { b = ElementModel.ToInvariantText(p.b) };
         }
 
         private DepthPercentXml CreateDepthPercent(DepthPercentElement p)
@@ -473,7 +473,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return new DepthPercentXml { b = ElementModel.b(p.b) };
+            return new DepthPercentXml { b = ElementModel.ToInvariantText(p.b) };
         }
 
         private PerspectiveXml CreatePerspective(PerspectiveElement p)
@@ -482,7 +482,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return new PerspectiveXml { b = ElementModel.b(p.b) };
+            return new PerspectiveXml { b = ElementModel.ToInvariantText(p.b) };
         }
 
         private SurfaceXml CreateSurface(WallModel p)
@@ -505,7 +505,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return new ThicknessXml { b = ElementModel.b(p.b) };
+            return new ThicknessXml { b = ElementModel.ToInvariantText(p.b) };
         }
 
         private ValueAxisXml CreateValueAxis(ValueAxis p)
@@ -521,7 +521,7 @@ namespace GrapeCity.Documents.Excel
                 g = this.CreateAxisUnit(p.c),
                 h = this.CreateDisplayUnits(p.d),
                 i = this.CreateExtensionList(p.al),
-                j = new IntegerValueXml { b = p.v == null ? null : ElementModel.b(p.v.b) },
+                j = new IntegerValueXml { b = p.v == null ? null : ElementModel.ToInvariantText(p.v.b) },
                 k = this.CreateScaling(p.x),
                 l = BoolAttribute.m(p.y),
                 m = this.CreateAxisPosition(p.z),
@@ -1056,7 +1056,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return new TrendlineOrderXml { b = ElementModel.b(p.b) };
+            return new TrendlineOrderXml { b = ElementModel.ToInvariantText(p.b) };
         }
 
         private TrendlinePeriodXml CreateTrendlinePeriod(TrendlinePeriodElement p)
@@ -1065,7 +1065,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return new TrendlinePeriodXml { b = ElementModel.b(p.c) };
+            return new TrendlinePeriodXml { b = ElementModel.ToInvariantText(p.c) };
         }
 
         private TrendlineLabelXml CreateTrendlineLabel(TrendlineLabelElement p)
@@ -1147,7 +1147,7 @@ namespace GrapeCity.Documents.Excel
             }
             return new NumberPointXml
             {
-                d = ElementModel.b(p.e),
+                d = ElementModel.ToInvariantText(p.e),
                 e = new TextContentXml(p.f),
                 f = new TextContentXml(p.d)
             };
@@ -1255,7 +1255,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return new GapAmountXml { b = ElementModel.b(p.b) };
+            return new GapAmountXml { b = ElementModel.ToInvariantText(p.b) };
         }
 
         private LineSeriesXml CreateLineSeries(fiy p)
@@ -1507,7 +1507,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return new FirstSliceAngleXml { b = ElementModel.b(p.b) };
+            return new FirstSliceAngleXml { b = ElementModel.ToInvariantText(p.b) };
         }
 
         private Pie3DChartXml CreatePie3DChart(fkh p)
@@ -1548,7 +1548,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return new HoleSizeXml { b = ElementModel.b(p.b) };
+            return new HoleSizeXml { b = ElementModel.ToInvariantText(p.b) };
         }
 
         private BarSeriesXml CreateBarSeries(fjb p)
@@ -1629,7 +1629,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return new OverlapXml { b = ElementModel.b(p.b) };
+            return new OverlapXml { b = ElementModel.ToInvariantText(p.b) };
         }
 
         private Bar3DChartXml CreateBar3DChart(fkb p)
@@ -1710,7 +1710,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return new SecondPieSizeXml { b = ElementModel.b(p.b) };
+            return new SecondPieSizeXml { b = ElementModel.ToInvariantText(p.b) };
         }
 
         private SurfaceSeriesXml CreateSurfaceSeries(fjf p)
@@ -1838,7 +1838,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return new BubbleScaleXml { b = ElementModel.b(p.b) };
+            return new BubbleScaleXml { b = ElementModel.ToInvariantText(p.b) };
         }
 
         private SizeRepresentsXml CreateSizeRepresents(SizeRepresentsElement p)
@@ -1992,7 +1992,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return new LabelOffsetXml { b = ElementModel.b(p.b) };
+            return new LabelOffsetXml { b = ElementModel.ToInvariantText(p.b) };
         }
 
         private SkipXml CreateSkip(SkipElement p)
@@ -2001,7 +2001,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return new SkipXml { b = ElementModel.b(p.b) };
+            return new SkipXml { b = ElementModel.ToInvariantText(p.b) };
         }
 
         private TimeUnitXml CreateTimeUnit(TimeUnitElement p)
@@ -2136,15 +2136,15 @@ namespace GrapeCity.Documents.Excel
             }
             return new PageSetupXml
             {
-                l = ElementModel.b(p.j),
-                o = ElementModel.b(p.k),
+                l = ElementModel.ToInvariantText(p.j),
+                o = ElementModel.ToInvariantText(p.k),
                 p = p.l != 0 ? p.l.ToString() : null,
                 q = BoolAttribute.g(p.m, "0"),
                 r = BoolAttribute.g(p.n, "0"),
                 s = BoolAttribute.g(p.o, "0"),
-                t = ElementModel.b(p.p),
-                u = ElementModel.b(p.q),
-                v = ElementModel.b(p.r)
+                t = ElementModel.ToInvariantText(p.p),
+                u = ElementModel.ToInvariantText(p.q),
+                v = ElementModel.ToInvariantText(p.r)
             };
         }
 

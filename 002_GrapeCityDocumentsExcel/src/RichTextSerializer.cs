@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     // Returns null when the document could not be read.
                     AutoIo.JsonRichTextValue doc = AutoIo.JsonRichTextValue.Read(jsonTextReader, new AutoIo.ReaderContext());
-                    return doc?.a();
+                    return doc?.GetRuns();
                 }
             }
         }

@@ -45,11 +45,11 @@ namespace GrapeCity.Documents.Excel
                 Name = item.Name,
                 CacheName = item.Cache,
                 Caption = item.Caption,
-                Level = item.Level == null ? 1 : ElementModel.i(item.Level),
+                Level = item.Level == null ? 1 : ElementModel.ToInt(item.Level),
                 Visible = BoolAttribute.h(item.Visible, true),
                 StyleName = item.Style,
                 IsSelected = BoolAttribute.h(item.Selected, false),
-                Id = item.Id == null ? 0 : ElementModel.i(item.Id),
+                Id = item.Id == null ? 0 : ElementModel.ToInt(item.Id),
                 ShowHeader = item.Options?.ShowHeader ?? true,
             };
         }
@@ -91,7 +91,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (table != null)
                     {
-                        cache.Sources.Add(new SlicerCacheSource { SheetId = table.TabId == null ? -1 : ElementModel.i(table.TabId), TableName = table.Name });
+                        cache.Sources.Add(new SlicerCacheSource { SheetId = table.TabId == null ? -1 : ElementModel.ToInt(table.TabId), TableName = table.Name });
                     }
                 }
             }
@@ -100,7 +100,7 @@ namespace GrapeCity.Documents.Excel
             {
                 cache.SortState = new SlicerSortState
                 {
-                    SourceColumnIndex = ElementModel.i(tabular.PivotCacheId),
+                    SourceColumnIndex = ElementModel.ToInt(tabular.PivotCacheId),
                     Order = ParseEnum(tabular.SortOrder, SlicerSortOrder.Ascending),
                     ShowAllItems = BoolAttribute.h(tabular.CustomListSort, true),
                     ShowMissingItems = BoolAttribute.h(tabular.ShowMissing, true),
@@ -114,7 +114,7 @@ namespace GrapeCity.Documents.Excel
                         {
                             cache.SortState.SortItems.Add(new SlicerSortItem
                             {
-                                ItemIndex = item.Index == null ? -1 : ElementModel.i(item.Index),
+                                ItemIndex = item.Index == null ? -1 : ElementModel.ToInt(item.Index),
                                 Descending = BoolAttribute.h(item.Selected, false),
                                 IsHidden = BoolAttribute.h(item.NoData, false),
                             });
@@ -131,8 +131,8 @@ namespace GrapeCity.Documents.Excel
                         TableSlicerCacheElement table = extension.TableSlicerCache;
                         cache.Filter = new SlicerCacheFilter
                         {
-                            TableIndex = table.TableId == null ? -1 : ElementModel.i(table.TableId),
-                            ColumnId = table.Column == null ? -1 : ElementModel.i(table.Column),
+                            TableIndex = table.TableId == null ? -1 : ElementModel.ToInt(table.TableId),
+                            ColumnId = table.Column == null ? -1 : ElementModel.ToInt(table.Column),
                             SortOrder = ParseEnum(table.SortOrder, SlicerSortOrder.Ascending),
                             FilterName = table.CrossFilter,
                         };

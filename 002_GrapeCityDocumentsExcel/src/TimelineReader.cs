@@ -59,8 +59,8 @@ namespace GrapeCity.Documents.Excel
                 Locked = BoolAttribute.h( a.ShowSelectionLabel, true ),
                 Printable = BoolAttribute.h( a.ShowTimeLevel, true ),
                 Selectable = BoolAttribute.h( a.ShowHorizontalScrollbar, true ),
-                Id = AutoIo.ElementModel.i( a.Level ),
-                ZIndex = AutoIo.ElementModel.i( a.SelectionLevel ),
+                Id = AutoIo.ElementModel.ToInt( a.Level ),
+                ZIndex = AutoIo.ElementModel.ToInt( a.SelectionLevel ),
                 Comment = a.Style,
                 LastModified = startDate
             };

@@ -384,7 +384,7 @@ namespace GrapeCity.Documents.Excel
 							// An element is added only when its format id is in the crosstab;
 							// elements whose type does not parse, or whose id is unknown, are
 							// dropped.
-							if (xfCrosstab.TryGetValue(ElementModel.i(styleCxf.DxfId), out var dxfIndex))
+							if (xfCrosstab.TryGetValue(ElementModel.ToInt(styleCxf.DxfId), out var dxfIndex))
 							{
 								outDxfElement.DxfIndex = dxfIndex;
 								outTableStyle.Elements.Add(outDxfElement);
@@ -414,7 +414,7 @@ namespace GrapeCity.Documents.Excel
 						if (Enum.TryParse(styleCxf.Type, true, out TableStylePart tagType))
 						{
 							outDxfElement.Type = TableStyleMapper.ToStyleElementType(tagType);
-							if (xfCrosstab.TryGetValue(ElementModel.i(styleCxf.DxfId), out var dxfIndex))
+							if (xfCrosstab.TryGetValue(ElementModel.ToInt(styleCxf.DxfId), out var dxfIndex))
 							{
 								outDxfElement.DxfIndex = dxfIndex;
 								outTableStyle.Elements.Add(outDxfElement);

@@ -1076,7 +1076,7 @@ namespace GrapeCity.Documents.Excel
             this.context = context;
             // The format's font is created from the style's font object when one is present and is
             // null otherwise.
-            options = new CellFormat4 { Font = style?.h?.a() };
+            options = new CellFormat4 { Font = style?.h?.ToCellFont() };
         }
 
         public LabelAlignment Alignment
@@ -1103,7 +1103,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (style.g == null)
                     return LabelVisibility.auto;
-                return (LabelVisibility)ElementModel.i(style.g);
+                return (LabelVisibility)ElementModel.ToInt(style.g);
             }
             set
             {
@@ -1174,7 +1174,7 @@ namespace GrapeCity.Documents.Excel
             // options.Font is null when the style had no font at construction; it then starts from
             // the same Calibri 11 default that LabelFont uses before merging.
             if (options.Font == null)
-                options.Font = new AutoIo.Styles.FontInfo2 { g = 11.0, h = new string[] { "Calibri" } }.a();
+                options.Font = new AutoIo.Styles.FontInfo2 { g = 11.0, h = new string[] { "Calibri" } }.ToCellFont();
             options.Font.Add(pv.Font, b);
             context.j();
         }

@@ -33,7 +33,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
         protected override void AddFolderNames(ContentNameList contentNames)
         {
-            contentNames.c.Add("Drawing");
+            contentNames.FolderNames.Add("Drawing");
         }
 
         public override void Load(Stream stream)
@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
         protected override void AddConverters(PartContext content)
         {
-            content.b.Add(new ChartRelation());
+            content.Converters.Add(new ChartRelation());
 
             base.AddConverters(content);
         }

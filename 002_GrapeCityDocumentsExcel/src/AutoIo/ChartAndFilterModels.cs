@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
         public override string ToString() => c.HasValue ? c.Value.ToString(CultureInfo.InvariantCulture) : d;
 
         /// <summary>A number's invariant text, as the chart part elements hold their values (signed or unsigned up to uint).</summary>
-        public static string b(long value) => value.ToString(CultureInfo.InvariantCulture);
+        public static string ToInvariantText(long value) => value.ToString(CultureInfo.InvariantCulture);
 
         /// <summary>A value holding the number.</summary>
         public static ElementModel FromInt(int value) => new ElementModel { c = value };
@@ -42,7 +42,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
         public static ElementModel FromId(long value) => new ElementModel { c = value };
 
         /// <summary>The value: its number when it has one, else its text (null for no value).</summary>
-        public static object a(ElementModel value)
+        public static object GetValue(ElementModel value)
         {
             if (value == null)
             {
@@ -55,7 +55,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
         /// The value as a whole number: its number, or its text read as one (0 for no value or a
         /// text that is no whole number).
         /// </summary>
-        public static int i(ElementModel value)
+        public static int ToInt(ElementModel value)
         {
             if (value == null)
             {

@@ -47,7 +47,7 @@ internal class ColorsPart : SerializablePart
 	protected override void AddConverters(PartContext context)
 	{
 		// The ChartRelation converter is added before the base converters are registered.
-		context.b.Add(new ChartRelation());
+		context.Converters.Add(new ChartRelation());
 		base.AddConverters(context);
 	}
 
@@ -55,10 +55,10 @@ internal class ColorsPart : SerializablePart
 	{
 		builder.a(delegate(TypeSchema<Colors.ColorScheme> schema)
 		{
-			schema.f("CT_ColorStyle");
+			schema.WithTypeName("CT_ColorStyle");
 			// Every "n_" field in this part uses the same pattern, which allows only hex digits;
 			// the empty string matches as well, since the pattern uses "*".
-			schema.b<string>(e => e.Description).a("n_").d("^[0-9a-fA-F]*$");
+			schema.b<string>(e => e.Description).a("n_").WithPattern("^[0-9a-fA-F]*$");
 			schema.b<string>(e => e.Name).a("meth");
 			// Nullable, so a scheme with no "id" field keeps a null index rather than zero.
 			schema.b<int?>(e => e.Index).a("id");
@@ -66,94 +66,94 @@ internal class ColorsPart : SerializablePart
 		});
 		builder.a(delegate(TypeSchema<Colors.ColorGradient> schema)
 		{
-			schema.f("CT_ScRgbColor");
-			schema.b<string>(e => e.Kind).a("n_").d("^[0-9a-fA-F]*$");
+			schema.WithTypeName("CT_ScRgbColor");
+			schema.b<string>(e => e.Kind).a("n_").WithPattern("^[0-9a-fA-F]*$");
 			// Each channel is a list that takes either a float or a string token, so a value can
 			// be numeric or text; the same pair appears for every float channel below.
-			schema.c<ElementModelAlt>(e => e.StartColor).a("r").f(delegate(ListWriter<ElementModelAlt> list)
+			schema.c<ElementModelAlt>(e => e.StartColor).a("r").WithRoutes(delegate(ListWriter<ElementModelAlt> list)
 			{
-				list.a(JTokenType.Float).b<double?>(e => e.c);
-				list.a(JTokenType.String).b<string>(e => e.d);
+				list.Route(JTokenType.Float).b<double?>(e => e.c);
+				list.Route(JTokenType.String).b<string>(e => e.d);
 			});
-			schema.c<ElementModelAlt>(e => e.MidColor).a("g").f(delegate(ListWriter<ElementModelAlt> list)
+			schema.c<ElementModelAlt>(e => e.MidColor).a("g").WithRoutes(delegate(ListWriter<ElementModelAlt> list)
 			{
-				list.a(JTokenType.Float).b<double?>(e => e.c);
-				list.a(JTokenType.String).b<string>(e => e.d);
+				list.Route(JTokenType.Float).b<double?>(e => e.c);
+				list.Route(JTokenType.String).b<string>(e => e.d);
 			});
-			schema.c<ElementModelAlt>(e => e.EndColor).a("b").f(delegate(ListWriter<ElementModelAlt> list)
+			schema.c<ElementModelAlt>(e => e.EndColor).a("b").WithRoutes(delegate(ListWriter<ElementModelAlt> list)
 			{
-				list.a(JTokenType.Float).b<double?>(e => e.c);
-				list.a(JTokenType.String).b<string>(e => e.d);
+				list.Route(JTokenType.Float).b<double?>(e => e.c);
+				list.Route(JTokenType.String).b<string>(e => e.d);
 			});
 			schema.g<Colors.GradientStop2>(e => e.Stops).a("c_");
 		});
 		builder.a(delegate(TypeSchema<Colors.NamedColor> schema)
 		{
-			schema.b<string>(e => e.Name).a("n_").d("^[0-9a-fA-F]*$");
-			schema.c<ElementModelAlt>(e => e.Color).a("val").f(delegate(ListWriter<ElementModelAlt> list)
+			schema.b<string>(e => e.Name).a("n_").WithPattern("^[0-9a-fA-F]*$");
+			schema.c<ElementModelAlt>(e => e.Color).a("val").WithRoutes(delegate(ListWriter<ElementModelAlt> list)
 			{
-				list.a(JTokenType.Float).b<double?>(e => e.c);
-				list.a(JTokenType.String).b<string>(e => e.d);
+				list.Route(JTokenType.Float).b<double?>(e => e.c);
+				list.Route(JTokenType.String).b<string>(e => e.d);
 			});
 		});
 		builder.a(delegate(TypeSchema<Colors.SchemeColor> schema)
 		{
-			schema.b<string>(e => e.Scheme).a("n_").d("^[0-9a-fA-F]*$");
+			schema.b<string>(e => e.Scheme).a("n_").WithPattern("^[0-9a-fA-F]*$");
 			// Unlike the float channels, this value takes an integer token (long) or a string.
-			schema.c<ElementModel>(e => e.Value).a("val").f(delegate(ListWriter<ElementModel> list)
+			schema.c<ElementModel>(e => e.Value).a("val").WithRoutes(delegate(ListWriter<ElementModel> list)
 			{
-				list.a(JTokenType.Integer).b<long?>(e => e.c);
-				list.a(JTokenType.String).b<string>(e => e.d);
+				list.Route(JTokenType.Integer).b<long?>(e => e.c);
+				list.Route(JTokenType.String).b<string>(e => e.d);
 			});
 		});
 		builder.a(delegate(TypeSchema<Colors.GradientStop2> schema)
 		{
-			schema.f("EG_ColorTransform");
-			schema.b<string>(e => e.Name).a("n_").d("^[0-9a-fA-F]*$");
+			schema.WithTypeName("EG_ColorTransform");
+			schema.b<string>(e => e.Name).a("n_").WithPattern("^[0-9a-fA-F]*$");
 			// A transform value can be a float amount, a string method or an integer offset,
 			// chosen by the JSON token type.
-			schema.c<Colors.ColorTransform>(e => e.Transform).a("val").f(delegate(ListWriter<Colors.ColorTransform> list)
+			schema.c<Colors.ColorTransform>(e => e.Transform).a("val").WithRoutes(delegate(ListWriter<Colors.ColorTransform> list)
 			{
-				list.a(JTokenType.Float).b<double?>(e => e.Amount);
-				list.a(JTokenType.String).b<string>(e => e.Method);
-				list.a(JTokenType.Integer).b<long?>(e => e.Offset);
+				list.Route(JTokenType.Float).b<double?>(e => e.Amount);
+				list.Route(JTokenType.String).b<string>(e => e.Method);
+				list.Route(JTokenType.Integer).b<long?>(e => e.Offset);
 			});
 		});
 		builder.a(delegate(TypeSchema<Colors.ColorDefinition> schema)
 		{
-			schema.f("CT_SRgbColor");
-			schema.b<string>(e => e.Name).a("n_").d("^[0-9a-fA-F]*$");
+			schema.WithTypeName("CT_SRgbColor");
+			schema.b<string>(e => e.Name).a("n_").WithPattern("^[0-9a-fA-F]*$");
 			// "val" has no pattern or allowed list here, so any string is accepted as the code.
 			schema.b<string>(e => e.Code).a("val");
 			schema.g<Colors.GradientStop2>(e => e.Components).a("c_");
 		});
 		builder.a(delegate(TypeSchema<Colors.ColorFill> schema)
 		{
-			schema.f("CT_HslColor");
-			schema.b<string>(e => e.Kind).a("n_").d("^[0-9a-fA-F]*$");
+			schema.WithTypeName("CT_HslColor");
+			schema.b<string>(e => e.Kind).a("n_").WithPattern("^[0-9a-fA-F]*$");
 			// Hue is read as an integer (long) or a string, while sat and lum below are read as a
 			// float or a string.
-			schema.c<ElementModel>(e => e.Primary).a("hue").f(delegate(ListWriter<ElementModel> list)
+			schema.c<ElementModel>(e => e.Primary).a("hue").WithRoutes(delegate(ListWriter<ElementModel> list)
 			{
-				list.a(JTokenType.Integer).b<long?>(e => e.c);
-				list.a(JTokenType.String).b<string>(e => e.d);
+				list.Route(JTokenType.Integer).b<long?>(e => e.c);
+				list.Route(JTokenType.String).b<string>(e => e.d);
 			});
-			schema.c<ElementModelAlt>(e => e.Secondary).a("sat").f(delegate(ListWriter<ElementModelAlt> list)
+			schema.c<ElementModelAlt>(e => e.Secondary).a("sat").WithRoutes(delegate(ListWriter<ElementModelAlt> list)
 			{
-				list.a(JTokenType.Float).b<double?>(e => e.c);
-				list.a(JTokenType.String).b<string>(e => e.d);
+				list.Route(JTokenType.Float).b<double?>(e => e.c);
+				list.Route(JTokenType.String).b<string>(e => e.d);
 			});
-			schema.c<ElementModelAlt>(e => e.Tertiary).a("lum").f(delegate(ListWriter<ElementModelAlt> list)
+			schema.c<ElementModelAlt>(e => e.Tertiary).a("lum").WithRoutes(delegate(ListWriter<ElementModelAlt> list)
 			{
-				list.a(JTokenType.Float).b<double?>(e => e.c);
-				list.a(JTokenType.String).b<string>(e => e.d);
+				list.Route(JTokenType.Float).b<double?>(e => e.c);
+				list.Route(JTokenType.String).b<string>(e => e.d);
 			});
 			schema.g<Colors.GradientStop2>(e => e.Stops).a("c_");
 		});
 		builder.a(delegate(TypeSchema<Colors.ColorMix> schema)
 		{
-			schema.f("CT_SystemColor");
-			schema.b<string>(e => e.Red).a("n_").d("^[0-9a-fA-F]*$");
+			schema.WithTypeName("CT_SystemColor");
+			schema.b<string>(e => e.Red).a("n_").WithPattern("^[0-9a-fA-F]*$");
 			// Only these system color names are accepted for "val"; "lastClr" below has no such
 			// limit.
 			schema.b<string>(e => e.Green).a("val").e(new object[]
@@ -167,8 +167,8 @@ internal class ColorsPart : SerializablePart
 		});
 		builder.a(delegate(TypeSchema<Colors.ColorBlend> schema)
 		{
-			schema.f("CT_SchemeColor");
-			schema.b<string>(e => e.Source).a("n_").d("^[0-9a-fA-F]*$");
+			schema.WithTypeName("CT_SchemeColor");
+			schema.b<string>(e => e.Source).a("n_").WithPattern("^[0-9a-fA-F]*$");
 			// Only these scheme color names are accepted for "val".
 			schema.b<string>(e => e.Target).a("val").e(new object[]
 			{
@@ -179,8 +179,8 @@ internal class ColorsPart : SerializablePart
 		});
 		builder.a(delegate(TypeSchema<Colors.ColorShade> schema)
 		{
-			schema.f("CT_PresetColor");
-			schema.b<string>(e => e.Base).a("n_").d("^[0-9a-fA-F]*$");
+			schema.WithTypeName("CT_PresetColor");
+			schema.b<string>(e => e.Base).a("n_").WithPattern("^[0-9a-fA-F]*$");
 			// Only these preset names are accepted. Both spellings of the gray/grey names, and the
 			// dk/dark, lt/light and med/medium forms, are listed separately, so each spelling is
 			// its own entry.
@@ -212,40 +212,40 @@ internal class ColorsPart : SerializablePart
 		{
 			// This type covers both the RGB fields (r, g, b) and the HSL fields (hue, sat, lum),
 			// with the same token rules as the separate RGB and HSL schemas above.
-			schema.c<ElementModelAlt>(e => e.PrimaryColor).a("r").f(delegate(ListWriter<ElementModelAlt> list)
+			schema.c<ElementModelAlt>(e => e.PrimaryColor).a("r").WithRoutes(delegate(ListWriter<ElementModelAlt> list)
 			{
-				list.a(JTokenType.Float).b<double?>(e => e.c);
-				list.a(JTokenType.String).b<string>(e => e.d);
+				list.Route(JTokenType.Float).b<double?>(e => e.c);
+				list.Route(JTokenType.String).b<string>(e => e.d);
 			});
-			schema.c<ElementModelAlt>(e => e.SecondaryColor).a("g").f(delegate(ListWriter<ElementModelAlt> list)
+			schema.c<ElementModelAlt>(e => e.SecondaryColor).a("g").WithRoutes(delegate(ListWriter<ElementModelAlt> list)
 			{
-				list.a(JTokenType.Float).b<double?>(e => e.c);
-				list.a(JTokenType.String).b<string>(e => e.d);
+				list.Route(JTokenType.Float).b<double?>(e => e.c);
+				list.Route(JTokenType.String).b<string>(e => e.d);
 			});
-			schema.c<ElementModelAlt>(e => e.TertiaryColor).a("b").f(delegate(ListWriter<ElementModelAlt> list)
+			schema.c<ElementModelAlt>(e => e.TertiaryColor).a("b").WithRoutes(delegate(ListWriter<ElementModelAlt> list)
 			{
-				list.a(JTokenType.Float).b<double?>(e => e.c);
-				list.a(JTokenType.String).b<string>(e => e.d);
+				list.Route(JTokenType.Float).b<double?>(e => e.c);
+				list.Route(JTokenType.String).b<string>(e => e.d);
 			});
-			schema.c<ElementModel>(e => e.AltColor).a("hue").f(delegate(ListWriter<ElementModel> list)
+			schema.c<ElementModel>(e => e.AltColor).a("hue").WithRoutes(delegate(ListWriter<ElementModel> list)
 			{
-				list.a(JTokenType.Integer).b<long?>(e => e.c);
-				list.a(JTokenType.String).b<string>(e => e.d);
+				list.Route(JTokenType.Integer).b<long?>(e => e.c);
+				list.Route(JTokenType.String).b<string>(e => e.d);
 			});
-			schema.c<ElementModelAlt>(e => e.AltSecondaryColor).a("sat").f(delegate(ListWriter<ElementModelAlt> list)
+			schema.c<ElementModelAlt>(e => e.AltSecondaryColor).a("sat").WithRoutes(delegate(ListWriter<ElementModelAlt> list)
 			{
-				list.a(JTokenType.Float).b<double?>(e => e.c);
-				list.a(JTokenType.String).b<string>(e => e.d);
+				list.Route(JTokenType.Float).b<double?>(e => e.c);
+				list.Route(JTokenType.String).b<string>(e => e.d);
 			});
-			schema.c<ElementModelAlt>(e => e.AltTertiaryColor).a("lum").f(delegate(ListWriter<ElementModelAlt> list)
+			schema.c<ElementModelAlt>(e => e.AltTertiaryColor).a("lum").WithRoutes(delegate(ListWriter<ElementModelAlt> list)
 			{
-				list.a(JTokenType.Float).b<double?>(e => e.c);
-				list.a(JTokenType.String).b<string>(e => e.d);
+				list.Route(JTokenType.Float).b<double?>(e => e.c);
+				list.Route(JTokenType.String).b<string>(e => e.d);
 			});
 			// "lastClr" and "val" are free strings here, with none of the name lists the system,
 			// scheme and preset schemas apply.
 			schema.b<string>(e => e.Pattern).a("lastClr");
-			schema.b<string>(e => e.Theme).a("n_").d("^[0-9a-fA-F]*$");
+			schema.b<string>(e => e.Theme).a("n_").WithPattern("^[0-9a-fA-F]*$");
 			schema.b<string>(e => e.Variant).a("val");
 			schema.g<Colors.GradientStop2>(e => e.Gradients).a("c_");
 		});

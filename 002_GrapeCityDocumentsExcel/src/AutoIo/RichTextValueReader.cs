@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
         }
 
         /// <summary>The value's runs.</summary>
-        public List<RichTextRun> a()
+        public List<RichTextRun> GetRuns()
         {
             return this.runs;
         }

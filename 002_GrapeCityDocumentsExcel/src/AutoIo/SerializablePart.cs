@@ -26,7 +26,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
         /// </summary>
         protected virtual void AddFolderNames(ContentNameList names)
         {
-            names.c.Add(PartName);
+            names.FolderNames.Add(PartName);
         }
 
         /// <summary>
@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
     /// </summary>
     internal class PartContext
     {
-        public List<object> b { get; } = new List<object>();
+        public List<object> Converters { get; } = new List<object>();
 
         public SchemaBuilder Schemas { get; } = new SchemaBuilder();
 
@@ -73,7 +73,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
     /// </summary>
     internal class ContentNameList
     {
-        public List<string> c { get; } = new List<string>();
+        public List<string> FolderNames { get; } = new List<string>();
     }
 
     /// <summary>
@@ -119,7 +119,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
     }
 
     /// <summary>
-    /// The JSON schema of a type: its schema type name (f) and its members, each a value
+    /// The JSON schema of a type: its schema type name (WithTypeName) and its members, each a value
     /// (b, Property), an object (c, ObjectProperty) or a list (g, ListProperty) under a JSON name.
     /// </summary>
     internal class TypeSchema<T>
@@ -130,7 +130,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
         public IReadOnlyList<MemberSchema> Members => members;
 
-        public TypeSchema<T> f(string typeName)
+        public TypeSchema<T> WithTypeName(string typeName)
         {
             TypeName = typeName;
             return this;
@@ -184,8 +184,9 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
     /// <summary>
     /// A member of a type's schema: the member, how it is written, its JSON name (a), the pattern
-    /// its text must match (d), the texts of true and false (e), the value it has when absent
-    /// (c), and which member of its value takes each kind of JSON token (f).
+    /// its text must match (WithPattern), the texts of true and false (e), the value it has when
+    /// absent (WithDefault), and which member of its value takes each kind of JSON token
+    /// (WithRoutes).
     /// </summary>
     internal abstract class MemberSchema
     {
@@ -245,7 +246,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
         public MemberSchema<TP> JsonName(string jsonName) => a(jsonName);
 
-        public MemberSchema<TP> d(string pattern)
+        public MemberSchema<TP> WithPattern(string pattern)
         {
             Pattern = pattern;
             return this;
@@ -267,19 +268,19 @@ namespace GrapeCity.Documents.Excel.AutoIo
             return this;
         }
 
-        public MemberSchema<TP> c(string defaultText)
+        public MemberSchema<TP> WithDefault(string defaultText)
         {
             DefaultText = defaultText;
             return this;
         }
 
-        public MemberSchema<TP> f(Action<ListWriter<TP>> routes)
+        public MemberSchema<TP> WithRoutes(Action<ListWriter<TP>> routes)
         {
             routes(new ListWriter<TP>(Routes, Shapes));
             return this;
         }
 
-        public MemberSchema<TP> ConfigureItems(Action<ListWriter<TP>> routes) => f(routes);
+        public MemberSchema<TP> ConfigureItems(Action<ListWriter<TP>> routes) => WithRoutes(routes);
 
         public MemberSchema<TP> Raw()
         {
@@ -305,7 +306,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
             this.shapes = shapes;
         }
 
-        public TokenRoute a(JTokenType kind) => new TokenRoute(routes, kind);
+        public TokenRoute Route(JTokenType kind) => new TokenRoute(routes, kind);
 
         public TypeSchema<TP> Items(JTokenType kind)
         {

@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
         protected override void AddConverters(PartContext serializer)
         {
-            serializer.b.Add(new ChartRelation());
+            serializer.Converters.Add(new ChartRelation());
             base.AddConverters(serializer);
         }
 
@@ -46,7 +46,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
             });
             serializer.a<TimelineCacheDefinition>(x =>
             {
-                x.f("CT_TimelineCacheDefinition");
+                x.WithTypeName("CT_TimelineCacheDefinition");
 
                 x.b(e => e.f).a("name");
                 x.b(e => e.g).a("sourceName");
@@ -56,39 +56,39 @@ namespace GrapeCity.Documents.Excel.AutoIo
             });
             serializer.a<PivotTableList>(x =>
             {
-                x.f("CT_TimelineCachePivotTables");
+                x.WithTypeName("CT_TimelineCachePivotTables");
 
                 x.g(e => e.b).a("pivotTable");
             });
             serializer.a<PivotTableRef>(x =>
             {
-                x.f("CT_TimelineCachePivotTable");
+                x.WithTypeName("CT_TimelineCachePivotTable");
 
-                x.c(e => e.c).a("tabId").f(e =>
+                x.c(e => e.c).a("tabId").WithRoutes(e =>
                 {
-                    e.a(JTokenType.Integer).b(e => e.c);
-                    e.a(JTokenType.String).b(e => e.d);
+                    e.Route(JTokenType.Integer).b(e => e.c);
+                    e.Route(JTokenType.String).b(e => e.d);
                 });
                 x.b(e => e.d).a("name");
             });
             serializer.a<TimelineCacheState>(x =>
             {
-                x.f("CT_TimelineCacheState");
+                x.WithTypeName("CT_TimelineCacheState");
 
-                x.c(e => e.h).a("minimalRefreshVersion").f(e =>
+                x.c(e => e.h).a("minimalRefreshVersion").WithRoutes(e =>
                 {
-                    e.a(JTokenType.Integer).b(e => e.c);
-                    e.a(JTokenType.String).b(e => e.d);
+                    e.Route(JTokenType.Integer).b(e => e.c);
+                    e.Route(JTokenType.String).b(e => e.d);
                 });
-                x.c(e => e.i).a("lastRefreshVersion").f(e =>
+                x.c(e => e.i).a("lastRefreshVersion").WithRoutes(e =>
                 {
-                    e.a(JTokenType.Integer).b(e => e.c);
-                    e.a(JTokenType.String).b(e => e.d);
+                    e.Route(JTokenType.Integer).b(e => e.c);
+                    e.Route(JTokenType.String).b(e => e.d);
                 });
-                x.c(e => e.j).a("pivotCacheId").f(e =>
+                x.c(e => e.j).a("pivotCacheId").WithRoutes(e =>
                 {
-                    e.a(JTokenType.Integer).b(e => e.c);
-                    e.a(JTokenType.String).b(e => e.d);
+                    e.Route(JTokenType.Integer).b(e => e.c);
+                    e.Route(JTokenType.String).b(e => e.d);
                 });
                 x.b(e => e.k).a("singleRangeFilterState");
                 x.b(e => e.l).a("filterType");
@@ -98,44 +98,44 @@ namespace GrapeCity.Documents.Excel.AutoIo
             });
             serializer.a<TimePeriod2>(x =>
             {
-                x.f("CT_TimelineCacheTimePeriod");
+                x.WithTypeName("CT_TimelineCacheTimePeriod");
 
                 x.b(e => e.c).a("startDate");
                 x.b(e => e.d).a("endDate");
             });
             serializer.a<TimelineCache.PivotFilter>(x =>
             {
-                x.f("CT_TimelinePivotFilter");
+                x.WithTypeName("CT_TimelinePivotFilter");
 
                 x.b(e => e.e).a("useWholeDay");
-                x.c(e => e.f).a("fld").f(e =>
+                x.c(e => e.f).a("fld").WithRoutes(e =>
                 {
-                    e.a(JTokenType.Integer).b(e => e.c);
-                    e.a(JTokenType.String).b(e => e.d);
+                    e.Route(JTokenType.Integer).b(e => e.c);
+                    e.Route(JTokenType.String).b(e => e.d);
                 });
-                x.c(e => e.g).a("id").f(e =>
+                x.c(e => e.g).a("id").WithRoutes(e =>
                 {
-                    e.a(JTokenType.Integer).b(e => e.c);
-                    e.a(JTokenType.String).b(e => e.d);
+                    e.Route(JTokenType.Integer).b(e => e.c);
+                    e.Route(JTokenType.String).b(e => e.d);
                 });
 
                 x.c(e => e.h).a("autoFilter");
             });
             serializer.a<TimelineCache.AutoFilter>(x =>
             {
-                x.f("CT_TimelineCacheAutoFilter");
+                x.WithTypeName("CT_TimelineCacheAutoFilter");
 
                 x.b(e => e.c).a("ref");
                 x.c(e => e.d).a("filterColumn");
             });
             serializer.a<TimelineCache.FilterColumn>(x =>
             {
-                x.f("CT_TimelineCacheFilterColumn");
+                x.WithTypeName("CT_TimelineCacheFilterColumn");
 
-                x.c(e => e.d).a("colId").f(e =>
+                x.c(e => e.d).a("colId").WithRoutes(e =>
                 {
-                    e.a(JTokenType.Integer).b(e => e.c);
-                    e.a(JTokenType.String).b(e => e.d);
+                    e.Route(JTokenType.Integer).b(e => e.c);
+                    e.Route(JTokenType.String).b(e => e.d);
                 });
 
                 x.c(e => e.e).a("dynamicFilter");
@@ -143,35 +143,35 @@ namespace GrapeCity.Documents.Excel.AutoIo
             });
             serializer.a<TimelineCache.DynamicFilter>(x =>
             {
-                x.f("CT_TimelineCacheDynamicFilter");
+                x.WithTypeName("CT_TimelineCacheDynamicFilter");
 
                 x.b(e => e.d).a("type");
-                x.c(e => e.e).a("val").f(e =>
+                x.c(e => e.e).a("val").WithRoutes(e =>
                 {
-                    e.a(JTokenType.Integer).b(e => e.c);
-                    e.a(JTokenType.String).b(e => e.d);
+                    e.Route(JTokenType.Integer).b(e => e.c);
+                    e.Route(JTokenType.String).b(e => e.d);
                 });
-                x.c(e => e.f).a("maxVal").f(e =>
+                x.c(e => e.f).a("maxVal").WithRoutes(e =>
                 {
-                    e.a(JTokenType.Integer).b(e => e.c);
-                    e.a(JTokenType.String).b(e => e.d);
+                    e.Route(JTokenType.Integer).b(e => e.c);
+                    e.Route(JTokenType.String).b(e => e.d);
                 });
             });
             serializer.a<TimelineCache.CustomFilters>(x =>
             {
-                x.f("CT_TimelineCacheCustomFilters");
+                x.WithTypeName("CT_TimelineCacheCustomFilters");
 
                 x.b(e => e.c).a("and");
                 x.g(e => e.d).a("customFilter");
             });
             serializer.a<TimelineCache.CustomFilter>(x =>
             {
-                x.f("CT_TimelineCacheCustomFilter");
+                x.WithTypeName("CT_TimelineCacheCustomFilter");
 
-                x.c(e => e.c).a("val").f(e =>
+                x.c(e => e.c).a("val").WithRoutes(e =>
                 {
-                    e.a(JTokenType.Integer).b(e => e.c);
-                    e.a(JTokenType.String).b(e => e.d);
+                    e.Route(JTokenType.Integer).b(e => e.c);
+                    e.Route(JTokenType.String).b(e => e.d);
                 });
                 x.b(e => e.d).a("operator");
             });

@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
     protected override void AddConverters(PartContext context)
     {
       // The chart relation converter is added before the base converters.
-      context.b.Add(new ChartRelation());
+      context.Converters.Add(new ChartRelation());
       base.AddConverters(context);
     }
 
@@ -47,37 +47,37 @@ namespace GrapeCity.Documents.Excel.AutoIo
       });
       builder.a<TimelineContainer>(e =>
       {
-        e.f("CT_Timelines");
+        e.WithTypeName("CT_Timelines");
         e.g(e => e.Timeline).a("timeline");
       });
       builder.a<TimelineItem>(e =>
       {
-        e.f("CT_Timeline");
+        e.WithTypeName("CT_Timeline");
         e.b(e => e.Name).a("name");
         e.b(e => e.Cache).a("cache");
         e.b(e => e.Caption).a("caption");
         // Boolean attributes are written as "1"/"0"; "1" is the default used when the attribute is
         // absent.
-        e.b(e => e.ShowCaption).a("showCaption").e("1", "0").c("1");
-        e.b(e => e.ShowHeader).a("showHeader").e("1", "0").c("1");
-        e.b(e => e.ShowSelectionLabel).a("showSelectionLabel").e("1", "0").c("1");
-        e.b(e => e.ShowTimeLevel).a("showTimeLevel").e("1", "0").c("1");
-        e.b(e => e.ShowHorizontalScrollbar).a("showHorizontalScrollbar").e("1", "0").c("1");
+        e.b(e => e.ShowCaption).a("showCaption").e("1", "0").WithDefault("1");
+        e.b(e => e.ShowHeader).a("showHeader").e("1", "0").WithDefault("1");
+        e.b(e => e.ShowSelectionLabel).a("showSelectionLabel").e("1", "0").WithDefault("1");
+        e.b(e => e.ShowTimeLevel).a("showTimeLevel").e("1", "0").WithDefault("1");
+        e.b(e => e.ShowHorizontalScrollbar).a("showHorizontalScrollbar").e("1", "0").WithDefault("1");
         // The level may arrive as a JSON integer or as a string, and each token type is routed to
         // its own member; it defaults to "2".
-        e.c(e => e.Level).a("level").f(e =>
+        e.c(e => e.Level).a("level").WithRoutes(e =>
         {
-          e.a(Newtonsoft.Json.Linq.JTokenType.Integer).b(e => e.c);
-          e.a(Newtonsoft.Json.Linq.JTokenType.String).b(e => e.d);
-        }).c("2");
-        e.c(e => e.SelectionLevel).a("selectionLevel").f(e =>
+          e.Route(Newtonsoft.Json.Linq.JTokenType.Integer).b(e => e.c);
+          e.Route(Newtonsoft.Json.Linq.JTokenType.String).b(e => e.d);
+        }).WithDefault("2");
+        e.c(e => e.SelectionLevel).a("selectionLevel").WithRoutes(e =>
         {
-          e.a(Newtonsoft.Json.Linq.JTokenType.Integer).b(e => e.c);
-          e.a(Newtonsoft.Json.Linq.JTokenType.String).b(e => e.d);
-        }).c("2");
+          e.Route(Newtonsoft.Json.Linq.JTokenType.Integer).b(e => e.c);
+          e.Route(Newtonsoft.Json.Linq.JTokenType.String).b(e => e.d);
+        }).WithDefault("2");
         e.b(e => e.Style).a("style");
         // Unlike the display flags above, a timeline is unlocked by default.
-        e.b(e => e.LockedPosition).a("lockedPosition").e("1", "0").c("0");
+        e.b(e => e.LockedPosition).a("lockedPosition").e("1", "0").WithDefault("0");
         e.b(e => e.ScrollPosition).a("scrollPosition");
       });
     }

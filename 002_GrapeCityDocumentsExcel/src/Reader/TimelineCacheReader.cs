@@ -74,7 +74,7 @@ namespace GrapeCity.Documents.Excel.Reader
             }
             return new PivotFieldItem()
             {
-                Index = ElementModel.i(item.TabId),
+                Index = ElementModel.ToInt(item.TabId),
                 ItemName = item.Name
             };
         }
@@ -95,9 +95,9 @@ namespace GrapeCity.Documents.Excel.Reader
             }
             return new SlicerFilter()
             {
-                TopCount = ElementModel.i(pts.MinimalRefreshVersion),
-                Rank = ElementModel.i(pts.LastRefreshVersion),
-                Limit = ElementModel.i(pts.PivotCacheId),
+                TopCount = ElementModel.ToInt(pts.MinimalRefreshVersion),
+                Rank = ElementModel.ToInt(pts.LastRefreshVersion),
+                Limit = ElementModel.ToInt(pts.PivotCacheId),
                 IsActive = BoolAttribute.Parse(pts.SingleRangeFilterState, "0"),
                 FilterType = filterType,
                 ValueRange = pts.Selection == null ? null : this.ReadDateRange(pts.Selection),
@@ -129,8 +129,8 @@ namespace GrapeCity.Documents.Excel.Reader
             return new SlicerDisplaySettings(timeline)
             {
                 ShowNoData = JsonHelper.ReadAsBool(filter.UseWholeDay),
-                ItemIndex = ElementModel.i(filter.Fld),
-                SortOrder = ElementModel.i(filter.Id)
+                ItemIndex = ElementModel.ToInt(filter.Fld),
+                SortOrder = ElementModel.ToInt(filter.Id)
             };
         }
         #endregion

@@ -4,7 +4,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal partial class FontInfo2
     {
         /// <summary>The font as a cell font: its first name, size, bold and italic set (a size of 0 and no names leave those unset).</summary>
-        public GrapeCity.Documents.Excel.FontInfo2 a()
+        public GrapeCity.Documents.Excel.FontInfo2 ToCellFont()
         {
             GrapeCity.Documents.Excel.FontInfo2 font = new GrapeCity.Documents.Excel.FontInfo2();
             FontProperties parts = FontProperties.Bold | FontProperties.Italic;
