@@ -238,7 +238,7 @@ namespace GrapeCity.Documents.Excel
                     }
                     foreach (System.Collections.Generic.KeyValuePair<string, GrapeCity.Documents.Excel.Drawing.Shape2> picture in images.Pictures)
                     {
-                        RectD bounds = picture.Value.iw_;
+                        RectD bounds = picture.Value.PlacementBox;
                         // Pictures with zero or negative width or height are skipped.
                         if (!(bounds.Height <= 0d) && !(bounds.Width <= 0d))
                         {

@@ -550,7 +550,7 @@ namespace GrapeCity.Documents.Excel
                         // Drawing contexts are cached per UsedRangeCount. A missing one is created
                         // through the theme context rather than left null, so every drawing part
                         // is written with a context.
-                        if (!themeContext.d.TryGetValue(item.UsedRangeCount, out Drawing.DrawingContext thmContext))
+                        if (!themeContext.Contexts.TryGetValue(item.UsedRangeCount, out Drawing.DrawingContext thmContext))
                             thmContext = themeContext.a(item.UsedRangeCount);
                         WriteDrawingPart(part, wsDr, thmContext, ret);
                     }

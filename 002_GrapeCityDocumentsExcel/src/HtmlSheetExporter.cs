@@ -360,7 +360,7 @@ namespace GrapeCity.Documents.Excel
       {
         if (shape.aed && shape.t && !(shape is Drawing.CommentShape2))
         {
-          if (string.IsNullOrEmpty(options.ClassPrefix) || string.IsNullOrEmpty(options.Stylesheet) || area.ContainsRect(shape.iw_))
+          if (string.IsNullOrEmpty(options.ClassPrefix) || string.IsNullOrEmpty(options.Stylesheet) || area.ContainsRect(shape.PlacementBox))
           {
             shapes.Add(shape);
           }
@@ -1388,7 +1388,7 @@ namespace GrapeCity.Documents.Excel
     {
       foreach (Drawing.Shape2 shape in this.shapeLayer.c(row, column))
       {
-        RectD bounds = shape.iw_;
+        RectD bounds = shape.PlacementBox;
         if (!(bounds.Height <= 0.0) && !(bounds.Width <= 0.0))
         {
           var holder = new HtmlElement();

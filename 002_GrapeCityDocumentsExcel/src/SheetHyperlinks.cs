@@ -284,7 +284,7 @@ namespace GrapeCity.Documents.Excel
                 IsExternal = true
             };
             Items.Add(hyperlinkData);
-            shape.x = hyperlinkData;
+            shape.HyperlinkRecord = hyperlinkData;
             return hyperlinkData;
         }
 
@@ -396,7 +396,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (shape.Equals(Items[i].Shape))
                 {
-                    Items[i].Shape.x = null;
+                    Items[i].Shape.HyperlinkRecord = null;
                     Items.RemoveAt(i);
                 }
             }

@@ -804,7 +804,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       var tt = new Axis2(this, type, axisGroup);
       // The new axis gets its position in the list as its index; removing an axis later leaves the
       // other axes' indexes unchanged, so indexes can repeat after a remove then add.
-      tt.a = (uint)Items.Count;
+      tt.ListIndex = (uint)Items.Count;
       this.Items.Add(tt);
       return tt;
     }

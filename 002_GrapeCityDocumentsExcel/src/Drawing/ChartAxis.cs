@@ -68,7 +68,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The axis's place in the chart's axis list.</summary>
-        public uint a;
+        public uint ListIndex;
 
         /// <summary>The axis collection of the chart.</summary>
         public AxisCollection Axes => this.axes;

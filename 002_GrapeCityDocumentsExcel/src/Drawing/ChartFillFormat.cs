@@ -87,7 +87,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     this.fill = new ExtendedFillFormat(this.chart, this.parent?.Fill, null, null);
                     if (this.fillColor != null)
                     {
-                        ((ColorFill)this.fill.Color).tcg = this.fillColor;
+                        ((ColorFill)this.fill.Color).DefaultColorSource = this.fillColor;
                     }
                 }
                 return this.fill;
@@ -104,7 +104,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     this.line = new LineFormat(this.chart, this.parent?.Line, null);
                     if (this.lineColor != null)
                     {
-                        this.line.u.tcg = this.lineColor;
+                        this.line.u.DefaultColorSource = this.lineColor;
                     }
                 }
                 return this.line;

@@ -192,11 +192,11 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
 
             // Initialize border and markers.
-            this.suu = this.CreateDefaultFormat();
+            this.StoredFormat = this.CreateDefaultFormat();
             this.markerFormat = this.CreateMarkerFormat();
 
             this.barShape = null;
-            this.foreColor = new ColorFill(this.Chart, null) { tcg = this.CreateWhiteFill };
+            this.foreColor = new ColorFill(this.Chart, null) { DefaultColorSource = this.CreateWhiteFill };
             this.trendlines = new TrendlineCollection(this);
 
             this.dataPoints = new PointMetaCollection(this);
@@ -477,10 +477,10 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 this.invertIfNegative = value;
                 // Only an automatic fill colour is affected, and it is assigned its own RGB value.
-                if (value && null != this.suu && this.suu.Fill.Color.ColorType == SolidColorType.Automatic)
+                if (value && null != this.StoredFormat && this.StoredFormat.Fill.Color.ColorType == SolidColorType.Automatic)
                 {
-                    var rgb = this.suu.Fill.Color.RGB;
-                    this.suu.Fill.Color.RGB = rgb;    // To Solid
+                    var rgb = this.StoredFormat.Fill.Color.RGB;
+                    this.StoredFormat.Fill.Color.RGB = rgb;    // To Solid
                 }
                 this.Dirty(FormatState.InvertIfNegative);
             }
@@ -822,11 +822,11 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             get
             {
-                if (null == this.suu)
+                if (null == this.StoredFormat)
                 {
-                    this.suu = this.CreateLineFormat();
+                    this.StoredFormat = this.CreateLineFormat();
                 }
-                return this.suu;
+                return this.StoredFormat;
             }
         }
         /// <summary>
@@ -1560,18 +1560,18 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private void ApplyChartTypeDefaults()
         {
-            if (this.suu != null)
+            if (this.StoredFormat != null)
             {
                 // When the chart's own type satisfies bg the series line is hidden. On
                 // AnchorHelper.DrawsSeriesAsLines types XYScatter gets no line and the others get an automatic
                 // line back if theirs was none.
                 if (AnchorHelper.bg(this.DefaultChartType))
                 {
-                    this.suu.Line.Color.ColorType = SolidColorType.None;
+                    this.StoredFormat.Line.Color.ColorType = SolidColorType.None;
                 }
                 else if (AnchorHelper.DrawsSeriesAsLines(this.chartType))
                 {
-                    var lineColor = this.suu.Line.Color as ColorFill;
+                    var lineColor = this.StoredFormat.Line.Color as ColorFill;
                     if (this.chartType == ChartType.XYScatter)
                     {
                         lineColor.ColorType = SolidColorType.None;
@@ -3752,10 +3752,10 @@ namespace GrapeCity.Documents.Excel.Drawing
         protected override ewm CreateLineFormat()
         {
             var retval = new ewm(this.Chart, null, this.CreateAccentFill, this.CreateMarkerColor, null);
-            // Line3D series set id_ on the line colour.
+            // Line3D series set UseSeriesColor on the line colour.
             if (this.SeriesChartType == ChartType.Line3D)
             {
-                ((ColorFill)retval.Line.Color).id_ = true;
+                ((ColorFill)retval.Line.Color).UseSeriesColor = true;
             }
             return retval;
         }
@@ -3834,14 +3834,14 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private bool HasPictureFill()
         {
-            return (null != this.suu) && (this.suu.Fill.Type == FillType.Picture || this.suu.Fill.Type == FillType.Textured);
+            return (null != this.StoredFormat) && (this.StoredFormat.Fill.Type == FillType.Picture || this.StoredFormat.Fill.Type == FillType.Textured);
         }
 
         public override bool IsSet(bool a = false)
         {
             // The series counts as changed when its own format, its marker format or the base
             // state reports changes.
-            if (null != this.suu && this.suu.IsSet(false))
+            if (null != this.StoredFormat && this.StoredFormat.IsSet(false))
             {
                 return true;
             }
@@ -5032,7 +5032,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     ids.Add(new GrapeCity.Documents.Excel.Drawing.OOModels.ChartExAxisId()
                     {
-                        b = axis.a
+                        b = axis.ListIndex
                     });
                 }
             }

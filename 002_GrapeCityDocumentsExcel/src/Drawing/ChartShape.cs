@@ -170,12 +170,12 @@ namespace GrapeCity.Documents.Excel.Drawing
             // EMU, about 39.37pt, plus the group's Left.
             if (ParentGroup != null)
             {
-                this.hi = (double)FontMetrics.PointsToEmu(this.ParentShapeGroup.Width) / (double)this.ParentShapeGroup.IsTextBoxShape.b.n.ChildExtents.Width;
-                this.hj = (double)FontMetrics.PointsToEmu(this.ParentShapeGroup.Height) / (double)this.ParentShapeGroup.IsTextBoxShape.b.n.ChildExtents.Height;
+                this.ChildScaleX = (double)FontMetrics.PointsToEmu(this.ParentShapeGroup.Width) / (double)this.ParentShapeGroup.IsTextBoxShape.b.n.ChildExtents.Width;
+                this.ChildScaleY = (double)FontMetrics.PointsToEmu(this.ParentShapeGroup.Height) / (double)this.ParentShapeGroup.IsTextBoxShape.b.n.ChildExtents.Height;
                 if (frame.Transform.Offset != null)
                 {
-                    Left = FontMetrics.EmuToPoints((long)((frame.Transform.Offset.X - this.ParentShapeGroup.IsTextBoxShape.b.n.ChildOffset.X) * this.hi)) + this.ParentShapeGroup.Left;
-                    Top = FontMetrics.EmuToPoints((long)((frame.Transform.Offset.Y - this.ParentShapeGroup.IsTextBoxShape.b.n.ChildOffset.Y) * this.hj)) + this.ParentShapeGroup.Top;
+                    Left = FontMetrics.EmuToPoints((long)((frame.Transform.Offset.X - this.ParentShapeGroup.IsTextBoxShape.b.n.ChildOffset.X) * this.ChildScaleX)) + this.ParentShapeGroup.Left;
+                    Top = FontMetrics.EmuToPoints((long)((frame.Transform.Offset.Y - this.ParentShapeGroup.IsTextBoxShape.b.n.ChildOffset.Y) * this.ChildScaleY)) + this.ParentShapeGroup.Top;
                 }
                 // Extents are applied after scaleX and scaleY are set, which they may rely on.
                 this.LoadSize(frame.Transform.Extents);

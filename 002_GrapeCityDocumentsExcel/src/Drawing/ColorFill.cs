@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// The colour of a shape's or chart element's fill, line or text (IColorFormat): how it is given
     /// (none, automatic, RGB or a theme colour), its tint or shade and its brightness. What it does
     /// not set itself it takes from its parent colour (Parent: the group's, or the style reference's);
-    /// an automatic or unset colour is drawn in the default colour its owner gives (tcg, e.g. a
+    /// an automatic or unset colour is drawn in the default colour its owner gives (DefaultColorSource, e.g. a
     /// series' accent). It loads from and saves to the DrawingML colour choice (LoadFromModel/ToModel) and the
     /// solid fill of a shape's properties (LoadFromFill/BuildModel); IsSet tells whether anything was set.
     /// </summary>
@@ -45,10 +45,10 @@ namespace GrapeCity.Documents.Excel.Drawing
         private double transparency;
 
         /// <summary>The colour drawn when this one is automatic or unset (the owner's default).</summary>
-        public Func<ColorFill> tcg;
+        public Func<ColorFill> DefaultColorSource;
 
         /// <summary>Set on the line colour of a 3-D line series: the line is drawn in its series colour.</summary>
-        public bool id_;
+        public bool UseSeriesColor;
 
         /// <summary>A colour of a shape, chart or sheet (host), under a parent colour it inherits from (or null).</summary>
         public ColorFill(object host, ColorFill parent)
@@ -302,9 +302,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             for (ColorFill c = this; c != null; c = c.Parent)
             {
-                if (c.tcg != null)
+                if (c.DefaultColorSource != null)
                 {
-                    ColorFill made = c.tcg();
+                    ColorFill made = c.DefaultColorSource();
                     return made != this ? made : null;
                 }
             }

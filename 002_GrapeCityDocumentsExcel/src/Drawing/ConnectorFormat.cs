@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The kind of connector.</summary>
-        public ConnectorType i;
+        public ConnectorType Kind;
 
         /// <summary>The shape (id) and connection site the connector starts at, or null.</summary>
         public ShapeIdReference BeginConnection { get; set; }

@@ -134,7 +134,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 				this.ie = true;
 			}
 			this.connectorFormat = new ConnectorFormat(a, this);
-			this.ConnectorFormat.i = b;
+			this.ConnectorFormat.Kind = b;
 			this.ApplyDefaultLine();
 			this.connectorKind = this.GetAdjustCount(b);
 		}
@@ -205,7 +205,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			this.ApplyNonVisualData(model.a, b);
 			this.bz(model.f, b);
 			this.bj(model.d, b);
-			this.connectorFormat.i = AnchorFlagsConverter.ToConnectorType(model.d.s.d);
+			this.connectorFormat.Kind = AnchorFlagsConverter.ToConnectorType(model.d.s.d);
 			this.connectorKind = AnchorFlagsConverter.GetConnectorSegments(model.d.s.d);
 		}
 
@@ -229,13 +229,13 @@ namespace GrapeCity.Documents.Excel.Drawing
 				PresetGeometry2 s = properties.s;
 				// Keeps the stored "line" preset for a straight connector, so a loaded line is not
 				// rewritten as a connector preset.
-				arg = (this.ConnectorFormat.i == ConnectorType.Straight && s != null && s.d == PresetShapeType.line);
+				arg = (this.ConnectorFormat.Kind == ConnectorType.Straight && s != null && s.d == PresetShapeType.line);
 			}
 			else
 			{
 				properties = new fxn();
 			}
-			PresetShapeType preset = (arg ? PresetShapeType.line : AnchorFlagsConverter.ToConnectorPreset(this.ConnectorFormat.i, this.connectorKind));
+			PresetShapeType preset = (arg ? PresetShapeType.line : AnchorFlagsConverter.ToConnectorPreset(this.ConnectorFormat.Kind, this.connectorKind));
 			model.d = this.bk(preset, properties, a, true, b);
 			this.ApplyFlip(model.d.q);
 			model.f = this.ca(a, b);
@@ -251,7 +251,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 		private GuideList BuildAdjustValues()
 		{
 			GuideList values = new GuideList();
-			if (this.ConnectorFormat.i == ConnectorType.Curve || this.ConnectorFormat.i == ConnectorType.Elbow)
+			if (this.ConnectorFormat.Kind == ConnectorType.Curve || this.ConnectorFormat.Kind == ConnectorType.Elbow)
 			{
 				values.c = new List<ShapeGuide>
 				{
@@ -346,7 +346,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			{
 				return;
 			}
-			this.cn(shapes.GenerateConnectorName(this.ConnectorFormat.i));
+			this.cn(shapes.GenerateConnectorName(this.ConnectorFormat.Kind));
 		}
 
 		private ConnectorFormat connectorFormat;

@@ -12,16 +12,16 @@ namespace GrapeCity.Documents.Excel.Drawing
         private readonly ShapeIdGenerator ids = new ShapeIdGenerator();
 
         /// <summary>The contexts made so far, by sheet id.</summary>
-        public Dictionary<int, DrawingContext> d = new Dictionary<int, DrawingContext>();
+        public Dictionary<int, DrawingContext> Contexts = new Dictionary<int, DrawingContext>();
 
         /// <summary>The context of the sheet with the given id (made and kept when it is new).</summary>
         public DrawingContext a(int sheetId)
         {
             DrawingContext context;
-            if (!this.d.TryGetValue(sheetId, out context))
+            if (!this.Contexts.TryGetValue(sheetId, out context))
             {
                 context = new DrawingContext(sheetId, this.ids);
-                this.d.Add(sheetId, context);
+                this.Contexts.Add(sheetId, context);
             }
             return context;
         }

@@ -2376,7 +2376,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // empty.
             if (this.Connector)
             {
-                PresetShapeType cs = LineDashConverter.ToConnectorPreset(((TextBoxShape)this).ConnectorFormat.i, ((TextBoxShape)this).ConnectorKind);
+                PresetShapeType cs = LineDashConverter.ToConnectorPreset(((TextBoxShape)this).ConnectorFormat.Kind, ((TextBoxShape)this).ConnectorKind);
                 cq = PresetGeometryDefaults.Default.ForPreset(cs);
             }
             else if (this.AutoShapeType == AutoShapeType.None && this is GenericShape cu)
@@ -3079,7 +3079,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
                 if (cq.e != null || cq.f != null)
                 {
-                    this.ThreeDFormat.al = false;
+                    this.ThreeDFormat.IsWritten = false;
                     this.ThreeDFormat.Dirty(ShapeState.Visible);
                 }
             }

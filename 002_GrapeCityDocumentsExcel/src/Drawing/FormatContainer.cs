@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     internal abstract class FormatContainer<T> : FlagNode<T>
     {
         /// <summary>The element's format, once made or set.</summary>
-        protected ewm suu;
+        protected ewm StoredFormat;
 
         protected FormatContainer(IChildNode<T> parent)
             : base(parent)
@@ -22,8 +22,8 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>The element's format.</summary>
         public IChartFormat c
         {
-            get { return this.suu ?? (this.suu = this.CreateDefaultFormat()); }
-            set { this.suu = value as ewm; }
+            get { return this.StoredFormat ?? (this.StoredFormat = this.CreateDefaultFormat()); }
+            set { this.StoredFormat = value as ewm; }
         }
 
         /// <summary>Takes the element's format from the chart part's shape properties.</summary>

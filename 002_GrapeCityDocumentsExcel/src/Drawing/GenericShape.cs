@@ -33,17 +33,17 @@ internal partial class GenericShape : Shape2
 		if (mdShapeProps is AlternateContentShape shapeData && shapeData.a != null && shapeData.a.f != null && shapeData.a.f.b != null)
 		{
 			ffm frame = shapeData.a.f.b;
-			// The scale factors hi and hj are the parent's point size in EMU divided by its stored
+			// The scale factors ChildScaleX and ChildScaleY are the parent's point size in EMU divided by its stored
 			// extent; for example 100 pt (1270000 EMU) over an extent of 635000 gives a factor of
 			// 2.
-			hi = (double)FontMetrics.PointsToEmu(ParentShapeGroup.Width) / (double)ParentShapeGroup.GroupModel.b.n.k.c;
-			hj = (double)FontMetrics.PointsToEmu(ParentShapeGroup.Height) / (double)ParentShapeGroup.GroupModel.b.n.k.d;
+			ChildScaleX = (double)FontMetrics.PointsToEmu(ParentShapeGroup.Width) / (double)ParentShapeGroup.GroupModel.b.n.k.c;
+			ChildScaleY = (double)FontMetrics.PointsToEmu(ParentShapeGroup.Height) / (double)ParentShapeGroup.GroupModel.b.n.k.d;
 			if (frame.f != null)
 			{
 				// The offset from the parent's child origin is scaled to the parent's size, turned
 				// into points, then shifted by the parent's own Left and Top.
-				Left = FontMetrics.EmuToPoints((long)((frame.f.c - ParentShapeGroup.GroupModel.b.n.j.c) * hi)) + ParentShapeGroup.Left;
-				Top = FontMetrics.EmuToPoints((long)((frame.f.d - ParentShapeGroup.GroupModel.b.n.j.d) * hj)) + ParentShapeGroup.Top;
+				Left = FontMetrics.EmuToPoints((long)((frame.f.c - ParentShapeGroup.GroupModel.b.n.j.c) * ChildScaleX)) + ParentShapeGroup.Left;
+				Top = FontMetrics.EmuToPoints((long)((frame.f.d - ParentShapeGroup.GroupModel.b.n.j.d) * ChildScaleY)) + ParentShapeGroup.Top;
 			}
 			bu(frame.g);
 		}

@@ -250,7 +250,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         public bool ValuesDirty { get; private set; }
 
         /// <summary>Whether the point is drawn: its fill or its line shows (a point without a format of its own shows).</summary>
-        public bool IsVisible => this.suu == null || this.suu.Fill.Visible || this.suu.Line.Visible;
+        public bool IsVisible => this.StoredFormat == null || this.StoredFormat.Fill.Visible || this.StoredFormat.Line.Visible;
 
         /// <summary>Whether the point has a data label of its own.</summary>
         public bool HasOwnLabel { get; set; }
@@ -305,7 +305,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>Deleting a point drops its own settings: it is drawn as the series' points are.</summary>
         public override void Delete()
         {
-            this.suu = null;
+            this.StoredFormat = null;
             this.stored = null;
             this.Explosion = 0;
             this.InvertIfNegative = null;
@@ -320,7 +320,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 return true;
             }
-            if (this.suu != null && this.suu.IsSet(false))
+            if (this.StoredFormat != null && this.StoredFormat.IsSet(false))
             {
                 return true;
             }

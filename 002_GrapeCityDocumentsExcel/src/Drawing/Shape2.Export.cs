@@ -8,9 +8,9 @@ namespace GrapeCity.Documents.Excel.Drawing
     internal abstract partial class Shape2
     {
         /// <summary>The box the shape is drawn at, in page units.</summary>
-        internal RectD iv_;
+        internal RectD DrawnBox;
 
         /// <summary>The box the shape is placed by (its outermost group's box for a group member).</summary>
-        internal RectD iw_;
+        internal RectD PlacementBox;
     }
 }

@@ -4,7 +4,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// The shape's sheet, group and bounds under the letters the shape kinds read them by (the
     /// slicer, timeline, generic, auto and connector shapes and the threaded comment): AnchorSheet the sheet
     /// the shape stands on as an anchor sheet (its workbook, names and copy maps), ParentShapeGroup the group it
-    /// stands in (whose child space a grouped slicer is placed in, at the scale hi/hj), iz_/iy_/m/n
+    /// stands in (whose child space a grouped slicer is placed in, at the scale ChildScaleX/ChildScaleY), iz_/iy_/m/n
     /// its left, top, width and height, ix_ its id, aey/aez its flips, ig its placement.
     /// </summary>
     internal abstract partial class Shape2
@@ -135,12 +135,12 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>
-        /// The scale from the shape's group's child space (EMUs) to points across (hi) and down (hj),
+        /// The scale from the shape's group's child space (EMUs) to points across (ChildScaleX) and down (ChildScaleY),
         /// set when a shape in a group is loaded from its model.
         /// </summary>
-        internal double hi;
+        internal double ChildScaleX;
 
-        internal double hj;
+        internal double ChildScaleY;
 
         // The shape's state under the names the note shape (CommentShape2) reads it by from its
         // base: shown (visible), locked, how it follows its cells (PlacementMode), its left, top,
@@ -619,7 +619,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The shape's hyperlink record (set when a hyperlink is added to the shape, null when it is removed).</summary>
-        public Hyperlink2 x;
+        public Hyperlink2 HyperlinkRecord;
 
         /// <summary>Whether the shape is the chart of a chart sheet (the sheet's one chart, made with the sheet and written as its drawing).</summary>
         internal bool IsChartSheetChart { get; set; }

@@ -559,7 +559,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 if (shapeProp.e != null)
                 {
                     // Make sure alt text can be delcared in export process
-                    this.ThreeDFormat.al = false;
+                    this.ThreeDFormat.IsWritten = false;
                     this.ThreeDFormat.Dirty(ShapeState.Visible);
                 }
             }

@@ -94,12 +94,12 @@ internal class SlicerShape : Shape2
 			// The hard cast assumes the data is AlternateContentShape with a, f and b present,
 			// even though frame above used a soft cast to another type.
 			ffm anchor = ((AlternateContentShape)mdShapeProps).a.f.b;
-			hi = (double)FontMetrics.PointsToEmu(ParentShapeGroup.Width) / (double)ParentShapeGroup.GroupModel.b.n.k.c;
-			hj = (double)FontMetrics.PointsToEmu(ParentShapeGroup.Height) / (double)ParentShapeGroup.GroupModel.b.n.k.d;
+			ChildScaleX = (double)FontMetrics.PointsToEmu(ParentShapeGroup.Width) / (double)ParentShapeGroup.GroupModel.b.n.k.c;
+			ChildScaleY = (double)FontMetrics.PointsToEmu(ParentShapeGroup.Height) / (double)ParentShapeGroup.GroupModel.b.n.k.d;
 			if (anchor.f != null)
 			{
-				Left = FontMetrics.EmuToPoints((long)((anchor.f.c - ParentShapeGroup.GroupModel.b.n.j.c) * hi)) + ParentShapeGroup.Left;
-				Top = FontMetrics.EmuToPoints((long)((anchor.f.d - ParentShapeGroup.GroupModel.b.n.j.d) * hj)) + ParentShapeGroup.Top;
+				Left = FontMetrics.EmuToPoints((long)((anchor.f.c - ParentShapeGroup.GroupModel.b.n.j.c) * ChildScaleX)) + ParentShapeGroup.Left;
+				Top = FontMetrics.EmuToPoints((long)((anchor.f.d - ParentShapeGroup.GroupModel.b.n.j.d) * ChildScaleY)) + ParentShapeGroup.Top;
 			}
 			bu(anchor.g);
 		}

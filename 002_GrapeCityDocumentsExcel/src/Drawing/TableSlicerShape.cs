@@ -155,12 +155,12 @@ internal class TableSlicerShape : Shape2
 			// The hard cast assumes AlternateContentShape data even though frame is taken with a
 			// soft cast to TimeSlicerFrame.
 			ffm anchor = ((AlternateContentShape)mdShapeProps).a.f.b;
-			hi = (double)FontMetrics.PointsToEmu(ParentShapeGroup.Width) / (double)ParentShapeGroup.GroupModel.b.n.k.c;
-			hj = (double)FontMetrics.PointsToEmu(ParentShapeGroup.Height) / (double)ParentShapeGroup.GroupModel.b.n.k.d;
+			ChildScaleX = (double)FontMetrics.PointsToEmu(ParentShapeGroup.Width) / (double)ParentShapeGroup.GroupModel.b.n.k.c;
+			ChildScaleY = (double)FontMetrics.PointsToEmu(ParentShapeGroup.Height) / (double)ParentShapeGroup.GroupModel.b.n.k.d;
 			if (anchor.f != null)
 			{
-				Left = FontMetrics.EmuToPoints((long)((anchor.f.c - ParentShapeGroup.GroupModel.b.n.j.c) * hi)) + ParentShapeGroup.Left;
-				Top = FontMetrics.EmuToPoints((long)((anchor.f.d - ParentShapeGroup.GroupModel.b.n.j.d) * hj)) + ParentShapeGroup.Top;
+				Left = FontMetrics.EmuToPoints((long)((anchor.f.c - ParentShapeGroup.GroupModel.b.n.j.c) * ChildScaleX)) + ParentShapeGroup.Left;
+				Top = FontMetrics.EmuToPoints((long)((anchor.f.d - ParentShapeGroup.GroupModel.b.n.j.d) * ChildScaleY)) + ParentShapeGroup.Top;
 			}
 			bu(anchor.g);
 		}

@@ -38,7 +38,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     internal class ThreeDFormat : FlagNode<ShapeState>, IThreeDFormat
     {
         /// <summary>Whether the 3-D settings are written on the shape (true until a file says otherwise).</summary>
-        public bool al = true;
+        public bool IsWritten = true;
 
         private readonly Shape2 shape;
 
@@ -72,11 +72,11 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     return this.Parent.Visible;
                 }
-                return this.al;
+                return this.IsWritten;
             }
             set
             {
-                this.al = value;
+                this.IsWritten = value;
                 this.Dirty(ShapeState.Visible);
             }
         }

@@ -584,13 +584,13 @@ namespace GrapeCity.Documents.Excel.PDF
                 var shapes = groupShape.GroupItems;
                 for (int index = 0; index < shapes.Count; index++)
                 {
-                    SetShapeOffset(shapes[index], shapes[index].iv_, shapes[index].iw_);
+                    SetShapeOffset(shapes[index], shapes[index].DrawnBox, shapes[index].PlacementBox);
                 }
                 return;
             }
 
             new ShapeContext(shape, baseOffset, refOffset);
-            refOffset = shape.iw_;
+            refOffset = shape.PlacementBox;
         }
 
         /// <summary>
@@ -602,8 +602,8 @@ namespace GrapeCity.Documents.Excel.PDF
             bool skipWatermark, ImageSaveOptions options)
         {
             // Offsets are read before SetShapeOffset runs.
-            var shapeOffset = shape.iv_;
-            var groupShapeOffset = shape.iw_;
+            var shapeOffset = shape.DrawnBox;
+            var groupShapeOffset = shape.PlacementBox;
 
             SetShapeOffset(shape, shapeOffset, groupShapeOffset);
 
@@ -977,19 +977,19 @@ namespace GrapeCity.Documents.Excel.PDF
         }
 
         /// <summary>
-        /// Both rectangles shift by the line weight so the stroke starts inside the image. iw_ is
+        /// Both rectangles shift by the line weight so the stroke starts inside the image. PlacementBox is
         /// put back afterwards, so drawing leaves the shape's group offset as it found it.
         /// </summary>
         private void DrawSimpleShape(Shape2 shape, RectD shapeOffset, RectD groupOffset, ViewModelRenderer gd_)
         {
-            RectD lastGroupOffset = shape.iw_;
+            RectD lastGroupOffset = shape.PlacementBox;
             double weight = (shape.Line.Weight > 0.0) ? shape.Line.Weight : 0.0;
             shapeOffset.Move(weight, weight);
             groupOffset.Move(weight, weight);
             ShapeDrawingBuilder builder = new ShapeDrawingBuilder(new ShapeContext(shape, shapeOffset, groupOffset), shapeOffset, new RectD(0, 0, groupOffset.Width, groupOffset.Height), new PageSettings());
             RichTextNode view = builder.a();
             gd_.DrawItem(view);
-            shape.iw_ = lastGroupOffset;
+            shape.PlacementBox = lastGroupOffset;
         }
 
         /// <summary>
@@ -1036,7 +1036,7 @@ namespace GrapeCity.Documents.Excel.PDF
 
             // Rotation and flip entries are collected from the picture and each of its ancestors.
             List<Tuple<double, int, Vector2>> tupleList = new List<Tuple<double, int, Vector2>>();
-            ReadGrayLine(tupleList, pictureShape, pictureShape.iv_);
+            ReadGrayLine(tupleList, pictureShape, pictureShape.DrawnBox);
 
             // The border bounds grow by the line weight. Rotated pictures use outline paths built
             // from these bounds instead of a rectangle.
@@ -1215,7 +1215,7 @@ namespace GrapeCity.Documents.Excel.PDF
                 }
             }
             if (shape.ParentGroup != null)
-                ReadGrayLine(lines, shape.ParentGroup, shape.ParentGroup.iv_);
+                ReadGrayLine(lines, shape.ParentGroup, shape.ParentGroup.DrawnBox);
         }
 
         /// <summary>
@@ -1232,10 +1232,10 @@ namespace GrapeCity.Documents.Excel.PDF
 
             foreach (Shape2 item in (IEnumerable<Shape2>)groupShape.GroupItems)
             {
-                RectD shapeOffset = item.iv_;
-                RectD shapeOffset2 = item.iw_;
-                shapeOffset.Move(-shape.iv_.Left, -shape.iv_.Top);
-                shapeOffset2.Move(-shape.iw_.Left, -shape.iw_.Top);
+                RectD shapeOffset = item.DrawnBox;
+                RectD shapeOffset2 = item.PlacementBox;
+                shapeOffset.Move(-shape.DrawnBox.Left, -shape.DrawnBox.Top);
+                shapeOffset2.Move(-shape.PlacementBox.Left, -shape.PlacementBox.Top);
 
                 if (item.Line.Weight > 0.0)
                 {

@@ -981,15 +981,15 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         /// <summary>
         /// The entry of a shape drawn in drawRect and placed by hitRect; the shape keeps both as the
-        /// offsets it is drawn at (iv_) and placed by (iw_), as the PDF and image exports read them.
+        /// offsets it is drawn at (DrawnBox) and placed by (PlacementBox), as the PDF and image exports read them.
         /// </summary>
         public DrawingEntry(Shape2 shape, RectD drawRect, RectD hitRect)
         {
             this.Shape = shape;
             this.DrawRect = drawRect;
             this.HitRect = hitRect;
-            shape.iv_ = drawRect;
-            shape.iw_ = hitRect;
+            shape.DrawnBox = drawRect;
+            shape.PlacementBox = hitRect;
         }
 
         public Shape2 Shape { get; set; }

@@ -713,7 +713,7 @@ internal class ShapeDrawingBuilder : ViewModelItem
     }
     if (current.ParentGroup == null)
       return;
-    this.CollectRotations(rotations, current.ParentGroup, current.ParentGroup.iv_, canvas);
+    this.CollectRotations(rotations, current.ParentGroup, current.ParentGroup.DrawnBox, canvas);
   }
 
   private double GetGuideValue(string name)

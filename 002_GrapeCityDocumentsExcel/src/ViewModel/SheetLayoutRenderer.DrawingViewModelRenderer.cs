@@ -295,7 +295,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 				new List<t>();
 			// Soft-edge centres are measured from the whole shape rectangle, not the clipped page
 			// rectangle, so an object split across pages keeps one consistent centre.
-			CollectSoftEdges(nonuniformEdgeShadows, pc, pc.iv_, shiftInfo);
+			CollectSoftEdges(nonuniformEdgeShadows, pc, pc.DrawnBox, shiftInfo);
 
 			// The border rectangle grows by half the line weight on each side, so the stroke sits
 			// centred on the picture edge. For example, weight 2 on a rectangle 100 wide gives X-1
@@ -409,7 +409,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
 			if (shape.ParentGroup != null)
 			{
-				CollectSoftEdges(result, shape.ParentGroup, shape.ParentGroup.iv_, pageInfo);
+				CollectSoftEdges(result, shape.ParentGroup, shape.ParentGroup.DrawnBox, pageInfo);
 			}
 		}
 
