@@ -156,8 +156,8 @@ namespace GrapeCity.Documents.Excel
             if (this.printBackgroundPicture && this.context.Worksheet.BackgroundPicture != null)
             {
                 PictureFillData picture = new PictureFillData();
-                picture.h = new RectD(left + headingWidth, top + headingHeight, cellsWidth, cellsHeight);
-                picture.ex = picture.h;
+                picture.Box = new RectD(left + headingWidth, top + headingHeight, cellsWidth, cellsHeight);
+                picture.ex = picture.Box;
                 picture.ez = this.context.Worksheet.BackgroundPicture;
                 picture.fj = Drawing.ImageLayout.Tile;
                 picture.fk = Drawing.ImageType.Unknown;
@@ -322,8 +322,8 @@ namespace GrapeCity.Documents.Excel
             if (pictureBytes != null && pictureWidth > 0d && pictureHeight > 0d)
             {
                 PictureFillData image = new PictureFillData();
-                image.h = new RectD(pictureLeft, top, pictureWidth, pictureHeight);
-                image.ex = image.h;
+                image.Box = new RectD(pictureLeft, top, pictureWidth, pictureHeight);
+                image.ex = image.Box;
                 image.ez = pictureBytes;
                 image.fj = Drawing.ImageLayout.Stretch;
                 image.fk = PrintAreaText.GetImageType(picture.Filename, pictureBytes);
@@ -339,9 +339,9 @@ namespace GrapeCity.Documents.Excel
                 run.x.c = text.Italic;
                 run.x.d = text.Underline ? UnderlineType.Single : UnderlineType.None;
                 run.a = text.FontSize;
-                run.j = ColorValue.Black;
+                run.Color = ColorValue.Black;
                 run.z = new RectD(textLeft, top, textWidth, height);
-                run.h = run.z;
+                run.Box = run.z;
                 run.ad = alignment;
                 run.ae = isHeader ? VerticalAlignment.Top : VerticalAlignment.Bottom;
                 items.Add(run);

@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Excel.PDF
         {
             RectD box = new RectD(0, 0, width, height);
             BarcodeShape shape = new BarcodeShape();
-            shape.h = box;
+            shape.Box = box;
             shape.fs = new BarcodeOptions();
             shape.ft = new TextFormat { FontName = "Arial", FontSize = DefaultCaptionSize };
             if (barcode == null)
@@ -170,7 +170,7 @@ namespace GrapeCity.Documents.Excel.PDF
             ViewModel.RichTextRun run = new ViewModel.RichTextRun();
             run.w = text;
             run.z = box;
-            run.h = box;
+            run.Box = box;
             run.a = 11;
             run.ad = HorizontalAlignment.Center;
             run.ae = VerticalAlignment.Center;

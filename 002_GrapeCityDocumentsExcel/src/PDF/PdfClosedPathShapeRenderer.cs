@@ -36,7 +36,7 @@ namespace GrapeCity.Documents.Excel.PDF
             var oldTransform = DrawingGraphics.Transform;
             if (vm.gn)
             {
-                ApplyFlipSequence(vm.m, oldTransform);
+                ApplyFlipSequence(vm.Transforms, oldTransform);
             }
             foreach (var vmShape in vm.gi)
             {
@@ -177,7 +177,7 @@ namespace GrapeCity.Documents.Excel.PDF
                         }
                         else
                         {
-                            var brush = CreateFillBrush(vm.aj, vmShape.d, vm.h.Width, vm.h.Height, false);
+                            var brush = CreateFillBrush(vm.aj, vmShape.d, vm.Box.Width, vm.Box.Height, false);
                             switch (brush)
                             {
                                 case RadialGradientBrush rgBrush:

@@ -1067,7 +1067,7 @@ namespace GrapeCity.Documents.Excel.PDF
             cko.aj = pictureShape.Fill;
             cko.fb = (d) ? 0 : pictureData.Transparency;
 
-            cko.m = tupleList;
+            cko.Transforms = tupleList;
 
             cko.fj = pictureData.Layout;
             cko.fk = pictureData.Type;
@@ -1078,7 +1078,7 @@ namespace GrapeCity.Documents.Excel.PDF
                 transPicture.Add(itemModel.a());
             }
 
-            cko.n = transPicture;
+            cko.ClipPaths = transPicture;
 
             // The fill is inset by half the line weight so the stroke centres on the edge.
             cko.ApplyInset(num / 2.0, num / 2.0);
@@ -1097,7 +1097,7 @@ namespace GrapeCity.Documents.Excel.PDF
                         if (pictureData.CornerRadius != 0)
                         {
                             ViewModel.GroupShape shapeBorderView = new ViewModel.GroupShape();
-                            shapeBorderView.h = new RectD(0, 0, boundOffset.Width, boundOffset.Height);
+                            shapeBorderView.Box = new RectD(0, 0, boundOffset.Width, boundOffset.Height);
                             shapeBorderView.gj = pictureShape.Line;
                             shapeBorderView.gk = pictureShape.Line.Weight;
                             shapeBorderView.ShapeName = pictureShape.Rotation;
@@ -1112,7 +1112,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             shapeBorderView.gn = true;
                             foreach (var grayLine in tupleList)
                             {
-                                shapeBorderView.m.Add(new Tuple<double, int, Vector2>(grayLine.Item1, grayLine.Item2, grayLine.Item3));
+                                shapeBorderView.Transforms.Add(new Tuple<double, int, Vector2>(grayLine.Item1, grayLine.Item2, grayLine.Item3));
                             }
                             c.DrawItem(shapeBorderView);
                         }
@@ -1125,7 +1125,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             shapeBorderView.ShapeName = pictureShape.Rotation;
                             foreach (var grayLine in tupleList)
                             {
-                                shapeBorderView.m.Add(new Tuple<double, int, Vector2>(grayLine.Item1, grayLine.Item2, grayLine.Item3));
+                                shapeBorderView.Transforms.Add(new Tuple<double, int, Vector2>(grayLine.Item1, grayLine.Item2, grayLine.Item3));
                             }
                             shapeBorderView.Move(num / 2.0, num / 2.0);
                             c.DrawItem(shapeBorderView);
@@ -1138,7 +1138,7 @@ namespace GrapeCity.Documents.Excel.PDF
                         if (pictureData.CornerRadius != 0)
                         {
                             ViewModel.GroupShape shapeBorderView = new ViewModel.GroupShape();
-                            shapeBorderView.h = new RectD(0, 0, boundOffset.Width, boundOffset.Height);
+                            shapeBorderView.Box = new RectD(0, 0, boundOffset.Width, boundOffset.Height);
                             shapeBorderView.gj = pictureShape.Line;
                             shapeBorderView.gk = pictureShape.Line.Weight;
                             shapeBorderView.ShapeName = pictureShape.Rotation;
@@ -1153,7 +1153,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             shapeBorderView.gn = true;
                             foreach (var grayLine in tupleList)
                             {
-                                shapeBorderView.m.Add(new Tuple<double, int, Vector2>(grayLine.Item1, grayLine.Item2, grayLine.Item3));
+                                shapeBorderView.Transforms.Add(new Tuple<double, int, Vector2>(grayLine.Item1, grayLine.Item2, grayLine.Item3));
                             }
                             c.DrawItem(shapeBorderView);
                         }
@@ -1168,7 +1168,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             shapeBorderView.ShapeName = pictureShape.Rotation;
                             foreach (var grayLine in tupleList)
                             {
-                                shapeBorderView.m.Add(new Tuple<double, int, Vector2>(grayLine.Item1, grayLine.Item2, grayLine.Item3));
+                                shapeBorderView.Transforms.Add(new Tuple<double, int, Vector2>(grayLine.Item1, grayLine.Item2, grayLine.Item3));
                             }
                             shapeBorderView.Move(num / 2.0, num / 2.0);
                             c.DrawItem(shapeBorderView);

@@ -37,7 +37,7 @@ namespace GrapeCity.Documents.Excel.PDF
             {
                 // Only applied when the flag is set; otherwise the outlines are drawn in the
                 // current transform unchanged.
-                ApplyFlipSequence(vm.m, oldTransform);
+                ApplyFlipSequence(vm.Transforms, oldTransform);
             }
             foreach (var vmShape in vm.gi)
             {
@@ -195,7 +195,7 @@ namespace GrapeCity.Documents.Excel.PDF
                         }
                         else
                         {
-                            var brush = CreateFillBrush(vm.aj, vmShape.d, vm.h.Width, vm.h.Height, false);
+                            var brush = CreateFillBrush(vm.aj, vmShape.d, vm.Box.Width, vm.Box.Height, false);
                             // Radial gradient brushes get their stops rebuilt before use; other
                             // brush kinds are used as created.
                             switch (brush)
@@ -251,7 +251,7 @@ namespace GrapeCity.Documents.Excel.PDF
             // 2.5 becomes 2 under banker's rounding.
             var wr = vm.eo < 1.0 ? 1 : (int)Math.Round(vm.eo);
             // The line colour is always fully opaque.
-            GrapeCity.Documents.Drawing.Pen pen = new GrapeCity.Documents.Drawing.Pen(System.Drawing.Color.FromArgb(255, vm.j.fc, vm.j.fd, vm.j.fe), wr);
+            GrapeCity.Documents.Drawing.Pen pen = new GrapeCity.Documents.Drawing.Pen(System.Drawing.Color.FromArgb(255, vm.Color.fc, vm.Color.fd, vm.Color.fe), wr);
             if (vm.ep != null)
             {
                 pen.DashOffset = (float)vm.eq;
@@ -266,9 +266,9 @@ namespace GrapeCity.Documents.Excel.PDF
 
             // When bounds are given, the line is clipped to them, and the clip is popped right
             // after drawing so it does not affect later drawing.
-            if (vm.i.HasValue)
+            if (vm.ItemClip.HasValue)
             {
-                var vmShapesBoundsRectangle = vm.i.Value;
+                var vmShapesBoundsRectangle = vm.ItemClip.Value;
                 var clipRegion = DrawingGraphics.CreateClipRegion(new RectangleF((float)vmShapesBoundsRectangle.X, (float)vmShapesBoundsRectangle.Y,
                     (float)vmShapesBoundsRectangle.Width, (float)vmShapesBoundsRectangle.Height));
                 DrawingGraphics.PushClip(clipRegion);
@@ -283,11 +283,11 @@ namespace GrapeCity.Documents.Excel.PDF
         //Rectangle
         protected override void DrawStrokedRectangle(RectangleShape2 vm)
         {
-            var rect = new RectangleF((float)vm.h.X, (float)vm.h.Y, (float)vm.h.Width, (float)vm.h.Height);
+            var rect = new RectangleF((float)vm.Box.X, (float)vm.Box.Y, (float)vm.Box.Width, (float)vm.Box.Height);
             // Same width rule as for lines: at least one, otherwise rounded.
             var wr = vm.es < 1.0 ? 1 : (int)Math.Round(vm.es);
             // The value in k is turned into alpha, so 0 gives 255 (opaque) and 1 gives 0.
-            GrapeCity.Documents.Drawing.Pen pen = new GrapeCity.Documents.Drawing.Pen(System.Drawing.Color.FromArgb((int)((1.0f - vm.k) * 255), vm.er.fc, vm.er.fd, vm.er.fe), wr);
+            GrapeCity.Documents.Drawing.Pen pen = new GrapeCity.Documents.Drawing.Pen(System.Drawing.Color.FromArgb((int)((1.0f - vm.TransparencyAmount) * 255), vm.er.fc, vm.er.fd, vm.er.fe), wr);
             // The long and system dash variants map onto the nearest standard dash style; a value
             // without a case keeps the pen's default.
             switch (vm.ev)
@@ -360,7 +360,7 @@ namespace GrapeCity.Documents.Excel.PDF
             var oldTransform = DrawingGraphics.Transform;
             // The flip sequence is always applied for rectangles, unlike freeform shapes where it
             // depends on a flag.
-            ApplyFlipSequence(vm.m, oldTransform);
+            ApplyFlipSequence(vm.Transforms, oldTransform);
             DrawingGraphics.DrawRectangle(rect, pen);
 
             // Restores the transform saved before the flip.

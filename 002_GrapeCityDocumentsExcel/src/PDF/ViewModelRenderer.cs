@@ -172,7 +172,7 @@ namespace GrapeCity.Documents.Excel.PDF
             if (this.graphics == null)
                 return;
             var p = new Pen(
-                Color.FromArgb(255, line.j.fc, line.j.fd, line.j.fe),
+                Color.FromArgb(255, line.Color.fc, line.Color.fd, line.Color.fe),
                 (float) line.eo);
             if (line.ep != null)
             {
@@ -183,9 +183,9 @@ namespace GrapeCity.Documents.Excel.PDF
                     p.DashPattern[i] = (float) line.ep[i];
             }
 
-            if (line.i.HasValue)
+            if (line.ItemClip.HasValue)
             {
-                var clipBounds = line.i.Value;
+                var clipBounds = line.ItemClip.Value;
                 var clipRegion = this.graphics.CreateClipRegion(new RectangleF((float)clipBounds.X, (float)clipBounds.Y, (float)clipBounds.Width, (float)clipBounds.Height));
                 this.graphics.PushClip(clipRegion);
                 this.graphics.DrawLine(
@@ -215,26 +215,26 @@ namespace GrapeCity.Documents.Excel.PDF
         {
             if (this.graphics == null)
                 return;
-            var fillRect = new RectangleF((float)shape.h.X, (float)shape.h.Y, (float)shape.h.Width, (float)shape.h.Height);
+            var fillRect = new RectangleF((float)shape.Box.X, (float)shape.Box.Y, (float)shape.Box.Width, (float)shape.Box.Height);
             var brush = new SolidBrush(
-                Color.FromArgb(shape.o ? shape.j.ff : (int)(255 * (1 - shape.k)), shape.j.fc,
-                    shape.j.fd, shape.j.fe));
+                Color.FromArgb(shape.UseColorAlpha ? shape.Color.ff : (int)(255 * (1 - shape.TransparencyAmount)), shape.Color.fc,
+                    shape.Color.fd, shape.Color.fe));
 
             var currentTransform = this.graphics.Transform;
 
             // The flip and rotation are applied before the shape clip path is created, so the clip
             // is built in the same transformed space as the fill.
-            this.ApplyFlipSequence(shape.m, currentTransform);
+            this.ApplyFlipSequence(shape.Transforms, currentTransform);
             IClipRegion clip = null;
-            if (shape.n.Count > 0)
+            if (shape.ClipPaths.Count > 0)
             {
-                var path = this.CreateGeometryPath(shape.n[0]);
+                var path = this.CreateGeometryPath(shape.ClipPaths[0]);
                 clip = this.DrawingGraphics.CreateClipRegion(path);
                 this.DrawingGraphics.PushClip(clip);
             }
-            if (shape.i.HasValue)
+            if (shape.ItemClip.HasValue)
             {
-                var clipBounds = shape.i.Value;
+                var clipBounds = shape.ItemClip.Value;
 
                 var clipRegion = this.graphics.CreateClipRegion(new RectangleF((float)clipBounds.X, (float)clipBounds.Y, (float)clipBounds.Width, (float)clipBounds.Height));
                 this.graphics.PushClip(clipRegion);
@@ -324,19 +324,19 @@ namespace GrapeCity.Documents.Excel.PDF
             if (this.graphics == null)
                 return;
 
-            var fillRect = new RectangleF((float)shape.h.X, (float)shape.h.Y, (float)shape.h.Width, (float)shape.h.Height);
+            var fillRect = new RectangleF((float)shape.Box.X, (float)shape.Box.Y, (float)shape.Box.Width, (float)shape.Box.Height);
 
             Brush brush = null;
 
             var beginStop = Color.FromArgb(
-                shape.o ? shape.p[0].a.ff : (int)(255 * (1 - shape.p[0].b)),
+                shape.UseColorAlpha ? shape.p[0].a.ff : (int)(255 * (1 - shape.p[0].b)),
                 shape.p[0].a.fc,
                 shape.p[0].a.fd,
                 shape.p[0].a.fe
             );
 
             var endStop = Color.FromArgb(
-                shape.o ? shape.p[shape.p.Count - 1].a.ff : (int)(255 * (1 - shape.p[shape.p.Count - 1].b)),
+                shape.UseColorAlpha ? shape.p[shape.p.Count - 1].a.ff : (int)(255 * (1 - shape.p[shape.p.Count - 1].b)),
                 shape.p[shape.p.Count - 1].a.fc,
                 shape.p[shape.p.Count - 1].a.fd,
                 shape.p[shape.p.Count - 1].a.fe
@@ -349,8 +349,8 @@ namespace GrapeCity.Documents.Excel.PDF
                     var startPoint = new PointF(0f, 0f);
                     var endPoint = new PointF(0f, 0f);
 
-                    var width = shape.h.Width;
-                    var height = shape.h.Height;
+                    var width = shape.Box.Width;
+                    var height = shape.Box.Height;
 
                     double sweepAngle = 0;
                     // Endpoints are in 0..1 box-relative coordinates. The angle range picks the
@@ -448,7 +448,7 @@ namespace GrapeCity.Documents.Excel.PDF
                         foreach (var stop in shape.p)
                         {
                             var color = Color.FromArgb(
-                                shape.o ? stop.a.ff : (int)(255 * (1 - stop.b)),
+                                shape.UseColorAlpha ? stop.a.ff : (int)(255 * (1 - stop.b)),
                                 stop.a.fc,
                                 stop.a.fd,
                                 stop.a.fe);
@@ -469,9 +469,9 @@ namespace GrapeCity.Documents.Excel.PDF
             }
 
             IClipRegion clip = null;
-            if (shape.n.Count > 0)
+            if (shape.ClipPaths.Count > 0)
             {
-                var path = this.CreateGeometryPath(shape.n[0]);
+                var path = this.CreateGeometryPath(shape.ClipPaths[0]);
                 clip = this.DrawingGraphics.CreateClipRegion(path);
                 this.DrawingGraphics.PushClip(clip);
             }
@@ -487,11 +487,11 @@ namespace GrapeCity.Documents.Excel.PDF
         {
             if (this.graphics == null)
                 return;
-            var fillRect = new RectangleF((float)shape.h.X, (float)shape.h.Y, (float)shape.h.Width, (float)shape.h.Height);
+            var fillRect = new RectangleF((float)shape.Box.X, (float)shape.Box.Y, (float)shape.Box.Width, (float)shape.Box.Height);
             var brush = new HatchBrush();
             // Hatch colours are opaque unless o is set.
-            brush.ForeColor = Color.FromArgb(shape.o ? shape.u.ff : 255, shape.u.fc, shape.u.fd, shape.u.fe);
-            brush.BackColor = Color.FromArgb(shape.o ? shape.t.ff : 255, shape.t.fc, shape.t.fd, shape.t.fe);
+            brush.ForeColor = Color.FromArgb(shape.UseColorAlpha ? shape.u.ff : 255, shape.u.fc, shape.u.fd, shape.u.fe);
+            brush.BackColor = Color.FromArgb(shape.UseColorAlpha ? shape.t.ff : 255, shape.t.fc, shape.t.fd, shape.t.fe);
 
             switch (shape.v)
             {
@@ -560,7 +560,7 @@ namespace GrapeCity.Documents.Excel.PDF
             for (var i = 0; i < shape.gh.Length; i++)
                 points[i] = new PointF((float)shape.gh[i].iuh, (float)shape.gh[i].iui);
             var brush = new SolidBrush(
-                Color.FromArgb(255, shape.j.fc, shape.j.fd, shape.j.fe)
+                Color.FromArgb(255, shape.Color.fc, shape.Color.fd, shape.Color.fe)
             );
             this.graphics.FillPolygon(points, brush);
         }
@@ -578,7 +578,7 @@ namespace GrapeCity.Documents.Excel.PDF
             for (var i = 1; i < shape.gh.Length; i++)
                 path.AddLine(new PointF((float)shape.gh[i].iuh, (float)shape.gh[i].iui));
             var p = new Pen(
-                Color.FromArgb(255, shape.j.fc, shape.j.fd, shape.j.fe)
+                Color.FromArgb(255, shape.Color.fc, shape.Color.fd, shape.Color.fe)
             );
 
             path.EndFigure(FigureEnd.Open);
@@ -678,10 +678,10 @@ namespace GrapeCity.Documents.Excel.PDF
                 if (bs.Width <= 0 || bs.Height <= 0)
                     return;
 
-                var anchor = new PointF((float)qrCode.h.X, (float)qrCode.h.Y);
+                var anchor = new PointF((float)qrCode.Box.X, (float)qrCode.Box.Y);
                 var margH = qrCode.fo;
                 var margV = qrCode.fr;
-                var bounds = new RectangleF(anchor, new SizeF((float)qrCode.h.Width, (float)qrCode.h.Height));
+                var bounds = new RectangleF(anchor, new SizeF((float)qrCode.Box.Width, (float)qrCode.Box.Height));
 
                 var ct = graphics.Transform;
 
@@ -732,11 +732,11 @@ namespace GrapeCity.Documents.Excel.PDF
         /// </summary>
         static float GetLinearBarcodeScale(BarcodeShape qrCode, double ratio, double vsize, double hsize)
         {
-            if (qrCode.h.Width / qrCode.h.Height > ratio)
+            if (qrCode.Box.Width / qrCode.Box.Height > ratio)
             {
-                return (float)((qrCode.h.Height - qrCode.fq - qrCode.fr) / vsize);
+                return (float)((qrCode.Box.Height - qrCode.fq - qrCode.fr) / vsize);
             }
-            return (float)((qrCode.h.Width - qrCode.fo - qrCode.fp) / hsize);
+            return (float)((qrCode.Box.Width - qrCode.fo - qrCode.fp) / hsize);
         }
 
         /// <summary>
@@ -744,11 +744,11 @@ namespace GrapeCity.Documents.Excel.PDF
         /// </summary>
         static float GetSquareBarcodeScale(BarcodeShape qrCode, double size)
         {
-            if (qrCode.h.Height > qrCode.h.Width)
+            if (qrCode.Box.Height > qrCode.Box.Width)
             {
-                return (float)((qrCode.h.Width - qrCode.fo - qrCode.fp) / size);
+                return (float)((qrCode.Box.Width - qrCode.fo - qrCode.fp) / size);
             }
-            return (float)((qrCode.h.Height - qrCode.fq - qrCode.fr) / size);
+            return (float)((qrCode.Box.Height - qrCode.fq - qrCode.fr) / size);
         }
 
         /// <summary>
@@ -767,24 +767,24 @@ namespace GrapeCity.Documents.Excel.PDF
         {
             if (this.graphics == null)
                 return;
-            var fillRect = new RectangleF((float)shape.h.X, (float)shape.h.Y, (float)shape.h.Width, (float)shape.h.Height);
-            var brush = this.CreateFillBrush(shape.aj, fwo.norm, shape.h.Width, shape.h.Height,
+            var fillRect = new RectangleF((float)shape.Box.X, (float)shape.Box.Y, (float)shape.Box.Width, (float)shape.Box.Height);
+            var brush = this.CreateFillBrush(shape.aj, fwo.norm, shape.Box.Width, shape.Box.Height,
                 false);
 
             var currentTransform = this.graphics.Transform;
-            this.ApplyFlipSequence(shape.m, currentTransform);
+            this.ApplyFlipSequence(shape.Transforms, currentTransform);
 
             IClipRegion clip = null;
-            if (shape.n.Count > 0)
+            if (shape.ClipPaths.Count > 0)
             {
-                var path = this.CreateGeometryPath(shape.n[0]);
+                var path = this.CreateGeometryPath(shape.ClipPaths[0]);
                 clip = this.DrawingGraphics.CreateClipRegion(path);
                 this.DrawingGraphics.PushClip(clip);
             }
 
-            if (shape.i.HasValue)
+            if (shape.ItemClip.HasValue)
             {
-                var clipBounds = shape.i.Value;
+                var clipBounds = shape.ItemClip.Value;
 
                 var clipRegion = this.graphics.CreateClipRegion(new RectangleF((float)clipBounds.X, (float)clipBounds.Y, (float)clipBounds.Width, (float)clipBounds.Height));
                 this.graphics.PushClip(clipRegion);
@@ -811,7 +811,7 @@ namespace GrapeCity.Documents.Excel.PDF
         /// </summary>
         protected virtual void DrawPictureShape(PictureFillData pic)
         {
-            if (this.graphics == null || pic.h.Width <= 0 || pic.h.Height <= 0)
+            if (this.graphics == null || pic.Box.Width <= 0 || pic.Box.Height <= 0)
                 return;
             RectangleF destRect;
             RectangleF? srcRect = null;
@@ -840,7 +840,7 @@ namespace GrapeCity.Documents.Excel.PDF
                     break;
             }
 
-            destRect = new RectangleF((float)pic.h.X, (float)pic.h.Y, (float)pic.h.Width, (float)pic.h.Height);
+            destRect = new RectangleF((float)pic.Box.X, (float)pic.Box.Y, (float)pic.Box.Width, (float)pic.Box.Height);
 
             if (flag2)
                 imageAlign = new ImageAlign(horizontalAlignment: ImageAlignHorz.Center,
@@ -894,11 +894,11 @@ namespace GrapeCity.Documents.Excel.PDF
             }
 
             var transform = this.graphics.Transform;
-            this.ApplyFlipSequence(pic.m, transform);
+            this.ApplyFlipSequence(pic.Transforms, transform);
             IClipRegion clip1 = null;
-            if (pic.n.Count > 0)
+            if (pic.ClipPaths.Count > 0)
             {
-                var path = this.CreateGeometryPath(pic.n[0]);
+                var path = this.CreateGeometryPath(pic.ClipPaths[0]);
                 clip1 = this.DrawingGraphics.CreateClipRegion(path);
                 this.DrawingGraphics.PushClip(clip1);
             }
@@ -1126,7 +1126,7 @@ namespace GrapeCity.Documents.Excel.PDF
             var oldTransform = this.DrawingGraphics.Transform;
             if (group.gn)
             {
-                this.ApplyFlipSequence(group.m, oldTransform);
+                this.ApplyFlipSequence(group.Transforms, oldTransform);
             }
 
             foreach (var subPath in group.gi)
@@ -1241,7 +1241,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             }
                             else
                             {
-                                var brush = this.CreateFillBrush(group.aj, subPath.d, group.h.Width, group.h.Height);
+                                var brush = this.CreateFillBrush(group.aj, subPath.d, group.Box.Width, group.Box.Height);
                                 if (brush != null)
                                 {
                                     this.graphics.FillPath(p, brush);
@@ -1272,19 +1272,19 @@ namespace GrapeCity.Documents.Excel.PDF
         /// </summary>
         private void DrawChart(ViewModel.ChartShape chart)
         {
-            GrapeCity.DataVisualization.Chart.ISize size = DrawingFactory.buildSize(chart.h.Width,
-                chart.h.Height);
+            GrapeCity.DataVisualization.Chart.ISize size = DrawingFactory.buildSize(chart.Box.Width,
+                chart.Box.Height);
 
             var oldTransform = this.graphics.Transform;
-            this.graphics.Transform = Matrix3x2.CreateTranslation((float)chart.h.Left, (float)chart.h.Top) * oldTransform;
+            this.graphics.Transform = Matrix3x2.CreateTranslation((float)chart.Box.Left, (float)chart.Box.Top) * oldTransform;
 
 
             var pc = new GrapeCity.DataVisualization.Chart.PluginCollection();
             var lv = new GrapeCity.DataVisualization.Chart.SjsLegendViewManagerPlugin();
-            pc.register(chart.gd);
-            pc.register(chart.gc);
-            pc.register(chart.ga);
-            pc.register(chart.gb);
+            pc.register(chart.TextStylesPlugin);
+            pc.register(chart.ExtraOptionsPlugin);
+            pc.register(chart.RuleActionsPlugin);
+            pc.register(chart.SheetPlugin);
 
             pc.register(new GrapeCity.DataVisualization.Chart.TrendlineExpressionPlugin(), true);
             pc.register(GrapeCity.DataVisualization.Chart.ExcelIntervalHiddenAxisPlugin.defaultPlugin, true);
@@ -1300,7 +1300,7 @@ namespace GrapeCity.Documents.Excel.PDF
                 pc.register(GrapeCity.DataVisualization.Chart.ExcelWaterfallOverlayPlugin.defaultPlugin);
             }
 
-            var re = new ChartRenderSurface(this.graphics, this.fontCollection, chart.h);
+            var re = new ChartRenderSurface(this.graphics, this.fontCollection, chart.Box);
 
             var flex = new GrapeCity.DataVisualization.Chart.FlexDV(chart.fy, size, re, pc, null);
 
@@ -1334,10 +1334,10 @@ namespace GrapeCity.Documents.Excel.PDF
             flex.Layout();
             flex.Render();
 
-            pc.unregister(chart.gd);
-            pc.unregister(chart.gc);
-            pc.unregister(chart.ga);
-            pc.unregister(chart.gb);
+            pc.unregister(chart.TextStylesPlugin);
+            pc.unregister(chart.ExtraOptionsPlugin);
+            pc.unregister(chart.RuleActionsPlugin);
+            pc.unregister(chart.SheetPlugin);
             pc.unregister(lv);
 
             flex.Dispose();
@@ -1380,7 +1380,7 @@ namespace GrapeCity.Documents.Excel.PDF
         protected void FillClipWithImage(GroupShape group, IPath clipPath)
         {
             var block = group.gm;
-            var rcBlock = new RectangleF((float)block.h.X, (float)block.h.Y, (float)block.h.Width, (float)block.h.Height);
+            var rcBlock = new RectangleF((float)block.Box.X, (float)block.Box.Y, (float)block.Box.Width, (float)block.Box.Height);
             IImage img = null;
             if (block.fa != null)
             {
@@ -1416,7 +1416,7 @@ namespace GrapeCity.Documents.Excel.PDF
             var clip1 = this.graphics.CreateClipRegion(clipPath);
             this.graphics.PushClip(clip1);
             var transform = this.graphics.Transform;
-            this.ApplyFlipSequence(block.m, transform);
+            this.ApplyFlipSequence(block.Transforms, transform);
             if (!block.Tiled)
             {
                 if (block.fk == ImageType.SVG)
@@ -2306,7 +2306,7 @@ namespace GrapeCity.Documents.Excel.PDF
         {
             double value = 0;
 
-            foreach (var lt in shape.m)
+            foreach (var lt in shape.Transforms)
             {
                 int flip = lt.Item2;
                 double rot = lt.Item1;
@@ -2366,9 +2366,9 @@ namespace GrapeCity.Documents.Excel.PDF
         {
             if (this.graphics == null)
                 return;
-            var rect = new RectangleF((float)shape.h.X, (float)shape.h.Y, (float)shape.h.Width, (float)shape.h.Height);
+            var rect = new RectangleF((float)shape.Box.X, (float)shape.Box.Y, (float)shape.Box.Width, (float)shape.Box.Height);
             var p = new Pen(
-                Color.FromArgb((int)((1 - shape.k) * 255), shape.er.fc, shape.er.fd,
+                Color.FromArgb((int)((1 - shape.TransparencyAmount) * 255), shape.er.fc, shape.er.fd,
                     shape.er.fe), (float)shape.es);
             switch (shape.ev)
             {
@@ -2437,7 +2437,7 @@ namespace GrapeCity.Documents.Excel.PDF
             }
 
             var oldTransform = this.graphics.Transform;
-            this.ApplyFlipSequence(shape.m, oldTransform);
+            this.ApplyFlipSequence(shape.Transforms, oldTransform);
             this.graphics.DrawRectangle(rect, p);
 
             this.graphics.Transform = oldTransform;
@@ -2452,16 +2452,16 @@ namespace GrapeCity.Documents.Excel.PDF
         {
             if (this.graphics == null)
                 return;
-            var rect = new RectangleF((float)shape.h.X, (float)shape.h.Y, (float)shape.h.Width, (float)shape.h.Height);
+            var rect = new RectangleF((float)shape.Box.X, (float)shape.Box.Y, (float)shape.Box.Width, (float)shape.Box.Height);
             var p = new Pen(
-                Color.FromArgb(255, shape.j.fc, shape.j.fd, shape.j.fe),
+                Color.FromArgb(255, shape.Color.fc, shape.Color.fd, shape.Color.fe),
                 (float)shape.eo);
             this.graphics.DrawRectangle(rect, p);
             var poses = new PointF[3];
             for (var i = 0; i < 3; i++)
                 poses[i] = new PointF((float)shape.gp[i].iuh, (float)shape.gp[i].iui);
             this.graphics.DrawPolygon(poses, p);
-            this.graphics.FillPolygon(poses, (Color)shape.j);
+            this.graphics.FillPolygon(poses, (Color)shape.Color);
         }
 
         protected virtual void DrawEllipseShape(EllipseShape shape)
@@ -2476,18 +2476,18 @@ namespace GrapeCity.Documents.Excel.PDF
 
         private void DrawEllipseOutline(EllipseShape shape)
         {
-            var rc = new RectangleF((float)shape.h.X, (float)shape.h.Y, (float)shape.h.Width, (float)shape.h.Height);
+            var rc = new RectangleF((float)shape.Box.X, (float)shape.Box.Y, (float)shape.Box.Width, (float)shape.Box.Height);
             var p = new Pen(
-                Color.FromArgb(255, shape.j.fc, shape.j.fd, shape.j.fe),
+                Color.FromArgb(255, shape.Color.fc, shape.Color.fd, shape.Color.fe),
                 (float)shape.eo);
             this.graphics.DrawEllipse(rc, p);
         }
 
         private void FillEllipseShape(EllipseShape shape)
         {
-            var rc = new RectangleF((float)shape.h.X, (float)shape.h.Y, (float)shape.h.Width, (float)shape.h.Height);
+            var rc = new RectangleF((float)shape.Box.X, (float)shape.Box.Y, (float)shape.Box.Width, (float)shape.Box.Height);
             this.graphics.FillEllipse(rc,
-                Color.FromArgb(255, shape.j.fc, shape.j.fd, shape.j.fe));
+                Color.FromArgb(255, shape.Color.fc, shape.Color.fd, shape.Color.fe));
         }
 
         /// <summary>
@@ -2500,9 +2500,9 @@ namespace GrapeCity.Documents.Excel.PDF
         {
             if (this.graphics == null)
                 return;
-            var rc = new RectangleF((float)marker.h.X, (float)marker.h.Y, (float)marker.h.Width, (float)marker.h.Height);
+            var rc = new RectangleF((float)marker.Box.X, (float)marker.Box.Y, (float)marker.Box.Width, (float)marker.Box.Height);
             var p = new Pen(
-                Color.FromArgb(255, marker.j.fc, marker.j.fd, marker.j.fe),
+                Color.FromArgb(255, marker.Color.fc, marker.Color.fd, marker.Color.fe),
                 (float)marker.OutlineWidth);
             this.graphics.DrawRectangle(rc, p);
             PointF lt;
@@ -2511,14 +2511,14 @@ namespace GrapeCity.Documents.Excel.PDF
                 RectangleF lcRect;
                 if (marker.Side == AnchorPosition.OutsideLeft)
                 {
-                    var x = (float)(marker.h.X - 12 - 1.5);
-                    var y = (float)(marker.h.Y + marker.h.Height / 2 - 6.0);
+                    var x = (float)(marker.Box.X - 12 - 1.5);
+                    var y = (float)(marker.Box.Y + marker.Box.Height / 2 - 6.0);
                     lcRect = new RectangleF(x, y, 12, 12);
                 }
                 else
                 {
-                    var x = (float)(marker.h.X + 1.5 + marker.h.Width);
-                    var y = (float)(marker.h.Y + marker.h.Height / 2 - 6.0);
+                    var x = (float)(marker.Box.X + 1.5 + marker.Box.Width);
+                    var y = (float)(marker.Box.Y + marker.Box.Height / 2 - 6.0);
                     lcRect = new RectangleF(x, y, 12, 12);
                 }
 
@@ -2527,14 +2527,14 @@ namespace GrapeCity.Documents.Excel.PDF
             else
             {
                 float startX = 0;
-                float startY = (float)(marker.h.Y + marker.h.Height / 2);
+                float startY = (float)(marker.Box.Y + marker.Box.Height / 2);
                 if (marker.Side == AnchorPosition.OutsideLeft)
                 {
-                    startX = (float)marker.h.X - 14;
+                    startX = (float)marker.Box.X - 14;
                 }
                 else if (marker.Side == AnchorPosition.OutsideRight)
                 {
-                    startX = (float)marker.h.X + 2 + (float)marker.h.Width;
+                    startX = (float)marker.Box.X + 2 + (float)marker.Box.Width;
                 }
                 else
                 {
@@ -2607,7 +2607,7 @@ namespace GrapeCity.Documents.Excel.PDF
                 path.EndFigure(FigureEnd.Closed);
 
                 path.Close();
-                this.graphics.FillPath(path, (Color)marker.j);
+                this.graphics.FillPath(path, (Color)marker.Color);
             }
         }
 
@@ -2616,9 +2616,9 @@ namespace GrapeCity.Documents.Excel.PDF
         /// </summary>
         protected virtual void DrawTextShape(ViewModel.RichTextRun text)
         {
-            if (text.i.HasValue)
+            if (text.ItemClip.HasValue)
             {
-                var clipBounds = text.i.Value;
+                var clipBounds = text.ItemClip.Value;
                 var clipRegion = this.graphics.CreateClipRegion(new RectangleF((float)clipBounds.X, (float)clipBounds.Y, (float)clipBounds.Width, (float)clipBounds.Height));
                 this.graphics.PushClip(clipRegion);
                 this.DrawTextContent(text);
@@ -2692,7 +2692,7 @@ namespace GrapeCity.Documents.Excel.PDF
 
             tf.Strikethrough = text.x.e;
             tf.FontSize = (float)text.a;
-            tf.ForeColor = Color.FromArgb(255, text.j.fc, text.j.fd, text.j.fe);
+            tf.ForeColor = Color.FromArgb(255, text.Color.fc, text.Color.fd, text.Color.fe);
 
             var align = this.ToTextAlignment(text.ad);
             var paraAlign = this.ToParagraphAlignment(text.ae);
@@ -2824,9 +2824,9 @@ namespace GrapeCity.Documents.Excel.PDF
 
                 // Character ellipsis is only applied when a clip rectangle exists, and the clip
                 // width is the available width.
-                if (text.af == TextOverflowMode.CharacterEllipsis && text.i.HasValue)
+                if (text.af == TextOverflowMode.CharacterEllipsis && text.ItemClip.HasValue)
                 {
-                    txt = this.ApplyCharacterEllipsis(text.i.Value.Width, tf, txt);
+                    txt = this.ApplyCharacterEllipsis(text.ItemClip.Value.Width, tf, txt);
                 }
 
                 this.AppendText(tl, text.ag, txt, tf);
@@ -3633,9 +3633,9 @@ namespace GrapeCity.Documents.Excel.PDF
             {
                 if (ausStandardFeatures)
                 {
-                    if (cell.i.HasValue)
+                    if (cell.ItemClip.HasValue)
                     {
-                        var clipBounds = cell.i.Value;
+                        var clipBounds = cell.ItemClip.Value;
                         var clipRegion = this.graphics.CreateClipRegion(new RectangleF((float)clipBounds.X, (float)clipBounds.Y, (float)clipBounds.Width, (float)clipBounds.Height));
                         this.graphics.PushClip(clipRegion);
                         this.DrawSingleParagraphCell(cell, cell.eg[0]);
@@ -3738,15 +3738,15 @@ namespace GrapeCity.Documents.Excel.PDF
                         verticalMode == 90)
                     {
                         if (cell.ef.b.ndf.h == ReadingOrder.RightToLeft)
-                            top += cell.h.X - layout.ContentWidth - layout.MarginRight -
+                            top += cell.Box.X - layout.ContentWidth - layout.MarginRight -
                                    layout.MarginLeft;
                         else
-                            top += cell.h.X + layout.ContentWidth + layout.MarginRight +
+                            top += cell.Box.X + layout.ContentWidth + layout.MarginRight +
                                    layout.MarginLeft;
                     }
                     else
                     {
-                        top += cell.h.Y + layout.ContentHeight + layout.MarginTop +
+                        top += cell.Box.Y + layout.ContentHeight + layout.MarginTop +
                                layout.MarginBottom;
                         double currXMaxWidth = layout.ContentWidth + layout.MarginRight +
                                                layout.MarginLeft;
@@ -3755,13 +3755,13 @@ namespace GrapeCity.Documents.Excel.PDF
                     }
 
                     layoutDict.Add(layout,
-                        new PointF((float)cell.h.X, (float)cell.h.Y));
+                        new PointF((float)cell.Box.X, (float)cell.Box.Y));
                 }
                 else if (verticalMode == 255 || verticalMode == 270 || verticalMode == 180 ||
                          verticalMode == 90)
                 {
                     var layout = this.CreateParagraphLayout(cell, cell.eg[i]);
-                    layoutDict.Add(layout, new PointF((float)top, (float)cell.h.Y));
+                    layoutDict.Add(layout, new PointF((float)top, (float)cell.Box.Y));
                     if (cell.ef.b.ndf.h == ReadingOrder.RightToLeft)
                         top -= layout.ContentWidth + layout.MarginRight + layout.MarginLeft;
                     else
@@ -3770,7 +3770,7 @@ namespace GrapeCity.Documents.Excel.PDF
                 else
                 {
                     var layout = this.CreateParagraphLayout(cell, part);
-                    layoutDict.Add(layout, new PointF((float)cell.h.X, (float)top));
+                    layoutDict.Add(layout, new PointF((float)cell.Box.X, (float)top));
                     top += layout.ContentHeight + layout.MarginTop + layout.MarginBottom;
                     double currXWdth = layout.ContentWidth + layout.MarginRight +
                                        layout.MarginLeft;
@@ -3781,14 +3781,14 @@ namespace GrapeCity.Documents.Excel.PDF
 
             // Rotation and clipping are applied after measuring, because the layouts were measured
             // in untransformed space.
-            if (cell.m.Count > 0)
+            if (cell.Transforms.Count > 0)
             {
-                this.ApplyRotationSequence(cell.m, cell.eh, currentTransform);
+                this.ApplyRotationSequence(cell.Transforms, cell.eh, currentTransform);
             }
 
-            if (cell.i.HasValue)
+            if (cell.ItemClip.HasValue)
             {
-                var clipBounds = cell.i.Value;
+                var clipBounds = cell.ItemClip.Value;
                 clipRegion = this.graphics.CreateClipRegion(new RectangleF((float)clipBounds.X, (float)clipBounds.Y, (float)clipBounds.Width, (float)clipBounds.Height));
                 this.graphics.PushClip(clipRegion);
             }
@@ -3799,7 +3799,7 @@ namespace GrapeCity.Documents.Excel.PDF
             // unused width, based on the widest paragraph.
             if ((cell.ef.b.ndf.nat & AlignmentProperties.HAlignment) == AlignmentProperties.HAlignment &&
                 cell.ef.b.ndf.nau == HorizontalAlignment.Center)
-                d = (cell.h.Width - widthMax) / 2;
+                d = (cell.Box.Width - widthMax) / 2;
 
 
             // Shifts the stack to the alignment edge by the distance between its far edge and the
@@ -3807,7 +3807,7 @@ namespace GrapeCity.Documents.Excel.PDF
             // stack moves left by 30. Centre moves it by half that.
             if (cell.ef.b.ndf.h == ReadingOrder.RightToLeft)
             {
-                var delta = top - cell.h.Left + cell.h.Width;
+                var delta = top - cell.Box.Left + cell.Box.Width;
                 if (cell.ef.b.ndf.nau == HorizontalAlignment.Left)
                     this.graphics.Transform = new Matrix3x2(1, 0, 0, 1, (float)-delta, 0) *
                                          this.graphics.Transform;
@@ -3817,7 +3817,7 @@ namespace GrapeCity.Documents.Excel.PDF
             }
             else if (cell.ef.b.ndf.h == ReadingOrder.LeftToRight)
             {
-                var delta = top - cell.h.Right;
+                var delta = top - cell.Box.Right;
                 if (cell.ef.b.ndf.nau == HorizontalAlignment.Right)
                     this.graphics.Transform = new Matrix3x2(1, 0, 0, 1, (float)-delta, 0) *
                                          this.graphics.Transform;
@@ -3827,7 +3827,7 @@ namespace GrapeCity.Documents.Excel.PDF
             }
             else
             {
-                var delta = top - cell.h.Bottom;
+                var delta = top - cell.Box.Bottom;
                 if (cell.ef.b.ndf.nav == VerticalAlignment.Bottom)
                     this.graphics.Transform = new Matrix3x2(1, 0, 0, 1, (float)d, (float)-delta) *
                                          this.graphics.Transform;
@@ -3877,7 +3877,7 @@ namespace GrapeCity.Documents.Excel.PDF
             // were applied.
             this.graphics.Transform = currentTransform;
 
-            if (cell.i.HasValue)
+            if (cell.ItemClip.HasValue)
             {
                 this.graphics.PopClip(clipRegion);
             }
@@ -3949,8 +3949,8 @@ namespace GrapeCity.Documents.Excel.PDF
             tl.TextAlignment = align;
             tl.ParagraphAlignment = paraAlign;
             tl.JustifiedTextExtension = 0;
-            tl.MaxHeight = (float)data.h.Height;
-            tl.MaxWidth = (float)data.h.Width;
+            tl.MaxHeight = (float)data.Box.Height;
+            tl.MaxWidth = (float)data.Box.Width;
             tl.WrapMode = wordWrap ? WrapMode.WordWrap : WrapMode.NoWrap;
             if (wordWrap)
             {
@@ -3962,7 +3962,7 @@ namespace GrapeCity.Documents.Excel.PDF
 
             var t = this.graphics.Transform;
 
-            var anchor = new PointF((float)data.h.X, (float)data.h.Y);
+            var anchor = new PointF((float)data.Box.X, (float)data.Box.Y);
 
             var rotation = data.ef.b.ndf.g;
             var alignment = data.ef.b.ndf;
@@ -4303,12 +4303,12 @@ namespace GrapeCity.Documents.Excel.PDF
             // largest run font.
             if (!data.ej)
             {
-                tl.MaxHeight = (float)data.h.Height;
+                tl.MaxHeight = (float)data.Box.Height;
             }
 
             if (!data.ei)
             {
-                tl.MaxWidth = (float)data.h.Width;
+                tl.MaxWidth = (float)data.Box.Width;
             }
             else if (data.ef.b.ndf.nax)
             {

@@ -8,11 +8,11 @@ using GrapeCity.Documents.Excel.Drawing;
 namespace GrapeCity.Documents.Excel.ViewModel
 {
     /// <summary>
-    /// A chart on a page: its box (h), the engine's options built from the chart (fy, ChartOptions),
+    /// A chart on a page: its box (Box), the engine's options built from the chart (fy, ChartOptions),
     /// the chart model they were built from (fz, ChartModel; the renderer reads its type, series and
     /// legend), and the plugins registered with the engine while it draws the chart: the text
-    /// styles of the chart's texts (gd), the options the builder added beside the chart's own (gc),
-    /// the rules that restyle points (ga), and the sheet the chart's numbers are formatted for (gb).
+    /// styles of the chart's texts (TextStylesPlugin), the options the builder added beside the chart's own (ExtraOptionsPlugin),
+    /// the rules that restyle points (RuleActionsPlugin), and the sheet the chart's numbers are formatted for (SheetPlugin).
     /// </summary>
     internal class ChartShape : RichTextNode
     {
@@ -20,22 +20,22 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public Chart2 fz;
 
-        public IPlugin ga;
+        public IPlugin RuleActionsPlugin;
 
-        public IPlugin gb;
+        public IPlugin SheetPlugin;
 
-        public IPlugin gc;
+        public IPlugin ExtraOptionsPlugin;
 
-        public IPlugin gd;
+        public IPlugin TextStylesPlugin;
 
         public ChartShape(RectD bounds, WorksheetImpl sheet, List<ITextStyleOption> textStyles, List<IOption> extraOptions, List<IRuleActionPropertyOption> ruleActions)
         {
-            this.h = bounds;
+            this.Box = bounds;
             this.Sheet = sheet;
-            this.gd = new ChartTextStylesPlugin(textStyles);
-            this.gc = new ChartExtraOptionsPlugin(extraOptions);
-            this.ga = new ChartRuleActionsPlugin(ruleActions);
-            this.gb = new ChartSheetPlugin(sheet);
+            this.TextStylesPlugin = new ChartTextStylesPlugin(textStyles);
+            this.ExtraOptionsPlugin = new ChartExtraOptionsPlugin(extraOptions);
+            this.RuleActionsPlugin = new ChartRuleActionsPlugin(ruleActions);
+            this.SheetPlugin = new ChartSheetPlugin(sheet);
         }
 
         /// <summary>The sheet the chart stands on.</summary>

@@ -148,10 +148,10 @@ namespace GrapeCity.Documents.Excel.ViewModel
             run.x.b = this.Font.Bold;
             run.x.c = this.Font.Italic;
             run.a = this.Font.Size;
-            run.j = color;
+            run.Color = color;
             run.z = box;
-            run.h = box;
-            run.i = this.Bounds;
+            run.Box = box;
+            run.ItemClip = this.Bounds;
             run.ad = horizontal;
             run.ae = vertical;
             run.af = TextOverflowMode.Clip;
@@ -206,12 +206,12 @@ namespace GrapeCity.Documents.Excel.ViewModel
                     points = new[] { new Point2D(cx - size / 2d, cy - h / 2d), new Point2D(cx + size / 2d, cy - h / 2d), new Point2D(cx, cy + h / 2d) };
                     break;
             }
-            // The triangle item outlines its box (h) too: that is the button's frame.
+            // The triangle item outlines its box (Box) too: that is the button's frame.
             TriangleShape triangle = new TriangleShape();
-            triangle.h = box;
+            triangle.Box = box;
             triangle.gp = points;
             triangle.eo = 0.75d;
-            triangle.j = Arrow;
+            triangle.Color = Arrow;
             items.Add(triangle);
         }
     }
@@ -247,8 +247,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
                     new Point2D(mark.X + size * 0.42d, mark.Y + size * 0.75d),
                     new Point2D(mark.X + size * 0.8d, mark.Y + size * 0.25d),
                 };
-                tick.h = mark;
-                tick.j = ColorValue.Black;
+                tick.Box = mark;
+                tick.Color = ColorValue.Black;
                 items.Add(tick);
             }
             else if (state == null)
@@ -280,21 +280,21 @@ namespace GrapeCity.Documents.Excel.ViewModel
             RectD mark = MarkBox(box);
             double size = mark.Width;
             EllipseShape face = new EllipseShape();
-            face.h = mark;
+            face.Box = mark;
             face.gq = true;
-            face.j = ColorValue.White;
+            face.Color = ColorValue.White;
             items.Add(face);
             EllipseShape ring = new EllipseShape();
-            ring.h = mark;
+            ring.Box = mark;
             ring.eo = 0.75d;
-            ring.j = ColorValue.Black;
+            ring.Color = ColorValue.Black;
             items.Add(ring);
             if (this.control != null && this.control.IsChecked)
             {
                 EllipseShape dot = new EllipseShape();
-                dot.h = new RectD(mark.X + size * 0.3d, mark.Y + size * 0.3d, size * 0.4d, size * 0.4d);
+                dot.Box = new RectD(mark.X + size * 0.3d, mark.Y + size * 0.3d, size * 0.4d, size * 0.4d);
                 dot.gq = true;
-                dot.j = ColorValue.Black;
+                dot.Color = ColorValue.Black;
                 items.Add(dot);
             }
             this.TextBesideMark(items, mark, box, this.control?.Text);

@@ -8,32 +8,33 @@ namespace GrapeCity.Documents.Excel.ViewModel
 {
     /// <summary>
     /// An item of a printed page's drawing list, as the PDF renderer draws it (ViewModelRenderer.DrawItem):
-    /// its box (h, in points), an optional clip (i), its colour (j) and transparency (k; o: the colour's
-    /// own alpha instead), the flips and rotations applied around points (m) and clip geometries (n).
-    /// Groups hold their items in f. Moves and scales are kept (Move, Scale, Offset) and applied to the
-    /// item and all items under it at once (c, DataGroup), scales before moves.
+    /// its box (Box, in points), an optional clip (ItemClip), its colour (Color) and transparency
+    /// (TransparencyAmount; UseColorAlpha: the colour's own alpha instead), the flips and rotations
+    /// applied around points (Transforms) and clip geometries (ClipPaths). Groups hold their items in
+    /// f. Moves and scales are kept (Move, Scale, Offset) and applied to the item and all items under
+    /// it at once (ApplyPending, DataGroup), scales before moves.
     /// </summary>
     internal abstract class RichTextNode
     {
         /// <summary>The items of a group, in drawing order (null for a single item).</summary>
         public List<RichTextNode> f;
 
-        public RectD h;
+        public RectD Box;
 
-        public RectD? i;
+        public RectD? ItemClip;
 
-        public ColorValue j;
+        public ColorValue Color;
 
-        public double k;
+        public double TransparencyAmount;
 
         /// <summary>The name of the shape the item draws.</summary>
         public object ShapeName;
 
-        public List<Tuple<double, int, Vector2>> m = new List<Tuple<double, int, Vector2>>();
+        public List<Tuple<double, int, Vector2>> Transforms = new List<Tuple<double, int, Vector2>>();
 
-        public List<FreeformPath> n = new List<FreeformPath>();
+        public List<FreeformPath> ClipPaths = new List<FreeformPath>();
 
-        public bool o;
+        public bool UseColorAlpha;
 
         private double pendingX;
         private double pendingY;
@@ -103,17 +104,17 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// <summary>Scales this item's own geometry, then moves it (points).</summary>
         protected virtual void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
-            this.h = Moved(this.h, scaleX, scaleY, dx, dy);
-            if (this.i.HasValue)
+            this.Box = Moved(this.Box, scaleX, scaleY, dx, dy);
+            if (this.ItemClip.HasValue)
             {
-                this.i = Moved(this.i.Value, scaleX, scaleY, dx, dy);
+                this.ItemClip = Moved(this.ItemClip.Value, scaleX, scaleY, dx, dy);
             }
-            for (int index = 0; index < this.m.Count; index++)
+            for (int index = 0; index < this.Transforms.Count; index++)
             {
-                Tuple<double, int, Vector2> t = this.m[index];
-                this.m[index] = Tuple.Create(t.Item1, t.Item2, new Vector2((float)(t.Item3.X * scaleX + dx), (float)(t.Item3.Y * scaleY + dy)));
+                Tuple<double, int, Vector2> t = this.Transforms[index];
+                this.Transforms[index] = Tuple.Create(t.Item1, t.Item2, new Vector2((float)(t.Item3.X * scaleX + dx), (float)(t.Item3.Y * scaleY + dy)));
             }
-            foreach (FreeformPath path in this.n)
+            foreach (FreeformPath path in this.ClipPaths)
             {
                 path.Transform(scaleX, scaleY, dx, dy);
             }
@@ -201,7 +202,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     /// <summary>
     /// A freeform shape: its outlines (gi, also Paths) filled with aj (also Fill) and stroked with gj
     /// (also Line) at width gk (also LineWeight), its text (gl, also Text), the picture its outline clips
-    /// (gm); gn: the flips and rotations (m, also Rotations) apply. The shape builders of the view model
+    /// (gm); gn: the flips and rotations (Transforms, also Rotations) apply. The shape builders of the view model
     /// name it OutlineShape.
     /// </summary>
     internal class GroupShape : RichTextNode
@@ -220,7 +221,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public bool gn;
 
-        /// <summary>Whether the group's turns and flips (m) are applied when it is drawn (gn).</summary>
+        /// <summary>Whether the group's turns and flips (Transforms) are applied when it is drawn (gn).</summary>
         public bool Transform
         {
             get { return this.gn; }
@@ -229,8 +230,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public RectD Bounds
         {
-            get { return this.h; }
-            set { this.h = value; }
+            get { return this.Box; }
+            set { this.Box = value; }
         }
 
         public List<FreeformPath> Paths => this.gi;
@@ -269,7 +270,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             set { this.gm = value; }
         }
 
-        public List<Tuple<double, int, Vector2>> Rotations => this.m;
+        public List<Tuple<double, int, Vector2>> Rotations => this.Transforms;
 
         protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
@@ -310,9 +311,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
     {
         public RectangleShape(RectD bounds, ColorValue color, RectD? clip)
         {
-            this.h = bounds;
-            this.j = color;
-            this.i = clip;
+            this.Box = bounds;
+            this.Color = color;
+            this.ItemClip = clip;
         }
     }
 
@@ -390,16 +391,16 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// <summary>The radius of the outline's soft edges (points; 0 for none).</summary>
         public double SoftEdgeRadius { get; set; }
 
-        /// <summary>The turns and flips of the shape and its groups the outline is drawn with (m; angle, flip, centre).</summary>
+        /// <summary>The turns and flips of the shape and its groups the outline is drawn with (Transforms; angle, flip, centre).</summary>
         public List<Tuple<double, int, Vector2>> SoftEdges
         {
-            get { return this.m; }
-            set { this.m = value ?? new List<Tuple<double, int, Vector2>>(); }
+            get { return this.Transforms; }
+            set { this.Transforms = value ?? new List<Tuple<double, int, Vector2>>(); }
         }
 
         public RectangleShape2(RectD bounds, ColorValue color, double width)
         {
-            this.h = bounds;
+            this.Box = bounds;
             this.er = color;
             this.es = width;
         }
@@ -425,8 +426,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// <summary>How transparent the outline is (0 opaque, 1 invisible).</summary>
         public double Transparency
         {
-            get { return this.k; }
-            set { this.k = value; }
+            get { return this.TransparencyAmount; }
+            set { this.TransparencyAmount = value; }
         }
     }
 
@@ -471,7 +472,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// <summary>A picture in the box.</summary>
         public PictureFillData(RectD bounds)
         {
-            this.h = bounds;
+            this.Box = bounds;
         }
 
         public IFillFormat aj;
@@ -492,11 +493,11 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public double TileScaleY = 1d;
 
-        /// <summary>The clip of the picture (i).</summary>
+        /// <summary>The clip of the picture (ItemClip).</summary>
         public RectD? ClipRect
         {
-            get { return this.i; }
-            set { this.i = value; }
+            get { return this.ItemClip; }
+            set { this.ItemClip = value; }
         }
 
         /// <summary>The box a fill brush is made for (ew).</summary>
@@ -546,11 +547,11 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// <summary>Whether the shape's turns and flips apply to its picture fill (the outline's Transform).</summary>
         public bool Transform { get; set; }
 
-        /// <summary>The turns and flips the picture is drawn with (m; angle, flip, centre).</summary>
+        /// <summary>The turns and flips the picture is drawn with (Transforms; angle, flip, centre).</summary>
         public List<Tuple<double, int, Vector2>> Rotations
         {
-            get { return this.m; }
-            set { this.m = value ?? new List<Tuple<double, int, Vector2>>(); }
+            get { return this.Transforms; }
+            set { this.Transforms = value ?? new List<Tuple<double, int, Vector2>>(); }
         }
 
         public TextureAlignment TextureAlignment
@@ -602,11 +603,11 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// <summary>The radius of the picture's soft edges (points; 0 for none).</summary>
         public double SoftEdgeRadius { get; set; }
 
-        /// <summary>The turns and flips of the picture and its groups (m, as Rotations; angle, flip, centre).</summary>
+        /// <summary>The turns and flips of the picture and its groups (Transforms, as Rotations; angle, flip, centre).</summary>
         public List<Tuple<double, int, Vector2>> SoftEdges
         {
-            get { return this.m; }
-            set { this.m = value ?? new List<Tuple<double, int, Vector2>>(); }
+            get { return this.Transforms; }
+            set { this.Transforms = value ?? new List<Tuple<double, int, Vector2>>(); }
         }
 
         /// <summary>Whether the picture can be drawn (its image could be read).</summary>
@@ -618,7 +619,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// <summary>Draws the picture inside its box by dx on the left and right and dy at the top and bottom.</summary>
         public void ApplyInset(double dx, double dy)
         {
-            this.h = Inset(this.h, dx, dy);
+            this.Box = Inset(this.Box, dx, dy);
             this.ex = Inset(this.ex, dx, dy);
             if (this.ew.HasValue)
             {
@@ -750,9 +751,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
     /// <summary>
     /// The text of a shape or a cell on the page: its paragraphs (eg, also Paragraphs) in the format of
-    /// its text body (ef, also Body), laid out in its box (h, also Bounds) and clip (i, also ClipBounds);
-    /// text that overflows its box across (ei) or down (ej) is centred on ek or el; the box turns with m
-    /// (also Rotations) and the text with eh (also TextRotations).
+    /// its text body (ef, also Body), laid out in its box (Box, also Bounds) and clip (ItemClip, also
+    /// ClipBounds); text that overflows its box across (ei) or down (ej) is centred on ek or el; the box
+    /// turns with Transforms (also Rotations) and the text with eh (also TextRotations).
     /// </summary>
     internal class TextCell : RichTextNode
     {
@@ -778,19 +779,19 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public RectD Bounds
         {
-            get { return this.h; }
-            set { this.h = value; }
+            get { return this.Box; }
+            set { this.Box = value; }
         }
 
         public RectD? ClipBounds
         {
-            get { return this.i; }
-            set { this.i = value; }
+            get { return this.ItemClip; }
+            set { this.ItemClip = value; }
         }
 
         public List<ParagraphData> Paragraphs => this.eg;
 
-        public List<Tuple<double, int, Vector2>> Rotations => this.m;
+        public List<Tuple<double, int, Vector2>> Rotations => this.Transforms;
 
         public List<Tuple<double, Vector2, Vector2>> TextRotations => this.eh;
 

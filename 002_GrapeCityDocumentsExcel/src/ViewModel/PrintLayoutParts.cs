@@ -23,9 +23,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
             line.en = new Point2D(x2, y2);
             line.eo = width;
             line.ep = dashes;
-            line.j = color;
-            line.i = clip;
-            line.h = new RectD(Math.Min(x1, x2), Math.Min(y1, y2), Math.Abs(x2 - x1), Math.Abs(y2 - y1));
+            line.Color = color;
+            line.ItemClip = clip;
+            line.Box = new RectD(Math.Min(x1, x2), Math.Min(y1, y2), Math.Abs(x2 - x1), Math.Abs(y2 - y1));
             return line;
         }
 
@@ -36,10 +36,10 @@ namespace GrapeCity.Documents.Excel.ViewModel
             run.w = text;
             run.x.a = CellLayoutPass.DefaultFontName;
             run.a = fontSize;
-            run.j = ColorValue.Black;
+            run.Color = ColorValue.Black;
             run.z = box;
-            run.h = box;
-            run.i = box;
+            run.Box = box;
+            run.ItemClip = box;
             run.ad = HorizontalAlignment.Center;
             run.ae = VerticalAlignment.Center;
             return run;
@@ -316,7 +316,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             }
             RectangleShape fill = new RectangleShape(box, (ColorValue)color, clip);
             // The fill's own alpha is drawn.
-            fill.o = true;
+            fill.UseColorAlpha = true;
             fills.Add(fill);
         }
 
@@ -386,15 +386,15 @@ namespace GrapeCity.Documents.Excel.ViewModel
             run.a = (font != null && font.Size > 0d ? font.Size : DefaultFontSize) * this.Zoom;
             // The colour as the cell shows it: its number format's colour ([Red]) over the font's.
             System.Drawing.Color textColor = cell.DisplayFormat.Font.Color;
-            run.j = this.settings.BlackAndWhite || font == null ? ColorValue.Black : ColorValue.FromRgb(textColor.R, textColor.G, textColor.B);
+            run.Color = this.settings.BlackAndWhite || font == null ? ColorValue.Black : ColorValue.FromRgb(textColor.R, textColor.G, textColor.B);
             run.z = textBox;
-            run.h = textBox;
+            run.Box = textBox;
             // The text is drawn within its cells (its own and those it runs over), within the block.
             double clipLeft = Math.Max(block.X, Math.Min(box.X, textBox.X));
             double clipRight = Math.Min(block.Right, Math.Max(box.Right, textBox.Right));
             double clipTop = Math.Max(block.Y, box.Y);
             double clipBottom = Math.Min(block.Bottom, box.Bottom);
-            run.i = new RectD(clipLeft, clipTop, Math.Max(0d, clipRight - clipLeft), Math.Max(0d, clipBottom - clipTop));
+            run.ItemClip = new RectD(clipLeft, clipTop, Math.Max(0d, clipRight - clipLeft), Math.Max(0d, clipBottom - clipTop));
             run.aa = wrap;
             run.ab = cell.ShrinkToFit;
             run.ad = alignment;

@@ -103,12 +103,12 @@ namespace GrapeCity.Documents.Excel.ViewModel
                 if (image != null && image.Length > 0 && signBox.Width > 0d && signBox.Height > 0d)
                 {
                     PictureFillData picture = new PictureFillData();
-                    picture.h = signBox;
+                    picture.Box = signBox;
                     picture.ex = signBox;
                     picture.ez = image;
                     picture.fj = Drawing.ImageLayout.Zoom;
                     picture.fk = Drawing.ImageType.Unknown;
-                    picture.i = clip;
+                    picture.ItemClip = clip;
                     items.Add(picture);
                 }
                 else if (!string.IsNullOrEmpty(text) && signBox.Width > 0d && signBox.Height > 0d)
@@ -180,10 +180,10 @@ namespace GrapeCity.Documents.Excel.ViewModel
             run.x.a = this.fontName;
             run.x.c = italic;
             run.a = size;
-            run.j = ColorValue.Black;
+            run.Color = ColorValue.Black;
             run.z = box;
-            run.h = box;
-            run.i = clip;
+            run.Box = box;
+            run.ItemClip = clip;
             run.ad = horizontal;
             run.ae = vertical;
             return run;

@@ -116,10 +116,10 @@ namespace GrapeCity.Documents.Excel.ViewModel
             run.x.a = this.fontName;
             run.x.b = bold;
             run.a = size;
-            run.j = color;
+            run.Color = color;
             run.z = box;
-            run.h = box;
-            run.i = clip;
+            run.Box = box;
+            run.ItemClip = clip;
             run.ad = HorizontalAlignment.Left;
             run.ae = VerticalAlignment.Top;
             // Text longer than its button ends in an ellipsis, as on the screen.

@@ -194,10 +194,10 @@ namespace GrapeCity.Documents.Excel.ViewModel
             run.x.a = this.font.Name;
             run.x.b = bold;
             run.a = size;
-            run.j = color;
+            run.Color = color;
             run.z = box;
-            run.h = box;
-            run.i = this.Bounds;
+            run.Box = box;
+            run.ItemClip = this.Bounds;
             run.ad = horizontal;
             run.ae = VerticalAlignment.Center;
             run.af = TextOverflowMode.Clip;

@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Tests.Excel.Shapes
             Assert.Equal((Row(190), Column(244)), (inner.BottomRightCell.aad, inner.BottomRightCell.aac));
 
             var page = new PageDrawingBuilder(new PrintContext((WorksheetImpl)sheet), new CellRange5(0, 0, 20, 10), new PageSettings(), false);
-            var box = ((ClippedGroupShape)page.a()).Items.OfType<PictureFillData>().Single().h;
+            var box = ((ClippedGroupShape)page.a()).Items.OfType<PictureFillData>().Single().Box;
             Assert.Equal(144, box.Width, 1);
             Assert.Equal(120, box.Height, 1);
         }
