@@ -202,8 +202,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
     /// <summary>
     /// A freeform shape: its outlines (gi, also Paths) filled with aj (also Fill) and stroked with gj
     /// (also Line) at width gk (also LineWeight), its text (gl, also Text), the picture its outline clips
-    /// (gm); gn: the flips and rotations (Transforms, also Rotations) apply. The shape builders of the view model
-    /// name it OutlineShape.
+    /// (gm); gn: the flips and rotations (Transforms, also Rotations) apply. The shape builders of the
+    /// view model name it OutlineShape.
     /// </summary>
     internal class GroupShape : RichTextNode
     {
