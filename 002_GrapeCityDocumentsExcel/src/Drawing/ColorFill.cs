@@ -63,8 +63,8 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>The parent colour (the group's or the style's), or null.</summary>
         public ColorFill Parent
         {
-            get { return this.Parent as ColorFill; }
-            set { this.Parent = value; }
+            get { return base.Parent as ColorFill; }
+            set { base.Parent = value; }
         }
 
         public SolidColorType ColorType

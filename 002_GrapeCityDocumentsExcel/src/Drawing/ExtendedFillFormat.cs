@@ -160,8 +160,8 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>The parent fill (the style reference's or the group's), or null.</summary>
         public ExtendedFillFormat Parent
         {
-            get { return this.Parent as ExtendedFillFormat; }
-            set { this.Parent = value; }
+            get { return base.Parent as ExtendedFillFormat; }
+            set { base.Parent = value; }
         }
 
         /// <summary>The parent fill, as the renderers walk a group fill up to the group's.</summary>

@@ -65,8 +65,8 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>The parent font, or null.</summary>
         public FontImpl Parent
         {
-            get { return this.Parent as FontImpl; }
-            set { this.Parent = value; }
+            get { return base.Parent as FontImpl; }
+            set { base.Parent = value; }
         }
 
         /// <summary>Puts the font under another parent font (null detaches it from its parent).</summary>

@@ -68,8 +68,8 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>The parent line (the style reference's or the group's), or null.</summary>
         public LineFormat Parent
         {
-            get { return this.Parent as LineFormat; }
-            set { this.Parent = value; }
+            get { return base.Parent as LineFormat; }
+            set { base.Parent = value; }
         }
 
         protected override void OnParentChanged(IChildNode<LinePropertyKind> value)

@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         internal PictureFormat Parent
         {
             get { return this.parent; }
-            set { this.Parent = value; }
+            set { base.Parent = value; }
         }
 
         /// <summary>

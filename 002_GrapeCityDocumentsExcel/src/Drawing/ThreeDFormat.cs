@@ -59,8 +59,8 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>The parent format (the group's), or null.</summary>
         public ThreeDFormat Parent
         {
-            get { return this.Parent as ThreeDFormat; }
-            set { this.Parent = value; }
+            get { return base.Parent as ThreeDFormat; }
+            set { base.Parent = value; }
         }
 
         /// <summary>Whether the 3-D settings are visible: this format's own value when set, else its parent's.</summary>
