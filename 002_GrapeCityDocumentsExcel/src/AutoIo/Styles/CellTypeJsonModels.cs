@@ -415,7 +415,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class ListItem : TreeItemBase
     {
         /// <summary>"value"</summary>
-        public new string Value;
+        public string Value;
 
         /// <summary>"icon"</summary>
         public string Icon;
@@ -438,7 +438,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class TreeItem : ListItem
     {
         /// <summary>"transitions"</summary>
-        public new IReadOnlyList<BoxSizeInfo> Transitions;
+        public IReadOnlyList<BoxSizeInfo> Transitions;
 
     }
 
