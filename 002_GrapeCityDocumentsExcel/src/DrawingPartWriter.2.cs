@@ -551,7 +551,7 @@ namespace GrapeCity.Documents.Excel
                         // through the theme context rather than left null, so every drawing part
                         // is written with a context.
                         if (!themeContext.Contexts.TryGetValue(item.UsedRangeCount, out Drawing.DrawingContext thmContext))
-                            thmContext = themeContext.a(item.UsedRangeCount);
+                            thmContext = themeContext.GetContext(item.UsedRangeCount);
                         WriteDrawingPart(part, wsDr, thmContext, ret);
                     }
                 }

@@ -631,7 +631,7 @@ internal partial class DrawingPartWriter
 		}
 		// The id is fetched from context for every slicer written, so each graphicFrame gets its
 		// own id instead of one taken from the slicer data.
-		int shapeId = context.o.a(context.j.c);
+		int shapeId = context.o.NextId(context.j.c);
 		// Passing a null namespace with a prefix makes XmlWriter resolve the prefix from
 		// declarations already in scope. The enclosing part must declare xdr, a and mc before this
 		// runs.

@@ -37,7 +37,7 @@ namespace GrapeCity.Documents.Excel
             : base("drawing", context)
         {
             this.drawing = drawing;
-            this.drawingContext = factory.a(sheetId);
+            this.drawingContext = factory.GetContext(sheetId);
             HashSet<string> ids = new HashSet<string>();
             foreach (CacheKey item in DrawingPartWriter.ox(drawing))
             {

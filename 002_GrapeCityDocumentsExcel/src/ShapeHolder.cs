@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Excel
     public void RemoveShape(IDrawingSlicer slicer, bool deleteShape)
     {
       this.Slicers.Remove((object) slicer as Slicer3);
-      ((ISlicerCacheNameMap) this.worksheet.Workbook.Charts).ahp((object) slicer as Slicer3);
+      ((ISlicerCacheNameMap) this.worksheet.Workbook.Charts).RemoveSlicer((object) slicer as Slicer3);
       if (!deleteShape)
         return;
       ShapeCollection shapes = this.worksheet.Shapes as ShapeCollection;

@@ -573,7 +573,7 @@ namespace GrapeCity.Documents.Excel.Drawing
           }
           if (codeKeys != null && codeKeys.Count > 0)
           {
-            firstSeries.en(codeKeys, 0, out IDrawingAnchor td, out int ro, out int cl);
+            firstSeries.GetFirstCell(codeKeys, 0, out IDrawingAnchor td, out int ro, out int cl);
             // A row or column of -1 means the reference did not resolve to a cell, and the format
             // is left as it was.
             if (td != null && ro != -1 && cl != -1)

@@ -94,10 +94,10 @@ namespace GrapeCity.Documents.Excel.Drawing
         internal BinsType ep => this.BinsType;
 
         /// <summary>
-        /// The first cell of a list of references (euj.cs's letter): the sheet it is on, its row and
+        /// The first cell of a list of references: the sheet it is on, its row and
         /// column; -1 for both when the reference at index is missing or invalid.
         /// </summary>
-        internal void en(List<CellReference> references, int index, out IDrawingAnchor sheet, out int row, out int column)
+        internal void GetFirstCell(List<CellReference> references, int index, out IDrawingAnchor sheet, out int row, out int column)
         {
             sheet = null;
             row = -1;

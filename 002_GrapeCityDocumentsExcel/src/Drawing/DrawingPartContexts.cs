@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         public Dictionary<int, DrawingContext> Contexts = new Dictionary<int, DrawingContext>();
 
         /// <summary>The context of the sheet with the given id (made and kept when it is new).</summary>
-        public DrawingContext a(int sheetId)
+        public DrawingContext GetContext(int sheetId)
         {
             DrawingContext context;
             if (!this.Contexts.TryGetValue(sheetId, out context))
@@ -83,7 +83,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         private readonly Dictionary<int, int> next = new Dictionary<int, int>();
 
         /// <summary>The next id for the sheet.</summary>
-        public int a(int sheet)
+        public int NextId(int sheet)
         {
             int id;
             if (!this.next.TryGetValue(sheet, out id))
@@ -96,7 +96,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         public int GetNextId(int sheet)
         {
-            return this.a(sheet);
+            return this.NextId(sheet);
         }
     }
 }

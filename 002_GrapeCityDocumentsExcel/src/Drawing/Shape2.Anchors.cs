@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The group the shape stands in (its parent group), or null.</summary>
-        public override ShapeCollectionBase a
+        public override ShapeCollectionBase OwnerGroup
         {
             get { return this.ParentGroup; }
         }

@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     internal abstract class ShapeCollectionBase : ChartBase
     {
         /// <summary>The group this stands in, or null.</summary>
-        public virtual ShapeCollectionBase a
+        public virtual ShapeCollectionBase OwnerGroup
         {
             get { return null; }
         }

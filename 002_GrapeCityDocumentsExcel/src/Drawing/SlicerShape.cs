@@ -310,13 +310,13 @@ internal class SlicerShape : Shape2
 			ISlicerCache2 sourceCache = AnchorSheet.Workbook.kf.pv[cache.qb];
 			int pz = sourceCache.pz;
 			// A new workbook cache is made only when the source index pz is mapped to a different
-			// index. It gets a new name from ahq and a placeholder "#N/A" defined name.
+			// index. It gets a new name from CreateCacheName and a placeholder "#N/A" defined name.
 			if (pz >= 0 && AnchorSheet.aag.TryGetValue(pz, out var value) && value != pz)
 			{
 				sourceCache = sourceCache.aht(sl.aac);
 				sourceCache.pz = value;
 				SlicerCacheListBase caches = sl.Workbook.kf.pv;
-				sourceCache.pw = sl.Workbook.kf.ahq(caches, sourceCache.px, null);
+				sourceCache.pw = sl.Workbook.kf.CreateCacheName(caches, sourceCache.px, null);
 				caches.Add(sourceCache);
 				sl.aac.CellMap.ek.Add(sourceCache.pw, "#N/A", false);
 				cacheCopy.qb = sourceCache.pw;
@@ -338,7 +338,7 @@ internal class SlicerShape : Shape2
 				// name is kept.
 				if (targetCaches.Contains(newName))
 				{
-					newName = sl.Workbook.kf.ahq(targetCaches, newCache.px, null);
+					newName = sl.Workbook.kf.CreateCacheName(targetCaches, newCache.px, null);
 					newCache.pw = newName;
 				}
 				int pz2 = newCache.pz;

@@ -35,16 +35,16 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     /// <summary>
     /// The workbook's slicer caches (SlicerCacheStore is the one kind): the cache list (pv), a
-    /// free cache name for a source (ahq), and the release of a slicer's cache when the slicer
-    /// leaves its sheet (ahp).
+    /// free cache name for a source (CreateCacheName), and the release of a slicer's cache when the slicer
+    /// leaves its sheet (RemoveSlicer).
     /// </summary>
     internal partial interface ISlicerCacheNameMap
     {
         SlicerCacheCollection2 pv { get; }
 
-        string ahq(SlicerCacheListBase caches, string sourceName, string name);
+        string CreateCacheName(SlicerCacheListBase caches, string sourceName, string name);
 
-        void ahp(Slicer3 slicer);
+        void RemoveSlicer(Slicer3 slicer);
     }
 
     /// <summary>
@@ -115,7 +115,7 @@ namespace GrapeCity.Documents.Excel
         /// A name for a new cache of the source: the name given, else "Slicer_" and the source
         /// name (with a number added while a cache has it already).
         /// </summary>
-        public string ahq(SlicerCacheListBase list, string sourceName, string name)
+        public string CreateCacheName(SlicerCacheListBase list, string sourceName, string name)
         {
             return SlicerNameGenerator.CreateSlicerName((SlicerCacheCollection2)list, sourceName, name);
         }
@@ -123,7 +123,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// The slicer leaves its cache; the cache goes when no slicer is left on it.
         /// </summary>
-        public void ahp(Slicer3 slicer)
+        public void RemoveSlicer(Slicer3 slicer)
         {
             if (slicer == null)
             {
