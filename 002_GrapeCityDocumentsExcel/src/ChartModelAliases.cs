@@ -32,7 +32,7 @@ global using fgm = GrapeCity.Documents.Excel.Drawing.OOModels.StringCache;
 global using fqz = GrapeCity.Documents.Excel.Drawing.OOModels.ParentLabelLayout;
 global using frc = GrapeCity.Documents.Excel.Drawing.OOModels.StatisticsVisibility;
 global using fsp = GrapeCity.Documents.Excel.Drawing.OOModels.IndexList;
-// The axis display units of the axis objects (euj.cs): the chart model's dispUnits.
+// The axis display units of the axis objects (AxisParts.cs): the chart model's dispUnits.
 global using fpc = GrapeCity.Documents.Excel.Drawing.OOModels.DisplayUnits;
 // The string references of the chart model (CT_StrRef, CT_MultiLvlStrRef) under the letters of the
 // part's readers; ChartSeries.cs names them StringReference and MultiLevelStringReference.

@@ -1,5 +1,5 @@
 // The chart element format goes by three names in the chart files: ewm (the series and their
-// markers), eut (the axis parts of euj.cs) and ChartFillFormat (the view model).
+// markers), eut (the axis parts of AxisParts.cs) and ChartFillFormat (the view model).
 global using ewm = GrapeCity.Documents.Excel.Drawing.ChartFillFormat;
 global using eut = GrapeCity.Documents.Excel.Drawing.ChartFillFormat;
 

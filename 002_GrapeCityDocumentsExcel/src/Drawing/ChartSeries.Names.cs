@@ -84,13 +84,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>The series' marker colour as the chart options write it.</summary>
         internal string GetMarkerColor(bool useTheme, bool ignoreTransparency, bool allowEmpty = false) => this.GetMarkerColorText(useTheme, ignoreTransparency, allowEmpty);
 
-        /// <summary>The series' value ranges (euj.cs's letter).</summary>
+        /// <summary>The series' value ranges (AxisParts.cs's letter).</summary>
         internal List<CellReference> fa => this.GetValueRanges();
 
-        /// <summary>The series' category ranges (euj.cs's letter).</summary>
+        /// <summary>The series' category ranges (AxisParts.cs's letter).</summary>
         internal List<CellReference> ez => this.GetXValueRanges();
 
-        /// <summary>How the series' bins are made (euj.cs's letter).</summary>
+        /// <summary>How the series' bins are made (AxisParts.cs's letter).</summary>
         internal BinsType ep => this.BinsType;
 
         /// <summary>
