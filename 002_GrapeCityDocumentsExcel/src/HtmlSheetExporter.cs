@@ -1124,10 +1124,10 @@ namespace GrapeCity.Documents.Excel
         {
           RichTextNode child = node.f[i];
           ViewModel.RichTextRun run = child as ViewModel.RichTextRun;
-          if (run != null && !string.IsNullOrEmpty(run.w))
+          if (run != null && !string.IsNullOrEmpty(run.Text))
           {
             var font = new HtmlFontElement();
-            font.Text = XmlEntities.Escape(run.w);
+            font.Text = XmlEntities.Escape(run.Text);
             ((HtmlElement) target).Children.Add(font);
           }
           this.AddRichTextRuns(target, child);

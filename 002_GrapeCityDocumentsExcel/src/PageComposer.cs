@@ -333,17 +333,17 @@ namespace GrapeCity.Documents.Excel
             if (text.Text.Length > 0)
             {
                 ViewModel.RichTextRun run = new ViewModel.RichTextRun();
-                run.w = text.Text;
-                run.x.a = text.FontName ?? DefaultFontName;
-                run.x.b = text.Bold;
-                run.x.c = text.Italic;
-                run.x.d = text.Underline ? UnderlineType.Single : UnderlineType.None;
-                run.a = text.FontSize;
+                run.Text = text.Text;
+                run.Font.Name = text.FontName ?? DefaultFontName;
+                run.Font.Bold = text.Bold;
+                run.Font.Italic = text.Italic;
+                run.Font.Underline = text.Underline ? UnderlineType.Single : UnderlineType.None;
+                run.FontSize = text.FontSize;
                 run.Color = ColorValue.Black;
-                run.z = new RectD(textLeft, top, textWidth, height);
-                run.Box = run.z;
-                run.ad = alignment;
-                run.ae = isHeader ? VerticalAlignment.Top : VerticalAlignment.Bottom;
+                run.LayoutBox = new RectD(textLeft, top, textWidth, height);
+                run.Box = run.LayoutBox;
+                run.HorizontalAlign = alignment;
+                run.VerticalAlign = isHeader ? VerticalAlignment.Top : VerticalAlignment.Bottom;
                 items.Add(run);
             }
         }

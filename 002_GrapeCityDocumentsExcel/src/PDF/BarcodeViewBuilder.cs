@@ -26,78 +26,78 @@ namespace GrapeCity.Documents.Excel.PDF
             RectD box = new RectD(0, 0, width, height);
             BarcodeShape shape = new BarcodeShape();
             shape.Box = box;
-            shape.fs = new BarcodeOptions();
-            shape.ft = new TextFormat { FontName = "Arial", FontSize = DefaultCaptionSize };
+            shape.Options = new BarcodeOptions();
+            shape.CaptionFormat = new TextFormat { FontName = "Arial", FontSize = DefaultCaptionSize };
             if (barcode == null)
             {
-                shape.fn = string.Empty;
-                shape.fw = FallbackText(string.Empty, box);
+                shape.Text = string.Empty;
+                shape.FallbackRun = FallbackText(string.Empty, box);
                 return shape;
             }
 
-            shape.fn = barcode.Text ?? string.Empty;
+            shape.Text = barcode.Text ?? string.Empty;
             QuietZone zone = barcode.QuietZone;
-            shape.fo = zone?.Left ?? 0;
-            shape.fp = zone?.Right ?? 0;
-            shape.fq = zone?.Top ?? 0;
-            shape.fr = zone?.Bottom ?? 0;
+            shape.MarginLeft = zone?.Left ?? 0;
+            shape.MarginRight = zone?.Right ?? 0;
+            shape.MarginTop = zone?.Top ?? 0;
+            shape.MarginBottom = zone?.Bottom ?? 0;
             ColorValue background = ColorValue.h(barcode.BackgroundColor);
-            shape.fv = background.IsEmpty ? System.Drawing.Color.White : System.Drawing.Color.FromArgb(background.ToArgb());
-            shape.fw = FallbackText(shape.fn, box);
+            shape.Background = background.IsEmpty ? System.Drawing.Color.White : System.Drawing.Color.FromArgb(background.ToArgb());
+            shape.FallbackRun = FallbackText(shape.Text, box);
 
             switch (barcode)
             {
                 case QrBarcode _:
-                    shape.fm = CodeType.QRCode;
+                    shape.Symbology = CodeType.QRCode;
                     break;
                 case EccBarcode _:
-                    shape.fm = CodeType.DataMatrix;
+                    shape.Symbology = CodeType.DataMatrix;
                     break;
                 case Pdf417Barcode _:
-                    shape.fm = CodeType.Pdf417;
+                    shape.Symbology = CodeType.Pdf417;
                     break;
                 case EanWithAddOnBarcode ean13:
-                    shape.fm = CodeType.EAN_13;
-                    shape.fu = ean13.BackgroundColor;
+                    shape.Symbology = CodeType.EAN_13;
+                    shape.Supplement = ean13.BackgroundColor;
                     Caption(shape, ean13.Kind, ean13.Color, ean13.QuietZone);
                     break;
                 case SimpleLabelBarcode ean8:
-                    shape.fm = CodeType.EAN_8;
+                    shape.Symbology = CodeType.EAN_8;
                     Caption(shape, ean8.Kind, ean8.Color, ean8.BackgroundColor);
                     break;
                 case BasicLabelBarcode gs1:
-                    shape.fm = CodeType.UCCEAN128;
+                    shape.Symbology = CodeType.UCCEAN128;
                     Caption(shape, gs1.Kind, gs1.Color, gs1.BackgroundColor);
                     break;
                 case CodeSetBarcode code128:
-                    shape.fm = Code128Type(code128.BackgroundColor);
+                    shape.Symbology = Code128Type(code128.BackgroundColor);
                     Caption(shape, code128.Kind, code128.Color, code128.Text);
                     break;
                 case CheckDigitAsciiBarcode code93:
-                    shape.fm = IsTrue(code93.Text) ? CodeType.Code93x : CodeType.Code_93;
-                    shape.fs.CheckSumEnabled = IsTrue(code93.BackgroundColor);
+                    shape.Symbology = IsTrue(code93.Text) ? CodeType.Code93x : CodeType.Code_93;
+                    shape.Options.CheckSumEnabled = IsTrue(code93.BackgroundColor);
                     Caption(shape, code93.Kind, code93.Color, code93.QuietZone);
                     break;
                 case Code39Barcode code39:
-                    shape.fm = IsTrue(code39.FullAscii) ? CodeType.Code39x : CodeType.Code39;
-                    shape.fs.CheckSumEnabled = IsTrue(code39.Text);
+                    shape.Symbology = IsTrue(code39.FullAscii) ? CodeType.Code39x : CodeType.Code39;
+                    shape.Options.CheckSumEnabled = IsTrue(code39.Text);
                     Caption(shape, code39.Kind, code39.Color, code39.Font);
                     break;
                 case CodabarBarcode codabar:
-                    shape.fm = CodeType.Codabar;
-                    shape.fs.CheckSumEnabled = IsTrue(codabar.BackgroundColor);
+                    shape.Symbology = CodeType.Codabar;
+                    shape.Options.CheckSumEnabled = IsTrue(codabar.BackgroundColor);
                     if (float.TryParse(codabar.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float ratio) && ratio > 0)
                     {
-                        shape.fs.SizeOptions.NarrowWideRatio = ratio;
+                        shape.Options.SizeOptions.NarrowWideRatio = ratio;
                     }
                     Caption(shape, codabar.Kind, codabar.Color, codabar.QuietZone);
                     break;
                 case GroupingBarcode code49:
-                    shape.fm = CodeType.Code49;
+                    shape.Symbology = CodeType.Code49;
                     Caption(shape, code49.Kind, code49.Color, code49.QuietZone);
                     break;
                 default:
-                    shape.fm = barcode.Kind == BarcodeType.DataMatrix ? CodeType.DataMatrix : CodeType.QRCode;
+                    shape.Symbology = barcode.Kind == BarcodeType.DataMatrix ? CodeType.DataMatrix : CodeType.QRCode;
                     break;
             }
             return shape;
@@ -123,11 +123,11 @@ namespace GrapeCity.Documents.Excel.PDF
         {
             if (!showLabel)
             {
-                shape.fs.CaptionPosition = BarCodeCaptionPosition.None;
+                shape.Options.CaptionPosition = BarCodeCaptionPosition.None;
             }
             else
             {
-                shape.fs.CaptionPosition = string.Equals(labelPosition, "top", StringComparison.OrdinalIgnoreCase)
+                shape.Options.CaptionPosition = string.Equals(labelPosition, "top", StringComparison.OrdinalIgnoreCase)
                     ? BarCodeCaptionPosition.Above
                     : BarCodeCaptionPosition.Below;
             }
@@ -138,25 +138,25 @@ namespace GrapeCity.Documents.Excel.PDF
             switch ((font.TextAlign ?? string.Empty).ToLowerInvariant())
             {
                 case "left":
-                    shape.fs.TextAlign = BarCodeCaptionAlignment.Left;
+                    shape.Options.TextAlign = BarCodeCaptionAlignment.Left;
                     break;
                 case "right":
-                    shape.fs.TextAlign = BarCodeCaptionAlignment.Right;
+                    shape.Options.TextAlign = BarCodeCaptionAlignment.Right;
                     break;
                 default:
-                    shape.fs.TextAlign = BarCodeCaptionAlignment.Center;
+                    shape.Options.TextAlign = BarCodeCaptionAlignment.Center;
                     break;
             }
             if (!string.IsNullOrEmpty(font.FontFamily))
             {
-                shape.ft.FontName = font.FontFamily;
+                shape.CaptionFormat.FontName = font.FontFamily;
             }
             if (font.FontSize > 0)
             {
-                shape.ft.FontSize = font.FontSize;
+                shape.CaptionFormat.FontSize = font.FontSize;
             }
-            shape.ft.FontBold = string.Equals(font.FontWeight, "bold", StringComparison.OrdinalIgnoreCase);
-            shape.ft.FontItalic = string.Equals(font.FontStyle, "italic", StringComparison.OrdinalIgnoreCase);
+            shape.CaptionFormat.FontBold = string.Equals(font.FontWeight, "bold", StringComparison.OrdinalIgnoreCase);
+            shape.CaptionFormat.FontItalic = string.Equals(font.FontStyle, "italic", StringComparison.OrdinalIgnoreCase);
         }
 
         private static bool IsTrue(string flag)
@@ -168,12 +168,12 @@ namespace GrapeCity.Documents.Excel.PDF
         private static ViewModel.RichTextRun FallbackText(string text, RectD box)
         {
             ViewModel.RichTextRun run = new ViewModel.RichTextRun();
-            run.w = text;
-            run.z = box;
+            run.Text = text;
+            run.LayoutBox = box;
             run.Box = box;
-            run.a = 11;
-            run.ad = HorizontalAlignment.Center;
-            run.ae = VerticalAlignment.Center;
+            run.FontSize = 11;
+            run.HorizontalAlign = HorizontalAlignment.Center;
+            run.VerticalAlign = VerticalAlignment.Center;
             return run;
         }
     }

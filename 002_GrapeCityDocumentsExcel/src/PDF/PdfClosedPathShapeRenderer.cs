@@ -171,7 +171,7 @@ namespace GrapeCity.Documents.Excel.PDF
                     if (vmShape.d != GrapeCity.Documents.Excel.Drawing.OOModels.FillModes.none && fillPath.IsClosed
                         && vm.aj != null && vm.aj.Visible)
                     {
-                        if (vm.gm != null && (vm.aj.Type == FillType.Textured || vm.aj.Type == FillType.Picture))
+                        if (vm.ClippedPicture != null && (vm.aj.Type == FillType.Textured || vm.aj.Type == FillType.Picture))
                         {
                             FillClipWithImage(vm, fillPath);
                         }

@@ -189,7 +189,7 @@ namespace GrapeCity.Documents.Excel.PDF
                     {
                         // Texture and picture fills are drawn by clipping an image to the path,
                         // and only when an image is present.
-                        if (vm.gm != null && (vm.aj.Type == FillType.Textured || vm.aj.Type == FillType.Picture))
+                        if (vm.ClippedPicture != null && (vm.aj.Type == FillType.Textured || vm.aj.Type == FillType.Picture))
                         {
                             FillClipWithImage(vm, fillPath);
                         }

@@ -601,54 +601,54 @@ namespace GrapeCity.Documents.Excel.PDF
                 var qrTextFormat = new TextFormat() { Font = GrapeCity.Documents.Pdf.StandardFonts.Helvetica, FontSize = 7, SkipNormalization = true };
                 var gcBarcode = new GrapeCity.Documents.Barcode.GcBarcode { TextFormat = qrTextFormat, ScaleFactor = 1 };
 
-                gcBarcode.CodeType = qrCode.fm;
-                gcBarcode.Text = qrCode.fn;
-                gcBarcode.Options.CaptionPosition = qrCode.fs.CaptionPosition;
-                gcBarcode.Options.TextAlign = qrCode.fs.TextAlign;
-                gcBarcode.TextFormat = qrCode.ft;
+                gcBarcode.CodeType = qrCode.Symbology;
+                gcBarcode.Text = qrCode.Text;
+                gcBarcode.Options.CaptionPosition = qrCode.Options.CaptionPosition;
+                gcBarcode.Options.TextAlign = qrCode.Options.TextAlign;
+                gcBarcode.TextFormat = qrCode.CaptionFormat;
 
 
                 var bs = GrapeCity.Documents.Barcode.EldeRaBarcodeExtension.MeasureBarcode(graphics, gcBarcode);
 
                 if (gcBarcode.CodeType == GrapeCity.Documents.Barcode.CodeType.QRCode)
                 {
-                    gcBarcode.Options.QRCode = qrCode.fs.QRCode;
+                    gcBarcode.Options.QRCode = qrCode.Options.QRCode;
                     bs = GrapeCity.Documents.Barcode.EldeRaBarcodeExtension.MeasureBarcode(graphics, gcBarcode);
                     gcBarcode.ScaleFactor = GetSquareBarcodeScale(qrCode, bs.Width);
                 }
                 else if (gcBarcode.CodeType == GrapeCity.Documents.Barcode.CodeType.DataMatrix)
                 {
-                    gcBarcode.Options.DataMatrix = qrCode.fs.DataMatrix;
+                    gcBarcode.Options.DataMatrix = qrCode.Options.DataMatrix;
                     bs = GrapeCity.Documents.Barcode.EldeRaBarcodeExtension.MeasureBarcode(graphics, gcBarcode);
                     gcBarcode.ScaleFactor = GetSquareBarcodeScale(qrCode, bs.Height);
                 }
                 else if (gcBarcode.CodeType == GrapeCity.Documents.Barcode.CodeType.Pdf417)
                 {
-                    gcBarcode.Options.PDF417 = qrCode.fs.PDF417;
+                    gcBarcode.Options.PDF417 = qrCode.Options.PDF417;
                     bs = GrapeCity.Documents.Barcode.EldeRaBarcodeExtension.MeasureBarcode(graphics, gcBarcode);
                     gcBarcode.ScaleFactor = GetLinearBarcodeScale(qrCode, bs.Width / bs.Height, bs.Height, bs.Width);
                 }
                 else if (gcBarcode.CodeType == GrapeCity.Documents.Barcode.CodeType.EAN_13)
                 {
-                    gcBarcode.TextFormat.Font = ResolveFont(this.fontCollection, qrCode.ft.FontName, false, false);
-                    gcBarcode.Options.SupplementNumber = qrCode.fu;
+                    gcBarcode.TextFormat.Font = ResolveFont(this.fontCollection, qrCode.CaptionFormat.FontName, false, false);
+                    gcBarcode.Options.SupplementNumber = qrCode.Supplement;
                     bs = GrapeCity.Documents.Barcode.EldeRaBarcodeExtension.MeasureBarcode(graphics, gcBarcode);
                     gcBarcode.ScaleFactor = GetLinearBarcodeScale(qrCode, bs.Width / bs.Height, bs.Height, bs.Width);
                 }
                 else if (gcBarcode.CodeType == GrapeCity.Documents.Barcode.CodeType.Codabar)
                 {
-                    gcBarcode.Options.CheckSumEnabled = qrCode.fs.CheckSumEnabled;
-                    gcBarcode.TextFormat.Font = ResolveFont(this.fontCollection, qrCode.ft.FontName, false, false);
-                    gcBarcode.Options.SizeOptions.NarrowWideRatio = qrCode.fs.SizeOptions.NarrowWideRatio;
+                    gcBarcode.Options.CheckSumEnabled = qrCode.Options.CheckSumEnabled;
+                    gcBarcode.TextFormat.Font = ResolveFont(this.fontCollection, qrCode.CaptionFormat.FontName, false, false);
+                    gcBarcode.Options.SizeOptions.NarrowWideRatio = qrCode.Options.SizeOptions.NarrowWideRatio;
                     bs = GrapeCity.Documents.Barcode.EldeRaBarcodeExtension.MeasureBarcode(graphics, gcBarcode);
                     gcBarcode.ScaleFactor = GetLinearBarcodeScale(qrCode, bs.Width / bs.Height, bs.Height, bs.Width);
                 }
                 else if (gcBarcode.CodeType == GrapeCity.Documents.Barcode.CodeType.Code39 ||
                          gcBarcode.CodeType == GrapeCity.Documents.Barcode.CodeType.Code39x)
                 {
-                    gcBarcode.Options.CheckSumEnabled = qrCode.fs.CheckSumEnabled;
+                    gcBarcode.Options.CheckSumEnabled = qrCode.Options.CheckSumEnabled;
                     bs = GrapeCity.Documents.Barcode.EldeRaBarcodeExtension.MeasureBarcode(graphics, gcBarcode);
-                    gcBarcode.TextFormat.Font = ResolveFont(this.fontCollection, qrCode.ft.FontName, false, false);
+                    gcBarcode.TextFormat.Font = ResolveFont(this.fontCollection, qrCode.CaptionFormat.FontName, false, false);
                     gcBarcode.ScaleFactor = GetLinearBarcodeScale(qrCode, bs.Width / bs.Height, bs.Height, bs.Width);
                 }
                 else if (gcBarcode.CodeType == GrapeCity.Documents.Barcode.CodeType.EAN_8 ||
@@ -660,14 +660,14 @@ namespace GrapeCity.Documents.Excel.PDF
                          gcBarcode.CodeType == GrapeCity.Documents.Barcode.CodeType.Code_128_C ||
                          gcBarcode.CodeType == GrapeCity.Documents.Barcode.CodeType.UCCEAN128)
                 {
-                    gcBarcode.TextFormat.Font = ResolveFont(this.fontCollection, qrCode.ft.FontName, false, false);
+                    gcBarcode.TextFormat.Font = ResolveFont(this.fontCollection, qrCode.CaptionFormat.FontName, false, false);
                     // This group uses the size from the first, default measurement to compute its
                     // scale.
                     gcBarcode.ScaleFactor = GetLinearBarcodeScale(qrCode, bs.Width / bs.Height, bs.Height, bs.Width);
                 }
                 else if (gcBarcode.CodeType == GrapeCity.Documents.Barcode.CodeType.Code49)
                 {
-                    gcBarcode.TextFormat.Font = ResolveFont(this.fontCollection, qrCode.ft.FontName, false, false);
+                    gcBarcode.TextFormat.Font = ResolveFont(this.fontCollection, qrCode.CaptionFormat.FontName, false, false);
                     bs = GrapeCity.Documents.Barcode.EldeRaBarcodeExtension.MeasureBarcode(graphics, gcBarcode);
                     gcBarcode.ScaleFactor = GetLinearBarcodeScale(qrCode, bs.Width / bs.Height, bs.Height, bs.Width);
                 }
@@ -679,8 +679,8 @@ namespace GrapeCity.Documents.Excel.PDF
                     return;
 
                 var anchor = new PointF((float)qrCode.Box.X, (float)qrCode.Box.Y);
-                var margH = qrCode.fo;
-                var margV = qrCode.fr;
+                var margH = qrCode.MarginLeft;
+                var margV = qrCode.MarginBottom;
                 var bounds = new RectangleF(anchor, new SizeF((float)qrCode.Box.Width, (float)qrCode.Box.Height));
 
                 var ct = graphics.Transform;
@@ -703,7 +703,7 @@ namespace GrapeCity.Documents.Excel.PDF
                     bounds.Top,
                     bs.Width + margH * 2,
                     bs.Height + margV * 2
-                ), new SolidBrush(qrCode.fv));
+                ), new SolidBrush(qrCode.Background));
 
                 // The barcode itself is scaled into the box inset by the margins on both sides.
                 if (gcBarcode.CodeType != GrapeCity.Documents.Barcode.CodeType.QRCode
@@ -721,7 +721,7 @@ namespace GrapeCity.Documents.Excel.PDF
             }
             catch
             {
-                this.DrawTextShape(qrCode.fw);
+                this.DrawTextShape(qrCode.FallbackRun);
             }
         }
 
@@ -734,9 +734,9 @@ namespace GrapeCity.Documents.Excel.PDF
         {
             if (qrCode.Box.Width / qrCode.Box.Height > ratio)
             {
-                return (float)((qrCode.Box.Height - qrCode.fq - qrCode.fr) / vsize);
+                return (float)((qrCode.Box.Height - qrCode.MarginTop - qrCode.MarginBottom) / vsize);
             }
-            return (float)((qrCode.Box.Width - qrCode.fo - qrCode.fp) / hsize);
+            return (float)((qrCode.Box.Width - qrCode.MarginLeft - qrCode.MarginRight) / hsize);
         }
 
         /// <summary>
@@ -746,9 +746,9 @@ namespace GrapeCity.Documents.Excel.PDF
         {
             if (qrCode.Box.Height > qrCode.Box.Width)
             {
-                return (float)((qrCode.Box.Width - qrCode.fo - qrCode.fp) / size);
+                return (float)((qrCode.Box.Width - qrCode.MarginLeft - qrCode.MarginRight) / size);
             }
-            return (float)((qrCode.Box.Height - qrCode.fq - qrCode.fr) / size);
+            return (float)((qrCode.Box.Height - qrCode.MarginTop - qrCode.MarginBottom) / size);
         }
 
         /// <summary>
@@ -1234,7 +1234,7 @@ namespace GrapeCity.Documents.Excel.PDF
                         // fill backColor
                         if (group.aj != null && group.aj.Visible)
                         {
-                            if (group.gm != null && (group.aj.Type == FillType.Textured ||
+                            if (group.ClippedPicture != null && (group.aj.Type == FillType.Textured ||
                                                  group.aj.Type == FillType.Picture))
                             {
                                 this.FillClipWithImage(group, p);
@@ -1379,7 +1379,7 @@ namespace GrapeCity.Documents.Excel.PDF
         /// </summary>
         protected void FillClipWithImage(GroupShape group, IPath clipPath)
         {
-            var block = group.gm;
+            var block = group.ClippedPicture;
             var rcBlock = new RectangleF((float)block.Box.X, (float)block.Box.Y, (float)block.Box.Width, (float)block.Box.Height);
             IImage img = null;
             if (block.fa != null)
@@ -2653,61 +2653,61 @@ namespace GrapeCity.Documents.Excel.PDF
                 };
 
             var standardFontWithFullFontName = false;
-            var fontName = text.x.a;
+            var fontName = text.Font.Name;
             while (fontName != null && fontName.StartsWith("@", StringComparison.Ordinal))
             {
                 standardFontWithFullFontName = true;
                 fontName = fontName.Substring(1);
             }
 
-            tf.Font = ResolveFont(this.fontCollection, fontName, text.x.b, text.x.c);
-            if (text.x.b && text.x.c)
+            tf.Font = ResolveFont(this.fontCollection, fontName, text.Font.Bold, text.Font.Italic);
+            if (text.Font.Bold && text.Font.Italic)
             {
                 tf.FontStyle = FontStyle.Bold | FontStyle.Italic;
             }
-            else if (text.x.b)
+            else if (text.Font.Bold)
             {
                 tf.FontStyle = FontStyle.Bold;
             }
-            else if (text.x.c)
+            else if (text.Font.Italic)
             {
                 tf.FontStyle = FontStyle.Italic;
             }
 
             // Underlines are never applied to '@' fonts or to stacked vertical text (ag == 255),
             // even if the run asks for them.
-            if (!standardFontWithFullFontName && text.ag != 255)
+            if (!standardFontWithFullFontName && text.Rotation != 255)
             {
-                if (text.x.d == UnderlineType.Single ||
-                    text.x.d == UnderlineType.SingleAccounting)
+                if (text.Font.Underline == UnderlineType.Single ||
+                    text.Font.Underline == UnderlineType.SingleAccounting)
                 {
                     tf.Underline = true;
                 }
-                else if (text.x.d == UnderlineType.Double ||
-                         text.x.d == UnderlineType.DoubleAccounting)
+                else if (text.Font.Underline == UnderlineType.Double ||
+                         text.Font.Underline == UnderlineType.DoubleAccounting)
                 {
                     tf.DoubleUnderline = true;
                 }
             }
 
-            tf.Strikethrough = text.x.e;
-            tf.FontSize = (float)text.a;
+            tf.Strikethrough = text.Font.Strikethrough;
+            tf.FontSize = (float)text.FontSize;
             tf.ForeColor = Color.FromArgb(255, text.Color.fc, text.Color.fd, text.Color.fe);
 
-            var align = this.ToTextAlignment(text.ad);
-            var paraAlign = this.ToParagraphAlignment(text.ae);
+            var align = this.ToTextAlignment(text.HorizontalAlign);
+            var paraAlign = this.ToParagraphAlignment(text.VerticalAlign);
 
             // Justified and distributed alignment only take effect on wrapped layouts, so those
             // alignments force word wrap on even when the run itself has wrapping off.
-            var wordWrap = text.aa || align == TextAlignment.Justified ||
+            var wordWrap = text.Wrap || align == TextAlignment.Justified ||
                            align == TextAlignment.Distributed ||
                            paraAlign == ParagraphAlignment.Justified ||
                            paraAlign == ParagraphAlignment.Distributed;
             // Angles strictly between 0 and 90 or 90 and 180 are drawn line by line with
             // DrawRotatedText. Exactly 0, 90, 180 and 255 use a single TextLayout.
-            if ((text.ag > 0 && text.ag < 90) || (text.ag > 90 && text.ag < 180))
+            if ((text.Rotation > 0 && text.Rotation < 90) || (text.Rotation > 90 && text.Rotation < 180))
             {
-                this.DrawRotatedText(text.w, text.z, tf, text.ag, align, paraAlign, wordWrap);
+                this.DrawRotatedText(text.Text, text.LayoutBox, tf, text.Rotation, align, paraAlign, wordWrap);
             }
             else
             {
@@ -2721,16 +2721,16 @@ namespace GrapeCity.Documents.Excel.PDF
                 tl.TextAlignment = align;
                 tl.ParagraphAlignment = paraAlign;
                 tl.JustifiedTextExtension = 0;
-                tl.MaxWidth = (float)text.z.Width;
-                tl.MaxHeight = (float)text.z.Height;
+                tl.MaxWidth = (float)text.LayoutBox.Width;
+                tl.MaxHeight = (float)text.LayoutBox.Height;
                 tl.LineBreakingRules = LineBreakingRules.Simplified;
                 tl.TextExtensionStrategy = this.GetTextExtensionStrategy();
-                if (text.ai)
+                if (text.JustifyLastLine)
                 {
                     tl.JustifyLastLine = true;
                 }
 
-                if (text.ah)
+                if (text.TrimByCharacter)
                 {
                     tl.TrimmingGranularity = TrimmingGranularity.Character;
                 }
@@ -2747,19 +2747,19 @@ namespace GrapeCity.Documents.Excel.PDF
 
                 var t = this.graphics.Transform;
 
-                var anchor = new PointF((float)text.z.X, (float)text.z.Y);
+                var anchor = new PointF((float)text.LayoutBox.X, (float)text.LayoutBox.Y);
 
                 // Stacked vertical text flows right-to-left only when it contains East Asian
                 // characters. Otherwise columns run left-to-right. Alignments are remapped because
                 // the layout axes swap.
-                if (text.ag == 255)
+                if (text.Rotation == 255)
                 {
-                    var isEa = this.ContainsEastAsianText(text.w);
+                    var isEa = this.ContainsEastAsianText(text.Text);
 
                     tl.FlowDirection = isEa ? FlowDirection.VerticalRightToLeft : FlowDirection.VerticalLeftToRight;
 
-                    tl.TextAlignment = this.ToVerticalTextAlignment(text.ae, text.ag);
-                    tl.ParagraphAlignment = this.ToVerticalParagraphAlignment(text.ad, text.ag, tl.FlowDirection);
+                    tl.TextAlignment = this.ToVerticalTextAlignment(text.VerticalAlign, text.Rotation);
+                    tl.ParagraphAlignment = this.ToVerticalParagraphAlignment(text.HorizontalAlign, text.Rotation, tl.FlowDirection);
 
                     tl.LineSpacingScaleFactor = 1.2f;
                     tf.GlyphAdvanceFactor = this.verticalGlyphAdvance;
@@ -2768,15 +2768,15 @@ namespace GrapeCity.Documents.Excel.PDF
                 {
                     tl.FlowDirection = FlowDirection.VerticalRightToLeft;
                     tl.LineSpacingScaleFactor = 1.2f;
-                    if (text.ag == 90)
+                    if (text.Rotation == 90)
                     {
                         // For an '@' font at 90 degrees, the layout is turned 180 degrees about
                         // the centre of the text box.
                         var rotatedAnchor = new PointF(anchor.X + tl.MaxWidth.Value / 2,
                             anchor.Y + tl.MaxHeight.Value / 2);
 
-                        tl.TextAlignment = this.ToVerticalTextAlignment(text.ae, text.ag);
-                        tl.ParagraphAlignment = this.ToVerticalParagraphAlignment(text.ad, text.ag, tl.FlowDirection);
+                        tl.TextAlignment = this.ToVerticalTextAlignment(text.VerticalAlign, text.Rotation);
+                        tl.ParagraphAlignment = this.ToVerticalParagraphAlignment(text.HorizontalAlign, text.Rotation, tl.FlowDirection);
 
                         graphics.Transform = Matrix3x2.CreateTranslation(-rotatedAnchor.X, -rotatedAnchor.Y) *
                                         Matrix3x2.CreateRotation((float)Math.PI) *
@@ -2785,10 +2785,10 @@ namespace GrapeCity.Documents.Excel.PDF
                                         this.graphics.Transform
                             ;
                     }
-                    else if (text.ag == 180)
+                    else if (text.Rotation == 180)
                     {
-                        tl.TextAlignment = this.ToVerticalTextAlignment(text.ae, text.ag);
-                        tl.ParagraphAlignment = this.ToVerticalParagraphAlignment(text.ad, text.ag, tl.FlowDirection);
+                        tl.TextAlignment = this.ToVerticalTextAlignment(text.VerticalAlign, text.Rotation);
+                        tl.ParagraphAlignment = this.ToVerticalParagraphAlignment(text.HorizontalAlign, text.Rotation, tl.FlowDirection);
                     }
                     else
                     {
@@ -2797,8 +2797,8 @@ namespace GrapeCity.Documents.Excel.PDF
                         // delta re-centres the box after the swap: for a 100 x 20 box, delta is
                         // (20/2 - 100/2) = -40.
                         tl.MarginRight = tl.MarginLeft =
-                                (float)(this.MeasureText(fontName, text.a, text.x.b,
-                                    text.x.c)).Width;
+                                (float)(this.MeasureText(fontName, text.FontSize, text.Font.Bold,
+                                    text.Font.Italic)).Width;
                         var tmp = tl.MaxWidth;
                         tl.MaxWidth = tl.MaxHeight;
                         tl.MaxHeight = tmp;
@@ -2815,21 +2815,21 @@ namespace GrapeCity.Documents.Excel.PDF
                             this.graphics.Transform;
                     }
                 }
-                else if (text.ag == 90 || text.ag == 180)
+                else if (text.Rotation == 90 || text.Rotation == 180)
                 {
                     this.ApplyVerticalRotation(text, tl, tf);
                 }
 
-                var txt = text.w;
+                var txt = text.Text;
 
                 // Character ellipsis is only applied when a clip rectangle exists, and the clip
                 // width is the available width.
-                if (text.af == TextOverflowMode.CharacterEllipsis && text.ItemClip.HasValue)
+                if (text.Overflow == TextOverflowMode.CharacterEllipsis && text.ItemClip.HasValue)
                 {
                     txt = this.ApplyCharacterEllipsis(text.ItemClip.Value.Width, tf, txt);
                 }
 
-                this.AppendText(tl, text.ag, txt, tf);
+                this.AppendText(tl, text.Rotation, txt, tf);
 
                 // A trailing '\n' on wrapped text would otherwise add no line of its own. An
                 // explicit empty line keeps its height in the layout.
@@ -2841,12 +2841,12 @@ namespace GrapeCity.Documents.Excel.PDF
                 tl.PerformLayout(true);
 
                 var shrunk = false;
-                if (text.ab)
+                if (text.ShrinkToFit)
                 {
                     // Wrapped text is only shrunk when the settings object explicitly allows it.
                     // Unwrapped text is always eligible.
-                    if (!text.aa ||
-                        (text.aa && this.shrinkToFitSettings != null && this.shrinkToFitSettings.CanShrinkToFitWrappedText))
+                    if (!text.Wrap ||
+                        (text.Wrap && this.shrinkToFitSettings != null && this.shrinkToFitSettings.CanShrinkToFitWrappedText))
                     {
                         if (tl.ContentHeight > tl.MaxHeight.Value ||
                             tl.ContentWidth > tl.MaxWidth.Value)
@@ -2862,7 +2862,7 @@ namespace GrapeCity.Documents.Excel.PDF
                 // content height. This is skipped when the box cannot hold even the first line.
                 if (!shrunk && wordWrap && tl.Lines.Count > 1)
                 {
-                    if (text.ag == 0 && tl.MaxHeight != null &&
+                    if (text.Rotation == 0 && tl.MaxHeight != null &&
                         tl.ContentHeight > tl.MaxHeight.Value)
                     {
                         if (tl.MaxHeight.Value > tl.Lines[0].Height)
@@ -2877,7 +2877,7 @@ namespace GrapeCity.Documents.Excel.PDF
                     }
 
                     // workaround for drawingML
-                    if (text.ag == 255 && tl.MaxWidth != null &&
+                    if (text.Rotation == 255 && tl.MaxWidth != null &&
                         tl.ContentWidth > tl.MaxWidth.Value)
                     {
                         if (tl.MaxWidth.Value > tl.Lines[0].Width)
@@ -3209,7 +3209,7 @@ namespace GrapeCity.Documents.Excel.PDF
 
                 format.FontSize = fontSize2;
                 layout.Clear();
-                this.AppendText(layout, text.ag, text.w, format);
+                this.AppendText(layout, text.Rotation, text.Text, format);
                 layout.PerformLayout(true);
 
 
@@ -3231,10 +3231,10 @@ namespace GrapeCity.Documents.Excel.PDF
                         if (format.FontSize < shrinkMinSize)
                         {
                             format.FontSize = (float)shrinkMinSize;
-                            var newTxt = this.TruncateWithEllipsis(layout, format, text.ag, text.w);
+                            var newTxt = this.TruncateWithEllipsis(layout, format, text.Rotation, text.Text);
 
                             layout.Clear();
-                            this.AppendText(layout, text.ag, newTxt, format);
+                            this.AppendText(layout, text.Rotation, newTxt, format);
                             layout.PerformLayout(true);
                         }
 
@@ -3250,15 +3250,15 @@ namespace GrapeCity.Documents.Excel.PDF
             {
                 format.FontSize = fontSize1;
 
-                var txt = text.w;
+                var txt = text.Text;
                 if (format.FontSize < shrinkMinSize)
                 {
                     format.FontSize = (float)shrinkMinSize;
-                    txt = this.TruncateWithEllipsis(layout, format, text.ag, text.w);
+                    txt = this.TruncateWithEllipsis(layout, format, text.Rotation, text.Text);
                 }
 
                 layout.Clear();
-                this.AppendText(layout, text.ag, txt, format);
+                this.AppendText(layout, text.Rotation, txt, format);
                 layout.PerformLayout(true);
             }
         }
@@ -3429,10 +3429,10 @@ namespace GrapeCity.Documents.Excel.PDF
         /// </summary>
         private void ApplyVerticalRotation(ViewModel.RichTextRun ioData, TextLayout tl, TextFormat tf)
         {
-            var anchor = new PointF((float)ioData.z.X, (float)ioData.z.Y);
+            var anchor = new PointF((float)ioData.LayoutBox.X, (float)ioData.LayoutBox.Y);
 
-            tl.TextAlignment = this.ToVerticalTextAlignment(ioData.ae, ioData.ag);
-            tl.ParagraphAlignment = this.ToVerticalParagraphAlignment(ioData.ad, ioData.ag, tl.FlowDirection);
+            tl.TextAlignment = this.ToVerticalTextAlignment(ioData.VerticalAlign, ioData.Rotation);
+            tl.ParagraphAlignment = this.ToVerticalParagraphAlignment(ioData.HorizontalAlign, ioData.Rotation, tl.FlowDirection);
 
             tl.LineSpacingScaleFactor = 1.2f;
 
@@ -3446,7 +3446,7 @@ namespace GrapeCity.Documents.Excel.PDF
             var delta = (tl.MaxWidth / 2 - tl.MaxHeight / 2).Value;
 
 
-            if (ioData.ag == 90)
+            if (ioData.Rotation == 90)
             {
                 this.graphics.Transform = Matrix3x2.CreateTranslation(-rotatedAnchor.X - delta,
                         -rotatedAnchor.Y - delta) *

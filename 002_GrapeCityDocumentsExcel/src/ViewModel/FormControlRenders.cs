@@ -143,18 +143,18 @@ namespace GrapeCity.Documents.Excel.ViewModel
         protected RichTextRun Text(string text, RectD box, HorizontalAlignment horizontal, VerticalAlignment vertical, ColorValue color)
         {
             RichTextRun run = new RichTextRun();
-            run.w = text ?? string.Empty;
-            run.x.a = this.Font.Name;
-            run.x.b = this.Font.Bold;
-            run.x.c = this.Font.Italic;
-            run.a = this.Font.Size;
+            run.Text = text ?? string.Empty;
+            run.Font.Name = this.Font.Name;
+            run.Font.Bold = this.Font.Bold;
+            run.Font.Italic = this.Font.Italic;
+            run.FontSize = this.Font.Size;
             run.Color = color;
-            run.z = box;
+            run.LayoutBox = box;
             run.Box = box;
             run.ItemClip = this.Bounds;
-            run.ad = horizontal;
-            run.ae = vertical;
-            run.af = TextOverflowMode.Clip;
+            run.HorizontalAlign = horizontal;
+            run.VerticalAlign = vertical;
+            run.Overflow = TextOverflowMode.Clip;
             return run;
         }
 

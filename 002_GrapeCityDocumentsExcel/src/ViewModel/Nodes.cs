@@ -202,8 +202,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
     /// <summary>
     /// A freeform shape: its outlines (gi, also Paths) filled with aj (also Fill) and stroked with gj
     /// (also Line) at width gk (also LineWeight), its text (gl, also Text), the picture its outline clips
-    /// (gm); gn: the flips and rotations (Transforms, also Rotations) apply. The shape builders of the
-    /// view model name it OutlineShape.
+    /// (ClippedPicture, also PictureFill); gn: the flips and rotations (Transforms, also Rotations)
+    /// apply. The shape builders of the view model name it OutlineShape.
     /// </summary>
     internal class GroupShape : RichTextNode
     {
@@ -217,7 +217,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public TextCell gl;
 
-        public PictureFillData gm;
+        public PictureFillData ClippedPicture;
 
         public bool gn;
 
@@ -263,11 +263,11 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// <summary>The shape's effects (shadow, glow, soft edge, reflection) as the shape keeps them; null when it has none.</summary>
         public GrapeCity.Documents.Excel.Drawing.OOModels.EffectList Effect { get; set; }
 
-        /// <summary>The picture the outline clips (gm): a picture or texture fill of the shape.</summary>
+        /// <summary>The picture the outline clips (ClippedPicture): a picture or texture fill of the shape.</summary>
         public PictureFillData PictureFill
         {
-            get { return this.gm; }
-            set { this.gm = value; }
+            get { return this.ClippedPicture; }
+            set { this.ClippedPicture = value; }
         }
 
         public List<Tuple<double, int, Vector2>> Rotations => this.Transforms;
@@ -279,9 +279,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
             {
                 path.Transform(scaleX, scaleY, dx, dy);
             }
-            this.gm?.Scale(scaleX, scaleY);
-            this.gm?.Move(dx, dy);
-            this.gm?.ApplyPending();
+            this.ClippedPicture?.Scale(scaleX, scaleY);
+            this.ClippedPicture?.Move(dx, dy);
+            this.ClippedPicture?.ApplyPending();
         }
     }
 
@@ -660,86 +660,86 @@ namespace GrapeCity.Documents.Excel.ViewModel
     }
 
     /// <summary>
-    /// A barcode: the symbology (fm) and text (fn), the margins left, right, top and bottom (fo..fr, in points as the graphics take them),
-    /// the options (fs), the caption's text format (ft), the supplement (fu), the background (fv), and
-    /// the text drawn instead when the code cannot be drawn (fw).
+    /// A barcode: the symbology and text, the margins left, right, top and bottom (in points as the
+    /// graphics take them), the options, the caption's text format, the supplement, the background,
+    /// and the text drawn instead when the code cannot be drawn (FallbackRun).
     /// </summary>
     internal class BarcodeShape : RichTextNode
     {
-        public GrapeCity.Documents.Barcode.CodeType fm;
+        public GrapeCity.Documents.Barcode.CodeType Symbology;
 
-        public string fn;
+        public string Text;
 
-        public float fo;
+        public float MarginLeft;
 
-        public float fp;
+        public float MarginRight;
 
-        public float fq;
+        public float MarginTop;
 
-        public float fr;
+        public float MarginBottom;
 
-        public GrapeCity.Documents.Barcode.BarcodeOptions fs;
+        public GrapeCity.Documents.Barcode.BarcodeOptions Options;
 
-        public GrapeCity.Documents.Text.TextFormat ft;
+        public GrapeCity.Documents.Text.TextFormat CaptionFormat;
 
-        public string fu;
+        public string Supplement;
 
-        public System.Drawing.Color fv;
+        public System.Drawing.Color Background;
 
-        public RichTextRun fw;
+        public RichTextRun FallbackRun;
     }
 
     /// <summary>
-    /// A run of text on the page: its text (w) in font x at size a (points) and colour j, laid out in
-    /// the box z, aligned by ad (across) and ae (down), wrapped (aa) or shrunk to fit (ab), trimmed with
-    /// an ellipsis as af says, rotated by ag (degrees up to 180; 255: stacked letters), trimmed by
-    /// character (ah), with its last line justified (ai).
+    /// A run of text on the page: its text in its font at its size (points) and colour, laid out in
+    /// its LayoutBox, aligned across and down, wrapped or shrunk to fit, trimmed with an ellipsis as
+    /// Overflow says, rotated by Rotation (degrees up to 180; 255: stacked letters), trimmed by
+    /// character, with its last line justified.
     /// </summary>
     internal class RichTextRun : RichTextNode
     {
-        public double a;
+        public double FontSize;
 
-        public string w;
+        public string Text;
 
-        public TextRunFont x = new TextRunFont();
+        public TextRunFont Font = new TextRunFont();
 
-        public RectD z;
+        public RectD LayoutBox;
 
-        public bool aa;
+        public bool Wrap;
 
-        public bool ab;
+        public bool ShrinkToFit;
 
-        public HorizontalAlignment ad;
+        public HorizontalAlignment HorizontalAlign;
 
-        public VerticalAlignment ae;
+        public VerticalAlignment VerticalAlign;
 
-        public TextOverflowMode af;
+        public TextOverflowMode Overflow;
 
-        public int ag;
+        public int Rotation;
 
-        public bool ah;
+        public bool TrimByCharacter;
 
-        public bool ai;
+        public bool JustifyLastLine;
 
         protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
             base.MoveAndScale(scaleX, scaleY, dx, dy);
-            this.z = Moved(this.z, scaleX, scaleY, dx, dy);
+            this.LayoutBox = Moved(this.LayoutBox, scaleX, scaleY, dx, dy);
         }
     }
 
     /// <summary>The font of a run of text: its name (a), bold (b), italic (c), underline (d) and strikethrough (e).</summary>
     internal class TextRunFont
     {
-        public string a;
+        public string Name;
 
-        public bool b;
+        public bool Bold;
 
-        public bool c;
+        public bool Italic;
 
-        public UnderlineType d;
+        public UnderlineType Underline;
 
-        public bool e;
+        public bool Strikethrough;
     }
 
     /// <summary>How text that does not fit its box ends: clipped, or cut with an ellipsis after a character.</summary>

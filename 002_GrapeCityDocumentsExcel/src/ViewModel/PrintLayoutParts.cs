@@ -33,15 +33,15 @@ namespace GrapeCity.Documents.Excel.ViewModel
         internal static RichTextRun MakeLabel(string text, RectD box, double fontSize)
         {
             RichTextRun run = new RichTextRun();
-            run.w = text;
-            run.x.a = CellLayoutPass.DefaultFontName;
-            run.a = fontSize;
+            run.Text = text;
+            run.Font.Name = CellLayoutPass.DefaultFontName;
+            run.FontSize = fontSize;
             run.Color = ColorValue.Black;
-            run.z = box;
+            run.LayoutBox = box;
             run.Box = box;
             run.ItemClip = box;
-            run.ad = HorizontalAlignment.Center;
-            run.ae = VerticalAlignment.Center;
+            run.HorizontalAlign = HorizontalAlignment.Center;
+            run.VerticalAlign = VerticalAlignment.Center;
             return run;
         }
 
@@ -377,17 +377,17 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
             IFont font = cell.Font;
             RichTextRun run = new RichTextRun();
-            run.w = text;
-            run.x.a = string.IsNullOrEmpty(font?.Name) ? DefaultFontName : font.Name;
-            run.x.b = font != null && font.Bold;
-            run.x.c = font != null && font.Italic;
-            run.x.d = font != null ? font.Underline : UnderlineType.None;
-            run.x.e = font != null && font.Strikethrough;
-            run.a = (font != null && font.Size > 0d ? font.Size : DefaultFontSize) * this.Zoom;
+            run.Text = text;
+            run.Font.Name = string.IsNullOrEmpty(font?.Name) ? DefaultFontName : font.Name;
+            run.Font.Bold = font != null && font.Bold;
+            run.Font.Italic = font != null && font.Italic;
+            run.Font.Underline = font != null ? font.Underline : UnderlineType.None;
+            run.Font.Strikethrough = font != null && font.Strikethrough;
+            run.FontSize = (font != null && font.Size > 0d ? font.Size : DefaultFontSize) * this.Zoom;
             // The colour as the cell shows it: its number format's colour ([Red]) over the font's.
             System.Drawing.Color textColor = cell.DisplayFormat.Font.Color;
             run.Color = this.settings.BlackAndWhite || font == null ? ColorValue.Black : ColorValue.FromRgb(textColor.R, textColor.G, textColor.B);
-            run.z = textBox;
+            run.LayoutBox = textBox;
             run.Box = textBox;
             // The text is drawn within its cells (its own and those it runs over), within the block.
             double clipLeft = Math.Max(block.X, Math.Min(box.X, textBox.X));
@@ -395,14 +395,14 @@ namespace GrapeCity.Documents.Excel.ViewModel
             double clipTop = Math.Max(block.Y, box.Y);
             double clipBottom = Math.Min(block.Bottom, box.Bottom);
             run.ItemClip = new RectD(clipLeft, clipTop, Math.Max(0d, clipRight - clipLeft), Math.Max(0d, clipBottom - clipTop));
-            run.aa = wrap;
-            run.ab = cell.ShrinkToFit;
-            run.ad = alignment;
-            run.ae = cell.VerticalAlignment;
+            run.Wrap = wrap;
+            run.ShrinkToFit = cell.ShrinkToFit;
+            run.HorizontalAlign = alignment;
+            run.VerticalAlign = cell.VerticalAlignment;
             // A cell's text turns up by 1 to 90 degrees and down by -1 to -90 (drawn as 91 to 180), or
             // stands stacked (255).
             int orientation = cell.Orientation;
-            run.ag = orientation < 0 && orientation >= -90 ? 90 - orientation : orientation;
+            run.Rotation = orientation < 0 && orientation >= -90 ? 90 - orientation : orientation;
             texts.Add(run);
         }
 

@@ -176,16 +176,16 @@ namespace GrapeCity.Documents.Excel.ViewModel
         private RichTextRun Text(string text, RectD box, double size, bool italic, HorizontalAlignment horizontal, VerticalAlignment vertical, RectD clip)
         {
             RichTextRun run = new RichTextRun();
-            run.w = text;
-            run.x.a = this.fontName;
-            run.x.c = italic;
-            run.a = size;
+            run.Text = text;
+            run.Font.Name = this.fontName;
+            run.Font.Italic = italic;
+            run.FontSize = size;
             run.Color = ColorValue.Black;
-            run.z = box;
+            run.LayoutBox = box;
             run.Box = box;
             run.ItemClip = clip;
-            run.ad = horizontal;
-            run.ae = vertical;
+            run.HorizontalAlign = horizontal;
+            run.VerticalAlign = vertical;
             return run;
         }
     }

@@ -101,7 +101,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
                     items.Add(new RectangleShape2(itemBox, selected ? SelectedBorder : ItemBorder, 0.75d));
                     RectD textBox = new RectD(itemBox.X + 4d, itemBox.Y, Math.Max(0d, itemBox.Width - 8d), itemBox.Height);
                     RichTextRun text = this.Text(item?.Value ?? string.Empty, textBox, this.fontSize, false, ItemText, itemBox);
-                    text.ae = VerticalAlignment.Center;
+                    text.VerticalAlign = VerticalAlignment.Center;
                     items.Add(text);
                 }
             }
@@ -112,18 +112,18 @@ namespace GrapeCity.Documents.Excel.ViewModel
         private RichTextRun Text(string text, RectD box, double size, bool bold, ColorValue color, RectD clip)
         {
             RichTextRun run = new RichTextRun();
-            run.w = text;
-            run.x.a = this.fontName;
-            run.x.b = bold;
-            run.a = size;
+            run.Text = text;
+            run.Font.Name = this.fontName;
+            run.Font.Bold = bold;
+            run.FontSize = size;
             run.Color = color;
-            run.z = box;
+            run.LayoutBox = box;
             run.Box = box;
             run.ItemClip = clip;
-            run.ad = HorizontalAlignment.Left;
-            run.ae = VerticalAlignment.Top;
+            run.HorizontalAlign = HorizontalAlignment.Left;
+            run.VerticalAlign = VerticalAlignment.Top;
             // Text longer than its button ends in an ellipsis, as on the screen.
-            run.af = TextOverflowMode.CharacterEllipsis;
+            run.Overflow = TextOverflowMode.CharacterEllipsis;
             return run;
         }
     }

@@ -190,17 +190,17 @@ namespace GrapeCity.Documents.Excel.ViewModel
         private RichTextRun Text(string text, RectD box, double size, bool bold, HorizontalAlignment horizontal, ColorValue color)
         {
             RichTextRun run = new RichTextRun();
-            run.w = text ?? string.Empty;
-            run.x.a = this.font.Name;
-            run.x.b = bold;
-            run.a = size;
+            run.Text = text ?? string.Empty;
+            run.Font.Name = this.font.Name;
+            run.Font.Bold = bold;
+            run.FontSize = size;
             run.Color = color;
-            run.z = box;
+            run.LayoutBox = box;
             run.Box = box;
             run.ItemClip = this.Bounds;
-            run.ad = horizontal;
-            run.ae = VerticalAlignment.Center;
-            run.af = TextOverflowMode.Clip;
+            run.HorizontalAlign = horizontal;
+            run.VerticalAlign = VerticalAlignment.Center;
+            run.Overflow = TextOverflowMode.Clip;
             return run;
         }
     }

@@ -86,7 +86,7 @@ namespace GrapeCity.Documents.Tests.Excel.Printing
             PageSettings settings = first.PageSettings;
             RichTextNode picture = Assert.Single(items.OfType<PictureFillData>());
             Assert.Equal((settings.PaperWidth - 20 - 120, settings.HeaderMargin, 120d, 100d), (picture.Box.X, picture.Box.Y, picture.Box.Width, picture.Box.Height));
-            var footer = Assert.Single(items.OfType<GrapeCity.Documents.Excel.ViewModel.RichTextRun>(), r => r.w == $"1 of {pages.Count}");
+            var footer = Assert.Single(items.OfType<GrapeCity.Documents.Excel.ViewModel.RichTextRun>(), r => r.Text == $"1 of {pages.Count}");
             Assert.Equal((20d, settings.PaperWidth - 20), (footer.Box.X, footer.Box.Right));
         }
     }
