@@ -249,18 +249,18 @@ namespace GrapeCity.Documents.Excel.PDF
         {
             // Widths below one are raised to one; larger widths are rounded to a whole number, so
             // 2.5 becomes 2 under banker's rounding.
-            var wr = vm.eo < 1.0 ? 1 : (int)Math.Round(vm.eo);
+            var wr = vm.Width < 1.0 ? 1 : (int)Math.Round(vm.Width);
             // The line colour is always fully opaque.
             GrapeCity.Documents.Drawing.Pen pen = new GrapeCity.Documents.Drawing.Pen(System.Drawing.Color.FromArgb(255, vm.Color.fc, vm.Color.fd, vm.Color.fe), wr);
-            if (vm.ep != null)
+            if (vm.DashPattern != null)
             {
-                pen.DashOffset = (float)vm.eq;
+                pen.DashOffset = (float)vm.DashOffset;
                 // A custom dash pattern uses flat caps so the dashes keep their stated lengths.
                 pen.LineCap = PenLineCap.Flat;
-                pen.DashPattern = new float[vm.ep.Count];
-                for (int i = 0; i < vm.ep.Count; i++)
+                pen.DashPattern = new float[vm.DashPattern.Count];
+                for (int i = 0; i < vm.DashPattern.Count; i++)
                 {
-                    pen.DashPattern[i] = (float)vm.ep[i];
+                    pen.DashPattern[i] = (float)vm.DashPattern[i];
                 }
             }
 
@@ -273,11 +273,11 @@ namespace GrapeCity.Documents.Excel.PDF
                     (float)vmShapesBoundsRectangle.Width, (float)vmShapesBoundsRectangle.Height));
                 DrawingGraphics.PushClip(clipRegion);
                 // End points are cut to whole numbers before drawing.
-                DrawingGraphics.DrawLine(new PointF((int)vm.em.iuh, (int)vm.em.iui), new PointF((int)vm.en.iuh, (int)vm.en.iui), pen);
+                DrawingGraphics.DrawLine(new PointF((int)vm.Start.iuh, (int)vm.Start.iui), new PointF((int)vm.End.iuh, (int)vm.End.iui), pen);
                 DrawingGraphics.PopClip(clipRegion);
             }
             else
-                DrawingGraphics.DrawLine(new PointF((int)vm.em.iuh, (int)vm.em.iui), new PointF((int)vm.en.iuh, (int)vm.en.iui), pen);
+                DrawingGraphics.DrawLine(new PointF((int)vm.Start.iuh, (int)vm.Start.iui), new PointF((int)vm.End.iuh, (int)vm.End.iui), pen);
         }
 
         //Rectangle
@@ -285,9 +285,9 @@ namespace GrapeCity.Documents.Excel.PDF
         {
             var rect = new RectangleF((float)vm.Box.X, (float)vm.Box.Y, (float)vm.Box.Width, (float)vm.Box.Height);
             // Same width rule as for lines: at least one, otherwise rounded.
-            var wr = vm.es < 1.0 ? 1 : (int)Math.Round(vm.es);
+            var wr = vm.OutlineWidth < 1.0 ? 1 : (int)Math.Round(vm.OutlineWidth);
             // The value in k is turned into alpha, so 0 gives 255 (opaque) and 1 gives 0.
-            GrapeCity.Documents.Drawing.Pen pen = new GrapeCity.Documents.Drawing.Pen(System.Drawing.Color.FromArgb((int)((1.0f - vm.TransparencyAmount) * 255), vm.er.fc, vm.er.fd, vm.er.fe), wr);
+            GrapeCity.Documents.Drawing.Pen pen = new GrapeCity.Documents.Drawing.Pen(System.Drawing.Color.FromArgb((int)((1.0f - vm.TransparencyAmount) * 255), vm.OutlineColor.fc, vm.OutlineColor.fd, vm.OutlineColor.fe), wr);
             // The long and system dash variants map onto the nearest standard dash style; a value
             // without a case keeps the pen's default.
             switch (vm.ev)

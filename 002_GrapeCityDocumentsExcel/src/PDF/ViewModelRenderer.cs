@@ -173,14 +173,14 @@ namespace GrapeCity.Documents.Excel.PDF
                 return;
             var p = new Pen(
                 Color.FromArgb(255, line.Color.fc, line.Color.fd, line.Color.fe),
-                (float) line.eo);
-            if (line.ep != null)
+                (float) line.Width);
+            if (line.DashPattern != null)
             {
-                p.DashOffset = (float) line.eq;
+                p.DashOffset = (float) line.DashOffset;
                 p.LineCap = PenLineCap.Flat;
-                p.DashPattern = new float[line.ep.Count];
-                for (var i = 0; i < line.ep.Count; i++)
-                    p.DashPattern[i] = (float) line.ep[i];
+                p.DashPattern = new float[line.DashPattern.Count];
+                for (var i = 0; i < line.DashPattern.Count; i++)
+                    p.DashPattern[i] = (float) line.DashPattern[i];
             }
 
             if (line.ItemClip.HasValue)
@@ -189,20 +189,20 @@ namespace GrapeCity.Documents.Excel.PDF
                 var clipRegion = this.graphics.CreateClipRegion(new RectangleF((float)clipBounds.X, (float)clipBounds.Y, (float)clipBounds.Width, (float)clipBounds.Height));
                 this.graphics.PushClip(clipRegion);
                 this.graphics.DrawLine(
-                    new PointF((float)line.em.iuh,
-                        (float)line.em.iui),
-                    new PointF((float)line.en.iuh,
-                        (float)line.en.iui),
+                    new PointF((float)line.Start.iuh,
+                        (float)line.Start.iui),
+                    new PointF((float)line.End.iuh,
+                        (float)line.End.iui),
                     p);
                 this.graphics.PopClip(clipRegion);
             }
             else
             {
                 this.graphics.DrawLine(
-                    new PointF((float)line.em.iuh,
-                        (float)line.em.iui),
-                    new PointF((float)line.en.iuh,
-                        (float)line.en.iui),
+                    new PointF((float)line.Start.iuh,
+                        (float)line.Start.iui),
+                    new PointF((float)line.End.iuh,
+                        (float)line.End.iui),
                     p);
             }
         }
@@ -490,10 +490,10 @@ namespace GrapeCity.Documents.Excel.PDF
             var fillRect = new RectangleF((float)shape.Box.X, (float)shape.Box.Y, (float)shape.Box.Width, (float)shape.Box.Height);
             var brush = new HatchBrush();
             // Hatch colours are opaque unless o is set.
-            brush.ForeColor = Color.FromArgb(shape.UseColorAlpha ? shape.u.ff : 255, shape.u.fc, shape.u.fd, shape.u.fe);
-            brush.BackColor = Color.FromArgb(shape.UseColorAlpha ? shape.t.ff : 255, shape.t.fc, shape.t.fd, shape.t.fe);
+            brush.ForeColor = Color.FromArgb(shape.UseColorAlpha ? shape.ForeColor.ff : 255, shape.ForeColor.fc, shape.ForeColor.fd, shape.ForeColor.fe);
+            brush.BackColor = Color.FromArgb(shape.UseColorAlpha ? shape.BackColor.ff : 255, shape.BackColor.fc, shape.BackColor.fd, shape.BackColor.fe);
 
-            switch (shape.v)
+            switch (shape.Pattern)
             {
                 case PatternType2.Gray0625:
                     brush.Style = HatchStyle.ZigZag;
@@ -556,9 +556,9 @@ namespace GrapeCity.Documents.Excel.PDF
             if (this.graphics == null)
                 return;
             // Polygons are always filled opaque.
-            var points = new PointF[shape.gh.Length];
-            for (var i = 0; i < shape.gh.Length; i++)
-                points[i] = new PointF((float)shape.gh[i].iuh, (float)shape.gh[i].iui);
+            var points = new PointF[shape.Points.Length];
+            for (var i = 0; i < shape.Points.Length; i++)
+                points[i] = new PointF((float)shape.Points[i].iuh, (float)shape.Points[i].iui);
             var brush = new SolidBrush(
                 Color.FromArgb(255, shape.Color.fc, shape.Color.fd, shape.Color.fe)
             );
@@ -574,9 +574,9 @@ namespace GrapeCity.Documents.Excel.PDF
                 return;
 
             var path = this.graphics.CreatePath();
-            path.BeginFigure(new PointF((float)shape.gh[0].iuh, (float)shape.gh[0].iui));
-            for (var i = 1; i < shape.gh.Length; i++)
-                path.AddLine(new PointF((float)shape.gh[i].iuh, (float)shape.gh[i].iui));
+            path.BeginFigure(new PointF((float)shape.Points[0].iuh, (float)shape.Points[0].iui));
+            for (var i = 1; i < shape.Points.Length; i++)
+                path.AddLine(new PointF((float)shape.Points[i].iuh, (float)shape.Points[i].iui));
             var p = new Pen(
                 Color.FromArgb(255, shape.Color.fc, shape.Color.fd, shape.Color.fe)
             );
@@ -2368,8 +2368,8 @@ namespace GrapeCity.Documents.Excel.PDF
                 return;
             var rect = new RectangleF((float)shape.Box.X, (float)shape.Box.Y, (float)shape.Box.Width, (float)shape.Box.Height);
             var p = new Pen(
-                Color.FromArgb((int)((1 - shape.TransparencyAmount) * 255), shape.er.fc, shape.er.fd,
-                    shape.er.fe), (float)shape.es);
+                Color.FromArgb((int)((1 - shape.TransparencyAmount) * 255), shape.OutlineColor.fc, shape.OutlineColor.fd,
+                    shape.OutlineColor.fe), (float)shape.OutlineWidth);
             switch (shape.ev)
             {
                 case LineDashStyle.Solid:
@@ -2455,11 +2455,11 @@ namespace GrapeCity.Documents.Excel.PDF
             var rect = new RectangleF((float)shape.Box.X, (float)shape.Box.Y, (float)shape.Box.Width, (float)shape.Box.Height);
             var p = new Pen(
                 Color.FromArgb(255, shape.Color.fc, shape.Color.fd, shape.Color.fe),
-                (float)shape.eo);
+                (float)shape.Width);
             this.graphics.DrawRectangle(rect, p);
             var poses = new PointF[3];
             for (var i = 0; i < 3; i++)
-                poses[i] = new PointF((float)shape.gp[i].iuh, (float)shape.gp[i].iui);
+                poses[i] = new PointF((float)shape.Points[i].iuh, (float)shape.Points[i].iui);
             this.graphics.DrawPolygon(poses, p);
             this.graphics.FillPolygon(poses, (Color)shape.Color);
         }
@@ -2468,7 +2468,7 @@ namespace GrapeCity.Documents.Excel.PDF
         {
             if (this.graphics == null)
                 return;
-            if (!shape.gq)
+            if (!shape.Outlined)
                 this.DrawEllipseOutline(shape);
             else
                 this.FillEllipseShape(shape);
@@ -2479,7 +2479,7 @@ namespace GrapeCity.Documents.Excel.PDF
             var rc = new RectangleF((float)shape.Box.X, (float)shape.Box.Y, (float)shape.Box.Width, (float)shape.Box.Height);
             var p = new Pen(
                 Color.FromArgb(255, shape.Color.fc, shape.Color.fd, shape.Color.fe),
-                (float)shape.eo);
+                (float)shape.Width);
             this.graphics.DrawEllipse(rc, p);
         }
 

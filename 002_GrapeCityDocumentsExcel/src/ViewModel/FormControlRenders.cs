@@ -209,8 +209,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
             // The triangle item outlines its box (Box) too: that is the button's frame.
             TriangleShape triangle = new TriangleShape();
             triangle.Box = box;
-            triangle.gp = points;
-            triangle.eo = 0.75d;
+            triangle.Points = points;
+            triangle.Width = 0.75d;
             triangle.Color = Arrow;
             items.Add(triangle);
         }
@@ -241,7 +241,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             if (state == true)
             {
                 PolylineShape tick = new PolylineShape();
-                tick.gh = new[]
+                tick.Points = new[]
                 {
                     new Point2D(mark.X + size * 0.2d, mark.Y + size * 0.5d),
                     new Point2D(mark.X + size * 0.42d, mark.Y + size * 0.75d),
@@ -281,19 +281,19 @@ namespace GrapeCity.Documents.Excel.ViewModel
             double size = mark.Width;
             EllipseShape face = new EllipseShape();
             face.Box = mark;
-            face.gq = true;
+            face.Outlined = true;
             face.Color = ColorValue.White;
             items.Add(face);
             EllipseShape ring = new EllipseShape();
             ring.Box = mark;
-            ring.eo = 0.75d;
+            ring.Width = 0.75d;
             ring.Color = ColorValue.Black;
             items.Add(ring);
             if (this.control != null && this.control.IsChecked)
             {
                 EllipseShape dot = new EllipseShape();
                 dot.Box = new RectD(mark.X + size * 0.3d, mark.Y + size * 0.3d, size * 0.4d, size * 0.4d);
-                dot.gq = true;
+                dot.Outlined = true;
                 dot.Color = ColorValue.Black;
                 items.Add(dot);
             }

@@ -131,12 +131,12 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         private static EllipseShape Disc(RectD box, ColorValue color)
         {
-            return new EllipseShape { Box = box, Color = color, gq = true };
+            return new EllipseShape { Box = box, Color = color, Outlined = true };
         }
 
         private static PolygonShape Polygon(ColorValue color, params Point2D[] points)
         {
-            return new PolygonShape { gh = points, Color = color };
+            return new PolygonShape { Points = points, Color = color };
         }
 
         /// <summary>A point of the box by its share of the width and the height (0,0 top left).</summary>
@@ -228,7 +228,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// <summary>A disc filled by index quarters (index 0 an empty disc, 4 a full one).</summary>
         private static void AddQuarters(List<RichTextNode> shapes, RectD box, int index, int count)
         {
-            shapes.Add(new EllipseShape { Box = box, Color = ColorValue.Black, eo = 1d, gq = false });
+            shapes.Add(new EllipseShape { Box = box, Color = ColorValue.Black, Width = 1d, Outlined = false });
             double share = (double)index / (count - 1);
             if (share <= 0d)
             {

@@ -285,24 +285,24 @@ namespace GrapeCity.Documents.Excel.ViewModel
         }
     }
 
-    /// <summary>A line from em to en, eo wide, dashed by ep (lengths) from eq.</summary>
+    /// <summary>A line from Start to End, Width wide, dashed by DashPattern (lengths) from DashOffset.</summary>
     internal class LineShape : RichTextNode
     {
-        public Point2D em;
+        public Point2D Start;
 
-        public Point2D en;
+        public Point2D End;
 
-        public double eo;
+        public double Width;
 
-        public List<double> ep;
+        public List<double> DashPattern;
 
-        public double eq;
+        public double DashOffset;
 
         protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
             base.MoveAndScale(scaleX, scaleY, dx, dy);
-            this.em = Moved(this.em, scaleX, scaleY, dx, dy);
-            this.en = Moved(this.en, scaleX, scaleY, dx, dy);
+            this.Start = Moved(this.Start, scaleX, scaleY, dx, dy);
+            this.End = Moved(this.End, scaleX, scaleY, dx, dy);
         }
     }
 
@@ -335,14 +335,14 @@ namespace GrapeCity.Documents.Excel.ViewModel
         }
     }
 
-    /// <summary>A rectangle filled with a hatch of pattern v in fore colour u over back colour t.</summary>
+    /// <summary>A rectangle filled with a hatch of its Pattern in ForeColor over BackColor.</summary>
     internal class HatchRectangleShape : RichTextNode
     {
-        public ColorValue t;
+        public ColorValue BackColor;
 
-        public ColorValue u;
+        public ColorValue ForeColor;
 
-        public PatternType2 v;
+        public PatternType2 Pattern;
     }
 
     /// <summary>A rectangle filled as a fill format says (pictures and textures).</summary>
@@ -351,36 +351,36 @@ namespace GrapeCity.Documents.Excel.ViewModel
         public IFillFormat aj;
     }
 
-    /// <summary>A filled polygon through gh.</summary>
+    /// <summary>A filled polygon through Points.</summary>
     internal class PolygonShape : RichTextNode
     {
-        public Point2D[] gh;
+        public Point2D[] Points;
 
         protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
             base.MoveAndScale(scaleX, scaleY, dx, dy);
-            Moved(this.gh, scaleX, scaleY, dx, dy);
+            Moved(this.Points, scaleX, scaleY, dx, dy);
         }
     }
 
-    /// <summary>A line through gh.</summary>
+    /// <summary>A line through Points.</summary>
     internal class PolylineShape : RichTextNode
     {
-        public Point2D[] gh;
+        public Point2D[] Points;
 
         protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
             base.MoveAndScale(scaleX, scaleY, dx, dy);
-            Moved(this.gh, scaleX, scaleY, dx, dy);
+            Moved(this.Points, scaleX, scaleY, dx, dy);
         }
     }
 
-    /// <summary>A rectangle's outline in colour er, es wide, with its caps, joins and dashes.</summary>
+    /// <summary>A rectangle's outline in colour OutlineColor, OutlineWidth wide, with its caps, joins and dashes.</summary>
     internal class RectangleShape2 : RichTextNode
     {
-        public ColorValue er;
+        public ColorValue OutlineColor;
 
-        public double es;
+        public double OutlineWidth;
 
         public LineCapStyle et;
 
@@ -401,8 +401,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
         public RectangleShape2(RectD bounds, ColorValue color, double width)
         {
             this.Box = bounds;
-            this.er = color;
-            this.es = width;
+            this.OutlineColor = color;
+            this.OutlineWidth = width;
         }
 
         public LineCapStyle CapStyle
@@ -431,26 +431,26 @@ namespace GrapeCity.Documents.Excel.ViewModel
         }
     }
 
-    /// <summary>A triangle through gp, outlined eo wide.</summary>
+    /// <summary>A triangle through Points, outlined Width wide.</summary>
     internal class TriangleShape : RichTextNode
     {
-        public double eo;
+        public double Width;
 
-        public Point2D[] gp;
+        public Point2D[] Points;
 
         protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
             base.MoveAndScale(scaleX, scaleY, dx, dy);
-            Moved(this.gp, scaleX, scaleY, dx, dy);
+            Moved(this.Points, scaleX, scaleY, dx, dy);
         }
     }
 
-    /// <summary>An ellipse in its box: filled, or outlined eo wide (gq).</summary>
+    /// <summary>An ellipse in its box: filled, or outlined Width wide (Outlined).</summary>
     internal class EllipseShape : RichTextNode
     {
-        public double eo;
+        public double Width;
 
-        public bool gq;
+        public bool Outlined;
     }
 
     /// <summary>The place of an item that is not drawn (a chart or picture left out).</summary>

@@ -19,10 +19,10 @@ namespace GrapeCity.Documents.Excel.ViewModel
         internal static LineShape MakeLine(double x1, double y1, double x2, double y2, ColorValue color, double width, List<double> dashes, RectD? clip)
         {
             LineShape line = new LineShape();
-            line.em = new Point2D(x1, y1);
-            line.en = new Point2D(x2, y2);
-            line.eo = width;
-            line.ep = dashes;
+            line.Start = new Point2D(x1, y1);
+            line.End = new Point2D(x2, y2);
+            line.Width = width;
+            line.DashPattern = dashes;
             line.Color = color;
             line.ItemClip = clip;
             line.Box = new RectD(Math.Min(x1, x2), Math.Min(y1, y2), Math.Abs(x2 - x1), Math.Abs(y2 - y1));
