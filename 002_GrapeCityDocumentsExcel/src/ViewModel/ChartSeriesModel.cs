@@ -196,7 +196,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     {
       List<ColorEncodingSource> builtPlots = this.BuildSeries();
       // True when there are no plots or every plot shares the first plot's visibility flag.
-      return builtPlots == null || builtPlots.Count == 0 || builtPlots.TrueForAll((Predicate<ColorEncodingSource>) (plot => plot.nve == builtPlots[0].nve));
+      return builtPlots == null || builtPlots.Count == 0 || builtPlots.TrueForAll((Predicate<ColorEncodingSource>) (plot => plot.IsVisible == builtPlots[0].IsVisible));
     }
 
     public bool HasAxisSeries(AxisGroup axisGroup)
@@ -243,20 +243,20 @@ namespace GrapeCity.Documents.Excel.ViewModel
         ColorEncodingSource item = new ColorEncodingSource(first.ChartTypeOverride == default ? first.ChartType : first.ChartTypeOverride, this)
         {
           nvd = name,
-          nuq = seriesOptions,
+          PlotOptions = seriesOptions,
           nus = ("plot" + (index + 1).ToString()),
-          nut = bindings[index].Drawing,
+          ChartGroup = bindings[index].Drawing,
           nuu = groupSeries,
-          nuv = ChartOptionsBuilder.GetAxisSuffix(first),
+          AxisSuffix = ChartOptionsBuilder.GetAxisSuffix(first),
           nuw = ("value" + name),
           nux = ("color" + name),
-          nuy = 1.0,
-          nuz = dictionary,
-          nva = this.chart.BlankCellDisplay,
-          nvb = this.chart.IsFormatted,
-          nvc = first.AxisGroup == AxisGroup.Primary,
-          nve = seriesOptions.IsVisible,
-          nvf = seriesOptions.IsSmooth
+          Opacity = 1.0,
+          CategoryIndexes = dictionary,
+          BlanksAs = this.chart.BlankCellDisplay,
+          NaAsBlank = this.chart.IsFormatted,
+          IsPrimaryAxis = first.AxisGroup == AxisGroup.Primary,
+          IsVisible = seriesOptions.IsVisible,
+          IsSmooth = seriesOptions.IsSmooth
         };
         result.Add(item);
         using (List<ewh>.Enumerator enumerator = groupSeries.GetEnumerator())
@@ -270,7 +270,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
           }
         }
         // Each plot is listed under exactly one axis, decided by its first series.
-        if (item.nvc)
+        if (item.IsPrimaryAxis)
           this.PrimaryPlotNames.Add((string) item.nus);
         else
           this.SecondaryPlotNames.Add((string) item.nus);

@@ -8,11 +8,10 @@ namespace GrapeCity.Documents.Excel.ViewModel
     /// One plot of a chart's view model: the series of one binding (a chart type on an axis group)
     /// with the fields their data items are written under, what the plot type and settings are,
     /// and the encodings and settings the chart options give the plot. ChartSeriesModel.BuildSeries
-    /// makes one per binding and fills it under the letters of its version: nvd the binding's
-    /// name, nuq its series options, nus the plot's name, nut the chart group, nuu the series, nuv
-    /// the axis suffix, nuw/nux the value and colour fields, nuy the opacity, nuz the indexes of
-    /// the categories, nva how blanks are plotted, nvb whether #N/A is a blank, nvc primary axis,
-    /// nve visible, nvf smooth.
+    /// makes one per binding and fills it: nvd the binding's name, its series options
+    /// (PlotOptions), nus the plot's name, the chart group, nuu the series, the axis suffix,
+    /// nuw/nux the value and colour fields, the opacity, the indexes of the categories, how blanks
+    /// are plotted, whether #N/A is a blank, primary axis, visible, smooth.
     /// </summary>
     internal class ColorEncodingSource : ChartTypeTraits
     {
@@ -29,33 +28,33 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public string nvd;
 
-        public SeriesOptions nuq;
+        public SeriesOptions PlotOptions;
 
         public string nus;
 
-        public ChartGroupItem nut;
+        public ChartGroupItem ChartGroup;
 
         public List<ChartSeries> nuu;
 
-        public string nuv;
+        public string AxisSuffix;
 
         public string nuw;
 
         public string nux;
 
-        public double nuy;
+        public double Opacity;
 
-        public Dictionary<string, int> nuz;
+        public Dictionary<string, int> CategoryIndexes;
 
-        public DisplayBlanksAs nva;
+        public DisplayBlanksAs BlanksAs;
 
-        public bool nvb;
+        public bool NaAsBlank;
 
-        public bool nvc;
+        public bool IsPrimaryAxis;
 
-        public bool nve;
+        public bool IsVisible;
 
-        public bool nvf;
+        public bool IsSmooth;
 
         /// <summary>The chart's view model the plot belongs to.</summary>
         public ChartSeriesModel Model => this.model;
@@ -70,7 +69,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         public List<ChartSeries> Series => this.nuu;
 
         /// <summary>The kind of plot the options name (Bar, Line, Area, Scatter, Radar, ...).</summary>
-        public string PlotType => this.nuq?.Name;
+        public string PlotType => this.PlotOptions?.Name;
 
         /// <summary>The field the data items keep their category under.</summary>
         public string CategoryField => ChartOptionsBuilder.CategoryNameField;
@@ -85,7 +84,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         public bool UsesSharedData => this.IsNonCartesian;
 
         /// <summary>Whether the plot's points carry the legend items (a chart whose points vary their colours).</summary>
-        public bool SuppressesLegendItems => this.nut != null && this.nut.VaryByCategories && this.nuu != null && this.nuu.Count == 1;
+        public bool SuppressesLegendItems => this.ChartGroup != null && this.ChartGroup.VaryByCategories && this.nuu != null && this.nuu.Count == 1;
 
         /// <summary>Whether the legend needs an item per series of the plot (more than one series, each its own colour).</summary>
         public bool NeedsLegendItems => this.nuu != null && this.nuu.Count > 1;
@@ -113,25 +112,25 @@ namespace GrapeCity.Documents.Excel.ViewModel
         {
             Dictionary<string, object> config = new Dictionary<string, object>
             {
-                { "axisGroup", this.nvc ? "primary" : "secondary" },
-                { "visible", this.nve },
-                { "smooth", this.nvf },
-                { "opacity", this.nuy },
-                { "blanksAs", this.nva.ToString() },
-                { "naAsBlank", this.nvb },
+                { "axisGroup", this.IsPrimaryAxis ? "primary" : "secondary" },
+                { "visible", this.IsVisible },
+                { "smooth", this.IsSmooth },
+                { "opacity", this.Opacity },
+                { "blanksAs", this.BlanksAs.ToString() },
+                { "naAsBlank", this.NaAsBlank },
             };
-            if (this.nuq != null)
+            if (this.PlotOptions != null)
             {
-                config["stacked"] = this.nuq.IsStacked;
-                config["filled"] = this.nuq.IsFilled;
-                config["markers"] = this.nuq.IsMarkerShown;
-                config["labels"] = this.nuq.IsLabelShown;
-                config["aspect"] = this.nuq.Aspect.ToString();
+                config["stacked"] = this.PlotOptions.IsStacked;
+                config["filled"] = this.PlotOptions.IsFilled;
+                config["markers"] = this.PlotOptions.IsMarkerShown;
+                config["labels"] = this.PlotOptions.IsLabelShown;
+                config["aspect"] = this.PlotOptions.Aspect.ToString();
             }
-            if (this.nut != null && (ChartConverter.IsBar(this.chartType) || ChartConverter.IsColumn(this.chartType)))
+            if (this.ChartGroup != null && (ChartConverter.IsBar(this.chartType) || ChartConverter.IsColumn(this.chartType)))
             {
-                config["gapWidth"] = this.nut.GapWidth;
-                config["overlap"] = this.nut.Overlap;
+                config["gapWidth"] = this.ChartGroup.GapWidth;
+                config["overlap"] = this.ChartGroup.Overlap;
             }
             return config;
         }
