@@ -360,7 +360,7 @@ namespace GrapeCity.Documents.Excel
       {
         if (shape.aed && shape.t && !(shape is Drawing.CommentShape2))
         {
-          if (string.IsNullOrEmpty(options.ClassPrefix) || string.IsNullOrEmpty(options.Stylesheet) || area.ContainsRect(shape.iw_))
+          if (string.IsNullOrEmpty(options.ClassPrefix) || string.IsNullOrEmpty(options.Stylesheet) || area.ContainsRect(shape.PlacementBox))
           {
             shapes.Add(shape);
           }
@@ -1124,10 +1124,10 @@ namespace GrapeCity.Documents.Excel
         {
           RichTextNode child = node.f[i];
           ViewModel.RichTextRun run = child as ViewModel.RichTextRun;
-          if (run != null && !string.IsNullOrEmpty(run.w))
+          if (run != null && !string.IsNullOrEmpty(run.Text))
           {
             var font = new HtmlFontElement();
-            font.Text = XmlEntities.Escape(run.w);
+            font.Text = XmlEntities.Escape(run.Text);
             ((HtmlElement) target).Children.Add(font);
           }
           this.AddRichTextRuns(target, child);
@@ -1388,7 +1388,7 @@ namespace GrapeCity.Documents.Excel
     {
       foreach (Drawing.Shape2 shape in this.shapeLayer.GetShapes(row, column))
       {
-        RectD bounds = shape.iw_;
+        RectD bounds = shape.PlacementBox;
         if (!(bounds.Height <= 0.0) && !(bounds.Width <= 0.0))
         {
           var holder = new HtmlElement();

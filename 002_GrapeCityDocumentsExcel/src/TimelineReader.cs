@@ -59,8 +59,8 @@ namespace GrapeCity.Documents.Excel
                 Locked = BoolAttribute.ParseFlag( a.ShowSelectionLabel, true ),
                 Printable = BoolAttribute.ParseFlag( a.ShowTimeLevel, true ),
                 Selectable = BoolAttribute.ParseFlag( a.ShowHorizontalScrollbar, true ),
-                Id = AutoIo.ElementModel.i( a.Level ),
-                ZIndex = AutoIo.ElementModel.i( a.SelectionLevel ),
+                Id = AutoIo.ElementModel.ToInt( a.Level ),
+                ZIndex = AutoIo.ElementModel.ToInt( a.SelectionLevel ),
                 Comment = a.Style,
                 LastModified = startDate
             };

@@ -573,7 +573,7 @@ namespace GrapeCity.Documents.Excel.Drawing
           }
           if (codeKeys != null && codeKeys.Count > 0)
           {
-            firstSeries.en(codeKeys, 0, out IDrawingAnchor td, out int ro, out int cl);
+            firstSeries.GetFirstCell(codeKeys, 0, out IDrawingAnchor td, out int ro, out int cl);
             // A row or column of -1 means the reference did not resolve to a cell, and the format
             // is left as it was.
             if (td != null && ro != -1 && cl != -1)
@@ -804,7 +804,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       var tt = new Axis2(this, type, axisGroup);
       // The new axis gets its position in the list as its index; removing an axis later leaves the
       // other axes' indexes unchanged, so indexes can repeat after a remove then add.
-      tt.a = (uint)Items.Count;
+      tt.ListIndex = (uint)Items.Count;
       this.Items.Add(tt);
       return tt;
     }

@@ -84,20 +84,20 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>The series' marker colour as the chart options write it.</summary>
         internal string GetMarkerColor(bool useTheme, bool ignoreTransparency, bool allowEmpty = false) => this.GetMarkerColorText(useTheme, ignoreTransparency, allowEmpty);
 
-        /// <summary>The series' value ranges (euj.cs's letter).</summary>
+        /// <summary>The series' value ranges (AxisParts.cs's letter).</summary>
         internal List<CellReference> fa => this.GetValueRanges();
 
-        /// <summary>The series' category ranges (euj.cs's letter).</summary>
+        /// <summary>The series' category ranges (AxisParts.cs's letter).</summary>
         internal List<CellReference> ez => this.GetXValueRanges();
 
-        /// <summary>How the series' bins are made (euj.cs's letter).</summary>
+        /// <summary>How the series' bins are made (AxisParts.cs's letter).</summary>
         internal BinsType ep => this.BinsType;
 
         /// <summary>
-        /// The first cell of a list of references (euj.cs's letter): the sheet it is on, its row and
+        /// The first cell of a list of references: the sheet it is on, its row and
         /// column; -1 for both when the reference at index is missing or invalid.
         /// </summary>
-        internal void en(List<CellReference> references, int index, out IDrawingAnchor sheet, out int row, out int column)
+        internal void GetFirstCell(List<CellReference> references, int index, out IDrawingAnchor sheet, out int row, out int column)
         {
             sheet = null;
             row = -1;

@@ -36,7 +36,7 @@ namespace GrapeCity.Documents.Excel.PDF
             var oldTransform = DrawingGraphics.Transform;
             if (vm.gn)
             {
-                ApplyFlipSequence(vm.m, oldTransform);
+                ApplyFlipSequence(vm.Transforms, oldTransform);
             }
             foreach (var vmShape in vm.gi)
             {
@@ -171,13 +171,13 @@ namespace GrapeCity.Documents.Excel.PDF
                     if (vmShape.d != GrapeCity.Documents.Excel.Drawing.OOModels.FillModes.none && fillPath.IsClosed
                         && vm.aj != null && vm.aj.Visible)
                     {
-                        if (vm.gm != null && (vm.aj.Type == FillType.Textured || vm.aj.Type == FillType.Picture))
+                        if (vm.ClippedPicture != null && (vm.aj.Type == FillType.Textured || vm.aj.Type == FillType.Picture))
                         {
                             FillClipWithImage(vm, fillPath);
                         }
                         else
                         {
-                            var brush = CreateFillBrush(vm.aj, vmShape.d, vm.h.Width, vm.h.Height, false);
+                            var brush = CreateFillBrush(vm.aj, vmShape.d, vm.Box.Width, vm.Box.Height, false);
                             switch (brush)
                             {
                                 case RadialGradientBrush rgBrush:

@@ -172,37 +172,37 @@ namespace GrapeCity.Documents.Excel.PDF
             if (this.graphics == null)
                 return;
             var p = new Pen(
-                Color.FromArgb(255, line.j.fc, line.j.fd, line.j.fe),
-                (float) line.eo);
-            if (line.ep != null)
+                Color.FromArgb(255, line.Color.fc, line.Color.fd, line.Color.fe),
+                (float) line.Width);
+            if (line.DashPattern != null)
             {
-                p.DashOffset = (float) line.eq;
+                p.DashOffset = (float) line.DashOffset;
                 p.LineCap = PenLineCap.Flat;
-                p.DashPattern = new float[line.ep.Count];
-                for (var i = 0; i < line.ep.Count; i++)
-                    p.DashPattern[i] = (float) line.ep[i];
+                p.DashPattern = new float[line.DashPattern.Count];
+                for (var i = 0; i < line.DashPattern.Count; i++)
+                    p.DashPattern[i] = (float) line.DashPattern[i];
             }
 
-            if (line.i.HasValue)
+            if (line.ItemClip.HasValue)
             {
-                var clipBounds = line.i.Value;
+                var clipBounds = line.ItemClip.Value;
                 var clipRegion = this.graphics.CreateClipRegion(new RectangleF((float)clipBounds.X, (float)clipBounds.Y, (float)clipBounds.Width, (float)clipBounds.Height));
                 this.graphics.PushClip(clipRegion);
                 this.graphics.DrawLine(
-                    new PointF((float)line.em.iuh,
-                        (float)line.em.iui),
-                    new PointF((float)line.en.iuh,
-                        (float)line.en.iui),
+                    new PointF((float)line.Start.iuh,
+                        (float)line.Start.iui),
+                    new PointF((float)line.End.iuh,
+                        (float)line.End.iui),
                     p);
                 this.graphics.PopClip(clipRegion);
             }
             else
             {
                 this.graphics.DrawLine(
-                    new PointF((float)line.em.iuh,
-                        (float)line.em.iui),
-                    new PointF((float)line.en.iuh,
-                        (float)line.en.iui),
+                    new PointF((float)line.Start.iuh,
+                        (float)line.Start.iui),
+                    new PointF((float)line.End.iuh,
+                        (float)line.End.iui),
                     p);
             }
         }
@@ -215,26 +215,26 @@ namespace GrapeCity.Documents.Excel.PDF
         {
             if (this.graphics == null)
                 return;
-            var fillRect = new RectangleF((float)shape.h.X, (float)shape.h.Y, (float)shape.h.Width, (float)shape.h.Height);
+            var fillRect = new RectangleF((float)shape.Box.X, (float)shape.Box.Y, (float)shape.Box.Width, (float)shape.Box.Height);
             var brush = new SolidBrush(
-                Color.FromArgb(shape.o ? shape.j.ff : (int)(255 * (1 - shape.k)), shape.j.fc,
-                    shape.j.fd, shape.j.fe));
+                Color.FromArgb(shape.UseColorAlpha ? shape.Color.ff : (int)(255 * (1 - shape.TransparencyAmount)), shape.Color.fc,
+                    shape.Color.fd, shape.Color.fe));
 
             var currentTransform = this.graphics.Transform;
 
             // The flip and rotation are applied before the shape clip path is created, so the clip
             // is built in the same transformed space as the fill.
-            this.ApplyFlipSequence(shape.m, currentTransform);
+            this.ApplyFlipSequence(shape.Transforms, currentTransform);
             IClipRegion clip = null;
-            if (shape.n.Count > 0)
+            if (shape.ClipPaths.Count > 0)
             {
-                var path = this.CreateGeometryPath(shape.n[0]);
+                var path = this.CreateGeometryPath(shape.ClipPaths[0]);
                 clip = this.DrawingGraphics.CreateClipRegion(path);
                 this.DrawingGraphics.PushClip(clip);
             }
-            if (shape.i.HasValue)
+            if (shape.ItemClip.HasValue)
             {
-                var clipBounds = shape.i.Value;
+                var clipBounds = shape.ItemClip.Value;
 
                 var clipRegion = this.graphics.CreateClipRegion(new RectangleF((float)clipBounds.X, (float)clipBounds.Y, (float)clipBounds.Width, (float)clipBounds.Height));
                 this.graphics.PushClip(clipRegion);
@@ -324,19 +324,19 @@ namespace GrapeCity.Documents.Excel.PDF
             if (this.graphics == null)
                 return;
 
-            var fillRect = new RectangleF((float)shape.h.X, (float)shape.h.Y, (float)shape.h.Width, (float)shape.h.Height);
+            var fillRect = new RectangleF((float)shape.Box.X, (float)shape.Box.Y, (float)shape.Box.Width, (float)shape.Box.Height);
 
             Brush brush = null;
 
             var beginStop = Color.FromArgb(
-                shape.o ? shape.p[0].a.ff : (int)(255 * (1 - shape.p[0].b)),
+                shape.UseColorAlpha ? shape.p[0].a.ff : (int)(255 * (1 - shape.p[0].b)),
                 shape.p[0].a.fc,
                 shape.p[0].a.fd,
                 shape.p[0].a.fe
             );
 
             var endStop = Color.FromArgb(
-                shape.o ? shape.p[shape.p.Count - 1].a.ff : (int)(255 * (1 - shape.p[shape.p.Count - 1].b)),
+                shape.UseColorAlpha ? shape.p[shape.p.Count - 1].a.ff : (int)(255 * (1 - shape.p[shape.p.Count - 1].b)),
                 shape.p[shape.p.Count - 1].a.fc,
                 shape.p[shape.p.Count - 1].a.fd,
                 shape.p[shape.p.Count - 1].a.fe
@@ -349,8 +349,8 @@ namespace GrapeCity.Documents.Excel.PDF
                     var startPoint = new PointF(0f, 0f);
                     var endPoint = new PointF(0f, 0f);
 
-                    var width = shape.h.Width;
-                    var height = shape.h.Height;
+                    var width = shape.Box.Width;
+                    var height = shape.Box.Height;
 
                     double sweepAngle = 0;
                     // Endpoints are in 0..1 box-relative coordinates. The angle range picks the
@@ -448,7 +448,7 @@ namespace GrapeCity.Documents.Excel.PDF
                         foreach (var stop in shape.p)
                         {
                             var color = Color.FromArgb(
-                                shape.o ? stop.a.ff : (int)(255 * (1 - stop.b)),
+                                shape.UseColorAlpha ? stop.a.ff : (int)(255 * (1 - stop.b)),
                                 stop.a.fc,
                                 stop.a.fd,
                                 stop.a.fe);
@@ -469,9 +469,9 @@ namespace GrapeCity.Documents.Excel.PDF
             }
 
             IClipRegion clip = null;
-            if (shape.n.Count > 0)
+            if (shape.ClipPaths.Count > 0)
             {
-                var path = this.CreateGeometryPath(shape.n[0]);
+                var path = this.CreateGeometryPath(shape.ClipPaths[0]);
                 clip = this.DrawingGraphics.CreateClipRegion(path);
                 this.DrawingGraphics.PushClip(clip);
             }
@@ -487,13 +487,13 @@ namespace GrapeCity.Documents.Excel.PDF
         {
             if (this.graphics == null)
                 return;
-            var fillRect = new RectangleF((float)shape.h.X, (float)shape.h.Y, (float)shape.h.Width, (float)shape.h.Height);
+            var fillRect = new RectangleF((float)shape.Box.X, (float)shape.Box.Y, (float)shape.Box.Width, (float)shape.Box.Height);
             var brush = new HatchBrush();
             // Hatch colours are opaque unless o is set.
-            brush.ForeColor = Color.FromArgb(shape.o ? shape.u.ff : 255, shape.u.fc, shape.u.fd, shape.u.fe);
-            brush.BackColor = Color.FromArgb(shape.o ? shape.t.ff : 255, shape.t.fc, shape.t.fd, shape.t.fe);
+            brush.ForeColor = Color.FromArgb(shape.UseColorAlpha ? shape.ForeColor.ff : 255, shape.ForeColor.fc, shape.ForeColor.fd, shape.ForeColor.fe);
+            brush.BackColor = Color.FromArgb(shape.UseColorAlpha ? shape.BackColor.ff : 255, shape.BackColor.fc, shape.BackColor.fd, shape.BackColor.fe);
 
-            switch (shape.v)
+            switch (shape.Pattern)
             {
                 case PatternType2.Gray0625:
                     brush.Style = HatchStyle.ZigZag;
@@ -556,11 +556,11 @@ namespace GrapeCity.Documents.Excel.PDF
             if (this.graphics == null)
                 return;
             // Polygons are always filled opaque.
-            var points = new PointF[shape.gh.Length];
-            for (var i = 0; i < shape.gh.Length; i++)
-                points[i] = new PointF((float)shape.gh[i].iuh, (float)shape.gh[i].iui);
+            var points = new PointF[shape.Points.Length];
+            for (var i = 0; i < shape.Points.Length; i++)
+                points[i] = new PointF((float)shape.Points[i].iuh, (float)shape.Points[i].iui);
             var brush = new SolidBrush(
-                Color.FromArgb(255, shape.j.fc, shape.j.fd, shape.j.fe)
+                Color.FromArgb(255, shape.Color.fc, shape.Color.fd, shape.Color.fe)
             );
             this.graphics.FillPolygon(points, brush);
         }
@@ -574,11 +574,11 @@ namespace GrapeCity.Documents.Excel.PDF
                 return;
 
             var path = this.graphics.CreatePath();
-            path.BeginFigure(new PointF((float)shape.gh[0].iuh, (float)shape.gh[0].iui));
-            for (var i = 1; i < shape.gh.Length; i++)
-                path.AddLine(new PointF((float)shape.gh[i].iuh, (float)shape.gh[i].iui));
+            path.BeginFigure(new PointF((float)shape.Points[0].iuh, (float)shape.Points[0].iui));
+            for (var i = 1; i < shape.Points.Length; i++)
+                path.AddLine(new PointF((float)shape.Points[i].iuh, (float)shape.Points[i].iui));
             var p = new Pen(
-                Color.FromArgb(255, shape.j.fc, shape.j.fd, shape.j.fe)
+                Color.FromArgb(255, shape.Color.fc, shape.Color.fd, shape.Color.fe)
             );
 
             path.EndFigure(FigureEnd.Open);
@@ -601,54 +601,54 @@ namespace GrapeCity.Documents.Excel.PDF
                 var qrTextFormat = new TextFormat() { Font = GrapeCity.Documents.Pdf.StandardFonts.Helvetica, FontSize = 7, SkipNormalization = true };
                 var gcBarcode = new GrapeCity.Documents.Barcode.GcBarcode { TextFormat = qrTextFormat, ScaleFactor = 1 };
 
-                gcBarcode.CodeType = qrCode.fm;
-                gcBarcode.Text = qrCode.fn;
-                gcBarcode.Options.CaptionPosition = qrCode.fs.CaptionPosition;
-                gcBarcode.Options.TextAlign = qrCode.fs.TextAlign;
-                gcBarcode.TextFormat = qrCode.ft;
+                gcBarcode.CodeType = qrCode.Symbology;
+                gcBarcode.Text = qrCode.Text;
+                gcBarcode.Options.CaptionPosition = qrCode.Options.CaptionPosition;
+                gcBarcode.Options.TextAlign = qrCode.Options.TextAlign;
+                gcBarcode.TextFormat = qrCode.CaptionFormat;
 
 
                 var bs = GrapeCity.Documents.Barcode.EldeRaBarcodeExtension.MeasureBarcode(graphics, gcBarcode);
 
                 if (gcBarcode.CodeType == GrapeCity.Documents.Barcode.CodeType.QRCode)
                 {
-                    gcBarcode.Options.QRCode = qrCode.fs.QRCode;
+                    gcBarcode.Options.QRCode = qrCode.Options.QRCode;
                     bs = GrapeCity.Documents.Barcode.EldeRaBarcodeExtension.MeasureBarcode(graphics, gcBarcode);
                     gcBarcode.ScaleFactor = GetSquareBarcodeScale(qrCode, bs.Width);
                 }
                 else if (gcBarcode.CodeType == GrapeCity.Documents.Barcode.CodeType.DataMatrix)
                 {
-                    gcBarcode.Options.DataMatrix = qrCode.fs.DataMatrix;
+                    gcBarcode.Options.DataMatrix = qrCode.Options.DataMatrix;
                     bs = GrapeCity.Documents.Barcode.EldeRaBarcodeExtension.MeasureBarcode(graphics, gcBarcode);
                     gcBarcode.ScaleFactor = GetSquareBarcodeScale(qrCode, bs.Height);
                 }
                 else if (gcBarcode.CodeType == GrapeCity.Documents.Barcode.CodeType.Pdf417)
                 {
-                    gcBarcode.Options.PDF417 = qrCode.fs.PDF417;
+                    gcBarcode.Options.PDF417 = qrCode.Options.PDF417;
                     bs = GrapeCity.Documents.Barcode.EldeRaBarcodeExtension.MeasureBarcode(graphics, gcBarcode);
                     gcBarcode.ScaleFactor = GetLinearBarcodeScale(qrCode, bs.Width / bs.Height, bs.Height, bs.Width);
                 }
                 else if (gcBarcode.CodeType == GrapeCity.Documents.Barcode.CodeType.EAN_13)
                 {
-                    gcBarcode.TextFormat.Font = ResolveFont(this.fontCollection, qrCode.ft.FontName, false, false);
-                    gcBarcode.Options.SupplementNumber = qrCode.fu;
+                    gcBarcode.TextFormat.Font = ResolveFont(this.fontCollection, qrCode.CaptionFormat.FontName, false, false);
+                    gcBarcode.Options.SupplementNumber = qrCode.Supplement;
                     bs = GrapeCity.Documents.Barcode.EldeRaBarcodeExtension.MeasureBarcode(graphics, gcBarcode);
                     gcBarcode.ScaleFactor = GetLinearBarcodeScale(qrCode, bs.Width / bs.Height, bs.Height, bs.Width);
                 }
                 else if (gcBarcode.CodeType == GrapeCity.Documents.Barcode.CodeType.Codabar)
                 {
-                    gcBarcode.Options.CheckSumEnabled = qrCode.fs.CheckSumEnabled;
-                    gcBarcode.TextFormat.Font = ResolveFont(this.fontCollection, qrCode.ft.FontName, false, false);
-                    gcBarcode.Options.SizeOptions.NarrowWideRatio = qrCode.fs.SizeOptions.NarrowWideRatio;
+                    gcBarcode.Options.CheckSumEnabled = qrCode.Options.CheckSumEnabled;
+                    gcBarcode.TextFormat.Font = ResolveFont(this.fontCollection, qrCode.CaptionFormat.FontName, false, false);
+                    gcBarcode.Options.SizeOptions.NarrowWideRatio = qrCode.Options.SizeOptions.NarrowWideRatio;
                     bs = GrapeCity.Documents.Barcode.EldeRaBarcodeExtension.MeasureBarcode(graphics, gcBarcode);
                     gcBarcode.ScaleFactor = GetLinearBarcodeScale(qrCode, bs.Width / bs.Height, bs.Height, bs.Width);
                 }
                 else if (gcBarcode.CodeType == GrapeCity.Documents.Barcode.CodeType.Code39 ||
                          gcBarcode.CodeType == GrapeCity.Documents.Barcode.CodeType.Code39x)
                 {
-                    gcBarcode.Options.CheckSumEnabled = qrCode.fs.CheckSumEnabled;
+                    gcBarcode.Options.CheckSumEnabled = qrCode.Options.CheckSumEnabled;
                     bs = GrapeCity.Documents.Barcode.EldeRaBarcodeExtension.MeasureBarcode(graphics, gcBarcode);
-                    gcBarcode.TextFormat.Font = ResolveFont(this.fontCollection, qrCode.ft.FontName, false, false);
+                    gcBarcode.TextFormat.Font = ResolveFont(this.fontCollection, qrCode.CaptionFormat.FontName, false, false);
                     gcBarcode.ScaleFactor = GetLinearBarcodeScale(qrCode, bs.Width / bs.Height, bs.Height, bs.Width);
                 }
                 else if (gcBarcode.CodeType == GrapeCity.Documents.Barcode.CodeType.EAN_8 ||
@@ -660,14 +660,14 @@ namespace GrapeCity.Documents.Excel.PDF
                          gcBarcode.CodeType == GrapeCity.Documents.Barcode.CodeType.Code_128_C ||
                          gcBarcode.CodeType == GrapeCity.Documents.Barcode.CodeType.UCCEAN128)
                 {
-                    gcBarcode.TextFormat.Font = ResolveFont(this.fontCollection, qrCode.ft.FontName, false, false);
+                    gcBarcode.TextFormat.Font = ResolveFont(this.fontCollection, qrCode.CaptionFormat.FontName, false, false);
                     // This group uses the size from the first, default measurement to compute its
                     // scale.
                     gcBarcode.ScaleFactor = GetLinearBarcodeScale(qrCode, bs.Width / bs.Height, bs.Height, bs.Width);
                 }
                 else if (gcBarcode.CodeType == GrapeCity.Documents.Barcode.CodeType.Code49)
                 {
-                    gcBarcode.TextFormat.Font = ResolveFont(this.fontCollection, qrCode.ft.FontName, false, false);
+                    gcBarcode.TextFormat.Font = ResolveFont(this.fontCollection, qrCode.CaptionFormat.FontName, false, false);
                     bs = GrapeCity.Documents.Barcode.EldeRaBarcodeExtension.MeasureBarcode(graphics, gcBarcode);
                     gcBarcode.ScaleFactor = GetLinearBarcodeScale(qrCode, bs.Width / bs.Height, bs.Height, bs.Width);
                 }
@@ -678,10 +678,10 @@ namespace GrapeCity.Documents.Excel.PDF
                 if (bs.Width <= 0 || bs.Height <= 0)
                     return;
 
-                var anchor = new PointF((float)qrCode.h.X, (float)qrCode.h.Y);
-                var margH = qrCode.fo;
-                var margV = qrCode.fr;
-                var bounds = new RectangleF(anchor, new SizeF((float)qrCode.h.Width, (float)qrCode.h.Height));
+                var anchor = new PointF((float)qrCode.Box.X, (float)qrCode.Box.Y);
+                var margH = qrCode.MarginLeft;
+                var margV = qrCode.MarginBottom;
+                var bounds = new RectangleF(anchor, new SizeF((float)qrCode.Box.Width, (float)qrCode.Box.Height));
 
                 var ct = graphics.Transform;
 
@@ -703,7 +703,7 @@ namespace GrapeCity.Documents.Excel.PDF
                     bounds.Top,
                     bs.Width + margH * 2,
                     bs.Height + margV * 2
-                ), new SolidBrush(qrCode.fv));
+                ), new SolidBrush(qrCode.Background));
 
                 // The barcode itself is scaled into the box inset by the margins on both sides.
                 if (gcBarcode.CodeType != GrapeCity.Documents.Barcode.CodeType.QRCode
@@ -721,7 +721,7 @@ namespace GrapeCity.Documents.Excel.PDF
             }
             catch
             {
-                this.DrawTextShape(qrCode.fw);
+                this.DrawTextShape(qrCode.FallbackRun);
             }
         }
 
@@ -732,11 +732,11 @@ namespace GrapeCity.Documents.Excel.PDF
         /// </summary>
         static float GetLinearBarcodeScale(BarcodeShape qrCode, double ratio, double vsize, double hsize)
         {
-            if (qrCode.h.Width / qrCode.h.Height > ratio)
+            if (qrCode.Box.Width / qrCode.Box.Height > ratio)
             {
-                return (float)((qrCode.h.Height - qrCode.fq - qrCode.fr) / vsize);
+                return (float)((qrCode.Box.Height - qrCode.MarginTop - qrCode.MarginBottom) / vsize);
             }
-            return (float)((qrCode.h.Width - qrCode.fo - qrCode.fp) / hsize);
+            return (float)((qrCode.Box.Width - qrCode.MarginLeft - qrCode.MarginRight) / hsize);
         }
 
         /// <summary>
@@ -744,11 +744,11 @@ namespace GrapeCity.Documents.Excel.PDF
         /// </summary>
         static float GetSquareBarcodeScale(BarcodeShape qrCode, double size)
         {
-            if (qrCode.h.Height > qrCode.h.Width)
+            if (qrCode.Box.Height > qrCode.Box.Width)
             {
-                return (float)((qrCode.h.Width - qrCode.fo - qrCode.fp) / size);
+                return (float)((qrCode.Box.Width - qrCode.MarginLeft - qrCode.MarginRight) / size);
             }
-            return (float)((qrCode.h.Height - qrCode.fq - qrCode.fr) / size);
+            return (float)((qrCode.Box.Height - qrCode.MarginTop - qrCode.MarginBottom) / size);
         }
 
         /// <summary>
@@ -767,24 +767,24 @@ namespace GrapeCity.Documents.Excel.PDF
         {
             if (this.graphics == null)
                 return;
-            var fillRect = new RectangleF((float)shape.h.X, (float)shape.h.Y, (float)shape.h.Width, (float)shape.h.Height);
-            var brush = this.CreateFillBrush(shape.aj, fwo.norm, shape.h.Width, shape.h.Height,
+            var fillRect = new RectangleF((float)shape.Box.X, (float)shape.Box.Y, (float)shape.Box.Width, (float)shape.Box.Height);
+            var brush = this.CreateFillBrush(shape.aj, fwo.norm, shape.Box.Width, shape.Box.Height,
                 false);
 
             var currentTransform = this.graphics.Transform;
-            this.ApplyFlipSequence(shape.m, currentTransform);
+            this.ApplyFlipSequence(shape.Transforms, currentTransform);
 
             IClipRegion clip = null;
-            if (shape.n.Count > 0)
+            if (shape.ClipPaths.Count > 0)
             {
-                var path = this.CreateGeometryPath(shape.n[0]);
+                var path = this.CreateGeometryPath(shape.ClipPaths[0]);
                 clip = this.DrawingGraphics.CreateClipRegion(path);
                 this.DrawingGraphics.PushClip(clip);
             }
 
-            if (shape.i.HasValue)
+            if (shape.ItemClip.HasValue)
             {
-                var clipBounds = shape.i.Value;
+                var clipBounds = shape.ItemClip.Value;
 
                 var clipRegion = this.graphics.CreateClipRegion(new RectangleF((float)clipBounds.X, (float)clipBounds.Y, (float)clipBounds.Width, (float)clipBounds.Height));
                 this.graphics.PushClip(clipRegion);
@@ -811,7 +811,7 @@ namespace GrapeCity.Documents.Excel.PDF
         /// </summary>
         protected virtual void DrawPictureShape(PictureFillData pic)
         {
-            if (this.graphics == null || pic.h.Width <= 0 || pic.h.Height <= 0)
+            if (this.graphics == null || pic.Box.Width <= 0 || pic.Box.Height <= 0)
                 return;
             RectangleF destRect;
             RectangleF? srcRect = null;
@@ -840,7 +840,7 @@ namespace GrapeCity.Documents.Excel.PDF
                     break;
             }
 
-            destRect = new RectangleF((float)pic.h.X, (float)pic.h.Y, (float)pic.h.Width, (float)pic.h.Height);
+            destRect = new RectangleF((float)pic.Box.X, (float)pic.Box.Y, (float)pic.Box.Width, (float)pic.Box.Height);
 
             if (flag2)
                 imageAlign = new ImageAlign(horizontalAlignment: ImageAlignHorz.Center,
@@ -894,11 +894,11 @@ namespace GrapeCity.Documents.Excel.PDF
             }
 
             var transform = this.graphics.Transform;
-            this.ApplyFlipSequence(pic.m, transform);
+            this.ApplyFlipSequence(pic.Transforms, transform);
             IClipRegion clip1 = null;
-            if (pic.n.Count > 0)
+            if (pic.ClipPaths.Count > 0)
             {
-                var path = this.CreateGeometryPath(pic.n[0]);
+                var path = this.CreateGeometryPath(pic.ClipPaths[0]);
                 clip1 = this.DrawingGraphics.CreateClipRegion(path);
                 this.DrawingGraphics.PushClip(clip1);
             }
@@ -1126,7 +1126,7 @@ namespace GrapeCity.Documents.Excel.PDF
             var oldTransform = this.DrawingGraphics.Transform;
             if (group.gn)
             {
-                this.ApplyFlipSequence(group.m, oldTransform);
+                this.ApplyFlipSequence(group.Transforms, oldTransform);
             }
 
             foreach (var subPath in group.gi)
@@ -1234,14 +1234,14 @@ namespace GrapeCity.Documents.Excel.PDF
                         // fill backColor
                         if (group.aj != null && group.aj.Visible)
                         {
-                            if (group.gm != null && (group.aj.Type == FillType.Textured ||
+                            if (group.ClippedPicture != null && (group.aj.Type == FillType.Textured ||
                                                  group.aj.Type == FillType.Picture))
                             {
                                 this.FillClipWithImage(group, p);
                             }
                             else
                             {
-                                var brush = this.CreateFillBrush(group.aj, subPath.d, group.h.Width, group.h.Height);
+                                var brush = this.CreateFillBrush(group.aj, subPath.d, group.Box.Width, group.Box.Height);
                                 if (brush != null)
                                 {
                                     this.graphics.FillPath(p, brush);
@@ -1272,19 +1272,19 @@ namespace GrapeCity.Documents.Excel.PDF
         /// </summary>
         private void DrawChart(ViewModel.ChartShape chart)
         {
-            GrapeCity.DataVisualization.Chart.ISize size = DrawingFactory.buildSize(chart.h.Width,
-                chart.h.Height);
+            GrapeCity.DataVisualization.Chart.ISize size = DrawingFactory.buildSize(chart.Box.Width,
+                chart.Box.Height);
 
             var oldTransform = this.graphics.Transform;
-            this.graphics.Transform = Matrix3x2.CreateTranslation((float)chart.h.Left, (float)chart.h.Top) * oldTransform;
+            this.graphics.Transform = Matrix3x2.CreateTranslation((float)chart.Box.Left, (float)chart.Box.Top) * oldTransform;
 
 
             var pc = new GrapeCity.DataVisualization.Chart.PluginCollection();
             var lv = new GrapeCity.DataVisualization.Chart.SjsLegendViewManagerPlugin();
-            pc.register(chart.gd);
-            pc.register(chart.gc);
-            pc.register(chart.ga);
-            pc.register(chart.gb);
+            pc.register(chart.TextStylesPlugin);
+            pc.register(chart.ExtraOptionsPlugin);
+            pc.register(chart.RuleActionsPlugin);
+            pc.register(chart.SheetPlugin);
 
             pc.register(new GrapeCity.DataVisualization.Chart.TrendlineExpressionPlugin(), true);
             pc.register(GrapeCity.DataVisualization.Chart.ExcelIntervalHiddenAxisPlugin.defaultPlugin, true);
@@ -1300,7 +1300,7 @@ namespace GrapeCity.Documents.Excel.PDF
                 pc.register(GrapeCity.DataVisualization.Chart.ExcelWaterfallOverlayPlugin.defaultPlugin);
             }
 
-            var re = new ChartRenderSurface(this.graphics, this.fontCollection, chart.h);
+            var re = new ChartRenderSurface(this.graphics, this.fontCollection, chart.Box);
 
             var flex = new GrapeCity.DataVisualization.Chart.FlexDV(chart.fy, size, re, pc, null);
 
@@ -1334,10 +1334,10 @@ namespace GrapeCity.Documents.Excel.PDF
             flex.Layout();
             flex.Render();
 
-            pc.unregister(chart.gd);
-            pc.unregister(chart.gc);
-            pc.unregister(chart.ga);
-            pc.unregister(chart.gb);
+            pc.unregister(chart.TextStylesPlugin);
+            pc.unregister(chart.ExtraOptionsPlugin);
+            pc.unregister(chart.RuleActionsPlugin);
+            pc.unregister(chart.SheetPlugin);
             pc.unregister(lv);
 
             flex.Dispose();
@@ -1379,8 +1379,8 @@ namespace GrapeCity.Documents.Excel.PDF
         /// </summary>
         protected void FillClipWithImage(GroupShape group, IPath clipPath)
         {
-            var block = group.gm;
-            var rcBlock = new RectangleF((float)block.h.X, (float)block.h.Y, (float)block.h.Width, (float)block.h.Height);
+            var block = group.ClippedPicture;
+            var rcBlock = new RectangleF((float)block.Box.X, (float)block.Box.Y, (float)block.Box.Width, (float)block.Box.Height);
             IImage img = null;
             if (block.fa != null)
             {
@@ -1416,7 +1416,7 @@ namespace GrapeCity.Documents.Excel.PDF
             var clip1 = this.graphics.CreateClipRegion(clipPath);
             this.graphics.PushClip(clip1);
             var transform = this.graphics.Transform;
-            this.ApplyFlipSequence(block.m, transform);
+            this.ApplyFlipSequence(block.Transforms, transform);
             if (!block.Tiled)
             {
                 if (block.fk == ImageType.SVG)
@@ -2306,7 +2306,7 @@ namespace GrapeCity.Documents.Excel.PDF
         {
             double value = 0;
 
-            foreach (var lt in shape.m)
+            foreach (var lt in shape.Transforms)
             {
                 int flip = lt.Item2;
                 double rot = lt.Item1;
@@ -2366,10 +2366,10 @@ namespace GrapeCity.Documents.Excel.PDF
         {
             if (this.graphics == null)
                 return;
-            var rect = new RectangleF((float)shape.h.X, (float)shape.h.Y, (float)shape.h.Width, (float)shape.h.Height);
+            var rect = new RectangleF((float)shape.Box.X, (float)shape.Box.Y, (float)shape.Box.Width, (float)shape.Box.Height);
             var p = new Pen(
-                Color.FromArgb((int)((1 - shape.k) * 255), shape.er.fc, shape.er.fd,
-                    shape.er.fe), (float)shape.es);
+                Color.FromArgb((int)((1 - shape.TransparencyAmount) * 255), shape.OutlineColor.fc, shape.OutlineColor.fd,
+                    shape.OutlineColor.fe), (float)shape.OutlineWidth);
             switch (shape.ev)
             {
                 case LineDashStyle.Solid:
@@ -2437,7 +2437,7 @@ namespace GrapeCity.Documents.Excel.PDF
             }
 
             var oldTransform = this.graphics.Transform;
-            this.ApplyFlipSequence(shape.m, oldTransform);
+            this.ApplyFlipSequence(shape.Transforms, oldTransform);
             this.graphics.DrawRectangle(rect, p);
 
             this.graphics.Transform = oldTransform;
@@ -2452,23 +2452,23 @@ namespace GrapeCity.Documents.Excel.PDF
         {
             if (this.graphics == null)
                 return;
-            var rect = new RectangleF((float)shape.h.X, (float)shape.h.Y, (float)shape.h.Width, (float)shape.h.Height);
+            var rect = new RectangleF((float)shape.Box.X, (float)shape.Box.Y, (float)shape.Box.Width, (float)shape.Box.Height);
             var p = new Pen(
-                Color.FromArgb(255, shape.j.fc, shape.j.fd, shape.j.fe),
-                (float)shape.eo);
+                Color.FromArgb(255, shape.Color.fc, shape.Color.fd, shape.Color.fe),
+                (float)shape.Width);
             this.graphics.DrawRectangle(rect, p);
             var poses = new PointF[3];
             for (var i = 0; i < 3; i++)
-                poses[i] = new PointF((float)shape.gp[i].iuh, (float)shape.gp[i].iui);
+                poses[i] = new PointF((float)shape.Points[i].iuh, (float)shape.Points[i].iui);
             this.graphics.DrawPolygon(poses, p);
-            this.graphics.FillPolygon(poses, (Color)shape.j);
+            this.graphics.FillPolygon(poses, (Color)shape.Color);
         }
 
         protected virtual void DrawEllipseShape(EllipseShape shape)
         {
             if (this.graphics == null)
                 return;
-            if (!shape.gq)
+            if (!shape.Outlined)
                 this.DrawEllipseOutline(shape);
             else
                 this.FillEllipseShape(shape);
@@ -2476,18 +2476,18 @@ namespace GrapeCity.Documents.Excel.PDF
 
         private void DrawEllipseOutline(EllipseShape shape)
         {
-            var rc = new RectangleF((float)shape.h.X, (float)shape.h.Y, (float)shape.h.Width, (float)shape.h.Height);
+            var rc = new RectangleF((float)shape.Box.X, (float)shape.Box.Y, (float)shape.Box.Width, (float)shape.Box.Height);
             var p = new Pen(
-                Color.FromArgb(255, shape.j.fc, shape.j.fd, shape.j.fe),
-                (float)shape.eo);
+                Color.FromArgb(255, shape.Color.fc, shape.Color.fd, shape.Color.fe),
+                (float)shape.Width);
             this.graphics.DrawEllipse(rc, p);
         }
 
         private void FillEllipseShape(EllipseShape shape)
         {
-            var rc = new RectangleF((float)shape.h.X, (float)shape.h.Y, (float)shape.h.Width, (float)shape.h.Height);
+            var rc = new RectangleF((float)shape.Box.X, (float)shape.Box.Y, (float)shape.Box.Width, (float)shape.Box.Height);
             this.graphics.FillEllipse(rc,
-                Color.FromArgb(255, shape.j.fc, shape.j.fd, shape.j.fe));
+                Color.FromArgb(255, shape.Color.fc, shape.Color.fd, shape.Color.fe));
         }
 
         /// <summary>
@@ -2500,9 +2500,9 @@ namespace GrapeCity.Documents.Excel.PDF
         {
             if (this.graphics == null)
                 return;
-            var rc = new RectangleF((float)marker.h.X, (float)marker.h.Y, (float)marker.h.Width, (float)marker.h.Height);
+            var rc = new RectangleF((float)marker.Box.X, (float)marker.Box.Y, (float)marker.Box.Width, (float)marker.Box.Height);
             var p = new Pen(
-                Color.FromArgb(255, marker.j.fc, marker.j.fd, marker.j.fe),
+                Color.FromArgb(255, marker.Color.fc, marker.Color.fd, marker.Color.fe),
                 (float)marker.OutlineWidth);
             this.graphics.DrawRectangle(rc, p);
             PointF lt;
@@ -2511,14 +2511,14 @@ namespace GrapeCity.Documents.Excel.PDF
                 RectangleF lcRect;
                 if (marker.Side == AnchorPosition.OutsideLeft)
                 {
-                    var x = (float)(marker.h.X - 12 - 1.5);
-                    var y = (float)(marker.h.Y + marker.h.Height / 2 - 6.0);
+                    var x = (float)(marker.Box.X - 12 - 1.5);
+                    var y = (float)(marker.Box.Y + marker.Box.Height / 2 - 6.0);
                     lcRect = new RectangleF(x, y, 12, 12);
                 }
                 else
                 {
-                    var x = (float)(marker.h.X + 1.5 + marker.h.Width);
-                    var y = (float)(marker.h.Y + marker.h.Height / 2 - 6.0);
+                    var x = (float)(marker.Box.X + 1.5 + marker.Box.Width);
+                    var y = (float)(marker.Box.Y + marker.Box.Height / 2 - 6.0);
                     lcRect = new RectangleF(x, y, 12, 12);
                 }
 
@@ -2527,14 +2527,14 @@ namespace GrapeCity.Documents.Excel.PDF
             else
             {
                 float startX = 0;
-                float startY = (float)(marker.h.Y + marker.h.Height / 2);
+                float startY = (float)(marker.Box.Y + marker.Box.Height / 2);
                 if (marker.Side == AnchorPosition.OutsideLeft)
                 {
-                    startX = (float)marker.h.X - 14;
+                    startX = (float)marker.Box.X - 14;
                 }
                 else if (marker.Side == AnchorPosition.OutsideRight)
                 {
-                    startX = (float)marker.h.X + 2 + (float)marker.h.Width;
+                    startX = (float)marker.Box.X + 2 + (float)marker.Box.Width;
                 }
                 else
                 {
@@ -2607,7 +2607,7 @@ namespace GrapeCity.Documents.Excel.PDF
                 path.EndFigure(FigureEnd.Closed);
 
                 path.Close();
-                this.graphics.FillPath(path, (Color)marker.j);
+                this.graphics.FillPath(path, (Color)marker.Color);
             }
         }
 
@@ -2616,9 +2616,9 @@ namespace GrapeCity.Documents.Excel.PDF
         /// </summary>
         protected virtual void DrawTextShape(ViewModel.RichTextRun text)
         {
-            if (text.i.HasValue)
+            if (text.ItemClip.HasValue)
             {
-                var clipBounds = text.i.Value;
+                var clipBounds = text.ItemClip.Value;
                 var clipRegion = this.graphics.CreateClipRegion(new RectangleF((float)clipBounds.X, (float)clipBounds.Y, (float)clipBounds.Width, (float)clipBounds.Height));
                 this.graphics.PushClip(clipRegion);
                 this.DrawTextContent(text);
@@ -2653,61 +2653,61 @@ namespace GrapeCity.Documents.Excel.PDF
                 };
 
             var standardFontWithFullFontName = false;
-            var fontName = text.x.a;
+            var fontName = text.Font.Name;
             while (fontName != null && fontName.StartsWith("@", StringComparison.Ordinal))
             {
                 standardFontWithFullFontName = true;
                 fontName = fontName.Substring(1);
             }
 
-            tf.Font = ResolveFont(this.fontCollection, fontName, text.x.b, text.x.c);
-            if (text.x.b && text.x.c)
+            tf.Font = ResolveFont(this.fontCollection, fontName, text.Font.Bold, text.Font.Italic);
+            if (text.Font.Bold && text.Font.Italic)
             {
                 tf.FontStyle = FontStyle.Bold | FontStyle.Italic;
             }
-            else if (text.x.b)
+            else if (text.Font.Bold)
             {
                 tf.FontStyle = FontStyle.Bold;
             }
-            else if (text.x.c)
+            else if (text.Font.Italic)
             {
                 tf.FontStyle = FontStyle.Italic;
             }
 
             // Underlines are never applied to '@' fonts or to stacked vertical text (ag == 255),
             // even if the run asks for them.
-            if (!standardFontWithFullFontName && text.ag != 255)
+            if (!standardFontWithFullFontName && text.Rotation != 255)
             {
-                if (text.x.d == UnderlineType.Single ||
-                    text.x.d == UnderlineType.SingleAccounting)
+                if (text.Font.Underline == UnderlineType.Single ||
+                    text.Font.Underline == UnderlineType.SingleAccounting)
                 {
                     tf.Underline = true;
                 }
-                else if (text.x.d == UnderlineType.Double ||
-                         text.x.d == UnderlineType.DoubleAccounting)
+                else if (text.Font.Underline == UnderlineType.Double ||
+                         text.Font.Underline == UnderlineType.DoubleAccounting)
                 {
                     tf.DoubleUnderline = true;
                 }
             }
 
-            tf.Strikethrough = text.x.e;
-            tf.FontSize = (float)text.a;
-            tf.ForeColor = Color.FromArgb(255, text.j.fc, text.j.fd, text.j.fe);
+            tf.Strikethrough = text.Font.Strikethrough;
+            tf.FontSize = (float)text.FontSize;
+            tf.ForeColor = Color.FromArgb(255, text.Color.fc, text.Color.fd, text.Color.fe);
 
-            var align = this.ToTextAlignment(text.ad);
-            var paraAlign = this.ToParagraphAlignment(text.ae);
+            var align = this.ToTextAlignment(text.HorizontalAlign);
+            var paraAlign = this.ToParagraphAlignment(text.VerticalAlign);
 
             // Justified and distributed alignment only take effect on wrapped layouts, so those
             // alignments force word wrap on even when the run itself has wrapping off.
-            var wordWrap = text.aa || align == TextAlignment.Justified ||
+            var wordWrap = text.Wrap || align == TextAlignment.Justified ||
                            align == TextAlignment.Distributed ||
                            paraAlign == ParagraphAlignment.Justified ||
                            paraAlign == ParagraphAlignment.Distributed;
             // Angles strictly between 0 and 90 or 90 and 180 are drawn line by line with
             // DrawRotatedText. Exactly 0, 90, 180 and 255 use a single TextLayout.
-            if ((text.ag > 0 && text.ag < 90) || (text.ag > 90 && text.ag < 180))
+            if ((text.Rotation > 0 && text.Rotation < 90) || (text.Rotation > 90 && text.Rotation < 180))
             {
-                this.DrawRotatedText(text.w, text.z, tf, text.ag, align, paraAlign, wordWrap);
+                this.DrawRotatedText(text.Text, text.LayoutBox, tf, text.Rotation, align, paraAlign, wordWrap);
             }
             else
             {
@@ -2721,16 +2721,16 @@ namespace GrapeCity.Documents.Excel.PDF
                 tl.TextAlignment = align;
                 tl.ParagraphAlignment = paraAlign;
                 tl.JustifiedTextExtension = 0;
-                tl.MaxWidth = (float)text.z.Width;
-                tl.MaxHeight = (float)text.z.Height;
+                tl.MaxWidth = (float)text.LayoutBox.Width;
+                tl.MaxHeight = (float)text.LayoutBox.Height;
                 tl.LineBreakingRules = LineBreakingRules.Simplified;
                 tl.TextExtensionStrategy = this.GetTextExtensionStrategy();
-                if (text.ai)
+                if (text.JustifyLastLine)
                 {
                     tl.JustifyLastLine = true;
                 }
 
-                if (text.ah)
+                if (text.TrimByCharacter)
                 {
                     tl.TrimmingGranularity = TrimmingGranularity.Character;
                 }
@@ -2747,19 +2747,19 @@ namespace GrapeCity.Documents.Excel.PDF
 
                 var t = this.graphics.Transform;
 
-                var anchor = new PointF((float)text.z.X, (float)text.z.Y);
+                var anchor = new PointF((float)text.LayoutBox.X, (float)text.LayoutBox.Y);
 
                 // Stacked vertical text flows right-to-left only when it contains East Asian
                 // characters. Otherwise columns run left-to-right. Alignments are remapped because
                 // the layout axes swap.
-                if (text.ag == 255)
+                if (text.Rotation == 255)
                 {
-                    var isEa = this.ContainsEastAsianText(text.w);
+                    var isEa = this.ContainsEastAsianText(text.Text);
 
                     tl.FlowDirection = isEa ? FlowDirection.VerticalRightToLeft : FlowDirection.VerticalLeftToRight;
 
-                    tl.TextAlignment = this.ToVerticalTextAlignment(text.ae, text.ag);
-                    tl.ParagraphAlignment = this.ToVerticalParagraphAlignment(text.ad, text.ag, tl.FlowDirection);
+                    tl.TextAlignment = this.ToVerticalTextAlignment(text.VerticalAlign, text.Rotation);
+                    tl.ParagraphAlignment = this.ToVerticalParagraphAlignment(text.HorizontalAlign, text.Rotation, tl.FlowDirection);
 
                     tl.LineSpacingScaleFactor = 1.2f;
                     tf.GlyphAdvanceFactor = this.verticalGlyphAdvance;
@@ -2768,15 +2768,15 @@ namespace GrapeCity.Documents.Excel.PDF
                 {
                     tl.FlowDirection = FlowDirection.VerticalRightToLeft;
                     tl.LineSpacingScaleFactor = 1.2f;
-                    if (text.ag == 90)
+                    if (text.Rotation == 90)
                     {
                         // For an '@' font at 90 degrees, the layout is turned 180 degrees about
                         // the centre of the text box.
                         var rotatedAnchor = new PointF(anchor.X + tl.MaxWidth.Value / 2,
                             anchor.Y + tl.MaxHeight.Value / 2);
 
-                        tl.TextAlignment = this.ToVerticalTextAlignment(text.ae, text.ag);
-                        tl.ParagraphAlignment = this.ToVerticalParagraphAlignment(text.ad, text.ag, tl.FlowDirection);
+                        tl.TextAlignment = this.ToVerticalTextAlignment(text.VerticalAlign, text.Rotation);
+                        tl.ParagraphAlignment = this.ToVerticalParagraphAlignment(text.HorizontalAlign, text.Rotation, tl.FlowDirection);
 
                         graphics.Transform = Matrix3x2.CreateTranslation(-rotatedAnchor.X, -rotatedAnchor.Y) *
                                         Matrix3x2.CreateRotation((float)Math.PI) *
@@ -2785,10 +2785,10 @@ namespace GrapeCity.Documents.Excel.PDF
                                         this.graphics.Transform
                             ;
                     }
-                    else if (text.ag == 180)
+                    else if (text.Rotation == 180)
                     {
-                        tl.TextAlignment = this.ToVerticalTextAlignment(text.ae, text.ag);
-                        tl.ParagraphAlignment = this.ToVerticalParagraphAlignment(text.ad, text.ag, tl.FlowDirection);
+                        tl.TextAlignment = this.ToVerticalTextAlignment(text.VerticalAlign, text.Rotation);
+                        tl.ParagraphAlignment = this.ToVerticalParagraphAlignment(text.HorizontalAlign, text.Rotation, tl.FlowDirection);
                     }
                     else
                     {
@@ -2797,8 +2797,8 @@ namespace GrapeCity.Documents.Excel.PDF
                         // delta re-centres the box after the swap: for a 100 x 20 box, delta is
                         // (20/2 - 100/2) = -40.
                         tl.MarginRight = tl.MarginLeft =
-                                (float)(this.MeasureText(fontName, text.a, text.x.b,
-                                    text.x.c)).Width;
+                                (float)(this.MeasureText(fontName, text.FontSize, text.Font.Bold,
+                                    text.Font.Italic)).Width;
                         var tmp = tl.MaxWidth;
                         tl.MaxWidth = tl.MaxHeight;
                         tl.MaxHeight = tmp;
@@ -2815,21 +2815,21 @@ namespace GrapeCity.Documents.Excel.PDF
                             this.graphics.Transform;
                     }
                 }
-                else if (text.ag == 90 || text.ag == 180)
+                else if (text.Rotation == 90 || text.Rotation == 180)
                 {
                     this.ApplyVerticalRotation(text, tl, tf);
                 }
 
-                var txt = text.w;
+                var txt = text.Text;
 
                 // Character ellipsis is only applied when a clip rectangle exists, and the clip
                 // width is the available width.
-                if (text.af == TextOverflowMode.CharacterEllipsis && text.i.HasValue)
+                if (text.Overflow == TextOverflowMode.CharacterEllipsis && text.ItemClip.HasValue)
                 {
-                    txt = this.ApplyCharacterEllipsis(text.i.Value.Width, tf, txt);
+                    txt = this.ApplyCharacterEllipsis(text.ItemClip.Value.Width, tf, txt);
                 }
 
-                this.AppendText(tl, text.ag, txt, tf);
+                this.AppendText(tl, text.Rotation, txt, tf);
 
                 // A trailing '\n' on wrapped text would otherwise add no line of its own. An
                 // explicit empty line keeps its height in the layout.
@@ -2841,12 +2841,12 @@ namespace GrapeCity.Documents.Excel.PDF
                 tl.PerformLayout(true);
 
                 var shrunk = false;
-                if (text.ab)
+                if (text.ShrinkToFit)
                 {
                     // Wrapped text is only shrunk when the settings object explicitly allows it.
                     // Unwrapped text is always eligible.
-                    if (!text.aa ||
-                        (text.aa && this.shrinkToFitSettings != null && this.shrinkToFitSettings.CanShrinkToFitWrappedText))
+                    if (!text.Wrap ||
+                        (text.Wrap && this.shrinkToFitSettings != null && this.shrinkToFitSettings.CanShrinkToFitWrappedText))
                     {
                         if (tl.ContentHeight > tl.MaxHeight.Value ||
                             tl.ContentWidth > tl.MaxWidth.Value)
@@ -2862,7 +2862,7 @@ namespace GrapeCity.Documents.Excel.PDF
                 // content height. This is skipped when the box cannot hold even the first line.
                 if (!shrunk && wordWrap && tl.Lines.Count > 1)
                 {
-                    if (text.ag == 0 && tl.MaxHeight != null &&
+                    if (text.Rotation == 0 && tl.MaxHeight != null &&
                         tl.ContentHeight > tl.MaxHeight.Value)
                     {
                         if (tl.MaxHeight.Value > tl.Lines[0].Height)
@@ -2877,7 +2877,7 @@ namespace GrapeCity.Documents.Excel.PDF
                     }
 
                     // workaround for drawingML
-                    if (text.ag == 255 && tl.MaxWidth != null &&
+                    if (text.Rotation == 255 && tl.MaxWidth != null &&
                         tl.ContentWidth > tl.MaxWidth.Value)
                     {
                         if (tl.MaxWidth.Value > tl.Lines[0].Width)
@@ -3209,7 +3209,7 @@ namespace GrapeCity.Documents.Excel.PDF
 
                 format.FontSize = fontSize2;
                 layout.Clear();
-                this.AppendText(layout, text.ag, text.w, format);
+                this.AppendText(layout, text.Rotation, text.Text, format);
                 layout.PerformLayout(true);
 
 
@@ -3231,10 +3231,10 @@ namespace GrapeCity.Documents.Excel.PDF
                         if (format.FontSize < shrinkMinSize)
                         {
                             format.FontSize = (float)shrinkMinSize;
-                            var newTxt = this.TruncateWithEllipsis(layout, format, text.ag, text.w);
+                            var newTxt = this.TruncateWithEllipsis(layout, format, text.Rotation, text.Text);
 
                             layout.Clear();
-                            this.AppendText(layout, text.ag, newTxt, format);
+                            this.AppendText(layout, text.Rotation, newTxt, format);
                             layout.PerformLayout(true);
                         }
 
@@ -3250,15 +3250,15 @@ namespace GrapeCity.Documents.Excel.PDF
             {
                 format.FontSize = fontSize1;
 
-                var txt = text.w;
+                var txt = text.Text;
                 if (format.FontSize < shrinkMinSize)
                 {
                     format.FontSize = (float)shrinkMinSize;
-                    txt = this.TruncateWithEllipsis(layout, format, text.ag, text.w);
+                    txt = this.TruncateWithEllipsis(layout, format, text.Rotation, text.Text);
                 }
 
                 layout.Clear();
-                this.AppendText(layout, text.ag, txt, format);
+                this.AppendText(layout, text.Rotation, txt, format);
                 layout.PerformLayout(true);
             }
         }
@@ -3429,10 +3429,10 @@ namespace GrapeCity.Documents.Excel.PDF
         /// </summary>
         private void ApplyVerticalRotation(ViewModel.RichTextRun ioData, TextLayout tl, TextFormat tf)
         {
-            var anchor = new PointF((float)ioData.z.X, (float)ioData.z.Y);
+            var anchor = new PointF((float)ioData.LayoutBox.X, (float)ioData.LayoutBox.Y);
 
-            tl.TextAlignment = this.ToVerticalTextAlignment(ioData.ae, ioData.ag);
-            tl.ParagraphAlignment = this.ToVerticalParagraphAlignment(ioData.ad, ioData.ag, tl.FlowDirection);
+            tl.TextAlignment = this.ToVerticalTextAlignment(ioData.VerticalAlign, ioData.Rotation);
+            tl.ParagraphAlignment = this.ToVerticalParagraphAlignment(ioData.HorizontalAlign, ioData.Rotation, tl.FlowDirection);
 
             tl.LineSpacingScaleFactor = 1.2f;
 
@@ -3446,7 +3446,7 @@ namespace GrapeCity.Documents.Excel.PDF
             var delta = (tl.MaxWidth / 2 - tl.MaxHeight / 2).Value;
 
 
-            if (ioData.ag == 90)
+            if (ioData.Rotation == 90)
             {
                 this.graphics.Transform = Matrix3x2.CreateTranslation(-rotatedAnchor.X - delta,
                         -rotatedAnchor.Y - delta) *
@@ -3633,9 +3633,9 @@ namespace GrapeCity.Documents.Excel.PDF
             {
                 if (ausStandardFeatures)
                 {
-                    if (cell.i.HasValue)
+                    if (cell.ItemClip.HasValue)
                     {
-                        var clipBounds = cell.i.Value;
+                        var clipBounds = cell.ItemClip.Value;
                         var clipRegion = this.graphics.CreateClipRegion(new RectangleF((float)clipBounds.X, (float)clipBounds.Y, (float)clipBounds.Width, (float)clipBounds.Height));
                         this.graphics.PushClip(clipRegion);
                         this.DrawSingleParagraphCell(cell, cell.eg[0]);
@@ -3738,15 +3738,15 @@ namespace GrapeCity.Documents.Excel.PDF
                         verticalMode == 90)
                     {
                         if (cell.ef.b.ndf.h == ReadingOrder.RightToLeft)
-                            top += cell.h.X - layout.ContentWidth - layout.MarginRight -
+                            top += cell.Box.X - layout.ContentWidth - layout.MarginRight -
                                    layout.MarginLeft;
                         else
-                            top += cell.h.X + layout.ContentWidth + layout.MarginRight +
+                            top += cell.Box.X + layout.ContentWidth + layout.MarginRight +
                                    layout.MarginLeft;
                     }
                     else
                     {
-                        top += cell.h.Y + layout.ContentHeight + layout.MarginTop +
+                        top += cell.Box.Y + layout.ContentHeight + layout.MarginTop +
                                layout.MarginBottom;
                         double currXMaxWidth = layout.ContentWidth + layout.MarginRight +
                                                layout.MarginLeft;
@@ -3755,13 +3755,13 @@ namespace GrapeCity.Documents.Excel.PDF
                     }
 
                     layoutDict.Add(layout,
-                        new PointF((float)cell.h.X, (float)cell.h.Y));
+                        new PointF((float)cell.Box.X, (float)cell.Box.Y));
                 }
                 else if (verticalMode == 255 || verticalMode == 270 || verticalMode == 180 ||
                          verticalMode == 90)
                 {
                     var layout = this.CreateParagraphLayout(cell, cell.eg[i]);
-                    layoutDict.Add(layout, new PointF((float)top, (float)cell.h.Y));
+                    layoutDict.Add(layout, new PointF((float)top, (float)cell.Box.Y));
                     if (cell.ef.b.ndf.h == ReadingOrder.RightToLeft)
                         top -= layout.ContentWidth + layout.MarginRight + layout.MarginLeft;
                     else
@@ -3770,7 +3770,7 @@ namespace GrapeCity.Documents.Excel.PDF
                 else
                 {
                     var layout = this.CreateParagraphLayout(cell, part);
-                    layoutDict.Add(layout, new PointF((float)cell.h.X, (float)top));
+                    layoutDict.Add(layout, new PointF((float)cell.Box.X, (float)top));
                     top += layout.ContentHeight + layout.MarginTop + layout.MarginBottom;
                     double currXWdth = layout.ContentWidth + layout.MarginRight +
                                        layout.MarginLeft;
@@ -3781,14 +3781,14 @@ namespace GrapeCity.Documents.Excel.PDF
 
             // Rotation and clipping are applied after measuring, because the layouts were measured
             // in untransformed space.
-            if (cell.m.Count > 0)
+            if (cell.Transforms.Count > 0)
             {
-                this.ApplyRotationSequence(cell.m, cell.eh, currentTransform);
+                this.ApplyRotationSequence(cell.Transforms, cell.eh, currentTransform);
             }
 
-            if (cell.i.HasValue)
+            if (cell.ItemClip.HasValue)
             {
-                var clipBounds = cell.i.Value;
+                var clipBounds = cell.ItemClip.Value;
                 clipRegion = this.graphics.CreateClipRegion(new RectangleF((float)clipBounds.X, (float)clipBounds.Y, (float)clipBounds.Width, (float)clipBounds.Height));
                 this.graphics.PushClip(clipRegion);
             }
@@ -3799,7 +3799,7 @@ namespace GrapeCity.Documents.Excel.PDF
             // unused width, based on the widest paragraph.
             if ((cell.ef.b.ndf.nat & AlignmentProperties.HAlignment) == AlignmentProperties.HAlignment &&
                 cell.ef.b.ndf.nau == HorizontalAlignment.Center)
-                d = (cell.h.Width - widthMax) / 2;
+                d = (cell.Box.Width - widthMax) / 2;
 
 
             // Shifts the stack to the alignment edge by the distance between its far edge and the
@@ -3807,7 +3807,7 @@ namespace GrapeCity.Documents.Excel.PDF
             // stack moves left by 30. Centre moves it by half that.
             if (cell.ef.b.ndf.h == ReadingOrder.RightToLeft)
             {
-                var delta = top - cell.h.Left + cell.h.Width;
+                var delta = top - cell.Box.Left + cell.Box.Width;
                 if (cell.ef.b.ndf.nau == HorizontalAlignment.Left)
                     this.graphics.Transform = new Matrix3x2(1, 0, 0, 1, (float)-delta, 0) *
                                          this.graphics.Transform;
@@ -3817,7 +3817,7 @@ namespace GrapeCity.Documents.Excel.PDF
             }
             else if (cell.ef.b.ndf.h == ReadingOrder.LeftToRight)
             {
-                var delta = top - cell.h.Right;
+                var delta = top - cell.Box.Right;
                 if (cell.ef.b.ndf.nau == HorizontalAlignment.Right)
                     this.graphics.Transform = new Matrix3x2(1, 0, 0, 1, (float)-delta, 0) *
                                          this.graphics.Transform;
@@ -3827,7 +3827,7 @@ namespace GrapeCity.Documents.Excel.PDF
             }
             else
             {
-                var delta = top - cell.h.Bottom;
+                var delta = top - cell.Box.Bottom;
                 if (cell.ef.b.ndf.nav == VerticalAlignment.Bottom)
                     this.graphics.Transform = new Matrix3x2(1, 0, 0, 1, (float)d, (float)-delta) *
                                          this.graphics.Transform;
@@ -3877,7 +3877,7 @@ namespace GrapeCity.Documents.Excel.PDF
             // were applied.
             this.graphics.Transform = currentTransform;
 
-            if (cell.i.HasValue)
+            if (cell.ItemClip.HasValue)
             {
                 this.graphics.PopClip(clipRegion);
             }
@@ -3949,8 +3949,8 @@ namespace GrapeCity.Documents.Excel.PDF
             tl.TextAlignment = align;
             tl.ParagraphAlignment = paraAlign;
             tl.JustifiedTextExtension = 0;
-            tl.MaxHeight = (float)data.h.Height;
-            tl.MaxWidth = (float)data.h.Width;
+            tl.MaxHeight = (float)data.Box.Height;
+            tl.MaxWidth = (float)data.Box.Width;
             tl.WrapMode = wordWrap ? WrapMode.WordWrap : WrapMode.NoWrap;
             if (wordWrap)
             {
@@ -3962,7 +3962,7 @@ namespace GrapeCity.Documents.Excel.PDF
 
             var t = this.graphics.Transform;
 
-            var anchor = new PointF((float)data.h.X, (float)data.h.Y);
+            var anchor = new PointF((float)data.Box.X, (float)data.Box.Y);
 
             var rotation = data.ef.b.ndf.g;
             var alignment = data.ef.b.ndf;
@@ -4303,12 +4303,12 @@ namespace GrapeCity.Documents.Excel.PDF
             // largest run font.
             if (!data.ej)
             {
-                tl.MaxHeight = (float)data.h.Height;
+                tl.MaxHeight = (float)data.Box.Height;
             }
 
             if (!data.ei)
             {
-                tl.MaxWidth = (float)data.h.Width;
+                tl.MaxWidth = (float)data.Box.Width;
             }
             else if (data.ef.b.ndf.nax)
             {

@@ -143,18 +143,18 @@ namespace GrapeCity.Documents.Excel.ViewModel
         protected RichTextRun Text(string text, RectD box, HorizontalAlignment horizontal, VerticalAlignment vertical, ColorValue color)
         {
             RichTextRun run = new RichTextRun();
-            run.w = text ?? string.Empty;
-            run.x.a = this.Font.Name;
-            run.x.b = this.Font.Bold;
-            run.x.c = this.Font.Italic;
-            run.a = this.Font.Size;
-            run.j = color;
-            run.z = box;
-            run.h = box;
-            run.i = this.Bounds;
-            run.ad = horizontal;
-            run.ae = vertical;
-            run.af = TextOverflowMode.Clip;
+            run.Text = text ?? string.Empty;
+            run.Font.Name = this.Font.Name;
+            run.Font.Bold = this.Font.Bold;
+            run.Font.Italic = this.Font.Italic;
+            run.FontSize = this.Font.Size;
+            run.Color = color;
+            run.LayoutBox = box;
+            run.Box = box;
+            run.ItemClip = this.Bounds;
+            run.HorizontalAlign = horizontal;
+            run.VerticalAlign = vertical;
+            run.Overflow = TextOverflowMode.Clip;
             return run;
         }
 
@@ -206,12 +206,12 @@ namespace GrapeCity.Documents.Excel.ViewModel
                     points = new[] { new Point2D(cx - size / 2d, cy - h / 2d), new Point2D(cx + size / 2d, cy - h / 2d), new Point2D(cx, cy + h / 2d) };
                     break;
             }
-            // The triangle item outlines its box (h) too: that is the button's frame.
+            // The triangle item outlines its box (Box) too: that is the button's frame.
             TriangleShape triangle = new TriangleShape();
-            triangle.h = box;
-            triangle.gp = points;
-            triangle.eo = 0.75d;
-            triangle.j = Arrow;
+            triangle.Box = box;
+            triangle.Points = points;
+            triangle.Width = 0.75d;
+            triangle.Color = Arrow;
             items.Add(triangle);
         }
     }
@@ -241,14 +241,14 @@ namespace GrapeCity.Documents.Excel.ViewModel
             if (state == true)
             {
                 PolylineShape tick = new PolylineShape();
-                tick.gh = new[]
+                tick.Points = new[]
                 {
                     new Point2D(mark.X + size * 0.2d, mark.Y + size * 0.5d),
                     new Point2D(mark.X + size * 0.42d, mark.Y + size * 0.75d),
                     new Point2D(mark.X + size * 0.8d, mark.Y + size * 0.25d),
                 };
-                tick.h = mark;
-                tick.j = ColorValue.Black;
+                tick.Box = mark;
+                tick.Color = ColorValue.Black;
                 items.Add(tick);
             }
             else if (state == null)
@@ -280,21 +280,21 @@ namespace GrapeCity.Documents.Excel.ViewModel
             RectD mark = MarkBox(box);
             double size = mark.Width;
             EllipseShape face = new EllipseShape();
-            face.h = mark;
-            face.gq = true;
-            face.j = ColorValue.White;
+            face.Box = mark;
+            face.Outlined = true;
+            face.Color = ColorValue.White;
             items.Add(face);
             EllipseShape ring = new EllipseShape();
-            ring.h = mark;
-            ring.eo = 0.75d;
-            ring.j = ColorValue.Black;
+            ring.Box = mark;
+            ring.Width = 0.75d;
+            ring.Color = ColorValue.Black;
             items.Add(ring);
             if (this.control != null && this.control.IsChecked)
             {
                 EllipseShape dot = new EllipseShape();
-                dot.h = new RectD(mark.X + size * 0.3d, mark.Y + size * 0.3d, size * 0.4d, size * 0.4d);
-                dot.gq = true;
-                dot.j = ColorValue.Black;
+                dot.Box = new RectD(mark.X + size * 0.3d, mark.Y + size * 0.3d, size * 0.4d, size * 0.4d);
+                dot.Outlined = true;
+                dot.Color = ColorValue.Black;
                 items.Add(dot);
             }
             this.TextBesideMark(items, mark, box, this.control?.Text);

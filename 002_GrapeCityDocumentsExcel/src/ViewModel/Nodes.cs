@@ -8,32 +8,33 @@ namespace GrapeCity.Documents.Excel.ViewModel
 {
     /// <summary>
     /// An item of a printed page's drawing list, as the PDF renderer draws it (ViewModelRenderer.DrawItem):
-    /// its box (h, in points), an optional clip (i), its colour (j) and transparency (k; o: the colour's
-    /// own alpha instead), the flips and rotations applied around points (m) and clip geometries (n).
-    /// Groups hold their items in f. Moves and scales are kept (Move, Scale, Offset) and applied to the
-    /// item and all items under it at once (c, DataGroup), scales before moves.
+    /// its box (Box, in points), an optional clip (ItemClip), its colour (Color) and transparency
+    /// (TransparencyAmount; UseColorAlpha: the colour's own alpha instead), the flips and rotations
+    /// applied around points (Transforms) and clip geometries (ClipPaths). Groups hold their items in
+    /// f. Moves and scales are kept (Move, Scale, Offset) and applied to the item and all items under
+    /// it at once (ApplyPending, DataGroup), scales before moves.
     /// </summary>
     internal abstract class RichTextNode
     {
         /// <summary>The items of a group, in drawing order (null for a single item).</summary>
         public List<RichTextNode> f;
 
-        public RectD h;
+        public RectD Box;
 
-        public RectD? i;
+        public RectD? ItemClip;
 
-        public ColorValue j;
+        public ColorValue Color;
 
-        public double k;
+        public double TransparencyAmount;
 
         /// <summary>The name of the shape the item draws.</summary>
         public object ShapeName;
 
-        public List<Tuple<double, int, Vector2>> m = new List<Tuple<double, int, Vector2>>();
+        public List<Tuple<double, int, Vector2>> Transforms = new List<Tuple<double, int, Vector2>>();
 
-        public List<FreeformPath> n = new List<FreeformPath>();
+        public List<FreeformPath> ClipPaths = new List<FreeformPath>();
 
-        public bool o;
+        public bool UseColorAlpha;
 
         private double pendingX;
         private double pendingY;
@@ -103,17 +104,17 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// <summary>Scales this item's own geometry, then moves it (points).</summary>
         protected virtual void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
-            this.h = Moved(this.h, scaleX, scaleY, dx, dy);
-            if (this.i.HasValue)
+            this.Box = Moved(this.Box, scaleX, scaleY, dx, dy);
+            if (this.ItemClip.HasValue)
             {
-                this.i = Moved(this.i.Value, scaleX, scaleY, dx, dy);
+                this.ItemClip = Moved(this.ItemClip.Value, scaleX, scaleY, dx, dy);
             }
-            for (int index = 0; index < this.m.Count; index++)
+            for (int index = 0; index < this.Transforms.Count; index++)
             {
-                Tuple<double, int, Vector2> t = this.m[index];
-                this.m[index] = Tuple.Create(t.Item1, t.Item2, new Vector2((float)(t.Item3.X * scaleX + dx), (float)(t.Item3.Y * scaleY + dy)));
+                Tuple<double, int, Vector2> t = this.Transforms[index];
+                this.Transforms[index] = Tuple.Create(t.Item1, t.Item2, new Vector2((float)(t.Item3.X * scaleX + dx), (float)(t.Item3.Y * scaleY + dy)));
             }
-            foreach (FreeformPath path in this.n)
+            foreach (FreeformPath path in this.ClipPaths)
             {
                 path.Transform(scaleX, scaleY, dx, dy);
             }
@@ -201,8 +202,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
     /// <summary>
     /// A freeform shape: its outlines (gi, also Paths) filled with aj (also Fill) and stroked with gj
     /// (also Line) at width gk (also LineWeight), its text (gl, also Text), the picture its outline clips
-    /// (gm); gn: the flips and rotations (m, also Rotations) apply. The shape builders of the view model
-    /// name it OutlineShape.
+    /// (ClippedPicture, also PictureFill); gn: the flips and rotations (Transforms, also Rotations)
+    /// apply. The shape builders of the view model name it OutlineShape.
     /// </summary>
     internal class GroupShape : RichTextNode
     {
@@ -216,11 +217,11 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public TextCell gl;
 
-        public PictureFillData gm;
+        public PictureFillData ClippedPicture;
 
         public bool gn;
 
-        /// <summary>Whether the group's turns and flips (m) are applied when it is drawn (gn).</summary>
+        /// <summary>Whether the group's turns and flips (Transforms) are applied when it is drawn (gn).</summary>
         public bool Transform
         {
             get { return this.gn; }
@@ -229,8 +230,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public RectD Bounds
         {
-            get { return this.h; }
-            set { this.h = value; }
+            get { return this.Box; }
+            set { this.Box = value; }
         }
 
         public List<FreeformPath> Paths => this.gi;
@@ -262,14 +263,14 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// <summary>The shape's effects (shadow, glow, soft edge, reflection) as the shape keeps them; null when it has none.</summary>
         public GrapeCity.Documents.Excel.Drawing.OOModels.EffectList Effect { get; set; }
 
-        /// <summary>The picture the outline clips (gm): a picture or texture fill of the shape.</summary>
+        /// <summary>The picture the outline clips (ClippedPicture): a picture or texture fill of the shape.</summary>
         public PictureFillData PictureFill
         {
-            get { return this.gm; }
-            set { this.gm = value; }
+            get { return this.ClippedPicture; }
+            set { this.ClippedPicture = value; }
         }
 
-        public List<Tuple<double, int, Vector2>> Rotations => this.m;
+        public List<Tuple<double, int, Vector2>> Rotations => this.Transforms;
 
         protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
@@ -278,30 +279,30 @@ namespace GrapeCity.Documents.Excel.ViewModel
             {
                 path.Transform(scaleX, scaleY, dx, dy);
             }
-            this.gm?.Scale(scaleX, scaleY);
-            this.gm?.Move(dx, dy);
-            this.gm?.ApplyPending();
+            this.ClippedPicture?.Scale(scaleX, scaleY);
+            this.ClippedPicture?.Move(dx, dy);
+            this.ClippedPicture?.ApplyPending();
         }
     }
 
-    /// <summary>A line from em to en, eo wide, dashed by ep (lengths) from eq.</summary>
+    /// <summary>A line from Start to End, Width wide, dashed by DashPattern (lengths) from DashOffset.</summary>
     internal class LineShape : RichTextNode
     {
-        public Point2D em;
+        public Point2D Start;
 
-        public Point2D en;
+        public Point2D End;
 
-        public double eo;
+        public double Width;
 
-        public List<double> ep;
+        public List<double> DashPattern;
 
-        public double eq;
+        public double DashOffset;
 
         protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
             base.MoveAndScale(scaleX, scaleY, dx, dy);
-            this.em = Moved(this.em, scaleX, scaleY, dx, dy);
-            this.en = Moved(this.en, scaleX, scaleY, dx, dy);
+            this.Start = Moved(this.Start, scaleX, scaleY, dx, dy);
+            this.End = Moved(this.End, scaleX, scaleY, dx, dy);
         }
     }
 
@@ -310,9 +311,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
     {
         public RectangleShape(RectD bounds, ColorValue color, RectD? clip)
         {
-            this.h = bounds;
-            this.j = color;
-            this.i = clip;
+            this.Box = bounds;
+            this.Color = color;
+            this.ItemClip = clip;
         }
     }
 
@@ -334,14 +335,14 @@ namespace GrapeCity.Documents.Excel.ViewModel
         }
     }
 
-    /// <summary>A rectangle filled with a hatch of pattern v in fore colour u over back colour t.</summary>
+    /// <summary>A rectangle filled with a hatch of its Pattern in ForeColor over BackColor.</summary>
     internal class HatchRectangleShape : RichTextNode
     {
-        public ColorValue t;
+        public ColorValue BackColor;
 
-        public ColorValue u;
+        public ColorValue ForeColor;
 
-        public PatternType2 v;
+        public PatternType2 Pattern;
     }
 
     /// <summary>A rectangle filled as a fill format says (pictures and textures).</summary>
@@ -350,36 +351,36 @@ namespace GrapeCity.Documents.Excel.ViewModel
         public IFillFormat aj;
     }
 
-    /// <summary>A filled polygon through gh.</summary>
+    /// <summary>A filled polygon through Points.</summary>
     internal class PolygonShape : RichTextNode
     {
-        public Point2D[] gh;
+        public Point2D[] Points;
 
         protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
             base.MoveAndScale(scaleX, scaleY, dx, dy);
-            Moved(this.gh, scaleX, scaleY, dx, dy);
+            Moved(this.Points, scaleX, scaleY, dx, dy);
         }
     }
 
-    /// <summary>A line through gh.</summary>
+    /// <summary>A line through Points.</summary>
     internal class PolylineShape : RichTextNode
     {
-        public Point2D[] gh;
+        public Point2D[] Points;
 
         protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
             base.MoveAndScale(scaleX, scaleY, dx, dy);
-            Moved(this.gh, scaleX, scaleY, dx, dy);
+            Moved(this.Points, scaleX, scaleY, dx, dy);
         }
     }
 
-    /// <summary>A rectangle's outline in colour er, es wide, with its caps, joins and dashes.</summary>
+    /// <summary>A rectangle's outline in colour OutlineColor, OutlineWidth wide, with its caps, joins and dashes.</summary>
     internal class RectangleShape2 : RichTextNode
     {
-        public ColorValue er;
+        public ColorValue OutlineColor;
 
-        public double es;
+        public double OutlineWidth;
 
         public LineCapStyle et;
 
@@ -390,18 +391,18 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// <summary>The radius of the outline's soft edges (points; 0 for none).</summary>
         public double SoftEdgeRadius { get; set; }
 
-        /// <summary>The turns and flips of the shape and its groups the outline is drawn with (m; angle, flip, centre).</summary>
+        /// <summary>The turns and flips of the shape and its groups the outline is drawn with (Transforms; angle, flip, centre).</summary>
         public List<Tuple<double, int, Vector2>> SoftEdges
         {
-            get { return this.m; }
-            set { this.m = value ?? new List<Tuple<double, int, Vector2>>(); }
+            get { return this.Transforms; }
+            set { this.Transforms = value ?? new List<Tuple<double, int, Vector2>>(); }
         }
 
         public RectangleShape2(RectD bounds, ColorValue color, double width)
         {
-            this.h = bounds;
-            this.er = color;
-            this.es = width;
+            this.Box = bounds;
+            this.OutlineColor = color;
+            this.OutlineWidth = width;
         }
 
         public LineCapStyle CapStyle
@@ -425,31 +426,31 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// <summary>How transparent the outline is (0 opaque, 1 invisible).</summary>
         public double Transparency
         {
-            get { return this.k; }
-            set { this.k = value; }
+            get { return this.TransparencyAmount; }
+            set { this.TransparencyAmount = value; }
         }
     }
 
-    /// <summary>A triangle through gp, outlined eo wide.</summary>
+    /// <summary>A triangle through Points, outlined Width wide.</summary>
     internal class TriangleShape : RichTextNode
     {
-        public double eo;
+        public double Width;
 
-        public Point2D[] gp;
+        public Point2D[] Points;
 
         protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
             base.MoveAndScale(scaleX, scaleY, dx, dy);
-            Moved(this.gp, scaleX, scaleY, dx, dy);
+            Moved(this.Points, scaleX, scaleY, dx, dy);
         }
     }
 
-    /// <summary>An ellipse in its box: filled, or outlined eo wide (gq).</summary>
+    /// <summary>An ellipse in its box: filled, or outlined Width wide (Outlined).</summary>
     internal class EllipseShape : RichTextNode
     {
-        public double eo;
+        public double Width;
 
-        public bool gq;
+        public bool Outlined;
     }
 
     /// <summary>The place of an item that is not drawn (a chart or picture left out).</summary>
@@ -471,7 +472,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// <summary>A picture in the box.</summary>
         public PictureFillData(RectD bounds)
         {
-            this.h = bounds;
+            this.Box = bounds;
         }
 
         public IFillFormat aj;
@@ -492,11 +493,11 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public double TileScaleY = 1d;
 
-        /// <summary>The clip of the picture (i).</summary>
+        /// <summary>The clip of the picture (ItemClip).</summary>
         public RectD? ClipRect
         {
-            get { return this.i; }
-            set { this.i = value; }
+            get { return this.ItemClip; }
+            set { this.ItemClip = value; }
         }
 
         /// <summary>The box a fill brush is made for (ew).</summary>
@@ -546,11 +547,11 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// <summary>Whether the shape's turns and flips apply to its picture fill (the outline's Transform).</summary>
         public bool Transform { get; set; }
 
-        /// <summary>The turns and flips the picture is drawn with (m; angle, flip, centre).</summary>
+        /// <summary>The turns and flips the picture is drawn with (Transforms; angle, flip, centre).</summary>
         public List<Tuple<double, int, Vector2>> Rotations
         {
-            get { return this.m; }
-            set { this.m = value ?? new List<Tuple<double, int, Vector2>>(); }
+            get { return this.Transforms; }
+            set { this.Transforms = value ?? new List<Tuple<double, int, Vector2>>(); }
         }
 
         public TextureAlignment TextureAlignment
@@ -602,11 +603,11 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// <summary>The radius of the picture's soft edges (points; 0 for none).</summary>
         public double SoftEdgeRadius { get; set; }
 
-        /// <summary>The turns and flips of the picture and its groups (m, as Rotations; angle, flip, centre).</summary>
+        /// <summary>The turns and flips of the picture and its groups (Transforms, as Rotations; angle, flip, centre).</summary>
         public List<Tuple<double, int, Vector2>> SoftEdges
         {
-            get { return this.m; }
-            set { this.m = value ?? new List<Tuple<double, int, Vector2>>(); }
+            get { return this.Transforms; }
+            set { this.Transforms = value ?? new List<Tuple<double, int, Vector2>>(); }
         }
 
         /// <summary>Whether the picture can be drawn (its image could be read).</summary>
@@ -618,7 +619,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// <summary>Draws the picture inside its box by dx on the left and right and dy at the top and bottom.</summary>
         public void ApplyInset(double dx, double dy)
         {
-            this.h = Inset(this.h, dx, dy);
+            this.Box = Inset(this.Box, dx, dy);
             this.ex = Inset(this.ex, dx, dy);
             if (this.ew.HasValue)
             {
@@ -659,86 +660,86 @@ namespace GrapeCity.Documents.Excel.ViewModel
     }
 
     /// <summary>
-    /// A barcode: the symbology (fm) and text (fn), the margins left, right, top and bottom (fo..fr, in points as the graphics take them),
-    /// the options (fs), the caption's text format (ft), the supplement (fu), the background (fv), and
-    /// the text drawn instead when the code cannot be drawn (fw).
+    /// A barcode: the symbology and text, the margins left, right, top and bottom (in points as the
+    /// graphics take them), the options, the caption's text format, the supplement, the background,
+    /// and the text drawn instead when the code cannot be drawn (FallbackRun).
     /// </summary>
     internal class BarcodeShape : RichTextNode
     {
-        public GrapeCity.Documents.Barcode.CodeType fm;
+        public GrapeCity.Documents.Barcode.CodeType Symbology;
 
-        public string fn;
+        public string Text;
 
-        public float fo;
+        public float MarginLeft;
 
-        public float fp;
+        public float MarginRight;
 
-        public float fq;
+        public float MarginTop;
 
-        public float fr;
+        public float MarginBottom;
 
-        public GrapeCity.Documents.Barcode.BarcodeOptions fs;
+        public GrapeCity.Documents.Barcode.BarcodeOptions Options;
 
-        public GrapeCity.Documents.Text.TextFormat ft;
+        public GrapeCity.Documents.Text.TextFormat CaptionFormat;
 
-        public string fu;
+        public string Supplement;
 
-        public System.Drawing.Color fv;
+        public System.Drawing.Color Background;
 
-        public RichTextRun fw;
+        public RichTextRun FallbackRun;
     }
 
     /// <summary>
-    /// A run of text on the page: its text (w) in font x at size a (points) and colour j, laid out in
-    /// the box z, aligned by ad (across) and ae (down), wrapped (aa) or shrunk to fit (ab), trimmed with
-    /// an ellipsis as af says, rotated by ag (degrees up to 180; 255: stacked letters), trimmed by
-    /// character (ah), with its last line justified (ai).
+    /// A run of text on the page: its text in its font at its size (points) and colour, laid out in
+    /// its LayoutBox, aligned across and down, wrapped or shrunk to fit, trimmed with an ellipsis as
+    /// Overflow says, rotated by Rotation (degrees up to 180; 255: stacked letters), trimmed by
+    /// character, with its last line justified.
     /// </summary>
     internal class RichTextRun : RichTextNode
     {
-        public double a;
+        public double FontSize;
 
-        public string w;
+        public string Text;
 
-        public TextRunFont x = new TextRunFont();
+        public TextRunFont Font = new TextRunFont();
 
-        public RectD z;
+        public RectD LayoutBox;
 
-        public bool aa;
+        public bool Wrap;
 
-        public bool ab;
+        public bool ShrinkToFit;
 
-        public HorizontalAlignment ad;
+        public HorizontalAlignment HorizontalAlign;
 
-        public VerticalAlignment ae;
+        public VerticalAlignment VerticalAlign;
 
-        public TextOverflowMode af;
+        public TextOverflowMode Overflow;
 
-        public int ag;
+        public int Rotation;
 
-        public bool ah;
+        public bool TrimByCharacter;
 
-        public bool ai;
+        public bool JustifyLastLine;
 
         protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
             base.MoveAndScale(scaleX, scaleY, dx, dy);
-            this.z = Moved(this.z, scaleX, scaleY, dx, dy);
+            this.LayoutBox = Moved(this.LayoutBox, scaleX, scaleY, dx, dy);
         }
     }
 
     /// <summary>The font of a run of text: its name (a), bold (b), italic (c), underline (d) and strikethrough (e).</summary>
     internal class TextRunFont
     {
-        public string a;
+        public string Name;
 
-        public bool b;
+        public bool Bold;
 
-        public bool c;
+        public bool Italic;
 
-        public UnderlineType d;
+        public UnderlineType Underline;
 
-        public bool e;
+        public bool Strikethrough;
     }
 
     /// <summary>How text that does not fit its box ends: clipped, or cut with an ellipsis after a character.</summary>
@@ -750,9 +751,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
     /// <summary>
     /// The text of a shape or a cell on the page: its paragraphs (eg, also Paragraphs) in the format of
-    /// its text body (ef, also Body), laid out in its box (h, also Bounds) and clip (i, also ClipBounds);
-    /// text that overflows its box across (ei) or down (ej) is centred on ek or el; the box turns with m
-    /// (also Rotations) and the text with eh (also TextRotations).
+    /// its text body (ef, also Body), laid out in its box (Box, also Bounds) and clip (ItemClip, also
+    /// ClipBounds); text that overflows its box across (ei) or down (ej) is centred on ek or el; the box
+    /// turns with Transforms (also Rotations) and the text with eh (also TextRotations).
     /// </summary>
     internal class TextCell : RichTextNode
     {
@@ -778,19 +779,19 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public RectD Bounds
         {
-            get { return this.h; }
-            set { this.h = value; }
+            get { return this.Box; }
+            set { this.Box = value; }
         }
 
         public RectD? ClipBounds
         {
-            get { return this.i; }
-            set { this.i = value; }
+            get { return this.ItemClip; }
+            set { this.ItemClip = value; }
         }
 
         public List<ParagraphData> Paragraphs => this.eg;
 
-        public List<Tuple<double, int, Vector2>> Rotations => this.m;
+        public List<Tuple<double, int, Vector2>> Rotations => this.Transforms;
 
         public List<Tuple<double, Vector2, Vector2>> TextRotations => this.eh;
 
@@ -981,15 +982,15 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         /// <summary>
         /// The entry of a shape drawn in drawRect and placed by hitRect; the shape keeps both as the
-        /// offsets it is drawn at (iv_) and placed by (iw_), as the PDF and image exports read them.
+        /// offsets it is drawn at (DrawnBox) and placed by (PlacementBox), as the PDF and image exports read them.
         /// </summary>
         public DrawingEntry(Shape2 shape, RectD drawRect, RectD hitRect)
         {
             this.Shape = shape;
             this.DrawRect = drawRect;
             this.HitRect = hitRect;
-            shape.iv_ = drawRect;
-            shape.iw_ = hitRect;
+            shape.DrawnBox = drawRect;
+            shape.PlacementBox = hitRect;
         }
 
         public Shape2 Shape { get; set; }

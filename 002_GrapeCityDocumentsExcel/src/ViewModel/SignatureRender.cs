@@ -103,12 +103,12 @@ namespace GrapeCity.Documents.Excel.ViewModel
                 if (image != null && image.Length > 0 && signBox.Width > 0d && signBox.Height > 0d)
                 {
                     PictureFillData picture = new PictureFillData();
-                    picture.h = signBox;
+                    picture.Box = signBox;
                     picture.ex = signBox;
                     picture.ez = image;
                     picture.fj = Drawing.ImageLayout.Zoom;
                     picture.fk = Drawing.ImageType.Unknown;
-                    picture.i = clip;
+                    picture.ItemClip = clip;
                     items.Add(picture);
                 }
                 else if (!string.IsNullOrEmpty(text) && signBox.Width > 0d && signBox.Height > 0d)
@@ -176,16 +176,16 @@ namespace GrapeCity.Documents.Excel.ViewModel
         private RichTextRun Text(string text, RectD box, double size, bool italic, HorizontalAlignment horizontal, VerticalAlignment vertical, RectD clip)
         {
             RichTextRun run = new RichTextRun();
-            run.w = text;
-            run.x.a = this.fontName;
-            run.x.c = italic;
-            run.a = size;
-            run.j = ColorValue.Black;
-            run.z = box;
-            run.h = box;
-            run.i = clip;
-            run.ad = horizontal;
-            run.ae = vertical;
+            run.Text = text;
+            run.Font.Name = this.fontName;
+            run.Font.Italic = italic;
+            run.FontSize = size;
+            run.Color = ColorValue.Black;
+            run.LayoutBox = box;
+            run.Box = box;
+            run.ItemClip = clip;
+            run.HorizontalAlign = horizontal;
+            run.VerticalAlign = vertical;
             return run;
         }
     }
