@@ -152,7 +152,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private esv ReadAnchor(IReadOnlyList<MarkupChild> _this)
+        private ControlAnchor ReadAnchor(IReadOnlyList<MarkupChild> _this)
         {
             if (_this == null || _this.Count == 0)
             {
@@ -165,7 +165,7 @@ namespace GrapeCity.Documents.Excel
                 return default;
             }
 
-            var anchor = new esv
+            var anchor = new ControlAnchor
             {
                 e = BoolAttribute.ParseNumber(element.MoveWithCells, null),
                 f = BoolAttribute.ParseNumber(element.SizeWithCells, null)

@@ -1,6 +1,6 @@
-// bkn: what the CELL function reads of a cell's number format (Worksheet2's CELL helpers: new bkn(the cell's
+// CellFormatCode: what the CELL function reads of a cell's number format (Worksheet2's CELL helpers: new CellFormatCode(the cell's
 // number format code, the workbook's culture); g "color", h "parentheses", i "format").
-global using bkn = GrapeCity.Documents.Excel.CellFormatCode;
+global using CellFormatCode = GrapeCity.Documents.Excel.CellFormatCode;
 
 using System.Text;
 

@@ -224,7 +224,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private ChartTextXml CreateText(fgo p)
+        private ChartTextXml CreateText(SeriesText p)
         {
             if (p == null)
             {
@@ -237,7 +237,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private StringReferenceXml CreateStringReference(fgn p)
+        private StringReferenceXml CreateStringReference(StringReference p)
         {
             if (p == null)
             {
@@ -790,7 +790,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private AreaSeriesXml CreateAreaSeries(fjc p)
+        private AreaSeriesXml CreateAreaSeries(PictureSeriesElement p)
         {
             if (p == null)
             {
@@ -824,7 +824,7 @@ namespace GrapeCity.Documents.Excel
                 d = this.CreateExtensionList(p.b),
                 e = this.CreateGrouping(p.f),
                 f = BoolAttribute.ToElement(p.g),
-                g = BoolAttribute.n<AreaSeriesXml, fjc>(p.h, this.CreateAreaSeries),
+                g = BoolAttribute.n<AreaSeriesXml, PictureSeriesElement>(p.h, this.CreateAreaSeries),
                 h = this.CreateDataLabels(p.i),
                 i = this.CreateChartLines(p.j)
             };
@@ -839,7 +839,7 @@ namespace GrapeCity.Documents.Excel
             return new GroupingXml { b = p.b.ToString() };
         }
 
-        private ReferenceDataXml CreateReferenceData(fgu p)
+        private ReferenceDataXml CreateReferenceData(SeriesText2 p)
         {
             if (p == null)
             {
@@ -852,7 +852,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private MarkerXml CreateMarker(fih p)
+        private MarkerXml CreateMarker(MarkerElement p)
         {
             if (p == null)
             {
@@ -867,7 +867,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private MarkerStyleXml CreateMarkerStyle(fif p)
+        private MarkerStyleXml CreateMarkerStyle(MarkerSymbolElement p)
         {
             if (p == null)
             {
@@ -876,7 +876,7 @@ namespace GrapeCity.Documents.Excel
             return new MarkerStyleXml { b = p.b.ToString() };
         }
 
-        private MarkerSizeXml CreateMarkerSize(fig p)
+        private MarkerSizeXml CreateMarkerSize(MarkerSizeElement p)
         {
             if (p == null)
             {
@@ -1112,7 +1112,7 @@ namespace GrapeCity.Documents.Excel
             return new ErrorValueTypeXml { b = p.b.ToString() };
         }
 
-        private NumberDataSourceXml CreateNumberDataSource(fgk p)
+        private NumberDataSourceXml CreateNumberDataSource(NumberSource p)
         {
             if (p == null)
             {
@@ -1125,7 +1125,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private NumberReferenceXml CreateNumberReference(fgj p)
+        private NumberReferenceXml CreateNumberReference(NumberReference p)
         {
             if (p == null)
             {
@@ -1153,7 +1153,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private NumberDataXml CreateNumberData(fgi p)
+        private NumberDataXml CreateNumberData(NumberCache p)
         {
             if (p == null)
             {
@@ -1168,7 +1168,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private AxisDataSourceXml CreateAxisDataSource(fgt p)
+        private AxisDataSourceXml CreateAxisDataSource(SeriesDataSource p)
         {
             if (p == null)
             {
@@ -1184,7 +1184,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private MultiLevelStringReferenceXml CreateMultiLevelStringReference(fgs p)
+        private MultiLevelStringReferenceXml CreateMultiLevelStringReference(MultiLevelStringReference p)
         {
             if (p == null)
             {
@@ -1198,7 +1198,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private MultiLevelStringCacheXml CreateMultiLevelStringCache(fgr p)
+        private MultiLevelStringCacheXml CreateMultiLevelStringCache(MultiLevelStringCache p)
         {
             if (p == null)
             {
@@ -1243,7 +1243,7 @@ namespace GrapeCity.Documents.Excel
                 e = this.CreateExtensionList(p.b),
                 f = this.CreateGrouping(p.f),
                 g = BoolAttribute.ToElement(p.g),
-                h = BoolAttribute.n<AreaSeriesXml, fjc>(p.h, this.CreateAreaSeries),
+                h = BoolAttribute.n<AreaSeriesXml, PictureSeriesElement>(p.h, this.CreateAreaSeries),
                 i = this.CreateDataLabels(p.i),
                 j = this.CreateChartLines(p.j)
             };
@@ -1258,7 +1258,7 @@ namespace GrapeCity.Documents.Excel
             return new GapAmountXml { b = ElementModel.ToInvariantText(p.b) };
         }
 
-        private LineSeriesXml CreateLineSeries(fiy p)
+        private LineSeriesXml CreateLineSeries(LineSeriesElement p)
         {
             if (p == null)
             {
@@ -1298,7 +1298,7 @@ namespace GrapeCity.Documents.Excel
                 h = this.CreateExtensionList(((ChartGroup)p).b),
                 i = this.CreateGrouping(p.f),
                 j = BoolAttribute.ToElement(p.g),
-                k = BoolAttribute.n<LineSeriesXml, fiy>(p.h, this.CreateLineSeries),
+                k = BoolAttribute.n<LineSeriesXml, LineSeriesElement>(p.h, this.CreateLineSeries),
                 l = this.CreateDataLabels(p.i),
                 m = this.CreateChartLines(p.j)
             };
@@ -1341,7 +1341,7 @@ namespace GrapeCity.Documents.Excel
                 e = this.CreateExtensionList(p.b),
                 f = this.CreateGrouping(p.f),
                 g = BoolAttribute.ToElement(p.g),
-                h = BoolAttribute.n<LineSeriesXml, fiy>(p.h, this.CreateLineSeries),
+                h = BoolAttribute.n<LineSeriesXml, LineSeriesElement>(p.h, this.CreateLineSeries),
                 i = this.CreateDataLabels(p.i),
                 j = this.CreateChartLines(p.j)
             };
@@ -1355,7 +1355,7 @@ namespace GrapeCity.Documents.Excel
             }
             return new StockChartXml
             {
-                h = BoolAttribute.n<LineSeriesXml, fiy>(p.a, this.CreateLineSeries),
+                h = BoolAttribute.n<LineSeriesXml, LineSeriesElement>(p.a, this.CreateLineSeries),
                 i = this.CreateDataLabels(p.b),
                 j = this.CreateChartLines(p.h),
                 k = this.CreateChartLines(p.i),
@@ -1365,7 +1365,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private RadarSeriesXml CreateRadarSeries(fja p)
+        private RadarSeriesXml CreateRadarSeries(CategorySeriesElement p)
         {
             if (p == null)
             {
@@ -1396,7 +1396,7 @@ namespace GrapeCity.Documents.Excel
             {
                 g = this.CreateRadarStyle(p.a),
                 h = BoolAttribute.ToElement(p.e),
-                i = BoolAttribute.n<RadarSeriesXml, fja>(p.f, this.CreateRadarSeries),
+                i = BoolAttribute.n<RadarSeriesXml, CategorySeriesElement>(p.f, this.CreateRadarSeries),
                 j = this.CreateDataLabels(p.g),
                 k = BoolAttribute.n<IntegerValueXml, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
                 l = this.CreateExtensionList(p.b)
@@ -1412,7 +1412,7 @@ namespace GrapeCity.Documents.Excel
             return new RadarStyleXml { b = p.b.ToString() };
         }
 
-        private ScatterSeriesXml CreateScatterSeries(fiz p)
+        private ScatterSeriesXml CreateScatterSeries(ScatterSeriesElement p)
         {
             if (p == null)
             {
@@ -1448,7 +1448,7 @@ namespace GrapeCity.Documents.Excel
             {
                 g = this.CreateScatterStyle(p.a),
                 h = BoolAttribute.ToElement(p.e),
-                i = BoolAttribute.n<ScatterSeriesXml, fiz>(p.f, this.CreateScatterSeries),
+                i = BoolAttribute.n<ScatterSeriesXml, ScatterSeriesElement>(p.f, this.CreateScatterSeries),
                 j = this.CreateDataLabels(p.g),
                 k = BoolAttribute.n<IntegerValueXml, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
                 l = this.CreateExtensionList(p.b)
@@ -1464,7 +1464,7 @@ namespace GrapeCity.Documents.Excel
             return new ScatterStyleXml { b = p.b.ToString() };
         }
 
-        private PieSeriesXml CreatePieSeries(fjd p)
+        private PieSeriesXml CreatePieSeries(PieSeriesElement p)
         {
             if (p == null)
             {
@@ -1496,7 +1496,7 @@ namespace GrapeCity.Documents.Excel
                 c = this.CreateFirstSliceAngle(p.g),
                 d = this.CreateExtensionList(p.b),
                 e = BoolAttribute.ToElement(p.a),
-                f = BoolAttribute.n<PieSeriesXml, fjd>(p.e, this.CreatePieSeries),
+                f = BoolAttribute.n<PieSeriesXml, PieSeriesElement>(p.e, this.CreatePieSeries),
                 g = this.CreateDataLabels(p.f)
             };
         }
@@ -1520,7 +1520,7 @@ namespace GrapeCity.Documents.Excel
             {
                 c = this.CreateExtensionList(p.b),
                 d = BoolAttribute.ToElement(p.a),
-                e = BoolAttribute.n<PieSeriesXml, fjd>(p.e, this.CreatePieSeries),
+                e = BoolAttribute.n<PieSeriesXml, PieSeriesElement>(p.e, this.CreatePieSeries),
                 f = this.CreateDataLabels(p.f)
             };
         }
@@ -1537,7 +1537,7 @@ namespace GrapeCity.Documents.Excel
                 d = this.CreateHoleSize(p.a),
                 e = this.CreateExtensionList(p.b),
                 f = BoolAttribute.ToElement(((fkf)p).a),
-                g = BoolAttribute.n<PieSeriesXml, fjd>(p.e, this.CreatePieSeries),
+                g = BoolAttribute.n<PieSeriesXml, PieSeriesElement>(p.e, this.CreatePieSeries),
                 h = this.CreateDataLabels(p.f)
             };
         }
@@ -1551,7 +1551,7 @@ namespace GrapeCity.Documents.Excel
             return new HoleSizeXml { b = ElementModel.ToInvariantText(p.b) };
         }
 
-        private BarSeriesXml CreateBarSeries(fjb p)
+        private BarSeriesXml CreateBarSeries(BarSeriesElement p)
         {
             if (p == null)
             {
@@ -1591,7 +1591,7 @@ namespace GrapeCity.Documents.Excel
                 h = this.CreateBarDirection(p.e),
                 i = this.CreateBarGrouping(p.f),
                 j = BoolAttribute.ToElement(p.g),
-                k = BoolAttribute.n<BarSeriesXml, fjb>(p.h, this.CreateBarSeries),
+                k = BoolAttribute.n<BarSeriesXml, BarSeriesElement>(p.h, this.CreateBarSeries),
                 l = this.CreateDataLabels(p.i)
             };
         }
@@ -1614,7 +1614,7 @@ namespace GrapeCity.Documents.Excel
             return new BarGroupingXml { b = p.c.ToString() };
         }
 
-        private ShapeXml CreateShape(fhm p)
+        private ShapeXml CreateShape(FlowEnumElement p)
         {
             if (p == null)
             {
@@ -1648,7 +1648,7 @@ namespace GrapeCity.Documents.Excel
                 h = this.CreateBarDirection(p.e),
                 i = this.CreateBarGrouping(p.f),
                 j = BoolAttribute.ToElement(p.g),
-                k = BoolAttribute.n<BarSeriesXml, fjb>(p.h, this.CreateBarSeries),
+                k = BoolAttribute.n<BarSeriesXml, BarSeriesElement>(p.h, this.CreateBarSeries),
                 l = this.CreateDataLabels(p.i)
             };
         }
@@ -1670,7 +1670,7 @@ namespace GrapeCity.Documents.Excel
                 i = BoolAttribute.n<ChartLinesXml, ChartLines>(p.g, this.CreateChartLines),
                 j = this.CreateExtensionList(((ChartGroup)p).b),
                 k = BoolAttribute.ToElement(((fkf)p).a),
-                l = BoolAttribute.n<PieSeriesXml, fjd>(((fkf)p).e, this.CreatePieSeries),
+                l = BoolAttribute.n<PieSeriesXml, PieSeriesElement>(((fkf)p).e, this.CreatePieSeries),
                 m = this.CreateDataLabels(((fkf)p).f)
             };
         }
@@ -1713,7 +1713,7 @@ namespace GrapeCity.Documents.Excel
             return new SecondPieSizeXml { b = ElementModel.ToInvariantText(p.b) };
         }
 
-        private SurfaceSeriesXml CreateSurfaceSeries(fjf p)
+        private SurfaceSeriesXml CreateSurfaceSeries(RadarSeriesElement p)
         {
             if (p == null)
             {
@@ -1742,7 +1742,7 @@ namespace GrapeCity.Documents.Excel
                 c = BoolAttribute.n<IntegerValueXml, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
                 d = this.CreateExtensionList(((ChartGroup)p).b),
                 e = BoolAttribute.ToElement(p.a),
-                f = BoolAttribute.n<SurfaceSeriesXml, fjf>(p.b, this.CreateSurfaceSeries),
+                f = BoolAttribute.n<SurfaceSeriesXml, RadarSeriesElement>(p.b, this.CreateSurfaceSeries),
                 g = this.CreateBandFormats(p.d)
             };
         }
@@ -1782,12 +1782,12 @@ namespace GrapeCity.Documents.Excel
                 c = BoolAttribute.n<IntegerValueXml, IndexedItem>(((ChartGroup)p).a, this.CreateAxisId),
                 d = this.CreateExtensionList(((ChartGroup)p).b),
                 e = BoolAttribute.ToElement(p.a),
-                f = BoolAttribute.n<SurfaceSeriesXml, fjf>(p.b, this.CreateSurfaceSeries),
+                f = BoolAttribute.n<SurfaceSeriesXml, RadarSeriesElement>(p.b, this.CreateSurfaceSeries),
                 g = this.CreateBandFormats(p.d)
             };
         }
 
-        private BubbleSeriesXml CreateBubbleSeries(fje p)
+        private BubbleSeriesXml CreateBubbleSeries(BubbleSeriesElement p)
         {
             if (p == null)
             {
@@ -1821,7 +1821,7 @@ namespace GrapeCity.Documents.Excel
             return new BubbleChartXml
             {
                 j = BoolAttribute.ToElement(p.a),
-                k = BoolAttribute.n<BubbleSeriesXml, fje>(p.e, this.CreateBubbleSeries),
+                k = BoolAttribute.n<BubbleSeriesXml, BubbleSeriesElement>(p.e, this.CreateBubbleSeries),
                 l = this.CreateDataLabels(p.f),
                 m = BoolAttribute.ToElement(p.g),
                 n = this.CreateBubbleScale(p.h),

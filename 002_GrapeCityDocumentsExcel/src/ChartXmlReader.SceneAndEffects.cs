@@ -7,14 +7,14 @@ namespace GrapeCity.Documents.Excel
     internal partial class ChartXmlReader
     {
         /// <summary>
-        /// Builds a fur from a camera element: the prst, fov and zoom attributes and an optional
+        /// Builds a Camera3D from a camera element: the prst, fov and zoom attributes and an optional
         /// rot child. On return the reader sits on this element's end tag, or on the element itself
         /// when it is empty, so the caller's next Read moves past it.
         /// </summary>
-        public static fur ReadCamera(XmlReader reader)
+        public static Camera3D ReadCamera(XmlReader reader)
         {
-            fur item = new fur();
-            // An empty element with no attributes has nothing to read, so a new fur with its
+            Camera3D item = new Camera3D();
+            // An empty element with no attributes has nothing to read, so a new Camera3D with its
             // defaults is returned. An empty element that does carry attributes must still go
             // through the attribute loop.
             if(reader.IsEmptyElement && !reader.HasAttributes)
@@ -30,9 +30,9 @@ namespace GrapeCity.Documents.Excel
                 {
                     case "prst":
                         // Enum.Parse is case-sensitive and throws ArgumentException for a name
-                        // that is not a fuq member, which aborts the whole read. Numeric text is
+                        // that is not a CameraPreset member, which aborts the whole read. Numeric text is
                         // also accepted and yields that number even when no member has it.
-                        item.g = (fuq)Enum.Parse(typeof(fuq), reader.ReadContentAsString());
+                        item.g = (CameraPreset)Enum.Parse(typeof(CameraPreset), reader.ReadContentAsString());
                         break;
                     case "fov":
                         // ReadContentAsInt throws when the text is not an integer or lies outside
@@ -94,12 +94,12 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Builds a fuu from a lightRig element: the rig and dir attributes, each parsed by enum
+        /// Builds a LightRig from a lightRig element: the rig and dir attributes, each parsed by enum
         /// member name, and an optional rot child.
         /// </summary>
-        public static fuu ReadLightRig(XmlReader reader)
+        public static LightRig ReadLightRig(XmlReader reader)
         {
-            fuu item = new fuu();
+            LightRig item = new LightRig();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;
@@ -112,10 +112,10 @@ namespace GrapeCity.Documents.Excel
                     case "rig":
                         // The same Enum.Parse rules apply here as for prst: the name must match
                         // exactly, and an unknown value throws ArgumentException.
-                        item.e = (fut)Enum.Parse(typeof(fut), reader.ReadContentAsString());
+                        item.e = (LightRigPreset)Enum.Parse(typeof(LightRigPreset), reader.ReadContentAsString());
                         break;
                     case "dir":
-                        item.f = (fus)Enum.Parse(typeof(fus), reader.ReadContentAsString());
+                        item.f = (LightDirection)Enum.Parse(typeof(LightDirection), reader.ReadContentAsString());
                         break;
                 }
             }
@@ -155,12 +155,12 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Reads the camera, lightRig, backdrop and extLst children into a fuv. The element's own
+        /// Reads the camera, lightRig, backdrop and extLst children into a Scene3D. The element's own
         /// attributes are never read.
         /// </summary>
-        public static fuv ReadScene3D(XmlReader reader)
+        public static Scene3D ReadScene3D(XmlReader reader)
         {
-            fuv item = new fuv();
+            Scene3D item = new Scene3D();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;
@@ -213,12 +213,12 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Reads the anchor, norm and up children and an extension list into a fuw. Attributes are
+        /// Reads the anchor, norm and up children and an extension list into a Backdrop. Attributes are
         /// ignored.
         /// </summary>
-        public static fuw ReadBackdrop(XmlReader reader)
+        public static Backdrop ReadBackdrop(XmlReader reader)
         {
-            fuw item = new fuw();
+            Backdrop item = new Backdrop();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;
@@ -269,12 +269,12 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Reads the w, h and prst attributes into a fuy. Children are not consumed, and the reader
+        /// Reads the w, h and prst attributes into a Bevel2. Children are not consumed, and the reader
         /// is left on the start tag.
         /// </summary>
-        public static fuy ReadBevel(XmlReader reader)
+        public static Bevel2 ReadBevel(XmlReader reader)
         {
-            fuy item = new fuy();
+            Bevel2 item = new Bevel2();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;
@@ -293,7 +293,7 @@ namespace GrapeCity.Documents.Excel
                         item.e = reader.ReadContentAsLong();
                         break;
                     case "prst":
-                        item.f = (fux)Enum.Parse(typeof(fux), reader.ReadContentAsString());
+                        item.f = (BevelPreset)Enum.Parse(typeof(BevelPreset), reader.ReadContentAsString());
                         break;
                 }
             }
@@ -303,12 +303,12 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Builds a fva from the z, extrusionH, contourW and prstMaterial attributes, followed by
+        /// Builds a Shape3D from the z, extrusionH, contourW and prstMaterial attributes, followed by
         /// the bevelT, bevelB, extrusionClr, contourClr and extLst children.
         /// </summary>
-        public static fva ReadShape3D(XmlReader reader)
+        public static Shape3D ReadShape3D(XmlReader reader)
         {
-            fva item = new fva();
+            Shape3D item = new Shape3D();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;
@@ -328,7 +328,7 @@ namespace GrapeCity.Documents.Excel
                         item.q = reader.ReadContentAsLong();
                         break;
                     case "prstMaterial":
-                        item.r = (fuz)Enum.Parse(typeof(fuz), reader.ReadContentAsString());
+                        item.r = (MaterialPreset)Enum.Parse(typeof(MaterialPreset), reader.ReadContentAsString());
                         break;
                 }
             }
@@ -384,9 +384,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Only z is read, as an Int32. Children are not consumed.
         /// </summary>
-        public static fve ReadZOffset(XmlReader reader)
+        public static DepthValue ReadZOffset(XmlReader reader)
         {
-            fve item = new fve();
+            DepthValue item = new DepthValue();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;
@@ -409,9 +409,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// The thresh attribute is read through ReadPercentageValue into b. No children are read.
         /// </summary>
-        public static fvf ReadBiLevelEffect(XmlReader reader)
+        public static ThresholdEffect ReadBiLevelEffect(XmlReader reader)
         {
-            fvf item = new fvf();
+            ThresholdEffect item = new ThresholdEffect();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;
@@ -432,31 +432,31 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Returns a fresh fvg without moving the reader. The element's attributes and children are
+        /// Returns a fresh EmptyElement without moving the reader. The element's attributes and children are
         /// not read, and the reader stays on the start tag.
         /// </summary>
-        public static fvg ReadPlaceholderEffect(XmlReader reader)
+        public static EmptyElement ReadPlaceholderEffect(XmlReader reader)
         {
-            fvg item = new fvg();
+            EmptyElement item = new EmptyElement();
             return item;
         }
 
         /// <summary>
         /// As with ReadPlaceholderEffect, nothing is read and the reader does not move.
         /// </summary>
-        public static fvh ReadPlaceholderFill(XmlReader reader)
+        public static EmptyElement ReadPlaceholderFill(XmlReader reader)
         {
-            fvh item = new fvh();
+            EmptyElement item = new EmptyElement();
             return item;
         }
 
         /// <summary>
-        /// Each colour kind goes to its own field of fvi. If several kinds appear, more than one
+        /// Each colour kind goes to its own field of ColorChoice. If several kinds appear, more than one
         /// field ends up set. A repeat of the same kind overwrites the earlier one.
         /// </summary>
-        public static fvi ReadColorChoice3(XmlReader reader)
+        public static ColorChoice ReadColorChoice3(XmlReader reader)
         {
-            fvi item = new fvi();
+            ColorChoice item = new ColorChoice();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;
@@ -515,7 +515,7 @@ namespace GrapeCity.Documents.Excel
         /// is null, item is dropped and nothing reports it. v.c must not be null, or reading Length
         /// throws.
         /// </summary>
-        private static void AddColor(fvq v, ColorEntry item)
+        private static void AddColor(ColorList v, ColorEntry item)
         {
             var minList = v.c;
             for(int i = 0; i < minList.Length; i++)
@@ -555,9 +555,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// The rad attribute is read as an Int64. Children are not consumed.
         /// </summary>
-        public static fvk ReadRadius(XmlReader reader)
+        public static RadiusValue ReadRadius(XmlReader reader)
         {
-            fvk item = new fvk();
+            RadiusValue item = new RadiusValue();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;
@@ -580,9 +580,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// The a attribute is read as a plain Int32, not through ReadPercentageValue.
         /// </summary>
-        public static fvl ReadAlphaValue(XmlReader reader)
+        public static AlphaModulation ReadAlphaValue(XmlReader reader)
         {
-            fvl item = new fvl();
+            AlphaModulation item = new AlphaModulation();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;
@@ -630,9 +630,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// The rad attribute is read as an Int64 and grow as a boolean. Children are not consumed.
         /// </summary>
-        public static fvn ReadGrowEffect(XmlReader reader)
+        public static BlurEffect ReadGrowEffect(XmlReader reader)
         {
-            fvn item = new fvn();
+            BlurEffect item = new BlurEffect();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;
@@ -718,11 +718,11 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// This uses the same child-to-field mapping as ReadColorChoice3 but fills an fvp.
+        /// This uses the same child-to-field mapping as ReadColorChoice3 but fills an ColorChoice.
         /// </summary>
-        public static fvp ReadColorChoiceDefault(XmlReader reader)
+        public static ColorChoice ReadColorChoiceDefault(XmlReader reader)
         {
-            fvp item = new fvp();
+            ColorChoice item = new ColorChoice();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;
@@ -780,9 +780,9 @@ namespace GrapeCity.Documents.Excel
         /// Collects at most two colour children, in document order, into item.c through AddColor.
         /// Attributes are ignored.
         /// </summary>
-        public static fvq ReadColorSequence(XmlReader reader)
+        public static ColorList ReadColorSequence(XmlReader reader)
         {
-            fvq item = new fvq();
+            ColorList item = new ColorList();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;
@@ -965,9 +965,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads hue as an Int32, and sat and lum through ReadPercentageValue. Children are not
         /// consumed.
         /// </summary>
-        public static fvt ReadHslModifier(XmlReader reader)
+        public static HslAdjust ReadHslModifier(XmlReader reader)
         {
-            fvt item = new fvt();
+            HslAdjust item = new HslAdjust();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;
@@ -1281,9 +1281,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads attributes only. Children are not consumed, and the reader is left on the start
         /// tag.
         /// </summary>
-        public static fwa ReadGradientEffect(XmlReader reader)
+        public static GradientFillEffect ReadGradientEffect(XmlReader reader)
         {
-            fwa item = new fwa();
+            GradientFillEffect item = new GradientFillEffect();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;
@@ -1347,9 +1347,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Reads tx and ty through ReadPercentageValue. Children are not consumed.
         /// </summary>
-        public static fwb ReadTranslation(XmlReader reader)
+        public static OffsetEffect ReadTranslation(XmlReader reader)
         {
-            fwb item = new fwb();
+            OffsetEffect item = new OffsetEffect();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;
@@ -1375,9 +1375,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// The rad attribute is read as an Int64. Children are not consumed.
         /// </summary>
-        public static fwc ReadRoundCorner(XmlReader reader)
+        public static RadiusValue ReadRoundCorner(XmlReader reader)
         {
-            fwc item = new fwc();
+            RadiusValue item = new RadiusValue();
             if(reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return item;

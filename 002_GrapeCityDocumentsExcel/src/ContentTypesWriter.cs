@@ -389,7 +389,7 @@ internal static class ContentTypesWriter
         {
             ContentTypesWriter.WriteOverrideElement(xmlWriter, "/docProps/custom.xml", "application/vnd.openxmlformats-officedocument.custom-properties+xml");
         }
-        chg attachedToolbars = document.n;
+        NamedBinaryPart attachedToolbars = document.n;
         if (attachedToolbars != null)
         {
             ContentTypesWriter.WriteOverrideElement(xmlWriter, attachedToolbars.PartName, "application/vnd.ms-excel.attachedToolbars");
@@ -419,26 +419,26 @@ internal static class ContentTypesWriter
 
     /// <summary>
     /// Builds extension Defaults for non-.bin embedded objects. Entries are keyed by the value
-    /// cge.a returns, so objects sharing a key produce a single Default element. Keys not found in
+    /// PartContentInfo.a returns, so objects sharing a key produce a single Default element. Keys not found in
     /// NamedStyleMap are skipped.
     /// </summary>
     private static void WriteEmbeddedDefaults(SpreadsheetDocument document, XmlWriter writer)
     {
-        System.Collections.Generic.Dictionary<string, cge> dictionary = new System.Collections.Generic.Dictionary<string, cge>();
-        System.Collections.Generic.Dictionary<string, cge> styleMap = document.NamedStyleMap;
+        System.Collections.Generic.Dictionary<string, PartContentInfo> dictionary = new System.Collections.Generic.Dictionary<string, PartContentInfo>();
+        System.Collections.Generic.Dictionary<string, PartContentInfo> styleMap = document.NamedStyleMap;
         foreach (KeyValuePair<string, byte[]> keyValuePair in document.m)
         {
             if (keyValuePair.Key.EndsWith(".bin", System.StringComparison.Ordinal))
             {
                 continue;
             }
-            string text = cge.GetExtension(keyValuePair.Key);
+            string text = PartContentInfo.GetExtension(keyValuePair.Key);
             if (styleMap.TryGetValue(text, out var value))
             {
                 dictionary[text] = value;
             }
         }
-        foreach (cge value2 in dictionary.Values)
+        foreach (PartContentInfo value2 in dictionary.Values)
         {
             ContentTypesWriter.WriteDefaultElement(writer, value2.Extension, value2.ContentType);
         }

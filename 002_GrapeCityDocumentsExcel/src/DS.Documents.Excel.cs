@@ -3148,7 +3148,7 @@ namespace GrapeCity.Documents.Excel
             SpreadsheetDocument spreadsheet = (SpreadsheetDocument)Model;
             if (spreadsheet.TemplateProcessor == null)
             {
-                spreadsheet.TemplateProcessor = new ccu(spreadsheet);
+                spreadsheet.TemplateProcessor = new TemplateHost(spreadsheet);
             }
             // Classic mode is used only when pagination is off. Pagination wins when both are set.
             if (!paginationMode && classicMode)

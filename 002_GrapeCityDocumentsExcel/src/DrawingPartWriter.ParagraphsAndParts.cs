@@ -208,7 +208,7 @@ namespace GrapeCity.Documents.Excel
             writer.WriteEndElement();
         }
 
-        public static void WriteSpacingPercent(XmlWriter writer, string prefix, string localName, string nsUri, fzy pct)
+        public static void WriteSpacingPercent(XmlWriter writer, string prefix, string localName, string nsUri, SpacingInfo pct)
         {
             WriteStartElement(writer, prefix, localName, nsUri);
 
@@ -217,7 +217,7 @@ namespace GrapeCity.Documents.Excel
             writer.WriteEndElement();
         }
 
-        public static void WriteSpacingPoints(XmlWriter writer, string prefix, string localName, string nsUri, fzz pts)
+        public static void WriteSpacingPoints(XmlWriter writer, string prefix, string localName, string nsUri, SpacingPoints pts)
         {
             WriteStartElement(writer, prefix, localName, nsUri);
 
@@ -589,9 +589,9 @@ namespace GrapeCity.Documents.Excel
                         id++;
                         break;
                     case DrawingRelationType.Blip:
-                        if (item.Payload is fvd)
+                        if (item.Payload is BlipProperties)
                         {
-                            fvd fill = (fvd)item.Payload;
+                            BlipProperties fill = (BlipProperties)item.Payload;
                             // A fill and a blip extension that point to the same image source
                             // share one id, because both paths use the same dictionary.
                             if (imgDic.TryGetValue(fill.an, out string relStr))
@@ -708,9 +708,9 @@ namespace GrapeCity.Documents.Excel
                         linkChartDic.Add(exPath, chartEx);
                         break;
                     case DrawingRelationType.Blip:
-                        if (item.Payload is fvd)
+                        if (item.Payload is BlipProperties)
                         {
-                            fvd file = (fvd)item.Payload;
+                            BlipProperties file = (BlipProperties)item.Payload;
                             // Only images whose data is stored are saved. A blip without data gets
                             // no image relationship even though an id was assigned to it.
                             if (file.an != null && file.an.c != null)//fileがストアされている場合
@@ -794,8 +794,8 @@ namespace GrapeCity.Documents.Excel
                 {
                     writer.WriteStartElement("Relationship");
                     string relId = "";
-                    if (item.Value is fvd)
-                        relId = (item.Value as fvd).ap;
+                    if (item.Value is BlipProperties)
+                        relId = (item.Value as BlipProperties).ap;
                     else if (item.Value is BlipExtension)
                         relId = (item.Value as BlipExtension).b;
                     writer.WriteAttributeString("Id", relId);
@@ -874,7 +874,7 @@ namespace GrapeCity.Documents.Excel
                 switch (item.Owner)
                 {
                     case DrawingRelationType.Blip:
-                        fvd fill = (fvd)item.Payload;
+                        BlipProperties fill = (BlipProperties)item.Payload;
                         if (imgDic.TryGetValue(fill.an, out string relStr))
                         {
                             fill.ap = relStr;
@@ -894,7 +894,7 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        private static void CollectPictureBlip(fxn shapeProperty, List<CacheKey> list)
+        private static void CollectPictureBlip(AxisStyle shapeProperty, List<CacheKey> list)
         {
             if (shapeProperty != null)
             {

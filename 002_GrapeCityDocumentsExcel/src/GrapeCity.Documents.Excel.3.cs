@@ -1204,7 +1204,7 @@ namespace GrapeCity.Documents.Excel
 		/// outside its bounds. For columns, an overlapping entry must span more than one row. For
 		/// rows, it must span more than one column.
 		/// </summary>
-		private bool CanGroupRange(CellRange5 a, biv b)
+		private bool CanGroupRange(CellRange5 a, SortOrientation b)
 		{
 			QueryResult merged = this.ChartObjects.SpillStore.s();
 			if (merged == null || merged.Counts.l || !merged.Counts.ai(a))
@@ -1216,7 +1216,7 @@ namespace GrapeCity.Documents.Excel
 				CellRange5 range = merged.Entries[i];
 				if (range.Intersects(a))
 				{
-					if ((b == biv.Columns && range.RowCount > 1) || (b == biv.Rows && range.ColumnCount > 1))
+					if ((b == SortOrientation.Columns && range.RowCount > 1) || (b == SortOrientation.Rows && range.ColumnCount > 1))
 					{
 						return true;
 					}

@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Excel
         private bool isUpdated;
         private bool showButtons = true;
         private readonly List<WeakReference> observers = new List<WeakReference>();
-        private readonly List<avr> layoutBlocks = new List<avr>();
+        private readonly List<PivotNotifier> layoutBlocks = new List<PivotNotifier>();
         private CalcOperand selectionRanges;
         private CellRange5? cachedOrigin;
         private CellRange5? cachedTopRight;
@@ -856,7 +856,7 @@ namespace GrapeCity.Documents.Excel
             set { colLabels = value; }
         }
 
-        public List<avr> LayoutBlocks
+        public List<PivotNotifier> LayoutBlocks
         {
             get { return layoutBlocks; }
         }
@@ -978,7 +978,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return;
             }
-            foreach (ConditionalFormat2 rule in ((fe)this.Host.kw).bv)
+            foreach (ConditionalFormat2 rule in ((IConditionalFormats)this.Host.kw).bv)
             {
                 CalcOperand ranges = rule.by.aa();
                 PivotConditionalFormat block;
@@ -2005,7 +2005,7 @@ namespace GrapeCity.Documents.Excel
 
         private void DetachDataFields()
         {
-            foreach (avr block in this.LayoutBlocks)
+            foreach (PivotNotifier block in this.LayoutBlocks)
             {
                 block.OnBeforeReset();
             }
@@ -2013,7 +2013,7 @@ namespace GrapeCity.Documents.Excel
 
         internal void NotifyLayout()
         {
-            foreach (avr block in this.LayoutBlocks)
+            foreach (PivotNotifier block in this.LayoutBlocks)
             {
                 block.OnAfterReset();
             }

@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel
     public List<object> Extras = new List<object>();
     public StyleGroup Styles;
     public ElementGroup Groups;
-    public dad Format;
+    public ExtensionList Format;
 
     /// <summary>The metadata parts under the letter the loader reads them by (Entries).</summary>
     public List<ContentPart> d => this.Entries;

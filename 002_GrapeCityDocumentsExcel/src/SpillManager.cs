@@ -729,7 +729,7 @@ namespace GrapeCity.Documents.Excel
                     CalcValue item = values[i, j];
                     // Empty entries are stored as number 0. User-defined objects without an index
                     // are registered with the workbook, and the returned index is kept.
-                    if (item.Kind == mq.Empty)
+                    if (item.Kind == CellValueType2.Empty)
                     {
                         item.Number = 0.0;
                         values[i, j] = item;
@@ -1198,7 +1198,7 @@ namespace GrapeCity.Documents.Excel
             if (count == 1)
             {
                 CalcValue value = GetCell(row, column);
-                if (value.Kind == mq.Empty)
+                if (value.Kind == CellValueType2.Empty)
                 {
                     return null;
                 }

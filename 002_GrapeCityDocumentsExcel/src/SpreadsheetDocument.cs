@@ -77,7 +77,7 @@ namespace GrapeCity.Documents.Excel
         private List<KeyValuePair<string, byte[]>> binaryPartList1;
         private List<KeyValuePair<string, byte[]>> binaryPartList2;
         private List<KeyValuePair<string, byte[]>> binaryPartList3;
-        private chg extraInfo;
+        private NamedBinaryPart extraInfo;
         private byte[] blobA;
         private byte[] blobB;
         private byte[] blobC;
@@ -148,7 +148,7 @@ namespace GrapeCity.Documents.Excel
         private readonly List<Action> pendingActions = new List<Action>();
         private readonly HashSet<string> uniqueNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         internal Dictionary<string, AnchorCollection<double>> PendingValues = new Dictionary<string, AnchorCollection<double>>();
-        private readonly Dictionary<string, cge> namedStyleMap = new Dictionary<string, cge>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, PartContentInfo> namedStyleMap = new Dictionary<string, PartContentInfo>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>
         /// Runs once per process and registers the barcode, sparkline and text functions in the
@@ -161,15 +161,15 @@ namespace GrapeCity.Documents.Excel
             {
                 new QrCodeBarcodeFunction(),
                 new DataMatrixBarcodeFunction(),
-                new gvk(),
-                new gvl(),
-                new gvm(),
-                new gvn(),
-                new gvo(),
-                new gvp(),
-                new gvq(),
-                new gvr(),
-                new gvs()
+                new Pdf417BarcodeFunction(),
+                new Ean13BarcodeFunction(),
+                new Ean8BarcodeFunction(),
+                new Gs1128BarcodeFunction(),
+                new Code128BarcodeFunction(),
+                new Code93BarcodeFunction(),
+                new Code39BarcodeFunction(),
+                new CodabarBarcodeFunction(),
+                new Code49BarcodeFunction()
             });
             FunctionRegistry.RegisterFunctions(new FunctionBase[]
             {
@@ -789,7 +789,7 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        public chg ExtraInfo
+        public NamedBinaryPart ExtraInfo
         {
             get
             {
@@ -4002,7 +4002,7 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        public Dictionary<string, cge> NamedStyleMap
+        public Dictionary<string, PartContentInfo> NamedStyleMap
         {
             get
             {

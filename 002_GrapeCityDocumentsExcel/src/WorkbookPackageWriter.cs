@@ -704,7 +704,7 @@ namespace GrapeCity.Documents.Excel
 				case DrawingRelationType.DataChart:
 				{
 					num3++;
-					fsv dataChart = (fsv)item.Payload;
+					VmlDrawingModel dataChart = (VmlDrawingModel)item.Payload;
 					list2.Add(new PartEntry("dataChart" + num3, new VmlDrawingPart(dataChart)));
 					break;
 				}

@@ -766,8 +766,8 @@ namespace GrapeCity.Documents.Excel
 
         public Operand ApplyOptions(Operand operand)
         {
-            wx source = (wx)operand;
-            return new wx(source.Source, source.ArgList, source.GetName()) { Context = source.Context };
+            CachedFormula source = (CachedFormula)operand;
+            return new CachedFormula(source.Source, source.ArgList, source.GetName()) { Context = source.Context };
         }
 
         ISheetCollection IWorkbookModel2.Sheets

@@ -246,7 +246,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         else
           storedData = new DisplayUnitsLabel();
         storedData.g = BuildFormat(ctx, clone);
-        fgo cdt = Block.ToModel(ctx, clone);
+        SeriesText cdt = Block.ToModel(ctx, clone);
         // With no user text only the text body is saved; with user text the rich text is saved and
         // the body is cleared, since the two are exclusive.
         if (string.IsNullOrEmpty(Block.Text))
@@ -260,7 +260,7 @@ namespace GrapeCity.Documents.Excel.Drawing
           // object.
           if (Block.ShownPointIndex.HasValue)
           {
-            storedData.f = new fgo();
+            storedData.f = new SeriesText();
             storedData.f.d = cdt.d;
           }
           else
@@ -284,12 +284,12 @@ namespace GrapeCity.Documents.Excel.Drawing
       }
       LoadFormat(storedData.g, ctx);
       this.axis.bz = true;
-      fgo cdt;
+      SeriesText cdt;
       // A label without rich text gets its text body wrapped so the block can load it the same
       // way.
       if (storedData.f == null)
       {
-        cdt = new fgo();
+        cdt = new SeriesText();
         cdt.e = storedData.h;
       }
       else
@@ -299,9 +299,9 @@ namespace GrapeCity.Documents.Excel.Drawing
       Block.LoadFromModel(cdt, ctx);
     }
 
-    protected override eut CreateLayout()
+    protected override ChartFillFormat CreateLayout()
     {
-      return new eut(this.axis.Axes.Chart, null, null, null, null);
+      return new ChartFillFormat(this.axis.Axes.Chart, null, null, null, null);
     }
   }
 
@@ -359,9 +359,9 @@ namespace GrapeCity.Documents.Excel.Drawing
       return r;
     }
 
-    protected override eut CreateLayout()
+    protected override ChartFillFormat CreateLayout()
     {
-      return new eut(this.axis.Axes.Chart, null, null, null, null);
+      return new ChartFillFormat(this.axis.Axes.Chart, null, null, null, null);
     }
   }
 
@@ -599,7 +599,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       // applied.
       ResetTextFrame();
 
-      Block.LoadFromModel(new fgo()
+      Block.LoadFromModel(new SeriesText()
       {
         e = storedData.Format
       }, ctx);

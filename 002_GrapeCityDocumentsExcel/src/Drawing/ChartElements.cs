@@ -55,7 +55,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         public bool IsFormatSet => this.format != null && this.format.IsSet(false);
 
         /// <summary>Makes the element's format as a new element has it.</summary>
-        protected abstract eut CreateLayout();
+        protected abstract ChartFillFormat CreateLayout();
 
         /// <summary>Deletes the element: its own format goes, it is back at its defaults.</summary>
         public virtual void Delete()
@@ -123,9 +123,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             set { this.isOverlay = value; }
         }
 
-        protected override eut CreateLayout()
+        protected override ChartFillFormat CreateLayout()
         {
-            return new eut(this.chart, null, null, null, null);
+            return new ChartFillFormat(this.chart, null, null, null, null);
         }
 
         /// <summary>
@@ -147,7 +147,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else
             {
-                this.Block.LoadFromModel(new fgo { e = model.m }, context);
+                this.Block.LoadFromModel(new SeriesText { e = model.m }, context);
             }
         }
 
@@ -161,7 +161,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             ChartTitleModel model = (this.stored != null) ? (reuse ? this.stored : this.stored.a()) : new ChartTitleModel();
             model.l = this.BuildFormat(context, reuse);
             model.k = new BooleanValue { c = this.isOverlay };
-            fgo text = this.Block.ToModel(context, reuse);
+            SeriesText text = this.Block.ToModel(context, reuse);
             if (string.IsNullOrEmpty(this.Block.Text) && !isChartEx)
             {
                 model.m = text.e;
@@ -247,9 +247,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>Whether the chart area has rounded corners (null: not said).</summary>
         public bool? RoundedCorners { get; set; }
 
-        protected override eut CreateLayout()
+        protected override ChartFillFormat CreateLayout()
         {
-            return new eut(this.chart, null, null, null, null);
+            return new ChartFillFormat(this.chart, null, null, null, null);
         }
 
         /// <summary>Takes the chart space's format, default font and rounded corners.</summary>
@@ -265,7 +265,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.LoadFormat(info.ShapeProperties, context);
             if (info.TextProperties != null)
             {
-                this.textFrame.e.LoadFromModel(new fgo { e = info.TextProperties }, context);
+                this.textFrame.e.LoadFromModel(new SeriesText { e = info.TextProperties }, context);
             }
         }
 
@@ -302,9 +302,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.chart = chart;
         }
 
-        protected override eut CreateLayout()
+        protected override ChartFillFormat CreateLayout()
         {
-            return new eut(this.chart, null, null, null, null);
+            return new ChartFillFormat(this.chart, null, null, null, null);
         }
 
         /// <summary>
@@ -656,9 +656,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             set { this.thickness = value; }
         }
 
-        protected override eut CreateLayout()
+        protected override ChartFillFormat CreateLayout()
         {
-            return new eut(this.chart, null, null, null, null);
+            return new ChartFillFormat(this.chart, null, null, null, null);
         }
 
         /// <summary>Takes the wall's thickness and format.</summary>
@@ -769,9 +769,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>The legend's fill and line.</summary>
         public IChartFormat FillFormat => this.Format;
 
-        protected override eut CreateLayout()
+        protected override ChartFillFormat CreateLayout()
         {
-            return new eut(this.chart, null, null, null, null);
+            return new ChartFillFormat(this.chart, null, null, null, null);
         }
 
         /// <summary>Deleting the legend hides it.</summary>
@@ -793,7 +793,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.LoadFormat(model.n, context);
             if (model.o != null)
             {
-                this.textFrame.e.LoadFromModel(new fgo { e = model.o }, context);
+                this.textFrame.e.LoadFromModel(new SeriesText { e = model.o }, context);
             }
             this.entries.Refresh(true);
             this.entries.LoadEntries(model.k, context);

@@ -1,7 +1,6 @@
-// The chart element format goes by three names in the chart files: ewm (the series and their
-// markers), eut (the axis parts of AxisParts.cs) and ChartFillFormat (the view model).
-global using ewm = GrapeCity.Documents.Excel.Drawing.ChartFillFormat;
-global using eut = GrapeCity.Documents.Excel.Drawing.ChartFillFormat;
+// The chart element format goes by three names in the chart files: ChartFillFormat (the series and their
+// markers), ChartFillFormat (the axis parts of AxisParts.cs) and ChartFillFormat (the view model).
+global using ChartFillFormat = GrapeCity.Documents.Excel.Drawing.ChartFillFormat;
 
 using System;
 using GrapeCity.Documents.Excel.Drawing.OOModels;

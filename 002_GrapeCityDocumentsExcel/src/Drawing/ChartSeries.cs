@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private const string ExternalWorkbookPrefix = "[0]!";
 
-        private eyc chart;
+        private SeriesCollection2 chart;
         private CellReference? nameCell;
         private FormulaLink nameFormula;
         private bool nameDirty;
@@ -44,7 +44,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         private ChartType chartTypeOverride;
         private int markerSize;
         private MarkerStyle markerStyle;
-        private ewm markerFormat;
+        private ChartFillFormat markerFormat;
         private PointMetaCollection dataPoints;
         private bool isSmooth;
         private BarShape? barShape;
@@ -77,7 +77,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         private bool isHidden;
         private bool hasTextTitle;
         private bool hasRichTitle;
-        private ewz titleModel;
+        private FormatBlock titleModel;
 
         private GrapeCity.Documents.Excel.Drawing.OOModels.ChartExType seriesLayout;
 
@@ -128,7 +128,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>
         /// Initializes a new instance of the ChartSeries class.
         /// </summary>
-        public ChartSeries(eyc chart, ChartType? chartType = default(ChartType?), AxisGroup? axisGroup = default(AxisGroup?), int seriesIndex = -1) : base(null)
+        public ChartSeries(SeriesCollection2 chart, ChartType? chartType = default(ChartType?), AxisGroup? axisGroup = default(AxisGroup?), int seriesIndex = -1) : base(null)
         {
             this.chart = chart;
             // A missing type follows the chart's j, and the enum default falls back to
@@ -223,7 +223,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.ApplyChartTypeDefaults();
         }
 
-        public eyc ParentGroup => this.chart;
+        public SeriesCollection2 ParentGroup => this.chart;
 
         public int SeriesIndex
         {
@@ -818,7 +818,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.chart = null;
         }
 
-        public ewm LineFormat
+        public ChartFillFormat LineFormat
         {
             get
             {
@@ -3749,9 +3749,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             return series.ToArray();
         }
 
-        protected override ewm CreateLineFormat()
+        protected override ChartFillFormat CreateLineFormat()
         {
-            var retval = new ewm(this.Chart, null, this.CreateAccentFill, this.CreateMarkerColor, null);
+            var retval = new ChartFillFormat(this.Chart, null, this.CreateAccentFill, this.CreateMarkerColor, null);
             // Line3D series set UseSeriesColor on the line colour.
             if (this.SeriesChartType == ChartType.Line3D)
             {
@@ -3760,7 +3760,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return retval;
         }
 
-        protected override ewm CreateDefaultFormat()
+        protected override ChartFillFormat CreateDefaultFormat()
         {
             var retval = base.CreateDefaultFormat();
             if (AnchorHelper.IsLineOrRadar(this.chartType) && this.chartType != ChartType.RadarFilled)
@@ -3827,9 +3827,9 @@ namespace GrapeCity.Documents.Excel.Drawing
                 ObjectThemeColor = (ThemeColor)Enum.Parse(typeof(ThemeColor), "Accent" + ((index % (int)6) + 1).ToString())
             };
         }
-        private ewm CreateMarkerFormat()
+        private ChartFillFormat CreateMarkerFormat()
         {
-            return new ewm(this.Chart, null, this.CreateMarkerFill, this.CreateMarkerFill, null);
+            return new ChartFillFormat(this.Chart, null, this.CreateMarkerFill, this.CreateMarkerFill, null);
         }
 
         private bool HasPictureFill()
@@ -5839,7 +5839,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             if (model.e != null)
             {
-                this.titleModel = new ewz(this.Chart.Container, this.Chart.PlotArea.DefaultFont);
+                this.titleModel = new FormatBlock(this.Chart.Container, this.Chart.PlotArea.DefaultFont);
                 this.titleModel.LoadFromModel(model, context);
 
                 this.SetNameCore(this.titleModel.Text);

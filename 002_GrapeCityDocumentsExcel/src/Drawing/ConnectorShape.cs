@@ -56,7 +56,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 				}
 				else
 				{
-					fxn d = model.d;
+					AxisStyle d = model.d;
 					if (d == null)
 					{
 						arg = 0;
@@ -221,7 +221,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 				model = new ConnectorData();
 			}
 			model.a = this.BuildNonVisualData(a, b);
-			fxn properties = null;
+			AxisStyle properties = null;
 			bool arg = false;
 			if (this.connectorModel != null && this.connectorModel.d != null)
 			{
@@ -233,7 +233,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			}
 			else
 			{
-				properties = new fxn();
+				properties = new AxisStyle();
 			}
 			PresetShapeType preset = (arg ? PresetShapeType.line : AnchorFlagsConverter.ToConnectorPreset(this.ConnectorFormat.Kind, this.connectorKind));
 			model.d = this.bk(preset, properties, a, true, b);
@@ -242,7 +242,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			return model;
 		}
 
-		private void ApplyFlip(ffm a)
+		private void ApplyFlip(Transform2D a)
 		{
 			a.i = this.id;
 			a.j = this.ie;
@@ -265,9 +265,9 @@ namespace GrapeCity.Documents.Excel.Drawing
 			return values;
 		}
 
-		public override fse CreateMinorFontTheme()
+		public override FontReference CreateMinorFontTheme()
 		{
-			return new fse
+			return new FontReference
 			{
 				t = SurfaceSeriesModel.minor
 			};

@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private int? column;
 
-        private esv placement;
+        private ControlAnchor placement;
 
         /// <summary>
         /// The array is stored by reference, so changes made by the caller afterwards show through
@@ -30,7 +30,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         public int? Column { get => column; set => column = value; }
 
-        public esv Placement { get => placement; set => placement = value; }
+        public ControlAnchor Placement { get => placement; set => placement = value; }
 
         public byte[] Payload { get => payload; set => payload = value; }
     }

@@ -267,7 +267,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                         && this.TextFrameBody.TextRange.Paragraphs[0].Runs.Count > 0
                         && this.TextFrameBody.TextRange.Paragraphs[0].Runs[0].Font != null)
                     {
-                        ApplyCellFont(TextFrameBody.TextRange.Paragraphs[0].Runs[0].Font as eyr, cr);
+                        ApplyCellFont(TextFrameBody.TextRange.Paragraphs[0].Runs[0].Font as FontImpl, cr);
                     }
                 }
             }
@@ -280,7 +280,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return cq;
         }
 
-        private void ApplyCellFont(eyr a, FontFormat b)
+        private void ApplyCellFont(FontImpl a, FontFormat b)
         {
             a.Underline = TextUnderlineType.None;
             // Accounting underlines map to the plain single or double style. Every other cell
@@ -1053,7 +1053,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         ShapeGlow glowFormat;
         ShapeSoftEdge softEdgeFormat;
         ShapeReflection reflectionFormat;
-        fcu adjustments;
+        AdjustmentList adjustments;
         protected ThreeDFormat ThreeDFormat;
 
         public virtual IPictureFormatCore PictureFormat
@@ -1111,7 +1111,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>
         /// Built lazily from the current geometry on first access.
         /// </summary>
-        public fcu Adjustments
+        public AdjustmentList Adjustments
         {
             get
             {
@@ -2395,7 +2395,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             if (this.adjustments == null)
             {
-                this.adjustments = new fcu();
+                this.adjustments = new AdjustmentList();
             }
 
             if (cr != null)
@@ -2414,7 +2414,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// divided by 60000 when LineDashConverter.a is true for that index and by 100000
         /// otherwise: "val 25000" gives 0.25.
         /// </summary>
-        void ParseAdjustments(fcu a, List<ShapeGuide> b)
+        void ParseAdjustments(AdjustmentList a, List<ShapeGuide> b)
         {
             List<double> cq = new List<double>();
             List<string> cr = new List<string>();
@@ -2811,7 +2811,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     if (this.adjustments == null)
                     {
-                        this.adjustments = new fcu();
+                        this.adjustments = new AdjustmentList();
                     }
 
                     ParseAdjustments(this.adjustments, a.s.c.c);

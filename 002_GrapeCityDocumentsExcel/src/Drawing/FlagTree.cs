@@ -3,7 +3,7 @@
 global using FormatBase = GrapeCity.Documents.Excel.Drawing.ShapeStyleState;
 // The picture format names its drawing context nd (ApplyFromModel/ToModel take the shape's
 // context): it is the culture provider every drawing model conversion takes (DrawingContext2).
-global using nd = GrapeCity.Documents.Excel.ICultureProvider;
+global using ICultureProvider = GrapeCity.Documents.Excel.ICultureProvider;
 
 namespace GrapeCity.Documents.Excel.Drawing
 {

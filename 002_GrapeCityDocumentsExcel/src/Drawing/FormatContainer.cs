@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     internal abstract class FormatContainer<T> : FlagNode<T>
     {
         /// <summary>The element's format, once made or set.</summary>
-        protected ewm StoredFormat;
+        protected ChartFillFormat StoredFormat;
 
         protected FormatContainer(IChildNode<T> parent)
             : base(parent)
@@ -23,29 +23,29 @@ namespace GrapeCity.Documents.Excel.Drawing
         public IChartFormat c
         {
             get { return this.StoredFormat ?? (this.StoredFormat = this.CreateDefaultFormat()); }
-            set { this.StoredFormat = value as ewm; }
+            set { this.StoredFormat = value as ChartFillFormat; }
         }
 
         /// <summary>Takes the element's format from the chart part's shape properties.</summary>
         public void LoadFormat(OOModels.AxisStyle model, DrawingContext2 context)
         {
-            ((ewm)this.c).LoadFromModel(model, context);
+            ((ChartFillFormat)this.c).LoadFromModel(model, context);
         }
 
         /// <summary>The element's format as the chart part's shape properties.</summary>
         public OOModels.AxisStyle BuildFormat(DrawingContext2 context, bool reuse = true)
         {
-            return ((ewm)this.c).ToModel(context, reuse);
+            return ((ChartFillFormat)this.c).ToModel(context, reuse);
         }
 
         /// <summary>The element's format as a new element has it: its line format.</summary>
-        protected virtual ewm CreateDefaultFormat()
+        protected virtual ChartFillFormat CreateDefaultFormat()
         {
             return this.CreateLineFormat();
         }
 
         /// <summary>The element's line (and fill) format with its automatic colours.</summary>
-        protected abstract ewm CreateLineFormat();
+        protected abstract ChartFillFormat CreateLineFormat();
 
         /// <summary>The setting is back at its default.</summary>
         public void ResetSetting(T setting)

@@ -32,7 +32,7 @@ internal partial class GenericShape : Shape2
 		}
 		if (mdShapeProps is AlternateContentShape shapeData && shapeData.a != null && shapeData.a.f != null && shapeData.a.f.b != null)
 		{
-			ffm frame = shapeData.a.f.b;
+			Transform2D frame = shapeData.a.f.b;
 			// The scale factors ChildScaleX and ChildScaleY are the parent's point size in EMU divided by its stored
 			// extent; for example 100 pt (1270000 EMU) over an extent of 635000 gives a factor of
 			// 2.

@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     return 0d;
                 }
                 double corner = 0.16667;
-                fcu adjustments = this.owner.Adjustments;
+                AdjustmentList adjustments = this.owner.Adjustments;
                 if (adjustments != null && adjustments.Count > 0)
                 {
                     corner = adjustments[0];

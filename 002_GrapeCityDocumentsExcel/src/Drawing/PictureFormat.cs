@@ -772,7 +772,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       this.Contrast = this.Contrast + deltaContrast;
     }
 
-    public void ApplyFromModel(BlipFill sp, nd wb)
+    public void ApplyFromModel(BlipFill sp, ICultureProvider wb)
     {
       this.sourceModel = sp;
       if (sp == null)
@@ -803,7 +803,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         this.ApplyFillRect(sp.d.b);
     }
 
-    public BlipFill BuildModel(nd wb, bool clone = true)
+    public BlipFill BuildModel(ICultureProvider wb, bool clone = true)
     {
       BlipFill sp = null;
       if (this.sourceModel != null)

@@ -94,9 +94,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>The labels' format.</summary>
         public IChartFormat ChartFormat => this.Format;
 
-        protected override eut CreateLayout()
+        protected override ChartFillFormat CreateLayout()
         {
-            return new eut(this.series.Chart, null, null, null, null);
+            return new ChartFillFormat(this.series.Chart, null, null, null, null);
         }
 
         /// <summary>Deletes the labels (the series shows none) or brings them back.</summary>
@@ -153,7 +153,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.LoadFormat(model.p, context);
             if (model.q != null)
             {
-                this.textFrame.e.LoadFromModel(new fgo { e = model.q }, context);
+                this.textFrame.e.LoadFromModel(new SeriesText { e = model.q }, context);
             }
             foreach (ChartDataLabel label in model.a)
             {
@@ -291,7 +291,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>A point's line format: the series' format is its parent; its automatic fill is the point colour of its index, if the series gives them.</summary>
-        protected override ewm CreateLineFormat()
+        protected override ChartFillFormat CreateLineFormat()
         {
             Func<ColorFill> pointColor = null;
             if (this.points.AutomaticColors != null && this.index < this.points.AutomaticColors.Count)
@@ -299,7 +299,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 ColorFill color = this.points.AutomaticColors[this.index];
                 pointColor = () => color;
             }
-            return new ewm(this.Series.Chart, this.Series.c as ewm, pointColor, null, null);
+            return new ChartFillFormat(this.Series.Chart, this.Series.c as ChartFillFormat, pointColor, null, null);
         }
 
         /// <summary>Deleting a point drops its own settings: it is drawn as the series' points are.</summary>
@@ -640,14 +640,14 @@ namespace GrapeCity.Documents.Excel.Drawing
             return model;
         }
 
-        private static string ReadSource(fgk source, out double?[] values)
+        private static string ReadSource(NumberSource source, out double?[] values)
         {
             values = new double?[0];
             if (source == null)
             {
                 return null;
             }
-            fgi cache = source.c?.g ?? source.d;
+            NumberCache cache = source.c?.g ?? source.d;
             if (cache != null)
             {
                 List<double?> list = new List<double?>();
@@ -660,9 +660,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             return source.c?.e;
         }
 
-        private static fgk WriteSource(string formula, double?[] values)
+        private static NumberSource WriteSource(string formula, double?[] values)
         {
-            fgi cache = new fgi { f = (UnsignedIntValue)(values?.Length ?? 0) };
+            NumberCache cache = new NumberCache { f = (UnsignedIntValue)(values?.Length ?? 0) };
             if (values != null)
             {
                 for (int i = 0; i < values.Length; i++)
@@ -675,9 +675,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             if (string.IsNullOrEmpty(formula))
             {
-                return new fgk { d = cache };
+                return new NumberSource { d = cache };
             }
-            return new fgk { c = new fgj { e = formula, g = cache } };
+            return new NumberSource { c = new NumberReference { e = formula, g = cache } };
         }
 
         private static ErrorBarType ToType(ErrorValueKind kind)

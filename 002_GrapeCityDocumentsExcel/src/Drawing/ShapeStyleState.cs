@@ -5,7 +5,7 @@ namespace GrapeCity.Documents.Excel.Drawing;
 /// Holds the fill, line and font style of a shape together with the model it was loaded from. The
 /// format objects are created only on first access.
 /// </summary>
-internal class ShapeStyleState : FlagNode<ShapeStyleParts>, FormatConverter<fxq>
+internal class ShapeStyleState : FlagNode<ShapeStyleParts>, FormatConverter<ShapeStyle2>
 {
 	private ShapeFill fillFormat;
 
@@ -24,7 +24,7 @@ internal class ShapeStyleState : FlagNode<ShapeStyleParts>, FormatConverter<fxq>
 
 	private readonly object host;
 
-	private fxq source;
+	private ShapeStyle2 source;
 
 	public bool HasSource => source != null;
 
@@ -77,7 +77,7 @@ internal class ShapeStyleState : FlagNode<ShapeStyleParts>, FormatConverter<fxq>
 
 	public int LineType => lineType;
 
-	public void ApplyModel(fxq mDSp, DrawingContext2 ctx)
+	public void ApplyModel(ShapeStyle2 mDSp, DrawingContext2 ctx)
 	{
 		if (mDSp != null)
 		{
@@ -88,19 +88,19 @@ internal class ShapeStyleState : FlagNode<ShapeStyleParts>, FormatConverter<fxq>
 		}
 	}
 
-	public fxq BuildModel(DrawingContext2 ctx, bool cloneIfPossible = true)
+	public ShapeStyle2 BuildModel(DrawingContext2 ctx, bool cloneIfPossible = true)
 	{
-		fxq model = null;
+		ShapeStyle2 model = null;
 		// Without a source a new model is built. With a source, cloneIfPossible set to true reuses
 		// and changes the source itself, and false changes a copy made by a().
-		model = ((source != null) ? (cloneIfPossible ? source : source.a()) : new fxq());
+		model = ((source != null) ? (cloneIfPossible ? source : source.a()) : new ShapeStyle2());
 		model.f = BuildFill(ctx);
 		model.e = BuildLine(ctx);
 		model.h = BuildFont(ctx);
 		return model;
 	}
 
-	private void ApplyFont(fse f, DrawingContext2 ctx)
+	private void ApplyFont(FontReference f, DrawingContext2 ctx)
 	{
 		if (f != null)
 		{
@@ -117,9 +117,9 @@ internal class ShapeStyleState : FlagNode<ShapeStyleParts>, FormatConverter<fxq>
 		}
 	}
 
-	private fse BuildFont(DrawingContext2 ctx)
+	private FontReference BuildFont(DrawingContext2 ctx)
 	{
-		fse font = new fse();
+		FontReference font = new FontReference();
 		font.s = FontFormat.ToStyleColor(ctx, true);
 		switch (FontFormat.ThemeFont)
 		{
@@ -133,7 +133,7 @@ internal class ShapeStyleState : FlagNode<ShapeStyleParts>, FormatConverter<fxq>
 		return font;
 	}
 
-	private void ApplyLine(fxp e, DrawingContext2 ctx)
+	private void ApplyLine(ColorReference2 e, DrawingContext2 ctx)
 	{
 		if (e != null)
 		{
@@ -146,10 +146,10 @@ internal class ShapeStyleState : FlagNode<ShapeStyleParts>, FormatConverter<fxq>
 		}
 	}
 
-	private fxp BuildLine(DrawingContext2 ctx)
+	private ColorReference2 BuildLine(DrawingContext2 ctx)
 	{
 		// The loaded line object is reused and changed in place when there is one.
-		fxp line = ((source != null && source.e != null) ? source.e : new fxp());
+		ColorReference2 line = ((source != null && source.e != null) ? source.e : new ColorReference2());
 		// A color type of 0 writes an empty color choice instead of asking the format to convert.
 		if ((int)LineFormat.Color.ColorType == 0)
 		{
@@ -164,7 +164,7 @@ internal class ShapeStyleState : FlagNode<ShapeStyleParts>, FormatConverter<fxq>
 		return line;
 	}
 
-	private void ApplyFill(fxp f, DrawingContext2 ctx)
+	private void ApplyFill(ColorReference2 f, DrawingContext2 ctx)
 	{
 		if (f != null)
 		{
@@ -177,9 +177,9 @@ internal class ShapeStyleState : FlagNode<ShapeStyleParts>, FormatConverter<fxq>
 		}
 	}
 
-	private fxp BuildFill(DrawingContext2 ctx)
+	private ColorReference2 BuildFill(DrawingContext2 ctx)
 	{
-		fxp fill = ((source != null && source.f != null) ? source.f : new fxp());
+		ColorReference2 fill = ((source != null && source.f != null) ? source.f : new ColorReference2());
 		// Fill color is rebuilt only when the fill format type is 0; for other types the loaded d
 		// is kept as it was.
 		if ((int)FillFormat.Type == 0)

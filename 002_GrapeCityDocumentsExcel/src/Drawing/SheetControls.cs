@@ -139,7 +139,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         public string PictureRelationshipId;
 
-        public esv Anchor;
+        public ControlAnchor Anchor;
 
         public byte[] PictureData;
 

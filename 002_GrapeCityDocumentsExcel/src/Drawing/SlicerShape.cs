@@ -93,7 +93,7 @@ internal class SlicerShape : Shape2
 		{
 			// The hard cast assumes the data is AlternateContentShape with a, f and b present,
 			// even though frame above used a soft cast to another type.
-			ffm anchor = ((AlternateContentShape)mdShapeProps).a.f.b;
+			Transform2D anchor = ((AlternateContentShape)mdShapeProps).a.f.b;
 			ChildScaleX = (double)FontMetrics.PointsToEmu(ParentShapeGroup.Width) / (double)ParentShapeGroup.GroupModel.b.n.k.c;
 			ChildScaleY = (double)FontMetrics.PointsToEmu(ParentShapeGroup.Height) / (double)ParentShapeGroup.GroupModel.b.n.k.d;
 			if (anchor.f != null)
@@ -135,7 +135,7 @@ internal class SlicerShape : Shape2
 						q = !t
 					}
 				},
-				b = new ffm
+				b = new Transform2D
 				{
 					f = frame.e,
 					g = frame.f,

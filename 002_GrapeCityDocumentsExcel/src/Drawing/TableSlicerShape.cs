@@ -154,7 +154,7 @@ internal class TableSlicerShape : Shape2
 		{
 			// The hard cast assumes AlternateContentShape data even though frame is taken with a
 			// soft cast to TimeSlicerFrame.
-			ffm anchor = ((AlternateContentShape)mdShapeProps).a.f.b;
+			Transform2D anchor = ((AlternateContentShape)mdShapeProps).a.f.b;
 			ChildScaleX = (double)FontMetrics.PointsToEmu(ParentShapeGroup.Width) / (double)ParentShapeGroup.GroupModel.b.n.k.c;
 			ChildScaleY = (double)FontMetrics.PointsToEmu(ParentShapeGroup.Height) / (double)ParentShapeGroup.GroupModel.b.n.k.d;
 			if (anchor.f != null)
@@ -196,7 +196,7 @@ internal class TableSlicerShape : Shape2
 						q = !t
 					}
 				},
-				b = new ffm
+				b = new Transform2D
 				{
 					f = frame.d,
 					g = frame.e,

@@ -346,7 +346,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             model.e.BodyProperties.Vertical = ToVertical(this.Direction);
             if (this.formula != null && model.d == null)
             {
-                model.d = new fgn { d = this.formula };
+                model.d = new StringReference { d = this.formula };
             }
             return model;
         }

@@ -1,7 +1,7 @@
 // BC_DATAMATRIX names its three option enums by their hidden names (one type, under its full name).
-global using bc = GrapeCity.Documents.Excel.Functions.DataMatrixSymbolSize;
-global using bd = GrapeCity.Documents.Excel.Functions.DataMatrixEncodingMode;
-global using be = GrapeCity.Documents.Excel.Functions.DataMatrixEcc000SymbolSize;
+global using DataMatrixSymbolSize = GrapeCity.Documents.Excel.Functions.DataMatrixSymbolSize;
+global using DataMatrixEncodingMode = GrapeCity.Documents.Excel.Functions.DataMatrixEncodingMode;
+global using DataMatrixEcc000SymbolSize = GrapeCity.Documents.Excel.Functions.DataMatrixEcc000SymbolSize;
 using System;
 using System.Globalization;
 

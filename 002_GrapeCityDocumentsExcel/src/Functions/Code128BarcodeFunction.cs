@@ -1,7 +1,7 @@
 // SpreadsheetDocument's static constructor registers the nine linear and stacked barcode functions by
-// their hidden names gvk..gvs; matched on order: gvk..gvs are taken as the nine kinds in the order the
+// their hidden names Pdf417BarcodeFunction..gvs; matched on order: Pdf417BarcodeFunction..gvs are taken as the nine kinds in the order the
 // barcode view builder (PDF/BarcodeViewBuilder.cs) draws them, the same order as the BarcodeType members.
-global using gvo = GrapeCity.Documents.Excel.Functions.Code128BarcodeFunction;
+global using Code128BarcodeFunction = GrapeCity.Documents.Excel.Functions.Code128BarcodeFunction;
 
 namespace GrapeCity.Documents.Excel.Functions
 {

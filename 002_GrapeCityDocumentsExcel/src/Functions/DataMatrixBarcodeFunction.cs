@@ -72,7 +72,7 @@ namespace GrapeCity.Documents.Excel.Functions
         internal bool ValidateShape(ICalcState a, IEvaluationContext b)
         {
             if(!System.Enum.TryParse(
-                b.GetText(a, 4), out bc v))
+                b.GetText(a, 4), out DataMatrixSymbolSize v))
             {
                 a.Error=CalcError.Value;
                 return false;
@@ -84,7 +84,7 @@ namespace GrapeCity.Documents.Excel.Functions
         internal bool ValidateSizeMode(ICalcState a, IEvaluationContext b)
         {
             if(!System.Enum.TryParse(
-                b.GetText(a, 5), out bd v))
+                b.GetText(a, 5), out DataMatrixEncodingMode v))
             {
                 a.Error=CalcError.Value;
                 return false;
@@ -96,7 +96,7 @@ namespace GrapeCity.Documents.Excel.Functions
         internal bool ValidateMode(ICalcState a, IEvaluationContext b)
         {
             if(!System.Enum.TryParse(
-                b.GetText(a, 6), out be v))
+                b.GetText(a, 6), out DataMatrixEcc000SymbolSize v))
             {
                 a.Error=CalcError.Value;
                 return false;

@@ -534,7 +534,7 @@ namespace GrapeCity.Documents.Excel.Functions
     /// <summary>
     /// Represents the function that looks up a value in a range.
     /// </summary>
-    internal class LookupVectorFunction : le
+    internal class LookupVectorFunction : ElementFunction
     {
         /// <summary>
         /// Initialize a new <see cref="LookupVectorFunction"/> class.
@@ -561,7 +561,7 @@ namespace GrapeCity.Documents.Excel.Functions
     /// <summary>
     /// Represents the function that looks up a value in a range.
     /// </summary>
-    internal class LookupCoreFunction : le
+    internal class LookupCoreFunction : ElementFunction
     {
         /// <summary>
         /// Initialize a new <see cref="LookupCoreFunction"/> class.
@@ -753,7 +753,7 @@ namespace GrapeCity.Documents.Excel.Functions
     /// <summary>
     /// Represents a function that looks up a value in the top row of a range to find the row.
     /// </summary>
-    internal class HlookupFunction : le
+    internal class HlookupFunction : ElementFunction
     {
         /// <summary>
         /// Initialize a new <see cref="HlookupFunction"/> class.

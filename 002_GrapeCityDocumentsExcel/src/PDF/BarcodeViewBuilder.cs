@@ -1,5 +1,5 @@
 // PdfExporter.SaveSizedImage names the barcode view builder by its hidden name.
-global using cii = GrapeCity.Documents.Excel.PDF.BarcodeViewBuilder;
+global using BarcodeViewBuilder = GrapeCity.Documents.Excel.PDF.BarcodeViewBuilder;
 
 using System;
 using GrapeCity.Documents.Barcode;

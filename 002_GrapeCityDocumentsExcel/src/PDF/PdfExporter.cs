@@ -361,8 +361,8 @@ namespace GrapeCity.Documents.Excel.PDF
             int rowHeadWidthChar = Math.Max(number.ToString().Length, EXTRA_CHARWIDTH);
             double rowHeadersWidth = workbook.GetModelWidth(RenderTarget.Pdf) * rowHeadWidthChar + 0.36363636363636365 * workbook.GetSheetStyleInfo(0).ndc.r;
 
-            cmf rowHeader = new cmf();
-            cmi columnsHeaderModel = new cmi();
+            RowBand rowHeader = new RowBand();
+            ColumnBand columnsHeaderModel = new ColumnBand();
             if (showRowHeadings)
             {
                 int startRow = activeSheetObject.i.m.m(rangeToUse.Row);
@@ -378,7 +378,7 @@ namespace GrapeCity.Documents.Excel.PDF
             {
                 int startColumn = activeSheetObject.i.n.m(rangeToUse.Column);
                 int endColumn = activeSheetObject.i.n.m(rangeToUse.LastColumn + 1) - 1;
-                cob[] columnHeaders = activeSheetObject.i.n.g(startColumn, endColumn);
+                ColumnCell[] columnHeaders = activeSheetObject.i.n.g(startColumn, endColumn);
                 columnsHeaderModel.a(activeSheetObject, columnHeaders, activeSheetObject.i.s, psView.Draft);
                 printPage.i.Add(columnsHeaderModel);
                 // The cell area is shifted down by the column-header height, and the total height
@@ -393,7 +393,7 @@ namespace GrapeCity.Documents.Excel.PDF
             {
                 columnsHeaderModel.j = rowHeader.l;
                 rowHeader.k = columnsHeaderModel.m;
-                cml cornerHeaderModel = new cml();
+                CornerBand cornerHeaderModel = new CornerBand();
                 cornerHeaderModel.l = rowHeader.l;
                 cornerHeaderModel.m = columnsHeaderModel.m;
                 printPage.i.Add(cornerHeaderModel);
@@ -885,7 +885,7 @@ namespace GrapeCity.Documents.Excel.PDF
             foreach (ISignature item in (((SpreadsheetDocument)a.Worksheet.Workbook).Workbook as Workbook).Signatures)
             {
                 var signatureLine = item.SignatureLineShape;
-                if (signatureLine != null && ((fdr)signatureLine).a.ShapeId == ((SignatureShape)a).ShapeId)
+                if (signatureLine != null && ((ShapeFormat)signatureLine).a.ShapeId == ((SignatureShape)a).ShapeId)
                 {
                     var signatureLineView = new SignatureRender(item, b, c, null, ((WorksheetImpl)a.Worksheet.bp).ParentWorkbook.GetSheetStyleInfo(0).ndc);
 
@@ -936,7 +936,7 @@ namespace GrapeCity.Documents.Excel.PDF
         /// </summary>
         internal void SaveSizedImage(Stream fileName, ImageType format, BarcodeBase a, WorksheetImpl sheet, double w, double h)
         {
-            RichTextNode cBmp = cii.Build(a, sheet, w * 4.0 / 3.0, h * 4.0 / 3.0);
+            RichTextNode cBmp = BarcodeViewBuilder.Build(a, sheet, w * 4.0 / 3.0, h * 4.0 / 3.0);
             if (format == ImageType.SVG)
             {
                 using (var g = new GcSvgGraphics((float)Math.Ceiling(w * 4.0 / 3.0), (float)Math.Ceiling(h * 4.0 / 3.0)))
@@ -1052,7 +1052,7 @@ namespace GrapeCity.Documents.Excel.PDF
             if (pictureData.CornerRadius != 0)
             {
                 double rotateAngle = FontMetrics.PointsToPixels(pictureData.CornerRadius, -1);
-                itModels = cht.RoundedRectangle(boundOffset, rotateAngle);
+                itModels = PictureOutlines.RoundedRectangle(boundOffset, rotateAngle);
             }
 
             PictureFillData cko = new PictureFillData(shapeOffset);
@@ -2047,23 +2047,23 @@ namespace GrapeCity.Documents.Excel.PDF
             return editingPermissions;
         }
 
-        public static List<chj> GetColumnPageBreaks(PrintContext a, CellRange5 b)
+        public static List<RowPageSegment> GetColumnPageBreaks(PrintContext a, CellRange5 b)
         {
             SheetPaginator pagePaginator = new SheetPaginator(a);
-            return pagePaginator.BuildPageSegments<chj>(a, b, 0, true);
+            return pagePaginator.BuildPageSegments<RowPageSegment>(a, b, 0, true);
         }
 
         /// <summary>
         /// Uses the same header width as range images, sized for at least 3 digits of the last row
         /// number.
         /// </summary>
-        public static List<chk> GetRowPageBreaks(PrintContext a, CellRange5 b)
+        public static List<ColumnPageSegment> GetRowPageBreaks(PrintContext a, CellRange5 b)
         {
             SheetPaginator pagePaginator = new SheetPaginator(a);
             int strLen = Math.Max((b.Row + b.RowCount).ToString().Length, 3);
             double headWidth = a.g.h.GetModelWidth(RenderTarget.Pdf) * strLen
                 + 0.36363636363636365 * a.g.h.GetSheetStyleInfo(0).ndc.r;
-            return pagePaginator.BuildPageSegments<chk>(a, b, headWidth, false);
+            return pagePaginator.BuildPageSegments<ColumnPageSegment>(a, b, headWidth, false);
         }
 
         /// <summary>
@@ -2082,7 +2082,7 @@ namespace GrapeCity.Documents.Excel.PDF
             List<int> list = new List<int>();
             foreach (CellRange5 unit2 in a2)
             {
-                foreach (chk item in pagePaginator.BuildPageSegments<chk>(a, unit2, b, false))
+                foreach (ColumnPageSegment item in pagePaginator.BuildPageSegments<ColumnPageSegment>(a, unit2, b, false))
                 {
                     list.Add(item.v);
                 }
@@ -2102,7 +2102,7 @@ namespace GrapeCity.Documents.Excel.PDF
             List<int> list = new List<int>();
             foreach (CellRange5 unit2 in a2)
             {
-                foreach (chj item in pagePaginator.BuildPageSegments<chj>(a, unit2, 0, true))
+                foreach (RowPageSegment item in pagePaginator.BuildPageSegments<RowPageSegment>(a, unit2, 0, true))
                 {
                     list.Add(item.u);
                 }

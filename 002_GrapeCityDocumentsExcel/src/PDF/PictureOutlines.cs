@@ -1,5 +1,5 @@
 // PdfExporter.DrawPicture names the picture outline builder by its hidden name.
-global using cht = GrapeCity.Documents.Excel.PDF.PictureOutlines;
+global using PictureOutlines = GrapeCity.Documents.Excel.PDF.PictureOutlines;
 
 using System;
 using System.Collections.Generic;

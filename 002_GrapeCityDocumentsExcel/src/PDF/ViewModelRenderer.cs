@@ -768,7 +768,7 @@ namespace GrapeCity.Documents.Excel.PDF
             if (this.graphics == null)
                 return;
             var fillRect = new RectangleF((float)shape.Box.X, (float)shape.Box.Y, (float)shape.Box.Width, (float)shape.Box.Height);
-            var brush = this.CreateFillBrush(shape.aj, fwo.norm, shape.Box.Width, shape.Box.Height,
+            var brush = this.CreateFillBrush(shape.aj, FillModes.norm, shape.Box.Width, shape.Box.Height,
                 false);
 
             var currentTransform = this.graphics.Transform;
@@ -906,7 +906,7 @@ namespace GrapeCity.Documents.Excel.PDF
             //draw backColor
             if (pic.aj != null && pic.fk != ImageType.SVG)
             {
-                var brush = this.CreateFillBrush(pic.aj, fwo.norm, pic.ex.Width, pic.ex.Height, pic.ey);
+                var brush = this.CreateFillBrush(pic.aj, FillModes.norm, pic.ex.Width, pic.ex.Height, pic.ey);
                 if (brush != null)
                 {
                     this.graphics.FillRectangle(srcRect.Value, brush);
@@ -1225,7 +1225,7 @@ namespace GrapeCity.Documents.Excel.PDF
                     }
                 }
 
-                if (subPath.d != fwo.none)
+                if (subPath.d != FillModes.none)
                 {
                     // Only closed subpaths with a fill mode other than none are filled. Picture
                     // and texture fills are drawn as an image clipped to the path.
@@ -1916,7 +1916,7 @@ namespace GrapeCity.Documents.Excel.PDF
         /// Shade modes change HSL lightness by +15%, +10%, -40% or -20%. Texture and picture fills
         /// return null and are drawn elsewhere.
         /// </summary>
-        protected Brush CreateFillBrush(IFillFormat fv, fwo shade, double width, double height,
+        protected Brush CreateFillBrush(IFillFormat fv, FillModes shade, double width, double height,
             bool ausStandardFeatures = false)
         {
             var f = fv;
@@ -1929,21 +1929,21 @@ namespace GrapeCity.Documents.Excel.PDF
             double lighter = 0;
             switch (shade)
             {
-                case fwo.lighten:
+                case FillModes.lighten:
                     lighter = 0.15d;
                     break;
-                case fwo.lightenLess:
+                case FillModes.lightenLess:
                     lighter = 0.1d;
                     break;
-                case fwo.darken:
+                case FillModes.darken:
                     lighter = -0.4d;
                     break;
-                case fwo.darkenLess:
+                case FillModes.darkenLess:
                     lighter = -0.2d;
                     break;
-                case fwo.none:
+                case FillModes.none:
                     break;
-                case fwo.norm:
+                case FillModes.norm:
                     break;
             }
 

@@ -1,7 +1,7 @@
-// The workbook makes its template runner as 'new ccu(spreadsheet)' (Workbook.ProcessTemplateInternal)
+// The workbook makes its template runner as 'new TemplateHost(spreadsheet)' (Workbook.ProcessTemplateInternal)
 // and keeps it as SpreadsheetDocument.TemplateProcessor: it is the host of the template processor,
 // TemplateHost.
-global using ccu = GrapeCity.Documents.Excel.Template.TemplateHost;
+global using TemplateHost = GrapeCity.Documents.Excel.Template.TemplateHost;
 
 using System.Collections.Generic;
 using System.Threading;

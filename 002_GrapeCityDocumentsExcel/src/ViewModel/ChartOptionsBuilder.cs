@@ -998,7 +998,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       {
         if (series.dx != null && series.dx.Count > 0)
         {
-          foreach (ewl errorBar in series.dx.GetEnumerator())
+          foreach (ChartTrendline errorBar in series.dx.GetEnumerator())
           {
             maximum = Math.Max(maximum, usePlus ? errorBar.u : errorBar.p);
           }
@@ -1272,7 +1272,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       return rule;
     }
 
-    public static IBarOption CreateBarOption(euv group)
+    public static IBarOption CreateBarOption(ChartGroupItem group)
     {
       if (group != null)
       {

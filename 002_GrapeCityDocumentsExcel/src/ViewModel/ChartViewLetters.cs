@@ -1,5 +1,5 @@
 // The chart option builders name a series' trendline by its hidden name.
-global using ewl = GrapeCity.Documents.Excel.Drawing.ChartTrendline;
+global using ChartTrendline = GrapeCity.Documents.Excel.Drawing.ChartTrendline;
 
 using System.Collections.Generic;
 using GrapeCity.Documents.Excel.Drawing;

@@ -1,7 +1,7 @@
-// The PDF exporter's names for the paginator's page segments: chj the rows of a page (built with
-// isRow set), chk its columns (built with the row headings' width).
-global using chj = GrapeCity.Documents.Excel.ViewModel.RowPageSegment;
-global using chk = GrapeCity.Documents.Excel.ViewModel.ColumnPageSegment;
+// The PDF exporter's names for the paginator's page segments: RowPageSegment the rows of a page (built with
+// isRow set), ColumnPageSegment its columns (built with the row headings' width).
+global using RowPageSegment = GrapeCity.Documents.Excel.ViewModel.RowPageSegment;
+global using ColumnPageSegment = GrapeCity.Documents.Excel.ViewModel.ColumnPageSegment;
 
 namespace GrapeCity.Documents.Excel.ViewModel
 {

@@ -224,7 +224,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>A chart text (CT_Tx): a string reference or rich text.</summary>
     internal class SeriesText
     {
-        public fgn d;
+        public StringReference d;
         public TextPropertiesModel e;
         /// <summary>txData: the text of an extended series (its formula and its value).</summary>
         public ChartExTextData f;

@@ -28,17 +28,17 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// </summary>
     internal partial class BlipProperties
     {
-        public fvf w;
-        public fvg x;
-        public fvh y;
-        public fvi z;
+        public ThresholdEffect w;
+        public EmptyElement x;
+        public EmptyElement y;
+        public ColorChoice z;
         public AlphaModulateContainer aa;
-        public fvl ac;
-        public fvn ae;
-        public fvp ag;
-        public fvq ah;
+        public AlphaModulation ac;
+        public BlurEffect ae;
+        public ColorChoice ag;
+        public ColorList ah;
         public FillOverlay ai;
-        public fvt ak;
+        public HslAdjust ak;
         public HueSaturation am;
         public string aq;
         public CompressionState? ar;

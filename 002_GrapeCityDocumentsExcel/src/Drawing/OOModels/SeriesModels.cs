@@ -46,7 +46,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class CategoryData : SeriesBase
     {
         public new SeriesDataSource a;
-        public new fgk b;
+        public new NumberSource b;
 
         /// <summary>A copy of the series; the parts it holds are shared.</summary>
         public CategoryData Clone()
@@ -63,7 +63,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class ScatterData : SeriesBase
     {
         public new SeriesDataSource a;
-        public new fgk b;
+        public new NumberSource b;
     }
 
     /// <summary>An area series (CT_AreaSer): how a picture fill is laid out.</summary>
@@ -111,7 +111,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class BubbleSeriesElement : ScatterData
     {
         public new BooleanValue a;
-        public new fgk c;
+        public new NumberSource c;
         public new BooleanValue d;
     }
 
@@ -191,9 +191,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>noEndCap</summary>
         public BooleanValue m;
         /// <summary>plus</summary>
-        public fgk n;
+        public NumberSource n;
         /// <summary>minus</summary>
-        public fgk o;
+        public NumberSource o;
         /// <summary>val</summary>
         public DoubleValue p;
         public AxisStyle q;
@@ -203,7 +203,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>A series name (CT_SerTx): a string reference or the text itself.</summary>
     internal class SeriesText2
     {
-        public fgn c;
+        public StringReference c;
         public string d;
     }
 
@@ -213,10 +213,10 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// </summary>
     internal class SeriesDataSource
     {
-        public fgs f;
-        public fgj g;
-        public fgi h;
-        public fgn i;
+        public MultiLevelStringReference f;
+        public NumberReference g;
+        public NumberCache h;
+        public StringReference i;
         public StringCache j;
     }
 
