@@ -7,8 +7,6 @@
 // CalcReferenceResult.iv..ji and kh..km are RangeReference.Dirty..ColumnCount and ValueType..ErrorValue).
 // The lettered names are pointed here at the named classes; the letters are in CalcLetters.cs.
 global using CalcContext2 = GrapeCity.Documents.Excel.ICalcState;
-// CellValueType2: a calculation value's kind as the spill store reads it (CalcValue.Kind == CellValueType2.Empty).
-global using CellValueType2 = GrapeCity.Documents.Excel.CellValueType2;
 global using EvalContext = GrapeCity.Documents.Excel.ICalcState;
 global using Dependency = GrapeCity.Documents.Excel.IEvaluationContext;
 global using ArgumentList = GrapeCity.Documents.Excel.IEvaluationContext;
@@ -50,8 +48,6 @@ global using FunctionBase2 = GrapeCity.Documents.Excel.NumberFunction;
 global using TextFunctionBase = GrapeCity.Documents.Excel.TextFunction;
 global using ArrayFunctionBase = GrapeCity.Documents.Excel.ValueFunction;
 global using ValueFunctionBase = GrapeCity.Documents.Excel.ElementFunction;
-global using ElementFunction = GrapeCity.Documents.Excel.ElementFunction;
-global using LogicalFunction = GrapeCity.Documents.Excel.LogicalFunction;
 global using ArgSpecList = GrapeCity.Documents.Excel.ParameterList;
 global using ArgSpec = GrapeCity.Documents.Excel.ParameterDescriptor;
 global using ArgType = GrapeCity.Documents.Excel.ExpectedValueTypes;

@@ -1,7 +1,3 @@
-// Names the first commit's files give to classes that stand under another name (one class,
-// its callers pointed at the fullest through a global alias).
-// SortOrientation: the sort orientation Worksheet2.ApplyValidation hands to CanGroupRange (Rows, Columns).
-global using SortOrientation = GrapeCity.Documents.Excel.SortOrientation;
 // ReferenceKind: what a template binding covers (ReportBinding.Target): Template.GeometryKind, whose
 // Point (1) and Rect (2) SheetScope.cs names Cell and Range (TemplateSheetNode.cs casts 1 and 2 for the same choice).
 global using ReferenceKind = GrapeCity.Documents.Excel.Template.GeometryKind;

@@ -1,14 +1,9 @@
 // CellRef2: the root token of a chart series' formula when it is a defined name (ChartSeries: evaluated by its text,
 // c its sheet, d the name; cell references and array constants are the other cases): the parsed formula's NameToken.
 global using CellRef2 = GrapeCity.Documents.Excel.NameToken;
-// CachedFormula: the function call node WorksheetCore.ApplyOptions copies (new CachedFormula(Source, ArgList, GetName()) { Context }), so that a
-// LAMBDA result keeps the variable scopes MAP opened on a node of its own: the call operand CachedFormula.
-global using CachedFormula = GrapeCity.Documents.Excel.CachedFormula;
 // FormulaCache: the sheet's conditional format store that ConditionalFormattingReader adds the rules it reads to
 // (formulaCache.bv.Add(rule)): IConditionalFormats, which Worksheet2 hands out (its PivotTables property).
 global using FormulaCache = GrapeCity.Documents.Excel.IConditionalFormats;
-// IConditionalFormats: the same store as the pivot table model reads its rules (PivotTableModel.Layout.cs: ((IConditionalFormats)Host.kw).bv).
-global using IConditionalFormats = GrapeCity.Documents.Excel.IConditionalFormats;
 // CellRange: the cell rectangle of the pivot, table, comment, sparkline and array files (a value type: CellRange?,
 // default(CellRange), CellRange.Empty; new CellRange(row, column, rowCount, columnCount); Offset(0, count) moves it down
 // count rows): CellRange5. (The pivot cache's OLAP tuple that CalcFormulaContext.cs declared under that name is PivotTuple.)

@@ -1,6 +1,3 @@
-// CellFormatCode: what the CELL function reads of a cell's number format (Worksheet2's CELL helpers: new CellFormatCode(the cell's
-// number format code, the workbook's culture); g "color", h "parentheses", i "format").
-global using CellFormatCode = GrapeCity.Documents.Excel.CellFormatCode;
 
 using System.Text;
 

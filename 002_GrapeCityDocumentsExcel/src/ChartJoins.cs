@@ -6,8 +6,5 @@ global using ChartSettings = GrapeCity.Documents.Excel.Drawing.Chart2;
 global using SeriesFormulas = GrapeCity.Documents.Excel.Drawing.ChartSeries;
 // The chart option builder of the other version names the series ewh and the chart group ChartGroupItem.
 global using ewh = GrapeCity.Documents.Excel.Drawing.ChartSeries;
-global using ChartGroupItem = GrapeCity.Documents.Excel.Drawing.ChartGroupItem;
 // The series reads its chart group (ChartSeries.SplitSettings, Chart2.GetChartGroup) as BarGroupModel.
 global using BarGroupModel = GrapeCity.Documents.Excel.Drawing.ChartGroupItem;
-// The series read their collection (ChartSeries.ParentGroup) as SeriesCollection2.
-global using SeriesCollection2 = GrapeCity.Documents.Excel.Drawing.SeriesCollection2;

@@ -44,19 +44,8 @@ global using ManualLayout = GrapeCity.Documents.Excel.Drawing.OOModels.ManualLay
 global using TextAlignment2 = GrapeCity.Documents.Excel.Drawing.OOModels.LabelAlignment;
 global using SpacingPercent = GrapeCity.Documents.Excel.Drawing.OOModels.SpacingInfo;
 global using PictureFormatType = GrapeCity.Documents.Excel.Drawing.OOModels.PictureLayoutKind;
-global using Scene3D = GrapeCity.Documents.Excel.Drawing.OOModels.Scene3D;
-global using Shape3D = GrapeCity.Documents.Excel.Drawing.OOModels.Shape3D;
-global using Camera3D = GrapeCity.Documents.Excel.Drawing.OOModels.Camera3D;
-global using LightRig = GrapeCity.Documents.Excel.Drawing.OOModels.LightRig;
-global using Backdrop = GrapeCity.Documents.Excel.Drawing.OOModels.Backdrop;
-global using Bevel2 = GrapeCity.Documents.Excel.Drawing.OOModels.Bevel2;
-global using MaterialPreset = GrapeCity.Documents.Excel.Drawing.OOModels.MaterialPreset;
 global using LayoutModeElement = GrapeCity.Documents.Excel.Drawing.OOModels.LayoutModeElement;
 global using LayoutTargetElement = GrapeCity.Documents.Excel.Drawing.OOModels.LayoutTargetElement;
-global using CameraPreset = GrapeCity.Documents.Excel.Drawing.OOModels.CameraPreset;
-global using LightDirection = GrapeCity.Documents.Excel.Drawing.OOModels.LightDirection;
-global using LightRigPreset = GrapeCity.Documents.Excel.Drawing.OOModels.LightRigPreset;
-global using BevelPreset = GrapeCity.Documents.Excel.Drawing.OOModels.BevelPreset;
 global using LayoutModeValue = GrapeCity.Documents.Excel.Drawing.OOModels.LayoutMode;
 global using LayoutTargetValue = GrapeCity.Documents.Excel.Drawing.OOModels.LayoutTarget;
 // The plot kinds (c:areaChart ... c:bubbleChart): the chart groups of the model.
@@ -100,17 +89,4 @@ global using EnumValue2 = GrapeCity.Documents.Excel.Drawing.OOModels.ChartGroupi
 global using UpDownBarsElement = GrapeCity.Documents.Excel.Drawing.OOModels.UpDownBar;
 global using ColorMap = GrapeCity.Documents.Excel.Drawing.OOModels.ColorMapOverride;
 global using ColorSchemeValue = GrapeCity.Documents.Excel.Drawing.OOModels.OoThemeColorKind;
-// The blip and container effects ChartXmlReader.SceneAndEffects.cs reads under the letters, by the effect models' fields
-// they fill (BlipProperties, EffectContainer, EffectList) and the attributes each reads.
-global using DepthValue = GrapeCity.Documents.Excel.Drawing.OOModels.DepthValue;
-global using ThresholdEffect = GrapeCity.Documents.Excel.Drawing.OOModels.ThresholdEffect;
-global using EmptyElement = GrapeCity.Documents.Excel.Drawing.OOModels.EmptyElement;
-global using ColorChoice = GrapeCity.Documents.Excel.ColorChoice;
-global using RadiusValue = GrapeCity.Documents.Excel.Drawing.OOModels.RadiusValue;
-global using AlphaModulation = GrapeCity.Documents.Excel.Drawing.OOModels.AlphaModulation;
-global using BlurEffect = GrapeCity.Documents.Excel.Drawing.OOModels.BlurEffect;
-global using ColorList = GrapeCity.Documents.Excel.ColorList;
 global using fvr = GrapeCity.Documents.Excel.Drawing.OOModels.ColorTransform;
-global using HslAdjust = GrapeCity.Documents.Excel.Drawing.OOModels.HslAdjust;
-global using GradientFillEffect = GrapeCity.Documents.Excel.Drawing.OOModels.GradientFillEffect;
-global using OffsetEffect = GrapeCity.Documents.Excel.Drawing.OOModels.OffsetEffect;

@@ -1,9 +1,3 @@
-// The workbook keeps two package records under two names each: the attached-toolbars part
-// (SpreadsheetDocument.ExtraInfo, document.n: NamedBinaryPart where the content types are written,
-// NamedBinaryPart where the package is read and written) and a Default entry of
-// [Content_Types].xml (SpreadsheetDocument.NamedStyleMap: PartContentInfo / PartContentInfo).
-global using NamedBinaryPart = GrapeCity.Documents.Excel.NamedBinaryPart;
-global using PartContentInfo = GrapeCity.Documents.Excel.PartContentInfo;
 
 namespace GrapeCity.Documents.Excel
 {

@@ -7,7 +7,3 @@
 // UpdateLayoutMetrics, a = RefreshDisplayRange, aw = GetRangesForItems, j =
 // BuildGetPivotDataFormula, ba = FindFieldIndexByName, c = RefreshItemOrder.
 global using PivotRenderer = GrapeCity.Documents.Excel.PivotLayoutEngine;
-// PivotNotifier, the model's LayoutBlocks entry (a pivot chart adds itself, Chart2.cs), told before the
-// model resets (aex) and after its layout changed (aew), is the other version's PivotNotifier
-// (Subscribers: OnBeforeReset, OnAfterReset).
-global using PivotNotifier = GrapeCity.Documents.Excel.PivotNotifier;

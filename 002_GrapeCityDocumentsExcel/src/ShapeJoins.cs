@@ -4,10 +4,6 @@
 // holds a picture shape under the plain name: it is the drawing model's PictureShape.
 global using PictureShape = GrapeCity.Documents.Excel.Drawing.PictureShape;
 
-// The font of a run of shape text is named FontImpl where the shapes and chart titles read it
-// (DrawingShape.ApplyCellFont, ChartSeries, the chart option builder): it is the styles' FontImpl
-// (the shape text font with its parent chain and change flags).
-global using FontImpl = GrapeCity.Documents.Excel.Drawing.FontImpl;
 
 // The shape properties (spPr, CT_ShapeProperties) of a chart-ex series (DrawingElement.Location), a
 // format override (AnchorPoint.Location) and the chart drawing's shapes (ShapeGroup, ShapeDefinition,

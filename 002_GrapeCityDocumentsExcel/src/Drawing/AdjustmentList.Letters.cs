@@ -1,6 +1,3 @@
-// The shape's adjust values (Shape2.Adjustments) are named AdjustmentList by the shape code: they are
-// Drawing/AdjustmentList.cs's list of values and guide names.
-global using AdjustmentList = GrapeCity.Documents.Excel.Drawing.AdjustmentList;
 
 using System.Collections.Generic;
 

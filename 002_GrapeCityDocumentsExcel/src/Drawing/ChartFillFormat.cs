@@ -1,6 +1,3 @@
-// The chart element format goes by three names in the chart files: ChartFillFormat (the series and their
-// markers), ChartFillFormat (the axis parts of AxisParts.cs) and ChartFillFormat (the view model).
-global using ChartFillFormat = GrapeCity.Documents.Excel.Drawing.ChartFillFormat;
 
 using System;
 using GrapeCity.Documents.Excel.Drawing.OOModels;

@@ -1,9 +1,6 @@
 // The shapes name their style state FormatBase (new FormatBase(this, 1, 2, 0): the shape, the fill,
 // line and text colour kinds it starts with): it is ShapeStyleState.
 global using FormatBase = GrapeCity.Documents.Excel.Drawing.ShapeStyleState;
-// The picture format names its drawing context nd (ApplyFromModel/ToModel take the shape's
-// context): it is the culture provider every drawing model conversion takes (DrawingContext2).
-global using ICultureProvider = GrapeCity.Documents.Excel.ICultureProvider;
 
 namespace GrapeCity.Documents.Excel.Drawing
 {

@@ -1,7 +1,3 @@
-// The public face of a sheet's shape stands under three names in the files: the PDF export
-// matches a signature's line by '((ShapeFormat)signatureLine).a' (its shape), the serializers and the sheet
-// read '((Drawing.ShapeFormat)sheet.Shapes[name]).jx_' (its shape), the view model its Inner.
-global using ShapeFormat = GrapeCity.Documents.Excel.Drawing.ShapeFormat;
 
 namespace GrapeCity.Documents.Excel.Drawing
 {

@@ -1,7 +1,3 @@
-// BC_DATAMATRIX names its three option enums by their hidden names (one type, under its full name).
-global using DataMatrixSymbolSize = GrapeCity.Documents.Excel.Functions.DataMatrixSymbolSize;
-global using DataMatrixEncodingMode = GrapeCity.Documents.Excel.Functions.DataMatrixEncodingMode;
-global using DataMatrixEcc000SymbolSize = GrapeCity.Documents.Excel.Functions.DataMatrixEcc000SymbolSize;
 using System;
 using System.Globalization;
 

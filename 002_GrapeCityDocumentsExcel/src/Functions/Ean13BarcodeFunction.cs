@@ -1,7 +1,3 @@
-// SpreadsheetDocument's static constructor registers the nine linear and stacked barcode functions by
-// their hidden names Pdf417BarcodeFunction..gvs; matched on order: Pdf417BarcodeFunction..gvs are taken as the nine kinds in the order the
-// barcode view builder (PDF/BarcodeViewBuilder.cs) draws them, the same order as the BarcodeType members.
-global using Ean13BarcodeFunction = GrapeCity.Documents.Excel.Functions.Ean13BarcodeFunction;
 
 namespace GrapeCity.Documents.Excel.Functions
 {

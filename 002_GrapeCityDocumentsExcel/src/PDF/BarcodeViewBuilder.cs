@@ -1,5 +1,3 @@
-// PdfExporter.SaveSizedImage names the barcode view builder by its hidden name.
-global using BarcodeViewBuilder = GrapeCity.Documents.Excel.PDF.BarcodeViewBuilder;
 
 using System;
 using GrapeCity.Documents.Barcode;

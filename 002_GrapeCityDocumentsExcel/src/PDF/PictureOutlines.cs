@@ -1,5 +1,3 @@
-// PdfExporter.DrawPicture names the picture outline builder by its hidden name.
-global using PictureOutlines = GrapeCity.Documents.Excel.PDF.PictureOutlines;
 
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,3 @@
-// The chart option builders name a series' trendline by its hidden name.
-global using ChartTrendline = GrapeCity.Documents.Excel.Drawing.ChartTrendline;
 
 using System.Collections.Generic;
 using GrapeCity.Documents.Excel.Drawing;

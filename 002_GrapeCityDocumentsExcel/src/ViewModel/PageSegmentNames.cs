@@ -1,7 +1,3 @@
-// The PDF exporter's names for the paginator's page segments: RowPageSegment the rows of a page (built with
-// isRow set), ColumnPageSegment its columns (built with the row headings' width).
-global using RowPageSegment = GrapeCity.Documents.Excel.ViewModel.RowPageSegment;
-global using ColumnPageSegment = GrapeCity.Documents.Excel.ViewModel.ColumnPageSegment;
 
 namespace GrapeCity.Documents.Excel.ViewModel
 {

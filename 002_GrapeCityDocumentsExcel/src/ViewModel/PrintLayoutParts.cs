@@ -1,10 +1,3 @@
-// The PDF exporter names a printed row or column with its size ColumnCell (the print grid's ColumnCell), the row
-// numbers beside a page's cells RowBand (RowBand), the column letters above them ColumnBand (ColumnBand) and the box
-// where they meet CornerBand (CornerBand).
-global using ColumnCell = GrapeCity.Documents.Excel.ViewModel.ColumnCell;
-global using RowBand = GrapeCity.Documents.Excel.ViewModel.RowBand;
-global using ColumnBand = GrapeCity.Documents.Excel.ViewModel.ColumnBand;
-global using CornerBand = GrapeCity.Documents.Excel.ViewModel.CornerBand;
 
 using System;
 using System.Collections.Generic;

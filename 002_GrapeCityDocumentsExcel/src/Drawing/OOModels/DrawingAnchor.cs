@@ -1,6 +1,3 @@
-// The x14 form controls' reader and the drawing info name a control's anchor (x14:anchor: e
-// moveWithCells, f sizeWithCells, g from, h to) ControlAnchor: it is ControlAnchor.
-global using ControlAnchor = GrapeCity.Documents.Excel.Drawing.ControlAnchor;
 
 namespace GrapeCity.Documents.Excel.Drawing.OOModels
 {

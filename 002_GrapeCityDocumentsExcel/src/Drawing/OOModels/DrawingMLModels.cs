@@ -1,7 +1,3 @@
-// The graphic frame's transform (Transform2D) is the 2-D transform a:xfrm (Transform2D: off, ext, rot,
-// flips); the chart shape's non-visual drawing properties (ShapeNonVisualProps) are cNvPr (BodyModel:
-// m id, n name, q hidden).
-global using Transform2D = GrapeCity.Documents.Excel.Drawing.OOModels.Transform2D;
 global using ShapeNonVisualProps = GrapeCity.Documents.Excel.Drawing.OOModels.BodyModel;
 // The picture format names the blip fill's rectangles Rectangle2; the picture serializer names the
 // same element (a:srcRect) SrcRectangle.

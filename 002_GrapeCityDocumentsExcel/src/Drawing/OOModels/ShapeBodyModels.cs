@@ -1,6 +1,3 @@
-// The shapes and the drawing part writer name a shape's properties (spPr) AxisStyle: they are
-// AxisStyle, the shape properties of the drawing and chart readers (q xfrm, s prstGeom, ...).
-global using AxisStyle = GrapeCity.Documents.Excel.Drawing.OOModels.AxisStyle;
 // The drawing part writer names a picture's non-visual properties PictureNonVisualData and a
 // connector's ConnectorNonVisualData.
 global using PictureNonVisualData = GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualPictureProps;

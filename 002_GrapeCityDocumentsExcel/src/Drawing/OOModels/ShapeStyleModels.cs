@@ -1,8 +1,3 @@
-// The shape style state and the connector name the a:style parts by letters of their own: the style
-// ShapeStyle2, a style matrix reference (lnRef, fillRef, effectRef) ColorReference2, the font reference FontReference.
-global using ShapeStyle2 = GrapeCity.Documents.Excel.Drawing.OOModels.ShapeStyle2;
-global using ColorReference2 = GrapeCity.Documents.Excel.Drawing.OOModels.ColorReference2;
-global using FontReference = GrapeCity.Documents.Excel.Drawing.OOModels.FontReference;
 // The shapes name the font collection index (major, minor, none) FontCollectionIndex; the chart
 // model names it SurfaceSeriesModel (in OOModels).
 global using FontCollectionIndex = GrapeCity.Documents.Excel.Drawing.OOModels.SurfaceSeriesModel;

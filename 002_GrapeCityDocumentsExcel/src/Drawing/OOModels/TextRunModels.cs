@@ -1,6 +1,3 @@
-// The part writer's letters name the spacing percentage SpacingInfo and the spacing points SpacingPoints.
-global using SpacingInfo = GrapeCity.Documents.Excel.Drawing.OOModels.SpacingInfo;
-global using SpacingPoints = GrapeCity.Documents.Excel.Drawing.OOModels.SpacingPoints;
 // The chart style entries' default run properties (cs:defRPr) reach the run properties by this
 // name outside namespace OOModels.
 global using RunPropertiesModel = GrapeCity.Documents.Excel.Drawing.OOModels.RunPropertiesModel;

@@ -1,6 +1,3 @@
-// The package writer names a data chart part's payload VmlDrawingModel (new VmlDrawingPart(dataChart)): it is
-// the VML drawing model that part writes.
-global using VmlDrawingModel = GrapeCity.Documents.Excel.Drawing.OOModels.VmlDrawingModel;
 
 namespace GrapeCity.Documents.Excel.Drawing.OOModels
 {
