@@ -343,11 +343,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return _wb.Model.xz.b;
+                return _wb.Model.xz.Mode;
             }
             set
             {
-                _wb.Model.xz.b = value;
+                _wb.Model.xz.Mode = value;
             }
         }
 

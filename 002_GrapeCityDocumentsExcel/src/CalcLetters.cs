@@ -519,12 +519,6 @@ namespace GrapeCity.Documents.Excel
     {
         extension(CellGrid3 grid)
         {
-            public int id => grid.Rows;
-            public int ie => grid.Columns;
-            // The same two under the letters of the sheet model's build (FormulaArrayContext).
-            public int ht => grid.Rows;
-            public int hu => grid.Columns;
-            public int ig => grid.Size;
             public int po(int dimension) => grid.GetLength(dimension);
             public CellGrid3 pp() => grid.Clone();
         }
@@ -1110,14 +1104,6 @@ namespace GrapeCity.Documents.Excel
 
 namespace GrapeCity.Documents.Excel
 {
-    /// <summary>The workbook's printing flags under the letter the row model reads (IWorkbook2.kn.b: PixelBasedColumnWidth).</summary>
-    internal static class FlagHolderLetters
-    {
-        extension(FlagHolder holder)
-        {
-            public bool b => holder.IsEnabled;
-        }
-    }
 }
 
 namespace GrapeCity.Documents.Excel

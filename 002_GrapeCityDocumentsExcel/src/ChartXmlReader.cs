@@ -586,7 +586,7 @@ namespace GrapeCity.Documents.Excel
                 switch (reader.LocalName)
                 {
                     case "id":
-                        link.n = reader.ReadContentAsString();
+                        link.Id = reader.ReadContentAsString();
                         break;
                     case "invalidUrl":
                         link.o = reader.ReadContentAsString();

@@ -20,17 +20,17 @@ namespace GrapeCity.Documents.Excel
 
     public string FontStyle
     {
-      get => ((CodabarBarcode) this.barcodeData).QuietZone?.h;
+      get => ((CodabarBarcode) this.barcodeData).QuietZone?.FontStyle;
     }
 
     public string FontWeight
     {
-      get => ((CodabarBarcode) this.barcodeData).QuietZone?.i;
+      get => ((CodabarBarcode) this.barcodeData).QuietZone?.FontWeight;
     }
 
     public int FontSize
     {
-      get => ((CodabarBarcode) this.barcodeData).QuietZone?.l ?? 0;
+      get => ((CodabarBarcode) this.barcodeData).QuietZone?.FontSize ?? 0;
     }
 
     public bool CheckDigit
@@ -46,17 +46,17 @@ namespace GrapeCity.Documents.Excel
 
     public string FontFamily
     {
-      get => ((CodabarBarcode) this.barcodeData).QuietZone?.g;
+      get => ((CodabarBarcode) this.barcodeData).QuietZone?.FontFamily;
     }
 
     public string FontTextDecoration
     {
-      get => ((CodabarBarcode) this.barcodeData).QuietZone?.j;
+      get => ((CodabarBarcode) this.barcodeData).QuietZone?.TextDecoration;
     }
 
     public string FontTextAlign
     {
-      get => ((CodabarBarcode) this.barcodeData).QuietZone?.k;
+      get => ((CodabarBarcode) this.barcodeData).QuietZone?.TextAlign;
     }
 
     public bool ShowLabel

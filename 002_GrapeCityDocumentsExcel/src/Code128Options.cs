@@ -7,17 +7,17 @@ namespace GrapeCity.Documents.Excel
   {
     public string FontStyle
     {
-      get => ((CodeSetBarcode) this.barcodeData).Text.h;
+      get => ((CodeSetBarcode) this.barcodeData).Text.FontStyle;
     }
 
     public string FontWeight
     {
-      get => ((CodeSetBarcode) this.barcodeData).Text.i;
+      get => ((CodeSetBarcode) this.barcodeData).Text.FontWeight;
     }
 
     public int FontSize
     {
-      get => ((CodeSetBarcode) this.barcodeData).Text.l;
+      get => ((CodeSetBarcode) this.barcodeData).Text.FontSize;
     }
 
     /// <summary>
@@ -40,17 +40,17 @@ namespace GrapeCity.Documents.Excel
 
     public string FontFamily
     {
-      get => ((CodeSetBarcode) this.barcodeData).Text.g;
+      get => ((CodeSetBarcode) this.barcodeData).Text.FontFamily;
     }
 
     public string FontTextDecoration
     {
-      get => ((CodeSetBarcode) this.barcodeData).Text.j;
+      get => ((CodeSetBarcode) this.barcodeData).Text.TextDecoration;
     }
 
     public string FontTextAlign
     {
-      get => ((CodeSetBarcode) this.barcodeData).Text.k;
+      get => ((CodeSetBarcode) this.barcodeData).Text.TextAlign;
     }
 
     /// <summary>

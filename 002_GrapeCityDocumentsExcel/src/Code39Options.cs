@@ -18,17 +18,17 @@ namespace GrapeCity.Documents.Excel
 
     public string FontStyle
     {
-      get => ((Code39Barcode) this.barcodeData).Font.h;
+      get => ((Code39Barcode) this.barcodeData).Font.FontStyle;
     }
 
     public string FontWeight
     {
-      get => ((Code39Barcode) this.barcodeData).Font.i;
+      get => ((Code39Barcode) this.barcodeData).Font.FontWeight;
     }
 
     public int FontSize
     {
-      get => ((Code39Barcode) this.barcodeData).Font.l;
+      get => ((Code39Barcode) this.barcodeData).Font.FontSize;
     }
 
     public bool LabelWithStartAndStopCharacter
@@ -65,17 +65,17 @@ namespace GrapeCity.Documents.Excel
 
     public string FontFamily
     {
-      get => ((Code39Barcode) this.barcodeData).Font.g;
+      get => ((Code39Barcode) this.barcodeData).Font.FontFamily;
     }
 
     public string FontTextDecoration
     {
-      get => ((Code39Barcode) this.barcodeData).Font.j;
+      get => ((Code39Barcode) this.barcodeData).Font.TextDecoration;
     }
 
     public string FontTextAlign
     {
-      get => ((Code39Barcode) this.barcodeData).Font.k;
+      get => ((Code39Barcode) this.barcodeData).Font.TextAlign;
     }
 
     public bool ShowLabel

@@ -29,32 +29,32 @@ namespace GrapeCity.Documents.Excel
 
     public string FontStyle
     {
-      get => ((GroupingBarcode) this.barcodeData).QuietZone.h;
+      get => ((GroupingBarcode) this.barcodeData).QuietZone.FontStyle;
     }
 
     public string FontWeight
     {
-      get => ((GroupingBarcode) this.barcodeData).QuietZone.i;
+      get => ((GroupingBarcode) this.barcodeData).QuietZone.FontWeight;
     }
 
     public int FontSize
     {
-      get => ((GroupingBarcode) this.barcodeData).QuietZone.l;
+      get => ((GroupingBarcode) this.barcodeData).QuietZone.FontSize;
     }
 
     public string FontFamily
     {
-      get => ((GroupingBarcode) this.barcodeData).QuietZone.g;
+      get => ((GroupingBarcode) this.barcodeData).QuietZone.FontFamily;
     }
 
     public string FontTextDecoration
     {
-      get => ((GroupingBarcode) this.barcodeData).QuietZone.j;
+      get => ((GroupingBarcode) this.barcodeData).QuietZone.TextDecoration;
     }
 
     public string FontTextAlign
     {
-      get => ((GroupingBarcode) this.barcodeData).QuietZone.k;
+      get => ((GroupingBarcode) this.barcodeData).QuietZone.TextAlign;
     }
 
     public bool ShowLabel

@@ -7,17 +7,17 @@ namespace GrapeCity.Documents.Excel
   {
     public string FontStyle
     {
-      get => ((CheckDigitAsciiBarcode) this.barcodeData).QuietZone.h;
+      get => ((CheckDigitAsciiBarcode) this.barcodeData).QuietZone.FontStyle;
     }
 
     public string FontWeight
     {
-      get => ((CheckDigitAsciiBarcode) this.barcodeData).QuietZone.i;
+      get => ((CheckDigitAsciiBarcode) this.barcodeData).QuietZone.FontWeight;
     }
 
     public int FontSize
     {
-      get => ((CheckDigitAsciiBarcode) this.barcodeData).QuietZone.l;
+      get => ((CheckDigitAsciiBarcode) this.barcodeData).QuietZone.FontSize;
     }
 
     public bool CheckDigit
@@ -44,17 +44,17 @@ namespace GrapeCity.Documents.Excel
 
     public string FontFamily
     {
-      get => ((CheckDigitAsciiBarcode) this.barcodeData).QuietZone.g;
+      get => ((CheckDigitAsciiBarcode) this.barcodeData).QuietZone.FontFamily;
     }
 
     public string FontTextDecoration
     {
-      get => ((CheckDigitAsciiBarcode) this.barcodeData).QuietZone.j;
+      get => ((CheckDigitAsciiBarcode) this.barcodeData).QuietZone.TextDecoration;
     }
 
     public string FontTextAlign
     {
-      get => ((CheckDigitAsciiBarcode) this.barcodeData).QuietZone.k;
+      get => ((CheckDigitAsciiBarcode) this.barcodeData).QuietZone.TextAlign;
     }
 
     public bool ShowLabel

@@ -909,7 +909,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public bool ProtectStructure
         {
-            get { return document.Drawings.d; }
+            get { return document.Drawings.LockStructure; }
         }
 
         /// <summary>
@@ -918,7 +918,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public bool ProtectWindows
         {
-            get { return document.Drawings.e; }
+            get { return document.Drawings.LockWindows; }
         }
 
         /// <summary>
@@ -2486,10 +2486,10 @@ namespace GrapeCity.Documents.Excel
             if (!string.IsNullOrEmpty(password))
             {
                 document.Drawings.SetPassword(password);
-                document.Drawings.i = true;
+                document.Drawings.HasPassword = true;
             }
-            document.Drawings.d = structure;
-            document.Drawings.e = windows;
+            document.Drawings.LockStructure = structure;
+            document.Drawings.LockWindows = windows;
             // Window protection is also pushed into every sheet view, and Unprotect clears it
             // again.
             if (windows)
@@ -2508,14 +2508,14 @@ namespace GrapeCity.Documents.Excel
         {
             // A password is checked only when one was set. A missing or wrong password throws and
             // leaves protection unchanged.
-            if (document.Drawings.i)
+            if (document.Drawings.HasPassword)
             {
                 if (string.IsNullOrEmpty(password) || !document.Drawings.VerifyPassword(password))
                 {
                     throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionEncryptInvalidPassword);
                 }
             }
-            if (document.Drawings.e)
+            if (document.Drawings.LockWindows)
             {
                 foreach (IWorksheet2 sheet in document.Worksheets)
                 {
@@ -3445,8 +3445,8 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public bool ShowPivotTableFieldList
         {
-            get { return !Model.Hyperlinks.l; }
-            set { Model.Hyperlinks.l = !value; }
+            get { return !Model.Hyperlinks.HidePivotFieldList; }
+            set { Model.Hyperlinks.HidePivotFieldList = !value; }
         }
 
         /// <summary>

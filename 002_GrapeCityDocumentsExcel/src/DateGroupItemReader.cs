@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Excel
             this.item = new DateGroupItem();
             // The item is listed at Reset, before its attributes are read, so later writes land on
             // the listed item. This relies on the owner's Filters already existing.
-            this.owner.Filters.h.Add(this.item);
+            this.owner.Filters.DateItems.Add(this.item);
         }
 
         public override void ReadAttribute(JsonReader reader)

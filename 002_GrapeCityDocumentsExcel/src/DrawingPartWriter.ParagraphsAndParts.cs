@@ -621,7 +621,7 @@ namespace GrapeCity.Documents.Excel
                         }
                         break;
                     case DrawingRelationType.Hyperlink:
-                        ((ffx)item.Payload).n = $"rId{id}";
+                        ((ffx)item.Payload).Id = $"rId{id}";
                         id++;
                         break;
                 }
@@ -816,10 +816,10 @@ namespace GrapeCity.Documents.Excel
                 {
                     // Hyperlinks that share an id are written once. The first occurrence decides
                     // the target.
-                    if (!sld.Contains(hLink.n))
+                    if (!sld.Contains(hLink.Id))
                     {
                         writer.WriteStartElement("Relationship");
-                        writer.WriteAttributeString("Id", hLink.n);
+                        writer.WriteAttributeString("Id", hLink.Id);
                         writer.WriteAttributeString("Type", "http://schemas.openxmlformats.org/officeDocument/2006/relationships/hyperlink");
                         writer.WriteAttributeString("Target", hLink.o);
                         // A target starting with '#' points inside the workbook and stays
@@ -834,7 +834,7 @@ namespace GrapeCity.Documents.Excel
                         }
                         writer.WriteEndElement();
                     }
-                    sld.Add(hLink.n);
+                    sld.Add(hLink.Id);
                 }
                 foreach (KeyValuePair<string, DataLabelBlock> item in chColorStyleList)
                 {

@@ -124,12 +124,6 @@ namespace GrapeCity.Documents.Excel
     {
         extension(Hyperlink2 link)
         {
-            /// <summary>The hyperlink's relationship id in the drawing part (Id).</summary>
-            public string n
-            {
-                get => link.Id;
-                set => link.Id = value;
-            }
 
             /// <summary>The relationship's target: the address, or "#" and the place in the workbook.</summary>
             public string o => !string.IsNullOrEmpty(link.Address) ? link.Address : "#" + link.SubAddress;

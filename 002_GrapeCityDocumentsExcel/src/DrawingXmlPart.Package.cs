@@ -80,7 +80,7 @@ namespace GrapeCity.Documents.Excel
                         Hyperlink2 link = (Hyperlink2)item.Payload;
                         string target = link.o ?? string.Empty;
                         // A target in the workbook ("#Sheet1!A1") stays internal; any other one is external.
-                        AddRelationship(ids, link.n, HyperlinkRelationship, target, target.Length > 0 && target[0] != '#' ? "External" : null);
+                        AddRelationship(ids, link.Id, HyperlinkRelationship, target, target.Length > 0 && target[0] != '#' ? "External" : null);
                         break;
                 }
             }

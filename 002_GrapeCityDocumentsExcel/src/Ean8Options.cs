@@ -8,32 +8,32 @@ namespace GrapeCity.Documents.Excel
   {
     public string FontStyle
     {
-      get => ((SimpleLabelBarcode) this.barcodeData).BackgroundColor.h;
+      get => ((SimpleLabelBarcode) this.barcodeData).BackgroundColor.FontStyle;
     }
 
     public string FontWeight
     {
-      get => ((SimpleLabelBarcode) this.barcodeData).BackgroundColor.i;
+      get => ((SimpleLabelBarcode) this.barcodeData).BackgroundColor.FontWeight;
     }
 
     public int FontSize
     {
-      get => ((SimpleLabelBarcode) this.barcodeData).BackgroundColor.l;
+      get => ((SimpleLabelBarcode) this.barcodeData).BackgroundColor.FontSize;
     }
 
     public string FontFamily
     {
-      get => ((SimpleLabelBarcode) this.barcodeData).BackgroundColor.g;
+      get => ((SimpleLabelBarcode) this.barcodeData).BackgroundColor.FontFamily;
     }
 
     public string FontTextDecoration
     {
-      get => ((SimpleLabelBarcode) this.barcodeData).BackgroundColor.j;
+      get => ((SimpleLabelBarcode) this.barcodeData).BackgroundColor.TextDecoration;
     }
 
     public string FontTextAlign
     {
-      get => ((SimpleLabelBarcode) this.barcodeData).BackgroundColor.k;
+      get => ((SimpleLabelBarcode) this.barcodeData).BackgroundColor.TextAlign;
     }
 
     public bool ShowLabel

@@ -1008,7 +1008,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				// An unset quiet zone reads as 0 rather than null; the other three sides follow
 				// the same rule.
-				return this.barcodeData.QuietZone.e.GetValueOrDefault();
+				return this.barcodeData.QuietZone.Left.GetValueOrDefault();
 			}
 		}
 
@@ -1016,7 +1016,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return this.barcodeData.QuietZone.f.GetValueOrDefault();
+				return this.barcodeData.QuietZone.Right.GetValueOrDefault();
 			}
 		}
 
@@ -1024,7 +1024,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return this.barcodeData.QuietZone.g.GetValueOrDefault();
+				return this.barcodeData.QuietZone.Top.GetValueOrDefault();
 			}
 		}
 
@@ -1032,7 +1032,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return this.barcodeData.QuietZone.h.GetValueOrDefault();
+				return this.barcodeData.QuietZone.Bottom.GetValueOrDefault();
 			}
 		}
 	}
@@ -1254,7 +1254,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return ((EanWithAddOnBarcode)this.barcodeData).QuietZone.h;
+				return ((EanWithAddOnBarcode)this.barcodeData).QuietZone.FontStyle;
 			}
 		}
 
@@ -1262,7 +1262,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return ((EanWithAddOnBarcode)this.barcodeData).QuietZone.i;
+				return ((EanWithAddOnBarcode)this.barcodeData).QuietZone.FontWeight;
 			}
 		}
 
@@ -1270,7 +1270,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return ((EanWithAddOnBarcode)this.barcodeData).QuietZone.l;
+				return ((EanWithAddOnBarcode)this.barcodeData).QuietZone.FontSize;
 			}
 		}
 
@@ -1278,7 +1278,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return ((EanWithAddOnBarcode)this.barcodeData).QuietZone.g;
+				return ((EanWithAddOnBarcode)this.barcodeData).QuietZone.FontFamily;
 			}
 		}
 
@@ -1286,7 +1286,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return ((EanWithAddOnBarcode)this.barcodeData).QuietZone.j;
+				return ((EanWithAddOnBarcode)this.barcodeData).QuietZone.TextDecoration;
 			}
 		}
 
@@ -1294,7 +1294,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return ((EanWithAddOnBarcode)this.barcodeData).QuietZone.k;
+				return ((EanWithAddOnBarcode)this.barcodeData).QuietZone.TextAlign;
 			}
 		}
 

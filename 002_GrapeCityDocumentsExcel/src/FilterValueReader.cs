@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Excel
             if (mIsTheme)
             {
                 // Each val is appended as text, and duplicates are kept.
-                this.owner.Filters.g.Add(reader.aam());
+                this.owner.Filters.Values.Add(reader.aam());
             }
         }
     }

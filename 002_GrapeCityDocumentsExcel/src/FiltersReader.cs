@@ -30,7 +30,7 @@ namespace GrapeCity.Documents.Excel
             bool mIsTheme = reader.aao() as string == "blank";
             if (mIsTheme)
             {
-                this.Filters.e = reader.aaj();
+                this.Filters.IncludeBlanks = reader.aaj();
             }
         }
 

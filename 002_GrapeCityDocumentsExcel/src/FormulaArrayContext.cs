@@ -529,7 +529,7 @@ namespace GrapeCity.Documents.Excel
 
             if (de is ArrayConstantNode atr)
             {
-                return (atr.Values.ht, atr.Values.hu);
+                return (atr.Values.Rows, atr.Values.Columns);
             }
 
             if (de is CellReferenceToken bo)

@@ -959,11 +959,11 @@ namespace GrapeCity.Documents.Excel
 			get
 			{
 				// The stored flag is the inverse of this property.
-				return !this.Protection.Calc.b;
+				return !this.Protection.Calc.Recalculate;
 			}
 			set
 			{
-				this.Protection.Calc.b = !value;
+				this.Protection.Calc.Recalculate = !value;
 			}
 		}
 

@@ -7,17 +7,17 @@ namespace GrapeCity.Documents.Excel
   {
     public string FontStyle
     {
-      get => ((BasicLabelBarcode) this.barcodeData).BackgroundColor.h;
+      get => ((BasicLabelBarcode) this.barcodeData).BackgroundColor.FontStyle;
     }
 
     public string FontWeight
     {
-      get => ((BasicLabelBarcode) this.barcodeData).BackgroundColor.i;
+      get => ((BasicLabelBarcode) this.barcodeData).BackgroundColor.FontWeight;
     }
 
     public int FontSize
     {
-      get => ((BasicLabelBarcode) this.barcodeData).BackgroundColor.l;
+      get => ((BasicLabelBarcode) this.barcodeData).BackgroundColor.FontSize;
     }
 
     public bool ShowLabel
@@ -32,17 +32,17 @@ namespace GrapeCity.Documents.Excel
 
     public string FontFamily
     {
-      get => ((BasicLabelBarcode) this.barcodeData).BackgroundColor.g;
+      get => ((BasicLabelBarcode) this.barcodeData).BackgroundColor.FontFamily;
     }
 
     public string FontTextDecoration
     {
-      get => ((BasicLabelBarcode) this.barcodeData).BackgroundColor.j;
+      get => ((BasicLabelBarcode) this.barcodeData).BackgroundColor.TextDecoration;
     }
 
     public string FontTextAlign
     {
-      get => ((BasicLabelBarcode) this.barcodeData).BackgroundColor.k;
+      get => ((BasicLabelBarcode) this.barcodeData).BackgroundColor.TextAlign;
     }
 
     /// <summary>

@@ -358,7 +358,7 @@ namespace GrapeCity.Documents.Excel
       List<Drawing.Shape2> shapes = new List<Drawing.Shape2>();
       foreach (Drawing.Shape2 shape in worksheet.Shapes)
       {
-        if (shape.aed && shape.t && !(shape is Drawing.CommentShape2))
+        if (shape.IsPrintable && shape.Visible && !(shape is Drawing.CommentShape2))
         {
           if (string.IsNullOrEmpty(options.ClassPrefix) || string.IsNullOrEmpty(options.Stylesheet) || area.ContainsRect(shape.PlacementBox))
           {

@@ -440,31 +440,4 @@ namespace GrapeCity.Documents.Excel
         }
     }
 
-    /// <summary>
-    /// The relationship fields under the letters some readers use: a the id, b the type, c the
-    /// target.
-    /// </summary>
-    internal static class RelationshipNames
-    {
-        extension(Relationship relationship)
-        {
-            public string a
-            {
-                get => relationship.Id;
-                set => relationship.Id = value;
-            }
-
-            public string b
-            {
-                get => relationship.Type;
-                set => relationship.Type = value;
-            }
-
-            public string c
-            {
-                get => relationship.Target;
-                set => relationship.Target = value;
-            }
-        }
-    }
 }

@@ -174,7 +174,7 @@ namespace GrapeCity.Documents.Excel
                 // Page counts are written only while scaling to fit is on, and zero counts are
                 // left out. This matches the reader, which enables the flag only for positive
                 // counts.
-                if (sheet.Protection.m.b) //if scaling to fit is in effect
+                if (sheet.Protection.Calc.Recalculate) //if scaling to fit is in effect
                 {
                     if (pageSetup.PaperSize.FitToPagesTall != 0)
                     {
@@ -227,7 +227,7 @@ namespace GrapeCity.Documents.Excel
             // The fit-to-page flag is cleared up front. Only a positive fitPagesTall or
             // fitPagesWide value turns it back on, so a JSON object without either key prints at
             // the zoom factor.
-            sheet.Protection.m.b = false;
+            sheet.Protection.Calc.Recalculate = false;
 
             sheet.PrintSetup.Orientation = sheetAreaSettings;
             sheet.PrintSetup.PaperSize = sheetOptionSettings;
@@ -603,7 +603,7 @@ namespace GrapeCity.Documents.Excel
                             if (fitTall > 0)
                             {
                                 sheetOptionSettings.FitToPagesTall = fitTall;
-                                sheet.Protection.m.b = true;
+                                sheet.Protection.Calc.Recalculate = true;
                             }
 
                             break;
@@ -613,7 +613,7 @@ namespace GrapeCity.Documents.Excel
                             if (fitWide > 0)
                             {
                                 sheetOptionSettings.FitToPagesWide = fitWide;
-                                sheet.Protection.m.b = true;
+                                sheet.Protection.Calc.Recalculate = true;
                             }
 
                             break;

@@ -60,7 +60,7 @@ namespace GrapeCity.Documents.Excel
             // Width and height come from edge differences, so both paths report size in points.
             writer.WriteProperty("width", (right - left));
             writer.WriteProperty("height", (bottom - top));
-            writer.WriteProperty("isVisible", picture.t);
+            writer.WriteProperty("isVisible", picture.Visible);
             // The crop values are written as doubles and truncated back to ints by ReadCrop.
             var cropData = ((PictureData)picture.PictureFormat).azu(picture.AnchorSheet.Workbook, true);
             if (cropData != null && cropData.b != null)
@@ -167,7 +167,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private static void WriteSource(PictureData pictureData, JsonWriter2 writer)
         {
-            if (string.IsNullOrEmpty(pictureData.Url) && string.IsNullOrEmpty(Convert.ToBase64String(pictureData.ir_)))
+            if (string.IsNullOrEmpty(pictureData.Url) && string.IsNullOrEmpty(Convert.ToBase64String(pictureData.PictureData)))
             {
                 return;
             }
@@ -176,17 +176,17 @@ namespace GrapeCity.Documents.Excel
             if (string.IsNullOrEmpty(pictureData.Url))
             {
                 stringBuilder.Append("data:");
-                if (pictureData.is_ != ImageType.SVG)
+                if (pictureData.PictureType != ImageType.SVG)
                 {
-                    stringBuilder.Append("image/" + pictureData.is_.ToString().ToLowerInvariant() + ";");
+                    stringBuilder.Append("image/" + pictureData.PictureType.ToString().ToLowerInvariant() + ";");
                 }
                 else
                 {
-                    stringBuilder.Append("image/" + pictureData.is_.ToString().ToLowerInvariant() + "+xml;");
+                    stringBuilder.Append("image/" + pictureData.PictureType.ToString().ToLowerInvariant() + "+xml;");
                 }
 
                 stringBuilder.Append("base64,");
-                stringBuilder.Append(Convert.ToBase64String(pictureData.ir_));
+                stringBuilder.Append(Convert.ToBase64String(pictureData.PictureData));
             }
             else
             {

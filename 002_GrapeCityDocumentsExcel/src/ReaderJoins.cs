@@ -7,20 +7,4 @@ namespace GrapeCity.Documents.Excel
 {
     using System.Collections.Generic;
 
-    /// <summary>
-    /// The value list filter (an autoFilter column's filters element) under the letters its JSON
-    /// element readers use: e blank (the blanks are shown), g the values (filter val), h the date
-    /// group items (dateGroupItem).
-    /// </summary>
-    internal static class FilterReaderNames
-    {
-        extension(ValuesFilter filter)
-        {
-            public bool e { get => filter.IncludeBlanks; set => filter.IncludeBlanks = value; }
-
-            public HashSet<object> g => filter.Values;
-
-            public List<DateGroupItem> h => filter.DateItems;
-        }
-    }
 }

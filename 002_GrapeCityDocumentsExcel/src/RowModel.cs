@@ -783,7 +783,7 @@ namespace GrapeCity.Documents.Excel
                 var baseWidth = Math.Floor(Math.Floor(2158.08) / 256.0 * digitWidth + 0.5);
                 return Math.Ceiling((baseWidth + padding) / 8.0) * 8;
             }
-            else if (this.sheet.Workbook.kn != null && this.sheet.Workbook.kn.b == true)
+            else if (this.sheet.Workbook.kn != null && this.sheet.Workbook.kn.IsEnabled == true)
             {
                 digitWidth = this.sheet.ts(RenderTarget.Screen);
                 double padding = Math.Ceiling(digitWidth / 4.0) * 2.0 + 1.0;
@@ -964,7 +964,7 @@ namespace GrapeCity.Documents.Excel
                 double digitWidth;
                 // PDF with kn.b set uses screen metrics and converts afterwards; PDF without it
                 // scales the character count by the PDF digit width.
-                if (target == RenderTarget.Pdf && this.sheet.Workbook.kn != null && this.sheet.Workbook.kn.b)
+                if (target == RenderTarget.Pdf && this.sheet.Workbook.kn != null && this.sheet.Workbook.kn.IsEnabled)
                 {
                     digitWidth = this.sheet.ts(RenderTarget.Screen);
                 }
@@ -974,7 +974,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (target == RenderTarget.Pdf)
                 {
-                    if (this.sheet.Workbook.kn != null && this.sheet.Workbook.kn.b == true)
+                    if (this.sheet.Workbook.kn != null && this.sheet.Workbook.kn.IsEnabled == true)
                     {
                         double pixels = RowModel.PixelsToPoints(size, digitWidth, false);
                         var ret = FontMetrics.PointsToPixels(pixels, -1);
@@ -998,7 +998,7 @@ namespace GrapeCity.Documents.Excel
                     return Math.Ceiling(size * 96.0 / 72.0);
                 }
 
-                if (this.sheet.Workbook.kn != null && this.sheet.Workbook.kn.b == true)
+                if (this.sheet.Workbook.kn != null && this.sheet.Workbook.kn.IsEnabled == true)
                 {
                     var ret = FontMetrics.PointsToPixels(Math.Floor(FontMetrics.PixelsToPoints(size)), -1);
                     return ret;

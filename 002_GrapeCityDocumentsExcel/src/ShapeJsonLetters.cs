@@ -14,31 +14,12 @@ namespace GrapeCity.Documents.Excel
         {
             /// <summary>Numbers the shapes' z-order from the bottom up, as the part writer does before it writes them (ResetZOrderAscending).</summary>
             public void u() => shapes.ResetZOrderAscending();
-
-            /// <summary>The sheet's shapes in order (ShapeList).</summary>
-            public List<Shape2> jo_ => shapes.ShapeList;
         }
 
         extension(Shape2 shape)
         {
             /// <summary>The shape's anchor as the drawing part has it (BuildModel).</summary>
             public Drawing.OOModels.DrawingAnchor ToModel(ICultureProvider context, bool reuse) => shape.BuildModel(context, reuse);
-
-            /// <summary>Whether the shape is locked (Locked).</summary>
-            public bool r => shape.Locked;
-
-            /// <summary>Whether the shape is shown (Visible).</summary>
-            public bool t => shape.Visible;
-
-            /// <summary>Whether the shape is printed (IsPrintable: its print flag is not off).</summary>
-            public bool aed => shape.IsPrintable;
-
-            /// <summary>The shape's alternative text (AlternativeText).</summary>
-            public string ht
-            {
-                get => shape.AlternativeText;
-                set => shape.AlternativeText = value;
-            }
 
             /// <summary>The shape's left edge: the widths of the columns before it plus its offset (SumColumnWidthsToLeft).</summary>
             public double ak(AnchorCollection<double> columns) => shape.SumColumnWidthsToLeft(columns);
@@ -62,11 +43,6 @@ namespace GrapeCity.Documents.Excel
 
         extension(Drawing.PictureFormat picture)
         {
-            /// <summary>The picture's bytes (PictureData).</summary>
-            public byte[] ir_ => picture.PictureData;
-
-            /// <summary>The kind of the picture's bytes (PictureType).</summary>
-            public ImageType is_ => picture.PictureType;
 
             /// <summary>The picture's blip fill as the part has it: its crop is the source rectangle (BuildModel).</summary>
             public BlipFill azu(ICultureProvider context, bool clone) => picture.BuildModel(context, clone);

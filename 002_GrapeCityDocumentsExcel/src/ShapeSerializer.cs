@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Excel
         internal static void WriteShapes(Worksheet2 sheet, JsonWriter2 writer, ViewOptions2 options)
         {
             sheet.Shapes.u();
-            var csList = sheet.Shapes.jo_.Where((GrapeCity.Documents.Excel.Drawing.Shape2 g) =>
+            var csList = sheet.Shapes.ShapeList.Where((GrapeCity.Documents.Excel.Drawing.Shape2 g) =>
             {
                 if (g is GrapeCity.Documents.Excel.Drawing.GenericShape)
                 {
@@ -75,8 +75,8 @@ namespace GrapeCity.Documents.Excel
             if (shape.Name != null)
                 writer.WriteProperty("name", shape.MakeUniqueName(shape.Name.Replace("\"", "\\\"")));
 
-            writer.WriteProperty("canPrint", shape.aed);
-            writer.WriteProperty("isLocked", shape.r);
+            writer.WriteProperty("canPrint", shape.IsPrintable);
+            writer.WriteProperty("isLocked", shape.Locked);
             writer.WriteProperty("allowRotate", shape.SizeWithCells);
             writer.WriteProperty("showHandle", shape.MoveWithCells);
             if (shape.hw != null)

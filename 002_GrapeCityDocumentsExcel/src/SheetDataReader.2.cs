@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Excel
             b = "sheetData";
             // Equals(object, object) compares the boxed values, so a boxed int 1 matches here but
             // a long 1 or the string "1" does not.
-            if (sheet.Book.Validations.bj.TryGetValue("frc", out var option) &&
+            if (sheet.Book.Validations.CustomProperties.TryGetValue("frc", out var option) &&
                 Equals(option, 1))
             {
                 formulaReferenceCompatible = true;

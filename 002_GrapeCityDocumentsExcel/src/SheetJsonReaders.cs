@@ -1330,7 +1330,7 @@ namespace GrapeCity.Documents.Excel
               this.columnSizes.SetValue(column, 1, size, true);
               // A size always goes into the size collection, but it makes the column info stored
               // only when the workbook's printing flag is on.
-              if (!this.sheet.Book.Printing.b)
+              if (!this.sheet.Book.Printing.IsEnabled)
               {
                 continue;
               }

@@ -431,7 +431,7 @@ namespace GrapeCity.Documents.Excel
             WorksheetSettings settings = worksheet.Protection;
             writer.WritePropertyName2(XmlNames.ColorPrefix);
             writer.BeginArray();
-            ThemeColor2 tab = settings.k;
+            ThemeColor2 tab = settings.Sheet;
             if (tab.Kind != 0)
             {
                 writer.BeginObject();
@@ -456,14 +456,14 @@ namespace GrapeCity.Documents.Excel
             }
             writer.BeginObject();
             writer.WriteStringProperty(XmlNames.NodePrefix, "outlinePr");
-            writer.WriteBoolProperty("summaryBelow", settings.l.d);
-            writer.WriteBoolProperty("summaryRight", settings.l.e);
-            writer.WriteBoolProperty("applyStyles", settings.l.b);
-            writer.WriteBoolProperty("showOutlineSymbols", settings.l.c);
+            writer.WriteBoolProperty("summaryBelow", settings.View.ShowRowHeaders);
+            writer.WriteBoolProperty("summaryRight", settings.View.ShowColumnHeaders);
+            writer.WriteBoolProperty("applyStyles", settings.View.ShowFormulas);
+            writer.WriteBoolProperty("showOutlineSymbols", settings.View.ShowGridlines);
             writer.EndObject();
             writer.BeginObject();
             writer.WriteStringProperty(XmlNames.NodePrefix, "pageSetUpPr");
-            writer.WriteBoolProperty("fitToPage", settings.m.b);
+            writer.WriteBoolProperty("fitToPage", settings.Calc.Recalculate);
             writer.EndObject();
             writer.EndArray();
         }
@@ -885,7 +885,7 @@ namespace GrapeCity.Documents.Excel
         public override void WriteBody(JsonWriterBase writer)
         {
             ProtectionSettings protection = worksheet.RowHeaders;
-            if (protection != null && (protection.e || protection.ab))
+            if (protection != null && (protection.AllowFormatCells || protection.ProtectWindows))
             {
                 base.WriteBody(writer);
             }
@@ -894,39 +894,39 @@ namespace GrapeCity.Documents.Excel
         public override void WriteAttributes(JsonWriterBase writer)
         {
             ProtectionSettings protection = worksheet.RowHeaders;
-            if (!string.IsNullOrEmpty(protection.nmp))
+            if (!string.IsNullOrEmpty(protection.PasswordVerifier))
             {
-                writer.WriteStringProperty("password", protection.nmp);
+                writer.WriteStringProperty("password", protection.PasswordVerifier);
             }
-            if (!string.IsNullOrEmpty(protection.z))
+            if (!string.IsNullOrEmpty(protection.PasswordHash))
             {
-                writer.WriteStringProperty("algorithmName", protection.ac);
-                writer.WriteStringProperty("hashValue", protection.z);
-                writer.WriteStringProperty("saltValue", protection.aa);
-                writer.WriteIntProperty("spinCount", protection.y);
+                writer.WriteStringProperty("algorithmName", protection.HashAlgorithm);
+                writer.WriteStringProperty("hashValue", protection.PasswordHash);
+                writer.WriteStringProperty("saltValue", protection.PasswordSalt);
+                writer.WriteIntProperty("spinCount", protection.SpinCount);
             }
-            writer.WriteStringProperty("sheet", protection.e ? "1" : "0");
-            Protected(writer, "objects", protection.f);
-            Protected(writer, "scenarios", protection.g);
-            Protected(writer, "formatCells", protection.h);
-            Protected(writer, "formatColumns", protection.i);
-            Protected(writer, "formatRows", protection.j);
-            Protected(writer, "insertColumns", protection.k);
-            Protected(writer, "insertRows", protection.l);
-            Protected(writer, "insertHyperlinks", protection.m);
-            Protected(writer, "deleteColumns", protection.n);
-            Protected(writer, "deleteRows", protection.o);
-            Protected(writer, "selectLockedCells", protection.p);
-            Protected(writer, "sort", protection.q);
-            Protected(writer, "autoFilter", protection.r);
-            Protected(writer, "pivotTables", protection.s);
-            Protected(writer, "selectUnlockedCells", protection.t);
-            Protected(writer, "allowResizeRows", protection.ad);
-            Protected(writer, "allowResizeColumns", protection.ae);
-            Protected(writer, "allowDragInsertColumns", protection.v);
-            Protected(writer, "allowDragInsertRows", protection.u);
-            Protected(writer, "allowOutlineRows", protection.w);
-            Protected(writer, "allowOutlineColumns", protection.x);
+            writer.WriteStringProperty("sheet", protection.AllowFormatCells ? "1" : "0");
+            Protected(writer, "objects", protection.AllowFormatColumns);
+            Protected(writer, "scenarios", protection.AllowFormatRows);
+            Protected(writer, "formatCells", protection.AllowInsertColumns);
+            Protected(writer, "formatColumns", protection.AllowInsertRows);
+            Protected(writer, "formatRows", protection.AllowInsertHyperlinks);
+            Protected(writer, "insertColumns", protection.AllowDeleteColumns);
+            Protected(writer, "insertRows", protection.AllowDeleteRows);
+            Protected(writer, "insertHyperlinks", protection.AllowSort);
+            Protected(writer, "deleteColumns", protection.AllowFilter);
+            Protected(writer, "deleteRows", protection.AllowPivot);
+            Protected(writer, "selectLockedCells", protection.AllowEditRanges);
+            Protected(writer, "sort", protection.AllowSelectLocked);
+            Protected(writer, "autoFilter", protection.AllowSelectUnlocked);
+            Protected(writer, "pivotTables", protection.AllowObjects);
+            Protected(writer, "selectUnlockedCells", protection.AllowScenarios);
+            Protected(writer, "allowResizeRows", protection.ProtectRecalc);
+            Protected(writer, "allowResizeColumns", protection.ProtectSheet);
+            Protected(writer, "allowDragInsertColumns", protection.AllowAutoFilter);
+            Protected(writer, "allowDragInsertRows", protection.AllowPivotTables);
+            Protected(writer, "allowOutlineRows", protection.AllowInsertCells);
+            Protected(writer, "allowOutlineColumns", protection.ProtectStructure);
         }
 
         private static void Protected(JsonWriterBase writer, string name, bool allowed)

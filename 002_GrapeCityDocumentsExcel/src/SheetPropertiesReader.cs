@@ -45,21 +45,21 @@ namespace GrapeCity.Documents.Excel
                             color.Value = ThemeColor2.ParseHex(reader.aaf());
                             ref var reference4 = ref color.Flags;
                             reference4 |= ColorComponents.ColorType | ColorComponents.Value;
-                            sheet.Protection.k = color;
+                            sheet.Protection.Sheet = color;
                             continue;
                         case "indexed":
                             color.Kind = ColorKind.Index;
                             color.Value = reader.aad();
                             ref var reference3 = ref color.Flags;
                             reference3 |= ColorComponents.ColorType | ColorComponents.Value;
-                            sheet.Protection.k = color;
+                            sheet.Protection.Sheet = color;
                             continue;
                         case "theme":
                             color.Kind = ColorKind.Theme;
                             color.Value = reader.aad();
                             ref var reference2 = ref color.Flags;
                             reference2 |= ColorComponents.ColorType | ColorComponents.Value;
-                            sheet.Protection.k = color;
+                            sheet.Protection.Sheet = color;
                             continue;
                         case "tint":
                             // Tint forces the Theme kind, and the tint value is parsed as a string
@@ -68,19 +68,19 @@ namespace GrapeCity.Documents.Excel
                             color.Tint = Convert.ToDouble(reader.aaf(), CultureInfo.InvariantCulture);
                             ref var reference = ref color.Flags;
                             reference |= ColorComponents.ColorType | ColorComponents.Value;
-                            sheet.Protection.k = color;
+                            sheet.Protection.Sheet = color;
                             continue;
                         case "fitToPage":
-                            sheet.Protection.m.b = reader.aac();
+                            sheet.Protection.Calc.Recalculate = reader.aac();
                             continue;
                         case "summaryRight":
-                            sheet.Protection.l.e = reader.aac();
+                            sheet.Protection.View.ShowColumnHeaders = reader.aac();
                             continue;
                         case "summaryBelow":
-                            sheet.Protection.l.d = reader.aac();
+                            sheet.Protection.View.ShowRowHeaders = reader.aac();
                             continue;
                         case "applyStyles":
-                            sheet.Protection.l.b = reader.aac();
+                            sheet.Protection.View.ShowFormulas = reader.aac();
                             continue;
                         case "showOutlineSymbols":
                             break;
@@ -89,7 +89,7 @@ namespace GrapeCity.Documents.Excel
                     }
 
                     // Reached only for "showOutlineSymbols".
-                    sheet.Protection.l.c = reader.aac();
+                    sheet.Protection.View.ShowGridlines = reader.aac();
                 }
             }
         }

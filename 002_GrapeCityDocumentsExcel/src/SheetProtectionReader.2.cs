@@ -14,8 +14,8 @@ namespace GrapeCity.Documents.Excel
             c = 2;
             // Both flags default to true before reading, so a missing "objects" or "scenarios" key
             // leaves them true.
-            this.sheet.RowHeaders.f = true;
-            this.sheet.RowHeaders.g = true;
+            this.sheet.RowHeaders.AllowFormatColumns = true;
+            this.sheet.RowHeaders.AllowFormatRows = true;
         }
 
         /// <summary>
@@ -26,19 +26,19 @@ namespace GrapeCity.Documents.Excel
             switch (reader.aai())
             {
                 case "password":
-                    sheet.RowHeaders.nmp = reader.aaf();
+                    sheet.RowHeaders.PasswordVerifier = reader.aaf();
                     // Either a password or a hash value sets ab to true.
-                    sheet.RowHeaders.ab = true;
+                    sheet.RowHeaders.ProtectWindows = true;
                     return;
                 case "algorithmName":
-                    sheet.RowHeaders.ac = reader.aaf();
+                    sheet.RowHeaders.HashAlgorithm = reader.aaf();
                     return;
                 case "hashValue":
-                    sheet.RowHeaders.z = reader.aaf();
-                    sheet.RowHeaders.ab = true;
+                    sheet.RowHeaders.PasswordHash = reader.aaf();
+                    sheet.RowHeaders.ProtectWindows = true;
                     return;
                 case "saltValue":
-                    sheet.RowHeaders.aa = reader.aaf();
+                    sheet.RowHeaders.PasswordSalt = reader.aaf();
                     return;
                 case "spinCount":
                     // The spin count is applied only when the next token is an integer; any other
@@ -48,75 +48,75 @@ namespace GrapeCity.Documents.Excel
                     {
                         break;
                     }
-                    sheet.RowHeaders.y = Convert.ToInt32(reader.aah(), CultureInfo.InvariantCulture);
+                    sheet.RowHeaders.SpinCount = Convert.ToInt32(reader.aah(), CultureInfo.InvariantCulture);
                     return;
                 case "sheet":
-                    sheet.RowHeaders.e = reader.aac();
+                    sheet.RowHeaders.AllowFormatCells = reader.aac();
                     // nmq always mirrors the "sheet" flag.
-                    sheet.RowHeaders.nmq = sheet.RowHeaders.e;
+                    sheet.RowHeaders.AllowFormatCells = sheet.RowHeaders.AllowFormatCells;
                     return;
                 case "objects":
-                    sheet.RowHeaders.f = !reader.aac();
+                    sheet.RowHeaders.AllowFormatColumns = !reader.aac();
                     return;
                 case "scenarios":
-                    sheet.RowHeaders.g = !reader.aac();
+                    sheet.RowHeaders.AllowFormatRows = !reader.aac();
                     return;
                 case "formatCells":
-                    sheet.RowHeaders.h = !reader.aac();
+                    sheet.RowHeaders.AllowInsertColumns = !reader.aac();
                     return;
                 case "formatColumns":
-                    sheet.RowHeaders.i = !reader.aac();
+                    sheet.RowHeaders.AllowInsertRows = !reader.aac();
                     return;
                 case "formatRows":
-                    sheet.RowHeaders.j = !reader.aac();
+                    sheet.RowHeaders.AllowInsertHyperlinks = !reader.aac();
                     return;
                 case "insertColumns":
-                    sheet.RowHeaders.k = !reader.aac();
+                    sheet.RowHeaders.AllowDeleteColumns = !reader.aac();
                     return;
                 case "insertRows":
-                    sheet.RowHeaders.l = !reader.aac();
+                    sheet.RowHeaders.AllowDeleteRows = !reader.aac();
                     return;
                 case "insertHyperlinks":
-                    sheet.RowHeaders.m = !reader.aac();
+                    sheet.RowHeaders.AllowSort = !reader.aac();
                     return;
                 case "deleteColumns":
-                    sheet.RowHeaders.n = !reader.aac();
+                    sheet.RowHeaders.AllowFilter = !reader.aac();
                     return;
                 case "deleteRows":
-                    sheet.RowHeaders.o = !reader.aac();
+                    sheet.RowHeaders.AllowPivot = !reader.aac();
                     return;
                 case "selectLockedCells":
-                    sheet.RowHeaders.p = !reader.aac();
+                    sheet.RowHeaders.AllowEditRanges = !reader.aac();
                     return;
                 case "sort":
-                    sheet.RowHeaders.q = !reader.aac();
+                    sheet.RowHeaders.AllowSelectLocked = !reader.aac();
                     return;
                 case "autoFilter":
-                    sheet.RowHeaders.r = !reader.aac();
+                    sheet.RowHeaders.AllowSelectUnlocked = !reader.aac();
                     return;
                 case "pivotTables":
-                    sheet.RowHeaders.s = !reader.aac();
+                    sheet.RowHeaders.AllowObjects = !reader.aac();
                     return;
                 case "selectUnlockedCells":
-                    sheet.RowHeaders.t = !reader.aac();
+                    sheet.RowHeaders.AllowScenarios = !reader.aac();
                     return;
                 case "allowResizeRows":
-                    sheet.RowHeaders.ad = !reader.aac();
+                    sheet.RowHeaders.ProtectRecalc = !reader.aac();
                     return;
                 case "allowResizeColumns":
-                    sheet.RowHeaders.ae = !reader.aac();
+                    sheet.RowHeaders.ProtectSheet = !reader.aac();
                     return;
                 case "allowDragInsertColumns":
-                    sheet.RowHeaders.v = !reader.aac();
+                    sheet.RowHeaders.AllowAutoFilter = !reader.aac();
                     return;
                 case "allowDragInsertRows":
-                    sheet.RowHeaders.u = !reader.aac();
+                    sheet.RowHeaders.AllowPivotTables = !reader.aac();
                     return;
                 case "allowOutlineRows":
-                    sheet.RowHeaders.w = !reader.aac();
+                    sheet.RowHeaders.AllowInsertCells = !reader.aac();
                     return;
                 case "allowOutlineColumns":
-                    sheet.RowHeaders.x = !reader.aac();
+                    sheet.RowHeaders.ProtectStructure = !reader.aac();
                     return;
             }
         }

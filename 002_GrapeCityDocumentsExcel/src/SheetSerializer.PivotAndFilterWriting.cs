@@ -717,9 +717,9 @@ namespace GrapeCity.Documents.Excel
         {
             // The protection block is written only for a protected sheet, so "isProtected" is
             // always true when present.
-            if (sheet.RowHeaders.nmq)
+            if (sheet.RowHeaders.AllowFormatCells)
             {
-                writer.WriteProperty("isProtected", sheet.RowHeaders.nmq);
+                writer.WriteProperty("isProtected", sheet.RowHeaders.AllowFormatCells);
                 writer.WritePropertyName("protectionOptions");
                 SheetProtectionSerializer.WriteProtectionAttributes(sheet.RowHeaders, writer);
                 writer.WriteEmptyProperty();

@@ -505,7 +505,7 @@ namespace GrapeCity.Documents.Excel
                         var tableStyle = WorkbookJsonSerializer.ReadPivotTableStyle(table.Definition, reader);
                         // Each "style" property appends another entry to Definition.vk.l. A
                         // repeated property adds a second entry instead of replacing the first.
-                        table.Definition.vk.l.Add(tableStyle);
+                        table.Definition.vk.Source.Add(tableStyle);
                         break;
 
                     case "views":

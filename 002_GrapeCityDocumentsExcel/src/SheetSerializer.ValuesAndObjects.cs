@@ -743,10 +743,10 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "isProtected":
                             reader.Read();
-                            sheet.RowHeaders.nmq = Convert.ToBoolean(reader.Value);
+                            sheet.RowHeaders.AllowFormatCells = Convert.ToBoolean(reader.Value);
                             // Row-header editing is switched on exactly when the sheet is
                             // protected.
-                            sheet.RowHeaders.e = sheet.RowHeaders.nmq;
+                            sheet.RowHeaders.AllowFormatCells = sheet.RowHeaders.AllowFormatCells;
                             continue;
                         case "protectionOption":
                         case "protectionOptions":

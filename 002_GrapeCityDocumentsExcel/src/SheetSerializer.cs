@@ -245,7 +245,7 @@ if (sheet.ColumnOptions.d != null)
 {
 SheetSerializer.WriteAltText(writer, sheet.ColumnOptions.d);
 }
-ThemeColor2 tabColor = sheet.Protection.k;
+ThemeColor2 tabColor = sheet.Protection.Sheet;
 if (tabColor.Kind != 0)
 {
 StyleConverter3.WriteColor(sheet.Book, "sheetTabColor", tabColor, writer, false, true, false);
@@ -1131,7 +1131,7 @@ writer.WriteProperty("showRowStripes", true);
 }
 if (!string.IsNullOrEmpty(pivotTable.sourceRef) && !pivotTable.Definition.IsBuiltIn(pivotTable.sourceRef))
 {
-_ = pivotTable.Definition.vk.l[pivotTable.sourceRef];
+_ = pivotTable.Definition.vk.Source[pivotTable.sourceRef];
 }
 if (model.showTotals)
 {

@@ -55,7 +55,7 @@ namespace GrapeCity.Documents.Excel
                 };
                 view.Selections.Add(selection);
             }
-            sheet.Columns2.b.Add(view);
+            sheet.Columns2.Items.Add(view);
         }
         public override void ReadAttribute(JsonReader2 reader)
         {

@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Excel
         public override void Reset()
         {
             // Existing views are cleared before the views from the file are added.
-            sheet.Columns2.b.Clear();
+            sheet.Columns2.Items.Clear();
         }
     }
 }

@@ -613,7 +613,7 @@ namespace GrapeCity.Documents.Excel
             {
                 WorkbookLoader.AssignDefinedNames(workbook, data.DefinedNames);
             }
-            workbook.Validations.bj.Remove("frc");
+            workbook.Validations.CustomProperties.Remove("frc");
         }
 
         /// <summary>

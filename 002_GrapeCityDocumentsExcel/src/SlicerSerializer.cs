@@ -612,8 +612,8 @@ namespace GrapeCity.Documents.Excel
 							var candidate = (SlicerCache3)sheet.Book.Charts.pv["TableSlicer_" + data.CaptionName + ((suffix != 0)
 								       ? Convert.ToString(suffix)
 								       : "")];
-							if (candidate != null && candidate.Filter != null && candidate.Filter.b == data.TableName &&
-							    candidate.Filter.d == data.ColumnName)
+							if (candidate != null && candidate.Filter != null && candidate.Filter.CacheName == data.TableName &&
+							    candidate.Filter.FieldFormulaName == data.ColumnName)
 							{
 								cache = candidate;
 								break;
@@ -630,8 +630,8 @@ namespace GrapeCity.Documents.Excel
 								         ? Convert.ToString(suffix)
 								         : "");
 							cache.SourceName = data.SourceName;
-							cache.Filter.b = data.TableName;
-							cache.Filter.d = data.ColumnName;
+							cache.Filter.CacheName = data.TableName;
+							cache.Filter.FieldFormulaName = data.ColumnName;
 							cache.Filter.SortOrder = data.SortOrder;
 							// IsFiltered is set to the inverse of showNoDataItems, while the other
 							// two no-data flags are copied through unchanged.
@@ -813,7 +813,7 @@ namespace GrapeCity.Documents.Excel
 				var style = WorkbookJsonSerializer.ReadSlicerStyle(styles, reader);
 				if (!style.IsTotal && style.Elements.Count > 0)
 				{
-					styles.StyleSet.l.Add(style);
+					styles.StyleSet.Source.Add(style);
 				}
 
 				slicer.StyleName = style.Name;

@@ -1857,7 +1857,7 @@ namespace GrapeCity.Documents.Excel
                 // name; the sheet is renamed just below.
                 Worksheet2 sheet = this.AddSheet(-1, false, false);
                 sheet.SheetIndex = this.GetSheets(false).Count<Worksheet2>();
-                if (this.Drawings.e)
+                if (this.Drawings.LockWindows)
                 {
                     sheet.SheetView.e = true;
                 }
@@ -3261,8 +3261,8 @@ namespace GrapeCity.Documents.Excel
         public void RemoveName(string styleName)
         {
             WorkbookContext2 styleContext = (WorkbookContext2)this.Metadata;
-            TableStyleDefinition style = styleContext.vk.l[styleName];
-            if (style != null && styleContext.vk.l.b(style))
+            TableStyleDefinition style = styleContext.vk.Source[styleName];
+            if (style != null && styleContext.vk.Source.b(style))
             {
                 if (styleName.Equals(styleContext.vl, StringComparison.OrdinalIgnoreCase))
                 {
@@ -3665,14 +3665,14 @@ namespace GrapeCity.Documents.Excel
                             // cache has no table name yet.
                             if (cache.Filter != null && cache.Filter.TableIndex == table.Id)
                             {
-                                if (string.IsNullOrEmpty(cache.Filter.b))
+                                if (string.IsNullOrEmpty(cache.Filter.CacheName))
                                 {
-                                    cache.Filter.b = table.Name;
+                                    cache.Filter.CacheName = table.Name;
                                     foreach (Core.Table.TableColumn column in table.Columns)
                                     {
-                                        if (cache.Filter.c == column.Options)
+                                        if (cache.Filter.ColumnId == column.Options)
                                         {
-                                            cache.Filter.d = column.Name;
+                                            cache.Filter.FieldFormulaName = column.Name;
                                             break;
                                         }
                                     }

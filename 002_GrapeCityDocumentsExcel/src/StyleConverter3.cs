@@ -3238,7 +3238,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
             double fontWidth=0;
             // Font width comes from GetFontWidth when Printing is present and b is set, and from
             // ComputeFontWidth otherwise.
-            if(sh.Book.Printing!=null&&sh.Book.Printing.b)
+            if(sh.Book.Printing!=null&&sh.Book.Printing.IsEnabled)
             {
                 fontWidth = FontMetrics.GetFontWidth(style.Font.ncu, style.Font.r, RenderTarget.Screen);
             }else

@@ -113,133 +113,133 @@ namespace GrapeCity.Documents.Excel
       document.CollectDrawingIds();
       document.SyncExternalReferences();
       writer.WriteStartObject();
-      writer.WriteProperty("defaultThemeVersion", document.Hyperlinks.s);
+      writer.WriteProperty("defaultThemeVersion", document.Hyperlinks.Index);
       // A document with no version string is written as "11.0.0", so the output always carries a
       // version.
-      if (!string.IsNullOrEmpty(document.Validations.az))
-        writer.WriteProperty("version", document.Validations.az);
+      if (!string.IsNullOrEmpty(document.Validations.Text))
+        writer.WriteProperty("version", document.Validations.Text);
       else
         writer.WriteProperty("version", "11.0.0");
       this.WriteUsers(document, writer);
       // From here on, most options are written only when they differ from their default. The
       // reader must start from the same defaults, or an omitted key would change a value on the
       // round trip.
-      if (document.Validations.bh)
-        writer.WriteProperty("incrementalCalculation", document.Validations.bh);
-      if (document.Validations.bi != 0)
-        writer.WriteProperty("allowDragHeaderToMove", document.Validations.bi);
+      if (document.Validations.Protected)
+        writer.WriteProperty("incrementalCalculation", document.Validations.Protected);
+      if (document.Validations.Revision != 0)
+        writer.WriteProperty("allowDragHeaderToMove", document.Validations.Revision);
       if (document.CustomDocumentProperties.Count > 0)
       {
         writer.WritePropertyName("docProps");
         this.WriteDocumentProperties(writer, document);
         writer.WriteEmptyProperty();
       }
-      if (document.Validations.bf != null)
+      if (document.Validations.Creator != null)
       {
         writer.WritePropertyName("builtInFileIcons");
-        writer.WriteRawValue(document.Validations.bf);
+        writer.WriteRawValue(document.Validations.Creator);
         writer.WriteEmptyProperty();
       }
       // Only manual calculation is written, as 1. Any other mode leaves the key out.
-      if (document.Tables.b == CalculationMode.Manual)
+      if (document.Tables.Mode == CalculationMode.Manual)
         writer.WriteProperty("calculationMode", 1);
       writer.WriteProperty("sheetCount", document.Worksheets2.Count);
       if (document.FitMode != default(NumbersFitMode))
         writer.WriteProperty("numbersFitMode", (int) document.FitMode);
       // Dynamic arrays are written as enabled if either of the two flags is set. On reading, only
       // the second flag is restored.
-      if (document.CellMap.dv || document.Validations.e)
+      if (document.CellMap.dv || document.Validations.AllowDynamicArray)
         writer.WriteProperty("allowDynamicArray", true);
-      if (document.Validations.f)
+      if (document.Validations.AllowInvalidFormula)
         writer.WriteProperty("allowInvalidFormula", true);
-      if (!document.Validations.g)
+      if (!document.Validations.AllowUserDragDrop)
         writer.WriteProperty("allowUserDragDrop", false);
-      if (!document.Validations.h)
+      if (!document.Validations.AllowUserDragFill)
         writer.WriteProperty("allowUserDragFill", false);
       if (!document.CellMap.ed)
         writer.WriteProperty("iterativeCalculation", false);
-      if (!document.Validations.i)
+      if (!document.Validations.AllowUserZoom)
         writer.WriteProperty("allowUserZoom", false);
-      if (!document.Validations.j)
+      if (!document.Validations.AllowUserResize)
         writer.WriteProperty("allowUserResize", false);
-      if (!document.Validations.k)
+      if (!document.Validations.AllowUndo)
         writer.WriteProperty("allowUndo", false);
-      if (!document.Validations.l)
+      if (!document.Validations.AllowContextMenu)
         writer.WriteProperty("allowContextMenu", false);
-      if (!document.Validations.m)
+      if (!document.Validations.AllowUserDeselect)
         writer.WriteProperty("allowUserDeselect", false);
-      if (document.Validations.n != FillMode.Auto)
-        writer.WriteProperty("defaultDragFillType", (object) document.Validations.n);
-      if (!document.Validations.o)
+      if (document.Validations.Fill != FillMode.Auto)
+        writer.WriteProperty("defaultDragFillType", (object) document.Validations.Fill);
+      if (!document.Validations.ShowDragFillSmartTag)
         writer.WriteProperty("showDragFillSmartTag", false);
-      if (!document.Validations.p)
+      if (!document.Validations.ScrollbarShowMax)
         writer.WriteProperty("scrollbarShowMax", false);
-      if (document.Validations.q)
+      if (document.Validations.ScrollbarMaxAlign)
         writer.WriteProperty("scrollbarMaxAlign", true);
-      if (!document.Validations.r)
+      if (!document.Validations.CutCopyIndicatorVisible)
         writer.WriteProperty("cutCopyIndicatorVisible", false);
       // The default indicator colour "#217346" is compared by exact, case-sensitive string. Any
       // other spelling of the same colour is written out.
-      if (!document.Validations.s.Equals("#217346"))
-        writer.WriteProperty("cutCopyIndicatorBorderColor", document.Validations.s);
-      if (document.Validations.t != ResizeAxis.None)
-        writer.WriteProperty("showResizeTip", (object) document.Validations.t);
-      if (!document.Validations.u)
+      if (!document.Validations.Color.Equals("#217346"))
+        writer.WriteProperty("cutCopyIndicatorBorderColor", document.Validations.Color);
+      if (document.Validations.Resize != ResizeAxis.None)
+        writer.WriteProperty("showResizeTip", (object) document.Validations.Resize);
+      if (!document.Validations.ShowDragDropTip)
         writer.WriteProperty("showDragDropTip", false);
-      if (!document.Validations.v)
+      if (!document.Validations.ShowDragFillTip)
         writer.WriteProperty("showDragFillTip", false);
-      if (document.Validations.w)
+      if (document.Validations.ScrollIgnoreHidden)
         writer.WriteProperty("scrollIgnoreHidden", true);
-      if (document.Validations.x != GridlineAxis.None)
-        writer.WriteProperty("showScrollTip", (object) document.Validations.x);
-      if (document.Validations.y != ViewType2.Normal)
-        writer.WriteProperty("columnResizeMode", (object) document.Validations.y);
-      if (document.Validations.z != ViewType2.Normal)
-        writer.WriteProperty("rowResizeMode", (object) document.Validations.z);
-      if (document.Validations.aa)
-        writer.WriteProperty("useTouchLayout", document.Validations.aa);
-      if (document.Validations.ab)
-        writer.WriteProperty("hideSelection", document.Validations.ab);
-      if (!document.Validations.ac)
-        writer.WriteProperty("allowUserEditFormula", document.Validations.ac);
-      if (!document.Validations.ad)
-        writer.WriteProperty("enableFormulaTextbox", document.Validations.ad);
-      if (document.Validations.ae != CalculationMode2.Enhanced)
-        writer.WriteProperty("resizeZeroIndicator", (object) document.Validations.ae);
-      if (document.Validations.af != CopyScope.Cell)
-        writer.WriteProperty("autoFitType", (object) document.Validations.af);
-      if (document.Validations.ag)
+      if (document.Validations.Gridlines != GridlineAxis.None)
+        writer.WriteProperty("showScrollTip", (object) document.Validations.Gridlines);
+      if (document.Validations.ViewType != ViewType2.Normal)
+        writer.WriteProperty("columnResizeMode", (object) document.Validations.ViewType);
+      if (document.Validations.SecondViewType != ViewType2.Normal)
+        writer.WriteProperty("rowResizeMode", (object) document.Validations.SecondViewType);
+      if (document.Validations.UseTouchLayout)
+        writer.WriteProperty("useTouchLayout", document.Validations.UseTouchLayout);
+      if (document.Validations.HideSelection)
+        writer.WriteProperty("hideSelection", document.Validations.HideSelection);
+      if (!document.Validations.AllowUserEditFormula)
+        writer.WriteProperty("allowUserEditFormula", document.Validations.AllowUserEditFormula);
+      if (!document.Validations.EnableFormulaTextbox)
+        writer.WriteProperty("enableFormulaTextbox", document.Validations.EnableFormulaTextbox);
+      if (document.Validations.Calculation != CalculationMode2.Enhanced)
+        writer.WriteProperty("resizeZeroIndicator", (object) document.Validations.Calculation);
+      if (document.Validations.Scope != CopyScope.Cell)
+        writer.WriteProperty("autoFitType", (object) document.Validations.Scope);
+      if (document.Validations.CalcOnDemand)
         writer.WriteProperty("calcOnDemand", true);
-      if (!document.Validations.ah)
+      if (!document.Validations.DynamicReferences)
         writer.WriteProperty("dynamicReferences", false);
-      if (!document.Validations.ai)
+      if (!document.Validations.AllowCopyPasteExcelStyle)
         writer.WriteProperty("allowCopyPasteExcelStyle", false);
-      if (document.Validations.aj)
+      if (document.Validations.AllowExtendPasteRange)
         writer.WriteProperty("allowExtendPasteRange", true);
-      if (document.Validations.ak != HeaderMode.AllHeaders)
-        writer.WriteProperty("copyPasteHeaderOptions", (object) document.Validations.ak);
-      if (document.Validations.al)
+      if (document.Validations.Headers != HeaderMode.AllHeaders)
+        writer.WriteProperty("copyPasteHeaderOptions", (object) document.Validations.Headers);
+      if (document.Validations.AllowUserDragMerge)
         writer.WriteProperty("allowUserDragMerge", true);
-      if (document.Validations.am)
+      if (document.Validations.ScrollByPixel)
         writer.WriteProperty("scrollByPixel", true);
       // The default pixel scroll step is 5. Any other value, including 0, is written.
-      if (document.Validations.an != 5.0)
-        writer.WriteProperty("scrollPixel", document.Validations.an);
-      if (!document.Validations.ao)
+      if (document.Validations.Step != 5.0)
+        writer.WriteProperty("scrollPixel", document.Validations.Step);
+      if (!document.Validations.AllowAutoCreateHyperlink)
         writer.WriteProperty("allowAutoCreateHyperlink", false);
-      if (document.Validations.ap)
+      if (document.Validations.PasteSkipInvisibleRange)
         writer.WriteProperty("pasteSkipInvisibleRange", true);
-      if (document.Validations.aq)
+      if (document.Validations.AllowAutoExtendFilterRange)
         writer.WriteProperty("allowAutoExtendFilterRange", true);
-      if (document.Validations.@as)
+      if (document.Validations.SaveChangesForSheet)
         writer.WriteProperty("saveChangesForSheet", true);
-      if (document.Validations.ay != null && document.Validations.ay.Count > 0)
+      if (document.Validations.Values != null && document.Validations.Values.Count > 0)
         this.WriteNamedPatterns(document, writer);
       // "customList" is always written, even when the list is empty.
       writer.WritePropertyName("customList");
       this.WriteCustomLists(document, writer);
       writer.WriteEmptyProperty();
-      if (document.Validations.at != null)
+      if (document.Validations.Tokens != null)
         this.WriteSparklineExtensions(document, writer);
       // Defaults are 1000 iterations and a maximum change of 0.01. ReadWorkbookProperties sets
       // these same values before it reads, so leaving them out here round-trips.
@@ -249,14 +249,14 @@ namespace GrapeCity.Documents.Excel
       double maxChange = document.CellMap.eh;
       if (maxChange != 0.01)
         writer.WriteProperty("iterativeCalculationMaximumChange", maxChange);
-      if (document.Validations.b)
+      if (document.Validations.EnableAccessibility)
         writer.WriteProperty("enableAccessibility", true);
-      if (!document.Validations.d)
+      if (!document.Validations.FormulaFormatHint)
         writer.WriteProperty("formulaFormatHint", false);
       // Only the non-default value 0 is written for pivotAreaReference.
-      if (document.Validations.c == 0)
+      if (document.Validations.Count == 0)
         writer.WriteProperty("pivotAreaReference", 0);
-      if (document.Validations.ax == 1)
+      if (document.Validations.Number == 1)
         writer.WriteProperty("scrollbarAppearance", 1);
       if (document.IsCalculating)
         writer.WriteProperty("referenceStyle", 1);
@@ -264,13 +264,13 @@ namespace GrapeCity.Documents.Excel
       // When the active sheet is hidden, -1 is written here. The real position goes into
       // "activeSheetTabIndex" further down, relative to the hidden-sheet collection.
       writer.WriteProperty("activeSheetIndex", document.ActiveWorksheet2.IsHidden ? -1 : document.ActiveWorksheet2.Index);
-      if (document.Validations.au)
-        writer.WriteProperty("highlightInvalidData", document.Validations.au);
+      if (document.Validations.HighlightInvalidData)
+        writer.WriteProperty("highlightInvalidData", document.Validations.HighlightInvalidData);
       // A colour whose kind byte is 0 counts as unset and is left out.
-      if ((byte) document.Validations.av.nbh != 0)
-        StyleConverter3.WriteColor(document, "backColor", document.Validations.av, writer, false, true, false);
-      if ((byte) document.Validations.aw.nbh != 0)
-        StyleConverter3.WriteColor(document, "grayAreaBackColor", document.Validations.aw, writer, false, true, false);
+      if ((byte) document.Validations.FirstColor.nbh != 0)
+        StyleConverter3.WriteColor(document, "backColor", document.Validations.FirstColor, writer, false, true, false);
+      if ((byte) document.Validations.SecondColor.nbh != 0)
+        StyleConverter3.WriteColor(document, "grayAreaBackColor", document.Validations.SecondColor, writer, false, true, false);
       // Only the first sheet that has a background picture is used, and only its first picture.
       // The loop stops at that sheet, so the workbook carries a single background image.
       foreach (Worksheet2 sheet in document.Worksheets2)
@@ -354,10 +354,10 @@ namespace GrapeCity.Documents.Excel
       }
       // Named cell templates and the data manager are kept as raw JSON text and written back
       // verbatim.
-      if (!string.IsNullOrEmpty(document.Validations.bg))
+      if (!string.IsNullOrEmpty(document.Validations.Company))
       {
         writer.WritePropertyName("namedCellTemplates");
-        writer.WriteRaw(document.Validations.bg);
+        writer.WriteRaw(document.Validations.Company);
         writer.WriteEmptyProperty();
       }
       if (document.hd != null)
@@ -385,7 +385,7 @@ namespace GrapeCity.Documents.Excel
       }
       // Custom styles are grouped by kind. The lookup requires all four keys ("Slicer",
       // "Timeline", "Table", "Pivot") to be present in the dictionary returned here.
-      TableStyleSource styleSource = ((INamedStyles) document.Metadata).StyleSet.l;
+      TableStyleSource styleSource = ((INamedStyles) document.Metadata).StyleSet.Source;
       Dictionary<string, List<TableStyleDefinition>> stylesByKind = styleSource.d();
       List<TableStyleDefinition> slicerStyles = stylesByKind["Slicer"];
       List<TableStyleDefinition> timelineStyles = stylesByKind["Timeline"];
@@ -779,7 +779,7 @@ namespace GrapeCity.Documents.Excel
     {
       writer.WritePropertyName("sparklineExs");
       writer.WriteStartArray();
-      foreach (TextToken token in document.Validations.at)
+      foreach (TextToken token in document.Validations.Tokens)
       {
         writer.WriteStartObject();
         writer.WriteProperty("typeName", token.Text);
@@ -793,7 +793,7 @@ namespace GrapeCity.Documents.Excel
     {
       writer.WritePropertyName("namedPatterns");
       writer.WriteStartObject();
-      foreach (KeyValuePair<string, string> pattern in (IEnumerable<KeyValuePair<string, string>>) document.Validations.ay)
+      foreach (KeyValuePair<string, string> pattern in (IEnumerable<KeyValuePair<string, string>>) document.Validations.Values)
         writer.WriteProperty(pattern.Key, pattern.Value);
       writer.WriteEndObject();
       writer.WriteEmptyProperty();
@@ -805,7 +805,7 @@ namespace GrapeCity.Documents.Excel
     private void WriteCustomLists(SpreadsheetDocument document, JsonWriter2 writer)
     {
       writer.WriteStartArray();
-      foreach (List<string> customList in document.Validations.ar)
+      foreach (List<string> customList in document.Validations.Lists)
         writer.WriteArray(customList.ToArray());
       writer.WriteEndArray();
     }
@@ -841,18 +841,18 @@ namespace GrapeCity.Documents.Excel
         if (cache.Filter != null && tablesById.ContainsKey(cache.Filter.TableIndex))
         {
           TableDefinition table = tablesById[cache.Filter.TableIndex];
-          var column = table.Columns.FindByIndex(cache.Filter.c);
+          var column = table.Columns.FindByIndex(cache.Filter.ColumnId);
           if (column != null)
           {
             // The filter's table and column names are refreshed from the live table before
             // writing. This means writing mutates the cache.
-            cache.Filter.b = table.Name;
-            cache.Filter.d = column.Name;
+            cache.Filter.CacheName = table.Name;
+            cache.Filter.FieldFormulaName = column.Name;
             writer.WriteStartObject();
             writer.WriteProperty("name", cache.Name);
             writer.WriteProperty("sourceName", cache.SourceName);
-            writer.WriteProperty("tableName", cache.Filter.b);
-            writer.WriteProperty("columnName", cache.Filter.d);
+            writer.WriteProperty("tableName", cache.Filter.CacheName);
+            writer.WriteProperty("columnName", cache.Filter.FieldFormulaName);
             // Sort order is 0-based in memory and 1-based in JSON. For example, Ascending 0 is
             // written as 1, and the reader maps 1 and 2 back.
             writer.WriteProperty("sortOrder", (int) cache.Filter.SortOrder + 1);
@@ -976,7 +976,7 @@ namespace GrapeCity.Documents.Excel
           // Built-in styles, nameless ones, "none" in any case, and names that are already defined
           // are read but not added. The first definition of a name wins.
           if (style != null && !style.IsTotal && (!string.IsNullOrEmpty(style.Name) && "none" != style.Name.ToLower()) && !styles.IsDefined(style.Name))
-            styles.StyleSet.l.Add(style);
+            styles.StyleSet.Source.Add(style);
         }
       }
     }
@@ -1841,7 +1841,7 @@ namespace GrapeCity.Documents.Excel
 
     internal static void ResetThemeVersion(SpreadsheetDocument document)
     {
-      document.Hyperlinks.s = 0;
+      document.Hyperlinks.Index = 0;
     }
 
     /// <summary>
@@ -2022,11 +2022,11 @@ namespace GrapeCity.Documents.Excel
               continue;
             case "incrementalCalculation":
               reader.abq();
-              document.Validations.bh = Convert.ToBoolean(reader.nx);
+              document.Validations.Protected = Convert.ToBoolean(reader.nx);
               continue;
             case "allowDragHeaderToMove":
               reader.abq();
-              document.Validations.bi = Convert.ToInt32(reader.nx, (IFormatProvider) FormatContext.e);
+              document.Validations.Revision = Convert.ToInt32(reader.nx, (IFormatProvider) FormatContext.e);
               continue;
             case "docProps":
               reader.abq();
@@ -2040,11 +2040,11 @@ namespace GrapeCity.Documents.Excel
               continue;
             case "builtInFileIcons":
               reader.abq();
-              document.Validations.bf = SheetSerializer.ReadJsonText(reader);
+              document.Validations.Creator = SheetSerializer.ReadJsonText(reader);
               continue;
             case "version":
               reader.abq();
-              document.Validations.az = (string) reader.nx;
+              document.Validations.Text = (string) reader.nx;
               continue;
             case "users":
               reader.abq();
@@ -2054,11 +2054,11 @@ namespace GrapeCity.Documents.Excel
               // Only 1 selects manual calculation. Any other value leaves the mode unchanged.
               if (reader.abr().Value != 1)
                 continue;
-              document.Tables.b = CalculationMode.Manual;
+              document.Tables.Mode = CalculationMode.Manual;
               continue;
             case "defaultThemeVersion":
               reader.abq();
-              document.Hyperlinks.s = Convert.ToInt32(reader.nx, (IFormatProvider) FormatContext.e);
+              document.Hyperlinks.Index = Convert.ToInt32(reader.nx, (IFormatProvider) FormatContext.e);
               continue;
             case "numbersFitMode":
               document.FitMode = (NumbersFitMode) reader.abr().Value;
@@ -2073,19 +2073,19 @@ namespace GrapeCity.Documents.Excel
               document.CellMap.eg = reader.abr().Value;
               continue;
             case "allowDynamicArray":
-              document.Validations.e = reader.abv().Value;
+              document.Validations.AllowDynamicArray = reader.abv().Value;
               continue;
             case "enableAccessibility":
-              document.Validations.b = reader.abv().Value;
+              document.Validations.EnableAccessibility = reader.abv().Value;
               continue;
             case "pivotAreaReference":
-              document.Validations.c = reader.abr().Value;
+              document.Validations.Count = reader.abr().Value;
               continue;
             case "formulaFormatHint":
-              document.Validations.d = reader.abv().Value;
+              document.Validations.FormulaFormatHint = reader.abv().Value;
               continue;
             case "scrollbarAppearance":
-              document.Validations.ax = reader.abr().Value;
+              document.Validations.Number = reader.abr().Value;
               continue;
             case "tabNavigationVisible":
               document.Views.TabStrip.h = reader.abv().Value;
@@ -2159,7 +2159,7 @@ namespace GrapeCity.Documents.Excel
               document.Views.ShowSheetTabs = reader.abv().Value;
               continue;
             case "highlightInvalidData":
-              document.Validations.au = reader.abv().Value;
+              document.Validations.HighlightInvalidData = reader.abv().Value;
               continue;
             case "formatStringNames":
               ReadFormatStringNames(formatStringNames, reader);
@@ -2168,13 +2168,13 @@ namespace GrapeCity.Documents.Excel
               string backColor = reader.abs();
               if (string.IsNullOrEmpty(backColor))
                 continue;
-              document.Validations.av = StyleConverter3.ParseColor(backColor);
+              document.Validations.FirstColor = StyleConverter3.ParseColor(backColor);
               continue;
             case "grayAreaBackColor":
               string grayAreaBackColor = reader.abs();
               if (string.IsNullOrEmpty(grayAreaBackColor))
                 continue;
-              document.Validations.aw = StyleConverter3.ParseColor(grayAreaBackColor);
+              document.Validations.SecondColor = StyleConverter3.ParseColor(grayAreaBackColor);
               continue;
             case "backgroundImage":
               string base64String = reader.abs();
@@ -2241,7 +2241,7 @@ namespace GrapeCity.Documents.Excel
               continue;
             case "namedCellTemplates":
               reader.abq();
-              document.Validations.bg = SheetSerializer.ReadJsonText(reader);
+              document.Validations.Company = SheetSerializer.ReadJsonText(reader);
               continue;
             case "sheetTabCount":
               document.FirstSheetIndex = reader.abr().Value;
@@ -2256,127 +2256,127 @@ namespace GrapeCity.Documents.Excel
               WorkbookJson.ReadSheets(document, reader);
               continue;
             case "allowInvalidFormula":
-              document.Validations.f = reader.abv().Value;
+              document.Validations.AllowInvalidFormula = reader.abv().Value;
               continue;
             case "allowUserDragDrop":
-              document.Validations.g = reader.abv().Value;
+              document.Validations.AllowUserDragDrop = reader.abv().Value;
               continue;
             case "allowUserDragFill":
-              document.Validations.h = reader.abv().Value;
+              document.Validations.AllowUserDragFill = reader.abv().Value;
               continue;
             case "allowUserZoom":
-              document.Validations.i = reader.abv().Value;
+              document.Validations.AllowUserZoom = reader.abv().Value;
               continue;
             case "allowUserResize":
-              document.Validations.j = reader.abv().Value;
+              document.Validations.AllowUserResize = reader.abv().Value;
               continue;
             case "allowUndo":
-              document.Validations.k = reader.abv().Value;
+              document.Validations.AllowUndo = reader.abv().Value;
               continue;
             case "allowContextMenu":
-              document.Validations.l = reader.abv().Value;
+              document.Validations.AllowContextMenu = reader.abv().Value;
               continue;
             case "allowUserDeselect":
-              document.Validations.m = reader.abv().Value;
+              document.Validations.AllowUserDeselect = reader.abv().Value;
               continue;
             case "defaultDragFillType":
-              document.Validations.n = (FillMode) reader.abr().Value;
+              document.Validations.Fill = (FillMode) reader.abr().Value;
               continue;
             case "showDragFillSmartTag":
-              document.Validations.o = reader.abv().Value;
+              document.Validations.ShowDragFillSmartTag = reader.abv().Value;
               continue;
             case "scrollbarShowMax":
-              document.Validations.p = reader.abv().Value;
+              document.Validations.ScrollbarShowMax = reader.abv().Value;
               continue;
             case "scrollbarMaxAlign":
-              document.Validations.q = reader.abv().Value;
+              document.Validations.ScrollbarMaxAlign = reader.abv().Value;
               continue;
             case "cutCopyIndicatorVisible":
-              document.Validations.r = reader.abv().Value;
+              document.Validations.CutCopyIndicatorVisible = reader.abv().Value;
               continue;
             case "cutCopyIndicatorBorderColor":
-              document.Validations.s = reader.abs();
+              document.Validations.Color = reader.abs();
               continue;
             case "showResizeTip":
-              document.Validations.t = (ResizeAxis) reader.abr().Value;
+              document.Validations.Resize = (ResizeAxis) reader.abr().Value;
               continue;
             case "showDragDropTip":
-              document.Validations.u = reader.abv().Value;
+              document.Validations.ShowDragDropTip = reader.abv().Value;
               continue;
             case "showDragFillTip":
-              document.Validations.v = reader.abv().Value;
+              document.Validations.ShowDragFillTip = reader.abv().Value;
               continue;
             case "scrollIgnoreHidden":
-              document.Validations.w = reader.abv().Value;
+              document.Validations.ScrollIgnoreHidden = reader.abv().Value;
               continue;
             case "showScrollTip":
-              document.Validations.x = (GridlineAxis) reader.abr().Value;
+              document.Validations.Gridlines = (GridlineAxis) reader.abr().Value;
               continue;
             case "columnResizeMode":
-              document.Validations.y = (ViewType2) reader.abr().Value;
+              document.Validations.ViewType = (ViewType2) reader.abr().Value;
               continue;
             case "rowResizeMode":
-              document.Validations.z = (ViewType2) reader.abr().Value;
+              document.Validations.SecondViewType = (ViewType2) reader.abr().Value;
               continue;
             case "useTouchLayout":
-              document.Validations.aa = reader.abv().Value;
+              document.Validations.UseTouchLayout = reader.abv().Value;
               continue;
             case "hideSelection":
-              document.Validations.ab = reader.abv().Value;
+              document.Validations.HideSelection = reader.abv().Value;
               continue;
             case "allowUserEditFormula":
-              document.Validations.ac = reader.abv().Value;
+              document.Validations.AllowUserEditFormula = reader.abv().Value;
               continue;
             case "enableFormulaTextbox":
-              document.Validations.ad = reader.abv().Value;
+              document.Validations.EnableFormulaTextbox = reader.abv().Value;
               continue;
             case "resizeZeroIndicator":
-              document.Validations.ae = (CalculationMode2) reader.abr().Value;
+              document.Validations.Calculation = (CalculationMode2) reader.abr().Value;
               continue;
             case "autoFitType":
-              document.Validations.af = (CopyScope) reader.abr().Value;
+              document.Validations.Scope = (CopyScope) reader.abr().Value;
               continue;
             case "calcOnDemand":
-              document.Validations.ag = reader.abv().Value;
+              document.Validations.CalcOnDemand = reader.abv().Value;
               continue;
             case "dynamicReferences":
-              document.Validations.ah = reader.abv().Value;
+              document.Validations.DynamicReferences = reader.abv().Value;
               continue;
             case "allowCopyPasteExcelStyle":
-              document.Validations.ai = reader.abv().Value;
+              document.Validations.AllowCopyPasteExcelStyle = reader.abv().Value;
               continue;
             case "allowExtendPasteRange":
-              document.Validations.aj = reader.abv().Value;
+              document.Validations.AllowExtendPasteRange = reader.abv().Value;
               continue;
             case "copyPasteHeaderOptions":
-              document.Validations.ak = (HeaderMode) reader.abr().Value;
+              document.Validations.Headers = (HeaderMode) reader.abr().Value;
               continue;
             case "allowUserDragMerge":
-              document.Validations.al = reader.abv().Value;
+              document.Validations.AllowUserDragMerge = reader.abv().Value;
               continue;
             case "scrollByPixel":
-              document.Validations.am = reader.abv().Value;
+              document.Validations.ScrollByPixel = reader.abv().Value;
               continue;
             case "scrollPixel":
-              document.Validations.an = reader.abu().Value;
+              document.Validations.Step = reader.abu().Value;
               continue;
             case "allowAutoCreateHyperlink":
-              document.Validations.ao = reader.abv().Value;
+              document.Validations.AllowAutoCreateHyperlink = reader.abv().Value;
               continue;
             case "pasteSkipInvisibleRange":
-              document.Validations.ap = reader.abv().Value;
+              document.Validations.PasteSkipInvisibleRange = reader.abv().Value;
               continue;
             case "allowAutoExtendFilterRange":
-              document.Validations.aq = reader.abv().Value;
+              document.Validations.AllowAutoExtendFilterRange = reader.abv().Value;
               continue;
             case "customList":
-              document.Validations.ar = this.ReadCustomLists(reader);
+              document.Validations.Lists = this.ReadCustomLists(reader);
               continue;
             case "saveChangesForSheet":
-              document.Validations.@as = reader.abv().Value;
+              document.Validations.SaveChangesForSheet = reader.abv().Value;
               continue;
             case "namedPatterns":
-              document.Validations.ay = this.ReadNamedPatterns(reader);
+              document.Validations.Values = this.ReadNamedPatterns(reader);
               continue;
             case "tableStyles":
               ReadTableStyles((INamedStyles) document.Metadata, reader);
@@ -2463,7 +2463,7 @@ namespace GrapeCity.Documents.Excel
           // names are not added.
           TableStyleDefinition style = ReadPivotTableStyle(styles, reader);
           if (style != null && !style.IsTotal && (!string.IsNullOrEmpty(style.Name) && !styles.IsDefined(style.Name)))
-            styles.StyleSet.l.Add(style);
+            styles.StyleSet.Source.Add(style);
         }
       }
     }
@@ -2744,7 +2744,7 @@ namespace GrapeCity.Documents.Excel
         if (reader.nw == JsonTokenType2.StartObject)
         {
           TableStyleDefinition style = ReadSlicerStyle(styles, reader);
-          styles.StyleSet.l.Add(style);
+          styles.StyleSet.Source.Add(style);
         }
       }
     }
@@ -2759,7 +2759,7 @@ namespace GrapeCity.Documents.Excel
         if (reader.nw == JsonTokenType2.StartObject)
         {
           TableStyleDefinition style = ReadTimelineStyle(styles, reader);
-          styles.StyleSet.l.Add(style);
+          styles.StyleSet.Source.Add(style);
         }
       }
     }
@@ -2817,9 +2817,9 @@ namespace GrapeCity.Documents.Excel
           token = new TextToken();
         if (reader.nw == JsonTokenType2.EndObject)
         {
-          if (document.Validations.at == null)
-            document.Validations.at = new List<TextToken>();
-          document.Validations.at.Add(token);
+          if (document.Validations.Tokens == null)
+            document.Validations.Tokens = new List<TextToken>();
+          document.Validations.Tokens.Add(token);
         }
         if (reader.nw == JsonTokenType2.PropertyName && reader.nx as string == "typeName")
           token.Text = reader.abs();
@@ -3618,13 +3618,13 @@ namespace GrapeCity.Documents.Excel
           // the named table.
           foreach (Worksheet2 sheet in (IEnumerable<Worksheet2>) document.Worksheets2)
           {
-            if (cache.Filter != null && !string.IsNullOrEmpty(cache.Filter.b))
+            if (cache.Filter != null && !string.IsNullOrEmpty(cache.Filter.CacheName))
             {
-              TableDefinition table = sheet.Tables.Tables[cache.Filter.b];
+              TableDefinition table = sheet.Tables.Tables[cache.Filter.CacheName];
               if (table != null)
               {
                 cache.Filter.TableIndex = table.Id;
-                cache.Filter.c = table.Columns[cache.Filter.d].Options;
+                cache.Filter.ColumnId = table.Columns[cache.Filter.FieldFormulaName].Options;
                 break;
               }
             }
@@ -4371,10 +4371,10 @@ namespace GrapeCity.Documents.Excel
               cache.SourceName = reader.abs();
               continue;
             case "tableName":
-              cache.Filter.b = reader.abs();
+              cache.Filter.CacheName = reader.abs();
               continue;
             case "columnName":
-              cache.Filter.d = reader.abs();
+              cache.Filter.FieldFormulaName = reader.abs();
               continue;
             case "sortOrder":
               switch (Convert.ToInt32(reader.abs()))

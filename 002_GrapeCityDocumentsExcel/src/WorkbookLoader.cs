@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Excel
             int timelineCacheIndex = 0;
             // Reset before parsing so that a workbook without a defaultThemeVersion attribute ends
             // up with 0 rather than a value left over from an earlier load.
-            book.Hyperlinks.s = 0; // may be changed when loading "workbookPr"
+            book.Hyperlinks.Index = 0; // may be changed when loading "workbookPr"
             IPackageEntry workbookPart = package.GetEntry("xl/workbook.xml");
             if (workbookPart != null)
             {
@@ -78,16 +78,16 @@ namespace GrapeCity.Documents.Excel
                                     switch (attributeName)
                                     {
                                         case "lastEdited":
-                                            book.Charts2.b = xmlReader.ReadContentAsInt();
+                                            book.Charts2.Value1 = xmlReader.ReadContentAsInt();
                                             continue;
                                         case "lowestEdited":
-                                            book.Charts2.c = xmlReader.ReadContentAsInt();
+                                            book.Charts2.Value2 = xmlReader.ReadContentAsInt();
                                             continue;
                                         case "rupBuild":
-                                            book.Charts2.d = xmlReader.ReadContentAsString();
+                                            book.Charts2.Title = xmlReader.ReadContentAsString();
                                             continue;
                                         case "codeName":
-                                            book.Charts2.e = xmlReader.ReadContentAsString();
+                                            book.Charts2.Subject = xmlReader.ReadContentAsString();
                                             continue;
                                         case "appName":
                                             continue;
@@ -170,7 +170,7 @@ namespace GrapeCity.Documents.Excel
                                                 {
                                                     mode = CalculationMode.Automatic;
                                                 }
-                                                book.Tables.b = mode;
+                                                book.Tables.Mode = mode;
                                                 break;
                                             }
                                     }
@@ -509,58 +509,58 @@ namespace GrapeCity.Documents.Excel
                 switch (reader.LocalName)
                 {
                     case "date1904":
-                        book.Hyperlinks.b = reader.ReadContentAsBoolean();
+                        book.Hyperlinks.Date1904 = reader.ReadContentAsBoolean();
                         break;
                     case "showObjects":
-                        book.Hyperlinks.c = (ShapeSelection)Enum.Parse(typeof(ShapeSelection), reader.ReadContentAsString(), true);
+                        book.Hyperlinks.Selection = (ShapeSelection)Enum.Parse(typeof(ShapeSelection), reader.ReadContentAsString(), true);
                         break;
                     case "showBorderUnselectedTables":
-                        book.Hyperlinks.d = reader.ReadContentAsBoolean();
+                        book.Hyperlinks.ShowBorderUnselectedTables = reader.ReadContentAsBoolean();
                         break;
                     case "filterPrivacy":
-                        book.Hyperlinks.e = reader.ReadContentAsBoolean();
+                        book.Hyperlinks.FilterPrivacy = reader.ReadContentAsBoolean();
                         break;
                     case "promptedSolutions":
-                        book.Hyperlinks.f = reader.ReadContentAsBoolean();
+                        book.Hyperlinks.PromptedSolutions = reader.ReadContentAsBoolean();
                         break;
                     case "showInkAnnotation":
-                        book.Hyperlinks.g = reader.ReadContentAsBoolean();
+                        book.Hyperlinks.ShowInkAnnotation = reader.ReadContentAsBoolean();
                         break;
                     case "backupFile":
-                        book.Hyperlinks.h = reader.ReadContentAsBoolean();
+                        book.Hyperlinks.BackupFile = reader.ReadContentAsBoolean();
                         break;
                     case "saveExternalLinkValues":
-                        book.Hyperlinks.i = reader.ReadContentAsBoolean();
+                        book.Hyperlinks.SaveExternalLinkValues = reader.ReadContentAsBoolean();
                         break;
                     case "updateLinks":
-                        book.Hyperlinks.j = (ResizeMode)Enum.Parse(typeof(ResizeMode), reader.ReadContentAsString(), true);
+                        book.Hyperlinks.Resize = (ResizeMode)Enum.Parse(typeof(ResizeMode), reader.ReadContentAsString(), true);
                         break;
                     case "codeName":
-                        book.Hyperlinks.k = reader.ReadContentAsString();
+                        book.Hyperlinks.Setting = reader.ReadContentAsString();
                         break;
                     case "hidePivotFieldList":
-                        book.Hyperlinks.l = reader.ReadContentAsBoolean();
+                        book.Hyperlinks.HidePivotFieldList = reader.ReadContentAsBoolean();
                         break;
                     case "showPivotChartFilter":
-                        book.Hyperlinks.m = reader.ReadContentAsBoolean();
+                        book.Hyperlinks.ShowPivotChartFilter = reader.ReadContentAsBoolean();
                         break;
                     case "allowRefreshQuery":
-                        book.Hyperlinks.n = reader.ReadContentAsBoolean();
+                        book.Hyperlinks.AllowRefreshQuery = reader.ReadContentAsBoolean();
                         break;
                     case "publishItems":
-                        book.Hyperlinks.o = reader.ReadContentAsBoolean();
+                        book.Hyperlinks.PublishItems = reader.ReadContentAsBoolean();
                         break;
                     case "checkCompatibility":
-                        book.Hyperlinks.p = reader.ReadContentAsBoolean();
+                        book.Hyperlinks.CheckCompatibility = reader.ReadContentAsBoolean();
                         break;
                     case "autoCompressPictures":
-                        book.Hyperlinks.q = reader.ReadContentAsBoolean();
+                        book.Hyperlinks.AutoCompressPictures = reader.ReadContentAsBoolean();
                         break;
                     case "refreshAllConnections":
-                        book.Hyperlinks.r = reader.ReadContentAsBoolean();
+                        book.Hyperlinks.RefreshAllConnections = reader.ReadContentAsBoolean();
                         break;
                     case "defaultThemeVersion":
-                        book.Hyperlinks.s = reader.ReadContentAsInt();
+                        book.Hyperlinks.Index = reader.ReadContentAsInt();
                         break;
                 }
             }
@@ -577,27 +577,27 @@ namespace GrapeCity.Documents.Excel
                 switch (reader.LocalName)
                 {
                     case "workbookPassword":
-                        book.Drawings.noz = reader.ReadContentAsString();
-                        book.Drawings.i = true;
+                        book.Drawings.LegacyHash = reader.ReadContentAsString();
+                        book.Drawings.HasPassword = true;
                         break;
                     case "workbookAlgorithmName":
-                        book.Drawings.j = reader.ReadContentAsString();
+                        book.Drawings.AlgorithmName = reader.ReadContentAsString();
                         break;
                     case "workbookHashValue":
-                        book.Drawings.g = reader.ReadContentAsString();
-                        book.Drawings.i = true;
+                        book.Drawings.HashValue = reader.ReadContentAsString();
+                        book.Drawings.HasPassword = true;
                         break;
                     case "workbookSaltValue":
-                        book.Drawings.h = reader.ReadContentAsString();
+                        book.Drawings.SaltValue = reader.ReadContentAsString();
                         break;
                     case "workbookSpinCount":
-                        book.Drawings.f = reader.ReadContentAsInt();
+                        book.Drawings.SpinCount = reader.ReadContentAsInt();
                         break;
                     case "lockStructure":
-                        book.Drawings.d = reader.ReadContentAsBoolean();
+                        book.Drawings.LockStructure = reader.ReadContentAsBoolean();
                         break;
                     case "lockWindows":
-                        book.Drawings.e = reader.ReadContentAsBoolean();
+                        book.Drawings.LockWindows = reader.ReadContentAsBoolean();
                         break;
                 }
             }

@@ -116,11 +116,11 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (entry.Name == "allowDynamicArray")
                     {
-                        document.Validations.e = JsonHelper.k(entry.Value);
+                        document.Validations.AllowDynamicArray = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "scrollbarAppearance")
                     {
-                        base.a.Workbook.Validations.ax = Convert.ToInt32(entry.Value);
+                        base.a.Workbook.Validations.Number = Convert.ToInt32(entry.Value);
                     }
                     else if (entry.Name == "numbersFitMode")
                     {
@@ -128,7 +128,7 @@ namespace GrapeCity.Documents.Excel
                     }
                     else if (entry.Name == "allowInvalidFormula")
                     {
-                        base.a.Workbook.Validations.f = JsonHelper.k(entry.Value);
+                        base.a.Workbook.Validations.AllowInvalidFormula = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "allowSheetReorder")
                     {
@@ -182,19 +182,19 @@ namespace GrapeCity.Documents.Excel
                         // does not parse an empty value.
                         if (!string.IsNullOrEmpty(backColor))
                         {
-                            document.Validations.av = StyleConverter3.ParseColor(backColor);
+                            document.Validations.FirstColor = StyleConverter3.ParseColor(backColor);
                         }
                     }
                     else if (entry.Name == "highlightInvalidData")
                     {
-                        document.Validations.au = JsonHelper.k(entry.Value);
+                        document.Validations.HighlightInvalidData = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "grayAreaBackColor")
                     {
                         var grayAreaColor = entry.AsString;
                         if (!string.IsNullOrEmpty(grayAreaColor))
                         {
-                            document.Validations.aw = StyleConverter3.ParseColor(grayAreaColor);
+                            document.Validations.SecondColor = StyleConverter3.ParseColor(grayAreaColor);
                         }
                     }
                     else if (entry.Name == "version")
@@ -254,167 +254,167 @@ namespace GrapeCity.Documents.Excel
                     }
                     else if (entry.Name == "allowUserDragDrop")
                     {
-                        document.Validations.g = JsonHelper.k(entry.Value);
+                        document.Validations.AllowUserDragDrop = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "allowUserDragFill")
                     {
-                        document.Validations.h = JsonHelper.k(entry.Value);
+                        document.Validations.AllowUserDragFill = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "allowUserZoom")
                     {
-                        document.Validations.i = JsonHelper.k(entry.Value);
+                        document.Validations.AllowUserZoom = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "allowUserResize")
                     {
-                        document.Validations.j = JsonHelper.k(entry.Value);
+                        document.Validations.AllowUserResize = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "allowUndo")
                     {
-                        document.Validations.k = JsonHelper.k(entry.Value);
+                        document.Validations.AllowUndo = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "allowContextMenu")
                     {
-                        document.Validations.l = JsonHelper.k(entry.Value);
+                        document.Validations.AllowContextMenu = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "allowUserDeselect")
                     {
-                        document.Validations.m = JsonHelper.k(entry.Value);
+                        document.Validations.AllowUserDeselect = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "DefaultDragFillType")
                     {
-                        document.Validations.n = (FillMode)Convert.ToInt32(entry.Value);
+                        document.Validations.Fill = (FillMode)Convert.ToInt32(entry.Value);
                     }
                     else if (entry.Name == "showDragFillSmartTag")
                     {
-                        document.Validations.o = JsonHelper.k(entry.Value);
+                        document.Validations.ShowDragFillSmartTag = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "scrollbarShowMax")
                     {
-                        document.Validations.p = JsonHelper.k(entry.Value);
+                        document.Validations.ScrollbarShowMax = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "scrollbarMaxAlign")
                     {
-                        document.Validations.q = JsonHelper.k(entry.Value);
+                        document.Validations.ScrollbarMaxAlign = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "cutCopyIndicatorVisible")
                     {
-                        document.Validations.r = JsonHelper.k(entry.Value);
+                        document.Validations.CutCopyIndicatorVisible = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "CutCopyIndicatorBorderColor")
                     {
-                        document.Validations.s = entry.Value.ToString();
+                        document.Validations.Color = entry.Value.ToString();
                     }
                     else if (entry.Name == "showResizeTip")
                     {
-                        document.Validations.t = (ResizeAxis)Convert.ToInt32(entry.Value);
+                        document.Validations.Resize = (ResizeAxis)Convert.ToInt32(entry.Value);
                     }
                     else if (entry.Name == "showDragDropTip")
                     {
-                        document.Validations.u = JsonHelper.k(entry.Value);
+                        document.Validations.ShowDragDropTip = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "showDragFillTip")
                     {
-                        document.Validations.v = JsonHelper.k(entry.Value);
+                        document.Validations.ShowDragFillTip = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "scrollIgnoreHidden")
                     {
-                        document.Validations.w = JsonHelper.k(entry.Value);
+                        document.Validations.ScrollIgnoreHidden = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "showScrollTip")
                     {
-                        document.Validations.x = (GridlineAxis)Convert.ToInt32(entry.Value);
+                        document.Validations.Gridlines = (GridlineAxis)Convert.ToInt32(entry.Value);
                     }
                     else if (entry.Name == "columnResizeMode")
                     {
-                        document.Validations.y = (ViewType2)Convert.ToInt32(entry.Value);
+                        document.Validations.ViewType = (ViewType2)Convert.ToInt32(entry.Value);
                     }
                     else if (entry.Name == "rowResizeMode")
                     {
-                        document.Validations.z = (ViewType2)Convert.ToInt32(entry.Value);
+                        document.Validations.SecondViewType = (ViewType2)Convert.ToInt32(entry.Value);
                     }
                     else if (entry.Name == "useTouchLayout")
                     {
-                        document.Validations.aa = JsonHelper.k(entry.Value);
+                        document.Validations.UseTouchLayout = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "hideSelection")
                     {
-                        document.Validations.ab = JsonHelper.k(entry.Value);
+                        document.Validations.HideSelection = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "allowUserEditFormula")
                     {
-                        document.Validations.ac = JsonHelper.k(entry.Value);
+                        document.Validations.AllowUserEditFormula = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "enableFormulaTextbox")
                     {
-                        document.Validations.ad = JsonHelper.k(entry.Value);
+                        document.Validations.EnableFormulaTextbox = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "resizeZeroIndicator")
                     {
-                        document.Validations.ae = (CalculationMode2)Convert.ToInt32(entry.Value);
+                        document.Validations.Calculation = (CalculationMode2)Convert.ToInt32(entry.Value);
                     }
                     else if (entry.Name == "autoFitType")
                     {
-                        document.Validations.af = (CopyScope)Convert.ToInt32(entry.Value);
+                        document.Validations.Scope = (CopyScope)Convert.ToInt32(entry.Value);
                     }
                     else if (entry.Name == "calcOnDemand")
                     {
-                        document.Validations.ag = JsonHelper.k(entry.Value);
+                        document.Validations.CalcOnDemand = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "dynamicReferences")
                     {
-                        document.Validations.ah = JsonHelper.k(entry.Value);
+                        document.Validations.DynamicReferences = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "allowCopyPasteExcelStyle")
                     {
-                        document.Validations.ai = JsonHelper.k(entry.Value);
+                        document.Validations.AllowCopyPasteExcelStyle = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "allowExtendPasteRange")
                     {
-                        document.Validations.aj = JsonHelper.k(entry.Value);
+                        document.Validations.AllowExtendPasteRange = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "CopyPasteHeaderOptions")
                     {
-                        document.Validations.ak = (HeaderMode)Convert.ToInt32(entry.Value);
+                        document.Validations.Headers = (HeaderMode)Convert.ToInt32(entry.Value);
                     }
                     else if (entry.Name == "allowUserDragMerge")
                     {
-                        document.Validations.al = JsonHelper.k(entry.Value);
+                        document.Validations.AllowUserDragMerge = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "scrollByPixel")
                     {
-                        document.Validations.am = JsonHelper.k(entry.Value);
+                        document.Validations.ScrollByPixel = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "scrollPixel")
                     {
-                        document.Validations.an = Convert.ToDouble(entry.Value, System.Globalization.CultureInfo.InvariantCulture);
+                        document.Validations.Step = Convert.ToDouble(entry.Value, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (entry.Name == "allowAutoCreateHyperlink")
                     {
-                        document.Validations.ao = JsonHelper.k(entry.Value);
+                        document.Validations.AllowAutoCreateHyperlink = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "enableAccessibility")
                     {
-                        document.Validations.b = JsonHelper.k(entry.Value);
+                        document.Validations.EnableAccessibility = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "pivotAreaReference")
                     {
-                        document.Validations.c = Convert.ToInt32(entry.Value);
+                        document.Validations.Count = Convert.ToInt32(entry.Value);
                     }
                     else if (entry.Name == "formulaFormatHint")
                     {
-                        document.Validations.d = JsonHelper.k(entry.Value);
+                        document.Validations.FormulaFormatHint = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "pasteSkipInvisibleRange")
                     {
-                        document.Validations.ap = JsonHelper.k(entry.Value);
+                        document.Validations.PasteSkipInvisibleRange = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "allowAutoExtendFilterRange")
                     {
-                        document.Validations.aq = JsonHelper.k(entry.Value);
+                        document.Validations.AllowAutoExtendFilterRange = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "saveChangesForSheet")
                     {
-                        document.Validations.@as = JsonHelper.k(entry.Value);
+                        document.Validations.SaveChangesForSheet = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "backgroundImage" && base.a.bs.IncludeStyles)
                     {
@@ -474,7 +474,7 @@ namespace GrapeCity.Documents.Excel
                             {
                                 cl.Add(item.ToString());
                             }
-                            document.Validations.ar.Add(cl);
+                            document.Validations.Lists.Add(cl);
                         }
                     }
                     else if (entry.Name == "namedPatterns")
@@ -482,7 +482,7 @@ namespace GrapeCity.Documents.Excel
                         foreach (var pattern in (entry.Value as GrapeCity.Documents.Excel.Reader.JsonObject).Entries)
                         {
                             // Dictionary.Add throws on a duplicate pattern name.
-                            document.Validations.ay.Add(pattern.Name, pattern.AsString);
+                            document.Validations.Values.Add(pattern.Name, pattern.AsString);
                         }
                     }
                     else if (entry.Name == "sparklineExs")
@@ -503,11 +503,11 @@ namespace GrapeCity.Documents.Excel
                                     }
                                 }
 
-                                if (document.Validations.at == null)
+                                if (document.Validations.Tokens == null)
                                 {
-                                    document.Validations.at = new List<TextToken>();
+                                    document.Validations.Tokens = new List<TextToken>();
                                 }
-                                document.Validations.at.Add(sparkGroup);
+                                document.Validations.Tokens.Add(sparkGroup);
                             }
                         }
                     }
@@ -528,7 +528,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         if (entry.Value is GrapeCity.Documents.Excel.Reader.JsonObject cellTemplates)
                         {
-                            document.Validations.bg = cellTemplates.ToString();
+                            document.Validations.Company = cellTemplates.ToString();
                         }
                     }
                     else if (entry.Name == "builtInFileIcons")
@@ -536,17 +536,17 @@ namespace GrapeCity.Documents.Excel
                         var fileIcons = entry.Value as GrapeCity.Documents.Excel.Reader.JsonObject;
                         if (fileIcons != null)
                         {
-                            document.Validations.bf = fileIcons.ToString();
+                            document.Validations.Creator = fileIcons.ToString();
                         }
 
                     }
                     else if (entry.Name == "incrementalCalculation")
                     {
-                        document.Validations.bh = JsonHelper.k(entry.Value);
+                        document.Validations.Protected = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "allowDragHeaderToMove")
                     {
-                        document.Validations.bi = Convert.ToInt32(entry.Value);
+                        document.Validations.Revision = Convert.ToInt32(entry.Value);
                     }
                     else if (entry.Name == "renamedStylesMap")
                     {
@@ -570,7 +570,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         // Unknown option names are kept with their raw values. A duplicate name
                         // makes Add throw.
-                        document.Validations.bj.Add(entry.Name, entry.Value);
+                        document.Validations.CustomProperties.Add(entry.Name, entry.Value);
                     }
                 }
             }
@@ -845,7 +845,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (property.Value != null && property.Value is string && property.Value as string == "manual")
                     {
-                        document.Tables.b = CalculationMode.Manual;
+                        document.Tables.Mode = CalculationMode.Manual;
                     }
                 }
             }

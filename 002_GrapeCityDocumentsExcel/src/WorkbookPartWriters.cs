@@ -123,11 +123,11 @@ namespace GrapeCity.Documents.Excel
 
         public override void WriteElement(JsonWriterBase nsXmlWriter)
         {
-            var dictionary = book.Validations.bj;
+            var dictionary = book.Validations.CustomProperties;
             // The lossless block is skipped entirely only when there are no extra nodes and no
             // extra entries. Because VersionWriter is always added in the constructor, this check
             // does not return early for this class.
-            if (headParts.Count == 0 && book.Validations.bj.Count == 0)
+            if (headParts.Count == 0 && book.Validations.CustomProperties.Count == 0)
             {
                 return;
             }
@@ -143,12 +143,12 @@ namespace GrapeCity.Documents.Excel
             // The properties below are written only when they differ from their default, which
             // keeps the output small. A reader has to assume the same defaults, so changing a
             // compared constant changes what files mean.
-            if (book.CellMap.dv || book.Validations.e)
+            if (book.CellMap.dv || book.Validations.AllowDynamicArray)
             {
                 nsXmlWriter.WriteBoolProperty("allowDynamicArray", true);
             }
 
-            if (book.Validations.ax == 1)
+            if (book.Validations.Number == 1)
             {
                 nsXmlWriter.WriteIntProperty("scrollbarAppearance", 1);
             }
@@ -158,22 +158,22 @@ namespace GrapeCity.Documents.Excel
                 nsXmlWriter.WriteIntProperty("numbersFitMode", (int)book.FitMode);
             }
 
-            if (book.Validations.b)
+            if (book.Validations.EnableAccessibility)
             {
                 nsXmlWriter.WriteBoolProperty("enableAccessibility", true);
             }
 
-            if (book.Validations.c == 0)
+            if (book.Validations.Count == 0)
             {
                 nsXmlWriter.WriteIntProperty("pivotAreaReference", 0);
             }
 
-            if (!book.Validations.d)
+            if (!book.Validations.FormulaFormatHint)
             {
                 nsXmlWriter.WriteBoolProperty("formulaFormatHint", false);
             }
 
-            if (book.Validations.f)
+            if (book.Validations.AllowInvalidFormula)
             {
                 nsXmlWriter.WriteBoolProperty("allowInvalidFormula", true);
             }
@@ -243,227 +243,227 @@ namespace GrapeCity.Documents.Excel
                 nsXmlWriter.WriteBoolProperty("tabNavigationVisible", false);
             }
 
-            if (book.Validations.av.nbh != 0)
+            if (book.Validations.FirstColor.nbh != 0)
             {
                 // Colours are only written when nbh is non-zero.
-                ColorWriter.WriteColor(book, "backColor", book.Validations.av, nsXmlWriter, false, true, false);
+                ColorWriter.WriteColor(book, "backColor", book.Validations.FirstColor, nsXmlWriter, false, true, false);
             }
 
-            if (book.Validations.au)
+            if (book.Validations.HighlightInvalidData)
             {
-                nsXmlWriter.WriteBoolProperty("highlightInvalidData", book.Validations.au);
+                nsXmlWriter.WriteBoolProperty("highlightInvalidData", book.Validations.HighlightInvalidData);
             }
 
-            if (book.Validations.aw.nbh != 0)
+            if (book.Validations.SecondColor.nbh != 0)
             {
-                ColorWriter.WriteColor(book, "grayAreaBackColor", book.Validations.aw, nsXmlWriter, false, true, false);
+                ColorWriter.WriteColor(book, "grayAreaBackColor", book.Validations.SecondColor, nsXmlWriter, false, true, false);
             }
 
-            if (!book.Validations.g)
+            if (!book.Validations.AllowUserDragDrop)
             {
-                nsXmlWriter.WriteBoolProperty("allowUserDragDrop", book.Validations.g);
+                nsXmlWriter.WriteBoolProperty("allowUserDragDrop", book.Validations.AllowUserDragDrop);
             }
 
-            if (!book.Validations.h)
+            if (!book.Validations.AllowUserDragFill)
             {
-                nsXmlWriter.WriteBoolProperty("allowUserDragFill", book.Validations.h);
+                nsXmlWriter.WriteBoolProperty("allowUserDragFill", book.Validations.AllowUserDragFill);
             }
 
-            if (!book.Validations.i)
+            if (!book.Validations.AllowUserZoom)
             {
-                nsXmlWriter.WriteBoolProperty("allowUserZoom", book.Validations.i);
+                nsXmlWriter.WriteBoolProperty("allowUserZoom", book.Validations.AllowUserZoom);
             }
 
-            if (!book.Validations.j)
+            if (!book.Validations.AllowUserResize)
             {
-                nsXmlWriter.WriteBoolProperty("allowUserResize", book.Validations.j);
+                nsXmlWriter.WriteBoolProperty("allowUserResize", book.Validations.AllowUserResize);
             }
 
-            if (!book.Validations.k)
+            if (!book.Validations.AllowUndo)
             {
-                nsXmlWriter.WriteBoolProperty("allowUndo", book.Validations.k);
+                nsXmlWriter.WriteBoolProperty("allowUndo", book.Validations.AllowUndo);
             }
 
-            if (!book.Validations.l)
+            if (!book.Validations.AllowContextMenu)
             {
-                nsXmlWriter.WriteBoolProperty("allowContextMenu", book.Validations.l);
+                nsXmlWriter.WriteBoolProperty("allowContextMenu", book.Validations.AllowContextMenu);
             }
 
-            if (!book.Validations.m)
+            if (!book.Validations.AllowUserDeselect)
             {
-                nsXmlWriter.WriteBoolProperty("allowUserDeselect", book.Validations.m);
+                nsXmlWriter.WriteBoolProperty("allowUserDeselect", book.Validations.AllowUserDeselect);
             }
 
-            if (book.Validations.n != FillMode.Auto)
+            if (book.Validations.Fill != FillMode.Auto)
             {
-                nsXmlWriter.WriteIntProperty("defaultDragFillType", (int)book.Validations.n);
+                nsXmlWriter.WriteIntProperty("defaultDragFillType", (int)book.Validations.Fill);
             }
 
-            if (!book.Validations.o)
+            if (!book.Validations.ShowDragFillSmartTag)
             {
-                nsXmlWriter.WriteBoolProperty("showDragFillSmartTag", book.Validations.o);
+                nsXmlWriter.WriteBoolProperty("showDragFillSmartTag", book.Validations.ShowDragFillSmartTag);
             }
 
-            if (!book.Validations.p)
+            if (!book.Validations.ScrollbarShowMax)
             {
-                nsXmlWriter.WriteBoolProperty("scrollbarShowMax", book.Validations.p);
+                nsXmlWriter.WriteBoolProperty("scrollbarShowMax", book.Validations.ScrollbarShowMax);
             }
 
-            if (book.Validations.q)
+            if (book.Validations.ScrollbarMaxAlign)
             {
-                nsXmlWriter.WriteBoolProperty("scrollbarMaxAlign", book.Validations.q);
+                nsXmlWriter.WriteBoolProperty("scrollbarMaxAlign", book.Validations.ScrollbarMaxAlign);
             }
 
-            if (!book.Validations.r)
+            if (!book.Validations.CutCopyIndicatorVisible)
             {
-                nsXmlWriter.WriteBoolProperty("cutCopyIndicatorVisible", book.Validations.r);
+                nsXmlWriter.WriteBoolProperty("cutCopyIndicatorVisible", book.Validations.CutCopyIndicatorVisible);
             }
 
             // The default border colour is compared as an exact string, so the same colour written
             // in a different case is still exported.
-            if (!book.Validations.s.Equals("#217346"))
+            if (!book.Validations.Color.Equals("#217346"))
             {
-                nsXmlWriter.WriteStringProperty("cutCopyIndicatorBorderColor", book.Validations.s);
+                nsXmlWriter.WriteStringProperty("cutCopyIndicatorBorderColor", book.Validations.Color);
             }
 
-            if (book.Validations.t != 0)
+            if (book.Validations.Resize != 0)
             {
-                nsXmlWriter.WriteIntProperty("showResizeTip", (int)book.Validations.t);
+                nsXmlWriter.WriteIntProperty("showResizeTip", (int)book.Validations.Resize);
             }
 
-            if (!book.Validations.u)
+            if (!book.Validations.ShowDragDropTip)
             {
-                nsXmlWriter.WriteBoolProperty("showDragDropTip", book.Validations.u);
+                nsXmlWriter.WriteBoolProperty("showDragDropTip", book.Validations.ShowDragDropTip);
             }
 
-            if (!book.Validations.v)
+            if (!book.Validations.ShowDragFillTip)
             {
-                nsXmlWriter.WriteBoolProperty("showDragFillTip", book.Validations.v);
+                nsXmlWriter.WriteBoolProperty("showDragFillTip", book.Validations.ShowDragFillTip);
             }
 
-            if (book.Validations.w)
+            if (book.Validations.ScrollIgnoreHidden)
             {
-                nsXmlWriter.WriteBoolProperty("scrollIgnoreHidden", book.Validations.w);
+                nsXmlWriter.WriteBoolProperty("scrollIgnoreHidden", book.Validations.ScrollIgnoreHidden);
             }
 
-            if (book.Validations.x != 0)
+            if (book.Validations.Gridlines != 0)
             {
-                nsXmlWriter.WriteIntProperty("showScrollTip", (int)book.Validations.x);
+                nsXmlWriter.WriteIntProperty("showScrollTip", (int)book.Validations.Gridlines);
             }
 
-            if (book.Validations.y != 0)
+            if (book.Validations.ViewType != 0)
             {
-                nsXmlWriter.WriteIntProperty("columnResizeMode", (int)book.Validations.y);
+                nsXmlWriter.WriteIntProperty("columnResizeMode", (int)book.Validations.ViewType);
             }
 
-            if (book.Validations.z != 0)
+            if (book.Validations.SecondViewType != 0)
             {
-                nsXmlWriter.WriteIntProperty("rowResizeMode", (int)book.Validations.z);
+                nsXmlWriter.WriteIntProperty("rowResizeMode", (int)book.Validations.SecondViewType);
             }
 
-            if (book.Validations.aa)
+            if (book.Validations.UseTouchLayout)
             {
-                nsXmlWriter.WriteBoolProperty("useTouchLayout", book.Validations.aa);
+                nsXmlWriter.WriteBoolProperty("useTouchLayout", book.Validations.UseTouchLayout);
             }
 
-            if (book.Validations.ab)
+            if (book.Validations.HideSelection)
             {
-                nsXmlWriter.WriteBoolProperty("hideSelection", book.Validations.ab);
+                nsXmlWriter.WriteBoolProperty("hideSelection", book.Validations.HideSelection);
             }
 
-            if (!book.Validations.ac)
+            if (!book.Validations.AllowUserEditFormula)
             {
-                nsXmlWriter.WriteBoolProperty("allowUserEditFormula", book.Validations.ac);
+                nsXmlWriter.WriteBoolProperty("allowUserEditFormula", book.Validations.AllowUserEditFormula);
             }
 
-            if (!book.Validations.ad)
+            if (!book.Validations.EnableFormulaTextbox)
             {
-                nsXmlWriter.WriteBoolProperty("enableFormulaTextbox", book.Validations.ad);
+                nsXmlWriter.WriteBoolProperty("enableFormulaTextbox", book.Validations.EnableFormulaTextbox);
             }
 
             // The zero-size indicator is compared against the Enhanced value of CalculationMode2;
             // the cast integer is what gets written.
-            if (book.Validations.ae != CalculationMode2.Enhanced)
+            if (book.Validations.Calculation != CalculationMode2.Enhanced)
             {
-                nsXmlWriter.WriteIntProperty("resizeZeroIndicator", (int)book.Validations.ae);
+                nsXmlWriter.WriteIntProperty("resizeZeroIndicator", (int)book.Validations.Calculation);
             }
 
-            if (book.Validations.af != 0)
+            if (book.Validations.Scope != 0)
             {
-                nsXmlWriter.WriteIntProperty("autoFitType", (int)book.Validations.af);
+                nsXmlWriter.WriteIntProperty("autoFitType", (int)book.Validations.Scope);
             }
 
-            if (book.Validations.ag)
+            if (book.Validations.CalcOnDemand)
             {
-                nsXmlWriter.WriteBoolProperty("calcOnDemand", book.Validations.ag);
+                nsXmlWriter.WriteBoolProperty("calcOnDemand", book.Validations.CalcOnDemand);
             }
 
-            if (!book.Validations.ah)
+            if (!book.Validations.DynamicReferences)
             {
-                nsXmlWriter.WriteBoolProperty("dynamicReferences", book.Validations.ah);
+                nsXmlWriter.WriteBoolProperty("dynamicReferences", book.Validations.DynamicReferences);
             }
 
-            if (!book.Validations.ai)
+            if (!book.Validations.AllowCopyPasteExcelStyle)
             {
-                nsXmlWriter.WriteBoolProperty("allowCopyPasteExcelStyle", book.Validations.ai);
+                nsXmlWriter.WriteBoolProperty("allowCopyPasteExcelStyle", book.Validations.AllowCopyPasteExcelStyle);
             }
 
-            if (book.Validations.aj)
+            if (book.Validations.AllowExtendPasteRange)
             {
-                nsXmlWriter.WriteBoolProperty("allowExtendPasteRange", book.Validations.aj);
+                nsXmlWriter.WriteBoolProperty("allowExtendPasteRange", book.Validations.AllowExtendPasteRange);
             }
 
-            if (book.Validations.ak != HeaderMode.AllHeaders)
+            if (book.Validations.Headers != HeaderMode.AllHeaders)
             {
-                nsXmlWriter.WriteIntProperty("copyPasteHeaderOptions", (int)book.Validations.ak);
+                nsXmlWriter.WriteIntProperty("copyPasteHeaderOptions", (int)book.Validations.Headers);
             }
 
-            if (book.Validations.al)
+            if (book.Validations.AllowUserDragMerge)
             {
-                nsXmlWriter.WriteBoolProperty("allowUserDragMerge", book.Validations.al);
+                nsXmlWriter.WriteBoolProperty("allowUserDragMerge", book.Validations.AllowUserDragMerge);
             }
 
-            if (book.Validations.am)
+            if (book.Validations.ScrollByPixel)
             {
-                nsXmlWriter.WriteBoolProperty("scrollByPixel", book.Validations.am);
+                nsXmlWriter.WriteBoolProperty("scrollByPixel", book.Validations.ScrollByPixel);
             }
 
-            if (book.Validations.an != 5D)
+            if (book.Validations.Step != 5D)
             {
-                nsXmlWriter.WriteDoubleProperty("scrollPixel", book.Validations.an);
+                nsXmlWriter.WriteDoubleProperty("scrollPixel", book.Validations.Step);
             }
 
-            if (!book.Validations.ao)
+            if (!book.Validations.AllowAutoCreateHyperlink)
             {
-                nsXmlWriter.WriteBoolProperty("allowAutoCreateHyperlink", book.Validations.ao);
+                nsXmlWriter.WriteBoolProperty("allowAutoCreateHyperlink", book.Validations.AllowAutoCreateHyperlink);
             }
 
-            if (book.Validations.ap)
+            if (book.Validations.PasteSkipInvisibleRange)
             {
-                nsXmlWriter.WriteBoolProperty("pasteSkipInvisibleRange", book.Validations.ap);
+                nsXmlWriter.WriteBoolProperty("pasteSkipInvisibleRange", book.Validations.PasteSkipInvisibleRange);
             }
 
-            if (book.Validations.aq)
+            if (book.Validations.AllowAutoExtendFilterRange)
             {
-                nsXmlWriter.WriteBoolProperty("allowAutoExtendFilterRange", book.Validations.aq);
+                nsXmlWriter.WriteBoolProperty("allowAutoExtendFilterRange", book.Validations.AllowAutoExtendFilterRange);
             }
 
-            if (book.Validations.@as)
+            if (book.Validations.SaveChangesForSheet)
             {
-                nsXmlWriter.WriteBoolProperty("saveChangesForSheet", book.Validations.@as);
+                nsXmlWriter.WriteBoolProperty("saveChangesForSheet", book.Validations.SaveChangesForSheet);
             }
 
-            if (book.Validations.bf != null)
+            if (book.Validations.Creator != null)
             {
                 nsXmlWriter.WritePropertyName2("builtInFileIcons");
                 // This value is written raw, not as a string, so it must already be valid JSON.
-                nsXmlWriter.WriteRawValue2(book.Validations.bf);
+                nsXmlWriter.WriteRawValue2(book.Validations.Creator);
             }
 
-            if (!string.IsNullOrEmpty(book.Validations.bg))
+            if (!string.IsNullOrEmpty(book.Validations.Company))
             {
                 nsXmlWriter.WritePropertyName2("namedCellTemplates");
-                nsXmlWriter.WriteRawValue2(book.Validations.bg);
+                nsXmlWriter.WriteRawValue2(book.Validations.Company);
             }
 
             // Only the first sheet with a non-empty first background picture is exported. The
@@ -512,7 +512,7 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            if (book.Validations.ay != null && book.Validations.ay.Count > 0)
+            if (book.Validations.Values != null && book.Validations.Values.Count > 0)
             {
                 nsXmlWriter.WritePropertyName2("namedPatterns");
                 WriteNamedPatterns(book, nsXmlWriter);
@@ -521,7 +521,7 @@ namespace GrapeCity.Documents.Excel
             // customList is always written, even when it is an empty array.
             nsXmlWriter.WritePropertyName2("customList");
             WriteCustomLists(book, nsXmlWriter);
-            if (book.Validations.at != null)
+            if (book.Validations.Tokens != null)
             {
                 nsXmlWriter.WritePropertyName2("sparklineExs");
                 WriteSparklineTypes(book, nsXmlWriter);
@@ -533,14 +533,14 @@ namespace GrapeCity.Documents.Excel
                 nsXmlWriter.WriteRawValue2(book.hd);
             }
 
-            if (book.Validations.bh)
+            if (book.Validations.Protected)
             {
-                nsXmlWriter.WriteBoolProperty("incrementalCalculation", book.Validations.bh);
+                nsXmlWriter.WriteBoolProperty("incrementalCalculation", book.Validations.Protected);
             }
 
-            if (book.Validations.bi != 0)
+            if (book.Validations.Revision != 0)
             {
-                nsXmlWriter.WriteIntProperty("allowDragHeaderToMove", book.Validations.bi);
+                nsXmlWriter.WriteIntProperty("allowDragHeaderToMove", book.Validations.Revision);
             }
 
             WriteFormatStringNames(book, nsXmlWriter);
@@ -558,7 +558,7 @@ namespace GrapeCity.Documents.Excel
         private void WriteSparklineTypes(SpreadsheetDocument book, JsonWriterBase nsXmlWriter)
         {
             nsXmlWriter.BeginArray();
-            foreach (var at in book.Validations.at)
+            foreach (var at in book.Validations.Tokens)
             {
                 nsXmlWriter.BeginObject();
                 nsXmlWriter.WriteStringProperty("typeName", at.Text);
@@ -571,7 +571,7 @@ namespace GrapeCity.Documents.Excel
         private void WriteNamedPatterns(SpreadsheetDocument book, JsonWriterBase nsXmlWriter)
         {
             nsXmlWriter.BeginObject();
-            foreach (var pair in book.Validations.ay)
+            foreach (var pair in book.Validations.Values)
             {
                 nsXmlWriter.WriteStringProperty(pair.Key, pair.Value);
             }
@@ -614,7 +614,7 @@ namespace GrapeCity.Documents.Excel
         private void WriteCustomLists(SpreadsheetDocument book, JsonWriterBase nsXmlWriter)
         {
             nsXmlWriter.BeginArray();
-            var customListsCollection = book.Validations.ar;
+            var customListsCollection = book.Validations.Lists;
             foreach (var list in customListsCollection)
             {
                 nsXmlWriter.WriteStringArray(list.ToArray());
@@ -829,7 +829,7 @@ namespace GrapeCity.Documents.Excel
         public override void WriteAttributes(JsonWriterBase nsXmlWriter)
         {
             nsXmlWriter.WriteStringProperty("calcId", "0");
-            if (book.Tables.b == CalculationMode.Manual)
+            if (book.Tables.Mode == CalculationMode.Manual)
             {
                 nsXmlWriter.WriteStringProperty("calcMode", "manual");
             }

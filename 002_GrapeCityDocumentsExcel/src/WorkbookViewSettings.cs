@@ -59,16 +59,16 @@ namespace GrapeCity.Documents.Excel
 
         public System.Drawing.Color BackColor
         {
-            get => (System.Drawing.Color)_book.GetModelStyle(((SpreadsheetDocument)_book.Model).Validations.av);
+            get => (System.Drawing.Color)_book.GetModelStyle(((SpreadsheetDocument)_book.Model).Validations.FirstColor);
             // Stored as an RGB colour with scope All. The getter resolves it through the
             // workbook's colour lookup.
-            set => ((SpreadsheetDocument)_book.Model).Validations.av = new ThemeColor2 { Kind = ColorKind.RGB, Value = ((ColorValue)value).fl, Flags = ColorComponents.All };
+            set => ((SpreadsheetDocument)_book.Model).Validations.FirstColor = new ThemeColor2 { Kind = ColorKind.RGB, Value = ((ColorValue)value).fl, Flags = ColorComponents.All };
         }
 
         public System.Drawing.Color GrayAreaBackColor
         {
-            get => (System.Drawing.Color)_book.GetModelStyle(((SpreadsheetDocument)_book.Model).Validations.aw);
-            set => ((SpreadsheetDocument)_book.Model).Validations.aw = new ThemeColor2 { Kind = ColorKind.RGB, Value = ((ColorValue)value).fl, Flags = ColorComponents.All };
+            get => (System.Drawing.Color)_book.GetModelStyle(((SpreadsheetDocument)_book.Model).Validations.SecondColor);
+            set => ((SpreadsheetDocument)_book.Model).Validations.SecondColor = new ThemeColor2 { Kind = ColorKind.RGB, Value = ((ColorValue)value).fl, Flags = ColorComponents.All };
         }
 
         /// <summary>

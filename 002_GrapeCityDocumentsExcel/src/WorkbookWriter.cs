@@ -87,12 +87,12 @@ namespace GrapeCity.Documents.Excel
 				xw.WriteStartElement("calcPr");
 				// calcId is always written as 0.
 				xw.WriteAttributeString("calcId", "0");
-				if (workbook.Tables.b != CalculationMode.Automatic)
+				if (workbook.Tables.Mode != CalculationMode.Automatic)
 				{
 					string calcMode = "";
 					// Any mode other than Semiautomatic or Manual leaves calcMode as an empty
 					// string.
-					switch (workbook.Tables.b)
+					switch (workbook.Tables.Mode)
 					{
 						case CalculationMode.Semiautomatic:
 							calcMode = "autoNoTable";
@@ -254,30 +254,30 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private static void WriteWorkbookProtection(XmlWriter output, SpreadsheetDocument workbook)
 		{
-			if (workbook.Drawings.k != true)
+			if (workbook.Drawings.IsUnprotected != true)
 			{
 				output.WriteStartElement("workbookProtection");
 
-				if (workbook.Drawings.i == true)
+				if (workbook.Drawings.HasPassword == true)
 				{
-					if (!string.IsNullOrEmpty(workbook.Drawings.noz))
+					if (!string.IsNullOrEmpty(workbook.Drawings.LegacyHash))
 					{
-						output.WriteAttributeString("workbookPassword", workbook.Drawings.noz);
+						output.WriteAttributeString("workbookPassword", workbook.Drawings.LegacyHash);
 					}
 					else
 					{
-						output.WriteAttributeString("workbookAlgorithmName", workbook.Drawings.j);
-						output.WriteAttributeString("workbookHashValue", workbook.Drawings.g);
-						output.WriteAttributeString("workbookSaltValue", workbook.Drawings.h);
-						output.WriteAttributeString("workbookSpinCount", workbook.Drawings.f.ToString());
+						output.WriteAttributeString("workbookAlgorithmName", workbook.Drawings.AlgorithmName);
+						output.WriteAttributeString("workbookHashValue", workbook.Drawings.HashValue);
+						output.WriteAttributeString("workbookSaltValue", workbook.Drawings.SaltValue);
+						output.WriteAttributeString("workbookSpinCount", workbook.Drawings.SpinCount.ToString());
 					}
 				}
 
-				if (workbook.Drawings.d == true)
+				if (workbook.Drawings.LockStructure == true)
 				{
 					output.WriteAttributeString("lockStructure", "1");
 				}
-				if (workbook.Drawings.e == true)
+				if (workbook.Drawings.LockWindows == true)
 				{
 					output.WriteAttributeString("lockWindows", "1");
 				}
@@ -293,64 +293,64 @@ namespace GrapeCity.Documents.Excel
 		private static void WriteWorkbookProperties(XmlWriter output, SpreadsheetDocument workbook)
 		{
 			output.WriteStartElement("workbookPr");
-			if (workbook.Hyperlinks.b == true)
+			if (workbook.Hyperlinks.Date1904 == true)
 				output.WriteAttributeString("date1904", "1");
 
-			if (workbook.Hyperlinks.c != default)
-				output.WriteAttributeString("showObjects", VisibilityConverter.LowerFirst(workbook.Hyperlinks.c.ToString()));
+			if (workbook.Hyperlinks.Selection != default)
+				output.WriteAttributeString("showObjects", VisibilityConverter.LowerFirst(workbook.Hyperlinks.Selection.ToString()));
 
-			if (workbook.Hyperlinks.d != true)
+			if (workbook.Hyperlinks.ShowBorderUnselectedTables != true)
 				output.WriteAttributeString("showBorderUnselectedTables", "0");
 
-			if (workbook.Hyperlinks.e == true)
+			if (workbook.Hyperlinks.FilterPrivacy == true)
 				output.WriteAttributeString("filterPrivacy", "1");
 
-			if (workbook.Hyperlinks.f == true)
+			if (workbook.Hyperlinks.PromptedSolutions == true)
 				output.WriteAttributeString("promptedSolutions", "1");
 
-			if (workbook.Hyperlinks.g != true)
+			if (workbook.Hyperlinks.ShowInkAnnotation != true)
 				output.WriteAttributeString("showInkAnnotation", "0");
 
-			if (workbook.Hyperlinks.h == true)
+			if (workbook.Hyperlinks.BackupFile == true)
 				output.WriteAttributeString("backupFile", "1");
 
-			if (workbook.Hyperlinks.i != true)
+			if (workbook.Hyperlinks.SaveExternalLinkValues != true)
 				output.WriteAttributeString("saveExternalLinkValues", "0");
 
-			if (workbook.Hyperlinks.j != ResizeMode.UserSet)
-				output.WriteAttributeString("updateLinks", VisibilityConverter.LowerFirst(workbook.Hyperlinks.j.ToString()));
+			if (workbook.Hyperlinks.Resize != ResizeMode.UserSet)
+				output.WriteAttributeString("updateLinks", VisibilityConverter.LowerFirst(workbook.Hyperlinks.Resize.ToString()));
 
-			if (workbook.Hyperlinks.k != null)
-				output.WriteAttributeString("codeName", workbook.Hyperlinks.k);
+			if (workbook.Hyperlinks.Setting != null)
+				output.WriteAttributeString("codeName", workbook.Hyperlinks.Setting);
 
-			if (workbook.Hyperlinks.l == true)
+			if (workbook.Hyperlinks.HidePivotFieldList == true)
 				output.WriteAttributeString("hidePivotFieldList", "1");
 
-			if (workbook.Hyperlinks.m == true)
+			if (workbook.Hyperlinks.ShowPivotChartFilter == true)
 				output.WriteAttributeString("showPivotChartFilter", "1");
 
-			if (workbook.Hyperlinks.n == true)
+			if (workbook.Hyperlinks.AllowRefreshQuery == true)
 				output.WriteAttributeString("allowRefreshQuery", "1");
 
-			if (workbook.Hyperlinks.o == true)
+			if (workbook.Hyperlinks.PublishItems == true)
 				output.WriteAttributeString("publishItems", "1");
 
-			if (workbook.Hyperlinks.p == true)
+			if (workbook.Hyperlinks.CheckCompatibility == true)
 				output.WriteAttributeString("checkCompatibility", "1");
 
-			if (workbook.Hyperlinks.q != true)
+			if (workbook.Hyperlinks.AutoCompressPictures != true)
 				output.WriteAttributeString("autoCompressPictures", "0");
 
-			if (workbook.Hyperlinks.r == true)
+			if (workbook.Hyperlinks.RefreshAllConnections == true)
 				output.WriteAttributeString("refreshAllConnections", "1");
 
 			// A positive value is written as it is, and -1 selects the fixed version below. Zero
 			// and any other negative value leave the attribute out.
-			if (workbook.Hyperlinks.s > 0)
+			if (workbook.Hyperlinks.Index > 0)
 			{
-				output.WriteAttributeString("defaultThemeVersion", workbook.Hyperlinks.s.ToString(FormatContext.e));
+				output.WriteAttributeString("defaultThemeVersion", workbook.Hyperlinks.Index.ToString(FormatContext.e));
 			}
-			else if (workbook.Hyperlinks.s == -1)
+			else if (workbook.Hyperlinks.Index == -1)
 			{
 				output.WriteAttributeString("defaultThemeVersion", 166925.ToString(FormatContext.e));
 			}

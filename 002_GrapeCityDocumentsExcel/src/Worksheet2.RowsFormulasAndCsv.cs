@@ -254,7 +254,7 @@ namespace GrapeCity.Documents.Excel{
         }
         int Worksheet3.sf() {
             // -1 is returned in place of a page count when the flag checked here is set.
-            if (this.Protection.Calc.b) {
+            if (this.Protection.Calc.Recalculate) {
                 return -1;
             }
             return this.PrintSetup.GetPageCount();

@@ -2030,7 +2030,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         private void ApplyXValuesArray(ArrayConstant array)
         {
             // An empty array constant is rejected rather than clearing the categories.
-            if (array.Values == null || array.Values.ig == 0)
+            if (array.Values == null || array.Values.Size == 0)
             {
                 throw new ArgumentException(ResourceStrings.ExceptionDrawingEmptyArray2);
             }
@@ -2136,7 +2136,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         private void ApplyValuesArray(ArrayConstant array)
         {
-            if (array.Values == null || array.Values.ig == 0)
+            if (array.Values == null || array.Values.Size == 0)
             {
                 throw new ArgumentException(ResourceStrings.ExceptionDrawingEmptyArray2);
             }
@@ -4003,7 +4003,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     return labels[index];
                 }
             }
-            else if (this.dataLabels.Range.Values != null && this.dataLabels.Range.Values.Values != null && this.dataLabels.Range.Values.Values.ig > index)
+            else if (this.dataLabels.Range.Values != null && this.dataLabels.Range.Values.Values != null && this.dataLabels.Range.Values.Values.Size > index)
             {
                 return this.dataLabels.Range.Values.Values[0, index].n;
             }

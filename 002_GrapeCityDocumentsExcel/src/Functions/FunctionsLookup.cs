@@ -1426,7 +1426,7 @@ namespace GrapeCity.Documents.Excel.Functions
             {
                 var convertionInfo = context.jr.ia;
                 ValueGrid ret = SelectValues(xml, xPath, convertionInfo);
-                if (ret == null || ret.ig == 0)
+                if (ret == null || ret.Size == 0)
                 {
                     context.jz = CalcError.Value;
                     return null;

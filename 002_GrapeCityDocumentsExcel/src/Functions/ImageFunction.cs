@@ -191,37 +191,37 @@ namespace GrapeCity.Documents.Excel.Functions
             cropR=b.GetNumber(a,10);
             if(adjX!=-1)
             {
-                result.Key.h=
+                result.Key.SecondValue=
                     NumberConverter.ToIntOrSetError(adjX,a,CalcError.Num);
             }
 
             if(adjY!=-1)
             {
-                result.Key.g=
+                result.Key.FirstValue=
                     NumberConverter.ToIntOrSetError(adjY,a,CalcError.Num);
             }
 
             if(cropT!=-1)
             {
-                result.Key.i=
+                result.Key.ThirdValue=
                     NumberConverter.ToIntOrSetError(cropT,a,CalcError.Num);
             }
 
             if(cropB!=-1)
             {
-                result.Key.j=
+                result.Key.FourthValue=
                     NumberConverter.ToIntOrSetError(cropB,a,CalcError.Num);
             }
 
             if(cropL!=-1)
             {
-                result.Key.k=
+                result.Key.FifthValue=
                     NumberConverter.ToIntOrSetError(cropL,a,CalcError.Num);
             }
 
             if(cropR!=-1)
             {
-                result.Key.l=
+                result.Key.SixthValue=
                     NumberConverter.ToIntOrSetError(cropR,a,CalcError.Num);
             }
 

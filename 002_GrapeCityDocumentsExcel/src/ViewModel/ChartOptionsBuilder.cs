@@ -758,8 +758,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
     public static IUnitLabelOption CreateUnitLabel(Axis2 axis, int scale)
     {
       _UnitLabelOption unitLabel = new _UnitLabelOption();
-      unitLabel.text = axis.by.e;
-      unitLabel.textStyle = CreateLabelStyle(axis.by.c, scale);
+      unitLabel.text = axis.by.Text;
+      unitLabel.textStyle = CreateLabelStyle(axis.by.Font, scale);
       return unitLabel;
     }
 
@@ -1000,7 +1000,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         {
           foreach (ChartTrendline errorBar in series.dx.GetEnumerator())
           {
-            maximum = Math.Max(maximum, usePlus ? errorBar.u : errorBar.p);
+            maximum = Math.Max(maximum, usePlus ? errorBar.Forward : errorBar.Backward);
           }
         }
       }

@@ -25,15 +25,6 @@ namespace GrapeCity.Documents.Excel.ViewModel
             public ColorName? akn(double value) => formatter.GetColor(value);
         }
 
-        extension(DisplayUnitLabel label)
-        {
-            /// <summary>The label's text (Text).</summary>
-            public string e => label.Text;
-
-            /// <summary>The label's font (Font).</summary>
-            public IFontFormat c => label.Font;
-        }
-
         extension(AxisNumberFormat tickLabels)
         {
             /// <summary>The tick labels' number format code (FormatCode).</summary>
@@ -68,15 +59,6 @@ namespace GrapeCity.Documents.Excel.ViewModel
         {
             /// <summary>Whether the sheet is protected (the "sheet" flag, as SheetPartNames.e reads it).</summary>
             public bool IsEnabled => protection.AllowFormatCells;
-        }
-
-        extension(ChartTrendline trendline)
-        {
-            /// <summary>The periods the trendline is drawn forward (Forward).</summary>
-            public double u => trendline.Forward;
-
-            /// <summary>The periods the trendline is drawn backward (Backward).</summary>
-            public double p => trendline.Backward;
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     internal RichTextNode BuildSheet()
     {
       var workbook = PrintContext.Settings.Workbook.CreateEmptyCopy();
-      workbook.Model.Validations.au = true;
+      workbook.Model.Validations.HighlightInvalidData = true;
 
       IWorksheet sheet = workbook.ActiveSheet;
       sheet.FromJson(style.Resolver.i, null);

@@ -35,8 +35,8 @@ namespace GrapeCity.Documents.Fonts
       if (font.HasCffTable)
       {
         FontTables tables = font.CreateFontTables(new TableTag[] { TableTag.CFF });
-        if (tables.bb != null && tables.bb.IsCIDFont)
-          this.cffTable = tables.bb;
+        if (tables.CompactFontData != null && tables.CompactFontData.IsCIDFont)
+          this.cffTable = tables.CompactFontData;
         this.cidFont = (CIDFont) new CIDFontType0();
       }
       else

@@ -67,22 +67,4 @@ namespace GrapeCity.Documents.Pdf.Text
     }
   }
 
-  /// <summary>The names the PDF font renderers give the tables of a font's FontTables.</summary>
-  internal static class FontTablesNames
-  {
-    extension(FontTables tables)
-    {
-      /// <summary>The TrueType outlines (glyf), or null.</summary>
-      internal GlyfTable bz => tables.GlyfDrawData;
-
-      /// <summary>The compact outlines (CFF), or null.</summary>
-      internal CffTable bb => tables.CompactFontData;
-    }
-
-    extension(GlyfTable glyf)
-    {
-      /// <summary>The glyphs by glyph id (null for a glyph without outline).</summary>
-      internal GlyfTable.GlyfGlyph[] g => glyf.Glyphs;
-    }
-  }
 }

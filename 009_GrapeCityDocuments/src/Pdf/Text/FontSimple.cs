@@ -314,10 +314,10 @@ namespace GrapeCity.Documents.Pdf.Text
                     glyph.Scale = tables.GetGlyphWidth(glyph.CharIndex) / (float)SourceFont.UnitsPerEm;
                     glyph.Rise = tables.GetGlyphHeight(glyph.CharIndex) / (float)SourceFont.UnitsPerEm;
                     // The glyph's ink in ems (Y its top); a stand-in font's glyph is stretched to the PDF width.
-                    if (tables.bz != null)
-                        glyph.GlyphBounds = GetGlyphBounds(tables.bz, glyph.CharIndex, SourceFont.UnitsPerEm, Embedded || glyph.Scale <= 0f ? 1f : glyph.Width / glyph.Scale);
-                    else if (tables.bb != null)
-                        glyph.GlyphBounds = GetCffGlyphBounds(tables.bb, glyph.CharIndex);
+                    if (tables.GlyfDrawData != null)
+                        glyph.GlyphBounds = GetGlyphBounds(tables.GlyfDrawData, glyph.CharIndex, SourceFont.UnitsPerEm, Embedded || glyph.Scale <= 0f ? 1f : glyph.Width / glyph.Scale);
+                    else if (tables.CompactFontData != null)
+                        glyph.GlyphBounds = GetCffGlyphBounds(tables.CompactFontData, glyph.CharIndex);
                 }
                 glyph.Height = 1f;
                 glyph.Ascent = DefaultAscent;

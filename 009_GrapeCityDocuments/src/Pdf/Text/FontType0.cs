@@ -476,7 +476,7 @@ namespace GrapeCity.Documents.Pdf.Text
 
       protected override RectangleF ComputeBounds()
       {
-        return Font.FontRenderer.GetGlyphTableBounds(this.fontTables.bz, this.SourceFont.UnitsPerEm);
+        return Font.FontRenderer.GetGlyphTableBounds(this.fontTables.GlyfDrawData, this.SourceFont.UnitsPerEm);
       }
 
       protected override Font.GlyphInfo2 CreateGlyph(uint code, int codeLength)
@@ -486,7 +486,7 @@ namespace GrapeCity.Documents.Pdf.Text
         {
           // Without Unicode, the code is used directly as a glyph index when the fallback font has
           // an outline at that index; otherwise a space glyph is drawn.
-          if (this.fontTables.bz != null && (long) code < (long) this.fontTables.bz.g.Length && this.fontTables.bz.g[(int) code] != null)
+          if (this.fontTables.GlyfDrawData != null && (long) code < (long) this.fontTables.GlyfDrawData.Glyphs.Length && this.fontTables.GlyfDrawData.Glyphs[(int) code] != null)
             glyph.CharIndex = (ushort) code;
           else
             glyph.CharIndex = this.fontTables.MapChar(32);
@@ -508,7 +508,7 @@ namespace GrapeCity.Documents.Pdf.Text
         // the bounds are stretched by Width / Scale so the glyph fills the PDF width.
         glyph.Scale = (float) this.fontTables.GetGlyphWidth((int) glyph.CharIndex) / (float) this.SourceFont.UnitsPerEm;
         glyph.Rise = (float) this.fontTables.GetGlyphHeight((int) glyph.CharIndex) / (float) this.SourceFont.UnitsPerEm;
-        glyph.GlyphBounds = Font.FontRenderer.GetGlyphBounds(this.fontTables.bz, glyph.CharIndex, this.SourceFont.UnitsPerEm, glyph.Width / glyph.Scale);
+        glyph.GlyphBounds = Font.FontRenderer.GetGlyphBounds(this.fontTables.GlyfDrawData, glyph.CharIndex, this.SourceFont.UnitsPerEm, glyph.Width / glyph.Scale);
         return glyph;
       }
 
@@ -551,9 +551,9 @@ namespace GrapeCity.Documents.Pdf.Text
 
       protected override RectangleF ComputeBounds()
       {
-        if (this.fontTables.bz != null)
-          return Font.FontRenderer.GetGlyphTableBounds(this.fontTables.bz, this.SourceFont.UnitsPerEm);
-        return this.fontTables.bb != null ? Font.FontRenderer.GetCffBounds(this.fontTables.bb) : RectangleF.Empty;
+        if (this.fontTables.GlyfDrawData != null)
+          return Font.FontRenderer.GetGlyphTableBounds(this.fontTables.GlyfDrawData, this.SourceFont.UnitsPerEm);
+        return this.fontTables.CompactFontData != null ? Font.FontRenderer.GetCffBounds(this.fontTables.CompactFontData) : RectangleF.Empty;
       }
 
       /// <summary>
@@ -574,10 +574,10 @@ namespace GrapeCity.Documents.Pdf.Text
         glyph.CharIndex = this.GetGlyphId(glyph);
         glyph.Scale = (float) this.fontTables.GetGlyphWidth((int) glyph.CharIndex) / (float) this.SourceFont.UnitsPerEm;
         glyph.Rise = (float) this.fontTables.GetGlyphHeight((int) glyph.CharIndex) / (float) this.SourceFont.UnitsPerEm;
-        if (this.fontTables.bz != null)
-          glyph.GlyphBounds = Font.FontRenderer.GetGlyphBounds(this.fontTables.bz, glyph.CharIndex, this.SourceFont.UnitsPerEm, 1f);
+        if (this.fontTables.GlyfDrawData != null)
+          glyph.GlyphBounds = Font.FontRenderer.GetGlyphBounds(this.fontTables.GlyfDrawData, glyph.CharIndex, this.SourceFont.UnitsPerEm, 1f);
         else
-          glyph.GlyphBounds = this.fontTables.bb == null ? RectangleF.Empty : Font.FontRenderer.GetCffGlyphBounds(this.fontTables.bb, glyph.CharIndex);
+          glyph.GlyphBounds = this.fontTables.CompactFontData == null ? RectangleF.Empty : Font.FontRenderer.GetCffGlyphBounds(this.fontTables.CompactFontData, glyph.CharIndex);
         return glyph;
       }
 
