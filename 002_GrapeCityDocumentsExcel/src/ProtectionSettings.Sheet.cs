@@ -2,7 +2,7 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// A sheet's protection (sheetProtection) under the names the public worksheet reads it by: the
-    /// fields keep the element's attributes in their order (see SheetPartNames: the third field is
+    /// fields keep the element's attributes in their order (the third field is
     /// "sheet", ProtectWindows whether a password or hash is set). IsProtected the sheet flag,
     /// Enabled the second field, which the readers set to mirror the sheet flag and the public
     /// worksheet sets with it on worksheets only (not chart sheets), HasPassword whether a password

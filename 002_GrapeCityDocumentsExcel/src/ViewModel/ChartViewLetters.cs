@@ -57,7 +57,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         extension(ProtectionSettings protection)
         {
-            /// <summary>Whether the sheet is protected (the "sheet" flag, as SheetPartNames.e reads it).</summary>
+            /// <summary>Whether the sheet is protected (the "sheet" flag).</summary>
             public bool IsEnabled => protection.AllowFormatCells;
         }
 
