@@ -274,7 +274,7 @@ namespace GrapeCity.Documents.Fields
                     {
                         _url = uri.LocalPath;
                     }
-                    else
+                    else if (GrapeCity.Documents.Word.ImageData.IsPublicWebAddress(uri))
                     {
                         using var wc1 = new WebClient();
                         string tempFile = Path.GetTempFileName();

@@ -27,6 +27,10 @@ internal class PictureLayout : ShapeLayoutInfo
 			{
 				SharedLayout = new SharedPicture(picture, source.LocalPath, id_.ContentType);
 			}
+			else if (!GrapeCity.Documents.Word.ImageData.IsPublicWebAddress(source))
+			{
+				SharedLayout = new SharedPicture(picture);
+			}
 			else
 			{
 				using WebClient webClient = new WebClient();

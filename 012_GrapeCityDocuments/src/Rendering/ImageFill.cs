@@ -297,7 +297,7 @@ namespace GrapeCity.Documents.Rendering
 					{
 						this.imagePath = source.LocalPath;
 					}
-					else
+					else if (GrapeCity.Documents.Word.ImageData.IsPublicWebAddress(source))
 					{
 						using (WebClient webClient = new WebClient())
 						{

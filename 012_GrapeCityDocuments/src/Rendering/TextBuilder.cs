@@ -429,11 +429,11 @@ namespace GrapeCity.Documents.Rendering
       :base(picture, nodeLayout)
       {
         var imgData = picture.ImageData;
-        var bytes = ((GrapeCity.Documents.Word.EmbeddedImageData)imgData).ImageBytes;
+        var bytes = imgData.ImageBytes;
         if (bytes!=null)
         {
           this.SharedObject = new GrapeCity.Documents.Word.Layout.SharedPicture(
-            picture, bytes, ((GrapeCity.Documents.Word.EmbeddedImageData)imgData).ContentType);
+            picture, bytes, imgData.ContentType);
         }
         else
         {
@@ -445,7 +445,11 @@ namespace GrapeCity.Documents.Rendering
           else if (uri.IsFile && uri.IsLoopback)
           {
             this.SharedObject = new GrapeCity.Documents.Word.Layout.SharedPicture(
-              picture, uri.LocalPath, ((GrapeCity.Documents.Word.EmbeddedImageData)imgData).ContentType);
+              picture, uri.LocalPath, imgData.ContentType);
+          }
+          else if (!GrapeCity.Documents.Word.ImageData.IsPublicWebAddress(uri))
+          {
+            this.SharedObject = new GrapeCity.Documents.Word.Layout.SharedPicture(picture);
           }
           else
           {
@@ -455,7 +459,7 @@ namespace GrapeCity.Documents.Rendering
               this.Page.Layout.AddTempFile(fileName);
               client.DownloadFile(uri, fileName);
               this.SharedObject = new GrapeCity.Documents.Word.Layout.SharedPicture(
-                picture, fileName, ((GrapeCity.Documents.Word.EmbeddedImageData)imgData).ContentType);
+                picture, fileName, imgData.ContentType);
             }
           }
         }

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using DocumentFormat.OpenXml;
 using GrapeCity.Documents.Word.OpenXmlSchema;
 using A = DocumentFormat.OpenXml.Drawing;
@@ -317,6 +319,28 @@ namespace GrapeCity.Documents.Word
         /// Gets the bytes of the image, or null when the document does not hold them.
         /// </summary>
         public abstract byte[] ImageBytes { get; }
+
+        /// <summary>
+        /// Gets whether a linked image may be fetched from its address: only from a web server (http or https)
+        /// whose every address is public, never from a file share or a host of the machine's own networks.
+        /// </summary>
+        internal static bool IsPublicWebAddress(Uri uri)
+        {
+            if (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps)
+                return false;
+            IPAddress[] addresses;
+            try { addresses = Dns.GetHostAddresses(uri.DnsSafeHost); }
+            catch (SocketException) { return false; }
+            return addresses.Length > 0 && addresses.All(address =>
+            {
+                var a = address.IsIPv4MappedToIPv6 ? address.MapToIPv4() : address;
+                var b = a.GetAddressBytes();
+                if (IPAddress.IsLoopback(a) || a.IsIPv6LinkLocal || a.IsIPv6SiteLocal || a.IsIPv6UniqueLocal || a.Equals(IPAddress.IPv6Any))
+                    return false;
+                return b.Length != 4 || !(b[0] == 0 || b[0] == 10 || b[0] == 127 || b[0] == 169 && b[1] == 254
+                    || b[0] == 172 && (b[1] & 0xF0) == 16 || b[0] == 192 && b[1] == 168 || b[0] == 100 && (b[1] & 0xC0) == 64);
+            });
+        }
     }
 
     /// <summary>

@@ -153,6 +153,41 @@ namespace GrapeCity.Documents.Tests.Word.Layout
         }
 
         /// <summary>
+        /// A linked picture whose address is on this machine is laid out and saved without its image:
+        /// no web server of the machine's own networks is asked.
+        /// </summary>
+        [Fact]
+        public void LinkedPictureOnALocalHostIsNotFetched()
+        {
+            const string ns = "xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\" xmlns:wp=\"http://schemas.openxmlformats.org/drawingml/2006/wordprocessingDrawing\" xmlns:a=\"http://schemas.openxmlformats.org/drawingml/2006/main\" xmlns:r=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships\"";
+            const string picture = "<w:drawing " + ns + "><wp:inline><wp:extent cx=\"952500\" cy=\"952500\"/><wp:docPr id=\"1\" name=\"Picture 1\"/>" +
+                "<a:graphic><a:graphicData uri=\"http://schemas.openxmlformats.org/drawingml/2006/picture\"><pic:pic xmlns:pic=\"http://schemas.openxmlformats.org/drawingml/2006/picture\">" +
+                "<pic:nvPicPr><pic:cNvPr id=\"0\" name=\"p.png\"/><pic:cNvPicPr/></pic:nvPicPr><pic:blipFill><a:blip r:link=\"rIdLinked\"/><a:stretch><a:fillRect/></a:stretch></pic:blipFill>" +
+                "<pic:spPr><a:xfrm><a:off x=\"0\" y=\"0\"/><a:ext cx=\"952500\" cy=\"952500\"/></a:xfrm><a:prstGeom prst=\"rect\"/></pic:spPr></pic:pic></a:graphicData></a:graphic></wp:inline></w:drawing>";
+            // A port nothing listens on: a fetch would fail the save.
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var address = new System.Uri("http://localhost:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port + "/p.png");
+            listener.Stop();
+            var stream = new MemoryStream();
+            using (var docx = WordprocessingDocument.Create(stream, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
+            {
+                var main = docx.AddMainDocumentPart();
+                main.AddExternalRelationship("http://schemas.openxmlformats.org/officeDocument/2006/relationships/image", address, "rIdLinked");
+                main.Document = new W.Document(new W.Body(new W.Paragraph(new W.Run(new W.Drawing(picture)))));
+            }
+            stream.Position = 0;
+            var doc = new BrabeVelDocument();
+            doc.Load(stream);
+
+            using (var layout = new BrabeVelLayout(doc))
+            {
+                Assert.Single(layout.Pages);
+                layout.SaveAsPdf(new MemoryStream());
+            }
+        }
+
+        /// <summary>
         /// A shading's pattern decides its one colour (text and cell backgrounds): the fill colour
         /// for Clear and light patterns, the pattern colour for Solid and dark ones, none for
         /// Background (the table's shading shows through).
