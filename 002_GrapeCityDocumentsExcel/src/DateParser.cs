@@ -1595,11 +1595,13 @@ namespace GrapeCity.Documents.Excel
 								case DateTokenKind.SEP_Point:
 									if (usesColon)
 									{
+										int fractionStart = _position;
 										ReadEastAsianToken(out kind, out number);
 										if (number < 1000 && kind == DateTokenKind.EA_N)
 										{
 											_hasFraction = true;
-											_fraction = number;
+											// The digits read give the fraction of a second: "5" is 0.5, "05" is 0.05.
+											_fraction = number / Math.Pow(10d, _position - fractionStart);
 											ReadEastAsianToken(out kind, out number);
 											switch (kind)
 											{
@@ -1711,9 +1713,7 @@ namespace GrapeCity.Documents.Excel
 							date = date.AddHours(_number1);
 							date = date.AddMinutes(_number2);
 							date = date.AddSeconds(_number3);
-							// In this path `_fraction` holds the digits after the point as read
-							// (below 1000), and they are added as that many milliseconds.
-							_result = date.AddMilliseconds(_fraction);
+							_result = date.AddMilliseconds(_fraction * 1000d);
 							value = _result.ToOADate();
 							format = FormatMinuteSecondFraction;
 							state = DateFormatToken.END;
@@ -1959,8 +1959,7 @@ namespace GrapeCity.Documents.Excel
 				_result = _result.AddSeconds(_seconds);
 				if (_hasFraction)
 				{
-					// `_fraction` is a fraction of a second here (0.25 is 250 ms), unlike the East
-					// Asian path.
+					// `_fraction` is a fraction of a second here (0.25 is 250 ms).
 					_result = _result.AddMilliseconds(_fraction * 1000d);
 				}
 			}

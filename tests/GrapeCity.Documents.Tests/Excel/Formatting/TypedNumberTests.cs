@@ -62,6 +62,18 @@ namespace GrapeCity.Documents.Tests.Excel.Formatting
             Assert.Null(format);
         }
 
+        // A Chinese 下午 time with seconds' fraction: ".5" is half a second, ".05" a twentieth.
+        [Fact]
+        public void EastAsianTimeFractionIsPartOfASecond()
+        {
+            var book = new Workbook { Culture = new System.Globalization.CultureInfo("zh-CN") };
+            IRange cell = book.Worksheets[0].Range["A1"];
+            cell.Formula = "=VALUE(\"下午3:30:15.5\")*86400";
+            Assert.Equal(55815.5, (double)cell.Value, 6);
+            cell.Formula = "=VALUE(\"下午3:30:15.05\")*86400";
+            Assert.Equal(55815.05, (double)cell.Value, 6);
+        }
+
         // ASC/DBCS folding: ASCII, spaces, signs and katakana with their voiced marks, both ways.
         [Fact]
         public void WidthFoldingRoundTrips()
