@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Excel
             }
             else
             {
-                return ApplyCalcRules(operand.qo(0, PoolMode.None), context, true);
+                return ApplyCalcRules(operand.qo(0, PoolMode.None), context, rejectLambda);
             }
         }
 
