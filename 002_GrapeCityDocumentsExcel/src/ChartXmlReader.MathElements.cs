@@ -511,8 +511,8 @@ namespace GrapeCity.Documents.Excel
             return result;
         }
         /// <summary>
-        /// Reads a delimiter. Each e child overwrites Data, so when several e children are present
-        /// only the last one is kept.
+        /// Reads a delimiter. Each e child is added to Data in document order, one per delimited
+        /// argument.
         /// </summary>
         public static PlotArea ReadDelimiter(XmlReader reader)
         {
@@ -542,7 +542,7 @@ namespace GrapeCity.Documents.Excel
                             result.Layout = ReadDelimiterProperties(reader);
                             break;
                         case "e":
-                            result.Data = ReadMathElementWithProperties(reader);
+                            result.Data.Add(ReadMathElementWithProperties(reader));
                             break;
                     }
                 }

@@ -48,5 +48,19 @@ namespace GrapeCity.Documents.Tests.Excel.Xlsx
                 + "{\"n_\":\"headerFooter\",\"differentFirst\":\"1\",\"c_\":[{\"n_\":\"oddHeader\",\"c_\":\"&R&G\"},{\"n_\":\"oddFooter\",\"xml:space\":\"preserve\",\"c_\":[\"&R&P\",\" of &N\"]}]}]}",
                 form.ToJson());
         }
+
+        // A shape text's equation: a delimiter (m:d) keeps each of its delimited arguments, in order.
+        [Fact]
+        public void DelimiterKeepsEveryArgument()
+        {
+            const string xml = "<m:d xmlns:m=\"http://schemas.openxmlformats.org/officeDocument/2006/math\"><m:dPr/>"
+                + "<m:e><m:r><m:t>a</m:t></m:r></m:e><m:e><m:r><m:t>b</m:t></m:r></m:e></m:d>";
+            using (XmlReader reader = XmlReader.Create(new StringReader(xml)))
+            {
+                reader.MoveToContent();
+                var d = ChartXmlReader.ReadDelimiter(reader);
+                Assert.Equal(new[] { "a", "b" }, d.Data.ConvertAll(e => e.Pattern.Outline.Text));
+            }
+        }
     }
 }
