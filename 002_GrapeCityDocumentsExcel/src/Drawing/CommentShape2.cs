@@ -80,12 +80,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         public CommentShape2(IDrawingAnchor sheet, string name, CellComment comment, string textFrameText)
             : base(sheet)
         {
-            // Steps run in this order: text first, then font, anchor, clearing the text, then the
-            // line default. The anchor is computed before the text is cleared.
+            // Steps run in this order: clearing the text, the text, then font, anchor, then the
+            // line default.
             this.PlacementOption = Placement.FreeFloating;
             this.SetName(name);
             this.comment = comment;
 
+            this.ClearText();
             this.AddCommentText(textFrameText);
             base.isVisible = false;
 
@@ -96,7 +97,6 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             this.ConfigCommentTextBox();
             this.ComputeAnchor();
-            this.ClearText();
             this.ConfigCommentDefault();
         }
 
@@ -324,9 +324,9 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private void ApplyTextRuns(IList<Anchor> runs, DrawingContext2 context)
         {
-            (base.TextFrameInternal as FormatConverter<IList<Anchor>>).ApplyModel(runs, context);
-            // The text runs are applied and the frame is then cleared.
+            // The frame is cleared and the text runs are then applied.
             this.ClearText();
+            (base.TextFrameInternal as FormatConverter<IList<Anchor>>).ApplyModel(runs, context);
         }
 
         private IList<Anchor> BuildTextRuns(DrawingContext2 context, bool reuse = true)
@@ -794,6 +794,10 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private void ApplyMargins(MarginData margins)
         {
+            // A model without a text box (BuildVmlModel writes one only for margins that differ
+            // from the defaults) keeps the default margins.
+            if (margins == null)
+                return;
             if (margins.Bottom != null)
                 base.TextFrameInternal.MarginBottom = (float)FontMetrics.ParseNumberWithUnit(margins.Bottom);
             if (margins.Left != null)

@@ -36,5 +36,15 @@ namespace GrapeCity.Documents.Tests.Excel.Shapes
             Assert.Equal(144, box.Width, 1);
             Assert.Equal(120, box.Height, 1);
         }
+
+        // A note keeps its text when it is added and when its sheet is copied.
+        [Fact]
+        public void NoteKeepsItsTextWhenAddedAndWhenItsSheetIsCopied()
+        {
+            IWorksheet sheet = new Workbook().Worksheets[0];
+            Assert.Equal("Check the totals", sheet.Range["B2"].AddComment("Check the totals").Text);
+            IWorksheet copy = ((WorksheetImpl)sheet).Copy();
+            Assert.Equal("Check the totals", copy.Range["B2"].Comment.Text);
+        }
     }
 }
