@@ -438,6 +438,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
 
             current.RecalculateSizeFromAnchors();
+            current.RecalculatePositionFromAnchors();
           }
         }
       }

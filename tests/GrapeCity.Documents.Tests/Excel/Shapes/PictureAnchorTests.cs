@@ -37,6 +37,29 @@ namespace GrapeCity.Documents.Tests.Excel.Shapes
             Assert.Equal(120, box.Height, 1);
         }
 
+        // A picture that moves with its cells stands, after cells are inserted beside it, where
+        // its cells put it: the place it is saved at and opened again.
+        [Fact]
+        public void MovingPictureStandsWhereItsCellsSayAfterCellsAreInserted()
+        {
+            var workbook = new Workbook();
+            IWorksheet sheet = workbook.Worksheets[0];
+            var stream = new MemoryStream();
+            new GrapeCity.Documents.Imaging.GcBitmap(24, 20, true).SaveAsPng(stream);
+            stream.Position = 0;
+            IShape picture = sheet.Shapes.AddPicture("logo", stream, ImageType.PNG, 100, 70, 50, 40);
+            picture.Placement = Placement.Move;
+            ((Worksheet2)((WorksheetImpl)sheet).SheetDataAccess).Pictures.OnCellsInsertedOrDeleted(new CellRange5(0, 0, 2, 26), false, true);
+
+            var saved = new MemoryStream();
+            workbook.Save(saved, SaveFileFormat.Xlsx);
+            saved.Position = 0;
+            var opened = new Workbook();
+            opened.Open(saved, OpenFileFormat.Xlsx);
+            IShape back = opened.Worksheets[0].Shapes[0];
+            Assert.Equal((back.Left, back.Top), (picture.Left, picture.Top));
+        }
+
         // A note keeps its text when it is added and when its sheet is copied.
         [Fact]
         public void NoteKeepsItsTextWhenAddedAndWhenItsSheetIsCopied()
