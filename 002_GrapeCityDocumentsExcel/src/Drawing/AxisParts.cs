@@ -225,10 +225,11 @@ namespace GrapeCity.Documents.Excel.Drawing
           return DisplayUnit.TenMillions;
         case DisplayUnitModel.hundredMillions:
           return DisplayUnit.HundredMillions;
-        // Billions, trillions and percentage units have no built-in unit and map to Custom;
-        // unknown values map to None.
         case DisplayUnitModel.billions:
+          return DisplayUnit.ThousandMillions;
         case DisplayUnitModel.trillions:
+          return DisplayUnit.MillionMillions;
+        // The percentage unit has no display unit and maps to Custom; unknown values map to None.
         case DisplayUnitModel.percentage:
           return DisplayUnit.Custom;
         default:
