@@ -1117,7 +1117,7 @@ namespace GrapeCity.Documents.Excel
         Dictionary<string, GrapeCity.Documents.Excel.Forms.FormControlState> FormControlsByName { get; }
         List<GrapeCity.Documents.Excel.Forms.FormControlState> FormControls { get; }
         /// <summary>
-        /// Control property records kept apart from the live controls.
+        /// The control property records of the sheet's controls.
         /// </summary>
         List<GrapeCity.Documents.Excel.Forms.ControlProperties> FormControlsHistory { get; }
 

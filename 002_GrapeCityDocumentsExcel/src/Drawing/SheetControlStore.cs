@@ -35,9 +35,9 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// The drawing sheet of a worksheet (Worksheet2.Extents): the VML drawing of its comments and
     /// controls, its drawing anchors (the sheet's drawing layer), its x14 controls, its form control
-    /// states by order, by relationship id and by name, and the control property records kept apart
-    /// from the live controls (a control's properties go there when the control is deleted and leave
-    /// when it comes back).
+    /// states by order, by relationship id and by name, and the control property records of its
+    /// controls (a control's properties go there when the control is added and leave when it is
+    /// deleted).
     /// </summary>
     internal sealed class WorksheetDrawingSheet : IDrawingSheet
     {

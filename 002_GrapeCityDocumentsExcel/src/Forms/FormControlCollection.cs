@@ -205,9 +205,9 @@ internal class FormControlCollection : IControlCollection, IReadOnlyList<IContro
 		{
 			val.Properties = new ControlProperties(builder.BuildAnchor(bounds), builder.BuildControlPr(bounds), builder.BuildClientShape(bounds), builder.BuildShapeInfo(bounds));
 		}
-		// Takes the properties out of the drawing sheet's removed-controls store; RemoveControl
-		// below adds them back there.
-		drawingSheet.RemoveControl(val.Properties);
+		// Puts the properties in the drawing sheet's control records; RemoveControl below takes
+		// them out again.
+		drawingSheet.AddControl(val.Properties);
 		controls.Add(val);
 		ShapeCollection shapes = ((WorksheetImpl)Worksheet).SheetDataAccess.Shapes;
 		shape = new DrawingShape((Worksheet2)((WorksheetImpl)Worksheet).SheetDataAccess, val.Properties, bounds);
@@ -292,7 +292,7 @@ internal class FormControlCollection : IControlCollection, IReadOnlyList<IContro
 	{
 		controlsByName.Remove(control.Name);
 		controls.Remove(control);
-		drawingSheet.AddControl(control.Properties);
+		drawingSheet.RemoveControl(control.Properties);
 		Layout.UnregisterControl(control);
 	}
 
