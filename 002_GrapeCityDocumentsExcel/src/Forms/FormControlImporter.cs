@@ -3,6 +3,7 @@ using GrapeCity.Documents.Excel.Drawing.OOModels;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 
 namespace GrapeCity.Documents.Excel.Forms
 {
@@ -418,9 +419,10 @@ namespace GrapeCity.Documents.Excel.Forms
             {
                 return;
             }
-            // Only the first run of the first paragraph is read, and a run that is not a text run
-            // leaves the caption unset. Null run text becomes an empty string.
-            var t = shape?.n?.f?[0]?.e?[0] as TextRunElement;
+            // Only the first run of the first paragraph is read, and a paragraph without runs or a
+            // run that is not a text run leaves the caption unset. Null run text becomes an empty
+            // string.
+            var t = shape?.n?.f?[0]?.e?.FirstOrDefault() as TextRunElement;
             if (t is null)
             {
                 return;
