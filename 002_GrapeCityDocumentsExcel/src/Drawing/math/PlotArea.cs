@@ -6,15 +6,14 @@ namespace GrapeCity.Documents.Excel.Drawing.math
     {
         private TextBlock layout;
 
-        private List<Shape2> data;
+        private List<Shape2> data = new List<Shape2>();
 
         public TextBlock Layout { get => layout; set => layout = value; }
 
-        public List<Shape2> Data { get => data ?? (data = new List<Shape2>()); set => data = value; }
+        public List<Shape2> Data { get => data; set => data = value; }
 
         /// <summary>
-        /// Layout and Data stay shared between the original and the copy, unless Data was never read;
-        /// in that case each object later creates its own list.
+        /// Layout and Data stay shared between the original and the copy.
         /// </summary>
         public PlotArea Clone()
         {
