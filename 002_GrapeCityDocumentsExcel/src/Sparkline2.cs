@@ -147,7 +147,7 @@ namespace GrapeCity.Documents.Excel
                     }
                     if (cell.iwf != null && cell.iwf == a)
                     {
-                        var renamed = cell;
+                        var renamed = this.cells[index];
                         renamed.iwf = b;
                         this.cells[index] = renamed;
                         this.UpdateFormula();

@@ -263,5 +263,19 @@ namespace GrapeCity.Documents.Tests.Excel.Model
             CellFormat4[,] row = sheet.GetRangeData(0, 0, 1, 2);
             Assert.Equal(3, row[0, 1].Alignment.Indent);
         }
+
+        // A sheet that both ends of a sparkline's source name (Sheet1:Sheet1!A1:C1) is renamed at
+        // both ends when it is renamed, not at the last one alone.
+        [Fact]
+        public void SparklineSourceTakesTheNewNameAtBothEnds()
+        {
+            WorksheetImpl sheet = (WorksheetImpl)new Workbook().Worksheets[0];
+            sheet.Range["E1"].SparklineGroups.Add(SparkType.Line, "Sheet1:Sheet1!A1:C1");
+            Sparkline2 sparkline = ((Worksheet2)sheet.SheetDataAccess).Filters.SparklineGroups[0].Sparklines[0];
+            sparkline.GetCells();
+            sparkline.ReplaceSheetName("Sheet1", "Data");
+            Assert.Equal("Data", sparkline.GetCells()[0].SheetName);
+            Assert.Equal("Data", sparkline.GetCells()[0].LastSheetName);
+        }
     }
 }
