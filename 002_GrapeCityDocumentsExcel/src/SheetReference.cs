@@ -28,8 +28,8 @@ namespace GrapeCity.Documents.Excel
             SheetReference tR = this;
             if ((object)Sheet == (object)source)
                 tR.Sheet = target;
-            else if ((object)source.Workbook == (object)target.Workbook)
-                tR.Sheet = Sheet;
+            else if ((object)source.Workbook != (object)target.Workbook)
+                tR.Sheet = null;
             return tR;
         }
     }

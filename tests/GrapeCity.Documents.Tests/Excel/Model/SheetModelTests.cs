@@ -277,5 +277,20 @@ namespace GrapeCity.Documents.Tests.Excel.Model
             Assert.Equal("Data", sparkline.GetCells()[0].SheetName);
             Assert.Equal("Data", sparkline.GetCells()[0].LastSheetName);
         }
+
+        // A reference to another sheet of the source workbook, rebound for a sheet copied into a
+        // second workbook, keeps no sheet of the source; within one workbook it keeps its sheet.
+        [Fact]
+        public void ReferenceReboundIntoAnotherWorkbookLeavesTheSourcesOtherSheet()
+        {
+            Workbook book = new Workbook();
+            book.Worksheets.Add();
+            IWorkbookModel2 source = ((Worksheet2)((WorksheetImpl)book.Worksheets[0]).SheetDataAccess).Book.Protection;
+            IWorkbookModel2 target = ((Worksheet2)((WorksheetImpl)new Workbook().Worksheets[0]).SheetDataAccess).Book.Protection;
+            IWorksheet3 other = source.FindSheet("Sheet2", false);
+            SheetReference reference = new SheetReference { Sheet = other, Name = "Sheet2!A1" };
+            Assert.Null(reference.RebindSheet(source.FindSheet("Sheet1", false), target.FindSheet("Sheet1", false)).Sheet);
+            Assert.Same(other, reference.RebindSheet(source.FindSheet("Sheet1", false), source.FindSheet("Sheet1", false)).Sheet);
+        }
     }
 }
