@@ -401,7 +401,7 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (TableDefinition table in sheet.Tables.Tables)
                 {
-                    result = row < table.AutoFilter.AutoFilter.Range.StartRow + 1 || !(row < table.AutoFilter.AutoFilter.Range.EndRow);
+                    result &= row < table.AutoFilter.AutoFilter.Range.StartRow + 1 || !(row < table.AutoFilter.AutoFilter.Range.EndRow);
                 }
             }
             return result;
