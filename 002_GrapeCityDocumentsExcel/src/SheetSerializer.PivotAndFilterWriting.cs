@@ -767,7 +767,7 @@ namespace GrapeCity.Documents.Excel
             writer.WriteProperty("colHeaderRowHeight", (int)sheet.BaseRowHeight);
             writer.WriteProperty("rowHeaderColWidth", (int)sheet.DefaultRowHeight);
             // When the row default af is not positive, ad is used instead.
-            double rowHeight = FontMetrics.PixelsToPoints((sheet.Rows.af > 0.0) ? sheet.Rows.af : FontMetrics.PixelsToPoints(sheet.Rows.DefaultSize));
+            double rowHeight = FontMetrics.PixelsToPoints((sheet.Rows.af > 0.0) ? sheet.Rows.af : sheet.Rows.DefaultSize);
             writer.WriteProperty("rowHeight", rowHeight);
             // When the column af is not positive, ad is used. The workbook's default column width
             // is passed along for the pixel conversion.
