@@ -473,6 +473,9 @@ namespace GrapeCity.Documents.Excel
 				{
 					functionToken.Attributes = new LetFunction(this);
 				}
+				// Arguments left off the end of the call take the function's defaults, made as
+				// ParamList makes them for an invoker; those omitted inside the call stay as they are.
+				arguments.AddRange(System.Linq.Enumerable.Skip(new ParamList(this, functionToken.Attributes, new object[arguments.Count]).Items, arguments.Count));
 				var paramList = new ParamList(this, arguments);
 				var functionOperand = new CachedFormula(functionToken.Attributes, paramList, functionToken.FunctionName);
 				PushArrayRowArguments(functionToken, functionOperand);

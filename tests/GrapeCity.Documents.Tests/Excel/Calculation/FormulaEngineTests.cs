@@ -93,6 +93,17 @@ namespace GrapeCity.Documents.Tests.Excel.Calculation
         }
 
         [Fact]
+        public void TrailingArgumentsLeftOutTakeTheirDefaults()
+        {
+            // TAKE without its column count keeps every column; LEFT without its count takes one
+            // character.
+            this.sheet.Range["C1:D4"].Value = new object[,] { { 1d, 2d }, { 3d, 4d }, { 5d, 6d }, { 7d, 8d } };
+            Assert.Equal(2d, this.Calc("=COLUMNS(TAKE(C1:D4,2))"));
+            Assert.Equal(4d, this.Calc("=INDEX(TAKE(C1:D4,2),2,2)"));
+            Assert.Equal("a", this.Calc("=LEFT(\"abc\")"));
+        }
+
+        [Fact]
         public void PermutProbAndPercentOfReadTheirArguments()
         {
             // PERMUT truncates its arguments; PROB takes ten 0.1s as summing to 1; text that is
