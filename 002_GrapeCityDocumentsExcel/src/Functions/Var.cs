@@ -912,7 +912,7 @@ namespace GrapeCity.Documents.Excel.Functions
             if (cumulative)
             {
                 var error = ec.Error;
-                var ret = 1d - Distributions.FDistributionLowerTail(ref error, x, deg_freedom1, deg_freedom2); ;
+                var ret = Distributions.FDistributionLowerTail(ref error, x, deg_freedom1, deg_freedom2);
                 ec.Error = error;
                 return ret;
             }

@@ -104,6 +104,14 @@ namespace GrapeCity.Documents.Tests.Excel.Calculation
         }
 
         [Fact]
+        public void FDistCumulativeIsTheLowerTail()
+        {
+            // F.DIST(x, d1, d2, TRUE) is P(F <= x); F.DIST.RT is the rest.
+            Assert.Equal(0.9276767777118597, (double)this.Calc("=F.DIST(3,4,10,TRUE)"), 10);
+            Assert.Equal(0.0723232222881403, (double)this.Calc("=F.DIST.RT(3,4,10)"), 10);
+        }
+
+        [Fact]
         public void PermutProbAndPercentOfReadTheirArguments()
         {
             // PERMUT truncates its arguments; PROB takes ten 0.1s as summing to 1; text that is
