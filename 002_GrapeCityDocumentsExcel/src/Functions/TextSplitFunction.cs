@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace GrapeCity.Documents.Excel.Functions
 {
@@ -174,13 +175,6 @@ namespace GrapeCity.Documents.Excel.Functions
                                 else
                                 {
                                     var padding = CalcHelpers.GetArgumentCell(padWith, row, column);
-                                    // In case-insensitive mode only the text is lowered. The
-                                    // delimiters keep their case and are passed on to the split
-                                    // helper as written.
-                                    if (mode == 1)
-                                    {
-                                        cellText = cellText.ToLower();
-                                    }
 
                                     // A single text cell whose other arguments are omitted or
                                     // multi-area spills its full split grid. The grid replaces the
@@ -190,13 +184,13 @@ namespace GrapeCity.Documents.Excel.Functions
                                         (ignoreEmpty == null || ignoreEmpty.IsMultiArea) &&
                                         (padWith == null || padWith.IsMultiArea))
                                     {
-                                        result = SplitText(cellText, columnDelimiters, rowDelimiters, ignore, padding, false);
+                                        result = SplitText(cellText, columnDelimiters, rowDelimiters, ignore, mode == 1, padding, false);
                                         break;
                                     }
 
                                     // When split cell by cell, each output cell keeps only the
                                     // first piece of its split.
-                                    var cellResult = SplitText(cellText, columnDelimiters, rowDelimiters, ignore, padding);
+                                    var cellResult = SplitText(cellText, columnDelimiters, rowDelimiters, ignore, mode == 1, padding);
                                     result[row, column] = cellResult[0, 0];
                                 }
                             }
@@ -215,9 +209,9 @@ namespace GrapeCity.Documents.Excel.Functions
         /// soon as the first piece is written.
         /// </summary>
         private static CellGrid3 SplitText(string text, string[] columnDelimiters, string[] rowDelimiters, bool ignoreEmpty,
-            CalcValue padWith, bool firstOnly = true)
+            bool ignoreCase, CalcValue padWith, bool firstOnly = true)
         {
-            var lines = SplitByDelimiters(text, rowDelimiters);
+            var lines = SplitByDelimiters(text, rowDelimiters, ignoreCase);
             // With no column delimiters, each line becomes one row of a single-column grid.
             if (columnDelimiters.Length == 0)
             {
@@ -239,7 +233,7 @@ namespace GrapeCity.Documents.Excel.Functions
             {
                 for (var j = 0; j < lines.Length; j++)
                 {
-                    var lineParts = SplitByDelimiters(lines[j], columnDelimiters);
+                    var lineParts = SplitByDelimiters(lines[j], columnDelimiters, ignoreCase);
                     // When ignoreEmpty is set, empty pieces are dropped. A line left with no
                     // pieces is skipped entirely; partLines keeps the source line of each row of
                     // parts.
@@ -327,7 +321,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// <summary>
         /// With no delimiters, the whole text comes back as a single piece.
         /// </summary>
-        private static string[] SplitByDelimiters(string text, string[] delimiters)
+        private static string[] SplitByDelimiters(string text, string[] delimiters, bool ignoreCase)
         {
             if (delimiters.Length == 0)
             {
@@ -337,7 +331,11 @@ namespace GrapeCity.Documents.Excel.Functions
                 };
             }
 
-            return CalcHelpers.SplitAtDelimiters(text, delimiters, true);
+            // Match mode 1 matches the delimiters without regard to case, trying them in the same
+            // order at each position, and the pieces keep the text's case.
+            return ignoreCase
+                ? Regex.Split(text, string.Join("|", delimiters.Select(Regex.Escape)), RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)
+                : CalcHelpers.SplitAtDelimiters(text, delimiters, true);
         }
 
         /// <summary>

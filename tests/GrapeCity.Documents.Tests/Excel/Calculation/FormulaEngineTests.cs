@@ -104,6 +104,14 @@ namespace GrapeCity.Documents.Tests.Excel.Calculation
         }
 
         [Fact]
+        public void TextSplitMatchModeOneIgnoresCaseAndKeepsIt()
+        {
+            // Delimiters of either case split the text, and the pieces keep the text's case.
+            Assert.Equal("One", this.Calc("=INDEX(TEXTSPLIT(\"OneXTwo\",\"x\",,,1,\"-\"),1,1)"));
+            Assert.Equal("b", this.Calc("=INDEX(TEXTSPLIT(\"aXbxC\",\"X\",,,1,\"-\"),1,2)"));
+        }
+
+        [Fact]
         public void FDistCumulativeIsTheLowerTail()
         {
             // F.DIST(x, d1, d2, TRUE) is P(F <= x); F.DIST.RT is the rest.
