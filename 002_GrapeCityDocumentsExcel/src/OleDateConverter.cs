@@ -30,8 +30,8 @@ namespace GrapeCity.Documents.Excel
 			if (result.Millisecond >= 500)
 			{
 				result = result.AddSeconds(1d);
-				result = result.AddMilliseconds(-result.Millisecond);
 			}
+			result = result.AddMilliseconds(-result.Millisecond);
 			return result;
 		}
 

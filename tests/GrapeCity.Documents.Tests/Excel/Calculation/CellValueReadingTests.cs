@@ -22,5 +22,13 @@ namespace GrapeCity.Documents.Tests.Excel.Calculation
             Assert.Equal("FALSE", CellTextFormatter.Format(false, invariant));
             Assert.Equal("0.3", CellTextFormatter.Format(0.1 + 0.2, invariant));
         }
+
+        // A date serial, as a date validation reads its bounds, is rounded to the nearest second.
+        [Fact]
+        public void DateSerialsRoundToTheNearestSecond()
+        {
+            Assert.Equal(new System.DateTime(2023, 3, 15), OleDateConverter.ToDateTimeRounded(45000 + 0.4 / 86400));
+            Assert.Equal(new System.DateTime(2023, 3, 15, 0, 0, 1), OleDateConverter.ToDateTimeRounded(45000 + 0.6 / 86400));
+        }
     }
 }
