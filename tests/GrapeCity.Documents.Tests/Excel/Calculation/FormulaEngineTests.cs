@@ -93,6 +93,33 @@ namespace GrapeCity.Documents.Tests.Excel.Calculation
         }
 
         [Fact]
+        public void TrailingArgumentsLeftOutTakeTheirDefaults()
+        {
+            // TAKE without its column count keeps every column; LEFT without its count takes one
+            // character.
+            this.sheet.Range["C1:D4"].Value = new object[,] { { 1d, 2d }, { 3d, 4d }, { 5d, 6d }, { 7d, 8d } };
+            Assert.Equal(2d, this.Calc("=COLUMNS(TAKE(C1:D4,2))"));
+            Assert.Equal(4d, this.Calc("=INDEX(TAKE(C1:D4,2),2,2)"));
+            Assert.Equal("a", this.Calc("=LEFT(\"abc\")"));
+        }
+
+        [Fact]
+        public void TextSplitMatchModeOneIgnoresCaseAndKeepsIt()
+        {
+            // Delimiters of either case split the text, and the pieces keep the text's case.
+            Assert.Equal("One", this.Calc("=INDEX(TEXTSPLIT(\"OneXTwo\",\"x\",,,1,\"-\"),1,1)"));
+            Assert.Equal("b", this.Calc("=INDEX(TEXTSPLIT(\"aXbxC\",\"X\",,,1,\"-\"),1,2)"));
+        }
+
+        [Fact]
+        public void FDistCumulativeIsTheLowerTail()
+        {
+            // F.DIST(x, d1, d2, TRUE) is P(F <= x); F.DIST.RT is the rest.
+            Assert.Equal(0.9276767777118597, (double)this.Calc("=F.DIST(3,4,10,TRUE)"), 10);
+            Assert.Equal(0.0723232222881403, (double)this.Calc("=F.DIST.RT(3,4,10)"), 10);
+        }
+
+        [Fact]
         public void PermutProbAndPercentOfReadTheirArguments()
         {
             // PERMUT truncates its arguments; PROB takes ten 0.1s as summing to 1; text that is
