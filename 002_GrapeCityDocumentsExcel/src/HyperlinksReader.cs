@@ -24,8 +24,6 @@ namespace GrapeCity.Documents.Excel
 
         public override void ReadArray(JsonReader reader)
         {
-            ThemeColor2? nullable = null;
-            UnderlineType underlineType = UnderlineType.None;
             // Links are objects one level below the array, so each ends at depth num + 1.
             int num = reader.aah();
             while (reader.aai())
@@ -39,6 +37,8 @@ namespace GrapeCity.Documents.Excel
                 if (mIsTheme1)
                 {
                     Hyperlink2 _link = new Hyperlink2();
+                    ThemeColor2? nullable = null;
+                    UnderlineType underlineType = UnderlineType.None;
                     // flag records whether an r:id was seen, and str holds that id.
                     bool flag = false;
                     // str starts as the empty string and changes only when an r:id is read.

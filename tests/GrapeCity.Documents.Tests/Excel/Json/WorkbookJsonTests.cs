@@ -99,5 +99,20 @@ namespace GrapeCity.Documents.Tests.Excel.Json
             Assert.DoesNotContain("\"hAlign\"", json);
             Assert.Contains("\"formatter\":\"0.0\"", json);
         }
+
+        [Fact]
+        public void FromSjsJson_UnderlinesOnlyTheLinkThatAsksForIt()
+        {
+            // The second link has no lossless settings, so it takes none of the first one's style.
+            const string json = "{\"workbook\":{\"n_\":\"workbook\",\"c_\":[{\"n_\":\"sheets\",\"c_\":[{\"n_\":\"sheet\",\"name\":\"Sheet1\",\"sheetId\":\"1\",\"r:id\":\"rId1\"}]}],"
+                + "\"rels\":{\"n_\":\"Relationships\",\"c_\":[{\"n_\":\"Relationship\",\"Id\":\"rId1\",\"Type\":\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/worksheet\",\"Target\":\"worksheets/sheet1.xml\"}]}},"
+                + "\"sheets\":{\"sheet1\":{\"n_\":\"worksheet\",\"c_\":[{\"n_\":\"hyperlinks\",\"c_\":[{\"n_\":\"hyperlink\",\"ref\":\"A1\",\"location\":\"Sheet1!B5\",\"lossless\":{\"drawUnderline\":true}},"
+                + "{\"n_\":\"hyperlink\",\"ref\":\"A2\",\"location\":\"Sheet1!B6\"}]}]}}}";
+            var book = new Workbook();
+            book.FromSjsJson(json);
+            var links = ((Worksheet2)((WorksheetImpl)book.Worksheets[0]).SheetDataAccess).Names.Items;
+            Assert.NotNull(links[0].Style);
+            Assert.Null(links[1].Style);
+        }
     }
 }
