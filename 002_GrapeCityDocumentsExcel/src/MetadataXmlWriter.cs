@@ -38,8 +38,8 @@ namespace GrapeCity.Documents.Excel
 		}
 
 		/// <summary>
-		/// Child elements are emitted in a fixed order: metadataTypes, futureMetadata,
-		/// cellMetadata, metadataStrings, mdxMetadata, valueMetadata. Keep this order when adding
+		/// Child elements are emitted in a fixed order: metadataTypes, metadataStrings,
+		/// mdxMetadata, futureMetadata, cellMetadata, valueMetadata. Keep this order when adding
 		/// sections.
 		/// </summary>
 		internal static void WriteMetadataContent(RichValueMetadata metadata, XmlWriter writer)
@@ -53,6 +53,20 @@ namespace GrapeCity.Documents.Excel
 					WriteMetadataType(item, writer);
 				}
 				writer.WriteEndElement();
+			}
+			if (metadata.Styles != null && metadata.Styles.Items.Count > 0)
+			{
+				writer.WriteStartElement("metadataStrings");
+				writer.WriteAttributeString("count", metadata.Styles.Items.Count.ToString());
+				foreach (GrapeCity.Documents.Excel.Core.Style.SharedStringItem item3 in metadata.Styles.Items)
+				{
+					WriteSharedStringRecord(writer, "", "s", "", item3);
+				}
+				writer.WriteEndElement();
+			}
+			if (metadata.Groups != null)
+			{
+				WriteMdxMetadata(writer, "", "mdxMetadata", "", metadata.Groups);
 			}
 			if (metadata.Entries != null)
 			{
@@ -80,20 +94,6 @@ namespace GrapeCity.Documents.Excel
 				writer.WriteAttributeString("count", metadata.Links.Count.ToString());
 				WriteRecordCells(metadata.Links, writer);
 				writer.WriteEndElement();
-			}
-			if (metadata.Styles != null && metadata.Styles.Items.Count > 0)
-			{
-				writer.WriteStartElement("metadataStrings");
-				writer.WriteAttributeString("count", metadata.Styles.Items.Count.ToString());
-				foreach (GrapeCity.Documents.Excel.Core.Style.SharedStringItem item3 in metadata.Styles.Items)
-				{
-					WriteSharedStringRecord(writer, "", "s", "", item3);
-				}
-				writer.WriteEndElement();
-			}
-			if (metadata.Groups != null)
-			{
-				WriteMdxMetadata(writer, "", "mdxMetadata", "", metadata.Groups);
 			}
 			if (metadata.PendingLinks != null && metadata.PendingLinks.Count > 0)
 			{

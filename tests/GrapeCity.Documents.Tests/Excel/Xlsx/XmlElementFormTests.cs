@@ -62,5 +62,23 @@ namespace GrapeCity.Documents.Tests.Excel.Xlsx
                 Assert.Equal(new[] { "a", "b" }, d.Data.ConvertAll(e => e.Pattern.Outline.Text));
             }
         }
+
+        // The cell metadata part: its metadata strings come before the cell metadata, as the
+        // part's schema orders them.
+        [Fact]
+        public void MetadataStringsComeBeforeCellMetadata()
+        {
+            RichValueMetadata metadata = new RichValueMetadata();
+            metadata.Parts.Add(new MetadataType { FormatCode = "XLMDX", FontId = 120000 });
+            metadata.Styles = new StyleGroup();
+            metadata.Styles.Items.Add(new GrapeCity.Documents.Excel.Core.Style.SharedStringItem { Value = "[Measures].[Sales]" });
+            metadata.Links.Add(new RangeBounds { FirstIndex = 1, LastIndex = 0 });
+            StringWriter text = new StringWriter();
+            using (XmlWriter writer = XmlWriter.Create(text, new XmlWriterSettings { ConformanceLevel = ConformanceLevel.Fragment }))
+            {
+                MetadataXmlWriter.WriteMetadataContent(metadata, writer);
+            }
+            Assert.True(text.ToString().IndexOf("<metadataStrings") < text.ToString().IndexOf("<cellMetadata"), text.ToString());
+        }
     }
 }
