@@ -865,7 +865,8 @@ namespace GrapeCity.Documents.Excel.Reader
 
         /// <summary>
         /// Turns a JSON object into nested dictionaries. Objects become dictionaries, and arrays
-        /// become lists of dictionaries, dropping elements that are not objects.
+        /// become lists of dictionaries, dropping elements that are not objects. A "ranges" array
+        /// becomes a list of cell ranges.
         /// </summary>
         private void ReadResultAsHashTable(Dictionary<string, object> dic, JsonObject ps)
         {
@@ -878,7 +879,7 @@ namespace GrapeCity.Documents.Excel.Reader
                     ReadResultAsHashTable(child, (JsonObject)pv.Value);
                     dic.Add(key, child);
                 }
-                else if (pv.Value is JsonArray)
+                else if (pv.Value is JsonArray && key != "ranges")
                 {
                     List<Dictionary<string, object>> arr = new List<Dictionary<string, object>>();
                     ReadResultAsList(arr, (JsonArray)pv.Value);
@@ -886,7 +887,7 @@ namespace GrapeCity.Documents.Excel.Reader
                 }
                 else if (key == "ranges")
                 {
-                    dic.Add(key, ReadCellRange((JsonArray)pv.Value));
+                    dic.Add(key, ReadCellRange(pv.Value as JsonArray));
                 }
                 else
                 {
