@@ -162,8 +162,8 @@ namespace GrapeCity.Documents.Excel.Reader
 
         /// <summary>
         /// Groups the top-level "shape" elements by drawing kind. Within each kind, shapes keep the
-        /// order they have in the document. Linked picture shapes and kinds that are not listed are
-        /// dropped.
+        /// order they have in the document. The linked picture kind and kinds that are not listed
+        /// are dropped; a picture linked to cells (FmlaPict) has the graphic kind and is kept.
         /// </summary>
         private Drawing.DrawingData CommentToDrawing(VmlDrawingDocument document)
         {
@@ -181,10 +181,6 @@ namespace GrapeCity.Documents.Excel.Reader
                     {
                         var shape = CreateShape(element);
 
-                        // A shape counts as hyperlinked when the object returned by c() has a
-                        // non-empty at value.
-                        bool hasHyperlink = shape.GetClientData() != null && !string.IsNullOrEmpty(shape.GetClientData().at);
-
                         Drawing.DrawingKind kind = shape.ac;
                         switch (kind)
                         {
@@ -192,16 +188,11 @@ namespace GrapeCity.Documents.Excel.Reader
                             case Drawing.DrawingKind.ControlVmlDrawing:
                             case Drawing.DrawingKind.GraphicVmlDrawing:
                             case Drawing.DrawingKind.AutoShapeVmlDrawing:
-                                // A hyperlinked shape that would be the first of its kind is
-                                // dropped, and it does not open the layer. The next shape of that
-                                // kind without a hyperlink opens it. Once a layer exists,
-                                // hyperlinked shapes are added to it.
+                                // The first shape of a kind opens its layer, and later shapes of
+                                // that kind are added to it.
                                 if (!layers.ContainsKey(shape.ac))
                                 {
-                                    if (!hasHyperlink)
-                                    {
-                                        layers.Add(shape.ac, new List<Drawing.CommentShape>() { shape });
-                                    }
+                                    layers.Add(shape.ac, new List<Drawing.CommentShape>() { shape });
                                 }
                                 else
                                 {

@@ -55,5 +55,19 @@ namespace GrapeCity.Documents.Tests.Excel.Xlsx
 
             Assert.Equal(new[] { 1, 3, 5 }, new ParserSettings().ParseSelection("1, 3,x,5"));
         }
+
+        // A picture linked to cells is kept in its drawing even when it is the first of its kind.
+        [Fact]
+        public void LinkedPictureFirstOfItsKindIsKept()
+        {
+            const string vml = "{\"n_\":\"xml\",\"c_\":[{\"n_\":\"shape\",\"id\":\"Picture_x0020_1\",\"type\":\"#_x0000_t75\","
+                + "\"c_\":[{\"n_\":\"ClientData\",\"ObjectType\":\"Pict\",\"c_\":[{\"n_\":\"FmlaPict\",\"c_\":\"Sheet1!$A$1:$B$3\"}]}]}]}";
+            Worksheet2 sheet = (Worksheet2)((WorksheetImpl)new Workbook().Worksheets[0]).SheetDataAccess;
+            new GrapeCity.Documents.Excel.Reader.VmlDrawingReader(sheet, new LoadOptions((SpreadsheetDocument)sheet.Book))
+                .Read(new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(vml)));
+            DrawingLayer layer = Assert.Single(sheet.Extents.bz.e);
+            Assert.Equal(DrawingKind.GraphicVmlDrawing, layer.g);
+            Assert.Equal("Picture_x0020_1", Assert.Single(layer.i).Id);
+        }
     }
 }
