@@ -188,7 +188,7 @@ namespace GrapeCity.Documents.Excel
 
             if (model.e != null)
             {
-                writer.WritePropertyName("");
+                writer.WritePropertyName("cxnSp");
                 ChartXmlWriter.WriteConnector(writer, model.e);
                 writer.WriteEmptyProperty();
             }

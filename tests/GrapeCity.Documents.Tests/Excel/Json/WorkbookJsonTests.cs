@@ -87,6 +87,20 @@ namespace GrapeCity.Documents.Tests.Excel.Json
         }
 
         [Fact]
+        public void FromJson_GivesBackAConnector()
+        {
+            // The connector's drawing is written under cxnSp, the name the reader takes it by.
+            var source = new Workbook();
+            ((Worksheet2)((WorksheetImpl)source.Worksheets[0]).SheetDataAccess).Shapes.AddConnector(
+                GrapeCity.Documents.Excel.Drawing.ConnectorType.Straight, 10, 10, 100, 50);
+
+            var copy = new Workbook();
+            copy.FromJson(source.ToJson());
+            var shapes = ((Worksheet2)((WorksheetImpl)copy.Worksheets[0]).SheetDataAccess).Shapes.ShapeList;
+            Assert.True(Assert.Single(shapes).Connector);
+        }
+
+        [Fact]
         public void StyleToJson_WritesThePartsTheStyleIncludes()
         {
             // Each part is written by its own include flag: with the alignment left out the
