@@ -194,7 +194,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (model.b != null)
             {
-                writer.WritePropertyName("");
+                writer.WritePropertyName("grpSp");
                 ChartXmlWriter.WriteAnchorGroupShape(writer, model.b);
                 writer.WriteEmptyProperty();
             }

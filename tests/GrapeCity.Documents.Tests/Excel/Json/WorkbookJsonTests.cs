@@ -101,6 +101,19 @@ namespace GrapeCity.Documents.Tests.Excel.Json
         }
 
         [Fact]
+        public void FromJson_GivesBackAGroup()
+        {
+            // The group's drawing is written under grpSp, the name the reader takes it by.
+            var source = new Workbook();
+            ((Worksheet2)((WorksheetImpl)source.Worksheets[0]).SheetDataAccess).Shapes.AddGroup(10, 10, 100, 50);
+
+            var copy = new Workbook();
+            copy.FromJson(source.ToJson());
+            var shapes = ((Worksheet2)((WorksheetImpl)copy.Worksheets[0]).SheetDataAccess).Shapes.ShapeList;
+            Assert.Equal(GrapeCity.Documents.Excel.Drawing.ShapeType.Group, Assert.Single(shapes).Type);
+        }
+
+        [Fact]
         public void StyleToJson_WritesThePartsTheStyleIncludes()
         {
             // Each part is written by its own include flag: with the alignment left out the
