@@ -40,10 +40,8 @@ namespace GrapeCity.Documents.Excel
             if (string.Equals("_linkedentity2core", value.Descriptor.Name))
             {
                 // The core block is appended first, so the returned index is the core block's.
-                // Regular blocks for queued values are appended after it. The queue is drained
-                // only here.
+                // Regular blocks for queued values are appended after it.
                 index = GetLinkedEntity2CoreValueIndex(value);
-                ProcessQueue();
             }
             else if (string.Equals("_linkedentitycore", value.Descriptor.Name))
             {
@@ -57,6 +55,9 @@ namespace GrapeCity.Documents.Excel
             {
                 index = GetRegularValueIndex(value);
             }
+            // The queue is drained only here, after a value of any kind, so a linked-entity-2
+            // value nested in any value gets its regular block.
+            ProcessQueue();
 
             return index;
         }

@@ -154,5 +154,36 @@ namespace GrapeCity.Documents.Tests.Excel.Xlsx
             IDocumentProperty linked = book.CustomDocumentProperties.AddLinkToContent("Linked", "Source");
             Assert.Equal(42d, linked.Value);
         }
+
+        /// <summary>
+        /// A rich value whose property is a linked entity: the rich data written for the save holds
+        /// the entity's own block too, so the property reads back as the entity with its values.
+        /// </summary>
+        [Fact]
+        public void RichValueKeepsTheLinkedEntityInItsProperty()
+        {
+            var entityType = new DescriptorDefinition("_linkedentity2core");
+            foreach (string name in new[] { "%EntityServiceId", "_DisplayString", "%EntityId", "%EntityCulture", "_Icon", "Price" })
+            {
+                entityType.Properties.Add(new CustomProperty2 { d = name, e = name == "Price" ? RichDataKind.RealNumber : RichDataKind.String });
+            }
+            var entity = new RichValueRecord(entityType);
+            entity.Values[entityType.Properties[0]] = "268435456";
+            entity.Values[entityType.Properties[1]] = "Contoso";
+            entity.Values[entityType.Properties[2]] = "XNAS:CTSO";
+            entity.Values[entityType.Properties[3]] = "en-US";
+            entity.Values[entityType.Properties[5]] = 12.5;
+            var cardType = new DescriptorDefinition("_card");
+            cardType.Properties.Add(new CustomProperty2 { d = "Company", e = RichDataKind.RichValue });
+            var card = new RichValueRecord(cardType);
+            card.Values[cardType.Properties[0]] = entity;
+
+            var table = new RichValueTable();
+            table.GetOrAddObject(card);
+            int cardIndex = table.BuildRecords()[0];
+            Assert.True(RichValueReader.Create(table).ResolveLinkedCell(cardIndex).TryGetProperty("Company", out _, out object company));
+            Assert.True(((RichValueRecord)company).TryGetProperty("Price", out _, out object price));
+            Assert.Equal(12.5, price);
+        }
     }
 }
