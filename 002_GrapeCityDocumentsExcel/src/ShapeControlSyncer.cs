@@ -333,7 +333,7 @@ namespace GrapeCity.Documents.Excel
       Dictionary<int, ShapeBody> dictionary = new Dictionary<int, ShapeBody>();
       foreach (ShapeBody shape in this.Shapes)
       {
-        if (shape != null)
+        if (shape?.k?.c != null)
         {
           int m = shape.k.c.m;
           // A later shape with the same id overwrites the earlier one.
