@@ -216,8 +216,8 @@ namespace GrapeCity.Documents.Excel
         public bool IsDeferred
         {
             get { return isDeferred; }
-            // Turning deferral on keeps a copy of the settings. Turning it off copies that
-            // snapshot back onto this model, so changes made during deferral are undone.
+            // Turning deferral on keeps a copy of the settings. Turning it off drops that
+            // snapshot and refreshes, so changes made during deferral reach the layout.
             set
             {
                 if (isDeferred != value)
@@ -230,7 +230,7 @@ namespace GrapeCity.Documents.Excel
                     }
                     if (snapshot != null)
                     {
-                        CopySettings(this, snapshot);
+                        Refresh();
                         snapshot = null;
                     }
                 }
