@@ -188,13 +188,13 @@ namespace GrapeCity.Documents.Excel
 
             if (model.e != null)
             {
-                writer.WritePropertyName("");
+                writer.WritePropertyName("cxnSp");
                 ChartXmlWriter.WriteConnector(writer, model.e);
                 writer.WriteEmptyProperty();
             }
             if (model.b != null)
             {
-                writer.WritePropertyName("");
+                writer.WritePropertyName("grpSp");
                 ChartXmlWriter.WriteAnchorGroupShape(writer, model.b);
                 writer.WriteEmptyProperty();
             }
