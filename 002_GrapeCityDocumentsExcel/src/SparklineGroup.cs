@@ -375,7 +375,7 @@ namespace GrapeCity.Documents.Excel
         internal void SetRowColKind(SparklineRowCol column) {
             if (!this.AreDataRangesAdjacent() || column == SparklineRowCol.NonSquare)
                 throw new InvalidOperationException();
-            if (this.Sparklines[0].Cell.z != this.Sparklines.Count)
+            if (this.Sparklines[0].Cell.z != this.Sparklines.Count && this.Sparklines[0].Cell.y != this.Sparklines.Count)
                 throw new InvalidOperationException();
             if (this.GetRowColKind() == column)
                 return;

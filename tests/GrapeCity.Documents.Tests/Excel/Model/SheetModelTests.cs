@@ -278,6 +278,20 @@ namespace GrapeCity.Documents.Tests.Excel.Model
             Assert.Equal("Data", sparkline.GetCells()[0].LastSheetName);
         }
 
+        // A group plotted by columns over square data (A1:A3, B1:B3, C1:C3) switches to rows as a
+        // group plotted by rows switches to columns: each sparkline then reads its row.
+        [Fact]
+        public void SparklineGroupPlottedByColumnsSwitchesToRows()
+        {
+            WorksheetImpl sheet = (WorksheetImpl)new Workbook().Worksheets[0];
+            ISparklineGroup group = sheet.Range["E1:G1"].SparklineGroups.Add(SparkType.Line, "A1:C3");
+            group.SourceData = "A1:A3,B1:B3,C1:C3";
+            Assert.Equal(SparklineRowCol.ColumnsSquare, group.PlotBy);
+            group.PlotBy = SparklineRowCol.RowsSquare;
+            var sparklines = ((Worksheet2)sheet.SheetDataAccess).Filters.SparklineGroups[0].Sparklines;
+            Assert.Equal("Sheet1!A1:C1 Sheet1!A2:C2 Sheet1!A3:C3", string.Join(" ", sparklines.Select(s => s.Cell.g(s.Range.Row, s.Range.Column))));
+        }
+
         // A reference to another sheet of the source workbook, rebound for a sheet copied into a
         // second workbook, keeps no sheet of the source; within one workbook it keeps its sheet.
         [Fact]
