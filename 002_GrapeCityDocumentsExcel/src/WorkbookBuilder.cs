@@ -83,6 +83,8 @@ namespace GrapeCity.Documents.Excel
 					}
 				}
 			}
+			// Sheet-scoped names wait for their sheets, which are made below.
+			var scopedNames = new List<KeyValuePair<string, CellFormat5>>();
 			if (NameRefs != null)
 			{
 				foreach (var nameRef in NameRefs)
@@ -111,11 +113,7 @@ namespace GrapeCity.Documents.Excel
 						if (string.IsNullOrEmpty(nameRef.name))
 							result.CellMap.ek.Add(format);
 						else
-						{
-							var targetSheet = result.Worksheets2[nameRef.name];
-							if (targetSheet != null)
-								targetSheet.Formulas.ek.Add(format);
-						}
+							scopedNames.Add(new KeyValuePair<string, CellFormat5>(nameRef.name, format));
 						if (reference.Flags != CellReferenceFlags.Error)
 						{
 							CalcOperand operand;
@@ -194,6 +192,8 @@ namespace GrapeCity.Documents.Excel
 				sheet.SetName(this.GetSheetCount() > 0 ? GetSheetName(0) : "Sheet1");
 				sheet.UsedRangeCount = result.Worksheets2.Count + 1;
 			}
+			foreach (var pair in scopedNames)
+				result.Worksheets2[pair.Key]?.Formulas.ek.Add(pair.Value);
 			return result;
 		}
 

@@ -127,6 +127,23 @@ namespace GrapeCity.Documents.Tests.Excel.Xlsx
         }
 
         /// <summary>
+        /// The book an external link writes out keeps a name of the linked book that is scoped to
+        /// one of its sheets, on that sheet.
+        /// </summary>
+        [Fact]
+        public void ExternalBookKeepsItsSheetScopedName()
+        {
+            Workbook linked = new Workbook();
+            linked.Worksheets[0].Range["A1"].Value = 5;
+            ((WorksheetImpl)linked.Worksheets[0]).Names.Add("Local", "=Sheet1!$A$1");
+            Worksheet2 sheet = (Worksheet2)((WorksheetImpl)linked.Worksheets[0]).SheetDataAccess;
+            WorkbookBuilder builder = new WorkbookBuilder(null) { Workbook = (SpreadsheetDocument)sheet.Book };
+            builder.NameRefs.Add(new NameRef { name = "Sheet1", path = "Local" });
+            SpreadsheetDocument built = builder.Build();
+            Assert.Equal("Sheet1!$A$1", built.Worksheets2["Sheet1"].Formulas.ex("Local")?.Text);
+        }
+
+        /// <summary>
         /// The built-in revision number is text: its Type is String, as its value is.
         /// </summary>
         [Fact]
