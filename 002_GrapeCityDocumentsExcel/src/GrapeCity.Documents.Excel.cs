@@ -597,15 +597,11 @@ namespace GrapeCity.Documents.Excel {
         }
 
         /// <summary>
-        /// Each byte is written as its decimal number with no separators, so {1, 23} produces
-        /// "123".
+        /// The bytes are UTF-8 text written as it is, as the stream holds it.
         /// </summary>
         public override void WriteRawValue(byte[] array)
         {
-            for (int i = 0; i < array.Length; i++)
-            {
-                Append(array[i]);
-            }
+            Append(Encoding.UTF8.GetString(array));
         }
 
         public override void WriteRawValue(char[] array)

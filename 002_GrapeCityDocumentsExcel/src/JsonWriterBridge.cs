@@ -129,8 +129,8 @@ namespace GrapeCity.Documents.Excel
 
         public override void WriteRawValue(string text) => target.WriteRawValue2(text);
 
-        /// <summary>As JsonStreamWriter2 writes them: each byte's decimal number, with no separators.</summary>
-        public override void WriteRawValue(byte[] text) => target.WriteRawValue2(string.Concat(text));
+        /// <summary>As JsonStreamWriter2 writes them: the UTF-8 text the bytes hold.</summary>
+        public override void WriteRawValue(byte[] text) => target.WriteRawValue2(System.Text.Encoding.UTF8.GetString(text));
 
         public override void WriteRawValue(char[] valueArray) => target.WriteRawValue2(new string(valueArray));
     }

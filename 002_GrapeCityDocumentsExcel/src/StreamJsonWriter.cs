@@ -281,10 +281,7 @@ internal class StreamJsonWriter : JsonWriterBase
 
 	public override void WriteRawData(byte[] array)
 	{
-		for (int i = 0; i < array.Length; i++)
-		{
-			Write(array[i]);
-		}
+		writer.Write(Encoding.UTF8.GetString(array));
 	}
 
 	public override void WriteRawData(char[] array)

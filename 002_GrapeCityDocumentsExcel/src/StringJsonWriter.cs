@@ -257,10 +257,7 @@ internal class StringJsonWriter : JsonWriterBase
 
 	public override void WriteRawData(byte[] array)
 	{
-		for (int i = 0; i < array.Length; i++)
-		{
-			builder.Append(array[i]);
-		}
+		builder.Append(Encoding.UTF8.GetString(array));
 	}
 
 	public override void WriteRawData(char[] array)
