@@ -66,12 +66,12 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
         }
 
         /// <summary>
-        /// Merges item into the stored entry at index, and returns the index of the merged entry
-        /// after the equality lookup.
+        /// Merges item into a copy of the stored entry at index, and returns the index of the merged
+        /// entry after the equality lookup; the stored entry is left as it is.
         /// </summary>
         public int Update(int index, T item)
         {
-            PropertyBag bag = this.ItemAt(index);
+            PropertyBag bag = (PropertyBag)this.ItemAt(index).CloneProperties();
             bag.MergeMissing(item, true);
             return this.GetOrAdd((T)bag);
         }

@@ -186,7 +186,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
         /// </summary>
         public int UpdateStyle(int index, CellStyleData style)
         {
-            CellFormatXf xf = this.cellXfs.ItemAt(index);
+            CellFormatXf xf = (CellFormatXf)this.cellXfs.ItemAt(index).CloneProperties();
             xf.Properties = this.fonts.Update(xf.Properties, style.Properties);
             xf.HasProperties = this.fills.Update(xf.HasProperties, style.HasProperties);
             xf.ReplaceOnMerge = this.borders.Update(xf.ReplaceOnMerge, style.ReplaceOnMerge);

@@ -1,0 +1,31 @@
+using GrapeCity.Documents.Excel;
+using GrapeCity.Documents.Excel.TemplateSpread;
+using Xunit;
+using AxisKind = GrapeCity.Documents.Excel.TemplateSpread.AxisKind;
+using StyleSheet = GrapeCity.Documents.Excel.TemplateSpread.StyleSheet;
+using PatternFill = GrapeCity.Documents.Excel.TemplateSpread.PatternFill;
+
+namespace GrapeCity.Documents.Tests.Excel.Template
+{
+    // The template writer's output-side tables: styles shared by index, row sizes, merged-cell
+    // rectangles and the regions of a template context.
+    public class TemplateSpreadTests
+    {
+        private static CellStyleData Style(FontDefinition font) =>
+            new CellStyleData { Properties = font, HasProperties = new PatternFill(), ReplaceOnMerge = new BorderDefinition() };
+
+        // Making a bold form of a style adds a new entry: the style other cells hold keeps its
+        // plain font and is still found again by value.
+        [Fact]
+        public void UpdatingAStyleLeavesTheSharedEntryAsItWas()
+        {
+            var styles = new StyleSheet();
+            int plain = styles.AddStyle(Style(new FontDefinition { Json = "Arial" }));
+            int bold = styles.UpdateStyle(plain, Style(new FontDefinition { Bold = true }));
+            Assert.NotEqual(plain, bold);
+            Assert.False(styles.GetStyle(plain).Properties.Bold);
+            Assert.True(styles.GetStyle(bold).Properties.Bold);
+            Assert.Equal(plain, styles.AddStyle(Style(new FontDefinition { Json = "Arial" })));
+        }
+    }
+}
