@@ -110,7 +110,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
     }
 
     /// <summary>
-    /// Built lazily and never cleared in the shown code. Gaps between overrides use style 0 size;
+    /// Built lazily and cleared by SetStyle and ApplyStyle. Gaps between overrides use style 0 size;
     /// an override whose size is zero or less gets no run.
     /// </summary>
     private List<AxisRange> Ranges
@@ -333,6 +333,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
     {
       int styleId = Context.LayoutOptions.FindIndex(data);
       _sizeOverrides.SetValue(start, count, styleId);
+      _ranges = null;
     }
 
     /// <summary>
@@ -351,6 +352,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
       }
       foreach (RangeEntry<int> entry in updated)
         _sizeOverrides.SetRun(entry, true);
+      _ranges = null;
     }
 
     public void SetSize(int start, int count, double size)

@@ -27,5 +27,16 @@ namespace GrapeCity.Documents.Tests.Excel.Template
             Assert.True(styles.GetStyle(bold).Properties.Bold);
             Assert.Equal(plain, styles.AddStyle(Style(new FontDefinition { Json = "Arial" })));
         }
+
+        // A row height set after the sizes were read shows in the next read.
+        [Fact]
+        public void RowSizesFollowAStyleSetAfterTheyWereRead()
+        {
+            var axis = new AxisLayout(new TemplateContext(null, false).Regions.Add("Sheet1"), AxisKind.Row);
+            Assert.Equal(11.25, axis.ExportSizes().GetValue(0));
+            axis.SetStyle(0, 2, new AxisData { Extent = 40 });
+            Assert.Equal(30d, axis.ExportSizes().GetValue(1));
+            Assert.Equal(11.25, axis.ExportSizes().GetValue(2));
+        }
     }
 }
