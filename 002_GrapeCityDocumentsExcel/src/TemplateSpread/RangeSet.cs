@@ -626,7 +626,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
 			}
 			bool flag = false;
 			int num = Lookup.b(row, column, out flag);
-			if (num < 0 | flag)
+			if (num < 0 | !flag)
 			{
 				return CellRange5.Empty;
 			}
@@ -804,9 +804,8 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
 		{
 			bool flag;
 			int i = Lookup.b(row, column, out flag);
-			// Returns null when the lookup flags an ambiguous hit. Unlike RectAt, a negative index
-			// is not checked here.
-			if (flag)
+			// The lookup's flag tells whether a span covers the cell; returns null when none does.
+			if (!flag)
 			{
 				return null;
 			}

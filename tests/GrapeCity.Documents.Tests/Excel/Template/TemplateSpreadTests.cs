@@ -38,5 +38,18 @@ namespace GrapeCity.Documents.Tests.Excel.Template
             Assert.Equal(30d, axis.ExportSizes().GetValue(1));
             Assert.Equal(11.25, axis.ExportSizes().GetValue(2));
         }
+
+        // A cell inside a merged rectangle gives that rectangle; a cell outside all of them gives
+        // none.
+        [Fact]
+        public void RectLookupGivesTheCoveringRectOrNone()
+        {
+            var set = new RangeSet();
+            set.AddRect(new CellRange5(1, 1, 2, 2));
+            Assert.Equal(new CellRange5(1, 1, 2, 2), set.RectOrNull(2, 2));
+            Assert.Null(set.RectOrNull(5, 5));
+            Assert.Equal(new CellRange5(1, 1, 2, 2), set.RectAt(1, 2));
+            Assert.Equal(CellRange5.Empty, set.RectAt(5, 5));
+        }
     }
 }
