@@ -24,8 +24,8 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
       TemplateRegion region = new TemplateRegion(this.Context.AllowMerge);
       region.Name = name;
       region.Context = this.Context;
-      this.regions.Add(region);
       this.regionsByName.Add(region.Name, region);
+      this.regions.Add(region);
       return region;
     }
 

@@ -51,5 +51,15 @@ namespace GrapeCity.Documents.Tests.Excel.Template
             Assert.Equal(new CellRange5(1, 1, 2, 2), set.RectAt(1, 2));
             Assert.Equal(CellRange5.Empty, set.RectAt(5, 5));
         }
+
+        // A second region under a name already taken is refused and not listed.
+        [Fact]
+        public void ARegionRefusedForItsNameIsNotListed()
+        {
+            var regions = new TemplateContext(null, false).Regions;
+            regions.Add("Sheet1");
+            Assert.Throws<System.ArgumentException>(() => regions.Add("Sheet1"));
+            Assert.Equal(1, regions.RegionCount);
+        }
     }
 }
