@@ -90,7 +90,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (current != null)
                     {
-                        current = ((IDataRecord)current).GetValue(part);
+                        current = (current as IDataRecord)?.GetValue(part);
                     }
                 }
             }
