@@ -69,8 +69,9 @@ namespace GrapeCity.Documents.Excel
                     }
 
                     // The first list met uses the row index, clamped to 0 or more. Any deeper list
-                    // always uses element 0, so only the outermost list varies by row.
-                    current = listVisited ? list[0] : list[Math.Max(index, 0)];
+                    // always uses element 0, so only the outermost list varies by row; an empty
+                    // deeper list has no element and the path reads null.
+                    current = listVisited ? (list.Count > 0 ? list[0] : null) : list[Math.Max(index, 0)];
                     listVisited = true;
                 }
 
