@@ -639,9 +639,9 @@ namespace GrapeCity.Documents.Excel
     {
       if (this.ranges.Count == 0)
         return CellRange5.Empty;
-      bool notFound;
-      int index = this.RangeIndex.b(a, b, out notFound);
-      return index < 0 || notFound ? CellRange5.Empty : this.ranges[index];
+      bool found;
+      int index = this.RangeIndex.b(a, b, out found);
+      return index < 0 || !found ? CellRange5.Empty : this.ranges[index];
     }
 
     public bool AreDisjoint(IEnumerable<CellRange5> a)
@@ -799,10 +799,10 @@ namespace GrapeCity.Documents.Excel
 
     public CellRange5? FindRangeOrNull(int a, int b)
     {
-      bool notFound;
-      int index = this.RangeIndex.b(a, b, out notFound);
+      bool found;
+      int index = this.RangeIndex.b(a, b, out found);
       // Returns null when no range covers the cell.
-      return !notFound ? new CellRange5?(this.ranges[index]) : new CellRange5?();
+      return found ? new CellRange5?(this.ranges[index]) : new CellRange5?();
     }
 
     public void RemoveFlagged()

@@ -24,6 +24,18 @@ namespace GrapeCity.Documents.Tests.Excel.Model
             Assert.True(sheet.AutoFilter.Filters[2].On);
         }
 
+        // The merge lookup gives the merge that covers a cell, and none for a cell outside every merge.
+        [Fact]
+        public void MergeLookupGivesTheCoveringMergeOrNone()
+        {
+            WorksheetImpl sheet = (WorksheetImpl)new Workbook().Worksheets[0];
+            sheet.Range["B2:C3"].Merge();
+            Worksheet2 model = (Worksheet2)sheet.SheetDataAccess;
+            Assert.Equal(new CellRange5(1, 1, 2, 2), model.FindCell(2, 2));
+            Assert.Null(model.FindCell(9, 9));
+            Assert.True(model.GetCellRegion(9, 9).IsEmpty);
+        }
+
         // The rows a filter hides, asked for with its header row, lie in its range: the rows above
         // a range that starts at row 3 (index 2) are not filtered.
         [Fact]
