@@ -252,7 +252,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
                     y += item.TotalHeight + this.VerticalGap;
                     if (i % layout.ItemsPerColumn == layout.ItemsPerColumn - 1)
                     {
-                        x += item.TotalWidth + this.HorizontalGap;
+                        x += span + this.HorizontalGap;
                         y = 1;
                     }
                 }

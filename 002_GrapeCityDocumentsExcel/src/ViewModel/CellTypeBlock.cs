@@ -208,7 +208,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
           num3 += item.i + this.RowGap;
           if (index % grid.b == grid.b - 1)
           {
-            num2 += item.h + this.ColumnGap;
+            num2 += grid.a[index1] + this.ColumnGap;
             num3 = 1.0;
           }
         }
