@@ -760,22 +760,22 @@ namespace GrapeCity.Documents.Excel{
             }
             if ((type & UsedRangeType.Axis) == UsedRangeType.Axis)
             {
-                foreach (PositionEntry<double> item2 in this.ColumnSpans.ap)
+                foreach (PositionEntry<double> item2 in this.RowSpans.ap)
                 {
                     hashSet.Add(item2.jbr);
                     hashSet.Add(item2.jbs);
                 }
-                foreach (IndexRange item3 in this.ColumnSpans.ao)
+                foreach (IndexRange item3 in this.RowSpans.ao)
                 {
                     hashSet.Add(item3.Start);
                     hashSet.Add(item3.End);
                 }
-                foreach (PositionEntry<int> entry in this.ColumnSpans.at)
+                foreach (PositionEntry<int> entry in this.RowSpans.at)
                 {
                     hashSet.Add(entry.jbr);
                     hashSet.Add(entry.jbs);
                 }
-                foreach (int index in this.ColumnSpans.au)
+                foreach (int index in this.RowSpans.au)
                 {
                     hashSet.Add(index);
                     hashSet.Add(index + 1);

@@ -442,7 +442,7 @@ namespace GrapeCity.Documents.Excel
             return Columns.GetDisplaySize(index, true);
         }
         /// <summary>
-        /// Returns the sorted, duplicate-free start and end boundaries of style runs and of column
+        /// Returns the sorted, duplicate-free start and end boundaries of style runs and of row
         /// size, descriptor and style runs. Each collapsed point contributes itself and the index
         /// after it.
         /// </summary>
@@ -466,22 +466,22 @@ namespace GrapeCity.Documents.Excel
             }
             if ((usedRange & UsedRangeType.Axis) == UsedRangeType.Axis)
             {
-                foreach (RangeEntry<double> p in Columns.SizeRuns)
+                foreach (RangeEntry<double> p in Rows.SizeRuns)
                 {
                     ret.Add(p.Start);
                     ret.Add(p.End);
                 }
-                foreach (IndexSpan p in Columns.Descriptors)
+                foreach (IndexSpan p in Rows.Descriptors)
                 {
                     ret.Add(p.Start);
                     ret.Add(p.End);
                 }
-                foreach (RangeEntry<int> p in Columns.at)
+                foreach (RangeEntry<int> p in Rows.at)
                 {
                     ret.Add(p.Start);
                     ret.Add(p.End);
                 }
-                foreach (int p in Columns.CollapsedPoints)
+                foreach (int p in Rows.CollapsedPoints)
                 {
                     ret.Add(p);
                     ret.Add(p + 1);

@@ -278,6 +278,20 @@ namespace GrapeCity.Documents.Tests.Excel.Model
             Assert.Equal("Data", sparkline.GetCells()[0].LastSheetName);
         }
 
+        // The used row indexes and the row runs come from the rows: a row of its own height (row
+        // 5) bounds a run with its height; a wide column (B) is no row boundary.
+        [Fact]
+        public void UsedRowIndexesAndRowRunsComeFromTheRows()
+        {
+            WorksheetImpl sheet = (WorksheetImpl)new Workbook().Worksheets[0];
+            sheet.Range["5:5"].RowHeight = 30;
+            sheet.Range["B:B"].ColumnWidth = 20;
+            Worksheet2 model = (Worksheet2)sheet.SheetDataAccess;
+            Assert.Equal(new[] { 4, 5 }, model.GetUsedIndexes(UsedRangeType.Axis));
+            SheetRowEntry entry = Assert.Single(model.GetVisibleRows(new CellRange5(0, 0, 10, 3), false));
+            Assert.Equal((5, 5, 30d), (entry.Row, entry.SpanEnd, entry.Height));
+        }
+
         // A reference to another sheet of the source workbook, rebound for a sheet copied into a
         // second workbook, keeps no sheet of the source; within one workbook it keeps its sheet.
         [Fact]
