@@ -214,17 +214,15 @@ namespace GrapeCity.Documents.Excel
 				{
 					break;
 				}
-				if (num < range.EndRow)
+				while (reader.NextAttribute())
 				{
-					while (reader.NextAttribute())
+					if (reader.kpj == 1 && reader.kpd[reader.kpi] == 'r')
 					{
-						if (reader.kpj == 1 && reader.kpd[reader.kpi] == 'r')
-						{
-							num = reader.GetAttributeInt() - 1;
-						}
+						num = reader.GetAttributeInt() - 1;
 					}
 				}
-				else
+				// The row's r, when it has one, is its number for the EndRow check.
+				if (num >= range.EndRow)
 				{
 					return;
 				}
@@ -249,17 +247,6 @@ namespace GrapeCity.Documents.Excel
 							reader.NextBoundary();
 							if (reader.kpf <= rowDepth)
 							{
-								break;
-							}
-							// Once a cell reaches EndColumn the rest of the row is skipped in one
-							// pass.
-							if (rowColumn >= range.EndColumn)
-							{
-								do
-								{
-									reader.NextBoundary();
-								}
-								while (reader.kpf > rowDepth);
 								break;
 							}
 							ExternalLinkHelper.CellValueType cellValueType = ExternalLinkHelper.CellValueType.Number;
@@ -306,6 +293,17 @@ namespace GrapeCity.Documents.Excel
 									}
 									break;
 								}
+							}
+							// Once a cell reaches EndColumn, by its r when it has one, the rest of
+							// the row is skipped in one pass.
+							if (rowColumn >= range.EndColumn)
+							{
+								do
+								{
+									reader.NextBoundary();
+								}
+								while (reader.kpf > rowDepth);
+								break;
 							}
 							if (rowColumn >= sheet.Data.Columns.Count)
 							{

@@ -231,18 +231,19 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                // Returns at the first row at or past range.r and leaves the rest of sheetData
-                // unread. The caller stops reading the part after this.
-                if (row >= range.r)
-                {
-                    return;
-                }
                 while (reader.j())
                 {
                     if (reader.kyq == 1 && reader.kyk[reader.kyp] == 'r')
                     {
                         row = reader.o() - 1;
                     }
+                }
+                // Returns at the first row at or past range.r, by its r when it has one, and
+                // leaves the rest of sheetData unread. The caller stops reading the part after
+                // this.
+                if (row >= range.r)
+                {
+                    return;
                 }
                 if (reader.kyl != XmlNodeKind.StartEnd)
                 {
@@ -264,17 +265,6 @@ namespace GrapeCity.Documents.Excel
                             reader.h();
                             if (reader.kym <= rowDepth)
                             {
-                                break;
-                            }
-                            // The first cell at or past range.q ends the row. The remaining cells
-                            // are consumed unread.
-                            if (column >= range.q)
-                            {
-                                do
-                                {
-                                    reader.h();
-                                }
-                                while (reader.kym > rowDepth);
                                 break;
                             }
                             // A cell without a t attribute is read as a number.
@@ -325,6 +315,17 @@ namespace GrapeCity.Documents.Excel
                                         column = CellReferenceHelper.d(reader.kyk, reader.kyr, reader.kys);
                                     }
                                 }
+                            }
+                            // The first cell at or past range.q, by its r when it has one, ends the
+                            // row. The remaining cells are consumed unread.
+                            if (column >= range.q)
+                            {
+                                do
+                                {
+                                    reader.h();
+                                }
+                                while (reader.kym > rowDepth);
+                                break;
                             }
                             // Size grows before the range.o check, so skipped cells still widen
                             // the sheet.

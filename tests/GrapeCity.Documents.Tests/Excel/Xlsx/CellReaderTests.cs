@@ -50,5 +50,27 @@ namespace GrapeCity.Documents.Tests.Excel.Xlsx
                 "Start:x:c@3 r=E5", "StartEnd:x:v@4", "End:x:c@3", "End:x:row@2", "End:x:sheetData@1", "End:x:worksheet@0",
             }, seen);
         }
+
+        // A range's end is checked on a row's or cell's own number (its r), not on the count of
+        // elements before it: the sparse row 100 and cell Z1 lie past a range of two rows and
+        // columns and are not loaded.
+        [Fact]
+        public void SheetDataStopsAtTheRangeEndByTheRowAndCellNumbers()
+        {
+            const string xml = "<worksheet><sheetData><row r=\"1\"><c r=\"A1\"><v>1</v></c><c r=\"Z1\"><v>2</v></c></row>"
+                + "<row r=\"100\"><c r=\"A100\"><v>3</v></c></row></sheetData></worksheet>";
+            var book = new Workbook();
+            var sheet = (WorksheetImpl)book.Worksheets[0];
+            using (var reader = new CellReader(new StringReader(xml)))
+            {
+                while (reader.NextBoundary() && reader.u != "sheetData")
+                {
+                }
+                WorkbookReader.ReadSheetData((Worksheet2)sheet.SheetDataAccess, (SpreadsheetDocument)book.Model, reader, new CellRange5(0, 0, 2, 2));
+            }
+            Assert.Equal(1d, sheet.Range["A1"].Value);
+            Assert.Null(sheet.Range["Z1"].Value);
+            Assert.Null(sheet.Range["A100"].Value);
+        }
     }
 }
