@@ -57,10 +57,10 @@ RepeatedArguments = new ParameterList(new ExpectedValueTypes[]{ ExpectedValueTyp
                         state.Error = value.ErrorValue;
                         return 0;
                     }
-                    // A single value is converted to a number, and failing conversion ends the
-                    // evaluation with that error; an empty value (ValueType None) adds nothing and
-                    // takes no period.
-                    if (!value.IsSingleCell)
+                    // A single typed value is converted to a number, and failing conversion ends
+                    // the evaluation with that error; an empty value (ValueType None) adds nothing
+                    // and takes no period.
+                    if (value.Kind == OperandKind.Const && !value.IsSingleCell)
                     {
                         if (value.ValueType != CellValueType2.Empty)
                         {
@@ -80,8 +80,9 @@ RepeatedArguments = new ParameterList(new ExpectedValueTypes[]{ ExpectedValueTyp
                     }
                     else 
                     {
-                        // For a multi-cell reference, only numeric cells add a term and use a
-                        // period; other non-error cells are passed over without using a period.
+                        // For a reference (of one cell or more) or an array, only numeric cells
+                        // add a term and use a period; other non-error cells are passed over
+                        // without using a period.
                         value.Prepare();
                         while (value.IsEmpty())
                         {

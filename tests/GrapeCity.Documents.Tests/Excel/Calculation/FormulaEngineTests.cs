@@ -120,6 +120,17 @@ namespace GrapeCity.Documents.Tests.Excel.Calculation
         }
 
         [Fact]
+        public void NpvSkipsTextAndLogicalsInCellsButCountsThemTyped()
+        {
+            // A cell of text or a logical given on its own is passed over, as in a range, and
+            // takes no period; typed, TRUE counts as 1 and "121" as a number.
+            this.sheet.Range["C1:C4"].Value = new object[,] { { 110d }, { "n/a" }, { true }, { 121d } };
+            Assert.Equal(200d, (double)this.Calc("=NPV(0.1,C1,C2,C3,C4)"), 10);
+            Assert.Equal(200d, (double)this.Calc("=NPV(0.1,C1:C4)"), 10);
+            Assert.Equal(100d + 1 / 1.21 + 121 / 1.331, (double)this.Calc("=NPV(0.1,110,TRUE,\"121\")"), 10);
+        }
+
+        [Fact]
         public void PermutProbAndPercentOfReadTheirArguments()
         {
             // PERMUT truncates its arguments; PROB takes ten 0.1s as summing to 1; text that is
