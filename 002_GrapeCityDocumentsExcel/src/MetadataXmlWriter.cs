@@ -323,12 +323,12 @@ namespace GrapeCity.Documents.Excel
 			writer.WriteStartElement("futureMetadata");
 			writer.WriteAttributeString("name", metadata.PartName);
 			writer.WriteAttributeString("count", metadata.Entries.Count.ToString());
-			writer.WriteStartElement("bk");
-			writer.WriteStartElement("extLst");
-			// All entries share one bk/extLst, and each entry gets its own ext. The count is the
-			// number of entries, not the number of bk elements.
+			// Each entry gets its own bk (the count is the number of bk elements, which cell
+			// metadata records index), holding an extLst with one ext.
 			foreach (FlagPair2 flags in metadata.Entries)
 			{
+				writer.WriteStartElement("bk");
+				writer.WriteStartElement("extLst");
 				writer.WriteStartElement("ext");
 				writer.WriteAttributeString("uri", "{bdbb8cdc-fa1e-496e-a857-3c3f30c029c3}");
 				writer.WriteStartElement("xda", "dynamicArrayProperties", null);
@@ -336,9 +336,9 @@ namespace GrapeCity.Documents.Excel
 				writer.WriteAttributeString("fCollapsed", (flags.Second ? "1" : "0"));
 				writer.WriteEndElement();
 				writer.WriteEndElement();
+				writer.WriteEndElement();
+				writer.WriteEndElement();
 			}
-			writer.WriteEndElement();
-			writer.WriteEndElement();
 			writer.WriteEndElement();
 		}
 
@@ -347,7 +347,7 @@ namespace GrapeCity.Documents.Excel
 			writer.WriteStartElement("futureMetadata");
 			writer.WriteAttributeString("name", metadata.PartName);
 			writer.WriteAttributeString("count", metadata.Entries.Count.ToString());
-			// Unlike dynamic arrays, every rich value entry gets its own bk, holding an rvb
+			// As with dynamic arrays, every rich value entry gets its own bk, holding an rvb
 			// element with its index.
 			foreach (IndexEntry entry in metadata.Entries)
 			{
