@@ -4072,8 +4072,8 @@ namespace GrapeCity.Documents.Excel
 			System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>> selection = new System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>>();
 			int columnOffset = (range.Column - model.DataBounds.Column);
 			int rowOffset = (range.Row - model.DataBounds.Row);
-			this.CollectSelection(rowOffset, range.RowCount, selection, this.RowItems);
-			this.CollectSelection(columnOffset, range.ColumnCount, selection, this.ColumnItems);
+			this.CollectSelection(rowOffset, rowOffset + range.RowCount, selection, this.RowItems);
+			this.CollectSelection(columnOffset, columnOffset + range.ColumnCount, selection, this.ColumnItems);
 			System.Collections.Generic.List<int> completeFields = new System.Collections.Generic.List<int>();
 			foreach (System.Collections.Generic.KeyValuePair<int, System.Collections.Generic.List<int>> entry in selection)
 			{
