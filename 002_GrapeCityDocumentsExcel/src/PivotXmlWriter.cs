@@ -1685,9 +1685,7 @@ namespace GrapeCity.Documents.Excel
 
             if (pivotArea.Priority != -1)
             {
-                // This uses culture-sensitive int formatting, unlike the invariant format used
-                // elsewhere in the file.
-                xmlWriter.WriteAttributeString("field", pivotArea.Priority.ToString());
+                xmlWriter.WriteAttributeString("field", pivotArea.Priority.ToString(FormatContext.Invariant));
             }
 
             if (pivotArea.Mode != FieldButtonMode.Normal)

@@ -111,6 +111,41 @@ namespace GrapeCity.Documents.Tests.Excel.Xlsx
         }
 
         /// <summary>
+        /// A pivot area on the data field (field -2) is saved with an ASCII minus sign under a
+        /// culture whose own minus sign is another character (sv-SE writes U+2212).
+        /// </summary>
+        [Fact]
+        public void PivotAreaOnTheDataFieldKeepsAnAsciiMinusUnderAnyCulture()
+        {
+            Workbook book = new Workbook();
+            book.Worksheets[0].Range["A1:C3"].Value = new object[,] { { "a", "b", "c" }, { "x", 2, 3 }, { "y", 5, 6 } };
+            var json = Newtonsoft.Json.Linq.JObject.Parse(book.ToJson());
+            json["pivotCaches"] = Newtonsoft.Json.Linq.JObject.Parse("{\"0\":{\"cacheId\":0,\"sourceType\":\"worksheet\",\"sheet\":\"Sheet1\",\"ref\":\"A1:C3\",\"fields\":[{\"name\":\"a\"},{\"name\":\"b\"},{\"name\":\"c\"}]}}");
+            json["sheets"]["Sheet1"]["pivotTables"] = Newtonsoft.Json.Linq.JArray.Parse("[{\"cacheId\":\"0\",\"name\":\"P\",\"ref\":\"E1:G4\",\"firstHeaderRow\":1,\"firstDataRow\":2,\"firstDataCol\":1,"
+                + "\"fields\":[{\"axis\":\"axisRow\"},{\"dataField\":true},{\"dataField\":true}],\"rowFields\":[0],\"columnFields\":[-2],"
+                + "\"dataFields\":[{\"fld\":1,\"name\":\"Sum of b\"},{\"fld\":2,\"name\":\"Sum of c\"}],\"chartFormats\":[{\"chart\":0,\"format\":0,\"pivotArea\":{\"field\":-2,\"type\":\"button\"}}]}]");
+            Workbook pivot = new Workbook();
+            pivot.FromJson(json.ToString());
+            MemoryStream stream = new MemoryStream();
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("sv-SE");
+            try
+            {
+                pivot.Save(stream, SaveFileFormat.Xlsx);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+            stream.Position = 0;
+            using (var zip = new System.IO.Compression.ZipArchive(stream, System.IO.Compression.ZipArchiveMode.Read))
+            {
+                string xml = new StreamReader(zip.GetEntry("xl/pivotTables/pivotTable1.xml").Open()).ReadToEnd();
+                Assert.Contains("<pivotArea field=\"-2\"", xml);
+            }
+        }
+
+        /// <summary>
         /// Workbook.GetNames of a saved workbook lists its sheets and its visible defined names.
         /// </summary>
         [Fact]
