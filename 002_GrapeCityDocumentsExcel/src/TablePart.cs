@@ -108,10 +108,10 @@ namespace GrapeCity.Documents.Excel
                 writer.BeginObject();
                 writer.WriteStringProperty(XmlNames.NodePrefix, "tableStyleInfo");
                 writer.WriteStringProperty("name", string.IsNullOrEmpty(style.StyleName) ? "none" : style.StyleName);
-                writer.WriteStringProperty("showFirstColumn", style.ShowHeaderRow ? "1" : "0");
-                writer.WriteStringProperty("showLastColumn", style.ShowFirstColumn ? "1" : "0");
+                writer.WriteStringProperty("showFirstColumn", style.ShowFirstColumn ? "1" : "0");
+                writer.WriteStringProperty("showLastColumn", style.ShowLastColumn ? "1" : "0");
                 writer.WriteStringProperty("showRowStripes", style.ShowRowStripes ? "1" : "0");
-                writer.WriteStringProperty("showColumnStripes", style.ShowFilterButton ? "1" : "0");
+                writer.WriteStringProperty("showColumnStripes", style.ShowColumnStripes ? "1" : "0");
                 writer.EndObject();
             }
             writer.EndArray();

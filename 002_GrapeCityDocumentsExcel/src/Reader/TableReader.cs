@@ -1119,16 +1119,16 @@ namespace GrapeCity.Documents.Excel.Reader
                         }
                         break;
                     case "showFirstColumn":
-                        info.ShowHeaderRow = JsonHelper.ReadAsBool(vl.Value);
+                        info.ShowFirstColumn = JsonHelper.ReadAsBool(vl.Value);
                         break;
                     case "showLastColumn":
-                        info.ShowFirstColumn = JsonHelper.ReadAsBool(vl.Value);
+                        info.ShowLastColumn = JsonHelper.ReadAsBool(vl.Value);
                         break;
                     case "showRowStripes":
                         info.ShowRowStripes = JsonHelper.ReadAsBool(vl.Value);
                         break;
                     case "showColumnStripes":
-                        info.ShowFilterButton = JsonHelper.ReadAsBool(vl.Value);
+                        info.ShowColumnStripes = JsonHelper.ReadAsBool(vl.Value);
                         break;
                 }
             }
