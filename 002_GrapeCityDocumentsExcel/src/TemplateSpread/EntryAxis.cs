@@ -306,13 +306,11 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
       {
         if (range.EndPosition > from)
         {
-          if (range.index >= to)
+          if (range.position >= to)
             break;
 
           IndexSpan span = default(IndexSpan);
-          // The lower bound uses start, not from, so with byIndex the span begins at the
-          // unconverted start.
-          span.SetBounds(Math.Max(start, range.position), Math.Min(to, range.EndPosition));
+          span.SetBounds(Math.Max(from, range.position), Math.Min(to, range.EndPosition));
           result.Add(span);
         }
       }
