@@ -155,21 +155,23 @@ namespace GrapeCity.Documents.Excel.Drawing
         public void ComputeAnchor()
         {
             // The box starts one row above and one column right of the cell (as the threaded
-            // comment's box does); the row and its offset are clamped at zero below.
-            this.fromRow = Comment.Location.Row - 1;
-            this.fromColumn = Comment.Location.Column + 1;
+            // comment's box does); the row and its offset are clamped at zero below. The shape
+            // keeps its top row in fromColumn and its left column in fromRow (the shape measures
+            // LeftColumnIndex down the row heights), as ApplyShapeAnchor and BuildShapeAnchor do.
+            this.fromColumn = Comment.Location.Row - 1;
+            this.fromRow = Comment.Location.Column + 1;
             // A row above row 0 takes that row's height (in pixels, as the offsets are kept) minus
             // 7.5 as its offset; row 0 uses a fixed 1.5.
-            if (this.fromRow > 0)
-                this.fromRowOffset = FontMetrics.PointsToPixels(this.sheet.GetRowSum(this.fromRow, 1), -1) - 7.5;
+            if (this.fromColumn > 0)
+                this.fromColumnOffset = FontMetrics.PointsToPixels(this.sheet.GetRowSum(this.fromColumn, 1), -1) - 7.5;
             else
-                this.fromRowOffset = 1.5;
-            this.fromColumnOffset = 15d;
+                this.fromColumnOffset = 1.5;
+            this.fromRowOffset = 15d;
 
-            if (this.fromRow < 0)
-                this.fromRow = 0;
-            if (this.fromRowOffset < 0d)
-                this.fromRowOffset = 0d;
+            if (this.fromColumn < 0)
+                this.fromColumn = 0;
+            if (this.fromColumnOffset < 0d)
+                this.fromColumnOffset = 0d;
 
             // Bounds are calculated first and the note is then fixed at 108 x 59. The end cell is
             // derived from that size.

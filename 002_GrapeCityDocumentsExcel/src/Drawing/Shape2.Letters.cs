@@ -339,7 +339,8 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         // The same under the letters the threaded comment's shape reads them by: t shown, v the
         // text frame, sug the sheet, gs/gt the top-left cell's row and its offset, gu/gv its column
-        // and its offset.
+        // and its offset (the row in LeftColumnIndex, the column in TopRowIndex, as the shape
+        // measures them).
 
         protected bool t
         {
@@ -357,26 +358,26 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         protected int gs
         {
-            get { return this.TopRowIndex; }
-            set { this.TopRowIndex = value; }
-        }
-
-        protected double gt
-        {
-            get { return this.TopCellOffset; }
-            set { this.TopCellOffset = value; }
-        }
-
-        protected int gu
-        {
             get { return this.LeftColumnIndex; }
             set { this.LeftColumnIndex = value; }
         }
 
-        protected double gv
+        protected double gt
         {
             get { return this.LeftCellOffset; }
             set { this.LeftCellOffset = value; }
+        }
+
+        protected int gu
+        {
+            get { return this.TopRowIndex; }
+            set { this.TopRowIndex = value; }
+        }
+
+        protected double gv
+        {
+            get { return this.TopCellOffset; }
+            set { this.TopCellOffset = value; }
         }
 
         protected int fromColumn

@@ -60,6 +60,21 @@ namespace GrapeCity.Documents.Tests.Excel.Shapes
             Assert.Equal((back.Left, back.Top), (picture.Left, picture.Top));
         }
 
+        // A new note's box, and a threaded comment's, starts one row above and one column right
+        // of its cell, on a cell off the diagonal too.
+        [Fact]
+        public void NoteAndThreadBoxesStartAboveAndRightOfTheirCells()
+        {
+            IWorksheet sheet = new Workbook().Worksheets[0];
+            sheet.Range["C10"].AddComment("Check the totals");
+            sheet.Range["E20"].AddCommentThreaded("Agreed", "Ann");
+            var shapes = ((Worksheet2)((WorksheetImpl)sheet).SheetDataAccess).Shapes.ShapeList;
+            IDrawingRange note = shapes.OfType<CommentShape2>().Single().TopLeftCell;
+            IDrawingRange thread = shapes.OfType<ThreadedCommentShape>().Single().TopLeftCell;
+            Assert.Equal((8, 3), (note.aad, note.aac));
+            Assert.Equal((18, 5), (thread.aad, thread.aac));
+        }
+
         // A note keeps its text when it is added and when its sheet is copied.
         [Fact]
         public void NoteKeepsItsTextWhenAddedAndWhenItsSheetIsCopied()
