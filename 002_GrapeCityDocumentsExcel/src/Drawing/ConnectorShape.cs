@@ -205,8 +205,12 @@ namespace GrapeCity.Documents.Excel.Drawing
 			this.ApplyNonVisualData(model.a, b);
 			this.bz(model.f, b);
 			this.bj(model.d, b);
-			this.connectorFormat.Kind = AnchorFlagsConverter.ToConnectorType(model.d.s.d);
-			this.connectorKind = AnchorFlagsConverter.GetConnectorSegments(model.d.s.d);
+			// A connector with no preset geometry (none, or its own) keeps the straight kind.
+			if (model.d?.s != null)
+			{
+				this.connectorFormat.Kind = AnchorFlagsConverter.ToConnectorType(model.d.s.d);
+				this.connectorKind = AnchorFlagsConverter.GetConnectorSegments(model.d.s.d);
+			}
 		}
 
 		internal override OOModels.GroupNode SaveFormula(DrawingContext2 a, bool b = true)

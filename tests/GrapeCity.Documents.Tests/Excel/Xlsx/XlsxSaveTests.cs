@@ -111,6 +111,42 @@ namespace GrapeCity.Documents.Tests.Excel.Xlsx
         }
 
         /// <summary>
+        /// A connector drawn with its own geometry (no preset geometry in its shape properties)
+        /// opens as a connector.
+        /// </summary>
+        [Fact]
+        public void ConnectorWithoutPresetGeometryOpens()
+        {
+            Workbook book = new Workbook();
+            ((Worksheet2)((WorksheetImpl)book.Worksheets[0]).SheetDataAccess).Shapes.AddConnector(
+                GrapeCity.Documents.Excel.Drawing.ConnectorType.Straight, 10, 10, 100, 50);
+            MemoryStream stream = new MemoryStream();
+            book.Save(stream, SaveFileFormat.Xlsx);
+            using (var zip = new System.IO.Compression.ZipArchive(stream, System.IO.Compression.ZipArchiveMode.Update, true))
+            {
+                var entry = zip.GetEntry("xl/drawings/drawing1.xml");
+                string xml;
+                using (var reader = new StreamReader(entry.Open()))
+                {
+                    xml = reader.ReadToEnd();
+                }
+                string custom = System.Text.RegularExpressions.Regex.Replace(xml, "<a:prstGeom [^>]*?(/>|>.*?</a:prstGeom>)", "");
+                Assert.NotEqual(xml, custom);
+                entry.Delete();
+                using (var writer = new StreamWriter(zip.CreateEntry("xl/drawings/drawing1.xml").Open()))
+                {
+                    writer.Write(custom);
+                }
+            }
+
+            stream.Position = 0;
+            Workbook opened = new Workbook();
+            opened.Open(stream, OpenFileFormat.Xlsx);
+            var shapes = ((Worksheet2)((WorksheetImpl)opened.Worksheets[0]).SheetDataAccess).Shapes.ShapeList;
+            Assert.True(Assert.Single(shapes).Connector);
+        }
+
+        /// <summary>
         /// Workbook.GetNames of a saved workbook lists its sheets and its visible defined names.
         /// </summary>
         [Fact]
