@@ -1335,9 +1335,9 @@ namespace GrapeCity.Documents.Excel
                 return;
             int index;
             index = a.LastIndexOf(",", StringComparison.Ordinal);
-            // A string with no comma and no "base64" marker is kept as a plain URI. Anything else
-            // is decoded as a data URL.
-            if (index == -1 && !a.Contains("base64"))
+            // A string lacking either the comma or the "base64" marker is kept as a plain URI.
+            // Only one with both is decoded as a data URL.
+            if (index == -1 || !a.Contains("base64"))
             {
                 this.Uri = a;
             }
@@ -1345,9 +1345,8 @@ namespace GrapeCity.Documents.Excel
             {
                 byte[] data;
                 index = a.LastIndexOf(",", StringComparison.Ordinal);
-                // Only the text after the last comma is decoded. With no comma, the index is -1,
-                // so the whole string is decoded. Invalid base64 makes Convert.FromBase64String
-                // throw a FormatException.
+                // Only the text after the last comma is decoded. Invalid base64 makes
+                // Convert.FromBase64String throw a FormatException.
                 data = Convert.FromBase64String(a.Substring(index + 1));
                 if (ImageInfo == null)
                 {

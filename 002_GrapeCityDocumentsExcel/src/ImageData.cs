@@ -175,9 +175,9 @@ namespace GrapeCity.Documents.Excel
                 return;
             }
 
-            // Text without a comma or "base64" is kept as the source; otherwise only what follows
-            // the last comma is decoded, and invalid Base64 throws FormatException.
-            if (a.LastIndexOf(",", StringComparison.Ordinal) == -1 && !a.Contains("base64"))
+            // Text lacking either the comma or "base64" is kept as the source; otherwise only what
+            // follows the last comma is decoded, and invalid Base64 throws FormatException.
+            if (a.LastIndexOf(",", StringComparison.Ordinal) == -1 || !a.Contains("base64"))
             {
                 this.source = a;
             }

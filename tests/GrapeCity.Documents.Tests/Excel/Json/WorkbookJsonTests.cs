@@ -114,6 +114,17 @@ namespace GrapeCity.Documents.Tests.Excel.Json
         }
 
         [Fact]
+        public void FromJson_KeepsABackgroundImageLinkWithAComma()
+        {
+            // A plain link is kept as a link, though it holds a comma; only a data URL is decoded.
+            string json = new Workbook().ToJson().Replace("\"name\":\"Sheet1\",",
+                "\"name\":\"Sheet1\",\"backgroundImage\":{\"src\":\"https://example.com/tiles/a,b.png\"},");
+            var copy = new Workbook();
+            copy.FromJson(json);
+            Assert.Contains("\"src\":\"https://example.com/tiles/a,b.png\"", copy.ToJson());
+        }
+
+        [Fact]
         public void StyleToJson_WritesThePartsTheStyleIncludes()
         {
             // Each part is written by its own include flag: with the alignment left out the
