@@ -118,12 +118,15 @@ namespace GrapeCity.Documents.Excel {
                     break;
 
                 case TypeCode.DateTime:
-                case TypeCode.String:
                 case TypeCode.Char:
+                    // A date or a character goes out as its invariant text.
+                    WriteValue(Convert.ToString(value, CultureInfo.InvariantCulture));
+                    break;
+                case TypeCode.String:
                 case TypeCode.DBNull:
                 case TypeCode.Empty:
-                    // Only a real string survives the as cast. DateTime, Char, DBNull and a null
-                    // value all become null here, so WriteString emits the null literal.
+                    // Only a real string survives the as cast. DBNull and a null value become null
+                    // here, so WriteString emits the null literal.
                     WriteValue(value as string);
                     break;
 

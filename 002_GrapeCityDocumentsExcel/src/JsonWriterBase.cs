@@ -70,8 +70,9 @@ internal abstract class JsonWriterBase : IDisposable
 	}
 
 	/// <summary>
-	/// Chooses the overload from the runtime type code. Anything unmatched goes through the string
-	/// path, and a non-string becomes null there because of the as cast.
+	/// Chooses the overload from the runtime type code. A date or a character goes out as its
+	/// invariant text. Anything unmatched goes through the string path, and a non-string becomes
+	/// null there because of the as cast.
 	/// </summary>
 	public virtual void WriteProperty(string pname, object val)
 	{
@@ -106,6 +107,10 @@ internal abstract class JsonWriterBase : IDisposable
 			{
 				WriteValue(num);
 			}
+		}
+		else if (typeCode == TypeCode.DateTime || typeCode == TypeCode.Char)
+		{
+			WriteValue(Convert.ToString(val, CultureInfo.InvariantCulture));
 		}
 		else
 		{
