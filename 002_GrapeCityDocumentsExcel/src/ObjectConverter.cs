@@ -91,12 +91,22 @@ namespace GrapeCity.Documents.Excel
         if (value is string && int.TryParse(value as string, NumberStyles.Any, (IFormatProvider) FormatContext.e, out result))
           return new int?(result);
         // Values that are neither numeric nor parseable strings fall through to Convert. For
-        // example, true gives 1.
+        // example, true gives 1; a text that is no whole number in range gives null.
         try
         {
           return new int?(Convert.ToInt32(value, (IFormatProvider) FormatContext.e));
         }
         catch (InvalidCastException ex)
+        {
+          int? nullable = new int?();
+          return nullable;
+        }
+        catch (FormatException ex)
+        {
+          int? nullable = new int?();
+          return nullable;
+        }
+        catch (OverflowException ex)
         {
           int? nullable = new int?();
           return nullable;

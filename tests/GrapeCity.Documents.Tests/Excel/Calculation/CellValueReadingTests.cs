@@ -23,6 +23,16 @@ namespace GrapeCity.Documents.Tests.Excel.Calculation
             Assert.Equal("0.3", CellTextFormatter.Format(0.1 + 0.2, invariant));
         }
 
+        // A text that is no whole number reads as no integer, not as an error.
+        [Fact]
+        public void TextThatIsNoWholeNumberReadsAsNoInteger()
+        {
+            Assert.Equal(12, ObjectConverter.ToNullableInt("12"));
+            Assert.Null(ObjectConverter.ToNullableInt("abc"));
+            Assert.Null(ObjectConverter.ToNullableInt("1.5"));
+            Assert.Null(ObjectConverter.ToNullableInt("99999999999"));
+        }
+
         // A date serial, as a date validation reads its bounds, is rounded to the nearest second.
         [Fact]
         public void DateSerialsRoundToTheNearestSecond()
