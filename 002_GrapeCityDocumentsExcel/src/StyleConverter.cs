@@ -1014,10 +1014,13 @@ namespace GrapeCity.Documents.Excel
                 }
                 if ((style.appliedFlags & StyleParts.Protection) != 0)
                 {
-                    // Locked is always copied when protection is applied, but hidden only when its
-                    // own flag is set, so an applied lock does not force hidden to false.
+                    // Locked and hidden are each copied only when their own flag is set, so an
+                    // applied lock does not force hidden to false, nor an applied hidden the lock.
                     CellProtection protection = style.Protection;
-                    spec.Locked = protection.IsLocked;
+                    if (protection.Flags.HasFlag(ProtectionFlags.Locked))
+                    {
+                        spec.Locked = protection.IsLocked;
+                    }
                     if (protection.Flags.HasFlag(ProtectionFlags.Hidden))
                     {
                         spec.Hidden = protection.IsHidden;

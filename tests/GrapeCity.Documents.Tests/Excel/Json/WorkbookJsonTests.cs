@@ -139,6 +139,19 @@ namespace GrapeCity.Documents.Tests.Excel.Json
         }
 
         [Fact]
+        public void SjsCellFormat_OfAHiddenOnlyStyleSetsNoLock()
+        {
+            // A style that sets only the hidden flag (as FormulaHidden does) carries no lock into
+            // the cell format, so the cell keeps the lock it has.
+            var style = new CellFormat4 { appliedFlags = StyleParts.Protection };
+            style.Protection = new CellProtection { Flags = ProtectionFlags.Hidden, IsHidden = true };
+            var converter = new StyleConverter((SpreadsheetDocument)new Workbook().Model);
+            CellFormat spec = converter.ToFormatSpec(new WorkbookExportContext(), style, null, null, false);
+            Assert.True(spec.Hidden);
+            Assert.False(spec.HasValue(CellFormat.LockedProperty));
+        }
+
+        [Fact]
         public void FromSjsJson_UnderlinesOnlyTheLinkThatAsksForIt()
         {
             // The second link has no lossless settings, so it takes none of the first one's style.
