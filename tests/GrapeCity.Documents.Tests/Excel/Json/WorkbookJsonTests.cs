@@ -114,6 +114,17 @@ namespace GrapeCity.Documents.Tests.Excel.Json
         }
 
         [Fact]
+        public void FromJson_KeepsABackgroundImageLinkWithAComma()
+        {
+            // A plain link is kept as a link, though it holds a comma; only a data URL is decoded.
+            string json = new Workbook().ToJson().Replace("\"name\":\"Sheet1\",",
+                "\"name\":\"Sheet1\",\"backgroundImage\":{\"src\":\"https://example.com/tiles/a,b.png\"},");
+            var copy = new Workbook();
+            copy.FromJson(json);
+            Assert.Contains("\"src\":\"https://example.com/tiles/a,b.png\"", copy.ToJson());
+        }
+
+        [Fact]
         public void StyleToJson_WritesThePartsTheStyleIncludes()
         {
             // Each part is written by its own include flag: with the alignment left out the
@@ -125,6 +136,19 @@ namespace GrapeCity.Documents.Tests.Excel.Json
             string json = style.ToJson();
             Assert.DoesNotContain("\"hAlign\"", json);
             Assert.Contains("\"formatter\":\"0.0\"", json);
+        }
+
+        [Fact]
+        public void SjsCellFormat_OfAHiddenOnlyStyleSetsNoLock()
+        {
+            // A style that sets only the hidden flag (as FormulaHidden does) carries no lock into
+            // the cell format, so the cell keeps the lock it has.
+            var style = new CellFormat4 { appliedFlags = StyleParts.Protection };
+            style.Protection = new CellProtection { Flags = ProtectionFlags.Hidden, IsHidden = true };
+            var converter = new StyleConverter((SpreadsheetDocument)new Workbook().Model);
+            CellFormat spec = converter.ToFormatSpec(new WorkbookExportContext(), style, null, null, false);
+            Assert.True(spec.Hidden);
+            Assert.False(spec.HasValue(CellFormat.LockedProperty));
         }
 
         [Fact]
