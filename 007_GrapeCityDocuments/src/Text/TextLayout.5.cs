@@ -1234,8 +1234,8 @@ namespace GrapeCity.Documents.Text
           codePoint = mirrored;
         switch (GrapeCity.Documents.Buffers.CharacterProperties.GetBidiClass(codePoint))
         {
-        // Strong and number characters inside right-to-left levels, and strong characters in
-        // left-to-right levels, get NoKerning.
+        // Left-to-right strong and number characters inside right-to-left levels, and
+        // right-to-left strong characters in left-to-right levels, get NoKerning.
         case BidiClass.AN:
         case BidiClass.EN:
         case BidiClass.L:
@@ -1284,8 +1284,8 @@ namespace GrapeCity.Documents.Text
       {
         switch (GrapeCity.Documents.Buffers.CharacterProperties.GetBidiClass(codePoint))
         {
-        case BidiClass.L:
         case BidiClass.R:
+        case BidiClass.AL:
           glyph.Flags |= GlyphFlags.NoKerning;
           break;
         }
