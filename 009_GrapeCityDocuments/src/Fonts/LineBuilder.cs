@@ -249,7 +249,7 @@ namespace GrapeCity.Documents.Fonts
                 }
                 // A new column and row start for the first word or whenever the attributes differ
                 // beyond the 0.000666 tolerance.
-                if (row == null || !column.Attrs.MatchesWithin(word.Attributes, 0.000666f))
+                if (row == null || !row.Run.Attrs.MatchesWithin(word.Attributes, 0.000666f))
                 {
                     column = new ColorSpaces.TextRun();
                     state.Box.Runs.Add(column);
