@@ -312,7 +312,7 @@ namespace GrapeCity.Documents.Pdf
       }
 
       int sharedItemCount = 0;
-      PageResources firstResources = firstEntry.resources;
+      PageResources firstResources = firstEntry?.resources;
       for (int i = 1; i < entries.Length; i++)
       {
         PageEntry entry = entries[i];

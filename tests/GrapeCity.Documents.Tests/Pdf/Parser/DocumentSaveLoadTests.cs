@@ -134,5 +134,16 @@ namespace GrapeCity.Documents.Tests.Pdf.Parser
             var text = System.Text.Encoding.Latin1.GetString(ms.ToArray());
             Assert.Matches(@"/OutputIntents\s*\[\s*<<[^>]*/S /GTS_PDFA1[^>]*/DestOutputProfile \d+ 0 R", text);
         }
+
+        [Fact]
+        public void LinearizedDocumentWithoutPagesSaves()
+        {
+            var doc = new EldeRaDocument(null);
+            var ms = new MemoryStream();
+            doc.Save(ms, SaveMode.Linearized);
+
+            var text = System.Text.Encoding.Latin1.GetString(ms.ToArray());
+            Assert.Matches(@"/Linearized 1\.0 .*/N 0 ", text);
+        }
     }
 }
