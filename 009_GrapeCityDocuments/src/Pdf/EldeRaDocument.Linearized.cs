@@ -501,7 +501,7 @@ namespace GrapeCity.Documents.Pdf
         docStreamWriter.WriteCrossRefTableItem(objNum);
       }
 
-      docStreamWriter.WriteCrossRefTableTrailer(xrefStart, CrossReferences.ObjectCount, -1, -1, -1, false, false, 0x1000);
+      docStreamWriter.WriteCrossRefTableTrailer(xrefStart, CrossReferences.ObjectCount, -1, -1, -1, false, false, 0);
 
       long sharedTableOffset = -1L;
       long outlinesOffset = -1L;

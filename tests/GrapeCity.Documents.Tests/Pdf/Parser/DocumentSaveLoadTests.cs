@@ -145,5 +145,19 @@ namespace GrapeCity.Documents.Tests.Pdf.Parser
             var text = System.Text.Encoding.Latin1.GetString(ms.ToArray());
             Assert.Matches(@"/Linearized 1\.0 .*/N 0 ", text);
         }
+
+        [Fact]
+        public void LinearizedDocumentEndsWithItsTrailer()
+        {
+            // The last trailer points at the first-page cross-reference table, right after the
+            // linearization dictionary, and ends the file.
+            var doc = new EldeRaDocument();
+            doc.Load(NewDocument("First page", "Second page"));
+            var ms = new MemoryStream();
+            doc.Save(ms, SaveMode.Linearized);
+
+            var text = System.Text.Encoding.Latin1.GetString(ms.ToArray());
+            Assert.EndsWith("startxref\n" + text.IndexOf("xref\n") + "\n%%EOF\n", text);
+        }
     }
 }
