@@ -352,9 +352,9 @@ namespace GrapeCity.Documents.Pdf
           OptionalContent.DefaultConfig.Order.Add(data.CloneObject<IPdfObject>(order));
       }
       int index = insertIndex;
-      // The enumerator was already consumed while srcPages was built, so it is rewound before the
+      // The enumerator was already consumed while srcPages was built, so it is taken anew for the
       // insertion pass.
-      pageEnumerator.Reset();
+      pageEnumerator = pagesRange.GetEnumerator(1, sourcePageCount);
       while (pageEnumerator.MoveNext())
       {
         int pageIndex = pageEnumerator.Current - 1;

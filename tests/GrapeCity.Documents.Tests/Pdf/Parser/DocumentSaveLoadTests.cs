@@ -159,5 +159,14 @@ namespace GrapeCity.Documents.Tests.Pdf.Parser
             var text = System.Text.Encoding.Latin1.GetString(ms.ToArray());
             Assert.EndsWith("startxref\n" + text.IndexOf("xref\n") + "\n%%EOF\n", text);
         }
+
+        [Fact]
+        public void MergingADocumentWithoutPagesKeepsTheTarget()
+        {
+            var target = new EldeRaDocument();
+            target.Load(NewDocument("One", "Two"));
+            target.MergeWithDocument(new EldeRaDocument(null));
+            Assert.Equal(2, target.Pages.Count);
+        }
     }
 }
