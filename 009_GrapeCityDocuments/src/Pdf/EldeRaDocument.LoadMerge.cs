@@ -501,8 +501,7 @@ namespace GrapeCity.Documents.Pdf
         {
           PageLabelingRange newRange = data.CloneObject<PageLabelingRange>(pageLabelingRange.Value);
           // Source label ranges are shifted by the insertion point. With 10 target pages, a source
-          // range keyed 0 becomes key 10, and its first number (St) also grows by 10.
-          newRange.FirstNumber += insertIndex;
+          // range keyed 0 becomes key 10; its first number (St) stays as it is.
           this.Catalog.PageLabels.RangeMap.Add(pageLabelingRange.Key + insertIndex, newRange);
         }
       }

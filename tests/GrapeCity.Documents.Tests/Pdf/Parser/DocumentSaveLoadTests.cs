@@ -168,5 +168,17 @@ namespace GrapeCity.Documents.Tests.Pdf.Parser
             target.MergeWithDocument(new EldeRaDocument(null));
             Assert.Equal(2, target.Pages.Count);
         }
+
+        [Fact]
+        public void MergedPageLabelsKeepTheirFirstNumber()
+        {
+            // Appended after the target's two pages, the source's range starts at page 2 and still counts from 1.
+            var target = new EldeRaDocument();
+            target.Load(NewDocument("One", "Two"));
+            var source = new EldeRaDocument(null);
+            source.Catalog.PageLabels.RangeMap.Add(0, new PageLabelingRange("A-", NumberingStyle.Decimal, 1));
+            target.MergeWithDocument(source);
+            Assert.Equal("A-1", target.Catalog.PageLabels.GetPageLabel(2));
+        }
     }
 }
