@@ -307,9 +307,18 @@ internal class CompoundFile : IDisposable
 
 	private void SaveFile(string fileName)
 	{
-		using (FileStream file = new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
+		FileStream file = new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
+		try
 		{
 			this.SaveFile(file);
+		}
+		finally
+		{
+			// An opened file goes on reading from the file it was saved to, which it now owns.
+			if (_outerStream == file)
+				_outerStreamIsExternal = false;
+			else
+				file.Close();
 		}
 	}
 
@@ -611,8 +620,10 @@ internal class CompoundFile : IDisposable
 				if (sectorStream != null)
 					sectorStream.Relocate(file, (1 + entry.StartSector) * BlockSize, entry.Size);
 			}
-			_outerStream.Close();
+			if (!_outerStreamIsExternal)
+				_outerStream.Close();
 			_outerStream = file;
+			_outerStreamIsExternal = true;
 		}
 	}
 
