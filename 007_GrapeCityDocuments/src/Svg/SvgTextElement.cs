@@ -134,7 +134,7 @@ internal override void ReadAttributes(XmlReader xr, GcSvgDocument document)
 
     internal override void RenderIfVisible(PaintContext g)
     {
-      // Text without position coordinates is skipped entirely.
+      // Text whose x or y list is given but empty is skipped entirely; a missing one counts as 0.
       if (!HasXY())
         return;
       base.RenderIfVisible(g);
